@@ -1,0 +1,559 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Events;
+using Carbon.Core.Grid;
+using Carbon.Core.Map;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Pooling;
+using Carbon.Core.Services;
+using Carbon.Simulation.BehaviourTree;
+using Carbon.Simulation.Data;
+using Carbon.Simulation.Events;
+
+namespace Carbon.Simulation
+{
+  public partial class AIGroupService : IUse<GameAttributes>, IUse<LevelAttributes>, IUse<RTSGameMap>, IUse<TeamMap>
+  {
+    #region Fields
+
+    private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+    private GameAttributes mGameAttributes;
+    private LevelAttributes mLevelAttributes;
+    private GridRect mGridRect;
+    private TeamMap mTeamMap;
+    
+    private const int kExpectedAIGroups = 100;
+    private const int kWatermarkGrowth = 50;
+    private readonly StackPool<Collection<Entity<Sim>>> mMemberCollectionPool;
+    private readonly Collection<AIGroupAbilityActivationMap> mAbilitiesForDeletionScratchpad;
+    private readonly Dictionary<Entity<Sim>, Vector2> mOffsetScratchpad;
+
+    // Enables efficient checks for repeating abilities.
+    private const int kExpectedAreaOfEffectAbilities = 50;
+    /// <summary>
+    /// Indexed by the ability's integer value. A non-null slot means that area ability is already
+    /// registered, so only the first registration counts.
+    /// </summary>
+    public readonly SortedCollection<AIGroupAbilityActivationMap, int> AreaOfEffectAbilities;
+
+    private const int kExpectedMaxAIGroupSize = 175;
+    private readonly Collection<Entity<Sim>> mRemoveGroupMembersScratchpad;
+    private readonly Collection<Entity<Sim>> mAddGroupMemberScratchpad;
+    private readonly Action<AIGroupMemberComponent<Sim>, Target<Sim>> mAssignMoveTargetDelegate;
+    private readonly Action<AIGroupMemberComponent<Sim>, Target<Sim>> mAssignAttackTargetDelegate;
+    #endregion
+
+    #region Private Methods
+    
+    #region CreateGroup
+
+    /// <summary>
+    /// Parents the new group to the commander, sets the friendly and enemy teams, tops up six
+    /// health fields, and adds any members given.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public Entity<Sim> CreateGroup(Entity<Sim> commander, AIGroupType type,
+      Collection<Entity<Sim>> members = null)
+    {
+      Entity<Sim> newGroupEntity = this.mEntityProcess.CreateEntity(EntityOf.AIGroup);
+      TeamComponent teamComponent = commander.Parent.GetComponent<TeamComponent>();
+
+      // team setup
+      newGroupEntity.SetParent(commander);
+      TargetTeamComponent teamTargetComponentFriendly
+        = newGroupEntity.GetComponent<TargetTeamComponent>(GeneratedComponents.TargetTeamComponentFriendly);
+      teamTargetComponentFriendly.Team = teamComponent.Id;
+
+      TargetTeamComponent teamTargetComponentEnemy
+        = newGroupEntity.GetComponent<TargetTeamComponent>(GeneratedComponents.TargetTeamComponentEnemy);
+      // With team Id 1, this gives (2 - 1) = 1; with any other Id, it gives (1 - 1) = 0.
+      teamTargetComponentEnemy.Team = (byte) ((teamComponent.Id == 1 ? 2 : 1) - 1);
+
+      Collection<Entity<Sim>> moveGridList
+        = newGroupEntity.GetComponent<AIGroupMemberComponent<Sim>>().HealthPotentialFields;
+
+      // Each field is placed at the commander and is one cell larger than mGridRect on each axis:
+      // a 32 x 32 rect gives a 33 x 33 field.
+      moveGridList.EnsureCapacity(6);
+      while (moveGridList.Count < 6)
+      {
+        Entity<Sim> moveGridEntity = this.mEntityProcess.CreateEntity(EntityOf.HealthPotentialFieldEntity);
+        SimInfluenceMapComponent influenceMap = moveGridEntity.GetComponent<SimInfluenceMapComponent>();
+        influenceMap.Position = commander.GetComponent<SpatialComponent>().Value.LocalPosition;
+        influenceMap.Size = new Vector2(this.mGridRect.Size.X + 1, this.mGridRect.Size.Y + 1);
+        moveGridEntity.SetParent(commander);
+        moveGridList.Add(moveGridEntity);
+      }
+
+      // A null or empty members collection skips the add. Members must carry a
+      // BehaviourTreeComponent, though this is asserted only in DEBUG.
+      if (members?.Count > 0)
+      {
+        this.AssertHasBehaviourTreeComponent(members);
+
+        AddGroupMembers(newGroupEntity, members, mEntityProcess.EventSystem);
+      }
+
+      moveGridList.Clear();
+
+      if (moveGridList.Capacity > AIGroupProcessor.kGridMaxPoolSize * EntityConstants.MaxTeamCount)
+      {
+        moveGridList.SoftReset();
+      }
+
+      return newGroupEntity;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void AddMembersToGroup(Entity<Sim> aiGroup, Collection<Entity<Sim>> members)
+    {
+      this.AssertHasBehaviourTreeComponent(members);
+      
+      AddGroupMembers(aiGroup, members, this.mEntityProcess.EventSystem);
+    }
+
+    /// <summary>
+    /// The component takes the whole batch before each member is reparented and announced, so
+    /// Created listeners already see the member in the group.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static void AddGroupMembers(Entity<Sim> aiGroup, Collection<Entity<Sim>> newMembers,
+      IEventSystem eventSystem)
+    {
+      AIGroupMembersComponent membersComponent = aiGroup.GetComponent<AIGroupMembersComponent>();
+      membersComponent.AddGroupMember(newMembers);
+
+      for (uint index = 0; index < newMembers.Count; ++index)
+      {
+        Entity<Sim> member = newMembers[index];
+        member.SetParent(aiGroup);
+
+        eventSystem.Send(AIGroupMemberEvent.GetEvent(AIGroupMemberEvent.EventType.Created, aiGroup, member));
+      }
+    }
+    #endregion
+
+    #region DestroyGroup
+
+    /// <summary>
+    /// Members are removed one at a time through RemoveMemberFromGroup. DEBUG builds assert that no
+    /// member is merged.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void DestroyGroup(Entity<Sim> aiGroupEntity)
+    {
+      AIGroupMembersComponent groupMembersComponent 
+        = aiGroupEntity.GetComponent<AIGroupMembersComponent>();
+
+      for (Collection<Entity<Sim>>.Enumerator enumerator = groupMembersComponent.GetMemberEnumerator();
+        enumerator.HasNext;
+        enumerator.Next())
+      {
+        Debug.Assert(enumerator.Current.HasComponent<AIGroupMerged>() == false);
+        
+        this.RemoveMemberFromGroup(aiGroupEntity, enumerator.Current);
+      }
+    }
+    #endregion
+
+    #region Remove Member from AIGroup
+    /// <summary>
+    /// Only manual abilities are decremented and queued for deletion. Array.CopyTo throws if a
+    /// member has more than six ability slots.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void RemoveMembersFromGroup(Entity<Sim> aiGroupEntity, Collection<Entity<Sim>> membersToRemove)
+    {
+      AIGroupAbilityActivationMap[] abilityMaps = new AIGroupAbilityActivationMap[6]
+        { default, default, default, default, default, default };
+      
+      for (uint index = 0; index < membersToRemove.Count; ++index)
+      {
+        membersToRemove[index].GetComponent<AIGroupMemberComponent<Sim>>().Abilities.CopyTo(abilityMaps);
+
+        for (uint jndex = 0; jndex < abilityMaps.Length; ++jndex)
+        {
+          if ((abilityMaps[jndex].SupportedAbilityMask & AbilityAttributes.ConstantInitialManual) ==
+              AbilityAttributes.None)
+          {
+            continue;
+          }
+          
+          this.DecrementAbilityRefCount(abilityMaps[jndex]);
+          this.mAbilitiesForDeletionScratchpad.Add(abilityMaps[jndex]);
+        }
+
+        aiGroupEntity.GetComponent<AIGroupMembersComponent>().RemoveGroupMember(membersToRemove[index],
+          this.mRequirementValidator);
+      }
+    }
+
+    /// <summary>
+    /// Wraps one member in the shared scratchpad and clears it afterwards, so the next call starts
+    /// empty.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void RemoveMemberFromGroup(Entity<Sim> aiGroupEntity, Entity<Sim> memberToRemove)
+    {
+      this.mRemoveGroupMembersScratchpad.Add(memberToRemove);
+      this.RemoveMembersFromGroup(aiGroupEntity, this.mRemoveGroupMembersScratchpad);
+      this.mRemoveGroupMembersScratchpad.Clear();
+    }
+    
+    /// <summary>
+    /// Empty slots are skipped. Area abilities are offered to the team registry, where the first
+    /// registration wins.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void ExtractMemberAbilities(Entity<Sim> aiGroup, Entity<Sim> member)
+    {
+      AIGroupAbilityActivationMap[] memberAbilities = member.GetComponent<AIGroupMemberComponent<Sim>>().Abilities;
+
+      for (uint index = 0; index < memberAbilities.Length; ++index)
+      {
+        if (memberAbilities[index].Self == AbilityAttributes.None)
+        {
+          continue;
+        }
+
+        if ((memberAbilities[index].SupportedAbilityMask & AbilityAttributes.ConstantPersistentAutomaticAOE) !=
+            AbilityAttributes.None)
+        {
+          this.TryAddActiveAOEAbilityMapToTeam(aiGroup, memberAbilities[index]);
+        }
+      }
+    }
+
+    /// <summary>
+    /// Pre-increment: returns the count after adding one.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private int IncrementAbilityRefCount(AIGroupAbilityActivationMap abilityActivationMap)
+    {
+      return ++abilityActivationMap.ActivationGrid.GetComponent<AbilityReferenceComponent>().ReferenceCount;
+    }
+
+    /// <summary>
+    /// If the ability is already in the registry, the entity's Values is left unchanged.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void TryAddActiveAOEAbilityMapToTeam(Entity<Sim> entity, AIGroupAbilityActivationMap abilityActivationMap)
+    {
+      Debug.Assert(entity.HasComponent<AreaOfEffectReferenceCountComponent>());
+
+      if (this.AreaOfEffectAbilities[(int) (AbilityAttributes) abilityActivationMap.Self] != null)
+      {
+        return;
+      }
+
+      entity.GetComponent<AreaOfEffectReferenceCountComponent>().Values.Add(abilityActivationMap);
+      this.AreaOfEffectAbilities[(int) (AbilityAttributes) abilityActivationMap.Self] = abilityActivationMap;
+    }
+    #endregion
+
+    #region Ability Logic
+    /// <summary>
+    /// With two members sharing a grid, the count goes from 2 to 1 and the map stays; at 1 to 0 an
+    /// active map is removed from the team.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void RemoveMemberFromGroupAbilities(Entity<Sim> aiGroupEntity, Entity<Sim> groupMember)
+    {
+      AIGroupAbilityActivationMap[] abilityMaps
+        = groupMember.GetComponent<AIGroupMemberComponent<Sim>>().Abilities;
+
+      for (uint abilityIndex = 0; abilityIndex < abilityMaps.Length; ++abilityIndex)
+      {
+        if (abilityMaps[abilityIndex].SupportedAbilityMask != AbilityAttributes.None)
+        {
+          // Removal needs both a zero count and an active map.
+          if (this.DecrementAbilityRefCount(abilityMaps[abilityIndex]) == 0 && abilityMaps[abilityIndex].Active)
+          {
+            this.TryRemoveActiveAOEMapFromTeam(aiGroupEntity, abilityMaps[abilityIndex]);
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// Pre-decrement: returns the count after subtracting one.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private int DecrementAbilityRefCount(AIGroupAbilityActivationMap abilityMap)
+    {
+      return --abilityMap.ActivationGrid.GetComponent<AbilityReferenceComponent>().ReferenceCount;
+    }
+
+    /// <summary>
+    /// Clearing the slot lets a later add register the ability again.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void TryRemoveActiveAOEMapFromTeam(Entity<Sim> entity,
+      AIGroupAbilityActivationMap abilityActivationMap)
+    {
+      Debug.Assert(entity.HasComponent<AreaOfEffectReferenceCountComponent>());
+
+      entity.GetComponent<AreaOfEffectReferenceCountComponent>().Values.Remove(abilityActivationMap);
+      this.AreaOfEffectAbilities[(int) (AbilityAttributes) abilityActivationMap.Self] = null;
+    }
+    #endregion
+    
+    #endregion
+
+    #region Public Methods
+    
+    //INFO: Group Modification Methods
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void ModifyAbilityForGoup(Entity<Sim> aiGroupEntity, AbilityAttributes ability, bool enable)
+    {
+      this.mEntityProcess.EventSystem.Send(
+        AIGroupAbilityEvent.GetEvent(AIGroupAbilityEvent.EventType.DispatchFromProcessor, aiGroupEntity,
+          ability));
+    }
+    
+    /// <summary>
+    /// None sends BehaviourTreeNoAttributes and keeps the current tree. Otherwise, the tree is
+    /// looked up by the enum value.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void SetGroupBehaviourTree(Entity<Sim> aiGroup, AIBehaviourTreeAttributes behaviourTreeAttributes)
+    {
+      if (behaviourTreeAttributes == AIBehaviourTreeAttributes.None)
+      {
+        this.mEntityProcess.EventSystem.Send(
+          AIGroupEvent.GetEvent(AIGroupEvent.EventType.BehaviourTreeNoAttributes, aiGroup, default));
+        return;
+      }
+
+      BehaviourTreeComponent<AIContext> aiBehaviourTreeComponent
+        = aiGroup.GetComponent<BehaviourTreeComponent<AIContext>>();
+      AIContext aiContext = aiBehaviourTreeComponent.Context;
+      // Read before the overwrite so the installed event reports the previous tree.
+      AIBehaviourTreeAttributes preBehaviourTreeAttributes = aiContext.AIGroup.BehaviourTreeAttributes;
+
+      // installation phase
+      // still using an enum to decide BT so still has zero garbage rather than leaking direct strings + cache miss reading.
+      aiBehaviourTreeComponent.BehaviourTree =
+        mBehaviourTreeService[(uint) (aiContext.AIGroup.BehaviourTreeAttributes = behaviourTreeAttributes)];
+
+      // installation notify
+      this.mEntityProcess.EventSystem.Send(AIGroupBehaviourTreeInstalledEvent.GetEvent(aiGroup,
+        preBehaviourTreeAttributes));
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void AssignMemberMoveTarget(AIGroupMemberComponent<Sim> groupMemberComponent, Target<Sim> moveTarget)
+    {
+      groupMemberComponent.UnitController.MoveTarget.UpdateValues(moveTarget);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void AssignMemberAttackTarget(AIGroupMemberComponent<Sim> groupMemberComponent, Target<Sim> attackTarget)
+    {
+      groupMemberComponent.UnitController.AttackTarget.UpdateValues(attackTarget);
+    }
+
+    /// <summary>
+    /// Collects members linked to this group with their offset from the order position, then gives
+    /// each member the group target plus its offset.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void SetMemberTargetWithPositionOffset(
+      Entity<Sim> aiGroup, Target<Sim> moveTarget, Action<AIGroupMemberComponent<Sim>,
+        Target<Sim>> assignTargetDelegate)
+    {
+      Team<Sim> team = aiGroup.Parent.Parent.As<Team<Sim>>();
+
+      Target<Sim> groupTarget = moveTarget;
+
+      this.mOffsetScratchpad.Clear();
+
+      // Members linked to other groups, or to no group, are not added to the scratchpad.
+      foreach (Entity<Sim> member in team.Commander.GetComponent<AIGroupCollectionComponent>().Values)
+      {
+        AIGroupMemberComponent<Sim> memberComponent = member.GetComponent<AIGroupMemberComponent<Sim>>();
+
+        Vector2 offsetPosition = memberComponent.Self.GetComponent<SpatialComponent>().Value.LocalPosition -
+                                 aiGroup.GetComponent<AIGroupMergePlacementComponent>().OrderPositions;
+
+        if (memberComponent.LinkedGroup == aiGroup)
+        {
+          this.mOffsetScratchpad.Add(member, offsetPosition);
+
+          continue;
+        }
+
+        if (memberComponent.LinkedGroup == null)
+        {
+          continue;
+        }
+
+        if (memberComponent.LinkedGroup.GetComponent<AIGroupMergeComponent>().Enabled == false)
+        {
+          continue;
+        }
+
+        if (memberComponent.LinkedGroup.Process != this.mEntityProcess.EventSystem)
+        {
+          continue;
+        }
+      }
+
+      // Member count minus one; with a single member, this is 0 and becomes 1.
+      float divisor = 1f * this.mOffsetScratchpad.Count - 1;
+
+      if (divisor == 0)
+      {
+        divisor = 1.0f;
+      }
+
+      Vector2 offsetVector = new Vector2(aiGroup.GetComponent<AIGroupMergePlacementComponent>().MaximumGroupWidth /
+                                         divisor,
+        aiGroup.GetComponent<AIGroupMergePlacementComponent>().MaximumGroupHeight / divisor);
+
+      offsetVector.SetX(offsetVector.X > EntityConstants.MinimumSizeBetweenUnits
+        ? offsetVector.X
+        : EntityConstants.MinimumSizeBetweenUnits);
+
+      offsetVector.SetY(offsetVector.Y > EntityConstants.MinimumSizeBetweenUnits
+        ? offsetVector.Y
+        : EntityConstants.MinimumSizeBetweenUnits);
+
+      // Ends holding the last entry enumerated, or default when the scratchpad is empty.
+      KeyValuePair<Entity<Sim>, Vector2> groupIndex = default;
+      foreach (KeyValuePair<Entity<Sim>, Vector2> indexDescription in this.mOffsetScratchpad)
+      {
+        groupIndex = indexDescription;
+      }
+
+      // constraint phase
+      Vector2 averageGroupPosition = (this.mOffsetScratchpad.Count == 0
+        ? aiGroup.GetComponent<AIGroupMergePlacementComponent>().OrderPositions
+        : moveTarget.TargetPosition) + groupIndex.Value;
+
+      // The group target moves only if it stays at least MinimumSizeBetweenUnits inside the map on
+      // every side. With a map 100 wide and a minimum of 2, X must lie between 2 and 98.
+      if (this.mLevelAttributes.MapSize.X >= averageGroupPosition.X + EntityConstants.MinimumSizeBetweenUnits
+          && averageGroupPosition.X - EntityConstants.MinimumSizeBetweenUnits >= 0 &&
+          this.mLevelAttributes.MapSize.Y >= averageGroupPosition.Y + EntityConstants.MinimumSizeBetweenUnits
+          && averageGroupPosition.Y - EntityConstants.MinimumSizeBetweenUnits >= 0)
+      {
+        groupTarget.TargetPosition = averageGroupPosition;
+      }
+
+      foreach (KeyValuePair<Entity<Sim>, Vector2> indexDescription in this.mOffsetScratchpad)
+      {
+        Target<Sim> offsetTarget = moveTarget;
+        offsetTarget.TargetPosition = groupTarget.TargetPosition + indexDescription.Value;
+
+        AIGroupMemberComponent<Sim> memberComponent = indexDescription.Key.GetComponent<AIGroupMemberComponent<Sim>>();
+
+        // The group move target is set for both move and attack orders, before the order-specific
+        // delegate runs.
+        memberComponent.UnitController.GroupMoveTarget.UpdateValues(new Target<Sim>(offsetTarget));
+
+        assignTargetDelegate(memberComponent, offsetTarget);
+      }
+    }
+
+    /// Evenly distributes the group members in an finite theoretical arc at the units current position.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void SetGroupMoveTarget(Entity<Sim> aiGroup, Target<Sim> moveTarget)
+    {
+      // The group keeps the target without member offsets.
+      aiGroup.GetComponent<AIMoveComponent>().Target = moveTarget;
+
+      this.SetMemberTargetWithPositionOffset(aiGroup, moveTarget, this.mAssignMoveTargetDelegate);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void SetGroupAttackTarget(Entity<Sim> aiGroup, Target<Sim> attackTarget)
+    {
+      AIAttackComponent<Sim> attackComponent = aiGroup.GetComponent<AIAttackComponent<Sim>>();
+
+      attackComponent.Target = attackTarget;
+      // A set attack target always carries manual priority.
+      attackComponent.Priority = AIOrderPriority.Manual;
+
+      SetMemberTargetWithPositionOffset(aiGroup, attackTarget, this.mAssignAttackTargetDelegate);
+
+      this.mEntityProcess.EventSystem.Send(
+        AIGroupEvent.GetEvent(AIGroupEvent.EventType.AttackTargetSet, aiGroup, default));
+    }
+    #endregion
+
+    #region Interface Implementations
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void IUse<GameAttributes>.Bind(GameAttributes service)
+    {
+      this.mGameAttributes = service;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void IUse<GameAttributes>.Unbind(GameAttributes service)
+    {
+      this.mGameAttributes = null;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void IUse<LevelAttributes>.Bind(LevelAttributes service)
+    {
+      this.mLevelAttributes = service;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void IUse<LevelAttributes>.Unbind(LevelAttributes service)
+    {
+      this.mLevelAttributes = null;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void IUse<RTSGameMap>.Bind(RTSGameMap service)
+    {
+      this.mRequirementValidator = service.GetService<SimRequirementValidator>();
+      this.mEntityProcess = service.GetService<EntityProcess<Sim, SimCreationPayload>>();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void IUse<RTSGameMap>.Unbind(RTSGameMap service)
+    {
+      this.mRequirementValidator = null;
+      this.mEntityProcess = null;
+    }
+    
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void IUse<TeamMap>.Bind(TeamMap service)
+    {
+      this.mTeamMap = service;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void IUse<TeamMap>.Unbind(TeamMap service)
+    {
+      this.mTeamMap = null;
+    }
+
+    #endregion
+    
+    #region Tests
+
+    /// <summary>
+    /// Calls are compiled in only when DEBUG is defined.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    [Conditional("DEBUG")]
+    private void AssertHasBehaviourTreeComponent(Collection<Entity<Sim>> members)
+    {
+      for (uint index = 0; index < members.Count; ++index)
+      {
+        Debug.Assert(members[index].HasComponent<BehaviourTreeComponent<AIContext>>(), "Group members instantiated "
+        + "via aiGroupService.CreateGroup need the `BehaviourTreeInitializer` attached to its blueprint.");
+      }
+    }
+    #endregion
+  }
+}

@@ -1,0 +1,137 @@
+using System.Runtime.CompilerServices;
+using Carbon.Animation.Data;
+using Carbon.Attributes;
+using Carbon.Brain;
+using Carbon.Core;
+using Carbon.Core.AI.StateComponents;
+using Carbon.Core.Collections;
+using Carbon.Core.Debugging;
+using Carbon.Core.Entities;
+using Carbon.Core.Logging;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Pipeline;
+using Carbon.Core.Pooling;
+using Carbon.Core.Random;
+using Carbon.Core.Services;
+using Carbon.Data.Database;
+using Carbon.Diagnostics;
+using Carbon.Network.Attributes;
+using Carbon.Network.Data;
+using Carbon.Network.Replication;
+using Carbon.Network.Serialization;
+using Carbon.Network.Simulation;
+using Carbon.Simulation.Data;
+using Carbon.Simulation.Tasks;
+using EnumeratorChangeStatus = Carbon.Core.Pooling.StatePoolHelper.EnumeratorChangeStatus;
+
+namespace Carbon.Simulation {
+    /// <summary>
+    /// Per-entity ability order state: a queue of pending orders, a stack of active ones and the
+    /// execution state, reserved from and returned to a component pool.
+    /// </summary>
+    public sealed class AbilityOrdersComponent : PooledComponentBase<Sim, AbilityOrdersComponent> {
+        public const int kExpectedOrderCount = 20;
+        public const int kExpectedActiveOrderCount = 2;
+
+        /// <summary>
+        /// Multiplier used only to size the shared ability order pool below.
+        /// </summary>
+        const int kAbilityOrdersPerEntity = 3;
+
+        /// <summary>
+        /// With two active orders per entity and three orders per entity, the initial pool holds 2
+        /// * 3 * 1200 = 7200 orders and each growth step adds 2 * 3 * 600 = 3600.
+        /// </summary>
+        const int kAbilityOrderPoolSize = kExpectedActiveOrderCount * kAbilityOrdersPerEntity * 1200;
+        const int kAbilityOrderPoolGrowth = kExpectedActiveOrderCount * kAbilityOrdersPerEntity * 600;
+
+        AbilityOrdersAttributes mAttributes;
+
+        /// <summary>
+        /// Orders waiting to run, in the order they will be dequeued.
+        /// </summary>
+        public readonly Collection<AbilityOrder> OrderQueue;
+
+        /// <summary>
+        /// Orders currently running; more than one can be active at once, so this is kept as a
+        /// stack separate from the queue.
+        /// </summary>
+        public readonly Collection<AbilityOrder> ActiveOrderStack;
+
+        public AbilityOrdersExecutionState ExecutionState;
+
+        /// <summary>
+        /// A single static pool serves every instance of this component, so it is created and torn
+        /// down with the pooled component ID rather than per entity.
+        /// </summary>
+        static StackPool<AbilityOrder> sAbilityOrderPool;
+
+        public AbilityOrdersAttributes Attributes {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get {
+                throw null;
+            }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private set {
+                throw null;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void InitializePooledComponentID(EntitySystem<Sim> entitySystem, PoolManager componentPools) {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void ShutdownPooledComponentID() {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static AbilityOrdersComponent Reserve(AbilityOrdersAttributes attributes) {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnPoolObjectReleased() {
+            throw null;
+        }
+
+        /// <summary>
+        /// Folds the component state into a value used for simulation consistency checks, so every
+        /// field that affects the simulation must be covered here.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int GetChecksum() {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void InitializeAbilityOrderPool() {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void ShutdownAbilityOrderPool() {
+            throw null;
+        }
+
+        /// <summary>
+        /// Takes an order from the shared static pool; it must go back through ReleaseAbilityOrder,
+        /// not be dropped, or the pool keeps growing.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static AbilityOrder ReserveAbilityOrder(
+            AbilityCommandRecord abilityCommandRecord,
+            Entity<Sim> activationGroupOwner
+        ) {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void ReleaseAbilityOrder(AbilityOrder abilityOrder) {
+            throw null;
+        }
+
+    }
+}

@@ -1,0 +1,22 @@
+#region
+
+using System.Runtime.CompilerServices;
+using Carbon.Core.Entities;
+using Carbon.Simulation.Data;
+
+#endregion
+
+namespace Carbon.Simulation
+{
+    /// <summary>
+    /// Entry point for setting up ability orders on an entity from its blueprint element; the body
+    /// is empty, so calling it changes nothing.
+    /// </summary>
+    public class AbilityOrdersInitializer
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
+        {
+        }
+    }
+}

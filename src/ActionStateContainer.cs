@@ -1,0 +1,27 @@
+using Carbon.Core;
+using Carbon.Core.Pipeline;
+using System.Runtime.CompilerServices;
+
+namespace Carbon.Simulation
+{
+    /// <summary>
+    /// Base for per-action state. The checksum lets simulation state be compared.
+    /// </summary>
+    public abstract class ActionStateContainer
+    {
+        public bool IsActive;
+        public readonly ActionThread.ThreadHandle CreatingThread;
+
+        public abstract int GetChecksum();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TState GetState<TState>() where TState : ActionStateContainer, new()
+        {
+            // Casts this instance to the requested state type. The assert flags a block that was
+            // registered with a different state type.
+            TState state = this as TState;
+            CarbonLog.Assert(state != null);
+            return state;
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using System.Runtime.CompilerServices;
+using Carbon.Core.Collections;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+using Carbon.Core.Entities;
+
+
+namespace Carbon.Simulation
+{
+	/// <summary>
+	/// Ability state representing periods where an ability is available for
+	/// automated usage. That is, it is available for use, while the ability's
+	/// autocast is enabled.
+	/// </summary>
+	public sealed class AutocastAbilityState : SingletonAbilityStateBase<AutocastAbilityState>
+	{
+		private readonly Collection<Target<Sim>> mTargetsScratchpad;
+        private readonly Collection<InventoryInvoice<Sim>> mInvoicesScratchpad;
+		
+		/// <summary>
+		/// Key for resolving an enum flag from this state.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public override AbilityStateFlags GetStateFlag()
+		{
+			return AbilityStateFlags.AutocastAvailable;
+		}
+
+        /// <summary>
+        /// Tick this state, to check auto-casting conditions, and return
+        /// whether a transition state should occur.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override AbilityStateBase OnTickState(Entity<Sim> entity, AbilityStatePayload payload, Real deltaTime)
+        {
+            var abilityAttributes = payload.AbilityAttributes;
+            if(SatisfyAutocastAbilityOrderRequirements(entity, abilityAttributes))
+            {
+                var castAbilityState = abilityAttributes.GetToSharedAbilityState(typeof(CastAbilityState));
+                return castAbilityState;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Perform utility "Are requirements of ability order met?" check.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool SatisfyAutocastAbilityOrderRequirements(Entity<Sim> entity, AbilityAttributes abilityAttributes)
+        {
+            var ability = entity.GetAbility(abilityAttributes.AbilityID);
+            // Autocast must be enabled before anything else is checked, so a disabled autocast
+            // never reaches the cast conditions.
+            if(!ability.AutocastEnabled)
+            {
+                return false;
+            }
+
+            // Cooldown and activation cost are left out, so autocast waits only on the other
+            // conditions.
+            return
+                ability.CastConditionsMet(
+                    new AbilityRequirementsFilter()
+                        .Ignore(AbilityRequirementsFilter.IgnoreCooldownCheck)
+                        .Ignore(AbilityRequirementsFilter.IgnoreActivationCostCheck));
+        }
+	} // class AutocastAbilityState
+} // namespace Carbon.Simulation

@@ -1,0 +1,81 @@
+using Carbon.Core.Entities;
+using Carbon.Core.Pooling;
+
+namespace Carbon.Simulation.BehaviourTree
+{
+    /// <summary>
+    /// Per-entity data handed to behaviour-tree nodes: the entity, the requirement validator, the
+    /// entity process and the team map.
+    /// </summary>
+    public sealed class AIContext : ContextBase
+    {
+        private Entity<Sim> mEntity;
+        private RequirementValidator<Sim> mValidator;
+        private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+        private TeamMap mTeamMap;
+
+        public Entity<Sim> Entity
+        {
+            get
+            {
+                return mEntity;
+            }
+            set
+            {
+                mEntity = value;
+            }
+        }
+
+        public RequirementValidator<Sim> RequirementValidator
+        {
+            get
+            {
+                return mValidator;
+            }
+            set
+            {
+                mValidator = value;
+            }
+        }
+
+        public EntityProcess<Sim, SimCreationPayload> EntityProcess
+        {
+            get
+            {
+                return mEntityProcess;
+            }
+            set
+            {
+                mEntityProcess = value;
+            }
+        }
+
+        public TeamMap TeamMap
+        {
+            get
+            {
+                return mTeamMap;
+            }
+            set
+            {
+                mTeamMap = value;
+            }
+        }
+
+        public AIContext(Entity<Sim> entity, RequirementValidator<Sim> validator, EntityProcess<Sim, SimCreationPayload> entityProcess, TeamMap teamMap)
+        {
+            mEntity = entity;
+            mValidator = validator;
+            mEntityProcess = entityProcess;
+            mTeamMap = teamMap;
+        }
+
+        /// <summary>
+        /// Requirements are checked by the validator, with this context passed to it.
+        /// </summary>
+        public override bool Validate(RequirementBase requirement)
+        {
+            return mValidator.Validate(requirement, this);
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using Carbon.Core;
+using Carbon.Core.Collections;
+using Carbon.Core.Logging;
+using Carbon.Core.Scratchpads;
+using System.Runtime.CompilerServices;
+
+namespace Carbon.Simulation.BehaviourTree
+{
+	/// <summary>
+	/// Runtime tree built from attributes; per-agent state lives in the context passed to each
+	/// call, not in the tree.
+	/// </summary>
+	public sealed class BehaviourTree<TContext> : IBehaviourTree<TContext>, IBehaviourTreeDebug
+		where TContext : ContextBase
+	{
+		public BehaviourTreeNodeBase<TContext> Root;
+
+		public BehaviourTreeAttributes<TContext> Attributes
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get;
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			private set;
+		}
+
+		/// <summary>
+		/// When set, node results from ticking are reported to this producer for debugging.
+		/// </summary>
+		public INodeResultProducer<TContext> NodeResultProducer
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get;
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			set;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Deactivate(TContext context)
+		{ }
+
+		/// <summary>
+		/// Runs one step for the given context and returns the root's result.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public BehaviourTreeNodeResult Tick(TContext context)
+		{
+			return BehaviourTreeNodeResult.Running;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void CollectDebugData(Collection<NodeDebugData> nodeDebugData)
+		{ }
+	}
+}

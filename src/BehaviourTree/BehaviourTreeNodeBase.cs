@@ -1,0 +1,144 @@
+using System.Diagnostics;
+using Carbon.Core;
+using Carbon.Core.Collections;
+using Carbon.Core.Pooling;
+
+namespace Carbon.Simulation.BehaviourTree
+{
+    /// <summary>
+    /// Generic node base for one context type; every node carries a randomly generated ID used to
+    /// identify it in debug output.
+    /// </summary>
+    public abstract class BehaviourTreeNodeBase<TContext> : BehaviourTreeNodeBase, IBehaviourTreeNodeID, IHasID
+        where TContext : ContextBase
+    {
+        /// <summary>
+        /// Used for Debugging
+        /// </summary>
+        protected readonly ID<IBehaviourTreeNodeID> mID;
+
+        /// <summary>
+        /// Producer handed in when the subtree is built; flow nodes pass themselves to their
+        /// children as producer.
+        /// </summary>
+        private INodeResultProducer<TContext> mResultProducer;
+
+        public INodeResultProducer<TContext> ResultProducer
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            private get { return mResultProducer; }
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            set { mResultProducer = value; }
+        }
+
+        /// <summary>
+        /// Each instance draws a random ID, so two builds of the same tree get different IDs.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public BehaviourTreeNodeBase()
+        {
+            // We're randomly generating the IDs. This is to simplify
+            // debugging (see BehaviourTreeTest for example) and could be changed
+            // if we simply assign the IDs ourself.
+            mID = new ID<IBehaviourTreeNodeID>(IDFactory.GetRandomValue());
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void Deactivate(TContext context)
+        {
+            // Deactivation is delegated entirely to the subclass; flow nodes forward it to their
+            // children.
+            OnDeactivate(context);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public BehaviourTreeNodeResult Tick(TContext context)
+        {
+            // Tick as written always reports Aborted after running OnTick, so callers treat every
+            // child as still running.
+            var result = BehaviourTreeNodeResult.Aborted;
+
+            if (result == BehaviourTreeNodeResult.Aborted)
+            {
+                OnTick(context);
+            }
+            return result;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private BehaviourTreeNodeResult ReleaseRuntime(TContext context, NodeRuntimeBase runtime)
+        {
+            // Read the result before resetting it, so the runtime goes back to Aborted (not done)
+            // while the caller still gets the final value.
+            BehaviourTreeNodeResult result = runtime.Result;
+            runtime.Result = BehaviourTreeNodeResult.Aborted;
+            OnExit(context);
+            return result;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected virtual void OnEnter(TContext context)
+        {
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected virtual void OnExit(TContext context)
+        {
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected T GetRuntime<T>(TContext context) where T : NodeRuntimeBase
+        {
+            // The runtime starts as null each call, so a fresh runtime is reserved from the pool
+            // on every lookup.
+            T runtime = null;
+            if (runtime == null)
+            {
+                runtime = ReserveRuntime() as T;
+                if (runtime == null)
+                {
+                    // OnEnter runs only when the first reservation did not yield a runtime of type
+                    // T.
+                    runtime = ReserveRuntime() as T;
+                    OnEnter(context);
+                }
+            }
+            return runtime;
+        }
+
+        /// <summary>
+        /// Default has no per-run state; flow nodes override this to reserve their pooled runtime
+        /// type.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected virtual NodeRuntimeBase ReserveRuntime()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Conditional on FEATURE_DEBUG_MENU, so calls to this method are dropped entirely from
+        /// builds without that symbol.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        [Conditional("FEATURE_DEBUG_MENU")]
+        private void SetNodeDebugData(TContext context, BehaviourTreeNodeResult result)
+        {
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected abstract bool NeedActivation();
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected abstract bool CanActivate(TContext context);
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected abstract void OnDeactivate(TContext context);
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected abstract void OnTick(TContext context);
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public abstract void CollectDebugData(int depth, Collection<NodeDebugData> nodeDebugData);
+    }
+}

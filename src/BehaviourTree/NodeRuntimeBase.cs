@@ -1,0 +1,28 @@
+namespace Carbon.Simulation.BehaviourTree
+{
+    /// <summary>
+    /// Per-run node state; Aborted means still running, any other result means done.
+    /// </summary>
+    public class NodeRuntimeBase
+    {
+        public BehaviourTreeNodeResult Result;
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public bool IsDone()
+        {
+            return Result != BehaviourTreeNodeResult.Aborted;
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public virtual void Release()
+        {
+            // Subclasses reset their fields in OnRuntimeReleased before the object is reused.
+            OnRuntimeReleased();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        protected virtual void OnRuntimeReleased()
+        {
+        }
+    }
+}

@@ -1,0 +1,145 @@
+using Carbon.Attributes;
+using Carbon.Core;
+using Carbon.Simulation.BehaviourTree;
+using System;
+
+namespace Carbon.Simulation.Data
+{
+    /// <summary>
+    /// Sort order used to rank an AI group's abilities: requirement-free entries come first, then
+    /// entries ordered by target finder kind.
+    /// </summary>
+    public sealed class AIGroupAbilityActivationMap : IComparable<AIGroupAbilityActivationMap>
+    {
+        private Reference<AbilityAttributes> ability;
+        [PropertyMetadata(true, "Ability", "Ability Activation",
+            "The ability to which the condition and behaviour tree applies")]
+        [RequiredReference]
+        public Reference<AbilityAttributes> Ability
+        {
+            get => this.ability;
+            set => this.ability = value;
+        }
+
+        private Reference<TargetFinderAttributesBase> targetFinderAttributes;
+        [PropertyMetadata(true, "TargetFinderAttributes", "Ability Activation",
+            "The target finder attributes to be used for the specified ability")]
+        public Reference<TargetFinderAttributesBase> TargetFinderAttributes
+        {
+            get => this.targetFinderAttributes;
+            set => this.targetFinderAttributes = value;
+        }
+
+        private Reference<RequirementBase> activationRequirement;
+        [PropertyMetadata(true, "Activation Requirement", "Ability Activation",
+            "The activation requirements for the specified ability")]
+        public Reference<RequirementBase> ActivationRequirement
+        {
+            get => this.activationRequirement;
+            set => this.activationRequirement = value;
+        }
+
+        private Reference<AIAbilityInfluenceMapAttributes> influenceMapAttributes;
+        [PropertyMetadata(true, "Influence Map Attributes", "Ability Activation",
+            "Reference to the Influence Map Attributes for the Ability, if the Ability needs to be able to query Influence Map to get its target position.")]
+        public Reference<AIAbilityInfluenceMapAttributes> InfluenceMapAttributes
+        {
+            get => this.influenceMapAttributes;
+            set => this.influenceMapAttributes = value;
+        }
+
+        private Reference<AIBehaviourTreeAttributes> behaviourTreeAttributes;
+        [PropertyMetadata(true, "Behaviour Tree", "Ability Activation",
+            "The behaviour tree for the specified ability")]
+        public Reference<AIBehaviourTreeAttributes> BehaviourTreeAttributes
+        {
+            get => this.behaviourTreeAttributes;
+            set => this.behaviourTreeAttributes = value;
+        }
+
+        // NOTE: Not all ability activation maps have a target finder, and requirement on that ability
+        // CompareTo simply needs to be written defensively to cover nullity of properties. CompareTo now
+        // defaults to a stable, arbitrary comparison if it cannot determine an actual ordering based on
+        // requirement and target finder type.
+
+        public int CompareTo(AIGroupAbilityActivationMap other)
+        {
+            // Two entries with no requirement compare as equal whatever their target finders are.
+            if (this.ActivationRequirement == null && other.ActivationRequirement == null)
+            {
+                return 0;
+            }
+
+            // With no target finders on either side, the order falls back to comparing the ability
+            // references.
+            if (this.TargetFinderAttributes == null && other.TargetFinderAttributes == null)
+            {
+                return this.Ability.CompareTo(other.Ability);
+            }
+
+            if (this.ActivationRequirement == null && other.ActivationRequirement != null)
+            {
+                // NOTE: If this is null but other isn't, we need to sort 'this' above 'other' so that
+                // stuff without requirements goes early.
+                return -1;
+            }
+
+            if (this.ActivationRequirement != null && other.ActivationRequirement == null)
+            {
+                // NOTE: In this case either of our requirements are available, but the other set is
+                // not, so we want to sort 'other' above 'this', since meeting all of something is always
+                // going to be harder than not having a requirement.
+                return 1;
+            }
+
+            // Within the same target finder type, only smart enemy finders are ordered, by their
+            // Ranking. Every other same-type pair compares as 0.
+            if (this.TargetFinderAttributes.Value.GetType() == other.TargetFinderAttributes.Value.GetType())
+            {
+                if (this.TargetFinderAttributes.Value is SmartEnemyTargetFinderAttributes sL &&
+                   other.TargetFinderAttributes.Value is SmartEnemyTargetFinderAttributes oL)
+                {
+                    return sL.Ranking.CompareTo(oL.Ranking);
+                }
+
+                // NOTE: This is not supported. We should have stuff 'overriden' by the time we get to the AC.
+                return 0;
+            }
+
+            // NOTE: We know that both of these are not null, because we remove inactive abilities before
+            // adding them to the list.
+            switch (this.TargetFinderAttributes.Value)
+            { // If 'this' has the lesser-valued target...
+                // For enemy finders, random sorts before position, which sorts before smart. For
+                // example, a random entry against a smart entry returns -1.
+                case RandomEnemyTargetFinderAttributes _ when other.TargetFinderAttributes.Value is PositionTargetFinderAttributes:
+                case RandomEnemyTargetFinderAttributes _ when other.TargetFinderAttributes.Value is SmartEnemyTargetFinderAttributes:
+                case PositionTargetFinderAttributes _ when other.TargetFinderAttributes.Value is SmartEnemyTargetFinderAttributes:
+
+                // Friendly finders follow the same random, position, smart order.
+                case RandomFriendlyTargetFinderAttributes _ when other.TargetFinderAttributes.Value is PositionTargetFinderAttributes:
+                case RandomFriendlyTargetFinderAttributes _ when other.TargetFinderAttributes.Value is SmartFriendlyTargetFinderAttributes:
+                case PositionTargetFinderAttributes _ when other.TargetFinderAttributes.Value is SmartFriendlyTargetFinderAttributes:
+
+                    return -1;
+
+                // If 'this' has the greater-valued target...
+                case PositionTargetFinderAttributes _ when other.TargetFinderAttributes.Value is RandomEnemyTargetFinderAttributes:
+                // These cases mirror the ones above so that swapping the two operands flips the
+                // sign.
+                case SmartEnemyTargetFinderAttributes _ when other.TargetFinderAttributes.Value is RandomEnemyTargetFinderAttributes:
+                case SmartEnemyTargetFinderAttributes _ when other.TargetFinderAttributes.Value is PositionTargetFinderAttributes:
+
+                case PositionTargetFinderAttributes _ when other.TargetFinderAttributes.Value is RandomFriendlyTargetFinderAttributes:
+                case SmartFriendlyTargetFinderAttributes _ when other.TargetFinderAttributes.Value is RandomFriendlyTargetFinderAttributes:
+                case SmartFriendlyTargetFinderAttributes _ when other.TargetFinderAttributes.Value is PositionTargetFinderAttributes:
+
+                    return 1;
+            }
+
+            // NOTE: If we don't hit the 'greater-or-less' list, something has gone catastrophically
+            // wrong. The set of all possible relations between pairs of abilities is not that large.
+            return 0;
+        }
+    }
+}

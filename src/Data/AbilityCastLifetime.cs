@@ -1,0 +1,16 @@
+using Carbon.Core;
+using Carbon.Core.Types;
+using Carbon.Core.Numerics;
+using Carbon.Attributes;
+using Carbon.Core.Map.Anchors;
+
+using static Carbon.Core.Assertion;
+
+namespace Carbon.Simulation.Data
+{
+    public enum AbilityCastLifetime
+    {
+        CastAndEnterCooldown = 0,
+        CastAndHold,
+    }
+}

@@ -1,0 +1,17 @@
+using Carbon.Core;
+using Carbon.Core.Types;
+using Carbon.Core.Numerics;
+using Carbon.Attributes;
+using Carbon.Core.Map.Anchors;
+
+using static Carbon.Core.Assertion;
+
+namespace Carbon.Simulation.Data
+{
+    public enum AbilityFacingPolicy
+    {
+        None           = 0,
+        Persistent     = 1,
+        OnCastBegin    = 2,
+    }
+}

@@ -1,0 +1,17 @@
+using Lidgren.Network;
+
+using Carbon.Core;
+using Carbon.Core.Collections;
+
+using static Carbon.Core.Assertion;
+
+namespace Carbon.Simulation.Data
+{
+    public enum DisplacementTriggerEventID
+    {
+        OnDisplacementStart = 0,
+        OnDisplacementEnd,
+        OnHitEntity,
+        OnHitWall,
+    }
+}

@@ -1,0 +1,20 @@
+using Carbon.Core;
+using Carbon.Core.Types;
+using Carbon.Core.Numerics;
+using Carbon.Attributes;
+using Carbon.Core.Map.Anchors;
+
+using static Carbon.Core.Assertion;
+
+namespace Carbon.Simulation.Data
+{
+    public enum HarvesterTriggerEventID
+    {
+        OnHarvestingNodeStart = 0,
+        OnHarvestingNodeEnd,
+        OnCargoAdded,
+        OnCargoRemoved,
+        OnDroppingOffStart,
+        OnDroppingOffEnd
+    }
+}

@@ -1,0 +1,18 @@
+using Carbon.Core;
+using Carbon.Core.Types;
+using Carbon.Core.Numerics;
+using Carbon.Attributes;
+using Carbon.Core.Map.Anchors;
+
+using static Carbon.Core.Assertion;
+
+namespace Carbon.Simulation.Data
+{
+    public enum KickerType
+    {
+        Text            = 0,
+        Resource        = 1,
+        Damage          = 2,
+        Healing         = 3,
+    }
+}

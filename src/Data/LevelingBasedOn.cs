@@ -1,0 +1,16 @@
+using Lidgren.Network;
+
+using Carbon.Core;
+using Carbon.Core.Collections;
+
+using static Carbon.Core.Assertion;
+
+namespace Carbon.Simulation.Data
+{
+    public enum LevelingBasedOn
+    {
+        Self        = 0,
+        Commander   = 1,
+        Player      = 2,
+    }
+}

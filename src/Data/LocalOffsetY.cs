@@ -1,0 +1,17 @@
+using Carbon.Core;
+using Carbon.Core.Types;
+using Carbon.Core.Numerics;
+using Carbon.Attributes;
+using Carbon.Core.Map.Anchors;
+
+using static Carbon.Core.Assertion;
+
+namespace Carbon.Simulation.Data
+{
+    public enum LocalOffsetY
+    {
+        Left = 0,
+        Center = 1,
+        Right = 2,
+    }
+}

@@ -1,0 +1,17 @@
+using Carbon.Core;
+using Carbon.Core.Types;
+using Carbon.Core.Numerics;
+using Carbon.Attributes;
+using Carbon.Core.Map.Anchors;
+
+using static Carbon.Core.Assertion;
+
+namespace Carbon.Simulation.Data
+{
+    public enum PlayerType
+    {
+        Observer =  0,
+        Human =     1,
+        AI =        2
+    }
+}

@@ -1,0 +1,20 @@
+using Carbon.Attributes;
+
+namespace Carbon.Simulation.Data
+{
+    [AttributeType]
+    public sealed class ReturnCargoActionProvider : EntityAccessoryActionProviderBase
+    {
+        /// <summary>
+        /// Keeps the accessory type and id so the returned cargo comes from the same accessory.
+        /// </summary>
+        protected override ActionBase CreateAction()
+        {
+            ReturnCargoActionAttributes a = new ReturnCargoActionAttributes();
+            a.AccessoryType = AccessoryType;
+            a.AccessoryId = AccessoryId;
+
+            return a;
+        }
+    }
+}

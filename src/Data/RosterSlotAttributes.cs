@@ -1,0 +1,28 @@
+namespace Carbon.Simulation.Data
+{
+    using Carbon.Attributes;
+    using Carbon.Core;
+    using System.Runtime.CompilerServices;
+
+    /// <summary>
+    /// One roster slot holding the items a player can choose between for it.
+    /// </summary>
+    [System.Serializable]
+    public sealed class RosterSlotAttributes
+    {
+        /// <summary>
+        /// Has no initializer, so Items stays null until it is assigned.
+        /// </summary>
+        private Reference<RosterItemAttributes>[] rosterItems;
+
+        [PropertyMetadata(true, "Items", "Roster", "All the roster items for this slot")]
+        public Reference<RosterItemAttributes>[] Items
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => rosterItems;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set => rosterItems = value;
+        }
+    }
+}

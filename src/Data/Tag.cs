@@ -1,0 +1,119 @@
+using System;
+using System.Runtime.CompilerServices;
+
+using Carbon.Attributes;
+using Carbon.Core;
+using Carbon.Core.Utility;
+
+using LitJson;
+
+namespace Carbon.Simulation.Data
+{
+    [AttributeType]
+    public class Tag : ObjectBase, IEquatable<Tag>, IComparable<Tag>, IHasID
+    {
+        #region Fields
+
+        private string _tagValue;
+        private ID<Tag> _tagID;
+        #endregion Fields
+
+        #region Properties
+
+        [PropertyMetadata(true, "String Value", "Tag", "String value of the tag")]
+        [RequiredString]
+        public string StringValue
+        {
+            set
+            {
+                // Stored in lowercase, so tags that differ only in case give the same value; a
+                // null value throws here.
+                _tagValue = value.ToLower();
+            }
+            get
+            {
+                return _tagValue;
+            }
+        }
+
+        /// <summary>
+        /// Not written to JSON because its value may change if the hash behind it changes, so it
+        /// must be computed again at load time.
+        /// </summary>
+        [PropertyMetadata(false, "", "", "")]
+        [JsonIgnore(JsonIgnore.IgnoreFlags.ReadAndWrite)] // We only use this at load time, we don't want to write it back to disk and isn't stable if we change solidhash
+        [DirectCopyOnMigration]
+        public ID<Tag> TagID
+        {
+            get
+            {
+                return _tagID;
+            }
+            set
+            {
+                _tagID = value;
+            }
+        }
+
+        #endregion Properties
+
+        #region Methods
+
+        public override string ToString()
+        {
+            return _tagValue;
+        }
+
+        /// <summary>
+        /// Equality, hashing and ordering all use TagID only and ignore StringValue, so two tags
+        /// are equal only once their IDs are set.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is Tag tag && Equals(tag);
+        }
+
+        public override int GetHashCode()
+        {
+            int hashCode = 1820213366;
+            hashCode = hashCode * -1521134295 + _tagID.GetHashCode();
+            return hashCode;
+        }
+
+        public bool Equals(Tag other)
+        {
+            // A null other is never equal to this tag.
+            return !ReferenceEquals(other, null) && _tagID == other._tagID;
+        }
+
+        /// <summary>
+        /// Two null tags compare equal, and a null tag never equals a non-null one.
+        /// </summary>
+        public static bool operator ==(Tag lhs, Tag rhs)
+        {
+            if (ReferenceEquals(lhs, null))
+            {
+                return ReferenceEquals(rhs, null);
+            }
+            else if (ReferenceEquals(rhs, null))
+            {
+                return false;
+            }
+            return lhs.TagID == rhs.TagID;
+        }
+        public static bool operator !=(Tag lhs, Tag rhs)
+        {
+            return !(lhs == rhs);
+        }
+
+        /// <summary>
+        /// Orders tags by ID, not alphabetically by string.
+        /// </summary>
+        public int CompareTo(Tag other)
+        {
+            return _tagID.CompareTo(other._tagID);
+        }
+
+        #endregion Methods
+    }
+}

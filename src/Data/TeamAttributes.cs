@@ -1,0 +1,23 @@
+using Carbon.Attributes;
+using Carbon.Core;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation.Data
+{
+    /// <summary>
+    /// Team definition for team selection; not sealed, unlike most attribute types here.
+    /// </summary>
+    [AttributeType]
+    public class TeamAttributes : ObjectBase
+    {
+        [PropertyMetadata(true, "Team Name", "Team", "Name of the team shown for team selection.")]
+        public string TeamName { get; set; }
+
+        /// <summary>
+        /// Spawn marker assets stream from the "models" subpath, not "ui".
+        /// </summary>
+        [PropertyMetadata(true, "Spawn Marker", "Team", "The marker used to represent the team's spawn location.")]
+        [StreamableAssetTypeProperty(AssetBundleSubPath = "models")]
+        public StreamableAssetDescriptor SpawnMarker { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using Carbon.Core;
+using Carbon.Core.Types;
+using Carbon.Core.Numerics;
+using Carbon.Attributes;
+using Carbon.Core.Map.Anchors;
+
+using static Carbon.Core.Assertion;
+
+namespace Carbon.Simulation.Data
+{
+    public enum TrickleTargetType
+    {
+        Caster                         = 0,
+        CasterCommander                = 1,
+        CasterCommanderAndAllAllies    = 2,
+    }
+}

@@ -1,0 +1,34 @@
+using Carbon.Core.Delegates;
+using Carbon.Core.Entities;
+using Carbon.Core.Pooling;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation.Delegates
+{
+    /// <summary>
+    /// Delegate that executes when an order exits.
+    /// </summary>
+    public sealed class FollowActionOrderExitingDelegate : PooledDelegateBase<FollowActionOrderExitingDelegate>, IActionDelegate<Entity<Sim>, GoalResult>, IReleasable
+    {
+        private FollowAction.State mState;
+
+        public FollowActionOrderExitingDelegate Initialize(FollowAction.State state)
+        {
+            mState = state;
+            return this;
+        }
+
+        protected override void OnPoolObjectReleased()
+        {
+            mState = null;
+        }
+
+        /// <summary>
+        /// Needs Initialize after each take from the pool, since release clears mState.
+        /// </summary>
+        public void Execute(Entity<Sim> entity, GoalResult result)
+        {
+            mState.OnGoalExiting(entity, result);
+        }
+    }
+}

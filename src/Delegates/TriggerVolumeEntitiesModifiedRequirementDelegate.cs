@@ -1,0 +1,32 @@
+using Carbon.Core.Delegates;
+using Carbon.Core.Entities;
+using Carbon.Core.Events;
+using Carbon.Io;
+using Carbon.Pathing;
+using Carbon.Simulation.Modding;
+using System.Runtime.CompilerServices;
+
+namespace Carbon.Simulation.Delegates
+{
+  /// <summary>
+  /// Pooled callback that holds a trigger volume and the action to run when its entities change.
+  /// </summary>
+  public sealed class TriggerVolumeEntitiesModifiedRequirementDelegate : PooledDelegateBase<TriggerVolumeEntitiesModifiedRequirementDelegate>, IParameterizedActionDelegate<Entity<Sim>>
+  {
+    private Entity<Sim> mTriggerVolume;
+    private ActionProviderBase mOnEntitiesModifiedAction;
+    private IEventBroadcaster mEventBroadcaster;
+
+    //----------------- Reference Counting ------------------------------------
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override void OnPoolObjectReleased()
+    {
+    }
+
+    //----------------- IParameterizedActionDelegate --------------------------
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Execute(Entity<Sim> predicateEntity)
+    {
+    }
+  }
+}

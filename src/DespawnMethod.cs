@@ -1,0 +1,13 @@
+namespace Carbon.Simulation
+{
+    /// <summary> Used to track the method with which an entity was freed </summary>
+    public enum DespawnMethod
+    {
+        /// <summary>
+        /// None means the entity has not been freed.
+        /// </summary>
+        None,
+        Kill,
+        Despawn,
+    }
+}

@@ -1,0 +1,31 @@
+using System.Runtime.CompilerServices;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Events;
+
+namespace Carbon.Simulation
+{
+    /// <summary>
+    /// Raised synchronously, so handlers run before the listed entities are removed and can still
+    /// read their state.
+    /// </summary>
+    public sealed class EntitiesAboutToDieEvent : SynchronousEvent<EntitiesAboutToDieEvent>
+    {
+        /// <summary>
+        /// Keyed by entity, each paired with the payload describing how it is killed.
+        /// </summary>
+        public readonly SortedCollection<Entity<Sim>, KillEntityPayload> EntitiesAboutToDie;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static EntitiesAboutToDieEvent GetEvent(SortedCollection<Entity<Sim>, KillEntityPayload> entitiesAboutToDie)
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnEventReleased()
+        {
+            throw null;
+        }
+    }
+}

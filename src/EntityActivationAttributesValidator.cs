@@ -1,0 +1,30 @@
+namespace Carbon.Simulation
+{
+	using System.Runtime.CompilerServices;
+
+	using Carbon.Attributes;
+	using Carbon.Core;
+	using Carbon.Simulation.Data;
+
+	/// <summary>
+	/// Limited activations need a positive maximum.
+	/// </summary>
+	public class EntityActivationAttributesValidator : AttributeValidatorBase<EntityActivationAttributes>
+	{
+		private const string kMaximumActivationsNonPositive = "When using a maximum number of activations, the maximum activations must be greater than zero";
+
+		[MethodImpl( MethodImplOptions.NoInlining )]
+		public override ValidationResult Validate( IAttributeDatabase attributeDb , EntityActivationAttributes obj )
+		{
+			// With Limit off, MaxActivations is ignored and any value passes.
+			if ( obj.Limit && obj.MaxActivations <= 0 )
+			{
+				return ValidationResult.Fail(
+					kMaximumActivationsNonPositive
+				);
+			}
+
+			return ValidationResult.Pass;
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using Carbon.Attributes;
+using Carbon.Core;
+
+namespace Carbon.Simulation
+{
+    public abstract class EntityBlueprintElement : ObjectBase
+    {
+        private EntityLifetimeStage mActivationStage;
+        /// <summary>
+        /// A cached one-element array, so every caller shares the same instance and must not modify
+        /// it.
+        /// </summary>
+        private static readonly EntityLifetimeStage[] kInitializationStages = new EntityLifetimeStage[1]
+        {
+          EntityLifetimeStage.Initialization
+        };
+
+        /// <summary>
+        /// The editor hides None and Shutdown from this list of choices, but the setter itself
+        /// accepts any stage.
+        /// </summary>
+        [RestrictedEnumView(RestrictedEnumViewAttribute.RestrictionType.LimitTo, typeof (EntityLifetimeStage), new object[] {(object) EntityLifetimeStage.None, (object) EntityLifetimeStage.Shutdown})]
+        [PropertyMetadata(true, "Activation Stage", "Entity Blueprint Element", "At which stage of the entity lifetime will this component activate.")]
+        public virtual EntityLifetimeStage ActivationStage
+        {
+            get => this.mActivationStage;
+            set => this.mActivationStage = value;
+        }
+
+        public static EntityLifetimeStage[] InitializationStages => EntityBlueprintElement.kInitializationStages;
+    }
+}

@@ -1,0 +1,266 @@
+using Carbon.Attributes;
+using Carbon.Core;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Events;
+using Carbon.Core.Pooling;
+using Carbon.Core.Resources;
+using Carbon.Core.Services;
+using Carbon.Core.Threading;
+using Carbon.Core.Utility;
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+namespace Carbon.Simulation
+{
+    /// <summary>
+    /// Owns one entity system, its component pools, the initializer registry and an ordered
+    /// processor list; the entity creation paths all run the same blueprint-then-lifetime sequence.
+    /// </summary>
+    public abstract class EntityProcess<TEntity, TCreationPayload> : ISetUp, IDependentSubsystem, IEventSystem, IEventBroadcaster, IEventReceiver, IEntityMaker<TEntity, TCreationPayload>, IUse<PoolConfigProvider> where TEntity : EntityType where TCreationPayload : struct, IParentProvider<TEntity>
+    {
+        protected IEventSystem EventSystem { [MethodImpl(MethodImplOptions.NoInlining)] get { return mEventSystem; } }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Post(EventBase evt)
+        {
+            mEventSystem.Post(evt);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void AddHandler<T>(EventHandler<T> handler) where T : EventBase
+        {
+            mEventSystem.AddHandler(handler);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void RemoveHandler<T>(EventHandler<T> handler) where T : EventBase
+        {
+            mEventSystem.RemoveHandler(handler);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void RemoveAllHandlers()
+        {
+            mEventSystem.RemoveAllHandlers();
+        }
+
+        public EntitySystem<TEntity> EntitySystem { [MethodImpl(MethodImplOptions.NoInlining)] get { return mEntitySystem; } }
+        public PoolManager ComponentPools { [MethodImpl(MethodImplOptions.NoInlining)] get { return mComponentPools; } }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<PoolConfigProvider>.Bind(PoolConfigProvider service)
+        {
+            mPoolConfigProvider = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<PoolConfigProvider>.Unbind(PoolConfigProvider service)
+        {
+            // Only the bound service may be unbound.
+            AssertUtility.Assert(mPoolConfigProvider == service);
+            mPoolConfigProvider = null;
+        }
+
+        public abstract void SetUp();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual void AddSubsystemDependents(ServiceContext context)
+        {
+            context.AddService(mRunningThreadAffinity);
+        }
+
+        /// <summary>
+        /// The PoolConfigProvider must already be bound, since its PoolConfig is read here.
+        /// Initialization components are given capacity for the maximum entity count.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void SetUp(int maxEntities, int maxComponentsPerEntity, Dictionary<Type, List<EntityInitializer<TEntity>>> initializers, Collection<Processor<TEntity, TCreationPayload>> processors)
+        {
+            mEntitySystem = new EntitySystem<TEntity>(maxEntities, maxComponentsPerEntity);
+            mComponentPools = new PoolManager(mPoolConfigProvider.PoolConfig, maxComponentsPerEntity);
+
+            mInitializerRegistry = new EntityInitializerRegistry<TEntity>();
+            mInitializerRegistry.InitializeTypeCapacity(typeof(EntityInitializationComponent<TEntity>), mEntitySystem.MaxEntityCount);
+
+            if (initializers != null)
+            {
+                foreach (var nextTypeToInitializers in initializers)
+                {
+                    foreach (var nextInitializer in nextTypeToInitializers.Value)
+                    {
+                        mInitializerRegistry.RegisterBehaviourInitializer(nextTypeToInitializers.Key, nextInitializer);
+                    }
+                }
+            }
+
+            mProcessors = processors;
+
+            mProcessorServices = new ServiceContext();
+            mProcessorServices.AddService<IEventSystem>(mEventSystem);
+            mProcessorServices.AddService(mEntitySystem);
+            mProcessorServices.AddService(mComponentPools);
+
+            // Every processor adds its services before any processor's SetUp runs, so a SetUp can
+            // rely on services added by processors later in the list.
+            if(processors != null)
+            {
+                foreach(var nextProcessor in processors)
+                {
+                    nextProcessor.AddServicesToContext(mProcessorServices);
+                }
+
+                using(new ServiceContext.ApplyToContext(mProcessorServices))
+                {
+                    foreach(var nextProcessor in processors)
+                    {
+                        nextProcessor.SetUp();
+                    }
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual void TearDown()
+        {
+            // Nulling the list makes a repeated TearDown, and any later ExecuteProcessors, do
+            // nothing.
+            if(mProcessors != null)
+            {
+                foreach(var nextProcessor in mProcessors)
+                {
+                    nextProcessor.TearDown();
+                }
+                mProcessors = null;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void ExecuteProcessors(IConsistencyRecord consistencyRecord)
+        {
+            if(mProcessors != null)
+            {
+                var processorCount = mProcessors.Count;
+                // Processors run in list order, with the count taken once before the loop.
+                for (int iProcessor = 0; iProcessor < processorCount; ++iProcessor)
+                {
+                    var processor = mProcessors[iProcessor];
+
+                    ulong operation = 0;
+                    if(consistencyRecord != null)
+                    {
+                        // Labels read like "EntityProcessor:42:<processor type>", tying the record
+                        // to the tick and processor. Without a record, operation stays 0 and is
+                        // never ended.
+                        operation = consistencyRecord.BeginOperation("EntityProcessor:" + EntitySystem.mTracker.mCurrentTickNumber + ":" + processor.GetType());
+                    }
+
+                    processor.Process();
+
+                    if(consistencyRecord != null)
+                    {
+                        consistencyRecord.EndOperation(operation);
+                    }
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Entity<TEntity> MakeEntity(string debugLabel)
+        {
+            var retEntity = mEntitySystem.CreateEntity(debugLabel);
+            return retEntity;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Entity<TEntity> MakeAndInitializeEntity(EntityMakerPayload<TCreationPayload> entityDescriptor)
+        {
+            var dataManager = ServiceContext.Static.GetService<DataManager>();
+
+            Entity<TEntity> retEntity = null;
+
+            // An id of 0 asks the entity system for a fresh id; any other id, with its generation,
+            // recreates that exact entity.
+            if (entityDescriptor.mEntityId == 0)
+            {
+                retEntity = mEntitySystem.CreateEntity(entityDescriptor.mDebugLabel, TimerSystem.kTimeInfinite);
+            }
+            else
+            {
+                retEntity = mEntitySystem.CreateEntity(entityDescriptor.mEntityId, entityDescriptor.mDebugLabel, TimerSystem.kTimeInfinite, entityDescriptor.mInitialMemberGeneration);
+            }
+
+            // A direct blueprint is used as given; otherwise it comes from the EntityProfile found
+            // by the id's StaticUniqueId.
+            var blueprint = (entityDescriptor.mIsDirectBlueprint) ? entityDescriptor.mBlueprintOrOverride : dataManager.FindProfile<EntityProfile>(entityDescriptor.mBlueprintOrOverride.StaticUniqueId).Blueprint;
+
+            AssertUtility.Assert(blueprint != null);
+            AssertUtility.Assert(blueprint.Validator == null || (blueprint.Validator.Resolved != null && blueprint.Validator.Resolved.Validate(entityDescriptor.mCreationPayload)));
+            
+            // Order matters: buffs are preprocessed and the blueprint is marked initialized, then
+            // the subclass hook sees the payload, then the entity is advanced to the Initialize
+            // stage, then the post hook runs.
+            mInitializerRegistry.InitializeEntityWithBlueprint(retEntity, blueprint, entityDescriptor.mCreationPayload.GetParent());
+            OnEntityPreInitialize(retEntity, entityDescriptor.mCreationPayload);
+            
+            mInitializerRegistry.UpdateExistingEntityLifetime(retEntity, EntityLifetimeStage.Initialize);
+
+            OnEntityPostInitialize(retEntity, EntityLifetimeStage.Initialize);
+
+            return retEntity;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void InitializeEntity(Entity<TEntity> entity, EntityMakerPayload<TCreationPayload> entityDescriptor)
+        {
+            // The blueprint always comes from the EntityProfile lookup here; mIsDirectBlueprint is
+            // not consulted.
+            EntityProfile entityProfile = ServiceContext.Static.GetService<DataManager>().FindProfile<EntityProfile>(entityDescriptor.mBlueprintOrOverride.StaticUniqueId);
+            mInitializerRegistry.InitializeEntityWithBlueprint(entity, entityProfile.Blueprint, entityDescriptor.mCreationPayload.GetParent());
+            OnEntityPreInitialize(entity, entityDescriptor.mCreationPayload);
+            mInitializerRegistry.UpdateExistingEntityLifetime(entity, EntityLifetimeStage.Initialize);
+            OnEntityPostInitialize(entity, EntityLifetimeStage.Initialize);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void UpdateEntityLifetimeStage(Entity<TEntity> evolvingEntity, EntityLifetimeStage newStage)
+        {
+            // The registry returns early when newStage is not later than the current stage, but
+            // the post hook still runs.
+            mInitializerRegistry.UpdateExistingEntityLifetime(evolvingEntity, newStage);
+
+            OnEntityPostInitialize(evolvingEntity, newStage);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void DespawnEntity(Entity<TEntity> entityToDespawn)
+        {
+            mEntitySystem.DestroyEntity(entityToDespawn);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual void OnEntityPreInitialize(Entity<TEntity> entity, TCreationPayload descriptorPayload)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual void OnEntityPostInitialize(Entity<TEntity> entity, EntityLifetimeStage updatedToLifetime)
+        {
+        }
+        
+        private readonly Name kEntityCountLabel = new Name("EntityCount");
+        private readonly Name kEventLabel;
+
+        private readonly IConsistencyCheckedEventSystem mEventSystem = new ThreadSafeEventSystem();
+        protected readonly ThreadAffinity mRunningThreadAffinity;
+
+        private EntitySystem<TEntity> mEntitySystem;
+        private PoolManager mComponentPools;
+        private EntityInitializerRegistry<TEntity> mInitializerRegistry;
+        private Collection<Processor<TEntity, TCreationPayload>> mProcessors;
+
+        protected ServiceContext mProcessorServices;
+        PoolConfigProvider mPoolConfigProvider;
+    }
+}

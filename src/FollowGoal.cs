@@ -1,0 +1,124 @@
+using System;
+using System.Runtime.CompilerServices;
+using Carbon.Core.Entities;
+using Carbon.Core.Numerics.Q64;
+
+namespace Carbon.Simulation
+{
+    /// <summary>
+    /// A pooled movement goal that keeps an entity within range of a target entity.
+    /// </summary>
+    public sealed class FollowGoal : PooledGoalBase<FollowGoal>
+    {
+        private FollowGoal.FollowState mState;
+
+        private Entity<Sim> mTargetEntity;
+
+        /// <summary>
+        /// The distance the follower tries to keep, with the max distance as an outer limit.
+        /// </summary>
+        private Real mTargetDistance;
+
+        private Real mMaxDistance;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static FollowGoal Reserve(Entity<Sim> targetEntity, Real targetDist, Real maxDist, Action<Entity<Sim>, GoalResult> onExitingCallback = null)
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnPoolObjectReleased()
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override int GetChecksum()
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void Enter(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnExit(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void ExitSubGoal(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void Tick(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void DetermineStateIfValid(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void DetermineState(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool HasQueuedOrders(Entity<Sim> entity)
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void Follow(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void Idle(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void IdleAggro(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void CheckIdleAggro(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            throw null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool HasTargetEntity(Entity<Sim> targetEntity)
+        {
+            throw null;
+        }
+
+        /// <summary>
+        /// Values feed the checksum, so changing them changes the checksum.
+        /// </summary>
+        private enum FollowState : int
+        {
+            None = 0,
+            Follow = 1,
+            Idle = 2,
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Carbon.Simulation
+{
+    /// <summary> An enumeration used to categorize the result of functions within IAbilityGoal. </summary>
+    public enum GoalResult
+    {
+        /// <summary>
+        /// None means the goal has not yet finished.
+        /// </summary>
+        None,
+        Complete,
+        Interrupted
+    }
+}

@@ -1,0 +1,89 @@
+using System.Runtime.CompilerServices;
+using Carbon.Core;
+using Carbon.Core.Grid;
+using Carbon.Core.Numerics;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Units;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+    /// <summary>
+    /// Describes how placing a structure changes grid pathing, anchored at one cell.
+    /// </summary>
+    public struct GridConnectivityModifierPayload
+    {
+        public readonly Grid2 Foundation;
+        
+        public readonly Grid2Property<GridCellModification> PathStateModifier;
+        
+        public readonly GridCellID Anchor;
+        
+        /// <summary>
+        /// Kept so the checksum does not have to hash the full attributes.
+        /// </summary>
+        public readonly int AttributesChecksum;
+        
+        public readonly ConstructionLayer Layer;
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public GridConnectivityModifierPayload(GridConnectivityModifierAttributes attributes, GridCellID anchor, ConstructionLayer layer)
+        {
+            throw null;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int GetChecksum()
+        {
+            throw null;
+        }
+
+        /// <summary>
+        /// Computes the upper and lower cells, in world grid coordinates, that represent only the 
+        /// regions that are different from the boundary region.
+        /// Returns the respective min and max boundary-crossing only cells. If no such cells exists,
+        /// min and max will not intersect with each other.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ComputePartialBoundaryRegionCells(Grid2 grid, out GridCellID minCell, out GridCellID maxCell)
+        {
+            throw null;
+        }
+        
+        /// <summary>
+        /// Returns the occupied region projected to the world grid, including a 1-cell margin of free space around the
+        /// occupied space (as given by its bounds) and the boundary cells.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public SubGrid2 GetOccupiedRegionAndSurroundingsSubgrid(Grid2 worldGrid)
+        {
+            throw null;
+        }
+    }
+
+    /// <summary>
+    /// Holds no fields yet; it keeps a place next to the connectivity payload.
+    /// </summary>
+    public struct GridSightModifierPayload
+    {
+    }
+
+    public struct GridModifierPayloads
+    {
+        public readonly GridConnectivityModifierPayload Connectivity;
+
+        public readonly GridSightModifierPayload Sight;
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public GridModifierPayloads(GridConnectivityModifierPayload connectivity, GridSightModifierPayload sight)
+        {
+            throw null;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int GetChecksum()
+        {
+            throw null;
+        }
+    }
+}

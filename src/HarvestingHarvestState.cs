@@ -1,0 +1,426 @@
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using Carbon.Core;
+using Carbon.Core.Entities;
+using Carbon.Core.Entities.Lookup;
+using Carbon.Core.Events;
+using Carbon.Core.Numerics;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Physics;
+using Carbon.Core.Physics.Q64;
+using Carbon.Core.Properties;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+    /// <summary>
+    /// Stateless singleton state. Every per-harvester value lives in HarvesterSimComponent, because
+    /// all harvesters share this one instance.
+    /// </summary>
+    public sealed class HarvestingHarvestState : HarvestStateBase
+    {
+        #region Fields
+
+        private static HarvestingHarvestState sInstance;
+
+        #endregion
+
+        #region Setup and Destroy
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static HarvestingHarvestState Create()
+        {
+            // Lazy creation with no locking; this assumes Create is only called from the
+            // simulation thread.
+            if (sInstance == null)
+                sInstance = new HarvestingHarvestState();
+
+            return sInstance;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private HarvestingHarvestState()
+        {
+        }
+
+        #endregion
+
+        #region State transitional Logic
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override bool Enter(HarvestStatePayload payload)
+        {
+            Entity<Sim> entity = payload.Harvester;
+            // Entering the state restarts the harvest interval timer, so a harvester re-entering
+            // never extracts on its first tick.
+            entity.As<HarvesterSimComponent>().ElapsedTime = Real.Zero;
+
+            // The harvester is parented into the node only when it is not already somewhere inside
+            // the node's host chain, so a repeated Enter does not add it twice.
+            if (IsHarvesterLoadedIntoNode(entity, payload.ResourceNode) == false)
+            {
+                Position<Sim> harvesterPosition = entity.GetPosition();
+                Rotation<Sim> harvesterRotation = entity.GetRotation();
+                Scale<Sim> harvesterScale = entity.GetScale();
+                TeamBinding<Sim> harvesterTeam = entity.GetTeam();
+
+                // When coming from the move state, Z is rescaled by the ratio of the old radius to
+                // the new radius. For example, an old radius of 4, a new radius of 2 and Z of 3
+                // give Z of 6.
+                HarvesterHarvestToMoveState harvesterHarvestMoveState = entity.As<HarvesterSimComponent>().CurrentState as HarvesterHarvestToMoveState;
+
+                if (harvesterHarvestMoveState != null)
+                {
+                    Real oldFOV = harvesterHarvestMoveState.Radius;
+                    Real newFOV = entity.As<HarvesterSimComponent>().Attributes.HarvestTriggerRadius;
+
+                    harvesterPosition = new Position<Sim>(harvesterPosition.X, harvesterPosition.Y, harvesterPosition.Z * (oldFOV / newFOV));
+                }
+
+                payload.ResourceNode.AddChildEntity(entity, harvesterPosition, harvesterRotation, harvesterScale, teamBinding: harvesterTeam);
+            }
+
+            // Enter always accepts, so a transition into this state never fails.
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void Exit(HarvestStatePayload payload)
+        {
+            CancelHarvesting(payload);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void CancelHarvesting(HarvestStatePayload payload)
+        {
+            // Exit cancels any extraction in progress and clears IsHarvestingNode, so
+            // ProcessHarvest reports at the movement interval from then on.
+            payload.Harvester.As<IHarvester<Sim>>().CancelHarvester();
+            HarvesterSimComponent harvesterComponent = payload.HarvesterComponent;
+
+            harvesterComponent.IsHarvestingNode = false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override bool OnTickState(HarvestStatePayload payload)
+        {
+            // A node that has lost its resource component ends the tick with no harvest and no
+            // retarget.
+            if (payload.ResourceNode.As<ResourceNodeComponent<Sim>>() == null)
+            {
+                return false;
+            }
+
+            // In the code shown, HarvestResource always returns false, so this branch is never
+            // taken and the tick always goes on to retargeting.
+            if (HarvestResource(payload))
+                return false;
+
+            // With moveEvenIfNodeIsAtCapacity set to true, TryMoveToBestResourceNode always
+            // returns false, so the queuing step always runs.
+            if (TryMoveToBestResourceNode(payload, true))
+                return true;
+
+            Entity<Sim> resourceNodeEntity = payload.ResourceNode;
+            ResourceNodeComponent<Sim> resourceNodeComponent = resourceNodeEntity.As<ResourceNodeComponent<Sim>>();
+            
+            HandleQueuingUpToTheNode(payload, resourceNodeEntity, resourceNodeComponent);
+            
+            return false;
+        }
+        #endregion
+
+        #region State Specific Helper Methods
+
+        /// <summary>
+        /// Walks up the host chain from the harvester's direct host and returns true if any
+        /// ancestor is the given node. This handles harvesters that are nested through child
+        /// proxies.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool IsHarvesterLoadedIntoNode(Entity<Sim> harvester, Entity<Sim> resourceNode)
+        {
+            // The first lookup reads the host without a Try, so this assumes the harvester already
+            // has a spatial host.
+            ChildProxy<Sim> loadedNode = harvester.GetIfHost().Get<SpatialHost<Sim>>().Host.As<ChildProxy<Sim>>();
+            Entity<Sim> loadedNodeAsEntity = loadedNode.Map.CastToEntity();
+
+            while (loadedNode != null)
+            {
+                if (loadedNodeAsEntity == resourceNode)
+                    return true;
+
+                loadedNode = loadedNodeAsEntity.GetIfHost().TryGetAsserted(out SpatialHost<Sim> spatialHost) ?
+                    spatialHost.Host.As<ChildProxy<Sim>>() : null;
+                loadedNodeAsEntity = loadedNode?.Map.CastToEntity();
+            }
+
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void HandleQueuingUpToTheNode(HarvestStatePayload payload, Entity<Sim> resourceNodeEntity,
+            ResourceNodeComponent<Sim> resourceNodeComponent)
+        {
+        }
+
+        /// <summary>
+        /// Extracts at most one inventory type per call. It goes through the node's supported types
+        /// in order and stops at the first one that is ready, has resources and can give
+        /// WithdrawRate.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool HarvestResource(HarvestStatePayload payload)
+        {
+            Entity<Sim> harvester = payload.Harvester;
+            Entity<Sim> resourceNode = payload.ResourceNode;
+
+            // A node with no spatial host cannot be harvested.
+            if (!resourceNode.GetIfHost().TryGetAsserted(out SpatialHost<Sim> nodeHost))
+                return false;
+
+            var harvesterComponent = harvester.As<HarvesterSimComponent>();
+            Shape<Sim> harvestAreaShape = Shape<Sim>.GetCircularShape(harvesterComponent.Attributes.HarvestTriggerRadius, default(Buffer<Mesh>));
+
+            IInventoryOwner<Sim> resourceNodeOwnerComponent = resourceNode.As<IInventoryOwner<Sim>>();
+            Store<Sim> nodeStore = resourceNode.As<Store<Sim>>();
+
+            Inventory harvesterInventory = harvester.GetIfInventoryOwner().Inventory;
+            InventoryAttributes currentCargoType = harvesterComponent.CurrentCargoType;
+
+            if (!nodeStore.TryGetAttributes(out StoreAttributes nodeStoreAttributes))
+                return false;
+
+            ReadOnlyBuffer<InventoryAttributes> sortedTypes = nodeStoreAttributes.SupportedInventoryTypes;
+            
+            RectF boardQuery = RectF.From(nodeStoreAttributes.HalfExtents.FromX, nodeStoreAttributes.HalfExtents.FromZ, 
+                nodeStoreAttributes.HalfExtents.ToX, nodeStoreAttributes.HalfExtents.ToZ);
+            
+
+            // IsLoaded means the harvester is parented inside the node. If it is not loaded, the
+            // timer is reset below, so extraction can only happen while loaded.
+            bool isHarvesterSpawned = harvester.As<IHarvester<Sim>>().IsLoaded;
+
+            if (isHarvesterSpawned)
+                AssertHarvesterIsReadyToHarvestNode(payload);
+
+            foreach (InventoryAttributes type in sortedTypes)
+            {
+                // This flag is cleared on every type iteration, even for types that are then
+                // skipped.
+                harvesterComponent.ResourceNodeTypeIsDirty = false;
+                
+                InventoryAttributes resourceNodeType = type;
+
+                if (resourceNodeOwnerComponent.SupportsInventoryType(ref resourceNodeType) == false)
+                    continue;
+
+                bool overlaps = false;
+
+                 // Overlap tests the harvest circle, placed at the node, against the store's half
+                 // extents. It chooses between the harvesting and movement intervals and decides
+                 // whether IsHarvestingNode is set.
+                 for (int h = 0; h < harvestAreaShape.CollisionData.Slices.Count; h++)
+                 {
+                     RectF harvesterOffsets = harvestAreaShape.CollisionData.Slices[h]
+                                                             .Translate(resourceNode.GetPosition());
+                     
+                     overlaps |= harvesterOffsets.Overlaps(boardQuery);
+                     
+                     if (overlaps)
+                         break;
+                 }
+
+                var harvesterState = harvesterComponent.CurrentState;
+                // check if the compatible inventory is ready to be extracted
+                if (resourceNodeOwnerComponent.IsInventoryReady(ref resourceNodeType))
+                {
+                    // Check if extraction node has enough resources to extract
+                    if (resourceNodeOwnerComponent.HasResources(ref resourceNodeType))
+                    {
+                        Inventory extractInventory = resourceNodeOwnerComponent.GetInventory(ref resourceNodeType);
+
+                        // If the node cannot supply WithdrawRate for a ready type, the whole call
+                        // stops rather than trying the next type.
+                        if (!extractInventory.CanTakeResource(type, harvesterComponent.Attributes.WithdrawRate))
+                            return false;
+
+                        // A harvester in another state that reaches the node switches to
+                        // harvesting first and extracts on a later tick.
+                        if (!(harvesterState is HarvestingHarvestState) && overlaps)
+                        {
+                            harvester.TryTransitionState(HarvestingHarvestState.Create(), payload);
+                            return false;
+                        }
+
+                        if (!isHarvesterSpawned)
+                            harvesterComponent.ElapsedTime = Real.Zero;
+
+                        HarvesterAttributes harvestAttributes = harvesterComponent.Attributes;
+
+                        // For example, a HarvestingInterval of 2 extracts once every 2 sim seconds
+                        // of ElapsedTime. The timer resets to zero rather than carrying any excess
+                        // over.
+                        Real harvestInterval = overlaps ? harvestAttributes.HarvestingInterval : harvestAttributes.MovementInterval;
+                        
+                        if (harvesterComponent.ElapsedTime < harvestInterval)
+                            return false;
+
+                        if (harvesterComponent.ElapsedTime >= harvestInterval)
+                            harvesterComponent.ElapsedTime = Real.Zero;
+
+                        if (overlaps)
+                            harvesterComponent.IsHarvestingNode = true;
+
+                        ExtractFromResourceNode(harvester, harvesterInventory, resourceNode, resourceNodeType);
+
+                        // Determine the cargo type based on what we just harvested
+                        UpdateCargoType(payload, currentCargoType, resourceNodeType, harvester.As<Store<Sim>>());
+
+                        if (IsHarvesterCargoReady(harvester, harvesterComponent))
+                        {
+                            harvesterComponent.IsHarvestingNode = false;
+                            harvesterComponent.TryStartCurrentState();
+                        }
+
+                        return false;
+                    }
+                }
+
+                // While already harvesting, an unready or empty type ends the call and is not
+                // retargeted. The later types are only tried in other states.
+                if (harvesterState is HarvestingHarvestState)
+                    return false;
+
+                harvesterComponent.IsHarvestingNode = false;
+
+                bool movedToBestNode = TryMoveToBestResourceNode(payload, false);
+
+                if (!movedToBestNode)
+                    return false;
+            }
+
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool IsHarvesterCargoReady(Entity<Sim> harvester, HarvesterSimComponent harvesterComponent)
+        {
+            InventoryAttributes detectedInventory = harvesterComponent.CurrentCargoType;
+
+            // Cargo counts as ready once a concrete type has been fixed, meaning it is neither
+            // None nor Free.
+            return detectedInventory != InventoryAttributes.None && detectedInventory != InventoryAttributes.Free;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ExtractFromResourceNode(Entity<Sim> harvester, Inventory harvesterInventory, 
+            Entity<Sim> resourceNode, InventoryAttributes resourceNodeType)
+        {
+            harvester.As<IHarvester<Sim>>().StartHarvesting(resourceNode, resourceNodeType,
+                depositInventory: harvesterInventory);
+        }
+
+        /// <summary>
+        /// The cargo type is locked the first time something is extracted while the cargo is Free.
+        /// The store drops the Free slot and is rebuilt with the consume order and capacity for the
+        /// new type. Later calls leave the cargo type unchanged.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void UpdateCargoType(HarvestStatePayload payload, InventoryAttributes currentCargoType,
+            InventoryAttributes newCargoType, Store<Sim> harvesterStore)
+        {
+            // We haven't detected any cargo type to harvest yet
+            if (currentCargoType == InventoryAttributes.Free)
+            {
+                // Determine the order of types to take based on file attributes + what node we're extracting
+                InventoryAttributes[] takeOrder = harvesterStore.GetProperConsumeOrder(newCargoType);
+
+                harvesterStore.Drop(InventoryAttributes.Free);
+                Real inventoryCapacity = harvesterStore.GetCapacity(newCargoType);
+                harvesterStore.SetupInventory(takeOrder, inventoryCapacity);
+
+                payload.HarvesterComponent.CurrentCargoType = newCargoType;
+            }
+        }
+        
+        /// <summary>
+        /// Looks for a node that matches the current cargo type. A HarvestCheckRadius of zero turns
+        /// retargeting off entirely. With moveEvenIfNodeIsAtCapacity set to false, it returns
+        /// whether a live node was found, and it switches to the move state when none was found.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool TryMoveToBestResourceNode(HarvestStatePayload payload, bool moveEvenIfNodeIsAtCapacity)
+        {
+            // Make sure to find a node that has the same cargo type that we are holding at the moment
+            HarvesterSimComponent harvesterComponent = payload.HarvesterComponent;
+            InventoryAttributes cargoType = harvesterComponent.CurrentCargoType;
+
+            if (harvesterComponent.Attributes.HarvestCheckRadius == Real.Zero)
+                return false;
+
+            Entity<Sim> bestResourceNode = ResourceNodeTargetFinderBase.FindTargetResourceNode(payload.Harvester, cargoType);
+
+            if (!bestResourceNode.IsAlive() && !moveEvenIfNodeIsAtCapacity)
+            {
+                payload.Harvester.TryTransitionState(HarvestingMoveState.Create(), payload);
+                return false;
+            }
+
+            if (!moveEvenIfNodeIsAtCapacity)
+                return bestResourceNode.IsAlive();
+
+            if (!bestResourceNode.IsAlive())
+            {
+                // If no better node is found, the harvester falls back to its current node.
+                bestResourceNode = harvesterComponent.CurrentResourceNode;
+            }
+
+            // Transition to moveState only if we haven't done a setMove call before
+            if (!harvesterComponent.ResourceNodeTypeIsDirty)
+            {
+                payload.Harvester.TryTransitionState(HarvestingMoveState.Create(), payload);
+                
+                if (!bestResourceNode.IsAlive())
+                    bestResourceNode = harvesterComponent.CurrentResourceNode;
+
+                harvesterComponent.ResourceNodeTypeIsDirty = true;
+            }
+
+            return false;
+        }
+        #endregion
+        
+        #region Base Implementation
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override System.Type GetType() => typeof(HarvestingHarvestState);
+
+        #endregion
+
+        #region Sim Validation
+
+        /// <summary>
+        /// Compiled only in DEBUG builds. It checks that a loaded harvester is hosted directly by a
+        /// resource node.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [Conditional("DEBUG")]
+        private void AssertHarvesterIsReadyToHarvestNode(HarvestStatePayload payload)
+        {
+            Entity<Sim> entity = payload.Harvester;
+            HarvesterSimComponent harvesterComponent = payload.HarvesterComponent;
+
+            var harvester = entity.As<IHarvester<Sim>>();
+
+            bool hasHost = entity.GetIfHost().TryGetAsserted(out SpatialHost<Sim> simHost);
+            bool isHostResourceNode = hasHost ? simHost.Host.Occupant.As<ResourceNodeComponent<Sim>>() != null : false;
+            
+            Debug.Assert(harvester != null, $"{entity} should have {nameof(IHarvester<Sim>)} interface");
+            Debug.Assert(harvester.IsLoaded, $"The harvester should be loaded before it attempts to harvest a {nameof(ResourceNodeComponent<Sim>)}");
+            Debug.Assert(hasHost, $"Currently, loaded state works only if the harvester is Parented in a sim hiearchy");
+            Debug.Assert(isHostResourceNode, $"Loaded state only works with parented {nameof(ResourceNodeComponent<Sim>)}");
+        }
+
+        #endregion
+    }
+}

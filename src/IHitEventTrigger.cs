@@ -1,0 +1,10 @@
+namespace Carbon.Simulation
+{
+    public interface IHitEventTrigger
+    {
+        /// <summary>
+        /// Tells which kind of hit this trigger produces.
+        /// </summary>
+        HitEvent.HitType GetHitType();
+    }
+}

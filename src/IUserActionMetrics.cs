@@ -1,0 +1,10 @@
+using Carbon.Core.Metrics;
+
+namespace Carbon.Simulation
+{
+    public interface IUserActionMetrics
+    {
+        Counter UserAPM { get; }
+        Counter UserEAPM { get; }
+    }
+}

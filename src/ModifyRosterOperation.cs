@@ -1,0 +1,11 @@
+namespace Carbon.Simulation
+{
+    public enum ModifyRosterOperation
+    {
+        /// <summary>
+        /// Add extends the roster; Replace swaps it out.
+        /// </summary>
+        Add,
+        Replace,
+    }
+}

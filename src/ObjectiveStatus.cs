@@ -1,0 +1,13 @@
+namespace Carbon.Simulation
+{
+    /// <summary>
+    /// Inactive is the default, before the objective starts.
+    /// </summary>
+    public enum ObjectiveStatus
+    {
+        Inactive,
+        Active,
+        Complete,
+        Failed
+    }
+}

@@ -1,0 +1,15 @@
+namespace Carbon.Simulation
+{
+    public enum OperationType
+    {
+        /// <summary>
+        /// Comparison operator used in conditions.
+        /// </summary>
+        EqualTo,
+        GreaterThan,
+        LessThan,
+        GreaterThanOrEqualTo,
+        LessThanOrEqualTo,
+        NotEqualTo
+    }
+}

@@ -1,0 +1,103 @@
+using System;
+using System.Runtime.CompilerServices;
+using Carbon.Attributes;
+using Carbon.Core;
+using Carbon.Core.Entities;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+    public sealed class PositionComponent : PooledComponentBase<Sim, PositionComponent>
+    {
+        #region Fields
+        
+        public Vector3 Position3;
+        public Vector3 PreviousPosition3;
+        
+        #endregion Fields
+        
+        #region Properties
+        
+        public Vector2 Position2 
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => new Vector2(Position3.X, Position3.Z);
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set => Position3 = new Vector3(value.X, Position3.Y, value.Y);
+        }
+
+        public Vector3 Forward3 
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => Vector3.Normalize(Position3 - PreviousPosition3);
+        }
+        
+        #endregion Properties
+
+        #region Methods
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static PositionComponent Reserve(Vector3 startingPosition)
+        {
+            PositionComponent component = ComponentReserve();
+
+            component.Position3 = startingPosition;
+
+            return component;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnPoolObjectReleased() { }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Vector2 GetPosition2(Entity<Sim> entity)
+        {
+            PositionComponent positionComponent = entity.GetComponent<PositionComponent>();
+            if (positionComponent == null)
+            {
+                #if DEBUG
+                throw new InvalidOperationException(string.Format("Unable to retrieve PositionComponent of {0}", entity));
+                #else
+                return Vector2.Zero;
+                #endif
+            }
+
+            return positionComponent.Position2;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Vector3 GetPosition3(Entity<Sim> entity)
+        {
+            PositionComponent positionComponent = entity.GetComponent<PositionComponent>();
+            if (positionComponent == null)
+            {
+                #if DEBUG
+                throw new InvalidOperationException(string.Format("Unable to retrieve PositionComponent of {0}", entity));
+                #else
+                return Vector3.Zero;
+                #endif
+            }
+
+            return positionComponent.Position3;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Vector3 GetForward3(Entity<Sim> entity)
+        {
+            PositionComponent positionComponent = entity.GetComponent<PositionComponent>();
+            if (positionComponent == null)
+            {
+                #if DEBUG
+                throw new InvalidOperationException(string.Format("Unable to retrieve PositionComponent of {0}", entity));
+                #else
+                return Vector3.Zero;
+                #endif
+            }
+
+            return positionComponent.Forward3;
+        }
+
+        #endregion
+    }
+}

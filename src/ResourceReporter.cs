@@ -1,0 +1,32 @@
+using System.Runtime.CompilerServices;
+using Carbon.Core.Services;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+    /// <summary>
+    /// One report entry per monitored resource type, built from the attributes during
+    /// initialization.
+    /// </summary>
+    public sealed class ResourceReporter : ReporterWithAttributes<ResourceReporter, ResourceReporterAttributes>
+    {
+        /// <summary>
+        ///     A collection with information about the different report infos, one for each resource type.
+        /// </summary>
+        public readonly ResourceInfoCollection Resources;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnInitialize()
+        {
+            // A resource type listed twice in ResourcesToMonitor would add two items with the same
+            // key to the keyed collection.
+            foreach (var resourceType in this.Attributes.ResourcesToMonitor)
+            {
+                this.Resources.Add(new ResourceReportInfo
+                {
+                    Resource = resourceType
+                });
+            }
+        }
+    }
+}

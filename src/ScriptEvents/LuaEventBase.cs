@@ -1,0 +1,69 @@
+using System.Runtime.CompilerServices;
+using Carbon.Core.Events;
+using Carbon.Scripting.Lua;
+using Carbon.Simulation.ScriptModules;
+
+namespace Carbon.Simulation.ScriptEvents
+{
+    /// <summary>
+    /// Base for events that fill mContextTable from a simulation event and pass it to a Lua runner.
+    /// </summary>
+    public abstract class LuaEventBase<BaseEventType>:ILuaEvent
+        where BaseEventType:EventBase
+    {
+        protected LuaEnv mLuaEnv;
+        protected IEventSystem mEventSystem;
+        protected LuaTable mContextTable;
+        protected CallbackProviderDelegate mCallbackProviderDelegate;
+        protected RunDelegate mRunDelegate;
+
+
+        protected virtual ScriptEventTypes ScriptFiringType
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private set;
+        }
+
+        /// <summary>
+        /// Both delegates are stored as given; OnBaseEvent checks them before each run.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Initialize(LuaEnv luaEnv, IEventSystem eventSystem,
+                               CallbackProviderDelegate callbackProviderDelegate, RunDelegate runDelegate)
+        {
+            mLuaEnv = luaEnv;
+            mEventSystem = eventSystem;
+            // Initializes the Lua environment with itself after storing it.
+            mLuaEnv.Initialize(luaEnv);
+            mCallbackProviderDelegate = callbackProviderDelegate;
+            mRunDelegate = runDelegate;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Shutdown()
+        {
+            mEventSystem.UnsubscribeEvent<BaseEventType>(OnBaseEvent);
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public abstract void PopulateTableData(BaseEventType ev);
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual void OnBaseEvent(BaseEventType ev)
+        {
+            // The provider delegate is called here without a null check, so a null provider throws
+            // instead of skipping.
+            if(mCallbackProviderDelegate() == null || mRunDelegate == null)
+                return;
+            
+            // The table is filled before the run delegate sees it.
+            PopulateTableData(ev);
+            
+            // The provider is called a second time, so it must return the same callback as in the
+            // check above. The event's runtime type name goes in as the label.
+            mRunDelegate(mCallbackProviderDelegate(), ScriptFiringType, $"{ev.GetType().Name}", mContextTable);
+        }
+    }
+}

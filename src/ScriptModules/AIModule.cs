@@ -1,0 +1,106 @@
+using Carbon.Core;
+using Carbon.Core.Collections;
+using Carbon.Core.Delegates;
+using Carbon.Core.Entities;
+using Carbon.Core.Exceptions;
+using Carbon.Scripting.Lua;
+using Carbon.Simulation.Concepts;
+using Carbon.Simulation.Data;
+using Carbon.Simulation.EntityComponent;
+
+
+namespace Carbon.Simulation.ScriptModules
+{
+    /// <summary>
+    /// Lua-facing module registered under the name "ai"; each export forwards to the AI group
+    /// service, with groups passed as sim entities.
+    /// </summary>
+    public class AIModule : Module
+    {
+        private const string kActionModuleName = "ai";
+        private AIGroupService mAIGroupService;
+        private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+        /// <summary>
+        /// Reused on every GetGroupMembers call so that querying members does not allocate a new
+        /// collection each time.
+        /// </summary>
+        private readonly Collection<Entity<Sim>> mGroupMemberScratchpad = new Collection<Entity<Sim>>();
+
+        public override string ModuleName => kActionModuleName;
+
+
+
+        #region AI Group
+        /// <summary>
+        /// Members arrive as a Lua table; the service builds the group from it and returns the
+        /// group entity to the script.
+        /// </summary>
+        [LuaExport]
+        public Entity<Sim> CreateGroup(LuaTable memberTable)
+        {
+            return mAIGroupService.CreateGroup(memberTable);
+        }
+
+        [LuaExport]
+        public void DestroyGroup(Entity<Sim> aiGroup)
+        {
+            mAIGroupService.DestroyGroup(aiGroup);
+        }
+
+        [LuaExport]
+        public void AddToGroup(Entity<Sim> aiGroup, LuaTable memberTable)
+        {
+            mAIGroupService.AddToGroup(aiGroup, memberTable);
+        }
+
+        [LuaExport]
+        public void RemoveFromGroup(Entity<Sim> aiGroup, LuaTable memberTable)
+        {
+            mAIGroupService.RemoveFromGroup(aiGroup, memberTable);
+        }
+
+        /// <summary>
+        /// Issued with AICommandChainFromType.New, so the move starts a fresh command chain instead
+        /// of extending the group's current one.
+        /// </summary>
+        [LuaExport]
+        public void GroupMove(Entity<Sim> aiGroup, Target<Sim> destination)
+        {
+            mAIGroupService.AddCommandToGroup(aiGroup, destination, LocomotionTypes.Move, AICommandChainFromType.New);
+        }
+
+        /// <summary>
+        /// Same as GroupMove but with AttackMove locomotion, also starting a new command chain.
+        /// </summary>
+        [LuaExport]
+        public void GroupAttackMove(Entity<Sim> aiGroup, Target<Sim> destination)
+        {
+            mAIGroupService.AddCommandToGroup(aiGroup, destination, LocomotionTypes.AttackMove, AICommandChainFromType.New);
+        }
+
+        [LuaExport]
+        public void GroupStop(Entity<Sim> aiGroup)
+        {
+            mAIGroupService.StopGroup(aiGroup);
+        }
+
+        /// <summary>
+        /// When enable is true the attributes are switched on for the group's abilities, and when
+        /// false they are switched off.
+        /// </summary>
+        [LuaExport]
+        public void ModifyAbilityForGoup(Entity<Sim> aiGroup, AbilityAttributes abilityAttributes, bool enable)
+        {
+            mAIGroupService.ModifyAbilityAttributesForGoup(aiGroup, abilityAttributes, enable);
+        }
+
+        [LuaExport]
+        public void GetGroupMembers(Entity<Sim> aiGroup)
+        {
+            mAIGroupService.GetGroupMembers(aiGroup, mGroupMemberScratchpad);
+        }
+        #endregion
+
+
+    }
+}

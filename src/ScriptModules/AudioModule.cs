@@ -1,0 +1,140 @@
+using Carbon.Audio;
+using Carbon.Core;
+using Carbon.Core.Entities;
+using Carbon.Core.Exceptions;
+using Carbon.Core.IO;
+using Carbon.Core.Native;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Pooling;
+using Carbon.Core.Preconditions;
+using Carbon.Scripting.Lua;
+using Real = Carbon.Core.Numerics.Q64.Real;
+
+namespace Carbon.Simulation.ScriptModules
+{
+    /// <summary>
+    /// Lua-facing "audio" module that turns script requests into host audio calls: positional
+    /// events, global events, localized speech and speech tag overrides.
+    /// </summary>
+    public class AudioModule : Module
+    {
+        private const int kExpectedTagCollectionSize = 16;
+        private const string kAssetsModuleName = "audio";
+        
+        /// <summary>
+        /// Shared scratch collection, cleared before each fill so tags from an earlier entity never
+        /// reach a later call.
+        /// </summary>
+        private AudioTagCollection mTagCollection;
+        private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+        private ExternalAudioSourcesMetadataService mExternalAudioSourcesMetadataService;
+        
+        public override string ModuleName
+        {
+            get { return kAssetsModuleName; }
+        }
+        
+        #region Audio
+        
+        [LuaExport]
+        public void TriggerAudio(Entity<Sim> sourceEntity, WwiseShortID audioEvent)
+        {
+            // A zero ID means the event was not found in the audio table; the call reports a
+            // recoverable error and plays nothing.
+            if(audioEvent == WwiseShortID.Zero)
+            {
+                Errors.Recoverable(AudioErrorCodes.NotFound, "Attempting to execute an audio event that is not in the audiotable. Please correct this invalid audio event in the FDL");
+                return;
+            }
+            
+            if(sourceEntity.IsAlive)
+            {
+                // Clear before filling, because FillAudioTagCollection adds to whatever the
+                // collection already holds.
+                mTagCollection.Clear();
+                sourceEntity.FillAudioTagCollection(mTagCollection);
+                mHostCall.TriggerAudio(sourceEntity.Id, audioEvent, true, mTagCollection);
+            }
+            else
+            {
+                Errors.Recoverable(AudioErrorCodes.NotAlive, "Source entity for audio event is not alive");
+            }
+        }
+
+        [LuaExport]
+        public void TriggerGlobalAudio(WwiseShortID audioEvent)
+        {
+            if(audioEvent == WwiseShortID.Zero)
+            {
+                Errors.Recoverable(AudioErrorCodes.NotFound, "Attempting to execute an audio event that is not in the audiotable. Please correct this invalid audio event in the FDL");
+                return;
+            }
+
+            // Global events have no source, so the null entity's id is passed along with no tag
+            // collection.
+            mHostCall.TriggerAudio(Entity<Sim>.nullEntity.Id, audioEvent, true, null);
+        }
+        
+        [LuaExport]
+        public void TriggerSpeechForLocID(Entity<Sim> sourceEntity, WwiseShortID speechEventID, string locID)
+        {
+            // A dead source is reported as recoverable and produces no speech. Unlike
+            // TriggerAudio, a zero speech ID is not checked here.
+            if (!sourceEntity.IsAlive)
+            {
+                Errors.Recoverable(AudioErrorCodes.NotAlive, "Source entity for audio event is not alive");
+                return;
+            }
+
+            mTagCollection.Clear();
+            sourceEntity.FillAudioTagCollection(mTagCollection);
+            mHostCall.TriggerSpeechForLocID(sourceEntity.Id, speechEventID, LocStringID.FromString(locID), mTagCollection);
+        }
+
+        /// <summary>
+        /// Returns zero when the loc ID has no external audio metadata, so scripts cannot tell a
+        /// missing entry from a clip of zero length.
+        /// </summary>
+        [LuaExport]
+        public Real GetAudioFileLengthInSecondsByLocID(string locIDString)
+        {
+            LocStringID locID = LocStringID.FromString(locIDString);
+
+            if (mExternalAudioSourcesMetadataService.TryGetValue(locID, out ExternalAudioSourceMetadata dataFromExternalAudioSourceMetadata))
+            {
+                return dataFromExternalAudioSourceMetadata.LengthInSec;
+            }
+
+            return Real.Zero;
+        }
+
+        [LuaExport]
+        public void CancelSpeech(Entity<Sim> entity)
+        {
+            mHostCall.CancelSpeech(entity.Id);
+        }
+
+        /// <summary>
+        /// Hashes the event name into a Wwise short ID. This succeeds for any string, including
+        /// names that are not in the audio table.
+        /// </summary>
+        [LuaExport]
+        public WwiseShortID GetAudioIDByName(string audioEventName)
+        {
+            return WwiseShortID.Compute(audioEventName);
+        }
+        
+        [LuaExport]
+        public void SetSpeechOverrideTag(Entity<Sim> entity, WwiseShortID key, WwiseShortID value)
+        {
+            mHostCall.SetSpeechOverrideTag(entity.Id, key, value);
+        }
+        
+        [LuaExport]
+        public void ClearSpeechOverrideTag(Entity<Sim> entity, WwiseShortID key)
+        {
+            mHostCall.ClearSpeechOverrideTag(entity.Id, key);
+        }
+        #endregion Audio
+    }
+}

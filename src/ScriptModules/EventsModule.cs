@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using Carbon.Core;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Events;
+using Carbon.Core.Exceptions;
+using Carbon.Core.Execution;
+using Carbon.Core.Native;
+using Carbon.Core.Preconditions;
+using Carbon.Scripting.Lua;
+using Carbon.Simulation.ScriptEvents;
+using Carbon.Simulation.Validation;
+
+namespace Carbon.Simulation.ScriptModules
+{
+    /// <summary>
+    /// Lua-facing "events" module. It keeps per-event-type lists of Lua callbacks, drives the sim
+    /// lifetime stages, and runs EveryFrame callbacks on each update.
+    /// </summary>
+    public class EventsModule : Module, IUpdateableModule
+    {
+        private const string kModuleName = "events";
+        /// <summary>
+        /// Initial capacity of each per-event callback list.
+        /// </summary>
+        private const int kNumEventHandlers = 50;
+        private readonly Name kModuleLabel = Name.FromString("EventsModule");
+        
+        private int mChecksum;
+        private bool mLuaHooksActive;
+
+        private IEventSystem mEventSystem;
+        private IFrameController mFrameController;
+
+        private readonly Dictionary<ScriptEventTypes, Collection<LuaClosure>> mEventListeners = new Dictionary<ScriptEventTypes, Collection<LuaClosure>>(128);
+
+        private EveryFrameEvent mEveryFrameEvent;
+        private SetupCompleteEvent mSetupCompleteEvent;
+        /// <summary>
+        /// Events queued here are subscribed at the Loaded stage instead of the default pair, then
+        /// the array is emptied so this happens only once.
+        /// </summary>
+        private ILuaEvent[] mPropagatedEvents = Array.Empty<ILuaEvent>();
+        
+        public override string ModuleName
+        {
+            get { return kModuleName; }
+        }
+        
+        public override void Initialize()
+        {
+            // Initialize goes through the Init stage, which does nothing beyond resetting the hook
+            // state.
+            mLuaHooksActive = false;
+            mEveryFrameEvent = default;
+
+            var simLifeTimeEvent = new SimLifetimeStageEvent(SimLifetimeStage.Init);
+            OnSimLifetimeStageEvent(simLifeTimeEvent);
+        }
+        
+        public override void Shutdown()
+        {
+            // Unhook before clearing, because DeactivateLuaHooks only does its work while
+            // mLuaHooksActive is still true.
+            DeactivateLuaHooks();
+            mEventListeners.Clear();
+            mEveryFrameEvent = default;
+            mLuaHooksActive = false;
+        }
+        
+        private void OnSimLifetimeStageEvent(SimLifetimeStageEvent ev)
+        {
+            switch (ev.Stage)
+            {
+                case SimLifetimeStage.Init:
+                {
+                    break;
+                }
+                case SimLifetimeStage.LuaHooksSetup:
+                {
+                    mFrameController.SetLuaHooks(mEventSystem);
+                    mLuaHooksActive = true;
+                    break;
+                }
+                case SimLifetimeStage.Loaded:
+                {
+                    mEveryFrameEvent = new EveryFrameEvent();
+                    mSetupCompleteEvent = new SetupCompleteEvent();
+                    
+                    // Either the queued propagated events are subscribed, or the default
+                    // EveryFrame/SetupComplete pair is, never both in one pass.
+                    if (mPropagatedEvents.Length != 0)
+                    {
+                        foreach (ILuaEvent propagatedEvent in mPropagatedEvents)
+                        {
+                            mEventSystem.SubscribeWhenReady(propagatedEvent);
+                        }
+                        
+                        mPropagatedEvents = Array.Empty<ILuaEvent>();
+                    }
+                    else
+                    {
+                        mEventSystem.SubscribeWhenReady(mEveryFrameEvent);
+                        mEventSystem.SubscribeWhenReady(mSetupCompleteEvent);
+                    }
+                    break;
+                }
+                // LuaScriptExecuted chains straight on to ScriptsReady and then Ready by
+                // recursion, so ScriptsReady listeners run within this same call.
+                case SimLifetimeStage.LuaScriptExecuted:
+                {
+                    SimLifetimeStageEvent stageEvent = new SimLifetimeStageEvent(SimLifetimeStage.ScriptsReady);
+                    OnSimLifetimeStageEvent(stageEvent);
+                    break;
+                }
+                case SimLifetimeStage.ScriptsReady:
+                {
+                    // Clearing the flag here means a later DeactivateLuaHooks does not unsubscribe
+                    // or clear the frame controller's hooks.
+                    mLuaHooksActive = false;
+                    SimLifetimeStageEvent stageEvent = new SimLifetimeStageEvent(SimLifetimeStage.Ready);
+                    OnSimLifetimeStageEvent(stageEvent);
+                    break;
+                }
+                case SimLifetimeStage.Ready:
+                {
+                    if (mEventListeners.TryGetValue(ScriptEventTypes.ScriptsReady, out var callbacks))
+                    {
+                        Run(callbacks, default);
+                    }
+                    break;
+                }
+                case SimLifetimeStage.Simming:
+                {
+                    break;
+                }
+                case SimLifetimeStage.SimShutdown:
+                {
+                    DeactivateLuaHooks();
+                    break;
+                }
+                default:
+                {
+                    // Any stage not handled above is treated as unrecoverable.
+                    Errors.Unrecoverable(CarbonErrorCodes.InvalidHandlerAccess,
+                        $"Lifetime type {ev.Stage} is unknown in {nameof(SimLifetimeStageEvent)}");
+                    break;
+                }
+            }
+        }
+
+        private void DeactivateLuaHooks()
+        {
+            if (mLuaHooksActive)
+            {
+                mEventSystem.Unsubscribe(mEveryFrameEvent);
+                mEventSystem.Unsubscribe(mSetupCompleteEvent);
+                mFrameController.SetLuaHooks(null);
+            }
+        }
+        
+        void IUpdateableModule.Update()
+        {
+            if(mEventListeners.TryGetValue(ScriptEventTypes.EveryFrame, out var callbacks))
+            {
+                Run(callbacks, default);
+            }
+        }
+
+        Name IUpdateableModule.GetLabel()
+        {
+            return kModuleLabel;
+        }
+        
+        /// <summary>
+        /// Tracks listener registrations. AddListener mixes each callback's hash in with a
+        /// multiply-by-397 step, and the value is exposed for sim consistency checks.
+        /// </summary>
+        int IUpdateableModule.GetChecksum()
+        {
+            return mChecksum;
+        }
+        
+        [LuaExport]
+        public void AddListener(ScriptEventTypes eventType, LuaClosure callback)
+        {
+            // The list for an event type is created lazily on its first listener.
+            if (!mEventListeners.TryGetValue(eventType, out Collection<LuaClosure> callbacks))
+            {
+                callbacks = new Collection<LuaClosure>(kNumEventHandlers);
+                mEventListeners.Add(eventType, callbacks);
+            }
+            
+            callbacks.Add(callback);
+            // Order-dependent mix: registering the same callbacks in a different order gives a
+            // different checksum.
+            mChecksum = (mChecksum * 397) ^ callback.GetHashCode();
+        }
+        
+        [LuaExport]
+        public void RemoveListener(ScriptEventTypes eventType, LuaClosure callback)
+        {
+            if (!mEventListeners.TryGetValue(eventType, out Collection<LuaClosure> callbacks))
+                return;
+            
+            callbacks.Remove(callback);
+            mChecksum ^= callback.GetHashCode() / 397;
+
+            // Empty lists are dropped, so a lookup that succeeds always finds at least one
+            // callback.
+            if (callbacks.Count == 0)
+            {
+                mEventListeners.Remove(eventType);
+            }
+        }
+
+        /// <summary>
+        /// The count is read once, so callbacks added while the loop is running do not run in this
+        /// pass. Each callback runs in protected mode, so a Lua error does not stop the loop.
+        /// </summary>
+        private void Run(Collection<LuaClosure> callbacks, LuaTable data)
+        {
+            int count = callbacks.Count;
+            for (int i = 0; i < count; ++i)
+            {
+                var callback = callbacks[i];
+                LuaHelpers.PCallResumable(callback, CallFlags.AllowLuaTracebackErrors, data);
+            }
+        }
+
+        private bool TryGetCallbacks(ScriptEventTypes scriptEventType, out Collection<LuaClosure> callbacks)
+        {
+            if (mEventListeners.TryGetValue(scriptEventType, out callbacks))
+            {
+                return true;
+            }
+
+            callbacks = null;
+            return false;
+        }
+    }
+}

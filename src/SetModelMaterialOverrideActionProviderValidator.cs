@@ -1,0 +1,20 @@
+namespace Carbon.Simulation
+{
+	using System.Runtime.CompilerServices;
+
+	using Carbon.Attributes;
+	using Carbon.Core;
+	using Carbon.Simulation.Data;
+
+	/// <summary>
+	/// Has no checks, so every object of this type passes.
+	/// </summary>
+	public sealed class SetModelMaterialOverrideActionProviderValidator : AttributeValidatorBase<SetModelMaterialOverrideActionProvider>
+	{
+		[MethodImpl( MethodImplOptions.NoInlining )]
+		public override ValidationResult Validate( IAttributeDatabase attributeDb , SetModelMaterialOverrideActionProvider obj )
+		{
+			return ValidationResult.Pass;
+		}
+	}
+}

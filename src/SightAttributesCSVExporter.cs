@@ -1,0 +1,25 @@
+using System.Runtime.CompilerServices;
+using Carbon.Core.Pipeline.Attributes;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+
+	/// <summary>
+	/// Exports sight as a single range column.
+	/// </summary>
+	public sealed class SightAttributesCSVExporter : AttributeCSVExporterBase<SightAttributes>
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public override IAttributeCSVEntry<SightAttributes> GetCSVEntry(AttributeCSVExporterService service, SightAttributes obj)
+		{
+			throw null;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static SightAttributesCSVEntry GetEntry(SightAttributes obj)
+		{
+			throw null;
+		}
+	}
+}

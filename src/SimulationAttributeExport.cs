@@ -1,0 +1,28 @@
+using Carbon.Core;
+using Carbon.Core.IO;
+using Carbon.Core.IO.Archives;
+using Carbon.Core.IO.Archives.Zip;
+using Carbon.Core.IO.Streams;
+using Carbon.Core.Pipeline.Attributes;
+using Carbon.Core.Pipeline.Planets;
+using Carbon.Simulation.Data;
+using System.Runtime.CompilerServices;
+
+
+namespace Carbon.Simulation
+{
+    public static class SimulationAttributeExport
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void RegisterExporters(AttributeCSVExporterService service)
+        {
+            service.RegisterOrReplaceCSVExporter<EntityBlueprint, EntityBlueprintCSVExporter>();
+            service.RegisterOrReplaceCSVExporter<MoverAttributes, MoverAttributesCSVExporter>();
+            service.RegisterOrReplaceCSVExporter<SightAttributes, SightAttributesCSVExporter>();
+            service.RegisterOrReplaceCSVExporter<ProductionAttributes, ProductionAttributesCSVExporter>();
+            service.RegisterOrReplaceCSVExporter<InventoryLoadoutAttributes, InventoryLoadoutAttributesCSVExporter>();
+            service.RegisterOrReplaceCSVExporter<ArmorAttributes, ArmorAttributesCSVExporter>();
+            service.RegisterOrReplaceCSVExporter<WeaponEntityArrayAttributes, WeaponEntityArrayAttributesCSVExporter>();
+        }
+    }
+}

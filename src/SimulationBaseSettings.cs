@@ -1,0 +1,44 @@
+using Carbon.Core;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+    public class SimulationBaseSettings
+    {
+        /// <summary>
+        /// Simulation tick and sync tick lengths are set separately.
+        /// </summary>
+        public readonly int MillisecondsPerTick;
+        public readonly int MillisecondsPerSyncTick;
+        /// <summary>
+        /// Time step of one tick, kept in fixed point so every peer computes the same value.
+        /// </summary>
+        public readonly Real DeltaTime;
+        public readonly Real TicksPerMS;
+        public readonly Real TicksPerSecond;
+
+        /// <summary>
+        /// Every peer must use the same seed for their simulations to stay in step.
+        /// </summary>
+        public readonly int RNGSeed;
+
+        /// <summary>
+        /// Upper bounds used to size entity and component storage.
+        /// </summary>
+        public readonly int MaxEntities;
+        public readonly int MaxComponentsPerEntity;
+
+        public readonly PlayerLoadoutSlot[] PlayerLoadouts;
+
+        /// <summary>
+        /// Real-world clock, used only outside the deterministic state.
+        /// </summary>
+        public readonly IClock WallClock;
+
+        /// <summary>
+        /// Cap on how many ticks may pile up waiting to be run.
+        /// </summary>
+        public readonly int MaxBackloggedTicks;
+    }
+}

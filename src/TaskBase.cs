@@ -1,0 +1,97 @@
+using System.Runtime.CompilerServices;
+
+namespace Carbon.Simulation
+{
+    using System;
+    using Carbon.Core;
+    using Carbon.Core.Entities;
+    using Carbon.Core.Map;
+    using Carbon.Core.Numerics.Q64;
+    using Carbon.Simulation.Data;
+    using System.Collections.Generic;
+
+    public struct TaskValidationContext
+    {
+        public readonly Entity<Sim> Commander;
+        public readonly EntityTrackerReporter EntityTrackerReporter;
+        public readonly RTSGameMap RTSGameMap;
+        public readonly TeamMap TeamMap;
+
+        /// <summary>
+        /// Bundles what Validate needs, so tasks do not look up services themselves.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TaskValidationContext(Entity<Sim> commander, EntityTrackerReporter entityTrackerReporter, RTSGameMap rtsGameMap, TeamMap teamMap)
+        {
+            Commander = commander;
+            EntityTrackerReporter = entityTrackerReporter;
+            RTSGameMap = rtsGameMap;
+            TeamMap = teamMap;
+        }
+    }
+
+    public class TaskComparer : IComparer<TaskBase>
+    {
+        public static TaskComparer kDefaultComparer = new TaskComparer();
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int Compare(TaskBase x, TaskBase y)
+        {
+            // Ascending by priority, so lower-priority tasks sort first.
+            return x.Priority.CompareTo(y.Priority);
+        }
+    }
+
+    public abstract class TaskBase
+    {
+        /// <summary>The time since the task was queued.</summary>
+        public Real TimeSinceQueued;
+
+        /// <summary>The status of the task.</summary>
+        public TaskStatus Status;
+
+        /// <summary>The entity this task is assigned to.</summary>
+        public Entity<Sim> Assignee;
+
+        /// <summary>This task's target.</summary>
+        public Target<Sim> Target;
+
+        /// <summary>The ability used to accomplish this task.</summary>
+        public AbilityAttributes Ability;
+
+        /// <summary>
+        /// Base priority is 1. Tech tasks report 4 and worker tasks report 2.
+        /// </summary>
+        protected Real mBasePriority = 1;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public abstract bool Validate(TaskValidationContext context);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual void OnReleased()
+        {
+            // Status returns to Queued, so a reused task starts in the queued state.
+            Status = TaskStatus.Queued;
+            Assignee = null;
+            Target = default;
+            Ability = null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual int GetChecksum()
+        {
+            // A null assignee contributes 0, which makes the whole checksum 0.
+            var assigneeIdentifierChecksum = Assignee == null ? 0 : Assignee.Identifier.GetChecksum();
+            var targetTargetIdentifier = Target.Identifier.GetChecksum();
+
+            var intermediate = Ability == null
+                ? assigneeIdentifierChecksum * targetTargetIdentifier
+                : assigneeIdentifierChecksum * targetTargetIdentifier * Ability.Identifier.GetChecksum();
+
+            // Any zero factor, such as raw time 0 or status 0, gives a checksum of 0. The products
+            // wrap on overflow in an unchecked context.
+            return (int)TimeSinceQueued.Raw * (int)Status * intermediate;
+        }
+
+        public virtual Real Priority { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+    }
+}

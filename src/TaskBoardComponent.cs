@@ -1,0 +1,49 @@
+using System.Runtime.CompilerServices;
+using Carbon.Core;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+
+namespace Carbon.Simulation
+{
+    [EntityComponent(GenerateBackingClass = false)]
+    public sealed class TaskBoardComponent : PooledComponentBase<Sim, TaskBoardComponent>
+    {
+        public readonly Collection<TaskQueue> Queues;
+
+        #region // Pool Interface //
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnPoolObjectReleased()
+        {
+            for (int i = Queues.Count; --i >= 0;)
+            {
+                Queues.Data[i].Release();
+            }
+            Queues.Clear();
+        }
+
+        #endregion // Pool Interface //
+
+        #region // Checksum //
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int GetChecksum()
+        {
+            unchecked
+            {
+                int hash = 17;
+                // The count is hashed first, so boards with different queue counts hash
+                // differently even when their queue checksums match. Queues are hashed from last
+                // to first.
+                hash = FNV1a.Hash(hash, Queues.Count);
+                for (int i = Queues.Count; --i >= 0;)
+                {
+                    hash = FNV1a.Hash(hash, Queues.Data[i].GetChecksum());
+                }
+                return hash;
+            }
+        }
+
+#endregion // Checksum //
+    }
+}

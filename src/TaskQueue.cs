@@ -1,0 +1,31 @@
+namespace Carbon.Simulation
+{
+    using System.Runtime.CompilerServices;
+    using Carbon.Core;
+    using Carbon.Core.Collections;
+
+    public class TaskQueue
+    {
+        /// <summary>The collection of tasks in this queue.</summary>
+        public readonly Collection<TaskBase> Tasks;
+
+        private bool mIsBlocking;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int GetChecksum()
+        {
+            var checksum = 0;
+            var taskCount = Tasks.Count;
+
+            for (var i = 0; i < taskCount; i++)
+            {
+                // Order-sensitive. Tasks [a, b] give 31 * a + b, while [b, a] give 31 * b + a.
+                checksum = unchecked((31 * checksum) + Tasks[i].GetChecksum());
+            }
+
+            return checksum;
+        }
+
+        public bool IsBlocking { [MethodImpl(MethodImplOptions.NoInlining)] get => mIsBlocking; [MethodImpl(MethodImplOptions.NoInlining)] set => mIsBlocking = value; }
+    }
+}

@@ -1,0 +1,19 @@
+using Carbon.Core;
+using Carbon.Core.Types;
+using Carbon.Core.Numerics;
+
+using static Carbon.Core.Assertion;
+
+namespace Carbon.Simulation
+{
+    /// <summary>
+    /// Count is not a queue; it is the number of queue types and can size arrays indexed by this
+    /// enum. Add new queues before it.
+    /// </summary>
+    public enum TaskQueueType
+    {
+        Default = 0,
+        Blocking,
+        Count
+    }
+}

@@ -1,0 +1,19 @@
+namespace Carbon.Simulation
+{
+    using Carbon.Core.Numerics.Q64;
+    using System.Runtime.CompilerServices;
+
+    public class TechProductionTask : Task<TechProductionTask>
+    {
+        /// <summary>
+        /// Priority is fixed at 4 times the base, which is 4. The setter ignores assignments.
+        /// </summary>
+        public override Real Priority { [MethodImpl(MethodImplOptions.NoInlining)]  get => mBasePriority * Real64.Four; [MethodImpl(MethodImplOptions.NoInlining)]  set { } }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override bool Validate(TaskValidationContext context)
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Carbon.Core;
+using Carbon.Core.Types;
+using Carbon.Core.Numerics;
+
+using static Carbon.Core.Assertion;
+
+namespace Carbon.Simulation
+{
+    public enum TransactionHandlingMode
+    {
+        Normal,
+        Ignore,
+        Defer,
+        MinimumAmount
+    }
+}

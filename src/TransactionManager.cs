@@ -1,0 +1,96 @@
+using System.Runtime.CompilerServices;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Pooling;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+    /// <summary>
+    /// Keeps one TransactionQueue per inventory key for an entity. Queues come from a static pool
+    /// shared by every manager of the same TEntity.
+    /// </summary>
+    public class TransactionManager<TEntity>
+        where TEntity : EntityType
+    {
+        #region Fields
+        /// <summary>
+        /// A stack pool of TransactionQueues that have been created, but aren't in use at the moment.
+        /// Using a stack-based approach enables the most-recently-used TransactionQueues to be spread out
+        /// throughout the process, rather than always recycling the same ones over and over.
+        /// </summary>
+        private static StackPool<TransactionQueue<TEntity>> sTransactionQueuePool;
+
+        private readonly SortedCollection<InventoryAttributes, TransactionQueue<TEntity>> mTransactionQueues;
+        public SortedCollection<InventoryAttributes, TransactionQueue<TEntity>> TransactionQueues
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mTransactionQueues; }
+        }
+        #endregion
+
+        #region Adding/Removing to Collection
+        /// <summary>
+        /// Add is not guarded against duplicates; how a key that is already present is handled
+        /// depends on SortedCollection.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void AddTransactionQueue(InventoryAttributes id, TransactionQueue<TEntity> queue)
+        {
+            mTransactionQueues.Add(id, queue);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TransactionQueue<TEntity> GetTransactionQueue(InventoryAttributes id)
+        {
+            TransactionQueue<TEntity> transactionQueue;
+            return mTransactionQueues.TryGetValue(id, out transactionQueue)
+                ? transactionQueue
+                : null;
+        }
+
+        /// <summary>
+        /// Only removes the entry; the queue is not given back to the pool here.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool RemoveTransactionQueue(InventoryAttributes id)
+        {
+            return mTransactionQueues.Remove(id);
+        }
+        #endregion
+
+        #region Pooling
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void InitializePool()
+        {
+            // Sized like the inventory pool, because each registered inventory gets exactly one
+            // queue.
+            sTransactionQueuePool = new StackPool<TransactionQueue<TEntity>>(
+                "TransactionManager<TEntity>.sTransactionQueuePool",
+                () => new TransactionQueue<TEntity>(),
+                InventoryManager<TEntity>.kInventoryPoolSize,
+                InventoryManager<TEntity>.kInventoryPoolGrowth);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void ShutdownPool()
+        {
+            sTransactionQueuePool.Clear();
+            sTransactionQueuePool = null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static TransactionQueue<TEntity> ReserveTransactionQueue()
+        {
+            TransactionQueue<TEntity> transactionQueue = (TransactionQueue<TEntity>)sTransactionQueuePool.Reserve();
+            return transactionQueue;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void ReleaseTransactionQueue(TransactionQueue<TEntity> transactionQueue)
+        {
+            sTransactionQueuePool.Release(transactionQueue);
+        }
+        #endregion
+    }
+}

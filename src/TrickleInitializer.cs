@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Events;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+    public sealed class TrickleInitializer
+    {
+        /// <summary>
+        /// Attaches trickles only when the blueprint lists some for this exact entity type.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void Initializer(
+            Entity<Sim> entity,
+            EntityBlueprintElement attributes,
+            EntityBlueprint entityBlueprint,
+            IEventBroadcaster eventBroadcaster)
+        {
+            EntityType entityType = entity.EntityType;
+
+            Dictionary<EntityType, Collection<TrickleAttributes>> trickleAttributes = entityBlueprint.Trickles;
+            if (trickleAttributes != null && trickleAttributes.ContainsKey(entityType))
+            {
+                eventBroadcaster.BroadcastEvent(new AttachTrickleComponentEvent(entity, trickleAttributes[entityType]));
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static EntityInitializer<Sim> CreateInitializer(IEventBroadcaster eventBroadcaster)
+        {
+            // The closure captures the broadcaster so the initializer fits the three-argument
+            // EntityInitializer signature.
+            return delegate(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
+            {
+                Initializer(entity, attributes, entityBlueprint, eventBroadcaster);
+            };
+        }
+    }
+}

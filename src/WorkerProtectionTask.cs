@@ -1,0 +1,16 @@
+using System.Threading.Tasks;
+
+
+namespace Carbon.Simulation
+{
+	/// <summary>
+	/// Validation always succeeds, so the task accepts any context.
+	/// </summary>
+	public class WorkerProtectionTask : Task<WorkerProtectionTask>
+	{
+		public override TaskValidateResult Validate(TaskValidationContext context)
+		{
+			return TaskValidateResult.Success;
+		}
+	}
+}
