@@ -23,7 +23,7 @@ namespace Carbon.Simulation
 
         #region Execution
 
-        protected sealed override ActionResult OnExecute(TState state, Entity<Sim> principal, Core.Services.Target<Sim> accessory, ref ActionContext actionContext, ActionDependencies dependencies, ActionThread thread)
+        protected sealed override ActionResult OnExecute(TState state, Entity<Sim> principal, Target<Sim> accessory, ref ActionContext actionContext, ActionDependencies dependencies, ActionThread thread)
         {
             //Gets the accessory entity, then resolves its relative entity
             Entity<Sim> accessoryEntity = accessory.UseTargetEntity ? accessory.TargetEntity : Entity<Sim>.None;

@@ -61,13 +61,6 @@ namespace Carbon.Simulation
         }
     }
 
-    /// <summary>
-    /// Holds no fields yet; it keeps a place next to the connectivity payload.
-    /// </summary>
-    public struct GridSightModifierPayload
-    {
-    }
-
     public struct GridModifierPayloads
     {
         public readonly GridConnectivityModifierPayload Connectivity;

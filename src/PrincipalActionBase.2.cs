@@ -11,6 +11,8 @@ namespace Carbon.Simulation
 	public abstract class PrincipalActionBase<TActionProvider> : ActionBase<TActionProvider>
 		where TActionProvider : ActionProviderBase
 	{
+		public override ActionProviderBase ActionProvider => mActionProvider;
+
 		protected PrincipalActionBase(TActionProvider actionProvider) : base(actionProvider) { }
 
 		protected override ActionResult OnExecute(ActionStateContainer stateContainer, ref ActionContext context, ActionDependencies dependencies, ActionThread thread)
