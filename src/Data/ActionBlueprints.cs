@@ -67,7 +67,7 @@ namespace Carbon.Simulation.Data
         protected override ActionBase CreateAction()
         {
             // The child reference is passed through unresolved, so LoopAction resolves it itself.
-            return new LoopAction(ActionToLoop, ExecutionMode, MaxIterations, UndoActionsOnSuccess);
+            return new LoopAction(this);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -149,17 +149,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            // A null ParallelActions array throws here, and an empty one gives a group with no
-            // children.
-            var parallelActions = new ActionBase[mParallelActions.Length];
-            for (int i = 0; i < parallelActions.Length; ++i)
-            {
-                // Each child reference is resolved through GetData at creation time, in array
-                // order.
-                parallelActions[i] = mParallelActions[i].GetData();
-            }
-
-            return new ParallelCompositeAction(parallelActions, this.ExecutionMode, this.UndoActionsOnSuccess);
+            return new ParallelCompositeAction(this);
         }
 
         private Reference<ActionProviderBase>[] mParallelActions;
@@ -212,16 +202,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            // A null SequentialActions array throws here, and an empty one gives a sequence with
-            // no children.
-            var sequentialActions = new ActionBase[mSequentialActions.Length];
-            for (int i = 0; i < sequentialActions.Length; ++i)
-            {
-                // The array order here sets the order in which the children run.
-                sequentialActions[i] = mSequentialActions[i].GetData();
-            }
-
-            return new SequentialCompositeAction(sequentialActions, this.UndoActionsOnSuccess);
+            return new SequentialCompositeAction(this);
         }
 
         private Reference<ActionProviderBase>[] mSequentialActions;
@@ -413,12 +394,9 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            // CreateAction reads the virtual properties, not the fields, so overrides in
-            // subclasses take effect, and PrincipalRequirement is set after construction.
-            return new ModifyVitalsAction(Operation, Amount, DamageModifiers, CanKill, VitalsExclusionAttributes, this.UndoActionsOnSuccess)
-            {
-                PrincipalRequirement = PrincipalRequirement
-            };
+            // The action reads the virtual properties, not the fields, so overrides in
+            // subclasses take effect.
+            return new ModifyVitalsAction(this);
         }
 
         private VitalsOperator mOperation;
@@ -512,13 +490,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            // The inventory reference is cloned, so each action gets its own copy instead of
-            // sharing the provider's reference.
-            return new ModifyInventoryAction(InventoryID.Clone(),
-                TransactionOperator,
-                TransactionUnit,
-                TransactionAmount,
-                UndoActionsOnSuccess);
+            return new ModifyInventoryAction(this);
         }
 
         private Reference<InventoryAttributes> mInventoryID;
@@ -635,9 +607,8 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            // The properties are passed unresolved and read through their virtual getters, so
-            // weapon overrides are used.
-            return new AreaOfEffectAction(ActionToExecute, AreaOfEffect, ImpactLocation, UndoActionsOnSuccess);
+            // The properties are read through their virtual getters, so weapon overrides are used.
+            return new AreaOfEffectAction(this);
         }
 
         private Reference<ActionProviderBase> mActionToExecute;

@@ -20,7 +20,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            return new Carbon.Simulation.AddTriggerVolumeAction();
+            return new Carbon.Simulation.AddTriggerVolumeAction(this);
         }
 
         [PropertyMetadata(true, "Trigger Volume", "", "The trigger volume being added or removed.")]

@@ -72,11 +72,7 @@ namespace Carbon.Simulation.Data
         protected override ActionBase CreateAction()
         {
             /* USER FUNCTION [START] */
-            AllEntitiesAction action = new AllEntitiesAction();
-            // Both references are copied as they stand at build time, so later edits to this
-            // provider do not reach actions already created.
-            action.FilterRequirement = this.filterRequirement;
-            action.ActionToExecute = this.actionToExecute;
+            AllEntitiesAction action = new AllEntitiesAction(this);
             return action;
             /* USER FUNCTION [END] */
         }

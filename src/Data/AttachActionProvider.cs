@@ -39,8 +39,7 @@ namespace Carbon.Simulation.Data
     protected override ActionBase CreateAction()
     {
       // Each call returns a new attach action bound to this provider.
-      AttachAction del = new AttachAction();
-      del.Initialize(this);
+      AttachAction del = new AttachAction(this);
 
       return del;
     }

@@ -21,7 +21,7 @@ namespace Carbon.Simulation.Data
 		/// <returns>The initialized action</returns>
 		protected override ActionBase CreateAction() {
 			// A new instance is made on every call, so no two actions share state.
-			return new DisabledAttackAction() { };
+			return new AttackAction(this);
 		}
 	}
 }

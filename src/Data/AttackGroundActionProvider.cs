@@ -24,8 +24,7 @@ namespace Carbon.Simulation.Data
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override ActionBase CreateAction()
     {
-      AttackGroundAction attack = new AttackGroundAction();
-      attack.Initialize(this);
+      AttackGroundAction attack = new AttackGroundAction(this);
       return attack;
     }
   }

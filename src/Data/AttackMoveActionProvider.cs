@@ -13,7 +13,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            return new Carbon.Simulation.AttackMoveAction();
+            return new Carbon.Simulation.AttackMoveAction(this);
         }
     }
 }

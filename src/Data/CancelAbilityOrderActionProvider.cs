@@ -56,7 +56,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            return  new Carbon.Simulation.CancelAbilityOrderAction();
+            return  new Carbon.Simulation.CancelAbilityOrderAction(this);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            return new Carbon.Simulation.ClearModelMaterialOverrideAction();
+            return new Carbon.Simulation.ClearModelMaterialOverrideAction(this);
         }
     }
 }

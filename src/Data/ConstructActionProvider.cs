@@ -63,12 +63,7 @@ namespace Carbon.Simulation.Data
 		/// </summary>
 		/// <returns>The initialized action</returns>
 		protected override ActionBase CreateAction() {
-			// DeployerBlueprint has no RequiredReference, unlike BlueprintToConstruct, so its path
-			// is read even when no deployer blueprint is chosen.
-			return new ConstructActionBase() {
-				BlueprintName = BlueprintToConstruct.GetPath(),
-				DeployerBlueprintName = DeployerBlueprint.GetPath()
-			};
+			return new ConstructAction(this);
 		}
 	}
 }

@@ -18,8 +18,7 @@ namespace Carbon.Simulation.Data
     protected override ActionBase CreateAction()
     {
       // Carries no settings; the detach behavior comes from the attach provider's DetachOption.
-      DetachAction del = new DetachAction();
-      del.Initialize(this);
+      DetachAction del = new DetachAction(this);
 
       return del;
     }

@@ -30,7 +30,7 @@ namespace Carbon.Simulation.Data
         private EventTriggerCollection<DisplacementTriggerEventID, DisplacementSimEventTrigger> mEventTriggers;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected override ActionBase CreateAction() { return new DisplaceEntityAction(); }
+        protected override ActionBase CreateAction() { return new DisplaceEntityAction(this); }
 
         [PropertyMetadata(true, "Relative To", "Displacement", "Whether the displacement should be calculated relative to the origin or the target.")]
         public DisplacementRelativity RelativeTo

@@ -40,11 +40,7 @@ namespace Carbon.Simulation.Data
 		/// </summary>
 		/// <returns>The initialized action</returns>
 		protected override ActionBase CreateAction() {
-			// Hands over the resolved provider, so the reference has to be set before the action
-			// is built.
-			return new EntityAccessoryActionBase() {
-				ActionToExecute = ActionToExecute.Value
-			};
+			return new EntityAccessoryAction(this);
 		}
 	}
 }

@@ -60,12 +60,7 @@ namespace Carbon.Simulation.Data
 		/// Creates a new <see cref="IJsonAction">JSON action</see> to send to the <see cref="IAttributeDatabase"/>.
 		/// </summary>
 		protected override ActionBase CreateAction() {
-			// The nested provider is passed as a resolved value, not a path. It is dereferenced
-			// without a null check.
-			return new EntityCommanderAllianceAction() {
-				ActionToExecute = ActionToExecute.Value,
-				DiplomacyStateFilter = DiplomacyFilter
-			};
+			return new EntityCommanderAllianceAction(this);
 		}
 	}
 }

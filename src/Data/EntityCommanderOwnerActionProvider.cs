@@ -43,11 +43,7 @@ namespace Carbon.Simulation.Data
 		/// Creates a new <see cref="IJsonAction">JSON action</see> to send to the <see cref="IAttributeDatabase"/>.
 		/// </summary>
 		protected override ActionBase CreateAction() {
-			// Dereferences ActionToExecute with no null check, relying on RequiredReference to
-			// make sure it is set.
-			return new EntityCommanderOwnerAction() {
-				ActionToExecute = ActionToExecute.Value
-			};
+			return new EntityCommanderOwnerAction(this);
 		}
 	}
 }

@@ -45,7 +45,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            return new ExecuteScriptAction();
+            return new ExecuteScriptAction(this);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

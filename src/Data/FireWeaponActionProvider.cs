@@ -80,14 +80,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            // Every call builds a new action from the current property values, so editing the
-            // provider later changes only actions created after the edit.
-            return new FireWeaponAction
-            {
-                WeaponBlueprint = this.WeaponBlueprint,
-                WeaponTargetingAttributes = this.WeaponTargetingAttributes,
-                CycleCount = this.CycleCount,
-            };
+            return new FireWeaponAction(this);
         }
     }
 }

@@ -46,8 +46,7 @@ namespace Carbon.Simulation.Data
     protected override ActionBase CreateAction()
     {
       // Each call returns a new follow action that reads these distances from this provider.
-      FollowAction result = new FollowAction();
-      result.Initialize(this);
+      FollowAction result = new FollowAction(this);
 
       return result;
     }

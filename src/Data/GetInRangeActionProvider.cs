@@ -14,7 +14,7 @@ namespace Carbon.Simulation.Data
 		/// </summary>
 		/// <returns>The initialized action</returns>
 		protected override ActionBase CreateAction() {
-			return new GetInRangeAction();
+			return new GetInRangeAction(this);
 		}
 	}
 }

@@ -29,7 +29,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            return new Carbon.Simulation.GrantVitalsAction();
+            return new Carbon.Simulation.GrantVitalsAction(this);
         }
     }
 }

@@ -10,9 +10,7 @@ namespace Carbon.Simulation.Data
         /// </summary>
         protected override ActionBase CreateAction()
         {
-            HarvestActionAttributes a = new HarvestActionAttributes();
-            a.AccessoryType = AccessoryType;
-            a.AccessoryId = AccessoryId;
+            HarvestAction a = new HarvestAction(this);
             return a;
         }
     }

@@ -149,10 +149,7 @@ namespace Carbon.Simulation.Data
 		/// </summary>
 		/// <returns>The initialized action</returns>
 		protected override ActionBase CreateAction() {
-			// Amount, duration and interval become whole numbers first. The two times are then
-			// scaled from seconds to milliseconds, so a Duration of 3 becomes 3000 and an
-			// IntervalLength of 1 becomes 1000.
-			return new HealthOverTimeAction(Amount.ToInt(), Duration.ToInt() * 1000, IntervalLength.ToInt() * 1000, Operation, CanKill, VitalsExclusionAttributes?.Vitals);
+			return new HealthOverTimeAction(this);
 		}
 	}
 }

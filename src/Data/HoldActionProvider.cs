@@ -18,8 +18,7 @@ namespace Carbon.Simulation.Data
     protected override ActionBase CreateAction()
     {
       // Carries no settings of its own; each call returns a new hold action.
-      HoldAction del = new HoldAction();
-      del.Initialize(this);
+      HoldAction del = new HoldAction(this);
 
       return del;
     }

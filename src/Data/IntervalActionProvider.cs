@@ -58,8 +58,7 @@ namespace Carbon.Simulation.Data
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override ActionBase CreateAction()
     {
-      IntervalAction del = new IntervalAction();
-      del.Initialize(this);
+      IntervalAction del = new IntervalAction(this);
 
       return del;
     }

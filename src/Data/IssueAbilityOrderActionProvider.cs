@@ -38,13 +38,9 @@ namespace Carbon.Simulation.Data
             set { _enqueueOption = value; }
         }
 
-        /// <summary>
-        /// The current property values are passed in when the action is built, so the action
-        /// carries the settings it was created with.
-        /// </summary>
         protected override ActionBase CreateAction()
         {
-            var action = new IssueAbilityOrderAction(Ability, TargetFinderAttributes, EnqueueOption);
+            var action = new IssueAbilityOrderAction(this);
             return action;
         }
     }

@@ -11,10 +11,7 @@ namespace Carbon.Simulation.Data
         /// </summary>
         protected override ActionBase CreateAction()
         {
-            LoadEntityActionAttributes a = new LoadEntityActionAttributes();
-
-            a.AccessoryType = AccessoryType;
-            a.AccessoryId = AccessoryId;
+            LoadEntityAction a = new LoadEntityAction(this);
 
             return a;
         }

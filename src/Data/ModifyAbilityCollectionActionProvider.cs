@@ -37,7 +37,7 @@ namespace Carbon.Simulation.Data
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override ActionBase CreateAction()
     {
-      return new ModifyAbilityCollectionAction().Initialize(this);
+      return new ModifyAbilityCollectionAction(this);
     }
   }
 }

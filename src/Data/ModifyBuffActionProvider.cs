@@ -66,12 +66,7 @@ namespace Carbon.Simulation.Data
 		/// </summary>
 		/// <returns>The initialized action</returns>
 		protected override ActionBase CreateAction() {
-			// Sends whatever ResolveBuffs last produced. Edits to BuffsToApply made after that
-			// call are not seen here.
-			return new ModifyBuffActionBase() {
-				SerializedBuffs = ResolvedBuffs,
-				ModifyParameter = BuffModification
-			};
+			return new ModifyBuffAction(this);
 		}
 
 		/// <summary>

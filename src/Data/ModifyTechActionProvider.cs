@@ -61,12 +61,7 @@ namespace Carbon.Simulation.Data
 		/// </summary>
 		/// <returns>The initialized action</returns>
 		protected override ActionBase CreateAction() {
-			// TechToModify is marked RequiredReference and is dereferenced here without a null
-			// check.
-			return new ModifyTechActionBase() {
-				TechName = TechToModify.GetPath(),
-				ModifyParameter = ModifyAction
-			};
+			return new ModifyTechAction(this);
 		}
 	}
 }

@@ -58,13 +58,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            // Each call builds a fresh action from the current values; no state is shared between
-            // the actions it creates.
-            return new ModifyWeaponsEnabledAction
-            {
-                SetWeaponsEnabled = SetWeaponsEnabled,
-                TagsAttributes = TagsAttributes,
-            };
+            return new ModifyWeaponsEnabledAction(this);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Carbon.Simulation.Data
 		/// </summary>
 		/// <returns>The initialized action</returns>
 		protected override ActionBase CreateAction() {
-			return new MoveAction();
+			return new MoveAction(this);
 		}
 	}
 }

@@ -121,13 +121,7 @@ namespace Carbon.Simulation.Data
 		/// Creates the action out of the attribute data.
 		/// </summary>
 		protected override ActionBase CreateAction() {
-			// Triggers are handed over as the same collection object, so the random sets filled at
-			// load time go with the action.
-			return new ProduceEntityAction() {
-				AccessoryPlan = BlueprintToProduce.GetPath(),
-				Amount = AmountToProduce,
-				Triggers = ProductionTriggers
-			};
+			return new ProduceEntityAction(this);
 		}
 	}
 }

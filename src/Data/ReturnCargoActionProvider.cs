@@ -10,9 +10,7 @@ namespace Carbon.Simulation.Data
         /// </summary>
         protected override ActionBase CreateAction()
         {
-            ReturnCargoActionAttributes a = new ReturnCargoActionAttributes();
-            a.AccessoryType = AccessoryType;
-            a.AccessoryId = AccessoryId;
+            ReturnCargoAction a = new ReturnCargoAction(this);
 
             return a;
         }

@@ -67,11 +67,7 @@ namespace Carbon.Simulation.Data
         protected override ActionBase CreateAction()
         {
             /* USER FUNCTION [START] */
-            SetAnimationBoolAction action = new SetAnimationBoolAction();
-            // The settings are copied at build time; later edits do not change actions already
-            // built.
-            action.Parameter = this.parameter;
-            action.Value = this.animationValue;
+            SetAnimationBoolAction action = new SetAnimationBoolAction(this);
             return action;
             /* USER FUNCTION [END] */
         }

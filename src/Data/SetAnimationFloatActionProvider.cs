@@ -45,7 +45,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            return new Carbon.Simulation.SetAnimationFloatAction();
+            return new Carbon.Simulation.SetAnimationFloatAction(this);
         }
     }
 }

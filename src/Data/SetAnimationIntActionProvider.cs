@@ -68,10 +68,7 @@ namespace Carbon.Simulation.Data
         protected override ActionBase CreateAction()
         {
             /* USER FUNCTION [START] */
-            SetAnimationIntAction action = new SetAnimationIntAction();
-            // The name and value are copied into a new action each time one is built.
-            action.Parameter = this.parameter;
-            action.Value = this.animationValue;
+            SetAnimationIntAction action = new SetAnimationIntAction(this);
             return action;
             /* USER FUNCTION [END] */
         }

@@ -52,9 +52,7 @@ namespace Carbon.Simulation.Data
         protected override ActionBase CreateAction()
         {
             /* USER FUNCTION [START] */
-            SetAnimationTriggerAction action = new SetAnimationTriggerAction();
-            // Only the trigger name is copied; firing it is the action's job.
-            action.Trigger = this.trigger;
+            SetAnimationTriggerAction action = new SetAnimationTriggerAction(this);
             return action;
             /* USER FUNCTION [END] */
         }

@@ -19,7 +19,7 @@ namespace Carbon.Simulation.Data
         /// </summary>
         protected override ActionBase CreateAction()
         {
-            return new SetModelMaterialByDiplomacyStateAction();
+            return new SetModelMaterialByDiplomacyStateAction(this);
         }
 
         /// <summary>

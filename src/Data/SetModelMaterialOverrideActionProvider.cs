@@ -28,7 +28,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            return new Carbon.Simulation.SetModelMaterialOverrideAction();
+            return new Carbon.Simulation.SetModelMaterialOverrideAction(this);
         }
     }
 }

@@ -45,9 +45,7 @@ namespace Carbon.Simulation.Data
         protected override ActionBase CreateAction()
         {
             /* USER FUNCTION [START] */
-            StopBoundFXAction action = new StopBoundFXAction();
-            // Only the reference is passed; resolving it is left to the action.
-            action.OneShotFXRef = this.oneShotFXRef;
+            StopBoundFXAction action = new StopBoundFXAction(this);
 
             return action;
             /* USER FUNCTION [END] */

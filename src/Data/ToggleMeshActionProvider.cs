@@ -64,11 +64,7 @@ namespace Carbon.Simulation.Data
         protected override ActionBase CreateAction()
         {
             /* USER FUNCTION [START] */
-            ToggleMeshAction action = new ToggleMeshAction();
-            // Copies both settings into the action; the enum's default value is used if the
-            // designer never picks one.
-            action.Submesh = this.submesh;
-            action.MeshShown = this.meshShown;
+            ToggleMeshAction action = new ToggleMeshAction(this);
             return action;
             /* USER FUNCTION [END] */
         }

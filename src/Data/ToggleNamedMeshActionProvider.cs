@@ -70,10 +70,7 @@ namespace Carbon.Simulation.Data
         protected override ActionBase CreateAction()
         {
             /* USER FUNCTION [START] */
-            ToggleNamedMeshAction action = new ToggleNamedMeshAction();
-            // The name and visibility flag are copied into a new action on each build.
-            action.Submesh = this.submesh;
-            action.MeshShown = this.meshShown;
+            ToggleNamedMeshAction action = new ToggleNamedMeshAction(this);
             return action;
             /* USER FUNCTION [END] */
         }

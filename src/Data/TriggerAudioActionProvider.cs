@@ -46,10 +46,7 @@ namespace Carbon.Simulation.Data
         protected override ActionBase CreateAction()
         {
             /* USER FUNCTION [START] */
-            TriggerAudioAction action = new TriggerAudioAction();
-            // Reads through the property rather than the field; the two are the same value since
-            // the accessors do nothing else.
-            action.AudioEvent = AudioEvent;
+            TriggerAudioAction action = new TriggerAudioAction(this);
             return action;
             /* USER FUNCTION [END] */
         }

@@ -44,9 +44,7 @@ namespace Carbon.Simulation.Data
         protected override ActionBase CreateAction()
         {
             /* USER FUNCTION [START] */
-            TriggerBoundFXAction action = new TriggerBoundFXAction();
-            // The reference is copied as is; it is not resolved or checked here.
-            action.OneShotFXRef = this.oneShotFXRef;
+            TriggerBoundFXAction action = new TriggerBoundFXAction(this);
 
             return action;
             /* USER FUNCTION [END] */

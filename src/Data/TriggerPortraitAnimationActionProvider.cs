@@ -51,10 +51,7 @@ namespace Carbon.Simulation.Data
         protected override ActionBase CreateAction()
         {
             /* USER FUNCTION [START] */
-            TriggerPortraitAnimationAction action = new TriggerPortraitAnimationAction();
-            // The enum value is copied by value, so the action keeps the type chosen when it was
-            // built.
-            action.TriggerType = this.triggerType;
+            TriggerPortraitAnimationAction action = new TriggerPortraitAnimationAction(this);
 
             return action;
             /* USER FUNCTION [END] */

@@ -27,7 +27,7 @@ namespace Carbon.Simulation.Data
         /// </summary>
         protected override ActionBase CreateAction()
         {
-            return new TriggerSpeechAction();
+            return new TriggerSpeechAction(this);
         }
     }
 }

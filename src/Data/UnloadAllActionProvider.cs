@@ -10,7 +10,7 @@ namespace Carbon.Simulation.Data
         /// </summary>
         protected override ActionBase CreateAction()
         {
-            return new UnloadAllActionAttributes();
+            return new UnloadAllAction(this);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Carbon.Simulation.Data
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override ActionBase CreateAction()
     {
-      return new UnlockAbilityAction().Initialize(this);
+      return new UnlockAbilityAction(this);
     }
   }
 }

@@ -40,9 +40,7 @@ namespace Carbon.Simulation.Data
 		/// </summary>
 		/// <returns>The initialized <see cref="IJsonAction"/> .</returns>
 		protected override ActionBase CreateAction() {
-			// Seconds are turned into a whole number before scaling to milliseconds, so a WaitTime
-			// of 2 gives 2000.
-			return new WaitAction(WaitTime.ToInt() * 1000);
+			return new WaitAction(this);
 		}
 
 		/// <summary>
