@@ -38,7 +38,7 @@ namespace Carbon.Simulation
     /// </summary>
     public sealed override StatUpdaterBase CreateStatUpdater()
     {
-      return new EntitiesProducedScoreStatUpdater();
+      return new EntitiesProducedScoreStatUpdater(this);
     }
 
     #endregion
