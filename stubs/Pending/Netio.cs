@@ -13,7 +13,6 @@ namespace Carbon.Core.Numerics.Q64
 
     public struct Vector3
     {
-        public Real X, Y, Z;
     }
 }
 
@@ -21,7 +20,6 @@ namespace Carbon.Core.Entities
 {
     public struct Entity<TEntity>
     {
-        public int Id;
     }
 }
 

@@ -12,7 +12,7 @@ using Carbon.Network;
 
 namespace Carbon.Core.IO.Streams
 {
-    public class BinaryStreamWriter : IDisposable
+    public class BinaryStreamWriter
     {
         // A writer without a stream only measures: it counts the bytes it is given.
         private readonly Stream mStream;
@@ -139,9 +139,9 @@ namespace Carbon.Core.IO.Streams
             BinaryObjectSerializer.Write(this, array);
         }
 
+        // Nothing is buffered and the stream belongs to the caller, which may have closed it already.
         public void Dispose()
         {
-            mStream?.Flush();
         }
 
         private void WriteSpan(ReadOnlySpan<byte> bytes)
