@@ -1,0 +1,14 @@
+// Stands in for the absent engine: base of all events, and the handler delegate.
+namespace Carbon.Core.Events
+{
+    public delegate void EventHandler<T>(T evt) where T : EventBase;
+
+    public abstract class EventBase
+    {
+        public virtual bool IsRuntimeEvent => true;
+
+        protected virtual void OnEventReleased()
+        {
+        }
+    }
+}
