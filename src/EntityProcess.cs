@@ -29,13 +29,13 @@ namespace Carbon.Simulation
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void AddHandler<T>(EventHandler<T> handler) where T : EventBase
+        public void AddHandler<T>(Carbon.Core.Events.EventHandler<T> handler) where T : EventBase
         {
             mEventSystem.AddHandler(handler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void RemoveHandler<T>(EventHandler<T> handler) where T : EventBase
+        public void RemoveHandler<T>(Carbon.Core.Events.EventHandler<T> handler) where T : EventBase
         {
             mEventSystem.RemoveHandler(handler);
         }
