@@ -7,6 +7,9 @@ namespace Carbon.Core.Events
     {
         public virtual bool IsRuntimeEvent => true;
 
+        // False for events that stay out of the lock-step event checksum.
+        public virtual bool IsCheckSum => true;
+
         protected virtual void OnEventReleased()
         {
         }
