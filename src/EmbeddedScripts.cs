@@ -82,7 +82,7 @@ namespace Carbon.Simulation
 
                 function unpickle(s)
                 if type(s) ~= ""string"" then
-                    error(""can't unpickle a ""..type(s)..."", only strings"")
+                    error(""can't unpickle a ""..type(s).."", only strings"")
                 end
                 local gentables = load(""return ""..s)
                 local tables = gentables()
