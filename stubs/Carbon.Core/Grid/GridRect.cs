@@ -10,8 +10,8 @@ namespace Carbon.Core.Grid
         public static readonly GridRect Empty = Zero;
         public static readonly GridRect None = Zero;
 
-        public readonly int Columns;
-        public readonly int Rows;
+        public readonly ushort Columns;
+        public readonly ushort Rows;
         public readonly Real CellWidth;
         public readonly Vector2 AnchorCorner;
 
@@ -19,7 +19,7 @@ namespace Carbon.Core.Grid
         {
         }
 
-        public GridRect(int columns, int rows, Real cellWidth, Vector2 anchorCorner)
+        public GridRect(ushort columns, ushort rows, Real cellWidth, Vector2 anchorCorner)
         {
             Columns = columns;
             Rows = rows;
