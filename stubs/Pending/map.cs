@@ -14,6 +14,8 @@ namespace Carbon.Core.Numerics.Q64
         public static readonly Real Zero = new Real(0);
         public static readonly Real One = new Real(1L << 32);
 
+        public static Real UnsafeFromFloat(float value) => new Real((long)(value * 4294967296.0));
+        public static float UnsafeFloatValue(Real value) => (float)(value.mRaw / 4294967296.0);
         public static implicit operator Real(int value) => new Real((long)value << 32);
         public static explicit operator long(Real value) => value.mRaw >> 32;
 

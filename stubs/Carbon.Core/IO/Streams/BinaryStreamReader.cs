@@ -125,7 +125,7 @@ namespace Carbon.Core.IO.Streams
 
         public T ReadValue<T>() => Read<T>();
 
-        public Entity<T> ReadEntity<T>() => Read<Entity<T>>();
+        public Entity<T> ReadEntity<T>() where T : EntityType => Read<Entity<T>>();
 
         // False for a null collection (count -1).
         public bool ReadCollectionSize(out int count)
@@ -150,7 +150,7 @@ namespace Carbon.Core.IO.Streams
             }
         }
 
-        public void ReadEntityCollection<T>(Collection<Entity<T>> destination) => ReadCollection(destination);
+        public void ReadEntityCollection<T>(Collection<Entity<T>> destination) where T : EntityType => ReadCollection(destination);
 
         public void Read<T>(ref T value) => value = Read<T>();
 

@@ -96,7 +96,7 @@ namespace Carbon.Core.IO.Streams
 
         public void WriteValue<T>(T value) => Write(value);
 
-        public void WriteEntity<T>(Entity<T> entity) => Write(entity);
+        public void WriteEntity<T>(Entity<T> entity) where T : EntityType => Write(entity);
 
         // A count (-1 for null), then each element as its bytes.
         public void WriteCollection<T>(Collection<T> values)
@@ -115,7 +115,7 @@ namespace Carbon.Core.IO.Streams
 
         public void Write<T>(Collection<T> values) => WriteCollection(values);
 
-        public void WriteEntityCollection<T>(Collection<Entity<T>> values) => WriteCollection(values);
+        public void WriteEntityCollection<T>(Collection<Entity<T>> values) where T : EntityType => WriteCollection(values);
 
         // A value type without references is written as its bytes; the hosts in use are little-endian.
         public void Write<T>(T value)
