@@ -1,0 +1,28 @@
+// Stands in for the absent engine: circle on the ground plane.
+namespace Carbon.Core.Numerics.Q64
+{
+    public struct Circle
+    {
+        public Vector2 Center;
+        public Real Radius;
+
+        public Circle(Vector2 origin, Real radius)
+        {
+            Center = origin;
+            Radius = radius;
+        }
+
+        public static Circle From(Vector2 origin, Real radius) => new Circle(origin, radius);
+
+        public bool Contains(Vector2 point) => Vector2.SqrDistance(Center, point) <= Radius * Radius;
+
+        public bool Overlaps(Circle other)
+        {
+            Real reach = Radius + other.Radius;
+            return Vector2.SqrDistance(Center, other.Center) <= reach * reach;
+        }
+
+        // Gap between the two rims; negative when they overlap.
+        public static Real Distance(Circle a, Circle b) => Vector2.Distance(a.Center, b.Center) - a.Radius - b.Radius;
+    }
+}

@@ -1,0 +1,27 @@
+// Stands in for the absent engine: heading on the ground plane, an angle in radians (0 faces +X, counter-clockwise).
+namespace Carbon.Core.Numerics.Q64
+{
+    public struct Orientation2
+    {
+        public static readonly Orientation2 Zero = default;
+        public static readonly Orientation2 LocalForward = default;
+
+        public Real Angle;
+
+        public Orientation2(Real angle)
+        {
+            Angle = angle;
+        }
+
+        public Vector2 Forward => new Vector2(Real.Cos(Angle), Real.Sin(Angle));
+
+        public Vector2 Right => new Vector2(Real.Sin(Angle), -Real.Cos(Angle));
+
+        public static Orientation2 FromDirection(Vector2 direction) => new Orientation2(Real.Atan2(direction.Y, direction.X));
+
+        public static Orientation2 FromDirectionOrDefault(Vector2 direction, Orientation2 fallback)
+        {
+            return direction == Vector2.Zero ? fallback : FromDirection(direction);
+        }
+    }
+}

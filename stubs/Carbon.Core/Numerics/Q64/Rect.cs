@@ -1,0 +1,30 @@
+// Stands in for the absent engine: axis-aligned rectangle on the ground plane.
+namespace Carbon.Core.Numerics.Q64
+{
+    public struct Rect
+    {
+        public static readonly Rect Zero = default;
+
+        public Vector2 Min;
+        public Vector2 Max;
+
+        public Rect(Vector2 center, Real width, Real height)
+        {
+            Vector2 half = new Vector2(width / 2, height / 2);
+            Min = center - half;
+            Max = center + half;
+        }
+
+        public static Rect Create(Vector2 min, Vector2 max) => new Rect { Min = min, Max = max };
+
+        public Vector2 Center => (Min + Max) / 2;
+
+        public Real Width => Max.X - Min.X;
+
+        public Real Height => Max.Y - Min.Y;
+
+        public bool Contains(Vector2 point) => point.X >= Min.X && point.X <= Max.X && point.Y >= Min.Y && point.Y <= Max.Y;
+
+        public bool Overlaps(Rect other) => Min.X <= other.Max.X && other.Min.X <= Max.X && Min.Y <= other.Max.Y && other.Min.Y <= Max.Y;
+    }
+}

@@ -1,0 +1,58 @@
+// Stands in for the absent engine: 2D vector of Q32.32 reals (ground plane).
+namespace Carbon.Core.Numerics.Q64
+{
+    using System;
+
+    public struct Vector2 : IEquatable<Vector2>
+    {
+        public static readonly Vector2 Zero = default;
+        public static readonly Vector2 One = new Vector2(1, 1);
+
+        public Real X;
+        public Real Y;
+
+        public Vector2(Real x, Real y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public Real SqrMagnitude => X * X + Y * Y;
+
+        public Real Magnitude => Real.Sqrt(SqrMagnitude);
+
+        public Real Length => Magnitude;
+
+        public Vector2 Normalized
+        {
+            get
+            {
+                Real length = Magnitude;
+                return length == Real.Zero ? Zero : new Vector2(X / length, Y / length);
+            }
+        }
+
+        public static Real Dot(Vector2 a, Vector2 b) => a.X * b.X + a.Y * b.Y;
+
+        public static Real SqrDistance(Vector2 a, Vector2 b) => (a - b).SqrMagnitude;
+
+        public static Real Distance(Vector2 a, Vector2 b) => (a - b).Magnitude;
+
+        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.X + b.X, a.Y + b.Y);
+        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.X - b.X, a.Y - b.Y);
+        public static Vector2 operator -(Vector2 a) => new Vector2(-a.X, -a.Y);
+        public static Vector2 operator *(Vector2 a, Real b) => new Vector2(a.X * b, a.Y * b);
+        public static Vector2 operator *(Real a, Vector2 b) => new Vector2(a * b.X, a * b.Y);
+        public static Vector2 operator /(Vector2 a, Real b) => new Vector2(a.X / b, a.Y / b);
+        public static bool operator ==(Vector2 a, Vector2 b) => a.X == b.X && a.Y == b.Y;
+        public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
+
+        public bool Equals(Vector2 other) => this == other;
+
+        public override bool Equals(object obj) => obj is Vector2 other && this == other;
+
+        public override int GetHashCode() => HashCode.Combine(X, Y);
+
+        public override string ToString() => $"({X}, {Y})";
+    }
+}

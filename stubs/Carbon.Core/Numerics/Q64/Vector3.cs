@@ -1,0 +1,62 @@
+// Stands in for the absent engine: 3D vector of Q32.32 reals; X and Z lie on the ground, Y is height.
+namespace Carbon.Core.Numerics.Q64
+{
+    using System;
+
+    public struct Vector3 : IEquatable<Vector3>
+    {
+        public static readonly Vector3 Zero = default;
+
+        public Real X;
+        public Real Y;
+        public Real Z;
+
+        public Vector3(Real x, Real y, Real z)
+        {
+            X = x;
+            Y = y;
+            Z = z;
+        }
+
+        public Vector3(Vector2 xz, Real y)
+        {
+            X = xz.X;
+            Y = y;
+            Z = xz.Y;
+        }
+
+        public Vector2 XZ => new Vector2(X, Z);
+
+        public Real SqrMagnitude => X * X + Y * Y + Z * Z;
+
+        public Real Magnitude => Real.Sqrt(SqrMagnitude);
+
+        public Vector3 Normalized
+        {
+            get
+            {
+                Real length = Magnitude;
+                return length == Real.Zero ? Zero : this / length;
+            }
+        }
+
+        public static Real Dot(Vector3 a, Vector3 b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
+
+        public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+        public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+        public static Vector3 operator -(Vector3 a) => new Vector3(-a.X, -a.Y, -a.Z);
+        public static Vector3 operator *(Vector3 a, Real b) => new Vector3(a.X * b, a.Y * b, a.Z * b);
+        public static Vector3 operator *(Real a, Vector3 b) => b * a;
+        public static Vector3 operator /(Vector3 a, Real b) => new Vector3(a.X / b, a.Y / b, a.Z / b);
+        public static bool operator ==(Vector3 a, Vector3 b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
+        public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
+
+        public bool Equals(Vector3 other) => this == other;
+
+        public override bool Equals(object obj) => obj is Vector3 other && this == other;
+
+        public override int GetHashCode() => HashCode.Combine(X, Y, Z);
+
+        public override string ToString() => $"({X}, {Y}, {Z})";
+    }
+}
