@@ -12,11 +12,13 @@ namespace Carbon.Core.Numerics.Q64
             Radius = radius;
         }
 
+        public Vector2 Position => Center;
+
         public static Circle From(Vector2 origin, Real radius) => new Circle(origin, radius);
 
         public bool Contains(Vector2 point) => Vector2.SqrDistance(Center, point) <= Radius * Radius;
 
-        public bool Overlaps(Circle other)
+        public bool IsOverlappedBy(Circle other)
         {
             Real reach = Radius + other.Radius;
             return Vector2.SqrDistance(Center, other.Center) <= reach * reach;

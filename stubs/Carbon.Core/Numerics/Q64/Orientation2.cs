@@ -13,6 +13,11 @@ namespace Carbon.Core.Numerics.Q64
             Angle = angle;
         }
 
+        public Orientation2(Degree angle)
+        {
+            Angle = angle.Radians;
+        }
+
         public Vector2 Forward => new Vector2(Real.Cos(Angle), Real.Sin(Angle));
 
         public Vector2 Right => new Vector2(Real.Sin(Angle), -Real.Cos(Angle));

@@ -12,10 +12,12 @@ namespace Carbon.Core.Numerics.Q64
         public static readonly Real One = new Real(kOneRaw, true);
         public static readonly Real Two = new Real(2 * kOneRaw, true);
         public static readonly Real Half = new Real(kOneRaw / 2, true);
+        public static readonly Real OneHalf = Half;
         public static readonly Real Ten = new Real(10 * kOneRaw, true);
         public static readonly Real Pi = new Real(13493037705L, true);
         public static readonly Real HalfPi = new Real(6746518852L, true);
         public static readonly Real TwoPi = new Real(26986075409L, true);
+        public static readonly Real DegToRad = new Real(74961321L, true);
         public static readonly Real MaxValue = new Real(long.MaxValue, true);
         public static readonly Real MinValue = new Real(long.MinValue, true);
 
@@ -34,6 +36,20 @@ namespace Carbon.Core.Numerics.Q64
         public long RawValue => mRaw;
 
         public static Real FromRawValue(long raw) => new Real(raw, true);
+
+        public static Real FromInt(int value) => new Real(value);
+
+        public bool IsZero => mRaw == 0;
+
+        // A fixed-point number is never infinite nor NaN.
+        public bool IsFiniteAndNotNaN() => true;
+
+        public Real Squared() => this * this;
+
+        // Whole part, rounded towards minus infinity.
+        public int ToInt() => (int)(mRaw >> kFractionBits);
+
+        public int GetChecksum() => (int)mRaw ^ (int)(mRaw >> 32);
 
         public static implicit operator Real(int value) => new Real(value);
         public static explicit operator Real(long value) => new Real(value << kFractionBits, true);

@@ -1,6 +1,14 @@
 // Stands in for the absent engine: axis-aligned rectangle on the ground plane.
 namespace Carbon.Core.Numerics.Q64
 {
+    public enum RectCorner
+    {
+        BottomLeft,
+        TopLeft,
+        BottomRight,
+        TopRight,
+    }
+
     public struct Rect
     {
         public static readonly Rect Zero = default;
@@ -15,13 +23,37 @@ namespace Carbon.Core.Numerics.Q64
             Max = center + half;
         }
 
+        public Rect(Vector2 center, Vector2 size)
+            : this(center, size.X, size.Y)
+        {
+        }
+
         public static Rect Create(Vector2 min, Vector2 max) => new Rect { Min = min, Max = max };
 
         public Vector2 Center => (Min + Max) / 2;
 
+        public Vector2 Corner(RectCorner corner)
+        {
+            switch (corner)
+            {
+                case RectCorner.BottomLeft:
+                    return Min;
+                case RectCorner.TopLeft:
+                    return new Vector2(Min.X, Max.Y);
+                case RectCorner.BottomRight:
+                    return new Vector2(Max.X, Min.Y);
+                default:
+                    return Max;
+            }
+        }
+
+        public Vector2 Size => Max - Min;
+
         public Real Width => Max.X - Min.X;
 
         public Real Height => Max.Y - Min.Y;
+
+        public int GetChecksum() => Min.GetChecksum() * 31 + Max.GetChecksum();
 
         public bool Contains(Vector2 point) => point.X >= Min.X && point.X <= Max.X && point.Y >= Min.Y && point.Y <= Max.Y;
 

@@ -32,6 +32,15 @@ namespace Carbon.Core.Numerics.Q64
             }
         }
 
+        public int GetChecksum() => X.GetChecksum() * 31 + Y.GetChecksum();
+
+        // Equal within a few units of the last place, so rounding in fixed-point steps does not matter.
+        public static bool AlmostEqual(Vector2 a, Vector2 b)
+        {
+            const long kTolerance = 16;
+            return System.Math.Abs(a.X.RawValue - b.X.RawValue) <= kTolerance && System.Math.Abs(a.Y.RawValue - b.Y.RawValue) <= kTolerance;
+        }
+
         public static Real Dot(Vector2 a, Vector2 b) => a.X * b.X + a.Y * b.Y;
 
         public static Real SqrDistance(Vector2 a, Vector2 b) => (a - b).SqrMagnitude;

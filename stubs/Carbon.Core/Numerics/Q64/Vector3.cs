@@ -40,6 +40,14 @@ namespace Carbon.Core.Numerics.Q64
             }
         }
 
+        public Vector3 ClampMagnitude(Real maxLength)
+        {
+            Real sqrLength = SqrMagnitude;
+            return sqrLength > maxLength * maxLength ? this * (maxLength / Real.Sqrt(sqrLength)) : this;
+        }
+
+        public int GetChecksum() => (X.GetChecksum() * 31 + Y.GetChecksum()) * 31 + Z.GetChecksum();
+
         public static Real Dot(Vector3 a, Vector3 b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
