@@ -20,7 +20,7 @@ namespace Carbon.Core.Numerics.Q64
         // One stream per lifetime stage of the same seed.
         public Random(int seed, Enum stage)
         {
-            Seed(((ulong)(uint)seed << 32) ^ (ulong)Convert.ToInt64(stage));
+            Seed(((ulong)(uint)seed << 32) ^ (ulong)System.Convert.ToInt64(stage));
         }
 
         private void Seed(ulong seed)

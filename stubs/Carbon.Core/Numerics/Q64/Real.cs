@@ -39,6 +39,10 @@ namespace Carbon.Core.Numerics.Q64
 
         public static Real FromInt(int value) => new Real(value);
 
+        public static Real Create(long value) => new Real(value << kFractionBits, true);
+
+        public Real Clamp(Real min, Real max) => Clamp(this, min, max);
+
         public bool IsZero => mRaw == 0;
 
         // A fixed-point number is never infinite nor NaN.
