@@ -1,7 +1,7 @@
 // Stands in for the absent engine: circle on the ground plane.
 namespace Carbon.Core.Numerics.Q64
 {
-    public struct Circle
+    public struct Circle : System.IEquatable<Circle>
     {
         public Vector2 Center;
         public Real Radius;
@@ -15,6 +15,15 @@ namespace Carbon.Core.Numerics.Q64
         public Vector2 Position => Center;
 
         public static Circle From(Vector2 origin, Real radius) => new Circle(origin, radius);
+
+        public static bool operator ==(Circle a, Circle b) => a.Center == b.Center && a.Radius == b.Radius;
+        public static bool operator !=(Circle a, Circle b) => !(a == b);
+
+        public bool Equals(Circle other) => this == other;
+
+        public override bool Equals(object obj) => obj is Circle other && this == other;
+
+        public override int GetHashCode() => System.HashCode.Combine(Center, Radius);
 
         public bool Contains(Vector2 point) => Vector2.SqrDistance(Center, point) <= Radius * Radius;
 

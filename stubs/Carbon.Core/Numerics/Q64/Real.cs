@@ -13,6 +13,7 @@ namespace Carbon.Core.Numerics.Q64
         public static readonly Real Two = new Real(2 * kOneRaw, true);
         public static readonly Real Half = new Real(kOneRaw / 2, true);
         public static readonly Real OneHalf = Half;
+        public static readonly Real TwoRcp = Half;
         public static readonly Real Ten = new Real(10 * kOneRaw, true);
         public static readonly Real Pi = new Real(13493037705L, true);
         public static readonly Real HalfPi = new Real(6746518852L, true);
@@ -42,6 +43,19 @@ namespace Carbon.Core.Numerics.Q64
         public static Real Create(long value) => new Real(value << kFractionBits, true);
 
         public Real Clamp(Real min, Real max) => Clamp(this, min, max);
+
+        public static Real ClampMinusOneToOne(Real value) => Clamp(value, -One, One);
+
+        public Real Min(Real other) => Min(this, other);
+
+        public Real Max(Real other) => Max(this, other);
+
+        public Real Abs() => Abs(this);
+
+        public Real Sqrt() => Sqrt(this);
+
+        // Reciprocal, 1 / this.
+        public Real Rcp() => One / this;
 
         public bool IsZero => mRaw == 0;
 

@@ -9,7 +9,7 @@ namespace Carbon.Core.Numerics.Q64
         TopRight,
     }
 
-    public struct Rect
+    public struct Rect : System.IEquatable<Rect>
     {
         public static readonly Rect Zero = default;
 
@@ -54,6 +54,15 @@ namespace Carbon.Core.Numerics.Q64
         public Real Height => Max.Y - Min.Y;
 
         public int GetChecksum() => Min.GetChecksum() * 31 + Max.GetChecksum();
+
+        public static bool operator ==(Rect a, Rect b) => a.Min == b.Min && a.Max == b.Max;
+        public static bool operator !=(Rect a, Rect b) => !(a == b);
+
+        public bool Equals(Rect other) => this == other;
+
+        public override bool Equals(object obj) => obj is Rect other && this == other;
+
+        public override int GetHashCode() => System.HashCode.Combine(Min, Max);
 
         public bool Contains(Vector2 point) => point.X >= Min.X && point.X <= Max.X && point.Y >= Min.Y && point.Y <= Max.Y;
 

@@ -27,6 +27,8 @@ namespace Carbon.Core.Numerics.Q64
 
         public Vector2 XZ => new Vector2(X, Z);
 
+        public bool IsZero => X.IsZero && Y.IsZero && Z.IsZero;
+
         public Real SqrMagnitude => X * X + Y * Y + Z * Z;
 
         public Real Magnitude => Real.Sqrt(SqrMagnitude);
@@ -39,6 +41,11 @@ namespace Carbon.Core.Numerics.Q64
                 return length == Real.Zero ? Zero : this / length;
             }
         }
+
+        public Real Dot(Vector3 other) => Dot(this, other);
+
+        // Turned a quarter counter-clockwise about the vertical axis, in the ground plane.
+        public Vector3 Perpendicular() => new Vector3(-Z, Real.Zero, X);
 
         public Vector3 ClampMagnitude(Real maxLength)
         {
