@@ -84,16 +84,17 @@ namespace Carbon.Core.Grid
         {
             Vector2 local = GetPointInLocalSpace(centre);
             Vector2 min = new Vector2((local.X - size.X / 2) / CellWidth, (local.Y - size.Y / 2) / CellWidth);
-            return new Rect(min, size.X / CellWidth, size.Y / CellWidth);
+            return Rect.Create(min, min + new Vector2(size.X / CellWidth, size.Y / CellWidth));
         }
 
         // The world area that one cell covers.
         public Rect NormalizeCellRect(GridCellID cell)
         {
-            return new Rect(AnchorCorner + new Vector2(CellWidth * cell.X, CellWidth * cell.Y), CellWidth, CellWidth);
+            Vector2 min = AnchorCorner + new Vector2(CellWidth * cell.X, CellWidth * cell.Y);
+            return Rect.Create(min, min + new Vector2(CellWidth, CellWidth));
         }
 
-        public Rect ToWorldRect() => new Rect(AnchorCorner, RightExtent, TopExtent);
+        public Rect ToWorldRect() => Rect.Create(AnchorCorner, AnchorCorner + new Vector2(RightExtent, TopExtent));
 
         public T SnapToGridSampled<T>(Vector2 position, Grid2Property<T> property)
         {
