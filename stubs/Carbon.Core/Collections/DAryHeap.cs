@@ -1,0 +1,7 @@
+// Stands in for the absent engine: d-ary min-heap.
+namespace Carbon.Core.Collections
+{
+    public class DAryHeap<T>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Stands in for the absent engine: hands out pooled delegates.
+namespace Carbon.Core.Delegates
+{
+    public class DelegatePoolService
+    {
+    }
+}

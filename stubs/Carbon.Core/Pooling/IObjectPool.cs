@@ -1,0 +1,7 @@
+// Stands in for the absent engine: untyped pool.
+namespace Carbon.Core.Pooling
+{
+    public interface IObjectPool
+    {
+    }
+}
