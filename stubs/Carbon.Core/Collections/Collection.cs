@@ -164,6 +164,8 @@ namespace Carbon.Core.Collections
 
         public void RemoveAtFast(int index) => RemoveAtSwap(index);
 
+        public void SwapRemoveAt(int index) => RemoveAtSwap(index);
+
         public T PopLast()
         {
             T item = mItems[mCount - 1];
