@@ -3,5 +3,6 @@ namespace Carbon.Core.Algorithms
 {
     public interface IPredicate<T>
     {
+        bool Invoke(T value);
     }
 }

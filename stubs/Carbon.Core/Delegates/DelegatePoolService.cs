@@ -3,5 +3,10 @@ namespace Carbon.Core.Delegates
 {
     public class DelegatePoolService
     {
+        public T GetDelegate<T>()
+            where T : PooledDelegateBase<T>, new()
+        {
+            return PooledDelegateBase<T>.sPool.Reserve();
+        }
     }
 }

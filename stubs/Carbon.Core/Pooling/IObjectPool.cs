@@ -1,7 +1,8 @@
-// Stands in for the absent engine: untyped pool.
+// Stands in for the absent engine: a pool seen without its item type.
 namespace Carbon.Core.Pooling
 {
     public interface IObjectPool
     {
+        object GetObject();
     }
 }
