@@ -1,11 +1,16 @@
-// Stands in for the absent engine: two values stored in a fixed order.
+// Stands in for the absent engine: small value pairs.
 namespace Carbon.Core.Collections
 {
     public struct SortedPair<T>
     {
+        public T A { get; }
+
+        public T B { get; }
     }
 
     public struct KeyValueTuple<TKey, TValue>
     {
+        public TKey Key;
+        public TValue Value;
     }
 }
