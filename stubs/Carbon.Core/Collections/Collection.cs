@@ -217,6 +217,11 @@ namespace Carbon.Core.Collections
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
+        public static class PooledCollection
+        {
+            public static void Ignore(Collection<T> collection) => collection.Release();
+        }
+
         public struct Enumerator : IEnumerator<T>
         {
             private readonly Collection<T> mCollection;

@@ -34,10 +34,7 @@ namespace Carbon.Core.Pooling
         public StackPool(Func<T> factory, int capacity = 0)
         {
             mFactory = factory ?? Activator.CreateInstance<T>;
-            for (int i = 0; i < capacity; ++i)
-            {
-                mFree.Push(mFactory());
-            }
+            Reset(capacity);
         }
 
         public int Count => mFree.Count;
@@ -47,6 +44,15 @@ namespace Carbon.Core.Pooling
         public void Release(T item) => mFree.Push(item);
 
         public void Clear() => mFree.Clear();
+
+        public void Reset(int capacity)
+        {
+            mFree.Clear();
+            for (int i = 0; i < capacity; ++i)
+            {
+                mFree.Push(mFactory());
+            }
+        }
 
         public void Shutdown(bool clear = true) => mFree.Clear();
     }
