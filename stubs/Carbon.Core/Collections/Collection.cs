@@ -17,6 +17,7 @@ namespace Carbon.Core.Collections
 
         private T[] mItems;
         private int mCount;
+        private bool mIsInPool;
 
         public Collection()
             : this(kDefaultCapacity)
@@ -59,13 +60,20 @@ namespace Carbon.Core.Collections
         public static Collection<T> Reserve(int capacity = kDefaultCapacity)
         {
             Collection<T> collection = sPool.Count > 0 ? sPool.Pop() : new Collection<T>(capacity);
+            collection.mIsInPool = false;
             collection.EnsureCapacity(capacity);
             return collection;
         }
 
         public void Release()
         {
+            if (mIsInPool)
+            {
+                return;
+            }
+
             Clear();
+            mIsInPool = true;
             sPool.Push(this);
         }
 
