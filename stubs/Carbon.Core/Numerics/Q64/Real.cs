@@ -37,6 +37,8 @@ namespace Carbon.Core.Numerics.Q64
         public long RawValue => mRaw;
 
         public static Real FromRawValue(long raw) => new Real(raw, true);
+        public static Real UnsafeFromFloat(float value) => FromDouble(value);
+        public static float UnsafeFloatValue(Real value) => (float)value;
 
         public static Real FromInt(int value) => new Real(value);
 
