@@ -4,6 +4,17 @@ using System.Text;
 
 namespace Carbon.Core.Logging
 {
+    public static class L
+    {
+        public static void Assert(bool condition)
+        {
+            if (!condition)
+            {
+                LogSink.Write("Assert", "assertion failed");
+            }
+        }
+    }
+
     public static class LogChannel
     {
         public static ChannelLogger Logger { get; } = new ChannelLogger();
