@@ -1,14 +1,5 @@
 // temporary; replaced by the numerics and core/data parts at merge. Stands in for the absent engine:
 // only the names that the presentation and tooling stand-ins take as parameters.
-namespace Carbon.Core.Numerics.Q64
-{
-    public struct Real { }
-
-    public struct Vector3 { }
-
-    public struct Orientation2 { }
-}
-
 namespace Carbon.Core
 {
     public struct Name { }
