@@ -1,0 +1,21 @@
+// Stands in for the absent engine: an RGBA colour (presentation only).
+namespace Carbon.Core
+{
+    public struct Colour
+    {
+        public static readonly Colour White = new Colour(1f, 1f, 1f, 1f);
+
+        public Colour(float r, float g, float b, float a)
+        {
+            R = r;
+            G = g;
+            B = b;
+            A = a;
+        }
+
+        public float R;
+        public float G;
+        public float B;
+        public float A;
+    }
+}

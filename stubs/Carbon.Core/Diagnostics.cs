@@ -1,0 +1,34 @@
+// Stands in for the absent engine: assertion helpers, engine exceptions and a console toggle.
+using System;
+
+namespace Carbon.Core
+{
+    public static class Assertion
+    {
+        public static T InvalidSwitchDefaultCase<T>(object value)
+        {
+            throw new CarbonException($"Unhandled switch case: {value}");
+        }
+    }
+
+    public class CarbonException : Exception
+    {
+        public CarbonException(string message) : base(message)
+        {
+        }
+
+        public static CarbonException Nullity(string name) => new CarbonException($"'{name}' must not be null.");
+    }
+
+    public class IllegalStateException : Exception
+    {
+        public IllegalStateException(string message) : base(message)
+        {
+        }
+    }
+
+    public class ConfigBoolVar
+    {
+        public bool Value { get; set; }
+    }
+}
