@@ -29,6 +29,5 @@ namespace Carbon.Core
 
     public class ConfigBoolVar
     {
-        public bool Value { get; set; }
     }
 }

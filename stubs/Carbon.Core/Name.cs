@@ -19,6 +19,8 @@ namespace Carbon.Core
             mIndex = Intern(value);
         }
 
+        public bool IsNone => mIndex == 0;
+
         public int Hash => mIndex == 0 ? 0 : StableHash(sStrings[mIndex]);
 
         public static Name Create(string value) => new Name(value);

@@ -1,6 +1,5 @@
 // Stands in for the absent engine: the names of the project's LitJson fork that LitJson 0.19.0 lacks.
 using System;
-using System.IO;
 
 namespace LitJson
 {

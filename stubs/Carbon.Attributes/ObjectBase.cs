@@ -1,0 +1,21 @@
+// Stands in for the absent engine: the base of every game data entry, and the hook run after loading.
+namespace Carbon.Attributes
+{
+    public class ObjectBase
+    {
+        public static readonly ObjectBase None = null;
+
+        public Suid ID { get; set; }
+
+        public Suid Id => ID;
+
+        public string Name { get; set; }
+
+        public T RefParse<T>() where T : class => this as T;
+    }
+
+    public interface IPostProcessed
+    {
+        void OnLoad(IAttributeDatabase attributeDB);
+    }
+}

@@ -1,0 +1,68 @@
+// Stands in for the absent engine: a link from one game data entry to another, by the target's id.
+using System;
+
+namespace Carbon.Attributes
+{
+    public interface IReference
+    {
+        Suid EntryId { get; }
+
+        void Resolve(ObjectBase target);
+    }
+
+    public class Reference<T> : IReference, IComparable<Reference<T>> where T : ObjectBase
+    {
+        private ObjectBase mTarget;
+
+        public Reference()
+        {
+        }
+
+        public Reference(Suid entryId)
+        {
+            EntryId = entryId;
+        }
+
+        public Suid EntryId { get; private set; }
+
+        public Suid ReferenceID => EntryId;
+
+        public T Value => mTarget as T;
+
+        public T Target => Value;
+
+        public ObjectBase ReferenceObject => mTarget;
+
+        public bool IsNull => mTarget == null;
+
+        public bool IsNotNull() => mTarget != null;
+
+        public bool IsEmpty() => EntryId == Suid.Empty && mTarget == null;
+
+        public void SetReferenceObject(T target)
+        {
+            mTarget = target;
+            EntryId = target?.ID ?? Suid.Empty;
+        }
+
+        public TOther RefParse<TOther>() where TOther : class => mTarget as TOther;
+
+        public string GetPath() => $"{typeof(T).Name}/{EntryId}";
+
+        public Reference<T> Clone() => new Reference<T>(EntryId) { mTarget = mTarget };
+
+        public int CompareTo(Reference<T> other) => other == null ? 1 : EntryId.CompareTo(other.EntryId);
+
+        void IReference.Resolve(ObjectBase target)
+        {
+            mTarget = target;
+        }
+
+        public static implicit operator T(Reference<T> reference) => reference?.Value;
+    }
+
+    public static class Reference
+    {
+        public static Reference<T> GetEmptyReference<T>() where T : ObjectBase => new Reference<T>();
+    }
+}
