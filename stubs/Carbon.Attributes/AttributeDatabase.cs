@@ -145,6 +145,18 @@ namespace Carbon.Attributes
             return mEntries.Values.FirstOrDefault(e => e.Name == name);
         }
 
+        // A handle is an entry or a reference to one.
+        public T ResolveAtrributeHandle<T>(object handle, bool throwIfMissing) where T : class
+        {
+            object target = handle is IReference reference ? ResolveReference(reference.EntryId, throwIfMissing) : handle;
+            return target as T;
+        }
+
+        // Every entry is loaded and resolved up front, so no chain is left to load.
+        public void ForceAttributeChain<T>()
+        {
+        }
+
         public bool TryGetType(string typeName, out Type type)
         {
             if (typeName != null && mTypes.TryGetValue(typeName, out type))

@@ -34,5 +34,9 @@ namespace Carbon.Attributes
         ObjectBase FindObjectByName(string name);
 
         bool TryGetType(string typeName, out Type type);
+
+        T ResolveAtrributeHandle<T>(object handle, bool throwIfMissing) where T : class;
+
+        void ForceAttributeChain<T>();
     }
 }

@@ -65,12 +65,12 @@ namespace Carbon.Attributes
         public double MaxValue { get; set; } = double.MaxValue;
     }
 
-    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.All)]
     public sealed class InvasiveAttribute : Attribute
     {
     }
 
-    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.All)]
     public sealed class ImageAttribute : Attribute
     {
     }

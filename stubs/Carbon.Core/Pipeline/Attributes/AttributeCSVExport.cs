@@ -29,16 +29,16 @@ namespace Carbon.Core.Pipeline.Attributes
         {
         }
 
-        public abstract IAttributeCSVEntry GetEntryOf(AttributeCSVExporterService service, ObjectBase obj);
+        public abstract IAttributeCSVEntry GetEntryOf(AttributeCSVExporterService service, object obj);
     }
 
-    public abstract class AttributeCSVExporterBase<T> : AttributeCSVExporterBase where T : ObjectBase
+    public abstract class AttributeCSVExporterBase<T> : AttributeCSVExporterBase where T : class
     {
         public override Type TargetType => typeof(T);
 
         public abstract IAttributeCSVEntry<T> GetCSVEntry(AttributeCSVExporterService service, T obj);
 
-        public override IAttributeCSVEntry GetEntryOf(AttributeCSVExporterService service, ObjectBase obj) => GetCSVEntry(service, (T)obj);
+        public override IAttributeCSVEntry GetEntryOf(AttributeCSVExporterService service, object obj) => GetCSVEntry(service, (T)obj);
     }
 
     public class AttributeCSVExporterService
@@ -46,7 +46,7 @@ namespace Carbon.Core.Pipeline.Attributes
         private readonly Dictionary<Type, AttributeCSVExporterBase> mExporters = new Dictionary<Type, AttributeCSVExporterBase>();
 
         public void RegisterOrReplaceCSVExporter<T, TExporter>()
-            where T : ObjectBase
+            where T : class
             where TExporter : AttributeCSVExporterBase<T>, new()
         {
             mExporters[typeof(T)] = new TExporter();
@@ -73,7 +73,7 @@ namespace Carbon.Core.Pipeline.Attributes
             {
                 pair.Value.Initialize(db);
                 var text = new StringBuilder();
-                foreach (ObjectBase obj in db.GetAll<ObjectBase>())
+                foreach (object obj in db.GetAll<object>())
                 {
                     if (!pair.Key.IsInstanceOfType(obj))
                     {
