@@ -31,6 +31,12 @@ namespace Carbon.Attributes
 
         public T Target => Value;
 
+        public T Resolved => Value;
+
+        public Type ReferencedType => mTarget?.GetType();
+
+        public T QueryEntry() => Value;
+
         public ObjectBase ReferenceObject => mTarget;
 
         public bool IsNull => mTarget == null;
