@@ -9,6 +9,8 @@ namespace Carbon.Attributes
 
         public Suid Id => ID;
 
+        public Suid Suid => ID;
+
         public string Name { get; set; }
 
         public T RefParse<T>() where T : class => this as T;
