@@ -7,6 +7,8 @@ namespace Carbon.Attributes
     {
         Suid EntryId { get; }
 
+        ObjectBase Target { get; }
+
         void Resolve(ObjectBase target);
     }
 
@@ -58,6 +60,8 @@ namespace Carbon.Attributes
         public Reference<T> Clone() => new Reference<T>(EntryId) { mTarget = mTarget };
 
         public int CompareTo(Reference<T> other) => other == null ? 1 : EntryId.CompareTo(other.EntryId);
+
+        ObjectBase IReference.Target => mTarget;
 
         void IReference.Resolve(ObjectBase target)
         {

@@ -1,4 +1,5 @@
 using Carbon.Attributes;
+using Carbon.Core;
 using Carbon.Simulation;
 using Carbon.Simulation.Data;
 using Xunit;
@@ -25,6 +26,20 @@ namespace Carbon.Simulation.Tests
             Assert.Equal("armoured", tag.StringValue);
             Assert.Same(tag, collection.Tags[0].Value);
             Assert.Equal(2, TagValidatorHelper.CountOccurrences(collection.Tags, tag));
+        }
+
+        // Data validation rejects a tag loaded without its [RequiredString] value.
+        [Fact]
+        public void ValidationRejectsTagWithoutStringValue()
+        {
+            var database = new AttributeDatabase("test", typeof(Tag).Assembly);
+            database.LoadJson(@"[ { ""type"": ""Tag"", ""id"": 3, ""name"": ""unnamed"" } ]");
+
+            var failures = new ValidationService().Validate(database);
+
+            ValidationResult failure = Assert.Single(failures);
+            Assert.Same(database.GetObject(new Suid(3)), failure.Object);
+            Assert.Contains("StringValue", failure.Message);
         }
     }
 }
