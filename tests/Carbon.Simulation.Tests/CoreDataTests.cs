@@ -1,6 +1,5 @@
 using Carbon.Attributes;
 using Carbon.Core;
-using Carbon.Simulation;
 using Carbon.Simulation.Data;
 using Xunit;
 
@@ -8,13 +7,15 @@ namespace Carbon.Simulation.Tests
 {
     public class CoreDataTests
     {
-        // The database keys entries by id and resolves each reference to the entry it names; an id
-        // that names nothing stays unresolved, so the project's tag count skips it.
+        // The database keys entries by id and resolves each reference to the entry it names (an id
+        // that names nothing stays unresolved, so the project's tag count skips it); data
+        // validation rejects the tag loaded without its [RequiredString] value.
         [Fact]
-        public void LoadedTagReferencesResolveToTheirEntry()
+        public void LoadedReferencesResolveAndValidationRejectsTagWithoutString()
         {
             const string json = @"[
                 { ""type"": ""Tag"", ""id"": 7, ""name"": ""armoured"", ""StringValue"": ""Armoured"" },
+                { ""type"": ""Tag"", ""id"": 9, ""name"": ""unnamed"" },
                 { ""type"": ""TagCollectionAttributes"", ""id"": 8, ""Tags"": [ 7, 7, 999 ] }
             ]";
             var database = new AttributeDatabase("test", typeof(Tag).Assembly);
@@ -22,23 +23,12 @@ namespace Carbon.Simulation.Tests
 
             Tag tag = database.GetObject<Tag>(new Suid(7));
             TagCollectionAttributes collection = database.GetAll<TagCollectionAttributes>()[0];
-
             Assert.Equal("armoured", tag.StringValue);
             Assert.Same(tag, collection.Tags[0].Value);
             Assert.Equal(2, TagValidatorHelper.CountOccurrences(collection.Tags, tag));
-        }
 
-        // Data validation rejects a tag loaded without its [RequiredString] value.
-        [Fact]
-        public void ValidationRejectsTagWithoutStringValue()
-        {
-            var database = new AttributeDatabase("test", typeof(Tag).Assembly);
-            database.LoadJson(@"[ { ""type"": ""Tag"", ""id"": 3, ""name"": ""unnamed"" } ]");
-
-            var failures = new ValidationService().Validate(database);
-
-            ValidationResult failure = Assert.Single(failures);
-            Assert.Same(database.GetObject(new Suid(3)), failure.Object);
+            ValidationResult failure = Assert.Single(new ValidationService().Validate(database));
+            Assert.Same(database.GetObject(new Suid(9)), failure.Object);
             Assert.Contains("StringValue", failure.Message);
         }
     }
