@@ -21,6 +21,8 @@ namespace Carbon.Core
 
         public bool IsValid() => Value > 0;
 
+        public int Checksum => Value;
+
         public int GetChecksum() => Value;
 
         public bool Equals(ID<T> other) => Value == other.Value;
