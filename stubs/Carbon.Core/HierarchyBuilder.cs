@@ -1,62 +1,61 @@
-// Stands in for the absent engine: a stack of nested sections, each holding one value, kept in push order.
-using System;
+// Stands in for the absent engine: a stack of nested sections, each holding a value, whose subclass
+// hears every push and pop (used to fold section checksums together).
+using System.Collections.Generic;
 using System.Text;
 
 namespace Carbon.Core
 {
     public abstract class HierarchyBuilder<T>
     {
-        private const int kInitialCapacity = 16;
+        private const int kNoSection = -1;
 
-        private T[] mData = new T[kInitialCapacity];
-        private int[] mDepth = new int[kInitialCapacity];
-        private int[] mOpen = new int[kInitialCapacity];
-        private int mCount;
-        private int mOpenCount;
+        private readonly List<T> mData = new List<T>();
+        private readonly List<int> mParents = new List<int>();
+        private int mCurrent = kNoSection;
 
-        public T Top => mData[mOpen[mOpenCount - 1]];
+        public T Top => mData[mCurrent];
 
-        public ref T DataAt(int index) => ref mData[index];
-
-        public int Push(T value)
+        public ref T DataAt(int index)
         {
-            if (mCount == mData.Length)
-            {
-                Array.Resize(ref mData, mCount * 2);
-                Array.Resize(ref mDepth, mCount * 2);
-            }
-            if (mOpenCount == mOpen.Length)
-            {
-                Array.Resize(ref mOpen, mOpenCount * 2);
-            }
-            int parent = mOpenCount > 0 ? mOpen[mOpenCount - 1] : -1;
-            int index = mCount++;
-            mData[index] = value;
-            mDepth[index] = mOpenCount;
-            mOpen[mOpenCount++] = index;
-            OnPushSection(index, parent);
-            return index;
+            return ref System.Runtime.InteropServices.CollectionsMarshal.AsSpan(mData)[index];
+        }
+
+        public int Push(T data)
+        {
+            int parent = mCurrent;
+            mData.Add(data);
+            mParents.Add(parent);
+            mCurrent = mData.Count - 1;
+            OnPushSection(mCurrent, parent);
+            return mCurrent;
         }
 
         public void Pop()
         {
-            int leaving = mOpen[--mOpenCount];
-            int parent = mOpenCount > 0 ? mOpen[mOpenCount - 1] : -1;
+            int leaving = mCurrent;
+            int parent = mParents[leaving];
             OnPopSection(leaving, parent);
+            mCurrent = parent;
         }
 
         public void Clear()
         {
-            Array.Clear(mData, 0, mCount);
-            mCount = 0;
-            mOpenCount = 0;
+            mData.Clear();
+            mParents.Clear();
+            mCurrent = kNoSection;
         }
 
         public void Describe(StringBuilder builder)
         {
-            for (int i = 0; i < mCount; ++i)
+            for (int i = 0; i < mData.Count; ++i)
             {
-                builder.Append(' ', mDepth[i] * 2).Append(mData[i]).AppendLine();
+                int depth = 0;
+                for (int p = mParents[i]; p != kNoSection; p = mParents[p])
+                {
+                    ++depth;
+                }
+
+                builder.Append(' ', depth * 2).Append(mData[i]).AppendLine();
             }
         }
 

@@ -1,4 +1,4 @@
-// Stands in for the absent engine: marks a property that names asset packages to stream in.
+// Stands in for the absent engine: marks a list of asset bundles to preload (host only).
 using System;
 
 namespace Carbon.Modding

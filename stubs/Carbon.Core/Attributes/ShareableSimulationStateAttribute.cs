@@ -1,26 +1,28 @@
-// Stands in for the absent engine: marks an event as state that the host may share, with how it is hashed.
+// Stands in for the absent engine: marks an event's state as shareable with the host (no simulation effect).
 using System;
 
 namespace Carbon.Core.Attributes
 {
     public enum eSmartProcessor
     {
-        Continue
+        Continue,
     }
 
     public enum eFrameHashed
     {
-        False
+        False,
     }
 
     public enum ePropertyHashed
     {
-        True
+        True,
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ShareableSimulationStateAttribute : Attribute
     {
-        public ShareableSimulationStateAttribute(eSmartProcessor smartProcessor, eFrameHashed frameHashed, ePropertyHashed propertyHashed) { }
+        public ShareableSimulationStateAttribute(eSmartProcessor processor, eFrameHashed frameHashed, ePropertyHashed propertyHashed)
+        {
+        }
     }
 }

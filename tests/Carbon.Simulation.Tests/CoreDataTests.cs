@@ -1,0 +1,35 @@
+using Carbon.Attributes;
+using Carbon.Core;
+using Carbon.Simulation.Data;
+using Xunit;
+
+namespace Carbon.Simulation.Tests
+{
+    public class CoreDataTests
+    {
+        // The database keys entries by id and resolves each reference to the entry it names (an id
+        // that names nothing stays unresolved, so the project's tag count skips it); data
+        // validation rejects the tag loaded without its [RequiredString] value.
+        [Fact]
+        public void LoadedReferencesResolveAndValidationRejectsTagWithoutString()
+        {
+            const string json = @"[
+                { ""type"": ""Tag"", ""id"": 7, ""name"": ""armoured"", ""StringValue"": ""Armoured"" },
+                { ""type"": ""Tag"", ""id"": 9, ""name"": ""unnamed"" },
+                { ""type"": ""TagCollectionAttributes"", ""id"": 8, ""Tags"": [ 7, 7, 999 ] }
+            ]";
+            var database = new AttributeDatabase("test", typeof(Tag).Assembly);
+            database.LoadJson(json);
+
+            Tag tag = database.GetObject<Tag>(new Suid(7));
+            TagCollectionAttributes collection = database.GetAll<TagCollectionAttributes>()[0];
+            Assert.Equal("armoured", tag.StringValue);
+            Assert.Same(tag, collection.Tags[0].Value);
+            Assert.Equal(2, TagValidatorHelper.CountOccurrences(collection.Tags, tag));
+
+            ValidationResult failure = Assert.Single(new ValidationService().Validate(database));
+            Assert.Same(database.GetObject(new Suid(9)), failure.Object);
+            Assert.Contains("StringValue", failure.Message);
+        }
+    }
+}
