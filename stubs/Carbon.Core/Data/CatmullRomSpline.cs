@@ -3,7 +3,7 @@ using Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Core.Data
 {
-    public struct CatmullRomSpline
+    public sealed class CatmullRomSpline
     {
         public SplineID ID { get; set; }
         public Vector3[] Points { get; set; }

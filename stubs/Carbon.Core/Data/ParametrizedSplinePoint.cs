@@ -1,4 +1,5 @@
-// Stands in for the absent engine: a place on a spline, as a segment index and a weight along it.
+// Stands in for the absent engine: a place on a spline, as a segment index and a weight along it, and the
+// spline it lies on.
 using Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Core.Data
@@ -9,6 +10,7 @@ namespace Carbon.Core.Data
 
         public int Index;
         public Real Weight;
+        public CatmullRomSpline ParametrizedSpline;
 
         public ParametrizedSplinePoint(int index, Real weight)
         {
