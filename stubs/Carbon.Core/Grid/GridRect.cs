@@ -30,6 +30,8 @@ namespace Carbon.Core.Grid
         public bool IsEmpty => Columns <= 0 || Rows <= 0;
         public bool IsValid => !IsEmpty;
         public int Area => Columns * Rows;
+        // Columns by rows.
+        public IntVector2 Size => new IntVector2(Columns, Rows);
         public Real RightExtent => CellWidth * Columns;
         public Real TopExtent => CellWidth * Rows;
         public GridCellID MinCellID => new GridCellID(0, 0);
