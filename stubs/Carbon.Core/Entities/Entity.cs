@@ -8,6 +8,9 @@ namespace Carbon.Core.Entities
         public static readonly Entity<TEntity> None = default;
         public static readonly Entity<TEntity> Invalid = default;
         public static readonly Entity<TEntity> Null = default;
+        public static readonly Entity<TEntity> kNull = default;
+        public static readonly Entity<TEntity> sNull = default;
+        public static readonly Entity<TEntity> Empty = default;
 
         private readonly EntitySlot<TEntity> mSlot;
         private readonly int mGeneration;
@@ -23,6 +26,24 @@ namespace Carbon.Core.Entities
         public int Generation => mGeneration;
         public string DebugLabel => IsValid ? mSlot.DebugLabel : null;
 
+        // Other spellings of the handle's state and id.
+        public bool IsAlive => IsValid;
+        public int ID => Id;
+        public int EntityId => Id;
+        public string Name => DebugLabel;
+
+        // The components seen as one container (both spellings).
+        public EntityComponents<TEntity> Components => new EntityComponents<TEntity>(this);
+        public EntityComponents<TEntity> ComponentManager => Components;
+
+        public int GetChecksum() => unchecked(Id * 31 + mGeneration);
+
+        // A handle is a value: its copy is the same entity.
+        public Entity<TEntity> Clone() => this;
+
+        // True while this entity is alive in the given entity system (commands check their entities before running).
+        public bool SelfValidate(EntitySystem<TEntity> againstEntities) => againstEntities.Contains(this);
+
         public TComponent Add<TComponent>() where TComponent : class, new()
         {
             return AddComponent(new TComponent());
@@ -37,6 +58,19 @@ namespace Carbon.Core.Entities
         {
             Slot.Components[typeof(TComponent)] = component;
             return component;
+        }
+
+        public TComponent AddComponent<TComponent>(ComponentID<TEntity, TComponent> componentID, TComponent component) where TComponent : class => AddComponent(component);
+        public TComponent Add<TComponent>(TComponent component) where TComponent : class => AddComponent(component);
+        public TComponent Set<TComponent>(TComponent component) where TComponent : class => AddComponent(component);
+        public TComponent Set<TComponent>() where TComponent : class, new() => AddComponent(new TComponent());
+        public TComponent AttachComponent<TComponent>(TComponent component) where TComponent : class => AddComponent(component);
+        public TComponent AttachNewComponent<TComponent>() where TComponent : class, new() => AddComponent(new TComponent());
+        public TComponent AddNewComponent<TComponent>() where TComponent : class, new() => AddComponent(new TComponent());
+
+        public TComponent GetOrAdd<TComponent>() where TComponent : class, new()
+        {
+            return GetComponent<TComponent>() ?? AddComponent(new TComponent());
         }
 
         public TComponent Get<TComponent>() where TComponent : class
@@ -67,6 +101,26 @@ namespace Carbon.Core.Entities
             return component != null;
         }
 
+        public bool TryGet<TComponent>(out TComponent component) where TComponent : class => TryGetComponent(out component);
+        public TComponent GetComponentUnchecked<TComponent>() where TComponent : class => GetComponent<TComponent>();
+
+        // The component of this type, or else the first one (in the order added) that is of it, e.g. an interface.
+        public TComponent As<TComponent>() where TComponent : class
+        {
+            var component = GetComponent<TComponent>();
+            if (component == null && IsValid)
+            {
+                foreach (var candidate in mSlot.Components.Values)
+                {
+                    if (candidate is TComponent match)
+                    {
+                        return match;
+                    }
+                }
+            }
+            return component;
+        }
+
         public bool Has<TComponent>() where TComponent : class
         {
             return IsValid && mSlot.Components.ContainsKey(typeof(TComponent));
@@ -91,6 +145,12 @@ namespace Carbon.Core.Entities
         {
             return Remove<TComponent>();
         }
+
+        public bool RemoveComponent<TComponent>(ComponentID<TEntity, TComponent> componentID) where TComponent : class => Remove<TComponent>();
+        public bool DetachComponent<TComponent>() where TComponent : class => Remove<TComponent>();
+        public bool DetachComponent<TComponent>(ComponentID<TEntity, TComponent> componentID) where TComponent : class => Remove<TComponent>();
+
+        internal bool IsIn(EntitySlot<TEntity>[] slots) => IsValid && Id < slots.Length && slots[Id] == mSlot;
 
         internal bool HasType(Type componentType)
         {

@@ -8,19 +8,32 @@ namespace Carbon.Core.Entities
     {
         private readonly EntitySystem<TEntity> mSystem;
         private readonly Type[] mRequired;
+        private readonly Type[] mExcluded;
 
-        internal EntityQuery(EntitySystem<TEntity> system, Type[] required)
+        internal EntityQuery(EntitySystem<TEntity> system, Type[] required, Type[] excluded)
         {
             mSystem = system;
             mRequired = required;
+            mExcluded = excluded;
         }
 
         public EntityQuery<TEntity> HasAll<TComponent>() where TComponent : class
         {
-            var required = new Type[mRequired.Length + 1];
-            mRequired.CopyTo(required, 0);
-            required[mRequired.Length] = typeof(TComponent);
-            return new EntityQuery<TEntity>(mSystem, required);
+            return new EntityQuery<TEntity>(mSystem, With(mRequired, typeof(TComponent)), mExcluded);
+        }
+
+        public EntityQuery<TEntity> HasNot<TComponent>(ComponentID<TEntity, TComponent> componentID) where TComponent : class
+        {
+            return new EntityQuery<TEntity>(mSystem, mRequired, With(mExcluded, typeof(TComponent)));
+        }
+
+        // Calls the action on every matching entity, in id order.
+        public void Do<TArg1, TArg2>(Action<Entity<TEntity>, TArg1, TArg2> action, TArg1 arg1, TArg2 arg2)
+        {
+            foreach (var entity in this)
+            {
+                action(entity, arg1, arg2);
+            }
         }
 
         public EntityQuery<TEntity> Has<TComponent>(ComponentID<TEntity, TComponent> componentID) where TComponent : class
@@ -48,7 +61,22 @@ namespace Carbon.Core.Entities
                     return false;
                 }
             }
+            foreach (var type in mExcluded)
+            {
+                if (entity.HasType(type))
+                {
+                    return false;
+                }
+            }
             return true;
+        }
+
+        private static Type[] With(Type[] types, Type type)
+        {
+            var result = new Type[types.Length + 1];
+            types.CopyTo(result, 0);
+            result[types.Length] = type;
+            return result;
         }
     }
 }

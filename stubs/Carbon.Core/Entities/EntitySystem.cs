@@ -99,9 +99,20 @@ namespace Carbon.Core.Entities
             return entity.IsValid;
         }
 
+        // True while the entity is alive in this system (a handle of another system is not).
+        public bool Contains(Entity<TEntity> entity)
+        {
+            return entity.IsIn(mSlots);
+        }
+
+        public bool LookupEntity(Entity<TEntity> entity)
+        {
+            return Contains(entity);
+        }
+
         public EntityQuery<TEntity> Query()
         {
-            return new EntityQuery<TEntity>(this, Array.Empty<Type>());
+            return new EntityQuery<TEntity>(this, Array.Empty<Type>(), Array.Empty<Type>());
         }
 
         public EntityQuery<TEntity> Query(Func<EntityQuery<TEntity>, EntityQuery<TEntity>> filter)
