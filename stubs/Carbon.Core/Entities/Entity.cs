@@ -31,6 +31,9 @@ namespace Carbon.Core.Entities
         public int ID => Id;
         public int EntityId => Id;
         public string Name => DebugLabel;
+        public uint GlobalId => (uint)Id;
+        public int GetEntityId() => Id;
+        public bool IsEntityDead() => !IsValid;
 
         // The components seen as one container (both spellings).
         public EntityComponents<TEntity> Components => new EntityComponents<TEntity>(this);
@@ -65,6 +68,9 @@ namespace Carbon.Core.Entities
         public TComponent Set<TComponent>(TComponent component) where TComponent : class => AddComponent(component);
         public TComponent Set<TComponent>() where TComponent : class, new() => AddComponent(new TComponent());
         public TComponent AttachComponent<TComponent>(TComponent component) where TComponent : class => AddComponent(component);
+        public TComponent Attach<TComponent>(TComponent component) where TComponent : class => AddComponent(component);
+        public TComponent AssignComponent<TComponent>(TComponent component) where TComponent : class => AddComponent(component);
+        public TComponent AddPoolComponent<TComponent>(TComponent component) where TComponent : class => AddComponent(component);
         public TComponent AttachNewComponent<TComponent>() where TComponent : class, new() => AddComponent(new TComponent());
         public TComponent AddNewComponent<TComponent>() where TComponent : class, new() => AddComponent(new TComponent());
 
