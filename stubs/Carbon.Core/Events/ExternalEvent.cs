@@ -21,6 +21,9 @@ namespace Carbon.Core.Events
             return sPool.Count > 0 ? sPool.Pop() : (T)Activator.CreateInstance(typeof(T), true);
         }
 
+        public static U Reserve<U>() where U : T => (U)Reserve();
+
+        public static T GetEvent() => Reserve();
         public static T GetPooledOrNew() => Reserve();
         public static T GetPooledObject() => Reserve();
         public static T GetObjectFromPoolOrCreateNew() => Reserve();
@@ -37,6 +40,17 @@ namespace Carbon.Core.Events
         public virtual T Clone()
         {
             return (T)MemberwiseClone();
+        }
+
+        // The base class keeps no per-event state here, so a clone has nothing more to copy.
+        protected void CopyBaseParametersFrom(T source)
+        {
+        }
+
+        protected T CloneTo(T clone)
+        {
+            clone.CopyBaseParametersFrom((T)this);
+            return clone;
         }
 
         public void Release()

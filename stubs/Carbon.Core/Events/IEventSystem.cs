@@ -14,13 +14,24 @@ namespace Carbon.Core.Events
     {
         void Post(EventBase evt);
 
+        // The other spellings callers use forward to Post, AddHandler and RemoveHandler.
         void BroadcastEvent(EventBase evt) => Post(evt);
         void Subscribe<T>(EventHandler<T> handler) where T : EventBase => AddHandler(handler);
         void Unsubscribe<T>(EventHandler<T> handler) where T : EventBase => RemoveHandler(handler);
+        void Broadcast(EventBase evt) => Post(evt);
+        void Enqueue(EventBase evt) => Post(evt);
+        void TriggerEvent(EventBase evt) => Post(evt);
+        void SendEvent(EventBase evt) => Post(evt);
+        void AddListener<T>(EventHandler<T> handler) where T : EventBase => AddHandler(handler);
+        void RemoveListener<T>(EventHandler<T> handler) where T : EventBase => RemoveHandler(handler);
     }
 
     public interface IEventSystem : IEventBroadcaster
     {
+        void SendQueuedPooledEvent(EventBase evt) => Post(evt);
+        void SubscribeTo<T>(EventHandler<T> handler) where T : EventBase => AddHandler(handler);
+        void UnsubscribeFrom<T>(EventHandler<T> handler) where T : EventBase => RemoveHandler(handler);
+        void UnsubscribeEvent<T>(EventHandler<T> handler) where T : EventBase => RemoveHandler(handler);
     }
 
     // An event system whose posts are checksummed for the lock-step consistency check.
@@ -35,6 +46,9 @@ namespace Carbon.Core.Events
         void Process(Func<EventBase, bool> filter);
         void Subscribe<T>(EventConsumer<T> consumer) where T : EventBase;
         void Unsubscribe<T>(EventConsumer<T> consumer) where T : EventBase;
+
+        void AddHandler<T>(EventHandler<T> handler) where T : EventBase => Subscribe(new EventConsumer<T>(handler));
+        void RemoveHandler<T>(EventHandler<T> handler) where T : EventBase => Unsubscribe(new EventConsumer<T>(handler));
     }
 
     public interface IComponentAttachedEvent<TEntity> where TEntity : Carbon.Core.Entities.EntityType

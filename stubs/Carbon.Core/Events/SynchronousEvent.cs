@@ -16,11 +16,16 @@ namespace Carbon.Core.Events
             }
         }
 
-        public static T Reserve()
+        public static T Reserve() => Reserve(out _);
+
+        // created is true when the pool was empty and a new event was made.
+        public static T Reserve(out bool created)
         {
-            return sPool.Count > 0 ? sPool.Pop() : (T)Activator.CreateInstance(typeof(T), true);
+            created = sPool.Count == 0;
+            return created ? (T)Activator.CreateInstance(typeof(T), true) : sPool.Pop();
         }
 
+        public static T GetEvent() => Reserve();
         public static T GetPooledOrNew() => Reserve();
         public static T GetPooledObject() => Reserve();
         public static T GetObjectFromPoolOrCreateNew() => Reserve();

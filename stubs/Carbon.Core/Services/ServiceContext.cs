@@ -17,6 +17,7 @@ namespace Carbon.Core.Services
         private readonly List<(object Subsystem, Type Service, object Bound)> mBindings = new List<(object, Type, object)>();
         private List<object> mSetUpOrder;
         private ServiceContext mParent;
+        private int mDependentStage;
 
         public ServiceContext()
         {
@@ -70,6 +71,12 @@ namespace Carbon.Core.Services
             Add(subsystem, (int)dependents + (int)sequence);
         }
 
+        // Called from AddSubsystemDependents: the dependent joins the stage of the subsystem that adds it.
+        public void AddSubsystemDependent(object subsystem)
+        {
+            Add(subsystem, mDependentStage);
+        }
+
         public void SetUp()
         {
             if (mSetUpOrder != null)
@@ -80,6 +87,7 @@ namespace Carbon.Core.Services
             {
                 if (mSubsystems[i].Subsystem is IDependentSubsystem dependent)
                 {
+                    mDependentStage = mSubsystems[i].Stage;
                     dependent.AddSubsystemDependents(this);
                 }
             }
