@@ -52,7 +52,7 @@ namespace Carbon.Simulation
 
         public bool Exists()
         {
-            return File.Exists(Filename);
+            return Carbon.Core.IO.File.Exists(Filename);
         }
 
 

@@ -7,13 +7,19 @@ namespace Carbon.Core.Collections
     using Carbon.Core.Memory;
     using Carbon.Core.Pooling;
 
-    public class Collection<T> : IEnumerable<T>, IReleasable, IDisposable
+    public class Collection<T> : ICollection<T>, IReleasable, IDisposable
     {
         public delegate int ComparisonComparer(T left, T right);
 
         private const int kDefaultCapacity = 4;
 
         private static readonly Stack<Collection<T>> sPool = new Stack<Collection<T>>();
+
+        // Empty sentinel, for "no collection given".
+        public static readonly Collection<T> None = new Collection<T>(0);
+
+        [ThreadStatic]
+        private static Collection<T> sRemovedScratchpad;
 
         private T[] mItems;
         private int mCount;
@@ -27,6 +33,12 @@ namespace Carbon.Core.Collections
         public Collection(int capacity)
         {
             mItems = new T[Math.Max(capacity, 1)];
+            Initial = capacity;
+        }
+
+        public Collection(string name)
+            : this(kDefaultCapacity)
+        {
         }
 
         public Collection(int capacity, MemoryTag memoryTag)
@@ -35,6 +47,17 @@ namespace Carbon.Core.Collections
         }
 
         public int Count => mCount;
+
+        public int Length => mCount;
+
+        public int Used => mCount;
+
+        // The capacity the collection was made with.
+        public int Initial { get; }
+
+        public ReadOnlySpan<T> Items => new ReadOnlySpan<T>(mItems, 0, mCount);
+
+        bool ICollection<T>.IsReadOnly => false;
 
         public bool IsEmpty => mCount == 0;
 
@@ -79,6 +102,18 @@ namespace Carbon.Core.Collections
 
         public void Dispose() => Release();
 
+        public void EnsureAndRelease() => Release();
+
+        // Drops the items and any storage grown past the initial capacity.
+        public void ReleaseReservedAllocation()
+        {
+            Clear();
+            if (mItems.Length > Math.Max(Initial, 1))
+            {
+                mItems = new T[Math.Max(Initial, 1)];
+            }
+        }
+
         public void Add(T item)
         {
             EnsureCapacity(mCount + 1);
@@ -93,6 +128,50 @@ namespace Carbon.Core.Collections
             }
         }
 
+        public void AddLast(T item) => Add(item);
+
+        public void AddAll(IEnumerable<T> items) => AddRange(items);
+
+        public void EnsureAndAddRange(Collection<T> items)
+        {
+            EnsureCapacity(mCount + items.mCount);
+            Array.Copy(items.mItems, 0, mItems, mCount, items.mCount);
+            mCount += items.mCount;
+        }
+
+        public void AddRangeUnique(IEnumerable<T> items)
+        {
+            foreach (T item in items)
+            {
+                TryAdd(item);
+            }
+        }
+
+        // Adds the item unless it is already there.
+        public bool TryAdd(T item)
+        {
+            if (Contains(item))
+            {
+                return false;
+            }
+
+            Add(item);
+            return true;
+        }
+
+        // Grows the count by that many default items.
+        public void ExpandUninitialized(int count)
+        {
+            EnsureCapacity(mCount + count);
+            mCount += count;
+        }
+
+        public void Fill(T value) => Array.Fill(mItems, value, 0, mCount);
+
+        public void CopyTo(Collection<T> destination) => destination.CopyFrom(this);
+
+        public void CopyTo(T[] array, int arrayIndex) => Array.Copy(mItems, 0, array, arrayIndex, mCount);
+
         public void CopyFrom(Collection<T> other)
         {
             Clear();
@@ -100,6 +179,8 @@ namespace Carbon.Core.Collections
             Array.Copy(other.mItems, mItems, other.mCount);
             mCount = other.mCount;
         }
+
+        public Collection<T> DeepClone() => Clone();
 
         public Collection<T> Clone()
         {
@@ -116,6 +197,84 @@ namespace Carbon.Core.Collections
             }
 
             mCount = 0;
+        }
+
+        // Empties the collection and keeps its storage as it is.
+        public void SoftReset() => Clear(false);
+
+        void ICollection<T>.Clear() => Clear();
+
+        public bool NotEmpty() => mCount > 0;
+
+        public bool Full() => mCount == mItems.Length;
+
+        public void Resize(int capacity) => EnsureCapacity(capacity);
+
+        public T GetOrDefault(int index) => (uint)index < (uint)mCount ? mItems[index] : default;
+
+        public T Find(Predicate<T> match)
+        {
+            for (int i = 0; i < mCount; ++i)
+            {
+                if (match(mItems[i]))
+                {
+                    return mItems[i];
+                }
+            }
+
+            return default;
+        }
+
+        // The predicate gets each item, the other value and the item's index.
+        public bool TrueForAll<TOther>(TOther other, Func<T, TOther, int, bool> predicate)
+        {
+            for (int i = 0; i < mCount; ++i)
+            {
+                if (!predicate(mItems[i], other, i))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        public bool HasAny<TOther>(TOther other, Func<T, TOther, int, bool> predicate)
+        {
+            for (int i = 0; i < mCount; ++i)
+            {
+                if (predicate(mItems[i], other, i))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        public void Traverse(Action<T> action)
+        {
+            for (int i = 0; i < mCount; ++i)
+            {
+                action(mItems[i]);
+            }
+        }
+
+        public void ValidateIsEmpty()
+        {
+            if (mCount != 0)
+            {
+                throw new InvalidOperationException($"The collection holds {mCount} items; it should be empty.");
+            }
+        }
+
+        public void ValidateCountIsEqualTo<TCount>(TCount expected)
+            where TCount : IConvertible
+        {
+            if (mCount != expected.ToInt32(null))
+            {
+                throw new InvalidOperationException($"The collection holds {mCount} items, not {expected}.");
+            }
         }
 
         public int IndexOf(T item)
@@ -156,6 +315,66 @@ namespace Carbon.Core.Collections
             --mCount;
             Array.Copy(mItems, index + 1, mItems, index, mCount - index);
             mItems[mCount] = default;
+        }
+
+        public void RemoveAtUnsafe(int index) => RemoveAt(index);
+
+        public void RemoveLast() => RemoveAt(mCount - 1);
+
+        public T DequeueHead()
+        {
+            T item = mItems[0];
+            RemoveAt(0);
+            return item;
+        }
+
+        public T TakeFromFront() => DequeueHead();
+
+        public void RemoveRange(Collection<T> items)
+        {
+            for (int i = 0; i < items.mCount; ++i)
+            {
+                Remove(items.mItems[i]);
+            }
+        }
+
+        // Removes the matching items and keeps the order of the others; returns how many went.
+        public int RemoveAll(Predicate<T> match)
+        {
+            int kept = 0;
+            for (int i = 0; i < mCount; ++i)
+            {
+                if (!match(mItems[i]))
+                {
+                    mItems[kept++] = mItems[i];
+                }
+            }
+
+            int removed = mCount - kept;
+            Array.Clear(mItems, kept, removed);
+            mCount = kept;
+            return removed;
+        }
+
+        // As RemoveAll; the removed items are appended, in order, to a scratchpad shared on this thread.
+        public void RemoveIfAndAppendRemoved(Predicate<T> match, out Collection<T> removed)
+        {
+            removed = sRemovedScratchpad ??= new Collection<T>();
+            int kept = 0;
+            for (int i = 0; i < mCount; ++i)
+            {
+                if (match(mItems[i]))
+                {
+                    removed.Add(mItems[i]);
+                }
+                else
+                {
+                    mItems[kept++] = mItems[i];
+                }
+            }
+
+            Array.Clear(mItems, kept, mCount - kept);
+            mCount = kept;
         }
 
         public void RemoveAtSwap(int index)
@@ -219,6 +438,9 @@ namespace Carbon.Core.Collections
             return checksum;
         }
 
+        // Items added inside the scope are dropped when it ends, so scopes on a shared scratchpad can nest.
+        public Scope WithScope() => new Scope(this);
+
         public Enumerator GetEnumerator() => new Enumerator(this);
 
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
@@ -228,6 +450,27 @@ namespace Carbon.Core.Collections
         public static class PooledCollection
         {
             public static void Ignore(Collection<T> collection) => collection.Release();
+        }
+
+        public readonly struct Scope : IDisposable
+        {
+            private readonly Collection<T> mCollection;
+            private readonly int mStartCount;
+
+            public Scope(Collection<T> collection)
+            {
+                mCollection = collection;
+                mStartCount = collection.mCount;
+            }
+
+            public void Dispose()
+            {
+                if (mCollection.mCount > mStartCount)
+                {
+                    Array.Clear(mCollection.mItems, mStartCount, mCollection.mCount - mStartCount);
+                    mCollection.mCount = mStartCount;
+                }
+            }
         }
 
         public struct Enumerator : IEnumerator<T>

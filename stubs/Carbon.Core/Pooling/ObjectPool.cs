@@ -1,21 +1,58 @@
-// Stands in for the absent engine: pool that makes its objects with a given factory and reuses released ones.
+// Stands in for the absent engine: pool that makes its objects with a given factory, reuses released ones and knows which are out.
 namespace Carbon.Core.Pooling
 {
     using System;
     using System.Collections.Generic;
 
-    public class ObjectPool<T>
+    public class ObjectPool<T> : IDisposable
     {
-        private readonly Stack<T> mFree = new Stack<T>();
-        private readonly Func<T> mFactory;
+        private static ObjectPool<T> sStatic;
+
+        protected readonly Stack<T> mFree = new Stack<T>();
+        protected readonly HashSet<T> mReserved = new HashSet<T>(
+            typeof(T).IsValueType ? EqualityComparer<T>.Default : (IEqualityComparer<T>)(object)ReferenceEqualityComparer.Instance);
+        protected Func<T> mFactory;
+        protected Action<T> mReleaser;
 
         public ObjectPool(Func<T> factory)
         {
-            mFactory = factory;
+            mFactory = factory ?? Activator.CreateInstance<T>;
         }
 
-        public T Obtain() => mFree.Count > 0 ? mFree.Pop() : mFactory();
+        // One pool per item type, shared by every caller.
+        public static ObjectPool<T> Static => sStatic ??= new ObjectPool<T>(null);
 
-        public void Release(T item) => mFree.Push(item);
+        public int Count => mFree.Count;
+
+        // Last released, first handed out again; a new object only when none is free.
+        public T Obtain()
+        {
+            T item = mFree.Count > 0 ? mFree.Pop() : mFactory();
+            mReserved.Add(item);
+            return item;
+        }
+
+        public T Acquire() => Obtain();
+
+        public T Get() => Obtain();
+
+        public void Release(T item)
+        {
+            mReleaser?.Invoke(item);
+            mReserved.Remove(item);
+            mFree.Push(item);
+        }
+
+        public void Return(T item) => Release(item);
+
+        public bool IsReserved(T item) => mReserved.Contains(item);
+
+        public void Clear()
+        {
+            mFree.Clear();
+            mReserved.Clear();
+        }
+
+        public void Dispose() => Clear();
     }
 }

@@ -38,6 +38,8 @@ namespace Carbon.Core.IO.Streams
 
         public void SetPosition(long offset, SeekOrigin origin) => mStream.Seek(offset, origin);
 
+        public long Seek(long offset, SeekOrigin origin) => mStream.Seek(offset, origin);
+
         // Places the bytes at the current position, to be read from there.
         public void PutBytes(byte[] data, int count)
         {
@@ -153,6 +155,25 @@ namespace Carbon.Core.IO.Streams
         public void ReadEntityCollection<T>(Collection<Entity<T>> destination) where T : EntityType => ReadCollection(destination);
 
         public void Read<T>(ref T value) => value = Read<T>();
+
+        public void Read(out int value) => value = ReadInt32();
+
+        public void Read(out uint value) => value = ReadUInt32();
+
+        public void Read(out int[] values, int count)
+        {
+            values = new int[count];
+            for (int i = 0; i < count; ++i)
+            {
+                values[i] = ReadInt32();
+            }
+        }
+
+        public void Read(out byte[] bytes, int count)
+        {
+            bytes = new byte[count];
+            ReadBytes(bytes, 0, count);
+        }
 
         public T Read<T>()
         {

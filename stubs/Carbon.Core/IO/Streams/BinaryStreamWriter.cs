@@ -29,6 +29,36 @@ namespace Carbon.Core.IO.Streams
             get { return (int)(mStream != null ? mStream.Length : mMeasuredLength); }
         }
 
+        // Where the next byte goes; without a stream, the count measured so far.
+        public long Position
+        {
+            get { return mStream != null ? mStream.Position : mMeasuredLength; }
+            set
+            {
+                if (mStream != null)
+                {
+                    mStream.Position = value;
+                }
+                else
+                {
+                    mMeasuredLength = value;
+                }
+            }
+        }
+
+        public long Seek(long offset, SeekOrigin origin)
+        {
+            if (mStream != null)
+            {
+                return mStream.Seek(offset, origin);
+            }
+            mMeasuredLength = origin == SeekOrigin.Current ? mMeasuredLength + offset : offset;
+            return mMeasuredLength;
+        }
+
+        // Back to the first byte; the bytes stay, to be written over.
+        public void Reset() => Position = 0;
+
         public void Truncate()
         {
             if (mStream != null)
@@ -47,6 +77,32 @@ namespace Carbon.Core.IO.Streams
         public void WriteBytes(byte[] data, int index, int count)
         {
             WriteSpan(new ReadOnlySpan<byte>(data, index, count));
+        }
+
+        public void Write(byte[] data, int count) => WriteBytes(data, 0, count);
+
+        public void WriteMemory(byte[] source, int offset, int count) => WriteBytes(source, offset, count);
+
+        public void Write(uint value, bool littleEndian)
+        {
+            Span<byte> bytes = stackalloc byte[4];
+            if (littleEndian)
+            {
+                BinaryPrimitives.WriteUInt32LittleEndian(bytes, value);
+            }
+            else
+            {
+                BinaryPrimitives.WriteUInt32BigEndian(bytes, value);
+            }
+            WriteSpan(bytes);
+        }
+
+        // Reads back, from the written stream at the current position, an int written here before.
+        public void Read(out int value)
+        {
+            Span<byte> bytes = stackalloc byte[4];
+            mStream.ReadExactly(bytes);
+            value = BinaryPrimitives.ReadInt32LittleEndian(bytes);
         }
 
         public void WriteByte(byte value) => WriteSpan(stackalloc byte[1] { value });
