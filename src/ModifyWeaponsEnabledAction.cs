@@ -1,4 +1,5 @@
 using Carbon.Core.Collections;
+using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Simulation.Data;

@@ -6,6 +6,8 @@ namespace Carbon.Core
         private const uint kOffsetBasis = 2166136261;
         private const uint kPrime = 16777619;
 
+        public static readonly Checksum kSeed = MakeInitializedChecksum();
+
         private uint mValue;
 
         public int Value => unchecked((int)mValue);
@@ -45,6 +47,23 @@ namespace Carbon.Core
             {
                 Add(c);
             }
+        }
+
+        // A copy with the value folded in; this one stays as it is.
+        public Checksum Accumulate(int value)
+        {
+            Checksum result = this;
+            result.Add(value);
+            return result;
+        }
+
+        // Folds this checksum into a running aggregate, then starts over.
+        public void AddToAndReset(ref int aggregate)
+        {
+            Checksum running = aggregate;
+            running.Add(Value);
+            aggregate = running.Value;
+            Clear();
         }
 
         public static Checksum ChecksumOptimizedArray(Checksum checksum, int value)

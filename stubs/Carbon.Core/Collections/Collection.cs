@@ -404,6 +404,16 @@ namespace Carbon.Core.Collections
 
         public void Sort(ComparisonComparer comparer) => Sort(Comparer<T>.Create((a, b) => comparer(a, b)));
 
+        // Fisher-Yates, drawing from the given deterministic generator.
+        public void Shuffle(Carbon.Core.Numerics.Q64.Random random)
+        {
+            for (int i = mCount - 1; i > 0; --i)
+            {
+                int j = random.Next(i + 1);
+                (mItems[i], mItems[j]) = (mItems[j], mItems[i]);
+            }
+        }
+
         public T[] ToArray()
         {
             T[] array = new T[mCount];
@@ -443,6 +453,8 @@ namespace Carbon.Core.Collections
 
         public Enumerator GetEnumerator() => new Enumerator(this);
 
+        public ConstListEnumerator GetConstEnumerator() => new ConstListEnumerator(this);
+
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -471,6 +483,23 @@ namespace Carbon.Core.Collections
                     mCollection.mCount = mStartCount;
                 }
             }
+        }
+
+        // Reads the items in order without handing out references to them.
+        public struct ConstListEnumerator
+        {
+            private readonly Collection<T> mCollection;
+            private int mIndex;
+
+            public ConstListEnumerator(Collection<T> collection)
+            {
+                mCollection = collection;
+                mIndex = -1;
+            }
+
+            public T Current => mCollection.mItems[mIndex];
+
+            public bool MoveNext() => ++mIndex < mCollection.mCount;
         }
 
         public struct Enumerator : IEnumerator<T>

@@ -24,6 +24,9 @@ namespace Carbon.Core.Pooling
             }
         }
 
+        // Registers a pool made elsewhere, in place of any pool of that type.
+        public void AddPool<T>(StackPool<T> pool) => mPools[typeof(T)] = pool;
+
         public bool TryGetPool<T>(out StackPool<T> pool)
         {
             mPools.TryGetValue(typeof(T), out object found);
