@@ -128,6 +128,19 @@ namespace Carbon.Core.Collections
             }
         }
 
+        // Appends a slot and hands it out: an item left in it by a soft reset is reused, else a new one is made.
+        public ref T Add()
+        {
+            EnsureCapacity(mCount + 1);
+            ref T slot = ref mItems[mCount++];
+            if (slot == null)
+            {
+                slot = Activator.CreateInstance<T>();
+            }
+
+            return ref slot;
+        }
+
         public void AddLast(T item) => Add(item);
 
         public void AddAll(IEnumerable<T> items) => AddRange(items);
