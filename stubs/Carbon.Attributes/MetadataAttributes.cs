@@ -18,16 +18,18 @@ namespace Carbon.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class AttributeTypeAttribute : Attribute
     {
-        public AttributeTypeAttribute()
-        {
-        }
-
-        public AttributeTypeAttribute(bool isEntityType)
+        public AttributeTypeAttribute(bool isEntityType = false, bool migratable = true, bool allowDerivation = true)
         {
             IsEntityType = isEntityType;
+            Migratable = migratable;
+            AllowDerivation = allowDerivation;
         }
 
         public bool IsEntityType { get; }
+
+        public bool Migratable { get; }
+
+        public bool AllowDerivation { get; }
 
         public bool RuntimeInstantiable { get; set; } = true;
 
