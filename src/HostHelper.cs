@@ -1,3 +1,4 @@
+using Carbon.Attributes;
 using Carbon.Core.Entities;
 using Carbon.Core.Pooling;
 using System.Runtime.CompilerServices;

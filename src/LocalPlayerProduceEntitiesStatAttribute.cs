@@ -1,4 +1,5 @@
 using Carbon.Attributes;
+using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.EntitySystems;
 using Carbon.Core.Events;

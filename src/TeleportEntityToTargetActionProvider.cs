@@ -50,7 +50,7 @@ namespace Carbon.Simulation
         /// <summary>
         /// How far the companion entity can diverge from its teleportation destination.
         /// </summary>
-        [ValueRange(MinValue = 0)]
+        [Carbon.Attributes.ValueRange(MinValue = 0)]
         [PropertyMetadata(true, "Max Placement Radius", "Teleport", "How far the companion can diverge from the teleport destination")]
         public Real MaxPlacementRadius
         {

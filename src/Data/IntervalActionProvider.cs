@@ -1,4 +1,5 @@
 using Carbon.Attributes;
+using Carbon.Core;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Io;
 using Carbon.Logging;
