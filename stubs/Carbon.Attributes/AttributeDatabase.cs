@@ -105,6 +105,8 @@ namespace Carbon.Attributes
 
         public T GetObject<T>(Suid id) where T : ObjectBase => GetObject(id) as T;
 
+        public T GetObject<T>(string name) where T : ObjectBase => FindObjectByName(name) as T;
+
         public Collection<T> GetAll<T>(bool includeDerived = true) where T : class
         {
             var all = new Collection<T>();

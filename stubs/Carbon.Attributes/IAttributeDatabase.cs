@@ -23,6 +23,8 @@ namespace Carbon.Attributes
 
         T GetObject<T>(Suid id) where T : ObjectBase;
 
+        T GetObject<T>(string name) where T : ObjectBase;
+
         Collection<T> GetAll<T>(bool includeDerived = true) where T : class;
 
         IEnumerable<T> GetObjectsWhere<T>(Func<T, bool> predicate) where T : class;

@@ -11,7 +11,11 @@ namespace Carbon.Attributes
 
         public Suid Suid => ID;
 
+        public Suid UniqueID => ID;
+
         public string Name { get; set; }
+
+        public string EditorDisplayName => Name ?? GetType().Name;
 
         public T RefParse<T>() where T : class => this as T;
     }

@@ -35,6 +35,18 @@ namespace Carbon.Attributes
 
         public T Resolved => Value;
 
+        public T Data => Value;
+
+        public T Instance => Value;
+
+        public Suid ReferenceSuid => EntryId;
+
+        public bool IsValid => mTarget != null;
+
+        public string Name => mTarget?.Name;
+
+        public static Reference<T> Empty => new Reference<T>();
+
         public Type ReferencedType => mTarget?.GetType();
 
         public T QueryEntry() => Value;
@@ -54,6 +66,8 @@ namespace Carbon.Attributes
         }
 
         public TOther RefParse<TOther>() where TOther : class => mTarget as TOther;
+
+        public TOther Get<TOther>() where TOther : class => RefParse<TOther>();
 
         public string GetPath() => $"{typeof(T).Name}/{EntryId}";
 

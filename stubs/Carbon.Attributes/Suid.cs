@@ -1,5 +1,6 @@
 // Stands in for the absent engine: the id that keys a game data entry.
 using System;
+using Carbon.Core.IO.Streams;
 
 namespace Carbon.Attributes
 {
@@ -18,6 +19,12 @@ namespace Carbon.Attributes
         }
 
         public uint Value { get; }
+
+        public uint ToUInt32() => Value;
+
+        public void Write(BinaryStreamWriter writer) => writer.WriteUInt32(Value);
+
+        public static Suid Read(BinaryStreamReader reader) => new Suid(reader.ReadUInt32());
 
         public bool Equals(Suid other) => Value == other.Value;
 

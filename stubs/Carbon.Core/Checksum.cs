@@ -6,7 +6,12 @@ namespace Carbon.Core
         private const uint kOffsetBasis = 2166136261;
         private const uint kPrime = 16777619;
 
+        public static readonly Checksum kSeed = MakeInitializedChecksum();
+
         private uint mValue;
+
+        // The section this checksum covers, in a hierarchy of consistency checks.
+        public Name Name { get; set; }
 
         public int Value => unchecked((int)mValue);
 
@@ -35,6 +40,23 @@ namespace Carbon.Core
             {
                 mValue = unchecked((mValue ^ ((bits >> (8 * i)) & 0xFF)) * kPrime);
             }
+        }
+
+        // Adds the value and hands back the result, so calls chain: c = c.Accumulate(a).Accumulate(b).
+        public Checksum Accumulate(int value)
+        {
+            Add(value);
+            return this;
+        }
+
+        // Folds this section's value into the aggregate, then starts the section afresh, so each
+        // section counts once.
+        public void AddToAndReset(ref int aggregate)
+        {
+            Checksum folded = aggregate;
+            folded.Add(Value);
+            aggregate = folded.Value;
+            Clear();
         }
 
         // The object's type name stands for it: the same in every run, unlike GetHashCode.

@@ -17,6 +17,10 @@ namespace Carbon.Core
         {
         }
 
+        public CarbonException(string format, params object[] args) : base(string.Format(format, args))
+        {
+        }
+
         public static CarbonException Nullity(string name) => new CarbonException($"'{name}' must not be null.");
     }
 

@@ -1,4 +1,5 @@
-// Stands in for the absent engine: modification operations, with every spelling that src/ uses.
+// Stands in for the absent engine: modification operations, with every spelling that src/ uses,
+// and the operation that undoes each.
 namespace Carbon.Core
 {
     public enum ModificationOperation
@@ -27,6 +28,32 @@ namespace Carbon.Core
         UnlockTech = 64,
         UnlockTechDependencies = 128,
         UnlockInstanceTech = 256,
+    }
+
+    public static class ModificationOperationExtensions
+    {
+        // Undo of an action posts the opposite of its operation; an operation with no opposite
+        // (Set, say) cannot be undone.
+        public static ModificationOperation GetOpposite(this ModificationOperation operation)
+        {
+            switch (operation)
+            {
+                case ModificationOperation.Add:
+                    return ModificationOperation.Remove;
+                case ModificationOperation.Remove:
+                    return ModificationOperation.Add;
+                case ModificationOperation.Multiply:
+                    return ModificationOperation.Division;
+                case ModificationOperation.Division:
+                    return ModificationOperation.Multiply;
+                case ModificationOperation.Activate:
+                    return ModificationOperation.Deactivate;
+                case ModificationOperation.Deactivate:
+                    return ModificationOperation.Activate;
+                default:
+                    return Assertion.InvalidSwitchDefaultCase<ModificationOperation>(operation);
+            }
+        }
     }
 
     public enum PositionModificationOperation

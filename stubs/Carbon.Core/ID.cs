@@ -38,6 +38,8 @@ namespace Carbon.Core
         public static bool operator ==(ID<T> a, ID<T> b) => a.Value == b.Value;
 
         public static bool operator !=(ID<T> a, ID<T> b) => a.Value != b.Value;
+
+        public static explicit operator int(ID<T> id) => id.Value;
     }
 
     public class IDGenerator

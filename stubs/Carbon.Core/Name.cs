@@ -19,6 +19,12 @@ namespace Carbon.Core
             mIndex = Intern(value);
         }
 
+        // A label for a member of a type: "Type.Member".
+        public Name(Type owner, string member)
+            : this(owner.Name + "." + member)
+        {
+        }
+
         public bool IsNone => mIndex == 0;
 
         public int Hash => mIndex == 0 ? 0 : StableHash(sStrings[mIndex]);
