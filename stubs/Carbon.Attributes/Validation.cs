@@ -14,7 +14,7 @@ namespace Carbon.Attributes
         public static readonly ValidationResult Pass = new ValidationResult(null, ResultValues.Passed, string.Empty);
         public static readonly ValidationResult Passed = Pass;
 
-        public ValidationResult(ObjectBase obj, ResultValues result, string message = "")
+        public ValidationResult(object obj, ResultValues result, string message = "")
         {
             Object = obj;
             Result = result;
@@ -26,7 +26,7 @@ namespace Carbon.Attributes
         {
         }
 
-        public ObjectBase Object { get; }
+        public object Object { get; }
 
         public ResultValues Result { get; }
 
