@@ -69,23 +69,6 @@ namespace Carbon.Core
             }
         }
 
-        // A copy with the value folded in; this one stays as it is.
-        public Checksum Accumulate(int value)
-        {
-            Checksum result = this;
-            result.Add(value);
-            return result;
-        }
-
-        // Folds this checksum into a running aggregate, then starts over.
-        public void AddToAndReset(ref int aggregate)
-        {
-            Checksum running = aggregate;
-            running.Add(Value);
-            aggregate = running.Value;
-            Clear();
-        }
-
         public static Checksum ChecksumOptimizedArray(Checksum checksum, int value)
         {
             checksum.Add(value);
