@@ -1,0 +1,10 @@
+// Stands in for the absent engine. temporary; replaced by the core part at merge.
+namespace Carbon.Core
+{
+    public static class AssertUtility
+    {
+        public static void Assert(bool condition) => System.Diagnostics.Debug.Assert(condition);
+
+        public static void Assert(bool condition, string message) => System.Diagnostics.Debug.Assert(condition, message);
+    }
+}
