@@ -1,11 +1,46 @@
+using System.Runtime.CompilerServices;
+using Carbon.Core.Entities;
+using Carbon.Core.Numerics.Q64;
+
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// One running chain of actions: an action, the entities it acts on and the commander it acts
-    /// for, stepped each tick until it finishes or is terminated.
+    /// One running chain of actions, executed for a commander. Each tick the thread gets a budget of
+    /// tick time; actions that wait or repeat consume it, and parallel actions put back the time
+    /// their shortest branch left over.
     /// </summary>
     public sealed class ActionThread
     {
+        private Entity<Sim> mExecutingCommander;
+        private Real mRemainingTickTime;
+
+        public Entity<Sim> ExecutingCommander
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mExecutingCommander; }
+        }
+
+        public Real RemainingTickTime
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mRemainingTickTime; }
+        }
+
+        /// <summary>
+        /// Takes time out of this tick's budget; the budget never goes below zero.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ConsumeTickTime(Real time)
+        {
+            mRemainingTickTime = Real.Max(Real.Zero, mRemainingTickTime - time);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SetRemainingTickTime(Real time)
+        {
+            mRemainingTickTime = time;
+        }
+
         /// <summary>
         /// Names the thread that made something (an action state container), without holding the
         /// thread itself.
