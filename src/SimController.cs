@@ -899,7 +899,7 @@ namespace Carbon.Simulation
         {
             this.mSessionSettings = SimulationBaseSettings.Create(this.mSession.GameSettings);
             this.mSession.IChiefNetworkMessageDispatcher.TransportExceptionEvent += new TransportExceptionHandler(this.OnReplicationException);
-            this.mSim = new SimulationBase(this.mSession, this.mSessionSettings, this.mSimProfilerHooks, this.mCoTaskRegistry, this.SimWaitWatchdog);
+            this.mSim = new Sim.Simulation(this.mSession, this.mSessionSettings, this.mSimProfilerHooks, this.mCoTaskRegistry, this.SimWaitWatchdog);
             this.mHistory = this.mSim.ConsistencyRecordStore;
             mDebugMPInfoService = mSim.DebugMPInfoService;
             mDebugParticipantInfo = mDebugMPInfoService.RawData;

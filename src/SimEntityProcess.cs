@@ -130,9 +130,10 @@ namespace Carbon.Simulation
         {
             // Settings must be read before the RNG is created, because the seed comes from them.
             this.Settings = this.mAttributeDatabase.GetEntry<SimulationBaseSettings>(this.mSettings);
-            this.SimRNG = new Random(this.mSettings.RngSeed, SimLifetimeStage.SetUp);
+            this.SimRNG = new Random(this.mSettings.RNGSeed, SimLifetimeStage.Setup);
+            this.Stage = SimLifetimeStage.Setup;
 
-            this.mInnerSetUp = new SimulationBase.InnerSetUpHelper(this);
+            this.mInnerSetUp = new SimulationBase.InnerSetUpHelper { Sim = this };
             // The inner setup helper is added before the processors, under the deferred context.
             var innerSetupContext = new ServiceContext(this.mDeferredSetupContext);
             innerSetupContext.AddSubsystem(this.mInnerSetUp);
@@ -241,9 +242,9 @@ namespace Carbon.Simulation
             {
                 // On the first tick the stage jumps from SetUp through Initialization to Running.
                 // Each step posts a stage event, and no commands may arrive on this frame.
-                if (this.Stage == SimLifetimeStage.SetUp)
+                if (this.Stage == SimLifetimeStage.Setup)
                 {
-                    this.TransitionToStage(SimLifetimeStage.Initialization);
+                    this.TransitionToStage(SimLifetimeStage.PostSetup);
                     this.TransitionToStage(SimLifetimeStage.Running);
 
                     Debug.Assert(commands.IsEmpty == true);
@@ -257,9 +258,15 @@ namespace Carbon.Simulation
         private void TransitionToStage(SimLifetimeStage newStage)
         {
             // The stage is set before the event is posted, so handlers see the new stage.
+            SimLifetimeStage previousStage = this.Stage;
             this.Stage = newStage;
-            FastPost(new SimLifetimeStageEvent(newStage));
+            Post(SimLifetimeStageEvent.GetEvent(previousStage, newStage));
         }
+
+        /// <summary>
+        /// One frame of the simulation: the frame's commands, then the processors.
+        /// </summary>
+        protected abstract void Tick(SimFrameNumber frameNumber, IConsistencyRecord consistencyRecord, Collection<SimCommandBase> commands);
         #endregion
 
         #region Service Subsystems

@@ -10,5 +10,13 @@ namespace Carbon.Simulation
     {
         public SimLifetimeStage PreviousStage { get; private set; }
         public SimLifetimeStage NewStage { get; private set; }
+
+        public static SimLifetimeStageEvent GetEvent(SimLifetimeStage previousStage, SimLifetimeStage newStage)
+        {
+            var instance = Reserve();
+            instance.PreviousStage = previousStage;
+            instance.NewStage = newStage;
+            return instance;
+        }
     }
 }

@@ -8,3 +8,17 @@ namespace Carbon.Core
         public static void Assert(bool condition, string message) => System.Diagnostics.Debug.Assert(condition, message);
     }
 }
+
+namespace Carbon.Core.Utility.Profiler
+{
+    public sealed class ProfilerHooks
+    {
+    }
+}
+
+namespace Carbon.Core.Threading.Lightweight
+{
+    public interface ICoTaskRegistry
+    {
+    }
+}

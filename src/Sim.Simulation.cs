@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Carbon.Core.Collections;
+using Carbon.Core.MP;
+using Carbon.Core.Threading.Lightweight;
+using Carbon.Core.Utility.Profiler;
+using Carbon.Simulation.Commands;
+
+namespace Carbon.Simulation
+{
+    public sealed partial class Sim
+    {
+        /// <summary>
+        /// The running simulation that SimController creates for a session: it builds the entity
+        /// process with its initializers and processors, and each tick executes the frame's commands
+        /// and then the processors in list order.
+        /// </summary>
+        public sealed class Simulation : SimulationBase
+        {
+            private readonly ISession mSession;
+            private readonly SimulationBaseSettings mSessionSettings;
+            private readonly ProfilerHooks mProfilerHooks;
+            private readonly ICoTaskRegistry mCoTaskRegistry;
+            private readonly ManualResetEvent mWaitWatchdog;
+
+            private Collection<Processor<Sim, SimCreationPayload>> mProcessors;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public Simulation(ISession session, SimulationBaseSettings sessionSettings, ProfilerHooks profilerHooks, ICoTaskRegistry coTaskRegistry, ManualResetEvent waitWatchdog)
+            {
+                mSession = session;
+                mSessionSettings = sessionSettings;
+                mProfilerHooks = profilerHooks;
+                mCoTaskRegistry = coTaskRegistry;
+                mWaitWatchdog = waitWatchdog;
+            }
+
+            /// <summary>
+            /// Builds the entity process, then the simulation's own set-up, then tells every
+            /// processor that the simulation is initialized, in list order.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public override void SetUp()
+            {
+                var initializers = new Dictionary<Type, List<EntityInitializer<Sim>>>();
+                mProcessors = new Collection<Processor<Sim, SimCreationPayload>>();
+
+                SetUp(mSessionSettings.MaxEntities, mSessionSettings.MaxComponentsPerEntity, initializers, mProcessors);
+                SetUp(initializers, mProcessors);
+
+                for (int i = 0; i < mProcessors.Count; ++i)
+                {
+                    mProcessors[i].OnInitialize(this);
+                }
+            }
+
+            /// <summary>
+            /// Every processor is told of the shutdown before the entity process tears them down.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public override void TearDown()
+            {
+                if (mProcessors != null)
+                {
+                    for (int i = 0; i < mProcessors.Count; ++i)
+                    {
+                        mProcessors[i].OnShutdown(this);
+                    }
+                    mProcessors = null;
+                }
+
+                base.TearDown();
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            protected override void Tick(SimFrameNumber frameNumber, IConsistencyRecord consistencyRecord, Collection<SimCommandBase> commands)
+            {
+                for (int i = 0; i < commands.Count; ++i)
+                {
+                    commands[i].Execute(this);
+                }
+
+                ExecuteProcessors(consistencyRecord);
+            }
+        }
+    }
+}
