@@ -14,6 +14,8 @@ namespace Carbon.Simulation.Commands {
         /// </summary>
         public ID<SimCommandBase> CommandID;
 
+        private static int mCommandCounter;
+
         private Entity<Sim> mOwner;
 
         /// <summary>
