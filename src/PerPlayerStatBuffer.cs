@@ -18,5 +18,7 @@ namespace Carbon.Simulation
         /// Capacity of the sample buffer.
         /// </summary>
         private const int kBufferSize = 16;
+
+        public PerPlayerStatBuffer() : base(kBufferSize) { }
     }
 }

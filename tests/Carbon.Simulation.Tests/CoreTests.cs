@@ -25,5 +25,34 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(frames[2], SimFrameNumber.Infinity.Clamp(frames[2]));
             Assert.Equal("Infinity", frames[3].ToString());
         }
+
+        [Fact]
+        public void PerPlayerStatBufferRefusesSamplesWhenFullAndHandsThemOutInOrder()
+        {
+            var buffer = new PerPlayerStatBuffer();
+            int accepted = 0;
+            for (int slot = 0; slot < 20; ++slot)
+            {
+                if (buffer.Enqueue(new PerPlayerStatSample(slot, slot * 10)))
+                {
+                    ++accepted;
+                }
+            }
+            Assert.Equal(16, accepted);
+
+            Assert.True(buffer.Dequeue(out var first));
+            Assert.Equal(0, first.PlayerSlotIndex);
+            Assert.True(buffer.Enqueue(new PerPlayerStatSample(99, 1)));
+
+            var slots = new List<int>();
+            while (buffer.Dequeue(out var sample))
+            {
+                slots.Add(sample.PlayerSlotIndex);
+            }
+            Assert.Equal(16, slots.Count);
+            Assert.Equal(1, slots[0]);
+            Assert.Equal(15, slots[14]);
+            Assert.Equal(99, slots[15]);
+        }
     }
 }
