@@ -22,3 +22,14 @@ namespace Carbon.Core.Threading.Lightweight
     {
     }
 }
+
+namespace Carbon.Attributes
+{
+    public class ObjectBase
+    {
+    }
+
+    public sealed class AttributeTypeAttribute : System.Attribute
+    {
+    }
+}
