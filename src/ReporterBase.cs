@@ -15,6 +15,9 @@ namespace Carbon.Simulation
 		static ReporterBase() {}
 		
 		[ MethodImpl( MethodImplOptions.NoInlining ) ] 
+		internal void Initialize() => OnInitialize();
+
+		[ MethodImpl( MethodImplOptions.NoInlining ) ] 
 		protected virtual void OnInitialize() {}
 
 		[ MethodImpl( MethodImplOptions.NoInlining ) ] 
