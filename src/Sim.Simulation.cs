@@ -19,22 +19,18 @@ namespace Carbon.Simulation
         /// </summary>
         public sealed class Simulation : SimulationBase
         {
-            private readonly ISession mSession;
             private readonly SimulationBaseSettings mSessionSettings;
-            private readonly ProfilerHooks mProfilerHooks;
-            private readonly ICoTaskRegistry mCoTaskRegistry;
-            private readonly ManualResetEvent mWaitWatchdog;
 
             private Collection<Processor<Sim, SimCreationPayload>> mProcessors;
 
+            /// <summary>
+            /// Only the session settings are used so far; the session, profiler hooks, co-task
+            /// registry and watchdog are what SimController hands over for the rest of the start.
+            /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public Simulation(ISession session, SimulationBaseSettings sessionSettings, ProfilerHooks profilerHooks, ICoTaskRegistry coTaskRegistry, ManualResetEvent waitWatchdog)
             {
-                mSession = session;
                 mSessionSettings = sessionSettings;
-                mProfilerHooks = profilerHooks;
-                mCoTaskRegistry = coTaskRegistry;
-                mWaitWatchdog = waitWatchdog;
             }
 
             /// <summary>
