@@ -1,4 +1,4 @@
-// Stands in for the absent engine. temporary; replaced by the core part at merge.
+// Stands in for the absent engine. temporary; replaced by the core/data part (AssertUtility, ObjectBase, [AttributeType]) and the presentation part (ProfilerHooks, ICoTaskRegistry) at merge.
 namespace Carbon.Core
 {
     public static class AssertUtility
