@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using Carbon.Core;
+using Carbon.Core.Utility;
 using Carbon.Core.IO.Streams;
 
 namespace Carbon.Simulation
