@@ -1,3 +1,4 @@
+using Q64 = Carbon.Core.Numerics.Q64;
 using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
@@ -14,7 +15,7 @@ using Carbon.Simulation.Navigation.Data;
 using Carbon.Simulation.Navigation.Relative;
 using System;
 using System.Runtime.CompilerServices;
-using static Carbon.Core.Numerics.Q64;
+using Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Simulation
 {

@@ -193,7 +193,7 @@ namespace Carbon.Simulation
 						var key = ((ValueType)enumVal).ToString();
 						// Enum values are exposed to Lua as doubles, keyed by member name. For
 						// example, Entering becomes 0 and Exiting becomes 1.
-						enumTable[key] = (double)Convert.ChangeType(enumVal, typeof(double));
+						enumTable[key] = (double)System.Convert.ChangeType(enumVal, typeof(double));
 					}
 					mLuaEnv.SetGlobal(exportedEnum.Key, enumTable);
 				}
@@ -313,7 +313,7 @@ namespace Carbon.Simulation
 
 			// Reads the Count that Lua may also modify. A negative value stops any further
 			// registration.
-			var index = Convert.ToInt32(table[key]);
+			var index = System.Convert.ToInt32(table[key]);
 			if (index >= 0)
 			{
 				++index;

@@ -14,6 +14,8 @@ namespace Carbon.Core.Numerics.Q64
 
         public Vector2 Position => Center;
 
+        public Vector2 Origin => Center;
+
         public static Circle From(Vector2 origin, Real radius) => new Circle(origin, radius);
 
         public static bool operator ==(Circle a, Circle b) => a.Center == b.Center && a.Radius == b.Radius;

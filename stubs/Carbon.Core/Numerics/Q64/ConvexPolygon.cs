@@ -18,6 +18,24 @@ namespace Carbon.Core.Numerics.Q64
 
         public void Add(Vector2 corner) => mCorners.Add(corner);
 
+        public Rect GetAxisAlignedBoundingBox()
+        {
+            if (mCorners.Count == 0)
+            {
+                return Rect.Zero;
+            }
+
+            Vector2 min = mCorners[0];
+            Vector2 max = mCorners[0];
+            foreach (Vector2 corner in mCorners)
+            {
+                min = new Vector2(Real.Min(min.X, corner.X), Real.Min(min.Y, corner.Y));
+                max = new Vector2(Real.Max(max.X, corner.X), Real.Max(max.Y, corner.Y));
+            }
+
+            return Rect.Create(min, max);
+        }
+
         // True when the circle touches the polygon: its centre is inside, or closer than the radius to an edge.
         public bool IsOverlappedBy(Circle circle)
         {

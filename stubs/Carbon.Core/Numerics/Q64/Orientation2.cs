@@ -18,6 +18,8 @@ namespace Carbon.Core.Numerics.Q64
             Angle = angle.Radians;
         }
 
+        public int GetChecksum() => Angle.GetChecksum();
+
         public Vector2 Forward => new Vector2(Real.Cos(Angle), Real.Sin(Angle));
 
         public Vector2 Right => new Vector2(Real.Sin(Angle), -Real.Cos(Angle));

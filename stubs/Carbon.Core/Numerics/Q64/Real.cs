@@ -21,6 +21,9 @@ namespace Carbon.Core.Numerics.Q64
         public static readonly Real DegToRad = new Real(74961321L, true);
         public static readonly Real MaxValue = new Real(long.MaxValue, true);
         public static readonly Real MinValue = new Real(long.MinValue, true);
+        public static readonly Real OneThousand = new Real(1000 * kOneRaw, true);
+        public static readonly Real kZero = Zero;
+        public static readonly Real OneDegree = DegToRad;
 
         private readonly long mRaw;
 
@@ -34,7 +37,39 @@ namespace Carbon.Core.Numerics.Q64
             mRaw = (long)value << kFractionBits;
         }
 
+        // Whole part and the raw 32-bit fraction (in units of 2^-32).
+        public Real(int whole, uint fraction)
+        {
+            mRaw = ((long)whole << kFractionBits) + fraction;
+        }
+
         public long RawValue => mRaw;
+
+        public long Raw => mRaw;
+
+        // Low word of the raw value.
+        public int Lo => (int)mRaw;
+
+        public int IntegerValue => ToInt();
+
+        public static int IntValue(Real value) => value.ToInt();
+
+        // Nearest whole number, halves rounded up.
+        public static long FastRound(Real value) => (value.mRaw + kOneRaw / 2) >> kFractionBits;
+
+        public static Real FromRational(int numerator, int denominator) => new Real(numerator) / denominator;
+
+        public int Sign() => System.Math.Sign(mRaw);
+
+        public Real Sub(Real other) => this - other;
+
+        public Real MulWith(Real other) => this * other;
+
+        public bool NotEqual(Real other) => mRaw != other.mRaw;
+
+        public bool LessThanOrEqual(Real other) => mRaw <= other.mRaw;
+
+        public bool GreaterThanOrEqual(Real other) => mRaw >= other.mRaw;
 
         public static Real FromRawValue(long raw) => new Real(raw, true);
         public static Real UnsafeFromFloat(float value) => FromDouble(value);
@@ -98,6 +133,9 @@ namespace Carbon.Core.Numerics.Q64
         public static bool operator <=(Real a, Real b) => a.mRaw <= b.mRaw;
         public static bool operator >=(Real a, Real b) => a.mRaw >= b.mRaw;
 
+        public static bool OpGreaterThan(Real a, Real b) => a.mRaw > b.mRaw;
+        public static bool OpGreaterThanOrEqual(Real a, Real b) => a.mRaw >= b.mRaw;
+
         public static Real Abs(Real value) => value.mRaw < 0 ? -value : value;
         public static Real Min(Real a, Real b) => a.mRaw <= b.mRaw ? a : b;
         public static Real Max(Real a, Real b) => a.mRaw >= b.mRaw ? a : b;
@@ -109,6 +147,8 @@ namespace Carbon.Core.Numerics.Q64
             long whole = value.mRaw >= 0 ? value.mRaw & ~(kOneRaw - 1) : -((-value.mRaw) & ~(kOneRaw - 1));
             return new Real(whole, true);
         }
+
+        public static Real Sqrt1(Real value) => Sqrt(value);
 
         public static Real Sqrt(Real value)
         {

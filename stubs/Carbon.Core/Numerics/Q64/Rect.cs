@@ -32,6 +32,8 @@ namespace Carbon.Core.Numerics.Q64
 
         public Vector2 Center => (Min + Max) / 2;
 
+        public Vector2 Centre => Center;
+
         public Vector2 Corner(RectCorner corner)
         {
             switch (corner)

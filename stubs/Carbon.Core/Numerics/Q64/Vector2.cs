@@ -7,6 +7,8 @@ namespace Carbon.Core.Numerics.Q64
     {
         public static readonly Vector2 Zero = default;
         public static readonly Vector2 One = new Vector2(1, 1);
+        public static readonly Vector2 zero = Zero;
+        public static readonly Vector2 kZero = Zero;
 
         public Real X;
         public Real Y;
@@ -17,7 +19,21 @@ namespace Carbon.Core.Numerics.Q64
             Y = y;
         }
 
+        public Real x
+        {
+            get => X;
+            set => X = value;
+        }
+
+        public Real y
+        {
+            get => Y;
+            set => Y = value;
+        }
+
         public Real SqrMagnitude => X * X + Y * Y;
+
+        public Real SquaredMagnitude => SqrMagnitude;
 
         public Real Magnitude => Real.Sqrt(SqrMagnitude);
 
@@ -31,6 +47,18 @@ namespace Carbon.Core.Numerics.Q64
                 return length == Real.Zero ? Zero : new Vector2(X / length, Y / length);
             }
         }
+
+        public Vector2 Unorm => Normalized;
+
+        // Long enough to normalize: the squared length does not round to zero (length above about 2^-16).
+        public bool LongEnough() => SqrMagnitude.RawValue > 0;
+
+        public void Normalize() => this = Normalized;
+
+        // Onto the ground plane of 3D space: X stays X, Y becomes Z, height is Y.
+        public Vector3 SimVector2ToSimVector3() => new Vector3(this, Real.Zero);
+
+        public Vector3 SimVector2ToSimVector3(Real height) => new Vector3(this, height);
 
         public int GetChecksum() => X.GetChecksum() * 31 + Y.GetChecksum();
 

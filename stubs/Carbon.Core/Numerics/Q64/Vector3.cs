@@ -6,6 +6,11 @@ namespace Carbon.Core.Numerics.Q64
     public struct Vector3 : IEquatable<Vector3>
     {
         public static readonly Vector3 Zero = default;
+        public static readonly Vector3 kZero = Zero;
+        public static readonly Vector3 kUp = new Vector3(0, 1, 0);
+
+        // Heading zero of Orientation2 (+X), on the ground.
+        public static readonly Vector3 Forward = new Vector3(1, 0, 0);
 
         public Real X;
         public Real Y;
@@ -25,7 +30,21 @@ namespace Carbon.Core.Numerics.Q64
             Z = xz.Y;
         }
 
+        public Real x
+        {
+            get => X;
+            set => X = value;
+        }
+
+        public Real z
+        {
+            get => Z;
+            set => Z = value;
+        }
+
         public Vector2 XZ => new Vector2(X, Z);
+
+        public Vector2 xz => XZ;
 
         public bool IsZero => X.IsZero && Y.IsZero && Z.IsZero;
 
@@ -43,6 +62,11 @@ namespace Carbon.Core.Numerics.Q64
         }
 
         public Real Dot(Vector3 other) => Dot(this, other);
+
+        // Long enough to normalize: the squared length does not round to zero.
+        public bool LongEnough() => SqrMagnitude.RawValue > 0;
+
+        public static Vector3 Normalize(Vector3 value) => value.Normalized;
 
         // Turned a quarter counter-clockwise about the vertical axis, in the ground plane.
         public Vector3 Perpendicular() => new Vector3(-Z, Real.Zero, X);
