@@ -133,7 +133,6 @@ namespace Carbon.Core.Numerics.Q64
         public static bool operator <=(Real a, Real b) => a.mRaw <= b.mRaw;
         public static bool operator >=(Real a, Real b) => a.mRaw >= b.mRaw;
 
-        public static bool OpGreaterThan(Real a, Real b) => a.mRaw > b.mRaw;
         public static bool OpGreaterThanOrEqual(Real a, Real b) => a.mRaw >= b.mRaw;
 
         public static Real Abs(Real value) => value.mRaw < 0 ? -value : value;
