@@ -14,7 +14,8 @@ using Carbon.Simulation.Navigation.Data;
 using Carbon.Simulation.Navigation.Relative;
 using System;
 using System.Runtime.CompilerServices;
-using static Carbon.Core.Numerics.Q64;
+using Carbon.Core.Numerics.Q64;
+using Q64 = Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Simulation
 {

@@ -4,6 +4,7 @@ using Carbon.Core.Repository;
 using Carbon.Core.Services;
 using System;
 using System.Runtime.CompilerServices;
+using Q64 = Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Simulation
 {

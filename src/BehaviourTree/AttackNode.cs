@@ -55,7 +55,7 @@ namespace Carbon.Simulation.BehaviourTree
             AttackNodeRuntime runtime = Runtime.Cast<AttackNodeRuntime>();
         }
 
-        private class AttackNodeRuntime : NodePooledRuntimeBase<AttackNodeRuntime>
+        public class AttackNodeRuntime : NodePooledRuntimeBase<AttackNodeRuntime>
         {
             public AbilityOrderFulfillmentStatus CompletedStatus;
             public ID<IAbilityOrderID> AbilityOrderID;

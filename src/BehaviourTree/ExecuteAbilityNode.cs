@@ -89,7 +89,7 @@ namespace Carbon.Simulation.BehaviourTree
         {
         }
 
-        private class ExecuteAbilityNodeRuntime : NodePooledRuntimeBase<ExecuteAbilityNodeRuntime>
+        public class ExecuteAbilityNodeRuntime : NodePooledRuntimeBase<ExecuteAbilityNodeRuntime>
         {
             public AbilityAttributes Ability;
             public AbilityOrderFulfillmentStatus CompletedStatus;

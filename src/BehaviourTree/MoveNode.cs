@@ -75,7 +75,7 @@ namespace Carbon.Simulation.BehaviourTree
             MoveNodeRuntime runtime = Runtime.Cast<MoveNodeRuntime>();
         }
 
-        private class MoveNodeRuntime : NodePooledRuntimeBase<MoveNodeRuntime>
+        public class MoveNodeRuntime : NodePooledRuntimeBase<MoveNodeRuntime>
         {
             public AbilityOrderFulfillmentStatus CompletedStatus;
             public ID<IAbilityOrderID> AbilityOrderID;

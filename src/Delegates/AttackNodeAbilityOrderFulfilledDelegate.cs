@@ -1,6 +1,6 @@
 using Carbon.Core.Delegates;
 using Carbon.Core.Pooling;
-using Carbon.Simulation.BehaviourTree.AttackNode;
+using static Carbon.Simulation.BehaviourTree.AttackNode;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation.Delegates

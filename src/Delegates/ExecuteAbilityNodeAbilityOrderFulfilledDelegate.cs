@@ -1,6 +1,6 @@
 using Carbon.Core.Delegates;
 using Carbon.Core.Pooling;
-using Carbon.Simulation.BehaviourTree.ExecuteAbilityNode;
+using static Carbon.Simulation.BehaviourTree.ExecuteAbilityNode;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation.Delegates

@@ -1,6 +1,6 @@
 using Carbon.Core.Delegates;
 using Carbon.Core.Pooling;
-using Carbon.Simulation.BehaviourTree.FollowNode;
+using static Carbon.Simulation.BehaviourTree.FollowNode;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation.Delegates

@@ -1,6 +1,6 @@
 using Carbon.Core.Delegates;
 using Carbon.Core.Pooling;
-using Carbon.Simulation.BehaviourTree.MoveNode;
+using static Carbon.Simulation.BehaviourTree.MoveNode;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation.Delegates

@@ -15,7 +15,7 @@ namespace Carbon.Simulation.ScriptEvents
 
         protected override ScriptEventTypes ScriptFiringType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get => ScriptEventTypes.AIGroupStateChanged;
+            [MethodImpl(MethodImplOptions.NoInlining)] get => ScriptEventTypes.AIGroupStateChangedEvent;
         }
 
         /// <summary>

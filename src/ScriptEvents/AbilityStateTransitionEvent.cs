@@ -13,7 +13,7 @@ namespace Carbon.Simulation.ScriptEvents
     {
         protected override ScriptEventTypes ScriptFiringType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get => ScriptEventTypes.GroupAbilityStateTransition;
+            [MethodImpl(MethodImplOptions.NoInlining)] get => ScriptEventTypes.AbilityStateChanged;
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace Carbon.Simulation.ScriptEvents
 
         protected override ScriptEventTypes ScriptFiringType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get => ScriptEventTypes.EntityLifetimeStage;
+            [MethodImpl(MethodImplOptions.NoInlining)] get => ScriptEventTypes.EntityLifetimeChanged;
         }
 
         /// <summary>

@@ -54,16 +54,14 @@ namespace Carbon.Simulation.ScriptEvents
         public virtual void OnBaseEvent(BaseEventType ev)
         {
             // The provider delegate is called here without a null check, so a null provider throws
-            // instead of skipping.
-            if(mCallbackProviderDelegate() == null || mRunDelegate == null)
+            // instead of skipping; it reports whether any callbacks are registered for this type.
+            if(mRunDelegate == null || !mCallbackProviderDelegate(ScriptFiringType, out var callbacks))
                 return;
             
             // The table is filled before the run delegate sees it.
             PopulateTableData(ev);
             
-            // The provider is called a second time, so it must return the same callback as in the
-            // check above. The event's runtime type name goes in as the label.
-            mRunDelegate(mCallbackProviderDelegate(), ScriptFiringType, $"{ev.GetType().Name}", mContextTable);
+            mRunDelegate(callbacks, mContextTable);
         }
     }
 }

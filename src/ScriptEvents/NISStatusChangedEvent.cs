@@ -15,7 +15,7 @@ namespace Carbon.Simulation.ScriptEvents
 
         protected override ScriptEventTypes ScriptFiringType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get => ScriptEventTypes.NISStatusChange;
+            [MethodImpl(MethodImplOptions.NoInlining)] get => ScriptEventTypes.NISStateChangedEvent;
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Carbon.Simulation.ScriptEvents
 
         protected override ScriptEventTypes ScriptFiringType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get => ScriptEventTypes.StatusEffectModuleStatusChange;
+            [MethodImpl(MethodImplOptions.NoInlining)] get => ScriptEventTypes.StatusEffectTrigger;
         }
 
         /// <summary>

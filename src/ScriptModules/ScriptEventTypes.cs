@@ -28,6 +28,7 @@ namespace Carbon.Simulation.ScriptModules
         AIGroupMovementEvent,
         StatusEffectTrigger,
         AbilityStateChanged,
-        TargetNominationChanged
+        TargetNominationChanged,
+        PlayerLeftMatchEvent
     }
 }
