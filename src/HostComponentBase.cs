@@ -36,7 +36,7 @@ namespace Carbon.Simulation
         protected static THostComponent Reserve<THostComponent>(IHostAttributes attributes)
             where THostComponent : HostComponentBase<TEntity, TComponent>, new()
         {
-            var component = PooledComponentBase<TEntity, TComponent>.Reserve<THostComponent>();
+            var component = (THostComponent)(object)PooledComponentBase<TEntity, TComponent>.Reserve();
             component.Attributes = attributes;
             return component;
         }

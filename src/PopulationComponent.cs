@@ -22,7 +22,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static PopulationComponent Reserve(PopulationAttributes attributes)
         {
-            PopulationComponent component = ComponentReserve();
+            PopulationComponent component = PooledComponentBase<Sim, PopulationComponent>.Reserve();
 
             component.Attributes = attributes;
 

@@ -17,7 +17,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static PowerGridProviderComponent Reserve(PowerGridProviderAttributes attributes)
         {
-            var result = PowerGridProviderComponentPool.Reserve();
+            var result = PooledComponentBase<Sim, PowerGridProviderComponent>.Reserve();
             result.Attributes = attributes;
             return result;
         }

@@ -20,7 +20,7 @@ namespace Carbon.Simulation
 		/// </summary>
 		protected static TComponent Reserve( PowerUpManagerAttributes attributes )
 		{
-			var component = sPool.Reserve();
+			var component = PooledComponentBase<TEntity, TComponent>.Reserve();
 				component.Attributes = attributes;
 
 			return component;

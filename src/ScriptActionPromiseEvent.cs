@@ -42,7 +42,7 @@ namespace Carbon.Simulation
         {
             // Only Context is cleared on release; the other properties stay until the next
             // GetEvent sets them.
-            Context = null;
+            Context = default;
             
             base.OnEventReleased();
         }

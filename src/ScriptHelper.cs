@@ -30,7 +30,7 @@ namespace Carbon.Simulation
     public static string LoadScriptModule(string moduleName, string scriptRootPath, string assetHint)
     {
       var scriptFileName = moduleName + ".lua";
-      var scriptFilePath = Path.Combine(scriptRootPath, scriptFileName);
+      var scriptFilePath = System.IO.Path.Combine(scriptRootPath, scriptFileName);
 
       // A missing module file throws, and the message names the bundle hint so the failing bundle
       // can be identified.
@@ -52,7 +52,7 @@ namespace Carbon.Simulation
 
       foreach (var filePath in filePaths)
       {
-        if (string.Compare(Path.GetExtension(filePath), ".lua", StringComparison.OrdinalIgnoreCase) != 0)
+        if (string.Compare(System.IO.Path.GetExtension(filePath), ".lua", StringComparison.OrdinalIgnoreCase) != 0)
         {
           continue;
         }
@@ -68,7 +68,7 @@ namespace Carbon.Simulation
 
       foreach (var filePath in filePaths)
       {
-        if (string.Compare(Path.GetExtension(filePath), ".dbglua", StringComparison.OrdinalIgnoreCase) != 0)
+        if (string.Compare(System.IO.Path.GetExtension(filePath), ".dbglua", StringComparison.OrdinalIgnoreCase) != 0)
         {
           continue;
         }

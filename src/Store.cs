@@ -27,7 +27,7 @@ namespace Carbon.Simulation
             InventoryManager<TEntity>.InitializePool();
             TransactionManager<TEntity>.InitializePool();
 
-            InitializePooledComponentID(componentPools);
+            PooledComponentBase<TEntity, Store<TEntity>>.InitializePooledComponentID(entitySystem, componentPools);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

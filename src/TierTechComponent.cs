@@ -41,7 +41,7 @@ namespace Carbon.Simulation
 		{
 			CarbonProfiler.BeginSample("TierTechComponent.Reserve");
 
-			var component = GetComponentFromPoolOrCreateNew();
+			var component = PooledComponentBase<TEntity, TierTechComponent<TEntity>>.Reserve();
 			
 			// A reused component keeps its old CurrentTier and IsUpgrading; only the tier table is
 			// replaced here.

@@ -16,10 +16,10 @@ namespace Carbon.Simulation
         public override ValidationResult Validate(IAttributeDatabase attributeDb, TrickleAttributesCollection obj)
         {
             // A null trickle list passes.
-            if (obj.Trickles == null)
+            if (obj.TrickleEntries == null)
                 return ValidationResult.Passed;
 
-            foreach (var t in obj.Trickles)
+            foreach (var t in obj.TrickleEntries)
             {
                 // Values at or below EpsilonDelta fail. The result points at the trickle entry
                 // rather than the collection.

@@ -24,7 +24,7 @@ namespace Carbon.Simulation
         {
             using (Profiler.Marker("UnderConstructionComponentReserve"))
             {
-                UnderConstructionComponent component = Pool.Reserve();
+                UnderConstructionComponent component = PooledComponentBase<Sim, UnderConstructionComponent>.Reserve();
 
                 component.ConstructionAttributes = constructionAttrs;
 

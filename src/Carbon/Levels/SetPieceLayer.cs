@@ -75,7 +75,7 @@ namespace Carbon.Levels
         {
             if (source == null)
                 return;
-            Array.Copy(source, target, Math.Min(source.Length, kMaxDimensions));
+            Array.Copy(source, target, System.Math.Min(source.Length, kMaxDimensions));
         }
     }
 

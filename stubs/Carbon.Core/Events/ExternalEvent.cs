@@ -58,5 +58,10 @@ namespace Carbon.Core.Events
             OnEventReleased();
             sPool.Push((T)this);
         }
+
+        // Set per event type by events that only inform the host; replays then leave them out.
+        protected static bool DoNotSyncWithReplays { get; set; }
+
+        public static T Get() => Reserve();
     }
 }

@@ -238,5 +238,7 @@ namespace Carbon.Core.Numerics.Q64
         public int CompareTo(Real other) => mRaw.CompareTo(other.mRaw);
 
         public override string ToString() => ((double)this).ToString("0.######", System.Globalization.CultureInfo.InvariantCulture);
+
+        public static readonly Real Four = new Real(4 * kOneRaw, true);
     }
 }
