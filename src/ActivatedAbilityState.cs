@@ -201,7 +201,7 @@ namespace Carbon.Simulation
         /// </summary>
         /// <param name="thread"></param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnAbilityActionThreadTerminated(ActionThread thread)
+        internal void OnAbilityActionThreadTerminated(ActionThread thread)
         {
             mCastActionThreadTerminatedTrigger = true;
             mCastActionResult = thread.Status;

@@ -51,7 +51,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddInventory(Inventory inventory)
         {
-            mInventories.Add(inventory.Attributes, inventory);
+            mInventories.Add(inventory.Attributes.Inventory.Value, inventory);
         }
 
         /// <summary>
