@@ -36,12 +36,11 @@ namespace Carbon.Simulation
             CurrentResourceNode = Entity<TEntity>.None;
             Attributes = null;
 
-            CurrentResourceNodeType = InventoryAttributes.None;
-            CurrentCargoType = InventoryAttributes.None;
+            CurrentResourceNodeType = (InventoryAttributes)InventoryAttributes.None;
+            CurrentCargoType = (InventoryAttributes)InventoryAttributes.None;
 
-            // The object is released to the pool last, after its fields are cleared, so a
+            // The base Release hands the object back to the pool after this reset, so a
             // concurrent Reserve never sees old values.
-            ObjectPool<TComponent>.Release((TComponent)this);
         }
         #endregion
     }
@@ -77,7 +76,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static HarvesterSimComponent Reserve(HarvesterAttributes attributes, HarvestStateBase harvestState)
         {
-            HarvesterSimComponent retComponent = ObjectPool<HarvesterSimComponent>.Reserve();
+            HarvesterSimComponent retComponent = PooledComponentBase<Sim, HarvesterSimComponent>.Reserve();
 
             retComponent.Attributes = attributes;
             retComponent.ElapsedTime = Real.Zero;

@@ -50,11 +50,7 @@ namespace Carbon.Simulation
         public static ResourceNodeComponent<TEntity> Reserve(
             ResourceNodeAttributes attributes)
         {
-            ResourceNodeComponent<TEntity> component;
-            if (!Pool.TryRemove(out component))
-            {
-                component = new ResourceNodeComponent<TEntity>();
-            }
+            ResourceNodeComponent<TEntity> component = PooledComponentBase<TEntity, ResourceNodeComponent<TEntity>>.Reserve();
             component.Attributes = attributes;
             return component;
         }
