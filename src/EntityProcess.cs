@@ -147,20 +147,20 @@ namespace Carbon.Simulation
                 {
                     var processor = mProcessors[iProcessor];
 
-                    ulong operation = 0;
+                    Name section = default;
                     if(consistencyRecord != null)
                     {
                         // Labels read like "EntityProcessor:42:<processor type>", tying the record
-                        // to the tick and processor. Without a record, operation stays 0 and is
-                        // never ended.
-                        operation = consistencyRecord.BeginOperation("EntityProcessor:" + EntitySystem.mTracker.mCurrentTickNumber + ":" + processor.GetType());
+                        // to the tick and processor. Without a record, no section is opened.
+                        section = new Name("EntityProcessor:" + EntitySystem.mTracker.mCurrentTickNumber + ":" + processor.GetType());
+                        consistencyRecord.BeginSection(section);
                     }
 
-                    processor.Process();
+                    processor.Process(this, consistencyRecord);
 
                     if(consistencyRecord != null)
                     {
-                        consistencyRecord.EndOperation(operation);
+                        consistencyRecord.EndSection(section);
                     }
                 }
             }
@@ -176,37 +176,21 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Entity<TEntity> MakeAndInitializeEntity(EntityMakerPayload<TCreationPayload> entityDescriptor)
         {
-            var dataManager = ServiceContext.Static.GetService<DataManager>();
-
-            Entity<TEntity> retEntity = null;
-
-            // An id of 0 asks the entity system for a fresh id; any other id, with its generation,
-            // recreates that exact entity.
-            if (entityDescriptor.mEntityId == 0)
-            {
-                retEntity = mEntitySystem.CreateEntity(entityDescriptor.mDebugLabel, TimerSystem.kTimeInfinite);
-            }
-            else
-            {
-                retEntity = mEntitySystem.CreateEntity(entityDescriptor.mEntityId, entityDescriptor.mDebugLabel, TimerSystem.kTimeInfinite, entityDescriptor.mInitialMemberGeneration);
-            }
-
-            // A direct blueprint is used as given; otherwise it comes from the EntityProfile found
-            // by the id's StaticUniqueId.
-            var blueprint = (entityDescriptor.mIsDirectBlueprint) ? entityDescriptor.mBlueprintOrOverride : dataManager.FindProfile<EntityProfile>(entityDescriptor.mBlueprintOrOverride.StaticUniqueId).Blueprint;
+            var retEntity = mEntitySystem.CreateEntity(entityDescriptor.Label);
+            var blueprint = entityDescriptor.Blueprint;
 
             AssertUtility.Assert(blueprint != null);
-            AssertUtility.Assert(blueprint.Validator == null || (blueprint.Validator.Resolved != null && blueprint.Validator.Resolved.Validate(entityDescriptor.mCreationPayload)));
+            AssertUtility.Assert(blueprint.Validator == null || (blueprint.Validator.Resolved != null && blueprint.Validator.Resolved.Validate(blueprint, new System.Text.StringBuilder())));
             
             // Order matters: buffs are preprocessed and the blueprint is marked initialized, then
-            // the subclass hook sees the payload, then the entity is advanced to the Initialize
-            // stage, then the post hook runs.
-            mInitializerRegistry.InitializeEntityWithBlueprint(retEntity, blueprint, entityDescriptor.mCreationPayload.GetParent());
-            OnEntityPreInitialize(retEntity, entityDescriptor.mCreationPayload);
+            // the subclass hook sees the payload, then the entity is advanced to the lifetime
+            // stage the payload asks for, then the post hook runs.
+            mInitializerRegistry.InitializeEntityWithBlueprint(retEntity, blueprint, entityDescriptor.CreationPayload.ParentEntity);
+            OnEntityPreInitialize(retEntity, entityDescriptor.CreationPayload);
             
-            mInitializerRegistry.UpdateExistingEntityLifetime(retEntity, EntityLifetimeStage.Initialize);
+            mInitializerRegistry.UpdateExistingEntityLifetime(retEntity, entityDescriptor.LifetimeStage);
 
-            OnEntityPostInitialize(retEntity, EntityLifetimeStage.Initialize);
+            OnEntityPostInitialize(retEntity, entityDescriptor.LifetimeStage);
 
             return retEntity;
         }
@@ -214,13 +198,10 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void InitializeEntity(Entity<TEntity> entity, EntityMakerPayload<TCreationPayload> entityDescriptor)
         {
-            // The blueprint always comes from the EntityProfile lookup here; mIsDirectBlueprint is
-            // not consulted.
-            EntityProfile entityProfile = ServiceContext.Static.GetService<DataManager>().FindProfile<EntityProfile>(entityDescriptor.mBlueprintOrOverride.StaticUniqueId);
-            mInitializerRegistry.InitializeEntityWithBlueprint(entity, entityProfile.Blueprint, entityDescriptor.mCreationPayload.GetParent());
-            OnEntityPreInitialize(entity, entityDescriptor.mCreationPayload);
-            mInitializerRegistry.UpdateExistingEntityLifetime(entity, EntityLifetimeStage.Initialize);
-            OnEntityPostInitialize(entity, EntityLifetimeStage.Initialize);
+            mInitializerRegistry.InitializeEntityWithBlueprint(entity, entityDescriptor.Blueprint, entityDescriptor.CreationPayload.ParentEntity);
+            OnEntityPreInitialize(entity, entityDescriptor.CreationPayload);
+            mInitializerRegistry.UpdateExistingEntityLifetime(entity, entityDescriptor.LifetimeStage);
+            OnEntityPostInitialize(entity, entityDescriptor.LifetimeStage);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -55,5 +55,12 @@ namespace Carbon.Simulation
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void OnShutdown(EntityProcess<TEntity, TCreationPayload> entityProcess) { }
+
+    /// <summary>
+    /// Called on every processor before any processor's SetUp, so a processor can offer services
+    /// to the others.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public virtual void AddServicesToContext(ServiceContext context) { }
   }
 }

@@ -195,8 +195,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnEntityPostInitialize(Entity<Sim> entity, EntityLifetimeStage updatedToLifetime)
         {
-            // Only the PreInitialize transition copies the parent entity's position.
-            if (updatedToLifetime != EntityLifetimeStage.PreInitialize)
+            // Only the Instantiation transition copies the parent entity's position.
+            if (updatedToLifetime != EntityLifetimeStage.Instantiation)
             {
                 return;
             }

@@ -31,5 +31,8 @@ namespace Carbon.Simulation
         Requirements,
         Weapons,
         Pathfinding,
+        Simulation,
+        SimController,
+        SimControllerDestinationMinusHead,
     }
 }
