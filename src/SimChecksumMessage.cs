@@ -30,7 +30,7 @@ namespace Carbon.Simulation
 		public override Carbon.Network.MessageType UniqueType
 		{
 			[MethodImpl(MethodImplOptions.AggressiveInlining)]
-			get { return Carbon.Simulation.MessageType.SimChecksumMessage; }
+			get { return SimMessageTypes.SimChecksumMessage; }
 		}
 
 		/// <summary>

@@ -25,7 +25,7 @@ namespace Carbon.Simulation
 		public override Carbon.Network.MessageType UniqueType
 		{
 			[MethodImpl(MethodImplOptions.AggressiveInlining)]
-			get { return Carbon.Simulation.MessageType.SimCommandsMessage; }
+			get { return SimMessageTypes.SimCommandsMessage; }
 		}
 
 		public override DatagramDeliveryRequirement DeliveryRequirement

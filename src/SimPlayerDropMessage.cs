@@ -31,7 +31,7 @@ namespace Carbon.Simulation
 		public override Carbon.Network.MessageType UniqueType
 		{
 			[MethodImpl(MethodImplOptions.AggressiveInlining)]
-			get { return Carbon.Simulation.MessageType.SimPlayerDropMessage; }
+			get { return SimMessageTypes.SimPlayerDropMessage; }
 		}
 
 		public NetworkPlayerID DroppedPlayerID

@@ -37,7 +37,7 @@ namespace Carbon.Simulation
 		public override Carbon.Network.MessageType UniqueType
 		{
 			[MethodImpl(MethodImplOptions.AggressiveInlining)]
-			get { return Carbon.Simulation.MessageType.SimRequestResendCommandsMessage; }
+			get { return SimMessageTypes.SimRequestResendCommandsMessage; }
 		}
 
 		/// <summary>

@@ -7,7 +7,7 @@ namespace Carbon.Core
     {
     }
 
-    public readonly struct ID<T> : IEquatable<ID<T>>, IComparable<ID<T>>
+    public struct ID<T> : IEquatable<ID<T>>, IComparable<ID<T>>
     {
         public static readonly ID<T> None = new ID<T>(0);
         public static readonly ID<T> kInvalid = new ID<T>(-1);
@@ -40,6 +40,9 @@ namespace Carbon.Core
         public static bool operator !=(ID<T> a, ID<T> b) => a.Value != b.Value;
 
         public static explicit operator int(ID<T> id) => id.Value;
+
+        // The object the id names; not part of equality or the checksum.
+        public T mObject;
     }
 
     public class IDGenerator
