@@ -14,7 +14,7 @@ namespace Carbon.Simulation
         {
             AggroAttributes aggroAttributes;
 
-            if(false == entityBlueprint.SourcePackage.GetAttributes(out aggroAttributes))
+            if((aggroAttributes = entityBlueprint.FindElement<AggroAttributes>()) == null)
             {
                 return;
             }

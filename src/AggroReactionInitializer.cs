@@ -14,7 +14,7 @@ namespace Carbon.Simulation
         {
             AggroReactionAttributes aggroReactionAttributes;
 
-            if(false == entityBlueprint.SourcePackage.GetAttributes(out aggroReactionAttributes))
+            if((aggroReactionAttributes = entityBlueprint.FindElement<AggroReactionAttributes>()) == null)
             {
                 return;
             }
