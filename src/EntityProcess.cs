@@ -73,7 +73,7 @@ namespace Carbon.Simulation
 
         /// <summary>
         /// The PoolConfigProvider must already be bound, since its PoolConfig is read here.
-        /// Initialization components are given capacity for the maximum entity count.
+        /// Initialization components are pooled in this process's component pools.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void SetUp(int maxEntities, int maxComponentsPerEntity, Dictionary<Type, List<EntityInitializer<TEntity>>> initializers, Collection<Processor<TEntity, TCreationPayload>> processors)
@@ -82,7 +82,7 @@ namespace Carbon.Simulation
             mComponentPools = new PoolManager(mPoolConfigProvider.PoolConfig, maxComponentsPerEntity);
 
             mInitializerRegistry = new EntityInitializerRegistry<TEntity>();
-            mInitializerRegistry.InitializeTypeCapacity(typeof(EntityInitializationComponent<TEntity>), mEntitySystem.MaxEntityCount);
+            EntityInitializationComponent<TEntity>.InitializePooledComponentID(mEntitySystem, mComponentPools);
 
             if (initializers != null)
             {
