@@ -31,18 +31,18 @@ namespace Carbon.Simulation
             }
             else
             {
-                sim.Post(GameOverEvent.GetEvent(WinningEntity, false));
+                sim.Post(GameOverEvent.GetEvent(WinningEntity));
             }
         }
 
         public override bool ValidateSim(EntitySystem<Sim> againstEntities)
         {
-            return Owner.IsValid();
+            return Owner.IsValid;
         }
 
         public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap)
         {
-            return entityMap[Owner].IsValid();
+            return entityMap[Owner].IsValid;
         }
 
         protected override void OnRead(BinaryStreamReader reader)

@@ -26,9 +26,7 @@ namespace Carbon.Simulation
             Name = name;
             DateTime = dateTime;
             LevelToLoad = levelToLoad.Id;
-            // The seed is rounded to an int and checked by an assertion, so a seed outside int
-            // range fails here.
-            RNGSeed = Check.AssertCast<int>(Real.FastRound(settings.RngSeed));
+            RNGSeed = settings.RNGSeed;
             PlayerLoadouts = settings.PlayerLoadouts;
             BuildName = buildName;
         }

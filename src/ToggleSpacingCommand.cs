@@ -26,14 +26,14 @@ namespace Carbon.Simulation
         public override bool ValidateSim(EntitySystem<Sim> againstEntities)
         {
             // The only check is that the issuing commander still exists in the simulation.
-            return Owner.IsValid();
+            return Owner.IsValid;
         }
 
         public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap)
         {
             // The presentation side rejects the command when the owner has no mapped presentation
             // entity.
-            if (!entityMap[Owner].IsValid())
+            if (!entityMap[Owner].IsValid)
                 return false;
 
             return true;

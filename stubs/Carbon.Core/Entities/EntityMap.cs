@@ -14,6 +14,8 @@ namespace Carbon.Core.Entities
             mBackward[to] = from;
         }
 
+        public Entity<TTo> this[Entity<TFrom> from] => Map(from);
+
         public Entity<TTo> Map(Entity<TFrom> from)
         {
             TryMap(from, out var to);
