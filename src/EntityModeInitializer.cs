@@ -10,7 +10,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
         {
-            EntityModeAttributes entityModeAttributes = attributes.GetOrModifyAttributesForBaseType<EntityModeAttributes>();
+            EntityModeAttributes entityModeAttributes = (EntityModeAttributes)attributes;
             entity.AddComponent(EntityModeComponent.Reserve(entityModeAttributes));
         }
     }
