@@ -96,7 +96,7 @@ namespace Carbon.Simulation
         static TSimCommand Create<TSimCommand>(Entity<Sim> owner) where TSimCommand : SimCommandBase, new()
         {
             var command = sCommandPools[typeof(TSimCommand)].GetObject<TSimCommand>();
-            command.Setup(owner);
+            command.Initialize(owner);
             return command;
         }
 
@@ -104,7 +104,7 @@ namespace Carbon.Simulation
         public static SimCommandBase CreateNonInitialized(Type type)
         {
             var command = (SimCommandBase)sCommandPools[type].GetObject(type);
-            command.SetupWithoutCommanderOwner();
+            command.Initialize(Entity<Sim>.None);
             return command;
         }
 
