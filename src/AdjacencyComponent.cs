@@ -40,7 +40,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AdjacencyComponent Reserve(AdjacencyAttributes attributes)
         {
-            AdjacencyComponent requirementComponent = ReserveFromPool();
+            AdjacencyComponent requirementComponent = Reserve();
             requirementComponent.Attributes = attributes;
             return requirementComponent;
         }

@@ -17,7 +17,7 @@ namespace Carbon.Simulation
         // Methods ------------------------------
         public static ArmorComponent Reserve(ArmorAttributes attributes)
         {
-            ArmorComponent result = ArmorComponentObjectPool.Reserve();
+            ArmorComponent result = Reserve();
             result.Attributes = attributes;
 
             return result;

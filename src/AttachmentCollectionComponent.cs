@@ -7,7 +7,7 @@ using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
-    [EntityComponent(GenerateBackingClass = false)]
+    [Carbon.Core.Entities.EntityComponent(GenerateBackingClass = false)]
     public sealed class AttachmentCollectionComponent<TEntity> : PooledComponentBase<TEntity, AttachmentCollectionComponent<TEntity>>
         where TEntity : EntityType
     {

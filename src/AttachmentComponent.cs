@@ -6,7 +6,7 @@ using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
-    [EntityComponent(GenerateBackingClass = false)]
+    [Carbon.Core.Entities.EntityComponent(GenerateBackingClass = false)]
     public sealed class AttachmentComponent : PooledComponentBase<Sim, AttachmentComponent>
     {
         public Vector3 Offset;

@@ -89,7 +89,7 @@ namespace Carbon.Simulation
             }
 
             var triggeringEntity = ev.TriggeringEntity;   
-            if (ev.TriggeringChange == TriggerVolumeContentsChange.Enter)
+            if (ev.TriggeringChange == TriggerVolumeContentsModifiedEvent.TriggerVolumeChangeType.Entering)
             {
                 InsideCamouflageComponent insideCamouflageComponent = InsideCamouflageComponent.Reserve();
                 // The component is added before its fields are set; a second Enter without an Exit

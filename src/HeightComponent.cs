@@ -44,7 +44,7 @@ namespace Carbon.Simulation
             HeightComponent heightComponent = Reserve();
 
             heightComponent.Attributes = attributes;
-            heightComponent.Speed = heightComponent.Attributes.DefaultSpeed;
+            heightComponent.Speed = heightComponent.Attributes.MaximumVerticalSpeed;
 
             return heightComponent;
         }

@@ -102,6 +102,18 @@ namespace Carbon.Simulation
             HandlePastJumpStateDuration(processorTimeRemaining, payload);
         }
 
+        /// <summary>
+        /// The phase ended inside this tick: the time past its end goes to the next state in the
+        /// same tick.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void HandlePastJumpStateDuration(Real processorTimeRemaining, JumpStatePayload payload)
+        {
+            payload.JumpComponent.ProcessorTimeRemainingForTick = -TimeRemaining;
+            TimeRemaining = Real.Zero;
+            payload.JumpComponent.BreakProcessingForTick = false;
+        }
+
         public abstract void Enter(Entity<Sim> jumpingEntity, JumpStatePayload payload);
 
         public abstract void Exit(Entity<Sim> jumpingEntity, JumpStatePayload payload);

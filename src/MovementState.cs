@@ -73,7 +73,7 @@ namespace Carbon.Simulation
         public bool IsIdle
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => GroupState != GroupState.Invalid
+            get => !GroupState.Equals(GroupState.Invalid)
                 && Velocity.IsZero
                 && HasTargetToFace == false
                 && EntityMoved == false;

@@ -15,6 +15,11 @@ namespace Carbon.Simulation
         public readonly int MemberIndex;
         public readonly int Size;
 
+        /// <summary>
+        /// No group: a member index no group hands out.
+        /// </summary>
+        public static readonly GroupState Invalid = new GroupState(-1, 0);
+
         public GroupState(int memberIndex, int size)
         {
             this.MemberIndex = memberIndex;

@@ -30,7 +30,7 @@ namespace Carbon.Simulation
         public Vector3 Forward3 
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => Vector3.Normalize(Position3 - PreviousPosition3);
+            get => (Position3 - PreviousPosition3).Normalized;
         }
         
         #endregion Properties
@@ -40,7 +40,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static PositionComponent Reserve(Vector3 startingPosition)
         {
-            PositionComponent component = ComponentReserve();
+            PositionComponent component = Reserve();
 
             component.Position3 = startingPosition;
 

@@ -19,7 +19,7 @@ namespace Carbon.Simulation
          RTSCollisionAttributes attributes)
       {
          
-         var result = kFactory.Create();
+         var result = Reserve();
          result.Attributes = attributes;
          // Gives each reserved instance a fresh pre-collision state instead of one left over from
          // pooling.
@@ -33,7 +33,7 @@ namespace Carbon.Simulation
       {
          // On release the layer goes back to Null and the state is replaced. Attributes is left as
          // is and is overwritten by the next Reserve.
-         this.ActiveCollisionLayer = RTSCollisionLayer.Null;
+         this.ActiveCollisionLayer = RTSCollisionLayer.None;
          this.PreCollisionState = new RTSPreCollisionState();
 
          base.OnPoolObjectReleased();

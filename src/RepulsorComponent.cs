@@ -6,7 +6,7 @@ using Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Simulation
 {
-    [EntityComponent]
+    [Carbon.Core.Entities.EntityComponent]
     public sealed class RepulsorComponent : PooledComponentBase<Sim, RepulsorComponent>
     {
         const int kExpectedRepulsorSources = 4;

@@ -17,5 +17,8 @@ namespace Carbon.Simulation
         None        = 0x00,
         UsesEntity  = 0x01,
         Valid       = 0x02,
+        HasTargetEntity   = 0x04,
+        HasTargetPosition = 0x08,
+        HasTargetOffset   = 0x10,
     }
 }

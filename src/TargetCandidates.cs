@@ -32,7 +32,7 @@ namespace Carbon.Simulation
         /// Both targets Empty and not in range; states return this when they have nothing to
         /// propose.
         /// </summary>
-        public static readonly TargetCandidates None = new TargetCandidates(Target<Sim>.Empty, false, Target<Sim>.Empty);
+        public static readonly TargetCandidates None = new TargetCandidates(Target<Sim>.None, false, Target<Sim>.None);
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Equals(TargetCandidates other)

@@ -37,7 +37,7 @@ namespace Carbon.Simulation
                 return (true);
             }
 
-            target = Target<TEntity>.Empty;
+            target = Target<TEntity>.None;
             return (false);
         }
 

@@ -105,7 +105,7 @@ namespace Carbon.Simulation
 
             ProtectedEntityLookup protectedEntityLookup = this.SimGame.SimContext.Manager.EntityContext.ProtectedEntityLookup;
             TargetFilterAttributes targetFilterAttributes = targetingEntity.GetComponent<TargetingAttributeComponent>().TargetFilterAttributes;
-            Target<Sim> attackTarget = Target<Sim>.Empty;
+            Target<Sim> attackTarget = Target<Sim>.None;
             Fixed64 minDistance = Fixed64.MaxValue;
 
             byte minTargetPriority = byte.MaxValue; // Note: priority 0 is highest
@@ -146,7 +146,7 @@ namespace Carbon.Simulation
                 }
             }
 
-            Target<Sim> moveTarget = Target<Sim>.Empty;
+            Target<Sim> moveTarget = Target<Sim>.None;
             // We have a valid attack target, let's keep it!
             if (!attackTarget.IsEmpty())
             {
@@ -213,7 +213,7 @@ namespace Carbon.Simulation
             }
 
             // Neither a move target or an attack target could be found... Let the SM know!
-            return new TargetCandidates(Target<Sim>.Empty, false, Target<Sim>.Empty);
+            return new TargetCandidates(Target<Sim>.None, false, Target<Sim>.None);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -261,7 +261,7 @@ namespace Carbon.Simulation
             ScopeBasedProfiler<SimProfilerCategory> profiler)
         {
             ProtectedEntityLookup protectedEntityLookup = this.SimGame.SimContext.Manager.EntityContext.ProtectedEntityLookup;
-            Target<Sim> validTarget = Target<Sim>.Empty;
+            Target<Sim> validTarget = Target<Sim>.None;
             for (int index = 0; index < mTargetCollection.Count; ++index)
             {
                 Target<Sim> target = mTargetCollection[index];

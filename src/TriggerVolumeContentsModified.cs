@@ -23,7 +23,7 @@ namespace Carbon.Simulation
 		public static TriggerVolumeContentsModified GetEvent(Entity<Sim> triggerVolumeEntity, string triggerVolumeName, Entity<Sim> triggeringEntity, TriggerVolumeChangeType triggeringChange)
 		{
 			// The pooled instance is reused, so every field must be assigned here.
-			var ev = TriggerVolumeContentsModified.Pool.Acquire();
+			var ev = Reserve();
 			ev.TriggerVolumeEntity = triggerVolumeEntity;
 			ev.TriggerVolumeName = triggerVolumeName;
 			ev.TriggeringEntity = triggeringEntity;
@@ -33,7 +33,10 @@ namespace Carbon.Simulation
 
 		protected override void OnEventReleased()
 		{
-			Clear();
+			TriggerVolumeEntity = Entity<Sim>.None;
+			TriggerVolumeName = string.Empty;
+			TriggeringEntity = Entity<Sim>.None;
+			TriggeringChange = TriggerVolumeChangeType.Entering;
 		}
 	}
 }

@@ -16,6 +16,7 @@ namespace Carbon.Simulation.Data
     [System.Flags]
     public enum RTSCollisionLayer
     {
+        None    = 0x0,
         Ground  = 0x1,
         Air     = 0x2
     }

@@ -238,5 +238,11 @@ namespace Carbon.Core.Numerics.Q64
         public int CompareTo(Real other) => mRaw.CompareTo(other.mRaw);
 
         public override string ToString() => ((double)this).ToString("0.######", System.Globalization.CultureInfo.InvariantCulture);
+
+        // Whole part and raw 32-bit fraction.
+        public Real(int whole, int fraction)
+        {
+            mRaw = ((long)whole << kFractionBits) | (uint)fraction;
+        }
     }
 }
