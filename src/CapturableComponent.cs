@@ -116,13 +116,13 @@ namespace Carbon.Simulation
 			// 31.
 			hash = (hash * 31) + (OriginalOwner != null ? OriginalOwner.GetChecksum() : 0);
 			hash = (hash * 31) + (AuthoritativeCommander != null ? AuthoritativeCommander.GetChecksum() : 0);
-			hash = (hash * 31) + CurrentState.GetChecksum();
+			hash = (hash * 31) + CurrentState;
 			hash = (hash * 31) + ElapsedTimeInState.GetChecksum();
 			hash = (hash * 31) + Progress.GetChecksum();
 			hash = (hash * 31) + CaptureTime.GetChecksum();
 			hash = (hash * 31) + CaptureReversalTime.GetChecksum();
 			hash = (hash * 31) + DecayTime.GetChecksum();
-			hash = (hash * 31) + DeactiveOnCapture.GetChecksum();
+			hash = (hash * 31) + (DeactiveOnCapture ? 1 : 0);
 
 			return hash;
 		}

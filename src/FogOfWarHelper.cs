@@ -13,14 +13,14 @@ namespace Carbon.Simulation
             where TEntity : EntityType
             where TFogOfWarComponent : FogOfWarComponentBase<TEntity, TFogOfWarComponent>, new()
         {
-            return EntityIsSeenByCommander<TEntity, TFogOfWarComponent>(target.EntityId, commander);
+            return EntityIsSeenByCommander<TEntity, TFogOfWarComponent>(target.TargetEntity, commander);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool TargetIsSpottedByCommander<TEntity, TFogOfWarComponent>(Target<TEntity> target, Entity<TEntity> commander)
             where TEntity : EntityType
             where TFogOfWarComponent : FogOfWarComponentBase<TEntity, TFogOfWarComponent>, new()
         {
-            return EntityIsSpottedByCommander<TEntity, TFogOfWarComponent>(target.EntityId, commander);
+            return EntityIsSpottedByCommander<TEntity, TFogOfWarComponent>(target.TargetEntity, commander);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool EntityIsSeenByCommander<TEntity, TFogOfWarComponent>(Entity<TEntity> entity, Entity<TEntity> commander)

@@ -22,7 +22,7 @@ namespace Carbon.Simulation
             GridCellID anchor
         )
         {
-            Foundation = attributes.Foundation.Value;
+            Foundation = attributes.Foundation;
             // Left default here; the checksum ignores it, so it must be filled elsewhere before
             // use.
             PathStateModifier = default;

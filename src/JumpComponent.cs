@@ -65,7 +65,7 @@ namespace Carbon.Simulation
         public static JumpComponent Reserve(JumpActionProvider actionProvider, Target<Sim> target)
         {
             // Borrow may return a reused instance, so every per-jump field is reset below.
-            var r = Borrow();
+            var r = Reserve();
             // Starting with the break flag true keeps a fresh jump from being stepped before the
             // processor resets it at the start of its next tick.
             r.BreakProcessingForTick = true;

@@ -3,6 +3,7 @@
 using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
 
 #endregion ========================================================================================================================================================================================
 
@@ -42,10 +43,10 @@ namespace Carbon.Simulation
         /// any angular value.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Real TurnAccelerationRate(Mover mover) => AccelerationRate(mover.TurnAccelerationTime, mover.MaxSpeed);
+        public static Real TurnAccelerationRate(MoverAttributes mover) => AccelerationRate(mover.TurnAccelerationTime, mover.MaximumSpeed);
         
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Real TurnBrakingRate(Mover mover) => BrakingRate(mover.TurnBrakingTime, mover.MaxSpeed);
+        public static Real TurnBrakingRate(MoverAttributes mover) => BrakingRate(mover.TurnBrakingTime, mover.MaximumSpeed);
         #endregion
 
         #region Arrival helpers

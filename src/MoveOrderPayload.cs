@@ -13,7 +13,7 @@ namespace Carbon.Simulation
     {
         public Vector2 MovementOrderLocation = Vector2.Zero;
 
-        public MoveOrderType MovementOrderType = MoveOrderType.None;
+        public MoveOrderType MovementOrderType = MoveOrderType.BasicMove;
 
         /// <summary>
         /// Kept until release; a null callback is allowed.
@@ -23,7 +23,7 @@ namespace Carbon.Simulation
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         public static MoveOrderPayload Reserve( Vector2 targetLocation, MoveOrderType movementType, Action< Entity< Sim >, GoalResult > onExitingCallback )
         {
-            var payload = PooledObject.Reserve< MoveOrderPayload >();
+            var payload = Reserve();
 
             payload.MovementOrderLocation = targetLocation;
             payload.MovementOrderType = movementType;
@@ -38,7 +38,7 @@ namespace Carbon.Simulation
             // Resets to the same defaults as the field initializers, so a pooled instance matches
             // a fresh one.
             this.MovementOrderLocation = Vector2.Zero;
-            this.MovementOrderType = MoveOrderType.None;
+            this.MovementOrderType = MoveOrderType.BasicMove;
             this.OnExitingCallback = null;
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using Carbon.Core;
+using Carbon.Core.Entities;
 using Carbon.Core.Pathfinding;
 
 namespace Carbon.Simulation

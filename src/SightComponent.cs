@@ -32,7 +32,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static SightComponent Reserve(SightAttributes attributes)
         {
-            SightComponent component = ComponentPool<SightComponent>.Singleton.GetObject();
+            SightComponent component = Reserve();
             component.Attributes = attributes;
             // A reused pooled object would otherwise keep the previous owner's rect.
             component.SightRect = Rect.Zero;

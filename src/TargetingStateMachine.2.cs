@@ -14,7 +14,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TargetingStateMachine Reserve(Data.TargetingAttributes attributes)
         {
-            var tsm = Create();
+            var tsm = Reserve();
 
             tsm.Attributes = attributes;
 

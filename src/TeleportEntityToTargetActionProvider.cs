@@ -18,9 +18,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            // Current values are copied into each new action; the target finder may still be null
+            // Each new action reads this provider's settings; the target finder may still be null
             // if none was set.
-            return TeleportEntityToTargetAction.Allocate(entityToTeleport, maxPlacementRadius, targetFinder);
+            return new TeleportEntityToTargetAction(this);
         }
 
         /// <summary>

@@ -64,10 +64,10 @@ namespace Carbon.Simulation
 			{
 				// Resets the pooled component so reused instances start empty. The volume objects
 				// themselves are dropped when the collection is cleared.
-				SpatialGridRect = Rect.Default;
+				SpatialGridRect = Rect.Zero;
 				trigger.CurrentFrameTriggeringEntities.Clear();
 				trigger.LastFrameTriggeringEntities.Clear();
-				trigger.Radius = Fix64.Zero;
+				trigger.Radius = Real.Zero;
 				trigger.Name = null;
 				trigger.OnEntered = null;
 				trigger.OnExited = null;

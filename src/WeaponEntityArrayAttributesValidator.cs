@@ -56,7 +56,7 @@ namespace Carbon.Simulation
 
                 // The duplicate check comes after the weapon checks. A duplicate that also lacks
                 // WeaponAttributes reports the missing attributes instead.
-                if (!sUniqueWeaponBlueprintsScratchpad.Add(blueprint))
+                if (!sUniqueWeaponBlueprintsScratchpad.TryAdd(blueprint))
                 {
                     return new ValidationResult(obj, ValidationResult.ResultValues.Failed, this.GetType().Name + " : \n" + kDuplicateWeaponBlueprints);
                 }

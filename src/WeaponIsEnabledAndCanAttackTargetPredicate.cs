@@ -35,8 +35,8 @@ namespace Carbon.Simulation
 				return false;
 			}
 
-			// Assumes every live weapon entity carries a WeaponComponent.
-			var weaponComponent = weaponEntity.ComponentManager.GetComponent<WeaponComponent>();
+			// Assumes every live weapon entity carries a Weapon.
+			var weaponComponent = weaponEntity.ComponentManager.GetComponent<Weapon>();
 
 			if (!weaponComponent.IsEnabled())
 			{

@@ -24,7 +24,7 @@ namespace Carbon.Simulation
 				return false;
 			}
 
-			var weaponComponent = weaponEntity.ComponentManager.GetComponent<WeaponComponent>();
+			var weaponComponent = weaponEntity.ComponentManager.GetComponent<Weapon>();
 
 			if (!weaponComponent.IsEnabled())
 			{

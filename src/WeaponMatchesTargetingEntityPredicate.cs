@@ -24,13 +24,13 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public bool Invoke(Entity<Sim> weaponEntity)
         {
-            WeaponComponent weaponComponent = weaponEntity.GetComponent<WeaponComponent>();
+            Weapon weaponComponent = weaponEntity.GetComponent<Weapon>();
             // A weapon still in UninitializedWeaponState is rejected before any matching, so it
             // never contributes range or targets.
             if (weaponComponent.CurrentStateType == typeof(UninitializedWeaponState))
                 return false;
 
-            return WeaponComponent.WeaponMatchesTargetingEntity(weaponEntity, TargetingEntity);
+            return Weapon.WeaponMatchesTargetingEntity(weaponEntity, TargetingEntity);
         }
     }
 }

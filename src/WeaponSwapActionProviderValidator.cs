@@ -17,7 +17,7 @@ namespace Carbon.Simulation
 		public override ValidationResult Validate( IAttributeDatabase attributeDb , WeaponSwapActionProvider obj )
 		{
 			// Reads Reference directly, so an unset weapon reference is not handled here.
-			if ( !obj.Weapon.Reference.HasElement<WeaponElement>() )
+			if ( obj.WeaponToEnable.Value.FindElement<WeaponAttributes>() == null )
 			{
 				return ValidationResult.Fail( kMissingWeaponAttributes );
 			}

@@ -18,7 +18,7 @@ namespace Carbon.Simulation
 		{
 			CarbonProfiler.BeginSample("WeaponTargetingRequestComponent.Reserve");
 
-			var component = GetComponentFromPoolOrCreateNew();
+			var component = Reserve();
 
 			component.RequestType = initialRequestType;
 			component.RequestedCustomTargetingState = initialRequestedCustomTargetingState;
@@ -34,7 +34,7 @@ namespace Carbon.Simulation
 			CarbonProfiler.BeginSample("WeaponTargetingRequestComponent.OnPoolObjectReleased");
 
 			// Reset on release so a reused component never carries an old request or state.
-			RequestType = TargetingRequestType.None;
+			RequestType = TargetingRequestType.Idle;
 			RequestedCustomTargetingState = null;
 
 			CarbonProfiler.EndSample();

@@ -18,6 +18,9 @@ namespace Carbon.Attributes
         public string EditorDisplayName => Name ?? GetType().Name;
 
         public T RefParse<T>() where T : class => this as T;
+
+        // A data entry enters checksums by its id.
+        public int GetChecksum() => (int)ID.ToUInt32();
     }
 
     public interface IPostProcessed
