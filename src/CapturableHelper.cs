@@ -23,8 +23,8 @@ namespace Carbon.Simulation
         {
             // The old value is read before the write so the event can report both sides of the
             // change.
-            var oldProgress = capturableComponent.CapturableState.CurrentCaptureProgress;
-            capturableComponent.CapturableState.CurrentCaptureProgress = newProgress;
+            var oldProgress = capturableComponent.Progress;
+            capturableComponent.Progress = newProgress;
             eventBroadcaster.BroadcastEvent
             (
                 CapturableProgressUpdatedEvent
@@ -48,7 +48,7 @@ namespace Carbon.Simulation
         {
             // The commander is replaced unconditionally, and the event fires even when the new
             // commander equals the old one.
-            capturableComponent.CapturableState.AuthoritativeCommander = newAuthoritativeCommander;
+            capturableComponent.AuthoritativeCommander = newAuthoritativeCommander;
 
             eventBroadcaster.BroadcastEvent
             (

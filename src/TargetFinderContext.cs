@@ -45,12 +45,12 @@ namespace Carbon.Simulation
             SourceEntity     = sourceEntity;
             // Position is read once at construction; later movement of the entity does not update
             // the context.
-            SearchPosition   = sourceEntity.PositionComp.WorldPosition;
+            SearchPosition   = PositionComponent.GetPosition2(sourceEntity);
             SearchDirection  = default;
             HasPosition      = true;
             // Direction stays default here; HasDirection only records whether the entity has a
             // direction component.
-            HasDirection     = sourceEntity.HasComponent<DirectionComponent>();
+            HasDirection     = sourceEntity.HasComponent<OrientationComponent>();
             
         }
 

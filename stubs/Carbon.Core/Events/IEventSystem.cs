@@ -24,6 +24,7 @@ namespace Carbon.Core.Events
         void SendEvent(EventBase evt) => Post(evt);
         void AddListener<T>(EventHandler<T> handler) where T : EventBase => AddHandler(handler);
         void RemoveListener<T>(EventHandler<T> handler) where T : EventBase => RemoveHandler(handler);
+        void Broadcast(DomainID domain, EventBase evt) => Post(evt);
     }
 
     public interface IEventSystem : IEventBroadcaster

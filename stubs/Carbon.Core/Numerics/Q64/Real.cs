@@ -239,6 +239,8 @@ namespace Carbon.Core.Numerics.Q64
 
         public override string ToString() => ((double)this).ToString("0.######", System.Globalization.CultureInfo.InvariantCulture);
 
+        public static readonly Real OneThousand = new Real(1000);
+
         // Whole part and raw 32-bit fraction.
         public Real(int whole, int fraction)
         {
