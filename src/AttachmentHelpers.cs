@@ -11,7 +11,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Attach(Entity<Sim> entity, Entity<Sim> toEntity, Vector3 offset, DetachOption detachOption, IEventBroadcaster eventBroadcaster)
         {
-            if (!entity.IsAlive() || !toEntity.IsAlive() || !entity.HasComponent<AttachmentComponent>() || !toEntity.HasComponent<AttachmentCollectionComponent<Sim>>())
+            if (!entity.IsAlive || !toEntity.IsAlive || !entity.HasComponent<AttachmentComponent>() || !toEntity.HasComponent<AttachmentCollectionComponent<Sim>>())
             {
                 return;
             }
@@ -31,7 +31,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Detach(Entity<Sim> entity, IEventBroadcaster eventBroadcaster)
         {
-            if (!entity.IsAlive() || !entity.HasComponent<AttachmentComponent>())
+            if (!entity.IsAlive || !entity.HasComponent<AttachmentComponent>())
             {
                 return;
             }
@@ -49,7 +49,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void DetachAll(Entity<Sim> fromEntity, IEventBroadcaster eventBroadcaster)
         {
-            if (!fromEntity.IsAlive() || !fromEntity.HasComponent<AttachmentCollectionComponent<Sim>>())
+            if (!fromEntity.IsAlive || !fromEntity.HasComponent<AttachmentCollectionComponent<Sim>>())
             {
                 return;
             }
@@ -60,7 +60,7 @@ namespace Carbon.Simulation
             for (int i = attachmentCollection.Attachments.Count; --i >= 0;)
             {
                 var attachment = attachmentCollection.Attachments.Data[i];
-                if (!attachment.IsAlive() || !attachment.HasComponent<AttachmentComponent>())
+                if (!attachment.IsAlive || !attachment.HasComponent<AttachmentComponent>())
                 {
                     continue;
                 }
@@ -77,7 +77,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool CanAttach(Entity<Sim> entity, Entity<Sim> toEntity)
         {
-            return entity.IsAlive() && toEntity.IsAlive()
+            return entity.IsAlive && toEntity.IsAlive
                 && entity.HasComponent<AttachmentComponent>() && toEntity.HasComponent<AttachmentCollectionComponent<Sim>>();
         }
 
@@ -86,7 +86,7 @@ namespace Carbon.Simulation
         {
             var attachment = entity.GetComponentUnchecked<AttachmentComponent>();
             var attachedTo = attachment.AttachedTo;
-            if (!attachedTo.IsAlive() || !attachedTo.HasComponent<AttachmentCollectionComponent<Sim>>())
+            if (!attachedTo.IsAlive || !attachedTo.HasComponent<AttachmentCollectionComponent<Sim>>())
             {
                 return Entity<Sim>.Empty;
             }

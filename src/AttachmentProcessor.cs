@@ -46,7 +46,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         void PositionChangedEventHandler(PositionChangedEvent ev)
         {
-            if (!ev.Entity.IsAlive() || !ev.Entity.HasComponent<AttachmentCollectionComponent<Sim>>())
+            if (!ev.Entity.IsAlive || !ev.Entity.HasComponent<AttachmentCollectionComponent<Sim>>())
             {
                 return;
             }
@@ -59,7 +59,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         void MoveStateUpdateEventHandler(MoveStateUpdateEvent ev)
         {
-            if (!ev.Entity.IsAlive() || !ev.Entity.HasComponent<AttachmentCollectionComponent<Sim>>())
+            if (!ev.Entity.IsAlive || !ev.Entity.HasComponent<AttachmentCollectionComponent<Sim>>())
             {
                 return;
             }
@@ -71,7 +71,7 @@ namespace Carbon.Simulation
         void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
         {
             if (ev.LifetimeStage != EntityLifetimeStage.Released ||
-                !ev.Entity.IsValid() || !ev.Entity.IsAlive() ||
+                !ev.Entity.IsValid() || !ev.Entity.IsAlive ||
                 !ev.Entity.HasComponent<AttachmentComponent>())
             {
                 return;
@@ -93,7 +93,7 @@ namespace Carbon.Simulation
             for (int i = 0; i < minAttachments; ++i)
             {
                 var attachment = attachmentCollection.Attachments[i];
-                if (!attachment.IsAlive() || !attachment.HasComponent<AttachmentComponent>())
+                if (!attachment.IsAlive || !attachment.HasComponent<AttachmentComponent>())
                 {
                     continue;
                 }

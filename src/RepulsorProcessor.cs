@@ -45,7 +45,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessRepulsor(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
-            if (!entity.IsAlive() || entity.HasComponent<DeactivatedComponent>())
+            if (!entity.IsAlive || entity.HasComponent<DeactivatedComponent>())
             {
                 return;
             }
@@ -59,7 +59,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WeaponHitEventHandler(WeaponHitEvent ev)
         {
-            if (!ev.Entity.IsAlive() || !ev.Entity.HasComponent<RepulsorComponent>())
+            if (!ev.Entity.IsAlive || !ev.Entity.HasComponent<RepulsorComponent>())
             {
                 return;
             }
@@ -72,7 +72,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AbilityHitEventHandler(AbilityHitEvent ev)
         {
-            if (!ev.Entity.IsAlive() || !ev.Entity.HasComponent<RepulsorComponent>())
+            if (!ev.Entity.IsAlive || !ev.Entity.HasComponent<RepulsorComponent>())
             {
                 return;
             }
