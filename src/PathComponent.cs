@@ -20,9 +20,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
-            PathDestination = Vector2.kZero;
+            PathDestination = Vector2.Zero;
 
-            FallbackDestination = Vector2.kZero;
+            FallbackDestination = Vector2.Zero;
             UseFallback = false;
 
             ReversedPath.Clear();
@@ -41,7 +41,7 @@ namespace Carbon.Simulation
             // checksum.
             checksum = Checksum32.Compute(ForcePathToWaypointValidation ? 1 : 0, checksum);
             checksum = Checksum32.Compute(WaypointCrossed ? 1 : 0, checksum);
-            checksum = Checksum32.Compute(ReversedPath.elements.mCount, checksum);
+            checksum = Checksum32.Compute(ReversedPath.Count, checksum);
             checksum = Checksum32.Compute(PathDestination.x, checksum);
             checksum = Checksum32.Compute(PathDestination.y, checksum);
             checksum = Checksum32.Compute(UseFallback?1:0, checksum);

@@ -48,17 +48,17 @@ namespace Carbon.Simulation
         /// Valid when the offset is at most one half. None, with an offset of minus one, also
         /// counts as valid.
         /// </summary>
-        public bool IsValid() => Fix64.Gte(Fix64.Half, this.OffsetValue);
+        public bool IsValid() => Real.Half >= this.OffsetValue;
 
         public bool Equals(RTSMapContactData other) => this.Contact.Equals(other.Contact);
         /// <summary>
         /// Ordering uses the raw fixed-point value, which matches numeric order.
         /// </summary>
-        public int CompareTo(RTSMapContactData other) => this.OffsetValue.Value.CompareTo(other.OffsetValue.Value);
+        public int CompareTo(RTSMapContactData other) => this.OffsetValue.RawValue.CompareTo(other.OffsetValue.RawValue);
         /// <summary>
         /// None uses Semiplane.None with an offset of minus one.
         /// </summary>
-        static RTSMapContactData() => None = new RTSMapContactData(Carbon.Core.Numerics.Q64.Semiplane.None, Carbon.Core.Numerics.Q64.Fix64.Negative.One);
+        static RTSMapContactData() => None = new RTSMapContactData(Carbon.Core.Numerics.Q64.Semiplane.None, -Real.One);
     }
 
     /// <summary>
@@ -158,7 +158,6 @@ namespace Carbon.Simulation
 
         void IUse<LevelAttributes>.Bind(LevelAttributes service)
         {
-            this.mGridRect = service.GridRect;
             this.mPlayableArea = service.PlayableArea;
         }
 
@@ -181,6 +180,7 @@ namespace Carbon.Simulation
 
         void IUse<RTSGameMap>.Bind(RTSGameMap service)
         {
+            this.mGridRect = service.GridRect;
             this.mGroundPathfindingGridLayer = service.GroundPathfindingGridLayer;
             this.mAirPathfindingGridLayer = service.AirPathfindingGridLayer;
             this.mGroundGapLayer = service.GroundGapLayer;
