@@ -3,6 +3,7 @@ using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
 using Q64 = Carbon.Core.Numerics.Q64;
+using static Carbon.Core.Assertion;
 
 namespace Carbon.Simulation
 {
@@ -38,7 +39,7 @@ namespace Carbon.Simulation
         /// </summary>
         protected ProjectileComponentBase()
         {
-            Reset();
+            OnPoolObjectReleased();
         }
 
         /// <summary>
@@ -48,7 +49,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected static TProjectileComponent Reserve<TProjectileComponent>(ProjectileAttributes attributes) where TProjectileComponent : ProjectileComponentBase<TEntity, TComponent, TWeaponProxy>
         {
-            TProjectileComponent projectileComponent = Reserve<TProjectileComponent>();
+            TProjectileComponent projectileComponent = Reserve() as TProjectileComponent;
 
             projectileComponent.Attributes = attributes;
 

@@ -9,6 +9,11 @@ namespace Carbon.Core
         {
             throw new CarbonException($"Unhandled switch case: {value}");
         }
+
+        // Null is allowed; a managed reference cannot dangle, so no other check is left.
+        public static void AssertReference<T>(T reference) where T : class
+        {
+        }
     }
 
     public class CarbonException : Exception
