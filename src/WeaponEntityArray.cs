@@ -53,7 +53,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static WeaponEntityArray<TEntity> Reserve(WeaponEntityArrayAttributes attributes)
         {
-            var wea = Create();
+            var wea = Reserve();
 
             wea.Attributes = attributes;
 
