@@ -241,6 +241,8 @@ namespace Carbon.Core.Numerics.Q64
 
         public static readonly Real OneThousand = new Real(1000);
 
+        public int Sign() => mRaw > 0 ? 1 : (mRaw < 0 ? -1 : 0);
+
         // Whole part and raw 32-bit fraction.
         public Real(int whole, int fraction)
         {
