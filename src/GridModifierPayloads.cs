@@ -29,13 +29,21 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public GridConnectivityModifierPayload(GridConnectivityModifierAttributes attributes, GridCellID anchor, ConstructionLayer layer)
         {
-            throw null;
+            Foundation = attributes.Foundation;
+            PathStateModifier = attributes.CellModifiers;
+            Anchor = anchor;
+            AttributesChecksum = attributes.Checksum;
+            Layer = layer;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetChecksum()
         {
-            throw null;
+            var result = new HashCode();
+            result.Append(AttributesChecksum);
+            result.Append(Anchor.GetHashCode());
+            result.Append((int)Layer);
+            return result;
         }
 
         /// <summary>
@@ -70,13 +78,17 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public GridModifierPayloads(GridConnectivityModifierPayload connectivity, GridSightModifierPayload sight)
         {
-            throw null;
+            Connectivity = connectivity;
+            Sight = sight;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetChecksum()
         {
-            throw null;
+            var result = new HashCode();
+            result.Append(Connectivity.GetChecksum());
+            result.Append(Sight.GetChecksum());
+            return result;
         }
     }
 }
