@@ -279,14 +279,5 @@ namespace Carbon.Core.Numerics.Q64
         public override string ToString() => ((double)this).ToString("0.######", System.Globalization.CultureInfo.InvariantCulture);
 
         public static readonly Real Four = new Real(4 * kOneRaw, true);
-        public static readonly Real OneThousand = new Real(1000);
-
-        public int Sign() => mRaw > 0 ? 1 : (mRaw < 0 ? -1 : 0);
-
-        // Whole part and raw 32-bit fraction.
-        public Real(int whole, int fraction)
-        {
-            mRaw = ((long)whole << kFractionBits) | (uint)fraction;
-        }
     }
 }

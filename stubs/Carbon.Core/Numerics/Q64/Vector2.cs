@@ -91,11 +91,5 @@ namespace Carbon.Core.Numerics.Q64
         public override int GetHashCode() => HashCode.Combine(X, Y);
 
         public override string ToString() => $"({X}, {Y})";
-
-        public Real x => X;
-
-        public Real y => Y;
-
-        public Vector2 Unorm => Normalized;
     }
 }

@@ -97,12 +97,5 @@ namespace Carbon.Core.Numerics.Q64
         public override int GetHashCode() => HashCode.Combine(X, Y, Z);
 
         public override string ToString() => $"({X}, {Y}, {Z})";
-
-        public Real x { get => X; set => X = value; }
-
-        public Real z { get => Z; set => Z = value; }
-
-        // The ground-plane part: (X, Z).
-        public Vector2 xz => new Vector2(X, Z);
     }
 }
