@@ -14,7 +14,7 @@ namespace Carbon.Simulation
         [MethodImpl( MethodImplOptions.NoInlining )]
         public static ActivationGroupOwnershipComponent Reserve( Entity<Sim> groupEntity )
         {
-            var component = ReserveInternal();
+            var component = Reserve();
 
             component.GroupEntity = groupEntity;
 

@@ -34,7 +34,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ConstructorComponent Reserve(ConstructorAttributes attributes)
         {
-            ConstructorComponent component = Pool.Reserve();
+            ConstructorComponent component = Reserve();
             component.Attributes = attributes;
 
             return component;

@@ -15,7 +15,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static EntityActivationComponent Reserve(EntityActivationAttributes attributes)
         {
-            EntityActivationComponent component = EntityActivationComponent.GetNextInternal();
+            EntityActivationComponent component = Reserve();
             component.Attributes = attributes;
             component.ActivationCount = 0;
             component.ActivationTime = kInvalidActivationTime;
@@ -49,6 +49,9 @@ namespace Carbon.Simulation
         {
             RegisterBropertyActions();
         }
+
+        // Filled in by the generated part of this class where there is one; otherwise the call is dropped.
+        static partial void RegisterBropertyActions();
         #endregion
     }
 }

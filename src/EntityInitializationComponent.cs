@@ -28,7 +28,7 @@ namespace Carbon.Simulation
         public static EntityInitializationComponent<TEntity> Reserve(EntityBlueprint blueprint)
         {
             // Pooled objects are reused, so the blueprint is always set again here.
-            EntityInitializationComponent<TEntity> component = ComponentPool<EntityInitializationComponent<TEntity>>.Singleton.GetObject();
+            EntityInitializationComponent<TEntity> component = Reserve();
             component.Blueprint = blueprint;
             return component;
         }

@@ -10,6 +10,7 @@ namespace Carbon.Simulation
         Idle,
         SettingUp, // Set true at the start of setup and then false once post-teardown has completed -- Attributes and Components aren't ready, but interaction with these ARE possible.
         SetUp,
-        TearingDown
+        TearingDown,
+        NotAssigned
     }
 }

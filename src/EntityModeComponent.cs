@@ -22,7 +22,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static EntityModeComponent Reserve(EntityModeAttributes attributes)
         {
-            EntityModeComponent component = ReserveInstance();
+            EntityModeComponent component = Reserve();
             component.Attributes = attributes;
             return component;
         }

@@ -18,7 +18,7 @@ namespace Carbon.Simulation
 		{
 			// For example an IntervalLength of 0.05 with Duration 3 fails, while 0.1 with Duration
 			// 3 passes.
-			if ( obj.IntervalLength < 0.1 && obj.Duration != 0 )
+			if ( obj.IntervalLength < (Carbon.Core.Numerics.Q64.Real)0.1 && obj.Duration != 0 )
 			{
 				return ValidationResult.Fail( kZeroIntervalNonZeroDuration );
 			}

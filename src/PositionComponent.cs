@@ -40,7 +40,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static PositionComponent Reserve(Vector3 startingPosition)
         {
-            PositionComponent component = ComponentReserve();
+            PositionComponent component = Reserve();
 
             component.Position3 = startingPosition;
 

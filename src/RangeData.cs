@@ -21,7 +21,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
-            Target = null;
+            Target = Target<Sim>.None;
             MinRange = 0;
             MaxRange = 0;
             InRange = false;

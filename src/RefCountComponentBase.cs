@@ -16,7 +16,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TComponent Reserve()
         {
-            TComponent component = GetNextInternal();
+            TComponent component = PooledComponentBase<TEntity, TComponent>.Reserve();
 
             component.RefCount = 1;
 

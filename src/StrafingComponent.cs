@@ -21,7 +21,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static StrafingComponent Reserve(Vector2 anchor)
         {
-            var strafingComponent = ComponentPoolManager<Sim>.PoolOf<StrafingComponent>().Reserve();
+            var strafingComponent = Reserve();
             
             strafingComponent.Anchor = anchor;
             

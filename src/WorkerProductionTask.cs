@@ -1,6 +1,7 @@
 namespace Carbon.Simulation
 {
     using Carbon.Core.Numerics.Q64;
+    using Real64 = Carbon.Core.Numerics.Q64.Real;
     using System.Runtime.CompilerServices;
 
     public class WorkerProductionTask : Task<WorkerProductionTask>

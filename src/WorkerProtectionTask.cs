@@ -8,9 +8,9 @@ namespace Carbon.Simulation
 	/// </summary>
 	public class WorkerProtectionTask : Task<WorkerProtectionTask>
 	{
-		public override TaskValidateResult Validate(TaskValidationContext context)
+		public override bool Validate(TaskValidationContext context)
 		{
-			return TaskValidateResult.Success;
+			return true;
 		}
 	}
 }

@@ -538,5 +538,12 @@ namespace Carbon.Core.Collections
             {
             }
         }
+
+        // Empties the collection and sets its storage back to the given capacity.
+        public void Clear(int capacity)
+        {
+            mItems = new T[Math.Max(capacity, 1)];
+            mCount = 0;
+        }
     }
 }

@@ -73,5 +73,7 @@ namespace Carbon.Core.Numerics.Q64
         public override int GetHashCode() => HashCode.Combine(X, Y, Z);
 
         public override string ToString() => $"({X}, {Y}, {Z})";
+
+        public static Vector3 Normalize(Vector3 value) => value.Normalized;
     }
 }
