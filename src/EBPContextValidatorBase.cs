@@ -21,14 +21,14 @@ namespace Carbon.Simulation
             Func<Type, bool> IsElementNameMatch =
                 t => (t != null) && t.Name.Equals(name, StringComparison.Ordinal);
 
-            foreach (var kvp in obj.Attributes)
+            foreach (var element in obj.ElementsArray)
             {
-                Type elementType = kvp.Key;
+                Type elementType = element.Resolved?.GetType();
                 if (IsElementNameMatch(elementType))
                 {
-                    // The first match in dictionary order wins, so two types with the same short
+                    // The first match in element order wins, so two types with the same short
                     // name in different namespaces are ambiguous.
-                    return kvp.Value.Reference;
+                    return element.Resolved;
                 }
             }
 

@@ -62,6 +62,23 @@ namespace Carbon.Simulation
             return mElementsDictionary.TryGetValue(typeof(T), out element) ? (T)element : null;
         }
         
+        /// <summary>
+        /// True when the blueprint has an element of exactly type T. Throws if called before OnLoad.
+        /// </summary>
+        public bool ContainsType<T>() where T : EntityBlueprintElement
+        {
+            return mElementsDictionary.ContainsKey(typeof(T));
+        }
+
+        /// <summary>
+        /// The element of exactly the given type, or null. Throws if called before OnLoad.
+        /// </summary>
+        public EntityBlueprintElement GetElementByType(Type type)
+        {
+            EntityBlueprintElement element;
+            return mElementsDictionary.TryGetValue(type, out element) ? element : null;
+        }
+
         void IPostProcessed.OnLoad(IAttributeDatabase attributeDB)
         {
             // Two elements of the same concrete type make Dictionary.Add throw, failing the load.
@@ -88,7 +105,7 @@ namespace Carbon.Simulation
                 }
                 scratchpad.Add(blueprintElement);
             }
-            Validator.GetBuffableReferences(scratchpad);
+            (Validator?.Resolved as IBuffableReferencesProvider)?.GetBuffableReferences(scratchpad);
             EntityNameProviderBase nameProvider = (from bpElement in ElementsArray where (bpElement.Resolved as EntityNameProviderBase) != null select (bpElement.Resolved as EntityNameProviderBase)).FirstOrDefault();
             if (nameProvider != null)
             {

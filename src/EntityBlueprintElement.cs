@@ -12,7 +12,7 @@ namespace Carbon.Simulation
         /// </summary>
         private static readonly EntityLifetimeStage[] kInitializationStages = new EntityLifetimeStage[1]
         {
-          EntityLifetimeStage.Initialization
+          EntityLifetimeStage.Instantiation
         };
 
         /// <summary>

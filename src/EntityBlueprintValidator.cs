@@ -37,7 +37,7 @@ namespace Carbon.Simulation
 
             // The set is per instance and cleared on each call, so repeated element IDs are
             // detected within one blueprint only.
-            foreach (EntityBlueprintElement element in obj.Elements)
+            foreach (EntityBlueprintElement element in obj.ElementsArray)
             {
                 // An element that fails to parse counts as a null entry.
                 if (element.RefParse<EntityBlueprintElement>() == null)

@@ -18,6 +18,8 @@ namespace Carbon.Attributes
         public string EditorDisplayName => Name ?? GetType().Name;
 
         public T RefParse<T>() where T : class => this as T;
+
+        public string AssetPath => Name;
     }
 
     public interface IPostProcessed
