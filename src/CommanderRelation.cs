@@ -68,7 +68,7 @@ namespace Carbon.Simulation
         /// </summary>
         public static readonly Collection<Entity<TEntity>> AllCommanders = Collection<Entity<TEntity>>.Reserve(kAllCommandersCapacity);
 
-        [Export(Dependecies = new[] { typeof(CommanderRelation<TEntity>) })]
+        [Export(Dependecies = new[] { typeof(CommanderRelation<>) })]
         private static ComponentID<TEntity, CommanderRelationCollection<TEntity>> mComponentID;
 
         public static ComponentID<TEntity, CommanderRelationCollection<TEntity>> ComponentID

@@ -24,6 +24,10 @@ namespace Carbon.Simulation
         /// <summary>
         /// Has the same value as Neutral, so Default and Neutral are indistinguishable at run time.
         /// </summary>
-        Default = 1 << 1
+        Default = 1 << 1,
+        /// <summary>
+        /// A request to work the relation out again; never stored as a relation.
+        /// </summary>
+        TriggerRelationCheck = 1 << 4
     }
 }

@@ -45,13 +45,13 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TagsComponent<TEntity> Reserve(TagsAttributes attributes)
         {
-            TagsComponent<TEntity> component = ComponentReserve();
+            TagsComponent<TEntity> component = Reserve();
 
-            for (int blueprintTags = 0; blueprintTags < attributes.TagCount; ++blueprintTags)
+            for (int blueprintTags = 0; blueprintTags < attributes.Tags.Count; ++blueprintTags)
             {
                 // Each tag's numeric value is used directly as an index, so every tag value must
                 // be below the flag array length.
-                component.LiveTagsFlags[(int)attributes.Tags[blueprintTags]] = true;
+                component.LiveTagsFlags[attributes.Tags[blueprintTags].TagID.Value] = true;
             }
 
             component.Attributes = attributes;
@@ -74,7 +74,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Contains(Tag tag)
         {
-            return this.LiveTagsFlags[(int) tag];
+            return this.LiveTagsFlags[tag.TagID.Value];
         }
         #endregion
     }

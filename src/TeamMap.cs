@@ -26,7 +26,7 @@ namespace Carbon.Simulation
 
                 // The value at IndexOfKey is returned directly; a missing key is not checked here.
                 int startingIndex = IndexOfKey(teamAttributes);
-                Entity<Sim> target = this[startingIndex];
+                Entity<Sim> target = GetValueAtIndex(startingIndex);
 
                 SortedCollectionReadUnlock();
 

@@ -11,7 +11,7 @@ namespace Carbon.Simulation
     public sealed class TimerComponent<TEntity> : PooledComponentBase<TEntity, TimerComponent<TEntity>>
         where TEntity : EntityType
     {
-        public readonly TimerCollection Timers;
+        public readonly TimerCollection Timers = new TimerCollection();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()

@@ -19,5 +19,11 @@ namespace Carbon.Simulation.Data
         [PropertyMetadata(true, "Spawn Marker", "Team", "The marker used to represent the team's spawn location.")]
         [StreamableAssetTypeProperty(AssetBundleSubPath = "models")]
         public StreamableAssetDescriptor SpawnMarker { get; set; }
+
+        /// <summary>
+        /// Most commanders the team takes; defaults to the eight players a match holds.
+        /// </summary>
+        [PropertyMetadata(true, "Max Players", "Team", "Most commanders that can join the team.")]
+        public int MaxPlayers { get; set; } = 8;
     }
 }

@@ -20,6 +20,9 @@ namespace Carbon.Attributes
         public T RefParse<T>() where T : class => this as T;
 
         public string AssetPath => Name;
+
+        // The entry's id stands for its data: the same on every machine.
+        public int GetChecksum() => unchecked((int)ID.Value);
     }
 
     public interface IPostProcessed

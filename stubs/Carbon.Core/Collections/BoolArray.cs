@@ -8,6 +8,13 @@ namespace Carbon.Core.Collections
         public int Length => mValues?.Length ?? 0;
 
         public void SetValue(int index, bool value) => mValues[index] = value;
+
+        // The flags live in a shared array, so setting one through a copy sets it for all copies.
+        public readonly bool this[int index]
+        {
+            get => mValues[index];
+            set => mValues[index] = value;
+        }
     }
 
     public struct BoolArray32

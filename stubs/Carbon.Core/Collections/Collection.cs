@@ -539,6 +539,8 @@ namespace Carbon.Core.Collections
             }
         }
 
+        public void Reset() => Clear();
+
         // Empties the collection and sets its storage back to the given capacity.
         public void Clear(int capacity)
         {

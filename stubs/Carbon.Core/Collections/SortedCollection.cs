@@ -187,6 +187,18 @@ namespace Carbon.Core.Collections
             mValues.Insert(index, value);
         }
 
+        // The index of the key, or a negative number when it is absent.
+        protected int IndexOfKey(TKey key) => Find(key);
+
+        // Reads and writes run on one thread here, so the read lock has nothing to guard.
+        protected void SortedCollectionReadLock()
+        {
+        }
+
+        protected void SortedCollectionReadUnlock()
+        {
+        }
+
         public readonly struct Pair
         {
             public readonly TKey Key;
