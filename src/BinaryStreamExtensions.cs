@@ -15,7 +15,7 @@ namespace Carbon.Simulation
     {
       // Reads must mirror writes: each value is one Int32, read back by ReadSimFrameNumber in the
       // same position.
-      writer.WriteInt32(value.Value);
+      writer.WriteInt32((int)value.Value);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -23,13 +23,13 @@ namespace Carbon.Simulation
     {
       int value = reader.ReadInt32();
 
-      return new SimFrameNumber(value);
+      return new SimFrameNumber((uint)value);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void WriteSimCommandID(this BinaryStreamWriter writer, ID<SimCommandBase> value)
     {
-      writer.WriteInt32(value.Value);
+      writer.WriteInt32((int)value.Value);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

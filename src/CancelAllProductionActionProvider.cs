@@ -17,7 +17,7 @@ namespace Carbon.Simulation
 		/// </summary>
 		protected override ActionBase CreateAction()
 		{
-			return new CancelAllProductionActionProvider.CancelAllProductionAction(null);
+			return new CancelAllProductionAction(null);
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace Carbon.Simulation
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public override ValidationResult Validate( IAttributeDatabase attributeDb , DefaultRosterAttributes obj )
 		{
-			if ( obj.RosterItems.Count <= 0 )
+			if ( obj.Items.Length <= 0 )
 			{
 				return ValidationResult.Fail( kZeroSize );
 			}

@@ -14,7 +14,7 @@ namespace Carbon.Simulation {
 			}
 
 			// Exact, case-sensitive ordinal match against the game mode ID.
-			return levelAttributes.GameModeConfigurations[0].GameMode.GameModeID.Equals(kBattleLinesGameID);
+			return levelAttributes.GameModeConfigurations[0].GameMode.RefParse<GameModeDefinitionAttribute>().GameModeID.Equals(kBattleLinesGameID);
 		}
 	}
 }

@@ -54,8 +54,8 @@ namespace Carbon.Simulation
             // Debug.Assert is compiled out of release builds, so a missing register reaches
             // Allocate there unchecked.
             Debug.Assert(mRegister.IsNotNull(), "Must set the register to use with this action!");
-            // The action receives the reference and the operation as they stand at this call.
-            return ModifyEntityRegisterAction.Allocate(mRegister, mModificationOperation);
+            // The action reads the register and the operation from this provider.
+            return new ModifyEntityRegisterAction(this);
         }
 
         #region Member Variables

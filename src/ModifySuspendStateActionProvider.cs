@@ -36,9 +36,8 @@ namespace Carbon.Simulation
         /// <inheritdoc />
         protected override ActionBase CreateAction()
         {
-            // The state is read when the action is created, so later edits change only actions
-            // allocated afterwards.
-            return ModifySuspendStateAction.Allocate(newSuspensionState);
+            // The action reads the suspension state from this provider.
+            return new ModifySuspendStateAction(this);
         }
 
         #region Member Variables
@@ -46,7 +45,7 @@ namespace Carbon.Simulation
         /// <summary>
         /// The suspension state that the entity will transition to.
         /// </summary>
-        private SuspensionStateChange newSuspensionState = SuspensionStateChange.Suspended;
+        private SuspensionStateChange newSuspensionState = SuspensionStateChange.Suspend;
         #endregion
     }
 }

@@ -25,7 +25,7 @@ namespace Carbon.Simulation
     /// </summary>
     public sealed override StatStateBase CreateStatState(IStatBuffer buffer)
     {
-      return new PerPlayerStatState(this, (PerPlayerStatBuffer)buffer);
+      return new PerPlayerStatState<PerPlayerStatAttributesBase>(this, (PerPlayerStatBuffer)buffer);
     }
 
     #endregion

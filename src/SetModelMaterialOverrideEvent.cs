@@ -19,5 +19,16 @@ namespace Carbon.Simulation
         /// material after construction.
         /// </summary>
         public StreamableAssetDescriptor MaterialOverride { get; set; }
+
+        /// <summary>
+        /// A pooled event for the target entity and the material it should render with.
+        /// </summary>
+        public static SetModelMaterialOverrideEvent GetEvent(Entity<Sim> targetEntity, StreamableAssetDescriptor materialOverride)
+        {
+            SetModelMaterialOverrideEvent ev = Reserve();
+            ev.TargetEntity = targetEntity;
+            ev.MaterialOverride = materialOverride;
+            return ev;
+        }
     }
 }
