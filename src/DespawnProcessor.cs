@@ -23,12 +23,12 @@ namespace Carbon.Simulation {
 
             // Handlers are removed in OnShutdown, so a processor that was shut down keeps no
             // references to the manager's events.
-            entityProcess.Manager.RegisterEvent<TriggerEntityDespawnEvent>(TriggerEntityDespawnEventHandler);
+            entityProcess.AddHandler<TriggerEntityDespawnEvent>(TriggerEntityDespawnEventHandler);
         }
 
         [MethodImpl(AggressiveInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess) {
-            entityProcess.Manager.RemoveEventHandler<TriggerEntityDespawnEvent>(TriggerEntityDespawnEventHandler);
+            entityProcess.RemoveHandler<TriggerEntityDespawnEvent>(TriggerEntityDespawnEventHandler);
 
             mEntityProcess = null;
             mEntitiesToDespawnScratchpad = null;
@@ -38,7 +38,7 @@ namespace Carbon.Simulation {
         void TriggerEntityDespawnEventHandler(TriggerEntityDespawnEvent ev) {
             // Duplicate targets are not filtered here, so the same entity can be queued more than
             // once in a tick.
-            AddEntityToDespawnScratchpad(ev.Target);
+            AddEntityToDespawnScratchpad(ev.EntityToDespawn);
         }
 
         [MethodImpl(AggressiveInlining)]
@@ -54,9 +54,12 @@ namespace Carbon.Simulation {
         //Assumes this is called from a single threaded context
         [MethodImpl(AggressiveInlining)]
         void DespawnAndClearScratchpad() {
-            // The whole batch goes to the manager in one call. Clearing comes after, so a failing
-            // despawn leaves the batch queued.
-            mEntityProcess.Manager.DespawnEntities(mEntitiesToDespawnScratchpad);
+            // The batch is despawned in queue order. Clearing comes after, so a failing despawn
+            // leaves the batch queued.
+            foreach (Entity<Sim> entity in mEntitiesToDespawnScratchpad)
+            {
+                mEntityProcess.DespawnEntity(entity);
+            }
             mEntitiesToDespawnScratchpad.Clear();
         }
     }

@@ -25,7 +25,7 @@ namespace Carbon.Simulation
 			// The timer is stored on the component before it is returned, so the caller never
 			// holds a timer the component lacks.
 			var newTimer = ReserveTimer(type);
-			timerComponent.AddTimer(newTimer);
+			timerComponent.Timers.Add(newTimer);
 
 			CarbonProfiler.EndSample();
 
@@ -46,7 +46,7 @@ namespace Carbon.Simulation
 				return null;
 			}
 
-			var timer = timerComponent.GetTimer(timerType);
+			var timer = timerComponent.Timers.Find(timerType);
 			
 			CarbonProfiler.EndSample();
 
@@ -101,10 +101,9 @@ namespace Carbon.Simulation
 			CarbonProfiler.BeginSample("TimerHelper<TEntity>.ReserveTimer");
 
 			var timer = sTimerPool.Reserve();
-			// Pooled timers are reused, so the type and the disabled state are reset on every
-			// reserve.
-			timer.Type = type;
-			timer.IsEnabled = false;
+			// Pooled timers are reused, so Setup resets the state and sets the type on every
+			// reserve; the timer starts inactive.
+			timer.Setup(type);
 
 			CarbonProfiler.EndSample();
 
