@@ -136,7 +136,7 @@ namespace Carbon.Simulation
         {
             if (amount == Real.Zero)
             {
-                K.LogWarning("Transaction created with Amount = 0!");
+                Log.Warning("Transaction created with Amount = 0!");
             }
         }
         #endregion

@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Pooling;
@@ -20,6 +21,12 @@ namespace Carbon.Simulation
         /// throughout the process, rather than always recycling the same ones over and over.
         /// </summary>
         private static StackPool<TransactionQueue<TEntity>> sTransactionQueuePool;
+
+        /// <summary>
+        /// The last transaction ID handed out; it starts again from 0 when the pool is initialised,
+        /// so every simulation numbers its transactions the same way.
+        /// </summary>
+        private static int sLastTransactionID;
 
         private readonly SortedCollection<InventoryAttributes, TransactionQueue<TEntity>> mTransactionQueues;
         public SortedCollection<InventoryAttributes, TransactionQueue<TEntity>> TransactionQueues
@@ -59,12 +66,22 @@ namespace Carbon.Simulation
         }
         #endregion
 
+        /// <summary>
+        /// A new transaction ID; IDs count up from 1, so 0 never names a transaction.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static ID<ITransactionID<TEntity>> CreateUniqueID()
+        {
+            return new ID<ITransactionID<TEntity>>(++sLastTransactionID);
+        }
+
         #region Pooling
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InitializePool()
         {
             // Sized like the inventory pool, because each registered inventory gets exactly one
             // queue.
+            sLastTransactionID = 0;
             sTransactionQueuePool = new StackPool<TransactionQueue<TEntity>>(
                 "TransactionManager<TEntity>.sTransactionQueuePool",
                 () => new TransactionQueue<TEntity>(),

@@ -10,6 +10,11 @@ namespace Carbon.Simulation
     {
         None = 0,
         Add = 1,
-        Remove = 2
+        Remove = 2,
+        /// <summary>
+        /// Another name for Add, used where an amount is appended to an inventory.
+        /// </summary>
+        Append = Add,
+        Set = 3
     }
 }
