@@ -32,7 +32,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public SingleTargetProvider(Entity<TEntity> entity)
         {
-            mTarget = new Target<TEntity>(entity);
+            mTarget = Target<TEntity>.Create(entity);
             mEnumerationIndex = 0;
         }
 
@@ -58,7 +58,7 @@ namespace Carbon.Simulation
                 return (true);
             }
 
-            target = Target<TEntity>.Empty;
+            target = Target<TEntity>.None;
             return (false);
         }
 
@@ -102,9 +102,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetHashCode()
         {
-            // The hash comes only from the target id, which agrees with equality ignoring the
+            // The hash comes only from the target, which agrees with equality ignoring the
             // cursor.
-            return ((int) mTarget.Id);
+            return mTarget.GetHashCode();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

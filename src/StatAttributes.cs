@@ -90,14 +90,14 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public sealed override StatUpdaterBase CreateStatUpdater() => new AggregateStatUpdater(this);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public sealed override IStatBuffer CreateStatBuffer() => new StatBuffer();
-
         /// <summary>
-        /// The cast assumes the buffer came from CreateStatBuffer of this type.
+        /// An aggregate keeps no samples of its own: its state reads the stats it aggregates.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public sealed override StatStateBase CreateStatState(IStatBuffer buffer) => new StatState(this, (StatBuffer)buffer);
+        public sealed override IStatBuffer CreateStatBuffer() => null;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public sealed override StatStateBase CreateStatState(IStatBuffer buffer) => new AggregateStatState(this);
     }
 
     /// <summary>
