@@ -1,3 +1,4 @@
+using Carbon.Core;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Pooling;
 using System.Runtime.CompilerServices;

@@ -2,6 +2,7 @@ using Carbon.Attributes;
 using Carbon.Core;
 using Carbon.Simulation.Data;
 using Xunit;
+using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {

@@ -2,6 +2,7 @@ using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Simulation.Data;
 using Xunit;
+using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {

@@ -1,7 +1,7 @@
-// Stands in for the absent engine: assertions that code anywhere under Carbon calls; a failed one throws.
+// Stands in for the absent engine: assertions; a failed one throws, a failed soft one logs a warning.
 using System;
 
-namespace Carbon
+namespace Carbon.Core
 {
     public static class Assert
     {
@@ -9,7 +9,7 @@ namespace Carbon
         {
             if (!condition)
             {
-                throw new Carbon.Core.CarbonException(format == null ? "Assertion failed." : args.Length == 0 ? format : string.Format(format, args));
+                throw new CarbonException(format == null ? "Assertion failed." : args.Length == 0 ? format : string.Format(format, args));
             }
         }
 
@@ -33,7 +33,7 @@ namespace Carbon
         {
             if (!condition)
             {
-                Log.Warning(message);
+                Carbon.Log.Warning(message);
             }
         }
     }
