@@ -25,5 +25,27 @@ namespace Carbon.Simulation
 
 			return c;
 		}
+
+		/// <summary>
+		/// True when some tag occurs more than once; an absent collection has no duplicates.
+		/// </summary>
+		[MethodImpl( MethodImplOptions.NoInlining )]
+		public static bool HasDuplicateTags( this Reference<Tag>[] collection )
+		{
+			if ( collection == null )
+			{
+				return false;
+			}
+
+			foreach ( var reference in collection )
+			{
+				if ( CountOccurrences( collection , reference ) > 1 )
+				{
+					return true;
+				}
+			}
+
+			return false;
+		}
 	}
 }
