@@ -21,6 +21,10 @@ namespace Carbon.Attributes
 
         // A data entry enters checksums by its id.
         public int GetChecksum() => (int)ID.ToUInt32();
+        public string AssetPath => Name;
+
+        // The entry's id stands for its data: the same on every machine.
+        public int GetChecksum() => unchecked((int)ID.Value);
     }
 
     public interface IPostProcessed

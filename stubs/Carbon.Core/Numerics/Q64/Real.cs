@@ -279,5 +279,8 @@ namespace Carbon.Core.Numerics.Q64
         public override string ToString() => ((double)this).ToString("0.######", System.Globalization.CultureInfo.InvariantCulture);
 
         public static readonly Real Four = new Real(4 * kOneRaw, true);
+        public long Raw => mRaw;
+
+        public int IntegerValue => ToInt();
     }
 }
