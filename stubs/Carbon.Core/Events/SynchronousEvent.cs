@@ -42,5 +42,34 @@ namespace Carbon.Core.Events
             OnEventReleased();
             sPool.Push((T)this);
         }
+
+        // The other names the event classes use for the pool and its settings; the settings tune only
+        // allocation, so they are kept but change nothing here.
+        private static EventPoolAccess<T> sAccess;
+        protected static EventPoolAccess<T> Pool => sAccess ??= new EventPoolAccess<T>(Reserve, e => e.Release());
+        protected static EventPoolAccess<T> s_eventPool => Pool;
+        protected static EventPoolAccess<T> s_Registry => Pool;
+        protected static EventPoolAccess<T> sInstances => Pool;
+        protected static EventPoolAccess<T> ReservedEvents => Pool;
+        protected static EventPoolAccess<T> EventPool => Pool;
+
+        protected static T NewEvent() => Reserve();
+        protected static T RequestNewEvent() => Reserve();
+        protected static T TakeFromPool() => Reserve();
+        protected static T GetPooledInstance() => Reserve();
+        protected static T RetrievalFunction() => Reserve();
+        protected static T Get() => Reserve();
+        protected static T Create() => Reserve();
+        protected static U GetFromPool<U>() where U : T => (U)Reserve();
+
+        protected static int AllocationThreshold { get; set; }
+        protected static bool DoNotSyncWithReplays { get; set; }
+        protected static bool IsStatic { get; set; }
+
+        protected static void Expect(int count) => InitializePool(count);
+        protected static void InitialiseEventPool() { }
+        protected static void EnableFilterCheck() { }
+        protected static void RegisterGlobalListening() { }
+        protected static bool CheckCanUseCachedEvent() => true;
     }
 }
