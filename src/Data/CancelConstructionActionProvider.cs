@@ -11,7 +11,7 @@ namespace Carbon.Simulation.Data
     {
         protected override ActionBase CreateAction()
         {
-            return new CancelConstructionActions(ActionPriority, IsCancelable);
+            return new CancelConstructionAction(this);
         }
     }
 }

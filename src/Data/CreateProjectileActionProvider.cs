@@ -58,7 +58,7 @@ namespace Carbon.Simulation.Data
         /// </summary>
         protected override ActionBase CreateAction()
         {
-            return new CreateProjectileActions(ActionPriority, IsCancelable, _projectileBlueprint, _targetingAttributes, _completeWhenProjectileDies);
+            return new CreateProjectileAction(this);
         }
     }
 }

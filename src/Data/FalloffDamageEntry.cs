@@ -33,5 +33,10 @@ namespace Carbon.Simulation.Data
             get => scalar;
             set => SetField(ref scalar, value);
         }
+
+        private static void SetField<T>(ref T field, T value)
+        {
+            field = value;
+        }
     }
 }

@@ -33,7 +33,7 @@ namespace Carbon.Simulation.Data
 
         protected override ActionBase CreateAction()
         {
-            return new ModifyStatusEffectActions(ActionPriority, IsCancelable, _statusEffectToApply, _statusEffectOperation);
+            return new ModifyStatusEffectAction(this);
         }
     }
 }

@@ -48,7 +48,7 @@ namespace Carbon.Simulation.Data
         /// </summary>
         protected override ActionBase CreateAction()
         {
-            return new ModifyTransactionHandlingActions(ActionPriority, IsCancelable, _inventoryRef, _inventoryTransactionHandlingMode, _inventoryAmount);
+            return new ModifyTransactionHandlingAction(this);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace Carbon.Simulation.Data
         /// </summary>
         protected override ActionBase CreateAction()
         {
-            return new RequestRegisteredEntityActions(ActionPriority, IsCancelable, _registryKeyRef, _requestMode, _contextMode);
+            return new RequestRegisteredEntityAction(this);
         }
 
         public RequestRegisteredEntityActionProvider()

@@ -25,7 +25,7 @@ namespace Carbon.Simulation.Data
         protected override ActionBase CreateAction()
         {
             // ExecutionMode comes from EntityAccessoryActionProviderBase, not from this class.
-            return new ReverseEntityAccessoryActions(ActionPriority, IsCancelable, ExecutionMode, _action);
+            return new ReverseEntityAccessoryAction(this);
         }
 
         public ReverseEntityAccessoryActionProvider()

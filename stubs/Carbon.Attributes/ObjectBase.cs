@@ -18,6 +18,16 @@ namespace Carbon.Attributes
         public string EditorDisplayName => Name ?? GetType().Name;
 
         public T RefParse<T>() where T : class => this as T;
+
+        // Tells an editor that a property changed; no editor watches here.
+        protected void OnPropertyChanged(string propertyName)
+        {
+        }
+
+        protected void SetField<T>(ref T field, T value)
+        {
+            field = value;
+        }
     }
 
     public interface IPostProcessed

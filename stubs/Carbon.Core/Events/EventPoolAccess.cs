@@ -1,5 +1,6 @@
 // Stands in for the absent engine: a view on one event type's pool, under the names the event classes use for it.
 using System;
+using System.Reflection;
 
 namespace Carbon.Core.Events
 {
@@ -28,5 +29,32 @@ namespace Carbon.Core.Events
         public void Return(T item) => mPut(item);
         public void Ignore(T item) => mPut(item);
         public void PutObject(T item) => mPut(item);
+    }
+
+    // Reaches an event type's own pool (the Reserve of its ExternalEvent or SynchronousEvent base) from outside the class.
+    public static class EventPools
+    {
+        public static EventPoolAccess<T> For<T>() where T : EventBase
+        {
+            var reserve = typeof(T).GetMethod("Reserve", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy, Type.EmptyTypes);
+            var release = typeof(T).GetMethod("Release", BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes);
+            return new EventPoolAccess<T>(() => (T)reserve.Invoke(null, null), e => release.Invoke(e, null));
+        }
+    }
+
+    public static class BasePoolManager<T> where T : EventBase
+    {
+        public static EventPoolAccess<T> Pool { get; } = EventPools.For<T>();
+    }
+
+    public sealed class TypedPoolable<T> where T : EventBase
+    {
+    }
+
+    public static class ExternalEventOfTypeBase<T> where T : ExternalEvent<T>
+    {
+        public static void RegisterPoolablePool(TypedPoolable<T> poolable)
+        {
+        }
     }
 }

@@ -85,6 +85,7 @@ namespace Carbon.Core.Events
         protected static void Expect(int count) => InitializePool(count);
         internal static void Preallocate(int capacity) => InitializePool(capacity);
         protected static void InitialiseEventPool() { }
+        protected static void RegisterPoolablePool(TypedPoolable<T> poolable) { }
         protected static void EnableFilterCheck() { }
         protected static void RegisterGlobalListening() { }
         protected static bool CheckCanUseCachedEvent() => true;
