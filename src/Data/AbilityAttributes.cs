@@ -437,12 +437,12 @@ namespace Carbon.Simulation.Data {
         static void AssertCorrectTargetInputCount(AbilityTargetInput targetInput, int targetInputCount)
         {
             switch (targetInput) {
-                case AbilityTargetInput.Double:
+                case AbilityTargetInput.DualTarget:
                     break;
                 case AbilityTargetInput.NoTarget:
                     Debug.Assert(targetInputCount == 0);
                     break;
-                case AbilityTargetInput.Single:
+                case AbilityTargetInput.SingleTarget:
                     Debug.Assert(targetInputCount == 1);
                     break;
             }

@@ -74,7 +74,7 @@ namespace Carbon.Simulation.Data
             float v;
             if (float.TryParse(valueString, out v))
             {
-                return Mathf.Clamp(v, Min, Max);
+                return Math.Clamp(v, Min, Max);
             }
 
             return Default;

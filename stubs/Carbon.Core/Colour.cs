@@ -17,5 +17,13 @@ namespace Carbon.Core
         public float G;
         public float B;
         public float A;
+
+        public static bool operator ==(Colour a, Colour b) => a.R == b.R && a.G == b.G && a.B == b.B && a.A == b.A;
+
+        public static bool operator !=(Colour a, Colour b) => !(a == b);
+
+        public override bool Equals(object obj) => obj is Colour other && this == other;
+
+        public override int GetHashCode() => (R, G, B, A).GetHashCode();
     }
 }
