@@ -36,10 +36,10 @@ namespace Carbon.Simulation
         protected override void OnEventReleased()
         {
             mUpdatedEntity = null;
-            // Both stages reset to Invalid so a released event cannot be mistaken for a real
+            // Both stages reset to None so a released event cannot be mistaken for a real
             // transition.
-            mPreviousStage = EntityLifetimeStage.Invalid;
-            mNewStage = EntityLifetimeStage.Invalid;
+            mPreviousStage = EntityLifetimeStage.None;
+            mNewStage = EntityLifetimeStage.None;
         }
     }
 }

@@ -31,9 +31,9 @@ namespace Carbon.Simulation.Data
             get { return base.ActivationStage; }
             set
             {
-                // Invalid is treated as unset and becomes Production, so an entity with this
+                // None is treated as unset and becomes Production, so an entity with this
                 // element always has a real activation stage.
-                if (value == EntityLifetimeStage.Invalid)
+                if (value == EntityLifetimeStage.None)
                     base.ActivationStage = EntityLifetimeStage.Production;
                 else
                     base.ActivationStage = value;

@@ -16,7 +16,7 @@ namespace Carbon.Simulation.Data
     public class DisplaceEntityActionProvider : ActionProviderBase, IPostProcessed
     {
         private DisplacementRelativity mRelativeTo = DisplacementRelativity.Origin;
-        private DisplacementType mType = DisplacementType.Towards;
+        private DisplacementType mType = DisplacementType.Pull;
         /// <summary>
         /// How this is read depends on RelativeTo and DisplacementType together, so changing either
         /// may change what a given distance does.

@@ -22,9 +22,9 @@ namespace Carbon.Simulation.Data
 		Real _intervalLengthInSeconds = 0;
 		bool _canKill;
 		/// <summary>
-		/// Defaults to Add, so a new definition heals. None is hidden from the editor's choices.
+		/// Defaults to Heal, so a new definition heals. None is hidden from the editor's choices.
 		/// </summary>
-		VitalsOperator _operation = VitalsOperator.Add;
+		VitalsOperator _operation = VitalsOperator.Heal;
 		Real _amount;
 		private VitalsExclusionAttributes _vitalsExclusionAttributes;
 

@@ -105,7 +105,7 @@ namespace Carbon.Simulation.Data
 		[PropertyMetadata(exposed: false)]
 		public InventoryAttributes Inventory
 		{
-			get { return inventoryID.Target(); }
+			get { return inventoryID.Target; }
 		}
 
 		[JsonElement(Name = "Amount")]
@@ -139,7 +139,7 @@ namespace Carbon.Simulation.Data
 
 		public override string ToString()
 		{
-			return string.Format("InventoryCost {{ {0}: {1} - {2} by {3} }}", InventoryID.Target(), Amount, Operator, Recipient);
+			return string.Format("InventoryCost {{ {0}: {1} - {2} by {3} }}", InventoryID.Target, Amount, Operator, Recipient);
 		}
 
 		private Reference<InventoryAttributes> inventoryID;

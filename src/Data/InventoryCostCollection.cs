@@ -12,9 +12,9 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override InventoryAttributes GetKeyForItem(InventoryCost item)
         {
-            // The key is read when the item is added; later changes to InventoryType are not
+            // The key is read when the item is added; later changes to Inventory are not
             // reflected in the index.
-            return item.InventoryType;
+            return item.Inventory;
         }
     }
 }

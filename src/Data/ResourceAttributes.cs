@@ -81,7 +81,7 @@ namespace Carbon.Simulation.Data
         protected override InventoryAttributes GetKeyForItem(UpkeepCost item)
         {
             // Throws if Cost is null, so every item added must already have a cost set.
-            return item.Cost.Entry;
+            return item.Cost.Inventory;
         }
     }
 }

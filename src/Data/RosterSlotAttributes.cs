@@ -24,5 +24,11 @@ namespace Carbon.Simulation.Data
             [MethodImpl(MethodImplOptions.NoInlining)]
             set => rosterItems = value;
         }
+
+        /// <summary>
+        /// The items of a slot marked so are not bound to the roster when it loads.
+        /// </summary>
+        [PropertyMetadata(true, "Ignore Roster Bound", "Roster", "Whether the items of this slot stay usable outside the roster")]
+        public bool IgnoreRosterBound { get; set; }
     }
 }

@@ -238,5 +238,9 @@ namespace Carbon.Core.Numerics.Q64
         public int CompareTo(Real other) => mRaw.CompareTo(other.mRaw);
 
         public override string ToString() => ((double)this).ToString("0.######", System.Globalization.CultureInfo.InvariantCulture);
+
+        public static readonly Real OneDegree = DegToRad;
+
+        public static Real Sqrt1(Real value) => Sqrt(value);
     }
 }
