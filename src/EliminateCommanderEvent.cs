@@ -17,7 +17,7 @@ namespace Carbon.Simulation
 
         public static EliminateCommanderEvent GetEvent(Entity<Sim> commanderToEliminate)
         {
-            var result = EliminateCommanderEventObjectPool.Reserve();
+            var result = Reserve();
             result.CommanderToEliminate = commanderToEliminate;
 
             return result;

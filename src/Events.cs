@@ -24,7 +24,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ResourceNodeTypeUpdatedEvent GetEvent(Entity<Sim> harvester, InventoryAttributes resourceNodeType)
         {
-            ResourceNodeTypeUpdatedEvent retEvent = ObjectPool<ResourceNodeTypeUpdatedEvent>.Reserve();
+            ResourceNodeTypeUpdatedEvent retEvent = Reserve();
             
             retEvent.Harvester = harvester;
             retEvent.ResourceNodeType = resourceNodeType;
@@ -33,7 +33,7 @@ namespace Carbon.Simulation
         }
     #if !(UNITY_EDITOR || UNITY_STANDALONE || UNITY_WEBGL) || UNITY_EDITOR
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected override void OnEventReleased() => ObjectPool<ResourceNodeTypeUpdatedEvent>.Release(this);
+        protected override void OnEventReleased() { } // Release hands the event back to its pool.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override ResourceNodeTypeUpdatedEvent Clone() => GetEvent(Harvester, ResourceNodeType);
     #endif
@@ -54,7 +54,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static StopHarvestCycleEvent GetEvent(Entity<Sim> harvester)
         {
-            StopHarvestCycleEvent retEvent = ObjectPool<StopHarvestCycleEvent>.Reserve();
+            StopHarvestCycleEvent retEvent = Reserve();
             retEvent.HarvesterEntity = harvester;
 
             return retEvent;
@@ -62,7 +62,7 @@ namespace Carbon.Simulation
         
     #if !(UNITY_EDITOR || UNITY_STANDALONE || UNITY_WEBGL) || UNITY_EDITOR
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected override void OnEventReleased() => ObjectPool<StopHarvestCycleEvent>.Release(this);
+        protected override void OnEventReleased() { } // Release hands the event back to its pool.
     #endif
         #endregion
     }
@@ -80,7 +80,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static DropOffComponentAttachedEvent GetEvent(Entity<Sim> entity)
         {
-            DropOffComponentAttachedEvent retEvent = ObjectPool<DropOffComponentAttachedEvent>.Reserve();
+            DropOffComponentAttachedEvent retEvent = Reserve();
 
             retEvent.AttachedToEntity = entity; ;
 
@@ -88,7 +88,7 @@ namespace Carbon.Simulation
         }
         #if !(UNITY_EDITOR || UNITY_STANDALONE || UNITY_WEBGL) || UNITY_EDITOR
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected override void OnEventReleased() => ObjectPool<DropOffComponentAttachedEvent>.Release(this);
+        protected override void OnEventReleased() { } // Release hands the event back to its pool.
         #endif
 
         #endregion

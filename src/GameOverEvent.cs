@@ -44,7 +44,7 @@ namespace Carbon.Simulation
 
         public static GameOverEvent GetEvent(Entity<Sim> victoriousEntity)
         {
-            var result = GameOverEventObjectPool.Reserve();
+            var result = Reserve();
             result.mCommanderRank = Collection<Entity<Sim>>.Reserve();
             result.mCommanderRank.Add(victoriousEntity);
 
@@ -54,7 +54,7 @@ namespace Carbon.Simulation
         public static GameOverEvent GetEvent(Collection<Entity<Sim>> commanderRank)
         {
             // Copy the per-commander seriatim list of possibly-victorious commanders so we can free the event to the ObjectPool
-            var result = GameOverEventObjectPool.Reserve();
+            var result = Reserve();
             result.mCommanderRank = Collection<Entity<Sim>>.Reserve();
             // The caller's list is copied, so the caller stays free to dispose or reuse its own
             // list.

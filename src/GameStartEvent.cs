@@ -15,7 +15,7 @@ namespace Carbon.Simulation
 
         public static GameStartEvent GetEvent()
         {
-            return GameStartEventObjectPool.Reserve();
+            return Reserve();
         }
 
         protected override void OnEventReleased()

@@ -67,7 +67,7 @@ namespace Carbon.Simulation
             InventoryID = null;
             InventoryOwner = null;
             TransactionQueue = null;
-            LastTransaction = null;
+            LastTransaction = default;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Carbon.Simulation
 
         public static ProjectileCreatedEvent<TEntity> GetEvent(Entity<TEntity> projectileEntity, Entity<TEntity> launchingEntity)
         {
-            var result = ProjectileCreatedEventObjectPool.Reserve();
+            var result = Reserve();
             result.ProjectileEntity = projectileEntity;
             result.LaunchingEntity = launchingEntity;
 

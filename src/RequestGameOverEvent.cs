@@ -47,7 +47,7 @@ namespace Carbon.Simulation
         /// <param name="delay">A delay after which to actually attempt to evaluate the victor.</param>
         public static RequestGameOverEvent GetEvent(Collection<Entity<Sim>> commanderRank, Real delay)
         {
-            var result = RequestGameOverEventObjectPool.Reserve();
+            var result = Reserve();
             result.CommanderRank = Collection<Entity<Sim>>.Reserve();
             // The given list is referenced rather than copied, unlike GameOverEvent. It is
             // disposed on release through the wrapper reserved here.

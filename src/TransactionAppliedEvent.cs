@@ -72,7 +72,7 @@ namespace Carbon.Simulation
         protected override void OnEventReleased()
         {
             mTransactionReceivingEntity =   null;
-            mTransaction =                  null;
+            mTransaction =                  default;
             // The amounts reset to zero, so ActualTransactionAmount of a released event reads
             // zero.
             mCurrentAmount =                0;

@@ -42,7 +42,7 @@ namespace Carbon.Simulation
 		protected override void OnEventReleased()
 		{
 			TransactionReceivingEntity = null;
-			Transaction = null;
+			Transaction = default;
 		}
 
 	}

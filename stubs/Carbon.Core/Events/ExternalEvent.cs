@@ -6,19 +6,19 @@ namespace Carbon.Core.Events
 {
     public abstract class ExternalEvent<T> : EventBase where T : ExternalEvent<T>
     {
-        private static readonly Stack<T> sPool = new Stack<T>();
+        private static readonly Stack<T> sFree = new Stack<T>();
 
         protected static void InitializePool(int capacity)
         {
-            while (sPool.Count < capacity)
+            while (sFree.Count < capacity)
             {
-                sPool.Push((T)Activator.CreateInstance(typeof(T), true));
+                sFree.Push((T)Activator.CreateInstance(typeof(T), true));
             }
         }
 
         public static T Reserve()
         {
-            return sPool.Count > 0 ? sPool.Pop() : (T)Activator.CreateInstance(typeof(T), true);
+            return sFree.Count > 0 ? sFree.Pop() : (T)Activator.CreateInstance(typeof(T), true);
         }
 
         public static U Reserve<U>() where U : T => (U)Reserve();
@@ -56,7 +56,7 @@ namespace Carbon.Core.Events
         public void Release()
         {
             OnEventReleased();
-            sPool.Push((T)this);
+            sFree.Push((T)this);
         }
 
         // The other names the event classes use for the pool and its settings; the settings tune only
@@ -81,6 +81,12 @@ namespace Carbon.Core.Events
         protected static int AllocationThreshold { get; set; }
         protected static bool DoNotSyncWithReplays { get; set; }
         protected static bool IsStatic { get; set; }
+        // The pool kind an event type picks; its events come from the free stack above either way.
+        protected static Carbon.Core.Pooling.ObjectPool<T> sPool { get; set; }
+        protected static Carbon.Core.Pooling.ObjectPoolingHint DefaultObjectPoolingHint { get; set; }
+        protected static Carbon.Core.Pooling.DefaultObjectPreallocationCountHint DefaultObjectPreallocationCount { get; set; }
+        protected static Carbon.Core.Pooling.MaximumPoolObjectsHint DefaultMaximumPoolObjectsHint { get; set; }
+        protected static Carbon.Core.Pooling.EnableObjectPoolAutoSizingHint DefaultEnableObjectPoolAutoSizingHint { get; set; }
 
         protected static void Expect(int count) => InitializePool(count);
         internal static void Preallocate(int capacity) => InitializePool(capacity);
