@@ -95,7 +95,7 @@ namespace Carbon.Simulation.Data
             {
                 // With a cap of 30 the 35 from the example above becomes 30, and every later wave
                 // also launches at 30.
-                LaunchWavePopulationThreshold = Math.Min( LaunchWavePopulationThreshold, WaveAttributes.WaveLaunchMaximum );
+                LaunchWavePopulationThreshold = System.Math.Min( LaunchWavePopulationThreshold, WaveAttributes.WaveLaunchMaximum );
             }
         }
 

@@ -2,7 +2,7 @@ namespace Carbon.Simulation.Data
 {
     using Attributes;
     using Core;
-    using Networking;
+    using Network;
     using System.Runtime.CompilerServices;
 
     /// <summary>

@@ -74,7 +74,7 @@ namespace Carbon.Simulation.Data
             float v;
             if (float.TryParse(valueString, out v))
             {
-                return Math.Clamp(v, Min, Max);
+                return System.Math.Clamp(v, Min, Max);
             }
 
             return Default;

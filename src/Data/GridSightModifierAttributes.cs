@@ -3,7 +3,7 @@ namespace Carbon.Simulation.Data
     using Attributes;
     using Core.Grid;
     using System.Runtime.CompilerServices;
-    using Utility;
+    using Core.Utility;
 
     /// <summary>
     /// The attributes modifier for terrain cells

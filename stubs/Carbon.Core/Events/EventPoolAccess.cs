@@ -21,6 +21,13 @@ namespace Carbon.Core.Events
         public T GetEvent() => mTake();
         public T Acquire() => mTake();
         public T Extract() => mTake();
+
+        public T Extract(Action<T> fill)
+        {
+            var item = mTake();
+            fill(item);
+            return item;
+        }
         public T Obtain() => mTake();
         public T GetObject() => mTake();
         public U GetTypedPoolable<U>() where U : T => (U)mTake();

@@ -95,5 +95,9 @@ namespace Carbon.Core.Events
         protected static void EnableFilterCheck() { }
         protected static void RegisterGlobalListening() { }
         protected static bool CheckCanUseCachedEvent() => true;
+
+        protected U Clone<U>() where U : T => (U)CloneTo(Reserve());
+        protected void CopyRoomMapEvent(T source) => CopyBaseParametersFrom(source);
+        protected static void InitializeEventPool(int capacity) => InitializePool(capacity);
     }
 }

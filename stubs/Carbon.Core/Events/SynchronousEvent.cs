@@ -60,6 +60,7 @@ namespace Carbon.Core.Events
         protected static T RetrievalFunction() => Reserve();
         protected static T Get() => Reserve();
         protected static T Create() => Reserve();
+        protected static T GetNextSyncEvent() => Reserve();
         protected static U GetFromPool<U>() where U : T => (U)Reserve();
 
         protected static int AllocationThreshold { get; set; }
