@@ -37,7 +37,7 @@ namespace Carbon.Simulation.Data
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                var intValue = Convert.ToInt32(value);
+                var intValue = System.Convert.ToInt32(value);
                 // Any value outside 0..ValueCount-1 is stored as MaxValue. Example: with 4 values,
                 // 7 becomes MaxValue.
                 __eventID = (intValue >= 0 && intValue < EnumConstants<TEventID>.ValueCount) ? value : EnumConstants<TEventID>.MaxValue;
@@ -58,7 +58,7 @@ namespace Carbon.Simulation.Data
             {
                 // This setter never stores value. It only resets both fields to the unset state
                 // when the given integer differs from the current enum value.
-                if (Convert.ToInt32(__eventID.UnityToSystemEnum()) != value)
+                if (System.Convert.ToInt32(__eventID.UnityToSystemEnum()) != value)
                 {
                     __eventID = EnumConstants<TEventID>.MaxValue;
                     __eventIDInt = -1;
