@@ -61,11 +61,11 @@ namespace Carbon.Simulation.Data
             {
                 get
                 {
-                    return this.eventType;
+                    return base.EventID;
                 }
                 set
                 {
-                    this.eventType = value;
+                    base.EventID = value;
                 }
             }
             

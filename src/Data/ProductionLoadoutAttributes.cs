@@ -85,8 +85,8 @@ namespace Carbon.Simulation.Data
                 {
                     // Each element is resolved, so an unresolved reference is reported once per
                     // entry rather than failing silently later.
-                    var target = reference.Target(attributeDB);
-                    Debug.Verify(target != null, string.Format("all reference in {0} should be resolved.", this.GetType().Name));
+                    var target = reference.Target;
+                    System.Diagnostics.Debug.Assert(target != null, string.Format("all reference in {0} should be resolved.", this.GetType().Name));
                 }
             }
         }

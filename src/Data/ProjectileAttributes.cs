@@ -193,22 +193,22 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ProjectileAttributes()
         {
-            // Straight movement is the default; guided movement reads GuidedAttributes, which
+            // Directed movement is the default; guided movement reads GuidedAttributes, which
             // OnLoad fills in when the data leaves it unset.
-            _type = ProjectileMovementType.Straight;
+            _type = ProjectileMovementType.Directed;
             // The backing field is named _isTargetable but is exposed as IsTracer, so projectiles
             // start as tracers and skip the ground clearance check on normal detonation unless the
             // data turns it off.
             _isTargetable = true;
-            // Constant tracking means the target position keeps updating for the whole flight.
+            // Tracking means the target position keeps updating for the whole flight.
             // Tracking only applies when the target is an entity.
-            _trackingMode = TargetTrackingMode.Constant;
+            _trackingMode = TargetTrackingMode.Tracking;
             // Leading is on by default, so the projectile aims at where the target is predicted to
             // be rather than where it is.
-            _leadingMode = TargetLeadingMode.Deterministic;
+            _leadingMode = TargetLeadingMode.LeadTarget;
             // The arrival test uses all three axes by default, so height counts toward arriving.
             // Choosing two dimensions drops the height check.
-            _arrivalTestType = Dimensions.Three;
+            _arrivalTestType = Dimensions.ThreeDimensional;
         }
 
         #endregion Constructor

@@ -63,5 +63,7 @@ namespace Carbon.Core.Collections
 
             return -1;
         }
+
+        public Collection<TItem> Collection => this;
     }
 }
