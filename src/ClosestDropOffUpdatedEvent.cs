@@ -43,7 +43,7 @@ namespace Carbon.Simulation
         public override ClosestDropOffUpdatedEvent Clone()
         {
             // A clone carries the three entities only, not pool state.
-            return this.CloneTo(new ClosestDropOffUpdatedEvent(ResourceNode, PreviousDropOff, DropOff));
+            return this.CloneTo(GetEvent(ResourceNode, PreviousDropOff, DropOff));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

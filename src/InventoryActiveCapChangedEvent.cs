@@ -43,7 +43,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override InventoryActiveCapChangedEvent Clone()
         {
-            return this.CloneTo(new InventoryActiveCapChangedEvent(InventoryOwner, InventoryAttributes, NewActiveCap));
+            return this.CloneTo(GetEvent(InventoryOwner, InventoryAttributes, NewActiveCap));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

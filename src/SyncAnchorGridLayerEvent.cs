@@ -54,7 +54,7 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// Action resets to Leave, not to the enum default, so a pooled instance never carries the
+        /// Action resets to Remove, not to the enum default, so a pooled instance never carries the
         /// last action it was used with.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -63,7 +63,7 @@ namespace Carbon.Simulation
             AnchorEntity = null;
             AnchorReferenceCellID = default;
             AnchorFoundation = default;
-            Action = GridLayerAction.Leave;
+            Action = GridLayerAction.Remove;
         }
 
         public Entity<Sim> AnchorEntity { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }

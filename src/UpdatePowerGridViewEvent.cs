@@ -75,7 +75,7 @@ namespace Carbon.Simulation
             ev.Operation = operation;
             // Cells are appended, not assigned, so this relies on the pooled event's collection
             // having been cleared on its last release.
-            ev.PoweredCells.Add(poweredCells);
+            ev.PoweredCells.AddRange(poweredCells);
             return ev;
         }
 

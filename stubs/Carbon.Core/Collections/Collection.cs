@@ -185,6 +185,8 @@ namespace Carbon.Core.Collections
 
         public void CopyTo(T[] array, int arrayIndex) => Array.Copy(mItems, 0, array, arrayIndex, mCount);
 
+        public void Copy(Collection<T> other) => CopyFrom(other);
+
         public void CopyFrom(Collection<T> other)
         {
             Clear();

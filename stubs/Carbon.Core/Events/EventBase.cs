@@ -13,5 +13,13 @@ namespace Carbon.Core.Events
         protected virtual void OnEventReleased()
         {
         }
+
+        // Set by events when handed out of their pool.
+        public bool IsAlive { get; set; }
+
+        // The base keeps no per-event state here, so there is nothing to clear.
+        public void Clear()
+        {
+        }
     }
 }
