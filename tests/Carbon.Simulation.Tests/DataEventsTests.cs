@@ -18,5 +18,20 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(42u, clone.Frame.Value);
             Assert.Equal(0u, original.Frame.Value);
         }
+
+        // EntityInitializationCompleteEvent hands itself back to sInstances in OnEventReleased, and
+        // Release returns it as well: it must still be in the pool once only, or two later requests
+        // would share one instance.
+        [Fact]
+        public void EventReturnedInItsReleaseHookIsHandedOutOnce()
+        {
+            var released = EntityInitializationCompleteEvent<Sim>.GetEvent(null);
+            released.Release();
+
+            var first = EntityInitializationCompleteEvent<Sim>.GetEvent(null);
+            var second = EntityInitializationCompleteEvent<Sim>.GetEvent(null);
+
+            Assert.NotSame(first, second);
+        }
     }
 }

@@ -43,9 +43,17 @@ namespace Carbon.Core.Events
     {
         public static EventPoolAccess<T> For<T>() where T : EventBase
         {
-            var reserve = typeof(T).GetMethod("Reserve", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy, Type.EmptyTypes);
-            var release = typeof(T).GetMethod("Release", BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes);
-            return new EventPoolAccess<T>(() => (T)reserve.Invoke(null, null), e => release.Invoke(e, null));
+            for (var type = typeof(T); type != null; type = type.BaseType)
+            {
+                if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(ExternalEvent<>) || type.GetGenericTypeDefinition() == typeof(SynchronousEvent<>)))
+                {
+                    var flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.DeclaredOnly;
+                    var reserve = type.GetMethod("Reserve", flags, Type.EmptyTypes);
+                    var put = type.GetMethod("ReturnToPool", flags);
+                    return new EventPoolAccess<T>(() => (T)reserve.Invoke(null, null), e => put.Invoke(null, new object[] { e }));
+                }
+            }
+            throw new InvalidOperationException(typeof(T).Name + " is not a pooled event.");
         }
     }
 

@@ -12,13 +12,29 @@ namespace Carbon.Core.Events
         {
             while (sFree.Count < capacity)
             {
-                sFree.Push((T)Activator.CreateInstance(typeof(T), true));
+                ReturnToPool((T)Activator.CreateInstance(typeof(T), true));
             }
         }
 
         public static T Reserve()
         {
-            return sFree.Count > 0 ? sFree.Pop() : (T)Activator.CreateInstance(typeof(T), true);
+            T item = sFree.Count > 0 ? sFree.Pop() : (T)Activator.CreateInstance(typeof(T), true);
+            item.mInPool = false;
+            return item;
+        }
+
+        // Events that hand themselves back in OnEventReleased (under one of the pool's names) are
+        // returned once only, when Release then returns them too.
+        private bool mInPool;
+
+        internal static void ReturnToPool(T item)
+        {
+            if (item.mInPool)
+            {
+                return;
+            }
+            item.mInPool = true;
+            sFree.Push(item);
         }
 
         public static U Reserve<U>() where U : T => (U)Reserve();
@@ -56,13 +72,13 @@ namespace Carbon.Core.Events
         public void Release()
         {
             OnEventReleased();
-            sFree.Push((T)this);
+            ReturnToPool((T)this);
         }
 
         // The other names the event classes use for the pool and its settings; the settings tune only
         // allocation, so they are kept but change nothing here.
         private static EventPoolAccess<T> sAccess;
-        protected static EventPoolAccess<T> Pool => sAccess ??= new EventPoolAccess<T>(Reserve, e => e.Release());
+        protected static EventPoolAccess<T> Pool => sAccess ??= new EventPoolAccess<T>(Reserve, ReturnToPool);
         protected static EventPoolAccess<T> s_eventPool => Pool;
         protected static EventPoolAccess<T> s_Registry => Pool;
         protected static EventPoolAccess<T> sInstances => Pool;

@@ -12,7 +12,7 @@ namespace Carbon.Core.Events
         {
             while (sPool.Count < capacity)
             {
-                sPool.Push((T)Activator.CreateInstance(typeof(T), true));
+                ReturnToPool((T)Activator.CreateInstance(typeof(T), true));
             }
         }
 
@@ -22,7 +22,23 @@ namespace Carbon.Core.Events
         public static T Reserve(out bool created)
         {
             created = sPool.Count == 0;
-            return created ? (T)Activator.CreateInstance(typeof(T), true) : sPool.Pop();
+            T item = created ? (T)Activator.CreateInstance(typeof(T), true) : sPool.Pop();
+            item.mInPool = false;
+            return item;
+        }
+
+        // Events that hand themselves back in OnEventReleased (under one of the pool's names) are
+        // returned once only, when Release then returns them too.
+        private bool mInPool;
+
+        internal static void ReturnToPool(T item)
+        {
+            if (item.mInPool)
+            {
+                return;
+            }
+            item.mInPool = true;
+            sPool.Push(item);
         }
 
         public static T GetEvent() => Reserve();
@@ -40,13 +56,13 @@ namespace Carbon.Core.Events
         public void Release()
         {
             OnEventReleased();
-            sPool.Push((T)this);
+            ReturnToPool((T)this);
         }
 
         // The other names the event classes use for the pool and its settings; the settings tune only
         // allocation, so they are kept but change nothing here.
         private static EventPoolAccess<T> sAccess;
-        protected static EventPoolAccess<T> Pool => sAccess ??= new EventPoolAccess<T>(Reserve, e => e.Release());
+        protected static EventPoolAccess<T> Pool => sAccess ??= new EventPoolAccess<T>(Reserve, ReturnToPool);
         protected static EventPoolAccess<T> s_eventPool => Pool;
         protected static EventPoolAccess<T> s_Registry => Pool;
         protected static EventPoolAccess<T> sInstances => Pool;
