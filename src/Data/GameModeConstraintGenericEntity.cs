@@ -5,7 +5,7 @@ using Carbon.Attributes;
 using Carbon.Core;
 using Carbon.Core.Collections;
 
-using LevelAttributes;
+using static Carbon.Simulation.Data.LevelAttributes;
 
 namespace Carbon.Simulation.Data
 {

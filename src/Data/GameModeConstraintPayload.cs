@@ -2,7 +2,7 @@ using Carbon.Attributes;
 using Carbon.Core;
 using Carbon.Core.Collections;
 
-using LevelAttributes;
+using static Carbon.Simulation.Data.LevelAttributes;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -51,5 +51,11 @@ namespace Carbon.Simulation.Data
             get => _supportedLevels;
             set => _supportedLevels = value;
         }
+
+        /// <summary>
+        /// Empty means every spawn loadout may be used with this game mode.
+        /// </summary>
+        [PropertyMetadata(required: false, displayName: "Spawn Loadouts Available", category: "Data", description: "The spawn loadouts this game mode allows; none listed allows all")]
+        public Collection<Reference<PlayerSpawnLoadout>> SpawnLoadoutsAvailable { get; set; } = new Collection<Reference<PlayerSpawnLoadout>>();
     }
 }

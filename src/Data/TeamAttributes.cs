@@ -14,6 +14,12 @@ namespace Carbon.Simulation.Data
         public string TeamName { get; set; }
 
         /// <summary>
+        /// The team's position among the teams of a game mode, from 0.
+        /// </summary>
+        [PropertyMetadata(true, "Team Index", "Team", "Index of the team among the teams of a game mode.")]
+        public int TeamIndex { get; set; }
+
+        /// <summary>
         /// Spawn marker assets stream from the "models" subpath, not "ui".
         /// </summary>
         [PropertyMetadata(true, "Spawn Marker", "Team", "The marker used to represent the team's spawn location.")]
