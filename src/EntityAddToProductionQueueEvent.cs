@@ -54,12 +54,12 @@ namespace Carbon.Simulation
         /// </summary>
         protected override void OnEventReleased()
         {
-            mProductionResult =              ProductionEnqueueResult.Error_InvalidProducerID;
+            mProductionResult =              ProductionEnqueueResult.Fail;
             // Minus one marks "no item"; valid item IDs are expected to be non-negative.
             mItemID =                        -1;
             mBlueprint =                     null;
             mProducer =                      null;
-            mQueueTag =                      Tag.NullTag;
+            mQueueTag =                      null;
         }
     }
 }

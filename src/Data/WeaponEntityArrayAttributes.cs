@@ -54,7 +54,7 @@ namespace Carbon.Simulation.Data
 		/// IBuffableReferencesProvider; the scratchpad set is supplied by the caller.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		void IBuffableReferencesProvider.GetBuffableReferences(SELRENEXHashSet<ObjectBase> scratchpad)
+		void IBuffableReferencesProvider.GetBuffableReferences(BBIHashSet<ObjectBase> scratchpad)
 		{ }
 
 		#endregion  // IBuffableReferencesProvider
