@@ -16,6 +16,9 @@ namespace Carbon.Simulation
 
         #endregion
 
+        // The one shared instance that every GetEvent hands out.
+        private static readonly JumpApexReachedEvent Instance;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         static JumpApexReachedEvent()
         {
