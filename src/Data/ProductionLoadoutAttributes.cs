@@ -90,5 +90,12 @@ namespace Carbon.Simulation.Data
                 }
             }
         }
+
+        /// <summary>
+        /// Runs an action when the production event it names happens.
+        /// </summary>
+        public sealed class ProductionSimEventTrigger : SimEventTriggerBase<ProductionEventID>
+        {
+        }
     }
 }

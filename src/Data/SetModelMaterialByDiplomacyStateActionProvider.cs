@@ -85,5 +85,12 @@ namespace Carbon.Simulation.Data
                 }
             }
         }
+
+        /// <summary>
+        /// The materials of the provider, one entry per diplomatic state, keyed by that state.
+        /// </summary>
+        public sealed class DiplomacyStateMaterialKeyedCollection : EventTriggerCollection<DiplomacyState, ModelMaterialContainer>
+        {
+        }
     }
 }
