@@ -25,6 +25,15 @@ namespace Carbon.Attributes
 
         // The entry's id stands for its data: the same on every machine.
         public int GetChecksum() => unchecked((int)ID.Value);
+        // Tells an editor that a property changed; no editor watches here.
+        protected void OnPropertyChanged(string propertyName)
+        {
+        }
+
+        protected void SetField<T>(ref T field, T value)
+        {
+            field = value;
+        }
     }
 
     public interface IPostProcessed

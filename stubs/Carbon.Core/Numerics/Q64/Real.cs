@@ -282,5 +282,8 @@ namespace Carbon.Core.Numerics.Q64
         public long Raw => mRaw;
 
         public int IntegerValue => ToInt();
+        public static readonly Real OneDegree = DegToRad;
+
+        public static Real Sqrt1(Real value) => Sqrt(value);
     }
 }
