@@ -23,8 +23,6 @@ namespace Carbon.Attributes
         public int GetChecksum() => (int)ID.ToUInt32();
         public string AssetPath => Name;
 
-        // The entry's id stands for its data: the same on every machine.
-        public int GetChecksum() => unchecked((int)ID.Value);
         // Tells an editor that a property changed; no editor watches here.
         protected void OnPropertyChanged(string propertyName)
         {

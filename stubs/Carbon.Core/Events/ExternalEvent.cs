@@ -76,7 +76,6 @@ namespace Carbon.Core.Events
         }
 
         // Set per event type by events that only inform the host; replays then leave them out.
-        protected static bool DoNotSyncWithReplays { get; set; }
 
         public static T Get() => Reserve();
         // The other names the event classes use for the pool and its settings; the settings tune only
@@ -94,7 +93,6 @@ namespace Carbon.Core.Events
         protected static T TakeFromPool() => Reserve();
         protected static T GetPooledInstance() => Reserve();
         protected static T RetrievalFunction() => Reserve();
-        protected static T Get() => Reserve();
         protected static T Create() => Reserve();
         protected static U GetFromPool<U>() where U : T => (U)Reserve();
 

@@ -279,11 +279,5 @@ namespace Carbon.Core.Numerics.Q64
         public override string ToString() => ((double)this).ToString("0.######", System.Globalization.CultureInfo.InvariantCulture);
 
         public static readonly Real Four = new Real(4 * kOneRaw, true);
-        public long Raw => mRaw;
-
-        public int IntegerValue => ToInt();
-        public static readonly Real OneDegree = DegToRad;
-
-        public static Real Sqrt1(Real value) => Sqrt(value);
     }
 }

@@ -66,7 +66,6 @@ namespace Carbon.Core.Numerics.Q64
         // Long enough to normalize: the squared length does not round to zero.
         public bool LongEnough() => SqrMagnitude.RawValue > 0;
 
-        public static Vector3 Normalize(Vector3 value) => value.Normalized;
 
         // Turned a quarter counter-clockwise about the vertical axis, in the ground plane.
         public Vector3 Perpendicular() => new Vector3(-Z, Real.Zero, X);
