@@ -7,6 +7,7 @@ namespace Carbon.Algorithms { internal static class NamespaceMarker { } }
 namespace Carbon.Animation.Data { internal static class NamespaceMarker { } }
 namespace Carbon.Assets { internal static class NamespaceMarker { } }
 namespace Carbon.Attributes { internal static class NamespaceMarker { } }
+namespace Carbon.Attributes.Graph { internal static class NamespaceMarker { } }
 namespace Carbon.Attributes.Overrides { internal static class NamespaceMarker { } }
 namespace Carbon.Attributes.Preloading { internal static class NamespaceMarker { } }
 namespace Carbon.Audio { internal static class NamespaceMarker { } }

@@ -39,6 +39,24 @@ namespace Carbon.Simulation.Data
             return result;
         }
 
+        /// <summary>
+        /// Empties the roster: no faction, no commander, and every unit slot emptied in place.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ClearRoster()
+        {
+            Faction = default;
+            Commander = PlayerLoadoutRosterItem.Empty;
+
+            if (Units != null)
+            {
+                for (int j = 0; j < Units.Length; j++)
+                {
+                    Units[j] = PlayerLoadoutRosterItem.Empty;
+                }
+            }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Copy( PlayerLoadoutRoster sourceRoster )
         {

@@ -7,7 +7,7 @@ namespace Carbon.Simulation.Data
     using LitJson;
     using System;
 
-    using Utility;
+    using Core.Utility;
 
     /// <summary>Structure for encapsulating a roster item</summary>
     public struct PlayerLoadoutRosterItem : IEquatable<PlayerLoadoutRosterItem>
@@ -44,7 +44,7 @@ namespace Carbon.Simulation.Data
             this.BlueprintItem = null;
             this.ItemID = item?.Id??Suid.kEmptyId;
             // With no item, the level defaults to -1, the same level Empty uses.
-            this.ItemLevel = item?.CurrentLevelIndex??-1;
+            this.ItemLevel = item?.RequiredLevel??-1;
         }
 
         /// <summary>Constructor for PlayerLoadoutRosterItem class</summary>

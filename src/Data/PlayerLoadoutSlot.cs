@@ -61,7 +61,7 @@ namespace Carbon.Simulation.Data
 				slotID,
 				NetworkPlayerID.Invalid,
 				null,
-				PlayerType.Empty,
+				PlayerType.Human,
 				null,
 				null,
 				new PlayerLoadoutRoster(),
@@ -131,7 +131,7 @@ namespace Carbon.Simulation.Data
 		public bool IsLocal(bool isHost)
 		{
 			// multiplayer
-			if (this.NetworkPlayerID.IsValid)
+			if (this.NetworkPlayerID.IsValid())
 			{
 				// client
 				if (!isHost)
