@@ -22,7 +22,10 @@ namespace Carbon.Simulation
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public RequirementContext(Target<TEntity> target, Entity<TEntity> commander)
-            : this(target.Entity, target.Position, commander, target.HasPosition)
+            : this(target.UseTargetEntity ? target.TargetEntity : Entity<TEntity>.None,
+                   target.TargetIsValid ? target.TargetPosition : Vector3.Zero,
+                   commander,
+                   target.TargetIsValid)
         {  
         }
 

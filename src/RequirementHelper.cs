@@ -14,12 +14,10 @@ namespace Carbon.Simulation
         {
             using (Profiler.Marker("RequirementHelperCheckRequirements"))
             {
-                // The context and failure reasons are read here before the optional clearing. Pass
-                // false for either flag to inspect them after the call.
+                // The failure reasons are read here before the optional clearing. Pass false to
+                // inspect them after the call. The context is passed by value, so there is nothing
+                // of it to clear (clearContextOnCompletion is kept for the callers).
                 bool reqSatisified = requirementValidator.CheckRequirementsSatisfied(context, requirement);
-
-                if (clearContextOnCompletion)
-                    context.ClearContext();
 
                 if (clearFailureReasonsOnCompletion)
                     requirementValidator.FailureReasons.Clear();

@@ -28,9 +28,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Invoke(Entity<Sim> entity)
         {
-            // All the work happens in the validator. The clear-context flag and the profiler are
-            // passed through unchanged on every call.
-            return mRequirementValidator.Invoke(entity, mRequirement, mClearContextOnCompletion, mProfiler);
+            // All the work happens in the validator. The clear-context flag is passed through
+            // unchanged on every call.
+            return RequirementHelper<Sim>.CheckRequirements(mRequirementValidator, new RequirementContext<Sim>(entity), mRequirement, mClearContextOnCompletion);
         }
     }
 }

@@ -76,18 +76,15 @@ namespace Carbon.Simulation
                 {
                     // Magic part to make this requirement system work nicely with the abilities
                     // This part re-targets the target using the description.
-                    Entity<TEntity> relatedEntity = FindRelativeEntity(context.Subject, requirementData);
+                    Entity<TEntity> relatedEntity = FindRelativeEntity(context.SubjectEntity, requirementData);
                     // When a relation cannot be resolved, the check fails outright without
                     // evaluating the requirement.
                     if (relatedEntity == null)
                         return false;
 
-                    // The context is cleared before retargeting, and the original subject is kept
-                    // on the transient context object. The subject is not restored afterwards, so
-                    // sibling checks that follow see the retargeted entity.
-                    context.ClearContext();
-                    context.TransientContextObject.Subject = context.Subject;
-                    context.Subject = relatedEntity;
+                    // The context is passed by value, so only this check and its children see the
+                    // retargeted subject.
+                    context.SubjectEntity = relatedEntity;
                 }
             }
 
@@ -96,7 +93,7 @@ namespace Carbon.Simulation
             if (!SupportedRequirements.TryGetValue(requirementType, out requirementFunction))
             {
                 using (Profiler.Marker("RequirementValidatorRequirementNotSupported"))
-                    Log.Debug("RequirementValidatorCheckRequirementsSatisfiedNotSupported", "The requirement of type {0} for relation type {1} is not supported by the RequirementValidator", requirementType, context.Subject.EntityTypeID);
+                    Log.Debug("RequirementValidatorCheckRequirementsSatisfiedNotSupported", "The requirement of type {0} for relation type {1} is not supported by the RequirementValidator", requirementType, requirementData.RelativeEntity);
             }
             else
             {

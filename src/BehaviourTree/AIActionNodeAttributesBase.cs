@@ -11,11 +11,13 @@ namespace Carbon.Simulation.BehaviourTree
         public abstract AIActionNodeBase CreateActionNode();
 
         /// <summary>
-        /// Wraps these attributes in a tree node that reports to the given result producer.
+        /// Builds the action node, which reports to the given result producer.
         /// </summary>
         public override BehaviourTreeNodeBase<AIContext> CreateSubTree(INodeResultProducer<AIContext> resultProducer)
         {
-            return new BehaviourTreeNode<AIContext>(this, resultProducer);
+            AIActionNodeBase actionNode = CreateActionNode();
+            actionNode.ResultProducer = resultProducer;
+            return actionNode;
         }
     }
 }

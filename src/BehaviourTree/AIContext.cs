@@ -71,11 +71,11 @@ namespace Carbon.Simulation.BehaviourTree
         }
 
         /// <summary>
-        /// Requirements are checked by the validator, with this context passed to it.
+        /// Requirements are checked by the validator against this context's entity.
         /// </summary>
         public override bool Validate(RequirementBase requirement)
         {
-            return mValidator.Validate(requirement, this);
+            return mValidator.CheckRequirementsSatisfied(new RequirementContext<Sim>(mEntity), requirement);
         }
     }
 }

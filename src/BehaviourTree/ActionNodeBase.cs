@@ -24,7 +24,7 @@ namespace Carbon.Simulation.BehaviourTree
         public override void CollectDebugData(int depth, Collection<NodeDebugData> nodeDebugData)
         {
             // Leaves report only themselves at the given depth.
-            nodeDebugData.Add(new NodeDebugData(GetType().Name, mID.Value, depth));
+            nodeDebugData.Add(new NodeDebugData(GetType().Name, depth, mID));
         }
     }
 }

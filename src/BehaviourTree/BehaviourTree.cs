@@ -44,7 +44,7 @@ namespace Carbon.Simulation.BehaviourTree
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public BehaviourTreeNodeResult Tick(TContext context)
 		{
-			return BehaviourTreeNodeResult.Running;
+			return BehaviourTreeNodeResult.Executing;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -6,6 +6,14 @@ using Carbon.Core.Pooling;
 namespace Carbon.Simulation.BehaviourTree
 {
     /// <summary>
+    /// Context-free base of every node, so a context can key node runtimes by node whatever the
+    /// context type.
+    /// </summary>
+    public abstract class BehaviourTreeNodeBase
+    {
+    }
+
+    /// <summary>
     /// Generic node base for one context type; every node carries a randomly generated ID used to
     /// identify it in debug output.
     /// </summary>
@@ -26,7 +34,7 @@ namespace Carbon.Simulation.BehaviourTree
         public INodeResultProducer<TContext> ResultProducer
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            private get { return mResultProducer; }
+            protected get { return mResultProducer; }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set { mResultProducer = value; }
         }
@@ -54,11 +62,11 @@ namespace Carbon.Simulation.BehaviourTree
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public BehaviourTreeNodeResult Tick(TContext context)
         {
-            // Tick as written always reports Aborted after running OnTick, so callers treat every
+            // Tick as written always reports Executing after running OnTick, so callers treat every
             // child as still running.
-            var result = BehaviourTreeNodeResult.Aborted;
+            var result = BehaviourTreeNodeResult.Executing;
 
-            if (result == BehaviourTreeNodeResult.Aborted)
+            if (result == BehaviourTreeNodeResult.Executing)
             {
                 OnTick(context);
             }
@@ -68,10 +76,10 @@ namespace Carbon.Simulation.BehaviourTree
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private BehaviourTreeNodeResult ReleaseRuntime(TContext context, NodeRuntimeBase runtime)
         {
-            // Read the result before resetting it, so the runtime goes back to Aborted (not done)
+            // Read the result before resetting it, so the runtime goes back to Executing (not done)
             // while the caller still gets the final value.
             BehaviourTreeNodeResult result = runtime.Result;
-            runtime.Result = BehaviourTreeNodeResult.Aborted;
+            runtime.Result = BehaviourTreeNodeResult.Executing;
             OnExit(context);
             return result;
         }

@@ -39,7 +39,7 @@ namespace Carbon.Simulation.BehaviourTree
             // re-evaluated, so a non-dynamic node can switch from false to true but never back.
             if (!runtime.ConditionResult || mAttributes.IsDynamic)
             {
-                runtime.ConditionResult = mAttributes.Condition.Target.IsRequirementMet(context);
+                runtime.ConditionResult = context.Validate(mAttributes.Condition.Target);
             }
 
         }
@@ -51,11 +51,11 @@ namespace Carbon.Simulation.BehaviourTree
 
             var condition = runtime.ConditionResult;
             // A null child for the chosen branch means nothing is ticked and the node stays
-            // Aborted.
+            // Executing.
             var child = condition ? TrueChild : FalseChild;
 
-            // Reset to Aborted so the node counts as running until a child result is recorded.
-            runtime.Result = BehaviourTreeNodeResult.Aborted;
+            // Reset to Executing so the node counts as running until a child result is recorded.
+            runtime.Result = BehaviourTreeNodeResult.Executing;
             child?.Tick(context);
         }
 
@@ -72,7 +72,7 @@ namespace Carbon.Simulation.BehaviourTree
         {
             // Node is listed first, then TrueChild and FalseChild one level deeper; null children
             // are skipped.
-            nodeDebugData.Add(new NodeDebugData(GetType().Name, mID.Value, depth));
+            nodeDebugData.Add(new NodeDebugData(GetType().Name, depth, mID));
             TrueChild?.CollectDebugData(depth + 1, nodeDebugData);
             FalseChild?.CollectDebugData(depth + 1, nodeDebugData);
         }

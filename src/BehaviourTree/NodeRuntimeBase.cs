@@ -1,7 +1,7 @@
 namespace Carbon.Simulation.BehaviourTree
 {
     /// <summary>
-    /// Per-run node state; Aborted means still running, any other result means done.
+    /// Per-run node state; Executing means still running, any other result means done.
     /// </summary>
     public class NodeRuntimeBase
     {
@@ -10,7 +10,7 @@ namespace Carbon.Simulation.BehaviourTree
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool IsDone()
         {
-            return Result != BehaviourTreeNodeResult.Aborted;
+            return Result != BehaviourTreeNodeResult.Executing;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -29,11 +29,11 @@ namespace Carbon.Simulation.BehaviourTree
         {
             base.OnEnter(context);
             var runtime = GetRuntime<ParallelNodeRuntime>(context);
-            // One Aborted slot per child, so ChildrenResult indexes line up with Children.
+            // One Executing slot per child, so ChildrenResult indexes line up with Children.
             runtime.ChildrenResult.Clear();
             foreach (var child in Children)
             {
-                runtime.ChildrenResult.Add(BehaviourTreeNodeResult.Aborted);
+                runtime.ChildrenResult.Add(BehaviourTreeNodeResult.Executing);
             }
         }
 
@@ -49,16 +49,16 @@ namespace Carbon.Simulation.BehaviourTree
             {
                 // Only children that are not done are ticked again; finished results are kept for
                 // counting.
-                if (runtime.ChildrenResult[i] == BehaviourTreeNodeResult.Aborted)
+                if (runtime.ChildrenResult[i] == BehaviourTreeNodeResult.Executing)
                 {
                     runtime.ChildrenResult[i] = Children[i].Tick(context);
                 }
 
-                if (runtime.ChildrenResult[i] == BehaviourTreeNodeResult.Succeeded)
+                if (runtime.ChildrenResult[i] == BehaviourTreeNodeResult.Success)
                 {
                     ++successCount;
                 }
-                else if (runtime.ChildrenResult[i] == BehaviourTreeNodeResult.Failed)
+                else if (runtime.ChildrenResult[i] == BehaviourTreeNodeResult.Failure)
                 {
                     ++failureCount;
                 }
@@ -72,14 +72,14 @@ namespace Carbon.Simulation.BehaviourTree
                     successCount == Children.Count))
             {
                 // With zero children, AllSucceed succeeds at once because 0 == Count.
-                runtime.Result = BehaviourTreeNodeResult.Succeeded;
+                runtime.Result = BehaviourTreeNodeResult.Success;
             }
             else if ((mAttributes.FailureCondition == ParallelNodeAttributes<TContext>.FailureConditionType.SingleFailed &&
                       failureCount > 0)
                      || (mAttributes.FailureCondition == ParallelNodeAttributes<TContext>.FailureConditionType.AllFailed &&
                          failureCount == Children.Count))
             {
-                runtime.Result = BehaviourTreeNodeResult.Failed;
+                runtime.Result = BehaviourTreeNodeResult.Failure;
             }
         }
 
@@ -96,7 +96,7 @@ namespace Carbon.Simulation.BehaviourTree
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void CollectDebugData(int depth, Collection<NodeDebugData> nodeDebugData)
         {
-            nodeDebugData.Add(new NodeDebugData(GetType().Name, mID.Value, depth));
+            nodeDebugData.Add(new NodeDebugData(GetType().Name, depth, mID));
             foreach (var child in Children)
             {
                 child.CollectDebugData(depth + 1, nodeDebugData);

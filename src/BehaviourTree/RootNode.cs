@@ -50,7 +50,7 @@ namespace Carbon.Simulation.BehaviourTree
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void CollectDebugData(int depth, Collection<NodeDebugData> nodeDebugData)
         {
-            nodeDebugData.Add(new NodeDebugData(GetType().Name, mID.Value, depth));
+            nodeDebugData.Add(new NodeDebugData(GetType().Name, depth, mID));
             // The child is listed one level below the root.
             Child.CollectDebugData(depth + 1, nodeDebugData);
         }

@@ -39,15 +39,15 @@ namespace Carbon.Simulation.BehaviourTree
         {
             SelectorNodeRuntime runtime = GetRuntime<SelectorNodeRuntime>(context);
 
-            // Stays Aborted (running) unless a child succeeds or all fail.
-            runtime.Result = BehaviourTreeNodeResult.Aborted;
+            // Stays Executing (running) unless a child succeeds or all fail.
+            runtime.Result = BehaviourTreeNodeResult.Executing;
 
             // A dynamic selector restarts from child 0 each tick so a higher priority child can
             // take over from the running one.
             if (mAttributes.IsDynamic && runtime.CurrentIndex != 0)
             {
-                // Abort is inherited from FlowNodeBase and is passed the index that was running.
-                Abort(runtime.CurrentIndex, context);
+                // The child that was running is deactivated.
+                Children[runtime.CurrentIndex].Deactivate(context);
                 runtime.CurrentIndex = 0;
             }
 
@@ -58,20 +58,20 @@ namespace Carbon.Simulation.BehaviourTree
                 var result = Children[runtime.CurrentIndex].Tick(context);
                 switch (result)
                 {
-                    case BehaviourTreeNodeResult.Aborted:
+                    case BehaviourTreeNodeResult.Executing:
                         // Child still running; keep CurrentIndex so the same child is ticked next
                         // update.
                         return;
-                    case BehaviourTreeNodeResult.Succeeded:
-                        runtime.Result = BehaviourTreeNodeResult.Succeeded;
+                    case BehaviourTreeNodeResult.Success:
+                        runtime.Result = BehaviourTreeNodeResult.Success;
                         return;
-                    case BehaviourTreeNodeResult.Failed:
+                    case BehaviourTreeNodeResult.Failure:
                         continue;
                 }
             }
 
             // Reached with every child failed, or at once with zero children.
-            runtime.Result = BehaviourTreeNodeResult.Failed;
+            runtime.Result = BehaviourTreeNodeResult.Failure;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -88,7 +88,7 @@ namespace Carbon.Simulation.BehaviourTree
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void CollectDebugData(int depth, Collection<NodeDebugData> debugLines)
         {
-            debugLines.Add(new NodeDebugData(GetType().Name, mID.Value, depth));
+            debugLines.Add(new NodeDebugData(GetType().Name, depth, mID));
 
             foreach (var child in Children)
             {

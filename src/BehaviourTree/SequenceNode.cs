@@ -39,17 +39,17 @@ namespace Carbon.Simulation.BehaviourTree
         protected override void OnTick(TContext context)
         {
             var runtime = GetRuntime<SequenceRuntime>(context);
-            runtime.Result = BehaviourTreeNodeResult.Aborted;
+            runtime.Result = BehaviourTreeNodeResult.Executing;
             // CurrentIndex persists across ticks, so a running child resumes on the next update.
             while (runtime.CurrentIndex < Children.Count)
             {
                 var result = Children[runtime.CurrentIndex].Tick(context);
                 switch (result)
                 {
-                    case BehaviourTreeNodeResult.Aborted:
+                    case BehaviourTreeNodeResult.Executing:
                         // Child still running; do not advance.
                         return;
-                    case BehaviourTreeNodeResult.Failed:
+                    case BehaviourTreeNodeResult.Failure:
                         if (!mAttributes.ContinueOnFailure)
                         {
                             runtime.Result = result;
@@ -57,7 +57,7 @@ namespace Carbon.Simulation.BehaviourTree
                         }
 
                         // With ContinueOnFailure, a failure is skipped like a success and the
-                        // sequence still ends Succeeded.
+                        // sequence still ends Success.
                         break;
                 }
 
@@ -65,7 +65,7 @@ namespace Carbon.Simulation.BehaviourTree
             }
 
             // Also reached at once with zero children, so an empty sequence succeeds.
-            runtime.Result = BehaviourTreeNodeResult.Succeeded;
+            runtime.Result = BehaviourTreeNodeResult.Success;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -83,7 +83,7 @@ namespace Carbon.Simulation.BehaviourTree
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void CollectDebugData(int depth, Collection<NodeDebugData> nodeDebugData)
         {
-            nodeDebugData.Add(new NodeDebugData(GetType().Name, mID.Value, depth));
+            nodeDebugData.Add(new NodeDebugData(GetType().Name, depth, mID));
 
             foreach (var child in Children)
             {
