@@ -29,6 +29,7 @@ namespace Carbon.Simulation
         Defense,
         ReturnToBase,
         Worker,
-        Production
+        Production,
+        None
     }
 }

@@ -7,7 +7,6 @@ namespace Carbon.Simulation
 
 	using Data;
 
-	using static Carbon.Core.BehaviourTreeDecoratorNode;
 
 	/// <summary>
 	/// Has no checks, so every spread requirement passes.

@@ -6,7 +6,6 @@ namespace Carbon.Simulation
 	using Carbon.Core;
 	using Carbon.Simulation.Data;
 
-	using static Carbon.Core.BehaviourTreeDecoratorNode;
 
 	public sealed class AbilityStateRequirementValidator : AttributeValidatorBase<AbilityStateRequirement>
 	{

@@ -17,8 +17,8 @@ namespace Carbon.Simulation
             var aggroComponent = Reserve();
 
             aggroComponent.Attributes = attributes;
-            // Only Idle units are offered hearing reports by AggroReactionProcessor.OnHitEvent.
-            aggroComponent.CurrentAggroState = AggroState.Idle;
+            // Only units not in aggro are offered hearing reports by AggroReactionProcessor.OnHitEvent.
+            aggroComponent.CurrentAggroState = AggroState.NotInAggro;
             aggroComponent.AggroReactionTarget = new Target<Sim>();
             aggroComponent.LeashPosition2D = Q64.Vector2.Zero;
             aggroComponent.LeashTimer = Q64.Real.Zero;
@@ -32,7 +32,7 @@ namespace Carbon.Simulation
             base.OnPoolObjectReleased();
 
             Attributes = null;
-            CurrentAggroState = AggroState.Idle;
+            CurrentAggroState = AggroState.NotInAggro;
             AggroReactionTarget = new Target<Sim>();
             LeashPosition2D = Q64.Vector2.Zero;
             LeashTimer = Q64.Real.Zero;

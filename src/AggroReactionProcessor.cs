@@ -234,7 +234,7 @@ namespace Carbon.Simulation
 
             var gridIntersector = entityProcess.SpatialGrid.GridIntersectorPool.Reserve();
 
-            // The filter keeps only units with an AggroComponent still in Idle. Units already
+            // The filter keeps only units with an AggroComponent still in NotInAggro. Units already
             // aggroed or without aggro hear nothing.
             gridIntersector.ForPod
                 (
@@ -250,7 +250,7 @@ namespace Carbon.Simulation
                         return false;
                     }
 
-                    if(AggroState.Idle != aggroComponent.CurrentAggroState)
+                    if(AggroState.NotInAggro != aggroComponent.CurrentAggroState)
                     {
                         return false;
                     }

@@ -15,7 +15,7 @@ namespace Carbon.Simulation
         public override ValidationResult Validate(IAttributeDatabase attributeDb, HeatMapAttributesBase obj)
         {
             // Zero fails as well as negative values, so any passing value is strictly positive.
-            if (obj.DecreaseHeatTime <= 0f)
+            if (obj.DecreaseHeatTime <= Carbon.Core.Numerics.Q64.Real.Zero)
             {
                 return new ValidationResult(obj, ValidationResult.ResultValues.Failed, this.GetType().Name + " : \n" + kDecreaseHeatTimeEqualToZero);
             }

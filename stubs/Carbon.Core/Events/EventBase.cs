@@ -13,5 +13,8 @@ namespace Carbon.Core.Events
         protected virtual void OnEventReleased()
         {
         }
+
+        // Set by an event's factory once its data is filled in.
+        public bool IsAlive { get; set; }
     }
 }
