@@ -5,7 +5,7 @@ using Carbon.Core.Pooling;
 using Carbon.Core.Utils;
 using Carbon.Simulation.Analytics;
 using System.Runtime.CompilerServices;
-using static Carbon.Core.Numerics.Q64;
+using Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Simulation
 {

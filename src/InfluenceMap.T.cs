@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Grid;
@@ -52,6 +53,10 @@ namespace Carbon.Simulation
         }
 
         public readonly Grid2SparseProperty<Number<T>> GridProperty;
+
+        public ushort Columns => gridRect.Columns;
+        public ushort Rows => gridRect.Rows;
+        public Real CellSize => gridRect.CellWidth;
 
         public static readonly CellValueOperator sMax;
         public static readonly CellValueOperator sMin;
@@ -310,7 +315,7 @@ namespace Carbon.Simulation
             // An out-of-range write is logged and dropped, not thrown, so bulk modifiers keep
             // running past bad cells.
             if (!GridProperty.IsWithinGrid(cellID)) {
-                Debug.LogError($"Attempting to set influence map value outside the grid bounds {gridRect} at {cellID}");
+                Debug.WriteLine($"Attempting to set influence map value outside the grid bounds {gridRect} at {cellID}");
                 return;
             }
 
@@ -333,7 +338,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private PartialGridIterator GetRectIterator(Rect rect)
         {
-            var cellRect = GridRect.NormalizeCellRect(rect.Centre, rect.Size);
+            var cellRect = GridRect.NormalizeCellRect(rect.Center, rect.Size);
             var cellIter = new PartialGridIterator(Columns, Rows, cellRect);
             return cellIter;
         }

@@ -17,7 +17,9 @@ namespace Carbon.Core.Numerics
             Value = value;
         }
 
-        public static explicit operator Number<T>(T value) => new Number<T>(value);
+        public static implicit operator Number<T>(T value) => new Number<T>(value);
+
+        public static implicit operator T(Number<T> number) => number.Value;
 
         public static Number<T> operator +(Number<T> a, Number<T> b)
         {
