@@ -36,7 +36,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AIResourceNode Reserve()
         {
-            sPool.Reserve(out var node);
+            var node = sPool.Reserve();
             return node;
         }
 

@@ -16,6 +16,7 @@ using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Pooling;
 using Carbon.Simulation.Data;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace Carbon.Simulation
 {

@@ -31,8 +31,8 @@ namespace Carbon.Simulation
 
             reserved.HeatMapID = ID;
             reserved.Attributes = baseAttributes;
-            reserved.InfluenceMap.Initialise(name, gridRect.Columns, gridRect.Rows, baseAttributes.HeatMapCellSize, gridRect.AnchorCorner);
-            reserved.InterpolatedInfluenceMap.Initialise(name, gridRect.Columns, gridRect.Rows, baseAttributes.HeatMapCellSize, gridRect.AnchorCorner);
+            reserved.InfluenceMap.Initialise(name, gridRect.Columns, gridRect.Rows, baseAttributes.CellSize, gridRect.AnchorCorner);
+            reserved.InterpolatedInfluenceMap.Initialise(name, gridRect.Columns, gridRect.Rows, baseAttributes.CellSize, gridRect.AnchorCorner);
             // Seeds the minimum cell of both maps with Inverse.Sixteen after the clear that
             // Initialise performs. Reordering these lines would wipe the seed.
             reserved.InfluenceMap.SetValue(gridRect.MinCellID, Inverse.Sixteen);
