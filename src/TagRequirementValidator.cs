@@ -28,8 +28,10 @@ namespace Carbon.Simulation
                 mUniqueTagScratchpad = new HashSet<Tag>();
             }
 
-            foreach (Tag tag in obj.Tags)
+            foreach (TagFilter filter in obj.TagsFilter)
             {
+                Tag tag = filter.Tag.Target;
+
                 // Add returns false on a repeated tag.
                 if (!mUniqueTagScratchpad.Add(tag))
                 {

@@ -1,6 +1,8 @@
+using Carbon.Attributes;
 using Carbon.Core;
 using Carbon.Core.Grid;
 using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
 using Xunit;
 
 namespace Carbon.Simulation.Tests
@@ -21,6 +23,31 @@ namespace Carbon.Simulation.Tests
             map.SetValue(new GridCellID(9, 9), 5);
             Assert.Equal(7, map.GetValue(new Vector2((Real)3, (Real)5)).Value);
             Assert.Equal(0, map.GetValue(new GridCellID(9, 9)).Value);
+        }
+    
+        // A tag requirement naming one tag in two of its filters is rejected; distinct tags pass.
+        [Fact]
+        public void TagRequirementValidatorRejectsRepeatedTag()
+        {
+            var armoured = new Tag { TagID = new ID<Tag>(1) };
+            var flying = new Tag { TagID = new ID<Tag>(2) };
+            var validator = new TagRequirementValidator();
+
+            Assert.Equal(ValidationResult.ResultValues.Failed, validator.Validate(null, Requirement(armoured, armoured)).Result);
+            Assert.True(validator.Validate(null, Requirement(armoured, flying)).IsPassed);
+        }
+
+        private static TagRequirement Requirement(params Tag[] tags)
+        {
+            var filters = new TagFilter[tags.Length];
+            for (var i = 0; i < tags.Length; ++i)
+            {
+                var reference = new Reference<Tag>();
+                reference.SetReferenceObject(tags[i]);
+                filters[i] = new TagFilter { Tag = reference };
+            }
+
+            return new TagRequirement { TagsFilter = filters };
         }
     }
 }
