@@ -23,5 +23,18 @@ namespace Carbon.Simulation
             CarbonLog.Assert(state != null);
             return state;
         }
+
+        /// <summary>
+        /// The shared container of stateless actions.
+        /// </summary>
+        public sealed class None : ActionStateContainer
+        {
+            public static readonly None Instance = new None();
+
+            public override int GetChecksum()
+            {
+                return 0;
+            }
+        }
     }
 }

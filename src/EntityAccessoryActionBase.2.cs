@@ -19,7 +19,7 @@ namespace Carbon.Simulation
 			// helper writes to the out value.
 			EntityRelationHelper<Sim>.TryFindRelativeEntity(accessoryEntity, mActionProvider.AccessoryRelativeEntity, out accessoryEntity);
 
-			var requirement = mActionProvider.AccessoryRequirement as RequirementBase;
+			RequirementBase requirement = mActionProvider.AccessoryRequirement;
 
 			if (requirement != null)
 			{
@@ -33,7 +33,7 @@ namespace Carbon.Simulation
 			}
 
 			// The requirement runs before this check, so it may see an invalid entity.
-			if (accessoryEntity.IsValid() ==  false)
+			if (accessoryEntity.IsValid ==  false)
 			{
 				return ActionResult.Failure;
 			}

@@ -44,7 +44,7 @@ namespace Carbon.Simulation
             }
 
             //Do the execution
-            if (mAllowInvalidTarget == false && accessoryEntity.IsValid() == false)
+            if (mAllowInvalidTarget == false && accessoryEntity.IsValid == false)
             {
                 return ActionResult.Failure;
             }

@@ -9,7 +9,7 @@ namespace Carbon.Simulation
     public abstract class EventActionBase<TEventType, TState, TActionProvider> : PrincipalActionBase<TState, TActionProvider>
         where TEventType : EventBase
         where TState : ActionStateContainer, new()
-        where TActionProvider : Carbon.Core.Providers.ActionProviderBase
+        where TActionProvider : ActionProviderBase
     {
         protected abstract TEventType GetEvent(TState state, ActionContext context, ActionThread thread);
 

@@ -41,7 +41,7 @@ namespace Carbon.Simulation
             IEventSystem eventSystem = state.EventSystem;
             if (eventSystem != null)
             {
-                bool weaponValid = state.WeaponEntity.IsValid();
+                bool weaponValid = state.WeaponEntity.IsValid;
 
                 if (state.WeaponInitialized)
                 {
@@ -194,7 +194,7 @@ namespace Carbon.Simulation
 
             foreach (WeaponEntityArrayItem<Sim> weaponItem in basicWeaponArray.PermanentWeapons)
             {
-                if (weaponItem.WeaponEntity.IsValid())
+                if (weaponItem.WeaponEntity.IsValid)
                 {
                     eventBroadcaster.Post(WeaponToggleRequestEvent.GetEvent(weaponItem.WeaponEntity, enable));
                 }

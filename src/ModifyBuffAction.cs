@@ -102,7 +102,7 @@ namespace Carbon.Simulation
 
             // An entity that is no longer valid is skipped. Otherwise the same buffs are reapplied
             // with the opposite operation.
-            if (actualState.BuffedEntity.IsValid())
+            if (actualState.BuffedEntity.IsValid)
             {
                 Execute(actualState.BuffedEntity, mActionProvider.ResolvedBuffs, actualState.BuffModification.GetOpposite(), actualState.EventBroadcaster);
             }

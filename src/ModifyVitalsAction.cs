@@ -66,7 +66,7 @@ namespace Carbon.Simulation
 
             // Damage is credited to the collection owner when it is a separate valid entity.
             // Otherwise, as with a self-cast, it is credited to the executing commander.
-            Entity<Sim> damageSource = (thread.ActionCollectionOwner.IsValid() &&
+            Entity<Sim> damageSource = (thread.ActionCollectionOwner.IsValid &&
                                         (thread.ActionCollectionOwner != principal))
                                             ? thread.ActionCollectionOwner
                                             : thread.ExecutingCommander;

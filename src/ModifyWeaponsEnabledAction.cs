@@ -84,7 +84,7 @@ namespace Carbon.Simulation
             {
                 // Weapons destroyed since Execute are skipped, because posting a toggle for them
                 // has no target.
-                if (w.IsValid())
+                if (w.IsValid)
                 {
                     // Undo sends the reverse of the stored setting, so it assumes each weapon was
                     // in that reverse state before Execute.

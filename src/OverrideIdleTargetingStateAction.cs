@@ -111,7 +111,7 @@ namespace Carbon.Simulation
 			{
 				// Entities destroyed since Execute are skipped, so Undo does not touch an invalid
 				// entity.
-				if (entity.IsValid())
+				if (entity.IsValid)
 				{
 					ResetIdleTargetingStateForEntity(entity);
 				}

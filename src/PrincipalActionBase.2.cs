@@ -19,7 +19,7 @@ namespace Carbon.Simulation
 		{
 			var principal = context.Principal;
 			// An invalid principal fails before relative lookup.
-			if (!principal.IsValid())
+			if (!principal.IsValid)
 			{
 				return ActionResult.Failure;
 			}

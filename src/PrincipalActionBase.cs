@@ -78,7 +78,7 @@ namespace Carbon.Simulation
         {
             //Validate Principal
             Entity<Sim> principal = context.Principal;
-            if (principal.IsValid() == false)
+            if (principal.IsValid == false)
             {
                 return ActionResult.Failure;
             }

@@ -110,7 +110,7 @@ namespace Carbon.Simulation
 
 			// This only reverses a swap that actually happened. If either weapon entity is gone,
 			// the swap back is skipped.
-			if (weaponSwapState.DisabledWeapon.IsValid() && weaponSwapState.EnabledWeapon.IsValid())
+			if (weaponSwapState.DisabledWeapon.IsValid && weaponSwapState.EnabledWeapon.IsValid)
 			{
 				// The arguments are passed in reverse order: the weapon that was disabled is
 				// enabled again, and the same policy carries the target back.
