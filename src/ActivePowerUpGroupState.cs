@@ -10,7 +10,7 @@ using Carbon.Simulation.Data;
 using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using static Carbon.Core.Numerics.Q64;
+using Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Simulation
 {

@@ -15,7 +15,7 @@ using Carbon.Simulation.Navigation.Data;
 using Carbon.Simulation.Navigation.Relative;
 using System;
 using System.Runtime.CompilerServices;
-using static Carbon.Core.Numerics.Q64;
+using Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Simulation
 {

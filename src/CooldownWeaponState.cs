@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using Carbon.Core.Entities;
 using Carbon.Core.Pooling;
 using Carbon.Simulation.Data;
-using static Carbon.Core.Numerics.Q64;
+using Carbon.Core.Numerics.Q64;
 
 #endregion
 

@@ -6,7 +6,7 @@ using Carbon.Core.Entities;
 using Carbon.Core.Pooling;
 using Carbon.Core.Time;
 using Carbon.Simulation.Data;
-using static Carbon.Core.Numerics.Q64;
+using Carbon.Core.Numerics.Q64;
 
 #endregion
 

@@ -1,3 +1,4 @@
+using Q64 = Carbon.Core.Numerics.Q64;
 using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Entities;

@@ -1,3 +1,4 @@
+using Q64 = Carbon.Core.Numerics.Q64;
 using Carbon.Core.Numerics;
 using Carbon.Core.Pooling;
 using Carbon.Simulation.Data;

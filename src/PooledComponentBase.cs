@@ -59,6 +59,8 @@ namespace Carbon.Simulation
         }
         
         
-        protected abstract void OnPoolObjectReleased();
+        protected virtual void OnPoolObjectReleased()
+        {
+        }
     }
 }

@@ -4,7 +4,7 @@ using System;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Entities;
 using Carbon.Core.Pooling;
-using static Carbon.Core.Numerics.Q64;
+using Carbon.Core.Numerics.Q64;
 
 #endregion
 

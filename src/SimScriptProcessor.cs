@@ -1,3 +1,4 @@
+using Q64 = Carbon.Core.Numerics.Q64;
 using Carbon.Audio;
 using Carbon.Attributes;
 using Carbon.Core;

@@ -1,3 +1,4 @@
+using Q64 = Carbon.Core.Numerics.Q64;
 using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;

@@ -1,3 +1,4 @@
+using Q64 = Carbon.Core.Numerics.Q64;
 using Carbon.Core.Data;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;

@@ -1,5 +1,6 @@
 #region ========================================================================================================================================================================================
 
+using Q64 = Carbon.Core.Numerics.Q64;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Carbon.Core;

@@ -1,0 +1,40 @@
+// Stands in for the absent engine: assertions that code anywhere under Carbon calls; a failed one throws.
+using System;
+
+namespace Carbon
+{
+    public static class Assert
+    {
+        public static void That(bool condition, string format = null, params object[] args)
+        {
+            if (!condition)
+            {
+                throw new Carbon.Core.CarbonException(format == null ? "Assertion failed." : args.Length == 0 ? format : string.Format(format, args));
+            }
+        }
+
+        public static void True(bool condition, string format = null, params object[] args) => That(condition, format, args);
+
+        public static void False(bool condition, string format = null, params object[] args) => That(!condition, format, args);
+
+        public static void Fatal(bool condition, string format = null, params object[] args) => That(condition, format, args);
+
+        public static void Local(bool condition, string format = null, params object[] args) => That(condition, format, args);
+
+        public static void DebugOnly(bool condition, string format = null, params object[] args) => That(condition, format, args);
+
+        public static void AreEqual<T>(T expected, T actual) => That(Equals(expected, actual), "Expected {0}, got {1}.", expected, actual);
+
+        public static void Fail(string message) => That(false, message);
+
+        public static void Bail(string message) => That(false, message);
+
+        public static void SoftAssert(bool condition, string message)
+        {
+            if (!condition)
+            {
+                Log.Warning(message);
+            }
+        }
+    }
+}
