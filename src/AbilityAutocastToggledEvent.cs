@@ -9,7 +9,6 @@ using Carbon.Core.Events;
 using Carbon.Core.IO.Streams;
 using Carbon.Simulation.Data;
 using EventBus = Carbon.Core.Events.EventBus;
-using Assert = Carbon.Core.Assertions.Assert;
 
 namespace Carbon.Simulation
 {

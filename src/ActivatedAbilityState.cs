@@ -16,7 +16,6 @@ using Carbon.Simulation.Data.Actions;
 using Carbon.Simulation.Data.ReactionRules;
 using Carbon.Simulation.Data.ReactionRules.Predicates;
 using EventBus = Carbon.Core.Events.EventBus;
-using Assert = Carbon.Core.Assertions.Assert;
 using Q64 = Carbon.Core.Numerics.Q64.Real;
 
 namespace Carbon.Simulation

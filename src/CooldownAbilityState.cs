@@ -40,7 +40,7 @@ namespace Carbon.Simulation
         {
             // Release checks only that this pooled object is not the shared idle singleton, which
             // must never go back to a pool.
-            Core.Diagnostics.Verify.False(ReferenceEquals(this, IdleAbilityState.Instance), "For reasons of sanity, CooldownAbilityState should not be the same object as IdleAbilityState");
+            Verify.False(ReferenceEquals(this, IdleAbilityState.Instance), "For reasons of sanity, CooldownAbilityState should not be the same object as IdleAbilityState");
         }
 
         //

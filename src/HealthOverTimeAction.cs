@@ -66,7 +66,7 @@ namespace Carbon.Simulation
 
             // Consumes no more than the time left in the run, so the rest of the tick stays
             // available to later actions on this thread.
-            Real timeConsumed = Core.Numerics.Q64.Math.Min(state.RemainingTotalTime, thread.RemainingTickTime);
+            Real timeConsumed = Real.Min(state.RemainingTotalTime, thread.RemainingTickTime);
             state.RemainingTotalTime -= timeConsumed;
             state.RemainingIntervalTime -= timeConsumed;
             thread.ConsumeTickTime(timeConsumed);

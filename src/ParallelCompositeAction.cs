@@ -105,7 +105,7 @@ namespace Carbon.Simulation
                     state.Results[i] = actionResult;
                     // For example, with 10 time left and children leaving 6 and 8, the thread ends
                     // with 6.
-                    shortestTime = Math.Min(shortestTime, thread.RemainingTickTime);
+                    shortestTime = Real.Min(shortestTime, thread.RemainingTickTime);
 
                     if (actionResult == ActionResult.Failure)
                     {

@@ -180,7 +180,7 @@ namespace Carbon.Simulation
                 // 0 rather than 1.
                 if (mAttributes.RoundValue)
                 {
-                    value = Q64.Math.Round(value);
+                    value = Real.Round(value);
                 }
                 mPerPlayerValues[playerSlotIndex] += value;
                 mPerPlayerDirtyStatuses[playerSlotIndex] = true;

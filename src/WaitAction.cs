@@ -42,7 +42,7 @@ namespace Carbon.Simulation
         {
             // For example, with 0.3 left and 1 remaining in the tick, this consumes 0.3 and leaves
             // 0.7 for the next actions.
-            timeConsumed = Core.Numerics.Q64.Math.Min(state.TimeLeftToWait, remainingTickTime);
+            timeConsumed = Real.Min(state.TimeLeftToWait, remainingTickTime);
             
             // Decrement the amount of time we have to wait by the time allowed to be consumed
             state.TimeLeftToWait -= timeConsumed;

@@ -23,4 +23,16 @@ namespace Carbon.Core.Entities
             return entity.Remove<TComponent>();
         }
     }
+
+    // The same access under the other class name that callers use.
+    public static class EntityExtensions
+    {
+        public static TComponent GetComponent<TEntity, TComponent>(Entity<TEntity> entity, ComponentID<TEntity, TComponent> componentID) where TEntity : EntityType where TComponent : class => EntityComponentExtensions.GetComponent(entity, componentID);
+
+        public static bool HasComponent<TEntity, TComponent>(Entity<TEntity> entity, ComponentID<TEntity, TComponent> componentID) where TEntity : EntityType where TComponent : class => EntityComponentExtensions.HasComponent(entity, componentID);
+
+        public static TComponent AddComponent<TEntity, TComponent>(Entity<TEntity> entity, ComponentID<TEntity, TComponent> componentID, TComponent component) where TEntity : EntityType where TComponent : class => EntityComponentExtensions.AddComponent(entity, componentID, component);
+
+        public static bool RemoveComponent<TEntity, TComponent>(Entity<TEntity> entity, ComponentID<TEntity, TComponent> componentID) where TEntity : EntityType where TComponent : class => EntityComponentExtensions.RemoveComponent(entity, componentID);
+    }
 }
