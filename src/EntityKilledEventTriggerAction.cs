@@ -40,7 +40,7 @@ namespace Carbon.Simulation
 				{
 					var pair = kvp.Value;
 
-					var killingEntityPlayerDiplomacyState = Principal.GetDiplomacyState(pair.KillingEntityCommander);
+					var killingEntityPlayerDiplomacyState = CommanderRelationHelper.GetDiplomacyState(Principal, pair.KillingEntityCommander);
 					// The masks are bit flags. A kill passes only if the relationship to the
 					// killer's commander and to the victim both overlap the configured flags.
 					if ((ActionProvider.KillerEntityDiplomacyState & killingEntityPlayerDiplomacyState) == 0)
@@ -48,7 +48,7 @@ namespace Carbon.Simulation
 						continue;
 					}
 
-					var killedEntityPlayerDiplomacyState = Principal.GetDiplomacyState(pair.KilledEntity);
+					var killedEntityPlayerDiplomacyState = CommanderRelationHelper.GetDiplomacyState(Principal, pair.KilledEntity);
 					if ((ActionProvider.KilledEntityDiplomacyState & killedEntityPlayerDiplomacyState) == 0)
 					{
 						continue;

@@ -99,5 +99,8 @@ namespace Carbon.Simulation
 
         [PropertyMetadata(true, "Game Stats To Track", "Stats", "Collection of game stats to track")]
         public Reference<StatAttributesBase>[] StatsToTrack { get; set; }
+
+        [PropertyMetadata(true, "Global Game Stat Attributes", "Stats", "The game stats that the simulation and the presentation each track")]
+        public Reference<GlobalGameStatAttributes> GameStatAttributes { get; set; }
     }
 }

@@ -34,7 +34,7 @@ namespace Carbon.Simulation
         /// </summary>
         void IDependentSubsystem.AddSubsystemDependents(ServiceContext context)
         {
-            foreach (var updater in mStatUpdaters.Values())
+            foreach (var updater in mStatUpdaters.Values)
             {
                 context.AddSubsystemDependent(updater);
             }
@@ -47,7 +47,7 @@ namespace Carbon.Simulation
         public void Update()
         {
             // "Tick" or accumulates sampleable data.
-            foreach (StatUpdaterBase statUpdater in mStatUpdaters.Values())
+            foreach (StatUpdaterBase statUpdater in mStatUpdaters.Values)
             {
                 statUpdater.Tick();
             }
@@ -55,7 +55,7 @@ namespace Carbon.Simulation
             // Converts accumulated data into sampleable form.
             // Should be a separate step of pulling the producer as that way
             // we decouple tickable aspect from producible aspect.
-            foreach (StatUpdaterBase statUpdater in mStatUpdaters.Values())
+            foreach (StatUpdaterBase statUpdater in mStatUpdaters.Values)
             {
                 if (statUpdater.IsDirty())
                 {

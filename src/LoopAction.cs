@@ -71,7 +71,7 @@ namespace Carbon.Simulation
         {
             // With maxIterations at zero or less in a counted mode, this returns Success without
             // running the child.
-            if (executionMode == LoopExecutionType.AlwaysLoop || state.IterationCount < maxIterations)
+            if (executionMode == LoopExecutionType.Indefinite || state.IterationCount < maxIterations)
             {
                 // The context is a copy here, so changes the child makes to it do not reach the
                 // caller.
@@ -93,7 +93,7 @@ namespace Carbon.Simulation
                 }
 
                 // AlwaysLoop never succeeds by count; it ends only through Failure or termination.
-                if (executionMode != LoopExecutionType.AlwaysLoop && state.IterationCount >= maxIterations)
+                if (executionMode != LoopExecutionType.Indefinite && state.IterationCount >= maxIterations)
                 {
                     return ActionResult.Success;
                 }

@@ -43,7 +43,7 @@ namespace Carbon.Simulation
                 attr.Data.FillStatsToInit(mStatsToInitScratchpad);
             }
 			
-			foreach (StatAttributesBase statAttrs in mStatsToInitScratchpad.Values())
+			foreach (StatAttributesBase statAttrs in mStatsToInitScratchpad.Values)
             {
                 StatUpdaterBase statUpdater = statAttrs.CreateStatUpdater();
                 // Add is keyed by ID, so two entries with the same ID could not both be stored.

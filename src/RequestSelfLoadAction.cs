@@ -29,13 +29,13 @@ namespace Carbon.Simulation
 		{
 			// Both sides must carry garrison data, or no request is sent. The host's data is only
 			// checked; just the occupant's data goes into the event.
-			var garrisonData = hostEntity.GetBuffedElement<GarrisonAttributes>();
+			var garrisonData = hostEntity.GetBuffedElement<GarrisonAttributes, Sim>();
 			if (garrisonData == null)
 			{
 				return ActionResult.Failure;
 			}
 
-			var occupantData = occupantEntity.GetBuffedElement<GarrisonOccupantAttributes>();
+			var occupantData = occupantEntity.GetBuffedElement<GarrisonOccupantAttributes, Sim>();
 			if (occupantData == null)
 			{
 				return ActionResult.Failure;

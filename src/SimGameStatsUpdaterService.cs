@@ -20,7 +20,7 @@ namespace Carbon.Simulation
                 attr.Data.FillStatsToInit(mStatsToInitScratchpad);
             }
 			
-			foreach (StatAttributesBase statAttrs in mStatsToInitScratchpad.Values())
+			foreach (StatAttributesBase statAttrs in mStatsToInitScratchpad.Values)
             {
                 StatUpdaterBase statUpdater = statAttrs.CreateStatUpdater();
                 mStatUpdaters.Add(statAttrs.ID, statUpdater);

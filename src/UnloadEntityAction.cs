@@ -29,13 +29,13 @@ namespace Carbon.Simulation
 		{
 			// Both entities must have garrison data before an unload request is posted, even
 			// though the event itself carries none of it.
-			var garrisonData = hostEntity.GetBuffedElement<GarrisonAttributes>();
+			var garrisonData = hostEntity.GetBuffedElement<GarrisonAttributes, Sim>();
 			if (garrisonData == null)
 			{
 				return ActionResult.Failure;
 			}
 
-			var occupantData = occupantEntity.GetBuffedElement<GarrisonOccupantAttributes>();
+			var occupantData = occupantEntity.GetBuffedElement<GarrisonOccupantAttributes, Sim>();
 			if (occupantData == null)
 			{
 				return ActionResult.Failure;
