@@ -90,7 +90,7 @@ namespace Carbon.Simulation
             {
                 // A null state counts as not on cooldown, so this is safe to call on a released
                 // ability.
-                return CurrentState != null && CurrentState.GetStateFlag() == AbilityStateFlags.OnCooldown;
+                return CurrentState != null && CurrentState.GetStateFlag() == AbilityStateFlags.Cooldown;
             }
         }
 

@@ -8,7 +8,6 @@ using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.IO.Streams;
 using Carbon.Simulation.Data;
-using EventBus = Carbon.Core.Events.EventBus;
 
 namespace Carbon.Simulation
 {

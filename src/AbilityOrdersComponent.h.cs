@@ -22,7 +22,6 @@ using Carbon.Network.Serialization;
 using Carbon.Network.Simulation;
 using Carbon.Simulation.Data;
 using Carbon.Simulation.Tasks;
-using EnumeratorChangeStatus = Carbon.Core.Pooling.StatePoolHelper.EnumeratorChangeStatus;
 
 namespace Carbon.Simulation {
     /// <summary>

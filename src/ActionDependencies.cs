@@ -1,4 +1,5 @@
 using Carbon.Core;
+using Carbon.Core.Delegates;
 using Carbon.Core.Map;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Utility.Profiler;
@@ -23,5 +24,6 @@ namespace Carbon.Simulation
         public readonly RequirementValidator<Sim> RequirementValidator;
         public readonly ScopeBasedProfiler<SimProfilerCategory> Profiler;
         public readonly DebugDraw DebugDraw;
+        public readonly DelegatePoolService DelegateService;
     }
 }

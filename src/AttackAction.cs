@@ -93,7 +93,7 @@ namespace Carbon.Simulation
 
                     // The AtAnyRange policy keeps the principal on this target whatever the
                     // distance.
-                    AttackGoal attackGoal = AttackGoal.Reserve(accessory, StickyTargetingPolicy.AtAnyRange, completionDelegate);
+                    AttackGoal attackGoal = AttackGoal.Reserve(accessory, StickyTargetingPolicy.AtAnyRange, completionDelegate.Execute);
                     GoalsProcessor.AddGoal(principal, attackGoal);
                 }
                 else
@@ -110,7 +110,7 @@ namespace Carbon.Simulation
                     {
                         Delegates.AttackActionOrderExitingDelegate completionDelegate = dependencies.DelegateService.GetDelegate<Delegates.AttackActionOrderExitingDelegate>();
                         completionDelegate.Initialize(state);
-                        MoveOrderPayload attackMoveOrder = MoveOrderPayload.Reserve(targetPosition, MoveOrderType.AttackMove, completionDelegate);
+                        MoveOrderPayload attackMoveOrder = MoveOrderPayload.Reserve(targetPosition, MoveOrderType.AttackMove, completionDelegate.Execute);
                         MoveOrderPayloadProcessor.AddMoveOrderPayload(principal, attackMoveOrder);
                     }
                     else

@@ -120,7 +120,7 @@ namespace Carbon.Simulation
 				// here.
 				orderExitingDelegate.Initialize(state);
 
-				var goal = AttackGoal.Reserve(attackTarget, StickyTargetingPolicy.AtAnyRange, orderExitingDelegate);
+				var goal = AttackGoal.Reserve(attackTarget, StickyTargetingPolicy.AtAnyRange, orderExitingDelegate.Execute);
 				GoalsProcessor.AddGoal(principal, goal);
 
 				return ActionResult.Executing;

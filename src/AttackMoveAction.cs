@@ -47,7 +47,7 @@ namespace Carbon.Simulation
                 callback.Initialize(state);
                 // The callback holds this state and writes the goal result into it when the order
                 // exits.
-                MoveOrderPayload attackMovePayload = MoveOrderPayload.Reserve(targetPosition, MoveOrderType.AttackMove, callback);
+                MoveOrderPayload attackMovePayload = MoveOrderPayload.Reserve(targetPosition, MoveOrderType.AttackMove, callback.Execute);
                 MoveOrderPayloadProcessor.AddMoveOrderPayload(principal, attackMovePayload);
 
                 return ActionResult.Executing;

@@ -23,7 +23,7 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override AbilityStateFlags GetStateFlag()
 		{
-			return AbilityStateFlags.AutocastAvailable;
+			return AbilityStateFlags.Autocast;
 		}
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace Carbon.Simulation
         public static BuffCalculatedEvent<TEntity> GetEvent(Collection<BuffCalculatedPayload<TEntity>> buffedEntities)
         {
             // Generating a NEW event because we don't want any of its data to get lost for the next time we need to generate
-            var result = BuffCalculatedEventObjectPool.Reserve();
+            var result = Reserve();
 
             // Copied so that the caller's list can be reused for the next calculation.
             result.BuffedEntities.Copy(buffedEntities);

@@ -30,7 +30,7 @@ namespace Carbon.Simulation
         public static void ShutdownPooledComponentID()
         {
             // Guards against shutdown when no ID was registered.
-            if (MemberID.IsValid)
+            if (ComponentID.IsRegistered)
             {
                 PooledComponentBase<TEntity, BuffableComponent<TEntity>>.ShutdownPooledComponentID();
             }

@@ -56,7 +56,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override AbilityStateFlags GetStateFlag()
         {
-            return AbilityStateFlags.OnCooldown;
+            return AbilityStateFlags.Cooldown;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -62,7 +62,7 @@ namespace Carbon.Simulation
                                                                     accessory,
                                                                     Real.Zero,
                                                                     Real.Zero,
-                                                                    getInRangeCompletionDelegate,
+                                                                    getInRangeCompletionDelegate.Execute,
                                                                     false,
                                                                     false );
 

@@ -40,7 +40,7 @@ namespace Carbon.Simulation
 		    state.EventBroadcaster = null;
 	    }
         
-        public ModifyEntityRegisterAction( ModifyEntityRegisterActionProvider actionProvider ) : base( actionProvider, generateTarget: false ) { }
+        public ModifyEntityRegisterAction( ModifyEntityRegisterActionProvider actionProvider ) : base( actionProvider ) { }
 
 	    /// <summary>
 	    /// The entities are stored before the event is posted, so an undo after this call has them.

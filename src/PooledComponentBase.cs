@@ -41,6 +41,12 @@ namespace Carbon.Simulation
         }
 
 
+        /// <summary>
+        /// The pool of this component type, for subclasses that prime it.
+        /// </summary>
+        protected static StackPool<TComponent> PoolRegistration => sComponentPool;
+
+
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static TComponent Reserve()
         {

@@ -19,7 +19,7 @@ namespace Carbon.Simulation
 		/// </summary>
 		private static readonly Collection<Target<Sim>> sEntitiesToTeleportScratchpad = new Collection<Target<Sim>>( 160 );
 		
-		public TeleportEntityToTargetAction( TeleportEntityToTargetActionProvider actionProvider ) : base( actionProvider, generateTarget: false ) { }
+		public TeleportEntityToTargetAction( TeleportEntityToTargetActionProvider actionProvider ) : base( actionProvider ) { }
 
 		protected sealed override ActionResult OnExecute( Entity<Sim> principal, Target<Sim> accessory, ref ActionContext context, ActionDependencies dependencies, ActionThread thread )
 		{

@@ -18,6 +18,11 @@ namespace Carbon.Attributes
         public string EditorDisplayName => Name ?? GetType().Name;
 
         public T RefParse<T>() where T : class => this as T;
+
+        // Frees what a runtime-made entry holds; the stand-in's entries hold nothing.
+        public void Release()
+        {
+        }
     }
 
     public interface IPostProcessed

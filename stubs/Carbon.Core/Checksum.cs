@@ -93,5 +93,15 @@ namespace Carbon.Core
         }
 
         public override string ToString() => Value.ToString();
+
+        public static int Combine(int a, int b, int c, int d)
+        {
+            Checksum checksum = MakeInitializedChecksum();
+            checksum.Add(a);
+            checksum.Add(b);
+            checksum.Add(c);
+            checksum.Add(d);
+            return checksum.Value;
+        }
     }
 }

@@ -37,6 +37,8 @@ namespace Carbon.Core.Events
 
         public static T GetNextEvent() => Reserve();
 
+        public static T New() => Reserve();
+
         public virtual T Clone()
         {
             return (T)MemberwiseClone();

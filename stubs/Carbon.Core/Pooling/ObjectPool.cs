@@ -32,6 +32,15 @@ namespace Carbon.Core.Pooling
             return item;
         }
 
+        // Makes free objects until at least capacity of them wait in the pool.
+        public void EnsureCapacity(int capacity)
+        {
+            while (mFree.Count < capacity)
+            {
+                mFree.Push(mFactory());
+            }
+        }
+
         public T Acquire() => Obtain();
 
         public T Get() => Obtain();
