@@ -56,6 +56,12 @@ namespace Carbon.Core
         }
     }
 
+    // The same opposite under the helper class name that callers use.
+    public static class ModificationOperationHelper
+    {
+        public static ModificationOperation GetOpposite(ModificationOperation operation) => operation.GetOpposite();
+    }
+
     public enum PositionModificationOperation
     {
         None = 0,

@@ -193,6 +193,8 @@ namespace Carbon.Core.Collections
             mCount = other.mCount;
         }
 
+        public void Copy(Collection<T> other) => CopyFrom(other);
+
         public Collection<T> DeepClone() => Clone();
 
         public Collection<T> Clone()

@@ -39,6 +39,11 @@ namespace Carbon.Core.Events
 
         public static T New() => Reserve();
 
+        // Addresses the event to every named receiver on the host side; the stand-in host has one queue.
+        public void TargetAllNamedReceivers()
+        {
+        }
+
         public virtual T Clone()
         {
             return (T)MemberwiseClone();
