@@ -13,6 +13,8 @@ namespace Carbon.Simulation
     {
         private Entity<Sim> mExecutingCommander;
         private Real mRemainingTickTime;
+        private Entity<Sim> mActionCollectionOwner;
+        private IActionTriggerContext mActionTriggerContext;
 
         public Entity<Sim> ExecutingCommander
         {
@@ -24,6 +26,24 @@ namespace Carbon.Simulation
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get { return mRemainingTickTime; }
+        }
+
+        /// <summary>
+        /// The entity whose action collection runs this thread.
+        /// </summary>
+        public Entity<Sim> ActionCollectionOwner
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mActionCollectionOwner; }
+        }
+
+        /// <summary>
+        /// What started the thread (an ability, a weapon, ...); actions ask it for further context.
+        /// </summary>
+        public IActionTriggerContext ActionTriggerContext
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mActionTriggerContext; }
         }
 
         /// <summary>

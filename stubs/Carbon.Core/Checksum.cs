@@ -94,13 +94,17 @@ namespace Carbon.Core
 
         public override string ToString() => Value.ToString();
 
-        public static int Combine(int a, int b, int c, int d)
+        public static int Combine(int a, int b, int c, int d, params int[] more)
         {
             Checksum checksum = MakeInitializedChecksum();
             checksum.Add(a);
             checksum.Add(b);
             checksum.Add(c);
             checksum.Add(d);
+            foreach (int value in more)
+            {
+                checksum.Add(value);
+            }
             return checksum.Value;
         }
     }
