@@ -86,8 +86,8 @@ namespace Carbon.Simulation
         {
             Entity         = null;
             Attributes     = null;
-            // Reset to the general added trigger when returned to the pool.
-            TriggerID      = StatusEffectTriggerEventID.GeneralAdded;
+            // Reset to the stack-added trigger when returned to the pool.
+            TriggerID      = StatusEffectTriggerEventID.OnStackAdded;
         }
     }
 }
