@@ -3,36 +3,34 @@ using System;
 namespace Carbon.Simulation.Data
 {
     /// <summary>
-    /// How to walk from a subject entity to a related one: up to kMaxSlots relation steps, taken
-    /// in order. The default value (every slot SubjectEntity) is RelationSelf and leaves the
-    /// subject unchanged.
+    /// A short chain of relation steps walked from a subject entity to the entity a check or an
+    /// action really applies to. Every slot is walked; SubjectEntity and NonRelative leave the
+    /// current entity as it is, so RelationSelf (all slots SubjectEntity) is the subject itself.
     /// </summary>
-    public readonly struct EntityRelationDescription : IEquatable<EntityRelationDescription>
+    public struct EntityRelationDescription : IEquatable<EntityRelationDescription>
     {
-        public const int kMaxSlots = 4;
+        public const int kMaxSlots = 2;
 
-        public static readonly EntityRelationDescription RelationSelf = default;
+        public static readonly EntityRelationDescription RelationSelf =
+            new EntityRelationDescription(EntityRelationType.SubjectEntity, EntityRelationType.SubjectEntity);
 
-        private readonly EntityRelationType[] mSlots;
+        private readonly EntityRelation mFirst;
+        private readonly EntityRelation mSecond;
+
+        public EntityRelationDescription(EntityRelationType first, EntityRelationType second)
+        {
+            mFirst = new EntityRelation(first);
+            mSecond = new EntityRelation(second);
+        }
 
         public EntityRelation this[int index]
         {
-            get
-            {
-                return new EntityRelation(mSlots != null && index < mSlots.Length ? mSlots[index] : EntityRelationType.SubjectEntity);
-            }
+            get { return index == 0 ? mFirst : mSecond; }
         }
 
         public bool Equals(EntityRelationDescription other)
         {
-            for (int i = 0; i < kMaxSlots; ++i)
-            {
-                if (this[i].Type != other[i].Type)
-                {
-                    return false;
-                }
-            }
-            return true;
+            return mFirst.Type == other.mFirst.Type && mSecond.Type == other.mSecond.Type;
         }
 
         public override bool Equals(object obj)
@@ -42,29 +40,24 @@ namespace Carbon.Simulation.Data
 
         public override int GetHashCode()
         {
-            int hash = 0;
-            for (int i = 0; i < kMaxSlots; ++i)
-            {
-                hash = hash * 31 + (int)this[i].Type;
-            }
-            return hash;
+            return ((int)mFirst.Type * 31) + (int)mSecond.Type;
         }
 
-        public static bool operator ==(EntityRelationDescription a, EntityRelationDescription b)
+        public static bool operator ==(EntityRelationDescription lhs, EntityRelationDescription rhs)
         {
-            return a.Equals(b);
+            return lhs.Equals(rhs);
         }
 
-        public static bool operator !=(EntityRelationDescription a, EntityRelationDescription b)
+        public static bool operator !=(EntityRelationDescription lhs, EntityRelationDescription rhs)
         {
-            return !a.Equals(b);
+            return !lhs.Equals(rhs);
         }
     }
 
     /// <summary>
     /// One step of an EntityRelationDescription.
     /// </summary>
-    public readonly struct EntityRelation
+    public struct EntityRelation
     {
         public readonly EntityRelationType Type;
 
@@ -72,5 +65,17 @@ namespace Carbon.Simulation.Data
         {
             Type = type;
         }
+    }
+
+    /// <summary>
+    /// SubjectEntity is 0, so an unset description is RelationSelf and retargets nothing
+    /// (the retargeting is optional data).
+    /// </summary>
+    public enum EntityRelationType
+    {
+        SubjectEntity = 0,
+        NonRelative,
+        AttackWeaponOwner,
+        Invalid
     }
 }
