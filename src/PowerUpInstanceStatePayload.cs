@@ -1,9 +1,11 @@
+using Q64 = Carbon.Core.Numerics.Q64;
 using Carbon.Core.Numerics;
 using Carbon.Core.Pooling;
 using Carbon.Core.Repository;
 using Carbon.Core.Services;
 using System;
 using System.Runtime.CompilerServices;
+using Q64 = Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Simulation
 {
