@@ -278,13 +278,6 @@ namespace Carbon.Core.Numerics.Q64
 
         public override string ToString() => ((double)this).ToString("0.######", System.Globalization.CultureInfo.InvariantCulture);
 
-        public Real Sub(Real other) => new Real(mRaw - other.mRaw, true);
-
-        // The low 32 bits of the raw value (the fraction), for checksums.
-        public int Lo => unchecked((int)mRaw);
-
-        public static int IntValue(Real value) => value.ToInt();
-
         // Nearest whole number, halves rounded up.
         public static Real Round(Real value) => new Real((value.mRaw + kOneRaw / 2) & ~(kOneRaw - 1), true);
         public static readonly Real Four = new Real(4 * kOneRaw, true);
