@@ -90,7 +90,7 @@ namespace Carbon.Simulation
 				callback.Initialize(state);
 
 				var leadTarget = FollowGoal.Reserve(targetEntity, mActionProvider.TargetFollowDistance,
-					mActionProvider.MaximumFollowDistance, mActionProvider.OffSet, callback);
+					mActionProvider.MaximumFollowDistance, callback.Execute);
 				GoalsProcessor.AddGoal(entity, leadTarget);
 			}
 			// Follow never ends on its own; only the goal's exit callback completes it, and any

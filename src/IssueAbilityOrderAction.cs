@@ -48,7 +48,7 @@ namespace Carbon.Simulation
 				return ActionResult.Failure;
 			}
 			
-			if(abilityAttributes.TargetInput == TargetInputType.None)
+			if(abilityAttributes.TargetInput == AbilityTargetInput.NoTarget)
 			{
 				// Abilities without target input are queued with the empty scratch list.
 				eventBroadcaster.Post(EnqueueAbilityOrderEvent.GetEvent(issuingCommander, abilityAttributes, issueToEntity, sTargetScratchpad, orderQueueOption, null));

@@ -45,7 +45,7 @@ namespace Carbon.Simulation
             state.SourceCommander = thread.ExecutingCommander;
 
             // The source commander is stored so the undo event goes out under the same commander.
-            state.EventBroadcaster.Post(ModifyEntityStatusEffectEvent<Sim>.GetEvent(principal, mActionProvider.StatusEffectToApply, state.StatusEffectModification, state.SourceCommander));
+            state.EventBroadcaster.Post(ModifyEntityStatusEffectEvent<Sim>.GetEvent(principal, mActionProvider.StatusEffectToApply, state.StatusEffectModification));
 
             return ActionResult.Success;
         }
@@ -60,7 +60,7 @@ namespace Carbon.Simulation
             if (s.EventBroadcaster == null) return;
 
             // Posts the opposite operation on the same entity and effect to reverse the change.
-            EventBase ev = ModifyEntityStatusEffectEvent<Sim>.GetEvent(s.ModifiedEntity, mActionProvider.StatusEffectToApply, ModificationOperationHelper.GetOpposite(s.StatusEffectModification), s.SourceCommander);
+            EventBase ev = ModifyEntityStatusEffectEvent<Sim>.GetEvent(s.ModifiedEntity, mActionProvider.StatusEffectToApply, ModificationOperationHelper.GetOpposite(s.StatusEffectModification));
             s.EventBroadcaster.Post(ev);
 
             // Cleared so a second Undo cannot reverse the change twice.

@@ -34,10 +34,10 @@ namespace Carbon.Simulation
             {
                 return;
             }
-            Carbon.Core.TechState currentTechState = ev.CurrentTechState;
+            TechState currentTechState = ev.CurrentTechState;
             Carbon.Core.ModificationOperation techModifyOperation = ev.TechModifyOperation;
             // Only a completed add counts; removals and in-progress states change nothing.
-            if (currentTechState == Carbon.Core.TechState.Completed 
+            if (currentTechState == TechState.Completed 
                 && techModifyOperation == Carbon.Core.ModificationOperation.Add)
             {
                 if (!IsNewHQ(techOwner) && techOwner != Entity<Sim>.None)

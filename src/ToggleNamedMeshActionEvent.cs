@@ -15,5 +15,14 @@ namespace Carbon.Simulation
         /// </summary>
         public string Submesh { get; private set; }
         public bool MeshVisible { get; private set; }
+
+        public static ToggleNamedMeshActionEvent GetEvent(Entity<Sim> entity, string submesh, bool meshVisible)
+        {
+            ToggleNamedMeshActionEvent ev = Reserve();
+            ev.Entity = entity;
+            ev.Submesh = submesh;
+            ev.MeshVisible = meshVisible;
+            return ev;
+        }
     }
 }

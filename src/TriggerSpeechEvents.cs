@@ -59,6 +59,22 @@ namespace Carbon.Simulation
         /// it.
         /// </summary>
         public readonly AudioTagCollection Tags = new AudioTagCollection();
+
+        /// <summary>
+        /// The pooled event keeps its Tags collection; the given tags replace the ones a previous
+        /// use left in it.
+        /// </summary>
+        public static TriggerSpeechActionEvent GetEvent(Entity<Sim> entity, AudioTagCollection tags)
+        {
+            TriggerSpeechActionEvent ev = Reserve();
+            ev.Entity = entity;
+            ev.Tags.Clear();
+            if (tags != null)
+            {
+                ev.Tags.AddRange(tags);
+            }
+            return ev;
+        }
     }
 
 }

@@ -21,7 +21,7 @@ namespace Carbon.Simulation
             mTechAttrList = new List<TechAttributes>();
             foreach (Carbon.Attributes.Reference<Carbon.Simulation.Data.TierTechAttributes> techAttrReference in attributes.TierTechAttrs)
             {
-                foreach (Data.TierTech tierTech in ((Carbon.Simulation.Data.TierTechAttributes)techAttrReference).Tiers)
+                foreach (TierTech tierTech in ((Carbon.Simulation.Data.TierTechAttributes)techAttrReference).Tiers)
                 {
                     if (!mTechAttrList.Contains((TechAttributes)tierTech.Tech))
                     {

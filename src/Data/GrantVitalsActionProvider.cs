@@ -26,6 +26,12 @@ namespace Carbon.Simulation.Data
             [MethodImpl(MethodImplOptions.NoInlining)] set { mInventoryToGrant = value; }
         }
 
+        /// <summary>
+        /// When set, the granted inventory starts and caps at the entity's armor amount.
+        /// </summary>
+        [PropertyMetadata(true, "Is Override By Armor", "Vitals", "Use the entity's armor amount as the granted inventory's starting amount and maximum.")]
+        public bool IsOverrideByArmor { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
