@@ -23,6 +23,8 @@ namespace Carbon.Attributes
         public void Release()
         {
         }
+        // A data entry enters checksums by its id.
+        public int GetChecksum() => (int)ID.ToUInt32();
     }
 
     public interface IPostProcessed
