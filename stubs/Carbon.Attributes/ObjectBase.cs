@@ -19,6 +19,10 @@ namespace Carbon.Attributes
 
         public T RefParse<T>() where T : class => this as T;
 
+        // Frees what a runtime-made entry holds; the stand-in's entries hold nothing.
+        public void Release()
+        {
+        }
         // A data entry enters checksums by its id.
         public int GetChecksum() => (int)ID.ToUInt32();
         public string AssetPath => Name;

@@ -282,6 +282,8 @@ namespace Carbon.Core.Numerics.Q64
 
         public override string ToString() => ((double)this).ToString("0.######", System.Globalization.CultureInfo.InvariantCulture);
 
+        // Nearest whole number, halves rounded up.
+        public static Real Round(Real value) => new Real((value.mRaw + kOneRaw / 2) & ~(kOneRaw - 1), true);
         public static readonly Real Four = new Real(4 * kOneRaw, true);
     }
 }
