@@ -195,7 +195,6 @@ namespace Carbon.Core.Collections
             mCount = other.mCount;
         }
 
-        public void Copy(Collection<T> other) => CopyFrom(other);
 
         public Collection<T> DeepClone() => Clone();
 

@@ -21,7 +21,5 @@ namespace Carbon.Core.Events
         public void Clear()
         {
         }
-        // Set by an event's factory once its data is filled in.
-        public bool IsAlive { get; set; }
     }
 }

@@ -22,8 +22,6 @@ namespace Carbon.Core.Numerics
 
         public static Number<T> operator +(Number<T> a, T b) => a + new Number<T>(b);
 
-        public static implicit operator T(Number<T> number) => number.Value;
-
         public static Number<T> operator +(Number<T> a, Number<T> b)
         {
             if (typeof(T) == typeof(int))

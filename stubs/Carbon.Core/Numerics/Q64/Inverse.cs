@@ -1,5 +1,4 @@
 // Stands in for the absent engine: reciprocals and products with a reciprocal, in fixed point.
-// Stands in for the absent engine: exact reciprocals kept as Q32.32 constants.
 namespace Carbon.Core.Numerics.Q64
 {
     public static class Inverse
@@ -8,6 +7,5 @@ namespace Carbon.Core.Numerics.Q64
 
         // value * (1 / divisor).
         public static Real MulWith(Real value, Real divisor) => value / divisor;
-        public static readonly Real Sixteen = Real.One / (Real)16;
     }
 }

@@ -276,10 +276,6 @@ namespace Carbon.Core.Numerics.Q64
 
         public int CompareTo(Real other) => mRaw.CompareTo(other.mRaw);
 
-        public bool LessThanOrEqual(Real other) => mRaw <= other.mRaw;
-
-        public bool GreaterThanOrEqual(Real other) => mRaw >= other.mRaw;
-
         public override string ToString() => ((double)this).ToString("0.######", System.Globalization.CultureInfo.InvariantCulture);
 
         // Nearest whole number, halves rounded up.
