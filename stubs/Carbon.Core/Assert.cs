@@ -36,5 +36,11 @@ namespace Carbon.Core
                 Carbon.Log.Warning(message);
             }
         }
+
+        public static void NotNull(object value, string format = null, params object[] args) => That(value != null, format ?? "Value is null.", args);
+
+        public static void AreNotEqual<T>(T notExpected, T actual) => That(!Equals(notExpected, actual), "Did not expect {0}.", actual);
+
+        public static void Implies(bool premise, bool conclusion, string format = null, params object[] args) => That(!premise || conclusion, format, args);
     }
 }

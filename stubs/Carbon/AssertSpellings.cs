@@ -1,4 +1,6 @@
 // Stands in for the absent engine: other spellings of the assertions (ASSERT, Verify, AssertFatal); each forwards to Assert.
+using Carbon.Core;
+
 namespace Carbon
 {
     public static class ASSERT

@@ -4,6 +4,7 @@ using Carbon.Core.Grid;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
 using Xunit;
+using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
