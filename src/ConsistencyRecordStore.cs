@@ -16,7 +16,7 @@ namespace Carbon.Simulation
     /// </summary>
     /// <typeparam name="TRecord">The type of record to manage.</typeparam>
     /// <typeparam name="TRecordBuilder">The type of builder to record with.</typeparam>
-    internal sealed class ConsistencyRecordStore<TRecord, TRecordBuilder> : IConsistencyRecordStore
+    internal sealed partial class ConsistencyRecordStore<TRecord, TRecordBuilder> : IConsistencyRecordStore
         where TRecord : ConcreteConsistencyRecord, new()
         where TRecordBuilder : ConsistencyRecordBuilder<TRecord>, new()
     {

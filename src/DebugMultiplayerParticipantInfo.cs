@@ -5,7 +5,7 @@ namespace Carbon.Simulation
     /// <summary>
     /// Per-peer debug snapshot of a multiplayer participant, listed by frame numbers.
     /// </summary>
-    public struct DebugMultiplayerParticipantInfo
+    public class DebugMultiplayerParticipantInfo
     {
         public enum ParticipantStatus
         {
@@ -28,5 +28,14 @@ namespace Carbon.Simulation
         /// Latest frame up to which this peer's commands arrived with no gaps.
         /// </summary>
         public SimFrameNumber LastKnownContiguityHorizon;
+
+        /// <summary>
+        /// Free-text lines the controller shows for the peer: its network state and latest activity.
+        /// </summary>
+        public string Network;
+        public string Latest;
+        public uint Frame;
+        public uint Backlog;
+        public int Count;
     }
 }

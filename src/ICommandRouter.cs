@@ -39,5 +39,15 @@ namespace Carbon.Simulation
         /// Appends readers to the supplied collection, one for each buffered command.
         /// </summary>
         void GetBufferedCommands(Collection<BinaryStreamReader> bufferedCommands);
+
+        /// <summary>
+        /// The frame a command asked for targetFrame runs on: never before the next frame the
+        /// simulation runs.
+        /// </summary>
+        SimFrameNumber DetermineDelay(uint targetFrame);
+        /// <summary>
+        /// Readies a command the controller issues itself; the caller stamps and enqueues it.
+        /// </summary>
+        SimCommandBase ScheduleCommand(SimCommandBase command);
     }
 }

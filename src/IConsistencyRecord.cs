@@ -1,4 +1,8 @@
 using Carbon.Core;
+using Carbon.Core.IO.Streams;
+using Carbon.Network;
+using Carbon.Simulation.Commands;
+using System.Collections.Generic;
 using System.IO;
 
 namespace Carbon.Simulation
@@ -49,5 +53,26 @@ namespace Carbon.Simulation
         /// Writes only the frames from from to to.
         /// </summary>
         void SerializeHistoryRange(TextWriter textWriter, SimFrameNumber from, SimFrameNumber to);
+
+        /// <summary>
+        /// The frame history the controller keeps beside the records: which frames of commands
+        /// arrived from the local player and from each peer, and a log of the commands.
+        /// </summary>
+        bool Closed { get; }
+        int Length { get; }
+        SimFrameNumber LatestPushedFrame { get; }
+        void PushMulti(SimFrameNumber toFrame);
+        void PushFrame(SimFrameNumber frame, NetworkPlayerID player);
+        SimFrameNumber NextContiguousFrameFrom(SimFrameNumber from);
+        SimFrameNumber GetLatestContiguousFromPlayer(NetworkPlayerID player);
+        SimFrameNumber GetLatestContiguousFromFrom(SimFrameNumber from, ref bool hasContiguity);
+        IEnumerable<SimFrameNumber> GetRecordedFrames();
+        void SetInitialPlayerCount(int playerCount);
+        void InitializeReplayStream();
+        void LogLocalCommand(SimCommandBase command, SimFrameNumber frame);
+        void LogRemoteCommand(SimCommandBase command);
+        void LogRemoteCommands(NetworkPlayerID player, SimFrameNumber frame, int packetSize, BinaryStreamReader reader);
+        void LogCommandExecuted(SimCommandBase command, SimFrameNumber frame, ReplayMode context);
+        string Debug_EmitSelfState();
     }
 }

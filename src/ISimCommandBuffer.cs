@@ -3,6 +3,8 @@ using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.IO.Streams;
 using Carbon.Core.UID;
+using Carbon.Simulation.Commands;
+using System;
 using System.Collections.Generic;
 
 namespace Carbon.Simulation
@@ -74,5 +76,31 @@ namespace Carbon.Simulation
         /// </summary>
         void FlushCommandChannel(ID<ISimCommandBuffer> channelId, SimFrameNumber fromFrame);
         void FlushLeastRecentTo(SimFrameNumber toFrame);
+
+        /// <summary>
+        /// The command objects the local player schedules: a channel per writer, commands wait
+        /// until the frame they are scheduled for is consumed.
+        /// </summary>
+        ID<ISimCommandBuffer> RegisterChannel();
+        void Enqueue(SimCommandBase command, ID<ISimCommandBuffer> channelId);
+        /// <summary>
+        /// Blocks until a command is enqueued or the timeout passes; 0 polls, -1 waits without limit.
+        /// </summary>
+        void Wait(int milliseconds);
+        /// <summary>
+        /// Drops every waiting command.
+        /// </summary>
+        void Drain();
+        /// <summary>
+        /// Takes every command due on the frame, at most maxCommands of them unless it is 0.
+        /// </summary>
+        void ConsumeCommandsForFrame(SimFrameNumber frame, ref Span<SimCommandBase> commands, int maxCommands);
+        /// <summary>
+        /// How many commands the last ConsumeCommandsForFrame took from the local channels.
+        /// </summary>
+        int LocalBufferCommandCount { get; }
+        void SortCommandsForTick(ref Span<SimCommandBase> commands, List<SimCommandBase> sorter);
+        Span<SimCommandBase> DeserializeCommandPacket(BinaryStreamReader reader);
+        string Debug_EmitSelfState();
     }
 }

@@ -1,4 +1,5 @@
 using Carbon.Core.Metrics;
+using Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Simulation
 {
@@ -11,5 +12,8 @@ namespace Carbon.Simulation
         /// Number of components allocated, kept as a simulation metric.
         /// </summary>
         Measure SimComponentAllocations { get; }
+
+        void TrackTotalSimFrames(long frames);
+        void TrackTickTime(Real ticks);
     }
 }

@@ -8,7 +8,7 @@ using Carbon.Jobs;
 
 namespace Carbon.Simulation
 {
-  public sealed class ReplayService
+  public sealed partial class ReplayService
   {
     private const string kReplayConfigCategory = "Replay";
     private ConfigBoolVar mAutoCopy;

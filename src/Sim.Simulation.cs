@@ -17,20 +17,21 @@ namespace Carbon.Simulation
         /// process with its initializers and processors, and each tick executes the frame's commands
         /// and then the processors in list order.
         /// </summary>
-        public sealed class Simulation : SimulationBase
+        public sealed partial class Simulation : SimulationBase
         {
             private readonly SimulationBaseSettings mSessionSettings;
 
             private Collection<Processor<Sim, SimCreationPayload>> mProcessors;
 
             /// <summary>
-            /// Only the session settings are used so far; the session, profiler hooks, co-task
-            /// registry and watchdog are what SimController hands over for the rest of the start.
+            /// Keeps the session settings and creates the command path the controller takes over;
+            /// the session, profiler hooks, co-task registry and watchdog are not used so far.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public Simulation(ISession session, SimulationBaseSettings sessionSettings, ProfilerHooks profilerHooks, ICoTaskRegistry coTaskRegistry, ManualResetEvent waitWatchdog)
             {
                 mSessionSettings = sessionSettings;
+                CreateCommandPath();
             }
 
             /// <summary>
@@ -79,6 +80,7 @@ namespace Carbon.Simulation
                 }
 
                 ExecuteProcessors(consistencyRecord);
+                SimHead = frameNumber + 1;
             }
         }
     }

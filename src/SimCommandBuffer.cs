@@ -31,7 +31,7 @@ namespace Carbon.Simulation
     /// otherwise frame nudging is applied every time a new simulation frame steps past the command buffer's head and
     /// invalidates command frames.
     /// </summary>
-    internal class SimCommandBuffer : ISimCommandBuffer, IHasID
+    internal partial class SimCommandBuffer : ISimCommandBuffer, IHasID
     {
         #region Constructors
         public SimCommandBuffer(int framesToBuffer, int maxCommandChannels, int maxCommandSizePerFrame)

@@ -73,7 +73,7 @@ namespace Carbon.Simulation
 
         SimFrameNumber IFrameController.CurrentSimFrame => mCurrentFrame;
         SimFrameNumber IFrameController.LastProcessedSimFrame => mLastProcessedFrame;
-        Real IFrameController.TicksPerSecond => SimulationBase.TicksPerSecond;
+        Real IFrameController.TicksPerSecond => mSim.TicksPerSecond;
 
         public bool Stalled => mIsStalled;
         public bool Paused { get; set; }
@@ -90,13 +90,13 @@ namespace Carbon.Simulation
         private readonly SimCommandBaseComparer mSimCommandComparer;
 
         private ISession                            mSession;
-        private SimulationBase                      mSim;
+        private Sim.Simulation                      mSim;
         private IConsistencyRecordStore             mHistory;
         private IErrorReporter                      mErrorReporter;
         private CoTaskProcessorBase                 mTaskProcessor;
         private SimControllerResultType             mLastTickResult;
         private float                               mLastTickFrametime;
-        private Stopwatch                           mTickStopwatch;
+        private System.Diagnostics.Stopwatch        mTickStopwatch;
         private long                                mLastTick;
         private long                                mIdleBegin;
         private SimFrameNumber                      mCurrentFrame;
@@ -155,7 +155,7 @@ namespace Carbon.Simulation
         public void PrimeSimulation()
         {
             this.mMessageHandler.QueueProcessingTarget = MessageQueueProcessingTarget.SimThread;
-            this.mSim.Initialize();
+            this.mSim.Initialize(this.mHostContext);
         }
 
         public void BeginSimulation()
@@ -225,7 +225,7 @@ namespace Carbon.Simulation
             if (!DevOptions.DisableCommandValidation)
             {
                 ISimCommandValidator commandValidator = this.mCommandValidator;
-                if (!commandValidator.Validate(command))
+                if (!commandValidator.ValidateCommand(command))
                 {
                     // In multiplayer an invalid start before the game begins, or a pause request
                     // while pauses are disallowed, is dropped quietly; an invalid CMDAcceptHost is
@@ -287,12 +287,12 @@ namespace Carbon.Simulation
                     this.mStallStart = this.mTickStopwatch.ElapsedMilliseconds;
                     this.TickSim();
                     this.mSimMetrics.TrackTotalSimFrames(this.mCurrentFrame - 0U);
-                    this.Ticked?.Invoke(this.mLastTickResult);
+                    this.Ticked?.Invoke(this.mLastTickResult, this.mCurrentFrame);
                     this.mStallEventFired = false;
                     // The lag watchdog gets a chance to run only after an on-time tick, and only
                     // while the watchdog event is set. It is reset during the spin and set again
                     // afterwards.
-                    if (this.mLastTickResult == SimControllerResultType.OkayOnTime && SimWaitWatchdog.WaitOne(1))
+                    if (this.mLastTickResult == SimControllerResultType.OK && SimWaitWatchdog.WaitOne(1))
                     {
                         SimWaitWatchdog.Reset();
                         this.mSim.SpinForLagWatchdog();
@@ -391,7 +391,7 @@ namespace Carbon.Simulation
             else
                 this.TickSimOnAdvanceInteractive(this.mBufferRecoveryTo);
 
-            this.mLastTickResult = SimControllerResultType.OkayOnTime;
+            this.mLastTickResult = SimControllerResultType.OK;
         }
 
         private void TickSimOnAdvanceInteractive(SimFrameNumber targetFrame)
@@ -459,7 +459,7 @@ namespace Carbon.Simulation
                             // pool.
                             try
                             {
-                                if (command.CommandType == CommandType.Dev0 && command is CMDDev0 dev && !DevOptions.DebugCheatsEnabled)
+                                if (command is CMDDev0 && !DevOptions.DebugCheatsEnabled)
                                     throw new IllegalStateException("Cheats not enabled");
 
                                 if (this.mSim.TargetedCommandHandler.TryDispatch(command))
@@ -521,7 +521,7 @@ namespace Carbon.Simulation
             this.mIsDecoupled = simulationHead == this.mCurrentFrame;
             if (this.mIsDecoupled && this.mBufferRecoveryTo < this.mCurrentFrame)
                 this.mBufferRecoveryTo = SimFrameNumber._0;
-            this.mLastTickResult = SimControllerResultType.OkayOnTime;
+            this.mLastTickResult = SimControllerResultType.OK;
         }
 
         private void TickSimOnAdvanceReplay(SimFrameNumber targetFrame)
@@ -533,8 +533,8 @@ namespace Carbon.Simulation
             IReplayChecksumProvider checksumProvider = this.mReplayService.CurrentChecksumProvider;
             // Playback starts at the later of the replay's start and the sim head, and stops at
             // the earlier of the replay's end and the target frame.
-            uint startingFrame = Math.Max(this.mReplayService.BeginningFrame, this.mSim.SimHead.Absolute);
-            uint endingFrame = Math.Min(this.mReplayService.EndingFrame, targetFrame.Absolute);
+            uint startingFrame = System.Math.Max(this.mReplayService.BeginningFrame, this.mSim.SimHead.Absolute);
+            uint endingFrame = System.Math.Min(this.mReplayService.EndingFrame, targetFrame.Absolute);
             int accelerationSpeed = 1;
             // The step is taken from the previous frame's jump, so a speed change applies from the
             // next iteration onward.
@@ -581,7 +581,7 @@ namespace Carbon.Simulation
             mHistory.LogLocalCommand(command, command.Frame.IsInfinite ? this.mCurrentFrame : command.Frame + 3U);
             if (this.mReplayService.IsActive)
                 this.mReplayService.CloseReplayRecording();
-            this.mLastTickResult = SimControllerResultType.DroppedPlayer;
+            this.mLastTickResult = SimControllerResultType.Disconnect;
         }
 
         private void TickSimOnPlayerDropSync()
@@ -593,7 +593,7 @@ namespace Carbon.Simulation
                 this.mDebugMPInfoService.RawData["Local Player"] = localPlayer = new DebugMultiplayerParticipantInfo();
 
             localPlayer.Latest += " (Remote Disconnect)";
-            this.mLastTickResult = SimControllerResultType.DroppedPlayer;
+            this.mLastTickResult = SimControllerResultType.StalledOnPlayerDropSynchronization;
         }
 
         private void TickSimOnNetworkDisconnect()
@@ -607,7 +607,7 @@ namespace Carbon.Simulation
                 this.mDebugMPInfoService.RawData["Local Player"] = localPlayer = new DebugMultiplayerParticipantInfo();
 
             localPlayer.Latest += " (Remote Disconnect)";
-            this.mLastTickResult = SimControllerResultType.DroppedPlayer;
+            this.mLastTickResult = SimControllerResultType.Disconnect;
         }
 
         private void TickSimOnDesync()
@@ -619,7 +619,7 @@ namespace Carbon.Simulation
                 this.mDebugMPInfoService.RawData["Local Player"] = localPlayer = new DebugMultiplayerParticipantInfo();
 
             localPlayer.Latest += " (Desync)";
-            this.mLastTickResult = SimControllerResultType.Desynced;
+            this.mLastTickResult = SimControllerResultType.SyncError;
             if (!this.mReplayService.Running)
                 return;
             this.mReplayService.Stop();
@@ -642,7 +642,7 @@ namespace Carbon.Simulation
             // The sim thread's exit conditions are reported to the session so that the other
             // threads stop as well.
             if (this.mSim.HasExceptionHappened || this.mSim.IsSimulationOver)
-                this.CurrentSession.Response.ThreadsShouldExitNow = true;
+                this.ThreadsShouldExitNow = true;
                 
             this.mTaskProcessor.ReportPrimaryThreadProgress();
         }
@@ -693,7 +693,7 @@ namespace Carbon.Simulation
             // there are 9 grace ticks and the target is 110. With input only to 101 there are 0
             // grace ticks, and the target is clamped by from plus the recovery step.
             SimFrameNumber nextCo = this.mHistory.NextContiguousFrameFrom(this.mContiguousInputTo.IsNextTo(from) ? this.mContiguousInputTo : from);
-            graceTicks = Math.Max(0, (int) (nextCo - from - this.mMinimumSimFrameDelay));
+            graceTicks = System.Math.Max(0, (int) (nextCo - from - this.mMinimumSimFrameDelay));
             bufferTo = graceTicks == 0 ? nextCo.Clamp(from + this.mSessionSettings.RecoveryFramesPerTick) : nextCo.AssertNotInfinity("Cannot recover from infinity!");
             Log.Debug("SimController", $"RecoveryParameters: Contiguous To {nextCo.Absolute} Grace Ticks {graceTicks} Target {bufferTo.Absolute}");
         }
@@ -912,11 +912,11 @@ namespace Carbon.Simulation
             // one added at the start of SetUp was already there.
             this.mSession.IChiefNetworkMessageDispatcher.TransportExceptionEvent = this.mSession.IChiefNetworkMessageDispatcher.TransportExceptionEvent - new TransportExceptionHandler(this.OnReplicationException) + new TransportExceptionHandler(this.OnReplicationException);
             mExternalEventSystem.Subscribe<GameOverEvent>(new EventConsumer<GameOverEvent>(this.GameOverEventHandler));
-            this.mTickStopwatch = Stopwatch.StartNew();
+            this.mTickStopwatch = System.Diagnostics.Stopwatch.StartNew();
             // The sim thread starts before the last fields below are set, so Tick can observe the
             // earlier values.
             new Thread(Tick).Start();
-            this.mLastTickResult = SimControllerResultType.OkayOnTime;
+            this.mLastTickResult = SimControllerResultType.OK;
             this.mLastTick = this.mTickStopwatch.ElapsedTicks;
             this.mIdleBegin = this.mLastTick;
         }
@@ -926,7 +926,7 @@ namespace Carbon.Simulation
             this.mExternalEventSystem.Unsubscribe<GameOverEvent>(new EventConsumer<GameOverEvent>(this.GameOverEventHandler));
             this.mExternalEventSystem = (IAsynchronousEventSystem)null;
             this.mSim.TearDown();
-            this.mSim = (SimulationBase)null;
+            this.mSim = null;
             this.mSession.IChiefNetworkMessageDispatcher.TransportExceptionEvent = this.mSession.IChiefNetworkMessageDispatcher.TransportExceptionEvent - new TransportExceptionHandler(this.OnReplicationException);
         }
     }
@@ -985,13 +985,13 @@ namespace Carbon.Simulation
             {
                 // The entity with the lower network hash is treated as the local one when deciding
                 // which slot gets announced.
-                if (this.mControlMap[ev.OldSlot].EntityId.Definition.NetworkHash < this.mControlMap[ev.NewSlot].EntityId.Definition.NetworkHash)
+                if (this.mControlMap[ev.OldSlot].EntityId < this.mControlMap[ev.NewSlot].EntityId)
                     this.mEventSystem.Publish(new LocalSlotChangedEvent(ev.OldSlot));
                 this.mEventSystem.Publish(new PlayerControlEntityChangedEvent(ev.OldSlot, this.mControlMap[ev.OldSlot]));
             }
             if (newCommander != null)
             {
-                if (newCommander.EntityId.Definition.NetworkHash < this.mControlMap[ev.OldSlot].EntityId.Definition.NetworkHash)
+                if (newCommander.EntityId < this.mControlMap[ev.OldSlot].EntityId)
                     this.mEventSystem.Publish(new LocalSlotChangedEvent(ev.NewSlot));
                 this.mEventSystem.Publish(new PlayerControlEntityChangedEvent(ev.NewSlot, this.mControlMap[ev.NewSlot]));
             }
@@ -1031,6 +1031,16 @@ namespace Carbon.Simulation
                 return (Entity<Sim>) null;
             Log.Debug("Slot: " + slot);
             return this.mControlMap[slot];
+        }
+
+        public string Debug_EmitSelfState()
+        {
+            var builder = new StringBuilder().AppendLine($"Local slot {this.mLocalSlot}");
+            for (int slot = 0; this.mControlMap != null && slot < this.mControlMap.Length; ++slot)
+                builder.AppendLine($"Slot {slot}: {this.mControlMap[slot]}");
+            for (int slot = 0; this.mNetworkPlayerIDMap != null && slot < this.mNetworkPlayerIDMap.Length; ++slot)
+                builder.AppendLine($"Network slot {slot}: {this.mNetworkPlayerIDMap[slot]}");
+            return builder.ToString();
         }
 
         public Entity<Sim> GetControlEntityByNetworkID(NetworkPlayerID networkID)

@@ -68,6 +68,11 @@ namespace Carbon.Simulation
 
         public static SimFrameNumber operator +(SimFrameNumber frame, int count) => new SimFrameNumber((uint)(frame.Value + count));
         public static SimFrameNumber operator -(SimFrameNumber frame, int count) => new SimFrameNumber((uint)(frame.Value - count));
+        public bool IsInfinite => Value == uint.MaxValue;
+        public static implicit operator SimFrameNumber(uint absolute) => new SimFrameNumber(absolute);
+        public static SimFrameNumber operator +(SimFrameNumber frame, long count) => new SimFrameNumber((uint)(frame.Value + count));
+        public static long operator -(SimFrameNumber a, SimFrameNumber b) => (long)a.Value - b.Value;
+        public SimFrameNumber Max(SimFrameNumber other) => this < other ? other : this;
         public static SimFrameNumber operator ++(SimFrameNumber frame) => new SimFrameNumber(frame.Value + 1);
         public static bool operator ==(SimFrameNumber a, SimFrameNumber b) => a.Value == b.Value;
         public static bool operator !=(SimFrameNumber a, SimFrameNumber b) => a.Value != b.Value;

@@ -15,5 +15,6 @@ namespace Carbon.Simulation
         public static readonly MessageType SimDesyncDetectedMessage = new MessageType(104);
         public static readonly MessageType SimPlayerDropMessage = new MessageType(105);
         public static readonly MessageType SimRequestResendCommandsMessage = new MessageType(106);
+        public static readonly MessageType SessionGameMessageSim = new MessageType(107);
     }
 }

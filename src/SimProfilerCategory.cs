@@ -34,5 +34,6 @@ namespace Carbon.Simulation
         Simulation,
         SimController,
         SimControllerDestinationMinusHead,
+        CostRatioTimeModifierOrTimePausedMode,
     }
 }

@@ -1,3 +1,4 @@
+using Carbon.Attributes;
 using Carbon.Core;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
@@ -40,5 +41,25 @@ namespace Carbon.Simulation
         /// Cap on how many ticks may pile up waiting to be run.
         /// </summary>
         public readonly int MaxBackloggedTicks;
+
+        /// <summary>
+        /// Configured lower bound of the controller's frame delay; without it the session type
+        /// picks the default.
+        /// </summary>
+        public readonly uint? MinSimFrameDelayMS;
+
+        /// <summary>
+        /// How many frames the controller's recovery target moves forward per tick while it
+        /// catches up.
+        /// </summary>
+        public readonly uint RecoveryFramesPerTick;
+
+        /// <summary>
+        /// The settings entry of the session's game settings.
+        /// </summary>
+        public static SimulationBaseSettings Create(IAttributeDatabase gameSettings)
+        {
+            return gameSettings.GetEntry<SimulationBaseSettings>(null);
+        }
     }
 }

@@ -24,12 +24,17 @@ namespace Carbon.Simulation
 		public LevelAttributes LevelAttributes;
 
 		/// <summary>
+		/// Slot of the local player among the initialized commanders.
+		/// </summary>
+		public int LocalSlot;
+
+		/// <summary>
 		/// Copies the items into the event's own list, so the caller may reuse or clear its
 		/// collection afterwards. An empty input gives an empty list.
 		/// </summary>
 		public static SlotCommandersInitializedEvent GetEvent<TCollection>(TCollection slotInitializedCommanders, LevelAttributes levelAttributes) where TCollection : ICollection<CommanderInitializationInfo>
 		{
-			var evt = s_eventPool.GetPooledInstance();
+			var evt = GetNextEvent();
 			foreach (var kvp in slotInitializedCommanders)
 			{
 				evt.SlotInitializedCommanders.Add(kvp);
@@ -44,12 +49,13 @@ namespace Carbon.Simulation
 		/// </summary>
 		public override SlotCommandersInitializedEvent Clone()
 		{
-			var evt = s_eventPool.GetPooledInstance();
+			var evt = GetNextEvent();
 			foreach (var kvp in this.SlotInitializedCommanders)
 			{
 				evt.SlotInitializedCommanders.Add(kvp);
 			}
 			evt.LevelAttributes = this.LevelAttributes;
+			evt.LocalSlot = this.LocalSlot;
 			return evt;
 		}
 

@@ -27,6 +27,14 @@ namespace Carbon.Simulation
         }
         private Entity<Sim> mNewCommander;
 
+        /// <summary>
+        /// The player slots whose commanders trade places; PlayerSlotManager swaps its control map by
+        /// them.
+        /// </summary>
+        public int OldSlot;
+        public int NewSlot;
+        public bool HasVisualOnlyCommanders;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         static SwapSlotEvent()
         {
@@ -39,6 +47,9 @@ namespace Carbon.Simulation
             SwapSlotEvent event2 = new SwapSlotEvent();
             event2.OldCommander = this.OldCommander;
             event2.NewCommander = this.NewCommander;
+            event2.OldSlot = this.OldSlot;
+            event2.NewSlot = this.NewSlot;
+            event2.HasVisualOnlyCommanders = this.HasVisualOnlyCommanders;
 
             return event2;
         }

@@ -19,6 +19,9 @@ namespace Carbon.Core.Events
         void Subscribe<T>(EventHandler<T> handler) where T : EventBase => AddHandler(handler);
         void Unsubscribe<T>(EventHandler<T> handler) where T : EventBase => RemoveHandler(handler);
         void Broadcast(EventBase evt) => Post(evt);
+        void Publish(EventBase evt) => Post(evt);
+        void Subscribe<T>(EventConsumer<T> consumer) where T : EventBase => AddHandler(consumer.Handler);
+        void Unsubscribe<T>(EventConsumer<T> consumer) where T : EventBase => RemoveHandler(consumer.Handler);
         void Enqueue(EventBase evt) => Post(evt);
         void TriggerEvent(EventBase evt) => Post(evt);
         void SendEvent(EventBase evt) => Post(evt);

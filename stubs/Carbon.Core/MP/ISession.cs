@@ -1,5 +1,6 @@
 // Stands in for the absent engine: the multiplayer session the simulation controller runs in.
 using System;
+using Carbon.Attributes;
 using Carbon.Network;
 
 namespace Carbon.Core.MP
@@ -26,6 +27,7 @@ namespace Carbon.Core.MP
     public interface ISession
     {
         SessionGame Game { get; }
+        IAttributeDatabase GameSettings { get; }
         bool IsDecoupled { get; }
         bool IsMultiplayerSession { get; }
         SessionState State { get; }

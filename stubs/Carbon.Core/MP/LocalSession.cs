@@ -1,6 +1,7 @@
 // Stands in for the absent engine: a session on one machine with a single player. Nothing waits for
 // peers; every message sent to them is kept, as bytes, in a loopback queue that a test can read.
 using System.Collections.Generic;
+using Carbon.Attributes;
 using Carbon.Network;
 
 namespace Carbon.Core.MP
@@ -10,6 +11,7 @@ namespace Carbon.Core.MP
         public Queue<byte[]> Loopback { get; } = new Queue<byte[]>();
 
         public SessionGame Game { get; } = new SessionGame();
+        public IAttributeDatabase GameSettings { get; set; }
         public bool IsDecoupled => false;
         public bool IsMultiplayerSession => false;
         public SessionState State => SessionState.Running;

@@ -1,0 +1,156 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Carbon.Core.Events;
+using Carbon.Core.Entities;
+using Carbon.Core.IO.Streams;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Services;
+using Carbon.Simulation.Commands;
+
+namespace Carbon.Simulation
+{
+    public sealed partial class Sim
+    {
+        /// <summary>
+        /// What SimController reads and drives on the simulation: the frame head, the life-cycle
+        /// calls, the state flags of the tick loop and the command path it takes over at set-up.
+        /// </summary>
+        public sealed partial class Simulation
+        {
+            private const int kCommandFramesToBuffer = 64;
+            private const int kCommandChannels = 32;
+            private const int kCommandBytesPerFrame = 4096;
+
+            private ServiceContext mContext;
+
+            /// <summary>
+            /// The frame the simulation runs next; every frame before it has been simulated.
+            /// </summary>
+            public SimFrameNumber SimHead { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+            public Real TicksPerSecond
+            {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                get { return mSessionSettings.TicksPerSecond; }
+            }
+
+            public bool HasExceptionHappened { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+            public bool ExceptionHappened
+            {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                set { HasExceptionHappened = value; }
+            }
+
+            public bool IsSimulationOver { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+            public bool DesyncDetected { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+            public bool HasBrokenOff { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+            public string DesyncDump { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+            public GameOverRequest GameOverRequest { [MethodImpl(MethodImplOptions.NoInlining)] get; } = new GameOverRequest();
+
+            public bool GameStarted { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+            public bool AllowPauseRequests { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+            public Entity<Sim> LocalCommander { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+            public int LocalCommanderNetworkHash
+            {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                get { return LocalCommander.EntityId; }
+            }
+
+            public IEventReceiver GameEventSystem
+            {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                get { return EventSystem; }
+            }
+
+            public SimCommandPool CommandPool { [MethodImpl(MethodImplOptions.NoInlining)] get; private set; }
+            public SimCommandHandler TargetedCommandHandler { [MethodImpl(MethodImplOptions.NoInlining)] get; private set; }
+            public IConsistencyRecordStore ConsistencyRecordStore { [MethodImpl(MethodImplOptions.NoInlining)] get; private set; }
+            public IDebugMultiplayerInfoService DebugMPInfoService { [MethodImpl(MethodImplOptions.NoInlining)] get; private set; }
+            public ReplayService ReplayService { [MethodImpl(MethodImplOptions.NoInlining)] get; private set; }
+            public ISimCommandValidator CommandValidator { [MethodImpl(MethodImplOptions.NoInlining)] get; private set; }
+            internal ICommandRouter CommandRouter { [MethodImpl(MethodImplOptions.NoInlining)] get; private set; }
+            internal ISimCommandBuffer CommandBuffer { [MethodImpl(MethodImplOptions.NoInlining)] get; private set; }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private void CreateCommandPath()
+            {
+                CommandPool = new SimCommandPool();
+                TargetedCommandHandler = new SimCommandHandler(this);
+                ConsistencyRecordStore = new ConsistencyRecordStore<SimpleConsistencyRecord, ConsistencyRecordBuilder<SimpleConsistencyRecord>>();
+                DebugMPInfoService = new DebugMultiplayerInfoService();
+                ReplayService = new ReplayService();
+                CommandValidator = new SimSideCommandValidator(this);
+                CommandRouter = new LocalCommandRouter(this);
+                CommandBuffer = new SimCommandBuffer(kCommandFramesToBuffer, kCommandChannels, kCommandBytesPerFrame);
+            }
+
+            /// <summary>
+            /// Sets the simulation up as a subsystem of its own context below the host's, so its
+            /// services are bound from the host's and its event system is created.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void Initialize(ServiceContext hostContext)
+            {
+                mContext = new ServiceContext(hostContext);
+                mContext.AddSubsystem(this);
+                mContext.SetUp();
+                ConsistencyRecordStore.StartRecording();
+            }
+
+            /// <summary>
+            /// The game starts: commands that need a started game are accepted from now on.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void Bootstrap()
+            {
+                GameStarted = true;
+                Post(GameStartEvent.GetEvent());
+            }
+
+            /// <summary>
+            /// Ends the session's simulation: the tick loop stops and the record history is closed.
+            /// The set-up itself is undone by TearDown.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void Teardown()
+            {
+                IsSimulationOver = true;
+                if (!ConsistencyRecordStore.Closed)
+                {
+                    ConsistencyRecordStore.StopRecording();
+                }
+                CommandRouter.Shutdown();
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public int GetConsistencyChecksumSeed()
+            {
+                return mSessionSettings.RNGSeed;
+            }
+
+            /// <summary>
+            /// Gives the other threads a turn while the controller holds the watchdog reset.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void SpinForLagWatchdog()
+            {
+                Thread.Yield();
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public Span<SimCommandBase> DeserializeCommandPacket(BinaryStreamReader reader)
+            {
+                return SimCommandPacket.Read(reader);
+            }
+        }
+    }
+}
