@@ -105,12 +105,12 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void EndFrameRecord(IConsistencyRecord record, Checksum checksum)
         {
-            // Records are expected to end in the order they began, so the frame being ended must
-            // be the oldest one still queued.
+            // The frame being ended must be one still queued; finished records stay in the queue
+            // as history, so it is the oldest only while nothing has finished before it.
             Debug.Assert(mActiveRecords.Count > 0);
             // Nothing is dequeued or changed here; finished records stay in the queue as history
             // until they are trimmed.
-            Debug.Assert(mActiveRecords.Peek() == record);
+            Debug.Assert(mActiveRecords.Contains((TRecord)record));
         }
 
         /// <inheritdoc />

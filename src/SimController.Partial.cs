@@ -93,15 +93,16 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// Simulates the frame with its commands already run: the processors step under the frame's
-        /// consistency record, which is closed with the simulation checksum.
+        /// Simulates the frame once the players' commands have run: the commands the controller
+        /// queued for the frame itself (a slot swap) run with it, then the processors step under the
+        /// frame's consistency record, which is closed with the simulation checksum.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AdvanceSim(SimFrameNumber frame)
         {
-            mNextCommands.Clear();
             IConsistencyRecord record = mHistory.BeginFrameRecord(frame);
             mSim.Tick(frame, mNextCommands, record);
+            mNextCommands.Clear();
             mHistory.EndFrameRecord(record, mSimChecksum);
             mCommandRouter.AdvanceHead(mSim.SimHead, mSimChecksum);
         }

@@ -505,6 +505,8 @@ namespace Carbon.Simulation
                                     this.mSim.CommandPool.Release(command);
                             }
                         }
+                        // With its commands run, the simulation steps the frame and its head moves past it.
+                        this.AdvanceSim(simulationHead);
                     }
                     else
                     {
