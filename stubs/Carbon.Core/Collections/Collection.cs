@@ -185,6 +185,8 @@ namespace Carbon.Core.Collections
 
         public void CopyTo(T[] array, int arrayIndex) => Array.Copy(mItems, 0, array, arrayIndex, mCount);
 
+        public void Copy(Collection<T> other) => CopyFrom(other);
+
         public void CopyFrom(Collection<T> other)
         {
             Clear();
@@ -537,6 +539,15 @@ namespace Carbon.Core.Collections
             public void Dispose()
             {
             }
+        }
+
+        public void Reset() => Clear();
+
+        // Empties the collection and sets its storage back to the given capacity.
+        public void Clear(int capacity)
+        {
+            mItems = new T[Math.Max(capacity, 1)];
+            mCount = 0;
         }
     }
 }
