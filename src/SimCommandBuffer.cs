@@ -143,7 +143,7 @@ namespace Carbon.Simulation
         {
             var toWriteAt = NormalizeIndex(nextWritableFrame);
             Assert.True(
-                toWriteAt < mFifoHead || toWriteAt > mFifoTail || mFifoTail == new SimFrameNumber(0), 
+                nextWritableFrame < mFifoHead || nextWritableFrame > mFifoTail || mFifoTail == new SimFrameNumber(0), 
                 $"{nextWritableFrame} to advance to is outside command buffer's read/write window ({mFifoHead}, {mFifoTail})!"
             );
             foreach (var i in mInsertOnlyChannelsView.EnumerateSetBits())
@@ -320,7 +320,7 @@ namespace Carbon.Simulation
             SimFrameNumber iter = new SimFrameNumber(mFifoHead);
             var channel = mCommandChannels[(int)channelId];
             Assert.True(channel.FrameStream[NormalizeIndex(iter)].Sealed
-                        && channel.FrameStream[NormalizeIndex(channel.LastFrame.Value.Previous())].Sealed);
+                        && channel.FrameStream[NormalizeIndex(channel.LastFrame.Value - 1)].Sealed);
             while (iter <= channel.LastFrame)
             {
                 if (iter >= fromFrame)

@@ -69,6 +69,7 @@ namespace Carbon.Simulation
         public static SimFrameNumber operator +(SimFrameNumber frame, int count) => new SimFrameNumber((uint)(frame.Value + count));
         public static SimFrameNumber operator -(SimFrameNumber frame, int count) => new SimFrameNumber((uint)(frame.Value - count));
         public bool IsInfinite => Value == uint.MaxValue;
+        public void Increment() => ++Value;
         public static implicit operator SimFrameNumber(uint absolute) => new SimFrameNumber(absolute);
         public static SimFrameNumber operator +(SimFrameNumber frame, long count) => new SimFrameNumber((uint)(frame.Value + count));
         public static long operator -(SimFrameNumber a, SimFrameNumber b) => (long)a.Value - b.Value;

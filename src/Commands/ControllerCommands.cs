@@ -19,6 +19,13 @@ namespace Carbon.Simulation.Commands
     }
 
     /// <summary>
+    /// A stop order; the validator lets it pass always.
+    /// </summary>
+    public abstract class StopCommand : SimCommandBase
+    {
+    }
+
+    /// <summary>
     /// Runs only while DevOptions.DebugCheatsEnabled is set.
     /// </summary>
     public abstract class CMDDev0 : SimCommandBase

@@ -29,6 +29,10 @@ namespace Carbon.Core
 
         public static void Bail(string message) => That(false, message);
 
+        public static void AreEqual<T>(T expected, T actual, string message) => That(Equals(expected, actual), message);
+
+        public static void Implies(bool premise, bool conclusion, string message) => That(!premise || conclusion, message);
+
         public static void SoftAssert(bool condition, string message)
         {
             if (!condition)
