@@ -194,10 +194,10 @@ namespace Carbon.Simulation
         /// </summary>
         public void BeginWrite(SimulationBaseSettings settings, LevelAttributes levelAttributes)
         {
-            // The name takes the next recorded-frame number, plus one, as a suffix.
-            ReplayName = $"{settings.LevelName}_{1 + NumberHelper.NextIntOrZero(ref _lastRecordedFrame)}";
+            // The name takes the last recorded-frame number, plus one, as a suffix.
+            ReplayName = $"{settings.LevelName}_{1 + _lastRecordedFrame.Absolute}";
             DateTime = $"{System.DateTime.Now.Date:d}_{System.DateTime.Now.TimeOfDay:g}";
-            var badChars = Path.GetInvalidFileNameChars();
+            var badChars = System.IO.Path.GetInvalidFileNameChars();
             // Both strings are used in file names, so every character that is not allowed in a
             // file name becomes an underscore.
             foreach (var badChar in badChars)
@@ -246,7 +246,7 @@ namespace Carbon.Simulation
             try
             {
                 // Every frame, commit a buffer after a period of time
-                mActiveWriter.WriteUInt32(forFrame);
+                mActiveWriter.WriteUInt32(forFrame.Absolute);
                 mActiveWriter.WriteUInt32(checksum);
                 mActiveWriter.WriteObjectCollection(commands);
 

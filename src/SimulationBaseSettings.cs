@@ -49,6 +49,11 @@ namespace Carbon.Simulation
         public readonly uint? MinSimFrameDelayMS;
 
         /// <summary>
+        /// Name of the level played, used to name the session's replay.
+        /// </summary>
+        public readonly string LevelName;
+
+        /// <summary>
         /// How many frames the controller's recovery target moves forward per tick while it
         /// catches up.
         /// </summary>
