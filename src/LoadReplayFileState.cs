@@ -1,13 +1,17 @@
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Outcome of loading a replay; only Success means the replay can be played.
+    /// Outcome of loading a replay; only Success and VersionSuccess mean the replay can be played.
     /// </summary>
     public enum LoadReplayFileState
     {
         Success,
         VersionError,
         FileError,
-        MapError
+        MapError,
+        /// <summary>
+        /// Loadable, but recorded by another build.
+        /// </summary>
+        VersionSuccess
     }
 }

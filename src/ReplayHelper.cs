@@ -28,7 +28,7 @@ namespace Carbon.Simulation
 
                     // A replay from a different build is still loadable, but reports
                     // VersionSuccess instead of Success.
-                    var returnState = header.BuildName.Equals(BuildInfo.BuildName) ? LoadReplayFileState.Success : LoadReplayFileState.VersionSuccess;
+                    var returnState = header.BuildName.Equals(CarbonProduct.BuildName) ? LoadReplayFileState.Success : LoadReplayFileState.VersionSuccess;
                     bool hasLevel = false;
                     foreach (LevelMetadataInfo levelInfo in levelMetadatas)
                     {
