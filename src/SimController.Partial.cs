@@ -19,9 +19,11 @@ namespace Carbon.Simulation
         /// Characters one part of a desync dump takes, to size its builder.
         /// </summary>
         private const int kDesyncDumpSizeEstimate = 4096;
+        /// <summary>
+        /// Pace of the recovery wait until the host's settings give another.
+        /// </summary>
         private const int kDefaultSimTickPeriodMS = 33;
 
-        private readonly bool mIsStallNotificationEnabled;
         private bool mWereAnyPlayersDropped;
         private ServiceContext mHostContext;
 
