@@ -114,9 +114,9 @@ namespace Carbon.Simulation
             ProjectileEntity = Entity<TEntity>.Invalid;
             CollidedWithEntity = Entity<TEntity>.Invalid;
             CollisionPosition = default;
-            // CollideBegin serves as the reset value, so a released event reads as a begin
+            // Enter serves as the reset value, so a released event reads as a begin
             // collision.
-            CollisionType = CollisionMoment.CollideBegin;
+            CollisionType = CollisionMoment.Enter;
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
@@ -153,7 +153,7 @@ namespace Carbon.Simulation
         {
             ProjectileEntity = Entity<TEntity>.Invalid;
             // An empty target marks a released event and means no new target.
-            NewTarget = Target<TEntity>.Empty;
+            NewTarget = Target<TEntity>.None;
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]

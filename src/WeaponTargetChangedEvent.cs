@@ -36,8 +36,8 @@ namespace Carbon.Simulation
         protected override void OnEventReleased()
         {
             WeaponEntity = null;
-            PreviousTarget = Target<TEntity>.Unset;
-            NewTarget = Target<TEntity>.Unset;
+            PreviousTarget = Target<TEntity>.None;
+            NewTarget = Target<TEntity>.None;
         }
     }
 }

@@ -124,5 +124,8 @@ namespace Carbon.Core.Events
         protected U Clone<U>() where U : T => (U)CloneTo(Reserve());
         protected void CopyRoomMapEvent(T source) => CopyBaseParametersFrom(source);
         protected static void InitializeEventPool(int capacity) => InitializePool(capacity);
+    
+        protected static T ReserveInternal() => Reserve();
+        protected static T Instance { get; set; }
     }
 }
