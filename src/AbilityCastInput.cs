@@ -204,9 +204,9 @@ namespace Carbon.Simulation
 				checksum = checksum*31 + ManualInput.GetChecksum();
 				// An absent commander adds nothing, so an input without a commander hashes the
 				// same as one whose commander term is skipped.
-				if(mIssuingCommander.HasValue)
+				if(mIssuingCommander != default(Entity<Sim>))
 				{
-					checksum = checksum*31 + mIssuingCommander.Value.GetChecksum();
+					checksum = checksum*31 + mIssuingCommander.GetChecksum();
 				}
 				checksum = checksum*31 + mAbilityOrderID.GetChecksum();
 				return checksum;

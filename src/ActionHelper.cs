@@ -50,7 +50,7 @@ namespace Carbon.Simulation
                 return false;
             }
 
-            Entity<Sim> commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity);
+            Entity<Sim> commander = entity.TryGetComponent(out CommanderOwnership<Sim> ownership) ? ownership.CommanderEntity : Entity<Sim>.None;
             eventBroadcaster.Post(EnqueueActionEvent.GetEvent(actionProvider.Action, entity, commander, entity,
                                                               ActionCollectionCompletionEventType.RemoveComponent, accessory));
             return true;

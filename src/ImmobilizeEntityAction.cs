@@ -2,6 +2,7 @@ namespace Carbon.Simulation
 {
 	using Carbon.Core;
 	using Carbon.Core.Entities;
+	using Carbon.Simulation.Data;
 
 	/// <summary>
 	/// Immobilisation is reference counted through ImmobileComponent.Stacks, so overlapping actions

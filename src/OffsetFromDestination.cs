@@ -43,7 +43,7 @@ namespace Carbon.Simulation
                 return -1;
 
             // Higher entity ID tie-breaks
-            return Entity.Value.CompareTo(other.Entity.Value);
+            return Entity.Id.CompareTo(other.Entity.Id);
         }
 
         public sealed class Comparer : IComparer<OffsetFromDestination>

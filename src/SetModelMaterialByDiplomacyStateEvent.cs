@@ -20,5 +20,13 @@ namespace Carbon.Simulation
         /// The whole keyed collection is passed, leaving the per-state lookup to the receiver.
         /// </summary>
         public SetModelMaterialByDiplomacyStateActionProvider.DiplomacyStateMaterialKeyedCollection MaterialOverrideLookup { get; set; }
+
+        public static SetModelMaterialByDiplomacyStateEvent GetEvent(Entity<Sim> targetEntity, SetModelMaterialByDiplomacyStateActionProvider.DiplomacyStateMaterialKeyedCollection materialOverrideLookup)
+        {
+            SetModelMaterialByDiplomacyStateEvent ev = Reserve();
+            ev.TargetEntity = targetEntity;
+            ev.MaterialOverrideLookup = materialOverrideLookup;
+            return ev;
+        }
     }
 }

@@ -351,6 +351,21 @@ namespace Carbon.Simulation
             return hashCode;
         }
 
+        /// <summary>
+        /// Folds the same four fields that Equals compares, from their deterministic checksums.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int GetChecksum()
+        {
+            unchecked
+            {
+                int checksum = mTargetEntity.GetChecksum();
+                checksum = checksum * 31 + mTargetPosition.GetChecksum();
+                checksum = checksum * 31 + mTargetOffset.GetChecksum();
+                return checksum * 31 + (int)mFlags;
+            }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Equals(Target<TEntity> other)
         {

@@ -239,9 +239,8 @@ namespace Carbon.Simulation.Data
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                // With no weapon the damage amount falls back to zero and CanKill falls back to
-                // false.
-                return mWeaponAttributes != null ? mWeaponAttributes.DamageAmount : Q64.Real.Zero;
+                // With no weapon the damage amount falls back to zero and CanKill to false.
+                return mWeaponAttributes != null ? mWeaponAttributes.Amount : Q64.Real.Zero;
             }
         }
 
@@ -250,7 +249,8 @@ namespace Carbon.Simulation.Data
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return mWeaponAttributes != null ? mWeaponAttributes.CanKill : false;
+                // WeaponAttributes has no kill setting; a weapon's hit (always Damage) can kill.
+                return mWeaponAttributes != null;
             }
         }
 
@@ -288,9 +288,8 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         static WeaponModifyVitalsActionProvider()
         {
-            // One requirement reference, built by assembly and type name, is shared by all weapon
-            // vitals providers.
-            sAliveRequirement = ReferenceCreator.Create<RequirementBase>("Carbon.Simulation", "EntityIsAliveRequirementWrapper");
+            // One requirement reference is shared by all weapon vitals providers.
+            sAliveRequirement = new EntityAliveRequirement().CreateEntityReference<RequirementBase>();
         }
 
         private static readonly Reference<RequirementBase> sAliveRequirement;
@@ -530,7 +529,7 @@ namespace Carbon.Simulation.Data
             get
             {
                 // A null weapon throws here, since there is no null check.
-                return mWeaponAttributes.AreaOfEffect;
+                return mWeaponAttributes.AreaOfEffectAction.AreaOfEffect;
             }
         }
 
@@ -539,7 +538,7 @@ namespace Carbon.Simulation.Data
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return ActionPositionSelection.ImpactPosition;
+                return ActionPositionSelection.Target;
             }
         }
 

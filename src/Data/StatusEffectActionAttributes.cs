@@ -10,7 +10,7 @@ namespace Carbon.Simulation.Data
 	/// <summary>
 	/// Which operation for the effect to preform
 	/// </summary>
-	public sealed partial class StatusEffectActionAttributes
+	public sealed partial class StatusEffectActionAttributes : ObjectBase, IPostProcessed
 	{
 		/// <summary>
 		/// Declared apart from its property below; RemainActiveRequirement reads and writes this
@@ -82,7 +82,7 @@ namespace Carbon.Simulation.Data
 			// IsValidCollection, so a bad status effect never reaches the simulation.
 			// EventTriggers must not be null here, since it is dereferenced directly.
 			if (!EventTriggers.IsValidCollection()) {
-				throw new MalformedAttributeException(Reference.GetPath(), "StatusEffectAttributes",
+				throw new MalformedAttributeException(AssetPath, "StatusEffectAttributes",
 					$"Event Trigger collection is invalid.");
 			}
 		}

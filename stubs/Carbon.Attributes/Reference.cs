@@ -88,5 +88,13 @@ namespace Carbon.Attributes
     public static class Reference
     {
         public static Reference<T> GetEmptyReference<T>() where T : ObjectBase => new Reference<T>();
+
+        // A reference that points at an entry made at runtime rather than loaded.
+        public static Reference<T> CreateEntityReference<T>(this T entry) where T : ObjectBase
+        {
+            var reference = new Reference<T>();
+            reference.SetReferenceObject(entry);
+            return reference;
+        }
     }
 }

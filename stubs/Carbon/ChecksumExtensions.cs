@@ -19,6 +19,8 @@ namespace Carbon
             return unchecked((int)hash);
         }
 
+        public static int GetChecksum(this bool value) => value ? 1 : 0;
+
         public static int GetValueOrNullChecksum<T>(this T value) where T : struct, System.Enum => System.Convert.ToInt32(value);
     }
 }

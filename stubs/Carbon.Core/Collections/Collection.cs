@@ -160,6 +160,8 @@ namespace Carbon.Core.Collections
             }
         }
 
+        public void UnionWith(IEnumerable<T> items) => AddRangeUnique(items);
+
         // Adds the item unless it is already there.
         public bool TryAdd(T item)
         {
