@@ -18,9 +18,9 @@ namespace Carbon.Simulation
 		{
 			// Compares each entry with the one before it; equal values are allowed, and lists of
 			// zero or one entry pass.
-			for ( int index = 1 ; index < obj.Specifications.Count ; ++index )
+			for ( int index = 1 ; index < obj.ArmySpecificationTiers.Length ; ++index )
 			{
-				if ( obj.Specifications[ index ].PopulationBase < obj.Specifications[ index - 1 ].PopulationBase )
+				if ( obj.ArmySpecificationTiers[ index ].PopulationBase < obj.ArmySpecificationTiers[ index - 1 ].PopulationBase )
 				{
 					return ValidationResult.Fail( kOrder );
 				}

@@ -22,7 +22,7 @@ namespace Carbon.Simulation
             // registers the entity with the process and expects the component to be present.
             entity.Attach(AdjacencyComponent.Reserve(adjacencyAttributes));
 
-            entityProcess.Broadcaster.Broadcast(AdjacencyComponentAttachedEvent<Sim>.GetEvent(entity));
+            entityProcess.Post(AdjacencyComponentAttachedEvent<Sim>.GetEvent(entity));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -35,7 +35,7 @@ namespace Carbon.Simulation
 				{
 					// One use adds exactly one, however many costs target the instigator. The
 					// return stops any second increment.
-					if (invCostAttr.Recipient == RecipientSource.AbilityInstigator)
+					if (invCostAttr.Recipient == CostRecipient.Commander)
 					{
 						// The commander is both subject and owner, and a null filter means no
 						// filter applies.

@@ -28,5 +28,10 @@ namespace Carbon.Simulation
         }
 
         public static EntityLifetimeStage[] InitializationStages => EntityBlueprintElement.kInitializationStages;
+
+        /// <summary>
+        /// Set by elements whose data lives in a simulation-side container (grid modifiers).
+        /// </summary>
+        public bool RequiresSimulationContainer { get; set; }
     }
 }

@@ -6,6 +6,11 @@ namespace Carbon.Simulation
         /// Whether an entity joins or leaves a group.
         /// </summary>
         Add,
-        Remove
+        Remove,
+
+        /// <summary>
+        /// A new group is made; also the value a released event is reset to.
+        /// </summary>
+        CreateGroup
     }
 }

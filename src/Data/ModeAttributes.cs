@@ -15,10 +15,10 @@ namespace Carbon.Simulation.Data
     {
         #region Fields
         /// <summary>
-        /// Invalid until the designer assigns an ID. Entries still Invalid all collide on the same
+        /// NotAssigned until the designer assigns an ID. Entries still NotAssigned all collide on the same
         /// key.
         /// </summary>
-        private EntityMode   mModeID             = EntityMode.Invalid;
+        private EntityMode   mModeID             = EntityMode.NotAssigned;
         private Reference<ActionProviderBase> mActionOnEnter = Reference<ActionProviderBase>.Empty;
         private bool         mAutoTransition     = false;
         /// <summary>
@@ -29,7 +29,7 @@ namespace Carbon.Simulation.Data
         /// Backs DestinationMode. The field name differs from the property, so search for both
         /// names when renaming.
         /// </summary>
-        private EntityMode   mNextMode           = EntityMode.Invalid;
+        private EntityMode   mNextMode           = EntityMode.NotAssigned;
         private Reference<ActionProviderBase> mActionOnExit = Reference<ActionProviderBase>.Empty;
         #endregion
 

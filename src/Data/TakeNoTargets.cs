@@ -13,7 +13,7 @@ namespace Carbon.Simulation.Data
         /// </summary>
         public override TargetingStateBase GetTargetingState()
         {
-            return new TargetingStateNone();
+            return new NoTargetsTargetingState();
         }
     }
 }

@@ -124,5 +124,8 @@ namespace Carbon.Core.Events
         protected U Clone<U>() where U : T => (U)CloneTo(Reserve());
         protected void CopyRoomMapEvent(T source) => CopyBaseParametersFrom(source);
         protected static void InitializeEventPool(int capacity) => InitializePool(capacity);
+
+        // Drops the pooled instances; handed to DisposableResourceTracker by events that register.
+        protected static void Release_Internal() => sFree.Clear();
     }
 }
