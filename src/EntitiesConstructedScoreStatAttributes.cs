@@ -60,7 +60,7 @@ namespace Carbon.Simulation
         public sealed override StatUpdaterBase CreateStatUpdater()
         {
             // Each call returns a new updater over these attributes.
-            return new EntitiesConstructedScoreStat(this);
+            return new EntitiesConstructedScoreStatUpdater(this);
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Carbon.Simulation
         public sealed override StatUpdaterBase CreateStatUpdater()
         {
             // Each call returns a new updater over these attributes.
-            return new EntitiesKilledScoreStat(this);
+            return new EntitiesKilledScoreStatUpdater(this);
         }
     }
 }

@@ -41,7 +41,7 @@ namespace Carbon.Simulation
         public sealed override StatUpdaterBase CreateStatUpdater()
         {
             // Each call returns a new updater over these attributes.
-            return new EntitiesProducedCountStat(this);
+            return new EntitiesProducedCountStatUpdater(this);
         }
     }
 }

@@ -16,8 +16,8 @@ namespace Carbon.Simulation
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public override ValidationResult Validate( IAttributeDatabase attributeDb , EntityActivationAttributes obj )
 		{
-			// With Limit off, MaxActivations is ignored and any value passes.
-			if ( obj.Limit && obj.MaxActivations <= 0 )
+			// With UseMaximumActivations off, MaximumActivations is ignored and any value passes.
+			if ( obj.UseMaximumActivations && obj.MaximumActivations <= 0 )
 			{
 				return ValidationResult.Fail(
 					kMaximumActivationsNonPositive

@@ -16,7 +16,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool Validate(EntityBlueprint obj, ref string message)
         {
-            if (obj.HasElement<FogOfWarElement>())
+            if (obj.ContainsType<FogOfWarAttributes>())
             {
                 // Sets message instead of appending to it, so an earlier message passed in is
                 // replaced.
