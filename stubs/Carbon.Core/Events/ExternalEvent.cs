@@ -127,5 +127,8 @@ namespace Carbon.Core.Events
     
         protected static T ReserveInternal() => Reserve();
         protected static T Instance { get; set; }
+
+        // Drops the pooled instances; handed to DisposableResourceTracker by events that register.
+        protected static void Release_Internal() => sFree.Clear();
     }
 }
