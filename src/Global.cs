@@ -19,6 +19,18 @@ partial class Global
     {
     }
 
+    public class Entity
+    {
+    }
+
+    public class Number
+    {
+    }
+
+    public class GraphiteAssetType
+    {
+    }
+
     /// <summary>
     /// Per-action state passed to script actions: who acts, the commander executing, and the tick
     /// budget that remains.

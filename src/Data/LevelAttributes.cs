@@ -328,40 +328,41 @@ namespace Carbon.Simulation.Data
         /// </summary>
         public void OnLoad(IAttributeDatabase attributeDB)
         {
-            // Resolves the handle wrapped around the tag as a NamedObjectBase, passing true for
+            // Resolves a handle (an audio tag or a reference) as an ObjectBase, passing true for
             // the database's boolean flag. The resolved object is not used here; the call is made
             // only for its effect on the database.
-            void Resolve(AudioTag audioTag)
+            void Resolve(object handle)
             {
-                attributeDB.ResolveAtrributeHandle<NamedObjectBase>(new DependableObjectHandle<ObjectBase>(audioTag), true);
+                attributeDB.ResolveAtrributeHandle<ObjectBase>(handle, true);
             }
 
             // The two resolver interfaces are tried in order, and only the first one that matches
             // is used. A database that implements both only gets the IEntityReferenceResolver
-            // call. One that implements neither is left untouched. The chain is keyed by the short
-            // type name, not the full name.
-            void ForceGenericVariableBehaviours<T>() where T : VariableBehaviourBase
+            // call. One that implements neither is left untouched. The chains are keyed by the
+            // short type names of the engine's generic variable behaviours.
+            void ForceGenericVariableBehaviours()
             {
-                if (attributeDB is IEntityReferenceResolver resolver)
+                foreach (var typeName in new[] { "EntitySpawnBase", "SelectEntitySpawn", "ScriptModule" })
                 {
-                    resolver.ForceAttributeChain(typeof(T).Name);
-                    return;
-                }
-                if (attributeDB is IAttributeReferenceResolver resolver2)
-                {
-                    resolver2.ForceAttributeChain(typeof(T).Name);
+                    if (attributeDB is IEntityReferenceResolver resolver)
+                    {
+                        resolver.ForceAttributeChain(typeName);
+                    }
+                    else if (attributeDB is IAttributeReferenceResolver resolver2)
+                    {
+                        resolver2.ForceAttributeChain(typeName);
+                    }
                 }
             }
             
-            // Each ambient audio node carries three tags: lighting, wind and setting. All three
+            // Each ambient audio node carries two tags: its category and its mapped category. Both
             // are resolved, so every node must be non-null, although a null array is allowed.
             if (this.AmbientAudioDecoration != null)
             {
                 foreach (var ambientAudioEnvironment in AmbientAudioDecoration)
                 {
-                    Resolve(ambientAudioEnvironment.Lighting);
-                    Resolve(ambientAudioEnvironment.Wind);
-                    Resolve(ambientAudioEnvironment.Setting);
+                    Resolve(ambientAudioEnvironment.Category);
+                    Resolve(ambientAudioEnvironment.MappedCategory);
                 }
             }
 
@@ -369,24 +370,14 @@ namespace Carbon.Simulation.Data
             {
                 foreach (var gameModeConfiguration in this.GameModeConfigurations)
                 {
-                    // Both slot toggles and list options are resolved: the key of each toggle, and
-                    // for each list option its key plus every value in its list. This walk does
-                    // not check GameModeConfigurations entries or their slot dictionaries for
-                    // null.
-                    foreach (var slotKV in gameModeConfiguration.SlotConfigurations)
+                    // Every level specific config option is resolved, plus every value in its
+                    // list. This walk does not check the option lists or value lists for null.
+                    foreach (var option in gameModeConfiguration.LevelSpecificConfigOptions)
                     {
-                        foreach (var ob in slotKV.Value.Toggles)
+                        var config = attributeDB.ResolveAtrributeHandle<GameModeDefinitionConfigAttribute>(option, true);
+                        foreach (var value in config.ConfigValues)
                         {
-                            Resolve(ob.Key);
-                        }
-
-                        foreach (var list in slotKV.Value.ListOptions)
-                        {
-                            Resolve(list.Key);
-                            foreach (var ob in list.Value)
-                            {
-                                Resolve(ob);
-                            }
+                            Resolve(value);
                         }
                     }
                 }
@@ -404,9 +395,7 @@ namespace Carbon.Simulation.Data
                     // makes sure nothing is forced when the layer is empty.
                     foreach (var ent in placedEntities.PlacedEntities)
                     {
-                        ForceGenericVariableBehaviours<EntitySpawnBase>();
-                        ForceGenericVariableBehaviours<SelectEntitySpawn>();
-                        ForceGenericVariableBehaviours<ScriptModule>();
+                        ForceGenericVariableBehaviours();
                     }
                 }
             }
@@ -417,9 +406,7 @@ namespace Carbon.Simulation.Data
                 // exists. The ramp data itself is not read.
                 foreach (var ramp in this.Ramps)
                 {
-                    ForceGenericVariableBehaviours<EntitySpawnBase>();
-                    ForceGenericVariableBehaviours<SelectEntitySpawn>();
-                    ForceGenericVariableBehaviours<ScriptModule>();
+                    ForceGenericVariableBehaviours();
                 }
             }
 
@@ -427,18 +414,14 @@ namespace Carbon.Simulation.Data
             {
                 var setDec = attributeDB.ResolveAtrributeHandle<SetPieceLayer>(SetDecorationRef, true);
 
-                // GetValidPieces is called twice, once for the null check and once for the loop.
-                // Both calls are assumed to return the same list.
-                if (setDec?.GetValidPieces() != null)
+                if (setDec?.SetDecoration != null)
                 {
-                    var validPieces = setDec.GetValidPieces();
-                    // Repeats the three forced chains once per valid set piece, so they are only
+                    var validPieces = setDec.SetDecoration;
+                    // Repeats the three forced chains once per set piece, so they are only
                     // forced when there is at least one piece.
-                    for (int i = 0; i < validPieces.Count; i++)
+                    for (int i = 0; i < validPieces.Length; i++)
                     {
-                        ForceGenericVariableBehaviours<EntitySpawnBase>();
-                        ForceGenericVariableBehaviours<SelectEntitySpawn>();
-                        ForceGenericVariableBehaviours<ScriptModule>();
+                        ForceGenericVariableBehaviours();
                     }
                 }
             }

@@ -41,4 +41,9 @@ namespace Carbon.Attributes
 
         void ForceAttributeChain<T>();
     }
+
+    public interface IAttributeReferenceResolver
+    {
+        void ForceAttributeChain(string typeName);
+    }
 }
