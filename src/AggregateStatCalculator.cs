@@ -71,7 +71,7 @@ namespace Carbon.Simulation
             for (int i = 0; i < stats.Count; ++i)
             {
                 AggregateStatEntry entry = stats[i];
-                value = Combine(value, entry.Value, entry.Weight, entry.Operation);
+                value = Combine(value, entry.StatRuntime.GetValue(), entry.Attributes.Weight, entry.Attributes.Operation);
             }
 
             return value;
@@ -79,7 +79,7 @@ namespace Carbon.Simulation
 
         /// <summary>
         /// Calculate an aggregate statistic based off entries and a default seed value provided by calling
-        /// code for a specific player by normalizing their entries using the playerSlotIndex specified.
+        /// code for a specific player, from each entry's value for the playerSlotIndex specified.
         /// </summary>
         /// <param name="stats">Stats to utilize.</param>
         /// <param name="playerSlotIndex">Player slot index.</param>
@@ -95,20 +95,16 @@ namespace Carbon.Simulation
             for (int i = 0; i < stats.Count; ++i)
             {
                 AggregateStatEntry entry = stats[i];
-                Real contribution = entry.Value;
-                // Entries with no source entity are used at full value; only sourced entries are
-                // scaled by the player relationship.
-                if (entry.Source != default(Entity<Sim>))
-                {
-                    // The contribution is divided by the supporter weight between the two player
-                    // slots before weighting, so that weight must not be zero.
-                    contribution /= DetermineStatSupporterWeight(playerSlotIndex, entry.Source.PlayerSlotIndex);
-                }
-
-                value = Combine(value, contribution, entry.Weight, entry.Operation);
+                Real contribution = entry.StatRuntime.GetValueForPlayer(playerSlotIndex);
+                value = Combine(value, contribution, entry.Attributes.Weight, entry.Attributes.Operation);
             }
 
             return value;
+        }
+
+        private static Real GetNormalizedRhs(Real rhs, Real rhsWeight)
+        {
+            return rhs * rhsWeight;
         }
     }
 }

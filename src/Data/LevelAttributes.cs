@@ -304,6 +304,10 @@ namespace Carbon.Simulation.Data
 
         [PropertyMetadata]
         public Dictionary<string, Transform3> FreeCameraPresetPositions { get; set; }
+
+        [PropertyMetadata(propertyName: "AI Attributes", category: "AI",
+            description: "AI attributes for this level; when empty the game's AI attributes are used")]
+        public Reference<DolphinAIAttributes> AIAttributes { get; set; } = new Reference<DolphinAIAttributes>();
         #endregion
 
         #region Non-precept Properties
