@@ -34,15 +34,12 @@ namespace Carbon.Simulation
             DelegatePoolService delegateService = dependencies.DelegateService;
             // Two separate delegates are reserved so that enter and exit each run their own
             // configured actions.
-            IActionDelegate<Core.Entities.Entity<Sim>> permEnterActionDelegate = delegateService.GetDelegate<Simulation.Delegates.TriggerVolumeEntitiesModifiedRequirementDelegate>().Initialize(principal, mActionProvider.TriggerVolume.OnTriggerVolumeEntered, dependencies.EntityProcess);
-            IActionDelegate<Core.Entities.Entity<Sim>> permExitActionDelegate = delegateService.GetDelegate<Simulation.Delegates.TriggerVolumeEntitiesModifiedRequirementDelegate>().Initialize(principal, mActionProvider.TriggerVolume.OnTriggerVolumeExited, dependencies.EntityProcess);
-
-            Core.Services.RequirementBase onEnterRequirement = mActionProvider.TriggerVolume.OnTriggerVolumeEnteredRequirement;
-            Core.Services.RequirementBase onExitRequirement = mActionProvider.TriggerVolume.OnTriggerVolumeExitedRequirement;
+            IParameterizedActionDelegate<Core.Entities.Entity<Sim>> permEnterActionDelegate = delegateService.GetDelegate<Simulation.Delegates.TriggerVolumeEntitiesModifiedRequirementDelegate>().Initialize(principal, mActionProvider.TriggerVolume.OnTriggerVolumeEntered, dependencies.EntityProcess);
+            IParameterizedActionDelegate<Core.Entities.Entity<Sim>> permExitActionDelegate = delegateService.GetDelegate<Simulation.Delegates.TriggerVolumeEntitiesModifiedRequirementDelegate>().Initialize(principal, mActionProvider.TriggerVolume.OnTriggerVolumeExited, dependencies.EntityProcess);
 
             dependencies.EntityProcess.Post(AddTriggerVolumeEvent.GetEvent(principal, mActionProvider.TriggerVolume.Name,
                 mActionProvider.TriggerVolume.Radius, mActionProvider.TriggerVolume.HeightConstraints, null, permEnterActionDelegate, permExitActionDelegate,
-                onEnterRequirement, onExitRequirement, mActionProvider.TriggerVolume.TriggerOnce));
+                mActionProvider.TriggerVolume.TriggerOnce));
 
             return ActionResult.Success;
         }

@@ -17,6 +17,15 @@ namespace Carbon.Simulation.Delegates
     private ActionProviderBase mOnEntitiesModifiedAction;
     private IEventBroadcaster mEventBroadcaster;
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public TriggerVolumeEntitiesModifiedRequirementDelegate Initialize(Entity<Sim> triggerVolume, ActionProviderBase onEntitiesModifiedAction, IEventBroadcaster eventBroadcaster)
+    {
+      mTriggerVolume = triggerVolume;
+      mOnEntitiesModifiedAction = onEntitiesModifiedAction;
+      mEventBroadcaster = eventBroadcaster;
+      return this;
+    }
+
     //----------------- Reference Counting ------------------------------------
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void OnPoolObjectReleased()
