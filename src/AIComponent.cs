@@ -99,15 +99,15 @@ namespace Carbon.Simulation
         /// Created once, with the pooled object, and never replaced, since the field is readonly;
         /// releasing empties it instead of allocating a new one.
         /// </summary>
-        public readonly Collection<Entity<Sim>> EntitiesInProduction = new Collection<Entity<Sim>>(BaseSystem<Sim>.MaxEntityPoolCapacity + 1);
+        public readonly Collection<Entity<Sim>> EntitiesInProduction = new Collection<Entity<Sim>>(BaseSystem<Sim>.MaxEntityPoolCapacity);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
             BuildAttributes = null;
             ArmySpecificationsAttributes = null;
-            // Zero is used here as the "no anchor" entity value.
-            HQAnchorEntity = 0;
+            // The empty handle is the "no anchor" entity value.
+            HQAnchorEntity = default;
             BuildingAngleOffset = 0;
             MaxTechTier = 0;
             CurrentTechTier = 0;

@@ -15,6 +15,7 @@ namespace Carbon.Simulation
         private const int kHighWaterMarkGrowth = 50;
 
         private static StackPool<TTask> sPool;
+        private static int sReservedObjectCount;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TTask Reserve()
@@ -42,9 +43,9 @@ namespace Carbon.Simulation
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Release()
+        public override void Release()
         {
-            Dispose();
+            OnReleased();
             sPool.Recycle((TTask)this);
         }
 

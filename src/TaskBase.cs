@@ -66,11 +66,14 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public abstract bool Validate(TaskValidationContext context);
 
+        /// <summary>Gives the task back to its pool.</summary>
+        public abstract void Release();
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual void OnReleased()
         {
-            // Status returns to Queued, so a reused task starts in the queued state.
-            Status = TaskStatus.Queued;
+            // Status returns to Pending, so a reused task starts in the queued state.
+            Status = TaskStatus.Pending;
             Assignee = null;
             Target = default;
             Ability = null;
@@ -80,12 +83,12 @@ namespace Carbon.Simulation
         public virtual int GetChecksum()
         {
             // A null assignee contributes 0, which makes the whole checksum 0.
-            var assigneeIdentifierChecksum = Assignee == null ? 0 : Assignee.Identifier.GetChecksum();
-            var targetTargetIdentifier = Target.Identifier.GetChecksum();
+            var assigneeIdentifierChecksum = Assignee == null ? 0 : Assignee.GetChecksum();
+            var targetTargetIdentifier = Target.GetHashCode();
 
             var intermediate = Ability == null
                 ? assigneeIdentifierChecksum * targetTargetIdentifier
-                : assigneeIdentifierChecksum * targetTargetIdentifier * Ability.Identifier.GetChecksum();
+                : assigneeIdentifierChecksum * targetTargetIdentifier * Ability.GetChecksum();
 
             // Any zero factor, such as raw time 0 or status 0, gives a checksum of 0. The products
             // wrap on overflow in an unchecked context.

@@ -26,6 +26,19 @@ namespace Carbon.Simulation
             return checksum;
         }
 
+        /// <summary>
+        /// Gives every task back to its pool and empties the queue, for the board's reuse.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Release()
+        {
+            for (int i = Tasks.Count; --i >= 0;)
+            {
+                Tasks[i].Release();
+            }
+            Tasks.Clear();
+        }
+
         public bool IsBlocking { [MethodImpl(MethodImplOptions.NoInlining)] get => mIsBlocking; [MethodImpl(MethodImplOptions.NoInlining)] set => mIsBlocking = value; }
     }
 }

@@ -36,6 +36,11 @@ namespace Carbon.Attributes
         {
             field = value;
         }
+
+        // Set once an entry's references are resolved after loading; the stand-in's loader leaves entries editable.
+        public bool IsHydrated { get; protected set; }
+
+        protected void SetValueChanged(string propertyName) => OnPropertyChanged(propertyName);
     }
 
     public interface IPostProcessed

@@ -47,4 +47,10 @@ namespace Carbon.Core
 
         public static void Implies(bool premise, bool conclusion, string format = null, params object[] args) => That(!premise || conclusion, format, args);
     }
+
+    // Assertions of the simulation thread; one check with Assert.
+    public static class ST_Assert
+    {
+        public static void False(bool condition) => Assert.False(condition);
+    }
 }
