@@ -64,7 +64,7 @@ namespace Carbon.Simulation
 		{
 			// None has null ability and tree and no targets. Its null BehaviourTree is what marks
 			// "nothing chosen yet".
-			None = new GroupMemberAbility(null, Target.None, Target.None, null, false);
+			None = new GroupMemberAbility(null, Target<Sim>.None, Target<Sim>.None, null, false);
 		}
 	}
 	
@@ -91,8 +91,8 @@ namespace Carbon.Simulation
 			this.GroupMemberAbilities.Clear();
 			this.AIGroupEntity = Entity<TEntity>.Null;
 			this.ActiveAbility = null;
-			this.MoveTarget = Target.None;
-			this.AttackTarget = Target.None;
+			this.MoveTarget = Target<Sim>.None;
+			this.AttackTarget = Target<Sim>.None;
 		}
 	}
 }

@@ -14,7 +14,7 @@ using Carbon.Core.Utils;
 namespace Carbon.Simulation
 {
     /// <summary>
-    ///     All fields on this class need to be public, but it's <see cref="HeatMapID"/> field cannot
+    ///     All fields on this class need to be public, but it's <see cref="HeatMapAttributesBase.HeatMapEventType"/> field cannot
     ///     be read from these attributes. This base class provides a mechanism to cast back down
     ///     to <see cref="HeatMapAttributes"/> and still interface with this component.
     /// </summary>
@@ -39,7 +39,7 @@ namespace Carbon.Simulation
         {
             // Runs after the attributes load, turning the editable enum into the Type key that
             // heat map lookups compare against.
-            HeatMapID = GetHeatMapEventType(heatMapType);
+            HeatMapEventType = GetHeatMapEventType(heatMapType);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -47,15 +47,20 @@ namespace Carbon.Simulation
         {
             switch (mapType)
             {
-                case HeatMapType.Vehicle:
-                    return typeof(Vehicle);
-                case HeatMapType.Pedestrian:
-                    return typeof(Pedestrian);
+                case HeatMapType.Damage:
+                    return typeof(VitalTransactionCreatedEvent<Sim>);
+                case HeatMapType.Death:
+                    return typeof(EntitiesKilledEvent);
             }
 
-            // Any enum value without a case fails loading here instead of leaving HeatMapID null.
+            // Any enum value without a case fails loading here instead of leaving HeatMapEventType null.
             throw new ArgumentOutOfRangeException(nameof(mapType), mapType, null);
         }
+
+        /// <summary>
+        ///     The heat an energy map starts its maximum at.
+        /// </summary>
+        public Real EnergyDefaultMaxHeat { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public HeatMapAttributes()

@@ -7,6 +7,7 @@ namespace Carbon.Simulation
     using Core.Events;
     using Core.ObjectManagement;
     using Core.ObjectManagement.Pooling;
+    using BehaviourTree;
 
     /// <summary>
     /// This event should be triggered when an AI group should be created.
@@ -74,8 +75,8 @@ namespace Carbon.Simulation
             Debug.Assert(members.NotEmpty(), "members cannot be empty.");
             Debug.Assert(behaviourTreeAttributes != null, "behaviourTreeAttributes cannot be null.");
             // Target and destination must both be valid even when the group type may not use both.
-            Debug.Assert(target.IsValid, "target cannot be null.");
-            Debug.Assert(destination.IsValid, "destination cannot be null.");
+            Debug.Assert(target.TargetIsValid, "target cannot be null.");
+            Debug.Assert(destination.TargetIsValid, "destination cannot be null.");
 
             var instance = kPool.GetObject();
             instance.Commander = commander;
@@ -99,8 +100,8 @@ namespace Carbon.Simulation
             // caller's members list.
             Members = null;
             BehaviourTreeAttributes = null;
-            Destination = Target<Sim>.kNull;
-            Target = Target<Sim>.kNull;
+            Destination = Target<Sim>.None;
+            Target = Target<Sim>.None;
             // Type goes back to its enum default so a reused instance carries no group type from
             // its earlier request.
             Type = default(AIGroupType);

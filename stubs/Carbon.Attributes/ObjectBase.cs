@@ -41,6 +41,9 @@ namespace Carbon.Attributes
         public bool IsHydrated { get; protected set; }
 
         protected void SetValueChanged(string propertyName) => OnPropertyChanged(propertyName);
+
+        // A copy of the entry that keeps its id and shares what its fields reference.
+        public ObjectBase Clone() => (ObjectBase)MemberwiseClone();
     }
 
     public interface IPostProcessed
