@@ -13,12 +13,13 @@ namespace Carbon.Simulation.Data
     public sealed class RandomFriendlyTargetFinderAttributes : TargetFinderAttributesBase
     {
         /// <summary>
-        /// The strategy class of this finder is not in the tree.
+        /// No strategy class of its own is in the tree; like LineTargetFinderAttributes, the finder
+        /// is identified by its attributes type.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override Type GetTargetFinderType()
         {
-            throw null;
+            return ReflectionTypeHelpers.GetType<RandomFriendlyTargetFinderAttributes>.kType;
         }
     }
 }
