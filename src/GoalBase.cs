@@ -92,7 +92,7 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected void SignalReadyToExit(Entity<Sim> entity)
     {
-      GoalsComponent goalsComponent = entity.GoalsComponent;
+      GoalsComponent goalsComponent = entity.GetComponent<GoalsComponent>();
 
       AssertIsNotSubGoal(entity);
 

@@ -8,6 +8,12 @@ namespace Carbon.Simulation
         /// </summary>
         None,
         Complete,
-        Interrupted
+        Interrupted,
+        /// <summary>
+        /// The goals processor exited the goal after it signalled completion (AutoExit), or the
+        /// whole active stack was exited (Exit).
+        /// </summary>
+        AutoExit,
+        Exit
     }
 }

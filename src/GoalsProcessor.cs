@@ -21,28 +21,35 @@ namespace Carbon.Simulation
     private readonly System.Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>, IConsistencyRecord> mProcessGoalsDelegate;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
+    public GoalsProcessor()
+      : base(SimProfilerCategory.Goals, nameof(GoalsProcessor))
+    {
+      mProcessGoalsDelegate = ProcessGoals;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
     {
-      // Only entities carrying the GoalsComponent label are visited.
-      entityProcess.ForEachEntity(sGoalsComponentLabel, mProcessGoalsDelegate, consistencyRecord);
+      // Only entities carrying a GoalsComponent are visited.
+      entityProcess.EntitySystem.Query().HasAll<GoalsComponent>().Do(mProcessGoalsDelegate, entityProcess, consistencyRecord);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
     {
-      entityProcess.RegisterComponent<GoalsComponent>();
+      GoalsComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
     {
-      entityProcess.UnregisterComponent<GoalsComponent>();
+      GoalsComponent.ShutdownPooledComponentID();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void ProcessGoals(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
     {
-      GoalsComponent goalsComponent = entity.GoalsComponent;
+      GoalsComponent goalsComponent = entity.GetComponent<GoalsComponent>();
 
       TickGoals(goalsComponent, entityProcess, entity);
     }
@@ -253,7 +260,7 @@ namespace Carbon.Simulation
       // Callers must pass a live entity.
       Assert.IsTrue(entity.Destination == EntityDestination.LiveEntities);
 
-      return entity.GoalsComponent;
+      return entity.GetComponent<GoalsComponent>();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -261,7 +268,7 @@ namespace Carbon.Simulation
     {
       Assert.IsTrue(entity.Destination == EntityDestination.LiveEntities);
 
-      GoalsComponent goalsComponent = entity.GoalsComponent;
+      GoalsComponent goalsComponent = entity.GetComponent<GoalsComponent>();
 
       // Returns null when the entity has no goals component or no active goal.
       return goalsComponent != null && goalsComponent.ActiveGoalStack.Count > 0 ? goalsComponent.ActiveGoalStack.Peek() : null;
@@ -270,7 +277,7 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void ExitActiveGoalStack(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
     {
-      GoalsComponent goalsComponent = entity.GoalsComponent;
+      GoalsComponent goalsComponent = entity.GetComponent<GoalsComponent>();
 
       Stack<GoalBase> activeGoalStack = goalsComponent.ActiveGoalStack;
       // Goals are exited top-down, and each is popped before its Exit runs. The entity must have a
@@ -292,7 +299,7 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void AddGoal(Entity<Sim> entity, GoalBase goal)
     {
-      GoalsComponent goalsComponent = entity.GoalsComponent;
+      GoalsComponent goalsComponent = entity.GetComponent<GoalsComponent>();
 
       // Does nothing without a goals component. A queued goal starts only once the stack is empty
       // and no AutomaticGoal is set.
@@ -305,7 +312,7 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void SignalCurrentGoalToExit(Entity<Sim> entity)
     {
-      GoalsComponent goalsComponent = entity.GoalsComponent;
+      GoalsComponent goalsComponent = entity.GetComponent<GoalsComponent>();
 
       if (goalsComponent != null)
       {
@@ -317,7 +324,7 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void SignalSubGoalTransition(Entity<Sim> entity, GoalBase subGoal)
     {
-      SignalSubGoalTransition(entity, entity.GoalsComponent, subGoal);
+      SignalSubGoalTransition(entity, entity.GetComponent<GoalsComponent>(), subGoal);
     }
 
     /// <summary>

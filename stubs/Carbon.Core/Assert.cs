@@ -14,6 +14,7 @@ namespace Carbon.Core
         }
 
         public static void True(bool condition, string format = null, params object[] args) => That(condition, format, args);
+        public static void IsTrue(bool condition, string format = null, params object[] args) => That(condition, format, args);
 
         public static void False(bool condition, string format = null, params object[] args) => That(!condition, format, args);
 

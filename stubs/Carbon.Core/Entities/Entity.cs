@@ -39,6 +39,9 @@ namespace Carbon.Core.Entities
         public EntityComponents<TEntity> Components => new EntityComponents<TEntity>(this);
         public EntityComponents<TEntity> ComponentManager => Components;
 
+        // Which entity set the handle points into; this stand-in keeps live entities only.
+        public EntityDestination Destination => IsValid ? EntityDestination.LiveEntities : EntityDestination.None;
+
         public int GetChecksum() => unchecked(Id * 31 + mGeneration);
 
         // A handle is a value: its copy is the same entity.
