@@ -53,7 +53,7 @@ namespace Carbon.Simulation
         protected override void OnEventReleased()
         {
             Entity = Entity<Sim>.Invalid;
-            Ability = AbilityAttributes.Invalid;
+            Ability = null;
             PreviousState = Transition.Pending;
             CurrentState = Transition.Pending;
         }

@@ -39,7 +39,7 @@ namespace Carbon.Simulation
         protected override void OnEventReleased()
         {
             this.Entity = Entity<Sim>.Invalid;
-            this.FactionID = Suid<FactionAttributes>.Invalid;
+            this.FactionID = Suid.Invalid;
         }
         #endregion
     }

@@ -8,7 +8,7 @@ using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
-    public readonly struct WeaponEntityArrayItem<TEntity> where TEntity : EntityType
+    public readonly struct WeaponEntityArrayItem<TEntity> : IComparable<WeaponEntityArrayItem<TEntity>> where TEntity : EntityType
     {
         public readonly Entity<TEntity> WeaponEntity;
 
@@ -16,6 +16,15 @@ namespace Carbon.Simulation
         public WeaponEntityArrayItem(Entity<TEntity> weaponEntity)
         {
             WeaponEntity = weaponEntity;
+        }
+
+        /// <summary>
+        /// Items sort by entity id, an order that is the same on every peer.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int CompareTo(WeaponEntityArrayItem<TEntity> other)
+        {
+            return WeaponEntity.Id.CompareTo(other.WeaponEntity.Id);
         }
     }
 
@@ -125,7 +134,7 @@ namespace Carbon.Simulation
         public void RemovePermanentWeapon(Entity<TEntity> weapon)
         {
             EARAssert.Condition(
-                $"AllWeapons doesn't contain the given weapon! Given weapon: {weapon.Identifier.EntityType}",
+                $"AllWeapons doesn't contain the given weapon! Given weapon: {weapon}",
                 AllWeapons.Contains(weapon));
 
             PermanentWeapons.Remove(weapon);
@@ -150,7 +159,7 @@ namespace Carbon.Simulation
         public void RemoveTemporaryWeapon(Entity<TEntity> weapon)
         {
             EARAssert.Condition(
-                $"AllWeapons doesn't contain the given weapon! Given weapon: {weapon.Identifier.EntityType}",
+                $"AllWeapons doesn't contain the given weapon! Given weapon: {weapon}",
                 AllWeapons.Contains(weapon));
 
             TemporaryWeapons.Remove(weapon);

@@ -416,6 +416,7 @@ namespace Carbon.Core.Collections
             return item;
         }
 
+        public void Sort() => Array.Sort(mItems, 0, mCount);
         public void Sort(IComparer<T> comparer) => Array.Sort(mItems, 0, mCount, comparer);
 
         public void Sort(ComparisonComparer comparer) => Sort(Comparer<T>.Create((a, b) => comparer(a, b)));

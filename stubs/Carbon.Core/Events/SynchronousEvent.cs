@@ -88,5 +88,8 @@ namespace Carbon.Core.Events
         protected static void EnableFilterCheck() { }
         protected static void RegisterGlobalListening() { }
         protected static bool CheckCanUseCachedEvent() => true;
+
+        // Where the event is addressed; the stand-in event system hands every event to all its handlers.
+        public Dispatching.EventDispatcher EventDispatcher { get; set; }
     }
 }
