@@ -64,7 +64,7 @@ namespace Carbon.Simulation
         public sealed override StatUpdaterBase CreateStatUpdater()
         {
             // Each call builds a new updater bound to these attributes.
-            return new InventoryTransactionAmountStat(this);
+            return new InventoryTransactionAmountStatUpdater(this);
         }
     }
 }

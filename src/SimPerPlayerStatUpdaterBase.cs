@@ -151,7 +151,7 @@ namespace Carbon.Simulation
         /// </summary>
         protected virtual void AddToScore(Entity<Sim> subject, Entity<Sim> commander, RequirementBase filter, WeightedEntityBlueprintMap weightMap)
         {
-            EntityBlueprint blueprint = subject.GetSafeBlueprint();
+            EntityBlueprint blueprint = subject.GetComponent<EntityInitializationComponent<Sim>>().Blueprint;
             Real weight = Real.One;
             if (weightMap.TryGetValue(blueprint, out WeightedEntityBlueprintEntry entryResult))
             {

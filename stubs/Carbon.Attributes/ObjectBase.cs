@@ -36,6 +36,8 @@ namespace Carbon.Attributes
         {
             field = value;
         }
+
+        protected void Modify<T>(ref T field, T value) => SetField(ref field, value);
     }
 
     public interface IPostProcessed
