@@ -88,7 +88,7 @@ namespace Carbon.Simulation
 
             //PX, xAverage, zWeight0
             Real zSouthHeight = northCell.KeyHeight;
-            Real zSouthWestHeight = cellID.KeyHeight;
+            Real zSouthWestHeight = HeightField[cellID] * CellHeight;
             Real randomMapLocationHeight = mHeightSamplingFunction(gridRect, mapPos);
 
 
