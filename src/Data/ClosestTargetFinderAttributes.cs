@@ -30,12 +30,13 @@ namespace Carbon.Simulation.Data
         }
 
         /// <summary>
-        /// Returns target finder strategy type associated with the attributes
+        /// Returns target finder strategy type associated with the attributes; as for the line finder,
+        /// the strategy is keyed by this attributes type (TargetFinderHelper maps attributes types).
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override Type GetTargetFinderType()
         {
-            return typeof(ClosestTargetFinder);
+            return typeof(ClosestTargetFinderAttributes);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
