@@ -95,25 +95,31 @@ namespace Carbon.Simulation
 
             /// <summary>
             /// Sets the simulation up as a subsystem of its own context below the host's, so its
-            /// services are bound from the host's and its event system is created.
+            /// services are bound from the host's and its event system is created. The processors
+            /// join the deferred context below it, which is set up last, so they bind the host's
+            /// services, the simulation's event system and the simulation itself.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Initialize(ServiceContext hostContext)
             {
                 mContext = new ServiceContext(hostContext);
+                mContext.Use<EntityProcess<Sim, SimCreationPayload>>(this);
+                DeferredSetupContext = new ServiceContext(mContext);
                 mContext.AddSubsystem(this);
                 mContext.SetUp();
+                DeferredSetupContext.SetUp();
                 ConsistencyRecordStore.StartRecording();
             }
 
             /// <summary>
-            /// The game starts: commands that need a started game are accepted from now on.
+            /// The game starts: commands that need a started game are accepted from now on, and
+            /// the controller's tick thread starts advancing frames once the start is posted.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Bootstrap()
             {
-                GameStarted = true;
                 Post(GameStartEvent.GetEvent());
+                GameStarted = true;
             }
 
             /// <summary>

@@ -64,6 +64,23 @@ namespace Carbon.Simulation
             mHostContext = context;
         }
 
+        /// <summary>
+        /// Without peers the local channel's frames count as received as soon as they are due:
+        /// once the game has started and the simulation has caught up, its next frame is pushed to
+        /// the history as a local frame and becomes the current frame, which the interactive
+        /// advance then simulates.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ReceiveLocalFrame()
+        {
+            if (mSession.IsMultiplayerSession || Paused || !mSim.GameStarted || mCurrentFrame > mSim.SimHead)
+            {
+                return;
+            }
+            mCurrentFrame = mSim.SimHead + 1;
+            mHistory.PushMulti(mCurrentFrame);
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string Debug_EmitSelfState()
         {

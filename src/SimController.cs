@@ -332,14 +332,14 @@ namespace Carbon.Simulation
         private void WaitForNextSimUpdate()
         {
             // A timeout of 0 polls the buffer, -1 waits until commands arrive, and the tick period
-            // paces recovery.
+            // paces recovery and, without peers, the next local frame.
             int time = 0;
             if (this.Paused)
                 time = -1;
             else if (this.IsRecovering())
                 time = (int) this.mSimTickPeriodMS;
             else if (this.mIsDecoupled)
-                time = -1;
+                time = this.mSession.IsMultiplayerSession ? -1 : (int) this.mSimTickPeriodMS;
             else if (this.mIsStalled)
             {
                 if (!this.mHasSimStallBeenLogged)
@@ -352,6 +352,7 @@ namespace Carbon.Simulation
             try
             {
                 this.mCommandBuffer.Wait(time);
+                this.ReceiveLocalFrame();
             }
             catch (Exception ex)
             {

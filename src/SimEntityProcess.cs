@@ -75,7 +75,7 @@ namespace Carbon.Simulation
             get { return this.mDeferredSetupContext; }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            private set { this.mDeferredSetupContext = value; }
+            set { this.mDeferredSetupContext = value; }
         }
 
         private IAttributeDatabase mAttributeDatabase;
@@ -136,6 +136,7 @@ namespace Carbon.Simulation
             this.mInnerSetUp = new SimulationBase.InnerSetUpHelper { Sim = this };
             // The inner setup helper is added before the processors, under the deferred context.
             var innerSetupContext = new ServiceContext(this.mDeferredSetupContext);
+            this.mDeferredSetupContext.AddSubsystem(innerSetupContext);
             innerSetupContext.AddSubsystem(this.mInnerSetUp);
 
             for (int i = 0; i < processors.Count; ++i)
