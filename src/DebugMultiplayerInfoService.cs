@@ -8,7 +8,14 @@ namespace Carbon.Simulation
     /// </summary>
     public sealed class DebugMultiplayerInfoService : IDebugMultiplayerInfoService
     {
-        private Dictionary<string, DebugMultiplayerParticipantInfo> mRawData = new Dictionary<string, DebugMultiplayerParticipantInfo>();
+        /// <summary>
+        /// The local player takes part in every session, so its entry is there from the start; the
+        /// controller's interactive advance updates it before it writes it anew.
+        /// </summary>
+        private Dictionary<string, DebugMultiplayerParticipantInfo> mRawData = new Dictionary<string, DebugMultiplayerParticipantInfo>
+        {
+            ["Local Player"] = new DebugMultiplayerParticipantInfo()
+        };
         private readonly Dictionary<string, int> mStallCounters = new Dictionary<string, int>();
 
         public Dictionary<string, DebugMultiplayerParticipantInfo> RawData

@@ -7,6 +7,7 @@ using Carbon.Core.MP;
 using Carbon.Core.Threading.Lightweight;
 using Carbon.Core.Utility.Profiler;
 using Carbon.Simulation.Commands;
+using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
@@ -36,13 +37,24 @@ namespace Carbon.Simulation
 
             /// <summary>
             /// Builds the entity process, then the simulation's own set-up, then tells every
-            /// processor that the simulation is initialized, in list order.
+            /// processor that the simulation is initialized, in list order. The initializers are
+            /// keyed by the blueprint element they read; the processors run in this order every
+            /// tick: reporting, then the despawns batched during the frame last.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void SetUp()
             {
-                var initializers = new Dictionary<Type, List<EntityInitializer<Sim>>>();
+                var initializers = new Dictionary<Type, List<EntityInitializer<Sim>>>
+                {
+                    { typeof(AggroAttributes), new List<EntityInitializer<Sim>> { AggroInitializer.Initializer } },
+                    { typeof(AggroReactionAttributes), new List<EntityInitializer<Sim>> { AggroReactionInitializer.Initializer } },
+                    { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
+                    { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
+                    { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
+                };
                 mProcessors = new Collection<Processor<Sim, SimCreationPayload>>();
+                mProcessors.Add(new GameStatsProcessor());
+                mProcessors.Add(new DespawnProcessor());
 
                 SetUp(mSessionSettings.MaxEntities, mSessionSettings.MaxComponentsPerEntity, initializers, mProcessors);
                 SetUp(initializers, mProcessors);

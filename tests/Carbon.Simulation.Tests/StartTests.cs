@@ -1,5 +1,8 @@
+using System;
+using System.IO;
 using Carbon.Network;
 using Carbon.Simulation;
+using CarbonSimulationExample;
 using Xunit;
 
 namespace Carbon.Simulation.Tests
@@ -20,6 +23,24 @@ namespace Carbon.Simulation.Tests
             var checksumMessage = Assert.IsType<SimChecksumMessage>(received);
             Assert.Equal(42u, checksumMessage.ForFrame.Value);
             Assert.Equal(-12345, checksumMessage.CheckSum);
+        }
+
+        [Fact]
+        public void LocalSessionAdvancesFramesAndExecutesTheScheduledEndCommand()
+        {
+            var host = new ExampleHost(Path.Combine(AppContext.BaseDirectory, "data"));
+            host.Start();
+            try
+            {
+                Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= 3, TimeSpan.FromSeconds(10)));
+                Assert.True(host.Controller.ScheduleCommand(new SimCommandEnd()));
+                Assert.True(host.WaitUntil(() => host.Controller.ThreadsShouldExitNow, TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                host.Stop();
+            }
+            Assert.Contains(nameof(GameStartEvent), host.EventsSeen);
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stands in for the absent engine: service registry and subsystem lifetime. SetUp lets subsystems add their
-// dependents, binds every IUse<T> of every subsystem to the service registered under T (here, in a parent or in
-// Static), then calls SetUp in stage order; TearDown runs in reverse, then unbinds.
+// dependents (a subsystem whose services are all registered is bound first, so it can hand them on), binds every
+// IUse<T> of every subsystem to the service registered under T (here, in a parent or in Static), then calls SetUp
+// in stage order; TearDown runs in reverse, then unbinds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,10 +84,15 @@ namespace Carbon.Core.Services
             {
                 throw new InvalidOperationException("The service context is already set up.");
             }
+            var bound = new HashSet<object>(ReferenceEqualityComparer.Instance);
             for (int i = 0; i < mSubsystems.Count; ++i)
             {
                 if (mSubsystems[i].Subsystem is IDependentSubsystem dependent)
                 {
+                    if (Bind(dependent, true))
+                    {
+                        bound.Add(dependent);
+                    }
                     mDependentStage = mSubsystems[i].Stage;
                     dependent.AddSubsystemDependents(this);
                 }
@@ -94,9 +100,9 @@ namespace Carbon.Core.Services
             mSetUpOrder = mSubsystems.Select((entry, index) => (entry, index)).OrderBy(e => e.entry.Stage).ThenBy(e => e.index).Select(e => e.entry.Subsystem).ToList();
             foreach (var subsystem in mSetUpOrder)
             {
-                if (!(subsystem is ServiceContext))
+                if (!(subsystem is ServiceContext) && !bound.Contains(subsystem))
                 {
-                    Bind(subsystem);
+                    Bind(subsystem, false);
                 }
             }
             foreach (var subsystem in mSetUpOrder)
@@ -139,12 +145,17 @@ namespace Carbon.Core.Services
             mSubsystems.Add((subsystem, stage));
         }
 
-        private void Bind(object subsystem)
+        // With onlyIfComplete, nothing is bound unless every service is registered.
+        private bool Bind(object subsystem, bool onlyIfComplete)
         {
             var services = subsystem.GetType().GetInterfaces()
                 .Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IUse<>))
                 .Select(i => i.GetGenericArguments()[0])
-                .OrderBy(t => t.FullName, StringComparer.Ordinal);
+                .OrderBy(t => t.FullName, StringComparer.Ordinal).ToList();
+            if (onlyIfComplete && services.Any(t => !TryFind(t, out _)))
+            {
+                return false;
+            }
             foreach (var serviceType in services)
             {
                 if (!TryFind(serviceType, out var service))
@@ -154,6 +165,7 @@ namespace Carbon.Core.Services
                 UseInterface(serviceType).GetMethod("Bind").Invoke(subsystem, new[] { service });
                 mBindings.Add((subsystem, serviceType, service));
             }
+            return true;
         }
 
         private bool TryFind(Type serviceType, out object service)

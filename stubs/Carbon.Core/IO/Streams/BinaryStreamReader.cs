@@ -201,5 +201,7 @@ namespace Carbon.Core.IO.Streams
                 read += n;
             }
         }
+
+        public void Read<T>(ref ID<T> id) => id = new ID<T>(ReadInt32());
     }
 }

@@ -209,5 +209,8 @@ namespace Carbon.Core.IO.Streams
             }
             mMeasuredLength += bytes.Length;
         }
+
+        // An id goes over the wire as its number; the object it names stays behind.
+        public void Write<T>(ID<T> id) => WriteInt32(id.Value);
     }
 }

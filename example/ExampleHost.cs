@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Carbon.Attributes;
+using Carbon.Core;
+using Carbon.Core.Events;
+using Carbon.Core.HealthChecking;
+using Carbon.Core.Metrics;
+using Carbon.Core.MP;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Services;
+using Carbon.Core.Threading.Lightweight;
+using Carbon.Core.Utility.Profiler;
+using Carbon.Simulation;
+using Carbon.Simulation.Data;
+
+namespace CarbonSimulationExample
+{
+    /// <summary>
+    /// The host's part of a session on one machine: it loads the game data, builds the service
+    /// context the controller and the simulation bind from, and starts, watches and ends the
+    /// simulation through SimController.
+    /// </summary>
+    public sealed class ExampleHost
+    {
+        private readonly ServiceContext mContext = new ServiceContext();
+        private readonly ConcurrentQueue<string> mEventsSeen = new ConcurrentQueue<string>();
+
+        public ExampleHost(string dataFolder)
+        {
+            Database = new AttributeDatabase("game", typeof(Sim).Assembly);
+            foreach (string file in Directory.GetFiles(dataFolder, "*.json"))
+            {
+                Database.LoadJson(File.ReadAllText(file));
+            }
+            Session = new LocalSession { GameSettings = Database };
+            Controller = new SimController(Session, new ConsoleErrorReporter(), new HostTaskProcessor());
+
+            mContext.Use<IAttributeDatabase>(Database);
+            mContext.Use(Database.GetEntry<GameAttributes>(null));
+            mContext.Use(Database.GetEntry<LevelAttributes>(null));
+            mContext.Use(new PoolConfigProvider());
+            mContext.Use(new ScopeBasedProfiler<SimProfilerCategory>());
+            mContext.Use(new DebugDraw());
+            mContext.Use<IAsynchronousEventSystem>(new PresentationEvents(mEventsSeen));
+            mContext.Use(new PlayerSlotManager());
+            mContext.Use<ISimulationMetrics>(new HostMetrics());
+            mContext.Use<ISimControllerMetrics>(new HostMetrics());
+            mContext.Use<IUserActionMetrics>(new HostMetrics());
+            mContext.Use<ICoTaskRegistry>(new HostTaskRegistry());
+            mContext.Use(new ReplayService());
+            mContext.Use<IDebugMultiplayerInfoService>(new DebugMultiplayerInfoService());
+            mContext.Use(new GameStatsUpdaterServiceBase());
+            mContext.Use<IFrameController>(Controller);
+            mContext.AddSubsystem(Controller);
+        }
+
+        public AttributeDatabase Database { get; }
+        public LocalSession Session { get; }
+        public SimController Controller { get; }
+        public IFrameController Frames => Controller;
+
+        /// <summary>
+        /// Events in the order the presentation saw them: the simulation's own events through
+        /// SimController.SimEventSystem, the processors' events through the asynchronous system.
+        /// </summary>
+        public IReadOnlyCollection<string> EventsSeen => mEventsSeen;
+
+        /// <summary>
+        /// Set-up starts the tick thread; priming sets the simulation up below the host's context;
+        /// the beginning bootstraps the game, from which the frames advance.
+        /// </summary>
+        public void Start()
+        {
+            mContext.SetUp();
+            Controller.PrimeSimulation();
+            Controller.SimEventSystem.AddHandler<GameStartEvent>(e => mEventsSeen.Enqueue(nameof(GameStartEvent)));
+            Controller.SimEventSystem.AddHandler<SimLifetimeStageEvent>(e => mEventsSeen.Enqueue($"{nameof(SimLifetimeStageEvent)} -> {e.NewStage}"));
+            Controller.BeginSimulation();
+        }
+
+        public bool WaitUntil(Func<bool> condition, TimeSpan timeout)
+        {
+            DateTime end = DateTime.UtcNow + timeout;
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                {
+                    return false;
+                }
+                Thread.Sleep(5);
+            }
+            return true;
+        }
+
+        public void Stop()
+        {
+            Controller.EndSimulation();
+            mContext.TearDown();
+        }
+
+        /// <summary>
+        /// The presentation's side of the asynchronous event system: events the simulation posts
+        /// are noted as they arrive and reach the subscribers when the host flushes them.
+        /// </summary>
+        private sealed class PresentationEvents : IAsynchronousEventSystem
+        {
+            private readonly ConcurrentQueue<string> mSeen;
+            private readonly ConcurrentQueue<EventBase> mPending = new ConcurrentQueue<EventBase>();
+            private readonly ConcurrentDictionary<Type, Delegate> mHandlers = new ConcurrentDictionary<Type, Delegate>();
+
+            public PresentationEvents(ConcurrentQueue<string> seen)
+            {
+                mSeen = seen;
+            }
+
+            public void Post(EventBase evt)
+            {
+                mSeen.Enqueue(evt.GetType().Name);
+                mPending.Enqueue(evt);
+            }
+
+            public void Process(Func<EventBase, bool> filter)
+            {
+                while (mPending.TryDequeue(out EventBase evt))
+                {
+                    if (filter(evt) && mHandlers.TryGetValue(evt.GetType(), out Delegate handler) && handler != null)
+                    {
+                        handler.DynamicInvoke(evt);
+                    }
+                }
+            }
+
+            public void Subscribe<T>(EventConsumer<T> consumer) where T : EventBase
+            {
+                mHandlers.AddOrUpdate(typeof(T), consumer.Handler, (type, handlers) => Delegate.Combine(handlers, consumer.Handler));
+            }
+
+            public void Unsubscribe<T>(EventConsumer<T> consumer) where T : EventBase
+            {
+                mHandlers.AddOrUpdate(typeof(T), (Delegate)null, (type, handlers) => Delegate.Remove(handlers, consumer.Handler));
+            }
+        }
+
+        private sealed class HostMetrics : ISimulationMetrics, ISimControllerMetrics, IUserActionMetrics
+        {
+            public Measure SimulationIdleMS { get; } = new Measure();
+            public Measure SimulationProcessMS { get; } = new Measure();
+            public Measure SimComponentAllocations { get; } = new Measure();
+            public Measure SimControllerBufferContiguity { get; } = new Measure();
+            public Measure SimControllerMinBufferDelta { get; } = new Measure();
+            public Measure SimControllerMaxBufferDelta { get; } = new Measure();
+            public Measure SimControllerTicksMissedPres { get; } = new Measure();
+            public Measure SimControllerTicksMissedRecovery { get; } = new Measure();
+            public Counter SimControllerStallsNet { get; } = new Counter();
+            public Counter SimControllerStallPres { get; } = new Counter();
+            public Counter UserAPM { get; } = new Counter();
+            public Counter UserEAPM { get; } = new Counter();
+
+            public void TrackTotalSimFrames(long frames)
+            {
+            }
+
+            public void TrackTickTime(Real ticks)
+            {
+            }
+        }
+
+        private sealed class HostTaskRegistry : ICoTaskRegistry
+        {
+        }
+
+        private sealed class HostTaskProcessor : CoTaskProcessorBase
+        {
+        }
+
+        private sealed class ConsoleErrorReporter : IErrorReporter
+        {
+            public void PostReport(ErrorReport report) => Console.Error.WriteLine($"{report.Severity}: {report.Title}: {report.Exception}");
+        }
+    }
+}
