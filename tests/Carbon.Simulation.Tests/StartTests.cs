@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Carbon.Network;
 using Carbon.Simulation;
 using CarbonSimulationExample;
@@ -28,7 +27,7 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void LocalSessionAdvancesFramesAndExecutesTheScheduledEndCommand()
         {
-            var host = new ExampleHost(Path.Combine(AppContext.BaseDirectory, "data"));
+            var host = new ExampleHost(System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
             host.Start();
             try
             {
