@@ -36,6 +36,15 @@ namespace Carbon.Attributes
         {
             field = value;
         }
+
+        protected void Modify<T>(ref T field, T value) => SetField(ref field, value);
+        // Set once an entry's references are resolved after loading; the stand-in's loader leaves entries editable.
+        public bool IsHydrated { get; protected set; }
+
+        protected void SetValueChanged(string propertyName) => OnPropertyChanged(propertyName);
+
+        // A copy of the entry that keeps its id and shares what its fields reference.
+        public ObjectBase Clone() => (ObjectBase)MemberwiseClone();
     }
 
     public interface IPostProcessed
