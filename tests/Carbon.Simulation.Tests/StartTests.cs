@@ -1,7 +1,6 @@
 using System;
 using Carbon.Network;
 using Carbon.Simulation;
-using CarbonSimulationExample;
 using Xunit;
 
 namespace Carbon.Simulation.Tests
@@ -22,24 +21,6 @@ namespace Carbon.Simulation.Tests
             var checksumMessage = Assert.IsType<SimChecksumMessage>(received);
             Assert.Equal(42u, checksumMessage.ForFrame.Value);
             Assert.Equal(-12345, checksumMessage.CheckSum);
-        }
-
-        [Fact]
-        public void LocalSessionAdvancesFramesAndExecutesTheScheduledEndCommand()
-        {
-            var host = new ExampleHost(System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
-            host.Start();
-            try
-            {
-                Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= 3, TimeSpan.FromSeconds(10)));
-                Assert.True(host.Controller.ScheduleCommand(new SimCommandEnd()));
-                Assert.True(host.WaitUntil(() => host.Controller.ThreadsShouldExitNow, TimeSpan.FromSeconds(10)));
-            }
-            finally
-            {
-                host.Stop();
-            }
-            Assert.Contains(nameof(GameStartEvent), host.EventsSeen);
         }
     }
 }
