@@ -82,8 +82,6 @@ namespace Carbon.Core.Events
             ReturnToPool((T)this);
         }
 
-        // Set per event type by events that only inform the host; replays then leave them out.
-
         public static T Get() => Reserve();
         // The other names the event classes use for the pool and its settings; the settings tune only
         // allocation, so they are kept but change nothing here.
@@ -104,6 +102,7 @@ namespace Carbon.Core.Events
         protected static U GetFromPool<U>() where U : T => (U)Reserve();
 
         protected static int AllocationThreshold { get; set; }
+        // Set per event type by events that only inform the host; replays then leave them out.
         protected static bool DoNotSyncWithReplays { get; set; }
         protected static bool IsStatic { get; set; }
         // The pool kind an event type picks; its events come from the free stack above either way.
