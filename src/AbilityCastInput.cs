@@ -119,21 +119,8 @@ namespace Carbon.Simulation
 			// Targets and invoices are appended, not replaced, so Clear must be called before
 			// reusing an instance or earlier entries remain.
 			Targets.AddRange(targets);
-			// Each original invoice is turned into one fresh transaction holding its resource and
-			// changed amount; all of them are then merged into a single invoice.
-			var purchaseTransactionScratchpad = new Collection<PurchaseTransaction<Sim>>(originalInvoices.Count);
-			foreach(var originalInvoice in originalInvoices)
-			{
-				var availablePurchaseTransaction = PurchaseTransaction<Sim>.GetAvailable();
-				availablePurchaseTransaction.ResourceID = originalInvoice.Purchase.ResourceID;
-				availablePurchaseTransaction.OriginalAmount = originalInvoice.Purchase.ChangedAmount;
-				purchaseTransactionScratchpad.Add(availablePurchaseTransaction);
-			}
-			// Exactly one invoice is always added, even when originalInvoices is empty, so
-			// ActivationInvoices is never empty after this overload.
-			var availableInvoice = InventoryInvoice<Sim>.GetAvailable();
-			availableInvoice.Purchase.SetTransactions(purchaseTransactionScratchpad);
-			ActivationInvoices.Add(availableInvoice);
+			// Each original invoice is copied into a fresh pooled invoice with its own costs.
+			InventoryInvoice<Sim>.Copy(ActivationInvoices, originalInvoices);
 			ManualInput = manualInput;
 			// IsValid is left untouched here, unlike the copying overload, which takes it from the
 			// other input.
@@ -151,12 +138,7 @@ namespace Carbon.Simulation
 			// releases only the invoices it owns.
 			IsValid = other.IsValid;
 			Targets.AddRange(other.Targets);
-			foreach(var otherActivationInvoice in other.ActivationInvoices)
-			{
-				var invoiceForCost = InventoryInvoice<Sim>.GetAvailable();
-				invoiceForCost.Purchase.SetTransactions(otherActivationInvoice.Purchase);
-				ActivationInvoices.Add(invoiceForCost);
-			}
+			InventoryInvoice<Sim>.Copy(ActivationInvoices, other.ActivationInvoices);
 			ManualInput = other.ManualInput;
 			mIssuingCommander = other.IssuingCommander;
 			mAbilityOrderID = other.AbilityOrderID;
@@ -171,11 +153,7 @@ namespace Carbon.Simulation
 			IsValid = default(bool);
 			// Invoices are released back to their pool before the collection is cleared; clearing
 			// first would lose the references and the pooled invoices would never be returned.
-			foreach(var invoiceForCost in ActivationInvoices)
-			{
-				invoiceForCost.Release();
-			}
-			ActivationInvoices.Clear();
+			InventoryInvoice<Sim>.Release(ActivationInvoices);
 			Targets.Clear();
 			ManualInput = default(bool);
 			mIssuingCommander = default(Entity<Sim>);

@@ -42,7 +42,7 @@ namespace Carbon.Simulation
         public bool HasUnlimitedCapacity
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return mInventoryAttributes.UnlimitedCapacity; }
+            get { return mInventoryAttributes.HasUnlimitedCapacity; }
         }
 
         public bool AllowOvercapacity
@@ -81,7 +81,7 @@ namespace Carbon.Simulation
         public Real AbsoluteCap
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return mInventoryAttributes.AbsoluteCap; }
+            get { return mInventoryAttributes.CapacityHardCap; }
         }
         #endregion
 
@@ -326,19 +326,16 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnReserve(InventoryCapacityAttributes inventoryAttributes)
         {
-            const InventoryCapacityFlags activeCapClampingFlags = InventoryCapacityFlags.UnlimitedCapacity | InventoryCapacityFlags.AllowOvercapacity;
-
             mInventoryAttributes = inventoryAttributes;
             // Start at the absolute cap, which is kept when either clamping flag is set.
-            ActiveCap = mInventoryAttributes.AbsoluteCap;
+            ActiveCap = AbsoluteCap;
 
-            InventoryCapacityFlags capacityFlag = inventoryAttributes.CapacityFlags;
             // Both flags clear means a normal bounded inventory, so the cap drops to the initial
             // size and ActiveCapReachedAbsolute turns false unless the two values are equal.
-            if ((capacityFlag & activeCapClampingFlags) == 0)
+            if (!inventoryAttributes.HasUnlimitedCapacity && !inventoryAttributes.AllowOvercapacity)
             {
-                // If this flag isn't set, we are limited to the configured InitialSize amount.
-                ActiveCap = inventoryAttributes.InitialSize;
+                // If neither flag is set, we are limited to the configured Maximum amount.
+                ActiveCap = inventoryAttributes.Maximum;
             }
 
             mMinimumAmount = kDefaultMinimumAmount;

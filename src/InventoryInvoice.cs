@@ -108,7 +108,7 @@ namespace Carbon.Simulation
         {
             // XOR ignores order, so the checksum does not depend on cost order. Two identical
             // costs cancel out, which the no-duplicates rule otherwise prevents.
-            int hash = Recipient?.GetHashCode() ?? 0;
+            int hash = Recipient.GetHashCode();
 
             for (var i = 0; i < Costs.Count; i++)
             {
@@ -126,9 +126,9 @@ namespace Carbon.Simulation
             for (var i = 0; i < invoice.Costs.Count; i++)
             {
                 var cost = invoice.Costs[i];
-                // Null entries are allowed here, but AssertNoDuplicateInventoryTypes would
-                // dereference them.
-                Debug.Assert(cost == null || cost.Receiver == invoice.Recipient);
+                // One invoice holds costs of one kind of payer: all entity costs or all commander
+                // costs.
+                Debug.Assert(cost.Recipient == invoice.Costs[0].Recipient);
             }
         }
 
@@ -148,10 +148,8 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// Each cost must have no receiver on entry; it is stamped with recipientEntity even when a
-        /// sharing entity ends up paying. Local costs go to recipientEntity. Other costs go to the
-        /// commander's sharing entity for that inventory. Skipped costs stay stamped but appear on
-        /// no invoice.
+        /// Entity costs go to recipientEntity; commander costs go to recipientCommander. Each payer
+        /// gets one invoice.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CreateInvoices(
@@ -164,11 +162,8 @@ namespace Carbon.Simulation
             for (int costIndex = 0; costIndex < costs.Count; ++costIndex)
             {
                 InventoryCostData cost = costs[costIndex];
-                Debug.Assert(cost.Receiver == null, "Cost already had recipient assigned");
-
                 Collection<InventoryCostData> collection;
-                cost.Receiver = recipientEntity;
-                if (cost.ApplyToLocalInventory)
+                if (cost.Recipient == CostRecipient.Entity)
                 {
                     if (sEntityToCostsScratchpad.TryGetValue(recipientEntity, out collection))
                     {
@@ -186,23 +181,10 @@ namespace Carbon.Simulation
                 }
                 else
                 {
-                    // Commander-level costs need a commander entity; only debug builds check this.
-                    Debug.Assert(recipientCommander != null);
-                    Debug.Assert(recipientCommander.IsCommander());
-
-                    if (!cost.Inventory.AttachedToEntityOfGoalType)
-                    {
-                        continue;
-                    }
-
-                    if (!recipientCommander.TryGetComponent(out CommanderInventoryComponent commanderInventoryComponent))
-                    {
-                        continue;
-                    }
-
-                    // The result is ignored. If nothing is found, sharingEntity is probably its
-                    // default value and still used as a key.
-                    commanderInventoryComponent.TryGetInventorySharingEntity(cost.Inventory, out Entity<TEntity> sharingEntity);
+                    // Commander-level costs are paid by the commander; only debug builds check
+                    // that there is one.
+                    Debug.Assert(recipientCommander.IsValid);
+                    Entity<TEntity> sharingEntity = recipientCommander;
                     if (sEntityToCostsScratchpad.TryGetValue(sharingEntity, out var sharingEntityCosts))
                     {
                         sharingEntityCosts.Add(cost);

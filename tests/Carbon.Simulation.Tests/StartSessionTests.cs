@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Carbon.Simulation.Tests
 {
-    // Starts a session through the example host; it builds once SimController does (see README, Start).
+    // Starts a session through the example host.
     public class StartSessionTests
     {
         [Fact]
