@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
+using Carbon.Core.Memory;
 using Carbon.Core.Pooling;
 using Carbon.Simulation.Data;
 
@@ -37,6 +38,12 @@ namespace Carbon.Simulation
             get { return mInventories; }
         }
         #endregion
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public InventoryManager()
+        {
+            mInventories = new SortedCollection<InventoryAttributes, Inventory>(kInventoriesPerEntity, MemoryTag.Simulation);
+        }
 
         #region Adding/Removing to Collection
         [MethodImpl(MethodImplOptions.NoInlining)]

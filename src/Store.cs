@@ -14,6 +14,13 @@ namespace Carbon.Simulation
         public readonly TransactionManager<TEntity> TransactionManager;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public Store()
+        {
+            InventoryManager = new InventoryManager<TEntity>();
+            TransactionManager = new TransactionManager<TEntity>();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
             InventoryManager.Inventories.Clear();

@@ -2,6 +2,7 @@ using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
+using Carbon.Core.Memory;
 using Carbon.Core.Pooling;
 using Carbon.Simulation.Data;
 
@@ -35,6 +36,12 @@ namespace Carbon.Simulation
             get { return mTransactionQueues; }
         }
         #endregion
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TransactionManager()
+        {
+            mTransactionQueues = new SortedCollection<InventoryAttributes, TransactionQueue<TEntity>>(InventoryManager<TEntity>.kInventoriesPerEntity, MemoryTag.Simulation);
+        }
 
         #region Adding/Removing to Collection
         /// <summary>
