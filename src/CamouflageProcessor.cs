@@ -21,7 +21,7 @@ namespace Carbon.Simulation
         
         //--------------------------------------CONSTRUCTORS--------------------------------------
 
-        public CamouflageProcessor(SimRequirementValidator requirementValidator)
+        public CamouflageProcessor(RequirementValidator<Sim> requirementValidator)
             : base(SimProfilerCategory.FogOfWar, "Camouflage Processor")
         {
             // The method group is cached once so that each DoProcess query does not allocate a new
@@ -108,7 +108,7 @@ namespace Carbon.Simulation
         private bool CanHide(Entity<Sim> entity, CamouflageProviderComponent camouflageProviderComponent)
         {
             RequirementBase requirement = (RequirementBase)camouflageProviderComponent.Attributes.HideRequirement;
-            var commanderEntity = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity);
+            Entity<Sim> commanderEntity = entity.TryGetComponent(out CommanderOwnership<Sim> ownership) ? ownership.CommanderEntity : Entity<Sim>.None;
             RequirementContext<Sim> context = new RequirementContext<Sim>(entity, commanderEntity);
             
             // The requirement is checked against the unit and its commander; the two true flags

@@ -13,7 +13,7 @@ namespace Carbon.Simulation
     public static class EntityRegistryHelpers
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool PassesRegisterPrerequisites<TEntity>(EntityRegistry<TEntity> register, Entity<Sim> registeringEntity, SimRequirementValidator validator) where TEntity : EntityType
+        public static bool PassesRegisterPrerequisites<TEntity>(EntityRegistry<TEntity> register, Entity<Sim> registeringEntity, RequirementValidator<Sim> validator) where TEntity : EntityType
         {
             // Every entity currently passes; the arguments are not inspected.
             return true;
