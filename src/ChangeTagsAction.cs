@@ -3,6 +3,7 @@ namespace Carbon.Simulation
 	using Carbon.Core;
 	using Carbon.Core.Collections;
 	using Carbon.Core.Entities;
+	using Carbon.Simulation.Data;
 
 	/// <summary>
 	/// Posts tag modifications for the principal on execute and posts the same set with the

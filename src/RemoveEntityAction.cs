@@ -3,6 +3,7 @@ namespace Carbon.Simulation
 	using Carbon.Core;
 	using Carbon.Core.Entities;
 	using Carbon.Core.Events;
+	using Carbon.Simulation.Data;
 
 	/// <summary>
 	/// Kills or despawns the principal by posting a request event.

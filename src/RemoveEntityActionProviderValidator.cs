@@ -16,7 +16,7 @@ namespace Carbon.Simulation
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public override ValidationResult Validate( IAttributeDatabase attributeDb , RemoveEntityActionProvider obj )
 		{
-			if ( obj.RemoveMethod == RemoveEntityActionProvider.DespawnMethod.None )
+			if ( obj.RemoveMethod == DespawnMethod.None )
 			{
 				return ValidationResult.Fail( kNoneDespawnMethod );
 			}

@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using Carbon.Core.Entities;
+using Carbon.Core.Events;
+using Carbon.Simulation;
+using Carbon.Simulation.Data;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    public class ActionsTests
+    {
+        [Fact]
+        public void RemoveEntityProviderWithoutADespawnMethodIsRejected()
+        {
+            var validator = new RemoveEntityActionProviderValidator();
+
+            Assert.False(validator.Validate(null, new RemoveEntityActionProvider { RemoveMethod = DespawnMethod.None }).IsPassed);
+            Assert.True(validator.Validate(null, new RemoveEntityActionProvider { RemoveMethod = DespawnMethod.Kill }).IsPassed);
+        }
+
+        [Fact]
+        public void RemoveEntityKillsWithNoKillerAndDespawnPostsADespawn()
+        {
+            var entities = new EntitySystem<Sim>(8, 4);
+            var unit = entities.CreateEntity("unit");
+            var events = new SynchronousEventSystem();
+            var killed = new List<(Entity<Sim> Entity, Entity<Sim> Killer)>();
+            var despawned = new List<Entity<Sim>>();
+            events.AddHandler<TriggerEntityKillRequestEvent>(e => killed.Add((e.EntityToKill, e.KillingEntity)));
+            events.AddHandler<TriggerEntityDespawnEvent>(e => despawned.Add(e.EntityToDespawn));
+
+            Assert.Equal(ActionResult.Success, RemoveEntityAction.Execute(unit, DespawnMethod.Kill, events));
+            Assert.Equal(new[] { (unit, Entity<Sim>.None) }, killed);
+            Assert.Empty(despawned);
+
+            Assert.Equal(ActionResult.Success, RemoveEntityAction.Execute(unit, DespawnMethod.Despawn, events));
+            Assert.Equal(new[] { unit }, despawned);
+            Assert.Single(killed);
+        }
+    }
+}
