@@ -6,7 +6,9 @@ using System.Threading;
 using Carbon.Attributes;
 using Carbon.Core;
 using Carbon.Core.Events;
+using Carbon.Core.Grid;
 using Carbon.Core.HealthChecking;
+using Carbon.Core.Map;
 using Carbon.Core.Metrics;
 using Carbon.Core.MP;
 using Carbon.Core.Numerics.Q64;
@@ -54,6 +56,10 @@ namespace CarbonSimulationExample
             mContext.Use<IDebugMultiplayerInfoService>(new DebugMultiplayerInfoService());
             mContext.Use(new GameStatsUpdaterServiceBase());
             mContext.Use<IFrameController>(Controller);
+
+            // The map the processors bind: the level's cells, one world unit each, from the origin.
+            LevelAttributes level = Database.GetEntry<LevelAttributes>(null);
+            mContext.Use(new RTSGameMap(new GridRect((ushort)level.Width, (ushort)level.Height, Real.One, Vector2.Zero)));
             mContext.AddSubsystem(Controller);
         }
 

@@ -103,20 +103,15 @@ namespace Carbon.Simulation
             mProcessorServices.AddService(mComponentPools);
 
             // Every processor adds its services before any processor's SetUp runs, so a SetUp can
-            // rely on services added by processors later in the list.
+            // rely on services added by processors later in the list. The processors' SetUp is
+            // left to the service context they join (SimulationBase.SetUp), which binds their
+            // services first and calls it once; set up here as well, they ran it twice, the
+            // first time unbound.
             if(processors != null)
             {
                 foreach(var nextProcessor in processors)
                 {
                     nextProcessor.AddServicesToContext(mProcessorServices);
-                }
-
-                using(new ServiceContext.ApplyToContext(mProcessorServices))
-                {
-                    foreach(var nextProcessor in processors)
-                    {
-                        nextProcessor.SetUp();
-                    }
                 }
             }
         }

@@ -97,17 +97,27 @@ namespace Carbon.Simulation
             /// Sets the simulation up as a subsystem of its own context below the host's, so its
             /// services are bound from the host's and its event system is created. The processors
             /// join the deferred context below it, which is set up last, so they bind the host's
-            /// services, the simulation's event system and the simulation itself.
+            /// services, the simulation's event system, the simulation itself and the services the
+            /// simulation keeps for its processors (team map, heat maps); then they are initialized.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Initialize(ServiceContext hostContext)
             {
                 mContext = new ServiceContext(hostContext);
                 mContext.Use<EntityProcess<Sim, SimCreationPayload>>(this);
+                mContext.Use<IEntityMaker<Sim, SimCreationPayload>>(this);
+                mContext.Use(new TeamMap());
+                var heatMapService = new HeatMapService<Sim>();
+                mContext.Use(heatMapService);
+                mContext.AddSubsystem(heatMapService);
                 DeferredSetupContext = new ServiceContext(mContext);
                 mContext.AddSubsystem(this);
                 mContext.SetUp();
-                DeferredSetupContext.SetUp();
+                using (new ServiceContext.ApplyToContext(mProcessorServices))
+                {
+                    DeferredSetupContext.SetUp();
+                }
+                InitializeProcessors();
                 ConsistencyRecordStore.StartRecording();
             }
 

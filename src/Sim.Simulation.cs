@@ -36,10 +36,11 @@ namespace Carbon.Simulation
             }
 
             /// <summary>
-            /// Builds the entity process, then the simulation's own set-up, then tells every
-            /// processor that the simulation is initialized, in list order. The initializers are
+            /// Builds the entity process, then the simulation's own set-up. The initializers are
             /// keyed by the blueprint element they read; the processors run in this order every
-            /// tick: reporting, then the despawns batched during the frame last.
+            /// tick: the AI's maps, the entities' goals, reporting, then the despawns batched
+            /// during the frame last. They are told that the simulation is initialized once the
+            /// deferred context has bound their services (InitializeProcessors).
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void SetUp()
@@ -53,12 +54,23 @@ namespace Carbon.Simulation
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
                 };
                 mProcessors = new Collection<Processor<Sim, SimCreationPayload>>();
+                mProcessors.Add(new HeatMapProcessor());
+                mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new GameStatsProcessor());
                 mProcessors.Add(new DespawnProcessor());
 
                 SetUp(mSessionSettings.MaxEntities, mSessionSettings.MaxComponentsPerEntity, initializers, mProcessors);
                 SetUp(initializers, mProcessors);
+            }
 
+            /// <summary>
+            /// Tells every processor, in list order, that the simulation is initialized. Processors
+            /// read their bound services here, so this runs after the deferred context has bound
+            /// and set them up, and before the game starts.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private void InitializeProcessors()
+            {
                 for (int i = 0; i < mProcessors.Count; ++i)
                 {
                     mProcessors[i].OnInitialize(this);
