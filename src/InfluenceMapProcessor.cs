@@ -46,13 +46,22 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            throw null;
+            mEntityProcess = entityProcess;
+
+            // Handlers are removed in OnShutdown, one for one.
+            entityProcess.AddHandler<AbilityOrderTransitionEvent>(AbilityOrderTransitionEventHandler);
+            entityProcess.AddHandler<EnqueueAbilityOrderEvent>(EnqueueAbilityOrderEventHandler);
+            entityProcess.AddHandler<TeamInitializationCompleteEvent>(TeamInitializationCompleteEventHandler);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            throw null;
+            entityProcess.RemoveHandler<AbilityOrderTransitionEvent>(AbilityOrderTransitionEventHandler);
+            entityProcess.RemoveHandler<EnqueueAbilityOrderEvent>(EnqueueAbilityOrderEventHandler);
+            entityProcess.RemoveHandler<TeamInitializationCompleteEvent>(TeamInitializationCompleteEventHandler);
+
+            mEntityProcess = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -82,31 +91,31 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<TeamMap>.Bind(TeamMap service)
         {
-            throw null;
+            mTeamMap = service;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<TeamMap>.Unbind(TeamMap service)
         {
-            throw null;
+            mTeamMap = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<RTSGameMap>.Bind(RTSGameMap service)
         {
-            throw null;
+            mRTSGameMap = service;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<RTSGameMap>.Unbind(RTSGameMap service)
         {
-            throw null;
+            mRTSGameMap = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         static InfluenceMapProcessor()
         {
-            throw null;
+            sNoOpName = new Name("NoOp");
         }
     }
 }

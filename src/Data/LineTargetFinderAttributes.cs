@@ -10,7 +10,7 @@ namespace Carbon.Simulation.Data
 	/// The attribute object that defines the behaviour of a rectangle shaped area of effect.
 	/// </summary>
 	[AttributeType(AssetBundle = BundleDatabase.Gameplay, OverridesAreNotAllowed = true)]
-	public class LineTargetFinderAttributes : AreaOfEffectTargetFinderAttributes
+	public class LineTargetFinderAttributes : TargetFinderAttributesBase
 	{
 		/// <summary>
 		/// A line target needs a rectangle, so this reference is required. The constructor only
