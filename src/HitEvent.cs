@@ -5,7 +5,6 @@ using Carbon.Core.Collections.Factories;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Numerics.Q64;
-using static Carbon.Core.Log;
 
 namespace Carbon.Simulation
 {
@@ -15,6 +14,18 @@ namespace Carbon.Simulation
     public sealed class HitEvent : ExternalEvent<HitEvent>
     {
         public readonly Collection<EventPayload> Payloads;
+
+        private static CollectionFactory<EventPayload> sCollectionFactory;
+
+        // The pool creates its instances through this one.
+        private HitEvent()
+        {
+        }
+
+        private HitEvent(Collection<EventPayload> payloads)
+        {
+            Payloads = payloads;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         static HitEvent()
@@ -81,7 +92,7 @@ namespace Carbon.Simulation
             public bool IsValid()
             {
                 // Valid means the target is alive; the source is not checked.
-                return Target.IsAlive();
+                return Target.IsAlive;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -233,9 +233,9 @@ namespace Carbon.Simulation
         [Conditional("DEBUG")]
         static void AssertTargetEntityIsAlive(Target<Sim> target)
         {
-            if (target.UseTargetEntity && !target.TargetEntity.Value.IsAlive)
+            if (target.UseTargetEntity && !target.TargetEntity.IsAlive)
             {
-                throw new Exception($"Can not use target for point weapon because the target's entity that isn't alive: {target.TargetEntity.Value.Identifier.EntityType}");
+                throw new Exception($"Can not use target for point weapon because the target's entity that isn't alive: {target.TargetEntity}");
             }
         }
     }

@@ -391,6 +391,21 @@ namespace Carbon.Simulation.Data
             }
         }
 
+        [PropertyMetadata(true, "Is Commander Ability", "Action Settings", "Whether the vitals change comes from a commander ability.")]
+        public virtual bool IsCommanderAbility
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return mIsCommanderAbility;
+            }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                mIsCommanderAbility = value;
+            }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
@@ -404,6 +419,7 @@ namespace Carbon.Simulation.Data
         private bool mCanKill;
         private WeaponDamageModifierAttributes[] mDamageModifiers;
         private VitalsExclusionAttributes mVitalsExclusionAttributes;
+        private bool mIsCommanderAbility;
     }
 
     /// <summary>

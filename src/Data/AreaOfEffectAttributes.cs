@@ -2,6 +2,7 @@ using Carbon.Attributes;
 using Carbon.Core;
 using Carbon.Scripting.Lua;
 using Carbon.Core.Numerics;
+using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation;
 using Carbon.Simulation.RTS;
 
@@ -18,6 +19,7 @@ namespace Carbon.Simulation.Data
         private Reference<FalloffAttributes> falloff;
         private bool unlimitedTargetCount;
         private int maxTargetCount;
+        private Real friendlyDamageScaler;
 
         /// <summary>
         /// An area of effect cannot be saved without a shape, while the falloff profile may be left
@@ -54,6 +56,18 @@ namespace Carbon.Simulation.Data
         {
             get => maxTargetCount;
             set => SetField(ref maxTargetCount, value);
+        }
+
+        /// <summary>
+        /// Scales damage the area of effect deals to the caster's own and friendly entities; heals
+        /// are not scaled.
+        /// </summary>
+        [ValueRange(MinValue = 0)]
+        [PropertyMetadata(true, "Friendly Damage Scaler", "Damage", "Scalar applied to the damage this area of effect deals to friendly entities and to the caster.")]
+        public Real FriendlyDamageScaler
+        {
+            get => friendlyDamageScaler;
+            set => SetField(ref friendlyDamageScaler, value);
         }
 
         public AreaOfEffectAttributes()

@@ -9,4 +9,13 @@ namespace Carbon.Attributes
     public class ParameterizedTooltipAttributes
     {
     }
+
+    // The editor's registry of fields that hold references (for reference tracking while editing);
+    // the simulation reads no entry of it.
+    public static class ObjectReferencer
+    {
+        public static void AddReferenceBehavior<T>(string fieldName, string referencePath)
+        {
+        }
+    }
 }
