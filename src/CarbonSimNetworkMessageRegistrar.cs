@@ -11,21 +11,20 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static void Register(NetworkMessageFactory messageFactory)
 		{
+			// SimCommandsMessage is written against another version's command API and stays out of the build.
 			messageFactory.RegisterMessageType(SimChecksumMessage.ConstructMessage);
-			messageFactory.RegisterMessageType(SimCommandsMessage.ConstructMessage);
 			messageFactory.RegisterMessageType(SimPlayerDropMessage.ConstructMessage);
 			messageFactory.RegisterMessageType(SimRequestResendCommandsMessage.ConstructMessage);
 		}
 
 		/// <summary>
-		/// Deregister must remove the same four constructors that Register adds. Keep the two lists
+		/// Deregister must remove the same constructors that Register adds. Keep the two lists
 		/// in step when adding a message.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static void Deregister(NetworkMessageFactory messageFactory)
 		{
 			messageFactory.RemoveMessageType(SimChecksumMessage.ConstructMessage);
-			messageFactory.RemoveMessageType(SimCommandsMessage.ConstructMessage);
 			messageFactory.RemoveMessageType(SimPlayerDropMessage.ConstructMessage);
 			messageFactory.RemoveMessageType(SimRequestResendCommandsMessage.ConstructMessage);
 		}

@@ -57,8 +57,9 @@ namespace Carbon.Simulation
         protected override void OnEventReleased()
         {
             Entity = null;
-            // Release returns NextStage to Creation, not to the enum default.
-            NextStage = EntityLifetimeStage.Creation;
+            // Release returns NextStage to Instantiation, the stage an entity is created in, not to
+            // the enum default.
+            NextStage = EntityLifetimeStage.Instantiation;
         }
     }
 }

@@ -105,11 +105,12 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ValidateProjectileBlueprint(EntityBlueprint obj, ref string message)
         {
-            // A projectile blueprint must also carry TargetFilterAttributes.
+            // A projectile blueprint must also carry TargetFilterAttributes, through its
+            // TargetingAttributes element.
             bool hasProjectile = obj.ContainsType<ProjectileAttributes>();
             if (hasProjectile)
             {
-                var targetFilterCheck = obj.GetElementByType(typeof(TargetFilterAttributes));
+                var targetFilterCheck = obj.FindElement<TargetingAttributes>()?.TargetFilters?.Value;
                 if (targetFilterCheck == null)
                 {
                     message = message + " This entity blueprint has the projectile attributes but it doesn't have the target filter attributes";

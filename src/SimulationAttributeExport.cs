@@ -16,10 +16,10 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void RegisterExporters(AttributeCSVExporterService service)
         {
-            service.RegisterOrReplaceCSVExporter<EntityBlueprint, EntityBlueprintCSVExporter>();
+            // The whole-blueprint and production exporters read another version's data; they stay
+            // out of the build and are not registered.
             service.RegisterOrReplaceCSVExporter<MoverAttributes, MoverAttributesCSVExporter>();
             service.RegisterOrReplaceCSVExporter<SightAttributes, SightAttributesCSVExporter>();
-            service.RegisterOrReplaceCSVExporter<ProductionAttributes, ProductionAttributesCSVExporter>();
             service.RegisterOrReplaceCSVExporter<InventoryLoadoutAttributes, InventoryLoadoutAttributesCSVExporter>();
             service.RegisterOrReplaceCSVExporter<ArmorAttributes, ArmorAttributesCSVExporter>();
             service.RegisterOrReplaceCSVExporter<WeaponEntityArrayAttributes, WeaponEntityArrayAttributesCSVExporter>();

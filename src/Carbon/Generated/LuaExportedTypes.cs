@@ -16,8 +16,6 @@ namespace Carbon.Generated
 			{ "AIAttackNodeAttributes", typeof(AIAttackNodeAttributes) },
 			{ "AIMoveNodeAttributes", typeof(AIMoveNodeAttributes) },
 			{ "AbilityAttributes", typeof(AbilityAttributes) },
-			{ "AbilityCatalogueAttributes", typeof(AbilityCatalogueAttributes) },
-			{ "MemberAttributes", typeof(MemberAttributes) },
         };
     }
 }

@@ -16,8 +16,6 @@ namespace Carbon.Generated
 			{ typeof(AIAttackNodeAttributes), new PoolConfiguration(PoolScopeOptions.PerThread, 64) },
 			{ typeof(AIMoveNodeAttributes), new PoolConfiguration(PoolScopeOptions.PerThread, 64) },
 			{ typeof(AbilityAttributes), new PoolConfiguration(PoolScopeOptions.PerThread, 64) },
-			{ typeof(AbilityCatalogueAttributes), new PoolConfiguration(PoolScopeOptions.PerThread, 64) },
-			{ typeof(MemberAttributes), new PoolConfiguration(PoolScopeOptions.PerThread, 64) },
 	    };
     }
 }
