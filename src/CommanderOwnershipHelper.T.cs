@@ -18,5 +18,14 @@ namespace Carbon.Simulation
         {
             return entity.TryGetComponent(out CommanderOwnership<TEntity> ownership) ? ownership.CommanderEntity : Entity<TEntity>.None;
         }
+
+        /// <summary>
+        /// Whether the commander owns the entity; an entity no commander owns is owned by none.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool EntityIsOwnedByCommander(Entity<TEntity> entity, Entity<TEntity> commander)
+        {
+            return entity.TryGetComponent(out CommanderOwnership<TEntity> ownership) && ownership.CommanderEntity == commander;
+        }
     }
 }
