@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Carbon.Core.Events;
@@ -7,6 +8,7 @@ using Carbon.Core.IO.Streams;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Services;
 using Carbon.Simulation.Commands;
+using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
@@ -112,12 +114,58 @@ namespace Carbon.Simulation
             }
 
             /// <summary>
-            /// The game starts: commands that need a started game are accepted from now on, and
-            /// the controller's tick thread starts advancing frames once the start is posted.
+            /// The game starts: the teams of the level's start locations, one commander per player
+            /// slot (the local one becomes the local commander, AI ones are announced to the AI),
+            /// the slots' starting entities and the level's placed entities are created; then
+            /// commands that need a started game are accepted, and the controller's tick thread
+            /// starts advancing frames once the start is posted.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Bootstrap()
             {
+                InitializeStartComponentPools();
+                var level = mContext.Get<LevelAttributes>();
+                var teamMap = mContext.Get<TeamMap>();
+                SlotStart[] starts = GetSlotStarts(Settings.PlayerLoadouts, level);
+
+                CreateTeams(starts, teamMap);
+                int localSlot = -1;
+                for (int i = 0; i < starts.Length; ++i)
+                {
+                    starts[i].Commander = CreateCommander(ref starts[i], teamMap);
+                    // A slot without a network player is local on every machine, so the first
+                    // local slot a person plays gives the commands' commander.
+                    if (localSlot < 0 && starts[i].Loadout.PlayerType != PlayerType.AI && starts[i].Loadout.IsLocal(false))
+                    {
+                        localSlot = starts[i].Loadout.SlotID;
+                        LocalCommander = starts[i].Commander;
+                    }
+                }
+                Post(TeamInitializationCompleteEvent.GetEvent());
+
+                var slotCommanders = new List<CommanderInitializationInfo>(starts.Length);
+                for (int i = 0; i < starts.Length; ++i)
+                {
+                    slotCommanders.Add(GetInitializationInfo(starts[i]));
+                }
+                SlotCommandersInitializedEvent slotCommandersInitialized = SlotCommandersInitializedEvent.GetEvent(slotCommanders, level);
+                slotCommandersInitialized.LocalSlot = localSlot;
+                Post(slotCommandersInitialized);
+
+                for (int i = 0; i < starts.Length; ++i)
+                {
+                    if (starts[i].Loadout.PlayerType == PlayerType.AI)
+                    {
+                        Post(AICommanderCreatedEvent.GetEvent(starts[i].Commander, starts[i].Loadout.Roster.Faction));
+                    }
+                }
+
+                for (int i = 0; i < starts.Length; ++i)
+                {
+                    SpawnStartLoadout(starts[i]);
+                }
+                SpawnPlacedEntities(level, starts);
+
                 Post(GameStartEvent.GetEvent());
                 GameStarted = true;
             }

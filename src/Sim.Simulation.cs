@@ -46,9 +46,12 @@ namespace Carbon.Simulation
             {
                 var initializers = new Dictionary<Type, List<EntityInitializer<Sim>>>
                 {
+                    { typeof(AbilityOrdersAttributes), new List<EntityInitializer<Sim>> { AbilityOrdersInitializer.Initializer } },
+                    { typeof(AdjacencyAttributes), new List<EntityInitializer<Sim>> { AdjacencyInitializer.CreateInitializer(this) } },
                     { typeof(AggroAttributes), new List<EntityInitializer<Sim>> { AggroInitializer.Initializer } },
                     { typeof(AggroReactionAttributes), new List<EntityInitializer<Sim>> { AggroReactionInitializer.Initializer } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
+                    { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
                 };

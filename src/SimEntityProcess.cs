@@ -165,6 +165,12 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnEntityPreInitialize(Entity<Sim> entity, SimCreationPayload descriptor)
         {
+            // An entity made for a commander is owned by it.
+            if (descriptor.CommanderEntity.IsValid)
+            {
+                entity.AddComponent(CommanderOwnership<Sim>.Reserve(descriptor.CommanderEntity));
+            }
+
             // Entities without a parent get no Position3DModel here.
             if (descriptor.ParentEntity.IsValid == false)
             {

@@ -17,8 +17,8 @@ namespace Carbon.Simulation
     {
         public TeamAttributes Attributes;
 
-        private readonly Collection<Entity<TEntity>> mTeamCommanders;
-        public readonly Collection<Entity<TEntity>> ActiveCommanders;
+        private readonly Collection<Entity<TEntity>> mTeamCommanders = new Collection<Entity<TEntity>>();
+        public readonly Collection<Entity<TEntity>> ActiveCommanders = new Collection<Entity<TEntity>>();
 
         private ParticipationStatus mCurrentParticipationStatus;
 

@@ -6,6 +6,7 @@ using Xunit;
 namespace Carbon.Simulation.Tests
 {
     // Starts a session through the example host.
+    [Collection(ExampleHostCollection.Name)]
     public class StartSessionTests
     {
         [Fact]
