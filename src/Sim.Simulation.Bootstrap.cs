@@ -109,13 +109,19 @@ namespace Carbon.Simulation
 
             /// <summary>
             /// The slot's commander is made from the blueprint of its roster's commander and
-            /// carries the slot's player data; it joins its team and is announced.
+            /// carries the slot's player data; it joins its team and is announced. A roster that
+            /// names no commander blueprint leaves the slot without a commander.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             private Entity<Sim> CreateCommander(ref SlotStart start, TeamMap teamMap)
             {
                 PlayerLoadoutRosterItem rosterCommander = start.Loadout.Roster.Commander;
                 EntityBlueprint blueprint = rosterCommander.BlueprintItem ?? AttributeDB.GetObject<EntityBlueprint>(rosterCommander.ItemID);
+                if (blueprint == null)
+                {
+                    return Entity<Sim>.None;
+                }
+
                 Entity<Sim> commanderEntity = MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
                 {
                     Label = blueprint.Name,
@@ -148,7 +154,7 @@ namespace Carbon.Simulation
                 {
                     ControllingPlayerID = start.Loadout.NetworkPlayerID,
                     SlotIndex = start.Loadout.SlotID,
-                    SlotFilled = true,
+                    SlotFilled = start.Commander.IsValid,
                     TeamAttributes = start.Team,
                     SlotAttributes = start.LevelSlot?.SlotAttributes?.Resolved,
                     MetagameSerializedData = start.Loadout.MetagameSerializedData,
@@ -166,7 +172,7 @@ namespace Carbon.Simulation
             private void SpawnStartLoadout(SlotStart start)
             {
                 PlayerSpawnLoadout loadout = start.StartLocation?.Loadout?.Resolved;
-                if (loadout?.StartingEntities == null)
+                if (loadout?.StartingEntities == null || !start.Commander.IsValid)
                 {
                     return;
                 }

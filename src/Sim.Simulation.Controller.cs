@@ -135,7 +135,7 @@ namespace Carbon.Simulation
                     starts[i].Commander = CreateCommander(ref starts[i], teamMap);
                     // A slot without a network player is local on every machine, so the first
                     // local slot a person plays gives the commands' commander.
-                    if (localSlot < 0 && starts[i].Loadout.PlayerType != PlayerType.AI && starts[i].Loadout.IsLocal(false))
+                    if (localSlot < 0 && starts[i].Commander.IsValid && starts[i].Loadout.PlayerType != PlayerType.AI && starts[i].Loadout.IsLocal(false))
                     {
                         localSlot = starts[i].Loadout.SlotID;
                         LocalCommander = starts[i].Commander;
@@ -154,7 +154,7 @@ namespace Carbon.Simulation
 
                 for (int i = 0; i < starts.Length; ++i)
                 {
-                    if (starts[i].Loadout.PlayerType == PlayerType.AI)
+                    if (starts[i].Commander.IsValid && starts[i].Loadout.PlayerType == PlayerType.AI)
                     {
                         Post(AICommanderCreatedEvent.GetEvent(starts[i].Commander, starts[i].Loadout.Roster.Faction));
                     }
