@@ -113,7 +113,7 @@ namespace Carbon.Simulation
             /// names no commander blueprint leaves the slot without a commander.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            private Entity<Sim> CreateCommander(ref SlotStart start, TeamMap teamMap)
+            private Entity<Sim> CreateCommander(SlotStart start, TeamMap teamMap)
             {
                 PlayerLoadoutRosterItem rosterCommander = start.Loadout.Roster.Commander;
                 EntityBlueprint blueprint = rosterCommander.BlueprintItem ?? AttributeDB.GetObject<EntityBlueprint>(rosterCommander.ItemID);

@@ -132,7 +132,7 @@ namespace Carbon.Simulation
                 int localSlot = -1;
                 for (int i = 0; i < starts.Length; ++i)
                 {
-                    starts[i].Commander = CreateCommander(ref starts[i], teamMap);
+                    starts[i].Commander = CreateCommander(starts[i], teamMap);
                     // A slot without a network player is local on every machine, so the first
                     // local slot a person plays gives the commands' commander.
                     if (localSlot < 0 && starts[i].Commander.IsValid && starts[i].Loadout.PlayerType != PlayerType.AI && starts[i].Loadout.IsLocal(false))
