@@ -48,7 +48,6 @@ namespace CarbonSimulationExample
             mContext.Use(new DebugDraw());
             mContext.Use<IAsynchronousEventSystem>(new PresentationEvents(mEventsSeen));
             mContext.Use(new PlayerSlotManager());
-            mContext.Use(new TeamMap());
             mContext.Use<ISimulationMetrics>(new HostMetrics());
             mContext.Use<ISimControllerMetrics>(new HostMetrics());
             mContext.Use<IUserActionMetrics>(new HostMetrics());
