@@ -28,6 +28,7 @@ namespace CarbonSimulationExample
     public sealed class ExampleHost
     {
         private readonly ServiceContext mContext = new ServiceContext();
+        private readonly ServiceContext mSlotContext = new ServiceContext();
         private readonly ConcurrentQueue<string> mEventsSeen = new ConcurrentQueue<string>();
 
         public ExampleHost(string dataFolder)
@@ -47,7 +48,7 @@ namespace CarbonSimulationExample
             mContext.Use(new ScopeBasedProfiler<SimProfilerCategory>());
             mContext.Use(new DebugDraw());
             mContext.Use<IAsynchronousEventSystem>(new PresentationEvents(mEventsSeen));
-            mContext.Use(new PlayerSlotManager());
+            mContext.Use(Slots);
             mContext.Use<ISimulationMetrics>(new HostMetrics());
             mContext.Use<ISimControllerMetrics>(new HostMetrics());
             mContext.Use<IUserActionMetrics>(new HostMetrics());
@@ -66,6 +67,7 @@ namespace CarbonSimulationExample
         public AttributeDatabase Database { get; }
         public LocalSession Session { get; }
         public SimController Controller { get; }
+        public PlayerSlotManager Slots { get; } = new PlayerSlotManager();
         public IFrameController Frames => Controller;
 
         /// <summary>
@@ -82,6 +84,10 @@ namespace CarbonSimulationExample
         {
             mContext.SetUp();
             Controller.PrimeSimulation();
+            // The slot manager follows the slots on the simulation's events from the start on.
+            mSlotContext.Use((IEventSystem)Controller.SimEventSystem);
+            mSlotContext.AddSubsystem(Slots);
+            mSlotContext.SetUp();
             Controller.SimEventSystem.AddHandler<GameStartEvent>(e => mEventsSeen.Enqueue(nameof(GameStartEvent)));
             Controller.SimEventSystem.AddHandler<SimLifetimeStageEvent>(e => mEventsSeen.Enqueue($"{nameof(SimLifetimeStageEvent)} -> {e.NewStage}"));
             Controller.BeginSimulation();
@@ -104,6 +110,7 @@ namespace CarbonSimulationExample
         public void Stop()
         {
             Controller.EndSimulation();
+            mSlotContext.TearDown();
             mContext.TearDown();
         }
 

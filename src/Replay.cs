@@ -29,6 +29,9 @@ namespace Carbon.Simulation
         private Stream mActiveStream;
         private BinaryStreamWriter mActiveWriter;
         private readonly Func<int, string> mFileNameGenerator;
+        // Where the record count follows the header, and the records written so far.
+        private long mRecordCountPosition;
+        private int mRecordCount;
 
         private string _filename; // Path name
         private string _replayName;
@@ -48,6 +51,14 @@ namespace Carbon.Simulation
         /// this reads false.
         /// </summary>
         public bool IsWriting => mActiveWriter != null && mActiveStream != null;
+
+        /// <summary>
+        /// The generator names the replay's file; its argument is the attempt, for a taken name.
+        /// </summary>
+        public Replay(Func<int, string> fileNameGenerator)
+        {
+            mFileNameGenerator = fileNameGenerator;
+        }
 
 
         public bool Exists()
@@ -229,6 +240,10 @@ namespace Carbon.Simulation
             if (IsWriting)
             {
                 mActiveWriter.WriteObject(Header);
+                // The record count follows the header; EndWrite fills it in.
+                mRecordCountPosition = mActiveStream.Position;
+                mRecordCount = 0;
+                mActiveWriter.WriteInt32(0);
             }
         }
 
@@ -249,6 +264,7 @@ namespace Carbon.Simulation
                 mActiveWriter.WriteUInt32(forFrame.Absolute);
                 mActiveWriter.WriteUInt32(checksum);
                 mActiveWriter.WriteObjectCollection(commands);
+                ++mRecordCount;
 
                 // We're done successfully
                 return true;
@@ -274,6 +290,9 @@ namespace Carbon.Simulation
             // Begin dispatch of the local stream
             if (IsWriting)
             {
+                mActiveStream.Position = mRecordCountPosition;
+                mActiveWriter.WriteInt32(mRecordCount);
+                mActiveStream.Seek(0, SeekOrigin.End);
                 // The serializer is finished before the stream it writes to is disposed.
                 SerializationTypes<BinaryStreamWriter>.Instance.EndWrite(ref mActiveWriter);
                 mActiveStream.Dispose();

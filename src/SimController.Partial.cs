@@ -66,6 +66,7 @@ namespace Carbon.Simulation
 
         /// <summary>
         /// Without peers the local channel's frames count as received as soon as they are due:
+        /// none before the game has started, so the tick thread waits for the start;
         /// once the game has started and the simulation has caught up, its next frame is pushed to
         /// the history as a local frame and becomes the current frame, which the interactive
         /// advance then simulates.
@@ -73,6 +74,12 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ReceiveLocalFrame()
         {
+            // Until the game has started there is no frame to simulate: the thread waits for the
+            // start (or the end) at the recovery pace instead of ticking nothing.
+            while (!mSim.GameStarted && !mSim.IsSimulationOver && !mSim.HasExceptionHappened)
+            {
+                mCommandBuffer.Wait((int)mSimTickPeriodMS);
+            }
             if (mSession.IsMultiplayerSession || Paused || !mSim.GameStarted || mCurrentFrame > mSim.SimHead)
             {
                 return;

@@ -151,6 +151,7 @@ namespace Carbon.Simulation
 
         private readonly Checksum                                             mSimChecksum;
         private readonly SessionGameMessageHandler                            mMessageHandler;
+        private Thread                                                        mTickThread;
 
         public void PrimeSimulation()
         {
@@ -918,7 +919,8 @@ namespace Carbon.Simulation
             this.mTickStopwatch = System.Diagnostics.Stopwatch.StartNew();
             // The sim thread starts before the last fields below are set, so Tick can observe the
             // earlier values.
-            new Thread(Tick).Start();
+            this.mTickThread = new Thread(Tick) { Name = kSimTickThreadName };
+            this.mTickThread.Start();
             this.mLastTickResult = SimControllerResultType.OK;
             this.mLastTick = this.mTickStopwatch.ElapsedTicks;
             this.mIdleBegin = this.mLastTick;
@@ -928,6 +930,8 @@ namespace Carbon.Simulation
         {
             this.mExternalEventSystem.Unsubscribe<GameOverEvent>(new EventConsumer<GameOverEvent>(this.GameOverEventHandler));
             this.mExternalEventSystem = (IAsynchronousEventSystem)null;
+            // The tick thread reads the simulation until its loop ends, so it is joined first.
+            this.mTickThread.Join(kTaskJoinMilliseconds);
             this.mSim.TearDown();
             this.mSim = null;
             this.mSession.IChiefNetworkMessageDispatcher.TransportExceptionEvent = this.mSession.IChiefNetworkMessageDispatcher.TransportExceptionEvent - new TransportExceptionHandler(this.OnReplicationException);
@@ -1005,6 +1009,16 @@ namespace Carbon.Simulation
           SlotCommandersInitializedEvent ev)
         {
             this.mLocalSlot = ev.LocalSlot;
+            int slotCount = 0;
+            foreach (Carbon.Simulation.Data.CommanderInitializationInfo info in ev.SlotInitializedCommanders)
+                slotCount = System.Math.Max(slotCount, info.SlotIndex + 1);
+            this.mControlMap = new Entity<Sim>[slotCount];
+            this.mNetworkPlayerIDMap = new NetworkPlayerID[slotCount];
+            foreach (Carbon.Simulation.Data.CommanderInitializationInfo info in ev.SlotInitializedCommanders)
+            {
+                this.mControlMap[info.SlotIndex] = info.CommanderEntity;
+                this.mNetworkPlayerIDMap[info.SlotIndex] = info.ControllingPlayerID;
+            }
             this.mEventSystem.Publish(new LocalSlotChangedEvent(this.mLocalSlot));
         }
 

@@ -1,12 +1,15 @@
 // Stands in for the absent engine: writes whole objects. A stream-serializable object goes as its type
-// name and its own bytes, an array as a count and its elements, anything else as a JSON string.
+// name and its own bytes, an array as a count and its elements, anything else as a JSON string of its
+// public instance fields and properties (not its static ones, which may hold an instance of the same type).
 using System;
-using LitJson;
+using System.Text.Json;
 
 namespace Carbon.Core.IO.Streams
 {
     internal static class BinaryObjectSerializer
     {
+        private static readonly JsonSerializerOptions sJsonOptions = new JsonSerializerOptions { IncludeFields = true };
+
         public static void Write(BinaryStreamWriter writer, object value)
         {
             if (value is IBinaryStreamSerializable serializable)
@@ -25,7 +28,7 @@ namespace Carbon.Core.IO.Streams
             }
             else
             {
-                writer.WriteString(JsonMapper.ToJson(value));
+                writer.WriteString(JsonSerializer.Serialize(value, value.GetType(), sJsonOptions));
             }
         }
 
@@ -58,7 +61,7 @@ namespace Carbon.Core.IO.Streams
                 }
                 return array;
             }
-            return JsonMapper.ToObject(reader.ReadString(), type);
+            return JsonSerializer.Deserialize(reader.ReadString(), type, sJsonOptions);
         }
     }
 }
