@@ -50,6 +50,13 @@ namespace Carbon.Simulation
 
         private AbilityAttributes mAttributes;
 
+        public Ability()
+        {
+            ActiveStatefulEventTriggers = new Collection<StatefulEventTriggerActionRecord<AbilityStatefulEventTrigger, AbilityTriggerEventID>>();
+            InUseCastInput = new AbilityCastInput();
+            MostRecentCastInput = new AbilityCastInput();
+        }
+
         public AbilityAttributes Attributes
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

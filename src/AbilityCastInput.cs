@@ -34,6 +34,12 @@ namespace Carbon.Simulation
 		private Entity<Sim> mIssuingCommander;
 		private ID<IAbilityOrderID> mAbilityOrderID;
 
+		public AbilityCastInput()
+		{
+			Targets = new Collection<Target<Sim>>(AbilityOrderBase.kMaxTargetsPerAbilityOrder);
+			ActivationInvoices = new Collection<InventoryInvoice<Sim>>();
+		}
+
 		/// <summary>
 		/// Whether or not this object is valid. Valid instances are objects that
 		/// have been successfully filled with data, signalling that the ability

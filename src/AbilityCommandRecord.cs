@@ -24,5 +24,11 @@ namespace Carbon.Simulation
         /// </summary>
         public AbilityOrderInitialisedDelegate OnAbilityOrderInitialised;
         public AbilityOrderFulfilledDelegate OnAbilityOrderFulfilled;
+
+        public AbilityCommandRecord()
+        {
+            CasterEntities = new Collection<Entity<Sim>>();
+            Targets = new Collection<Target<Sim>>(AbilityOrderBase.kMaxTargetsPerAbilityOrder);
+        }
     }
 }

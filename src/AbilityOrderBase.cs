@@ -40,9 +40,27 @@ namespace Carbon.Simulation
 
         public AbilityOrderFulfillmentStatus CompletedStatus;
 
+        protected AbilityOrderBase()
+        {
+            IssuedToEntities = new Collection<Entity<Sim>>();
+            Targets = new Collection<Target<Sim>>(kMaxTargetsPerAbilityOrder);
+        }
+
+        /// <summary>
+        /// Resets every field so that an order taken again from the pool carries nothing of its
+        /// previous use.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Release()
         {
+            AbilityOrderID = default;
+            IssuingCommander = default;
+            Ability = null;
+            ActivationGroupOwner = default;
+            OnAbilityOrderFulfilled = null;
+            IssuedToEntities.Clear();
+            Targets.Clear();
+            CompletedStatus = AbilityOrderFulfillmentStatus.None;
         }
     }
 }

@@ -65,35 +65,59 @@ namespace Carbon.Simulation {
         /// </summary>
         static StackPool<AbilityOrder> sAbilityOrderPool;
 
+        /// <summary>
+        /// Source of the IDs the reserved orders carry; restarted with the order pool so a session
+        /// numbers its orders from 1 the same way on every machine.
+        /// </summary>
+        static int sLastAbilityOrderID;
+
         public AbilityOrdersAttributes Attributes {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get {
-                throw null;
+                return mAttributes;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             private set {
-                throw null;
+                mAttributes = value;
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void InitializePooledComponentID(EntitySystem<Sim> entitySystem, PoolManager componentPools) {
-            throw null;
+        [System.Obsolete("Parameterless constructor required for pooling; not intended for use from code.")]
+        public AbilityOrdersComponent() {
+            OrderQueue = new Collection<AbilityOrder>(kExpectedOrderCount);
+            ActiveOrderStack = new Collection<AbilityOrder>(kExpectedActiveOrderCount);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void ShutdownPooledComponentID() {
-            throw null;
+        public static new void InitializePooledComponentID(EntitySystem<Sim> entitySystem, PoolManager componentPools) {
+            PooledComponentBase<Sim, AbilityOrdersComponent>.InitializePooledComponentID(entitySystem, componentPools);
+            InitializeAbilityOrderPool();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static new void ShutdownPooledComponentID() {
+            ShutdownAbilityOrderPool();
+            PooledComponentBase<Sim, AbilityOrdersComponent>.ShutdownPooledComponentID();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AbilityOrdersComponent Reserve(AbilityOrdersAttributes attributes) {
-            throw null;
+            AbilityOrdersComponent component = Reserve();
+            component.Attributes = attributes;
+            component.ExecutionState = AbilityOrdersExecutionState.ExecutingAutomaticGoal;
+            return component;
         }
 
+        /// <summary>
+        /// The orders themselves are shared with the other casters of their activation group, so
+        /// they are not released here: the processor takes each entity off its orders first.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased() {
-            throw null;
+            mAttributes = null;
+            OrderQueue.Clear();
+            ActiveOrderStack.Clear();
+            ExecutionState = AbilityOrdersExecutionState.ExecutingAutomaticGoal;
         }
 
         /// <summary>
@@ -102,34 +126,57 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetChecksum() {
-            throw null;
+            unchecked {
+                int checksum = (int)ExecutionState;
+                checksum = checksum * 31 + OrderQueue.Count;
+                for (int i = 0, iend = OrderQueue.Count; i < iend; ++i) {
+                    checksum = checksum * 31 + OrderQueue[i].AbilityOrderID.GetChecksum();
+                }
+                checksum = checksum * 31 + ActiveOrderStack.Count;
+                for (int i = 0, iend = ActiveOrderStack.Count; i < iend; ++i) {
+                    checksum = checksum * 31 + ActiveOrderStack[i].AbilityOrderID.GetChecksum();
+                }
+                return checksum;
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void InitializeAbilityOrderPool() {
-            throw null;
+            sAbilityOrderPool = new StackPool<AbilityOrder>(kAbilityOrderPoolSize, kAbilityOrderPoolGrowth);
+            sLastAbilityOrderID = 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void ShutdownAbilityOrderPool() {
-            throw null;
+            sAbilityOrderPool = null;
         }
 
         /// <summary>
         /// Takes an order from the shared static pool; it must go back through ReleaseAbilityOrder,
-        /// not be dropped, or the pool keeps growing.
+        /// not be dropped, or the pool keeps growing. The order gets a new ID and the command's
+        /// commander, ability, targets and fulfilment callback; the processor lists the casters it
+        /// is issued to.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AbilityOrder ReserveAbilityOrder(
             AbilityCommandRecord abilityCommandRecord,
             Entity<Sim> activationGroupOwner
         ) {
-            throw null;
+            AbilityOrder abilityOrder = sAbilityOrderPool.Reserve();
+            abilityOrder.AbilityOrderID = new ID<IAbilityOrderID>(++sLastAbilityOrderID);
+            abilityOrder.IssuingCommander = abilityCommandRecord.IssuingCommander;
+            abilityOrder.Ability = abilityCommandRecord.Ability;
+            abilityOrder.ActivationGroupOwner = activationGroupOwner;
+            abilityOrder.OnAbilityOrderFulfilled = abilityCommandRecord.OnAbilityOrderFulfilled;
+            abilityOrder.Targets.AddRange(abilityCommandRecord.Targets);
+            abilityOrder.CompletedStatus = AbilityOrderFulfillmentStatus.None;
+            return abilityOrder;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ReleaseAbilityOrder(AbilityOrder abilityOrder) {
-            throw null;
+            abilityOrder.Release();
+            sAbilityOrderPool.Release(abilityOrder);
         }
 
     }

@@ -9,14 +9,15 @@ using Carbon.Simulation.Data;
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Entry point for setting up ability orders on an entity from its blueprint element; the body
-    /// is empty, so calling it changes nothing.
+    /// Entry point for setting up ability orders on an entity from its blueprint element: the
+    /// entity gets an AbilityOrdersComponent over its AbilityOrdersAttributes.
     /// </summary>
     public class AbilityOrdersInitializer
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
         {
+            entity.AttachComponent(AbilityOrdersComponent.Reserve((AbilityOrdersAttributes)attributes));
         }
     }
 }

@@ -81,18 +81,58 @@ namespace Carbon.Simulation {
         static bool sSkipAssertDefaultGoalTypes;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        static AbilityOrdersProcessor() {
+            sAbilityOrdersLabel = new Name(nameof(AbilityOrdersComponent));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AbilityOrdersProcessor()
+            : base(SimProfilerCategory.Abilities, nameof(AbilityOrdersProcessor)) {
+            mCastersForActivationGroupScratchpad = new Collection<Entity<Sim>>(AbilityOrderBase.kMaxEntitiesPerAbilityOrder);
+            mAbilityCommandQueue = new Collection<AbilityCommandRecord>(kExpectedAbilityCommandQueueSize);
+            mCancelRequestQueue = new Collection<CancelAbilityOrderRequestRecord>(kExpectedCancelRequestQueueSize);
+            mInventoryInvoiceScratchpad = new Carbon.Core.Collections.Collection<InventoryInvoice<Sim>>();
+            mProcessAbilityOrdersDelegate = ProcessAbilityOrders;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord) {
-            throw null;
+            // Commands and cancels buffered since the last step are applied before any entity is
+            // processed, commands first.
+            ProcessAbilityCommandQueue();
+            ProcessCancelRequestQueue();
+            entityProcess.EntitySystem.Query().HasAll<AbilityOrdersComponent>().Do(mProcessAbilityOrdersDelegate, entityProcess, consistencyRecord);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess) {
-            throw null;
+            mEntityProcess = entityProcess;
+            mAbilityCommandRecordPool = new Carbon.Core.Pooling.StackPool<AbilityCommandRecord>(kExpectedAbilityCommandQueueSize);
+            AbilityOrdersComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+
+            entityProcess.AddHandler<EnqueueAbilityOrderEvent>(EnqueueAbilityOrderEventHandler);
+            entityProcess.AddHandler<CancelAbilityOrderRequestEvent>(CancelAbilityOrderRequestEventHandler);
+            entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            entityProcess.AddHandler<AbilityRemovedEvent>(AbilityRemovedEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess) {
-            throw null;
+            entityProcess.RemoveHandler<EnqueueAbilityOrderEvent>(EnqueueAbilityOrderEventHandler);
+            entityProcess.RemoveHandler<CancelAbilityOrderRequestEvent>(CancelAbilityOrderRequestEventHandler);
+            entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            entityProcess.RemoveHandler<AbilityRemovedEvent>(AbilityRemovedEventHandler);
+
+            for (int i = 0; i < mAbilityCommandQueue.Count; ++i)
+            {
+                ReleaseAbilityCommandRecord(mAbilityCommandQueue[i]);
+            }
+            mAbilityCommandQueue.Clear();
+            mCancelRequestQueue.Clear();
+
+            AbilityOrdersComponent.ShutdownPooledComponentID();
+            mAbilityCommandRecordPool = null;
+            mEntityProcess = null;
         }
 
         /// <summary>
@@ -100,12 +140,76 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         void ProcessAbilityCommandQueue() {
-            throw null;
+            // Counted on every pass: a callback of an order may post a new command, which is then
+            // applied in this same step.
+            for (int i = 0; i < mAbilityCommandQueue.Count; ++i)
+            {
+                AbilityCommandRecord abilityCommandRecord = mAbilityCommandQueue[i];
+
+                PopulateCastersForAbility(abilityCommandRecord, mCastersForActivationGroupScratchpad);
+                if (mCastersForActivationGroupScratchpad.Count > 0)
+                {
+                    AssignAbilityOrderToCasters(abilityCommandRecord, mCastersForActivationGroupScratchpad);
+                }
+                mCastersForActivationGroupScratchpad.Clear();
+
+                mEntityProcess.Post(AbilityCommandRecordProcessedEvent.GetEvent(abilityCommandRecord.CasterEntities));
+                ReleaseAbilityCommandRecord(abilityCommandRecord);
+            }
+            mAbilityCommandQueue.Clear();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessCancelRequestQueue() {
-            throw null;
+            for (int i = 0; i < mCancelRequestQueue.Count; ++i)
+            {
+                CancelAbilityOrderRequestRecord request = mCancelRequestQueue[i];
+                Entity<Sim> entity = request.CasterEntity;
+                if (!entity.IsAlive || !entity.TryGetComponent(out AbilityOrdersComponent abilityOrders))
+                {
+                    continue;
+                }
+
+                bool cancelActive = (request.OrderStatusFilter & AbilityOrderStatusFilter.Active) != 0;
+                bool cancelQueued = (request.OrderStatusFilter & AbilityOrderStatusFilter.Queued) != 0;
+
+                // A request names an ability or one order ID; naming neither cancels every order
+                // the filter selects.
+                if (request.AbilityToCancel != null)
+                {
+                    if (cancelActive)
+                    {
+                        StopActiveOrdersForAbility(entity, abilityOrders, request.AbilityToCancel, request.CanStopUninterruptibleAbilities);
+                    }
+                    if (cancelQueued)
+                    {
+                        CancelQueuedOrdersForAbility(entity, abilityOrders, request.AbilityToCancel);
+                    }
+                }
+                else if (request.AbilityIDToCancel.IsValid())
+                {
+                    if (cancelActive)
+                    {
+                        StopActiveOrder(entity, abilityOrders, request.AbilityIDToCancel, request.CanStopUninterruptibleAbilities);
+                    }
+                    if (cancelQueued)
+                    {
+                        CancelQueuedOrderForAbilityOrderID(entity, abilityOrders, request.AbilityIDToCancel);
+                    }
+                }
+                else
+                {
+                    if (cancelActive)
+                    {
+                        StopActiveOrders(entity, abilityOrders, request.CanStopUninterruptibleAbilities);
+                    }
+                    if (cancelQueued)
+                    {
+                        ClearOrderQueue(entity, abilityOrders);
+                    }
+                }
+            }
+            mCancelRequestQueue.Clear();
         }
 
 
@@ -115,27 +219,82 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessAbilityOrders(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord) {
-            throw null;
+            AbilityOrdersComponent abilityOrders = entity.GetComponent<AbilityOrdersComponent>();
+
+            // The caster's runtime ability record (Ability) lives in its ability collection, which
+            // this build does not have, so orders are run here without one (null): an active order
+            // ends when it is reported fulfilled or cancelled, and it is not cast from here.
+            for (int i = abilityOrders.ActiveOrderStack.Count - 1; i >= 0; --i)
+            {
+                AbilityOrder abilityOrder = abilityOrders.ActiveOrderStack[i];
+                if (OrderIsCompleteForEntity(entity, abilityOrder))
+                {
+                    StopActiveOrderForEntity(entity, abilityOrder, null, abilityOrders.ActiveOrderStack.Count == 1);
+                }
+            }
+
+            // With nothing running, the oldest queued order starts.
+            if (abilityOrders.ActiveOrderStack.Count == 0 && abilityOrders.OrderQueue.Count > 0)
+            {
+                AbilityOrder nextOrder = abilityOrders.OrderQueue.DequeueHead();
+                StartOrderForEntity(entity, null, abilityOrders, nextOrder);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void EnqueueAbilityOrderEventHandler(EnqueueAbilityOrderEvent ev) {
-            throw null;
+            // The event's collections are copied into a pooled record: the event goes back to its
+            // pool once handled.
+            mAbilityCommandQueue.Add(ReserveAbilityCommandRecord(
+                ev.IssuingCommander,
+                ev.Ability,
+                ev.CasterEntities,
+                ev.Targets,
+                ev.QueueOption,
+                ev.OnAbilityOrderFulfilled,
+                ev.OnAbilityOrderInitialised));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void CancelAbilityOrderRequestEventHandler(CancelAbilityOrderRequestEvent ev) {
-            throw null;
+            for (int i = 0; i < ev.CasterEntities.Count; ++i)
+            {
+                mCancelRequestQueue.Add(new CancelAbilityOrderRequestRecord(
+                    ev.CasterEntities[i],
+                    ev.AbilityToCancel,
+                    ev.AbilityOrderIDToCancel,
+                    ev.OrderStatusFilter,
+                    ev.CanStopUninterruptibleAbilities));
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev) {
-            throw null;
+            // An entity being shut down drops every order, uninterruptible ones included, so no
+            // order keeps listing it.
+            if (ev.NewStage != EntityLifetimeStage.Shutdown)
+            {
+                return;
+            }
+            Entity<Sim> entity = ev.UpdatedEntity;
+            if (!entity.TryGetComponent(out AbilityOrdersComponent abilityOrders))
+            {
+                return;
+            }
+            StopActiveOrders(entity, abilityOrders, true);
+            ClearOrderQueue(entity, abilityOrders);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void AbilityRemovedEventHandler(AbilityRemovedEvent ev) {
-            throw null;
+            // A removed ability can no longer be cast, so its orders go whatever their state.
+            Entity<Sim> entity = ev.CasterEntity;
+            if (!entity.IsAlive || !entity.TryGetComponent(out AbilityOrdersComponent abilityOrders))
+            {
+                return;
+            }
+            StopActiveOrdersForAbility(entity, abilityOrders, ev.Ability, true);
+            CancelQueuedOrdersForAbility(entity, abilityOrders, ev.Ability);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -157,17 +316,49 @@ namespace Carbon.Simulation {
             AbilityOrderFulfilledDelegate onAbilityOrderFulfilled,
             AbilityOrderInitialisedDelegate onAbilityOrderInitialised
         ) {
-            throw null;
+            AbilityCommandRecord record = mAbilityCommandRecordPool.Reserve();
+            record.IssuingCommander = issuingCommander;
+            record.Ability = ability;
+            record.CasterEntities.AddRange(casterEntities);
+            record.Targets.AddRange(targets);
+            record.QueueOption = queueOption;
+            record.OnAbilityOrderFulfilled = onAbilityOrderFulfilled;
+            record.OnAbilityOrderInitialised = onAbilityOrderInitialised;
+            return record;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void ReleaseAbilityCommandRecord(AbilityCommandRecord record) {
-            throw null;
+            record.IssuingCommander = default;
+            record.Ability = null;
+            record.CasterEntities.Clear();
+            record.Targets.Clear();
+            record.QueueOption = default;
+            record.OnAbilityOrderFulfilled = null;
+            record.OnAbilityOrderInitialised = null;
+            mAbilityCommandRecordPool.Release(record);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void PopulateCastersForAbility(AbilityCommandRecord abilityCommandRecord, Collection<Entity<Sim>> castersForActivationGroupScratchpad) {
-            throw null;
+            // One activation group per command: the live casters that can take orders, each once,
+            // up to the per-order limit.
+            castersForActivationGroupScratchpad.Clear();
+            Collection<Entity<Sim>> casters = abilityCommandRecord.CasterEntities;
+            for (int i = 0; i < casters.Count; ++i)
+            {
+                if (castersForActivationGroupScratchpad.Count >= AbilityOrderBase.kMaxEntitiesPerAbilityOrder)
+                {
+                    break;
+                }
+                Entity<Sim> caster = casters[i];
+                if (caster.IsAlive
+                    && caster.HasComponent<AbilityOrdersComponent>()
+                    && !castersForActivationGroupScratchpad.Contains(caster))
+                {
+                    castersForActivationGroupScratchpad.Add(caster);
+                }
+            }
         }
 
         /// <summary>
@@ -176,12 +367,51 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool AssignAbilityOrderToCasters(AbilityCommandRecord abilityCommandRecord, Collection<Entity<Sim>> casters) {
-            throw null;
+            // The first caster owns the activation group.
+            AbilityOrder abilityOrder = AbilityOrdersComponent.ReserveAbilityOrder(abilityCommandRecord, casters[0]);
+
+            for (int i = 0; i < casters.Count; ++i)
+            {
+                Entity<Sim> caster = casters[i];
+                AbilityOrdersComponent abilityOrders = caster.GetComponent<AbilityOrdersComponent>();
+
+                // A caster whose queue is full does not take the order; replacing the queue needs
+                // room for one order.
+                int maxQueuedOrders = abilityOrders.Attributes.MaxNumberOfQueuedOrders;
+                bool hasRoom = abilityCommandRecord.QueueOption == OrderQueueOption.ClearAndEnqueue
+                    ? maxQueuedOrders > 0
+                    : abilityOrders.OrderQueue.Count < maxQueuedOrders;
+                if (!hasRoom)
+                {
+                    continue;
+                }
+
+                abilityOrder.IssuedToEntities.Add(caster);
+                EnqueueOrderForEntity(caster, abilityOrder, abilityCommandRecord.QueueOption);
+            }
+
+            if (abilityOrder.IssuedToEntities.Count == 0)
+            {
+                ReleaseAbilityOrder(abilityOrder);
+                return false;
+            }
+
+            abilityCommandRecord.OnAbilityOrderInitialised?.Invoke(abilityOrder);
+            mEntityProcess.Post(AbilityOrderCreatedEvent.GetEvent(
+                abilityOrder.AbilityOrderID,
+                abilityOrder.IssuingCommander,
+                abilityOrder.Ability,
+                abilityOrder.IssuedToEntities,
+                abilityOrder.Targets));
+            return true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool OrderIsCompleteForEntity(Entity<Sim> entity, AbilityOrder abilityOrder) {
-            throw null;
+            // Complete once the ability side has reported an outcome, or once the entity is no
+            // longer listed on the order.
+            return abilityOrder.CompletedStatus != AbilityOrderFulfillmentStatus.None
+                || !abilityOrder.IssuedToEntities.Contains(entity);
         }
 
 
@@ -191,12 +421,40 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         void EnqueueOrderForEntity(Entity<Sim> entity, AbilityOrder abilityOrder, OrderQueueOption queueOption) {
-            throw null;
+            AbilityOrdersComponent abilityOrders = entity.GetComponent<AbilityOrdersComponent>();
+            Collection<AbilityOrder> orderQueue = abilityOrders.OrderQueue;
+
+            switch (queueOption)
+            {
+                case OrderQueueOption.ClearAndEnqueue:
+                    ClearOrderQueue(entity, abilityOrders);
+                    orderQueue.Add(abilityOrder);
+                    break;
+                case OrderQueueOption.Push:
+                    // Every queued order moves back one place to free the front.
+                    orderQueue.Add(abilityOrder);
+                    for (int i = orderQueue.Count - 1; i > 0; --i)
+                    {
+                        orderQueue[i] = orderQueue[i - 1];
+                    }
+                    orderQueue[0] = abilityOrder;
+                    break;
+                default:
+                    orderQueue.Add(abilityOrder);
+                    break;
+            }
+
+            OnAbilityOrderStatusChanged(entity, abilityOrder, AbilityOrderStatus.Queued);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void UpdateAbilityOrdersExecutionState(Entity<Sim> entity, AbilityOrdersComponent abilityOrders, AbilityOrdersExecutionState toState) {
-            throw null;
+            if (abilityOrders.ExecutionState == toState)
+            {
+                return;
+            }
+            abilityOrders.ExecutionState = toState;
+            OnAbilityOrdersExecutionStateChanged(entity, toState);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -206,7 +464,10 @@ namespace Carbon.Simulation {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool StartOrderForEntity(Entity<Sim> entity, Ability abilityToCast, AbilityOrdersComponent abilityOrders, AbilityOrder abilityOrder) {
-            throw null;
+            abilityOrders.ActiveOrderStack.Add(abilityOrder);
+            UpdateAbilityOrdersExecutionState(entity, abilityOrders, AbilityOrdersExecutionState.ExecutingAbilityOrder);
+            OnAbilityOrderStatusChanged(entity, abilityOrder, AbilityOrderStatus.Started);
+            return true;
         }
 
         /// <summary>
@@ -236,7 +497,13 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         void StopActiveOrderForEntity(Entity<Sim> entity, AbilityOrder abilityOrder, Ability abilityToCast, bool isLastActiveOrder) {
-            throw null;
+            AbilityOrdersComponent abilityOrders = entity.GetComponent<AbilityOrdersComponent>();
+            abilityOrders.ActiveOrderStack.Remove(abilityOrder);
+            if (isLastActiveOrder)
+            {
+                UpdateAbilityOrdersExecutionState(entity, abilityOrders, AbilityOrdersExecutionState.ExecutingAutomaticGoal);
+            }
+            RemoveEntityFromOrder(entity, abilityOrder, AbilityOrderStatus.Stopped);
         }
 
         /// <summary>
@@ -245,12 +512,23 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         void CancelOrderForEntity(Entity<Sim> entity, AbilityOrder abilityOrder, bool broadcastChanges = true) {
-            throw null;
+            entity.GetComponent<AbilityOrdersComponent>().OrderQueue.Remove(abilityOrder);
+            RemoveEntityFromOrder(entity, abilityOrder, AbilityOrderStatus.Cancelled, broadcastChanges);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void RemoveEntityFromOrder(Entity<Sim> entity, AbilityOrder abilityOrder, AbilityOrderStatus removalType, bool broadcastChanges = true) {
-            throw null;
+            abilityOrder.IssuedToEntities.Remove(entity);
+            if (broadcastChanges)
+            {
+                OnAbilityOrderStatusChanged(entity, abilityOrder, removalType);
+            }
+            // The order is shared by its activation group and goes back to the pool with the last
+            // entity it was issued to.
+            if (abilityOrder.IssuedToEntities.Count == 0)
+            {
+                ReleaseAbilityOrder(abilityOrder);
+            }
         }
 
         /// <summary>
@@ -259,17 +537,39 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         void StopActiveOrders(Entity<Sim> entity, AbilityOrdersComponent abilityOrders, bool canStopUninterruptibleAbilities = false) {
-            throw null;
+            // Newest first. Whether the ability is in an uninterruptible state is read from the
+            // caster's runtime ability record, which this build does not have, so every active
+            // order stops.
+            while (abilityOrders.ActiveOrderStack.Count > 0)
+            {
+                AbilityOrder abilityOrder = abilityOrders.ActiveOrderStack[abilityOrders.ActiveOrderStack.Count - 1];
+                StopActiveOrderForEntity(entity, abilityOrder, null, abilityOrders.ActiveOrderStack.Count == 1);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void StopActiveOrder(Entity<Sim> entity, AbilityOrdersComponent abilityOrders, ID<IAbilityOrderID> abilityOrderID, bool canStopUninterruptibleAbilities = false) {
-            throw null;
+            for (int i = abilityOrders.ActiveOrderStack.Count - 1; i >= 0; --i)
+            {
+                AbilityOrder abilityOrder = abilityOrders.ActiveOrderStack[i];
+                if (abilityOrder.AbilityOrderID == abilityOrderID)
+                {
+                    StopActiveOrderForEntity(entity, abilityOrder, null, abilityOrders.ActiveOrderStack.Count == 1);
+                    return;
+                }
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void StopActiveOrdersForAbility(Entity<Sim> entity, AbilityOrdersComponent abilityOrders, AbilityAttributes abilityAttributes, bool canStopUninterruptibleAbilities = false) {
-            throw null;
+            for (int i = abilityOrders.ActiveOrderStack.Count - 1; i >= 0; --i)
+            {
+                AbilityOrder abilityOrder = abilityOrders.ActiveOrderStack[i];
+                if (abilityOrder.Ability == abilityAttributes)
+                {
+                    StopActiveOrderForEntity(entity, abilityOrder, null, abilityOrders.ActiveOrderStack.Count == 1);
+                }
+            }
         }
 
         /// <summary>
@@ -278,27 +578,56 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         void ClearOrderQueue(Entity<Sim> entity, AbilityOrdersComponent abilityOrders, bool broadcastChanges = true) {
-            throw null;
+            for (int i = abilityOrders.OrderQueue.Count - 1; i >= 0; --i)
+            {
+                CancelOrderForEntity(entity, abilityOrders.OrderQueue[i], broadcastChanges);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void CancelQueuedOrderForAbilityOrderID(Entity<Sim> entity, AbilityOrdersComponent abilityOrders, ID<IAbilityOrderID> abilityOrderID) {
-            throw null;
+            for (int i = 0; i < abilityOrders.OrderQueue.Count; ++i)
+            {
+                AbilityOrder abilityOrder = abilityOrders.OrderQueue[i];
+                if (abilityOrder.AbilityOrderID == abilityOrderID)
+                {
+                    CancelOrderForEntity(entity, abilityOrder);
+                    return;
+                }
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void CancelQueuedOrdersForAbility(Entity<Sim> entity, AbilityOrdersComponent abilityOrders, AbilityAttributes ability) {
-            throw null;
+            for (int i = abilityOrders.OrderQueue.Count - 1; i >= 0; --i)
+            {
+                AbilityOrder abilityOrder = abilityOrders.OrderQueue[i];
+                if (abilityOrder.Ability == ability)
+                {
+                    CancelOrderForEntity(entity, abilityOrder);
+                }
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void ReleaseAbilityOrder(AbilityOrder abilityOrder) {
-            throw null;
+            mEntityProcess.Post(AbilityOrderReleasedEvent.GetEvent(abilityOrder.AbilityOrderID));
+            AbilityOrdersComponent.ReleaseAbilityOrder(abilityOrder);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void OnAbilityOrderStatusChanged(Entity<Sim> entity, AbilityOrder abilityOrder, AbilityOrderStatus toStatus) {
-            throw null;
+            // An order that ends for an entity tells its subscriber how: with the outcome the
+            // ability side reported when it stopped, as interrupted otherwise.
+            if (toStatus != AbilityOrderStatus.Cancelled && toStatus != AbilityOrderStatus.Stopped)
+            {
+                return;
+            }
+            AbilityOrderFulfillmentStatus fulfillmentStatus =
+                toStatus == AbilityOrderStatus.Stopped && abilityOrder.CompletedStatus != AbilityOrderFulfillmentStatus.None
+                    ? abilityOrder.CompletedStatus
+                    : AbilityOrderFulfillmentStatus.Interrupted;
+            abilityOrder.OnAbilityOrderFulfilled?.Invoke(fulfillmentStatus, abilityOrder.Ability);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -343,7 +672,10 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool EntityExecutingLastOrder(Entity<Sim> entity) {
-            throw null;
+            // Running an order with none queued behind it.
+            return entity.TryGetComponent(out AbilityOrdersComponent abilityOrders)
+                && abilityOrders.ActiveOrderStack.Count > 0
+                && abilityOrders.OrderQueue.Count == 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -353,12 +685,12 @@ namespace Carbon.Simulation {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<GameAttributes>.Bind(GameAttributes service) {
-            throw null;
+            mGameAttributes = service;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<GameAttributes>.Unbind(GameAttributes service) {
-            throw null;
+            mGameAttributes = null;
         }
     }
 }

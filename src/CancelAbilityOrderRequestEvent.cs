@@ -90,6 +90,12 @@ namespace Carbon.Simulation
 
         public bool CanStopUninterruptibleAbilities { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
 
+        [System.Obsolete("Parameterless constructor required for pooling; not intended for use from code.")]
+        public CancelAbilityOrderRequestEvent()
+        {
+            CasterEntities = new Collection<Entity<Sim>>();
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static CancelAbilityOrderRequestEvent GetEvent(
             Entity<Sim> caster,

@@ -58,6 +58,7 @@ namespace Carbon.Simulation
                 };
                 mProcessors = new Collection<Processor<Sim, SimCreationPayload>>();
                 mProcessors.Add(new HeatMapProcessor());
+                mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new GameStatsProcessor());
                 mProcessors.Add(new DespawnProcessor());
