@@ -28,6 +28,16 @@ namespace Carbon.Simulation
             mEventSystem.Post(evt);
         }
 
+        /// <summary>
+        /// The process posts through the event system its context shares, before its own SetUp
+        /// hands that system to the processors.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void UseEventSystem(IConsistencyCheckedEventSystem eventSystem)
+        {
+            mEventSystem = eventSystem;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddHandler<T>(Carbon.Core.Events.EventHandler<T> handler) where T : EventBase
         {
@@ -228,7 +238,7 @@ namespace Carbon.Simulation
         private readonly Name kEntityCountLabel = new Name("EntityCount");
         private readonly Name kEventLabel;
 
-        private readonly IConsistencyCheckedEventSystem mEventSystem = new ThreadSafeEventSystem();
+        private IConsistencyCheckedEventSystem mEventSystem = new ThreadSafeEventSystem();
         protected readonly ThreadAffinity mRunningThreadAffinity;
 
         private EntitySystem<TEntity> mEntitySystem;

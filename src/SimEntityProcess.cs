@@ -110,6 +110,7 @@ namespace Carbon.Simulation
             // One event system instance is registered under every event interface, so all posts go
             // through the checksummed Post.
             var eventSystem = new SimEventSystem();
+            UseEventSystem(eventSystem);
             context.AddSubsystem(eventSystem, PreSetUp.Events);
             {
                 context.Use<EventSystem>(eventSystem);

@@ -18,7 +18,11 @@ namespace Carbon.Core.Entities
         {
             mSlots = new EntitySlot<TEntity>[maxEntities + 1];
             mMaxComponentsPerEntity = maxComponentsPerEntity;
+            sLatest = this;
         }
+
+        // The system that entity handles read from a stream resolve against.
+        internal static EntitySystem<TEntity> sLatest;
 
         public int MaxEntityCount => mSlots.Length - 1;
 

@@ -15,11 +15,18 @@ namespace Carbon.Core.Events
             {
                 throw new ArgumentNullException(nameof(evt));
             }
-            if (!mHandlers.TryGetValue(evt.GetType(), out var handlers) || handlers.Count == 0)
+            // The handler lists are read under a lock, since the host adds handlers from its own
+            // thread while the simulation posts; the handlers run outside it.
+            (Delegate Key, Action<EventBase> Call)[] snapshot;
+            lock (mHandlers)
             {
-                return;
+                if (!mHandlers.TryGetValue(evt.GetType(), out var handlers) || handlers.Count == 0)
+                {
+                    return;
+                }
+                snapshot = handlers.ToArray();
             }
-            foreach (var handler in handlers.ToArray())
+            foreach (var handler in snapshot)
             {
                 handler.Call(evt);
             }
@@ -27,28 +34,37 @@ namespace Carbon.Core.Events
 
         public virtual void AddHandler<T>(EventHandler<T> handler) where T : EventBase
         {
-            if (!mHandlers.TryGetValue(typeof(T), out var handlers))
+            lock (mHandlers)
             {
-                mHandlers[typeof(T)] = handlers = new List<(Delegate, Action<EventBase>)>();
+                if (!mHandlers.TryGetValue(typeof(T), out var handlers))
+                {
+                    mHandlers[typeof(T)] = handlers = new List<(Delegate, Action<EventBase>)>();
+                }
+                handlers.Add((handler, evt => handler((T)evt)));
             }
-            handlers.Add((handler, evt => handler((T)evt)));
         }
 
         public virtual void RemoveHandler<T>(EventHandler<T> handler) where T : EventBase
         {
-            if (mHandlers.TryGetValue(typeof(T), out var handlers))
+            lock (mHandlers)
             {
-                var index = handlers.FindIndex(entry => Equals(entry.Key, handler));
-                if (index >= 0)
+                if (mHandlers.TryGetValue(typeof(T), out var handlers))
                 {
-                    handlers.RemoveAt(index);
+                    var index = handlers.FindIndex(entry => Equals(entry.Key, handler));
+                    if (index >= 0)
+                    {
+                        handlers.RemoveAt(index);
+                    }
                 }
             }
         }
 
         public virtual void RemoveAllHandlers()
         {
-            mHandlers.Clear();
+            lock (mHandlers)
+            {
+                mHandlers.Clear();
+            }
         }
     }
 

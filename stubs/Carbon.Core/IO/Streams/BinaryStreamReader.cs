@@ -127,7 +127,14 @@ namespace Carbon.Core.IO.Streams
 
         public T ReadValue<T>() => Read<T>();
 
-        public Entity<T> ReadEntity<T>() where T : EntityType => Read<Entity<T>>();
+        // Resolved against the entity system created last; a handle whose entity is gone reads as none.
+        public Entity<T> ReadEntity<T>() where T : EntityType
+        {
+            int id = ReadInt32();
+            int generation = ReadInt32();
+            EntitySystem<T> entities = EntitySystem<T>.sLatest;
+            return entities != null && entities.TryGetEntity(id, out Entity<T> entity) && entity.Generation == generation ? entity : default;
+        }
 
         // False for a null collection (count -1).
         public bool ReadCollectionSize(out int count)
@@ -152,7 +159,17 @@ namespace Carbon.Core.IO.Streams
             }
         }
 
-        public void ReadEntityCollection<T>(Collection<Entity<T>> destination) where T : EntityType => ReadCollection(destination);
+        public void ReadEntityCollection<T>(Collection<Entity<T>> destination) where T : EntityType
+        {
+            destination.Clear();
+            if (ReadCollectionSize(out int count))
+            {
+                for (int i = 0; i < count; ++i)
+                {
+                    destination.Add(ReadEntity<T>());
+                }
+            }
+        }
 
         public void Read<T>(ref T value) => value = Read<T>();
 

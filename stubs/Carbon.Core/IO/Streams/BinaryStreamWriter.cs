@@ -152,7 +152,12 @@ namespace Carbon.Core.IO.Streams
 
         public void WriteValue<T>(T value) => Write(value);
 
-        public void WriteEntity<T>(Entity<T> entity) where T : EntityType => Write(entity);
+        // A handle goes over the wire as its id and generation; lock-step peers give entities the same ones.
+        public void WriteEntity<T>(Entity<T> entity) where T : EntityType
+        {
+            WriteInt32(entity.Id);
+            WriteInt32(entity.Generation);
+        }
 
         // A count (-1 for null), then each element as its bytes.
         public void WriteCollection<T>(Collection<T> values)
@@ -171,7 +176,14 @@ namespace Carbon.Core.IO.Streams
 
         public void Write<T>(Collection<T> values) => WriteCollection(values);
 
-        public void WriteEntityCollection<T>(Collection<Entity<T>> values) where T : EntityType => WriteCollection(values);
+        public void WriteEntityCollection<T>(Collection<Entity<T>> values) where T : EntityType
+        {
+            WriteInt32(values == null ? -1 : values.Count);
+            for (int i = 0; values != null && i < values.Count; ++i)
+            {
+                WriteEntity(values[i]);
+            }
+        }
 
         // A value type without references is written as its bytes; the hosts in use are little-endian.
         public void Write<T>(T value)

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Concurrent;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Network;
+using Carbon.Simulation;
+using Carbon.Simulation.Commands;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // The player's commands, scheduled through SimController in a session of the example host.
+    [Collection(ExampleHostCollection.Name)]
+    public class PlayerCommandsTests
+    {
+        internal static ExampleHost StartSession(string dataFolder = null)
+        {
+            var host = new ExampleHost(dataFolder ?? System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
+            host.Start();
+            Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= 1, TimeSpan.FromSeconds(10)));
+            return host;
+        }
+
+        internal static void EndSession(ExampleHost host)
+        {
+            host.Controller.ScheduleCommand(new SimCommandEnd());
+            host.WaitUntil(() => host.Controller.ThreadsShouldExitNow, TimeSpan.FromSeconds(10));
+            // The tick thread reads the simulation once more after it signals its exit; a Stop
+            // before that read tears the simulation down under it.
+            System.Threading.Thread.Sleep(50);
+            host.Stop();
+        }
+
+#pragma warning disable 0618
+        private static T Issue<T>(ExampleHost host, T command) where T : SimCommandBase
+        {
+            command.Initialize(host.Controller.LocalSimCommander);
+            Assert.True(host.Controller.ScheduleCommand(command));
+            return command;
+        }
+
+        [Fact]
+        public void EndGameDeclaresTheWinnerAndTheControllerPausesOnTheFlushedGameOver()
+        {
+            var host = StartSession();
+            try
+            {
+                var winners = new ConcurrentQueue<Entity<Sim>>();
+                var surrenders = new ConcurrentQueue<Entity<Sim>>();
+                var pauses = new ConcurrentQueue<bool>();
+                host.Controller.SimEventSystem.AddHandler<GameOverEvent>(e => winners.Enqueue(e.VictoriousEntity));
+                host.Controller.SimEventSystem.AddHandler<SurrenderGameOver>(e => surrenders.Enqueue(e.WinningEntity));
+                host.Controller.OnSimulationPauseStateChanged += (paused, byPlayer) => pauses.Enqueue(paused);
+                Entity<Sim> commander = host.Controller.LocalSimCommander;
+
+                var surrender = new EndGameCommand();
+                surrender.Setup(commander, true);
+                Issue(host, surrender);
+                Assert.True(host.WaitUntil(() => surrenders.Count == 1, TimeSpan.FromSeconds(10)));
+                Assert.Empty(winners);
+
+                var gameOver = new EndGameCommand();
+                gameOver.Setup(commander, false);
+                Issue(host, gameOver);
+                Assert.True(host.WaitUntil(() => winners.Count == 1, TimeSpan.FromSeconds(10)));
+                Assert.Equal(commander, winners.ToArray()[0]);
+                Assert.Equal(commander, surrenders.ToArray()[0]);
+
+                host.Controller.FlushEvents();
+                Assert.Equal(new[] { true }, pauses.ToArray());
+            }
+            finally
+            {
+                EndSession(host);
+            }
+        }
+
+        [Fact]
+        public void KillEntityRequestsTheKillOfEachLivingEntityByItsOwner()
+        {
+            var host = StartSession();
+            try
+            {
+                var requests = new ConcurrentQueue<(Entity<Sim> Victim, Entity<Sim> Killer, Entity<Sim> Commander)>();
+                host.Controller.SimEventSystem.AddHandler<TriggerEntityKillRequestEvent>(e => requests.Enqueue((e.EntityToKill, e.KillingEntity, e.KillingEntityCommander)));
+                Entity<Sim> unit = Entity<Sim>.None;
+                foreach (Entity<Sim> entity in host.Controller.EntitySystem.Query().HasAll<AggroComponent>())
+                {
+                    unit = entity;
+                }
+
+                var kill = new KillEntityCommand();
+                var targets = new Collection<Entity<Sim>>();
+                targets.Add(unit);
+                targets.Add(Entity<Sim>.None);
+                kill.Setup(targets);
+                Issue(host, kill);
+
+                Assert.True(host.WaitUntil(() => requests.Count >= 1, TimeSpan.FromSeconds(10)));
+                Entity<Sim> commander = host.Controller.LocalSimCommander;
+                Assert.Equal(new[] { (unit, commander, commander) }, requests.ToArray());
+            }
+            finally
+            {
+                EndSession(host);
+            }
+        }
+
+        [Fact]
+        public void ChatAndSpacingCommandsPostTheirEventsForTheHost()
+        {
+            var host = StartSession();
+            try
+            {
+                var chats = new ConcurrentQueue<(NetworkPlayerID Sender, string Text)>();
+                var spacings = new ConcurrentQueue<Entity<Sim>>();
+                host.Controller.SimEventSystem.AddHandler<RecordChatCommandEvent>(e => chats.Enqueue((e.SendPlayerID, e.ChatText)));
+                host.Controller.SimEventSystem.AddHandler<ToggleSpacingEvent>(e => spacings.Enqueue(e.Commander));
+
+                var chat = new RecordChatCommand();
+                chat.Setup(new NetworkPlayerID(7), "gg", default(PlayerChatType));
+                Issue(host, chat);
+                Issue(host, new ToggleSpacingCommand());
+
+                Assert.True(host.WaitUntil(() => spacings.Count == 1, TimeSpan.FromSeconds(10)));
+                Assert.Equal(new[] { (new NetworkPlayerID(7), "gg") }, chats.ToArray());
+                Assert.Equal(host.Controller.LocalSimCommander, spacings.ToArray()[0]);
+            }
+            finally
+            {
+                EndSession(host);
+            }
+        }
+
+        [Fact]
+        public void InternalSlotSwapPostsTheSwapOfSlotZeroToTheHighlightedSlot()
+        {
+            var host = StartSession();
+            try
+            {
+                var swaps = new ConcurrentQueue<(int Old, int New)>();
+                host.Controller.SimEventSystem.AddHandler<SwapSlotEvent>(e => swaps.Enqueue((e.OldSlot, e.NewSlot)));
+
+                Issue(host, new InternalSlotSwap { HightlightSlot = 0 });
+
+                Assert.True(host.WaitUntil(() => swaps.Count == 1, TimeSpan.FromSeconds(10)));
+                Assert.Equal((0, 0), swaps.ToArray()[0]);
+            }
+            finally
+            {
+                EndSession(host);
+            }
+        }
+#pragma warning restore 0618
+    }
+}
