@@ -71,8 +71,8 @@ namespace CarbonSimulationExample
         public IFrameController Frames => Controller;
 
         /// <summary>
-        /// Events in the order the presentation saw them: the simulation's own events through
-        /// SimController.SimEventSystem, the processors' events through the asynchronous system.
+        /// Events in the order the presentation saw them, as the simulation posted them to the
+        /// asynchronous system.
         /// </summary>
         public IReadOnlyCollection<string> EventsSeen => mEventsSeen;
 
@@ -88,8 +88,6 @@ namespace CarbonSimulationExample
             mSlotContext.Use((IEventSystem)Controller.SimEventSystem);
             mSlotContext.AddSubsystem(Slots);
             mSlotContext.SetUp();
-            Controller.SimEventSystem.AddHandler<GameStartEvent>(e => mEventsSeen.Enqueue(nameof(GameStartEvent)));
-            Controller.SimEventSystem.AddHandler<SimLifetimeStageEvent>(e => mEventsSeen.Enqueue($"{nameof(SimLifetimeStageEvent)} -> {e.NewStage}"));
             Controller.BeginSimulation();
         }
 
