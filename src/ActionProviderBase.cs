@@ -186,12 +186,11 @@ namespace Carbon.Simulation
             [MethodImpl( MethodImplOptions.NoInlining )]
             get
             {
-                return mAction;
+                // Made on first use, so providers built in code (a weapon's area of effect) get
+                // one as well as loaded ones; the getters the action reads are then final.
+                return mAction ??= CreateAction();
             }
         }
-        /// <summary>
-        /// Never assigned in the code shown here.
-        /// </summary>
         private ActionBase mAction;
 
         [MethodImpl( MethodImplOptions.NoInlining )]

@@ -18,22 +18,21 @@ namespace Carbon.Simulation
         {
             // Set first so the out value is zero on every false return.
             position = Vector2.Zero;
-            Sim sim = context.Sim;
             switch (positionSelection)
             {
-                case ActionPositionSelection.SourceEntityPosition:
+                case ActionPositionSelection.Source:
                     {
-                        if (sim.GetEntityWindow().TryGetPosition(sourceEntity, out position) == false)
+                        if (sourceEntity.TryGetComponent(out PositionComponent positionComponent) == false)
                             return false;
 
+                        position = positionComponent.Position2;
                         break;
                     }
-                case ActionPositionSelection.Context:
+                case ActionPositionSelection.Target:
                     {
-                        if (Context.HasFlag<IPositionContext>(context) == false)
+                        if (context.Accessory.TryGetValidTargetPosition2(out position) == false)
                             return false;
 
-                        position = Context.QueryContext<IPositionContext>(context).Position;
                         break;
                     }
                 default:

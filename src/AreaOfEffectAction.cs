@@ -12,6 +12,7 @@ using Carbon.Core.Events;
 using Carbon.Core.Utility.Profiler;
 using Carbon.Simulation.Data;
 using Carbon.Core.Collections;
+using Carbon.Simulation.RTS;
 
 namespace Carbon.Simulation
 {
@@ -95,7 +96,7 @@ namespace Carbon.Simulation
 
                 // Results are appended to the shared scratchpad, which Execute clears only at the
                 // end.
-                TargetFinderHelper.Find(aoeAttributes, new TargetFinderContext(sourceEntity, impactPosition, aoeDirection), sTargetScratchpad);
+                RTSAreaOfEffectTargetFinder.Find(aoeAttributes, new TargetFinderContext(sourceEntity, impactPosition, aoeDirection), entityProcess.EntitySystem, sTargetScratchpad);
                 if (sTargetScratchpad.Count == 0)
                 {
                     // The scratchpad is empty here, so returning before the clear leaves nothing
@@ -123,7 +124,7 @@ namespace Carbon.Simulation
                             executingCommander,
                             targetEntity,
                             ActionCollectionCompletionEventType.RemoveComponent,
-                            overrideAccessoryTarget: aoeTarget);
+                            accessory: aoeTarget);
 
                         Vector2 targetPosition = target.GetValidatedTargetPosition2();
                         Real falloffScalar = GetFalloffScalar(targetPosition, aoeAttributes, impactPosition);
@@ -143,9 +144,8 @@ namespace Carbon.Simulation
                         entityProcess.Post(aoeEvent);
 
                         // This HitEvent is sent to the primary target
-                        Entity<Sim> initiatorEntity = sourceEntity.GetDamageInitiator();
                         Vector3 hitDirection = GetHitDirection(impactPosition, targetPosition, sourceEntity);
-                        entityProcess.Post(AbilityHitEvent.GetEvent(new HitEvent.EventPayload(sourceEntity, initiatorEntity, targetEntity, hitType, hitDirection)));
+                        entityProcess.Post(AbilityHitEvent.GetEvent(new HitEvent.EventPayload(sourceEntity, targetEntity, hitType, hitDirection)));
 
                         ++targetCount;
                         // The cap is checked after posting, so exactly MaxTargetCount targets are

@@ -105,8 +105,9 @@ namespace Carbon.Simulation
                     eventBroadcaster.Post(VitalTransactionCreatedEvent<Sim>.GetEvent(principal, transaction, damageOrigin, depleted));
                 }
 
-                // What this vital did not take, as a share of the hit before its modifiers.
-                remaining = applied >= change ? Real.Zero : remaining * ((change - applied) / change);
+                // What this vital did not take, as a share of the hit before its modifiers;
+                // multiplied before dividing, so an unmodified hit passes on exactly change - applied.
+                remaining = applied >= change ? Real.Zero : remaining * (change - applied) / change;
                 if (remaining <= Real.Zero || !vital.AllowBleedover)
                 {
                     break;
