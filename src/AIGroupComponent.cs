@@ -24,6 +24,13 @@ namespace Carbon.Simulation
 	
 		public Target<TEntity> AttackTarget;
 
+		public AIGroupComponent()
+		{
+			this.Members = new Collection<Entity<TEntity>>();
+			this.Abilities = new SortedCollection<AIGroupAbilityActivationMap, Collection<Entity<TEntity>>>();
+			this.DisabledAbilities = new SortedCollection<AIGroupAbilityActivationMap, Collection<Entity<TEntity>>>();
+		}
+
 		protected override void OnPoolObjectReleased()
 		{
 			this.Members.Clear();

@@ -16,7 +16,7 @@ namespace Carbon.Simulation
         /// Instances are recycled through this pool rather than allocated per event, so a released
         /// event must not be read again after it goes back.
         /// </summary>
-        private static readonly IPool<AIGroupCreatedEvent> kPool;
+        private static readonly IPool<AIGroupCreatedEvent> kPool = EventPools.For<AIGroupCreatedEvent>();
 
         /// <summary>
         /// Gets the entity of the ai group created.

@@ -16,7 +16,7 @@ namespace Carbon.Simulation
         /// Pooled like the other interop events; an instance is reused after release, so holders
         /// must not keep it.
         /// </summary>
-        private static readonly IPool<AIGroupDestroyedEvent> kPool;
+        private static readonly IPool<AIGroupDestroyedEvent> kPool = EventPools.For<AIGroupDestroyedEvent>();
 
         /// <summary>
         /// Gets the entity of the ai group destroyed.

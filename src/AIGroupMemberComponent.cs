@@ -82,6 +82,11 @@ namespace Carbon.Simulation
 	
 		public Target<Sim> AttackTarget;
 
+		public AIGroupMemberComponent()
+		{
+			this.GroupMemberAbilities = new Collection<GroupMemberAbility>(kExpectedNumberOfAbilities);
+		}
+
 		/// <summary>
 		/// Release resets every field so a pooled member reused later starts with no group, ability
 		/// or targets.

@@ -21,6 +21,12 @@ namespace Carbon.Simulation
         /// </summary>
         public AbilityAttributes WorkerProductionAbility;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AIHarvestingComponent()
+        {
+            ResourceNodes = new Collection<AIResourceNode>(kExpectedResourceNodeCount);
+        }
+
         /// <summary>Handles the event when pool object is requested to release itself.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()

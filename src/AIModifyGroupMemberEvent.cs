@@ -17,7 +17,7 @@ namespace Carbon.Simulation
         /// Each closed generic type keeps its own static pool, so events for different entity types
         /// never share instances.
         /// </summary>
-        private static readonly IPool<AIModifyGroupMemberEvent<TEntity>> kPool;
+        private static readonly IPool<AIModifyGroupMemberEvent<TEntity>> kPool = EventPools.For<AIModifyGroupMemberEvent<TEntity>>();
 
         /// <summary>
         /// Gets the <see cref="Entity{T}" /> of the group member.

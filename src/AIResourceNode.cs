@@ -18,6 +18,12 @@ namespace Carbon.Simulation
         public InventoryAttributes Resource;
         public int OptimalHarvesterCount;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AIResourceNode()
+        {
+            AssignedWorkers = new Collection<Entity<Sim>>(kExpectedHarvesterCount);
+        }
+
         /// <summary>Initializes the pooling system.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Initialize()

@@ -25,6 +25,14 @@ namespace Carbon.Simulation
         public readonly ConvexPolygon ConvexHull;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public ActivationGroupComponent()
+        {
+            Entities = new Collection<Entity<Sim>>(kInitialActivationGroupCapacity);
+            AssignedOffsets = new Dictionary<Entity<Sim>, Vector2>(kInitialActivationGroupCapacity);
+            ConvexHull = ConvexPolygon.Reserve(kInitialActivationGroupCapacity);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
             // Clears the collections instead of replacing them, since they are readonly and reused

@@ -14,6 +14,12 @@ namespace Carbon.Simulation
         const int kExpectedAttachments = 50;
         public readonly Collection<Entity<TEntity>> Attachments;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AttachmentCollectionComponent()
+        {
+            Attachments = new Collection<Entity<TEntity>>(kExpectedAttachments);
+        }
+
         #region // Object Interface //
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -18,6 +18,12 @@ namespace Carbon.Simulation
 
     #region Fields
     public readonly Collection<Entity<Sim>> Awarenesses;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public AwarenessComponent()
+    {
+      Awarenesses = new Collection<Entity<Sim>>(kMaxAwarenessMessages);
+    }
     #endregion
 
     #region PooledComponentBase

@@ -17,7 +17,7 @@ namespace Carbon.Simulation
         /// Instances come from this pool and return to it on release, so nothing should keep a
         /// reference past release.
         /// </summary>
-        private static readonly IPool<BehaviourTreeComponentAddedEvent> kPool;
+        private static readonly IPool<BehaviourTreeComponentAddedEvent> kPool = EventPools.For<BehaviourTreeComponentAddedEvent>();
 
         /// <summary>
         /// Gets the entity of where has been attached the <see cref="AIBehaviourTreeAttributes" />.

@@ -27,6 +27,12 @@ namespace Carbon.Simulation
 
         public readonly Collection<BuffModifiedAction> Buffs;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public BuffCalculatedPayload()
+        {
+            Buffs = new Collection<BuffModifiedAction>(kExpectedNumberOfBuffs);
+        }
+
 #endregion // Fields //
         
 #region // Properties //

@@ -11,6 +11,12 @@ namespace Carbon.Simulation
         public readonly Collection<ModifyBuffRequest<Sim>> Requests;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public BuffRequestsProcessedEvent()
+        {
+            Requests = new Collection<ModifyBuffRequest<Sim>>();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public override BuffRequestsProcessedEvent Clone()
         {
             // The requests are shared by reference, not cloned, so clones of the event point at

@@ -23,6 +23,12 @@ namespace Carbon.Simulation
         /// </summary>
         public readonly HashSet<Entity<TEntity>>    FlagshipEntities;
 
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public Commander()
+        {
+            FlagshipEntities = new HashSet<Entity<TEntity>>();
+        }
+
         /// <summary>
         /// Gets and sets the attributes that define this Commander. Shareable between Commanders.
         /// </summary>

@@ -22,6 +22,13 @@ namespace Carbon.Simulation
         public readonly Collection<Entity<Sim>> EntityToConstructQueue;
         public readonly Dictionary<uint, Entity<Sim>> ConstructionIDToQueuedEntity;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ConstructorComponent()
+        {
+            EntityToConstructQueue = new Collection<Entity<Sim>>(kExpectedQueuedConstructions);
+            ConstructionIDToQueuedEntity = new Dictionary<uint, Entity<Sim>>(kExpectedQueuedConstructions);
+        }
+
         public ConstructorAttributes Attributes
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -16,6 +16,10 @@ namespace Carbon.Simulation {
         Collection<Entity<Sim>> mEntitiesToDespawnScratchpad;
         readonly Action<Entity<Sim>> mAddEntityToDespawnScratchpadDelegate;
 
+        public DespawnProcessor() {
+            mAddEntityToDespawnScratchpadDelegate = AddEntityToDespawnScratchpad;
+        }
+
         [MethodImpl(AggressiveInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess) {
             mEntityProcess = entityProcess;

@@ -19,6 +19,12 @@ namespace Carbon.Simulation
         public EventTriggerCollection<ProductionLoadoutAttributes.ProductionEventID, ProductionLoadoutAttributes.ProductionSimEventTrigger> ActionTable;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public EnqueueProductionRequest()
+        {
+            ProducerCandidates = new Collection<Entity<Sim>>();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Reset()
         {
             ProducerCandidates.Clear();

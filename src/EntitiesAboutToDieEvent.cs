@@ -17,6 +17,12 @@ namespace Carbon.Simulation
         public readonly SortedCollection<Entity<Sim>, KillEntityPayload> EntitiesAboutToDie;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public EntitiesAboutToDieEvent()
+        {
+            EntitiesAboutToDie = new SortedCollection<Entity<Sim>, KillEntityPayload>();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static EntitiesAboutToDieEvent GetEvent(SortedCollection<Entity<Sim>, KillEntityPayload> entitiesAboutToDie)
         {
             throw null;

@@ -226,10 +226,10 @@ namespace Carbon.Simulation
         }
         
         private readonly Name kEntityCountLabel = new Name("EntityCount");
-        private readonly Name kEventLabel;
+        private readonly Name kEventLabel = new Name("Event");
 
         private readonly IConsistencyCheckedEventSystem mEventSystem = new ThreadSafeEventSystem();
-        protected readonly ThreadAffinity mRunningThreadAffinity;
+        protected readonly ThreadAffinity mRunningThreadAffinity = new ThreadAffinity();
 
         private EntitySystem<TEntity> mEntitySystem;
         private PoolManager mComponentPools;

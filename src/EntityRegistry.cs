@@ -25,6 +25,12 @@ namespace Carbon.Simulation
         }
         private const int kMaximumCapacity = 20;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public EntityRegistry()
+        {
+            RegisteredEntities = new Collection<Entity<TEntity>>(kMaximumCapacity);
+        }
+
         //--------------------------------------------------------------------------
         //-- Public Methods                                                       --
         //--------------------------------------------------------------------------

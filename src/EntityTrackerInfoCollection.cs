@@ -26,5 +26,12 @@ namespace Carbon.Simulation
         public readonly BBIHashSet<Entity<Sim>> TrackedEntities;
         public readonly Dictionary<ID<Tag>, Collection<Entity<Sim>>> TagTracker;
         public readonly Dictionary<Suid, Collection<Entity<Sim>>> BlueprintTracker;
+
+        public EntityTrackerInfoCollection()
+        {
+            TrackedEntities = new BBIHashSet<Entity<Sim>>();
+            TagTracker = new Dictionary<ID<Tag>, Collection<Entity<Sim>>>(kExpectedTagsCount);
+            BlueprintTracker = new Dictionary<Suid, Collection<Entity<Sim>>>(kExpectedBlueprintsCount);
+        }
     }
 }

@@ -17,5 +17,10 @@ namespace Carbon.Simulation
         private const int kMaxCommanders = 8;
 
         public readonly Dictionary<Entity<Sim>, EntityTrackerInfoCollection> EntityInfoCollection;
+
+        public EntityTrackerReporter()
+        {
+            EntityInfoCollection = new Dictionary<Entity<Sim>, EntityTrackerInfoCollection>(kMaxCommanders);
+        }
     }
 }

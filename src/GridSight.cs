@@ -11,6 +11,11 @@ namespace Carbon.Simulation
         private const int kExpectedCapacity = 0;
         private readonly Grid2SparseProperty<GridCellTriangle> mSightInfo;
 
+        public GridSight()
+        {
+            mSightInfo = new Grid2SparseProperty<GridCellTriangle>(default);
+        }
+
         /// <summary>
         /// Explicit interface members, so callers reach them only through IGrid2Property.
         /// </summary>

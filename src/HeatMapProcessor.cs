@@ -41,6 +41,13 @@ namespace Carbon.Simulation
 		/// </summary>
 		private readonly Collection<GridCellID> mKeysScratchpad;
 
+		public HeatMapProcessor()
+		{
+			mDecreaseHeatDelegate = DecreaseHeat;
+			mSendHeatMapToPresDelegate = SendHeatMapToPres;
+			mKeysScratchpad = new Collection<GridCellID>();
+		}
+
 		public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
 		{
 

@@ -37,6 +37,12 @@ namespace Carbon.Simulation
 		/// </summary>
 		private readonly Dictionary<HeatMapAttributesBase, Entity<TEntity>> mAttributesToMaps;
 
+		public HeatMapService()
+		{
+			mHeatMapEntities = new Dictionary<Type, HeatMapEntities<TEntity>>();
+			mAttributesToMaps = new Dictionary<HeatMapAttributesBase, Entity<TEntity>>();
+		}
+
 		private static HeatMapEntities<TEntity> CreateHeatMapEntities()
 		{
 			HeatMapEntities<TEntity> heatMapEntities = new HeatMapEntities<TEntity>();

@@ -31,6 +31,14 @@ namespace Carbon.Simulation
         public readonly Dictionary<AbilityAttributes, InfluenceMap<T>> AbilitiesTargetingMaps;
 
         public readonly InfluenceMap<T> BaseDefenseMap;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public InfluenceMapComponent()
+        {
+            ActiveAOEAbilitiesMap = new Dictionary<AbilityAttributes, InfluenceMap<T>>(kMaxAbilitiesActivatedAtOnce);
+            AbilitiesTargetingMaps = new Dictionary<AbilityAttributes, InfluenceMap<T>>(kMaxAbilitiesActivatedAtOnce);
+            BaseDefenseMap = new InfluenceMap<T>();
+        }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()

@@ -10,10 +10,6 @@ namespace Carbon.Simulation
 {
     public sealed class ModifyBuffRequest<TEntity> where TEntity : EntityType
     {
-        /// <summary>
-        /// The pool field is never assigned by InitializePool, so Reserve depends on it having been
-        /// set somewhere else.
-        /// </summary>
         private static StackPool<ModifyBuffRequest<TEntity>> sModifyBuffRequestPool;
 
         private const int kPoolWatermarkGrowth = 100;
@@ -33,13 +29,22 @@ namespace Carbon.Simulation
         public int Scalar;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public ModifyBuffRequest()
+        {
+            BuffsToApply = new Collection<BuffAttributes>(kExpectedBuffsPerFramePerEntity);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InitializePool()
         {
+            sModifyBuffRequestPool = new StackPool<ModifyBuffRequest<TEntity>>(0, kPoolWatermarkGrowth);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ShutdownPool()
         {
+            sModifyBuffRequestPool.Release();
+            sModifyBuffRequestPool = default;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -16,6 +16,12 @@ namespace Carbon.Simulation
         public readonly Collection<RTSCollisionData> Collisions;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public RTSCollisionMessageComponent()
+        {
+            Collisions = new Collection<RTSCollisionData>(kMaxCollisionMessages);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
             // Messages are cleared when the component goes back to the pool, so a reused component

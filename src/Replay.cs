@@ -49,6 +49,11 @@ namespace Carbon.Simulation
         /// </summary>
         public bool IsWriting => mActiveWriter != null && mActiveStream != null;
 
+        public Replay(Func<int, string> fileNameGenerator)
+        {
+            mFileNameGenerator = fileNameGenerator;
+        }
+
 
         public bool Exists()
         {

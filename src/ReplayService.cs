@@ -58,7 +58,7 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     public Replay GetNewReplay()
     {
-      return new Replay();
+      return new Replay(GetDefaultReplayName);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -20,6 +20,12 @@ namespace Carbon.Simulation
         /// </summary>
         private Dictionary<int, ReporterBase> mReporterMap;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ReporterService()
+        {
+            this.mReporterMap = new Dictionary<int, ReporterBase>(kExpectedAmountOfReporters);
+        }
+
 
         /// <summary>
         ///     Adds a new reporter to the service.

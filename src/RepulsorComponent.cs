@@ -15,6 +15,12 @@ namespace Carbon.Simulation
         public Vector2 Direction;
         public Real LastDamageTime;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public RepulsorComponent()
+        {
+            Sources = new Collection<RepulsorSource>(kExpectedRepulsorSources);
+        }
+
         #region // Pool Interface //
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -18,7 +18,7 @@ namespace Carbon.Simulation
         /// Pooled synchronous event; unlike the other events here it has no Clone, so each request
         /// is a single instance.
         /// </summary>
-        private static readonly IPool<RequestCreateAIGroupEvent> kPool;
+        private static readonly IPool<RequestCreateAIGroupEvent> kPool = EventPools.For<RequestCreateAIGroupEvent>();
 
         /// <summary>
         /// The <see cref="Entity{T}" /> of the commander.

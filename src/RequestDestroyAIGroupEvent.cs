@@ -21,7 +21,7 @@ namespace Carbon.Simulation
         /// Pooled like the other requests; an instance is only valid between GetEvent and its
         /// release.
         /// </summary>
-        private static readonly IPool<RequestDestroyAIGroupEvent> kPool;
+        private static readonly IPool<RequestDestroyAIGroupEvent> kPool = EventPools.For<RequestDestroyAIGroupEvent>();
 
         /// <summary>
         /// Gets the <see cref="Entity{T}" /> which should be destroyed.

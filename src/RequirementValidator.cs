@@ -33,6 +33,20 @@ namespace Carbon.Simulation
         protected readonly TypedObjectCollection mContextObjects;
         protected readonly Dictionary<System.Type, SatisfyDelegate> SupportedRequirements;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected RequirementValidator()
+        {
+            mFailureReasons = new Collection<FailureID>(kMaxReasonsForFailure);
+            mContextObjects = new TypedObjectCollection();
+            SupportedRequirements = new Dictionary<System.Type, SatisfyDelegate>
+            {
+                { typeof(AndRequirement), SatisfyAndRequirement },
+                { typeof(NoneRequirement), SatisfyNoneRequirement },
+                { typeof(NotRequirement), SatisfyNotRequirement },
+                { typeof(OrRequirement), SatisfyOrRequirements },
+            };
+        }
+
         public Collection<FailureID> FailureReasons
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -8,5 +8,10 @@ namespace Carbon.Simulation
     public sealed class SightGridLayer : IGridLayer
     {
         public readonly GridSight GridSight;
+
+        public SightGridLayer()
+        {
+            GridSight = new GridSight();
+        }
     }
 }

@@ -1001,9 +1001,22 @@ namespace Carbon.Simulation
             this.mEventSystem.Publish(new SlotCommanderSwappedEvent(ev.OldSlot, ev.NewSlot, ev.HasVisualOnlyCommanders));
         }
 
+        /// <summary>
+        /// Each slot's commander and network player are kept at the slot's index.
+        /// </summary>
         private void OnSlotCommandersInitialized(
           SlotCommandersInitializedEvent ev)
         {
+            int slotCount = 0;
+            foreach (var info in ev.SlotInitializedCommanders)
+                slotCount = System.Math.Max(slotCount, info.SlotIndex + 1);
+            this.mControlMap = new Entity<Sim>[slotCount];
+            this.mNetworkPlayerIDMap = new NetworkPlayerID[slotCount];
+            foreach (var info in ev.SlotInitializedCommanders)
+            {
+                this.mControlMap[info.SlotIndex] = info.CommanderEntity;
+                this.mNetworkPlayerIDMap[info.SlotIndex] = info.ControllingPlayerID;
+            }
             this.mLocalSlot = ev.LocalSlot;
             this.mEventSystem.Publish(new LocalSlotChangedEvent(this.mLocalSlot));
         }

@@ -25,6 +25,12 @@ namespace Carbon.Simulation
         /// </summary>
         public const int kMaxExpectedModfications = 3;
         public readonly Collection<IdentifiedTagModification> TagModifications;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TagsComponent()
+        {
+            TagModifications = new Collection<IdentifiedTagModification>(kMaxExpectedModfications);
+        }
         
         #endregion Fields
         

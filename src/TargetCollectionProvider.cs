@@ -14,7 +14,7 @@ namespace Carbon.Simulation
     {
         #region Static Values
 
-        public static readonly TargetCollectionProvider<TEntity> None;
+        public static readonly TargetCollectionProvider<TEntity> None = new TargetCollectionProvider<TEntity>();
 
         #endregion Static Values
         
@@ -22,6 +22,12 @@ namespace Carbon.Simulation
 
         private readonly Collection<Target<TEntity>> mTargetCollection;
         private int mEnumerationIndex;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TargetCollectionProvider()
+        {
+            mTargetCollection = new Collection<Target<TEntity>>();
+        }
         
         #endregion Fields
 

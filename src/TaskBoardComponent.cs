@@ -10,6 +10,12 @@ namespace Carbon.Simulation
     {
         public readonly Collection<TaskQueue> Queues;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TaskBoardComponent()
+        {
+            Queues = new Collection<TaskQueue>();
+        }
+
         #region // Pool Interface //
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -12,6 +12,12 @@ namespace Carbon.Simulation
         private bool mIsBlocking;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public TaskQueue()
+        {
+            Tasks = new Collection<TaskBase>();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetChecksum()
         {
             var checksum = 0;

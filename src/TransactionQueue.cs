@@ -16,6 +16,12 @@ namespace Carbon.Simulation
     {
         private readonly Queue<Transaction<TEntity>> mTransactions;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TransactionQueue()
+        {
+            mTransactions = new Queue<Transaction<TEntity>>();
+        }
+
         public int Count
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

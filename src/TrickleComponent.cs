@@ -20,6 +20,12 @@ namespace Carbon.Simulation
         public readonly Collection<TrickleState> TrickleStates;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public TrickleComponent()
+        {
+            TrickleStates = new Collection<TrickleState>(kInitialSize);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
             TrickleStates.Clear();

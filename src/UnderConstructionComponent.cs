@@ -20,6 +20,12 @@ namespace Carbon.Simulation
         public Real ConstructionRate;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public UnderConstructionComponent()
+        {
+            OriginalInvoices = new Collection<InventoryInvoice<Sim>>();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static UnderConstructionComponent Reserve(ConstructionAttributes constructionAttrs, Collection<InventoryInvoice<Sim>> originalInvoices)
         {
             using (Profiler.Marker("UnderConstructionComponentReserve"))

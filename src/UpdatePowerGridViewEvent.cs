@@ -36,6 +36,12 @@ namespace Carbon.Simulation
         /// </summary>
         public readonly Collection<GridCellID> PoweredCells;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public UpdatePowerGridViewEvent()
+        {
+            PoweredCells = new Collection<GridCellID>();
+        }
+
         /// <summary>
         ///     Signifies if the cells have been powered or unpowered.
         /// </summary>

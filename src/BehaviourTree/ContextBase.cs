@@ -14,6 +14,12 @@ namespace Carbon.Simulation.BehaviourTree
 		private const int kDefaultRuntimeSize = 10;
 		private readonly Dictionary<BehaviourTreeNodeBase, NodeRuntimeBase> mRuntimes;
 
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		protected ContextBase()
+		{
+			mRuntimes = new Dictionary<BehaviourTreeNodeBase, NodeRuntimeBase>(kDefaultRuntimeSize);
+		}
+
 		#region Implementation
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

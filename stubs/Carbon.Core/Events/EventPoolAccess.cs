@@ -4,7 +4,7 @@ using System.Reflection;
 
 namespace Carbon.Core.Events
 {
-    public sealed class EventPoolAccess<T> where T : EventBase
+    public sealed class EventPoolAccess<T> : Carbon.Core.ObjectManagement.Pooling.IPool<T> where T : EventBase
     {
         private readonly Func<T> mTake;
         private readonly Action<T> mPut;
