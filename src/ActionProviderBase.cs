@@ -190,7 +190,7 @@ namespace Carbon.Simulation
             }
         }
         /// <summary>
-        /// Never assigned in the code shown here.
+        /// Made once, when the provider is loaded.
         /// </summary>
         private ActionBase mAction;
 
@@ -205,6 +205,7 @@ namespace Carbon.Simulation
         [MethodImpl( MethodImplOptions.NoInlining )]
         void IPostProcessed.OnLoad( IAttributeDatabase attributeDB )
         {
+            mAction = CreateAction();
             OnLoadComplete( attributeDB );
         }
     }
