@@ -39,6 +39,7 @@ namespace CarbonSimulationExample
                 Database.LoadJson(File.ReadAllText(file));
             }
             Session = new LocalSession { GameSettings = Database };
+            StatBuffers = new StatBufferProvider(Database);
             Controller = new SimController(Session, new ConsoleErrorReporter(), new HostTaskProcessor());
 
             mContext.Use<IAttributeDatabase>(Database);
@@ -55,7 +56,12 @@ namespace CarbonSimulationExample
             mContext.Use<ICoTaskRegistry>(new HostTaskRegistry());
             mContext.Use(new ReplayService());
             mContext.Use<IDebugMultiplayerInfoService>(new DebugMultiplayerInfoService());
-            mContext.Use(new GameStatsUpdaterServiceBase());
+            // The simulation keeps its own stats service; the host keeps the stats' sample buffers,
+            // which the presentation reads. No requirement validator is built in this version
+            // (SimRequirementValidator is another version's), so stats without an entity filter
+            // are the only ones that can be counted.
+            mContext.Use<IGameStatsBufferProvider>(StatBuffers);
+            mContext.Use<RequirementValidator<Sim>>(null);
             mContext.Use<IFrameController>(Controller);
 
             // The map the processors bind: the level's cells, one world unit each, from the origin.
@@ -68,6 +74,7 @@ namespace CarbonSimulationExample
         public LocalSession Session { get; }
         public SimController Controller { get; }
         public PlayerSlotManager Slots { get; } = new PlayerSlotManager();
+        public StatBufferProvider StatBuffers { get; }
         public IFrameController Frames => Controller;
 
         /// <summary>
@@ -154,6 +161,26 @@ namespace CarbonSimulationExample
             public void Unsubscribe<T>(EventConsumer<T> consumer) where T : EventBase
             {
                 mHandlers.AddOrUpdate(typeof(T), (Delegate)null, (type, handlers) => Delegate.Remove(handlers, consumer.Handler));
+            }
+        }
+
+        /// <summary>
+        /// One sample buffer per stat, made by the stat's attributes when its updater first asks
+        /// for it.
+        /// </summary>
+        public sealed class StatBufferProvider : IGameStatsBufferProvider
+        {
+            private readonly ConcurrentDictionary<Suid, IStatBuffer> mBuffers = new ConcurrentDictionary<Suid, IStatBuffer>();
+            private readonly IAttributeDatabase mDatabase;
+
+            public StatBufferProvider(IAttributeDatabase database)
+            {
+                mDatabase = database;
+            }
+
+            public IStatBuffer GetBufferForStat(Suid statID)
+            {
+                return mBuffers.GetOrAdd(statID, id => ((StatAttributesBase)mDatabase.GetObject(id)).CreateStatBuffer());
             }
         }
 

@@ -30,10 +30,13 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// Registers every stat updater so the service context manages their bindings.
+        /// Registers every stat updater so the service context manages their bindings. The context
+        /// asks for dependents before any SetUp, once GameAttributes is bound, so the updaters are
+        /// built here.
         /// </summary>
         void IDependentSubsystem.AddSubsystemDependents(ServiceContext context)
         {
+            CreateStatUpdaters();
             foreach (var updater in mStatUpdaters.Values)
             {
                 context.AddSubsystemDependent(updater);
@@ -63,6 +66,10 @@ namespace Carbon.Simulation
                     statUpdater.ProduceSamples();
                 }
             }
+        }
+
+        protected virtual void CreateStatUpdaters()
+        {
         }
 
         public bool TryGetStatUpdater(Suid statID, out StatUpdaterBase statUpdater)

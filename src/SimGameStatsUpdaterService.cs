@@ -6,12 +6,16 @@ using Carbon.Attributes;
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Simulation-side service whose updaters are built from SimStatsToTrack during setup.
+    /// Simulation-side service whose updaters are built from SimStatsToTrack at set-up.
     /// </summary>
     public class SimGameStatsUpdaterService : GameStatsUpdaterServiceBase, ISetUp
     {
         #region Public Methods
-        void ISetUp.SetUp()
+        /// <summary>
+        /// Runs when the service adds its dependents, before the context binds them: built in
+        /// SetUp, the updaters came too late to be registered and bound, and counted nothing.
+        /// </summary>
+        protected override void CreateStatUpdaters()
         {
             foreach (Reference<StatAttributesBase> attr in ((GlobalGameStatAttributes)mGameAttributes.GameStatAttributes).SimStatsToTrack)
             {
@@ -27,6 +31,10 @@ namespace Carbon.Simulation
             }
             // Only the updater map outlives setup.
             mStatsToInitScratchpad.Clear();
+        }
+
+        void ISetUp.SetUp()
+        {
         }
 
         void ISetUp.TearDown()

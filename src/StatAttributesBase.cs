@@ -53,9 +53,14 @@ namespace Carbon.Simulation
         /// </summary>
         public abstract StatStateBase CreateStatState(IStatBuffer buffer);
 
+        /// <summary>
+        /// A stat needs its own updater; an aggregate adds the stats it combines as well. A stat
+        /// tracked directly and also inside an aggregate is kept once.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual void FillStatsToInit(Dictionary<Suid, StatAttributesBase> statsToInit)
         {
+            statsToInit[this.Suid] = this;
         }
     }
 }
