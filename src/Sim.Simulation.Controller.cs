@@ -112,14 +112,11 @@ namespace Carbon.Simulation
                 var heatMapService = new HeatMapService<Sim>();
                 mContext.Use(heatMapService);
                 mContext.AddSubsystem(heatMapService);
-                // The stats service's updaters listen on the event system the game's events are
-                // posted to, the entity process's; the stats processor binds the service.
+                // The stats processor binds the simulation's stats service; its updaters listen on
+                // the simulation's event system.
                 var gameStatsService = new SimGameStatsUpdaterService();
-                var gameStatsContext = new ServiceContext(mContext);
-                gameStatsContext.Use(EventSystem);
-                gameStatsContext.AddSubsystem(gameStatsService);
                 mContext.Use<GameStatsUpdaterServiceBase>(gameStatsService);
-                mContext.AddSubsystem(gameStatsContext);
+                mContext.AddSubsystem(gameStatsService);
                 DeferredSetupContext = new ServiceContext(mContext);
                 mContext.AddSubsystem(this);
                 mContext.SetUp();
