@@ -13,17 +13,17 @@ namespace Carbon.Simulation {
         public Entity<Sim> CasterEntity {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get {
-                throw null;
+                return mCasterEntity;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set {
-                throw null;
+                mCasterEntity = value;
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override AbilityOrderQueueClearedEvent Clone() {
-            throw null;
+            return GetEvent(mCasterEntity);
         }
 
         /// <summary>
@@ -32,7 +32,9 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AbilityOrderQueueClearedEvent GetEvent(Entity<Sim> casterEntity) {
-            throw null;
+            AbilityOrderQueueClearedEvent ev = Reserve();
+            ev.CasterEntity = casterEntity;
+            return ev;
         }
 
         /// <summary>
@@ -41,7 +43,7 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnEventReleased() {
-            throw null;
+            mCasterEntity = Entity<Sim>.None;
         }
 
     }

@@ -25,13 +25,19 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static EntitiesAboutToDieEvent GetEvent(SortedCollection<Entity<Sim>, KillEntityPayload> entitiesAboutToDie)
         {
-            throw null;
+            // Copies the pairs, so the caller's collection can be reused straight away.
+            EntitiesAboutToDieEvent ev = Reserve();
+            foreach (SortedCollection<Entity<Sim>, KillEntityPayload>.Pair pair in entitiesAboutToDie)
+            {
+                ev.EntitiesAboutToDie.Add(pair.Key, pair.Value);
+            }
+            return ev;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnEventReleased()
         {
-            throw null;
+            EntitiesAboutToDie.Clear();
         }
     }
 }

@@ -14,11 +14,11 @@ namespace Carbon.Simulation {
         public EntityBlueprint Blueprint {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get {
-                throw null;
+                return mBlueprint;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             private set {
-                throw null;
+                mBlueprint = value;
             }
         }
 
@@ -26,11 +26,11 @@ namespace Carbon.Simulation {
         public Entity<Sim> Producer {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get {
-                throw null;
+                return mProducer;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             private set {
-                throw null;
+                mProducer = value;
             }
         }
 
@@ -38,11 +38,11 @@ namespace Carbon.Simulation {
         public Entity<Sim> ProducedEntity {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get {
-                throw null;
+                return mProducedEntity;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             private set {
-                throw null;
+                mProducedEntity = value;
             }
         }
 
@@ -51,7 +51,7 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override EntityProducedEvent Clone() {
-            throw null;
+            return GetEvent(mBlueprint, mProducer, mProducedEntity);
         }
 
         /// <summary>
@@ -60,7 +60,11 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static EntityProducedEvent GetEvent(EntityBlueprint blueprint, Entity<Sim> producer, Entity<Sim> producedEntity) {
-            throw null;
+            EntityProducedEvent ev = Reserve();
+            ev.Blueprint = blueprint;
+            ev.Producer = producer;
+            ev.ProducedEntity = producedEntity;
+            return ev;
         }
 
         /// <summary>
@@ -68,7 +72,9 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnEventReleased() {
-            throw null;
+            mBlueprint = null;
+            mProducer = Entity<Sim>.None;
+            mProducedEntity = Entity<Sim>.None;
         }
 
     }

@@ -9,32 +9,33 @@ namespace Carbon.Simulation
 	/// </summary>
 	public class PayloadDestroyedEvent : ExternalEvent<PayloadDestroyedEvent>
 	{
-		public Entity<Sim> Payload { [MethodImpl(MethodImplOptions.NoInlining)] get { throw null; } [MethodImpl(MethodImplOptions.NoInlining)] private set { throw null; } }
+		public Entity<Sim> Payload { [MethodImpl(MethodImplOptions.NoInlining)] get { return mPayload; } [MethodImpl(MethodImplOptions.NoInlining)] private set { mPayload = value; } }
 
         private Entity<Sim> mPayload;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static PayloadDestroyedEvent()
         {
-            throw null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override PayloadDestroyedEvent Clone()
         {
-            throw null;
+            return GetEvent(mPayload);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static PayloadDestroyedEvent GetEvent(Entity<Sim> payload)
         {
-            throw null;
+            PayloadDestroyedEvent ev = Reserve();
+            ev.Payload = payload;
+            return ev;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnEventReleased()
         {
-            throw null;
+            mPayload = Entity<Sim>.None;
         }
 	}
 	
@@ -43,32 +44,33 @@ namespace Carbon.Simulation
 	/// </summary>
 	public class PayloadDestinationReachedEvent : ExternalEvent<PayloadDestinationReachedEvent>
 	{
-		public Entity<Sim> Payload { [MethodImpl(MethodImplOptions.NoInlining)] get { throw null; } [MethodImpl(MethodImplOptions.NoInlining)] private set { throw null; } }
+		public Entity<Sim> Payload { [MethodImpl(MethodImplOptions.NoInlining)] get { return mPayload; } [MethodImpl(MethodImplOptions.NoInlining)] private set { mPayload = value; } }
 
         private Entity<Sim> mPayload;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static PayloadDestinationReachedEvent()
         {
-            throw null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override PayloadDestinationReachedEvent Clone()
         {
-            throw null;
+            return GetEvent(mPayload);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static PayloadDestinationReachedEvent GetEvent(Entity<Sim> payload)
         {
-            throw null;
+            PayloadDestinationReachedEvent ev = Reserve();
+            ev.Payload = payload;
+            return ev;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnEventReleased()
         {
-            throw null;
+            mPayload = Entity<Sim>.None;
         }
 	}
 }

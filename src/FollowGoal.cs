@@ -24,19 +24,34 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static FollowGoal Reserve(Entity<Sim> targetEntity, Real targetDist, Real maxDist, Action<Entity<Sim>, GoalResult> onExitingCallback = null)
         {
-            throw null;
+            FollowGoal goal = Reserve(onExitingCallback);
+            goal.mState = FollowState.None;
+            goal.mTargetEntity = targetEntity;
+            goal.mTargetDistance = targetDist;
+            goal.mMaxDistance = maxDist;
+            return goal;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
-            throw null;
+            // A reused goal must not keep following the old target.
+            mState = FollowState.None;
+            mTargetEntity = Entity<Sim>.None;
+            mTargetDistance = Real.Zero;
+            mMaxDistance = Real.Zero;
+            base.OnPoolObjectReleased();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetChecksum()
         {
-            throw null;
+            var result = new Carbon.Core.HashCode();
+            result.Append((int)mState);
+            result.Append(mTargetEntity.GetChecksum());
+            result.Append(mTargetDistance.GetChecksum());
+            result.Append(mMaxDistance.GetChecksum());
+            return result;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -108,7 +123,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool HasTargetEntity(Entity<Sim> targetEntity)
         {
-            throw null;
+            return mTargetEntity == targetEntity;
         }
 
         /// <summary>

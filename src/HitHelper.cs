@@ -16,7 +16,17 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static HitEvent.HitType GetHitType(WeaponAttributes weaponAttributes)
         {
-            throw null;
+            // The weapon's vitals operator tells a damaging hit from a healing one, as for the
+            // vitals action.
+            switch (weaponAttributes.Operator)
+            {
+                case VitalsOperator.Heal:
+                    return HitEvent.HitType.Heal;
+                case VitalsOperator.Damage:
+                    return HitEvent.HitType.Damage;
+                default:
+                    return HitEvent.HitType.None;
+            }
         }
     }
 }

@@ -43,7 +43,10 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
-            throw null;
+            // The ability areas belong to the entity that held the component; a reused instance
+            // starts without any.
+            ActiveAOEAbilitiesMap.Clear();
+            AbilitiesTargetingMaps.Clear();
         }
     }
 }

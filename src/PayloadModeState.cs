@@ -29,7 +29,11 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PayloadModePayloadState(Entity<Sim> payload, Entity<Sim> startNode, Entity<Sim> endNode, Vector3 payloadPosition, int endNodeIndex)
         {
-            throw null;
+            Payload = payload;
+            StartNode = startNode;
+            EndNode = endNode;
+            PayloadPosition = payloadPosition;
+            EndNodeIndex = endNodeIndex;
         }
     }
 
@@ -49,7 +53,10 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PayloadModeNodeState(Entity<Sim> node, bool threatened, bool captured, int index)
         {
-            throw null;
+            Node = node;
+            Threatened = threatened;
+            Captured = captured;
+            Index = index;
         }
     }
     
@@ -77,25 +84,32 @@ namespace Carbon.Simulation
         public Collection<PayloadModePayloadState> Payloads
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { throw null; }
+            get { return mPayloads; }
         }
 
         public Collection<PayloadModeNodeState> Nodes
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { throw null; }
+            get { return mNodes; }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Clone(GameModeState toClone)
         {
-            throw null;
+            // Copies into this instance's own collections, so the source can change or be
+            // released afterwards.
+            PayloadModeState other = (PayloadModeState)toClone;
+            mPayloads.Clear();
+            mPayloads.AddRange(other.mPayloads);
+            mNodes.Clear();
+            mNodes.AddRange(other.mNodes);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Release()
         {
-            throw null;
+            mPayloads.Clear();
+            mNodes.Clear();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -107,13 +121,14 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PayloadModeState()
         {
-            throw null;
+            mPayloads = new Collection<PayloadModePayloadState>(kExpectedNumPayloads);
+            mNodes = new Collection<PayloadModeNodeState>(kExpectedNumNodes);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         static PayloadModeState()
         {
-            throw null;
+            sEntityIndexMapScratchpad = new Dictionary<Entity<Sim>, int>(kExpectedNumNodes);
         }
     }
 }

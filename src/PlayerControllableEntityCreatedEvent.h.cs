@@ -14,17 +14,17 @@ namespace Carbon.Simulation {
         public Entity<Sim> Entity {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get {
-                throw null;
+                return mEntity;
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             private set {
-                throw null;
+                mEntity = value;
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override PlayerControllableEntityCreatedEvent Clone() {
-            throw null;
+            return GetEvent(mEntity);
         }
 
         /// <summary>
@@ -32,7 +32,9 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static PlayerControllableEntityCreatedEvent GetEvent(Entity<Sim> entity) {
-            throw null;
+            PlayerControllableEntityCreatedEvent ev = Reserve();
+            ev.Entity = entity;
+            return ev;
         }
 
         /// <summary>
@@ -40,7 +42,7 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnEventReleased() {
-            throw null;
+            mEntity = Entity<Sim>.None;
         }
 
     }

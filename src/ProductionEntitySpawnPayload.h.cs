@@ -20,7 +20,12 @@ namespace Carbon.Simulation {
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Reset() {
-			throw null;
+			ProducedEntity = Entity<Sim>.None;
+			Producer = Entity<Sim>.None;
+			Blueprint = null;
+			DeployAction = null;
+			WaitingTime = Real.Zero;
+			ElapsedTime = Real.Zero;
 		}
 
 		/// <summary>
@@ -28,7 +33,8 @@ namespace Carbon.Simulation {
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool Tick(Real deltaTime) {
-			throw null;
+			ElapsedTime += deltaTime;
+			return ElapsedTime >= WaitingTime;
 		}
 
 		/// <summary>
@@ -36,7 +42,14 @@ namespace Carbon.Simulation {
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int GetChecksum() {
-			throw null;
+			var result = new HashCode();
+			result.Append(ProducedEntity.GetChecksum());
+			result.Append(Producer.GetChecksum());
+			result.Append(Blueprint != null ? Blueprint.GetChecksum() : 0);
+			result.Append(DeployAction != null ? DeployAction.GetChecksum() : 0);
+			result.Append(WaitingTime.GetChecksum());
+			result.Append(ElapsedTime.GetChecksum());
+			return result;
 		}
 
 	}

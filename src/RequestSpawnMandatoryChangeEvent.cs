@@ -14,7 +14,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public SpawnMandatoryChangeRequest(string locationName, bool canSpawnMandatory)
         {
-            throw null;
+            LocationName = locationName;
+            CanSpawnMandatory = canSpawnMandatory;
         }
     }
 
@@ -28,13 +29,15 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static RequestSpawnMandatoryChangeEvent GetEvent(SpawnMandatoryChangeRequest request)
         {
-            throw null;
+            RequestSpawnMandatoryChangeEvent ev = Reserve();
+            ev.Request = request;
+            return ev;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnEventReleased()
         {
-            throw null;
+            Request = default;
         }
     }
     

@@ -11,7 +11,7 @@ namespace Carbon.Simulation {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased() {
-            throw null;
+            DestinationPosition = Vector2.Zero;
         }
     }
 }

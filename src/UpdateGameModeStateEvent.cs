@@ -16,31 +16,37 @@ namespace Carbon.Simulation
         public TData State
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { throw null; }
+            get { return mState; }
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         static UpdateGameModeStateEvent()
         {
-            throw null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override UpdateGameModeStateEvent<TData> Clone()
         {
-            throw null;
+            return GetEvent(mState);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static UpdateGameModeStateEvent<TData> GetEvent(TData state)
         {
-            throw null;
+            // The event keeps its own copy, so the sender may change or release its state at once.
+            UpdateGameModeStateEvent<TData> ev = Reserve();
+            if (ev.mState == null)
+            {
+                ev.mState = new TData();
+            }
+            ev.mState.Clone(state);
+            return ev;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnEventReleased()
         {
-            throw null;
+            mState?.Release();
         }
     }
 }
