@@ -56,12 +56,9 @@ namespace CarbonSimulationExample
             mContext.Use<ICoTaskRegistry>(new HostTaskRegistry());
             mContext.Use(new ReplayService());
             mContext.Use<IDebugMultiplayerInfoService>(new DebugMultiplayerInfoService());
-            // The simulation keeps its own stats service; the host keeps the stats' sample buffers,
-            // which the presentation reads. No requirement validator is built in this version
-            // (SimRequirementValidator is another version's), so stats without an entity filter
-            // are the only ones that can be counted.
+            // The simulation keeps its own stats service and requirement validator; the host keeps
+            // the stats' sample buffers, which the presentation reads.
             mContext.Use<IGameStatsBufferProvider>(StatBuffers);
-            mContext.Use<RequirementValidator<Sim>>(null);
             mContext.Use<IFrameController>(Controller);
 
             // The map the processors bind: the level's cells, one world unit each, from the origin.

@@ -117,6 +117,9 @@ namespace Carbon.Simulation
                 var gameStatsService = new SimGameStatsUpdaterService();
                 mContext.Use<GameStatsUpdaterServiceBase>(gameStatsService);
                 mContext.AddSubsystem(gameStatsService);
+                // Processors, stat filters and actions check their requirements through the
+                // simulation's own validator.
+                mContext.Use<RequirementValidator<Sim>>(new SimRequirementValidator());
                 DeferredSetupContext = new ServiceContext(mContext);
                 mContext.AddSubsystem(this);
                 mContext.SetUp();
