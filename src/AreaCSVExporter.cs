@@ -12,13 +12,26 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override IAttributeCSVEntry<AreaBase> GetCSVEntry(AttributeCSVExporterService service, AreaBase obj)
 		{
-			throw null;
+			return GetEntry(obj);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static IAttributeCSVEntry<AreaBase> GetEntry(AreaBase obj)
 		{
-			throw null;
+			// Each shape exports its reach: a cone its length, a ring its outer radius.
+			switch (obj)
+			{
+				case AreaCircleAttributes circle:
+					return new AreaCircleCSVEntry { Radius = (float)circle.Radius };
+				case AreaConeAttributes cone:
+					return new AreaConeCSVEntry { Radius = (float)cone.Length };
+				case AreaRectAttributes rect:
+					return new AreaRectCSVEntry { Length = (float)rect.Length };
+				case AreaRingAttributes ring:
+					return new AreaRingCSVEntry { Radius = (float)ring.OuterRadius };
+				default:
+					return AreaCircleCSVEntry.kDefault;
+			}
 		}
 	}
 }

@@ -19,19 +19,19 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetCSVHeader()
 		{
-			throw null;
+			return Area.GetCSVHeader();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string ToCSVString()
 		{
-			throw null;
+			return Area.ToCSVString();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static AreaOfEffectAttributesCSVEntry()
 		{
-			throw null;
+			kDefault = new AreaOfEffectAttributesCSVEntry { Area = AreaCircleCSVEntry.kDefault };
 		}
 	}
 }

@@ -13,13 +13,18 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override IAttributeCSVEntry<AreaOfEffectAttributes> GetCSVEntry(AttributeCSVExporterService service, AreaOfEffectAttributes obj)
 		{
-			throw null;
+			return GetEntry(obj);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static AreaOfEffectAttributesCSVEntry GetEntry(AreaOfEffectAttributes obj)
 		{
-			throw null;
+			if (obj == null)
+			{
+				return AreaOfEffectAttributesCSVEntry.kDefault;
+			}
+
+			return new AreaOfEffectAttributesCSVEntry { Area = AreaCSVExporter.GetEntry(obj.Shape?.Target) };
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Pipeline.Attributes;
 using Carbon.Simulation.Data;
@@ -13,13 +14,13 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetCSVHeader()
 		{
-			throw null;
+			return nameof(Radius);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string ToCSVString()
 		{
-			throw null;
+			return Radius.ToString(CultureInfo.InvariantCulture);
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Pipeline.Attributes;
 using Carbon.Simulation.Data;
@@ -16,18 +17,18 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetCSVHeader()
 		{
-			throw null;
+			return string.Concat(nameof(ArmorType), ", ", nameof(ArmorAmount));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string ToCSVString()
 		{
-			throw null;
+			return string.Concat(ArmorType, ", ", ArmorAmount.ToString(CultureInfo.InvariantCulture));
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static ArmorAttributesCSVEntry()
 		{
-			throw null;
+			kDefault = new ArmorAttributesCSVEntry { ArmorType = "None", ArmorAmount = 0f };
 		}
 	}
 }

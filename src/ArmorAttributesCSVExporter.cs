@@ -12,13 +12,23 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override IAttributeCSVEntry<ArmorAttributes> GetCSVEntry(AttributeCSVExporterService service, ArmorAttributes obj)
 		{
-			throw null;
+			return GetEntry(obj);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static ArmorAttributesCSVEntry GetEntry(ArmorAttributes obj)
 		{
-			throw null;
+			if (obj == null)
+			{
+				return ArmorAttributesCSVEntry.kDefault;
+			}
+
+			ArmorTypeAttributes armorType = obj.ArmorType?.Target;
+			return new ArmorAttributesCSVEntry
+			{
+				ArmorType = armorType == null ? ArmorAttributesCSVEntry.kDefault.ArmorType : armorType.ArmorName,
+				ArmorAmount = (float)obj.ArmorAmount,
+			};
 		}
 	}
 }

@@ -19,18 +19,18 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetCSVHeader()
 		{
-			throw null;
+			return string.Concat(InventoryID, " ", nameof(Maximum));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string ToCSVString()
 		{
-			throw null;
+			return Maximum.ToString();
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static InventoryCapacityCSVEntry()
 		{
-			throw null;
+			kDefault = new InventoryCapacityCSVEntry { InventoryID = string.Empty, Maximum = Real.Zero };
 		}
 	}
 }

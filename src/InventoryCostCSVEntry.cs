@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Pipeline.Attributes;
 using Carbon.Simulation.Data;
@@ -18,18 +19,18 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetCSVHeader()
 		{
-			throw null;
+			return string.Concat(InventoryID, " ", nameof(Amount));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string ToCSVString()
 		{
-			throw null;
+			return Amount.ToString(CultureInfo.InvariantCulture);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static InventoryCostCSVEntry()
 		{
-			throw null;
+			kDefault = new InventoryCostCSVEntry { InventoryID = string.Empty, Amount = 0 };
 		}
 	}
 }

@@ -18,13 +18,25 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetCSVHeader()
 		{
-			throw null;
+			string[] headers = new string[Inventories.Count];
+			for (int i = 0; i < Inventories.Count; ++i)
+			{
+				headers[i] = Inventories[i].GetCSVHeader();
+			}
+
+			return string.Join(", ", headers);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string ToCSVString()
 		{
-			throw null;
+			string[] values = new string[Inventories.Count];
+			for (int i = 0; i < Inventories.Count; ++i)
+			{
+				values[i] = Inventories[i].ToCSVString();
+			}
+
+			return string.Join(", ", values);
 		}
 	}
 }

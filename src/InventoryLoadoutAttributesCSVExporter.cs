@@ -24,30 +24,53 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static int CompareByInventoryName(InventoryAttributes a, InventoryAttributes b)
 		{
-			throw null;
+			return string.CompareOrdinal(a.Name, b.Name);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void Initialize(IEditableAttributeDatabase db)
 		{
-			throw null;
+			InventoryTypes = db.GetAll<InventoryAttributes>();
+			InventoryTypes.Sort(InventoryIDByAlphabetical);
+			// The row of an entity without a loadout: every inventory at its default capacity.
+			InventoryLoadoutAttributesCSVEntry.kDefault = GetEntry(this, null);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override IAttributeCSVEntry<InventoryLoadoutAttributes> GetCSVEntry(AttributeCSVExporterService service, InventoryLoadoutAttributes obj)
 		{
-			throw null;
+			return GetEntry(this, obj);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static InventoryLoadoutAttributesCSVEntry GetEntry(InventoryLoadoutAttributesCSVExporter exporter, InventoryLoadoutAttributes obj)
 		{
-			throw null;
+			var entry = new InventoryLoadoutAttributesCSVEntry { Inventories = new Collection<InventoryCapacityCSVEntry>(exporter.InventoryTypes.Count) };
+			for (int i = 0; i < exporter.InventoryTypes.Count; ++i)
+			{
+				entry.Inventories.Add(new InventoryCapacityCSVEntry { InventoryID = exporter.InventoryTypes[i].Name, Maximum = InventoryCapacityCSVEntry.kDefault.Maximum });
+			}
+
+			if (obj?.Inventories == null)
+			{
+				return entry;
+			}
+
+			foreach (InventoryCapacityAttributes capacity in obj.Inventories)
+			{
+				int index = exporter.InventoryTypes.IndexOf(capacity.Inventory.Target);
+				if (index >= 0)
+				{
+					entry.Inventories[index].Maximum = capacity.Maximum;
+				}
+			}
+
+			return entry;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static InventoryLoadoutAttributesCSVExporter()
 		{
-			throw null;
+			InventoryIDByAlphabetical = Comparer<InventoryAttributes>.Create(CompareByInventoryName);
 		}
 	}
 }

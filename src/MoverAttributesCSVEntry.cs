@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Pipeline.Attributes;
 using Carbon.Simulation.Data;
@@ -15,18 +16,18 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetCSVHeader()
 		{
-			throw null;
+			return nameof(MaximumSpeed);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string ToCSVString()
 		{
-			throw null;
+			return MaximumSpeed.ToString(CultureInfo.InvariantCulture);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static MoverAttributesCSVEntry()
 		{
-			throw null;
+			kDefault = new MoverAttributesCSVEntry { MaximumSpeed = 0f };
 		}
 	}
 }

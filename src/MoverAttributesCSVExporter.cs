@@ -13,13 +13,18 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override IAttributeCSVEntry<MoverAttributes> GetCSVEntry(AttributeCSVExporterService service, MoverAttributes obj)
 		{
-			throw null;
+			return GetEntry(obj);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static MoverAttributesCSVEntry GetEntry(MoverAttributes obj)
 		{
-			throw null;
+			if (obj == null)
+			{
+				return MoverAttributesCSVEntry.kDefault;
+			}
+
+			return new MoverAttributesCSVEntry { MaximumSpeed = (float)obj.MaximumSpeed };
 		}
 	}
 }

@@ -13,13 +13,18 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override IAttributeCSVEntry<ShapeAttributes> GetCSVEntry(AttributeCSVExporterService service, ShapeAttributes obj)
 		{
-			throw null;
+			return GetEntry(obj);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static ShapeAttributesCSVEntry GetEntry(ShapeAttributes obj)
 		{
-			throw null;
+			if (obj == null)
+			{
+				return ShapeAttributesCSVEntry.kDefault;
+			}
+
+			return new ShapeAttributesCSVEntry { Radius = (float)obj.Radius };
 		}
 	}
 }

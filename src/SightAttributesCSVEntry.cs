@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Pipeline.Attributes;
 using Carbon.Simulation.Data;
@@ -15,18 +16,18 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetCSVHeader()
 		{
-			throw null;
+			return nameof(SightRange);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string ToCSVString()
 		{
-			throw null;
+			return SightRange.ToString(CultureInfo.InvariantCulture);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static SightAttributesCSVEntry()
 		{
-			throw null;
+			kDefault = new SightAttributesCSVEntry { SightRange = 0f };
 		}
 	}
 }

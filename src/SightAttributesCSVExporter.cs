@@ -13,13 +13,18 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override IAttributeCSVEntry<SightAttributes> GetCSVEntry(AttributeCSVExporterService service, SightAttributes obj)
 		{
-			throw null;
+			return GetEntry(obj);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static SightAttributesCSVEntry GetEntry(SightAttributes obj)
 		{
-			throw null;
+			if (obj == null)
+			{
+				return SightAttributesCSVEntry.kDefault;
+			}
+
+			return new SightAttributesCSVEntry { SightRange = (float)obj.SightRange };
 		}
 	}
 }

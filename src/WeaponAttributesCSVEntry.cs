@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Collections;
 using Carbon.Core.Pipeline.Attributes;
@@ -34,13 +36,35 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetCSVHeader()
 		{
-			throw null;
+			var columns = new List<string>
+			{
+				nameof(Amount), nameof(Operator), nameof(AttackRate), AreaOfEffect.GetCSVHeader(), nameof(MaxRange), nameof(MinRange),
+				nameof(WindupTime), nameof(BurstTime), nameof(CooldownTime), nameof(Frequency), nameof(ReloadTime), nameof(ShotsPerBurst),
+			};
+			for (int i = 0; i < DamageModifiers.Count; ++i)
+			{
+				columns.Add(DamageModifiers[i].GetCSVHeader());
+			}
+
+			return string.Join(", ", columns);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string ToCSVString()
 		{
-			throw null;
+			CultureInfo invariant = CultureInfo.InvariantCulture;
+			var columns = new List<string>
+			{
+				Amount.ToString(invariant), Operator.ToString(), AttackRate.ToString(invariant), AreaOfEffect.ToCSVString(), MaxRange.ToString(invariant),
+				MinRange.ToString(invariant), WindupTime.ToString(invariant), BurstTime.ToString(invariant), CooldownTime.ToString(invariant),
+				Frequency.ToString(invariant), ReloadTime.ToString(invariant), ShotsPerBurst.ToString(invariant),
+			};
+			for (int i = 0; i < DamageModifiers.Count; ++i)
+			{
+				columns.Add(DamageModifiers[i].ToCSVString());
+			}
+
+			return string.Join(", ", columns);
 		}
 	}
 }

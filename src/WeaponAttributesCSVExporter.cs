@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using Carbon.Core.Collections;
 using Carbon.Core.Pipeline.Attributes;
 using Carbon.Simulation.Data;
 
@@ -12,13 +13,55 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override IAttributeCSVEntry<WeaponAttributes> GetCSVEntry(AttributeCSVExporterService service, WeaponAttributes obj)
 		{
-			throw null;
+			return GetEntry(service.GetAttributeCSVExporter<WeaponDamageModifierAttributesCSVExporter>(), obj);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static WeaponAttributesCSVEntry GetEntry(WeaponDamageModifierAttributesCSVExporter modifierExporter, WeaponAttributes obj)
 		{
-			throw null;
+			// One modifier column group per armor type, in the modifier exporter's order; an armor type
+			// the weapon has no modifier against keeps the default (no change).
+			var modifiers = new Collection<WeaponDamageModifierAttributesCSVEntry>(modifierExporter.ArmorTypes.Count);
+			for (int i = 0; i < modifierExporter.ArmorTypes.Count; ++i)
+			{
+				WeaponDamageModifierAttributesCSVEntry modifier = WeaponDamageModifierAttributesCSVEntry.kDefault;
+				modifier.ArmorType = modifierExporter.ArmorTypes[i].ArmorName;
+				modifiers.Add(modifier);
+			}
+
+			if (obj == null)
+			{
+				return new WeaponAttributesCSVEntry { AreaOfEffect = AreaOfEffectAttributesCSVEntry.kDefault, DamageModifiers = modifiers };
+			}
+
+			if (obj.DamageModifiers != null)
+			{
+				foreach (WeaponDamageModifierAttributes modifier in obj.DamageModifiers)
+				{
+					int index = modifierExporter.ArmorTypes.IndexOf(modifier.ArmorType?.Target);
+					if (index >= 0)
+					{
+						modifiers[index] = WeaponDamageModifierAttributesCSVExporter.GetEntry(modifier);
+					}
+				}
+			}
+
+			return new WeaponAttributesCSVEntry
+			{
+				Amount = (float)obj.Amount,
+				Operator = obj.Operator,
+				AttackRate = (float)obj.AttackRate,
+				AreaOfEffect = AreaOfEffectAttributesCSVExporter.GetEntry(obj.AreaOfEffectAction?.AreaOfEffect?.Target),
+				MaxRange = (float)obj.MaxRange,
+				MinRange = (float)obj.MinRange,
+				WindupTime = (float)obj.WindupTime,
+				BurstTime = (float)obj.BurstTime,
+				CooldownTime = (float)obj.CooldownTime,
+				Frequency = obj.Frequency,
+				ReloadTime = (float)obj.ReloadTime,
+				ShotsPerBurst = obj.ShotsPerBurst,
+				DamageModifiers = modifiers,
+			};
 		}
 	}
 }

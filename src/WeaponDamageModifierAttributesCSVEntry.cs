@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Collections;
 using Carbon.Core.Pipeline.Attributes;
@@ -25,17 +26,19 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetCSVHeader()
 		{
-			throw null;
+			return string.Concat(ArmorType, " ", nameof(DamageModifier), ", ", ArmorType, " ", nameof(DamageOperator));
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string ToCSVString()
 		{
-			throw null;
+			return string.Concat(DamageModifier.ToString(CultureInfo.InvariantCulture), ", ", DamageOperator.ToString());
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static WeaponDamageModifierAttributesCSVEntry()
 		{
-			throw null;
+			ArmorTypeNames = new Collection<string>();
+			// Adding nothing leaves the damage unchanged.
+			kDefault = new WeaponDamageModifierAttributesCSVEntry { ArmorType = string.Empty, DamageModifier = 0f, DamageOperator = DamageModifierOperator.Add };
 		}
 	}
 }

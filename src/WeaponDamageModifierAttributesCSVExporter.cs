@@ -26,31 +26,48 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static int CompareByArmorTypeName(ArmorTypeAttributes a, ArmorTypeAttributes b)
 		{
-			throw null;
+			return string.CompareOrdinal(a.ArmorName, b.ArmorName);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void Initialize(IEditableAttributeDatabase db)
 		{
-			throw null;
+			ArmorTypes = db.GetAll<ArmorTypeAttributes>();
+			ArmorTypes.Sort(ArmorTypeByAlphabetical);
+			WeaponDamageModifierAttributesCSVEntry.ArmorTypeNames.Clear();
+			for (int i = 0; i < ArmorTypes.Count; ++i)
+			{
+				WeaponDamageModifierAttributesCSVEntry.ArmorTypeNames.Add(ArmorTypes[i].ArmorName);
+			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override IAttributeCSVEntry<WeaponDamageModifierAttributes> GetCSVEntry(AttributeCSVExporterService service, WeaponDamageModifierAttributes obj)
 		{
-			throw null;
+			return GetEntry(obj);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static WeaponDamageModifierAttributesCSVEntry GetEntry(WeaponDamageModifierAttributes obj)
 		{
-			throw null;
+			if (obj == null)
+			{
+				return WeaponDamageModifierAttributesCSVEntry.kDefault;
+			}
+
+			ArmorTypeAttributes armorType = obj.ArmorType?.Target;
+			return new WeaponDamageModifierAttributesCSVEntry
+			{
+				ArmorType = armorType == null ? WeaponDamageModifierAttributesCSVEntry.kDefault.ArmorType : armorType.ArmorName,
+				DamageModifier = (float)obj.DamageModifier,
+				DamageOperator = obj.DamageOperator,
+			};
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static WeaponDamageModifierAttributesCSVExporter()
 		{
-			throw null;
+			ArmorTypeByAlphabetical = Comparer<ArmorTypeAttributes>.Create(CompareByArmorTypeName);
 		}
 	}
 }

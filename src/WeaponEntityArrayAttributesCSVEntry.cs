@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Collections;
 using Carbon.Core.Pipeline.Attributes;
@@ -22,18 +24,54 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetCSVHeader()
 		{
-			throw null;
+			// The weapons' columns share names, so each is prefixed with the weapon it belongs to.
+			var columns = new List<string> { nameof(WeaponCount), Prefixed(nameof(PrimaryWeapon), PrimaryWeapon.GetCSVHeader()) };
+			for (int i = 0; i < SecondaryWeapons.Count; ++i)
+			{
+				columns.Add(Prefixed(string.Concat("SecondaryWeapon", (i + 1).ToString(CultureInfo.InvariantCulture)), SecondaryWeapons[i].GetCSVHeader()));
+			}
+
+			return string.Join(", ", columns);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string ToCSVString()
 		{
-			throw null;
+			var columns = new List<string> { WeaponCount.ToString(CultureInfo.InvariantCulture), PrimaryWeapon.ToCSVString() };
+			for (int i = 0; i < SecondaryWeapons.Count; ++i)
+			{
+				columns.Add(SecondaryWeapons[i].ToCSVString());
+			}
+
+			return string.Join(", ", columns);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static WeaponEntityArrayAttributesCSVEntry()
 		{
-			throw null;
+			// The weapon entry has no set-up of its own: its default (no weapon) is made here.
+			WeaponAttributesCSVEntry.kDefault = new WeaponAttributesCSVEntry
+			{
+				AreaOfEffect = AreaOfEffectAttributesCSVEntry.kDefault,
+				DamageModifiers = new Collection<WeaponDamageModifierAttributesCSVEntry>(),
+			};
+			var secondaries = new Collection<WeaponAttributesCSVEntry>(kNumberOfSecondaryWeaponsToExport);
+			for (int i = 0; i < kNumberOfSecondaryWeaponsToExport; ++i)
+			{
+				secondaries.Add(WeaponAttributesCSVEntry.kDefault);
+			}
+
+			kDefault = new WeaponEntityArrayAttributesCSVEntry { WeaponCount = 0, PrimaryWeapon = WeaponAttributesCSVEntry.kDefault, SecondaryWeapons = secondaries };
+		}
+
+		private static string Prefixed(string prefix, string header)
+		{
+			string[] columns = header.Split(", ");
+			for (int i = 0; i < columns.Length; ++i)
+			{
+				columns[i] = string.Concat(prefix, " ", columns[i]);
+			}
+
+			return string.Join(", ", columns);
 		}
 	}
 }

@@ -44,6 +44,8 @@ namespace Carbon.Core.Pipeline.Attributes
     public class AttributeCSVExporterService
     {
         private readonly Dictionary<Type, AttributeCSVExporterBase> mExporters = new Dictionary<Type, AttributeCSVExporterBase>();
+        private readonly Dictionary<Type, AttributeCSVExporterBase> mHelpers = new Dictionary<Type, AttributeCSVExporterBase>();
+        private IEditableAttributeDatabase mDatabase;
 
         public void RegisterOrReplaceCSVExporter<T, TExporter>()
             where T : class
@@ -52,7 +54,9 @@ namespace Carbon.Core.Pipeline.Attributes
             mExporters[typeof(T)] = new TExporter();
         }
 
-        public TExporter GetAttributeCSVExporter<TExporter>() where TExporter : AttributeCSVExporterBase
+        // An exporter that is not registered (one that only serves others, e.g. fixing column order)
+        // is made on first request and initialized over the database being exported.
+        public TExporter GetAttributeCSVExporter<TExporter>() where TExporter : AttributeCSVExporterBase, new()
         {
             foreach (AttributeCSVExporterBase exporter in mExporters.Values)
             {
@@ -62,16 +66,30 @@ namespace Carbon.Core.Pipeline.Attributes
                 }
             }
 
-            return null;
+            if (!mHelpers.TryGetValue(typeof(TExporter), out AttributeCSVExporterBase helper))
+            {
+                helper = new TExporter();
+                helper.Initialize(mDatabase);
+                mHelpers.Add(typeof(TExporter), helper);
+            }
+
+            return (TExporter)helper;
         }
 
         // One CSV text per registered data type: the header of the first entry, then one line per entry.
+        // Every exporter is initialized first, so one exporter's entries may use another's.
         public Dictionary<Type, string> Export(IEditableAttributeDatabase db)
         {
+            mDatabase = db;
+            mHelpers.Clear();
+            foreach (AttributeCSVExporterBase exporter in mExporters.Values)
+            {
+                exporter.Initialize(db);
+            }
+
             var tables = new Dictionary<Type, string>();
             foreach (KeyValuePair<Type, AttributeCSVExporterBase> pair in mExporters)
             {
-                pair.Value.Initialize(db);
                 var text = new StringBuilder();
                 foreach (object obj in db.GetAll<object>())
                 {
