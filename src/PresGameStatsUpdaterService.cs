@@ -33,7 +33,11 @@ namespace Carbon.Simulation
         {
             Update();
         }
-        void ISetUp.SetUp()
+        /// <summary>
+        /// Runs when the service adds its dependents, so the updaters are registered and bound
+        /// with it, as on the simulation side.
+        /// </summary>
+        protected override void CreateStatUpdaters()
         {
             // The scratchpad gathers stat attributes, including any nested ones an attribute adds
             // through FillStatsToInit. Iterating its values afterwards creates one updater per
@@ -51,6 +55,10 @@ namespace Carbon.Simulation
             }
             // The scratchpad is cleared here so that a later SetUp starts empty.
             mStatsToInitScratchpad.Clear();
+        }
+
+        void ISetUp.SetUp()
+        {
         }
 
         void ISetUp.TearDown()
