@@ -269,7 +269,10 @@ namespace Carbon.Attributes
 
         private object ReadList(JsonData data, Type type)
         {
-            Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments().FirstOrDefault() ?? typeof(object);
+            // The element type comes from the list's IEnumerable<T>, which a keyed or derived
+            // collection inherits from its base class.
+            Type enumerable = type.IsArray ? null : type.GetInterfaces().Append(type).FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
+            Type element = type.IsArray ? type.GetElementType() : enumerable?.GetGenericArguments()[0] ?? typeof(object);
             var items = Array.CreateInstance(element, data.Count);
             for (int i = 0; i < data.Count; ++i)
             {
