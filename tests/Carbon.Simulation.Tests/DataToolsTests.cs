@@ -15,11 +15,11 @@ namespace Carbon.Simulation.Tests
             var database = new AttributeDatabase("test", typeof(EntityBlueprint).Assembly);
             database.LoadJson(json);
             var service = new ValidationService();
-            service.RegisterValidator(new EntityBlueprintValidator());
+            SimulationValidation.RegisterValidators(service);
             return service.Validate(database);
         }
 
-        // The blueprint validator (registered by SimulationValidation) rejects a projectile
+        // The blueprint validator SimulationValidation registers rejects a projectile
         // blueprint without target filters; in this version the filters come through the
         // blueprint's TargetingAttributes element, so a projectile that carries them passes.
         [Fact]
