@@ -15,15 +15,14 @@ namespace Carbon.Simulation
         public void Setup(string scriptToRun)
         {
             ScriptToRun = scriptToRun;
-
-            CommandContext = SimCommandContext.SimOnly | SimCommandContext.TimeCritical;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Execute(SimulationBase sim)
         {
-            sim.LuaContext.ExecuteString(ScriptToRun);
-            ReleaseSelf();
+            // A script host listening for the event runs the text; the controller returns the command
+            // to its pool after it has run.
+            sim.Post(ExecuteScriptEvent.GetEvent(ScriptToRun, nameof(ExecuteScriptCommand)));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -43,7 +42,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool Validate()
         {
-            return GetCommanderOwner() == Entity<Sim>.Invalid;
+            return Owner == Entity<Sim>.Invalid;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

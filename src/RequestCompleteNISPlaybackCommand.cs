@@ -20,21 +20,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Execute(SimulationBase sim)
         {
-            var player = sim.GetObserverOrDefaultForPlayerCommand(Commander);
-
-            // The options are disposed when Execute returns, so the NISState assigned below is in
-            // place only for the ExecuteNIS call that follows.
-            using var pipelineOptions = sim.GetPipelineOptions();
-            // SkipRequested is always true here, whatever NISSkipped holds; the skip choice itself
-            // reaches ExecuteNIS as a separate argument.
-            pipelineOptions.DataObject = new NISState
-            { 
-                SpawnedViewModels = [], 
-                TransitionDuration = Real.Zero, 
-                SkipRequested = true 
-            };
-
-            NISUtilities.ExecuteNIS(sim, player, NISSkipped);
+            sim.Post(RequestCompleteNISPlaybackEvent.GetEvent(Owner, NISSkipped));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -51,13 +37,13 @@ namespace Carbon.Simulation
         {
             // Both validators accept any command that has a commander; the flag itself is never
             // checked.
-            return this.Commander != null;
+            return this.Owner.IsValid;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool ValidateSim(EntitySystem<Sim> againstEntities)
         {
-            return this.Commander != null;
+            return this.Owner.IsValid;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
