@@ -16,27 +16,22 @@ namespace Carbon.Simulation
         public MapPingType Type { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
         public Vector3  AtPosition { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
 
+        [Obsolete("MUST ONLY BE USED BY SERIALIZATION!")]
+        public BroadcastMapPingCommand() { }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Setup(MapPingType type, Vector3 atPosition)
         {
             Type = type;
             AtPosition = atPosition;
-
-            CommandContext = SimCommandContext.SimOnly | SimCommandContext.TimeCritical;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Execute(SimulationBase sim)
         {
-            Team team = sim.Commanders[GetCommanderOwner()].GetOwnerTeam();
-            if(team.PingAccessor != null)
-            {
-                team.PingAccessor.SpawnMapPing(Type, AtPosition);
-                if(sim.IsServer)
-                    sim.IOService.SendToOthersCommand(GetCommanderOwner(), this);
-            }
-
-            ReleaseSelf();
+            // Every peer runs the command, so the ping is posted for the owning commander's side
+            // to show; no forward to the other peers is needed.
+            sim.Post(MapPingRequestEvent.GetEvent(Owner, Type, AtPosition));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -44,13 +39,13 @@ namespace Carbon.Simulation
                                                        ICommanderInteractionProvider<TPresEntity> allowedInteractions,
                                                        EntityMap<Sim, TPresEntity> entityMap)
         {
-            return GetSimCommander() == CommanderDeviceController.LocalSelectedCommander;
+            return entityMap[Owner].IsValid;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool ValidateSim(EntitySystem<Sim> againstEntities)
         {
-            return GetSimCommander().IsSimulationVisible();
+            return Owner.IsValid;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -13,6 +13,23 @@ namespace Carbon.Simulation
     /// </summary>
     public sealed class PlayerQuitCommand : SimCommandBase<PlayerQuitCommand>
     {
+        public enum QuitReason
+        {
+            PlayerQuit,
+            Disconnected
+        }
+
+        public QuitReason Reason { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+        [Obsolete("MUST ONLY BE USED BY SERIALIZATION!")]
+        public PlayerQuitCommand() { }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Setup(QuitReason reason)
+        {
+            Reason = reason;
+        }
+
         #region Overrides
 
         /// <summary>
@@ -21,13 +38,13 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Execute(SimulationBase sim)
         {
-            // Data is formatted into the log before the event is raised, so the log names the
-            // player even if event handling fails.
-            this.LogPlayerCommand($"PlayerQuitCommand for player {Data}.");
+            // The quitting player is formatted into the log before the event is raised, so the log
+            // names the player even if event handling fails.
+            Log.Debug($"PlayerQuitCommand for player {Owner} ({Reason}).");
 
             // Quitting is carried by an event rather than done directly, so every listener reacts
             // within the same sim step.
-            CommanderQuitEvent<Sim>.GetEvent(Data.Entity).Raise(sim.Events);
+            sim.Post(CommanderQuitEvent<Sim>.GetEvent(Owner));
         }
 
         /// <inheritdoc />
@@ -36,41 +53,39 @@ namespace Carbon.Simulation
         {
             // The command is valid only while the quitting entity still resolves in the sim's
             // entity system.
-            return againstEntities.LookupEntity(Data.Entity);
+            return againstEntities.LookupEntity(Owner);
         }
 
         /// <inheritdoc />
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override Boolean ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap)
         {
-            // Data is remapped from sim entities into presentation entities before the interaction
-            // rules are checked.
-            return ValidatePresEntityData(entityMap.RemapInto(Data, againstEntities), allowedInteractions);
+            // The quitting sim entity must map into a presentation entity.
+            return entityMap[Owner].IsValid;
         }
 
         /// <inheritdoc />
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnWrite(BinaryStreamWriter writer)
         {
-            // The write and read order of Data must match exactly, or the command stream goes out
-            // of line.
-            writer.Write(Data);
+            // The write and read order must match exactly, or the command stream goes out of line.
+            writer.WriteEnum(Reason);
         }
 
         /// <inheritdoc />
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnRead(BinaryStreamReader reader)
         {
-            reader.Read(ref Data);
+            Reason = reader.ReadEnum<QuitReason>();
         }
 
         /// <inheritdoc />
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override Int32 OnGetChecksum()
         {
-            // Only Data goes into the checksum, so two quit commands for the same entity give the
-            // same value.
-            return Data.GetChecksum();
+            // The owner is in the base checksum; only the reason is added here, so two quit
+            // commands of the same player for the same reason give the same value.
+            return Checksum.Combine(ReflectionTypeHelpers.GetType<PlayerQuitCommand>.kFullNameHashCode, (int)Reason);
         }
 
         #endregion
