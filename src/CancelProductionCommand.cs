@@ -16,6 +16,9 @@ namespace Carbon.Simulation
     /// </summary>
     public sealed class CancelProductionCommand : SimCommandBase<CancelProductionCommand>
     {
+        [System.Obsolete("MUST ONLY BE USED BY SERIALIZATION!")]
+        public CancelProductionCommand() { }
+
         /// <summary>
         /// Stores the tag's ID rather than the Tag, so the command can be serialized. The Tag is
         /// looked up again in Execute.
@@ -25,15 +28,19 @@ namespace Carbon.Simulation
         {
             ProducerEntity = producer;
             ItemID = itemID;
-            QueueTagID = tag.Attributes<TagAttributes>().ID;
+            QueueTagID = tag.ID;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Execute(SimulationBase sim)
         {
-            // Resolves the tag by its ID, which must exist in Tag.All on every peer.
-            var queueTag = Tag.All[QueueTagID];
-            ProducerEntity.Get<ProductionComponent>().CancelProductionItem(ItemID, queueTag);
+            // Resolves the tag by its ID, which must exist in the attribute database on every peer.
+            var queueTag = sim.AttributeDB.GetObject<Tag>(QueueTagID);
+            var cancelRequest = CancelProductionItemRequestEvent.GetEvent(ProducerEntity, ItemID, queueTag);
+            if (cancelRequest != null)
+            {
+                sim.Post(cancelRequest);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -60,7 +67,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnWrite(BinaryStreamWriter writer)
         {
-            writer.Write(ProducerEntity);
+            writer.WriteEntity(ProducerEntity);
             writer.WriteValue(ItemID);
             writer.Write(QueueTagID);
         }
@@ -68,7 +75,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnRead(BinaryStreamReader reader)
         {
-            ProducerEntity = reader.Read<Entity<Sim>>();
+            ProducerEntity = reader.ReadEntity<Sim>();
             ItemID = reader.ReadValue<int>();
             QueueTagID = reader.Read<Suid>();
         }

@@ -12,6 +12,9 @@ namespace Carbon.Simulation
     /// </summary>
     public sealed class ToggleAutocastAbilityCommand : SimCommandBase<ToggleAutocastAbilityCommand>
     {
+        [System.Obsolete("MUST ONLY BE USED BY SERIALIZATION!")]
+        public ToggleAutocastAbilityCommand() { }
+
         /// <summary>
         /// Replaces any earlier casters, since the command object is reused.
         /// </summary>
@@ -65,29 +68,12 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Execute(SimulationBase sim)
         {
+            // Each caster gets its own autocast request; the ability's handler finds the matching
+            // ability on the caster and skips casters that lack it.
+            var ability = sim.AttributeDB.GetObject<AbilityAttributes>(AbilityID);
             foreach (var casterEntity in CasterEntities)
             {
-                // Casters without the component are skipped silently.
-                if (casterEntity.Sim.TryGet<AbilityAssignableComponent>(casterEntity, out var abilityAssignable))
-                {
-                    foreach (var assignment in abilityAssignable.AbilityAssignments)
-                    {
-                        // Only initialized assignments with a matching ability tag are changed.
-                        // Every matching slot on a caster is toggled, not just the first.
-                        if (!assignment.HasBeenInitialized)
-                        {
-                            continue;
-                        }
-
-                        if (assignment.AbilityTagAttributes == null || assignment.AbilityTagAttributes.ID != AbilityID)
-                        {
-                            continue;
-                        }
-
-                        var assignmentIndex = assignment.Index;
-                        abilityAssignable.SetToAutocast(assignmentIndex, ActivateAutocast);
-                    }
-                }
+                sim.Post(SetAbilityAutocastStateEvent.GetEvent(casterEntity, ability, ActivateAutocast));
             }
         }
 
@@ -98,7 +84,7 @@ namespace Carbon.Simulation
         protected sealed override void OnWrite(BinaryStreamWriter writer)
         {
             writer.Write(AbilityID);
-            writer.Write(CasterEntities);
+            writer.WriteEntityCollection(CasterEntities);
             writer.WriteValue(ActivateAutocast);
         }
 
@@ -107,7 +93,7 @@ namespace Carbon.Simulation
         {
             AbilityID = reader.Read<Attributes.Suid>();
             // Reads into the existing readonly collection.
-            reader.ReadCollection(CasterEntities);
+            reader.ReadEntityCollection(CasterEntities);
 
             ActivateAutocast = reader.ReadValue<bool>();
         }
@@ -121,7 +107,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override int OnGetChecksum()
         {
-            return CasterEntities.GetHashCode();
+            return CasterEntities.GetChecksum();
         }
     }
 }
