@@ -1,5 +1,6 @@
 using System;
 using Carbon.Attributes;
+using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.IO.Streams;
@@ -47,10 +48,6 @@ namespace Carbon.Simulation
                 Targets.Add(target);
             }
             QueueOption               = queueOption;
-            foreach (var entity in CasterEntities)
-            {
-                PresentationRuntimeIdentifier.AssertValid(entity);
-            }
         }
 
         public override bool ValidateSim(EntitySystem<Sim> againstEntities)
@@ -77,67 +74,19 @@ namespace Carbon.Simulation
             {
                 return false;
             }
-            if (!entityMap.TryGetPresFromSim(CasterEntities[0], out var presEntity))
-            {
-                return false;
-            }
-            if (!presEntity.TryGetComponent<ExternalAbilities>(out var externalAbilitiesComponent))
-            {
-                return false;
-            }
-
-            var abilityInstance = externalAbilitiesComponent.GetAbility(AbilityID);
-            var abilityAttributes = abilityInstance.Attributes;
-
-            if (abilityAttributes.IsAutoCast)
-            {
-                return true;
-            }
-            else
-            {
-                if (!allowedInteractions.IsAllowedAbilityInteraction(abilityInstance))
-                    return false;
-            }
-            
-            var bypassCommandFilters = allowedInteractions.BypassOrderFilter;
 
             foreach (var entity in CasterEntities)
             {
-                // We need to check a few things for each entity before allowing our presentation to issue this command
-
+                // This version's presentation has no ability component: it checks only that it
+                // knows each caster and that the commander may give it orders.
                 if (!entityMap.TryGetPresFromSim(entity, out var entityPres))
                 {
                     return false;
                 }
 
-                var abilitiesComponent = entityPres.GetComponent<ExternalAbilities>();
-
-                if (!abilitiesComponent.HasAbility(AbilityID))
+                if (!allowedInteractions.CommanderCanControl(entityPres))
                 {
-                    Debug.WriteLine("Attempted to issue ability command for an ability that a caster does not possess.");
                     return false;
-                }
-
-                var abilityInst = abilitiesComponent.GetAbility(AbilityID);
-
-                if (!bypassCommandFilters)
-                {
-                    if (!abilityInst.CanCast())
-                    {
-                        // Ability has active commands pending, fail validation
-                        return false;
-                    }
-
-                    if (abilityAttributes.CheckChannelTargets)
-                    {
-                        foreach (var target in Targets)
-                        {
-                            if (!target.TryValidate(abilityAttributes, entityMap[entity], out _))
-                            {
-                                return false;
-                            }
-                        }
-                    }
                 }
             }
 
@@ -146,56 +95,12 @@ namespace Carbon.Simulation
 
         public override void Execute(SimulationBase sim)
         {
-            foreach (var entity in CasterEntities)
-            {
-                var                        abilities = sim.GetComponentData<ExternalAbilities>(entity);
-                ref AbilityActivationData abilityActivationData = ref abilities.AddOrGetAbility(sim, entity, AbilityID, QueueOption, out bool addedToQueue);
+            // The casters take the ability as one order, which AbilityOrdersProcessor queues on
+            // each caster that can take it.
+            var ability = sim.AttributeDB.GetObject<AbilityAttributes>(AbilityID);
+            sim.Post(EnqueueAbilityOrderEvent.GetEvent(Owner, ability, CasterEntities, Targets, QueueOption));
 
-                var components = sim.GetEntityComponents(entity);
-                var casterTransformComponent = components.Transform;
-                var casterPosition = casterTransformComponent.Projection;
-                
-                Q64Vec2 casterForward;
-
-                if (Targets.Count == 0)
-                {
-                    casterForward = casterTransformComponent.Forward;
-                }
-                else
-                {
-                    var firstTarget = Targets[0];
-
-                    if (firstTarget.TargetType == ActionTargetType.None)
-                    {
-                        casterForward = casterTransformComponent.Forward;
-                    }
-                    else
-                    {
-                        casterForward = (firstTarget.Position2 - casterPosition).NormalizedZeroSafe;
-                    }
-                }
-
-                float currentTime = sim.Time.CurrentTurn;
-                
-                abilityActivationData.SetCommandTime(currentTime);
-                abilityActivationData.Activation.TargetInfo.SetTargetList(Targets);
-                abilityActivationData.Activation.CasterInfo.Setup(casterPosition, casterForward);
-
-                var ability = abilities.GetAbility(AbilityID);
-
-                // If this AbilityCommand should spawn a queued ability activation, create the activation data first
-                if (addedToQueue)
-                {
-                    ability.OnActivationCommandIssued(sim, QueueOption, abilityActivationData);
-                    ability.OnEntityCommandIssued(sim, entity, abilityActivationData);
-                }
-                else if (QueueOption != OrderQueueOption.Replace)
-                {
-                    throw new InvalidOperationException("You must always create new queued commands.");
-                }
-                
-                Debug.WriteLine($"Execute {ability.Name} on {casterTransformComponent.Projection}");
-            }
+            Debug.WriteLine($"Execute {ability.Name} for {CasterEntities.Count} casters");
         }
 
         #region Serialization
@@ -205,7 +110,7 @@ namespace Carbon.Simulation
             AbilityID.Write(writer);
             writer.Write((byte)QueueOption);
             
-            writer.WriteCollection(CasterEntities);
+            writer.WriteEntityCollection(CasterEntities);
             WriteTargetCollection(writer, Targets);
         }
 
@@ -228,7 +133,7 @@ namespace Carbon.Simulation
 
         private void WriteTargetCollection(BinaryStreamWriter writer, Collection<Target<Sim>> value)
         {
-            const sbyte kNullCollectionFlag = -1;
+            const int kNullCollectionFlag = -1;
             if (value == null)
             {
                 writer.Write(kNullCollectionFlag);
@@ -255,15 +160,10 @@ namespace Carbon.Simulation
 
         protected override int OnGetChecksum()
         {
-            var hashCode = AbilityID.GetHashCode();
-            unchecked
-            {
-                hashCode = (hashCode * kPrimeHashNumberMultiplier) ^ CasterEntities.GetHashCode();
-                hashCode = (hashCode * kPrimeHashNumberMultiplier) ^ Targets.GetHashCode();
-                hashCode = (hashCode * kPrimeHashNumberMultiplier) ^ (int)QueueOption;
-            }
-            
-            return hashCode;
+            return Checksum.Combine(AbilityID.GetHashCode(),
+                                    CasterEntities.GetChecksum(),
+                                    Targets.GetChecksum(),
+                                    (int)QueueOption);
         }
         #endregion
         #endregion

@@ -220,5 +220,7 @@ namespace Carbon.Core.IO.Streams
         }
 
         public void Read<T>(ref ID<T> id) => id = new ID<T>(ReadInt32());
+
+        public void Read<T>(ref Entity<T> entity) where T : EntityType => entity = ReadEntity<T>();
     }
 }

@@ -224,5 +224,7 @@ namespace Carbon.Core.IO.Streams
 
         // An id goes over the wire as its number; the object it names stays behind.
         public void Write<T>(ID<T> id) => WriteInt32(id.Value);
+
+        public void Write<T>(Entity<T> entity) where T : EntityType => WriteEntity(entity);
     }
 }
