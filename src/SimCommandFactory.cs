@@ -207,9 +207,7 @@ namespace Carbon.Simulation
                                                            Collection<Entity<Sim>> casterEntities, Collection<Target<Sim>> targets, OrderQueueOption queueOption)
         {
             var command = Create<AbilityCommand>(commander);
-            var designerCommand = command.GetDesignerCommand();
-            designerCommand.Setup(ability, casterEntities, targets);
-            command.Setup(commander, designerCommand, queueOption);
+            command.Setup(ability, casterEntities, targets, queueOption);
             return command;
         }
     }
