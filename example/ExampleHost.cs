@@ -86,6 +86,7 @@ namespace CarbonSimulationExample
         /// </summary>
         public void Start()
         {
+            InitializeCommandPools();
             mContext.SetUp();
             Controller.PrimeSimulation();
             // The slot manager follows the slots on the simulation's events from the start on.
@@ -114,6 +115,32 @@ namespace CarbonSimulationExample
             Controller.EndSimulation();
             mSlotContext.TearDown();
             mContext.TearDown();
+            ShutdownCommandPools();
+        }
+
+        /// <summary>
+        /// The player commands the host makes through SimCommandFactory come from its pools.
+        /// </summary>
+        private static void InitializeCommandPools()
+        {
+            SimCommandFactory.InitializeAbilityCommand();
+            SimCommandFactory.InitializeToggleAutocastAbilityCommand();
+            SimCommandFactory.InitializeCancelProductionCommand();
+            SimCommandFactory.InitializeBroadcastMapPingCommand();
+            SimCommandFactory.InitializePlayerQuitCommand();
+            SimCommandFactory.InitializeExecuteScriptCommand();
+            SimCommandFactory.InitializeRequestSkipNISCommand();
+        }
+
+        private static void ShutdownCommandPools()
+        {
+            SimCommandFactory.ShutdownAbilityCommand();
+            SimCommandFactory.ShutdownToggleAutocastAbilityCommandPool();
+            SimCommandFactory.ShutdownCancelProductionCommand();
+            SimCommandFactory.ShutdownBroadcastMapPingCommand();
+            SimCommandFactory.ShutdownPlayerQuitCommand();
+            SimCommandFactory.ShutdownExecuteScriptCommand();
+            SimCommandFactory.ShutdownRequestSkipNISCommand();
         }
 
         /// <summary>

@@ -42,9 +42,7 @@ namespace Carbon.Simulation.Tests
                 var quits = new ConcurrentQueue<Entity<Sim>>();
                 host.Controller.SimEventSystem.AddHandler<CommanderQuitEvent<Sim>>(e => quits.Enqueue(e.QuittingCommander));
 
-                var quit = new PlayerQuitCommand();
-                quit.Setup(PlayerQuitCommand.QuitReason.PlayerQuit);
-                Issue(host, quit);
+                Assert.True(host.Controller.ScheduleCommand(SimCommandFactory.CreatePlayerQuitCommand(host.Controller.LocalSimCommander)));
 
                 Assert.True(host.WaitUntil(() => quits.Count == 1, kTimeout));
                 Assert.Equal(host.Controller.LocalSimCommander, quits.ToArray()[0]);
