@@ -17,7 +17,7 @@ namespace Carbon.Simulation
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
         #endregion
         #region private static members
-        private static readonly Name sNoOpName = "NoOpName".ToName();
+        private static readonly Name sNoOpName = new Name("NoOpName");
         #endregion
         #region protected override methods
         /// <summary>
@@ -32,17 +32,17 @@ namespace Carbon.Simulation
         {
             mEntityProcess = entityProcess;
 
-            entityProcess.Broadcaster.Listen<ModifyEntitySuspensionStateEvent>(OnModifyEntitySuspensionStateEvent);
+            entityProcess.AddHandler<ModifyEntitySuspensionStateEvent>(OnModifyEntitySuspensionStateEvent);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            entityProcess.Broadcaster.Ignore<ModifyEntitySuspensionStateEvent>(OnModifyEntitySuspensionStateEvent);
+            entityProcess.RemoveHandler<ModifyEntitySuspensionStateEvent>(OnModifyEntitySuspensionStateEvent);
         }
         #endregion
         #region private methods
         /// <summary>
-        /// Requests for dead or deleted entities are ignored.
+        /// Requests for dead entities are ignored (a despawned entity is no longer alive).
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnModifyEntitySuspensionStateEvent(ModifyEntitySuspensionStateEvent ev)
@@ -54,34 +54,29 @@ namespace Carbon.Simulation
                 return;
             }
 
-            if (entity.Has<IsDeletedFlag>())
+            // An entity with a Commander component is left unchanged: a request cannot mark a
+            // commander suspension.
+            if (entity.Has<Commander<Sim>>())
             {
                 return;
             }
 
-            // An entity with a CommanderComponent is changed only when the request has
-            // CommanderSuspended set.
-            if (entity.Has<CommanderComponent>() && !ev.NewSuspensionState.CommanderSuspended)
-            {
-                return;
-            }
-
-            switch (ev.NewSuspensionState.NewState)
+            switch (ev.NewSuspensionState)
             {
                 // Broadcasts only when the flag really changes, so repeated requests produce no
-                // events. Other states leave the entity untouched.
-                case SuspensionState.NotSuspended:
+                // events.
+                case SuspensionStateChange.Unsuspend:
                     if (entity.Has<SuspendedFlag>())
                     {
                         entity.Remove<SuspendedFlag>();
-                        mEntityProcess.Broadcaster.Broadcast(EntitySuspensionStateChangedEvent<Sim>.GetEvent(entity, ev.NewSuspensionState));
+                        mEntityProcess.Post(EntitySuspensionStateChangedEvent<Sim>.GetEvent(entity, ev.NewSuspensionState));
                     }
                     break;
-                case SuspensionState.CommanderSuspended:
+                case SuspensionStateChange.Suspend:
                     if (!entity.Has<SuspendedFlag>())
                     {
                         entity.Add<SuspendedFlag>();
-                        mEntityProcess.Broadcaster.Broadcast(EntitySuspensionStateChangedEvent<Sim>.GetEvent(entity, ev.NewSuspensionState));
+                        mEntityProcess.Post(EntitySuspensionStateChangedEvent<Sim>.GetEvent(entity, ev.NewSuspensionState));
                     }
                     break;
             }
