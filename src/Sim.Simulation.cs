@@ -38,7 +38,8 @@ namespace Carbon.Simulation
             /// <summary>
             /// Builds the entity process, then the simulation's own set-up. The initializers are
             /// keyed by the blueprint element they read; the processors run in this order every
-            /// tick: the AI's maps, the entities' goals, reporting, then the despawns batched
+            /// tick: bookkeeping (suspension), the AI's maps, the entities' orders and goals,
+            /// reporting, then the despawns batched
             /// during the frame last. They are told that the simulation is initialized once the
             /// deferred context has bound their services (InitializeProcessors).
             /// </summary>
@@ -57,6 +58,7 @@ namespace Carbon.Simulation
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
                 };
                 mProcessors = new Collection<Processor<Sim, SimCreationPayload>>();
+                mProcessors.Add(new SuspendedProcessor());
                 mProcessors.Add(new HeatMapProcessor());
                 mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new GoalsProcessor());
