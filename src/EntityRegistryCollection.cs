@@ -5,7 +5,6 @@ using Carbon.Attributes;
 using Carbon.Core.Entities;
 using Carbon.Core.Pooling;
 using Carbon.Simulation.Data;
-using GuidConstants = Carbon.Constants.Guids;
 
 namespace Carbon.Simulation
 {
@@ -27,7 +26,7 @@ namespace Carbon.Simulation
             [MethodImpl(MethodImplOptions.NoInlining)]
             private set { mAttributes = value; }
         }
-        public readonly Dictionary<EntityRegistryKeyAttributes, EntityRegistry<TEntity>> Registries;
+        public readonly Dictionary<EntityRegistryKeyAttributes, EntityRegistry<TEntity>> Registries = new Dictionary<EntityRegistryKeyAttributes, EntityRegistry<TEntity>>(kExpectedEntryRegistries);
 
         //--------------------------------------------------------------------------
         //-- Private Members                                                      --
@@ -44,21 +43,19 @@ namespace Carbon.Simulation
         //-- PooledComponentBase Methods                                          --
         //--------------------------------------------------------------------------
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void InitializePooledComponentID(EntitySystem<TEntity> entitySystem, PoolManager componentPools)
+        public static new void InitializePooledComponentID(EntitySystem<TEntity> entitySystem, PoolManager componentPools)
         {
-            var classId = GuidConstants.sEntityRegistryCollection.ToString();
-            EntityBlueprintComponentInitializer.PrepareForUse(classId, componentPools, GuidConstants.sEntityRegistryCollection,
-                EntityRegistryCollectionInitializer<TEntity>.Initializer, null, entitySystem.EntityPools);
+            PooledComponentBase<TEntity, EntityRegistryCollection<TEntity>>.InitializePooledComponentID(entitySystem, componentPools);
 
             // Initialize the native pool that we'll use to store resources
             InitializeEntityRegistryPool();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void ShutdownPooledComponentID()
+        public static new void ShutdownPooledComponentID()
         {
             ShutdownEntityRegistryPool();
 
-            EntityBlueprintComponentInitializer.Shutdown(GuidConstants.sEntityRegistryCollection);
+            PooledComponentBase<TEntity, EntityRegistryCollection<TEntity>>.ShutdownPooledComponentID();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
@@ -78,17 +75,22 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static EntityRegistryCollection<TEntity> Reserve(EntityRegistryCollectionAttributes attributes)
         {
-            var component = Pool.Reserve();
+            var component = Reserve();
             component.Attributes = attributes;
 
             // One registry per configured key is created, so TryRegister only finds keys listed in
-            // the attributes.
-            foreach(var registryEntry in attributes.Registries)
+            // the attributes. An owner without attributes, or whose attributes list no
+            // registries, gets none.
+            if (attributes == null || attributes.EntityRegistries == null)
+            {
+                return component;
+            }
+            foreach(var registryEntry in attributes.EntityRegistries)
             {
                 var registry = ReserveEntityRegistry();
-                registry.Attributes = registryEntry.Key;
+                registry.Attributes = registryEntry;
 
-                component.Registries.Add(registryEntry.Key, registry);
+                component.Registries.Add(registryEntry.Key.Target, registry);
             }
 
             return component;
@@ -135,16 +137,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Initializer(Entity<TEntity> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
         {
-            // Only load this component if the entity has been tagged to use it
-            if(entityBlueprint.Attributes.UseEntityRegistryCollection == false)
-            {
-                return;
-            }
-
             // Create the registries this entity will use
-            var component = entity.GetOrAddComponent<EntityRegistryCollection<TEntity>>();
-            // The reserved component is held in a local variable only.
-            component = EntityRegistryCollection<TEntity>.Reserve(entityBlueprint.Attributes.EntityRegistryCollectionAttributes);
+            entity.AttachComponent(EntityRegistryCollection<TEntity>.Reserve((EntityRegistryCollectionAttributes)attributes));
         }
     }
 }

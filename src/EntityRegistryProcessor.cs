@@ -19,15 +19,13 @@ namespace Carbon.Simulation
     /// <summary>
     /// Handles registering and deregistering entities from entity registries.
     /// </summary>
-    public class EntityRegistryProcessor : SimProcessorBase
+    public class EntityRegistryProcessor : SimProcessorBase, IUse<RequirementValidator<Sim>>
     {
         //--------------------------------------------------------------------------
         //-- Private Members                                                  --
         //--------------------------------------------------------------------------
-        private static readonly Name sNoOpName;
-
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
-        private SimRequirementValidator mRequirementValidator;
+        private RequirementValidator<Sim> mRequirementValidator;
 
         //----------------------------------------------------------------------
         //-- SimProcessorBase Methods                                         --
@@ -46,23 +44,21 @@ namespace Carbon.Simulation
             // Get command lookups needed across processor calls
             mEntityProcess = entityProcess;
 
-            // Reserve Simulation services needed
-            mEntityProcess.Services.Reserve(ref mRequirementValidator);
+            // The registry collection component and its registries are pooled
+            EntityRegistryCollection<Sim>.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
 
             // Add event listeners
-            var eventBroadcaster = mEntityProcess.Broadcaster;
-            eventBroadcaster.AddListener<RequestRegisteredEntityEvent>(RequestRegisteredEntityEvent.GetGlobalListenerIndex(), OnRequestRegisteredEntityEvent);
-            eventBroadcaster.AddListener<ModifyEntityRegistryEvent>(OnModifyEntityRegistryEvent);
+            mEntityProcess.AddHandler<RequestRegisteredEntityEvent>(OnRequestRegisteredEntityEvent);
+            mEntityProcess.AddHandler<ModifyEntityRegistryEvent>(OnModifyEntityRegistryEvent);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             // mEntityProcess is used here rather than the parameter, and it is cleared only after
             // base shutdown.
-            var eventBroadcaster = mEntityProcess.Broadcaster;
-            eventBroadcaster.RemoveListener<RequestRegisteredEntityEvent>(RequestRegisteredEntityEvent.GetGlobalListenerIndex(), OnRequestRegisteredEntityEvent);
-            eventBroadcaster.RemoveListener<ModifyEntityRegistryEvent>(OnModifyEntityRegistryEvent);
-            mEntityProcess.Services.Release(ref mRequirementValidator);
+            mEntityProcess.RemoveHandler<RequestRegisteredEntityEvent>(OnRequestRegisteredEntityEvent);
+            mEntityProcess.RemoveHandler<ModifyEntityRegistryEvent>(OnModifyEntityRegistryEvent);
+            EntityRegistryCollection<Sim>.ShutdownPooledComponentID();
 
             base.OnShutdown(entityProcess);
 
@@ -75,15 +71,28 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnRequestRegisteredEntityEvent(RequestRegisteredEntityEvent ev)
         {
-            // Early out if the event does not have the correct LHS
-            if(ev.Data1 != sNoOpName)
+            // The requested entity is taken out of the registry, from the end the request mode
+            // names (see RequestRegisteredMode), and handed to the requester; an empty registry
+            // hands back nothing.
+            EntityRegistry<Sim> entityRegistry;
+            var registryCollection = GetOrAddEntityRegistryCollection(ev.RegisterOwner);
+            if (registryCollection.Registries.TryGetValue(ev.Registry, out entityRegistry) == false)
             {
-                FOWLog.Error("RequestRegisteredEntityEvent was requested but not have correct LHS {0}", ev.Data1);
+                FOWLog.Error("Could not find an entity registry for '{0}' in attached into '{1}', aborting", ev.Registry, ev.RegisterOwner);
                 return;
             }
+            var registeredEntities = entityRegistry.RegisteredEntities;
+            if (registeredEntities.Count == 0)
+            {
+                return;
+            }
+            int index = ev.RequestMode == RequestRegisteredMode.FirstInRegistry ? 0 : registeredEntities.Count - 1;
+            Entity<Sim> requestedEntity = registeredEntities[index];
+            registeredEntities.RemoveAt(index);
 
-            // Pass entity that triggered the request and the context that triggered it
-            mEntityProcess.RunLuaFunction<string>("RequestRegisteredEntity", ev.Data2.Entity, ev.Data3);
+            // Let the entity know it's no longer registered
+            mEntityProcess.Post(EntityRegistryModifiedEvent<Sim>.GetEvent(ev.RegisterOwner, ev.Registry, requestedEntity, RegistryModification.Deregistered));
+            ev.OnRequest(requestedEntity);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnModifyEntityRegistryEvent(ModifyEntityRegistryEvent ev)
@@ -120,7 +129,7 @@ namespace Carbon.Simulation
         //-- Private Methods                                                      --
         //--------------------------------------------------------------------------
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool CanRegister(EntityRegistry<Sim> register, Entity<Sim> entityToRegister, SimRequirementValidator validator)
+        private bool CanRegister(EntityRegistry<Sim> register, Entity<Sim> entityToRegister, RequirementValidator<Sim> validator)
         {
             return EntityRegistryHelpers.PassesRegisterPrerequisites(register, entityToRegister, validator);
         }
@@ -131,7 +140,7 @@ namespace Carbon.Simulation
             EntityRegistry<Sim> entityRegistry;
             // The owner's registry collection is fetched or created, but the key must already
             // exist in it.
-            var registryCollection = CommonUtilities.GetOrAddEntityRegistryCollection(registerOwner);
+            var registryCollection = GetOrAddEntityRegistryCollection(registerOwner);
             if(registryCollection.Registries.TryGetValue(registerKey, out entityRegistry) == false)
             {
                 FOWLog.Error("Could not find an entity registry for '{0}' in attached into '{1}', aborting", registerKey, registerOwner);
@@ -148,10 +157,7 @@ namespace Carbon.Simulation
             entityRegistry.RegisteredEntities.Add(entityToRegister);
 
             // Let the entity know it's now registered
-            var registerEvent = RegisteredEntityRegisteredEvent.GetEvent(registerOwner, entityRegistry.Attributes, entityToRegister, true);
-            // The registered event is broadcast on the registered entity, not on the owner; the
-            // final flag is true for adding.
-            entityToRegister.Broadcast(registerEvent);
+            mEntityProcess.Post(EntityRegistryModifiedEvent<Sim>.GetEvent(registerOwner, registerKey, entityToRegister, RegistryModification.Registered));
 
             return true;
         }
@@ -160,7 +166,7 @@ namespace Carbon.Simulation
         {
             // Find the register
             EntityRegistry<Sim> entityRegistry;
-            var registryCollection = CommonUtilities.GetOrAddEntityRegistryCollection(registerOwner);
+            var registryCollection = GetOrAddEntityRegistryCollection(registerOwner);
             if (registryCollection.Registries.TryGetValue(registerAttributes, out entityRegistry) == false)
             {
                 FOWLog.Error("Could not find an entity registry for '{0}' in attached into '{1}', aborting", registerAttributes, registerOwner);
@@ -174,10 +180,41 @@ namespace Carbon.Simulation
             }
 
             // Let the entity know it's no longer registered
-            var deregisterEvent = RegisteredEntityRegisteredEvent.GetEvent(registerOwner, entityRegistry.Attributes, entityToDeregister, false);
-            entityToDeregister.Broadcast(deregisterEvent);
+            mEntityProcess.Post(EntityRegistryModifiedEvent<Sim>.GetEvent(registerOwner, registerAttributes, entityToDeregister, RegistryModification.Deregistered));
 
             return true;
+        }
+        /// <summary>
+        /// The owner's registry collection; an owner that has none yet gets one built from its
+        /// blueprint's registry collection element (no registries when it has no such element).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static EntityRegistryCollection<Sim> GetOrAddEntityRegistryCollection(Entity<Sim> registerOwner)
+        {
+            EntityRegistryCollection<Sim> registryCollection;
+            if (registerOwner.TryGetComponent(out registryCollection))
+            {
+                return registryCollection;
+            }
+            EntityInitializationComponent<Sim> initialization;
+            EntityRegistryCollectionAttributes attributes = registerOwner.TryGetComponent(out initialization) && initialization.Blueprint != null
+                ? initialization.Blueprint.FindElement<EntityRegistryCollectionAttributes>()
+                : null;
+            return registerOwner.AttachComponent(EntityRegistryCollection<Sim>.Reserve(attributes));
+        }
+
+        //--------------------------------------------------------------------------
+        //-- IUse Methods                                                         --
+        //--------------------------------------------------------------------------
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Bind(RequirementValidator<Sim> service)
+        {
+            mRequirementValidator = service;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Unbind(RequirementValidator<Sim> service)
+        {
+            mRequirementValidator = null;
         }
     }
 }

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Carbon.Core.Entities;
+using Carbon.Core.IO.Streams;
+using Carbon.Core.Services;
+using Carbon.Simulation;
+using Carbon.Simulation.Commands;
+using Carbon.Simulation.Data;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // EntityRegistryProcessor in a session of the example host: the register actions post their
+    // events, the processor keeps the owner's registry.
+    [Collection(ExampleHostCollection.Name)]
+    public class P4ProcessorTests
+    {
+        private sealed class RunCommand : SimCommandBase<RunCommand>
+        {
+            public Action<Sim.Simulation> Step;
+            public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
+
+            public override void Execute(SimulationBase sim)
+            {
+                Step((Sim.Simulation)sim);
+                Done.Set();
+            }
+            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
+            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
+            protected override int OnGetChecksum() => 0;
+            protected override void OnWrite(BinaryStreamWriter writer) { }
+            protected override void OnRead(BinaryStreamReader reader) { }
+        }
+
+        private static void Run(ExampleHost host, Action<Sim.Simulation> step)
+        {
+            var command = new RunCommand { Step = step };
+            host.Controller.ScheduleCommand(command);
+            Assert.True(command.Done.Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public void RegisteredEntitiesAreHandedOutFromTheRequestedEndAndRemovedFromTheRegistry()
+        {
+            ExampleHost host = PlayerCommandsTests.StartSession();
+            try
+            {
+                Run(host, sim =>
+                {
+                    Entity<Sim> owner = host.Controller.LocalSimCommander;
+                    var others = new List<Entity<Sim>>();
+                    foreach (Entity<Sim> entity in host.Controller.EntitySystem.Query())
+                    {
+                        if (entity != owner && others.Count < 2)
+                        {
+                            others.Add(entity);
+                        }
+                    }
+                    Assert.Equal(2, others.Count);
+
+                    var key = new EntityRegistryKeyAttributes();
+                    var keyReference = new Carbon.Attributes.Reference<EntityRegistryKeyAttributes>();
+                    keyReference.SetReferenceObject(key);
+                    var registries = new EntityRegistryCollection();
+                    registries.Add(new EntityRegistryAttributes { Key = keyReference });
+
+                    var modifications = new List<(Entity<Sim> Subject, RegistryModification Modification)>();
+                    sim.AddHandler<EntityRegistryModifiedEvent<Sim>>(ev => modifications.Add((ev.RegistrySubject, ev.Modification)));
+
+                    // The session does not run the processor yet (the lead joins it); then this
+                    // test runs one of its own over the simulation.
+                    EntityRegistryProcessor processor = null;
+                    if (!sim.ComponentPools.TryGetPool(out Carbon.Core.Pooling.StackPool<EntityRegistryCollection<Sim>> _))
+                    {
+                        processor = new EntityRegistryProcessor();
+                        ((IUse<RequirementValidator<Sim>>)processor).Bind(new SimRequirementValidator());
+                        processor.OnInitialize(sim);
+                    }
+                    owner.AttachComponent(EntityRegistryCollection<Sim>.Reserve(new EntityRegistryCollectionAttributes { EntityRegistries = registries }));
+                    try
+                    {
+                        ModifyEntityRegisterAction.Execute(owner, key, others[0], Carbon.Core.ModificationOperation.Add, sim);
+                        ModifyEntityRegisterAction.Execute(owner, key, others[1], Carbon.Core.ModificationOperation.Add, sim);
+
+                        var context = new ActionContext();
+                        Assert.Equal(ActionResult.Success, RequestRegisteredEntityAction.Execute(owner, key, RequestRegisteredMode.LastInRegistry, ContextEditMode.SetResultToPrincipal, ref context, sim));
+                        Assert.Equal(others[1], context.Principal);
+
+                        ModifyEntityRegisterAction.Execute(owner, key, others[0], Carbon.Core.ModificationOperation.Remove, sim);
+                        Assert.Equal(ActionResult.Failure, RequestRegisteredEntityAction.Execute(owner, key, RequestRegisteredMode.FirstInRegistry, ContextEditMode.SetResultToPrincipal, ref context, sim));
+
+                        Assert.Equal(new[]
+                        {
+                            (others[0], RegistryModification.Registered),
+                            (others[1], RegistryModification.Registered),
+                            (others[1], RegistryModification.Deregistered),
+                            (others[0], RegistryModification.Deregistered),
+                        }, modifications.ToArray());
+                    }
+                    finally
+                    {
+                        processor?.OnShutdown(sim);
+                    }
+                });
+            }
+            finally
+            {
+                PlayerCommandsTests.EndSession(host);
+            }
+        }
+    }
+}
