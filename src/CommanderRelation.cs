@@ -24,6 +24,13 @@ namespace Carbon.Simulation
         [Replicate]
         public DiplomacyState CurrentRelation;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public CommanderRelation(Entity<TEntity> relatedCommander, DiplomacyState currentRelation)
+        {
+            RelatedCommander = relatedCommander;
+            CurrentRelation = currentRelation;
+        }
+
         #region IRecordable
 
         /// <summary>

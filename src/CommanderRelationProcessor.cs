@@ -1,9 +1,8 @@
 using System;
+using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
-using Carbon.Core.Events.Messages;
-using Carbon.Core.Services;
-using Carbon.Core.UniqueIDs;
+using Carbon.Simulation.Data;
 using Name = Carbon.Core.Name;
 
 namespace Carbon.Simulation
@@ -12,47 +11,44 @@ namespace Carbon.Simulation
     /// There are multiple scenarios that require determining whether 2 sim entities are enemies,
     /// allies, or neutral N*N times per tick; CommanderRelationProcessor eliminates the per-tick
     /// cost by calculating relations only when a non-neutral relationship can exist between 2
-    /// entities.
+    /// entities: when one commander's entity damages another's.
     /// </summary>
     public partial class CommanderRelationProcessor : SimProcessorBase
-        , IUse<GameAttributes>
     {
+        private static readonly Name sCommanderRelationsName = "CommanderRelations";
+
+        private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+
         /// <summary>
-        /// Label of the shared game-database collection that maps a player index to its commander
-        /// entity.
+        /// Damage history gathered since the last tick: the attacked commander at an index was
+        /// damaged by the attacking commander at the same index.
         /// </summary>
-        private static readonly Name sCommanderRelationCollectionLabel = "CommanderRelationCollection".ToName();
-        private static readonly Name sEntityLabel = "Entity".ToName();
+        private readonly Collection<Entity<Sim>> mAttackedCommanders = new Collection<Entity<Sim>>();
+        private readonly Collection<Entity<Sim>> mAttackingCommanders = new Collection<Entity<Sim>>();
 
-        private IEventSystem mEventSystem;
-        private GameAttributes mGameAttributes;
-
-        private readonly Action<Entity<Sim>> mAddToAllCommandersCollectionDelegate;
-        private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessCommanderRelationsDelegate;
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public CommanderRelationProcessor()
+            : base(SimProfilerCategory.Commander, nameof(CommanderRelationProcessor))
+        {
+        }
 
         #region SimProcessorBase Implementation
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // Seeds the shared commander collection from every entity alive at start-up;
-            // non-commanders are skipped inside the delegate.
-            entityProcess.RegisteredEntityTypeSystem.QueryAlive().ForEach(
-                mAddToAllCommandersCollectionDelegate);
-            // Both damage paths feed relations: direct attacks and vital transactions each mark
-            // damage history between commanders.
-            mEventSystem.EntityAttacked += OnEntityAttacked;
-            mEventSystem.Register<VitalTransactionCreatedEvent<Sim>>(OnVitalTransactionCreatedEvent);
+            mEntityProcess = entityProcess;
+            // Vital transactions mark damage history between commanders.
+            entityProcess.AddHandler<VitalTransactionCreatedEvent<Sim>>(OnVitalTransactionCreatedEvent);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // Shutdown runs the same add delegate over the live entities; the collection stops
-            // growing once it holds the expected player count.
-            entityProcess.RegisteredEntityTypeSystem.QueryAlive().ForEach(mAddToAllCommandersCollectionDelegate);
-            mEventSystem.Unregister<VitalTransactionCreatedEvent<Sim>>(OnVitalTransactionCreatedEvent);
-            mEventSystem.EntityAttacked -= OnEntityAttacked;
+            entityProcess.RemoveHandler<VitalTransactionCreatedEvent<Sim>>(OnVitalTransactionCreatedEvent);
+            mAttackedCommanders.Clear();
+            mAttackingCommanders.Clear();
+            mEntityProcess = null;
         }
 
         #endregion
@@ -62,22 +58,29 @@ namespace Carbon.Simulation
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnVitalTransactionCreatedEvent(VitalTransactionCreatedEvent<Sim> ev)
         {
-            UpdateOwnerHasDamageHistoryWith(ev.PrincipalEntity, ev.ActingEntity, ev.ActingCommander);
+            // Only damage makes damage history; healing does not.
+            if (ev.VitalTransaction.Operator != TransactionOperator.Remove)
+            {
+                return;
+            }
+
+            var attackingCommander = ev.VitalTransaction.SourceCommander.IsValid ? ev.VitalTransaction.SourceCommander : GetCommander(ev.VitalTransaction.SourceEntity);
+            OnEntityAttacked(attackingCommander, ev.VitalOwner);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void OnEntityAttacked(Entity<Sim> attackingEntity, Entity<Sim> attackingCommanderEntity, Entity<Sim> attackedEntity)
+        private void OnEntityAttacked(Entity<Sim> attackingCommanderEntity, Entity<Sim> attackedEntity)
         {
             // Self-inflicted damage is ignored, so a commander never gains damage history with
-            // itself.
-            ref var attackeeOwner = ref attackedEntity.Component<VitalOwnerComponent>();
-            if (attackeeOwner.Owner == attackingCommanderEntity)
+            // itself; nor does damage with no commander on either side.
+            var attackeeOwner = GetCommander(attackedEntity);
+            if (!attackeeOwner.IsValid || !attackingCommanderEntity.IsValid || attackeeOwner == attackingCommanderEntity)
                 return;
 
-            // The flag is set on the attacked owner's map only; ProcessCommanderRelations later
+            // The history is kept for the attacked owner; ProcessCommanderRelations later
             // mirrors the chosen relation onto both sides.
-            attackeeOwner.Owner.Component<CommanderRelationComponent>()
-                .RelationshipMap[attackingCommanderEntity].HasDamageHistory = true;
+            mAttackedCommanders.Add(attackeeOwner);
+            mAttackingCommanders.Add(attackingCommanderEntity);
         }
 
         #endregion
@@ -87,118 +90,89 @@ namespace Carbon.Simulation
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            // Runs once per tick over every live entity, and every change it makes is recorded
-            // through the consistency record.
-            entityProcess.RegisteredEntityTypeSystem.QueryAlive().ForEach(mProcessCommanderRelationsDelegate, consistencyRecord);
-        }
-
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void AddToAllCommandersCollection(Entity<Sim> commander)
-        {
-            // Only commanders go into the collection; every other entity type is ignored.
-            if (!commander.HasComponent<CommanderComponent>()) return;
-
-            // Expected player count: PlayersPerMap when it is non-zero. When it is zero, a client
-            // that is not connected assumes Sim.MaxPlayers and anything else uses the live
-            // connected-player count.
-            var playerCount = mGameAttributes.SimulationParameters.PlayersPerMap == 0
-                ? !NetworkManager.IsServer &&
-                    NetworkManager.ConnectionProtocol.LocalConnection.State != ConnectionProtocol.ConnectionState.Connected ?
-                        Sim.MaxPlayers :
-                        NetworkManager.ConnectionProtocol.ConnectedPlayerCount
-                : mGameAttributes.SimulationParameters.PlayersPerMap;
-
-            ref var allCommandersCollection = ref GameDatabase.GetEntityCollectionReader(
-                sCommanderRelationCollectionLabel).AsEnumerable();
-            // Once the collection holds the expected number of commanders, no more are added.
-            if (allCommandersCollection.Count == playerCount)
-                return;
-
-            ref var commanderComponent = ref commander.Component<CommanderComponent>();
-
-            // The reader is replaced by a writer before the add, so the write goes through the
-            // writer's view of the collection.
-            allCommandersCollection = GameDatabase.GetEntityCollectionWriter(
-                sCommanderRelationCollectionLabel).AsEnumerable();
-            // Keyed by player index, so each player slot holds at most one commander.
-            allCommandersCollection.Add(
-                commanderComponent.PlayerAttributes.PlayerIndex.Value,
-                commander);
-        }
-
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void ProcessCommanderRelations(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
-        {
-            // The query only yields live entities, but the check is repeated here.
-            if (!entity.IsAlive)
-                return;
-
-            // A non-commander is resolved to its owning commander through VitalOwnerComponent, so
-            // relations are always kept per commander.
-            if (!entity.HasComponent<CommanderComponent>())
+            // Runs once per tick over the damage history of the tick, and every change it makes is
+            // recorded through the consistency record.
+            for (var i = 0; i < mAttackedCommanders.Count; ++i)
             {
-                ref var owner = ref entity.Component<VitalOwnerComponent>();
-                entity = owner.Owner;
-                Debug.Assert(entity.HasComponent<CommanderComponent>());
+                ProcessCommanderRelations(mAttackedCommanders[i], mAttackingCommanders[i], consistencyRecord);
             }
 
-            const RelationType kNeutral = RelationType.Neutral;
-            ref var relationComponent =
-                ref entity.AsComponentContainer<CommanderRelationComponent>();
-            for (var otherEntity = relationComponent.RelationshipMap.Head;
-                otherEntity != null;
-                otherEntity = otherEntity.Next)
+            mAttackedCommanders.Clear();
+            mAttackingCommanders.Clear();
+        }
+
+        /// <summary>
+        /// An entity's commander: the entity itself when it is a commander, else the commander
+        /// that owns it.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static Entity<Sim> GetCommander(Entity<Sim> entity)
+        {
+            if (!entity.IsValid)
+                return Entity<Sim>.None;
+
+            return entity.HasComponent<Commander<Sim>>() ? entity : CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void ProcessCommanderRelations(Entity<Sim> entity, Entity<Sim> otherEntity, IConsistencyRecord consistencyRecord)
+        {
+            if (!entity.IsAlive || !otherEntity.IsAlive)
+                return;
+
+            // A commander whose relation attributes do not turn it hostile when attacked keeps
+            // its relations.
+            var relationAttributes = entity.TryGetComponent(out EntityInitializationComponent<Sim> initialization) && initialization.Blueprint != null
+                ? initialization.Blueprint.GetElement<CommanderRelationAttributes>()
+                : null;
+            if (relationAttributes == null || !relationAttributes.HostileWhenAttacked)
+                return;
+
+            const DiplomacyState kNeutral = DiplomacyState.Neutral;
+            var relationComponent = GetOrAddRelations(entity);
+            var otherComponent = GetOrAddRelations(otherEntity);
+
+            // A missing entry is the default (neutral) relation.
+            var otherRelation = relationComponent.TryGetValue(otherEntity, out var storedRelation) && storedRelation != null
+                ? storedRelation.CurrentRelation
+                : kNeutral;
+
+            // Only an attack by a neutral commander changes the relation: a non-neutral relation
+            // stays as it is, which avoids redundant consistency records.
+            if (otherRelation != kNeutral)
+                return;
+
+            // Both directions are written together so the pair stays symmetric.
+            const DiplomacyState relation = DiplomacyState.Hostile;
+            SetRelation(relationComponent, otherEntity, relation);
+            SetRelation(otherComponent, entity, relation);
+
+            // Both collections are recorded because both changed.
+            consistencyRecord.AddElement(sCommanderRelationsName, relationComponent.GetChecksum());
+            consistencyRecord.AddElement(sCommanderRelationsName, otherComponent.GetChecksum());
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static CommanderRelationCollection<Sim> GetOrAddRelations(Entity<Sim> commander)
+        {
+            if (!commander.TryGetComponent(out CommanderRelationCollection<Sim> relations) || relations == null)
             {
-                // Every commander's default relation is expected to stay neutral; only per-pair
-                // entries in the map hold non-neutral values.
-                Debug.Assert(relationComponent.DefaultRelation.RelationshipType == kNeutral);
-
-                ref var otherComponent = ref otherEntity.AsComponentContainer<CommanderRelationComponent>();
-                var otherRelation = relationComponent.RelationshipMap[otherEntity.Principal];
-
-                // Choosing the relation: this side's default is used only when it has battle
-                // history. Otherwise the other side's default is used, and if that is neutral too,
-                // the existing pair entry is kept.
-                var relation = relationComponent.DefaultRelation;
-                if (!relation.HasBattleHistory)
-                {
-                    relation = otherComponent.DefaultRelation;
-                    if (relation.RelationshipType == kNeutral)
-                        relation = otherRelation;
-                }
-
-                // A non-neutral relation that already matches the stored one needs no write, which
-                // avoids redundant consistency records.
-                if (relation.RelationshipType != kNeutral
-                    && relation.RelationshipType == otherRelation.RelationshipType)
-                    continue;
-
-                // Both directions are written together so the pair stays symmetric.
-                relationComponent.RelationshipMap[otherEntity.Principal] = relation;
-                otherComponent.RelationshipMap[entity] = relation;
-
-                // Both components are marked modified because both maps changed.
-                consistencyRecord.Modify(relationComponent);
-                consistencyRecord.Modify(otherComponent);
+                relations = commander.AddComponent(new CommanderRelationCollection<Sim>());
             }
-        }
 
-        #endregion
-
-        #region IUse<> Implementation
-
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        void IUse<GameAttributes>.Bind(GameAttributes service)
-        {
-            // GameAttributes is needed by AddToAllCommandersCollection; it is null outside the
-            // Bind/Unbind window.
-            mGameAttributes = service;
+            return relations;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        void IUse<GameAttributes>.Unbind(GameAttributes service)
+        private static void SetRelation(CommanderRelationCollection<Sim> relations, Entity<Sim> relatedCommander, DiplomacyState relation)
         {
-            mGameAttributes = null;
+            if (relations.TryGetValue(relatedCommander, out var stored) && stored != null)
+            {
+                stored.CurrentRelation = relation;
+                return;
+            }
+
+            relations.Add(new CommanderRelation<Sim>(relatedCommander, relation));
         }
 
         #endregion

@@ -29,7 +29,7 @@ namespace Carbon.Simulation
             [MethodImpl(MethodImplOptions.NoInlining)]
             get => mCurrentParticipationStatus;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            private set => mCurrentParticipationStatus = value;
+            set => mCurrentParticipationStatus = value;
         }
 
         /// <summary>
