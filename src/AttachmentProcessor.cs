@@ -18,21 +18,17 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var eventBroadcaster = entityProcess.GetEventBroadcaster();
-            eventBroadcaster?.Subscribe<PositionChangedEvent>(PositionChangedEventHandler);
-            eventBroadcaster?.Subscribe<MoveStateUpdateEvent>(MoveStateUpdateEventHandler);
-            eventBroadcaster?.Subscribe<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            entityProcess.AddHandler<PositionChangedEvent>(PositionChangedEventHandler);
+            entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
             // Kept so that handlers can queue events.
-            mEventBroadcaster = entityProcess.GetEventBroadcaster();
+            mEventBroadcaster = entityProcess;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var eventBroadcaster = entityProcess.GetEventBroadcaster();
-            eventBroadcaster?.Unsubscribe<PositionChangedEvent>(PositionChangedEventHandler);
-            eventBroadcaster?.Unsubscribe<MoveStateUpdateEvent>(MoveStateUpdateEventHandler);
-            eventBroadcaster?.Unsubscribe<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            entityProcess.RemoveHandler<PositionChangedEvent>(PositionChangedEventHandler);
+            entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
             mEventBroadcaster = null;
         }
 
@@ -51,33 +47,21 @@ namespace Carbon.Simulation
                 return;
             }
 
-            // Only position changes ask for follow-up position events for moving attachments;
-            // move-state updates reposition silently.
+            // Only position changes ask for follow-up position events for moving attachments.
             UpdateAttachmentsPosition(ev.Entity, true);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        void MoveStateUpdateEventHandler(MoveStateUpdateEvent ev)
-        {
-            if (!ev.Entity.IsAlive || !ev.Entity.HasComponent<AttachmentCollectionComponent<Sim>>())
-            {
-                return;
-            }
-
-            UpdateAttachmentsPosition(ev.Entity, false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
         {
-            if (ev.LifetimeStage != EntityLifetimeStage.Released ||
-                !ev.Entity.IsValid() || !ev.Entity.IsAlive ||
-                !ev.Entity.HasComponent<AttachmentComponent>())
+            if (ev.NewStage != EntityLifetimeStage.Shutdown ||
+                !ev.UpdatedEntity.IsValid || !ev.UpdatedEntity.IsAlive ||
+                !ev.UpdatedEntity.HasComponent<AttachmentComponent>())
             {
                 return;
             }
 
-            AttachmentHelpers.Detach(ev.Entity, mEventBroadcaster);
+            AttachmentHelpers.Detach(ev.UpdatedEntity, mEventBroadcaster);
         }
 
         #endregion // Event Handlers //
@@ -101,13 +85,13 @@ namespace Carbon.Simulation
                 var attachmentComponent = attachment.GetComponentUnchecked<AttachmentComponent>();
                 var positionComponent = attachment.GetComponentUnchecked<PositionComponent>();
 
-                positionComponent.Position = entity.GetComponentUnchecked<PositionComponent>().Position + attachmentComponent.Offset;
+                positionComponent.Position3 = entity.GetComponentUnchecked<PositionComponent>().Position3 + attachmentComponent.Offset;
 
                 if (notifyPres &&
-                    attachment.GetComponent<MobileConfiguredPhysicsComponent>().MoveState != EntityMoveState.None)
+                    attachment.TryGetComponent(out VelocityComponent velocity) && velocity.Velocity3 != Vector3.Zero)
                 {
                     // The queued event lets attachments of this attachment follow in turn.
-                    mEventBroadcaster.Enqueue(PositionChangedEvent.GetEvent(attachment));
+                    mEventBroadcaster.Enqueue(PositionChangedEvent.GetEvent(attachment, positionComponent.Position3));
                 }
             }
         }

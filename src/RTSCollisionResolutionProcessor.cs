@@ -18,46 +18,56 @@ namespace Carbon.Simulation
     public sealed class RTSCollisionResolutionProcessor : SimProcessorBase
     {
         private static readonly Name sCollisionsLabel = new Name("Collisions");
+        private static readonly Name sCollisionALabel = new Name("A");
+        private static readonly Name sCollisionBLabel = new Name("B");
+        private static readonly Name sOffsetXLabel = new Name("OffsetX");
+        private static readonly Name sOffsetYLabel = new Name("OffsetY");
+        private static readonly EntityKeyComparer<Sim> sEntityComparer = new EntityKeyComparer<Sim>();
         private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessDiscreteCollisionsDelegate;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public RTSCollisionResolutionProcessor()
+            : base(SimProfilerCategory.Movement, nameof(RTSCollisionResolutionProcessor))
+        {
+            mProcessDiscreteCollisionsDelegate = ProcessDiscreteCollisions;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            foreach(var entity in entityProcess.QueryEntities(EntityList.RTSCollisionMergeList))
+            foreach(var entity in entityProcess.EntitySystem.Query().HasAll<RTSCollisionMessageComponent>())
             {
                 mProcessDiscreteCollisionsDelegate(entity, consistencyRecord);
             }
         }
 
         /// <summary>
-        /// Assumes the entity has a SceneSurfaceComponent, which every entity in the merge list is
-        /// expected to have. Entities with no collisions are skipped before any logging work is
+        /// Assumes the entity has a RTSCollisionMessageComponent, which every entity of the query
+        /// has. Entities with no collisions are skipped before any logging work is
         /// done.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessDiscreteCollisions(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
-            var collisionComponent = entity.GetComponent<SceneSurfaceComponent>();
+            var collisionComponent = entity.GetComponent<RTSCollisionMessageComponent>();
 
-            var collisionCount = collisionComponent.CollisionPairCount;
+            var collisionCount = collisionComponent.Collisions.Count;
 
             if(collisionCount == 0)
                 return;
 
-            if(consistencyRecord.ShouldLogAgainst(entity))
+            // Values are written in the order A, B, offset, pair by pair. Changing that order
+            // changes the consistency record.
+            consistencyRecord.BeginSection(sCollisionsLabel);
+            foreach(var collision in collisionComponent.Collisions)
             {
-                // Values are written in the order A, B, offset, pair by pair. Changing that order
-                // changes the consistency record.
-                using(consistencyRecord.BorrowedValues())
-                {
-                    foreach(var collisionPayload in collisionComponent.MergedCollisionPairsIterator())
-                    {
-                        consistencyRecord.AddValue(collisionPayload.CollisionPair.A);
-                        consistencyRecord.AddValue(collisionPayload.CollisionPair.B);
-                        consistencyRecord.AddValue(collisionPayload.Offset);
-                    }
-                }
+                var collisionPayload = new RTSCollisionPayload(new SortedPair<Entity<Sim>>(entity, collision.Entity, sEntityComparer), collision.NoCollisionOffset);
+                consistencyRecord.AddElement(sCollisionALabel, collisionPayload.CollisionPair.A.GetChecksum());
+                consistencyRecord.AddElement(sCollisionBLabel, collisionPayload.CollisionPair.B.GetChecksum());
+                consistencyRecord.AddElement(sOffsetXLabel, collisionPayload.Offset.X.GetHashCode());
+                consistencyRecord.AddElement(sOffsetYLabel, collisionPayload.Offset.Y.GetHashCode());
             }
+            consistencyRecord.EndSection(sCollisionsLabel);
         }
     }
 

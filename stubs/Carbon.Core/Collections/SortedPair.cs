@@ -6,6 +6,14 @@ namespace Carbon.Core.Collections
         public T A { get; }
 
         public T B { get; }
+
+        // Orders the two values so that the same pair reads the same whatever order it was made in.
+        public SortedPair(T first, T second, System.Collections.Generic.IComparer<T> comparer)
+        {
+            bool inOrder = comparer.Compare(first, second) <= 0;
+            A = inOrder ? first : second;
+            B = inOrder ? second : first;
+        }
     }
 
     public struct KeyValueTuple<TKey, TValue>
