@@ -59,9 +59,13 @@ namespace Carbon.Simulation
                 };
                 mProcessors = new Collection<Processor<Sim, SimCreationPayload>>();
                 mProcessors.Add(new SuspendedProcessor());
+                mProcessors.Add(new TeamProcessor());
+                mProcessors.Add(new CommanderRelationProcessor());
                 mProcessors.Add(new HeatMapProcessor());
                 mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new GoalsProcessor());
+                mProcessors.Add(new AttachmentProcessor());
+                mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new GameStatsProcessor());
                 mProcessors.Add(new DespawnProcessor());
 
