@@ -85,6 +85,17 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
+        ///     Removes the reporter of a certain reporter type from the service; nothing happens when none was added.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void RemoveReporter<TReporter, TAttributes>()
+            where TReporter : ReporterWithAttributes<TReporter, TAttributes>, new()
+            where TAttributes : ReportBaseAttributes
+        {
+            this.mReporterMap.Remove(ReporterWithAttributes<TReporter, TAttributes>.ID);
+        }
+
+        /// <summary>
         /// The id must be the static ID of the reporter type, the same key used by AddReporter.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
