@@ -13,7 +13,7 @@ namespace Carbon.Simulation
     /// </summary>
     public sealed class HitEvent : ExternalEvent<HitEvent>
     {
-        public readonly Collection<EventPayload> Payloads;
+        public Collection<EventPayload> Payloads;
 
         private static CollectionFactory<EventPayload> sCollectionFactory;
 
@@ -51,6 +51,8 @@ namespace Carbon.Simulation
             {
                 ev = new HitEvent(payloads);
             }
+            // A pooled event carries the batch it is fetched for, not an earlier one.
+            ev.Payloads = payloads;
             // A non-empty batch no larger than SizeKind.Small sets ReleaseAll; larger or empty
             // batches set None. This setting is on the shared factory.
             sCollectionFactory.Directive = payloads.Length > 0 && payloads.Length <= SizeKind.Small

@@ -4,20 +4,19 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Collections;
-using Carbon.Core.Collections.Factories;
+using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Services;
 using Carbon.Simulation.Data;
-using static Carbon.Core.Log;
 
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Turns each frame's weapon hit records into damage events and keeps ability hit payloads in a
-    /// list plus a set for lookup.
+    /// Turns each frame's weapon hit records into vital changes and keeps ability hit payloads in a
+    /// list plus a set for lookup; each frame's hits go out in one HitEvent.
     /// </summary>
-    public sealed class HitProcessor : SimProcessorBase
+    public sealed class HitProcessor : SimProcessorBase, IUse<GameAttributes>
     {
         /// <summary>
         /// Initial capacity for the payload list, sized to one frame's expected hits.
@@ -27,42 +26,60 @@ namespace Carbon.Simulation
         private Collection<HitEvent.EventPayload> mHitEventPayloads;
         private HashSet<HitEvent.EventPayload> mHitEventsToProcess;
         private Collection<WeaponHitEventRecord> mWeaponRecords;
+        private GameAttributes mGameAttributes;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            mHitEventPayloads = Collections.New(SizeKind.Medium, kExpectedHitEventsPerFrame);
+            mHitEventPayloads = new Collection<HitEvent.EventPayload>(kExpectedHitEventsPerFrame);
             mHitEventsToProcess = new HashSet<HitEvent.EventPayload>();
+            mWeaponRecords = new Collection<WeaponHitEventRecord>(kExpectedHitEventsPerFrame);
+
+            entityProcess.AddHandler<AbilityHitEvent>(OnAbilityHitEvent);
+            entityProcess.AddHandler<WeaponHitEvent>(OnWeaponHitEvent);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
+            entityProcess.RemoveHandler<AbilityHitEvent>(OnAbilityHitEvent);
+            entityProcess.RemoveHandler<WeaponHitEvent>(OnWeaponHitEvent);
+
             mHitEventPayloads = null;
             mHitEventsToProcess = null;
+            mWeaponRecords = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess,
             IConsistencyRecord consistencyRecord)
         {
-            // Get records from chamber cache
-            mWeaponRecords = WeaponChamberProcessor.GetWeaponHitRecords();
+            // Records gathered from this frame's weapon hits
 
             // Translate records into payloads
             for (int i = 0; i < mWeaponRecords.Length; i++)
             {
-                Entity<Sim> source = mWeaponRecords[i].Source;
-                Entity<Sim> target = mWeaponRecords[i].Target;
+                WeaponHitEventRecord record = mWeaponRecords[i];
+                Entity<Sim> source = record.SourceEntity;
+                Entity<Sim> target = record.Target.TargetEntity;
+                WeaponAttributes weaponAttributes = record.WeaponAttributes;
 
-                // Send DamageEvent with all payload variables
-                Event<EntityDamageEvent>.Broadcast(EntityDamageEvent.GetEvent(
-                    target, mWeaponRecords[i].TotalPreMitigatedDamage, EntityDamageType.Direct,
-                    mWeaponRecords[i].TotalPreMitigatedDamage, source,
-                    mWeaponRecords[i].WeaponHash, mWeaponRecords[i].Resistances));
+                // The weapon's amount per bullet goes through the vitals rules; weapon hits can kill
+                VitalsProcessor.ApplyVitalChangeToEntity(target, Target<Sim>.Create(source), source,
+                    Real.IntValue(weaponAttributes.Amount), weaponAttributes.Operator,
+                    weaponAttributes.DamageModifiers, weaponAttributes.VitalsExclusionAttributes, true,
+                    mGameAttributes, entityProcess, false);
+                VitalsProcessor.PostVitalFirstEngagementEvent(target, record.Target, record.WeaponEntity, entityProcess);
 
-                Event<DamageHitHostEvent>.Broadcast(DamageHitHostEvent.GetEvent(
-                    source, target));
+                // The host hears of the hit through this frame's HitEvent
+                AddHitEventPayload(new HitEvent.EventPayload(source, target,
+                    HitHelper.GetHitType(weaponAttributes), record.ShotDirection));
+            }
+            mWeaponRecords.Clear();
+
+            if (mHitEventPayloads.Length > 0)
+            {
+                entityProcess.Post(HitEvent.GetEvent(mHitEventPayloads.Clone()));
             }
 
             // Consume payloads
@@ -94,11 +111,14 @@ namespace Carbon.Simulation
                 return;
             }
 
+            // Track here too; a hit equal to one already queued this frame is queued once
+            if (!mHitEventsToProcess.Add(payload))
+            {
+                return;
+            }
+
             // Add hits from parties that actually exist
             mHitEventPayloads.Add(payload);
-
-            // Track here too
-            mHitEventsToProcess.Add(payload);
 
             // Ensure that the collection is tracking things correctly
             VerifyHitEventPayload(payload);
@@ -120,12 +140,12 @@ namespace Carbon.Simulation
                 // Make sure it also exists in the lookup set
                 if (!mHitEventsToProcess.Contains(mHitEventPayloads[i]))
                 {
-                    Abort("Tried to process a payload that was not being tracked in the separate lookup set..");
+                    Assert.That(false, "Tried to process a payload that was not being tracked in the separate lookup set..");
                 }
             }
             if (mHitEventsToProcess.Count > 0)
             {
-                Abort("{0} entries were in the lookup set that was not queued for processing in the collection", mHitEventsToProcess.Count);
+                Assert.That(false, "{0} entries were in the lookup set that was not queued for processing in the collection", mHitEventsToProcess.Count);
             }
         }
 
@@ -145,14 +165,26 @@ namespace Carbon.Simulation
             // Should only be 1 or otherwise it is being saved multiple times or not at all?
             if (count != 1)
             {
-                Abort("{0} entries were in the collection that was either 0 or greater than 1! Likely issue from our own collection ability for clones in certain modes.",
+                Assert.That(false, "{0} entries were in the collection that was either 0 or greater than 1! Likely issue from our own collection ability for clones in certain modes.",
                     count);
             }
 
             if (!mHitEventsToProcess.Contains(payload))
             {
-                Abort("Tried to process a payload that was not being tracked in the separate lookup set..");
+                Assert.That(false, "Tried to process a payload that was not being tracked in the separate lookup set..");
             }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<GameAttributes>.Bind(GameAttributes service)
+        {
+            mGameAttributes = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<GameAttributes>.Unbind(GameAttributes service)
+        {
+            mGameAttributes = null;
         }
     }
 }
