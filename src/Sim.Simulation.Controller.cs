@@ -109,6 +109,7 @@ namespace Carbon.Simulation
                 mContext.Use<EntityProcess<Sim, SimCreationPayload>>(this);
                 mContext.Use<IEntityMaker<Sim, SimCreationPayload>>(this);
                 mContext.Use(new TeamMap());
+                mContext.Use(new ReporterService());
                 var heatMapService = new HeatMapService<Sim>();
                 mContext.Use(heatMapService);
                 mContext.AddSubsystem(heatMapService);

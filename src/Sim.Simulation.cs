@@ -66,6 +66,8 @@ namespace Carbon.Simulation
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new AttachmentProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
+                mProcessors.Add(new HitProcessor());
+                mProcessors.Add(new EntityTrackerReporterProcessor());
                 mProcessors.Add(new GameStatsProcessor());
                 mProcessors.Add(new DespawnProcessor());
 
