@@ -15,15 +15,15 @@ namespace Carbon.Simulation
         {
             // Subscriptions made here must be matched one for one in OnShutdown, or handlers stay
             // attached after shutdown.
-            entityProcess.Subscribe< UpdateObjectiveEvent< Sim > >( OnUpdateObjective );
-            entityProcess.Subscribe< RemoveObjectiveEvent< Sim > >( OnRemoveObjective );
+            entityProcess.AddHandler< UpdateObjectiveEvent< Sim > >( OnUpdateObjective );
+            entityProcess.AddHandler< RemoveObjectiveEvent< Sim > >( OnRemoveObjective );
         }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         public override void OnShutdown( EntityProcess< Sim, SimCreationPayload > entityProcess )
         {
-            entityProcess.Unsubscribe< UpdateObjectiveEvent< Sim > >( OnUpdateObjective );
-            entityProcess.Unsubscribe< RemoveObjectiveEvent< Sim > >( OnRemoveObjective );
+            entityProcess.RemoveHandler< UpdateObjectiveEvent< Sim > >( OnUpdateObjective );
+            entityProcess.RemoveHandler< RemoveObjectiveEvent< Sim > >( OnRemoveObjective );
         }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
@@ -34,7 +34,7 @@ namespace Carbon.Simulation
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         private void OnUpdateObjective( UpdateObjectiveEvent< Sim > ev )
         {
-            var objectivesComponent = ev.Entity.GetComponent< ObjectivesComponent< Sim > >();
+            var objectivesComponent = ev.ObjectiveOwner.GetComponent< ObjectivesComponent< Sim > >();
             // Entities without the component silently ignore objective updates.
             if( objectivesComponent != null == false )
             {
@@ -44,10 +44,11 @@ namespace Carbon.Simulation
             var objectiveKey = ev.ObjectiveKey;
 
             // The indexer setter inserts or replaces, so repeated updates for one key keep a
-            // single entry.
-            var objective = objectivesComponent.Objectives[ objectiveKey ] = ev.Objective;
+            // single entry. Fields the event does not mark as changed keep their stored values.
+            objectivesComponent.Objectives.TryGetValue( objectiveKey, out var current );
+            var objective = objectivesComponent.Objectives[ objectiveKey ] = ApplyUpdate( current, ev );
 
-            LogWriter.Game.Write( $"Updated objective: {objectiveKey}, Property: {objective.Property.Value}, Value:{objective.Value.Value}" );
+            LogWriter.Game.Write( $"Updated objective: {objectiveKey}, Status: {objective.CurrentStatus}, Text:{objective.Text}" );
         }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
@@ -66,8 +67,27 @@ namespace Carbon.Simulation
             }
 
             // Logged before Remove so the logged values come from the entry still stored.
-            LogWriter.Game.Write( $"Remove objective: {ev.ObjectiveKey}, Property: {objective.Property.Value}, Value:{objective.Value.Value}" );
+            LogWriter.Game.Write( $"Remove objective: {ev.ObjectiveKey}, Status: {objective.CurrentStatus}, Text:{objective.Text}" );
             objectivesComponent.Objectives.Remove( ev.ObjectiveKey );
+        }
+
+        /// <summary>
+        /// Full takes every field from the event; otherwise only the flagged fields change. The
+        /// optional flag and the icon are not stored in an Objective.
+        /// </summary>
+        [ MethodImpl( MethodImplOptions.NoInlining ) ]
+        private static Objective ApplyUpdate( Objective current, UpdateObjectiveEvent< Sim > ev )
+        {
+            bool full = ( ev.UpdatedFields & UpdateObjectiveEvent< Sim >.UpdateFields.Full ) != 0;
+            bool status = full || ev.HasChanged( UpdateObjectiveEvent< Sim >.UpdateFields.Status );
+            bool visible = full || ev.HasChanged( UpdateObjectiveEvent< Sim >.UpdateFields.Visible );
+            bool text = full || ev.HasChanged( UpdateObjectiveEvent< Sim >.UpdateFields.Localization );
+
+            return new Objective( ev.ObjectiveParentKey,
+                status ? ev.CurrentStatus : current.CurrentStatus,
+                visible ? ev.IsVisible : current.IsVisible,
+                text ? ev.LocID : current.Text,
+                text ? ev.FormatParameters.ToArray() : current.FormatParameters );
         }
     }
 }

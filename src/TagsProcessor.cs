@@ -1,9 +1,8 @@
+using Carbon;
 using Carbon.Core;
 using Carbon.Core.Entities;
-using Carbon.Core.Logging;
 using Carbon.Simulation.Data;
 using System;
-using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
 namespace Carbon.Simulation
@@ -17,13 +16,13 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim,SimCreationPayload> entityProcess)
         {
-            Messenger<ApplyTagsModificationEvent>.AddListener(ApplyTagsModificationEventHandler);
+            entityProcess.AddHandler<ApplyTagsModificationEvent>(ApplyTagsModificationEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim,SimCreationPayload> entityProcess)
         {
-            Messenger<ApplyTagsModificationEvent>.RemoveListener(ApplyTagsModificationEventHandler);
+            entityProcess.RemoveHandler<ApplyTagsModificationEvent>(ApplyTagsModificationEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -44,36 +43,28 @@ namespace Carbon.Simulation
             {
                 case ModificationOperation.Addition:
                     {
-                        // Each entry is checked on its own. Undefined tags and amounts of 0 or
-                        // less are logged and skipped, while valid entries in the same event are
-                        // still applied.
+                        // Each entry is checked on its own. Undefined tags are logged and skipped,
+                        // while valid entries in the same event are still applied. (A modification
+                        // carries no amount in this version, so there is no amount check.)
                         for (int i = 0; i < ev.Modifications.Count; i++)
                         {
                             IdentifiedTagModification mod = ev.Modifications[i];
-                            if (mod.TagModification.Tag == Tag.Undefined)
-                                Messenger<Entity<Sim>, CarbonLogLevel, string, Type>.Invoke(SimulationProcess.TaggedDebugLogEvent, ev.Entity,
-                                    CarbonLogLevel.Debug, "Tried to add undefined tag, skipping process", typeof(TagsProcessor));
-                            else if (mod.TagModification.Amount <= 0)
-                                Messenger<Entity<Sim>, CarbonLogLevel, string, Type>.Invoke(SimulationProcess.TaggedDebugLogEvent, ev.Entity,
-                                    CarbonLogLevel.Debug, "Tried to add less than one instance of a tag, skipping process", typeof(TagsProcessor));
+                            if (mod.TagModification.Tag?.Instance == null)
+                                Log.Debug(nameof(TagsProcessor), "{0}: Tried to add undefined tag, skipping process", ev.Entity);
                             else
-                                ev.Entity.Components.Tags.AddTagModification(mod);
+                                ev.Entity.Get<TagsComponent<Sim>>().TagModifications.Add(mod);
                         }
                         break;
                     }
-                // Removal uses the same checks as addition, and each rejected entry is logged
-                // separately.
+                // Removal uses the same check as addition, and each rejected entry is logged
+                // separately. Entries are removed by their ID.
                 case ModificationOperation.Removal:
                     {
                         foreach (IdentifiedTagModification mod in ev.Modifications)
-                            if (mod.TagModification.Tag == Tag.Undefined)
-                                Messenger<Entity<Sim>, CarbonLogLevel, string, Type>.Invoke(SimulationProcess.TaggedDebugLogEvent, ev.Entity,
-                                    CarbonLogLevel.Debug, "Tried to remove undefined tag, skipping process", typeof(TagsProcessor));
-                            else if (mod.TagModification.Amount <= 0)
-                                Messenger<Entity<Sim>, CarbonLogLevel, string, Type>.Invoke(SimulationProcess.TaggedDebugLogEvent, ev.Entity,
-                                    CarbonLogLevel.Debug, "Tried to remove less than one instance of a tag, skipping process", typeof(TagsProcessor));
+                            if (mod.TagModification.Tag?.Instance == null)
+                                Log.Debug(nameof(TagsProcessor), "{0}: Tried to remove undefined tag, skipping process", ev.Entity);
                             else
-                                ev.Entity.Components.Tags.RemoveTagModification(mod);
+                                ev.Entity.Get<TagsComponent<Sim>>().TagModifications.Remove(mod);
                         break;
                     }
                 default:

@@ -189,7 +189,7 @@ namespace Carbon.Simulation
         public override UpdateObjectiveEvent<TEntity> Clone()
         {
             UpdateObjectiveEvent<TEntity> result;
-            if (ModuleCore<TEntity>.Instance.PoolAccessor.TryGet<UpdateObjectiveEvent<TEntity>>(out var obj))
+            if (GetEventFromPool(out var obj))
             {
                 result = obj;
             }
@@ -214,7 +214,7 @@ namespace Carbon.Simulation
         private static UpdateObjectiveEvent<TEntity> GetEvent(Entity<TEntity> owner, string key, string parentKey, UpdateFields updateFlags)
         {
             UpdateObjectiveEvent<TEntity> result;
-            if (ModuleCore<TEntity>.Instance.PoolAccessor.TryGet(out UpdateObjectiveEvent<TEntity> obj))
+            if (GetEventFromPool(out UpdateObjectiveEvent<TEntity> obj))
             {
                 // A pooled instance with nonzero flags was not released properly; this
                 // precondition catches it.
@@ -241,7 +241,7 @@ namespace Carbon.Simulation
         public static UpdateObjectiveEvent<TEntity> GetEvent(Entity<TEntity> owner, string key, string parentKey, bool isVisible)
         {
             UpdateObjectiveEvent<TEntity> result;
-            if (ModuleCore<TEntity>.Instance.PoolAccessor.TryGet(out UpdateObjectiveEvent<TEntity> obj))
+            if (GetEventFromPool(out UpdateObjectiveEvent<TEntity> obj))
             {
                 Precondition.CheckWithArg(obj.UpdatedFields == (UpdateFields)0, "Trying to get a {0} event from the event pool, but that event is already initialized: unreleased event, or event has not been released correctly", obj.GetType());
                 obj.UpdatedFields = UpdateFields.Visible;
@@ -268,7 +268,7 @@ namespace Carbon.Simulation
         public static UpdateObjectiveEvent<TEntity> GetEvent(Entity<TEntity> owner, string key, string parentKey, StreamableAssetDescriptor icon)
         {
             UpdateObjectiveEvent<TEntity> result;
-            if (ModuleCore<TEntity>.Instance.PoolAccessor.TryGet(out UpdateObjectiveEvent<TEntity> obj))
+            if (GetEventFromPool(out UpdateObjectiveEvent<TEntity> obj))
             {
                 Precondition.CheckWithArg(obj.UpdatedFields == (UpdateFields)0, "Trying to get a {0} event from the event pool, but that event is already initialized: unreleased event, or event has not been released correctly", obj.GetType());
                 obj.UpdatedFields = UpdateFields.Icon;
@@ -295,7 +295,7 @@ namespace Carbon.Simulation
         public static UpdateObjectiveEvent<TEntity> GetEvent(Entity<TEntity> owner, string key, string parentKey, ObjectiveStatus currentStatus)
         {
             UpdateObjectiveEvent<TEntity> result;
-            if (ModuleCore<TEntity>.Instance.PoolAccessor.TryGet(out UpdateObjectiveEvent<TEntity> obj))
+            if (GetEventFromPool(out UpdateObjectiveEvent<TEntity> obj))
             {
                 Precondition.CheckWithArg(obj.UpdatedFields == (UpdateFields)0, "Trying to get a {0} event from the event pool, but that event is already initialized: unreleased event, or event has not been released correctly", obj.GetType());
                 obj.UpdatedFields = UpdateFields.Status;
@@ -323,7 +323,7 @@ namespace Carbon.Simulation
         {
             Precondition.CheckWithArg(formatParameters.Count == 3, "Invalid number of format parameters. Objective will only update if we have 3 format parameters: currentValue, targetValue, status. Objective Key: {0}.", key);
             UpdateObjectiveEvent<TEntity> result;
-            if (ModuleCore<TEntity>.Instance.PoolAccessor.TryGet(out UpdateObjectiveEvent<TEntity> obj))
+            if (GetEventFromPool(out UpdateObjectiveEvent<TEntity> obj))
             {
                 // Parameters are appended before the released-state check runs, so they are
                 // already added when that check fails.
@@ -354,7 +354,7 @@ namespace Carbon.Simulation
         public static UpdateObjectiveEvent<TEntity> GetEvent(Entity<TEntity> owner, int updateField, string key, string parentKey, ObjectiveStatus currentStatus, bool isVisible, bool isOptional, string locID, StreamableAssetDescriptor icon, ICollection<object> formatParameters)
         {
             UpdateObjectiveEvent<TEntity> result;
-            if (ModuleCore<TEntity>.Instance.PoolAccessor.TryGet(out UpdateObjectiveEvent<TEntity> obj))
+            if (GetEventFromPool(out UpdateObjectiveEvent<TEntity> obj))
             {
                 obj.UpdatedFields = (UpdateFields)updateField;
                 obj.ObjectiveOwner = owner;

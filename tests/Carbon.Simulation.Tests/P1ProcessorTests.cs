@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using Carbon.Attributes;
+using Carbon.Core;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.IO.Streams;
+using Carbon.Simulation.Commands;
+using Carbon.Simulation.Data;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    [Collection(nameof(StartProcessorsTests))]
+    public class P1ProcessorTests
+    {
+        // Runs its step on the simulation thread, on the frame it is scheduled for.
+        private sealed class StepCommand : SimCommandBase<StepCommand>
+        {
+            public Action<Sim.Simulation> Step;
+            public volatile bool Executed;
+
+            public override void Execute(SimulationBase sim)
+            {
+                Step((Sim.Simulation)sim);
+                Executed = true;
+            }
+
+            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
+
+            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
+
+            protected override int OnGetChecksum() => 0;
+
+            protected override void OnWrite(BinaryStreamWriter writer)
+            {
+            }
+
+            protected override void OnRead(BinaryStreamReader reader)
+            {
+            }
+        }
+
+        // Starts a session and runs each step as a command on its own frame, each after the
+        // previous step's frame is fully processed.
+        private static void RunSteps(params Action<Sim.Simulation>[] steps)
+        {
+            var host = new ExampleHost(System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
+            host.Start();
+            try
+            {
+                Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= 2, TimeSpan.FromSeconds(10)));
+                foreach (var step in steps)
+                {
+                    var command = new StepCommand { Step = step };
+                    Assert.True(host.Controller.ScheduleCommand(command));
+                    Assert.True(host.WaitUntil(() => command.Executed, TimeSpan.FromSeconds(10)));
+                    uint frame = host.Frames.LastProcessedSimFrame.Absolute;
+                    Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute > frame, TimeSpan.FromSeconds(10)));
+                }
+            }
+            finally
+            {
+                host.Controller.ScheduleCommand(new SimCommandEnd());
+                host.WaitUntil(() => host.Controller.ThreadsShouldExitNow, TimeSpan.FromSeconds(10));
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void ObjectiveStatusUpdateKeepsTheTextAndRemoveDropsTheKey()
+        {
+            var processor = new ObjectivesProcessor();
+            Entity<Sim> owner = default;
+            ObjectivesComponent<Sim> objectives = null;
+            Objective afterUpdates = default;
+            bool storedAfterUpdates = false;
+            bool storedAfterRemove = true;
+
+            RunSteps(
+                sim =>
+                {
+                    owner = sim.MakeEntity("p1-objectives");
+                    objectives = owner.AddComponent(new ObjectivesComponent<Sim>());
+                    processor.OnInitialize(sim);
+                    sim.Post(UpdateObjectiveEvent<Sim>.GetEvent(owner, (int)UpdateObjectiveEvent<Sim>.UpdateFields.Full, "p1-goal", null,
+                        ObjectiveStatus.Active, true, false, "loc.p1.goal", new StreamableAssetDescriptor(), new List<object> { 0, 3, "active" }));
+                    sim.Post(UpdateObjectiveEvent<Sim>.GetEvent(owner, "p1-goal", null, ObjectiveStatus.Complete));
+                },
+                sim =>
+                {
+                    storedAfterUpdates = objectives.Objectives.TryGetValue("p1-goal", out afterUpdates);
+                    sim.Post(RemoveObjectiveEvent<Sim>.GetEvent(owner, "p1-goal"));
+                },
+                sim =>
+                {
+                    storedAfterRemove = objectives.Objectives.ContainsKey("p1-goal");
+                    processor.OnShutdown(sim);
+                });
+
+            // The status-only update changes the status and keeps what the full update stored.
+            Assert.True(storedAfterUpdates);
+            Assert.Equal(ObjectiveStatus.Complete, afterUpdates.CurrentStatus);
+            Assert.Equal("loc.p1.goal", afterUpdates.Text);
+            Assert.True(afterUpdates.IsVisible);
+            Assert.Equal(3, afterUpdates.FormatParameters.Length);
+            Assert.False(storedAfterRemove);
+        }
+
+        [Fact]
+        public void TagModificationsSkipUndefinedTagsAndUndoRemovesByID()
+        {
+            var processor = new TagsProcessor();
+            var tag = new Tag { StringValue = "p1-armoured" };
+            var valid = new IdentifiedTagModification(new TagModification { Tag = tag.CreateEntityReference(), ModificationType = TagModificationType.Enable });
+            var undefined = new IdentifiedTagModification(new TagModification { Tag = new Reference<Tag>(), ModificationType = TagModificationType.Enable });
+            Entity<Sim> unit = default;
+            TagsComponent<Sim> tags = null;
+            IdentifiedTagModification[] afterAdd = null;
+            int countAfterRemove = -1;
+
+            RunSteps(
+                sim =>
+                {
+                    unit = sim.MakeEntity("p1-tagged");
+                    tags = unit.AddComponent(new TagsComponent<Sim>());
+                    processor.OnInitialize(sim);
+                    sim.Post(ApplyTagsModificationEvent.GetEvent(unit, new Collection<IdentifiedTagModification> { undefined, valid }, ModificationOperation.Add));
+                },
+                sim =>
+                {
+                    afterAdd = tags.TagModifications.ToArray();
+                    sim.Post(ApplyTagsModificationEvent.GetEvent(unit, new Collection<IdentifiedTagModification> { valid }, ModificationOperation.Remove));
+                },
+                sim =>
+                {
+                    countAfterRemove = tags.TagModifications.Count;
+                    processor.OnShutdown(sim);
+                });
+
+            // The undefined entry is skipped while the valid one in the same event is applied.
+            Assert.Equal(new[] { valid.ID }, Array.ConvertAll(afterAdd, m => m.ID));
+            Assert.Equal(0, countAfterRemove);
+        }
+    }
+}
