@@ -38,10 +38,11 @@ namespace Carbon.Simulation
             /// <summary>
             /// Builds the entity process, then the simulation's own set-up. The initializers are
             /// keyed by the blueprint element they read; the processors run in this order every
-            /// tick: bookkeeping (suspension), the AI's maps, the entities' orders and goals,
-            /// reporting, then the despawns batched
-            /// during the frame last. They are told that the simulation is initialized once the
-            /// deferred context has bound their services (InitializeProcessors).
+            /// tick: bookkeeping (tags, suspension, registries), teams and relations, the AI's maps,
+            /// objectives, the entities' orders and goals, attachments and collisions, hits,
+            /// reporting, then the despawns batched during the frame last. They are told that the
+            /// simulation is initialized once the deferred context has bound their services
+            /// (InitializeProcessors).
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void SetUp()
@@ -58,10 +59,13 @@ namespace Carbon.Simulation
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
                 };
                 mProcessors = new Collection<Processor<Sim, SimCreationPayload>>();
+                mProcessors.Add(new TagsProcessor());
                 mProcessors.Add(new SuspendedProcessor());
+                mProcessors.Add(new EntityRegistryProcessor());
                 mProcessors.Add(new TeamProcessor());
                 mProcessors.Add(new CommanderRelationProcessor());
                 mProcessors.Add(new HeatMapProcessor());
+                mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new AttachmentProcessor());

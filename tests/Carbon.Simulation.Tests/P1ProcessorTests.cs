@@ -72,7 +72,6 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void ObjectiveStatusUpdateKeepsTheTextAndRemoveDropsTheKey()
         {
-            var processor = new ObjectivesProcessor();
             Entity<Sim> owner = default;
             ObjectivesComponent<Sim> objectives = null;
             Objective afterUpdates = default;
@@ -84,7 +83,6 @@ namespace Carbon.Simulation.Tests
                 {
                     owner = sim.MakeEntity("p1-objectives");
                     objectives = owner.AddComponent(new ObjectivesComponent<Sim>());
-                    processor.OnInitialize(sim);
                     sim.Post(UpdateObjectiveEvent<Sim>.GetEvent(owner, (int)UpdateObjectiveEvent<Sim>.UpdateFields.Full, "p1-goal", null,
                         ObjectiveStatus.Active, true, false, "loc.p1.goal", new StreamableAssetDescriptor(), new List<object> { 0, 3, "active" }));
                     sim.Post(UpdateObjectiveEvent<Sim>.GetEvent(owner, "p1-goal", null, ObjectiveStatus.Complete));
@@ -97,7 +95,6 @@ namespace Carbon.Simulation.Tests
                 sim =>
                 {
                     storedAfterRemove = objectives.Objectives.ContainsKey("p1-goal");
-                    processor.OnShutdown(sim);
                 });
 
             // The status-only update changes the status and keeps what the full update stored.
@@ -112,7 +109,6 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void TagModificationsSkipUndefinedTagsAndUndoRemovesByID()
         {
-            var processor = new TagsProcessor();
             var tag = new Tag { StringValue = "p1-armoured" };
             var valid = new IdentifiedTagModification(new TagModification { Tag = tag.CreateEntityReference(), ModificationType = TagModificationType.Enable });
             var undefined = new IdentifiedTagModification(new TagModification { Tag = new Reference<Tag>(), ModificationType = TagModificationType.Enable });
@@ -126,7 +122,6 @@ namespace Carbon.Simulation.Tests
                 {
                     unit = sim.MakeEntity("p1-tagged");
                     tags = unit.AddComponent(new TagsComponent<Sim>());
-                    processor.OnInitialize(sim);
                     sim.Post(ApplyTagsModificationEvent.GetEvent(unit, new Collection<IdentifiedTagModification> { undefined, valid }, ModificationOperation.Add));
                 },
                 sim =>
@@ -137,7 +132,6 @@ namespace Carbon.Simulation.Tests
                 sim =>
                 {
                     countAfterRemove = tags.TagModifications.Count;
-                    processor.OnShutdown(sim);
                 });
 
             // The undefined entry is skipped while the valid one in the same event is applied.
