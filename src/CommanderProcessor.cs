@@ -1,183 +1,100 @@
-using System;
-using System.Linq;
-using Carbon.Core;
-using Carbon.Core.Collections;
-using Carbon.Core.Diagnostics;
+using System.Runtime.CompilerServices;
 using Carbon.Core.Entities;
-using Carbon.Core.Events;
-using Carbon.Core.Network;
 using Carbon.Core.Services;
-using Carbon.Simulation.Data;
-using Carbon.Simulation.Merge;
-using Carbon.Scripting.Lua;
 
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Decides when commanders and teams are eliminated, based on whether each commander still
-    /// holds flagship entities. Elimination events go through a broadcaster on the team entity
-    /// group.
+    /// Decides when commanders are eliminated, based on whether each commander still holds
+    /// flagship entities. Elimination is posted as CommanderEliminatedEvent on the entity process;
+    /// TeamProcessor takes the commander off its team and eliminates a team left without
+    /// commanders.
     /// </summary>
     public class CommanderProcessor : SimProcessorBase, IUse<TeamMap>
     {
-        private static readonly Name sCommanderLabel = new Name("Commander");
-
-        private GameModeAttributes mGameModeAttributes;
-
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
-
-        private SimRequirementValidator mRequirementValidator;
 
         private TeamMap mTeamMap;
 
-        private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessCommandersDelegate;
-
         private bool HandlersInitialized { get; set; }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public CommanderProcessor()
+            : base(SimProfilerCategory.Commander, nameof(CommanderProcessor))
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            mGameModeAttributes = ServiceLocator.Instance.GetService<IGameAttributeProvider>().GetGameModeAttributes();
             mEntityProcess = entityProcess;
-            mRequirementValidator = new SimRequirementValidator(mEntityProcess, Session);
-            mEventBroadcaster = Session.EventSystem.CreateBroadcaster(Sim.TeamEntityGroup);
 
             // The flag makes a repeated OnInitialize register the handlers only once.
             // RemoveHandlers clears it so a later OnInitialize registers them again.
             if (!HandlersInitialized)
             {
-                entityProcess.Entities.CommanderModified.AddHandler(mProcessCommandersDelegate);
-
-                Session.EventSystem.RegisterEvent<ModifyRosterEvent>(Sim.SimulationStage, ModifyRosterEventHandler);
-                Session.EventSystem.RegisterEvent<EntityLifetimeStageEvent<Sim>>(Sim.SimulationStage, EntityLifetimeStageEventHandler);
-                Session.EventSystem.RegisterEvent<CommanderOwnershipChangedEvent<Sim>>(Sim.SimulationStage, CommanderOwnershipChangedEventHandler);
-                Session.EventSystem.RegisterEvent<GameOverEvent>(Sim.SimulationStage, GameOverEventHandler);
+                entityProcess.AddHandler<GameOverEvent>(GameOverEventHandler);
 
                 HandlersInitialized = true;
             }
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            Clear();
             RemoveHandlers();
+            mEntityProcess = null;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void RemoveHandlers()
         {
-            mEntityProcess.Entities.CommanderModified.RemoveHandler(mProcessCommandersDelegate);
-
-            // Events are unregistered in the reverse of their registration order.
             if (HandlersInitialized)
             {
-                Session.EventSystem.UnregisterEvent<GameOverEvent>(GameOverEventHandler);
-                Session.EventSystem.UnregisterEvent<CommanderOwnershipChangedEvent<Sim>>(CommanderOwnershipChangedEventHandler);
-                Session.EventSystem.UnregisterEvent<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
-                Session.EventSystem.UnregisterEvent<ModifyRosterEvent>(ModifyRosterEventHandler);
+                mEntityProcess.RemoveHandler<GameOverEvent>(GameOverEventHandler);
 
                 HandlersInitialized = false;
             }
         }
 
         /// <summary>
-        /// Only commanders whose world is behind their MinWorld are reprocessed in this pass.
+        /// Commanders are judged when they lose a flagship (RemoveEntityFromFlagshipEntities) and
+        /// on game over; nothing is left to do per frame.
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            foreach (var commanderEntity in entityProcess.Entities.GetEntitiesWithComponent<Commander<Sim>>())
-            {
-                if (commanderEntity.World < Commander<Sim>.Get(commanderEntity).MinWorld)
-                    process(commanderEntity, consistencyRecord);
-            }
         }
 
-        private void ProcessCommanders(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void CheckCommanderElimination(Entity<Sim> commanderEntity, Commander<Sim> commander)
         {
-            process(entity, consistencyRecord);
-        }
-
-        /// <summary>
-        /// A team stays in play while more than one commander holds flagships, or exactly one does
-        /// and the mode lets commanderless teams play. Otherwise every commander not yet eliminated
-        /// on the team is stamped with this world, including one that still holds flagships.
-        /// </summary>
-        private void CheckTeamElimination(TeamAttributes teamAttributes, GameModeAttributes gameModeAttributes, IEventBroadcaster broadcaster)
-        {
-            var commanderCount = 0;
-            var remainingTeamCommanders = new Collection<Entity<Sim>>();
-
-            foreach (var commander in teamAttributes.Commanders)
-            {
-                //  commanders must have flagship entities to be considered in the game
-
-                if (!TeamOrCommanderHaveFlagshipEntities(commander.Commander))
-                    continue;
-
-                remainingTeamCommanders.Add(commander.Entity);
-            }
-
-            commanderCount = remainingTeamCommanders.Count;
-
-            if (commanderCount > 1 || (commanderCount == 1 && gameModeAttributes.CommanderlessTeamsCanPlay))
-                return;
-
-            foreach (var commander in teamAttributes.Commanders)
-            {
-                // An already eliminated commander keeps its first elimination world and gets no
-                // second event.
-                if (commander.Commander.EliminatedOnWorld > Sim.kInvalidWorld)
-                    continue;
-
-                commander.Commander.EliminatedOnWorld = World;
-
-                broadcaster.GetEvent<CommanderWasEliminatedEvent>().Post(ev =>
-                {
-                    ev.entity = commander.Commander.Entity;
-                    ev.eliminatedOnWorld = World;
-                });
-            }
-
-            // When exactly one commander still holds flagships, the commanders are eliminated but
-            // no team event is posted. The team event needs all of them to be without flagships.
-            if (commanderCount <= 0)
-                broadcaster.GetEvent<TeamWasEliminatedEvent>().Post(ev => ev.team = teamAttributes.Team);
-        }
-
-        private void CheckCommanderElimination(Entity<Sim> commanderEntity, Commander<Sim> commander, GameModeAttributes gameModeAttributes, IEventBroadcaster broadcaster)
-        {
-            // Elimination is recorded once; later flagship losses leave the stored world
+            // Elimination is recorded once; later flagship losses leave the commander's status
             // unchanged.
-            if (commander.EliminatedOnWorld > Sim.kInvalidWorld)
+            if (commander.CurrentParticipationStatus == ParticipationStatus.Eliminated)
                 return;
 
             if (TeamOrCommanderHaveFlagshipEntities(commander))
                 return;
 
-            commander.EliminatedOnWorld = World;
-            broadcaster.GetEvent<CommanderWasEliminatedEvent>().Post(ev =>
-            {
-                ev.entity = commanderEntity;
-                ev.eliminatedOnWorld = World;
-            });
+            commander.CurrentParticipationStatus = ParticipationStatus.Eliminated;
+            mEntityProcess.Post(CommanderEliminatedEvent<Sim>.GetEvent(commanderEntity));
         }
 
         /// <summary>
         /// Returns false, and removes nothing, when the entity has no Commander component or the
-        /// team map has no entry for it. Prestige mode judges the whole team; other modes judge
-        /// only this commander.
+        /// team map has no entry for its team. The commander is judged on its own flagships.
         /// </summary>
-        public bool RemoveEntityFromFlagshipEntities(Entity<Sim> commanderEntity, Entity<Sim> entity, GameModeAttributes gameModeAttributes,
-            IEventBroadcaster broadcaster)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool RemoveEntityFromFlagshipEntities(Entity<Sim> commanderEntity, Entity<Sim> entity)
         {
             Commander<Sim> commander;
 
-            // find, remove, and post elimination events for team or its commander
-            if (commanderEntity.TryGetComponent(out commander) && mTeamMap.TryGet(commanderEntity, out TeamAttributes teamAttributes))
+            // find, remove, and post elimination events for its commander
+            if (commanderEntity.TryGetComponent(out commander) && commander.Team != null && mTeamMap.ContainsKey(commander.Team))
             {
                 commander.FlagshipEntities.Remove(entity);
-                if (gameModeAttributes.GameMode == ePreset.kPrestige)
-                    CheckTeamElimination(teamAttributes, gameModeAttributes, broadcaster);
-                else
-                    CheckCommanderElimination(commanderEntity, commander, gameModeAttributes, broadcaster);
+                CheckCommanderElimination(commanderEntity, commander);
 
                 return true;
             }
@@ -186,152 +103,82 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// A commander entity is never added to its own flagship list. In prestige mode only
-        /// commanders carrying the "Commander" label accept flagships.
+        /// A commander entity is never added to its own flagship list.
         /// </summary>
-        public static void AddEntityToFlagshipEntities(Entity<Sim> commanderEntity, Entity<Sim> entity, GameModeAttributes gameModeAttributes,
-            RequirementValidator<Sim> requirementValidator)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void AddEntityToFlagshipEntities(Entity<Sim> commanderEntity, Entity<Sim> entity)
         {
-            // add flagship when initializing commander for flagship relays
-            if (ConvertRelayToFlagshipSpecialCaseCheck(entity, commanderEntity, requirementValidator) && commanderEntity != entity)
+            if (commanderEntity != entity)
             {
-                // Case for prestige to check for entity having the commander label
-                if (gameModeAttributes.GameMode == ePreset.kPrestige && !commanderEntity.HasLabel(sCommanderLabel))
-                    return;
-
-                Commander<Sim>.Get(commanderEntity).FlagshipEntities.Add(entity);
+                commanderEntity.GetComponent<Commander<Sim>>().FlagshipEntities.Add(entity);
             }
         }
 
-        /// <summary>
-        /// The handler returns silently for an unknown network ID, failed requirements or a missing
-        /// creation signature.
-        /// </summary>
-        private void ModifyRosterEventHandler(ModifyRosterEvent ev)
-        {
-            var entity = mEntityManager.GetByNetworkID(ev.EntityID);
-            if (entity == null)
-                return;
-
-            if (!Session.EventManager.TryValidateRequirements(entity, ev.Requirements, mRequirementValidator))
-                return;
-
-            var signature = entity.Process.Store.GetPayload<SimCreationPayload>(entity.GetIndex())?.Signature;
-            if (signature == null)
-                return;
-
-            var team = signature.Team;
-            // A single restock blueprint change anywhere in the delta resets every timer when the
-            // signature is reloaded.
-            var resetAllTimers = ev.Delta.Any(removal => removal.SignatureEntry is EntryBlueprintChange b && b.IsRestockChange);
-
-            // The process is reassigned before the signature is loaded onto the entity.
-            entity.Process = mEntityProcess;
-
-            mEntityManager.LoadSignatureOntoEntity(entity, signature, resetAllTimers);
-
-            if (resetAllTimers)
-                team.InventoryManager.OnResetAllTimersEvent(entity);
-
-            team.InventoryManager.OnEntityInventoriesModified(entity, ev.TransferSquadMemberProperties);
-
-            // Reset to the latest world
-            entity.World = World;
-        }
-
-        /// <summary>
-        /// When a buildable commander entity reaches this stage, every team except its own
-        /// re-checks its team-specific inventory against it.
-        /// </summary>
-        private void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
-        {
-            if (!ev.IsBuildable)
-                return;
-
-            if (!Commander<Sim>.HasComponent(ev.Entity))
-                return;
-
-            if (!mTeamMap.TryGet(ev.Entity, out var targetTeam))
-                return;
-
-            foreach (var team in mTeams.Raw)
-            {
-                if (team == targetTeam)
-                    continue;
-
-                team.InventoryManager.CheckTeamSpecificInventory(ev.Entity);
-            }
-        }
-
-        private void CommanderOwnershipChangedEventHandler(CommanderOwnershipChangedEvent<Sim> ev)
-        {
-            mEventBroadcaster.GetEvent<FleetUpdatedEvent>().Post(e =>
-            {
-                e.oldCommanderEntity = ev.oldCommanderEntity;
-                e.newCommanderEntity = ev.newCommanderEntity;
-            });
-        }
-
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void GameOverEventHandler(GameOverEvent ev)
         {
             // Only a victory ends the remaining commanders; other game-over events are ignored
             // here.
-            if (!ev.isVictory)
+            if (!ev.VictoriousEntity.IsValid)
                 return;
 
             EliminateRemainingCommanders();
 
         }
 
+        /// <summary>
+        /// The team's active commanders are copied first, since TeamProcessor takes each
+        /// eliminated commander off that list while the event is handled.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void EliminateRemainingCommanders()
         {
-            foreach (var team in mTeams.Raw)
+            foreach (var team in mTeamMap)
             {
-                foreach (var commanderAttributes in team.Commanders)
+                foreach (var commanderEntity in team.Value.GetComponent<Team<Sim>>().ActiveCommanders.ToArray())
                 {
-                    // Commanders with a positive elimination world are skipped.
-                    if (commanderAttributes.Commander.EliminatedOnWorld > 0)
+                    // Commanders already eliminated are skipped.
+                    if (commanderEntity.TryGetComponent(out Commander<Sim> commander) && commander.CurrentParticipationStatus == ParticipationStatus.Eliminated)
                         continue;
 
-                    EliminateActiveCommander(commanderAttributes.Entity);
+                    EliminateActiveCommander(commanderEntity);
                 }
             }
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void EliminateActiveCommander(Entity<Sim> entity)
         {
-            if (!Commander<Sim>.HasComponent(entity))
+            if (!entity.Has<Commander<Sim>>())
                 return;
 
-            EliminateCommander(entity, Commander<Sim>.Get(entity), Session.EventSystem.CreateBroadcaster(Sim.TeamEntityGroup));
+            EliminateCommander(entity, entity.GetComponent<Commander<Sim>>());
         }
 
-        /// <summary>
-        /// Eliminations caused by game over are stamped with world 0 rather than the current world.
-        /// </summary>
-        private static void EliminateCommander(Entity<Sim> entity, Commander<Sim> commander, IEventBroadcaster broadcaster)
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void EliminateCommander(Entity<Sim> entity, Commander<Sim> commander)
         {
-            commander.EliminatedOnWorld = 0;
+            commander.CurrentParticipationStatus = ParticipationStatus.Eliminated;
 
-            var ev = broadcaster.GetEvent<CommanderWasEliminatedEvent>();
-            ev.entity = entity;
-            ev.eliminatedOnWorld = 0;
-            ev.Post();
+            mEntityProcess.Post(CommanderEliminatedEvent<Sim>.GetEvent(entity));
         }
 
         /// <summary>
         /// Only this commander's own flagship list is counted.
         /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool TeamOrCommanderHaveFlagshipEntities(Commander<Sim> commander)
         {
             return commander.FlagshipEntities.Count > 0;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<TeamMap>.Bind(TeamMap service)
         {
             mTeamMap = service;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<TeamMap>.Unbind(TeamMap service)
         {
             mTeamMap = null;
