@@ -1,7 +1,6 @@
 using System;
 using Carbon.Attributes;
 using Carbon.Core.Entities;
-using Carbon.Core.Events;
 using Carbon.Core.Services;
 using Carbon.Simulation.BehaviourTree;
 
@@ -10,167 +9,65 @@ namespace Carbon.Simulation
     using System.Runtime.CompilerServices;
 
     /// <summary>
-    /// Processes all entities embedding a <see cref="AIBehaviourTreeAttributes" />.
+    /// Processes all entities embedding a <see cref="AIBehaviourTreeAttributes" />: each carries
+    /// its tree and context in a <see cref="BehaviourTreeComponent{TContext}" />.
     /// </summary>
-    public sealed class BehaviourTreeProcessor : SimProcessorBase, IUse<BehaviourTreeProviderService<AIContext>>, IUse<INodeResultConsumer<AIContext>>, IUse<TeamMap>
+    public sealed class BehaviourTreeProcessor : SimProcessorBase, IUse<INodeResultConsumer<AIContext>>
     {
-        private BehaviourTreeProviderService<AIContext> mBehaviourTreeService;
-        private SimRequirementValidator mRequirementValidator;
-        private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
         private INodeResultConsumer<AIContext> mNodeResultConsumer;
         /// <summary>
         /// Delegate for the per-entity walk, held in a field so DoProcess passes the same instance
         /// every tick instead of creating a new one.
         /// </summary>
-        private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessBehaviourTreeDelegate;
-        private TeamMap mTeamMap;
+        private readonly Action<Entity<Sim>, IConsistencyRecord, INodeResultConsumer<AIContext>> mProcessBehaviourTreeDelegate;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public BehaviourTreeProcessor()
+            : base(SimProfilerCategory.AI, nameof(BehaviourTreeProcessor))
+        {
+            mProcessBehaviourTreeDelegate = ProcessBehaviourTree;
+        }
 
         /// <inheritdoc />
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            mEntityProcess = entityProcess;
-            // The requirement validator is built from the lifetime event, so this subscription
-            // must exist before any entity is created.
-            mEntityProcess.EventManager.Subscribe<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            BehaviourTreeComponent<AIContext>.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
         }
 
         /// <inheritdoc />
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            mEntityProcess.EventManager.Unsubscribe<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
-            mEntityProcess = null;
-            // Nulling the validator here means DoProcess must not run after shutdown, since it
-            // calls through the validator.
-            mRequirementValidator = null;
+            BehaviourTreeComponent<AIContext>.ShutdownPooledComponentID();
         }
 
         /// <inheritdoc />
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            // Runs ProcessBehaviourTree once for each entity the validator matches, meaning each
-            // entity with AIBehaviourTreeAttributes.
-            mRequirementValidator.EntityWalk(mProcessBehaviourTreeDelegate);
+            // Runs ProcessBehaviourTree once for each entity with a behaviour tree component.
+            entityProcess.EntitySystem.Query().HasAll<BehaviourTreeComponent<AIContext>>().Do(mProcessBehaviourTreeDelegate, consistencyRecord, mNodeResultConsumer);
         }
 
         /// <summary>
-        /// Ticks one entity's tree: resolves its first tree, walks fallback trees while
-        /// preconditions fail, then sets the cooldown from the result.
+        /// Ticks one entity's tree with the context stored beside it, then hands the results on.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ProcessBehaviourTree(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
+        private void ProcessBehaviourTree(Entity<Sim> entity, IConsistencyRecord consistencyRecord, INodeResultConsumer<AIContext> nodeResultConsumer)
         {
-            // Taken by ref so that setting FirstTree writes into the component itself, not a copy.
-            ref var behaviourTree = ref entity.GetComponent<AIBehaviourTreeAttributes>();
-            var currentTick = Engine<Sim>.Get<TimeKeeper>().Ticks;
+            var behaviourTree = entity.GetComponent<BehaviourTreeComponent<AIContext>>();
 
-            // The first tree is resolved lazily on the first tick and cached on the component
-            // after that.
-            if (!behaviourTree.FirstTree.IsValid)
-            {
-                var firstTree = mBehaviourTreeService.GetBehaviourTree(behaviourTree.InitialBehaviourTree);
-                behaviourTree.FirstTree = firstTree.AsInterface();
-            }
-
-            var dormant = entity.ContainsComponent<DormantComponent>();
-
-            AIContext context;
-            BehaviourTreeHost treeHost;
-
-            // Dormant entities reuse their stored context and host instead of building a new
-            // context each tick.
-            if (dormant)
-            {
-                ref var stagedBehaviourTreeHost = ref entity.GetComponent<DormantBehaviourTreeHostComponent>().BehaviourTreeHost;
-                context = stagedBehaviourTreeHost.Context;
-                treeHost = stagedBehaviourTreeHost.Host;
-            }
-            else
-            {
-                context = new AIContext(entity, mTeamMap.GetMap(), consistencyRecord);
-                treeHost = new BehaviourTreeHost(behaviourTree.FirstTree, context);
-            }
-            
-            // Each failed precondition passes on to the tree named by PassOnBehaviourTree; the
-            // loop ends at an invalid tree or a passing precondition, and a cycle of failing trees
-            // would never end.
-            while (treeHost.BehaviourTree.IsValid && treeHost.BehaviourTree.Precondition(context) == NodeCompletionStatus.Fail)
-            {
-                var behaviourTreeAttributes = treeHost.BehaviourTree.BehaviourTreeAttributes<AIContext>();
-                var nextBehaviourTree = mBehaviourTreeService.GetBehaviourTree(behaviourTreeAttributes.PassOnBehaviourTree);
-                treeHost = new BehaviourTreeHost(nextBehaviourTree.AsInterface(), context);
-            }
-
-            // clean previous state
-            context.ClearState();
-
-            // When the fallback chain ends on an invalid tree, nothing runs and no cooldown
-            // changes.
-            if (treeHost.BehaviourTree.IsValid)
+            // The tree and its context come with the component when the tree is attached, so nothing
+            // is resolved or built here; an entity without a tree yet runs nothing.
+            if (behaviourTree.BehaviourTree != null)
             {
                 // execute tree
-                treeHost.BehaviourTree.Tick(context, consistencyRecord);
-                
-                switch (context.NodeCompletionStatus)
-                {
-                    case NodeCompletionStatus.Fail:
-                        break;
-                    case NodeCompletionStatus.Success:
-                        // Success starts the cooldown; for example, tick 100 with Cooldown 30 sets
-                        // the end tick to 130.
-                        context.BehaviourTreeAttributes.CoolDownEndTick = currentTick + context.BehaviourTreeAttributes.Cooldown;
-                        break;
-                    case NodeCompletionStatus.Running:
-                        // A running tree keeps its end tick at the current tick, so no cooldown
-                        // builds up while it works.
-                        context.BehaviourTreeAttributes.CoolDownEndTick = currentTick;
-                        break;
-                    default:
-                        // Any status outside Fail, Success and Running throws rather than being
-                        // ignored.
-                        throw new ArgumentOutOfRangeException();
-                }
+                behaviourTree.BehaviourTree.Tick(behaviourTree.Context);
             }
-            
-            // Dormant entities have their tree state reset and their results are never consumed,
-            // so they leave no effect on the simulation.
-            if (dormant)
-            {
-                treeHost.BehaviourTree.ResetBehaviourTreeState();
-            }
-            else
-            {
-                mNodeResultConsumer.Consume(context, consistencyRecord);
-            }
-        }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
-        {
-            // The validator is rebuilt on every entity creation so its matching set includes the
-            // new entity.
-            if (ev.Stage == EntityLifetimeStage.Created)
-            {
-                mRequirementValidator = mEntityProcess.NewRequirementValidator()
-                                                      .Has<AIBehaviourTreeAttributes>()
-                                                      .Build();
-            }
-        }
-
-        /// <inheritdoc />
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        void IUse<BehaviourTreeProviderService<AIContext>>.Bind(BehaviourTreeProviderService<AIContext> service)
-        {
-            mBehaviourTreeService = service;
-        }
-
-        /// <inheritdoc />
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        void IUse<BehaviourTreeProviderService<AIContext>>.Unbind(BehaviourTreeProviderService<AIContext> service)
-        {
-            mBehaviourTreeService = null;
+            // The tree's nodes push their results to the consumer while ticking; it handles them here.
+            nodeResultConsumer.Flush();
         }
 
         /// <inheritdoc />
@@ -185,20 +82,6 @@ namespace Carbon.Simulation
         void IUse<INodeResultConsumer<AIContext>>.Unbind(INodeResultConsumer<AIContext> service)
         {
             mNodeResultConsumer = null;
-        }
-
-        /// <inheritdoc />
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        void IUse<TeamMap>.Bind(TeamMap service)
-        {
-            mTeamMap = service;
-        }
-
-        /// <inheritdoc />
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        void IUse<TeamMap>.Unbind(TeamMap service)
-        {
-            mTeamMap = null;
         }
     }
 }

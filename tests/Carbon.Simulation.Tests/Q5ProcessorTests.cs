@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Carbon.Core;
+using Carbon.Core.Entities;
+using Carbon.Core.IO.Streams;
+using Carbon.Core.Services;
+using Carbon.Core.Utility.Profiler;
+using Carbon.Simulation;
+using Carbon.Simulation.BehaviourTree;
+using Carbon.Simulation.Commands;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // The behaviour-tree processor, driven in a running session of the example host on the
+    // simulation's thread.
+    [Collection(ExampleHostCollection.Name)]
+    public class Q5ProcessorTests
+    {
+        private sealed class RunCommand : SimCommandBase<RunCommand>
+        {
+            public Action<Sim.Simulation> Step;
+            public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
+
+            public override void Execute(SimulationBase sim)
+            {
+                Step((Sim.Simulation)sim);
+                Done.Set();
+            }
+            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
+            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
+            protected override int OnGetChecksum() => 0;
+            protected override void OnWrite(BinaryStreamWriter writer) { }
+            protected override void OnRead(BinaryStreamReader reader) { }
+        }
+
+        // Notes which entity's context each tick was given, and how often results were flushed.
+        private sealed class Log : INodeResultConsumer<AIContext>
+        {
+            public readonly List<string> Lines = new List<string>();
+
+            public void ConsumeNodeResult(AIContext context, BehaviourTree<AIContext> behaviourTree, ID<IBehaviourTreeNodeID> nodeID, BehaviourTreeNodeResult nodeResult) { }
+            public void Flush() => Lines.Add("flush");
+        }
+
+        private sealed class Tree : IBehaviourTree<AIContext>
+        {
+            public Log Log;
+            public string Name;
+            public Entity<Sim> Owner;
+
+            public INodeResultProducer<AIContext> NodeResultProducer => null;
+            public BehaviourTreeAttributes<AIContext> Attributes => null;
+            public void Deactivate(AIContext context) { }
+            public BehaviourTreeNodeResult Tick(AIContext context)
+            {
+                Log.Lines.Add(Name + (context.Entity.Equals(Owner) ? " ticks its own entity" : " ticks another entity"));
+                return BehaviourTreeNodeResult.Success;
+            }
+        }
+
+        private static void RunInSession(Action<Sim.Simulation> step)
+        {
+            var host = new ExampleHost(System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
+            host.Start();
+            try
+            {
+                var command = new RunCommand { Step = step };
+                host.Controller.ScheduleCommand(command);
+                Assert.True(command.Done.Wait(TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                host.Controller.ScheduleCommand(new SimCommandEnd());
+                host.WaitUntil(() => host.Controller.ThreadsShouldExitNow, TimeSpan.FromSeconds(10));
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void EachEntityWithATreeTicksItWithItsOwnContextAndTheResultsAreFlushed()
+        {
+            var log = new Log();
+            RunInSession(sim =>
+            {
+                var processor = new BehaviourTreeProcessor();
+                ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());
+                ((IUse<INodeResultConsumer<AIContext>>)processor).Bind(log);
+                processor.OnInitialize(sim);
+                try
+                {
+                    foreach (string label in new[] { "scout", "rock", "guard" })
+                    {
+                        Entity<Sim> entity = sim.MakeEntity(label);
+                        if (label != "rock")
+                        {
+                            var component = entity.AddComponent(new BehaviourTreeComponent<AIContext>());
+                            component.BehaviourTree = new Tree { Log = log, Name = label, Owner = entity };
+                            component.Context = new AIContext(entity, null, sim, null);
+                        }
+                    }
+
+                    processor.Process(sim, null);
+                }
+                finally
+                {
+                    processor.OnShutdown(sim);
+                }
+            });
+
+            Assert.Equal(new[] { "scout ticks its own entity", "flush", "guard ticks its own entity", "flush" }, log.Lines);
+        }
+    }
+}
