@@ -84,6 +84,7 @@ namespace Carbon.Simulation.Tests
         public void EachEntityWithATreeTicksItWithItsOwnContextAndTheResultsAreFlushed()
         {
             var log = new Log();
+            string[] seen = null;
             RunInSession(sim =>
             {
                 var processor = new BehaviourTreeProcessor();
@@ -104,6 +105,9 @@ namespace Carbon.Simulation.Tests
                     }
 
                     processor.Process(sim, null);
+                    // Taken at once: where the session runs the processor too, it ticks the trees
+                    // again at the end of the frame.
+                    seen = log.Lines.ToArray();
                 }
                 finally
                 {
@@ -111,7 +115,7 @@ namespace Carbon.Simulation.Tests
                 }
             });
 
-            Assert.Equal(new[] { "scout ticks its own entity", "flush", "guard ticks its own entity", "flush" }, log.Lines);
+            Assert.Equal(new[] { "scout ticks its own entity", "flush", "guard ticks its own entity", "flush" }, seen);
         }
     }
 }
