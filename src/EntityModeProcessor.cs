@@ -4,6 +4,7 @@ using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Services;
 using Carbon.Simulation.Data;
 using System;
 
@@ -13,10 +14,8 @@ namespace Carbon.Simulation
     /// Moves entities between modes. It raises exit and enter events, runs the action set up for
     /// the entered mode and records each change in mEntityModeTransitions.
     /// </summary>
-    public sealed class EntityModeProcessor : SimProcessorBase
+    public sealed class EntityModeProcessor : SimProcessorBase, IUse<IFrameController>
     {
-        private static readonly Name sEntityModeComponentLabel;
-
         /// <summary>
         /// Every completed transition is appended here in the order it happens. The collection is
         /// released on shutdown.
@@ -24,38 +23,40 @@ namespace Carbon.Simulation
         private readonly Collection<EntityModeTransition> mEntityModeTransitions;
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
         /// <summary>
-        /// Fixed step length of one over the expected update rate. For example, 20 updates per
-        /// second gives 1/20 of a unit per tick.
+        /// Fixed step length of one over the simulation's tick rate, set when the frame controller
+        /// is bound. For example, 20 ticks per second gives 1/20 of a unit per tick.
         /// </summary>
-        private readonly Real mDeltaTime;
-        private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessEntityModeDelegate;
+        private Real mDeltaTime;
+        private readonly Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>, IConsistencyRecord> mProcessEntityModeDelegate;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             base.OnInitialize(entityProcess);
             mEntityProcess = entityProcess;
-            entityProcess.ProcessEvent<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
-            entityProcess.ProcessEvent<ModifyEntityModeRequestEvent>(ModifyEntityModeRequestEventHandler);
+            entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            entityProcess.AddHandler<ModifyEntityModeRequestEvent>(ModifyEntityModeRequestEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             base.OnShutdown(entityProcess);
+            entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            entityProcess.RemoveHandler<ModifyEntityModeRequestEvent>(ModifyEntityModeRequestEventHandler);
             mEntityModeTransitions.EnsureAndRelease();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
         {
-            // Only an entity leaving the Active stage is handled. Moving it to NotAssigned makes
-            // its current mode raise its exit event.
-            if (ev.PreviousLifetimeStage != EntityLifetimeStage.Active)
+            // Only an entity leaving the Completed (active) stage is handled. Moving it to
+            // NotAssigned makes its current mode raise its exit event.
+            if (ev.PreviousStage != EntityLifetimeStage.Completed)
                 return;
 
-            Entity<Sim> entity = ev.Entity;
-            if (entity.HasComponent(sEntityModeComponentLabel, out EntityModeComponent component))
+            Entity<Sim> entity = ev.UpdatedEntity;
+            if (entity.TryGetComponent(out EntityModeComponent component))
                 TransitionStates(entity, component.EntityMode, EntityMode.NotAssigned);
         }
 
@@ -65,7 +66,7 @@ namespace Carbon.Simulation
             Entity<Sim> entity = ev.Entity;
 
             // Requests for entities without a mode component are dropped without effect.
-            if (entity.HasComponent(sEntityModeComponentLabel, out EntityModeComponent component) == false)
+            if (entity.TryGetComponent(out EntityModeComponent component) == false)
                 return;
 
             TransitionStates(entity, component.EntityMode, ev.ModeToEnter);
@@ -76,13 +77,13 @@ namespace Carbon.Simulation
         {
             // The delegate is cached in the constructor, so no new delegate is allocated each
             // tick.
-            VisitDirectAndStewardedEntities(mEntityProcess.Group, mProcessEntityModeDelegate, consistencyRecord);
+            entityProcess.EntitySystem.Query().HasAll<EntityModeComponent>().Do(mProcessEntityModeDelegate, entityProcess, consistencyRecord);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ProcessEntityMode(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
+        private void ProcessEntityMode(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            EntityModeComponent entityMode = entity.GetRequiredComponent<EntityModeComponent>(sEntityModeComponentLabel);
+            EntityModeComponent entityMode = entity.GetComponent<EntityModeComponent>();
             EntityModeAttributes attributes = entityMode.Attributes;
             // Entities whose component has no attributes are skipped, and their elapsed time does
             // not advance.
@@ -116,15 +117,14 @@ namespace Carbon.Simulation
             // to the mode being left. Exit also zeroes the elapsed time.
             Exit(entity, mEntityProcess);
 
-            EntityModeComponent entityMode = entity.GetRequiredComponent<EntityModeComponent>(sEntityModeComponentLabel);
+            EntityModeComponent entityMode = entity.GetComponent<EntityModeComponent>();
             entityMode.EntityMode = to;
 
             // The optional action for the entered mode runs after the mode is stored and before
             // the enter event is queued, so the action already sees the new mode.
             if (entityMode.OnEnterActionRecordCollection.TryGetValue(to, out StatelessEventTriggerActionRecord actionRecord) == true)
             {
-                ActionContext actionContext = new ActionContext(actionRecord.ActionStateContainer, entity, entity.GetSim(), actionRecord.Action.ThreadHandle);
-                entity.GetSim().PerformUnstructuredAction(actionRecord.Action, actionContext);
+                ActionHelper.TryExecuteAction(entity, actionRecord.Action.ActionProvider, mEntityProcess);
             }
 
             Enter(entity, mEntityProcess);
@@ -135,33 +135,29 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static EntityMode GetNextMode(Entity<Sim> entity)
         {
-            EntityModeComponent entityModeComponent = entity.GetRequiredComponent<EntityModeComponent>(sEntityModeComponentLabel);
+            EntityModeComponent entityModeComponent = entity.GetComponent<EntityModeComponent>();
             return entityModeComponent.EntityMode;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void Enter(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            EntityMode entityMode = entity.GetRequiredComponent<EntityModeComponent>(sEntityModeComponentLabel).EntityMode;
+            EntityMode entityMode = entity.GetComponent<EntityModeComponent>().EntityMode;
             // Modes without attributes, such as NotAssigned, raise no enter event.
             ModeAttributes modeAttributes = TryGetModeAttributesForMode(entity, entityMode);
 
-            // The enter event goes to the action-scoped events, while the exit event is enqueued
-            // on the group.
-            ActionScopedEvents actionScopedEvents = entity.GetSim().ActionScopedEvents;
             if (modeAttributes != null)
-                actionScopedEvents.AddScopedEvent(InbuiltEvents.GetID<OnEntityModeEnteredEvent>(),
-                                                  OnEntityModeEnteredEvent.GetEvent(entity));
+                entityProcess.Post(OnEntityModeEnteredEvent.GetEvent(entity));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void Exit(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            EntityModeComponent entityMode = entity.GetRequiredComponent<EntityModeComponent>(sEntityModeComponentLabel);
+            EntityModeComponent entityMode = entity.GetComponent<EntityModeComponent>();
 
             ModeAttributes modeAttributes = TryGetModeAttributesForMode(entity, entityMode.EntityMode);
             if (modeAttributes != null)
-                entityProcess.Group.EnqueueEvent(OnEntityModeExitedEvent.GetEvent(entity));
+                entityProcess.Post(OnEntityModeExitedEvent.GetEvent(entity));
 
             entityMode.ElapsedTimeInMode = 0;
         }
@@ -169,7 +165,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Real TickState(Entity<Sim> entity, Real deltaTime, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            EntityModeComponent entityMode = entity.GetRequiredComponent<EntityModeComponent>(sEntityModeComponentLabel);
+            EntityModeComponent entityMode = entity.GetComponent<EntityModeComponent>();
             EntityMode currentEntityMode = entityMode.EntityMode;
             Real elapsedTimeInMode = entityMode.ElapsedTimeInMode;
 
@@ -182,35 +178,28 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static ModeAttributes TryGetModeAttributesForMode(Entity<Sim> entity, EntityMode entityMode)
         {
-            // Only these four modes map to attributes. Every other value yields null, and callers
-            // treat null as "no events".
-            switch (entityMode)
-            {
-                case EntityMode.Wait:
-                    return ModeAttributes.Wait;
-                case EntityMode.Dead:
-                    return ModeAttributes.Dead;
-                case EntityMode.Destruct:
-                    return ModeAttributes.Destruct;
-                case EntityMode.Recruit:
-                    return ModeAttributes.Recruit;
-                default:
-                    return null;
-            }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        static EntityModeProcessor()
-        {
-            sEntityModeComponentLabel = InbuiltComponents.GetLabel<EntityModeComponent>();
+            // Only the modes listed in the entity's mode attributes have attributes. Every other
+            // value yields null, and callers treat null as "no events".
+            EntityModeCollection modes = entity.GetComponent<EntityModeComponent>().Attributes?.EntityModeCollection;
+            return modes != null && modes.TryGetValue(entityMode, out ModeAttributes modeAttributes) ? modeAttributes : null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public EntityModeProcessor() : base()
         {
             mEntityModeTransitions = Collection<EntityModeTransition>.Reserve();
-            mDeltaTime = Real.One / GlobalAttributes.Default.ExpectedUpdateRate;
             mProcessEntityModeDelegate = ProcessEntityMode;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<IFrameController>.Bind(IFrameController service)
+        {
+            mDeltaTime = Real.One / service.TicksPerSecond;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<IFrameController>.Unbind(IFrameController service)
+        {
         }
     }
 
