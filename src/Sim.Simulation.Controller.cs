@@ -110,6 +110,7 @@ namespace Carbon.Simulation
                 mContext.Use<IEntityMaker<Sim, SimCreationPayload>>(this);
                 mContext.Use(new TeamMap());
                 mContext.Use(new ReporterService());
+                mContext.Use<BehaviourTree.INodeResultConsumer<BehaviourTree.AIContext>>(new BehaviourTree.NullNodeResultConsumer<BehaviourTree.AIContext>());
                 var heatMapService = new HeatMapService<Sim>();
                 mContext.Use(heatMapService);
                 mContext.AddSubsystem(heatMapService);
