@@ -23,7 +23,7 @@ namespace Carbon.Simulation
 	/// and registered entities to it as Lua globals. If no script is configured, no LuaEnv is
 	/// created and the per-tick work is skipped.
 	/// </summary>
-	public sealed class SimScriptProcessor : SimProcessorBase, IUse<GameAttributes>, IUse<RTSGameMap>, IUse<IFrameController>, IUse<TeamMap>, IUse<ExternalAudioSourcesMetadataService>, IUse<AIGroupService>, IUse<PowerUpService>
+	public sealed class SimScriptProcessor : SimProcessorBase, IUse<GameAttributes>, IUse<RTSGameMap>, IUse<IFrameController>, IUse<TeamMap>, IUse<ExternalAudioSourcesMetadataService>, IUse<IAttributeDatabase>, IUse<LevelAttributes>
 	{
 		private const string kBaseName = "Script Processor";
 		private const string kRegisteredEntitiesTableName = "entities";
@@ -34,8 +34,9 @@ namespace Carbon.Simulation
 		private const string kUnknownLocationText = "<Unknown>";
 		private static readonly Name sScriptStateLabel = new Name("ScriptStateLabel");
 
-		private readonly IAttributeDatabase mAttributeDatabase;
-		private readonly LevelAttributes mLoadedLevel;
+		private IAttributeDatabase mAttributeDatabase;
+		private LevelAttributes mLoadedLevel;
+		private LuaScript mScript;
 		private readonly Carbon.Core.Numerics.Q64.Random mSimRNG;
 		private readonly bool mUseDebugScripts;
 		private LuaEnv mLuaEnv = null;
@@ -48,23 +49,19 @@ namespace Carbon.Simulation
 		private IFrameController mFrameController;
 		private TeamMap mTeamMap;
 		private ExternalAudioSourcesMetadataService mExternalAudioSourcesMetadataService;
-		private AIGroupService mAIGroupService;
-		private PowerUpService mPowerUpService;
 		private SELRENEXLuaMemoryInfo mMemInfo;
 		private SELRENEXLuaTypeTrackingInfo mTypeTrackingInfo;
 		static readonly Dictionary<string, Type> sExportedEnums = new Dictionary<string, Type>
 		{
-			{ "OrderType", typeof(OrderType) },
-			{ "OrderResult", typeof(OrderResult) },
 			{ "TargetType", typeof(TargetType) },
-			{ "Detector", typeof(DetectorBit) },
-			{ "TriggerVolumeContentsModifiedChangeType", typeof(TriggerVolumeContentsModified.TriggerVolumeChangeType) },
-			{ "SimData", typeof(SimDataIndex) },
-			{ "Visibility", typeof(VisibilityBit) },
-			{ "SightFlag", typeof(EntitySightFlags) },
-			{ "AcquisitionFlag", typeof(EntityAcquisitionFlags) },
-			{ "FreqRangeCheck", typeof(FreqRangeCheckMode) }
+			{ "TriggerVolumeContentsModifiedChangeType", typeof(TriggerVolumeContentsModified.TriggerVolumeChangeType) }
 		};
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public SimScriptProcessor()
+			: base(SimProfilerCategory.Scripts, kBaseName)
+		{
+		}
 
 		void IUse<GameAttributes>.Bind(GameAttributes service)
 		{
@@ -98,14 +95,14 @@ namespace Carbon.Simulation
 
 		protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
 		{
-			// Scripts may be null when the level has no Lua root asset. In that case OnInitialize
+			// The script is null when the level names no script module. In that case OnInitialize
 			// never created mLuaEnv, so everything below must stay inside this check.
-			var script = mGameAttributes.Scripts;
+			var script = mScript;
 			if (script != null)
 			{
 				LuaContextData contextData = new LuaContextData();
 				contextData.CurrentEntity = default;
-				contextData.CurrentTickCount = mFrameController.CurrentSimFrame;
+				contextData.CurrentTickCount = mFrameController.CurrentSimFrame.Value;
 				contextData.TriggeringEntity = default;
 				contextData.ContextName = "SimScriptProcessor";
 				contextData.ContextID = Guid.Empty;
@@ -118,7 +115,7 @@ namespace Carbon.Simulation
 				}
 				// Init is called again every tick with the frame length in seconds as a double.
 				// The same closure is called once without arguments in OnInitialize.
-				mLuaEnv.Call(script.Init, mGameAttributes.SimulationFrameLength.ToDouble());
+				mLuaEnv.Call(script.Init, (double)(Real.One / mFrameController.TicksPerSecond));
 				// mFrameGCType 1 forces a full collection and logs the registry size. Type 2
 				// instead refreshes the tracked memory info. Any other value only runs the script.
 				if (mUseFrameGC && (mFrameGCType == 1))
@@ -136,7 +133,10 @@ namespace Carbon.Simulation
 
 		public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
 		{
-			var script = mGameAttributes.Scripts;
+			// The level's script module is required once; its source defines the global Init.
+			var onLoadScript = mLoadedLevel.GetOnLoadScript();
+			mScript = onLoadScript != null ? new LuaScript(onLoadScript, mUseDebugScripts ? LuaScript.Config.Debug : 0) : null;
+			var script = mScript;
 			if (script != null)
 			{
 				mLuaEnv = new LuaEnv(script.Environment);
@@ -224,16 +224,33 @@ namespace Carbon.Simulation
 			}
 			else
 			{
-				Log.WriteInfo(LogTag.Lua, $"LuaScript RootAsset \"{mAttributeDatabase.Name}\" not found. Skipping the creation of LuaEnv.");
+				Log.WriteInfo(LogTag.Lua, $"Level \"{mLoadedLevel.Name}\" names no script module. Skipping the creation of LuaEnv.");
 			}
 
-			// Listeners are added even when no LuaEnv exists. Their handlers use mLuaEnv without a
-			// null check.
-			mEventSystem.AddListener<SlotCommandersInitializedEvent>(OnSlotCommandersInitializedEvent);
-			mEventSystem.AddListener<ExecuteScriptEvent>(OnExecuteScriptEvent);
-			mEventSystem.AddListener<RegisterScriptEntityEvent>(OnRegisterScriptEntityEvent);
-			mEventSystem.AddListener<GameOverEvent>(OnGameOverEvent);
-			mEventSystem.AddListener<GameStartEvent>(OnGameStartEvent);
+			// The handlers use mLuaEnv without a null check, so they are added only when a LuaEnv
+			// exists.
+			if (mLuaEnv == null)
+			{
+				return;
+			}
+			entityProcess.AddHandler<SlotCommandersInitializedEvent>(OnSlotCommandersInitializedEvent);
+			entityProcess.AddHandler<ExecuteScriptEvent>(OnExecuteScriptEvent);
+			entityProcess.AddHandler<RegisterScriptEntityEvent>(OnRegisterScriptEntityEvent);
+			entityProcess.AddHandler<GameOverEvent>(OnGameOverEvent);
+			entityProcess.AddHandler<GameStartEvent>(OnGameStartEvent);
+		}
+
+		public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
+		{
+			if (mLuaEnv == null)
+			{
+				return;
+			}
+			entityProcess.RemoveHandler<SlotCommandersInitializedEvent>(OnSlotCommandersInitializedEvent);
+			entityProcess.RemoveHandler<ExecuteScriptEvent>(OnExecuteScriptEvent);
+			entityProcess.RemoveHandler<RegisterScriptEntityEvent>(OnRegisterScriptEntityEvent);
+			entityProcess.RemoveHandler<GameOverEvent>(OnGameOverEvent);
+			entityProcess.RemoveHandler<GameStartEvent>(OnGameStartEvent);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -257,14 +274,14 @@ namespace Carbon.Simulation
 		private void OnSlotCommandersInitializedEvent(SlotCommandersInitializedEvent ev)
 		{
 			var commandersTable = (LuaTable)mLuaEnv.GetGlobal(kSlotCommandersTableName);
-			for (var i = 0; i < ev.SlotCommanders.Count; ++i)
+			for (var i = 0; i < ev.SlotInitializedCommanders.Count; ++i)
 			{
-				var commander = ev.SlotCommanders[i];
-				if (commander.Type.Name.IsNone)
+				var commander = ev.SlotInitializedCommanders[i].CommanderEntity;
+				if (!commander.IsValid)
 				{
 					continue;
 				}
-				// The Lua index is the slot index plus 1, so slots with no type leave gaps in the
+				// The Lua index is the slot index plus 1, so slots with no commander leave gaps in the
 				// commanders table.
 				commandersTable[i + 1] = commander;
 			}
@@ -273,13 +290,13 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnExecuteScriptEvent(ExecuteScriptEvent ev)
 		{
-			using (var stream = ev.ScriptFile.GetStream())
+			using (var stream = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(ev.ScriptToRun)))
 			{
 				LuaContextData contextData = new LuaContextData();
 				contextData.CurrentEntity = default;
-				contextData.CurrentTickCount = (ulong)ev.TickCount;
+				contextData.CurrentTickCount = mFrameController.CurrentSimFrame.Value;
 				contextData.TriggeringEntity = default;
-				contextData.ContextName = ev.ScriptFile.Name;
+				contextData.ContextName = ev.SourceFile;
 				contextData.ContextID = Guid.Empty;
 				mLuaEnv.SetContextData(contextData);
 
@@ -287,12 +304,12 @@ namespace Carbon.Simulation
 				{
 					if(!mLuaEnv.DoStream(stream))
 					{
-						Log.WriteError(LogTag.Sim, $"LuaEnv failed to execute stream from scriptFile '{ev.ScriptFile}'");
+						Log.WriteError(LogTag.Sim, $"LuaEnv failed to execute stream from scriptFile '{ev.SourceFile}'");
 					}
 				}
 				catch(Exception e)
 				{
-					Log.WriteError(LogTag.Sim, $"LuaEnv threw an Exception when it attempted to execute stream from scriptFile '{ev.ScriptFile}'. Exception as follows:\n{ e.ToString() }");
+					Log.WriteError(LogTag.Sim, $"LuaEnv threw an Exception when it attempted to execute stream from scriptFile '{ev.SourceFile}'. Exception as follows:\n{ e.ToString() }");
 
 				}
 			}
@@ -303,7 +320,7 @@ namespace Carbon.Simulation
 		{
 			LuaContextData contextData = new LuaContextData();
 			contextData.CurrentEntity = default;
-			contextData.CurrentTickCount = mFrameController.CurrentSimFrame;
+			contextData.CurrentTickCount = mFrameController.CurrentSimFrame.Value;
 			contextData.TriggeringEntity = default;
 			contextData.ContextName = "SimScriptProcessor";
 			contextData.ContextID = Guid.Empty;
@@ -328,7 +345,7 @@ namespace Carbon.Simulation
 		{
 			LuaContextData contextData = new LuaContextData();
 			contextData.CurrentEntity = default;
-			contextData.CurrentTickCount = mFrameController.CurrentSimFrame;
+			contextData.CurrentTickCount = mFrameController.CurrentSimFrame.Value;
 			contextData.TriggeringEntity = default;
 			contextData.ContextName = "SimScriptProcessor";
 			contextData.ContextID = Guid.Empty;
@@ -355,7 +372,8 @@ namespace Carbon.Simulation
 
 				var clrToSelrenexOriginalTypeDict = (LuaTableClrSizeInfoInfo)mMemInfo.GetClrToSelrenexFunctionsData();
 
-				if (ev.DemoEnd)
+				// This version's game over carries no demo-end flag, so the final figures are logged at
+				// every game over.
 				{
 					// This total is not reset between the array and hash sections, so the second
 					// "Total" line includes the first.
@@ -392,7 +410,7 @@ namespace Carbon.Simulation
 		{
 			LuaContextData contextData = new LuaContextData();
 			contextData.CurrentEntity = default;
-			contextData.CurrentTickCount = mFrameController.CurrentSimFrame;
+			contextData.CurrentTickCount = mFrameController.CurrentSimFrame.Value;
 			contextData.TriggeringEntity = default;
 			contextData.ContextName = "SimScriptProcessor";
 			contextData.ContextID = Guid.Empty;
@@ -448,27 +466,27 @@ namespace Carbon.Simulation
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		void IUse<AIGroupService>.Bind(AIGroupService service)
+		void IUse<IAttributeDatabase>.Bind(IAttributeDatabase service)
 		{
-			mAIGroupService = service;
+			mAttributeDatabase = service;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		void IUse<AIGroupService>.Unbind(AIGroupService service)
+		void IUse<IAttributeDatabase>.Unbind(IAttributeDatabase service)
 		{
-			mAIGroupService = null;
+			mAttributeDatabase = null;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		void IUse<PowerUpService>.Bind(PowerUpService service)
+		void IUse<LevelAttributes>.Bind(LevelAttributes service)
 		{
-			mPowerUpService = service;
+			mLoadedLevel = service;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		void IUse<PowerUpService>.Unbind(PowerUpService service)
+		void IUse<LevelAttributes>.Unbind(LevelAttributes service)
 		{
-			mPowerUpService = null;
+			mLoadedLevel = null;
 		}
 		#endregion
 	}

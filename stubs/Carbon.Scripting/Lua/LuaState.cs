@@ -36,7 +36,8 @@ namespace Carbon.Scripting.Lua
         public static Script NewScript()
         {
             var script = new Script(kModules);
-            script.Options.ScriptLoader = new FileSystemScriptLoader();
+            // require looks a module up as Lua's default path does: the name itself, then with .lua.
+            script.Options.ScriptLoader = new FileSystemScriptLoader { ModulePaths = ScriptLoaderBase.UnpackStringPaths("?;?.lua") };
             script.Options.DebugPrint = text => Of(script).Print(text);
             var math = script.Globals.Get("math").Table;
             math["random"] = DynValue.NewCallback((context, args) => Of(script).NextRandom(args));
