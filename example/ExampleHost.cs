@@ -48,6 +48,7 @@ namespace CarbonSimulationExample
             mContext.Use(new PoolConfigProvider());
             mContext.Use(new ScopeBasedProfiler<SimProfilerCategory>());
             mContext.Use(new DebugDraw());
+            mContext.Use(new Carbon.Audio.ExternalAudioSourcesMetadataService());
             mContext.Use<IAsynchronousEventSystem>(new PresentationEvents(mEventsSeen));
             mContext.Use(Slots);
             mContext.Use<ISimulationMetrics>(new HostMetrics());

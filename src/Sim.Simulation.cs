@@ -38,7 +38,7 @@ namespace Carbon.Simulation
             /// <summary>
             /// Builds the entity process, then the simulation's own set-up. The initializers are
             /// keyed by the blueprint element they read; the processors run in this order every
-            /// tick: bookkeeping (tags, suspension, registries), teams and relations, the AI's maps and behaviour trees,
+            /// tick: bookkeeping (tags, suspension, registries), teams and relations, the level's script, the AI's maps and behaviour trees,
             /// objectives, the entities' orders, modes and goals, attachments and collisions, hits,
             /// reporting, then the despawns batched during the frame last. They are told that the
             /// simulation is initialized once the deferred context has bound their services
@@ -65,6 +65,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new CommanderProcessor());
                 mProcessors.Add(new TeamProcessor());
                 mProcessors.Add(new CommanderRelationProcessor());
+                mProcessors.Add(new SimScriptProcessor());
                 mProcessors.Add(new HeatMapProcessor());
                 mProcessors.Add(new BehaviourTreeProcessor());
                 mProcessors.Add(new ObjectivesProcessor());
