@@ -16,16 +16,24 @@ namespace Carbon.Simulation
 {
     /// <summary>
     /// Each frame it prunes dead members from activation groups, dissolves groups of one or zero,
-    /// refreshes the hull and bounds, and drops the map binding when the group leaves the map.
+    /// and refreshes the hull around the members.
     /// </summary>
     public sealed class ActivationGroupProcessor : SimProcessorBase
     {
         private static readonly Name sEntityCountLabel = new Name( "EntityCount" );
 
         [MethodImpl( MethodImplOptions.NoInlining )]
+        public ActivationGroupProcessor()
+            : base( SimProfilerCategory.ActivationGroups, nameof( ActivationGroupProcessor ) )
+        {
+            mProcessActivationGroupDelegate = ProcessActivationGroup;
+        }
+
+        [MethodImpl( MethodImplOptions.NoInlining )]
         public override void OnInitialize( EntityProcess<Sim, SimCreationPayload> entityProcess )
         {
-            entityProcess.AddDependency<ActionProcessor>();    // To ensure that entity destruction happens earlier.
+            // Runs after the processors that destroy entities (its place in the simulation's
+            // processor list), so this frame's dead members are pruned this frame.
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
@@ -36,60 +44,47 @@ namespace Carbon.Simulation
         [MethodImpl( MethodImplOptions.NoInlining )]
         protected override void DoProcess( EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord )
         {
-            Assert.False( entityProcess.IsShutdown );
-
-            var entityManager = entityProcess.EntityManager;
-
-            entityManager.ApplyToEntities( ActivationGroupComponent.TypeId, Implementation.Entities.Never, mProcessActivationGroupDelegate, consistencyRecord, entityManager );
+            foreach ( var entity in entityProcess.EntitySystem.Query().HasAll<ActivationGroupComponent>() )
+            {
+                mProcessActivationGroupDelegate( entity, consistencyRecord, entityProcess );
+            }
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
-        private void ProcessActivationGroup( Entity<Sim> entity, IConsistencyRecord consistencyRecord, EntitySystem<Sim> entitySystem )
+        private void ProcessActivationGroup( Entity<Sim> entity, IConsistencyRecord consistencyRecord, EntityProcess<Sim, SimCreationPayload> entityProcess )
         {
-            var activationGroupComponent = ActivationGroupComponent.Get( entity );
+            var activationGroupComponent = entity.GetComponent<ActivationGroupComponent>();
 
             // First, get rid of entities which died since the last frame (without this step we might make a new action group from the survivors without
             // updating their group metadata, which would re-include the dead entity in the new group).
             //
-            bool changed = CleanDeadEntities( activationGroupComponent, consistencyRecord );
+            bool changed = CleanDeadEntities( activationGroupComponent, entityProcess.EntitySystem );
 
             if ( changed )
             {
-                CleanEmptyOrSingleGroups( entity, activationGroupComponent, entitySystem );
+                CleanEmptyOrSingleGroups( entity, activationGroupComponent, entityProcess );
             }
 
-            ActivationGroupHelper.UpdatePointCloud( entity, ref mPointCloudScratchpad, true );
+            ActivationGroupHelper.UpdatePointCloud( entity, ref mPointCloudScratchpad );
 
-            ActivationGroupHelper.UpdateBoundingVolume( entity );
-
-            var mapPos = entity.Components.Get<Core.Geometry.Transform>().Position.XZ;
-
-            // mapPos.Y is the world Z coordinate, taken from Position.XZ. Leaving the map bounds
-            // reverts the group to world coordinates.
-            if ( activationGroupComponent.MapCoordinates.Map != null && (activationGroupComponent.MapCoordinates.Map.MinBounds.X > mapPos.X
-                                                                      || activationGroupComponent.MapCoordinates.Map.MaxBounds.X < mapPos.X
-                                                                      || activationGroupComponent.MapCoordinates.Map.MinBounds.Z > mapPos.Y
-                                                                      || activationGroupComponent.MapCoordinates.Map.MaxBounds.Z < mapPos.Y ) )
-            {
-                activationGroupComponent.MapCoordinates = new MapCoordinates { Location = MapLocation.World, Map = null, Priority = MapCoordinates.DefaultPriority };
-            }
+            ActivationGroupHelper.UpdateBoundingVolume( entity, mPointCloudScratchpad );
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
-        private bool CleanDeadEntities( ActivationGroupComponent activationGroupComponent, IConsistencyRecord consistencyRecord )
+        private bool CleanDeadEntities( ActivationGroupComponent activationGroupComponent, EntitySystem<Sim> entitySystem )
         {
             bool changed = false;
 
-            var entities = activationGroupComponent.GroupEntities;
+            var entities = activationGroupComponent.Entities;
             for ( int i = 0; i < entities.Count; ++i )
             {
                 var entityValue = entities[ i ];
 
-                if ( !consistencyRecord.Contains( entityValue ) )
+                if ( !entitySystem.Contains( entityValue ) )
                 {
                     // i-- revisits this index, because the unordered removal moves the last
                     // element into it.
-                    entities.RemoveUnordered( i-- );
+                    entities.RemoveAtSwap( i-- );
                     changed = true;
                 }
             }
@@ -98,59 +93,27 @@ namespace Carbon.Simulation
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
-        private void CleanEmptyOrSingleGroups( Entity<Sim> entity, ActivationGroupComponent activationGroupComponent, EntitySystem<Sim> entitySystem )
+        private void CleanEmptyOrSingleGroups( Entity<Sim> entity, ActivationGroupComponent activationGroupComponent, EntityProcess<Sim, SimCreationPayload> entityProcess )
         {
-            if ( activationGroupComponent.GroupEntities.Count > 1 )
-            {
-                // With two or more members, the first member is expected to be the one with
-                // minimum Z position.
-                Assert.AreEqual( activationGroupComponent.MinZPositionEntity.Id, activationGroupComponent.GroupEntities[ 0 ].Id );
-            }
-            else
+            if ( activationGroupComponent.Entities.Count <= 1 )
             {
                 // Either the group has no survivors (and thus needs to be destroyed), or it doesn't quality to be a group (a group of 1 is pointless).
-                // Move back to skirmish mode with a single commander.
+                // Groups have no commander to take a group over, so the group disappears: its
+                // survivor leaves it, and the group entity goes with this frame's despawns.
                 //
-                var commander = entity.Components.Get<ActivationGroupCommanderComponent>().Commander;
-
-                // With no commander the group simply disappears. Otherwise exactly one survivor
-                // remains and takes over the group.
-                if ( !commander.HasValue )
+                var survivors = activationGroupComponent.Entities;
+                for ( int i = 0; i < survivors.Count; ++i )
                 {
-                    entity.Destroy();
-                    return;   // No sense updating what won't exist next frame.
+                    survivors[ i ].RemoveComponent<ActivationGroupOwnershipComponent>();
                 }
 
-                Assert.AreEqual( activationGroupComponent.GroupEntities.Count, 1 );
-
-                // Get data from commander
-                //
-                entitySystem.TryGetEntity( activationGroupComponent.GroupEntities[ 0 ], out var commanderEntity );
-
-                Assert.True( commanderEntity.Components.Contains<ActivationGroupOwnershipComponent>() );
-                Assert.AreEqual( commanderEntity.Components.Get<ActivationGroupOwnershipComponent>().GroupEntity.Id, entity.Id );
-
-                // Move activation group component data to commander
-                //
-                commanderEntity.Components.Remove<ActivationGroupOwnershipComponent>();   // New component will replace it.
-
-                // The component is copied because a pooled component cannot be moved between
-                // entities. The new owner becomes its own commander.
-                commanderEntity.Components.Add( ActivationGroupComponent.Reserve( activationGroupComponent ) );   // Can't re-add to the same entity, so create a copy for transfer.
-                commanderEntity.Components.Get<ActivationGroupComponent>().CommanderEntity = Entity<Sim>.Invalid;
-
-                // Clean up deprecated components
-                //
-                entity.Components.Remove<ActivationGroupPriorityComponent>();
-                entity.Components.Remove<ActivationGroupComponent>();   // Existing component is returned to pool.
-                entity.Components.Remove<ActivationGroupCommanderComponent>();
-                commander.Value.Components.Remove<ActivationGroupCommanderComponent>();
+                entityProcess.Post( TriggerEntityDespawnEvent.GetEvent( entity ) );
             }
         }
-        
+
         private Carbon.Core.Algorithms.ConvexHullScratchpad mConvexHullScratchpad;
         private Collection<Vector2> mPointCloudScratchpad;
 
-        private readonly Action<Entity<Sim>, IConsistencyRecord, EntitySystem<Sim>> mProcessActivationGroupDelegate;
+        private readonly Action<Entity<Sim>, IConsistencyRecord, EntityProcess<Sim, SimCreationPayload>> mProcessActivationGroupDelegate;
     }
 }

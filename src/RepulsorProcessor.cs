@@ -15,29 +15,40 @@ namespace Carbon.Simulation
 
         readonly Action<Entity<Sim>, IConsistencyRecord> mProcessRepulsorDelegate;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public RepulsorProcessor()
+        {
+            mProcessRepulsorDelegate = ProcessRepulsor;
+        }
+
         #region // Processer Interface //
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            entityProcess.GetEventBroadcaster()?.Subscribe<WeaponHitEvent>(WeaponHitEventHandler);
-            entityProcess.GetEventBroadcaster()?.Subscribe<AbilityHitEvent>(AbilityHitEventHandler);
+            entityProcess.AddHandler<WeaponHitEvent>(WeaponHitEventHandler);
+            entityProcess.AddHandler<AbilityHitEvent>(AbilityHitEventHandler);
             mEntityProcess = entityProcess;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            entityProcess.GetEventBroadcaster()?.Unsubscribe<WeaponHitEvent>(WeaponHitEventHandler);
-            entityProcess.GetEventBroadcaster()?.Unsubscribe<AbilityHitEvent>(AbilityHitEventHandler);
+            entityProcess.RemoveHandler<WeaponHitEvent>(WeaponHitEventHandler);
+            entityProcess.RemoveHandler<AbilityHitEvent>(AbilityHitEventHandler);
             mEntityProcess = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            mCurrentTime = entityProcess.GetSimAttributes().CurrentSimTime;
-            entityProcess.ForEach(mProcessRepulsorDelegate);
+            // The simulation's time in seconds: the frame being run (its head) over the tick rate.
+            var simulation = (Sim.Simulation)entityProcess;
+            mCurrentTime = (Real)(long)simulation.SimHead.Absolute / simulation.TicksPerSecond;
+            foreach (var entity in entityProcess.EntitySystem.Query().HasAll<RepulsorComponent>())
+            {
+                mProcessRepulsorDelegate(entity, consistencyRecord);
+            }
         }
 
         #endregion // Processer Interface //
@@ -45,7 +56,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessRepulsor(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
-            if (!entity.IsAlive || entity.HasComponent<DeactivatedComponent>())
+            if (!entity.IsAlive || entity.HasComponent<SuspendedFlag>())
             {
                 return;
             }
@@ -59,25 +70,26 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WeaponHitEventHandler(WeaponHitEvent ev)
         {
-            if (!ev.Entity.IsAlive || !ev.Entity.HasComponent<RepulsorComponent>())
+            var target = ev.Record.Target.TargetEntity;
+            if (!target.IsAlive || !target.HasComponent<RepulsorComponent>())
             {
                 return;
             }
 
             // Hit handlers stamp the hit with the time of the last processed tick, not with the
             // event's own time.
-            OnHit(ev.Weapon.Owner, ev.Entity, mCurrentTime);
+            OnHit(ev.Record.SourceEntity, target, mCurrentTime);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AbilityHitEventHandler(AbilityHitEvent ev)
         {
-            if (!ev.Entity.IsAlive || !ev.Entity.HasComponent<RepulsorComponent>())
+            if (!ev.Payload.Target.IsAlive || !ev.Payload.Target.HasComponent<RepulsorComponent>())
             {
                 return;
             }
 
-            OnHit(ev.Ability.Owner, ev.Entity, mCurrentTime);
+            OnHit(ev.Payload.Source, ev.Payload.Target, mCurrentTime);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -87,7 +99,7 @@ namespace Carbon.Simulation
 
             repulsorComponent.LastDamageTime = currentTime;
 
-            AddOrUpdateRepulsorSource(repulsorComponent, new RepulsorSource(sourceEntity.GetWorldPosition().XZ(), currentTime));
+            AddOrUpdateRepulsorSource(repulsorComponent, new RepulsorSource { Source = Target<Sim>.Create(PositionComponent.GetPosition3(sourceEntity).XZ), Timestamp = currentTime });
             CalculateRepulsorDirection(targetEntity, repulsorComponent, currentTime);
         }
 
@@ -117,15 +129,15 @@ namespace Carbon.Simulation
             var direction = Vector2.Zero;
             foreach (var sourceOfDamage in repulsor.Sources)
             {
-                var targetPos = entity.GetWorldPosition().XZ();
-                var sourcePos = sourceOfDamage.Source;
+                var targetPos = PositionComponent.GetPosition3(entity).XZ;
+                var sourcePos = sourceOfDamage.Source.TargetPosition.XZ;
                 var difference = targetPos - sourcePos;
                 direction += difference;
             }
 
-            // When the sum is near zero, because no sources remain or the pushes cancel out, the
+            // When the sum is zero, because no sources remain or the pushes cancel out, the
             // previous direction is kept.
-            if (direction.SqrMagnitude() > Vector2.Epsilon)
+            if (direction.LongEnough())
             {
                 repulsor.Direction = direction.Normalized;
             }
