@@ -38,11 +38,12 @@ namespace Carbon.Simulation
             /// <summary>
             /// Builds the entity process, then the simulation's own set-up. The initializers are
             /// keyed by the blueprint element they read; the processors run in this order every
-            /// tick: bookkeeping (tags, suspension, registries), teams and relations, the level's script, the AI's maps and behaviour trees,
-            /// objectives, the entities' orders, modes and goals, attachments and collisions, hits,
-            /// reporting, then the despawns batched during the frame last. They are told that the
-            /// simulation is initialized once the deferred context has bound their services
-            /// (InitializeProcessors).
+            /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
+            /// relations, the level's script, the AI's maps and behaviour trees, objectives, the
+            /// entities' orders, modes, goals and activation groups, attachments and collisions,
+            /// hits and repulsion, reporting, then the despawns batched during the frame last. They
+            /// are told that the simulation is initialized once the deferred context has bound
+            /// their services (InitializeProcessors).
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void SetUp()
@@ -62,6 +63,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new TagsProcessor());
                 mProcessors.Add(new SuspendedProcessor());
                 mProcessors.Add(new EntityRegistryProcessor());
+                mProcessors.Add(new TimerProcessor());
                 mProcessors.Add(new CommanderProcessor());
                 mProcessors.Add(new TeamProcessor());
                 mProcessors.Add(new CommanderRelationProcessor());
@@ -72,9 +74,11 @@ namespace Carbon.Simulation
                 mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
+                mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new AttachmentProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new HitProcessor());
+                mProcessors.Add(new RepulsorProcessor());
                 mProcessors.Add(new EntityTrackerReporterProcessor());
                 mProcessors.Add(new GameStatsProcessor());
                 mProcessors.Add(new DespawnProcessor());
