@@ -60,6 +60,7 @@ namespace CarbonSimulationExample
             // the stats' sample buffers, which the presentation reads.
             mContext.Use<IGameStatsBufferProvider>(StatBuffers);
             mContext.Use<IFrameController>(Controller);
+            mContext.Use<INISLoaderService>(new HostNISLoader(Database.GetEntry<LevelAttributes>(null)));
 
             // The map the processors bind: the level's cells, one world unit each, from the origin.
             LevelAttributes level = Database.GetEntry<LevelAttributes>(null);
@@ -236,6 +237,33 @@ namespace CarbonSimulationExample
 
         private sealed class HostTaskProcessor : CoTaskProcessorBase
         {
+        }
+
+        /// <summary>
+        /// The presentation's scene loader: the level's scenes by name; this host shows no scenes,
+        /// so each is ready at once and has no timed events.
+        /// </summary>
+        private sealed class HostNISLoader : INISLoaderService
+        {
+            private readonly LevelAttributes mLevel;
+
+            public HostNISLoader(LevelAttributes level) => mLevel = level;
+
+            public LevelNISDescriptor GetNIS(string nisName)
+            {
+                LevelNISDescriptor descriptor = null;
+                mLevel?.NISRef?.Resolved?.LevelNISes?.TryGetValue(nisName, out descriptor);
+                return descriptor;
+            }
+
+            public void PreloadNIS(LevelNISDescriptor nisDescriptor) { }
+            public void StartNIS(LevelNISDescriptor nisDesc) { }
+            public void InterruptNIS(LevelNISDescriptor nisDesc) { }
+            public void UnloadNIS(LevelNISDescriptor nisDescriptor) { }
+            public void UnloadAllScenes() { }
+            public bool IsSceneLoading(LevelNISDescriptor nisDesc) => false;
+            public bool IsSceneReady(LevelNISDescriptor nisDesc) => true;
+            public List<NISCustomTrigger> GetCustomTriggersForNIS(LevelNISDescriptor nisDesc) => new List<NISCustomTrigger>();
         }
 
         private sealed class ConsoleErrorReporter : IErrorReporter

@@ -23,5 +23,11 @@ namespace Carbon.Simulation
         /// Timed custom events raised while the scene plays.
         /// </summary>
         List<NISCustomTrigger> GetCustomTriggersForNIS(LevelNISDescriptor nisDesc);
+        /// <summary>
+        /// The level's scene of that name.
+        /// </summary>
+        LevelNISDescriptor GetNIS(string nisName);
+        void StartNIS(LevelNISDescriptor nisDesc);
+        void InterruptNIS(LevelNISDescriptor nisDesc);
     }
 }

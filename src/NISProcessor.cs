@@ -24,7 +24,7 @@ namespace Carbon.Simulation
             [MethodImpl(MethodImplOptions.NoInlining)]
             private static int CompareCustomTriggers(NISCustomTrigger a, NISCustomTrigger b)
             {
-                return a.FrameOffset.CompareTo(b.FrameOffset);
+                return a.DeltaTimeSeconds.CompareTo(b.DeltaTimeSeconds);
             }
 
             public readonly List<NISCustomTrigger> CustomTriggers = new List<NISCustomTrigger>();
@@ -72,6 +72,16 @@ namespace Carbon.Simulation
         private Dictionary<Entity<Sim>, HashSet<LevelNISDescriptor>> mCommanderPreloadedNISTable;
         private List<NISStatusContainer> mPlayingNIS;
         private StackPool<NISStatusContainer> mNISStatusContainerPool;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public NISProcessor()
+            : base(SimProfilerCategory.Other, nameof(NISProcessor))
+        {
+            mPlayingNIS = new List<NISStatusContainer>();
+            mNISStatusContainerPool = new StackPool<NISStatusContainer>(nameof(NISProcessor), () => new NISStatusContainer(), kNISPlayableCommanderEstimate, kNISPlayableCommanderEstimate);
+            // A container going back to the pool forgets its commanders and triggers.
+            mNISStatusContainerPool.ItemReleaser = container => container.Release();
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
@@ -128,8 +138,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void PreloadNIS(List<Entity<Sim>> commanders, LevelNISDescriptor descriptor)
         {
-            Commander commander = commanders[0].GetComponent<Commander>();
-            mNISLoaderService.PreloadNIS(commander, descriptor, commander.Name.ToString());
+            mNISLoaderService.PreloadNIS(descriptor);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -146,12 +155,11 @@ namespace Carbon.Simulation
             NISStatusContainer playing_container = mNISStatusContainerPool.ReserveObject()
                                                    ?? new NISStatusContainer();
 
-            Commander commander = commanders[0].GetComponent<Commander>();
-            List<NISCustomTrigger> custom_triggers = mNISLoaderService.GetCustomTriggersForNIS(commander, descriptor);
-            playing_container.OnReserve(commanders, mFrameController.Frame + 1, descriptor, custom_triggers);
+            List<NISCustomTrigger> custom_triggers = mNISLoaderService.GetCustomTriggersForNIS(descriptor);
+            playing_container.OnReserve(commanders, mFrameController.CurrentSimFrame + 1, descriptor, custom_triggers);
             mPlayingNIS.Add(playing_container);
 
-            mNISLoaderService.StartNIS(commander, descriptor, commander.Name.ToString());
+            mNISLoaderService.StartNIS(descriptor);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -166,25 +174,15 @@ namespace Carbon.Simulation
             }
 
             mPlayingNIS.Remove(existing_container);
-            Commander commander = existing_container.RequestCommanders[0].GetComponent<Commander>();
-            mNISLoaderService.InterruptNIS(commander, descriptor, commander.Name.ToString());
+            mNISLoaderService.InterruptNIS(descriptor);
 
             mNISStatusContainerPool.ReleaseObject(existing_container);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnCommanderCreatedEvent(CommanderCreatedEvent<Sim> ev)
-        {
-            if (mPlayerSlotManager.DeterminePlayerSlotForCommander(ev.Commander) == Payload.PlayerSlotNumber)
-            {
-                mPlayerSlotManager.RegisterCommanderEntityForPlayerSlot(ev.Commander, Payload.PlayerSlotNumber);
-            }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnNISStateChangedEvent(NISStateChangedEvent ev)
         {
-            NISStatusContainer nis = FindContainer(mPlayingNIS, ev.Commanders, mNISLoaderService.GetNIS(ev.Commanders[0].GetComponent<Commander>(), ev.NISName));
+            NISStatusContainer nis = FindContainer(mPlayingNIS, ev.Commanders, mNISLoaderService.GetNIS(ev.NISName));
             if (nis == null)
             {
                 // In the future, we may want to make this a hard fail (e.g. throw), however soon through playtesting it is evident that sometimes, the game
@@ -211,19 +209,18 @@ namespace Carbon.Simulation
                                 if (container.RequestCommanders.Contains(c))
                                 {
                                     container.SkipCommanders.Add(c);
-                                    mSimEventSystem.RegisterEvent<NISStartEvent>(c.Payload.PlayerSlotNumber);
                                 }
                             }
                         }
 
                         if (commanders.Count > 1)
                         {
-                            double func_seconds = mFrameController.Frame.ToSeconds(mFrameController.TimeStepInSeconds) * 1000;
-                            Logger.LogInfo($"[Trailing SIM] Skip NIS message for ALL commanders in {nis.Descriptor.UniqueName}, (f{func_seconds})");
+                            double func_seconds = mFrameController.CurrentSimFrame.Value / (double)mFrameController.TicksPerSecond * 1000;
+                            Logger.LogInfo($"[Trailing SIM] Skip NIS message for ALL commanders in {nis.Descriptor.NISName}, (f{func_seconds})");
                         }
                         else
                         {
-                            Logger.LogInfo($"[Trailing SIM] Skip NIS message for ({commanders[0].Payload.PlayerSlotNumber}) while playing {nis.Descriptor.UniqueName}, (f{mFrameController.Frame})");
+                            Logger.LogInfo($"[Trailing SIM] Skip NIS message for ({mPlayerSlotManager.GetPlayerSlotByControlEntity(commanders[0])}) while playing {nis.Descriptor.NISName}, (f{mFrameController.CurrentSimFrame})");
                         }
                     }
 
@@ -247,7 +244,7 @@ namespace Carbon.Simulation
         {
             if (IsCommanderViewingNIS(ev.Commander, out NISStatusContainer nis) == false)
             {
-                Logger.LogError($"[NIS] Completion requested on non-existing NIS by PSN {ev.Commander.PlayerSlotNumber()}");
+                Logger.LogError($"[NIS] Completion requested on non-existing NIS by PSN {mPlayerSlotManager.GetPlayerSlotByControlEntity(ev.Commander)}");
                 return;
             }
 
@@ -255,7 +252,6 @@ namespace Carbon.Simulation
             if (ev.NISSkipped)
             {
                 nis.SkipCommanders.Add(ev.Commander);
-                mSimEventSystem.RegisterEvent<NISStartEvent>(ev.Commander.Payload.PlayerSlotNumber);
             }
             else
             {
@@ -272,13 +268,13 @@ namespace Carbon.Simulation
             switch (ev.Request)
             {
                 case RequestNISStateChangeEvent.NISStateRequest.Preload:
-                    PreloadNIS(ev.Commanders, mNISLoaderService.GetNIS(ev.Commanders[0].GetComponent<Commander>(), ev.NISName));
+                    PreloadNIS(ev.Commanders, mNISLoaderService.GetNIS(ev.NISName));
                     return;
                 case RequestNISStateChangeEvent.NISStateRequest.Start:
-                    StartNIS(ev.Commanders, mNISLoaderService.GetNIS(ev.Commanders[0].GetComponent<Commander>(), ev.NISName));
+                    StartNIS(ev.Commanders, mNISLoaderService.GetNIS(ev.NISName));
                     return;
                 case RequestNISStateChangeEvent.NISStateRequest.Interrupt:
-                    InterruptNIS(ev.Commanders, mNISLoaderService.GetNIS(ev.Commanders[0].GetComponent<Commander>(), ev.NISName));
+                    InterruptNIS(ev.Commanders, mNISLoaderService.GetNIS(ev.NISName));
                     break;
                 default:
                     return;
@@ -290,16 +286,14 @@ namespace Carbon.Simulation
         {
             mSimEventSystem = service;
 
-            service.SubscribeTo<CommanderCreatedEvent<Sim>>(OnCommanderCreatedEvent);
-            service.SubscribeTo<NISStateChangedEvent>(EventLayer.Logic, OnNISStateChangedEvent);
-            service.SubscribeTo<RequestCompleteNISPlaybackEvent>(EventLayer.Logic, OnRequestCompleteNISPlaybackEvent);
-            service.SubscribeTo<RequestNISStateChangeEvent>(EventLayer.Logic, OnNISStateRequestEvent);
+            service.SubscribeTo<NISStateChangedEvent>(OnNISStateChangedEvent);
+            service.SubscribeTo<RequestCompleteNISPlaybackEvent>(OnRequestCompleteNISPlaybackEvent);
+            service.SubscribeTo<RequestNISStateChangeEvent>(OnNISStateRequestEvent);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<IEventSystem>.Unbind(IEventSystem service)
         {
-            service.UnsubscribeFrom<CommanderCreatedEvent<Sim>>(OnCommanderCreatedEvent);
             service.UnsubscribeFrom<NISStateChangedEvent>(OnNISStateChangedEvent);
             service.UnsubscribeFrom<RequestCompleteNISPlaybackEvent>(OnRequestCompleteNISPlaybackEvent);
             service.UnsubscribeFrom<RequestNISStateChangeEvent>(OnNISStateRequestEvent);
