@@ -39,11 +39,11 @@ namespace Carbon.Simulation
             /// Builds the entity process, then the simulation's own set-up. The initializers are
             /// keyed by the blueprint element they read; the processors run in this order every
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
-            /// relations, the level's script, the AI's maps and behaviour trees, objectives, the
-            /// entities' orders, modes, goals and activation groups, attachments and collisions,
-            /// hits and repulsion, reporting, then the despawns batched during the frame last. They
-            /// are told that the simulation is initialized once the deferred context has bound
-            /// their services (InitializeProcessors).
+            /// relations, the level's script, the AI's maps and behaviour trees, objectives,
+            /// cutscenes, the entities' orders, modes, goals and activation groups, attachments and
+            /// collisions, hits and repulsion, reporting, then the despawns batched during the
+            /// frame last. They are told that the simulation is initialized once the deferred
+            /// context has bound their services (InitializeProcessors).
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void SetUp()
@@ -71,6 +71,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new HeatMapProcessor());
                 mProcessors.Add(new BehaviourTreeProcessor());
                 mProcessors.Add(new ObjectivesProcessor());
+                mProcessors.Add(new NISProcessor());
                 mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
