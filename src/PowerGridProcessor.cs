@@ -8,13 +8,15 @@ using Carbon.Core.Processes;
 using Carbon.Core.Collections;
 using Carbon.Core.Concurrency;
 using Carbon.Core.Logging;
+using Carbon.Core.Map;
+using Carbon.Core.Services;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Jobs;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
-    public sealed class PowerGridProcessor : SimProcessorBase
+    public sealed class PowerGridProcessor : SimProcessorBase, IUse<RTSGameMap>
     {
         static readonly Name sNoOpName = new Name(nameof(PowerGridProcessor));
 
@@ -82,19 +84,18 @@ namespace Carbon.Simulation
             mFillScratchPad = new GridAlgorithms.FloodFillScratchPad();
             mEntityProcess = entityProcess;
 
-            var simControlTower = mEntityProcess.Entities.GetEntity(SimDefinitions.GameSimEntityID);
-
-            simControlTower.Components.GetEntity<ExternalEventManager<Sim>>()
-                .Subscribe(UpdatePowerToGridEventHandler);
-
-            simControlTower.Components.GetEntity<ExternalEventManager<Sim>>()
-                .Subscribe<CommanderOwnershipChangedEvent<Sim>>(CommanderOwnershipChangedEventHandler);
+            entityProcess.AddHandler<UpdatePowerGridEvent>(UpdatePowerToGridEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
+            entityProcess.RemoveHandler<UpdatePowerGridEvent>(UpdatePowerToGridEventHandler);
         }
+
+        void IUse<RTSGameMap>.Bind(RTSGameMap service) => mGridRect = service.GridRect;
+
+        void IUse<RTSGameMap>.Unbind(RTSGameMap service) => mGridRect = new GridRect();
 
         /// <summary>
         /// Applies an Add or Remove of a provider's power footprint to the owning commander's power
@@ -103,74 +104,52 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         void UpdatePowerToGridEventHandler(UpdatePowerGridEvent ev)
         {
-            if (ev.IsValid == false)
+            if (ev == null)
                 return;
-            if (ev.PowerGridProviderEntity.IsValid == false || ev.PowerGridProviderEntity.IsActive == false)
+            if (ev.PowerGridProviderEntity.IsValid == false || ev.PowerGridProviderEntity.IsAlive == false)
                 return;
 
-            var powerGridAttributes = ev.PowerGridProviderEntity.GetExtensionAttributes<PowerGridConnectivityModifierAttributes>(ExtensionIndexAttributes<PowerGridConnectivityModifierAttributes>.Default);
+            if (ev.PowerGridProviderEntity.TryGetComponent(out PowerGridProviderComponent provider) == false || provider.Attributes == null)
+                return;
 
-            var powerRadius = powerGridAttributes.PowerRange;
-            var commander = ev.PowerGridProviderEntity.GetMountedCommander();
-            if (commander.IsValid == false || commander.IsActive == false)
-            {
-                // Falls back to the commander that owns the provider when no valid commander is
-                // mounted on it.
-                commander = mEntityProcess.Entities.UnwrapCommander(ev.PowerGridProviderEntity);
-            }
+            var powerRadius = provider.Attributes.Radius;
+            // The provider itself when it is a commander, else the commander that owns it.
+            var commander = ev.PowerGridProviderEntity.HasComponent<Commander<Sim>>()
+                ? ev.PowerGridProviderEntity
+                : CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(ev.PowerGridProviderEntity);
 
-            if (commander.IsValid == false || commander.IsActive == false)
+            if (commander.IsValid == false || commander.IsAlive == false)
             {
-                The.Logger.WarningIf($"Received an invalid GridConnectivity update from non-commander entity {ev.PowerGridProviderEntity.DebugName} and we failed to retrieve commander from it, skipping release consistency update.");
+                The.Logger.WarningIf($"Received an invalid GridConnectivity update from non-commander entity {ev.PowerGridProviderEntity} and we failed to retrieve commander from it, skipping update.");
                 return;
             }
 
 
 #region Update power information in Sim Global Model.
 
-            //Recall that we need to release all of our consistency extensions before register an update to commander.
-            commander.ReleasePipelineExtensions(PipelineOwnership.GridConsistency);
-
-            try
             {
-            // The try/finally makes sure the pipeline extensions released above are reacquired on
-            // every early return.
-            var powerGrid = commander.Components.GetComponent<PowerGridComponent>();
+            var powerGrid = commander.GetComponent<PowerGridComponent>();
 
             if (powerGrid == null)
                 return;
 
-            if (commander.LifetimeStage.IsConstructed() == false)
+            if (ev.PowerGridProviderEntity.HasComponent<PositionComponent>() == false)
             {
                 The.Logger.WarningIf(
-                    $"Ignoring a Commander PowerGrid update from an entity [{commander}] that is not alive.");
+                    $"Ignoring a Commander PowerGrid update from a producer [{ev.PowerGridProviderEntity}] we could not apply power grid without a position.");
                 return;
             }
-            var bulk = ev.PowerGridProviderEntity.EntityType.GetExtensionAttributes(ev.PowerGridProviderEntity, ExtensionIndexAttributes<GridConnectivityModifierAttributes>.Default) as GridConnectivityModifierAttributes;
-            var transform = ev.PowerGridProviderEntity.GetTransform();
-            if (transform == null)
-            {
-                The.Logger.WarningIf(
-                    $"Ignoring a Commander PowerGrid update from a producer [{ev.PowerGridProviderEntity}] we could not apply power grid without a transform.");
-                return;
-            }
-            var gridRectReference = commander.GetCommandCenter().Components.GetComponent<ConstructionGridComponent>().Consistency.BoundedRect;
-            if (gridRectReference == null)
-            {
-                The.Logger.WarningIf($"Ignoring a Commander PowerGrid update from a producer [{ev.PowerGridProviderEntity}] attempt to pull commander control center when apply was requested.");
-                return;
-            }
-            if (gridRectReference.IsValid == false)
+            var snapPosition = PositionComponent.GetPosition2(ev.PowerGridProviderEntity);
+            // The map's grid is the rectangle the power cells are counted in.
+            var gridRectReference = mGridRect;
+            if (gridRectReference == null || gridRectReference.IsValid == false)
             {
                 The.Logger.WarningIf($"Ignoring a Commander PowerGrid update from a producer [{ev.PowerGridProviderEntity}] received a non-valid rectangle for positioning.");
                 return;
             }
-            // The power check uses the mounted commander even when the commander was resolved
-            // through the fallback above.
             bool isCellInsidePowerGrid = IsInsidePowerGrid(
-                ev.PowerGridProviderEntity.GetMountedCommander(),
-                transform.SnapPosition,
-                bulk,
+                commander,
+                snapPosition,
                 gridRectReference
             );
 
@@ -178,11 +157,11 @@ namespace Carbon.Simulation
             // Add nor for Remove.
             if (isCellInsidePowerGrid == false)
             {
-                The.Logger.WarningIf($"Entity {ev.PowerGridProviderEntity.DebugName} is not updating the power status of all items.");
+                The.Logger.WarningIf($"Entity {ev.PowerGridProviderEntity} is not updating the power status of all items.");
                 return;
             }
 
-            var placementCenterCellID = gridRectReference.WorldPositionToCell(transform.SnapPosition);
+            var placementCenterCellID = gridRectReference.WorldPositionToCell(snapPosition);
 
             var ce = mFillScratchPad.Front;
             // The front set is cleared so the fill starts without cells left over from the
@@ -208,22 +187,6 @@ namespace Carbon.Simulation
             }
             #endregion
             }
-            finally
-            {
-                //Reacquire our pipeline extensions to allow for consistency queries in the future.
-                commander.ReacquirePipelineExtensions(PipelineOwnership.GridConsistency);
-            }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        void CommanderOwnershipChangedEventHandler(CommanderOwnershipChangedEvent<Sim> ev)
-        {
-            if (ev.NewCommander == ev.OldCommander)
-                return;
-
-            var octc = EntityUtilities.GetOccupiedTileComponent(ev.ControlledEntity, this.mEntityProcess.Entities);
-            if (octc == null)
-                return;
         }
 
         #region State Query
@@ -259,25 +222,24 @@ namespace Carbon.Simulation
         public static bool IsInsidePowerGrid(
             Entity<Sim> commander,
             Vector2 snapPosition,
-            GridConnectivityModifierAttributes modifierAttributes,
             GridRect gridRectReference)
         {
-            if (gridRectReference.Bounds.IsBetween(snapPosition) == false)
+            if (gridRectReference.Contains(snapPosition) == false)
             {
-                The.Logger.WarningIf($"snapPosition: {snapPosition} not fit within bounds: {gridRectReference.Bounds}");
+                The.Logger.WarningIf($"snapPosition: {snapPosition} not fit within bounds: {gridRectReference.ToWorldRect()}");
                 return false;
             }
 
             // Fills the shared scratch list with the commander's active allies; the return value
             // is not needed.
-            _ = commander.GetActiveAlliedCommanders(sAlliedCommanderCollectionScratchpad);
+            GetActiveAlliedCommanders(commander, sAlliedCommanderCollectionScratchpad);
 
             var placementCenterCellID = gridRectReference.WorldPositionToCell(snapPosition);
 
             // With no allies at all, the spot is treated as powered.
             if (sAlliedCommanderCollectionScratchpad.Count == 0)
             {
-                The.Logger.WarningIf($"Commander {commander.DebugName} has no allied commanders, assuming cell {placementCenterCellID} is powered");
+                The.Logger.WarningIf($"Commander {commander} has no allied commanders, assuming cell {placementCenterCellID} is powered");
                 return true;
             }
 
@@ -290,10 +252,10 @@ namespace Carbon.Simulation
             // Returns true as soon as any active ally has a positive count for the cell.
             foreach (var ally in alliedCommanders)
             {
-                if (ally.IsValid == false || ally.IsActive == false)
+                if (ally.IsValid == false || ally.IsAlive == false)
                     continue;
 
-                var powerGrid = ally.Components.GetComponent<PowerGridComponent>();
+                var powerGrid = ally.GetComponent<PowerGridComponent>();
                 if (powerGrid == null)
                     continue;
 
@@ -304,6 +266,27 @@ namespace Carbon.Simulation
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Fills the list with the living commanders that the commander's relations name as
+        /// friendly.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void GetActiveAlliedCommanders(Entity<Sim> commander, Collection<Entity<Sim>> alliedCommanders)
+        {
+            alliedCommanders.Clear();
+            if (commander.IsValid == false || commander.TryGetComponent(out CommanderRelationCollection<Sim> relations) == false)
+                return;
+
+            foreach (var relation in relations)
+            {
+                if (relation != null && (relation.CurrentRelation & DiplomacyState.Friendly) != 0
+                    && relation.RelatedCommander.IsValid && relation.RelatedCommander.IsAlive)
+                {
+                    alliedCommanders.Add(relation.RelatedCommander);
+                }
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
