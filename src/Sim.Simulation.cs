@@ -76,6 +76,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
+                mProcessors.Add(new PowerGridProcessor());
                 mProcessors.Add(new AttachmentProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new HitProcessor());
