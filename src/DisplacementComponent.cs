@@ -56,6 +56,8 @@ namespace Carbon.Simulation
 
         public ActionStateContainer DisplacementStatusActionState;
 
+        public Entity<Sim> Creator;
+
         public readonly Collection<Entity<Sim>> HitEntities = new Collection<Entity<Sim>>(kExpectedMaxEntitesHit);
     }
 }

@@ -22,52 +22,25 @@ namespace Carbon.Simulation
             Real maxDuration,
             Vector2 displacementPerTick,
             Entity<Sim> commanderEntity,
-            Target<Sim> accessory,
             EventTriggerCollection<DisplacementTriggerEventID, DisplacementSimEventTrigger> eventTriggers,
-            ActionProviderBase displacementStatusActionProvider,
             IEventBroadcaster broadcaster
         )
         {
-            var principalTarget = new Target<Sim>(entity);
-        
-            var oldComponent = entity.GetComponent(DisplacementComponent.ComponentID) as DisplacementComponent;
+            var oldComponent = entity.GetComponent<DisplacementComponent>();
 
             if(null != oldComponent)
             {
-                // Before an existing push is replaced, its status thread is ended and its per-tick
-                // force is reversed. Otherwise two pushes would stack.
-                broadcaster.BroadcastEvent(TerminateActionThreadEvent.GetEvent(oldComponent.DisplacementStatusActionState.ActionThread));
+                // An existing push is replaced, never stacked. This version has no status action,
+                // force or collidability events, so replacing is detaching.
+                broadcaster.BroadcastEvent(PositionChangedEvent.GetEvent(entity, PositionComponent.GetPosition3(entity)));
 
-                var oldEvent = PositionChangedEvent.GetEvent(entity, true);
-                broadcaster.BroadcastEvent(oldEvent);
-
-                // The negated per-tick step, flattened by the world factor, cancels the force the
-                // old push applied.
-                AddForceEvent.BroadcastEvent(entity, new Vector3(Constants.kWorldFlatteningFactor * -oldComponent.DisplacementPerTick, Real.Zero), broadcaster);
-
-                entity.DetachComponent(DisplacementComponent.ComponentID);
+                entity.DetachComponent<DisplacementComponent>();
             }
 
-            var stateContainer = displacementStatusActionProvider.CreateState();
-            var displacement = DisplacementComponent.Reserve(displacementPerTick, maxDuration, eventTriggers, stateContainer);
+            var displacement = DisplacementComponent.Reserve(displacementPerTick, maxDuration, eventTriggers, null);
             displacement.Creator = commanderEntity;
 
-            displacement.PrincipalTarget = principalTarget;
-            displacement.Accessory = accessory;
-
-            // The component is attached before the status state receives its target and starts
-            // processing.
             entity.AttachComponent(displacement);
-
-            displacement.DisplacementStatusActionState.PrincipalTarget = displacement.PrincipalTarget;
-
-            displacementStatusActionProvider.BeginProcessing(displacement.DisplacementStatusActionState);
-
-            // While pushed, the entity is taken out of ROE activity and collisions.
-            // StopDisplacementForEntity restores both.
-            EntityROENodeActivityChangedEvent.BroadcastEvent(entity, false, broadcaster);
-
-            EntityCollidabilityChangedEvent.BroadcastEvent(entity, false, broadcaster);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -76,56 +49,29 @@ namespace Carbon.Simulation
             Entity<Sim> entity,
             DisplacementComponent displacement,
             Entity<Sim> commanderEntity,
-            Target<Sim> accessory,
-            ActionProviderBase displacementStatusActionProvider,
             IEventBroadcaster broadcaster
         )
         {
-            var principalTarget = new Target<Sim>(entity);
-        
+            // The triggers are read before detaching: the released component clears them.
+            var eventTriggers = displacement.EventTriggers;
+
             // Detaching first keeps the processors from ticking this entity again while it is
             // being stopped.
-            entity.DetachComponent(DisplacementComponent.ComponentID);
+            entity.DetachComponent<DisplacementComponent>();
 
-            StopDisplacementStatusAction(displacement, displacementStatusActionProvider, broadcaster);
+            broadcaster.BroadcastEvent(PositionChangedEvent.GetEvent(entity, PositionComponent.GetPosition3(entity)));
 
-            var oldEvent = PositionChangedEvent.GetEvent(entity, false);
-            broadcaster.BroadcastEvent(oldEvent);
-
-            AddForceEvent.BroadcastEvent
-            (
-                entity,
-                new Vector3(Constants.kWorldFlatteningFactor * -displacement.DisplacementPerTick, Real.Zero),
-                broadcaster
-            );
-
-            EntityROENodeActivityChangedEvent.BroadcastEvent(entity, true, broadcaster);
-
-            EntityCollidabilityChangedEvent.BroadcastEvent(entity, true, broadcaster);
-
-            // Every stop reports EndedNaturally, whether the time ran out or the entity retired.
+            // Every stop reports OnDisplacementEnd, whether the time ran out or the entity retired.
             TriggerEventResponse
             (
-                displacement.EventTriggers,
-                DisplacementTriggerEventID.EndedNaturally,
+                eventTriggers,
+                DisplacementTriggerEventID.OnDisplacementEnd,
                 entity,
-                displacement.Creator,
-                principalTarget,
-                accessory,
+                commanderEntity,
+                entity,
+                Target<Sim>.None,
                 broadcaster
             );
-        }
-
-        /// <summary>
-        /// The order is stop, broadcast termination, then release. The handle is read before
-        /// ReleaseState can recycle the state.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void StopDisplacementStatusAction(DisplacementComponent displacement, ActionProviderBase statusActionProvider, IEventBroadcaster broadcaster)
-        {
-            statusActionProvider.StopProcessing(displacement.DisplacementStatusActionState);
-            broadcaster.BroadcastEvent(TerminateActionThreadEvent.GetEvent(displacement.DisplacementStatusActionState.ActionThread));
-            statusActionProvider.ReleaseState(displacement.DisplacementStatusActionState);
         }
         #endregion // displacement_creation
 
@@ -142,23 +88,21 @@ namespace Carbon.Simulation
         {
             // Fires every trigger whose ID matches, in collection order. It fires none when
             // nothing matches.
+            if(null == eventTriggers)
+            {
+                return;
+            }
+
             foreach(var eventTrigger in eventTriggers)
             {
-                if(eventID != eventTrigger.TriggeringEventId)
+                var actionProvider = eventTrigger?.TriggeredAction?.Resolved;
+
+                if(null == actionProvider || actionProvider.Action == null || eventID != eventTrigger.EventID)
                 {
                     continue;
                 }
 
-                SimEventBroadcastHandler.BroadcastEventTrigger
-                (
-                    executingEntity,
-                    executingCommander,
-                    broadcaster,
-                    eventTrigger,
-                    eventID.ToString(),
-                    principal,
-                    accessory
-                );
+                broadcaster.BroadcastEvent(EnqueueActionEvent.GetEvent(actionProvider.Action, executingEntity, executingCommander, principal, ActionCollectionCompletionEventType.None, accessory));
             }
         }
         #endregion // displacement_response

@@ -17,35 +17,52 @@ namespace Carbon.Simulation
     /// Moves each displaced entity by its fixed step every tick until the time limit is reached. It
     /// also starts pushes from events and ends them when an entity retires.
     /// </summary>
-    public class DisplacementMovementProcessor : SimProcessorBase, IUse<GameAttributes>
+    public class DisplacementMovementProcessor : SimProcessorBase
     {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public DisplacementMovementProcessor()
+        {
+            mProcessDisplacementDelegate = ProcessDisplacement;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            entityProcess.Broadcaster.AddHandler(new EventHandlerDescriptor<DisplaceEntityEvent>(this.DisplaceEntityEventHandler));
-            entityProcess.Broadcaster.AddHandler(new EventHandlerDescriptor<EntityLifetimeStageEvent<Sim>>(this.EntityLifetimeStageEventHandler));
-            mEventBroadcaster = entityProcess.Broadcaster;
+            entityProcess.AddHandler<DisplaceEntityEvent>(DisplaceEntityEventHandler);
+            entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            mEventBroadcaster = entityProcess;
+            // The push advances by a fixed simulation step, never by wall-clock time.
+            mDeltaTime = Real.One / ((Sim.Simulation)entityProcess).TicksPerSecond;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            entityProcess.Broadcaster.RemoveHandler(new EventHandlerDescriptor<DisplaceEntityEvent>(this.DisplaceEntityEventHandler));
-            entityProcess.Broadcaster.RemoveHandler(new EventHandlerDescriptor<EntityLifetimeStageEvent<Sim>>(this.EntityLifetimeStageEventHandler));
+            entityProcess.RemoveHandler<DisplaceEntityEvent>(DisplaceEntityEventHandler);
+            entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            mEventBroadcaster = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DisplaceEntityEventHandler(DisplaceEntityEvent ev)
         {
+            var entity = ev.DisplacedEntity;
+            var length = ev.DisplacementVector.Length;
+
+            // The event carries the whole displacement and a speed: the push lasts length / speed
+            // seconds and moves speed * step along the vector each tick.
+            if(!entity.IsAlive || ev.DisplacementSpeed <= Real.Zero || length <= Real.Zero)
+            {
+                return;
+            }
+
             DisplacementHelpers.StartDisplacementForEntity
             (
-                ev.DisplaceEntity,
-                ev.MaxDuration,
-                ev.DisplacementPerTick,
-                ev.Commander,
-                ev.Accessory,
+                entity,
+                length / ev.DisplacementSpeed,
+                ev.DisplacementVector * (ev.DisplacementSpeed * mDeltaTime / length),
+                GetCommander(entity),
                 ev.EventTriggers,
-                mDisplacementStatusActionProvider,
                 mEventBroadcaster
             );
         }
@@ -53,15 +70,15 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
         {
-            var entity = ev.Entity;
+            var entity = ev.UpdatedEntity;
 
-            // Only the Retiring stage ends a push. Other lifetime stages leave it running.
-            if(ev.LifetimeStage != EntityLifetimeStage.Retiring)
+            // Only the Shutdown stage ends a push. Other lifetime stages leave it running.
+            if(ev.NewStage != EntityLifetimeStage.Shutdown || !entity.IsAlive)
             {
                 return;
             }
 
-            var displacement = entity.GetComponent(DisplacementComponent.ComponentID) as DisplacementComponent;
+            var displacement = entity.GetComponent<DisplacementComponent>();
 
             if(null == displacement)
             {
@@ -73,8 +90,6 @@ namespace Carbon.Simulation
                 entity,
                 displacement,
                 displacement.Creator,
-                displacement.Accessory,
-                mDisplacementStatusActionProvider,
                 mEventBroadcaster
             );
         }
@@ -82,33 +97,26 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            D.Assert(entityProcess.IsMultiThreaded);
-
-            var entityTraverser = entityProcess.CreateEntityTraverser(consistencyRecord);
-
-            entityTraverser.ForEachRelevantEntity
-            (
-                DisplacementComponent.ComponentID,
-                entityTraverser.ParallelForEachHelper(mProcessDisplacementDelegate)
-            );
+            foreach(var entity in entityProcess.EntitySystem.Query().HasAll<DisplacementComponent>())
+            {
+                mProcessDisplacementDelegate(entity, consistencyRecord);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessDisplacement(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
-            var sim = entity.SimContext;
+            var displacement = entity.GetComponent<DisplacementComponent>();
 
-            var displacement = entity.GetComponent(DisplacementComponent.ComponentID) as DisplacementComponent;
-
-            if(null == displacement)
+            if(null == displacement || !entity.IsAlive)
             {
                 return;
             }
 
             // Elapsed time and step are added to the consistency record before any change, so
             // desyncs show the state at tick start.
-            sim.AppendConsistencyReportSignature(consistencyRecord, sDiplacementElapsedTimeLabel, displacement.ElapsedTime);
-            sim.AppendConsistencyReportSignature(consistencyRecord, sDiplacementVectorLabel, displacement.DisplacementPerTick);
+            consistencyRecord.AddElement(sDiplacementElapsedTimeLabel, (int)(displacement.ElapsedTime.RawValue >> 16));
+            consistencyRecord.AddElement(sDiplacementVectorLabel, (int)((displacement.DisplacementPerTick.X.RawValue ^ displacement.DisplacementPerTick.Y.RawValue) >> 16));
 
             // The check runs before the increment, so a push with MaxDuration 0.5 and frame delta
             // 0.1 moves on 5 ticks and stops on the 6th.
@@ -119,53 +127,33 @@ namespace Carbon.Simulation
                     entity,
                     displacement,
                     displacement.Creator,
-                    displacement.Accessory,
-                    mDisplacementStatusActionProvider,
                     mEventBroadcaster
                 );
             }
             else
             {
-                // The "before" event is captured before the position changes. The impulse is built
-                // from the position before the move as well.
-                var oldEvent = PositionChangedEvent.GetEvent(entity, true);
-                var impulsePosition = entity.Components.Transform2D.Position2D;
+                // This version has no force events: the step moves the position, and the
+                // position change is posted after the move.
+                var position = entity.GetComponent<PositionComponent>();
 
                 displacement.ElapsedTime += mDeltaTime;
-                entity.Components.Transform2D.Position2D += displacement.DisplacementPerTick;
 
-                var newEvent = PositionChangedEvent.GetEvent(entity, true);
+                if(null == position)
+                {
+                    return;
+                }
 
-                // Events are added to the consistency record in the same order they are broadcast.
-                consistencyRecord.AppendSignature(oldEvent);
-                mEventBroadcaster.BroadcastEvent(oldEvent);
+                position.PreviousPosition3 = position.Position3;
+                position.Position2 += displacement.DisplacementPerTick;
 
-                var impulse = new Impulse(impulsePosition.X, impulsePosition.Y, entity.Components.Transform3D.Position.Z, displacement.DisplacementPerTick.X, displacement.DisplacementPerTick.Y, Real.Zero);
-
-                AddForceEvent.BroadcastEvent(entity, impulse, mEventBroadcaster);
-
-                consistencyRecord.AppendSignature(newEvent);
-                mEventBroadcaster.BroadcastEvent(newEvent);
+                mEventBroadcaster.BroadcastEvent(PositionChangedEvent.GetEvent(entity, position.Position3));
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void IUse<GameAttributes>.Bind(GameAttributes service)
+        static Entity<Sim> GetCommander(Entity<Sim> entity)
         {
-            ActionProviderBase buffingProvider;
-            // If the lookup fails, the provider stays null, and starting or stopping a push would
-            // then call into a null provider.
-            service.TryGetActionProvider(new Name("DisplacementApplyBuff"), out buffingProvider);
-            mDisplacementStatusActionProvider = buffingProvider;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        void IUse<GameAttributes>.Unbind(GameAttributes service)
-        {
-            // Reads its own private field by reflection, which yields the same reference that Bind
-            // stored.
-            var actionProvider = GetType().GetField("mDisplacementStatusActionProvider", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(this) as ActionProviderBase;
-            service.ReleaseActionProviderReference("DisplacementApplyBuff", actionProvider);
+            return entity.TryGetComponent(out CommanderOwnership<Sim> ownership) ? ownership.CommanderEntity : Entity<Sim>.None;
         }
 
         static DisplacementMovementProcessor()
@@ -179,12 +167,7 @@ namespace Carbon.Simulation
 
         private static readonly Name sDiplacementVectorLabel;
 
-        /// <summary>
-        /// The push advances by a fixed simulation step, never by wall-clock time.
-        /// </summary>
-        private readonly Real mDeltaTime = Constants.kSimFrameDeltaTime;
-
-        private ActionProviderBase mDisplacementStatusActionProvider = null;
+        private Real mDeltaTime;
 
         private IEventBroadcaster mEventBroadcaster = null;
 
