@@ -10,7 +10,7 @@ namespace Carbon.Simulation
     public sealed class TrickleInitializer
     {
         /// <summary>
-        /// Attaches trickles only when the blueprint lists some for this exact entity type.
+        /// Attaches trickles only when the element lists some entries.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void Initializer(
@@ -19,12 +19,10 @@ namespace Carbon.Simulation
             EntityBlueprint entityBlueprint,
             IEventBroadcaster eventBroadcaster)
         {
-            EntityType entityType = entity.EntityType;
-
-            Dictionary<EntityType, Collection<TrickleAttributes>> trickleAttributes = entityBlueprint.Trickles;
-            if (trickleAttributes != null && trickleAttributes.ContainsKey(entityType))
+            var trickleAttributes = (TrickleAttributesCollection)attributes;
+            if (trickleAttributes.TrickleEntries != null && trickleAttributes.TrickleEntries.Count > 0)
             {
-                eventBroadcaster.BroadcastEvent(new AttachTrickleComponentEvent(entity, trickleAttributes[entityType]));
+                eventBroadcaster.BroadcastEvent(AttachTrickleComponentEvent.GetEvent(entity, trickleAttributes));
             }
         }
 
