@@ -57,6 +57,7 @@ namespace Carbon.Simulation
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
+                    { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
                 };
                 mProcessors = new Collection<Processor<Sim, SimCreationPayload>>();
@@ -77,7 +78,9 @@ namespace Carbon.Simulation
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new PowerGridProcessor());
+                mProcessors.Add(new TrickleProcessor());
                 mProcessors.Add(new AttachmentProcessor());
+                mProcessors.Add(new DisplacementMovementProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new HitProcessor());
                 mProcessors.Add(new RepulsorProcessor());
