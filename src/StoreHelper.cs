@@ -1,5 +1,7 @@
 using System.Runtime.CompilerServices;
+using Carbon.Core;
 using Carbon.Core.Entities;
+using Carbon.Core.Events;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
@@ -56,6 +58,23 @@ namespace Carbon.Simulation
 
             queue.Transactions.Enqueue(transaction);
             return true;
+        }
+
+        /// <summary>
+        /// Gives the entity a Store if it has none and asks, through the broadcaster, for the
+        /// inventory to be registered on it; the store's processor creates the inventory and its
+        /// queue when the request is delivered.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void RegisterInventory(Entity<TEntity> entity, InventoryCapacityAttributes inventory, IEventBroadcaster eventBroadcaster)
+        {
+            Store<TEntity> store;
+            if (!entity.TryGet(out store))
+            {
+                entity.AttachComponent(Store<TEntity>.Reserve());
+            }
+
+            eventBroadcaster.Post(InventoryRegistrationRequestEvent.GetEvent((Entity<Sim>)(object)entity, inventory, ModificationOperation.Add));
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Collections;
-using Carbon.Core.Diagnostics;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Numerics.Q64;
@@ -23,12 +22,16 @@ namespace Carbon.Simulation
 
         private readonly System.Collections.Generic.Queue<InventoryCapacityAttributes> mDeregistrationQueue;
 
-        private IEventBroadcaster mEventBroadcaster;
-
         /// <summary>
         /// Cached delegate, so each step's iteration does not allocate a new one.
         /// </summary>
         private readonly System.Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>, IConsistencyRecord> mProcessTransactionsDelegate;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public StoreProcessor()
+        {
+            mProcessTransactionsDelegate = ProcessTransactions;
+        }
 
         #region Chain-related Methods
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -36,30 +39,28 @@ namespace Carbon.Simulation
             EntityProcess<Sim, SimCreationPayload> entityProcess,
             IConsistencyRecord consistencyRecord)
         {
-            // Visits every active entity; entities without a Store are skipped in
-            // ProcessTransactions.
-            Sim<SimContext>.Instance.Simulation.ActiveEntitySystem.Iterate(
-                mProcessTransactionsDelegate,
-                entityProcess,
-                consistencyRecord);
+            // Only entities carrying a Store are visited.
+            entityProcess.EntitySystem.Query().HasAll<Store<Sim>>().Do(mProcessTransactionsDelegate, entityProcess, consistencyRecord);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            mEventBroadcaster.RegisterListener<SetInventoryValueEvent, StoreProcessor>(OnSetInventoryValueEvent);
-            mEventBroadcaster.RegisterListener<BuffCalculatedEvent<Sim>, StoreProcessor>(OnBuffCalculatedEvent);
-            mEventBroadcaster.RegisterListener<InventoryRegistrationRequestEvent, StoreProcessor>(OnInventoryRegistrationRequestEvent);
+            Store<Sim>.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+            entityProcess.AddHandler<SetInventoryValueEvent>(OnSetInventoryValueEvent);
+            entityProcess.AddHandler<BuffCalculatedEvent<Sim>>(OnBuffCalculatedEvent);
+            entityProcess.AddHandler<InventoryRegistrationRequestEvent>(OnInventoryRegistrationRequestEvent);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             // Must unregister the same handlers registered in OnInitialize, or the processor stays
-            // attached to the broadcaster.
-            mEventBroadcaster.UnregisterListener<SetInventoryValueEvent, StoreProcessor>(OnSetInventoryValueEvent);
-            mEventBroadcaster.UnregisterListener<BuffCalculatedEvent<Sim>, StoreProcessor>(OnBuffCalculatedEvent);
-            mEventBroadcaster.UnregisterListener<InventoryRegistrationRequestEvent, StoreProcessor>(OnInventoryRegistrationRequestEvent);
+            // attached to the simulation.
+            entityProcess.RemoveHandler<SetInventoryValueEvent>(OnSetInventoryValueEvent);
+            entityProcess.RemoveHandler<BuffCalculatedEvent<Sim>>(OnBuffCalculatedEvent);
+            entityProcess.RemoveHandler<InventoryRegistrationRequestEvent>(OnInventoryRegistrationRequestEvent);
+            Store<Sim>.ShutdownPooledComponentID();
         }
         #endregion
 
@@ -93,21 +94,21 @@ namespace Carbon.Simulation
                 // queued changes stay until a later step.
                 if (inventory == null)
                 {
-                    K.LogError($"Inventory {inventoryID} in {entity} is null! This is probably a configuration error!");
+                    Log.Error($"Inventory {inventoryID} in {entity} is null! This is probably a configuration error!");
                     continue;
                 }
 
                 TransactionQueue<Sim> queue;
                 if (!transactionManager.TransactionQueues.TryGetValue(inventoryID, out queue))
                 {
-                    K.LogError(
-                        $"Transaction Queue for Inventory '{inventoryID.Identifier}' in {entity} is null! This is probably a configuration error!");
+                    Log.Error(
+                        $"Transaction Queue for Inventory '{inventoryID}' in {entity} is null! This is probably a configuration error!");
                     continue;
                 }
 
                 if (queue == null)
                 {
-                    K.LogError($"Transaction Queue for Inventory {inventoryID} in {entity} is null! This is probably a configuration error!");
+                    Log.Error($"Transaction Queue for Inventory {inventoryID} in {entity} is null! This is probably a configuration error!");
                     continue;
                 }
 
@@ -129,7 +130,7 @@ namespace Carbon.Simulation
             // The inventory is looked up by key again, so the key must still be present in the
             // inventory collection.
             Inventory inventory = inventoryManager.Inventories.GetValue(inventoryID);
-            KAssert.IsNotNull(inventory);
+            Assert.That(inventory != null);
 
             // If we have transactions, then let's process them.
             while (queue.Count > 0)
@@ -150,32 +151,40 @@ namespace Carbon.Simulation
 
         #region Registration Events
         /// <summary>
-        /// Creates the inventory and its queue together under the same key. Skipping either makes
-        /// ProcessTransactions log an error for that inventory every step.
+        /// Creates the inventory and its queue together under the same key, and fills the new
+        /// inventory with its starting amount. Skipping either makes ProcessTransactions log an
+        /// error for that inventory every step. A Remove request takes both away again.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnInventoryRegistrationRequestEvent(InventoryRegistrationRequestEvent ev)
         {
-            InventoryAttributes inventoryAttributesToCreate = ev.InventoryAttributes;
-            // Unknown capacity attributes leave the entity with neither an inventory nor a queue.
-            InventoryCapacityAttributes? inventoryCapacityAttributes = DataModelManager.InventoryCapacityAttributesTable.GetByID(inventoryAttributesToCreate.CapacityAttributesID);
-            if (!inventoryCapacityAttributes.HasValue)
+            InventoryCapacityAttributes inventoryCapacityAttributes = ev.InventoryToRegister;
+            // Capacity attributes without an inventory leave the entity with neither an inventory
+            // nor a queue.
+            InventoryAttributes inventoryAttributesToCreate = inventoryCapacityAttributes?.Inventory.Target;
+            if (inventoryAttributesToCreate == null)
             {
-                K.LogWarning($"InventoryCapacityAttributes {inventoryAttributesToCreate.CapacityAttributesID.Identifier} not found!");
+                Log.Warning($"InventoryCapacityAttributes {inventoryCapacityAttributes} name no inventory!");
                 return;
             }
 
-            Entity<Sim> receiving = ev.RequestingEntity;
+            Entity<Sim> receiving = ev.Entity;
 
             Store<Sim> store;
-            if (receiving.TryGet(out store))
+            if (!receiving.TryGet(out store))
             {
-                store.InventoryManager.AddInventory(inventoryCapacityAttributes.Value);
-                store.TransactionManager.AddTransactionQueue(inventoryAttributesToCreate, TransactionManager<Sim>.ReserveTransactionQueue());
+                Log.Warning($"{receiving} has no StoreComponent!");
+            }
+            else if (ev.Operator == ModificationOperation.Remove)
+            {
+                store.InventoryManager.RemoveInventory(inventoryAttributesToCreate);
+                store.TransactionManager.RemoveTransactionQueue(inventoryAttributesToCreate);
             }
             else
             {
-                K.LogWarning($"{receiving} has no StoreComponent!");
+                store.InventoryManager.AddInventory(inventoryCapacityAttributes);
+                store.InventoryManager.GetInventory(inventoryAttributesToCreate).SetCurrentAmount(inventoryCapacityAttributes.StartingAmount);
+                store.TransactionManager.AddTransactionQueue(inventoryAttributesToCreate, TransactionManager<Sim>.ReserveTransactionQueue());
             }
         }
         #endregion
@@ -184,15 +193,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnSetInventoryValueEvent(SetInventoryValueEvent ev)
         {
-            // Only process this event in the first half of the Sim step.
-            // This actually ends up being important in producing deterministic transactions.
-            ISimulation simulation = Sim<SimContext>.Instance.Simulation;
-            if (!(simulation.ExecutionPhase == EntityUpdatePhase.Phase1 && simulation.ActiveEntity == Entity))
-            {
-                return;
-            }
-
-            Entity<Sim> receiving = ev.ReceivingEntity;
+            // Events are delivered as they are posted inside the simulation's step, so the Set is
+            // queued and applied with the entity's other transactions in ProcessTransactions.
+            Entity<Sim> receiving = ev.Entity;
 
             Store<Sim> storeComponent;
             if (!receiving.TryGet(out storeComponent))
@@ -204,15 +207,15 @@ namespace Carbon.Simulation
             // Events naming an inventory the entity lacks are dropped without any log.
             if (inventory != null)
             {
-                storeComponent.TransactionManager.AddTransaction(new Transaction<Sim>(ev.InventoryID, ev.Amount, TransactionOperator.Set));
+                StoreHelper<Sim>.AddTransactionToInventory(receiving, new Transaction<Sim>(ev.InventoryID, ev.Amount, TransactionOperator.Set));
             }
         }
         #endregion
 
         /// <summary>
-        /// Set writes directly with only the upper cap. Append and Remove from another entity are
-        /// validated and reported first, and in Phase2 they stop after that report without changing
-        /// the amount.
+        /// Set writes directly with only the upper cap. Append and Remove are applied in the
+        /// inventory's transaction handling mode; this version has no modification validator, so
+        /// every change is authorized.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ApplyTransactionToInventory(
@@ -221,8 +224,6 @@ namespace Carbon.Simulation
             Transaction<Sim> transaction,
             EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var simulation = (Simulation<SimContext>)entityProcess.ISimulation;
-
             TransactionOperator transactionOperator = transaction.Operator;
             Real amount = transaction.Amount;
 
@@ -235,33 +236,6 @@ namespace Carbon.Simulation
                 case TransactionOperator.Append:
                 case TransactionOperator.Remove:
                 {
-                    bool modificationAuthorized = true;
-
-                    // Changes made by the entity to itself skip validation and are always
-                    // authorized.
-                    if (transaction.SourceEntity != receivingEntity)
-                    {
-                        SimRequirementValidator requirementValidator = simulation.RequirementValidator;
-                        Real originalAmount = inventory.CurrentAmount;
-                        modificationAuthorized = requirementValidator.ValidateModification(receivingEntity, originalAmount, amount, transactionOperator);
-
-                        BroadcastInventoryModifierAttemptEvent(new InventoryModifierAttemptEvent(
-                            receivingEntity,
-                            transaction.SourceEntity,
-                            mEventBroadcaster,
-                            originalAmount,
-                            amount,
-                            transactionOperator,
-                            modificationAuthorized));
-
-                        // In Phase2 only the attempt event is sent and nothing is applied, so the
-                        // dequeued transaction is dropped.
-                        if (simulation.ExecutionPhase == EntityUpdatePhase.Phase2)
-                        {
-                            return;
-                        }
-                    }
-
                     switch (inventory.TransactionHandlingMode)
                     {
                         // Ignore mode clamps the transaction amount itself to ActiveCap, not the
@@ -270,48 +244,21 @@ namespace Carbon.Simulation
                         case TransactionHandlingMode.Ignore:
                             Real chaff; // Not actually used in this operation.
                             Real modifiedAmount = inventory.GetCappedAmount(amount, out chaff);
-                            amount = modificationAuthorized
-                                ? transactionOperator == TransactionOperator.Remove ? -modifiedAmount : modifiedAmount
-                                : Real.Zero;
+                            amount = transactionOperator == TransactionOperator.Remove ? -modifiedAmount : modifiedAmount;
                             break;
 
-                        // Cap mode applies the full signed amount. An unauthorized change becomes
-                        // zero in either mode.
-                        case TransactionHandlingMode.Cap:
-                            amount = modificationAuthorized
-                                ? transactionOperator == TransactionOperator.Remove ? -amount : amount
-                                : Real.Zero;
+                        // Normal mode applies the full signed amount.
+                        case TransactionHandlingMode.Normal:
+                            amount = transactionOperator == TransactionOperator.Remove ? -amount : amount;
                             break;
 
                         default:
                             throw new System.ArgumentOutOfRangeException();
                     }
 
-                    // The remainder is only reported for authorized changes from another entity,
-                    // and it equals the new total after the change.
-                    Real remainder = transaction.SourceEntity != receivingEntity && modificationAuthorized
-                        ? amount + inventory.CurrentAmount
-                        : Real.Zero;
-
                     // OverrideCurrentAmount skips both the cap and the minimum, so Append and
                     // Remove can leave the amount outside those bounds.
                     inventory.OverrideCurrentAmount(inventory.CurrentAmount + amount);
-
-                    // Transactions may throw an event when they are done.
-                    Event transactionCompleteEvent = new ReceiveInventoryTransactionEvent<Sim>(
-                                     inventory.Attributes.GeneratorProcessor,
-                                     receivingEntity,
-                                     mEventBroadcaster,
-                                     transaction.InventoryID,
-                                     inventory.CurrentAmount,
-                                     transactionOperator,
-                                     transaction.TransactionID,
-                                     transaction.SourceEntity,
-                                     remainder,
-                                     modificationAuthorized);
-
-                    mEventBroadcaster.BroadcastEvent(transactionCompleteEvent);
-
                     break;
                 }
 

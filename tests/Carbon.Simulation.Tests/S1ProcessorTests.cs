@@ -1,0 +1,118 @@
+using System;
+using Carbon.Attributes;
+using Carbon.Core;
+using Carbon.Core.Entities;
+using Carbon.Core.IO.Streams;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Services;
+using Carbon.Core.Utility.Profiler;
+using Carbon.Simulation.Commands;
+using Carbon.Simulation.Data;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // StoreProcessor with the StoreInitializer, constructed and driven on the simulation thread of
+    // a running session.
+    [Collection(ExampleHostCollection.Name)]
+    public class S1ProcessorTests
+    {
+        private sealed class NoRecord : IConsistencyRecord
+        {
+            public void BeginSection(Name sectionName) { }
+            public void EndSection(Name sectionName) { }
+            public void AddElement(Name name, int value) { }
+            public void NoOp(Name name) { }
+        }
+
+        // A unit whose blueprint carries an inventory loadout of gold (start 25, maximum 100) is
+        // initialized, then 10 gold is removed through its transaction queue and a step runs.
+        private sealed class StoreProbe : SimCommandBase<StoreProbe>
+        {
+            public volatile bool Executed;
+            public Exception Failure;
+            public Real StartingAmount;
+            public Real AmountAfterRemove;
+
+            public override void Execute(SimulationBase simulation)
+            {
+                try
+                {
+                    Run((Sim.Simulation)simulation);
+                }
+                catch (Exception e)
+                {
+                    Failure = e;
+                }
+                Executed = true;
+            }
+
+            private void Run(Sim.Simulation sim)
+            {
+                var gold = new InventoryAttributes { DisplayName = "s1-gold" };
+                var loadout = new InventoryLoadoutAttributes { Inventories = new InventoryCapacityCollection() };
+                loadout.Inventories.Add(new InventoryCapacityAttributes
+                {
+                    Inventory = Reference.CreateEntityReference(gold),
+                    StartingAmount = 25,
+                    Maximum = 100,
+                    CapacityHardCap = 100,
+                });
+
+                var processor = new StoreProcessor();
+                ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());
+                processor.OnInitialize(sim);
+                try
+                {
+                    Entity<Sim> unit = sim.MakeEntity("s1-unit");
+                    StoreInitializer<Sim>.CreateInitializer(sim)(unit, loadout, null);
+                    StartingAmount = StoreHelper<Sim>.GetInventoryForEntity(unit, gold).CurrentAmount;
+
+                    StoreHelper<Sim>.AddTransactionToInventory(unit, new Transaction<Sim>(gold, 10, TransactionOperator.Remove));
+                    processor.Process(sim, new NoRecord());
+                    AmountAfterRemove = StoreHelper<Sim>.GetInventoryForEntity(unit, gold).CurrentAmount;
+                }
+                finally
+                {
+                    processor.OnShutdown(sim);
+                }
+            }
+
+            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
+
+            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
+
+            protected override int OnGetChecksum() => 0;
+
+            protected override void OnWrite(BinaryStreamWriter writer)
+            {
+            }
+
+            protected override void OnRead(BinaryStreamReader reader)
+            {
+            }
+        }
+
+        [Fact]
+        public void LoadoutInventoriesStartWithTheirAmountsAndQueuedTransactionsApply()
+        {
+            ExampleHost host = PlayerCommandsTests.StartSession();
+            var probe = new StoreProbe();
+            try
+            {
+                Assert.True(host.Controller.ScheduleCommand(probe));
+                Assert.True(host.WaitUntil(() => probe.Executed, TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                PlayerCommandsTests.EndSession(host);
+            }
+
+            Assert.Null(probe.Failure);
+            Assert.Equal((Real)25, probe.StartingAmount);
+            Assert.Equal((Real)15, probe.AmountAfterRemove);
+        }
+    }
+}
