@@ -1,6 +1,8 @@
 using System;
+using System.Reflection;
 using Carbon.Attributes;
 using Carbon.Core;
+using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.IO.Streams;
 using Carbon.Core.Numerics.Q64;
@@ -61,9 +63,22 @@ namespace Carbon.Simulation.Tests
                     CapacityHardCap = 100,
                 });
 
-                var processor = new StoreProcessor();
-                ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());
-                processor.OnInitialize(sim);
+                // The session's own StoreProcessor is used once the simulation joins it; until
+                // then the test brings its own.
+                var joined = (Collection<Processor<Sim, SimCreationPayload>>)typeof(Sim.Simulation)
+                    .GetField("mProcessors", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sim);
+                StoreProcessor processor = null;
+                for (int i = 0; i < joined.Count; ++i)
+                {
+                    processor = joined[i] as StoreProcessor ?? processor;
+                }
+                bool own = processor == null;
+                if (own)
+                {
+                    processor = new StoreProcessor();
+                    ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());
+                    processor.OnInitialize(sim);
+                }
                 try
                 {
                     Entity<Sim> unit = sim.MakeEntity("s1-unit");
@@ -76,7 +91,10 @@ namespace Carbon.Simulation.Tests
                 }
                 finally
                 {
-                    processor.OnShutdown(sim);
+                    if (own)
+                    {
+                        processor.OnShutdown(sim);
+                    }
                 }
             }
 
