@@ -55,6 +55,7 @@ namespace Carbon.Simulation
                     { typeof(AggroAttributes), new List<EntityInitializer<Sim>> { AggroInitializer.Initializer } },
                     { typeof(AggroReactionAttributes), new List<EntityInitializer<Sim>> { AggroReactionInitializer.Initializer } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
+                    { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
@@ -77,6 +78,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
+                mProcessors.Add(new StoreProcessor());
                 mProcessors.Add(new PowerGridProcessor());
                 mProcessors.Add(new TrickleProcessor());
                 mProcessors.Add(new AttachmentProcessor());
