@@ -1,5 +1,6 @@
 #region ========================================================================================================================================================================================
 
+using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Carbon.Attributes;
@@ -35,6 +36,17 @@ namespace Carbon.Simulation
         private readonly Action<Entity<Sim>> mPopulateSpatialGrid;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public SpreadingProcessor()
+        {
+            mSpatialGrid = new SpatialGrid<Entity<Sim>>(kSpatialGridCellRatio, kSpatialCellInitialCapacity);
+            mNeighborsScratchpad = new Collection<Entity<Sim>>(kNeighborScratchpadCapacity);
+            mCondenserScratchpad = new BBIHashSet<Entity<Sim>>();
+            mFilteredNeighborsScratchpad = new Collection<Entity<Sim>>(kNeighborScratchpadCapacity);
+            mApplySpreadingDelegate = ApplySpreading;
+            mPopulateSpatialGrid = PopulateSpatialGrid;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess) { }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -50,29 +62,27 @@ namespace Carbon.Simulation
             // never leak in.
             mSpatialGrid.BusyClearAll();
 
-            // Every tribe is inserted before any spreading is computed, so neighbor lookups see
-            // all movers regardless of tribe order.
-            foreach (var tribeCollection in entityProcess.EntityCollectionManager.TribeCollections) tribeCollection.Enumerate(mPopulateSpatialGrid, EnumerationRules.kSkipPrefabs);
-            foreach (var tribeCollection in entityProcess.EntityCollectionManager.TribeCollections) tribeCollection.Enumerate(mApplySpreadingDelegate, EnumerationRules.kSkipPrefabs, consistencyRecord);
+            // Every mover is inserted before any spreading is computed, so neighbor lookups see
+            // all movers regardless of order.
+            foreach (var entity in entityProcess.EntitySystem.Query().HasAll<PositionComponent>()) mPopulateSpatialGrid(entity);
+            foreach (var entity in entityProcess.EntitySystem.Query().HasAll<SpreadingComponent>()) mApplySpreadingDelegate(entity, consistencyRecord);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void PopulateSpatialGrid(Entity<Sim> entity)
         {
             // Static or motionless entities never enter the grid and so never push others.
-            if (!(entity.ReadComponentRef<MotionComponent>() is { } motionComponent && motionComponent.Type != MotionType.Static)) return;
-            
-            var boundingRect = entity.GetBoundingRect();
-            var worldRect = boundingRect.ToWorldRect();
-            var position = motionComponent.Position.xy;
+            if (!IsMover(entity)) return;
 
-            mSpatialGrid.UpsertOccupant(entity, position, worldRect);
+            var position = PositionComponent.GetPosition2(entity);
+
+            mSpatialGrid.UpsertOccupant(entity, position);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ApplySpreading(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
-            if (!(entity.ReadComponentRef<SpreadingComponent>() is { } spreadingComponent && CanSpread(entity, spreadingComponent))) return;
+            if (!(entity.GetComponent<SpreadingComponent>() is { } spreadingComponent && CanSpread(entity, spreadingComponent))) return;
 
             var spacingCircle = CreateSpacingCircle(entity);
 
@@ -104,26 +114,32 @@ namespace Carbon.Simulation
         {
             if (!spreadingComponent.IsActive) return false;
 
-            if (!(entity.ReadComponentRef<MotionComponent>() is { } motionComponent && motionComponent.Type != MotionType.Static)) return false;
+            if (!IsMover(entity)) return false;
 
             return true;
+        }
+
+        // This version has no motion type: an entity with a position and a velocity moves.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsMover(Entity<Sim> entity)
+        {
+            return entity.HasComponent<PositionComponent>() && entity.HasComponent<VelocityComponent>();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Vector3 CalculateDesiredSpread(Entity<Sim> entity, Circle spacingCircle, Collection<Entity<Sim>> neighbors)
         {
-            var motionComponent = entity.ReadComponentRef<MotionComponent>();
-            Debug.Assert(motionComponent != null && motionComponent.Type != MotionType.Static);
+            Debug.Assert(IsMover(entity));
 
             var desiredSpread = Vector3.Zero;
-            var position = motionComponent.Position;
+            var position = PositionComponent.GetPosition3(entity);
 
             for (int iNeighbor = 0, cNeighbors = neighbors.Count; iNeighbor < cNeighbors; iNeighbor++)
             {
                 var neighbor = neighbors[iNeighbor];
-                Debug.Assert(neighbor.ReadComponentRef<MotionComponent>() is { } neighborMotionComponent && neighborMotionComponent.Type != MotionType.Static);
+                Debug.Assert(IsMover(neighbor));
 
-                var difference = neighbor.ReadComponentRef<MotionComponent>()!.Position - position;
+                var difference = PositionComponent.GetPosition3(neighbor) - position;
                 // Coincident neighbors add nothing and cannot give a direction.
                 if (difference.SqrMagnitude == Real.Zero) continue;
 
@@ -138,19 +154,11 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Circle CreateSpacingCircle(Entity<Sim> entity)
         {
-            var motionComponent = entity.ReadComponentRef<MotionComponent>()!;
-            var referencedVisualComponent = entity.ReadComponentRef<ReferencedVisualComponent>()!;
+            // This version's entities carry no bounding rect, visual radius or spreading
+            // attributes, so the spacing radius is the default spreadingRadius of 10.
+            var computedSpacingRadius = Real.Ten;
 
-            var spreadingRadius = entity.TryGetBlueprintAttributeElement("SpreadingComponent", out var spreadingComponent)
-                                      ? spreadingComponent.GetAttributeValueOrDefault("spreadingRadius", Real.Ten)
-                                      : Real.Ten;
-
-            // Spacing radius is bounding-rect radius plus visual radius plus spreadingRadius,
-            // which defaults to 10. Example: 2 + 1 + 10 = 13.
-            var bestRadius = (Real)entity.GetBoundingRect().ToWorldRect().Radius;
-            var computedSpacingRadius = bestRadius + referencedVisualComponent.Radius + spreadingRadius;
-
-            var spacingCircle = new Circle(motionComponent.Position.xy, computedSpacingRadius);
+            var spacingCircle = new Circle(PositionComponent.GetPosition2(entity), computedSpacingRadius);
 
             return spacingCircle;
         }
@@ -158,18 +166,18 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetFilteredSpreadingNeighbors(Entity<Sim> entity, Collection<Entity<Sim>> neighbors, Collection<Entity<Sim>> filteredNeighborsScratchpad)
         {
-            Debug.Assert(entity.ReadComponentRef<MotionComponent>() is { } motionComponent && motionComponent.Type != MotionType.Static);
+            Debug.Assert(IsMover(entity));
 
             for (int iNeighbor = 0, cNeighbors = neighbors.Count; iNeighbor < cNeighbors; iNeighbor++)
             {
                 var neighbor = neighbors[iNeighbor];
-                Debug.Assert(neighbor.ReadComponentRef<MotionComponent>() is { } neighborMotionComponent && neighborMotionComponent.Type != MotionType.Static);
+                Debug.Assert(IsMover(neighbor));
 
                 // The grid query can return the entity itself.
                 if (neighbor == entity) continue;
                 // Only neighbors that spread too are counted, so inactive units are not pushed
                 // away from.
-                if (neighbor.ReadComponentRef<SpreadingComponent>() is not { } neighborSpreadingComponent || !neighborSpreadingComponent.IsActive) continue;
+                if (neighbor.GetComponent<SpreadingComponent>() is not { } neighborSpreadingComponent || !neighborSpreadingComponent.IsActive) continue;
 
                 filteredNeighborsScratchpad.Add(neighbor);
             }
@@ -184,12 +192,16 @@ namespace Carbon.Simulation
         /// </summary>
         public Vector3 DesiredSpread = Vector3.Zero;
 
+        // Only active components are written and pushed away from.
+        public bool IsActive = true;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
             // Pooled instances are reused, so the push is zeroed to keep a new owner from
             // inheriting it.
             DesiredSpread = Vector3.Zero;
+            IsActive = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -12,5 +12,13 @@ namespace Carbon.Core
                 throw new ArgumentNullException(name);
             }
         }
+
+        public static void IsInRange(Numerics.Q64.Real value, Numerics.Q64.Real min, Numerics.Q64.Real max, string name)
+        {
+            if (value < min || value > max)
+            {
+                throw new ArgumentOutOfRangeException(name);
+            }
+        }
     }
 }
