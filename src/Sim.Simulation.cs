@@ -84,6 +84,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new AttachmentProcessor());
                 mProcessors.Add(new DisplacementMovementProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
+                mProcessors.Add(new SpreadingProcessor());
                 mProcessors.Add(new HitProcessor());
                 mProcessors.Add(new RepulsorProcessor());
                 mProcessors.Add(new EntityTrackerReporterProcessor());
