@@ -5,8 +5,7 @@ using Carbon.Core.Diagnostics;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Numerics.Q64;
-using Carbon.Core.Profiling;
-using CapturableComponentUtils = Carbon.Simulation.CapturableComponentUtils;
+using Carbon.Core.Services;
 
 namespace Carbon.Simulation
 {
@@ -14,12 +13,11 @@ namespace Carbon.Simulation
 	/// Drives every control point's state machine once per tick and gathers state changes caused by
 	/// units entering or leaving into one grouped network event.
 	/// </summary>
-	public sealed class CapturableProcessor : SimProcessorBase
+	public sealed class CapturableProcessor : SimProcessorBase, IUse< IFrameController >
 	{
-		private static readonly Name sCapturableComponentLabel = new Name( "Capturable" );
+		private static readonly Name sCapturableChecksumName = new Name( "Capturable" );
 
-		private readonly Real mDeltaTime;
-		private readonly RequirementValidator< Sim > mRequirementValidator;
+		private Real mDeltaTime;
 
 		private EntityProcess< Sim, SimCreationPayload > mEntityProcess;
 
@@ -28,25 +26,42 @@ namespace Carbon.Simulation
 
 		private Collection< CapturableStateBase > mStates;
 
-		private readonly System.Action< Entity< Sim >, IConsistencyRecord > mProcessCapturableEntityDelegate;
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public CapturableProcessor()
+		{
+			mInfluencingCommanderScratchpad = new SELRENEXHashSet< Entity< Sim > >();
+			mStateTransitions = new Collection< GroupCapturableStateTransitionEvent.CapturableStateTransition >();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		void IUse< IFrameController >.Bind( IFrameController service )
+		{
+			mDeltaTime = Real.One / service.TicksPerSecond;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		void IUse< IFrameController >.Unbind( IFrameController service )
+		{
+		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void CreateCapturableStateMapping()
 		{
 			// Inactive, Captured and Uninitialized have no state object; the tick loop stops at
 			// Captured, and a footnote guards against indexing a null entry.
-			mStates = new Collection< CapturableStateBase >( CaptureState.NumberOfStates )
-					  {
-						  [ CaptureState.Inactive ] = null,
-						  [ CaptureState.Idle ] = CapturableStateIdle.Instance,
-						  [ CaptureState.Capturing ] = CapturableStateCapturing.Instance,
-						  [ CaptureState.Decaying ] = CapturableStateDecaying.Instance,
-						  [ CaptureState.Reversing ] = CapturableStateReversing.Instance,
-						  [ CaptureState.Contested ] = CapturableStateContested.Instance,
-						  [ CaptureState.Captured ] = null,
-						  [ CaptureState.Uninitialized ] = null
-					  };
-				Release.Ensure( mStates.Count == CaptureState.NumberOfStates );
+			// The collection starts empty, so it is filled with nulls before the states are put
+			// at their indices.
+			mStates = new Collection< CapturableStateBase >( CaptureState.NumberOfStates );
+			for ( int i = 0; i < CaptureState.NumberOfStates; ++i )
+			{
+				mStates.Add( null );
+			}
+			mStates[ CaptureState.Idle ] = CapturableStateIdle.Instance;
+			mStates[ CaptureState.Capturing ] = CapturableStateCapturing.Instance;
+			mStates[ CaptureState.Decaying ] = CapturableStateDecaying.Instance;
+			mStates[ CaptureState.Reversing ] = CapturableStateReversing.Instance;
+			mStates[ CaptureState.Contested ] = CapturableStateContested.Instance;
+			Log.Assert( mStates.Count == CaptureState.NumberOfStates );
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -56,18 +71,26 @@ namespace Carbon.Simulation
 
 			CreateCapturableStateMapping();
 
-			entityProcess.Subscribe< AddCapturableEvent >( DomainID.Network, AddCapturableEventHandler, false );
-			entityProcess.Subscribe< ForceCaptureEvent >( DomainID.Network, ForceCaptureEventHandler, false );
-			entityProcess.Subscribe< CapturableEntitiesModifiedEvent >( DomainID.Network, CapturableEntitiesModifiedEventHandler, false );
+			entityProcess.AddHandler< AddCapturableEvent >( AddCapturableEventHandler );
+			entityProcess.AddHandler< ForceCaptureEvent >( ForceCaptureEventHandler );
+			entityProcess.AddHandler< CapturableEntitiesModifiedEvent >( CapturableEntitiesModifiedEventHandler );
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void OnShutdown( EntityProcess< Sim, SimCreationPayload > entityProcess )
 		{
-			Collection< Entity< Sim > > entities = entityProcess.QueryComponents( sCapturableComponentLabel );
-				foreach ( Entity< Sim > entity in entities )
+			entityProcess.RemoveHandler< AddCapturableEvent >( AddCapturableEventHandler );
+			entityProcess.RemoveHandler< ForceCaptureEvent >( ForceCaptureEventHandler );
+			entityProcess.RemoveHandler< CapturableEntitiesModifiedEvent >( CapturableEntitiesModifiedEventHandler );
+
+			Collection< Entity< Sim > > entities = new Collection< Entity< Sim > >();
+			foreach ( Entity< Sim > entity in entityProcess.EntitySystem.Query().HasAll< CapturableComponent >() )
 			{
-				entity.RemoveComponents( sCapturableComponentLabel );
+				entities.Add( entity );
+			}
+			foreach ( Entity< Sim > entity in entities )
+			{
+				entity.RemoveComponent< CapturableComponent >();
 			}
 		}
 
@@ -77,14 +100,14 @@ namespace Carbon.Simulation
 			Entity< Sim > entity;
 			CapturableComponent component;
 
-			Log.Assert( ev.Entity != null );
-			Log.Assert( ev.Entity.IsValid );
+			Log.Assert( ev.CapturableEntity != null );
+			Log.Assert( ev.CapturableEntity.IsValid );
 
-			entity = ev.Entity;
+			entity = ev.CapturableEntity;
 
 			// A repeated add event for an entity that already has the component is ignored, so the
 			// first timings are the ones kept.
-			if ( !entity.TryGetComponent( sCapturableComponentLabel, out component ) )
+			if ( !entity.TryGetComponent( out component ) )
 			{
 				Log.Assert( ev.CaptureTime >= 0 );
 				Log.Assert( ev.CaptureReversalTime >= 0 );
@@ -92,25 +115,22 @@ namespace Carbon.Simulation
 				Log.Assert( ev.TriggerVolumeOwner != null );
 				Log.Assert( ev.TriggerVolumeOwner.IsValid );
 				Log.Assert( ev.TriggerVolumeName != null );
-				Log.Assert( ev.OnCaptureActionString != null );
-				Log.Assert( ev.OnShutdownString != null );
 
 				component = CapturableComponent.Reserve(
 					ev.CaptureTime,
 					ev.CaptureReversalTime,
 					ev.DecayTime,
-					ev.DeactiveOnCapture,
-					CapturableComponentUtils.GetOnCaptureActionDelegate( ev.OnCaptureActionString ),
-					CapturableComponentUtils.GetOnShutdownDelegate( ev.OnShutdownString ),
+					ev.DeactivateOnCapture,
+					ev.OnCaptured,
+					null,
 					ev.TriggerVolumeOwner,
 					ev.TriggerVolumeName
 				);
-				component.OriginalOwner = ev.OriginalOwner;
 				// Set after Reserve so the point starts ticking in Idle and not in Uninitialized,
 				// which has no state object.
 				component.CurrentState = CaptureState.Idle;
 
-				entity.SetComponent( sCapturableComponentLabel, component );
+				entity.AddComponent( component );
 			}
 		}
 
@@ -122,33 +142,31 @@ namespace Carbon.Simulation
 
 			Log.Assert( ev.CapturableEntity != null );
 			Log.Assert( ev.CapturableEntity.IsValid );
-			Log.Assert( ev.OwningEntity != null );
-			Log.Assert( ev.OwningEntity.IsValid );
+			Log.Assert( ev.CapturingCommander != null );
+			Log.Assert( ev.CapturingCommander.IsValid );
 
 			entity = ev.CapturableEntity;
 
-			if ( entity.TryGetComponent( sCapturableComponentLabel, out component ) )
+			if ( entity.TryGetComponent( out component ) )
 			{
 				// A forced capture is handled as the owning entity entering the volume, so the
 				// usual enter rules still apply.
-				OnTriggeringEntitiesChanged( entity, component, ev.OwningEntity, ModificationOperation.Added );
+				OnTriggeringEntitiesChanged( entity, component, ev.CapturingCommander, ModificationOperation.Added );
 			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void CapturableEntitiesModifiedEventHandler( CapturableEntitiesModifiedEvent ev )
 		{
-			Entity< Sim > triggerVolume = ev.TriggerVolume;
-			Entity< Sim > triggeringEntity = ev.TriggeringEntity;
-			ModificationOperation operation = ev.ModificationOperation;
-			Collection< Entity< Sim > > capturableEntities = ev.CapturableEntities;
+			Entity< Sim > triggerVolume = ev.TriggerVolumeOwner;
+			Entity< Sim > triggeringEntity = ev.CapturingEntity;
+			ModificationOperation operation = ev.Operation;
 
-			for ( int capturableEntityIndex = 0; capturableEntityIndex < capturableEntities.Count; ++capturableEntityIndex )
 			{
-				Entity< Sim > capturableEntity = capturableEntities[ capturableEntityIndex ];
+				Entity< Sim > capturableEntity = ev.CapturableEntity;
 				CapturableComponent capturableComponent;
 
-				bool hasCapturableComponent = capturableEntity.TryGetComponent( sCapturableComponentLabel, out capturableComponent );
+				bool hasCapturableComponent = capturableEntity.TryGetComponent( out capturableComponent );
 
 				if ( hasCapturableComponent )
 				{
@@ -166,35 +184,20 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void DoProcess( EntityProcess< Sim, SimCreationPayload > entityProcess, IConsistencyRecord consistencyRecord )
 		{
-			using ( Hammer.Swing( Tags.CapturableProcessor.CapturableProcessor1 ) )
+			foreach ( Entity< Sim > capturableEntity in entityProcess.EntitySystem.Query().HasAll< CapturableComponent >() )
 			{
-				Collection< Entity< Sim > > capturableEntities = entityProcess.QueryComponents( sCapturableComponentLabel );
-				// Guards the narrowing cast below.
-				RLE.Ensure( capturableEntities.Count <= Cardinal.MaxValue32 );
-				int capturableEntityCount = (int)capturableEntities.Count;
+				ProcessCapturableEntity( capturableEntity, consistencyRecord );
+			}
 
-				for ( int capturableEntityIndex = 0; capturableEntityIndex < capturableEntityCount; ++capturableEntityIndex )
-				{
-					Entity< Sim > capturableEntity = capturableEntities[ capturableEntityIndex ];
-					using ( Hammer.Swing(
-							Tags.CapturableProcessor.CapturableProcessor2,
-							( int )capturableEntity.Identity
-							) )
-					{
-						ProcessCapturableEntity( capturableEntity, consistencyRecord );
-					}
-				}
-
-				using ( Hammer.Swing( Tags.CapturableProcessor.CapturableProcessor3 ) )
-				{
-					// The transitions come from enter and exit events handled before this tick;
-					// they are broadcast together once every point has been processed.
-					if ( mStateTransitions.Count > 0 )
-					{
-						GroupCapturableStateTransitionEvent ev = GroupCapturableStateTransitionEvent.GetEvent( mStateTransitions );
-						entityProcess.Broadcaster.Broadcast( DomainID.Network, ev );
-					}
-				}
+			// The transitions come from enter and exit events handled before this tick;
+			// they are broadcast together once every point has been processed.
+			if ( mStateTransitions.Count > 0 )
+			{
+				GroupCapturableStateTransitionEvent ev = GroupCapturableStateTransitionEvent.GetEvent( mStateTransitions );
+				entityProcess.Post( ev );
+				// Handlers run within Post; releasing the event clears the shared transition list
+				// so the next tick starts with an empty one.
+				ev.Release();
 			}
 		}
 
@@ -226,7 +229,7 @@ namespace Carbon.Simulation
 			IConsistencyRecord consistencyRecord )
 		{
 			CapturableComponent capturableComponent;
-			entity.TryGetComponent( sCapturableComponentLabel, out capturableComponent );
+			entity.TryGetComponent( out capturableComponent );
 
 			int nextState = CaptureState.NoChange;
 
@@ -248,17 +251,17 @@ namespace Carbon.Simulation
 				{
 					// The checksum is recorded before every step, so a desync can be traced to the
 					// step where it happened.
-					int checksum = this.GetChecksum() ^ capturableComponent.GetChecksum() ^ influencingCommanders.GetChecksum();
-					mConsistencyAnalyzer.Add( mEntityProcess.Simulation.Age, entity, checksum );
+					int checksum = capturableComponent.GetChecksum() ^ influencingCommanders.GetChecksum();
+					consistencyRecord.AddElement( sCapturableChecksumName, checksum );
 
 					currentState = capturableComponent.CurrentState;
-					Release.Footnote( (currentState >= 0)
+					Log.Assert( (currentState >= 0)
 									  && (currentState < mStates.Count)
 									  && (mStates[ currentState ] != null) );
 
 					CapturableStateBase capturableState = mStates[ currentState ];
 
-					CapturableStatePayload payload = new CapturableStatePayload( capturableComponent, mEntityProcess.Broadcaster );
+					CapturableStatePayload payload = new CapturableStatePayload( capturableComponent, mEntityProcess );
 
 					// Keeps a chosen next state until it is applied, so the decision is made only
 					// once per step.
@@ -271,7 +274,7 @@ namespace Carbon.Simulation
 					{
 						capturableState.Exit( entity, payload );
 
-						Release.Footnote( (nextState >= 0)
+						Log.Assert( (nextState >= 0)
 										  && (nextState < mStates.Count) );
 						// State changes made inside the tick loop are not added to the grouped
 						// transition list; only those from enter and exit events are.
@@ -302,12 +305,12 @@ namespace Carbon.Simulation
 			CapturableStateBase fromState = mStates[ fromStateIndex ];
 			// Assumes the from state has a state object. Callers never pass Captured, but an
 			// Uninitialized point would land on a null entry.
-			fromState.Exit( entity, new CapturableStatePayload( capturableComponent, mEntityProcess.Broadcaster ) );
+			fromState.Exit( entity, new CapturableStatePayload( capturableComponent, mEntityProcess ) );
 
 			capturableComponent.CurrentState = toStateIndex;
 
 			CapturableStateBase toState = mStates[ toStateIndex ];
-			toState.Enter( entity, new CapturableStatePayload( capturableComponent, mEntityProcess.Broadcaster ) );
+			toState.Enter( entity, new CapturableStatePayload( capturableComponent, mEntityProcess ) );
 
 			// Queued for the grouped broadcast at the end of DoProcess.
 			mStateTransitions.Add( new GroupCapturableStateTransitionEvent.CapturableStateTransition( entity, fromStateIndex, toStateIndex ) );
@@ -499,7 +502,7 @@ namespace Carbon.Simulation
 								// control leave the reversal running; any enemy contests it.
 								DiplomacyState diplomacyState = GetDiplomacyStateOfInfluencingCommandersToCommanderWithControl( influencingCommanders, capturableComponent.AuthoritativeCommander );
 
-								if ( diplomacyState == DiplomacyState.Allied )
+								if ( diplomacyState == DiplomacyState.Friendly )
 								{
 									nextState = CaptureState.Reversing;
 								}
@@ -677,7 +680,7 @@ namespace Carbon.Simulation
 				case CaptureState.Capturing:
 				case CaptureState.Reversing:
 				{
-					Release.Assert( firstInfluencingCommander != Entity< Sim >.sNull );
+					Log.Assert( firstInfluencingCommander != Entity< Sim >.sNull );
 
 					Real captureTime = capturableComponent.CaptureTime;
 					Real captureReversalTime = capturableComponent.CaptureReversalTime;
@@ -691,7 +694,7 @@ namespace Carbon.Simulation
 						capturableComponent.Progress = 0;
 
 						UpdateCaptureProgressEvent ev = UpdateCaptureProgressEvent.GetEvent( capturableEntity, 0 );
-						mEntityProcess.Broadcaster.Broadcast( DomainID.Network, ev );
+						mEntityProcess.Post( ev );
 
 						capturableComponent.AuthoritativeCommander = firstInfluencingCommander;
 
@@ -725,7 +728,7 @@ namespace Carbon.Simulation
 
 							capturableComponent.Progress = 0;
 							UpdateCaptureProgressEvent ev = UpdateCaptureProgressEvent.GetEvent( capturableEntity, 0 );
-							mEntityProcess.Broadcaster.Broadcast( DomainID.Network, ev );
+							mEntityProcess.Post( ev );
 
 							nextState = CaptureState.Reversing;
 						}
@@ -740,29 +743,19 @@ namespace Carbon.Simulation
 
 				case CaptureState.Contested:
 				{
-					DiplomacyProvider< Sim > diplomacyProvider = mEntityProcess.Simulation.DiplomacyProvider;
-
 					int influencingCommanderCount = influencingCommanders.Count;
-					Release.Assert( influencingCommanderCount > 0 );
+					Log.Assert( influencingCommanderCount > 0 );
 
 					// Checks every pair of commanders; one pair that is not allied keeps the point
 					// contested.
 					for ( int iIndex = 0; iIndex < influencingCommanderCount - 1; ++iIndex )
 					{
-						Entity< Sim > i = CapturableComponentUtils.GetTriggerVolumeAffectorAtIndex(
-							influencingCommanders,
-							iIndex
-						);
-						LogicalTeam iLogicalTeam = diplomacyProvider.GetLogicalTeam( i );
+						Entity< Sim > i = influencingCommanders.Elements[ influencingCommanders.Data[ iIndex ] ];
 						for ( int jIndex = iIndex + 1; jIndex < influencingCommanderCount; ++jIndex )
 						{
-							Entity< Sim > j = CapturableComponentUtils.GetTriggerVolumeAffectorAtIndex(
-								influencingCommanders,
-								jIndex
-							);
-							LogicalTeam jLogicalTeam = diplomacyProvider.GetLogicalTeam( j );
+							Entity< Sim > j = influencingCommanders.Elements[ influencingCommanders.Data[ jIndex ] ];
 
-							if ( !diplomacyProvider.IsAllied( iLogicalTeam, jLogicalTeam ) )
+							if ( EntityLifetimeProcessor.IsHostile( i, j ) || EntityLifetimeProcessor.IsHostile( j, i ) )
 							{
 								nextState = CaptureState.Contested;
 								break;
@@ -777,13 +770,13 @@ namespace Carbon.Simulation
 
 					if ( nextState == CaptureState.NoChange )
 					{
-						Release.Assert( firstInfluencingCommander != Entity< Sim >.sNull );
+						Log.Assert( firstInfluencingCommander != Entity< Sim >.sNull );
 
 						// Once everyone is mutually allied: Reversing when all are non-hostile to
 						// the commander with control, otherwise Capturing.
 						DiplomacyState diplomacyState = GetDiplomacyStateOfInfluencingCommandersToCommanderWithControl( influencingCommanders, capturableComponent.AuthoritativeCommander );
 
-						if ( diplomacyState == DiplomacyState.Allied )
+						if ( diplomacyState == DiplomacyState.Friendly )
 						{
 							nextState = CaptureState.Reversing;
 						}
@@ -813,7 +806,7 @@ namespace Carbon.Simulation
 			int influencingCommanderCount = capturableComponent.InfluencingEntities.Count;
 			for ( int i = 0; i < influencingCommanderCount; ++i )
 			{
-				Entity< Sim > commander = CapturableComponentUtils.GetTriggerVolumeAffectorAtIndex( capturableComponent.InfluencingEntities, i );
+				Entity< Sim > commander = capturableComponent.InfluencingEntities[ i ];
 				// The point's own entity never counts as a commander.
 				if ( commander != capturableEntity )
 				{
@@ -842,8 +835,6 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool AreInfluencingCommandersHostile( SELRENEXHashSet< Entity< Sim > > influencingCommanders )
 		{
-			DiplomacyProvider< Sim > diplomacyProvider = mEntityProcess.Simulation.DiplomacyProvider;
-
 			for ( int i = 0; i < influencingCommanders.Data.Count; ++i )
 			{
 				int iIndex = influencingCommanders.Data[ i ];
@@ -857,7 +848,7 @@ namespace Carbon.Simulation
 						if ( influencingCommanders.UsedFields[ jIndex ] )
 						{
 							Entity< Sim > influencingCommanderJ = influencingCommanders.Elements[ jIndex ];
-							if ( diplomacyProvider.IsEnemy(
+							if ( EntityLifetimeProcessor.IsHostile(
 									influencingCommanderI,
 									influencingCommanderJ
 								) )
@@ -877,8 +868,6 @@ namespace Carbon.Simulation
 			SELRENEXHashSet< Entity< Sim > > influencingCommanders,
 			Entity< Sim > commanderWithControl )
 		{
-			DiplomacyProvider< Sim > diplomacyProvider = mEntityProcess.Simulation.DiplomacyProvider;
-
 			for ( int i = 0; i < influencingCommanders.Data.Count; ++i )
 			{
 				int index = influencingCommanders.Data[ i ];
@@ -887,17 +876,17 @@ namespace Carbon.Simulation
 					Entity< Sim > influencingCommander = influencingCommanders.Elements[ index ];
 
 					//  All influencingCommanders should get unified diplomacy state with capturableComponent.AuthoritativeCommander
-					if ( diplomacyProvider.IsEnemy(
+					if ( EntityLifetimeProcessor.IsHostile(
 							influencingCommander,
 							commanderWithControl
 						) )
 					{
-						return DiplomacyState.Enemy;
+						return DiplomacyState.Hostile;
 					}
 				}
 			}
 
-			return DiplomacyState.Allied;
+			return DiplomacyState.Friendly;
 		}
 	}
 }

@@ -260,7 +260,7 @@ namespace Carbon.Simulation {
         /// default (neutral) relation.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static bool IsHostile(Entity<Sim> commander, Entity<Sim> otherCommander) {
+        internal static bool IsHostile(Entity<Sim> commander, Entity<Sim> otherCommander) {
             if (!commander.IsValid || !otherCommander.IsValid || commander == otherCommander) {
                 return false;
             }

@@ -40,7 +40,7 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static GroupCapturableStateTransitionEvent GetEvent( Collection< CapturableStateTransition > capturableStateTransitions )
 		{
-			Release.Assert( capturableStateTransitions != null );
+			Log.Assert( capturableStateTransitions != null );
 
 			// Keeps a reference to the caller's collection rather than copying it.
 			return Pool.Extract( event__ => event__.CapturableStateTransitions = capturableStateTransitions );

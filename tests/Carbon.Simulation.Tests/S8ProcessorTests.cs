@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Carbon.Core;
+using Carbon.Core.Entities;
+using Carbon.Core.IO.Streams;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Services;
+using Carbon.Core.Utility.Profiler;
+using Carbon.Simulation;
+using Carbon.Simulation.Commands;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // The capturable processor, constructed and driven on the simulation thread of a running
+    // session.
+    [Collection(ExampleHostCollection.Name)]
+    public class S8ProcessorTests
+    {
+        private sealed class NoRecord : IConsistencyRecord
+        {
+            public void BeginSection(Name sectionName) { }
+            public void EndSection(Name sectionName) { }
+            public void AddElement(Name name, int value) { }
+            public void NoOp(Name name) { }
+        }
+
+        private sealed class RunCommand : SimCommandBase<RunCommand>
+        {
+            public Action<Sim.Simulation> Step;
+            public Exception Failure;
+            public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
+
+            public override void Execute(SimulationBase sim)
+            {
+                try
+                {
+                    Step((Sim.Simulation)sim);
+                }
+                catch (Exception e)
+                {
+                    Failure = e;
+                }
+                Done.Set();
+            }
+            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
+            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
+            protected override int OnGetChecksum() => 0;
+            protected override void OnWrite(BinaryStreamWriter writer) { }
+            protected override void OnRead(BinaryStreamReader reader) { }
+        }
+
+        [Fact]
+        public void AnEnteringCommanderCapturesAnIdlePointAndTheTransitionIsBroadcastOnce()
+        {
+            var host = new ExampleHost(System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
+            host.Start();
+            var groups = new List<string>();
+            int ticksPerSecond = 0;
+            int ticksToCapture = -1;
+            CapturableComponent point = null;
+            Entity<Sim> commander = null;
+            try
+            {
+                var command = new RunCommand
+                {
+                    Step = sim =>
+                    {
+                        var processor = new CapturableProcessor();
+                        ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());
+                        ((IUse<IFrameController>)processor).Bind(host.Frames);
+                        ticksPerSecond = (int)(long)host.Frames.TicksPerSecond;
+                        Carbon.Core.Events.EventHandler<GroupCapturableStateTransitionEvent> grouped = ev =>
+                        {
+                            foreach (var transition in ev.CapturableStateTransitions)
+                            {
+                                groups.Add(transition.FromStateIndex + ">" + transition.ToStateIndex);
+                            }
+                        };
+                        processor.OnInitialize(sim);
+                        // Kept for the rest of the session: where the session runs the processor
+                        // too, its own handler takes the enter event first and broadcasts the
+                        // transition at the end of the frame.
+                        sim.AddHandler(grouped);
+                        try
+                        {
+                            Entity<Sim> volume = sim.MakeEntity("s8-volume");
+                            Entity<Sim> pointEntity = sim.MakeEntity("s8-point");
+                            commander = sim.MakeEntity("s8-commander");
+                            point = CapturableComponent.Reserve(1, 1, 1, false, null, null, volume, "s8");
+                            point.CurrentState = CaptureState.Idle;
+                            pointEntity.AddComponent(point);
+
+                            sim.Post(CapturableEntitiesModifiedEvent.GetEvent(commander, volume, pointEntity, "s8", ModificationOperation.Added));
+                            for (int tick = 1; tick <= 10 * ticksPerSecond && ticksToCapture < 0; ++tick)
+                            {
+                                processor.Process(sim, new NoRecord());
+                                if (point.CurrentState == CaptureState.Captured)
+                                {
+                                    ticksToCapture = tick;
+                                }
+                            }
+                        }
+                        finally
+                        {
+                            processor.OnShutdown(sim);
+                        }
+                    }
+                };
+                host.Controller.ScheduleCommand(command);
+                Assert.True(command.Done.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Null(command.Failure);
+            }
+            finally
+            {
+                host.Controller.ScheduleCommand(new SimCommandEnd());
+                host.WaitUntil(() => host.Controller.ThreadsShouldExitNow, TimeSpan.FromSeconds(10));
+                host.Stop();
+            }
+
+            // One second of capture time at the session's tick rate: the state is decided before each
+            // tick's time is spent, so the point turns Captured on the tick after that second. The
+            // enter event's transition is broadcast once, not again on every later tick.
+            Assert.Equal(ticksPerSecond + 1, ticksToCapture);
+            Assert.Equal(new[] { CaptureState.Idle + ">" + CaptureState.Capturing }, groups);
+            Assert.Equal(commander, point.OriginalOwner);
+        }
+    }
+}
