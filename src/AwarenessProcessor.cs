@@ -31,138 +31,79 @@ namespace Carbon.Simulation
         /// </summary>
         private static readonly Real kSpatialGridCellRatio  = new Real( 2 );
 
-        private readonly SpatialGrid< Entity< Sim > >    mSpatialGrid;
-        private readonly BBIHashSet< Entity< Sim > >     mCondenserScratchpad;
-        private readonly Collection< Entity< Sim > >     mAwarenessScratchpad;
+        private readonly SpatialGrid< Entity< Sim > >    mSpatialGrid = new SpatialGrid< Entity< Sim > >();
+        private readonly Collection< Entity< Sim > >     mAwarenessScratchpad = new Collection< Entity< Sim > >( kSpatialCellInitialCapacity );
         private          Real                            mAwarenessRadius;
+        private          GameAttributes                  mGameAttributes;
 
-        private readonly Action< Entity< Sim > >                            mResetAwarenessMessageDelegate;
-        private readonly Action< Entity< Sim >, RTSCollisionLayer >         mInsertNoticeableEntityDelegate;
-        private readonly Action< Entity< Sim >, RTSCollisionLayer >         mFindAwarenessesDelegate;
-        
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         public override void OnInitialize( EntityProcess< Sim, SimCreationPayload > entityProcess )
         {
-            mSpatialGrid.Initialize( default );
         }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         public override void OnShutdown( EntityProcess< Sim, SimCreationPayload > entityProcess )
         {
-            mSpatialGrid.Shutdown();
+            mSpatialGrid.Clear();
         }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         protected override void DoProcess( EntityProcess< Sim, SimCreationPayload > entityProcess, IConsistencyRecord consistencyRecord )
         {
-            var entityDatabase = entityProcess.EntityDatabase;
-
-            var globalEntity = entityDatabase.GlobalEntity;
-            if( globalEntity != null == false )
+            var movementAttributes = mGameAttributes?.GlobalMovementAttributes?.Value;
+            if( movementAttributes == null )
             {
-                LogWriter.Simulation.Error.Write( "globalEntity was null" );
-                return;
-            }
-
-            var collisionLayers = globalEntity.GetComponent< RTSCollisionLayerCollection >();
-            if( collisionLayers != null == false )
-            {
-                LogWriter.Simulation.Error.Write( "Collision Layer was null" );
-                return;
-            }
-
-            var collisionSize2Way = collisionLayers[ RTSCollisionLayer.Size2Way ];
-            if( collisionSize2Way != null == false )
-            {
-                LogWriter.Simulation.Error.Write( "Size2Way Layer was null" );
                 return;
             }
 
             // Recomputed every tick, so config changes take effect on the next process.
-            mAwarenessRadius = globalEntity.Attributes().SimConfig.AwarenessRadius + kAwarenessRadiusBuffer;
+            mAwarenessRadius = movementAttributes.AvoidanceAwarenessRadius + kAwarenessRadiusBuffer;
 
-            mSpatialGrid.CellWidth          = mAwarenessRadius * kSpatialGridCellRatio;
-            mSpatialGrid.CellCapacityEstimate = kSpatialCellInitialCapacity;
-
-            // Aligns grid cells to the Size2Way layer's top-left corner so cells line up with map
-            // coordinates.
-            mSpatialGrid.AlignTo( collisionSize2Way.MapCoordinatesToFloatingPoint( collisionSize2Way.TopLeftCorner ) );
-
-            FindAwarenessesForLayer( entityProcess, RTSCollisionLayer.Size2Way, consistencyRecord );
-        }
-
-        [ MethodImpl( MethodImplOptions.NoInlining ) ]
-        private void FindAwarenessesForLayer( EntityProcess< Sim, SimCreationPayload > entityProcess, RTSCollisionLayer collisionLayer, IConsistencyRecord consistencyRecord )
-        {
-            var entityDatabase = entityProcess.EntityDatabase;
+            mSpatialGrid.CellWidth = mAwarenessRadius * kSpatialGridCellRatio;
 
             // Cleared first so entities from the last tick are not queried again.
             mSpatialGrid.Clear();
-            
+
             // insert noticeable entities into the grid
-            entityDatabase.ExecuteQuery( new QueryAllBuilder
-                                         {
-                                             Operations = new QueryOperation( mInsertNoticeableEntityDelegate, collisionLayer ),
-                                         } );
+            foreach( var entity in entityProcess.EntitySystem.Query().HasAll< PositionComponent >() )
+            {
+                InsertNoticeableEntity( entity );
+            }
 
             // find awareness
-            entityDatabase.ExecuteQuery( new QueryAllBuilder
-                                         {
-                                             PreProcessOperations = new QueryOperation( entityProcess.ProcessState.AwarenessEntities[ collisionLayer ], mResetAwarenessMessageDelegate ),
-                                             Operations           = new QueryOperation( mFindAwarenessesDelegate, collisionLayer )
-                                         },
-                                         consistencyRecord );
+            foreach( var entity in entityProcess.EntitySystem.Query().HasAll< AwarenessComponent >() )
+            {
+                ResetAwarenessMessage( entity );
+            }
+
+            foreach( var entity in entityProcess.EntitySystem.Query().HasAll< AwarenessComponent >() )
+            {
+                FindAwarenesses( entity );
+            }
         }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
-        private void InsertNoticeableEntity( Entity< Sim > entity, RTSCollisionLayer collisionLayer )
+        private void InsertNoticeableEntity( Entity< Sim > entity )
         {
-            var entityLocationData = entity.GetOrAddCurrentOrPreviousEntityState().PositionComponent;
-            var entityPosition     = entityLocationData.Position;
-
-            if( !mSpatialGrid.Contains( entityPosition ) )
+            // Only enabled (alive, not suspended) entities go in the grid, so only they can be
+            // found as others.
+            if( !IsEnabled( entity ) )
             {
                 return;
             }
 
-            // Only noticeable, enabled entities go in the grid, so only they can be found as
-            // others.
-            if( !entity.IsNoticeable() || !entity.IsEnabled().IsEnabled )
-            {
-                return;
-            }
-
-            mSpatialGrid.Insert( entity );
+            mSpatialGrid.Insert( entity, PositionComponent.GetPosition2( entity ) );
         }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
-        private void FindAwarenesses( Entity< Sim > entity, RTSCollisionLayer collisionLayer )
+        private void FindAwarenesses( Entity< Sim > entity )
         {
-            var entityLocationData = entity.GetOrAddCurrentOrPreviousEntityState().PositionComponent;
-            var entityPosition     = entityLocationData.Position;
-
-            if( !mSpatialGrid.Contains( entityPosition ) )
+            if( !IsEnabled( entity ) || !entity.Has< PositionComponent >() )
             {
                 return;
             }
 
-            if( !entity.IsEnabled().IsEnabled )
-            {
-                return;
-            }
-
-            var communicationComponent = entity.GetComponent< EntityAwarenessComponent >();
-            if( communicationComponent != null == false )
-            {
-                return;
-            }
-
-            // An entity already holding an awareness message is skipped this tick.
-            if( entity.GetComponent< EntityAwarenessMessageComponent >() != null )
-            {
-                // Already found the awareness for this unit
-                return;
-            }
+            var communicationComponent = entity.Get< AwarenessComponent >();
 
             var otherEntitiesWithAwareness = communicationComponent.Awarenesses;
 
@@ -174,14 +115,13 @@ namespace Carbon.Simulation
 
             var results = mAwarenessScratchpad;
 
-            var entityCommanderComponent = entity.GetComponent< OwnerEntityRefComponent< Sim > >();
-            var entityCommander          = entityCommanderComponent != null ? entityCommanderComponent.OwnerEntityRef : null;
+            var entityCommander = CommanderOwnershipHelper< Sim >.GetCommanderEntityForEntity( entity );
 
-            var entityGroup = entity.GetComponent<ActivationGroupComponent>();
+            entity.TryGetComponent( out ActivationGroupComponent entityGroup );
             
             // Scratchpad is reused across entities; the query result for this entity is what is
             // read below.
-            mSpatialGrid.Query( results, entityLocationData.Location, mAwarenessRadius );
+            mSpatialGrid.Query( results, PositionComponent.GetPosition2( entity ), mAwarenessRadius );
             
             var n = results.Count;
             for( var i = 0; i < n; ++i )
@@ -195,11 +135,7 @@ namespace Carbon.Simulation
 
                 if( EntityIsAwareOfOther( entity, other, entityCommander, entityGroup ) )
                 {
-                    var otherData = other.GetOrAddCurrentOrPreviousEntityState().PositionComponent;
-                    // Stored as the offset from this entity to the other.
-                    var relative  = new EntityRelativePositionData( otherData.Location - entityLocationData.Location );
-                    
-                    otherEntitiesWithAwareness.Add( other.EntityId, relative );
+                    otherEntitiesWithAwareness.Add( other );
                 }
             }
         }
@@ -207,48 +143,42 @@ namespace Carbon.Simulation
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         private static void ResetAwarenessMessage( Entity< Sim > entity )
         {
-            var communicationComponent = entity.GetComponent< EntityAwarenessComponent >();
-            if( communicationComponent != null == false )
-            {
-                return;
-            }
-
-            communicationComponent.Awarenesses.Clear();
+            entity.Get< AwarenessComponent >().Awarenesses.Clear();
         }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
-        private bool EntityIsAwareOfOther( Entity< Sim > entity, Entity< Sim > other, Entity< Sim > entityCommander, ActivationGroupComponent entityGroup )
+        private static bool EntityIsAwareOfOther( Entity< Sim > entity, Entity< Sim > other, Entity< Sim > entityCommander, ActivationGroupComponent entityGroup )
         {
-            var otherCommander = other.GetComponent< OwnerEntityRefComponent< Sim > >();
-            // Falls back to the owner of the awareness message's source when the other has no
-            // owner component.
-            otherCommander = otherCommander == null ? other.GetComponent< EntityAwarenessMessageComponent >()?.Source.GetComponent< OwnerEntityRefComponent< Sim > >() : otherCommander;
-            
-            // Two entities with no commander each do not match, because otherCommander must be
-            // non-null.
-            var isOwnedBySameCommander = otherCommander != null && otherCommander.OwnerEntityRef == entityCommander;
+            var otherCommander = CommanderOwnershipHelper< Sim >.GetCommanderEntityForEntity( other );
 
-            var otherGroup = other.GetComponent<ActivationGroupComponent>();
+            // Two entities with no commander each do not match, because otherCommander must be
+            // a commander.
+            var isOwnedBySameCommander = otherCommander != Entity< Sim >.None && otherCommander == entityCommander;
+
+            other.TryGetComponent( out ActivationGroupComponent otherGroup );
             // A null group on the other never matches, even if this entity also has none.
             var isInSameGroup = otherGroup != null && otherGroup == entityGroup;
-            
-            var isWarfighterStatusVisibleToFriendlies = other.AttributeValue( MagicNumbers.IsWarfighterStatusVisibleToFriendlies );
 
-            // Same owner, same group, or a visible warfighter status each make the other known.
-            return isOwnedBySameCommander || isInSameGroup ||
-                   other.HasComponent<WarfighterStatusComponent>() && isWarfighterStatusVisibleToFriendlies.Value;
+            // Same owner or same group each make the other known.
+            return isOwnedBySameCommander || isInSameGroup;
+        }
+
+        [ MethodImpl( MethodImplOptions.NoInlining ) ]
+        private static bool IsEnabled( Entity< Sim > entity )
+        {
+            return entity.IsAlive && !entity.HasComponent< SuspendedFlag >();
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         void IUse<GameAttributes>.Bind( GameAttributes service )
         {
-            service.GameConfiguration.DescriptorAttributeChanged += OnDescriptorAttributeChanged;
+            mGameAttributes = service;
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         void IUse<GameAttributes>.Unbind( GameAttributes service )
         {
-            service.GameConfiguration.DescriptorAttributeChanged -= OnDescriptorAttributeChanged;
+            mGameAttributes = null;
         }
     }
 }
