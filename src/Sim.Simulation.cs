@@ -40,10 +40,12 @@ namespace Carbon.Simulation
             /// keyed by the blueprint element they read; the processors run in this order every
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
-            /// cutscenes, the entities' orders, modes, goals and activation groups, attachments and
-            /// collisions, hits and repulsion, reporting, then the despawns batched during the
-            /// frame last. They are told that the simulation is initialized once the deferred
-            /// context has bound their services (InitializeProcessors).
+            /// cutscenes, the entities' orders, modes, goals and activation groups, stores, the
+            /// power grid and trickles, attachments, displacement, collisions and spreading,
+            /// awareness, targeting, hits, repulsion and capture points, reporting, then the
+            /// despawns batched during the frame last. They are told that the simulation is
+            /// initialized once the deferred context has bound their services
+            /// (InitializeProcessors).
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void SetUp()
@@ -85,8 +87,11 @@ namespace Carbon.Simulation
                 mProcessors.Add(new DisplacementMovementProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new SpreadingProcessor());
+                mProcessors.Add(new AwarenessProcessor());
+                mProcessors.Add(new TargetingStateMachineProcessor());
                 mProcessors.Add(new HitProcessor());
                 mProcessors.Add(new RepulsorProcessor());
+                mProcessors.Add(new CapturableProcessor());
                 mProcessors.Add(new EntityTrackerReporterProcessor());
                 mProcessors.Add(new GameStatsProcessor());
                 mProcessors.Add(new DespawnProcessor());
