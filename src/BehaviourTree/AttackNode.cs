@@ -29,30 +29,30 @@ namespace Carbon.Simulation.BehaviourTree
 
         protected override void OnEnter(AIContext context)
         {
-            AttackNodeRuntime runtime = Runtime.Cast<AttackNodeRuntime>();
+            AttackNodeRuntime runtime = GetRuntime<AttackNodeRuntime>(context);
             // Checks that the reserved runtime is the pooled kind this node expects.
-            Assert.IsTrue(runtime.Cast<NodePooledRuntimeBase<AttackNodeRuntime>>() != null);
+            Assert.IsTrue(runtime != null);
         }
 
         protected override void OnTick(AIContext context)
         {
-            AttackNodeRuntime runtime = Runtime.Cast<AttackNodeRuntime>();
+            AttackNodeRuntime runtime = GetRuntime<AttackNodeRuntime>(context);
 
             // Completion arrives through the fulfilment callback; the node itself waits here until
             // it is set.
-            if (runtime.CompletedStatus.IsCompleted())
+            if (runtime.CompletedStatus != AbilityOrderFulfillmentStatus.None)
             {
                 // The status is reset before the node succeeds, so the same completion cannot
                 // trigger a second success.
-                runtime.CompletedStatus = AbilityOrderFulfillmentStatus.NotComplete;
+                runtime.CompletedStatus = AbilityOrderFulfillmentStatus.None;
 
-                Transition(context, Success());
+                runtime.Result = BehaviourTreeNodeResult.Success;
             }
         }
 
         protected override void OnExit(AIContext context)
         {
-            AttackNodeRuntime runtime = Runtime.Cast<AttackNodeRuntime>();
+            AttackNodeRuntime runtime = GetRuntime<AttackNodeRuntime>(context);
         }
 
         public class AttackNodeRuntime : NodePooledRuntimeBase<AttackNodeRuntime>
