@@ -18,9 +18,7 @@ namespace Carbon.Simulation
             // The validators of entity modes, factions, parabolic, resource node, harvester, sight,
             // skeleton, production, produce-entity, power-up manager, ability collection, ability,
             // target filter, weapon array, weapon, blueprint element and buff attributes check
-            // another version's data; they stay out of the build and are not registered. The
-            // construct-action provider's validator waits for ConstructAction, which calls
-            // another version's ConstructionHelper.
+            // another version's data; they stay out of the build and are not registered.
 
             // Environment Attributes
             service.RegisterValidator(new TrickleAttributesCollectionValidator());
@@ -30,6 +28,7 @@ namespace Carbon.Simulation
             service.RegisterValidator(new StopBoundFXActionProviderValidator());
             service.RegisterValidator(new TriggerBoundFXActionProviderValidator());
             service.RegisterValidator(new HeatMapAttributesValidator());
+            service.RegisterValidator(new ConstructActionProviderValidator());
 
             // Targeting Attributes
             service.RegisterValidator(new EntitiesWithinProximityRequirementValidator());
