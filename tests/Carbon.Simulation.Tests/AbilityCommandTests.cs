@@ -63,7 +63,7 @@ namespace Carbon.Simulation.Tests
         public void TheCommandBecomesTheCastersAbilityOrderIssuedByItsOwner()
         {
             string dataFolder = WriteData();
-            ExampleHost host = PlayerCommandsTests.StartSession(dataFolder);
+            ExampleHost host = SessionSteps.StartSession(dataFolder);
             Directory.Delete(dataFolder, true);
             try
             {
@@ -83,7 +83,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 
@@ -91,7 +91,7 @@ namespace Carbon.Simulation.Tests
         public void TheCommandSurvivesAWriteAndReadThroughTheCommandStream()
         {
             string dataFolder = WriteData();
-            ExampleHost host = PlayerCommandsTests.StartSession(dataFolder);
+            ExampleHost host = SessionSteps.StartSession(dataFolder);
             Directory.Delete(dataFolder, true);
             try
             {
@@ -116,7 +116,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
     }

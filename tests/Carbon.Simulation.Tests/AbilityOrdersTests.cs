@@ -21,24 +21,6 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class AbilityOrdersTests
     {
-        // Runs its step on the simulation's thread when the controller executes it.
-        private sealed class RunCommand : SimCommandBase<RunCommand>
-        {
-            public Action<Sim.Simulation> Step;
-            public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
-
-            public override void Execute(SimulationBase sim)
-            {
-                Step((Sim.Simulation)sim);
-                Done.Set();
-            }
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-            protected override int OnGetChecksum() => 0;
-            protected override void OnWrite(BinaryStreamWriter writer) { }
-            protected override void OnRead(BinaryStreamReader reader) { }
-        }
-
         private static string WriteData(int maxQueuedOrders)
         {
             string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "abilityorders-" + Guid.NewGuid().ToString("N"));
@@ -66,22 +48,8 @@ namespace Carbon.Simulation.Tests
             return host;
         }
 
-        private static void Run(ExampleHost host, Action<Sim.Simulation> step)
-        {
-            var command = new RunCommand { Step = step };
-            host.Controller.ScheduleCommand(command);
-            Assert.True(command.Done.Wait(TimeSpan.FromSeconds(10)));
-        }
-
         // A later command runs after at least one full step of the processors.
-        private static void NextStep(ExampleHost host) => Run(host, sim => { });
-
-        private static void End(ExampleHost host)
-        {
-            host.Controller.ScheduleCommand(new SimCommandEnd());
-            host.WaitUntil(() => host.Controller.ThreadsShouldExitNow, TimeSpan.FromSeconds(10));
-            host.Stop();
-        }
+        private static void NextStep(ExampleHost host) => SessionSteps.Run(host, sim => { });
 
         private static Entity<Sim> Scout(ExampleHost host)
         {
@@ -113,7 +81,7 @@ namespace Carbon.Simulation.Tests
                 var createdIDs = new ConcurrentQueue<int>();
                 var outcomes = new ConcurrentQueue<AbilityOrderFulfillmentStatus>();
 
-                Run(host, sim => Enqueue(sim, commander, step, scout, OrderQueueOption.Enqueue, createdIDs, outcomes));
+                SessionSteps.Run(host, sim => Enqueue(sim, commander, step, scout, OrderQueueOption.Enqueue, createdIDs, outcomes));
                 NextStep(host);
 
                 AbilityOrdersComponent orders = scout.GetComponent<AbilityOrdersComponent>();
@@ -125,7 +93,7 @@ namespace Carbon.Simulation.Tests
                 Assert.Empty(orders.OrderQueue.ToArray());
                 Assert.Equal(AbilityOrdersExecutionState.ExecutingAbilityOrder, orders.ExecutionState);
 
-                Run(host, sim => CancelAbilityOrderAction.Execute(scout, step, AbilityOrderStatusFilter.Active | AbilityOrderStatusFilter.Queued, false, sim));
+                SessionSteps.Run(host, sim => CancelAbilityOrderAction.Execute(scout, step, AbilityOrderStatusFilter.Active | AbilityOrderStatusFilter.Queued, false, sim));
                 NextStep(host);
 
                 Assert.Empty(orders.ActiveOrderStack.ToArray());
@@ -135,7 +103,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                End(host);
+                SessionSteps.EndSession(host);
             }
         }
 
@@ -152,9 +120,9 @@ namespace Carbon.Simulation.Tests
                 var outcomes = new ConcurrentQueue<AbilityOrderFulfillmentStatus>();
 
                 // The first order starts; two wait behind it and a fourth finds no room.
-                Run(host, sim => Enqueue(sim, commander, step, scout, OrderQueueOption.Enqueue, createdIDs, outcomes));
+                SessionSteps.Run(host, sim => Enqueue(sim, commander, step, scout, OrderQueueOption.Enqueue, createdIDs, outcomes));
                 NextStep(host);
-                Run(host, sim =>
+                SessionSteps.Run(host, sim =>
                 {
                     for (int i = 0; i < 3; ++i)
                     {
@@ -170,7 +138,7 @@ namespace Carbon.Simulation.Tests
                 Assert.Equal(new[] { ids[1], ids[2] }, Array.ConvertAll(orders.OrderQueue.ToArray(), o => o.AbilityOrderID.Value));
                 Assert.Empty(outcomes);
 
-                Run(host, sim => Enqueue(sim, commander, step, scout, OrderQueueOption.ClearAndEnqueue, createdIDs, outcomes));
+                SessionSteps.Run(host, sim => Enqueue(sim, commander, step, scout, OrderQueueOption.ClearAndEnqueue, createdIDs, outcomes));
                 NextStep(host);
 
                 ids = createdIDs.ToArray();
@@ -180,7 +148,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                End(host);
+                SessionSteps.EndSession(host);
             }
         }
     }

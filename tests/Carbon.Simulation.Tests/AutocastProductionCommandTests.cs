@@ -28,7 +28,7 @@ namespace Carbon.Simulation.Tests
             data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityAttributes"", ""id"": 1000, ""name"": ""Heal"" }"));
             data.Add(JsonNode.Parse(@"{ ""type"": ""Tag"", ""id"": 1001, ""name"": ""Barracks queue"", ""StringValue"": ""barracks"" }"));
             File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            var host = PlayerCommandsTests.StartSession(folder);
+            var host = SessionSteps.StartSession(folder);
             Directory.Delete(folder, true);
             return host;
         }
@@ -96,7 +96,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 
@@ -121,7 +121,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 
@@ -142,7 +142,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 
@@ -161,7 +161,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 #pragma warning restore 0618

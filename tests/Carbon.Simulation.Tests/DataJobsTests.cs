@@ -62,7 +62,7 @@ namespace Carbon.Simulation.Tests
             string folder = WriteData(
                 @"{ ""type"": ""AggroReactionAttributes"", ""id"": 22, ""name"": ""Guard reaction"", ""ActivationStage"": ""Construction"", ""AggroReportRange"": 6, ""RetreatDistance"": 3 }",
                 @"{ ""type"": ""EntityBlueprint"", ""id"": 23, ""name"": ""Guard"", ""ElementsArray"": [ 21, 22 ] }");
-            var host = PlayerCommandsTests.StartSession(folder);
+            var host = SessionSteps.StartSession(folder);
             System.IO.Directory.Delete(folder, true);
             try
             {
@@ -74,7 +74,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 
@@ -88,7 +88,7 @@ namespace Carbon.Simulation.Tests
             var data = JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "game.json"))).AsArray();
             data[2]["GameModeConfigurations"] = JsonNode.Parse(@"[ { ""GameMode"": 42, ""LevelSpecificConfigOptions"": [ 41 ] } ]");
             System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            var host = PlayerCommandsTests.StartSession(folder);
+            var host = SessionSteps.StartSession(folder);
             System.IO.Directory.Delete(folder, true);
             try
             {
@@ -99,7 +99,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
             // Nothing on the start's path runs Lua yet (the script processor stays out); the script

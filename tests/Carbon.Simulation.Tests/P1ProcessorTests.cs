@@ -16,59 +16,6 @@ namespace Carbon.Simulation.Tests
     [Collection(nameof(StartProcessorsTests))]
     public class P1ProcessorTests
     {
-        // Runs its step on the simulation thread, on the frame it is scheduled for.
-        private sealed class StepCommand : SimCommandBase<StepCommand>
-        {
-            public Action<Sim.Simulation> Step;
-            public volatile bool Executed;
-
-            public override void Execute(SimulationBase sim)
-            {
-                Step((Sim.Simulation)sim);
-                Executed = true;
-            }
-
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-
-            protected override int OnGetChecksum() => 0;
-
-            protected override void OnWrite(BinaryStreamWriter writer)
-            {
-            }
-
-            protected override void OnRead(BinaryStreamReader reader)
-            {
-            }
-        }
-
-        // Starts a session and runs each step as a command on its own frame, each after the
-        // previous step's frame is fully processed.
-        private static void RunSteps(params Action<Sim.Simulation>[] steps)
-        {
-            var host = new ExampleHost(System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
-            host.Start();
-            try
-            {
-                Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= 2, TimeSpan.FromSeconds(10)));
-                foreach (var step in steps)
-                {
-                    var command = new StepCommand { Step = step };
-                    Assert.True(host.Controller.ScheduleCommand(command));
-                    Assert.True(host.WaitUntil(() => command.Executed, TimeSpan.FromSeconds(10)));
-                    uint frame = host.Frames.LastProcessedSimFrame.Absolute;
-                    Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute > frame, TimeSpan.FromSeconds(10)));
-                }
-            }
-            finally
-            {
-                host.Controller.ScheduleCommand(new SimCommandEnd());
-                host.WaitUntil(() => host.Controller.ThreadsShouldExitNow, TimeSpan.FromSeconds(10));
-                host.Stop();
-            }
-        }
-
         [Fact]
         public void ObjectiveStatusUpdateKeepsTheTextAndRemoveDropsTheKey()
         {
@@ -78,7 +25,7 @@ namespace Carbon.Simulation.Tests
             bool storedAfterUpdates = false;
             bool storedAfterRemove = true;
 
-            RunSteps(
+            SessionSteps.RunSteps(2,
                 sim =>
                 {
                     owner = sim.MakeEntity("p1-objectives");
@@ -117,7 +64,7 @@ namespace Carbon.Simulation.Tests
             IdentifiedTagModification[] afterAdd = null;
             int countAfterRemove = -1;
 
-            RunSteps(
+            SessionSteps.RunSteps(2,
                 sim =>
                 {
                     unit = sim.MakeEntity("p1-tagged");

@@ -20,23 +20,6 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class P3ProcessorTests
     {
-        private sealed class RunCommand : SimCommandBase<RunCommand>
-        {
-            public Action<Sim.Simulation> Step;
-            public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
-
-            public override void Execute(SimulationBase sim)
-            {
-                Step((Sim.Simulation)sim);
-                Done.Set();
-            }
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-            protected override int OnGetChecksum() => 0;
-            protected override void OnWrite(BinaryStreamWriter writer) { }
-            protected override void OnRead(BinaryStreamReader reader) { }
-        }
-
         // Keeps what a processor writes to the consistency record, in order.
         private sealed class Recorder : IConsistencyRecord
         {
@@ -46,24 +29,6 @@ namespace Carbon.Simulation.Tests
             public void EndSection(Name sectionName) => Lines.Add("end " + sectionName);
             public void AddElement(Name name, int value) => Lines.Add(name + "=" + value);
             public void NoOp(Name name) { }
-        }
-
-        private static void RunInSession(Action<Sim.Simulation> step)
-        {
-            var host = new ExampleHost(System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
-            host.Start();
-            try
-            {
-                var command = new RunCommand { Step = step };
-                host.Controller.ScheduleCommand(command);
-                Assert.True(command.Done.Wait(TimeSpan.FromSeconds(10)));
-            }
-            finally
-            {
-                host.Controller.ScheduleCommand(new SimCommandEnd());
-                host.WaitUntil(() => host.Controller.ThreadsShouldExitNow, TimeSpan.FromSeconds(10));
-                host.Stop();
-            }
         }
 
         private static Entity<Sim> MakeAt(Sim.Simulation sim, string label, Vector3 position)
@@ -85,7 +50,7 @@ namespace Carbon.Simulation.Tests
         public void AMovedCarrierTakesItsAttachmentsAlongAndAMovingAttachmentPassesTheMoveOn()
         {
             Vector3 turret = Vector3.Zero, gunner = Vector3.Zero;
-            RunInSession(sim =>
+            SessionSteps.RunInSession(firstFrame: 0, step: sim =>
             {
                 var processor = new AttachmentProcessor();
                 processor.OnInitialize(sim);
@@ -119,7 +84,7 @@ namespace Carbon.Simulation.Tests
         {
             var record = new Recorder();
             int first = 0, second = 0;
-            RunInSession(sim =>
+            SessionSteps.RunInSession(firstFrame: 0, step: sim =>
             {
                 Entity<Sim> a = sim.MakeEntity("a");
                 Entity<Sim> b = sim.MakeEntity("b");

@@ -18,37 +18,13 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class P4ProcessorTests
     {
-        private sealed class RunCommand : SimCommandBase<RunCommand>
-        {
-            public Action<Sim.Simulation> Step;
-            public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
-
-            public override void Execute(SimulationBase sim)
-            {
-                Step((Sim.Simulation)sim);
-                Done.Set();
-            }
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-            protected override int OnGetChecksum() => 0;
-            protected override void OnWrite(BinaryStreamWriter writer) { }
-            protected override void OnRead(BinaryStreamReader reader) { }
-        }
-
-        private static void Run(ExampleHost host, Action<Sim.Simulation> step)
-        {
-            var command = new RunCommand { Step = step };
-            host.Controller.ScheduleCommand(command);
-            Assert.True(command.Done.Wait(TimeSpan.FromSeconds(10)));
-        }
-
         [Fact]
         public void RegisteredEntitiesAreHandedOutFromTheRequestedEndAndRemovedFromTheRegistry()
         {
-            ExampleHost host = PlayerCommandsTests.StartSession();
+            ExampleHost host = SessionSteps.StartSession();
             try
             {
-                Run(host, sim =>
+                SessionSteps.Run(host, sim =>
                 {
                     Entity<Sim> owner = host.Controller.LocalSimCommander;
                     var others = new List<Entity<Sim>>();
@@ -108,7 +84,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
     }

@@ -19,49 +19,6 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class P5ProcessorTests
     {
-        private sealed class NoRecord : IConsistencyRecord
-        {
-            public void BeginSection(Name sectionName) { }
-            public void EndSection(Name sectionName) { }
-            public void AddElement(Name name, int value) { }
-            public void NoOp(Name name) { }
-        }
-
-        private abstract class ProbeCommand : SimCommandBase<ProbeCommand>
-        {
-            public volatile bool Executed;
-            public Exception Failure;
-
-            public override void Execute(SimulationBase sim)
-            {
-                try
-                {
-                    Run((Sim.Simulation)sim);
-                }
-                catch (Exception e)
-                {
-                    Failure = e;
-                }
-                Executed = true;
-            }
-
-            protected abstract void Run(Sim.Simulation sim);
-
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-
-            protected override int OnGetChecksum() => 0;
-
-            protected override void OnWrite(BinaryStreamWriter writer)
-            {
-            }
-
-            protected override void OnRead(BinaryStreamReader reader)
-            {
-            }
-        }
-
         private static T Prepare<T>(T processor) where T : SimProcessorBase
         {
             ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());
@@ -72,14 +29,12 @@ namespace Carbon.Simulation.Tests
         {
             try
             {
-                Assert.True(host.Controller.ScheduleCommand(probe));
-                Assert.True(host.WaitUntil(() => probe.Executed, TimeSpan.FromSeconds(10)));
+                SessionSteps.Run(host, probe);
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
-            Assert.Null(probe.Failure);
         }
 
         // A team of two stays active while one commander is left and is eliminated with the second.
@@ -126,7 +81,7 @@ namespace Carbon.Simulation.Tests
         public void TeamIsEliminatedWhenItsLastCommanderIs()
         {
             var probe = new TeamProbe();
-            Run(PlayerCommandsTests.StartSession(), probe);
+            Run(SessionSteps.StartSession(), probe);
 
             Assert.Equal(ParticipationStatus.Active, probe.AfterFirst);
             Assert.Equal(ParticipationStatus.Eliminated, probe.AfterSecond);
@@ -180,7 +135,7 @@ namespace Carbon.Simulation.Tests
             data.Add(JsonNode.Parse(@"{ ""type"": ""CommanderRelationAttributes"", ""id"": 1000, ""name"": ""P5 hostile when attacked"", ""HostileWhenAttacked"": true }"));
             data.Add(JsonNode.Parse(@"{ ""type"": ""EntityBlueprint"", ""id"": 1001, ""name"": ""P5 commander"", ""ElementsArray"": [1000] }"));
             File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            ExampleHost host = PlayerCommandsTests.StartSession(folder);
+            ExampleHost host = SessionSteps.StartSession(folder);
             Directory.Delete(folder, true);
 
             var probe = new RelationProbe { HostileWhenAttackedBlueprint = host.Database.GetObject<EntityBlueprint>("P5 commander") };

@@ -15,41 +15,8 @@ namespace Carbon.Simulation.Tests
     [Collection(nameof(StartProcessorsTests))]
     public class P6ProcessorTests
     {
-        // Runs its step on the simulation's thread on the frame it is scheduled for.
-        private sealed class StepCommand : SimCommandBase<StepCommand>
-        {
-            public Action<Sim.Simulation> Step;
-            public volatile bool Executed;
-
-            public override void Execute(SimulationBase sim)
-            {
-                Step((Sim.Simulation)sim);
-                Executed = true;
-            }
-
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-
-            protected override int OnGetChecksum() => 0;
-
-            protected override void OnWrite(BinaryStreamWriter writer)
-            {
-            }
-
-            protected override void OnRead(BinaryStreamReader reader)
-            {
-            }
-        }
-
-        private static void Run(ExampleHost host, Action<Sim.Simulation> step)
-        {
-            var command = new StepCommand { Step = step };
-            Assert.True(host.Controller.ScheduleCommand(command));
-            Assert.True(host.WaitUntil(() => command.Executed, TimeSpan.FromSeconds(10)));
-            uint frame = host.Frames.LastProcessedSimFrame.Absolute;
-            Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute > frame, TimeSpan.FromSeconds(10)));
-        }
+        // Each step waits until its frame is fully processed.
+        private static void Run(ExampleHost host, Action<Sim.Simulation> step) => SessionSteps.Run(host, step, untilNextFrame: true);
 
         [Fact]
         public void EntityTrackerTracksACommandersEntitiesByBlueprintOnceAndIgnoresUnownedOnes()

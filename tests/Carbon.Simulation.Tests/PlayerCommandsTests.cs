@@ -15,24 +15,6 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class PlayerCommandsTests
     {
-        internal static ExampleHost StartSession(string dataFolder = null)
-        {
-            var host = new ExampleHost(dataFolder ?? System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
-            host.Start();
-            Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= 1, TimeSpan.FromSeconds(10)));
-            return host;
-        }
-
-        internal static void EndSession(ExampleHost host)
-        {
-            host.Controller.ScheduleCommand(new SimCommandEnd());
-            host.WaitUntil(() => host.Controller.ThreadsShouldExitNow, TimeSpan.FromSeconds(10));
-            // The tick thread reads the simulation once more after it signals its exit; a Stop
-            // before that read tears the simulation down under it.
-            System.Threading.Thread.Sleep(50);
-            host.Stop();
-        }
-
 #pragma warning disable 0618
         private static T Issue<T>(ExampleHost host, T command) where T : SimCommandBase
         {
@@ -44,7 +26,7 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void EndGameDeclaresTheWinnerAndTheControllerPausesOnTheFlushedGameOver()
         {
-            var host = StartSession();
+            var host = SessionSteps.StartSession();
             try
             {
                 var winners = new ConcurrentQueue<Entity<Sim>>();
@@ -73,14 +55,14 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 
         [Fact]
         public void KillEntityRequestsTheKillOfEachLivingEntityByItsOwner()
         {
-            var host = StartSession();
+            var host = SessionSteps.StartSession();
             try
             {
                 var requests = new ConcurrentQueue<(Entity<Sim> Victim, Entity<Sim> Killer, Entity<Sim> Commander)>();
@@ -104,14 +86,14 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 
         [Fact]
         public void ChatAndSpacingCommandsPostTheirEventsForTheHost()
         {
-            var host = StartSession();
+            var host = SessionSteps.StartSession();
             try
             {
                 var chats = new ConcurrentQueue<(NetworkPlayerID Sender, string Text)>();
@@ -130,14 +112,14 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 
         [Fact]
         public void InternalSlotSwapPostsTheSwapOfSlotZeroToTheHighlightedSlot()
         {
-            var host = StartSession();
+            var host = SessionSteps.StartSession();
             try
             {
                 var swaps = new ConcurrentQueue<(int Old, int New)>();
@@ -150,7 +132,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 #pragma warning restore 0618

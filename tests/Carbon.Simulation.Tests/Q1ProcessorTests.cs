@@ -17,49 +17,6 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class Q1ProcessorTests
     {
-        private sealed class NoRecord : IConsistencyRecord
-        {
-            public void BeginSection(Name sectionName) { }
-            public void EndSection(Name sectionName) { }
-            public void AddElement(Name name, int value) { }
-            public void NoOp(Name name) { }
-        }
-
-        private abstract class ProbeCommand : SimCommandBase<ProbeCommand>
-        {
-            public volatile bool Executed;
-            public Exception Failure;
-
-            public override void Execute(SimulationBase sim)
-            {
-                try
-                {
-                    Run((Sim.Simulation)sim);
-                }
-                catch (Exception e)
-                {
-                    Failure = e;
-                }
-                Executed = true;
-            }
-
-            protected abstract void Run(Sim.Simulation sim);
-
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-
-            protected override int OnGetChecksum() => 0;
-
-            protected override void OnWrite(BinaryStreamWriter writer)
-            {
-            }
-
-            protected override void OnRead(BinaryStreamReader reader)
-            {
-            }
-        }
-
         // A team of two commanders with the commander and team processors bound to its team map.
         private abstract class TeamProbe : ProbeCommand
         {
@@ -105,21 +62,6 @@ namespace Carbon.Simulation.Tests
             protected abstract void Drive(Sim.Simulation sim);
         }
 
-        private static void Run(ProbeCommand probe)
-        {
-            ExampleHost host = PlayerCommandsTests.StartSession();
-            try
-            {
-                Assert.True(host.Controller.ScheduleCommand(probe));
-                Assert.True(host.WaitUntil(() => probe.Executed, TimeSpan.FromSeconds(10)));
-            }
-            finally
-            {
-                PlayerCommandsTests.EndSession(host);
-            }
-            Assert.Null(probe.Failure);
-        }
-
         // The first commander holds two flagships and loses them one by one.
         private sealed class FlagshipProbe : TeamProbe
         {
@@ -152,7 +94,7 @@ namespace Carbon.Simulation.Tests
         public void CommanderIsEliminatedWhenItLosesItsLastFlagship()
         {
             var probe = new FlagshipProbe();
-            Run(probe);
+            SessionSteps.RunInSession(probe);
 
             Assert.True(probe.RemovedFirst);
             Assert.Equal(ParticipationStatus.Active, probe.CommanderAfterFirst);
@@ -180,7 +122,7 @@ namespace Carbon.Simulation.Tests
         public void VictoryEliminatesTheRemainingCommandersAndTheirTeam()
         {
             var probe = new GameOverProbe();
-            Run(probe);
+            SessionSteps.RunInSession(probe);
 
             Assert.Equal(0, probe.ActiveAfter);
             Assert.Equal(ParticipationStatus.Eliminated, probe.TeamAfter);

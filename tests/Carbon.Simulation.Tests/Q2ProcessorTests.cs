@@ -20,40 +20,17 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class Q2ProcessorTests
     {
-        private sealed class NoRecord : IConsistencyRecord
-        {
-            public void BeginSection(Name sectionName) { }
-            public void EndSection(Name sectionName) { }
-            public void AddElement(Name name, int value) { }
-            public void NoOp(Name name) { }
-        }
-
         // An entity whose modes list SetUp (with an action on enter) but not TearingDown is asked
         // into SetUp twice, then into TearingDown.
-        private sealed class ModeProbe : SimCommandBase<ModeProbe>
+        private sealed class ModeProbe : ProbeCommand
         {
-            public volatile bool Executed;
-            public Exception Failure;
             public IFrameController Frames;
             public ActionProviderBase OnEnterSetUp;
             public readonly List<string> Seen = new List<string>();
             public EntityMode ModeAfterSetUp;
             public EntityMode ModeAfterTearingDown;
 
-            public override void Execute(SimulationBase simulation)
-            {
-                try
-                {
-                    Run((Sim.Simulation)simulation);
-                }
-                catch (Exception e)
-                {
-                    Failure = e;
-                }
-                Executed = true;
-            }
-
-            private void Run(Sim.Simulation sim)
+            protected override void Run(Sim.Simulation sim)
             {
                 var attributes = new EntityModeAttributes();
                 attributes.EntityModeCollection.Add(new ModeAttributes { ModeID = EntityMode.SetUp, ActionOnEnter = Reference.CreateEntityReference(OnEnterSetUp) });
@@ -88,20 +65,6 @@ namespace Carbon.Simulation.Tests
                     processor.OnShutdown(sim);
                 }
             }
-
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-
-            protected override int OnGetChecksum() => 0;
-
-            protected override void OnWrite(BinaryStreamWriter writer)
-            {
-            }
-
-            protected override void OnRead(BinaryStreamReader reader)
-            {
-            }
         }
 
         // Entering a listed mode runs its action and raises the enter event; asking for the current
@@ -109,19 +72,17 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void ModeRequestsRaiseEventsOnlyForListedModesAndRunTheEnterAction()
         {
-            ExampleHost host = PlayerCommandsTests.StartSession();
+            ExampleHost host = SessionSteps.StartSession();
             var probe = new ModeProbe { Frames = host.Frames, OnEnterSetUp = new WaitActionProvider() };
             try
             {
-                Assert.True(host.Controller.ScheduleCommand(probe));
-                Assert.True(host.WaitUntil(() => probe.Executed, TimeSpan.FromSeconds(10)));
+                SessionSteps.Run(host, probe);
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
 
-            Assert.Null(probe.Failure);
             Assert.Equal(EntityMode.SetUp, probe.ModeAfterSetUp);
             Assert.Equal(EntityMode.TearingDown, probe.ModeAfterTearingDown);
             Assert.Equal(new[] { "action", "entered SetUp", "exited SetUp" }, probe.Seen);

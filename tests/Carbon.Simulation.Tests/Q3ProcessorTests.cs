@@ -18,51 +18,10 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class Q3ProcessorTests
     {
-        private sealed class NoRecord : IConsistencyRecord
-        {
-            public void BeginSection(Name sectionName) { }
-            public void EndSection(Name sectionName) { }
-            public void AddElement(Name name, int value) { }
-            public void NoOp(Name name) { }
-        }
-
-        private sealed class RunCommand : SimCommandBase<RunCommand>
-        {
-            public Action<Sim.Simulation> Step;
-            public Exception Failure;
-            public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
-
-            public override void Execute(SimulationBase sim)
-            {
-                try
-                {
-                    Step((Sim.Simulation)sim);
-                }
-                catch (Exception e)
-                {
-                    Failure = e;
-                }
-                Done.Set();
-            }
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-            protected override int OnGetChecksum() => 0;
-            protected override void OnWrite(BinaryStreamWriter writer) { }
-            protected override void OnRead(BinaryStreamReader reader) { }
-        }
-
-        private static void Run(ExampleHost host, Action<Sim.Simulation> step)
-        {
-            var command = new RunCommand { Step = step };
-            Assert.True(host.Controller.ScheduleCommand(command));
-            Assert.True(command.Done.Wait(TimeSpan.FromSeconds(10)));
-            Assert.Null(command.Failure);
-        }
-
         [Fact]
         public void StartedTimersOfAnEntityGainOneTickPerStep()
         {
-            ExampleHost host = PlayerCommandsTests.StartSession();
+            ExampleHost host = SessionSteps.StartSession();
             try
             {
                 Timer moving = null;
@@ -70,7 +29,7 @@ namespace Carbon.Simulation.Tests
                 Real tick = Real.Zero;
                 Real startTime = Real.Zero;
                 TimerProcessor processor = null;
-                Run(host, sim =>
+                SessionSteps.Run(host, sim =>
                 {
                     tick = sim.Settings.DeltaTime;
 
@@ -98,7 +57,7 @@ namespace Carbon.Simulation.Tests
                     }
                 });
 
-                Run(host, sim =>
+                SessionSteps.Run(host, sim =>
                 {
                     try
                     {
@@ -115,7 +74,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
     }

@@ -20,23 +20,6 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class Q5ProcessorTests
     {
-        private sealed class RunCommand : SimCommandBase<RunCommand>
-        {
-            public Action<Sim.Simulation> Step;
-            public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
-
-            public override void Execute(SimulationBase sim)
-            {
-                Step((Sim.Simulation)sim);
-                Done.Set();
-            }
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-            protected override int OnGetChecksum() => 0;
-            protected override void OnWrite(BinaryStreamWriter writer) { }
-            protected override void OnRead(BinaryStreamReader reader) { }
-        }
-
         // Notes which entity's context each tick was given, and how often results were flushed.
         private sealed class Log : INodeResultConsumer<AIContext>
         {
@@ -62,30 +45,12 @@ namespace Carbon.Simulation.Tests
             }
         }
 
-        private static void RunInSession(Action<Sim.Simulation> step)
-        {
-            var host = new ExampleHost(System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
-            host.Start();
-            try
-            {
-                var command = new RunCommand { Step = step };
-                host.Controller.ScheduleCommand(command);
-                Assert.True(command.Done.Wait(TimeSpan.FromSeconds(10)));
-            }
-            finally
-            {
-                host.Controller.ScheduleCommand(new SimCommandEnd());
-                host.WaitUntil(() => host.Controller.ThreadsShouldExitNow, TimeSpan.FromSeconds(10));
-                host.Stop();
-            }
-        }
-
         [Fact]
         public void EachEntityWithATreeTicksItWithItsOwnContextAndTheResultsAreFlushed()
         {
             var log = new Log();
             string[] seen = null;
-            RunInSession(sim =>
+            SessionSteps.RunInSession(firstFrame: 0, step: sim =>
             {
                 var processor = new BehaviourTreeProcessor();
                 ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());

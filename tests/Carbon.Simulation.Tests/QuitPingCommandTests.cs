@@ -36,7 +36,7 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void PlayerQuitPostsTheQuitOfTheIssuingCommander()
         {
-            var host = PlayerCommandsTests.StartSession();
+            var host = SessionSteps.StartSession();
             try
             {
                 var quits = new ConcurrentQueue<Entity<Sim>>();
@@ -49,14 +49,14 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 
         [Fact]
         public void BroadcastMapPingPostsThePingOfItsTypeAtItsPositionForTheOwner()
         {
-            var host = PlayerCommandsTests.StartSession();
+            var host = SessionSteps.StartSession();
             try
             {
                 var pings = new ConcurrentQueue<(Entity<Sim> Commander, MapPingType Type, Vector3 At)>();
@@ -72,7 +72,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 

@@ -21,37 +21,14 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class S1ProcessorTests
     {
-        private sealed class NoRecord : IConsistencyRecord
-        {
-            public void BeginSection(Name sectionName) { }
-            public void EndSection(Name sectionName) { }
-            public void AddElement(Name name, int value) { }
-            public void NoOp(Name name) { }
-        }
-
         // A unit whose blueprint carries an inventory loadout of gold (start 25, maximum 100) is
         // initialized, then 10 gold is removed through its transaction queue and a step runs.
-        private sealed class StoreProbe : SimCommandBase<StoreProbe>
+        private sealed class StoreProbe : ProbeCommand
         {
-            public volatile bool Executed;
-            public Exception Failure;
             public Real StartingAmount;
             public Real AmountAfterRemove;
 
-            public override void Execute(SimulationBase simulation)
-            {
-                try
-                {
-                    Run((Sim.Simulation)simulation);
-                }
-                catch (Exception e)
-                {
-                    Failure = e;
-                }
-                Executed = true;
-            }
-
-            private void Run(Sim.Simulation sim)
+            protected override void Run(Sim.Simulation sim)
             {
                 var gold = new InventoryAttributes { DisplayName = "s1-gold" };
                 var loadout = new InventoryLoadoutAttributes { Inventories = new InventoryCapacityCollection() };
@@ -97,38 +74,22 @@ namespace Carbon.Simulation.Tests
                     }
                 }
             }
-
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-
-            protected override int OnGetChecksum() => 0;
-
-            protected override void OnWrite(BinaryStreamWriter writer)
-            {
-            }
-
-            protected override void OnRead(BinaryStreamReader reader)
-            {
-            }
         }
 
         [Fact]
         public void LoadoutInventoriesStartWithTheirAmountsAndQueuedTransactionsApply()
         {
-            ExampleHost host = PlayerCommandsTests.StartSession();
+            ExampleHost host = SessionSteps.StartSession();
             var probe = new StoreProbe();
             try
             {
-                Assert.True(host.Controller.ScheduleCommand(probe));
-                Assert.True(host.WaitUntil(() => probe.Executed, TimeSpan.FromSeconds(10)));
+                SessionSteps.Run(host, probe);
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
 
-            Assert.Null(probe.Failure);
             Assert.Equal((Real)25, probe.StartingAmount);
             Assert.Equal((Real)15, probe.AmountAfterRemove);
         }

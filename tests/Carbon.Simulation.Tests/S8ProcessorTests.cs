@@ -20,39 +20,6 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class S8ProcessorTests
     {
-        private sealed class NoRecord : IConsistencyRecord
-        {
-            public void BeginSection(Name sectionName) { }
-            public void EndSection(Name sectionName) { }
-            public void AddElement(Name name, int value) { }
-            public void NoOp(Name name) { }
-        }
-
-        private sealed class RunCommand : SimCommandBase<RunCommand>
-        {
-            public Action<Sim.Simulation> Step;
-            public Exception Failure;
-            public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
-
-            public override void Execute(SimulationBase sim)
-            {
-                try
-                {
-                    Step((Sim.Simulation)sim);
-                }
-                catch (Exception e)
-                {
-                    Failure = e;
-                }
-                Done.Set();
-            }
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-            protected override int OnGetChecksum() => 0;
-            protected override void OnWrite(BinaryStreamWriter writer) { }
-            protected override void OnRead(BinaryStreamReader reader) { }
-        }
-
         [Fact]
         public void AnEnteringCommanderCapturesAnIdlePointAndTheTransitionIsBroadcastOnce()
         {
@@ -65,7 +32,7 @@ namespace Carbon.Simulation.Tests
             Entity<Sim> commander = null;
             try
             {
-                var command = new RunCommand
+                var command = new StepCommand
                 {
                     Step = sim =>
                     {

@@ -45,7 +45,7 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void ExecuteScriptPostsItsScriptForTheScriptHostAndRefusesAPlayerOwner()
         {
-            var host = PlayerCommandsTests.StartSession();
+            var host = SessionSteps.StartSession();
             try
             {
                 var scripts = new ConcurrentQueue<(string Script, string Source)>();
@@ -64,14 +64,14 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 
         [Fact]
         public void RequestCompleteNISPlaybackPostsTheOwnersCompletionAndSkip()
         {
-            var host = PlayerCommandsTests.StartSession();
+            var host = SessionSteps.StartSession();
             try
             {
                 var requests = new ConcurrentQueue<(Entity<Sim> Commander, bool Skipped)>();
@@ -90,7 +90,7 @@ namespace Carbon.Simulation.Tests
             }
             finally
             {
-                PlayerCommandsTests.EndSession(host);
+                SessionSteps.EndSession(host);
             }
         }
 
