@@ -46,40 +46,24 @@ namespace Carbon.Simulation.Tests
                     var modifications = new List<(Entity<Sim> Subject, RegistryModification Modification)>();
                     sim.AddHandler<EntityRegistryModifiedEvent<Sim>>(ev => modifications.Add((ev.RegistrySubject, ev.Modification)));
 
-                    // The session does not run the processor yet (the lead joins it); then this
-                    // test runs one of its own over the simulation.
-                    EntityRegistryProcessor processor = null;
-                    if (!sim.ComponentPools.TryGetPool(out Carbon.Core.Pooling.StackPool<EntityRegistryCollection<Sim>> _))
-                    {
-                        processor = new EntityRegistryProcessor();
-                        ((IUse<RequirementValidator<Sim>>)processor).Bind(new SimRequirementValidator());
-                        processor.OnInitialize(sim);
-                    }
                     owner.AttachComponent(EntityRegistryCollection<Sim>.Reserve(new EntityRegistryCollectionAttributes { EntityRegistries = registries }));
-                    try
+                    ModifyEntityRegisterAction.Execute(owner, key, others[0], Carbon.Core.ModificationOperation.Add, sim);
+                    ModifyEntityRegisterAction.Execute(owner, key, others[1], Carbon.Core.ModificationOperation.Add, sim);
+
+                    var context = new ActionContext();
+                    Assert.Equal(ActionResult.Success, RequestRegisteredEntityAction.Execute(owner, key, RequestRegisteredMode.LastInRegistry, ContextEditMode.SetResultToPrincipal, ref context, sim));
+                    Assert.Equal(others[1], context.Principal);
+
+                    ModifyEntityRegisterAction.Execute(owner, key, others[0], Carbon.Core.ModificationOperation.Remove, sim);
+                    Assert.Equal(ActionResult.Failure, RequestRegisteredEntityAction.Execute(owner, key, RequestRegisteredMode.FirstInRegistry, ContextEditMode.SetResultToPrincipal, ref context, sim));
+
+                    Assert.Equal(new[]
                     {
-                        ModifyEntityRegisterAction.Execute(owner, key, others[0], Carbon.Core.ModificationOperation.Add, sim);
-                        ModifyEntityRegisterAction.Execute(owner, key, others[1], Carbon.Core.ModificationOperation.Add, sim);
-
-                        var context = new ActionContext();
-                        Assert.Equal(ActionResult.Success, RequestRegisteredEntityAction.Execute(owner, key, RequestRegisteredMode.LastInRegistry, ContextEditMode.SetResultToPrincipal, ref context, sim));
-                        Assert.Equal(others[1], context.Principal);
-
-                        ModifyEntityRegisterAction.Execute(owner, key, others[0], Carbon.Core.ModificationOperation.Remove, sim);
-                        Assert.Equal(ActionResult.Failure, RequestRegisteredEntityAction.Execute(owner, key, RequestRegisteredMode.FirstInRegistry, ContextEditMode.SetResultToPrincipal, ref context, sim));
-
-                        Assert.Equal(new[]
-                        {
-                            (others[0], RegistryModification.Registered),
-                            (others[1], RegistryModification.Registered),
-                            (others[1], RegistryModification.Deregistered),
-                            (others[0], RegistryModification.Deregistered),
-                        }, modifications.ToArray());
-                    }
-                    finally
-                    {
-                        processor?.OnShutdown(sim);
-                    }
+                        (others[0], RegistryModification.Registered),
+                        (others[1], RegistryModification.Registered),
+                        (others[1], RegistryModification.Deregistered),
+                        (others[0], RegistryModification.Deregistered),
+                    }, modifications.ToArray());
                 });
             }
             finally

@@ -28,19 +28,9 @@ namespace Carbon.Simulation.Tests
                 Timer attacking = null;
                 Real tick = Real.Zero;
                 Real startTime = Real.Zero;
-                TimerProcessor processor = null;
                 SessionSteps.Run(host, sim =>
                 {
                     tick = sim.Settings.DeltaTime;
-
-                    // The session does not run the processor yet (the lead joins it); then this
-                    // test runs one of its own over the simulation.
-                    if (!sim.ComponentPools.TryGetPool(out Carbon.Core.Pooling.StackPool<TimerComponent<Sim>> _))
-                    {
-                        processor = new TimerProcessor();
-                        ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());
-                        processor.OnInitialize(sim);
-                    }
 
                     Entity<Sim> commander = host.Controller.LocalSimCommander;
                     TimerComponent<Sim> timers = TimerHelper<Sim>.GetOrAddTimerComponent(commander);
@@ -48,28 +38,14 @@ namespace Carbon.Simulation.Tests
                     attacking = TimerHelper<Sim>.ReserveAndRegisterTimer(commander, timers, TimerType.TimeAttacking);
                     moving.Start();
                     startTime = moving.Time;
-
-                    if (processor != null)
-                    {
-                        processor.Process(sim, new NoRecord());
-                        processor.Process(sim, new NoRecord());
-                        Assert.Equal(tick + tick, moving.Time);
-                    }
                 });
 
                 SessionSteps.Run(host, sim =>
                 {
-                    try
-                    {
-                        // Joined, the session's own steps have advanced it by whole ticks since.
-                        Assert.True(moving.Time > startTime);
-                        Assert.Equal(Real.Zero, moving.Time % tick);
-                        Assert.Equal(Real.Zero, attacking.Time);
-                    }
-                    finally
-                    {
-                        processor?.OnShutdown(sim);
-                    }
+                    // The session's own steps have advanced it by whole ticks since.
+                    Assert.True(moving.Time > startTime);
+                    Assert.Equal(Real.Zero, moving.Time % tick);
+                    Assert.Equal(Real.Zero, attacking.Time);
                 });
             }
             finally

@@ -40,8 +40,7 @@ namespace Carbon.Simulation.Tests
                     CapacityHardCap = 100,
                 });
 
-                // The session's own StoreProcessor is used once the simulation joins it; until
-                // then the test brings its own.
+                // The session's own StoreProcessor applies the queued transaction.
                 var joined = (Collection<Processor<Sim, SimCreationPayload>>)typeof(Sim.Simulation)
                     .GetField("mProcessors", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sim);
                 StoreProcessor processor = null;
@@ -49,30 +48,14 @@ namespace Carbon.Simulation.Tests
                 {
                     processor = joined[i] as StoreProcessor ?? processor;
                 }
-                bool own = processor == null;
-                if (own)
-                {
-                    processor = new StoreProcessor();
-                    ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());
-                    processor.OnInitialize(sim);
-                }
-                try
-                {
-                    Entity<Sim> unit = sim.MakeEntity("s1-unit");
-                    StoreInitializer<Sim>.CreateInitializer(sim)(unit, loadout, null);
-                    StartingAmount = StoreHelper<Sim>.GetInventoryForEntity(unit, gold).CurrentAmount;
 
-                    StoreHelper<Sim>.AddTransactionToInventory(unit, new Transaction<Sim>(gold, 10, TransactionOperator.Remove));
-                    processor.Process(sim, new NoRecord());
-                    AmountAfterRemove = StoreHelper<Sim>.GetInventoryForEntity(unit, gold).CurrentAmount;
-                }
-                finally
-                {
-                    if (own)
-                    {
-                        processor.OnShutdown(sim);
-                    }
-                }
+                Entity<Sim> unit = sim.MakeEntity("s1-unit");
+                StoreInitializer<Sim>.CreateInitializer(sim)(unit, loadout, null);
+                StartingAmount = StoreHelper<Sim>.GetInventoryForEntity(unit, gold).CurrentAmount;
+
+                StoreHelper<Sim>.AddTransactionToInventory(unit, new Transaction<Sim>(gold, 10, TransactionOperator.Remove));
+                processor.Process(sim, new NoRecord());
+                AmountAfterRemove = StoreHelper<Sim>.GetInventoryForEntity(unit, gold).CurrentAmount;
             }
         }
 
