@@ -1,5 +1,6 @@
-// Stands in for the absent engine: a grid of items by position; occupants (upsert, neighbours in insertion
-// order) and square cells (insert, query cell by cell) are the two ways callers use it.
+// Stands in for the absent engine: a grid of square cells that finds the items near a point. Callers insert
+// (or upsert) items with their positions and query a circle; results come cell by cell in a fixed order, each
+// cell in insertion order.
 using System.Collections.Generic;
 using Carbon.Core.Numerics.Q64;
 
@@ -7,8 +8,7 @@ namespace Carbon.Core.Collections
 {
     public class SpatialGrid<T>
     {
-        private readonly Collection<T> mOccupants;
-        private readonly Collection<Vector2> mPositions;
+        private readonly Dictionary<(long, long), List<(T Item, Vector2 Position)>> mCells = new Dictionary<(long, long), List<(T Item, Vector2 Position)>>();
 
         public SpatialGrid()
             : this(Real.One, 0)
@@ -18,45 +18,9 @@ namespace Carbon.Core.Collections
         public SpatialGrid(Real cellCapacityCoefficient, int cellInitialCapacity)
         {
             CellCapacityCoefficient = cellCapacityCoefficient;
-            mOccupants = new Collection<T>(cellInitialCapacity);
-            mPositions = new Collection<Vector2>(cellInitialCapacity);
         }
 
         public Real CellCapacityCoefficient { get; }
-
-        public void BusyClearAll()
-        {
-            mOccupants.Clear();
-            mPositions.Clear();
-        }
-
-        public void UpsertOccupant(T occupant, Vector2 position)
-        {
-            var index = mOccupants.IndexOf(occupant);
-            if (index < 0)
-            {
-                mOccupants.Add(occupant);
-                mPositions.Add(position);
-                return;
-            }
-
-            mPositions[index] = position;
-        }
-
-        // Occupants inside the circle, in insertion order; the querying item itself is included.
-        public void FindEligibleNeighbors(T occupant, Circle circle, Collection<T> neighbors)
-        {
-            var sqrRadius = circle.Radius * circle.Radius;
-            for (int i = 0; i < mOccupants.Count; i++)
-            {
-                if ((mPositions[i] - circle.Center).SqrMagnitude <= sqrRadius)
-                {
-                    neighbors.Add(mOccupants[i]);
-                }
-            }
-        }
-
-        private readonly Dictionary<(long, long), List<(T Item, Vector2 Position)>> mCells = new Dictionary<(long, long), List<(T Item, Vector2 Position)>>();
 
         public Real CellWidth { get; set; } = Real.One;
 
@@ -67,6 +31,8 @@ namespace Carbon.Core.Collections
                 cell.Clear();
             }
         }
+
+        public void BusyClearAll() => Clear();
 
         public void Insert(T item, Vector2 position)
         {
@@ -80,11 +46,32 @@ namespace Carbon.Core.Collections
             cell.Add((item, position));
         }
 
-        // Clears the results, then adds every item within the radius of the centre, cell by cell in
-        // a fixed order, each cell in insertion order.
+        // Moves an item already in the grid to its new position, or inserts it.
+        public void UpsertOccupant(T occupant, Vector2 position)
+        {
+            foreach (var cell in mCells.Values)
+            {
+                cell.RemoveAll(entry => EqualityComparer<T>.Default.Equals(entry.Item, occupant));
+            }
+
+            Insert(occupant, position);
+        }
+
+        // Occupants inside the circle, added to the neighbours; the querying item itself is included.
+        public void FindEligibleNeighbors(T occupant, Circle circle, Collection<T> neighbors)
+        {
+            Collect(neighbors, circle.Center, circle.Radius);
+        }
+
+        // Clears the results, then adds every item within the radius of the centre.
         public void Query(Collection<T> results, Vector2 center, Real radius)
         {
             results.Clear();
+            Collect(results, center, radius);
+        }
+
+        private void Collect(Collection<T> results, Vector2 center, Real radius)
+        {
             var radiusSquared = radius * radius;
             for (var x = CellOf(center.X - radius); x <= CellOf(center.X + radius); ++x)
             {
