@@ -8,7 +8,10 @@ using Carbon.Core.Events;
 using Carbon.Core.Logging;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Pooling;
+using Carbon.Core.Delegates;
+using Carbon.Core.Map;
 using Carbon.Core.Services;
+using Carbon.Core.Utility.Profiler;
 using Carbon.Simulation.Data;
 using Carbon.Attributes;
 
@@ -18,7 +21,7 @@ namespace Carbon.Simulation
     /// Drives every entity's ability state machine each fixed step. It also applies queued add and
     /// remove requests, tech changes, autocast settings and cast triggers.
     /// </summary>
-    public sealed class AbilitiesProcessor : SimProcessorBase, IActionTriggerer<AbilityActionTriggerContext, AbilityActionTriggerParameters>, IUse<GameAttributes>, IUse<PoolConfigProvider>
+    public sealed class AbilitiesProcessor : SimProcessorBase, IActionTriggerer<AbilityActionTriggerContext, AbilityActionTriggerParameters>, IUse<GameAttributes>, IUse<PoolConfigProvider>, IUse<RequirementValidator<Sim>>, IUse<RTSGameMap>, IUse<DebugDraw>
     {
         private static readonly Name sModifiedTechLabel = "AbilitiesProcessor.ModifiedTech";
         private static readonly Name sAbilityStateLabel = "Ability.StateIsStale";
@@ -27,13 +30,24 @@ namespace Carbon.Simulation
 
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
         private Real mDeltaTime;
-        private SimRequirementValidator mRequirementValidator;
+        private RequirementValidator<Sim> mRequirementValidator;
+        private RTSGameMap mGameMap;
+        private DebugDraw mDebugDraw;
+        /// <summary>
+        /// The services the abilities' cast actions run with, made once the processor is
+        /// initialized.
+        /// </summary>
+        private ActionDependencies mActionDependencies;
 
         /// <summary>
         /// Techs modified since the last tick; it is cleared after all entities are processed, so
         /// each change is seen for exactly one tick.
         /// </summary>
         private readonly HashSet<TechAttributes> mModifiedTechForTick;
+        /// <summary>
+        /// The techs each tech owner (a commander) has completed, as the tech events report them.
+        /// </summary>
+        private readonly Dictionary<Entity<Sim>, HashSet<TechAttributes>> mCompletedTech;
         /// <summary>
         /// Reused across abilities to avoid allocating during the tick.
         /// </summary>
@@ -56,11 +70,24 @@ namespace Carbon.Simulation
 
         private PoolManager mAbilityStatePools;
 
-        private readonly System.Action<Entity<Sim>, IConsistencyRecord> mProcessTechRequirementsDelegate;
         private readonly System.Action<Entity<Sim>, IConsistencyRecord> mProcessAbilitiesDelegate;
 
         private GameAttributes mGameAttributes;
         private PoolConfigProvider mPoolConfigProvider;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AbilitiesProcessor()
+            : base(SimProfilerCategory.Abilities, nameof(AbilitiesProcessor))
+        {
+            mModifiedTechForTick = new HashSet<TechAttributes>();
+            mCompletedTech = new Dictionary<Entity<Sim>, HashSet<TechAttributes>>();
+            mTechScratchpad = new Collection<TechAttributes>();
+            mActionTriggerContextPool = new StackPool<AbilityActionTriggerContext>(kActionTriggerContextPoolSize, kActionTriggerContextPoolGrowth);
+            mStateTransitions = new Collection<GroupAbilityStateTransitionEvent.AbilityStateTransition>();
+            mAbilityFaceTargetsToReset = new Collection<Entity<Sim>>(kAbilityFaceTargetsToResetCapacity);
+            mAbilityModificationRequests = new Collection<AbilityModificationRequest>(kRequestsPerTick);
+            mProcessAbilitiesDelegate = ProcessAbilities;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<GameAttributes>.Bind(GameAttributes service)
@@ -94,45 +121,118 @@ namespace Carbon.Simulation
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Bind(RequirementValidator<Sim> service)
+        {
+            mRequirementValidator = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Unbind(RequirementValidator<Sim> service)
+        {
+            if (mRequirementValidator == service)
+            {
+                mRequirementValidator = null;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RTSGameMap>.Bind(RTSGameMap service)
+        {
+            mGameMap = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RTSGameMap>.Unbind(RTSGameMap service)
+        {
+            if (mGameMap == service)
+            {
+                mGameMap = null;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<DebugDraw>.Bind(DebugDraw service)
+        {
+            mDebugDraw = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<DebugDraw>.Unbind(DebugDraw service)
+        {
+            if (mDebugDraw == service)
+            {
+                mDebugDraw = null;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             mEntityProcess = entityProcess;
-            mDeltaTime = entityProcess.DeltaTime;
+            mDeltaTime = ((SimulationBase)entityProcess).Settings.DeltaTime;
+            AbilityCollectionComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
 
-            // Cooldown states are pooled per instance; idle is a static singleton, so it gets a
-            // static pool entry instead.
+            // Cast, activated, cooldown and uninitialized states are pooled per instance; idle is
+            // a static singleton, so it gets a static pool entry instead.
+            mAbilityStatePools = new PoolManager(mPoolConfigProvider.PoolConfig);
+            PoolConfigProvider.AddComponentPoolIfNeeded(mAbilityStatePools, typeof(UninitializedAbilityState));
+            PoolConfigProvider.AddComponentPoolIfNeeded(mAbilityStatePools, typeof(CastAbilityState));
+            PoolConfigProvider.AddComponentPoolIfNeeded(mAbilityStatePools, typeof(ActivatedAbilityState));
             PoolConfigProvider.AddComponentPoolIfNeeded(mAbilityStatePools, typeof(CooldownAbilityState));
             PoolConfigProvider.AddStaticPoolIfNeeded(mAbilityStatePools, typeof(IdleAbilityState));
 
-            // Only the Finalize stage is subscribed, and that is where all abilities are torn
-            // down.
-            EventBroadcaster.Connect<EntityLifetimeStageEvent<Sim>>(nameof(EntityLifetimeStageEvent<Sim>.Stage), EntityLifetimeStage.Finalize, EntityLifetimeStageEventHandler);
-            EventBroadcaster.Connect<TechModifiedEvent<Sim>>(TechTreeProcessor.sTechModifiedEventLabel, EventTarget.World, OnTechModifiedEvent);
-            EventBroadcaster.Connect<ActionThreadTerminatedEvent>(ActionThreadTerminatedEvent.ChannelId, EventTarget.World, ActionThreadTerminatedEventHandler);
-            EventBroadcaster.Connect<CastAbilityEvent>(CastAbilityEvent.ChannelId, EventTarget.World, CastAbilityEventHandler);
-            // This filter accepts only events whose process entity matches the event's entity.
-            EventBroadcaster.Connect<AbilityCollectionComponentAttachedEvent>(nameof(AbilityCollectionComponentAttachedEvent.EntityId), (aEntityProcess, entity) => aEntityProcess.EntityId == entity.Id, OnAbilityCollectionComponentAttached);
-            EventBroadcaster.Connect<ModifyAbilityCollectionRequestEvent>(ModifyAbilityCollectionRequestEvent.ChannelId, EventTarget.World, ModifyAbilityCollectionRequestEventHandler);
-            EventBroadcaster.Connect<ResetAbilityFaceTargetRequestEvent>(ResetAbilityFaceTargetRequestEvent.ChannelId, EventTarget.World, ResetAbilityFaceTargetRequestEventHandler);
-            EventBroadcaster.Connect<SetAbilityAutocastStateEvent>(SetAbilityAutocastStateEvent.ChannelId, EventTarget.World, SetAbilityAutocastStateEventHandler);
+            AbilitySimHelpers.Initialize(mRequirementValidator);
+
+            var simulation = (SimulationBase)entityProcess;
+            mActionDependencies = new ActionDependencies(mGameAttributes, mDeltaTime, simulation.SimRNG, entityProcess, mGameMap,
+                                                         mRequirementValidator, mProfiler, mDebugDraw, new DelegatePoolService());
+
+            // Of the lifetime stages only Shutdown is acted on, and that is where all abilities
+            // are torn down.
+            entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            entityProcess.AddHandler<TechModifiedEvent<Sim>>(OnTechModifiedEvent);
+            entityProcess.AddHandler<CastAbilityEvent>(CastAbilityEventHandler);
+            entityProcess.AddHandler<AbilityCollectionComponentAttachedEvent>(OnAbilityCollectionComponentAttached);
+            entityProcess.AddHandler<ModifyAbilityCollectionRequestEvent>(ModifyAbilityCollectionRequestEventHandler);
+            entityProcess.AddHandler<ResetAbilityFaceTargetRequestEvent>(ResetAbilityFaceTargetRequestEventHandler);
+            entityProcess.AddHandler<SetAbilityAutocastStateEvent>(SetAbilityAutocastStateEventHandler);
+            entityProcess.AddHandler<AbilityOrderTransitionEvent>(AbilityOrderTransitionEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
+            entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            entityProcess.RemoveHandler<TechModifiedEvent<Sim>>(OnTechModifiedEvent);
+            entityProcess.RemoveHandler<CastAbilityEvent>(CastAbilityEventHandler);
+            entityProcess.RemoveHandler<AbilityCollectionComponentAttachedEvent>(OnAbilityCollectionComponentAttached);
+            entityProcess.RemoveHandler<ModifyAbilityCollectionRequestEvent>(ModifyAbilityCollectionRequestEventHandler);
+            entityProcess.RemoveHandler<ResetAbilityFaceTargetRequestEvent>(ResetAbilityFaceTargetRequestEventHandler);
+            entityProcess.RemoveHandler<SetAbilityAutocastStateEvent>(SetAbilityAutocastStateEventHandler);
+            entityProcess.RemoveHandler<AbilityOrderTransitionEvent>(AbilityOrderTransitionEventHandler);
+
+            mAbilityModificationRequests.Clear();
+            mAbilityFaceTargetsToReset.Clear();
+            mModifiedTechForTick.Clear();
+            mCompletedTech.Clear();
+            AbilityCollectionComponent.ShutdownPooledComponentID();
+            AbilitySimHelpers.Shutdown();
+            mAbilityStatePools = null;
+            mActionDependencies = null;
+            mEntityProcess = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            // The loop assumes the first abilityCount entities in Entities are those that have the
-            // component; other entities return early inside.
-            int abilityCount = GetEntityComponentCount<AbilityCollectionComponent>();
-            var entities = mEntityProcess.Entities;
-            for (int i = 0; i < abilityCount; ++i)
+            // Every entity with an ability collection ticks its abilities; others are not visited.
+            foreach (Entity<Sim> entity in entityProcess.EntitySystem.Query().HasAll<AbilityCollectionComponent>())
             {
-                ProcessAbilities(entities.ElementAt(i), consistencyRecord);
+                mProcessAbilitiesDelegate(entity, consistencyRecord);
             }
+
+            // Face-target resets asked for during the tick are done with once it is over.
+            mAbilityFaceTargetsToReset.Clear();
 
             // Cleared only after every entity has had a chance to re-evaluate its tech
             // requirements for this tick.
@@ -225,9 +325,10 @@ namespace Carbon.Simulation
                 bool stillNeedsResolution = false;
                 // Skips the full validation unless at least one modified tech appears in this
                 // ability's requirement list.
+                Reference<TechAttributes>[] requiredTech = ability.Attributes.RequiredTech ?? System.Array.Empty<Reference<TechAttributes>>();
                 foreach (var modifiedTech in mModifiedTechForTick)
                 {
-                    var matchingTech = mRequirementValidator.GetTechAttribute(ability.Attributes.RequiredTechList, modifiedTech.TaxonomyKeyName);
+                    var matchingTech = System.Array.Find(requiredTech, tech => (TechAttributes)tech == modifiedTech);
                     if (matchingTech != null)
                     {
                         stillNeedsResolution = true;
@@ -240,24 +341,22 @@ namespace Carbon.Simulation
                     continue;
                 }
 
-                // The scratchpad is filled with the requirements followed by the entity's techs,
-                // but IsSatisfied below does not receive it.
+                // The scratchpad is filled with the requirements, which must all be completed
+                // techs of the caster's commander.
                 mTechScratchpad.Clear();
-                for (int j = 0; j < ability.Attributes.RequiredTechList.Count; ++j)
+                for (int j = 0; j < requiredTech.Length; ++j)
                 {
-                    mTechScratchpad.Add(ability.Attributes.RequiredTechList[j]);
+                    mTechScratchpad.Add(requiredTech[j]);
                 }
 
-                var techCollectionComponent = entity.GetComponent<TechCollectionComponent>();
-                if (techCollectionComponent != null)
+                mCompletedTech.TryGetValue(CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity), out HashSet<TechAttributes> completedTech);
+                bool techRequirementsMet = true;
+                for (int j = 0; j < mTechScratchpad.Count; ++j)
                 {
-                    for (int j = 0; j < techCollectionComponent.Techs.Count; ++j)
-                    {
-                        mTechScratchpad.Add(techCollectionComponent.Techs[j]);
-                    }
+                    techRequirementsMet &= completedTech != null && completedTech.Contains(mTechScratchpad[j]);
                 }
 
-                ability.TechRequirementsMet = mRequirementValidator.IsSatisfied(ability.Attributes.RequiredTechList, entity, consistencyRecord);
+                ability.TechRequirementsMet = techRequirementsMet;
 
                 // Every ability down the toggle chain receives the source's result, so a
                 // toggled-off form cannot outlive the source's requirements.
@@ -277,11 +376,6 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessAbilities(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
-            // Tried just providing stack trace in the following warn, but understanding this log requires too much in-depth knowledge of the code.
-            // The intended way to look at this should be: if occurring(usually some sort of problem with networking or state replication), then figure out why this is hapening.
-            // Is it a problem that were not dealing with correctly; a synchronism problem; something else!?
-            Verify.False(SimEngine.MemberEngine.ReplayMode, "Processing abilities during network state replication. Investigate non-network event handling.");
-
             var abilityCollectionComponent = entity.GetComponent<AbilityCollectionComponent>(out var hasAbilities);
             if (!hasAbilities)
             {
@@ -297,7 +391,7 @@ namespace Carbon.Simulation
             {
                 // Debug names are set for each ability so that logs raised during the tick
                 // identify the source.
-                GameplayDebug.AbilitySourceName = entity.Attributes.Name;
+                GameplayDebug.AbilitySourceName = entity.DebugLabel;
                 Ability ability = abilityCollectionComponent.Abilities[j];
 
                 // Each ability gets a full fixed step of time, whatever the other abilities
@@ -310,14 +404,14 @@ namespace Carbon.Simulation
                     GameplayDebug.AbilityName = $"{ability.Attributes.Name}({ability.CurrentState.GetType()})";
                     // CurrentState must not be null here, since GetType and TickState are called
                     // on it without a check.
-                    nextState = ability.CurrentState.TickState(entity, new AbilityStatePayload(ability, EventBroadcaster, mGameAttributes, mAbilityStatePools), processorTimeRemainingForTick);
+                    nextState = ability.CurrentState.TickState(entity, new AbilityStatePayload(ability, mEntityProcess, mGameAttributes, mAbilityStatePools, mActionDependencies), processorTimeRemainingForTick);
                     // Returning the same state, or null, ends the loop for this ability this tick.
                     if (nextState == null || ReferenceEquals(nextState, ability.CurrentState))
                     {
                         break;
                     }
 
-                    TransitionStates(entity, ability, ability.CurrentState, nextState, new AbilityStatePayload(ability, EventBroadcaster, mGameAttributes, mAbilityStatePools));
+                    TransitionStates(entity, ability, ability.CurrentState, nextState, new AbilityStatePayload(ability, mEntityProcess, mGameAttributes, mAbilityStatePools, mActionDependencies));
                     // Keeps ticking the new state with whatever time the previous one left over,
                     // so several transitions can happen in a single step.
                     processorTimeRemainingForTick = ability.ProcessorTimeRemainingForTick;
@@ -333,48 +427,74 @@ namespace Carbon.Simulation
             // InitTimeInitialized checks that CurrentState is already the new state.
             fromState.Exit(entity, payload);
             ability.CurrentState = toState;
-            // The requested autocast setting takes effect at each transition, and the active flag
-            // is cleared until it is copied again.
-            ability.AutocastNext = ability.AutocastActive;
-            ability.AutocastActive = false;
+            // The requested autocast setting takes effect at each transition; a change is told
+            // to the caster's orders.
+            bool autocastWasActive = ability.AutocastActive;
+            ability.AutocastActive = ability.AutocastNext;
+            if (ability.AutocastActive != autocastWasActive)
+            {
+                mEntityProcess.Post(AbilityAutocastToggledEvent.GetEvent(entity, ability.Attributes, ability.AutocastActive));
+            }
+
+            toState.Enter(entity, payload);
 
             // Presentation is notified only when a transition buffer exists.
             if (mStateTransitions != null)
             {
                 mStateTransitions.Clear(true);
                 mStateTransitions.Add(
-                    new GroupAbilityStateTransitionEvent.AbilityStateTransition()
-                    {
-                        FromState = fromState.GetStateFlag(),
-                        ToState = toState.GetStateFlag()
-                    });
+                    new GroupAbilityStateTransitionEvent.AbilityStateTransition(
+                        entity,
+                        ability.Attributes,
+                        fromState.GetType(),
+                        toState.GetType(),
+                        toState.Duration,
+                        AbilityHelpers.GetFirstTarget(entity, ability)));
 
-                ability.Attributes.HandleLocalPresentationChanges(entity, mStateTransitions);
+                mEntityProcess.Post(GroupAbilityStateTransitionEvent.GetEvent(mStateTransitions));
             }
 
-            toState.Enter(entity, payload);
+            // A pooled state that has been left goes back to its pool.
+            AbilityUtility.ReleaseState(mAbilityStatePools, fromState);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AbilityOrderTransitionEventHandler(AbilityOrderTransitionEvent ev)
         {
-            CastAbility(ev.NetworkData.From, ev.NetworkData.Ability);
+            // An order that ends takes its cast input with it: a cast it asked for that has not
+            // begun does not begin, and an ability cast and held lets go.
+            if (ev.ToState != AbilityOrderStatus.Cancelled && ev.ToState != AbilityOrderStatus.Stopped)
+            {
+                return;
+            }
+
+            var abilityCollectionComponent = ev.CasterEntity.GetComponent<AbilityCollectionComponent>(out var hasAbilityCollection);
+            if (!hasAbilityCollection)
+            {
+                return;
+            }
+
+            Ability ability = abilityCollectionComponent.Abilities.Find(ev.Ability);
+            if (ability != null && ability.InUseCastInput.AbilityOrderID == ev.AbilityOrderID)
+            {
+                ability.InUseCastInput.Clear();
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
         {
             // A duplicate stage event is a contract violation and is reported, not ignored.
-            Verify.AreNotEqual(ev.FromStage, ev.ToStage, "Entities should never switch into the same lifetime stage, expecting no duplicate events; ev = {0}", ev);
+            Verify.AreNotEqual(ev.PreviousStage, ev.NewStage, $"Entities should never switch into the same lifetime stage, expecting no duplicate events; ev = {ev}");
 
-            if (ev.ToStage == EntityLifetimeStage.Finalize)
+            if (ev.NewStage == EntityLifetimeStage.Shutdown)
             {
-                var abilityCollectionComponent = ev.Entity.GetComponent<AbilityCollectionComponent>(out var hasAbilityCollection);
+                var abilityCollectionComponent = ev.UpdatedEntity.GetComponent<AbilityCollectionComponent>(out var hasAbilityCollection);
                 if (hasAbilityCollection)
                 {
-                    // Finalize removes every ability, including those that persist through
+                    // Shutdown removes every ability, including those that persist through
                     // lifetime.
-                    DeactivateAndRemoveAllAbilities(ev.Entity, ev.Entity.GetComponent<AbilityCollectionComponent>());
+                    DeactivateAndRemoveAllAbilities(ev.UpdatedEntity, ev.UpdatedEntity.GetComponent<AbilityCollectionComponent>());
                 }
             }
         }
@@ -382,67 +502,51 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnAbilityCollectionComponentAttached(AbilityCollectionComponentAttachedEvent ev)
         {
-            // Uses the same stage as both from and to, so a newly attached component with stage
-            // Undefined gets its full ability list.
-            UpdateAbilityCollectionForLifetimeStage(ev.EntityId, ev.AbilityCollectionComponent, ev.EntityProcess.EntityLifetimeStage, ev.EntityProcess.EntityLifetimeStage);
+            // A newly attached component comes from no stage (None) into the stage its element
+            // activates at, and gets the abilities listed for that stage.
+            var abilityCollectionComponent = ev.AttachedToEntity.GetComponent<AbilityCollectionComponent>();
+            UpdateAbilityCollectionForLifetimeStage(ev.AttachedToEntity, abilityCollectionComponent, EntityLifetimeStage.None, abilityCollectionComponent.Attributes.ActivationStage);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnTechModifiedEvent(TechModifiedEvent<Sim> ev)
         {
-            Verify.AreEqual(ev.EntityProcess.EntityId, ev.EntityId, "We should only return updates for the entity that we a requested to listen to updates from");
             // Each tech is expected at most once per tick; the set would absorb a duplicate
             // anyway.
-            Verify.False(mModifiedTechForTick.Contains(ev.ModifiedTech), "Tech events are not intended to be doubled up");
+            Verify.False(mModifiedTechForTick.Contains(ev.TechAttributes), "Tech events are not intended to be doubled up");
 
-            mModifiedTechForTick.Add(ev.ModifiedTech);
-        }
+            mModifiedTechForTick.Add(ev.TechAttributes);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ActionThreadTerminatedEventHandler(ActionThreadTerminatedEvent ev)
-        {
-            Entity<Sim> entity = ev.ActionStateContainer.AssociatedEntity;
-
-            // Assumes every terminated thread heard here belongs to an ability trigger context;
-            // any other container would fail this cast.
-            AbilityActionTriggerContext abilityActionTriggerContext = (AbilityActionTriggerContext)ev.ActionStateContainer;
-
-            // Ignore other patterns of thread termination.
-            if (ev.ExitValue != ActionResult.ConditionMet)
+            // The owner's completed techs follow the state each event reports.
+            if (!mCompletedTech.TryGetValue(ev.TechOwner, out HashSet<TechAttributes> completedTech))
             {
-                return;
+                completedTech = new HashSet<TechAttributes>();
+                mCompletedTech.Add(ev.TechOwner, completedTech);
             }
-
-            Ability associatedAbility = abilityActionTriggerContext.AssociatedAbility;
-
-            // A late termination that arrives after casting has ended is ignored.
-            if (associatedAbility.CurrentState.GetStateFlag() != AbilityStateFlags.Casting)
+            if ((ev.CurrentTechState & TechState.Completed) != 0)
             {
-                return;
+                completedTech.Add(ev.TechAttributes);
             }
-
-            associatedAbility.LastCastActionResult = ev.ExitValue;
-            entity.GetComponent<AbilityCollectionComponent>(out var hasAbilityCollection);
-            if (hasAbilityCollection)
+            else
             {
-                abilityActionTriggerContext.EndCasting();
+                completedTech.Remove(ev.TechAttributes);
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CastAbilityEventHandler(CastAbilityEvent ev)
         {
-            var abilityCollectionComponent = ev.Entity.GetComponent<AbilityCollectionComponent>(out var hasAbilityCollection);
+            var abilityCollectionComponent = ev.CasterEntity.GetComponent<AbilityCollectionComponent>(out var hasAbilityCollection);
             if (!hasAbilityCollection)
             {
                 // Provided as safety for order of events bugs... this requires investigation to determine why a CastAbilityEvent is being dispatched for an entity w/o Abilities.
-                CastLog.Warn("CastAbility: Entity {0} does not have an AbilityCollectionComponent", ev.Entity.Attributes.Name);
+                CastLog.Warn("CastAbility: Entity {0} does not have an AbilityCollectionComponent", ev.CasterEntity.DebugLabel);
                 return;
             }
 
-            // The indexer is used directly, so the ability type must be present in the collection.
-            Ability ability = abilityCollectionComponent.Abilities[ev.AbilityType];
-            CastAbility(ev.Entity, ability);
+            // The indexer is used directly, so the ability must be present in the collection.
+            Ability ability = abilityCollectionComponent.Abilities[ev.Ability.Attributes];
+            CastAbility(ev.CasterEntity, ability);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -450,7 +554,7 @@ namespace Carbon.Simulation
         {
             // Queued, not applied here, because the request may arrive while the abilities are
             // being iterated.
-            mAbilityModificationRequests.Add(new AbilityModificationRequest(ev.Entity, ev.AbilityUnlock, ev.Operation));
+            mAbilityModificationRequests.Add(new AbilityModificationRequest(ev.Entity, ev.Ability, ev.Operation));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -462,54 +566,31 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetAbilityAutocastStateEventHandler(SetAbilityAutocastStateEvent ev)
         {
-            // Assumes the entity has the component; there is no has-check here, unlike the other
-            // handlers.
-            var abilityCollection = ev.Entity.GetComponent<AbilityCollectionComponent>();
+            // A caster without an ability collection has nothing to set.
+            var abilityCollection = ev.CasterEntity.GetComponent<AbilityCollectionComponent>(out var hasAbilityCollection);
+            if (!hasAbilityCollection)
+            {
+                return;
+            }
 
             // A null attributes value applies the change to every ability on the entity.
-            if (ev.AbilityAttributes != null)
+            if (ev.Ability != null)
             {
-                Ability ability = abilityCollection.Abilities.Find(ev.AbilityAttributes);
+                Ability ability = abilityCollection.Abilities.Find(ev.Ability);
                 if (ability == null)
                 {
                     return;
                 }
 
-                switch (ev.AutocastState)
-                {
-                    case SetAbilityAutocastStateEvent.State.Enable:
-                        // Only the requested flag changes; it becomes active at the next state
-                        // transition.
-                        ability.AutocastNext = true;
-                        break;
-
-                    case SetAbilityAutocastStateEvent.State.Disable:
-                        ability.AutocastNext = false;
-                        break;
-
-                    case SetAbilityAutocastStateEvent.State.Toggle:
-                        ability.AutocastNext = !ability.AutocastNext;
-                        break;
-                }
+                // Only the requested flag changes; it becomes active at the next state
+                // transition.
+                ability.AutocastNext = ev.AutocastActive;
             }
             else
             {
                 for (int i = 0; i < abilityCollection.Abilities.Count; i++)
                 {
-                    switch (ev.AutocastState)
-                    {
-                        case SetAbilityAutocastStateEvent.State.Enable:
-                            abilityCollection.Abilities[i].AutocastNext = true;
-                            break;
-
-                        case SetAbilityAutocastStateEvent.State.Disable:
-                            abilityCollection.Abilities[i].AutocastNext = false;
-                            break;
-
-                        case SetAbilityAutocastStateEvent.State.Toggle:
-                            abilityCollection.Abilities[i].AutocastNext = !abilityCollection.Abilities[i].AutocastNext;
-                            break;
-                    }
+                    abilityCollection.Abilities[i].AutocastNext = ev.AutocastActive;
                 }
             }
         }
@@ -536,141 +617,74 @@ namespace Carbon.Simulation
             mActionTriggerContextPool.Release(actionTriggerContext);
         }
 
-        /// <summary>
-        /// Puts each source ability whose trigger record matches the event directly into a fresh
-        /// cooldown with that record's initial cooldown.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void TriggerEventResponse(Entity<Sim> casterEntity, AbilityAttributes abilityAttributes, AbilityTriggerEventID eventID)
-        {
-            casterEntity.GetComponent<AbilityCollectionComponent>(out var hasAbilityCollection);
-            if (!hasAbilityCollection)
-            {
-                return;
-            }
-
-            var abilityCollection = casterEntity.GetComponent<AbilityCollectionComponent>().Abilities;
-
-            for (int i = 0; i < abilityAttributes.TriggerRecordList.Count; ++i)
-            {
-                AbilityTriggerRecord abilityTriggerRecord = abilityAttributes.TriggerRecordList[i];
-                // Events are matched by taxonomy key name, not by object identity.
-                if (abilityTriggerRecord.EventID.TaxonomyKeyName != eventID.TaxonomyKeyName)
-                {
-                    continue;
-                }
-
-                // The source ability must be present; Find returning null would throw on the next
-                // line.
-                Ability sourceAbility = abilityCollection.Find(abilityTriggerRecord.SourceAttributes);
-                // Replaces CurrentState without calling Exit or Enter, and the old pooled state is
-                // not released here.
-                sourceAbility.CurrentState = CooldownAbilityState.Pool.Reserve();
-                ((CooldownAbilityState)sourceAbility.CurrentState).Setup(abilityTriggerRecord.InitialCooldown);
-            }
-        }
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CastAbility(Entity<Sim> casterEntity, Ability ability)
         {
             AbilityAttributes abilityAttributes = ability.Attributes;
 
-            var abilityCollection = casterEntity.GetComponent<AbilityCollectionComponent>().Abilities;
-            for (int i = 0; i < abilityCollection.Count; ++i)
+            // All existing triggers are dropped before the new ones are built, so triggers from
+            // an earlier cast do not carry over.
+            ReleaseStatefulEventTriggers(ability);
+            if (abilityAttributes.StatefulEventTriggers == null)
             {
-                Ability casterAbility = abilityCollection[i];
+                return;
+            }
 
-                // All existing triggers are dropped before the new ones are built, so triggers
-                // from an earlier cast do not carry over.
-                casterAbility.ActiveStatefulEventTriggers.Clear(false);
-                Collection<AbilityStatefulEventTrigger>.ConstListEnumerator complementaryTriggerRecords
-                    = abilityAttributes.ComplementaryTriggerRecordList.GetConstEnumerator();
-                while (complementaryTriggerRecords.MoveNext())
+            for (int i = 0; i < abilityAttributes.StatefulEventTriggers.Count; ++i)
+            {
+                AbilityStatefulEventTrigger statefulEventTrigger = abilityAttributes.StatefulEventTriggers[i];
+                ActionProviderBase actionProvider = statefulEventTrigger.ActionProvider;
+                if (actionProvider == null)
                 {
-                    var complementaryTriggerRecord = complementaryTriggerRecords.Current;
-                    if (complementaryTriggerRecord.SourceAttributes == casterAbility.Attributes)
-                    {
-                        // Each matching complementary record reserves its own trigger context from
-                        // the pool.
-                        casterAbility.ActiveStatefulEventTriggers.Add(
-                            new StatefulEventTriggerActionRecord<AbilityStatefulEventTrigger, AbilityTriggerEventID>(
-                                complementaryTriggerRecord, AbilityTriggerEventID.OffCooldown,
-                                ability.Attributes.OnCooldownAction,
-                                mActionTriggerContextPool.Reserve()));
-                    }
+                    continue;
                 }
+
+                // Each trigger's action gets its own state container, kept with the trigger while
+                // the cast's triggers stay active.
+                ActionBase action = actionProvider.Action;
+                ability.ActiveStatefulEventTriggers.Add(
+                    new StatefulEventTriggerActionRecord<AbilityStatefulEventTrigger, AbilityTriggerEventID>(action, action.GetStateContainer(), statefulEventTrigger));
             }
 
-            for (int i = 0; i < abilityAttributes.TriggerRecordList.Count; ++i)
+            Entity<Sim> executingCommander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(casterEntity);
+            for (int j = 0; j < ability.ActiveStatefulEventTriggers.Count; ++j)
             {
-                AbilityTriggerRecord abilityTriggerRecord = abilityAttributes.TriggerRecordList[i];
-                Ability triggeringAbility = abilityCollection.Find(abilityTriggerRecord.SourceAttributes);
-                // Clears the trigger sources again, dropping any complementary triggers just added
-                // for those abilities.
-                triggeringAbility.ActiveStatefulEventTriggers.Clear(false);
+                var triggerActionRecord = ability.ActiveStatefulEventTriggers[j];
+                // One action is enqueued on the caster's action collection per trigger, each
+                // driving its own reserved context.
+                AbilityActionTriggerContext actionTriggerContext = ActionTriggerer.Reserve(
+                    new AbilityActionTriggerParameters(casterEntity, executingCommander, ability.InUseCastInput.Targets, abilityAttributes));
+                mEntityProcess.Post(EnqueueActionEvent.GetEvent(triggerActionRecord.Action, casterEntity, executingCommander, casterEntity,
+                    ActionCollectionCompletionEventType.RemoveComponent, AbilityHelpers.GetFirstTarget(casterEntity, ability), false,
+                    triggerActionRecord.ActionStateContainer, null, actionTriggerContext));
             }
+        }
 
-            for (int i = 0; i < abilityAttributes.TriggerRecordList.Count; ++i)
+        /// <summary>
+        /// The ability's active triggers are dropped, their actions' state containers returned.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ReleaseStatefulEventTriggers(Ability ability)
+        {
+            for (int i = 0; i < ability.ActiveStatefulEventTriggers.Count; ++i)
             {
-                AbilityTriggerRecord abilityTriggerRecord = abilityAttributes.TriggerRecordList[i];
-                if (abilityTriggerRecord.EndingAction != null)
-                {
-                    AbilityActionTriggerContext actionTriggerContext = mActionTriggerContextPool.Reserve();
-
-                    Ability triggeringAbility = abilityCollection.Find(abilityTriggerRecord.SourceAttributes);
-                    triggeringAbility.ActiveStatefulEventTriggers.Add(
-                        new StatefulEventTriggerActionRecord<AbilityStatefulEventTrigger, AbilityTriggerEventID>(abilityTriggerRecord, AbilityTriggerEventID.End, abilityTriggerRecord.EndingAction, actionTriggerContext));
-                }
+                var triggerActionRecord = ability.ActiveStatefulEventTriggers[i];
+                triggerActionRecord.Action.ReleaseStateContainer(triggerActionRecord.ActionStateContainer);
             }
-
-            for (int i = 0; i < abilityAttributes.ComplementaryTriggerRecordList.Count; ++i)
-            {
-                AbilityStatefulEventTrigger complementaryTriggerRecord = abilityAttributes.ComplementaryTriggerRecordList[i];
-
-                Ability triggeringAbility = abilityCollection.Find(complementaryTriggerRecord.SourceAttributes);
-                for (int j = 0; j < triggeringAbility.ActiveStatefulEventTriggers.Count; ++j)
-                {
-                    StatefulEventTriggerActionRecord<AbilityStatefulEventTrigger, AbilityTriggerEventID> triggerActionRecord =
-                        triggeringAbility.ActiveStatefulEventTriggers[j];
-
-                    if (triggerActionRecord.TriggerRecord.EventID.TaxonomyKeyName == complementaryTriggerRecord.EndEventID.TaxonomyKeyName)
-                    {
-                        // Swap-remove moves the last item into slot j, so j is stepped back to
-                        // check that item as well.
-                        triggeringAbility.ActiveStatefulEventTriggers.SwapRemoveAt(j--);
-                    }
-                }
-            }
-
-            for (int i = 0; i < abilityCollection.Count; ++i)
-            {
-                Ability casterAbility = abilityCollection[i];
-                for (int j = 0; j < casterAbility.ActiveStatefulEventTriggers.Count; ++j)
-                {
-                    // One action component is added per surviving trigger, each driving its own
-                    // reserved context.
-                    mEntityProcess.AddComponent(
-                        ActionComponent<AbilityActionTriggerParameters, AbilityActionTriggerContext>.Reserve(casterAbility.ActiveStatefulEventTriggers[j].Context as AbilityActionTriggerContext,
-                            this.ActionTriggerer),
-                        casterEntity);
-                }
-            }
-
-            // The cooldown response for OnCast runs last, after all triggers are in place.
-            TriggerEventResponse(casterEntity, abilityAttributes, AbilityTriggerEventID.OnCast);
+            ability.ActiveStatefulEventTriggers.Clear(false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateAbilityCollectionForLifetimeStage(Entity<Sim> casterEntity, AbilityCollectionComponent abilityCollectionComponent, EntityLifetimeStage fromStage, EntityLifetimeStage toStage)
         {
-            // If we exited final stage, clean up operations are assumed to have happened.
-            if (fromStage == EntityLifetimeStage.Finalize)
+            // If we exited the final stage, clean up operations are assumed to have happened.
+            if (fromStage == EntityLifetimeStage.Shutdown)
             {
                 return;
             }
 
-            // If stage has been bumped past final, then also we have nothing to do.
-            if (toStage == EntityLifetimeStage.PastFinalize)
+            // If the entity is being shut down, then also we have nothing to do here.
+            if (toStage == EntityLifetimeStage.Shutdown)
             {
                 return;
             }
@@ -679,19 +693,22 @@ namespace Carbon.Simulation
             // exited and then re-entered below.
             DeactivateAndRemoveAllNonPersistentAbilities(casterEntity, abilityCollectionComponent);
 
-            // The first attach (from Undefined) populates the component from its attributes
-            // instead of restoring persistent abilities.
-            if (fromStage == EntityLifetimeStage.Undefined)
+            // The first attach (from None) only populates the component from its attributes;
+            // later stages first restore the persistent abilities.
+            if (fromStage != EntityLifetimeStage.None)
             {
-                for (int i = 0; i < abilityCollectionComponent.Attributes.AbilityList.Count; ++i)
-                {
-                    AddAbility(abilityCollectionComponent, abilityCollectionComponent.Attributes.AbilityList[i], true, casterEntity);
-                }
-
-                return;
+                TryAddPreviousPersistentAbilities(casterEntity, abilityCollectionComponent, fromStage, toStage);
             }
 
-            TryAddPreviousPersistentAbilities(casterEntity, abilityCollectionComponent, fromStage, toStage);
+            // The abilities listed for the stage entered are added, each persisting through later
+            // stage changes as its entry says.
+            if (abilityCollectionComponent.Attributes.TryGetAbilityForLifetimeStageEntryArray(toStage, out AbilityForLifetimeStageEntry[] abilityEntries))
+            {
+                for (int i = 0; i < abilityEntries.Length; ++i)
+                {
+                    AddAbility(abilityCollectionComponent, abilityEntries[i].Ability, abilityEntries[i].PersistThroughLifetime, casterEntity);
+                }
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -706,7 +723,7 @@ namespace Carbon.Simulation
                 if (ability.PersistThroughLifetime)
                 {
                     var abilityState = ability.CurrentState;
-                    abilityState.Enter(casterEntity, new AbilityStatePayload(ability, EventBroadcaster, mGameAttributes, mAbilityStatePools));
+                    abilityState.Enter(casterEntity, new AbilityStatePayload(ability, mEntityProcess, mGameAttributes, mAbilityStatePools, mActionDependencies));
                 }
             }
         }
@@ -725,13 +742,14 @@ namespace Carbon.Simulation
                 {
                     // Clean up switch to neutral state.
                     var abilityState = ability.CurrentState;
-                    abilityState.Exit(casterEntity, new AbilityStatePayload(ability, EventBroadcaster, mGameAttributes, mAbilityStatePools));
+                    abilityState.Exit(casterEntity, new AbilityStatePayload(ability, mEntityProcess, mGameAttributes, mAbilityStatePools, mActionDependencies));
                     continue;
                 }
 
                 ShutdownAbility(casterEntity, ability);
 
                 abilityCollectionComponent.Abilities.SwapRemoveAt(i);
+                AbilityCollectionComponent.ReleaseAbility(ability);
             }
         }
 
@@ -747,7 +765,7 @@ namespace Carbon.Simulation
                 var abilityState = ability.CurrentState;
                 // Exit runs before ShutdownAbility swaps in idle, so the real state cleans up its
                 // remote effects.
-                abilityState.Exit(casterEntity, new AbilityStatePayload(ability, EventBroadcaster, mGameAttributes, mAbilityStatePools));
+                abilityState.Exit(casterEntity, new AbilityStatePayload(ability, mEntityProcess, mGameAttributes, mAbilityStatePools, mActionDependencies));
 
                 ShutdownAbility(casterEntity, ability);
 
@@ -766,16 +784,19 @@ namespace Carbon.Simulation
             {
                 // The non-idle state goes back to its pool and is replaced with idle, so
                 // CurrentState never refers to a released object.
-                Pool.ReleaseObject(abilityState);
+                AbilityUtility.ReleaseState(mAbilityStatePools, abilityState);
                 ability.CurrentState = IdleAbilityState.Instance;
             }
 
             if (ability.OnCastActionState != null)
             {
-                ability.OnCastActionState.DeactivateActionThread(casterEntity, GroupSimReleaseActionStateEvent.Mode.ExitPending);
+                // The cast action's thread ends with the ability; its state container goes back.
+                ability.OnCastAction.ReleaseStateContainer(ability.OnCastActionState);
+                ability.OnCastActionState = null;
+                ability.OnCastAction = null;
             }
 
-            ability.ActiveStatefulEventTriggers.Clear(false);
+            ReleaseStatefulEventTriggers(ability);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -798,14 +819,14 @@ namespace Carbon.Simulation
         private void AddToggleAbility(AbilityCollectionComponent abilityCollectionComponent, ToggleAbilityAttributes toggleAbilityAttributes, bool persistThroughLifetime, Entity<Sim> abilityOwner)
         {
             // The source may autocast at spawn; the target never does.
-            AddSingleAbility(abilityCollectionComponent, toggleAbilityAttributes.SourceAbility,
-                    persistThroughLifetime, DoesNonToggleAbilityAutocastOnInitialization(toggleAbilityAttributes.SourceAbility), abilityOwner);
+            AddSingleAbility(abilityCollectionComponent, toggleAbilityAttributes.InitialAbility,
+                    persistThroughLifetime, DoesNonToggleAbilityAutocastOnInitialization(toggleAbilityAttributes.InitialAbility), abilityOwner);
 
             // The target skips AddSingleAbility's duplicate check and relies on the name check in
             // AddAbilityInstance.
-            Ability targetAbility = AddAbilityInstance(abilityCollectionComponent, toggleAbilityAttributes.TargetAbility, persistThroughLifetime, false, abilityOwner);
+            Ability targetAbility = AddAbilityInstance(abilityCollectionComponent, toggleAbilityAttributes.SecondaryAbility, persistThroughLifetime, false, abilityOwner);
 
-            Ability sourceAbility = abilityCollectionComponent.Abilities.Find(toggleAbilityAttributes.SourceAbility);
+            Ability sourceAbility = abilityCollectionComponent.Abilities.Find(toggleAbilityAttributes.InitialAbility);
             // Find can return null if the source was rejected as a duplicate.
             sourceAbility.ToggleToAbility = targetAbility;
         }
@@ -836,7 +857,7 @@ namespace Carbon.Simulation
 
             // TechRequirementsMet comes from ReserveAbility before any evaluation, so this reads
             // the value the reserved object holds at this point.
-            ability.AutocastActive = (abilityAttributes.AlwaysAutocast || autocastOnceOnInit) && ability.TechRequirementsMet;
+            ability.AutocastActive = (DoesNonToggleAbilityAutocastOnInitialization(abilityAttributes) || autocastOnceOnInit) && ability.TechRequirementsMet;
 
             ability.CurrentState = IdleAbilityState.Instance;
 
@@ -850,7 +871,7 @@ namespace Carbon.Simulation
             int abilitiesCount = 0;
             for (int i = 0; i < abilityCollectionComponent.Abilities.Count; ++i)
             {
-                if (abilityCollectionComponent.Abilities[i].Attributes.TaxonomyKeyName == abilityAttributes.TaxonomyKeyName)
+                if (abilityCollectionComponent.Abilities[i].Attributes.Name == abilityAttributes.Name)
                 {
                     ability.TechRequirementsDirty = true;
 
@@ -866,16 +887,10 @@ namespace Carbon.Simulation
                 return null;
             }
 
-            // The ability must be in the collection before its action thread starts and before the
-            // AbilityAdded triggers run.
+            // The ability is in the collection before it is announced.
             abilityCollectionComponent.Abilities.Add(ability);
 
-            if (ability.OnCastActionState != null)
-            {
-                ability.OnCastActionState.ActivateActionThread(mEntityProcess, abilityOwner, ability.OnCastActionThreadTerminatedCallback);
-            }
-
-            AbilityUtility.PerformStatefulEventTriggers(abilityAttributes, EventBroadcaster, abilityOwner, AbilityTriggerEventID.AbilityAdded, ActionTriggerer);
+            mEntityProcess.Post(AbilityCreatedEvent.GetEvent(abilityOwner, abilityAttributes));
 
             return ability;
         }
@@ -883,7 +898,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool DoesNonToggleAbilityAutocastOnInitialization(AbilityAttributes abilityAttributes)
         {
-            return abilityAttributes.AlwaysAutocast;
+            return (abilityAttributes.AutocastFlags & AbilityAutocastFlags.AutocastEnabledOnSpawn) != 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -906,7 +921,7 @@ namespace Carbon.Simulation
         private void RemoveToggleAbility(Entity<Sim> entity, AbilityCollectionComponent abilityCollectionComponent, ToggleAbilityAttributes toggleAbilityAttributes)
         {
             // Remove toggle off ability
-            Ability abilityTarget = abilityCollectionComponent.Abilities.Find(toggleAbilityAttributes.TargetAbility);
+            Ability abilityTarget = abilityCollectionComponent.Abilities.Find(toggleAbilityAttributes.SecondaryAbility);
             if (abilityTarget != null)
             {
                 // Removing the target goes through RemoveAbilityInstance, which follows any
@@ -919,7 +934,7 @@ namespace Carbon.Simulation
             }
 
             // Clear out toggle links
-            Ability abilitySource = abilityCollectionComponent.Abilities.Find(toggleAbilityAttributes.SourceAbility);
+            Ability abilitySource = abilityCollectionComponent.Abilities.Find(toggleAbilityAttributes.InitialAbility);
             if (abilitySource != null)
             {
                 // The link is cleared first so that removing the source does not recurse into the
@@ -928,7 +943,7 @@ namespace Carbon.Simulation
             }
 
             // Toggle-off should cause the OnRemove action for Source to be triggered also.
-            RemoveSingleAbility(entity, abilityCollectionComponent, toggleAbilityAttributes.SourceAbility);
+            RemoveSingleAbility(entity, abilityCollectionComponent, toggleAbilityAttributes.InitialAbility);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -951,21 +966,9 @@ namespace Carbon.Simulation
         {
             L.Assert(GameplayDebug.Ability("Remove ability", ability.Attributes));
 
-            // Abilities marked with network data broadcast their removal first, so remote peers
-            // can follow.
-            if (ability.Attributes.NetworkData)
-            {
-                AbilityOrderTransitionEvent.NetworkStructure networkStructure = new AbilityOrderTransitionEvent.NetworkStructure
-                {
-                    Ability = ability.Attributes,
-                    From = entity,
-                    FromOrderType = AbilityOrderTransitionEvent.NetworkOrderType.None,
-                    ToOrderType = AbilityOrderTransitionEvent.NetworkOrderType.None,
-                };
-
-                AbilityOrderTransitionEvent networkUpdateEvent = AbilityOrderTransitionEvent.Create(networkStructure);
-                EventBroadcaster.Broadcast(AbilityOrderTransitionEvent.NetworkChannelId, networkUpdateEvent);
-            }
+            // The removal is announced first, so the caster's orders for the ability stop before
+            // it goes.
+            mEntityProcess.Post(AbilityRemovedEvent.GetEvent(entity, ability.Attributes));
 
             if (ability.ToggleToAbility != null)
             {
@@ -975,10 +978,9 @@ namespace Carbon.Simulation
 
             ShutdownAbility(entity, ability);
 
-            AbilityUtility.PerformStatefulEventTriggers(ability.Attributes, EventBroadcaster, entity, AbilityTriggerEventID.AbilityRemoved, ActionTriggerer);
-
-            // Removed last, after the triggers have fired with the ability still present.
-            abilityCollectionComponent.Abilities.SwapRemove(ability);
+            // Removed last, and returned to the ability pool.
+            abilityCollectionComponent.Abilities.Remove(ability);
+            AbilityCollectionComponent.ReleaseAbility(ability);
         }
 
         private struct AbilityModificationRequest

@@ -16,7 +16,35 @@ namespace Carbon.Simulation
 	/// </summary>
 	public class AbilityCastInput : IEquatable<AbilityCastInput>
 	{
+		/// <summary>
+		/// What the ability is asked to do with this input when it next reads it: Begin a cast,
+		/// End one, or nothing.
+		/// </summary>
+		public enum InputAction
+		{
+			None,
+			Begin,
+			End,
+		}
+
+		/// <summary>
+		/// How an ability reads its input, taken from its attributes when the ability is
+		/// reserved: whether it takes cast input at all (passive abilities do not), and whether a
+		/// used input stays for the next cast (sticky recast, the target locked).
+		/// </summary>
+		public struct Configuration
+		{
+			public bool UseInput;
+			public bool StickyRecast;
+		}
+
 		private bool mIsValid;
+		private Configuration mConfiguration;
+		private string mDebugLabel;
+		/// <summary>
+		/// Set once UseInput has handed out the Begin of a valid input; Clear resets it.
+		/// </summary>
+		private bool mInputUsed;
 		
 		/// <summary>
 		///	A collection of explicit targets that were set beforehand and should be
@@ -117,6 +145,43 @@ namespace Carbon.Simulation
 		}
 
 		/// <summary>
+		/// Sets how the ability reads this input; the label names the input in logs.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Configure(Configuration configuration, string debugLabel)
+		{
+			mConfiguration = configuration;
+			mDebugLabel = debugLabel;
+		}
+
+		/// <summary>
+		/// Marks the filled input as valid: its targets and invoices have been checked, and the
+		/// ability may cast with it.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void MarkValid()
+		{
+			IsValid = true;
+		}
+
+		/// <summary>
+		/// Reads the pending input: a valid input gives Begin once (every time while sticky recast
+		/// keeps it), an ability that takes no input or has no valid input gets None.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public InputAction UseInput()
+		{
+			if (!mConfiguration.UseInput || !IsValid || mInputUsed)
+			{
+				return InputAction.None;
+			}
+
+			// Without sticky recast the input is used up by this cast.
+			mInputUsed = !mConfiguration.StickyRecast;
+			return InputAction.Begin;
+		}
+
+		/// <summary>
 		/// Initialize this input with data.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -157,6 +222,7 @@ namespace Carbon.Simulation
 		public void Clear()
 		{
 			IsValid = default(bool);
+			mInputUsed = default(bool);
 			// Invoices are released back to their pool before the collection is cleared; clearing
 			// first would lose the references and the pooled invoices would never be returned.
 			InventoryInvoice<Sim>.Release(ActivationInvoices);

@@ -29,6 +29,12 @@ namespace Carbon.Simulation
 
         private static StackPool<Ability> sAbilityPool;
 
+        [System.Obsolete("Parameterless constructor required for pooling; not intended for use from code.")]
+        public AbilityCollectionComponent()
+        {
+            Abilities = new AbilityCollection<Ability>();
+        }
+
         public AbilityCollectionAttributes Attributes
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -39,29 +45,31 @@ namespace Carbon.Simulation
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void InitializePooledComponentID(EntitySystem<Sim> entitySystem, PoolManager componentPools)
+        public static new void InitializePooledComponentID(EntitySystem<Sim> entitySystem, PoolManager componentPools)
         {
             // The component pool is set up before the static ability pool, which ReserveAbility
             // needs.
-            InitializePooledComponentID(entitySystem, componentPools, new StackPoolSettings<AbilityCollectionComponent>(50, kAbilitiesPerEntity, false));
+            PooledComponentBase<Sim, AbilityCollectionComponent>.InitializePooledComponentID(entitySystem, componentPools);
             InitializeAbilityPool();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-        public static void ShutdownPooledComponentID()
+        public static new void ShutdownPooledComponentID()
         {
             ShutdownAbilityPool();
+            PooledComponentBase<Sim, AbilityCollectionComponent>.ShutdownPooledComponentID();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static AbilityCollectionComponent Reserve(AbilityCollectionAttributes attributes, Entity<Sim> abilityOwner, EntityProcess<Sim, SimCreationPayload> entityProcess, IFrameController frameController)
+        public static AbilityCollectionComponent Reserve(AbilityCollectionAttributes attributes, Entity<Sim> abilityOwner, EntityProcess<Sim, SimCreationPayload> entityProcess)
 		{
-			AbilityCollectionComponent v = Pool.ReserveObject();
+			AbilityCollectionComponent v = Reserve();
 			v.Attributes = attributes;
 
-			// Broadcasts the attach event before returning; the processor's handler fills in the
-			// abilities from the attributes.
-			EventBroadcaster.Instance.Broadcast(new AbilityCollectionComponentAttachedEvent(abilityOwner, v, entityProcess, frameController));
+			// Attached to its owner before the attach event is posted, so the processor's handler
+			// finds it there and fills in the abilities from the attributes.
+			abilityOwner.AttachComponent(v);
+			entityProcess.Post(AbilityCollectionComponentAttachedEvent.GetEvent(abilityOwner));
 
 			return v;
 		}
@@ -69,15 +77,16 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
-            // Clears the collection when the component is released; whether the Ability objects
-            // are also returned depends on Clear(true).
+            // Clears the collection when the component is released; the Ability objects are
+            // returned by the processor when it removes them.
+            mAttributes = null;
             Abilities.Clear(true);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void InitializeAbilityPool()
         {
-            sAbilityPool = new StackPool<Ability>(new StackPoolSettings<Ability>(kAbilityPoolSize, kAbilityPoolGrowth, false));
+            sAbilityPool = new StackPool<Ability>(kAbilityPoolSize, kAbilityPoolGrowth);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -89,16 +98,12 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Ability ReserveAbility(AbilityAttributes attributes, bool persistThroughLifetime)
         {
-            // Based on the layout; we should never go above...
-            Verify.True(attributes.TriggerRecordList.Count <= Constants.kAbilityTriggerRecordListCapacity, $"{attributes.Name} needs more trigger records");
-            Verify.True(attributes.ComplementaryTriggerRecordList.Count <= Constants.kAbilityCompTriggerRecordListCapacity, $"{attributes.Name} needs more comp trigger records");
-
             Ability v = sAbilityPool.ReserveObject();
 
             AbilityCastInput.Configuration configuration = default(AbilityCastInput.Configuration);
-            configuration.UseInput = attributes.UseInput;
-            configuration.StickyRecast = attributes.StickyRecast;
-            configuration.StickyRecastDuration = attributes.StickyRecastDuration;
+            // Passive abilities take no cast input.
+            configuration.UseInput = attributes.CastType == AbilityCastType.Active;
+            configuration.StickyRecast = attributes.HasStickyRecast;
 
             // Both cast inputs share one configuration and differ only in their debug label.
             v.InUseCastInput.Configure(configuration, $"Ability.InUseCastInput({attributes.Name})");
@@ -106,8 +111,8 @@ namespace Carbon.Simulation
 
             v.PersistThroughLifetime = persistThroughLifetime;
             v.Attributes = attributes;
-            // A fresh ability starts as if its last cast had met its condition.
-            v.LastCastActionResult = ActionResult.ConditionMet;
+            // A fresh ability starts as if its last cast had succeeded.
+            v.LastCastActionResult = ActionResult.Success;
 
             return v;
         }
@@ -115,6 +120,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ReleaseAbility(Ability ability)
         {
+            // Release resets every field of the ability before it goes back to the pool.
+            ability.Release();
             sAbilityPool.ReleaseObject(ability);
         }
     }

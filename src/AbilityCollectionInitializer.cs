@@ -1,5 +1,4 @@
 using Carbon.Core.Entities;
-using Carbon.Core.Factory;
 using Carbon.Simulation.Data;
 using System.Runtime.CompilerServices;
 
@@ -12,20 +11,20 @@ namespace Carbon.Simulation
     public static class AbilityCollectionInitializer
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint, EntityProcess<Sim, SimCreationPayload> entityProcess, IFrameController frameController)
+        private static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // The cast assumes the blueprint element holds AbilityCollectionAttributes. Reserve
-            // also broadcasts the attach event, which causes the processor to populate the
-            // abilities.
-            EntityComponentFactory<Sim>.AssignComponent(AbilityCollectionComponent.Reserve(((EntityBlueprintElement<AbilityCollectionAttributes>)attributes).Data, entity, entityProcess, frameController), entity);
+            // The cast assumes the blueprint element is AbilityCollectionAttributes. Reserve
+            // attaches the component and posts the attach event, which causes the processor to
+            // populate the abilities.
+            entity.AttachComponent(AbilityCollectionComponent.Reserve((AbilityCollectionAttributes)attributes, entity, entityProcess));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static EntityInitializer<Sim> CreateInitializer(EntityProcess<Sim, SimCreationPayload> entityProcess, IFrameController frameController)
+        public static EntityInitializer<Sim> CreateInitializer(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // Captures the process and frame controller so that the returned delegate matches the
-            // three-argument initializer signature.
-            return (entity, attributes, entityBlueprint) => Initializer(entity, attributes, entityBlueprint, entityProcess, frameController);
+            // Captures the process so that the returned delegate matches the three-argument
+            // initializer signature.
+            return (entity, attributes, entityBlueprint) => Initializer(entity, attributes, entityBlueprint, entityProcess);
         }
     }
 }

@@ -22,149 +22,22 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static AbilityHelpers()
 		{
-			// Each map must hold every ability state type; a type missing here makes the lookups
-			// below throw KeyNotFoundException.
-			sFromAbilityStateMap = new Dictionary<Type, AbilityTriggerEventID>(11);
-			sFromAbilityStateMap.Add(typeof(LockedAbilityState), AbilityTriggerEventIdentifiers.OnLeaveLockedState);
-			sFromAbilityStateMap.Add(typeof(ExpandedAbilityState), AbilityTriggerEventIdentifiers.OnLeaveExpandedState);
-			sFromAbilityStateMap.Add(typeof(ReadyAbilityState), AbilityTriggerEventIdentifiers.OnLeaveReadyState);
-			sFromAbilityStateMap.Add(typeof(CastAbilityState), AbilityTriggerEventIdentifiers.OnLeaveCastState);
-			sFromAbilityStateMap.Add(typeof(ToggledOnAbilityState), AbilityTriggerEventIdentifiers.OnLeaveToggledOnState);
-			sFromAbilityStateMap.Add(typeof(ToggledOffAbilityState), AbilityTriggerEventIdentifiers.OnLeaveToggledOffState);
-			sFromAbilityStateMap.Add(typeof(UpkeepPayingAbilityState), AbilityTriggerEventIdentifiers.OnLeaveUpkeepPayingState);
-			sFromAbilityStateMap.Add(typeof(EnabledAbilityState), AbilityTriggerEventIdentifiers.OnLeaveEnabledState);
-			sFromAbilityStateMap.Add(typeof(DisabledAbilityState), AbilityTriggerEventIdentifiers.OnLeaveDisabledState);
-			sFromAbilityStateMap.Add(typeof(StatelessAbilityState), AbilityTriggerEventIdentifiers.OnLeaveStatelessState);
-			sToAbilityStateMap = new Dictionary<Type, AbilityTriggerEventID>(11);
-			sToAbilityStateMap.Add(typeof(LockedAbilityState), AbilityTriggerEventIdentifiers.OnEnterLockedState);
-			sToAbilityStateMap.Add(typeof(ExpandedAbilityState), AbilityTriggerEventIdentifiers.OnEnterExpandedState);
-			sToAbilityStateMap.Add(typeof(ReadyAbilityState), AbilityTriggerEventIdentifiers.OnEnterReadyState);
-			sToAbilityStateMap.Add(typeof(CastAbilityState), AbilityTriggerEventIdentifiers.OnEnterCastState);
-			sToAbilityStateMap.Add(typeof(ToggledOnAbilityState), AbilityTriggerEventIdentifiers.OnEnterToggledOnState);
-			sToAbilityStateMap.Add(typeof(ToggledOffAbilityState), AbilityTriggerEventIdentifiers.OnEnterToggledOffState);
-			sToAbilityStateMap.Add(typeof(UpkeepPayingAbilityState), AbilityTriggerEventIdentifiers.OnEnterUpkeepPayingState);
-			sToAbilityStateMap.Add(typeof(EnabledAbilityState), AbilityTriggerEventIdentifiers.OnEnterEnabledState);
-			sToAbilityStateMap.Add(typeof(DisabledAbilityState), AbilityTriggerEventIdentifiers.OnEnterDisabledState);
-			sToAbilityStateMap.Add(typeof(StatelessAbilityState), AbilityTriggerEventIdentifiers.OnEnterStatelessState);
-		}
-		
-		/// <summary>
-		/// "Accumulate" the population costs of an ability with population
-		/// investment cost. Being "accumulated" means we will add the amount of
-		/// budget allocation of the supplied ability to the amount of budget
-		/// allocation of the population inventory.
-		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static void AccumulatePopulationCostForAbility(AbilityAttributes abilityAttributes, Collection<InventoryCostData> inventoryCostDataScratchpad, InventoryAttributes populationInventoryAttributes)
-		{
-			InventoryCostData costData;
-			inventoryCostDataScratchpad.Clear();
-			decimal accumulatedBudgetAllocation = 0M;
-			for(var i=0; i<abilityAttributes.InvestmentInventoryCosts.Count; ++i)
-			{
-				costData = abilityAttributes.InvestmentInventoryCosts[i];
-				// All population-related costs are merged into one cost based on the population
-				// inventory's own allocation. For example, a base of 10 and two costs of 2 and 3
-				// give 15.
-				if(costData.InventoryAttributes.PopulationCapacityRelated)
-				{
-					//// if we're here, we can proceed with our typical behavior
-					//// great, we have a cost that's population related!
-
-					if(accumulatedBudgetAllocation == 0M)
-					{
-						//// if we're here, this is the first time all step we have
-						//// found a population cost that we're to "accumulate"
-						
-						//// start building up the accumulation!
-						accumulatedBudgetAllocation = populationInventoryAttributes.BudgetAllocation;
-					}
-
-					//// add to the accumulation!
-					accumulatedBudgetAllocation += costData.InventoryAttributes.BudgetAllocation;
-				}
-			}//// for i
-			
-            // With no population-related cost, no merged entry is added and the list holds only
-            // the other investment costs.
-            if(accumulatedBudgetAllocation != 0)
-            {
-	            //// if we're here, there was at least one population-related
-	            //// investment cost
-	            
-				populationInventoryAttributes.SetBudgetAllocation(accumulatedBudgetAllocation);
-				// The population inventory attributes are changed in place, so the change is
-				// visible to every other user of the same object.
-				populationInventoryAttributes.SetAllDirty();
-				costData = InventoryCostData.GetAvailable();
-				costData.Setup(populationInventoryAttributes);
-				costData.BudgetAllocationOverride = accumulatedBudgetAllocation;
-				inventoryCostDataScratchpad.Add(costData);
-			}
-			
-			//// now, add the remaining investment costs
-			for(var i=0; i<abilityAttributes.InvestmentInventoryCosts.Count; ++i)
-			{
-				costData = abilityAttributes.InvestmentInventoryCosts[i];
-				if(costData.InventoryAttributes.PopulationCapacityRelated)
-				{
-					//// skip population capacity-related investments, as we
-					//// consolidated these into one investment above!
-					continue;
-				}
-				inventoryCostDataScratchpad.Add(costData);
-			}
-		}
-		
-		/// <summary>
-		/// "Accumulate" the inventory investment costs of an ability, whose
-		/// associated inventory requirements match those of the supplied
-		/// producer entity. Being "accumulated" means we will add the amount of
-		/// budget allocation of the relevant associated inventory to the amount
-		/// of accumulated budget allocation of the producer entity itself.
-		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static void AccumulateInventoryCostsForAbility<TEntity>(Entity<TEntity> producer, AbilityAttributes abilityAttributes, Collection<InventoryCostData> inventoryCostDataScratchpad)
-			where TEntity : EntityType
-		{
-			InventoryCostData originalInventoryCostData;
-			// These locals are captured by the callbacks, so each cost reads the value set by the
-			// most recent GetProducerInventory callback.
-			decimal overrideBudgetAllocation = 0M;
-			Entity<TEntity> inventoryEntity;
-			// The scratchpad is not cleared here, so callers have to clear it first or the new
-			// entries are appended after the old ones.
-			producer.ReadInventory(
-				inventory =>
-				{
-					for(var i=0; i<abilityAttributes.InvestmentInventoryCosts.Count; ++i)
-					{
-						originalInventoryCostData = abilityAttributes.InvestmentInventoryCosts[i];
-						inventory.GetProducerInventory(
-							inventories =>
-							{
-								var found = 
-									inventories.FindEntityWithInventory(
-										originalInventoryCostData.InventoryAttributes,
-										out inventoryEntity);
-								// When a matching inventory is found, the override is the total
-								// capacity; otherwise it is the free space left.
-								overrideBudgetAllocation =
-									found
-									? inventories.SumCapacities()
-									: inventories.SumFreeSpace();
-							});
-						var inventoryAttributes = originalInventoryCostData.InventoryAttributes;
-						// The cost's own inventory attributes are changed in place with the
-						// override before being wrapped in a pooled cost entry.
-						inventoryAttributes.SetBudgetAllocation(overrideBudgetAllocation);
-						inventoryAttributes.SetAllDirty();
-						var inventoryCostData = InventoryCostData.GetAvailable();
-						inventoryCostData.Setup(inventoryAttributes);
-						inventoryCostData.BudgetAllocationOverride = overrideBudgetAllocation;
-						inventoryCostDataScratchpad.Add(inventoryCostData);
-					}
-				});
+			// Each map must hold every ability state type that has trigger events; a type missing
+			// here makes the lookups below throw KeyNotFoundException.
+			sFromAbilityStateMap = new Dictionary<Type, AbilityTriggerEventID>(7);
+			sFromAbilityStateMap.Add(typeof(LockedAbilityState), AbilityTriggerEventID.OnLockedEnd);
+			sFromAbilityStateMap.Add(typeof(IdleAbilityState), AbilityTriggerEventID.OnIdleEnd);
+			sFromAbilityStateMap.Add(typeof(AutocastAbilityState), AbilityTriggerEventID.OnAutocastdEnd);
+			sFromAbilityStateMap.Add(typeof(CastAbilityState), AbilityTriggerEventID.OnCastEnd);
+			sFromAbilityStateMap.Add(typeof(ActivatedAbilityState), AbilityTriggerEventID.OnActivatedEnd);
+			sFromAbilityStateMap.Add(typeof(CooldownAbilityState), AbilityTriggerEventID.OnCooldownEnd);
+			sToAbilityStateMap = new Dictionary<Type, AbilityTriggerEventID>(7);
+			sToAbilityStateMap.Add(typeof(LockedAbilityState), AbilityTriggerEventID.OnLockedBegin);
+			sToAbilityStateMap.Add(typeof(IdleAbilityState), AbilityTriggerEventID.OnIdleBegin);
+			sToAbilityStateMap.Add(typeof(AutocastAbilityState), AbilityTriggerEventID.OnAutocastBegin);
+			sToAbilityStateMap.Add(typeof(CastAbilityState), AbilityTriggerEventID.OnCastBegin);
+			sToAbilityStateMap.Add(typeof(ActivatedAbilityState), AbilityTriggerEventID.OnActivatedBegin);
+			sToAbilityStateMap.Add(typeof(CooldownAbilityState), AbilityTriggerEventID.OnCooldownBegin);
 		}
 		
 		/// <summary>
@@ -173,30 +46,16 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static EntityBlueprint GetBlueprintToConstructForAbility(AbilityAttributes abilityAttributes)
 		{
-			var constructEntityEffectAttrs = abilityAttributes.GetEffect<ConstructEntityEffectAttributes>();
-			// Both a missing and an already released blueprint give null, so callers need only a
+			// The blueprint is the one the ability's cast action constructs.
+			var constructEntityEffectAttrs = abilityAttributes.OnCastActions?.Resolved as ConstructActionProvider;
+			// Both a missing action and a missing blueprint give null, so callers need only a
 			// single null check.
-			if(constructEntityEffectAttrs.EntityBlueprint == null
-				|| constructEntityEffectAttrs.EntityBlueprint.IsReleased)
+			if(constructEntityEffectAttrs == null
+				|| constructEntityEffectAttrs.BlueprintToConstruct == null)
 			{
 				return null;
 			}
-			return constructEntityEffectAttrs.EntityBlueprint;
-		}
-
-		/// <summary>
-		/// Get, if any, the blueprint to produce via the supplied ability.
-		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static EntityBlueprint GetBlueprintToProduceForAbility(AbilityAttributes abilityAttributes)
-		{
-			var produceEntityEffectAttrs = abilityAttributes.GetEffect<ProduceEntityEffectAttributes>();
-			if(produceEntityEffectAttrs.EntityBlueprint == null
-				|| produceEntityEffectAttrs.EntityBlueprint.IsReleased)
-			{
-				return null;
-			}
-			return produceEntityEffectAttrs.EntityBlueprint;
+			return constructEntityEffectAttrs.BlueprintToConstruct;
 		}
 
 		/// <summary>
@@ -213,7 +72,7 @@ namespace Carbon.Simulation
 					casterEntity,
 					issuingCommander,
 					target,
-					abilityAttrs.ActivationRequirements.Requirement,
+					abilityAttrs.ActivationRequirement,
 					clearFailureReasons);
 		}
 		
@@ -231,7 +90,7 @@ namespace Carbon.Simulation
 					casterEntity,
 					issuingCommander,
 					target,
-					abilityAttrs.AutocastRequirements,
+					abilityAttrs.AutocastActivationRequirement,
 					clearFailureReasons);
 		}
 		
@@ -249,7 +108,7 @@ namespace Carbon.Simulation
 					casterEntity,
 					issuingCommander,
 					abilityTarget,
-					contextAbility.RequirementAttributes.Requirement);
+					contextAbility.CasterRequirement);
 		}
 		
 		/// <summary>
@@ -260,7 +119,17 @@ namespace Carbon.Simulation
 		internal static bool ValidateAbilityRequirementForCaster<TEntity>(RequirementValidator<TEntity> requirementValidator, Entity<TEntity> casterEntity, Entity<TEntity> issuingCommander, Target<TEntity> target, RequirementBase requirement, bool clearFailureReasons=true)
 			where TEntity : EntityType
 		{
-			return requirementValidator.ValidateRequirementForCaster(casterEntity, issuingCommander, target, requirement, clearFailureReasons);
+			// No requirement is met by every caster.
+			if(requirement == null)
+			{
+				return true;
+			}
+			if(clearFailureReasons)
+			{
+				requirementValidator.FailureReasons.Clear();
+			}
+			// The caster is the subject, checked for the issuing commander.
+			return requirementValidator.CheckRequirementsSatisfied(new RequirementContext<TEntity>(casterEntity, issuingCommander), requirement);
 		}
 		
 		/// <summary>
@@ -297,7 +166,7 @@ namespace Carbon.Simulation
 			{
 				// With no recorded targets, a fresh target pointing at the caster itself is
 				// returned.
-				return new Target<Sim>(casterEntity);
+				return Target<Sim>.Create(casterEntity);
 			}
 			return targets[0];
 		}
@@ -308,10 +177,8 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static AbilityCastInput GetAbilityCastInputForAbilityState(Ability ability)
 		{
-			// This reads the input held by the ability's cast state, not the pending input held on
-			// the ability.
-			var castAbilityState = ability.GetStateOfType<CastAbilityState>();
-			return castAbilityState.AbilityCastInput;
+			// This reads the input the ability casts with, not the most recent request.
+			return ability.InUseCastInput;
 		}
 	} // class AbilityHelpers
 } // namespace Carbon.Simulation

@@ -2,14 +2,12 @@ namespace Carbon.Simulation
 {
     using Carbon.Core;
     using Carbon.Core.Entities;
-    using Carbon.Core.ExtensionMethods;
-    using Carbon.Core.Numerics.Q64;
     using Carbon.Simulation.Data;
     using System.Runtime.CompilerServices;
 
     /// <summary>
-    /// Lookups over an entity's ability order handler. Every method returns null or false when the
-    /// entity has no handler.
+    /// Lookups over an entity's ability orders (its AbilityOrdersComponent). Every method returns
+    /// null or false when the entity has none.
     /// </summary>
     public static class AbilityOrderHelper
     {
@@ -22,36 +20,23 @@ namespace Carbon.Simulation
             bool includeActive = true,
             bool includeQueued = true)
         {
-            bool entityHasAction = entity.HasAbilityOrderHandler();
+            bool entityHasAction = entity.TryGetComponent(out AbilityOrdersComponent handler);
             if (!entityHasAction)
             {
                 return null;
             }
 
             AbilityOrder foundActiveOrder = default;
-            var handler = entity.GetAbilityOrderHandler();
 
-            // Active orders are matched through each listed entity's current order, not the listed
-            // record, so an entity that has moved on to another order no longer matches.
-            if (includeActive && handler.ActiveAbilityOrders is not null)
+            // Active orders are searched newest first, the order the entity runs them in.
+            if (includeActive)
             {
-                for (var index = 0; index < handler.ActiveAbilityOrders.Length; ++index)
+                for (var index = handler.ActiveOrderStack.Count - 1; index >= 0; --index)
                 {
-                    var candidateOrder = handler.ActiveAbilityOrders[index];
+                    var abilityOrder = handler.ActiveOrderStack[index];
 
-                    // The continue skips the bad entry if the assertion does not stop execution.
-                    if (!candidateOrder.Entity.HasAbilityOrderHandler())
-                    {
-                        Assert.That(
-                            false,
-                            "Action Order contained an entity with no Action Order Handler, this isn't allowed");
-                        continue;
-                    }
-
-                    var abilityOrder = candidateOrder.Entity.GetCurrentAbilityOrder();
-
-                    // Matched by ID checksum only. An entity with no current order never matches.
-                    if (abilityOrder?.AbilityOrderID.Checksum == abilityOrderID.Checksum)
+                    // Matched by ID only.
+                    if (abilityOrder.AbilityOrderID == abilityOrderID)
                     {
                         foundActiveOrder = abilityOrder;
                         break;
@@ -59,29 +44,19 @@ namespace Carbon.Simulation
                 }
             }
 
-            // The queue is searched only when no active match was found, queued orders are allowed
-            // and a queue exists, so an active match always wins over a queued one.
-            if (foundActiveOrder is not null || includeQueued is false || handler.AbilityOrderQueue is null)
+            // The queue is searched only when no active match was found and queued orders are
+            // allowed, so an active match always wins over a queued one.
+            if (foundActiveOrder is not null || includeQueued is false)
             {
                 return foundActiveOrder;
             }
 
             var foundQueuedOrder = default(AbilityOrder);
-            for (var index = 0; index < handler.AbilityOrderQueue.Length; ++index)
+            for (var index = 0; index < handler.OrderQueue.Count; ++index)
             {
-                var candidateOrder = handler.AbilityOrderQueue[index];
+                var abilityOrder = handler.OrderQueue[index];
 
-                if (!candidateOrder.EntityAbilityOrderPair.Entity.HasAbilityOrderHandler())
-                {
-                    Assert.That(
-                        false,
-                        "Action Order contained an entity with no Action Order Handler, this isn't allowed");
-                    continue;
-                }
-
-                var abilityOrder = candidateOrder.EntityAbilityOrderPair.AbilityOrder;
-
-                if (abilityOrder.AbilityOrderID.Checksum == abilityOrderID.Checksum)
+                if (abilityOrder.AbilityOrderID == abilityOrderID)
                 {
                     foundQueuedOrder = abilityOrder;
                     break;
@@ -94,10 +69,12 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsExecutingAbilityOrder(Entity<Sim> entity)
         {
-            // An IdleOrder counts as not executing, the same as having no order.
+            // An entity running its automatic goal counts as not executing, the same as having no
+            // order.
             bool isActingOnEntity
-                = entity.HasAbilityOrderHandler()
-                  && !(entity.GetCurrentAbilityOrder() is null or IdleOrder);
+                = entity.TryGetComponent(out AbilityOrdersComponent abilityOrders)
+                  && abilityOrders.ExecutionState == AbilityOrdersExecutionState.ExecutingAbilityOrder
+                  && GetCurrentAbilityOrder(abilityOrders) is not null;
             return isActingOnEntity;
         }
 
@@ -106,65 +83,48 @@ namespace Carbon.Simulation
             Entity<Sim> entity,
             AbilityAttributes abilityAttributes)
         {
-            if (entity.HasAbilityOrderHandler() is false)
-            {
-                return false;
-            }
-            AbilityOrder currentAbilityOrder = entity.GetCurrentAbilityOrder();
-            // The current order is checked first, then the queue front to back; the first match
-            // wins.
-            if (currentAbilityOrder is not null && currentAbilityOrder.Ability == abilityAttributes)
-            {
-                return true;
-            }
-            AbilityOrderData[] queuedAbilityOrders = entity.GetAbilityOrderHandler().AbilityOrderQueue;
-            if (queuedAbilityOrders is null)
-            {
-                return false;
-            }
-            for (int i = 0; i < queuedAbilityOrders.Length; ++i)
-            {
-                var queuedAbilityOrder = queuedAbilityOrders[i].EntityAbilityOrderPair.AbilityOrder;
-                if (queuedAbilityOrder.Ability == abilityAttributes)
-                {
-                    return true;
-                }
-            }
-            return false;
+            return GetAbilityOrderContainingAbility(entity, abilityAttributes) is not null;
         }
 
         /// <summary>
-        /// Same search order as HasAbilityOrderContainingAbility, but returns the matching order
-        /// instead of a flag.
+        /// The current order is checked first, then the queue front to back; the first match
+        /// wins.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AbilityOrder GetAbilityOrderContainingAbility(
             Entity<Sim> entity,
             AbilityAttributes abilityAttributes)
         {
-            if (entity.HasAbilityOrderHandler() is false)
+            if (entity.TryGetComponent(out AbilityOrdersComponent abilityOrders) is false)
             {
                 return null;
             }
-            AbilityOrder currentAbilityOrder = entity.GetCurrentAbilityOrder();
+            AbilityOrder currentAbilityOrder = GetCurrentAbilityOrder(abilityOrders);
             if (currentAbilityOrder is not null && currentAbilityOrder.Ability == abilityAttributes)
             {
                 return currentAbilityOrder;
             }
-            AbilityOrderData[] queuedAbilityOrders = entity.GetAbilityOrderHandler().AbilityOrderQueue;
-            if (queuedAbilityOrders is null)
+            var queuedAbilityOrders = abilityOrders.OrderQueue;
+            for (int i = 0; i < queuedAbilityOrders.Count; ++i)
             {
-                return null;
-            }
-            for (int i = 0; i < queuedAbilityOrders.Length; ++i)
-            {
-                var queuedAbilityOrder = queuedAbilityOrders[i].EntityAbilityOrderPair.AbilityOrder;
+                var queuedAbilityOrder = queuedAbilityOrders[i];
                 if (queuedAbilityOrder.Ability == abilityAttributes)
                 {
                     return queuedAbilityOrder;
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// The order the entity runs now: the newest on its active stack, or null.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static AbilityOrder GetCurrentAbilityOrder(AbilityOrdersComponent abilityOrders)
+        {
+            return abilityOrders.ActiveOrderStack.Count > 0
+                ? abilityOrders.ActiveOrderStack[abilityOrders.ActiveOrderStack.Count - 1]
+                : null;
         }
 
         #endregion

@@ -52,12 +52,10 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override AbilityOrderTransitionEvent Clone()
 		{
-			// The copy is built from the same six values, so IsNetworked is taken again from the
-			// caster's current local ownership rather than from this event; CopyEventData then
-			// carries over the base event data.
+			// The copy is built from the same six values; CloneTo then carries over the base event
+			// data.
 			var clonedEvent = GetEvent(CasterEntity, AbilityOrderID, Ability, Target, ActivationGroupOwner, ToState);
-			CopyEventData(clonedEvent);
-			return clonedEvent;
+			return CloneTo(clonedEvent);
 		}
 		
 		/// <summary>
@@ -72,21 +70,14 @@ namespace Carbon.Simulation
 			Entity<Sim> activationGroupOwner,
 			AbilityOrderStatus toState)
 		{
-			// IsNetworked is set from whether the caster is locally owned, so only events for
-			// locally owned casters are marked as networked.
-			var isNetworked = casterEntity.IsLocallyOwned;
-			// A fresh instance is constructed here on every call, even though the event is
-			// released back to Pool when done.
-			var evt = new AbilityOrderTransitionEvent
-			{
-				CasterEntity = casterEntity,
-				AbilityOrderID = abilityOrderID,
-				Ability = ability,
-				Target = target,
-				ActivationGroupOwner = activationGroupOwner,
-				ToState = toState,
-				IsNetworked = isNetworked
-			};
+			// The instance comes from the event pool and goes back to it once released.
+			var evt = GetEvent();
+			evt.CasterEntity = casterEntity;
+			evt.AbilityOrderID = abilityOrderID;
+			evt.Ability = ability;
+			evt.Target = target;
+			evt.ActivationGroupOwner = activationGroupOwner;
+			evt.ToState = toState;
 			return evt;
 		}
 
@@ -96,9 +87,14 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void OnEventReleased()
 		{
-			// The instance goes back to Pool once released, so holders must not keep a reference
-			// to it after release.
-			ReleaseTo(Pool);
+			// The instance goes back to the pool once released, so holders must not keep a
+			// reference to it after release; it keeps no caster, ability or target there.
+			CasterEntity = default;
+			AbilityOrderID = default;
+			Ability = null;
+			Target = default;
+			ActivationGroupOwner = default;
+			ToState = default;
 		}
 	} // class AbilityOrderTransitionEvent
 } // namespace Carbon.Simulation

@@ -114,6 +114,7 @@ namespace Carbon.Simulation {
             entityProcess.AddHandler<CancelAbilityOrderRequestEvent>(CancelAbilityOrderRequestEventHandler);
             entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
             entityProcess.AddHandler<AbilityRemovedEvent>(AbilityRemovedEventHandler);
+            entityProcess.AddHandler<AbilityAutocastToggledEvent>(AbilityAutocastToggledEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -122,6 +123,7 @@ namespace Carbon.Simulation {
             entityProcess.RemoveHandler<CancelAbilityOrderRequestEvent>(CancelAbilityOrderRequestEventHandler);
             entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
             entityProcess.RemoveHandler<AbilityRemovedEvent>(AbilityRemovedEventHandler);
+            entityProcess.RemoveHandler<AbilityAutocastToggledEvent>(AbilityAutocastToggledEventHandler);
 
             for (int i = 0; i < mAbilityCommandQueue.Count; ++i)
             {
@@ -221,15 +223,21 @@ namespace Carbon.Simulation {
         private void ProcessAbilityOrders(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord) {
             AbilityOrdersComponent abilityOrders = entity.GetComponent<AbilityOrdersComponent>();
 
-            // The caster's runtime ability record (Ability) lives in its ability collection, which
-            // this build does not have, so orders are run here without one (null): an active order
-            // ends when it is reported fulfilled or cancelled, and it is not cast from here.
+            // Each active order casts the caster's runtime ability record (Ability) from its
+            // ability collection: an order ends once the ability side has reported its outcome
+            // (or it is cancelled); until its cast has begun, it casts in range or asks the caster
+            // to get in range.
             for (int i = abilityOrders.ActiveOrderStack.Count - 1; i >= 0; --i)
             {
                 AbilityOrder abilityOrder = abilityOrders.ActiveOrderStack[i];
+                Ability abilityToCast = entity.GetAbilityMatchingAttributes(abilityOrder.Ability);
                 if (OrderIsCompleteForEntity(entity, abilityOrder))
                 {
-                    StopActiveOrderForEntity(entity, abilityOrder, null, abilityOrders.ActiveOrderStack.Count == 1);
+                    StopActiveOrderForEntity(entity, abilityOrder, abilityToCast, abilityOrders.ActiveOrderStack.Count == 1);
+                }
+                else if (!OrderStartedForEntity(abilityToCast, abilityOrder))
+                {
+                    TryCastOrGetInRange(entity, abilityOrder, abilityToCast, entityProcess);
                 }
             }
 
@@ -237,7 +245,9 @@ namespace Carbon.Simulation {
             if (abilityOrders.ActiveOrderStack.Count == 0 && abilityOrders.OrderQueue.Count > 0)
             {
                 AbilityOrder nextOrder = abilityOrders.OrderQueue.DequeueHead();
-                StartOrderForEntity(entity, null, abilityOrders, nextOrder);
+                AssertNoActiveGoalsOnOrderDequeue(entity, nextOrder);
+                OnAbilityOrderQueueModified(entity, abilityOrders);
+                StartOrderForEntity(entity, entity.GetAbilityMatchingAttributes(nextOrder.Ability), abilityOrders, nextOrder);
             }
         }
 
@@ -299,7 +309,23 @@ namespace Carbon.Simulation {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void AbilityAutocastToggledEventHandler(AbilityAutocastToggledEvent ev) {
-            throw null;
+            // Once an ability's autocast changes, its autocast decides when it casts: the caster's
+            // active orders for it that are still waiting to cast stop; orders already casting
+            // run on.
+            Entity<Sim> entity = ev.CasterEntity;
+            if (!entity.IsAlive || !entity.TryGetComponent(out AbilityOrdersComponent abilityOrders))
+            {
+                return;
+            }
+            Ability ability = entity.GetAbilityMatchingAttributes(ev.Ability);
+            for (int i = abilityOrders.ActiveOrderStack.Count - 1; i >= 0; --i)
+            {
+                AbilityOrder abilityOrder = abilityOrders.ActiveOrderStack[i];
+                if (abilityOrder.Ability == ev.Ability && !OrderStartedForEntity(ability, abilityOrder))
+                {
+                    StopActiveOrderForEntity(entity, abilityOrder, ability, abilityOrders.ActiveOrderStack.Count == 1);
+                }
+            }
         }
 
         /// <summary>
@@ -445,6 +471,7 @@ namespace Carbon.Simulation {
             }
 
             OnAbilityOrderStatusChanged(entity, abilityOrder, AbilityOrderStatus.Queued);
+            OnAbilityOrderQueueModified(entity, abilityOrders);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -459,15 +486,27 @@ namespace Carbon.Simulation {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool OrderStartedForEntity(Ability ability, AbilityOrder abilityOrder) {
-            throw null;
+            // The order has started on the ability once the ability holds it as the input it
+            // casts with; the ability drops that input when its cast ends.
+            return ability != null
+                && ability.InUseCastInput.IsValid
+                && ability.InUseCastInput.AbilityOrderID == abilityOrder.AbilityOrderID;
         }
 
+        /// <summary>
+        /// The order becomes the caster's active order and, when the caster has the ability, is
+        /// cast at once (or the caster asked to get in range); false when it could not be cast.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool StartOrderForEntity(Entity<Sim> entity, Ability abilityToCast, AbilityOrdersComponent abilityOrders, AbilityOrder abilityOrder) {
+            if (abilityOrders.ActiveOrderStack.Count == 0)
+            {
+                AssertEntityIsExecutingAutomaticGoal(entity);
+            }
             abilityOrders.ActiveOrderStack.Add(abilityOrder);
             UpdateAbilityOrdersExecutionState(entity, abilityOrders, AbilityOrdersExecutionState.ExecutingAbilityOrder);
             OnAbilityOrderStatusChanged(entity, abilityOrder, AbilityOrderStatus.Started);
-            return true;
+            return TryCastOrGetInRange(entity, abilityOrder, abilityToCast, mEntityProcess);
         }
 
         /// <summary>
@@ -475,12 +514,67 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         bool TryCastOrGetInRange(Entity<Sim> entity, AbilityOrder abilityOrder, Ability abilityToCast, EntityProcess<Sim, SimCreationPayload> entityProcess) {
-            throw null;
+            // A caster that lacks the ability cannot fulfil the order.
+            if (abilityToCast == null)
+            {
+                abilityOrder.CompletedStatus = AbilityOrderFulfillmentStatus.AllFailure;
+                return false;
+            }
+
+            // An ability busy with a cast takes the next one when it is done.
+            AbilityStateFlags abilityState = abilityToCast.CurrentState.GetStateFlag();
+            if (abilityState == AbilityStateFlags.Cast || abilityState == AbilityStateFlags.Activated)
+            {
+                return false;
+            }
+
+            Target<Sim> targetOutOfRange = TryGetClosestTargetOutOfAbilityRange(entity, abilityOrder, abilityToCast);
+            if (targetOutOfRange.TargetIsValid)
+            {
+                // Out of range: an ability that gets in range to cast asks its caster to close the
+                // distance and casts once in range; any other cannot be cast from here.
+                if (abilityToCast.Attributes.GetInRangeToCast)
+                {
+                    SetGetInRange(entity, targetOutOfRange, abilityToCast);
+                }
+                else
+                {
+                    abilityOrder.CompletedStatus = AbilityOrderFulfillmentStatus.AllFailure;
+                }
+                return false;
+            }
+
+            // In range: the order's targets become the ability's input, and the ability casts
+            // with it once the activation checks (cooldown, lock, requirements, targets) pass.
+            abilityToCast.MostRecentCastInput.Clear();
+            abilityToCast.MostRecentCastInput.Setup(abilityOrder.Targets, mInventoryInvoiceScratchpad, abilityOrder.IssuingCommander, abilityOrder.AbilityOrderID);
+            if (!AbilitySimHelpers.ValidateAbility(mGameAttributes, abilityOrder.IssuingCommander, entity, abilityOrder.Targets, abilityToCast, AbilityRequirementsFilter.AllActivation, true))
+            {
+                abilityOrder.CompletedStatus = AbilityOrderFulfillmentStatus.AllFailure;
+                return false;
+            }
+
+            abilityToCast.MostRecentCastInput.MarkValid();
+            abilityToCast.InUseCastInput.Clear();
+            abilityToCast.InUseCastInput.Setup(abilityToCast.MostRecentCastInput);
+            return true;
         }
 
+        /// <summary>
+        /// Asks the caster to get within the ability's range of the target; the order waits and is
+        /// checked again each step until the caster is in range.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void SetGetInRange(Entity<Sim> entity, Target<Sim> targetToGetInRangeOf, Ability abilityToCast) {
-            throw null;
+            // The caster closes the distance through a get-in-range goal with the ability's
+            // range, unless it is already getting in range of that target. The goal is the
+            // movement part's (GetInRangeGoal, not built yet); until it is joined nothing moves
+            // the caster:
+            //     if (!(GoalsProcessor.GetCurrentGoal(entity) is GetInRangeGoal goal && goal.Target == targetToGetInRangeOf))
+            //     {
+            //         GoalsProcessor.AddGoal(entity, GetInRangeGoal.ReserveWithRange(targetToGetInRangeOf,
+            //             abilityToCast.Attributes.MinimumRange, abilityToCast.Attributes.MaximumRange));
+            //     }
         }
 
         /// <summary>
@@ -488,7 +582,32 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         static Target<Sim> TryGetClosestTargetOutOfAbilityRange(Entity<Sim> casterEntity, AbilityOrder abilityOrder, Ability abilityToCast) {
-            throw null;
+            // None when every target is in range (or the ability has no range limits).
+            Target<Sim> closestTarget = Target<Sim>.None;
+            Real closestDistanceSqr = Real.Zero;
+            bool hasCasterPosition = casterEntity.TryGetComponent(out PositionComponent casterPosition);
+            for (int i = 0; i < abilityOrder.Targets.Count; ++i)
+            {
+                Target<Sim> target = abilityOrder.Targets[i];
+                if (AbilitySimHelpers.RangeRequirementsMet(casterEntity, target, abilityToCast.Attributes))
+                {
+                    continue;
+                }
+
+                // Targets without a position to measure come last.
+                Real distanceSqr = Real.MaxValue;
+                if (hasCasterPosition && target.TargetIsValid && (!target.UseTargetEntity || target.TargetEntity.HasComponent<PositionComponent>()))
+                {
+                    distanceSqr = Vector2.SqrDistance(casterPosition.Position2, target.TargetPosition.XZ);
+                }
+
+                if (!closestTarget.TargetIsValid || distanceSqr < closestDistanceSqr)
+                {
+                    closestTarget = target;
+                    closestDistanceSqr = distanceSqr;
+                }
+            }
+            return closestTarget;
         }
 
         /// <summary>
@@ -502,6 +621,7 @@ namespace Carbon.Simulation {
             if (isLastActiveOrder)
             {
                 UpdateAbilityOrdersExecutionState(entity, abilityOrders, AbilityOrdersExecutionState.ExecutingAutomaticGoal);
+                AssertCorrectDefaultGoalType(entity);
             }
             RemoveEntityFromOrder(entity, abilityOrder, AbilityOrderStatus.Stopped);
         }
@@ -512,8 +632,13 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         void CancelOrderForEntity(Entity<Sim> entity, AbilityOrder abilityOrder, bool broadcastChanges = true) {
-            entity.GetComponent<AbilityOrdersComponent>().OrderQueue.Remove(abilityOrder);
+            AbilityOrdersComponent abilityOrders = entity.GetComponent<AbilityOrdersComponent>();
+            abilityOrders.OrderQueue.Remove(abilityOrder);
             RemoveEntityFromOrder(entity, abilityOrder, AbilityOrderStatus.Cancelled, broadcastChanges);
+            if (broadcastChanges)
+            {
+                OnAbilityOrderQueueModified(entity, abilityOrders);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -537,13 +662,20 @@ namespace Carbon.Simulation {
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         void StopActiveOrders(Entity<Sim> entity, AbilityOrdersComponent abilityOrders, bool canStopUninterruptibleAbilities = false) {
-            // Newest first. Whether the ability is in an uninterruptible state is read from the
-            // caster's runtime ability record, which this build does not have, so every active
-            // order stops.
-            while (abilityOrders.ActiveOrderStack.Count > 0)
+            // Newest first. An order whose ability is in a state its attributes mark uninterruptible
+            // keeps running unless those may be stopped too.
+            for (int i = abilityOrders.ActiveOrderStack.Count - 1; i >= 0; --i)
             {
-                AbilityOrder abilityOrder = abilityOrders.ActiveOrderStack[abilityOrders.ActiveOrderStack.Count - 1];
-                StopActiveOrderForEntity(entity, abilityOrder, null, abilityOrders.ActiveOrderStack.Count == 1);
+                if (i >= abilityOrders.ActiveOrderStack.Count)
+                {
+                    continue;
+                }
+                AbilityOrder abilityOrder = abilityOrders.ActiveOrderStack[i];
+                Ability abilityToCast = entity.GetAbilityMatchingAttributes(abilityOrder.Ability);
+                if (canStopUninterruptibleAbilities || !IsUninterruptible(abilityToCast))
+                {
+                    StopActiveOrderForEntity(entity, abilityOrder, abilityToCast, abilityOrders.ActiveOrderStack.Count == 1);
+                }
             }
         }
 
@@ -554,7 +686,11 @@ namespace Carbon.Simulation {
                 AbilityOrder abilityOrder = abilityOrders.ActiveOrderStack[i];
                 if (abilityOrder.AbilityOrderID == abilityOrderID)
                 {
-                    StopActiveOrderForEntity(entity, abilityOrder, null, abilityOrders.ActiveOrderStack.Count == 1);
+                    Ability abilityToCast = entity.GetAbilityMatchingAttributes(abilityOrder.Ability);
+                    if (canStopUninterruptibleAbilities || !IsUninterruptible(abilityToCast))
+                    {
+                        StopActiveOrderForEntity(entity, abilityOrder, abilityToCast, abilityOrders.ActiveOrderStack.Count == 1);
+                    }
                     return;
                 }
             }
@@ -567,7 +703,11 @@ namespace Carbon.Simulation {
                 AbilityOrder abilityOrder = abilityOrders.ActiveOrderStack[i];
                 if (abilityOrder.Ability == abilityAttributes)
                 {
-                    StopActiveOrderForEntity(entity, abilityOrder, null, abilityOrders.ActiveOrderStack.Count == 1);
+                    Ability abilityToCast = entity.GetAbilityMatchingAttributes(abilityOrder.Ability);
+                    if (canStopUninterruptibleAbilities || !IsUninterruptible(abilityToCast))
+                    {
+                        StopActiveOrderForEntity(entity, abilityOrder, abilityToCast, abilityOrders.ActiveOrderStack.Count == 1);
+                    }
                 }
             }
         }
@@ -582,6 +722,21 @@ namespace Carbon.Simulation {
             {
                 CancelOrderForEntity(entity, abilityOrders.OrderQueue[i], broadcastChanges);
             }
+            // A clear that did not report each order reports the cleared queue once.
+            if (!broadcastChanges)
+            {
+                OnAbilityOrderQueueModified(entity, abilityOrders);
+            }
+        }
+
+        /// <summary>
+        /// Whether the ability is in a state that its attributes mark uninterruptible.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static bool IsUninterruptible(Ability ability) {
+            return ability != null
+                && ability.CurrentState != null
+                && (ability.Attributes.UninterruptibleStateFlags & ability.CurrentState.GetStateFlag()) != 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -617,6 +772,15 @@ namespace Carbon.Simulation {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void OnAbilityOrderStatusChanged(Entity<Sim> entity, AbilityOrder abilityOrder, AbilityOrderStatus toStatus) {
+            // The ability side hears of every change of the order's status for this entity.
+            mEntityProcess.Post(AbilityOrderTransitionEvent.GetEvent(
+                entity,
+                abilityOrder.AbilityOrderID,
+                abilityOrder.Ability,
+                abilityOrder.Targets.Count > 0 ? abilityOrder.Targets[0] : Target<Sim>.None,
+                abilityOrder.ActivationGroupOwner,
+                toStatus));
+
             // An order that ends for an entity tells its subscriber how: with the outcome the
             // ability side reported when it stopped, as interrupted otherwise.
             if (toStatus != AbilityOrderStatus.Cancelled && toStatus != AbilityOrderStatus.Stopped)
@@ -632,7 +796,11 @@ namespace Carbon.Simulation {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void OnAbilityOrderQueueModified(Entity<Sim> entity, AbilityOrdersComponent abilityOrders) {
-            throw null;
+            // A queue left empty is announced.
+            if (abilityOrders.OrderQueue.Count == 0)
+            {
+                mEntityProcess.Post(AbilityOrderQueueClearedEvent.GetEvent(entity));
+            }
         }
 
         /// <summary>
@@ -642,7 +810,7 @@ namespace Carbon.Simulation {
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Conditional("FEATURE_ENTITY_DEBUG_MENU")]
         void OnAbilityOrdersExecutionStateChanged(Entity<Sim> entity, AbilityOrdersExecutionState toState) {
-            throw null;
+            System.Diagnostics.Debug.WriteLine($"{sAbilityOrdersLabel}: {entity} is now {toState}");
         }
 
         /// <summary>
@@ -651,19 +819,42 @@ namespace Carbon.Simulation {
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Conditional("DEBUG")]
         void AssertEntityIsExecutingAutomaticGoal(Entity<Sim> entity) {
-            throw null;
+            AbilityOrdersComponent abilityOrders = entity.GetComponent<AbilityOrdersComponent>();
+            Assert.True(abilityOrders == null || abilityOrders.ExecutionState == AbilityOrdersExecutionState.ExecutingAutomaticGoal,
+                "{0} with no active order should be executing its automatic goal.", entity);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Conditional("DEBUG")]
         void AssertCorrectDefaultGoalType(Entity<Sim> entity) {
-            throw null;
+            if (sSkipAssertDefaultGoalTypes)
+            {
+                return;
+            }
+            // The entity's default goal is of the type its ability orders' default goal provider
+            // makes.
+            GoalsComponent goals = entity.GetComponent<GoalsComponent>();
+            GoalProvider defaultGoalProvider = entity.GetComponent<AbilityOrdersComponent>()?.Attributes.DefaultGoal;
+            if (goals?.DefaultGoal == null || defaultGoalProvider == null)
+            {
+                return;
+            }
+            Type providerType = defaultGoalProvider.GetType();
+            while (providerType != null && !(providerType.IsGenericType && providerType.GetGenericTypeDefinition() == typeof(GoalProvider<>)))
+            {
+                providerType = providerType.BaseType;
+            }
+            Assert.True(providerType == null || providerType.GetGenericArguments()[0].IsInstanceOfType(goals.DefaultGoal),
+                "{0} has a default goal of another type than its ability orders name.", entity);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Conditional("DEBUG")]
         void AssertNoActiveGoalsOnOrderDequeue(Entity<Sim> entity, AbilityOrder currentOrder) {
-            throw null;
+            // An order taken from the queue starts from an entity running none of its goals.
+            GoalsComponent goals = entity.GetComponent<GoalsComponent>();
+            Assert.True(goals == null || goals.ActiveGoalStack.Count == 0,
+                "{0} still runs goals when order {1} is dequeued.", entity, currentOrder.AbilityOrderID);
         }
 
         /// <summary>
@@ -680,7 +871,20 @@ namespace Carbon.Simulation {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool EntityStuckTryingToReachAPosition(Entity<Sim> entity) {
-            throw null;
+            // Stuck: its current order waits for the caster to get in range of a target, and no
+            // goal is moving the caster there.
+            if (!entity.TryGetComponent(out AbilityOrdersComponent abilityOrders) || abilityOrders.ActiveOrderStack.Count == 0)
+            {
+                return false;
+            }
+            AbilityOrder currentOrder = abilityOrders.ActiveOrderStack[abilityOrders.ActiveOrderStack.Count - 1];
+            Ability ability = entity.GetAbilityMatchingAttributes(currentOrder.Ability);
+            if (ability == null || (ability.InUseCastInput.IsValid && ability.InUseCastInput.AbilityOrderID == currentOrder.AbilityOrderID))
+            {
+                return false;
+            }
+            return TryGetClosestTargetOutOfAbilityRange(entity, currentOrder, ability).TargetIsValid
+                && GoalsProcessor.GetCurrentGoal(entity) == null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

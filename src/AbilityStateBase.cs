@@ -22,14 +22,19 @@ namespace Carbon.Simulation
         public readonly IEventBroadcaster EventBroadcaster;
         public readonly GameAttributes GameAttributes;
         public readonly PoolManager AbilityStatePools;
+        /// <summary>
+        /// The services the ability's cast action runs with.
+        /// </summary>
+        public readonly ActionDependencies ActionDependencies;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public AbilityStatePayload(Ability ability, IEventBroadcaster eventBroadcaster, GameAttributes gameAttributes, PoolManager abilityStatePools)
+        public AbilityStatePayload(Ability ability, IEventBroadcaster eventBroadcaster, GameAttributes gameAttributes, PoolManager abilityStatePools, ActionDependencies actionDependencies)
         {
             Ability = ability;
             EventBroadcaster = eventBroadcaster;
             GameAttributes = gameAttributes;
             AbilityStatePools = abilityStatePools;
+            ActionDependencies = actionDependencies;
         }
     }
 

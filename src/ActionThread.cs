@@ -16,6 +16,23 @@ namespace Carbon.Simulation
         private Entity<Sim> mActionCollectionOwner;
         private IActionTriggerContext mActionTriggerContext;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ActionThread()
+        {
+        }
+
+        /// <summary>
+        /// A thread run for a commander by the owner of the action collection (or the caster),
+        /// started by the given trigger context.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ActionThread(Entity<Sim> executingCommander, Entity<Sim> actionCollectionOwner, IActionTriggerContext actionTriggerContext)
+        {
+            mExecutingCommander = executingCommander;
+            mActionCollectionOwner = actionCollectionOwner;
+            mActionTriggerContext = actionTriggerContext;
+        }
+
         public Entity<Sim> ExecutingCommander
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

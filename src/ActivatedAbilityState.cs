@@ -2,32 +2,29 @@ using Carbon.Core.Events;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.Runtime.CompilerServices;
-using Carbon.Attributes;
 using Carbon.Core;
-using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Pooling;
-using Carbon.Simulation.Abilities;
-using Carbon.Simulation.Data.Actions;
-using Carbon.Simulation.Data.ReactionRules;
-using Carbon.Simulation.Data.ReactionRules.Predicates;
-using EventBus = Carbon.Core.Events.EventBus;
+using Carbon.Simulation.Delegates;
 using Q64 = Carbon.Core.Numerics.Q64.Real;
 
 namespace Carbon.Simulation
 {
+    /// <summary>
+    /// The ability is active: its cast action runs on an action thread of its own, for the caster
+    /// or its target as the ability applies, until the thread ends and any channel time has
+    /// passed; an ability cast and held stays active until its input ends.
+    /// </summary>
     [PooledType]
     public sealed class ActivatedAbilityState : AbilityStateBase, IReleasable
     {
         [Obsolete("Parameterless constructor required for pooling; not intended for use from code.")]
         public ActivatedAbilityState()
-            : base(AbilityStateFlags.None)
         {
             AbilityActionThreadTerminatedDelegate = OnAbilityActionThreadTerminated;
+            mActionTriggerContext = new AbilityActionTriggerContext();
         }
 
         public void Setup()
@@ -38,11 +35,10 @@ namespace Carbon.Simulation
 
         void IReleasable.Release()
         {
-            foreach (var timer in mUpkeepCostTimers.Values)
-            {
-                timer.Release();
-            }
-            mUpkeepCostTimers.Clear();
+            mCastActionThread = null;
+            mCastActionContext = default(ActionContext);
+            mActionTriggerContext.SecondaryAccessory = default(Target<Sim>);
+            mCastActionResult = ActionResult.Ready;
         }
         
         public override System.Type GetType()
@@ -57,101 +53,62 @@ namespace Carbon.Simulation
 
         public override void Enter(Entity<Sim> entity, AbilityStatePayload payload)
         {
-            Ability ability = payload.Source;
-            var abilities = entity.GetComponentData<ExternalAbilities>();
+            Ability ability = payload.Ability;
 
-            if (ability.AbilityAttributes.HasUpkeepCosts)
-            {
-                CreateOrResetUpkeepCostTimers(mUpkeepCostTimers, ability.AbilityAttributes);
-            }
-            
-            AssertPersistentAbilityState(ability);
-
-            // We should have either 1 or 2 entries in the queue at this point.
-            Assert.True(abilities.ActivationsSize > 0, $"Entering state {ActivatedAbilityController.ActivatedStateName} but there is nothing in the ability queue.");
-            Assert.True(abilities.ActivationsSize < 3, $"Entering state {ActivatedAbilityController.ActivatedStateName} but there are {abilities.ActivationsSize} entries in the queue, and (max - 1) == 2 should have been consumed by the previous state.");
-
-            // If we have a queued activation beyond the one that gave us control, kickstart the new activation here by exiting activated.
-            if (abilities.Activations[abilities.ActivationsSize - 1].ID != abilities.ActiveActivation.ID)
-            {
-                ForceExitState = true;
-                return;
-            }
-
-            TimeRemaining = abilities.ActiveActivation.CastTime;
-            var minChargeDuration = GetMinChannelDuration(payload.Source);
-            mMinChannelTimeRemaining = GetChannelDuration(ability.AbilityAttributes, minChargeDuration);
+            var minChargeDuration = GetMinChannelDuration(ability);
+            mMinChannelTimeRemaining = GetChannelDuration(ability.Attributes, minChargeDuration);
 
             mAbilityCastLifetimeElapsed = false;
             mCastActionThreadTerminatedTrigger = false;
             mIsForcedDeactivation = false;
+            mCastActionResult = ActionResult.Ready;
 
-            // Applying tags, effects
-            ApplyAbilityEffectsToEntities(entity, payload, payload.Source.AbilityAttributes.EffectPresets);
-            foreach (var subAbility in ability.GetSubAbilities())
-            {
-                ApplyAbilityEffectsToEntities(entity, payload, subAbility.AbilityAttributes.EffectPresets);
-            }
+            // The cast action runs on a thread of its own, started here and ticked while the
+            // ability is active.
+            StartCastActionThread(entity, payload);
         }
 
         public override void Exit(Entity<Sim> entity, AbilityStatePayload payload)
         {
-            Ability ability = payload.Source;
+            Ability ability = payload.Ability;
             // Reset flags and triggers so that if we ever Enter() this state again, we do it entirely fresh
             mCastActionThreadTerminatedTrigger = false;
             mAbilityCastLifetimeElapsed = false;
             
-            payload.Sim.RemoveEntityComponent(entity, typeof(KillMovingConformer));
-            
             AssertExitAbilityState(ability, mIsForcedDeactivation);
 
-            // Remove an unmodifiable effect to clean up
-            if (ability.AbilityAttributes.IsToggleAbility)
+            // A thread still running when the ability leaves this state is ended here.
+            if (mCastActionThread != null)
             {
-                ability.TogglePowerLevel = PowerLevel.Unmodifiable;
+                TerminateCastActionThread(entity, payload, ActionResult.Failure);
             }
 
-            TerminateToggleAbilityEffects(ability, payload.EventBroadcaster);
-
-            var activeActivation = ability.ActiveActivation;
-            if (activeActivation.CastTime > Q64.Zero)
+            // The input this cast was made with is used up, unless sticky recast keeps the target
+            // locked for the next cast.
+            if (!ability.Attributes.HasStickyRecast || ability.IgnoreStickyRecast)
             {
-                // Destroy any summoned units
-                foreach (var summonedEntityHandle in activeActivation.SummonedUnits)
-                {
-                    entity.GetSim(out var sim);
-                    var summonedEntity = sim.EntityList.GetMatchingEntity(summonedEntityHandle);
-                    if (summonedEntity.IsAlive)
-                    {
-                        payload.Sim.InstantDestroyEntity(summonedEntity);
-                    }
-                }
-            }
-            
-            var abilityAttributes = activeActivation.Ability.AbilityAttributes;
-
-            if (abilityAttributes.RemoveOnDeactivation)
-            {
-                entity.GetSim(out var sim);
-                ExternalAbilities extAbilities = entity.GetComponentData<ExternalAbilities>();
-                extAbilities.RemoveAbility(sim, entity, abilityAttributes.Id);
+                ability.InUseCastInput.Clear();
             }
         }
 
+        /// <summary>
+        /// The state keeps its own channel time, so it takes the whole tick and hands nothing back
+        /// to the next state.
+        /// </summary>
         protected override Q64 AdvanceStateTime(AbilityStatePayload payload, Q64 processorTimeRemaining)
         {
-            return Q64.Zero;
+            payload.Ability.ProcessorTimeRemainingForTick = Q64.Zero;
+            return processorTimeRemaining;
         }
 
         protected override AbilityStateBase OnTickState(Entity<Sim> entity, AbilityStatePayload payload, Q64 deltaTime)
         {
-            Ability ability = payload.Source;
-            var abilityAttributes = ability.AbilityAttributes;
-            
-            if (abilityAttributes.HasUpkeepCosts)
+            if (mCastActionThread != null)
             {
-                UpdateUpkeepCostTimers(ability.AbilityAttributes, deltaTime);
+                ExecuteCastAction(entity, payload, deltaTime);
             }
+
+            mMinChannelTimeRemaining = Q64.Max(Q64.Zero, mMinChannelTimeRemaining - deltaTime);
 
             if (ValidateWillingDeactivationOnCastLifetimeElapsed(payload, out AbilityStateBase exitState))
             {
@@ -159,11 +116,6 @@ namespace Carbon.Simulation
             }
 
             if (ValidateWillingDeactivationForToggleAbility(payload, out exitState))
-            {
-                return exitState;
-            }
-
-            if (ValidateForcedDeactivation(entity, payload, mUpkeepCostTimers, out exitState))
             {
                 return exitState;
             }
@@ -183,7 +135,6 @@ namespace Carbon.Simulation
                 hashCode = (hashCode * kPrimeHashNumberMultiplier) + mCastActionResult.GetHashCode();
                 hashCode = (hashCode * kPrimeHashNumberMultiplier) + mCastActionThreadTerminatedTrigger.GetHashCode();
                 hashCode = (hashCode * kPrimeHashNumberMultiplier) + mMinChannelTimeRemaining.GetHashCode();
-                hashCode = (hashCode * kPrimeHashNumberMultiplier) + mUpkeepCostTimers.GetHashCode();
                 hashCode = (hashCode * kPrimeHashNumberMultiplier) + mIsForcedDeactivation.GetHashCode();
             }
 
@@ -203,102 +154,132 @@ namespace Carbon.Simulation
         internal void OnAbilityActionThreadTerminated(ActionThread thread)
         {
             mCastActionThreadTerminatedTrigger = true;
-            mCastActionResult = thread.Status;
         
-            var sim = thread.Sim;
-            var entityID = thread.OwningEntity;
-
-            Assert.True(sim.EntityList.IsAlive(entityID), $"Somehow got a dead owning entity when attempting {this.ToString()}.");
-            
-            var entity = sim.EntityList.GetEntity(entityID);
-            var extAbilities = entity.GetComponentData<ExternalAbilities>();
-            var actQueue = sim.GetEntityComponents(entity).BehaviorPriorities.Queue;
-            var activeActivation = extAbilities.ActiveActivation;
-            var ability = activeActivation.Ability;
-            activeActivation.ActionThread = null;
-            mCastActionResult = thread.Status;
-            
-            Assert.True(activeActivation.Ability.Id == thread.PrimaryAction.Id);
-
-            foreach (var rule in ability.AbilityAttributes.ReactionRules)
-            {
-                switch (rule.ActionPredicate.Type)
-                {
-                    case ReactionPredicateType.ActionSucceeded:
-                        if (thread.Status == ActionResult.Success)
-                        {
-                            foreach (var result in rule.ActionSucceededArguments.Results)
-                            {
-                                result.Apply(ability, sim, entity, activeActivation.AsAgent, default, activeActivation.CasterInfo.Position);
-                            }
-                        }
-                        break;
-                    case ReactionPredicateType.ActionActivated:
-                        break;
-                    case ReactionPredicateType.ActionFailed:
-                        if (thread.Status == ActionResult.Failure)
-                        {
-                            foreach (var result in rule.ActionFailedArguments.Results)
-                            {
-                                result.Apply(ability, sim, entity, activeActivation.AsAgent, default, activeActivation.CasterInfo.Position);
-                            }
-                        }
-                        break;
-                    case ReactionPredicateType.ActionTerminated:
-                        break;
-                    case ReactionPredicateType.AttackLanded:
-                        break;
-                    case ReactionPredicateType.HeroDamageDealt:
-                        break;
-                    case ReactionPredicateType.VitalDamageDealt:
-                        break;
-                    case ReactionPredicateType.DamageTaken:
-                        break;
-                    case ReactionPredicateType.VitalDamageTaken:
-                        break;
-                    case ReactionPredicateType.HeroKnockedBack:
-                        break;
-                    case ReactionPredicateType.HeroStunned:
-                        break;
-                    case ReactionPredicateType.HeroReceivedEnergy:
-                        break;
-                    case ReactionPredicateType.UnitGroupGainedExperience:
-                        break;
-                    case ReactionPredicateType.UnitGroupGainedLevel:
-                        break;
-                    default:
-                        throw new ArgumentOutOfRangeException();
-                }
-            }
-
-            WarnIfCastActionFailed(ability, mCastActionResult);
+            Assert.True(ReferenceEquals(thread, mCastActionThread), $"Somehow got another thread's termination when attempting {this.ToString()}.");
         }
         
         #endregion
         
         #region Utilities
 
-        private void UpdateUpkeepCostTimers(AbilityAttributes abilityAttributes, Q64 deltaTime)
+        /// <summary>
+        /// The ability's cast action, with a fresh state container, runs for the commander that
+        /// issued the cast (or the caster's commander): on the caster with the target as
+        /// accessory, or on the target entity with the caster as accessory.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void StartCastActionThread(Entity<Sim> entity, AbilityStatePayload payload)
         {
-            foreach (var upkeepCost in abilityAttributes.UpkeepCosts)
+            Ability ability = payload.Ability;
+            AbilityAttributes abilityAttributes = ability.Attributes;
+
+            ActionProviderBase onCastActions = abilityAttributes.OnCastActions;
+            ability.OnCastAction = onCastActions?.Action;
+            ability.OnCastActionState = ability.OnCastAction?.GetStateContainer();
+
+            AbilityStateThreadTerminatedDelegate terminatedDelegate = payload.ActionDependencies.DelegateService.GetDelegate<AbilityStateThreadTerminatedDelegate>().Initialize(this);
+            ability.OnCastActionThreadTerminatedCallback = terminatedDelegate.Execute;
+
+            Target<Sim> target = abilityAttributes.TargetSelection == AbilityTargetSelection.Caster
+                ? Target<Sim>.Create(entity)
+                : AbilityHelpers.GetFirstTarget(entity, ability);
+            mActionTriggerContext.SecondaryAccessory = ability.InUseCastInput.Targets.Count > 1 ? ability.InUseCastInput.Targets[1] : default(Target<Sim>);
+
+            mCastActionContext = new ActionContext { EfficiencyScalar = Q64.One };
+            if (abilityAttributes.ApplicationType == AbilityApplicationType.RunActionOnTarget)
             {
-                Assert.True(mUpkeepCostTimers.ContainsKey(upkeepCost),
-                    $"{this.GetType().Name} detected a missing upkeep cost timer!");
-                var costTimer = mUpkeepCostTimers[upkeepCost];
-                costTimer.TimeRemaining -= deltaTime;
+                mCastActionContext.Principal = target.UseTargetEntity ? target.TargetEntity : Entity<Sim>.None;
+                mCastActionContext.Accessory = Target<Sim>.Create(entity);
             }
+            else
+            {
+                mCastActionContext.Principal = entity;
+                mCastActionContext.Accessory = target;
+            }
+
+            Entity<Sim> executingCommander = ability.InUseCastInput.IssuingCommander.IsValid
+                ? ability.InUseCastInput.IssuingCommander
+                : CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity);
+            mCastActionThread = new ActionThread(executingCommander, entity, mActionTriggerContext);
+        }
+
+        /// <summary>
+        /// Runs the cast action with this tick's time; once it no longer executes, its thread
+        /// ends with the result.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ExecuteCastAction(Entity<Sim> entity, AbilityStatePayload payload, Q64 deltaTime)
+        {
+            Ability ability = payload.Ability;
+
+            // An ability without a cast action has nothing to run and succeeds at once.
+            ActionResult result = ActionResult.Success;
+            if (ability.OnCastAction != null)
+            {
+                mCastActionThread.SetRemainingTickTime(deltaTime);
+                result = ability.OnCastAction.Execute(ability.OnCastActionState, ref mCastActionContext, payload.ActionDependencies, mCastActionThread);
+            }
+
+            if (result == ActionResult.Executing || result == ActionResult.Ready)
+            {
+                return;
+            }
+
+            TerminateCastActionThread(entity, payload, result);
+        }
+
+        /// <summary>
+        /// Ends the cast action's thread: the action and its state container are done with, the
+        /// terminated callback tells this state, the ability keeps the result, and the order that
+        /// asked for the cast learns its outcome.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void TerminateCastActionThread(Entity<Sim> entity, AbilityStatePayload payload, ActionResult result)
+        {
+            Ability ability = payload.Ability;
+            ActionThread thread = mCastActionThread;
+
+            mCastActionResult = result;
+            ability.LastCastActionResult = result;
+
+            if (ability.OnCastAction != null)
+            {
+                ability.OnCastAction.ThreadTerminated(ability.OnCastActionState);
+                ability.OnCastAction.ReleaseStateContainer(ability.OnCastActionState);
+            }
+
+            ActionThreadDelegate onTerminated = ability.OnCastActionThreadTerminatedCallback;
+            onTerminated?.Invoke(thread);
+            (onTerminated?.Target as IReleasable)?.Release();
+
+            mCastActionThread = null;
+            ability.OnCastAction = null;
+            ability.OnCastActionState = null;
+            ability.OnCastActionThreadTerminatedCallback = null;
+
+            AbilityOrder abilityOrder = AbilityOrderHelper.GetAbilityOrder(entity, ability.InUseCastInput.AbilityOrderID, true, false);
+            if (abilityOrder != null && abilityOrder.CompletedStatus == AbilityOrderFulfillmentStatus.None)
+            {
+                abilityOrder.CompletedStatus = result == ActionResult.Success
+                    ? AbilityOrderFulfillmentStatus.AnySuccess
+                    : AbilityOrderFulfillmentStatus.AllFailure;
+            }
+
+            payload.EventBroadcaster.Post(AbilityCastedEvent.GetEvent(entity, ability.Attributes, AbilityHelpers.GetFirstTarget(entity, ability)));
+
+            WarnIfCastActionFailed(ability, mCastActionResult);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool ValidateWillingDeactivationOnCastLifetimeElapsed(AbilityStatePayload payload, out AbilityStateBase exitState)
         {
-            if (payload.Activation.CastTime > 0)
+            var state = (ActivatedAbilityState)payload.Ability.CurrentState;
+            if (payload.Ability.Attributes.Lifetime == AbilityCastLifetime.CastAndEnterCooldown)
             {
-                if (payload.Source.AbilityAttributes.RemoveOnDeactivation)
-                {
-                    payload.Abilities.RemoveAbility(payload.Sim, payload.Entity, payload.Source.AbilityAttributes.Id);
-                }
-                else
+                // The lifetime of the cast has elapsed once its action has ended and its channel
+                // time has passed.
+                state.mAbilityCastLifetimeElapsed = state.mCastActionThreadTerminatedTrigger && state.mMinChannelTimeRemaining <= Q64.Zero;
+                if (!state.mAbilityCastLifetimeElapsed)
                 {
                     exitState = null;
                     return false;
@@ -306,68 +287,44 @@ namespace Carbon.Simulation
             }
             else
             {
-                throw new InvalidOperationException();
+                exitState = null;
+                return false;
             }
             
-            exitState = StateTransitionUtility.ExitOrLoopBack(payload);
+            state.WarnIfLifetimeExpiredPrematurely(payload.Ability, state.mCastActionThreadTerminatedTrigger, payload.Ability.Attributes.UseChannelTimeOverride);
+            exitState = GetPostActivationState(payload);
             return true;
         }
-        
+
+        /// <summary>
+        /// After activation the ability cools down for its cooldown time; without one it goes
+        /// straight to the state that follows a cooldown.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool DoesAbilityAutocastOnDeactivation(Ability ability)
+        private static AbilityStateBase GetPostActivationState(AbilityStatePayload payload)
         {
-            return !(ability.AbilityAttributes.HasCastFilters
-                     || ability.AbilityAttributes.AutocastCondition == AutoCastConditionType.Never);
-        }
-        
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void TerminateToggleAbilityEffects(Ability ability, IEventBroadcaster eventBroadcaster)
-        {
-            if (!ability.AbilityAttributes.IsToggleAbility)
+            Q64 cooldownTime = payload.Ability.Attributes.CooldownTime;
+            if (cooldownTime > Q64.Zero)
             {
-                return;
+                CooldownAbilityState cooldownState = AbilityUtility.ReserveState<CooldownAbilityState>(payload.AbilityStatePools);
+                cooldownState.Setup(cooldownTime);
+                return cooldownState;
             }
 
-            var entity = ability.ActiveActivation.CasterEntity;
-            var tagSet = entity.GetComponentData<AttachedTagSet>(out var isTagSetAttached);
-
-            // Deactivate any ongoing effects that are tied to this ability's casting
-            foreach (var effectInstance in ability.ActiveActivation.AppliedEffectModifiers)
-            {
-                var effectAttributes = effectInstance.EffectAttribs;
-                if ((effectAttributes.EffectFlags & ModifierFlag.AffectsCaster) > 0
-                    || effectAttributes.GrantsUnitControl
-                    || effectAttributes.DamagesCaster)
-                {
-                    effectInstance.ForceExpire(ability.ActiveActivation);
-            
-                    eventBroadcaster.BroadcastEvent(EffectExpiredEvent.GetEvent(effectAttributes.Id, entity,
-                        entity));
-                }
-            }
-                        
-            // Remove tags from ourselves that are tied to our cast
-            if (isTagSetAttached)
-            {
-                foreach (var tagData in ability.ActiveActivation.AppliedTags)
-                {
-                    tagSet.RemoveTagAll(tagData.TagId);
-                }
-            }
+            return CooldownAbilityState.GetPostCooldownState(payload.Ability.AutocastActive);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Q64 GetMinChannelDuration(Ability ability)
         {
-            var attributes = ability.AbilityAttributes;
-            var minChargeTime = attributes.MinimumToggleDuration;
-            
-            // Abilities always cast for at least 100ms
-            Q64 minCastTime = 0.1f;
+            var attributes = ability.Attributes;
+            var minChargeTime = Q64.Zero;
 
-            if (attributes.RequiresChannelTime)
+            // With the override the ability stays active for its channel time, however long its
+            // action runs.
+            if (attributes.UseChannelTimeOverride)
             {
-                minChargeTime = Q64.Max(minChargeTime, minCastTime);
+                minChargeTime = Q64.Max(minChargeTime, attributes.ChannelTime);
             }
 
             return minChargeTime;
@@ -383,7 +340,7 @@ namespace Carbon.Simulation
         {
             if (castActionResult != ActionResult.Success)
             {
-                Debug.WriteLine($"Failed to execute {ability.AbilityAttributes.Id}, got result {castActionResult}");
+                Debug.WriteLine($"Failed to execute {ability.Attributes.Name}, got result {castActionResult}");
             }
         }
         
@@ -393,120 +350,61 @@ namespace Carbon.Simulation
         {
             if (!actionCompleted && !channelTimeOverridden)
             {
-                Debug.WriteLine($"{ability.AbilityAttributes.Id} elapsed TIME = {TimeRemaining} (more time remained) BEFORE casting action completion.");
+                Debug.WriteLine($"{ability.Attributes.Name} elapsed TIME = {mMinChannelTimeRemaining} (more time remained) BEFORE casting action completion.");
             }
         }
 
         private static Q64 GetChannelDuration(AbilityAttributes abilityAttributes, Q64 minChannelDuration)
         {
-            return abilityAttributes.RequiresChannelTime ? minChannelDuration : Q64.Zero;
+            return abilityAttributes.UseChannelTimeOverride ? minChannelDuration : Q64.Zero;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool ValidateWillingDeactivationForToggleAbility(AbilityStatePayload payload, out AbilityStateBase exitState)
         {
-            var state = (ActivatedAbilityState)payload.CurrentState;
-            var ability = payload.Source;
-            var abilityAttributes = payload.Source.AbilityAttributes;
-            bool channelTimeElapsed = kMinChannelDurationSeconds.IsZero();
+            var state = (ActivatedAbilityState)payload.Ability.CurrentState;
+            var ability = payload.Ability;
+            var abilityAttributes = payload.Ability.Attributes;
+            bool channelTimeElapsed = kMinChannelDurationSeconds.IsZero;
 
-            // Exit extraneous autocast abilities after the cast action terminates
-            //         NOTE:
-            // A deactivated ability still receives commands; it is just masked to issue no action threads (see AbilityStateController::GetAutoCommand)
-            // Further, the ability's graph directs the FSM to exit the "activated" state, which marks the ToggleOn flag, and return & stop with the "idle" state (ready to recast)
-            // Finally, the first "castIdle" state of the idle graph checks for ActionThread::Failure and returns us back into the idle state.  This way we don't infinitely
-            //    loop any standard/continuous cast acts.
-            //
-            if (state.mMinChannelTimeRemaining.IsGreaterThan(Q64.Zero))
+            // An ability cast and held stays active after its action: it lets go once its input
+            // has ended (the order that asked for it stopped) and its channel time has passed.
+            if (abilityAttributes.Lifetime != AbilityCastLifetime.CastAndHold)
+            {
+                exitState = null;
+                return false;
+            }
+
+            if (state.mMinChannelTimeRemaining > Q64.Zero)
             {
                 channelTimeElapsed = false;
             }
-            else if (kMinChannelDurationSeconds.IsGreaterThan(Q64.Zero)
-                  && abilityAttributes.AutoCancelChanneling)
-            {
-                channelTimeElapsed = true;
-            }
             else
             {
-                channelTimeElapsed = !ability.ActiveActivation.AutoCastEnabled;
+                channelTimeElapsed = !ability.InUseCastInput.IsValid;
             }
 
             var castActionCompleted = state.mCastActionThreadTerminatedTrigger;
             
             if (channelTimeElapsed && castActionCompleted)
             {
-                exitState = StateTransitionUtility.ExitOrLoopBack(payload);
+                exitState = GetPostActivationState(payload);
                 return true;
             }
 
             exitState = null;
             return false;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool ValidateForcedDeactivation(Entity<Sim> entity, AbilityStatePayload payload, 
-            Dictionary<UpkeepCost, UpkeepCostTimer> upkeepCostTimers, out AbilityStateBase exitState)
-        {
-            if (!payload.Source.IsEnabled)
-            {
-                exitState = StateTransitionUtility.ExitOrLoopBack(payload, null, true);
-                return true;
-            }
-            
-            var abilityAttributes = payload.Source.AbilityAttributes;
-            if (abilityAttributes.HasUpkeepCosts)
-            {
-                bool anyUpkeepCostUnfulfilled = false;
-                
-                foreach (var upkeepCost in abilityAttributes.UpkeepCosts)
-                {
-                    Assert.True(upkeepCostTimers.ContainsKey(upkeepCost),
-                        $"{payload.CurrentState.GetType().Name} did not have a valid UpkeepCostTimer instance for UpkeepCost {upkeepCost}.");
-                    
-                    var upkeepCostTimer = upkeepCostTimers[upkeepCost];
-
-                    if (upkeepCostTimer.TimeRemaining <= 0)
-                    {
-                        anyUpkeepCostUnfulfilled = true;
-                        break;
-                    }
-                }
-                
-                if (anyUpkeepCostUnfulfilled)
-                {
-                    exitState = StateTransitionUtility.ExitOrLoopBack(payload);
-                    return true;
-                }
-            }
-
-            exitState = null;
-            return false;
-        }
-        
-        [ConditionalAttribute("DEBUG")]
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void AssertPersistentAbilityState(Ability ability)
-        {
-            if (!ShouldPreserveAbility(ability))
-                return;
-
-            if (!this.ReceivesActionControl)
-            {
-                Debug.WriteLine($"Persistent AbilityStateManager instance is not able to take control of attached Ability instances!" +
-                                 $"{ability.Name} won't be able to take off until the ability controller can pick up the next ability overriding this one." +
-                                 $"Attached Ability ActionCustomizationFlags = {ability.AbilityAttributes.ActionCustomizationsFlag}");
-            }
         }
         
         [ConditionalAttribute("DEBUG")]
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AssertExitAbilityState(Ability ability, bool isForcedDeactivation)
         {
-            var abilityAttributes = ability.AbilityAttributes;
+            var abilityAttributes = ability.Attributes;
 
-            // Persistent abilities may not be forcibly deactivated
-            Assert.Implies(ShouldPreserveAbility(ability), CheckMinChannelTimeElapsed(ability) && !isForcedDeactivation,
-                $"Illegal deactivation detected for persistent ability [{abilityAttributes.Id}].");
+            // Abilities that may not be interrupted while active are not forcibly deactivated
+            Assert.Implies((abilityAttributes.UninterruptibleStateFlags & AbilityStateFlags.Activated) != 0, !isForcedDeactivation,
+                $"Illegal deactivation detected for uninterruptible ability [{abilityAttributes.Name}].");
         }
         
         #endregion
@@ -515,16 +413,16 @@ namespace Carbon.Simulation
 
         public readonly ActionThreadDelegate AbilityActionThreadTerminatedDelegate;
         private static readonly Q64 kMinChannelDurationSeconds = Q64.Zero;
+        private const int kPrimeHashNumberMultiplier = 31;
 
+        private readonly AbilityActionTriggerContext mActionTriggerContext;
+        private ActionThread mCastActionThread;
+        private ActionContext mCastActionContext;
         private Q64 mMinChannelTimeRemaining;
         private ActionResult mCastActionResult;
         private bool mCastActionThreadTerminatedTrigger;
         private bool mAbilityCastLifetimeElapsed;
         private bool mIsForcedDeactivation;
-
-        private const int kExpectedMaxUpkeepCosts = 3;
-        private readonly Dictionary<UpkeepCost, UpkeepCostTimer> mUpkeepCostTimers =
-            new Dictionary<UpkeepCost, UpkeepCostTimer>(kExpectedMaxUpkeepCosts);
         #endregion
     }
 }

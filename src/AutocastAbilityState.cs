@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Carbon.Core.Collections;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
 using Carbon.Core.Entities;
@@ -14,9 +13,6 @@ namespace Carbon.Simulation
 	/// </summary>
 	public sealed class AutocastAbilityState : SingletonAbilityStateBase<AutocastAbilityState>
 	{
-		private readonly Collection<Target<Sim>> mTargetsScratchpad;
-        private readonly Collection<InventoryInvoice<Sim>> mInvoicesScratchpad;
-		
 		/// <summary>
 		/// Key for resolving an enum flag from this state.
 		/// </summary>
@@ -33,10 +29,15 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override AbilityStateBase OnTickState(Entity<Sim> entity, AbilityStatePayload payload, Real deltaTime)
         {
-            var abilityAttributes = payload.AbilityAttributes;
-            if(SatisfyAutocastAbilityOrderRequirements(entity, abilityAttributes))
+            var ability = payload.Ability;
+            // Autocast switched off: the ability goes back to waiting for cast input.
+            if(!ability.AutocastNext)
             {
-                var castAbilityState = abilityAttributes.GetToSharedAbilityState(typeof(CastAbilityState));
+                return IdleAbilityState.Instance;
+            }
+            if(SatisfyAutocastAbilityOrderRequirements(entity, payload))
+            {
+                var castAbilityState = AbilityUtility.BeginCasting(entity, payload);
                 return castAbilityState;
             }
             return null;
@@ -46,12 +47,12 @@ namespace Carbon.Simulation
         /// Perform utility "Are requirements of ability order met?" check.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool SatisfyAutocastAbilityOrderRequirements(Entity<Sim> entity, AbilityAttributes abilityAttributes)
+        private static bool SatisfyAutocastAbilityOrderRequirements(Entity<Sim> entity, AbilityStatePayload payload)
         {
-            var ability = entity.GetAbility(abilityAttributes.AbilityID);
+            var ability = payload.Ability;
             // Autocast must be enabled before anything else is checked, so a disabled autocast
             // never reaches the cast conditions.
-            if(!ability.AutocastEnabled)
+            if(!ability.AutocastActive)
             {
                 return false;
             }
@@ -59,10 +60,16 @@ namespace Carbon.Simulation
             // Cooldown and activation cost are left out, so autocast waits only on the other
             // conditions.
             return
-                ability.CastConditionsMet(
-                    new AbilityRequirementsFilter()
-                        .Ignore(AbilityRequirementsFilter.IgnoreCooldownCheck)
-                        .Ignore(AbilityRequirementsFilter.IgnoreActivationCostCheck));
+                AbilitySimHelpers.ValidateAbility(
+                    payload.GameAttributes,
+                    CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity),
+                    entity,
+                    ability.InUseCastInput.Targets,
+                    ability,
+                    AbilityRequirementsFilter.AllActivation
+                        & ~AbilityRequirementsFilter.Cooldown
+                        & ~AbilityRequirementsFilter.ActivationCost,
+                    false);
         }
 	} // class AutocastAbilityState
 } // namespace Carbon.Simulation

@@ -86,7 +86,7 @@ namespace Carbon.Simulation
                 payload.Ability.ProcessorTimeRemainingForTick = Real.Zero;
 
                 // The next state depends on whether autocast is active when the cooldown ends.
-                return GetPostCooldownState(payload.Ability.Attributes, payload.Ability.AutocastActive);
+                return GetPostCooldownState(payload.Ability.AutocastActive);
             }
         }
 
@@ -102,19 +102,16 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// Returns a new pooled cooldown only for an active autocast with a positive rest time;
-        /// otherwise returns the idle singleton, so callers must not release the result unless it
-        /// is a pooled instance.
+        /// Returns the autocast singleton while autocast is active, the idle singleton otherwise;
+        /// both are shared, so callers must not release the result.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static AbilityStateBase GetPostCooldownState(AbilityAttributes abilityAttributes, bool autocast)
+        public static AbilityStateBase GetPostCooldownState(bool autocast)
         {
-            // If autocasting, there may be a rest time we want to respect.
-            if (autocast && abilityAttributes.AutocastCooldown.Value > Real.Zero)
+            // If autocasting, the ability goes back to looking for its automatic cast.
+            if (autocast)
             {
-                CooldownAbilityState cooldownState = CooldownAbilityState.Pool.Reserve();
-                cooldownState.Setup(abilityAttributes.AutocastCooldown.Value);
-                return cooldownState;
+                return AutocastAbilityState.Instance;
             }
 
             // Otherwise no cooldown but a singleton is more efficient.

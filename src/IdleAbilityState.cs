@@ -31,7 +31,7 @@ namespace Carbon.Simulation
             {
                 // UseInput consumes the pending input, so a Begin starts casting only once.
                 case AbilityCastInput.InputAction.Begin:
-                    return AbilityUtility.BeginCasting(entity, payload.Ability, payload.EventBroadcaster, deltaTime);
+                    return AbilityUtility.BeginCasting(entity, payload);
 
                 case AbilityCastInput.InputAction.End:
                 case AbilityCastInput.InputAction.None:

@@ -40,7 +40,8 @@ namespace Carbon.Simulation
             /// keyed by the blueprint element they read; the processors run in this order every
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
-            /// cutscenes, the entities' orders, modes, goals and activation groups, stores, the
+            /// cutscenes, the entities' orders and the abilities they cast, modes, goals and
+            /// activation groups, stores, the
             /// power grid and trickles, attachments, displacement, collisions and spreading,
             /// awareness, targeting, hits, repulsion and capture points, reporting, then the
             /// despawns batched during the frame last. They are told that the simulation is
@@ -52,6 +53,7 @@ namespace Carbon.Simulation
             {
                 var initializers = new Dictionary<Type, List<EntityInitializer<Sim>>>
                 {
+                    { typeof(AbilityCollectionAttributes), new List<EntityInitializer<Sim>> { AbilityCollectionInitializer.CreateInitializer(this) } },
                     { typeof(AbilityOrdersAttributes), new List<EntityInitializer<Sim>> { AbilityOrdersInitializer.Initializer } },
                     { typeof(AdjacencyAttributes), new List<EntityInitializer<Sim>> { AdjacencyInitializer.CreateInitializer(this) } },
                     { typeof(AggroAttributes), new List<EntityInitializer<Sim>> { AggroInitializer.Initializer } },
@@ -77,6 +79,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new NISProcessor());
                 mProcessors.Add(new AbilityOrdersProcessor());
+                mProcessors.Add(new AbilitiesProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());

@@ -2,13 +2,10 @@ namespace Carbon.Simulation
 {
     using System;
     using System.Runtime.CompilerServices;
-    using Carbon.Core.Constants;
     using Carbon.Core.Entities;
     using Carbon.Core.Events;
-    using Carbon.Core.IO.Streams;
     using Carbon.Core.Numerics.Q64;
     using Carbon.Core.Pooling;
-    using Carbon.Simulation.Data.Presentation;
     using Carbon.Simulation.Data;
 
     /// <summary>
@@ -68,16 +65,6 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Exit(Entity<Sim> entity, AbilityStatePayload payload)
         {
-            // the check is opportunistic - AbilityEffects don't have this PlayerDataColumns
-            if (entity.HasPlayerData(PlayerDataColumns.AbilityPresSystem))
-            {
-                var abilityPresComponent = entity.GetPlayerData(PlayerDataColumns.AbilityPresSystem);
-                var index = payload.Ability.Object.GetIndex();
-                var previewComponent = abilityPresComponent.GetAbilityPreviewData(index);
-                // The preview may be absent. When present, leaving this state marks its initial
-                // validity false.
-                previewComponent?.UpdateInitialValidity(false);
-            }
         }
 
         /// <summary>
@@ -102,54 +89,19 @@ namespace Carbon.Simulation
         private static AbilityStateBase GetInitialState(
             Entity<Sim> abilityOwner, AbilityStatePayload payload, bool autocastOnInit)
         {
-            // Forced, force and standard abilities go straight to their next state and never touch
-            // autocast. Only the default arm can send the autocast event.
-            switch (payload.Ability.Object)
+            // Passive abilities take no input and send no autocast event; the others may start
+            // autocasting.
+            if (payload.Ability.Attributes.CastType != AbilityCastType.Passive)
             {
-                // If we are a forced ability.
-                case ForcedAbility forcedAbility:
-                {
-                    // Force abilities should directly tick on a state.
-                    // The initial state should not be approach, preemptive move
-                    // shouldn't be set through initialization.
-                    // This means we can transition immediately to the correct state.
-                    var targetPriority = TargetPriority.Invalid;
-                    var ac = payload.AbilitySystemComponent;
-                    // Only forced abilities also pass AbilityToForceTarget.
-                    return forcedAbility.GetNextState(
-                        abilityOwner, targetPriority, ac.CurrentCasterState, payload.AbilityTarget, ac.AbilityToForceTarget);
-                }
-                // If we are a force ability.
-                case ForceAbility forceAbility:
-                {
-                    // The initial state should not be approach, since in that case we should enter another ability
-                    // from our command queue but we're just transitioning out of our ability state.
-                    var targetPriority = TargetPriority.Invalid;
-                    var ac = payload.AbilitySystemComponent;
-                    return forceAbility.GetNextState(
-                        abilityOwner, targetPriority, ac.CurrentCasterState, payload.AbilityTarget);
-                }
-                case StandardAbility standardAbility:
-                {
-                    // The initial state should not be approach, since in that case we should enter another ability
-                    // from our command queue but we're just transitioning out of our ability state.
-                    var targetPriority = TargetPriority.Invalid;
-                    var ac = payload.AbilitySystemComponent;
-                    return standardAbility.GetNextState(
-                        abilityOwner, targetPriority, ac.CurrentCasterState, payload.AbilityTarget);
-                }
-                default:
-                {
-                    // None and Unknown ability types get hold position with no autocast event.
-                    if (payload.Ability.Type is not (AbilityType.None or AbilityType.Unknown))
-                    {
-                        InitializeAutocastForAbility(
-                            payload.Ability.Object, autocastOnInit, abilityOwner, abilityOwner.Vault.EventBroadcaster);
-                    }
-
-                    return HoldPositionState.Instance;
-                }
+                InitializeAutocastForAbility(
+                    payload.Ability, autocastOnInit, abilityOwner, payload.EventBroadcaster);
             }
+
+            // An ability whose autocast is already active starts looking for its automatic cast;
+            // any other waits for cast input.
+            return payload.Ability.AutocastActive
+                ? (AbilityStateBase)AutocastAbilityState.Instance
+                : IdleAbilityState.Instance;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -157,37 +109,14 @@ namespace Carbon.Simulation
             Ability ability, bool autocastOnInit, Entity<Sim> abilityOwner, IEventBroadcaster eventBroadcaster)
         {
             // Both autocastOnInit and the flag mask must hold; otherwise no event is sent.
-            if (autocastOnInit && ability.HasFlag(kAutocastOnInitFlags))
+            if (autocastOnInit && (ability.Attributes.AutocastFlags & kAutocastOnInitFlags) == kAutocastOnInitFlags)
             {
-                Real abilityAutocastCharge;
-                // The charge comes from a single runtime record, or, for NetworkList abilities,
-                // from the list entry at Attributes.Index. Without runtime data the ability counts
-                // as fully charged (AutocastMaxCharge).
-                if (!ability.HasFlag(AbilityAutocastFlags.NetworkList))
-                {
-                    abilityAutocastCharge
-                        = abilityOwner.HasNetworkData(ability.Attributes.EntityRuntimeDataColumn)
-                        ? abilityOwner.GetNetworkData(ability.Attributes.EntityRuntimeDataColumn).AutocastCharge
-                        : ability.AutocastMaxCharge;
-                }
-                else
-                {
-                    abilityAutocastCharge
-                        = abilityOwner.HasNetworkDataList(ability.Attributes.EntityRuntimeDataColumn)
-                            ? abilityOwner.
-                                GetNetworkDataList(ability.Attributes.EntityRuntimeDataColumn)[ability.Attributes.Index]
-                                .AutocastCharge
-                            : ability.AutocastMaxCharge;
-                }
-
-                // Autocast starts active only when the charge is strictly above the threshold. A
-                // charge equal to it starts inactive.
                 var eventInstance = SetAbilityAutocastStateEvent.GetEvent(
                     abilityOwner,
                     ability.Attributes,
-                    abilityAutocastCharge > GameplayConstants.kAutocastChargeTickThreshold);
+                    true);
 
-                eventBroadcaster.Broadcast(eventInstance);
+                eventBroadcaster.Post(eventInstance);
             }
         }
     }

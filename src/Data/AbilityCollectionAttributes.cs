@@ -132,7 +132,8 @@ namespace Carbon.Simulation.Data
             {
                 for (int i = 0; i < mAbilitiesCollection.Count; i++)
                 {
-                    var abilitiesForLifetimeStage = mAbilitiesCollection[i];
+                    // By position: the collection's own indexer takes a stage's key, an int too.
+                    var abilitiesForLifetimeStage = ((Collection<AbilitiesForLifetimeStage>)mAbilitiesCollection)[i];
 
                     // The scratch list must be cleared for each stage; otherwise entries from the
                     // previous stage would be carried into this one.

@@ -15,7 +15,7 @@ using Assert = Xunit.Assert;
 namespace Carbon.Simulation.Tests
 {
     // The player's ability command in a session of the example host whose scout takes ability
-    // orders (the data shape of AbilityOrdersTests, with ids of its own).
+    // orders (its AbilityOrdersAttributes in the data), with an ability of its own.
     [Collection(ExampleHostCollection.Name)]
     public class AbilityCommandTests
     {
@@ -24,14 +24,6 @@ namespace Carbon.Simulation.Tests
             string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "abilitycommand-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            foreach (JsonNode entry in data)
-            {
-                if ((string)entry["type"] == "EntityBlueprint" && (string)entry["name"] == "Scout")
-                {
-                    entry["ElementsArray"].AsArray().Add(1022);
-                }
-            }
-            data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityOrdersAttributes"", ""id"": 1022, ""name"": ""Scout command orders"", ""ActivationStage"": ""Instantiation"", ""MaxNumberOfQueuedOrders"": 2 }"));
             data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityAttributes"", ""id"": 1040, ""name"": ""Strike"" }"));
             File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
             return folder;

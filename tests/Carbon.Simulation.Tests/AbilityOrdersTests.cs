@@ -16,8 +16,9 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    // Sessions of the example host whose scout takes ability orders: the data gets an
-    // AbilityOrdersAttributes element on the scout and a plain ability.
+    // Sessions of the example host whose scout takes ability orders (its AbilityOrdersAttributes
+    // in the data, with the queue size of the test) and has a plain ability whose cast lasts
+    // past the test, so its order stays active.
     [Collection(ExampleHostCollection.Name)]
     public class AbilityOrdersTests
     {
@@ -28,13 +29,16 @@ namespace Carbon.Simulation.Tests
             var data = JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
             foreach (JsonNode entry in data)
             {
-                if ((string)entry["type"] == "EntityBlueprint" && (string)entry["name"] == "Scout")
+                if ((string)entry["type"] == "AbilityOrdersAttributes" && (string)entry["name"] == "Scout orders")
                 {
-                    entry["ElementsArray"].AsArray().Add(22);
+                    entry["MaxNumberOfQueuedOrders"] = maxQueuedOrders;
+                }
+                if ((string)entry["type"] == "AbilityCollectionAttributes" && (string)entry["name"] == "Scout abilities")
+                {
+                    entry["AbilitiesCollection"][0]["AbilityForLifetimeStageEntryArray"].AsArray().Add(JsonNode.Parse(@"{ ""Ability"": 40 }"));
                 }
             }
-            data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityOrdersAttributes"", ""id"": 22, ""name"": ""Scout orders"", ""ActivationStage"": ""Instantiation"", ""MaxNumberOfQueuedOrders"": " + maxQueuedOrders + " }"));
-            data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityAttributes"", ""id"": 40, ""name"": ""Step"" }"));
+            data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityAttributes"", ""id"": 40, ""name"": ""Step"", ""CastTime"": 1000 }"));
             System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
             return folder;
         }
