@@ -35,7 +35,9 @@ namespace Carbon.Simulation
             {
                 return IdleAbilityState.Instance;
             }
-            if(SatisfyAutocastAbilityOrderRequirements(entity, payload))
+            // The ability stays available to cast input, as it is when idle.
+            if(ability.InUseCastInput.UseInput() == AbilityCastInput.InputAction.Begin
+                || SatisfyAutocastAbilityOrderRequirements(entity, payload))
             {
                 var castAbilityState = AbilityUtility.BeginCasting(entity, payload);
                 return castAbilityState;

@@ -180,7 +180,7 @@ namespace Carbon.Simulation.Tests
         }
 
         [Fact]
-        public void AToggleAutocastCommandReachesTheScoutsAbility()
+        public void AToggleAutocastCommandReachesTheScoutsAbilityAndACommandedZapStillCastsWhileItAutocasts()
         {
             Scene scene = Start(dummyDistance: 2);
             try
@@ -194,8 +194,15 @@ namespace Carbon.Simulation.Tests
                 command.Setup(scene.Zap, casters, true);
                 command.Initialize(scene.Commander);
                 Assert.True(scene.Host.Controller.ScheduleCommand(command));
-
                 Assert.True(StepUntil(scene, () => zap.AutocastNext));
+
+                // The setting takes effect with the next cast: after its cooldown the ability
+                // autocasts, and a commanded cast is still taken.
+                Command(scene, scene.Zap, scene.Dummy);
+                Assert.True(StepUntil(scene, () => Health(scene) == 95 && ZapState(scene) == AbilityStateFlags.Autocast));
+                Assert.True(Read(scene, () => zap.AutocastActive));
+                Command(scene, scene.Zap, scene.Dummy);
+                Assert.True(StepUntil(scene, () => Health(scene) == 90));
             }
             finally
             {
