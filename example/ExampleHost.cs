@@ -17,6 +17,7 @@ using Carbon.Core.Threading.Lightweight;
 using Carbon.Core.Utility.Profiler;
 using Carbon.Simulation;
 using Carbon.Simulation.Data;
+using Carbon.Simulation.SaveLoad;
 
 namespace CarbonSimulationExample
 {
@@ -30,6 +31,9 @@ namespace CarbonSimulationExample
         private readonly ServiceContext mContext = new ServiceContext();
         private readonly ServiceContext mSlotContext = new ServiceContext();
         private readonly ConcurrentQueue<string> mEventsSeen = new ConcurrentQueue<string>();
+        private readonly PresentationEvents mPresentationEvents;
+
+        private const string kCheckpointFile = "campaign.json";
 
         public ExampleHost(string dataFolder)
         {
@@ -49,7 +53,9 @@ namespace CarbonSimulationExample
             mContext.Use(new ScopeBasedProfiler<SimProfilerCategory>());
             mContext.Use(new DebugDraw());
             mContext.Use(new Carbon.Audio.ExternalAudioSourcesMetadataService());
-            mContext.Use<IAsynchronousEventSystem>(new PresentationEvents(mEventsSeen));
+            mPresentationEvents = new PresentationEvents(mEventsSeen);
+            mPresentationEvents.Subscribe(new EventConsumer<SaveCampaignDataEvent>(OnSaveCampaignData));
+            mContext.Use<IAsynchronousEventSystem>(mPresentationEvents);
             mContext.Use(Slots);
             mContext.Use<ISimulationMetrics>(new HostMetrics());
             mContext.Use<ISimControllerMetrics>(new HostMetrics());
@@ -77,6 +83,23 @@ namespace CarbonSimulationExample
         public IFrameController Frames => Controller;
 
         /// <summary>
+        /// The folder the host keeps the campaign's checkpoint file in; without one the host keeps
+        /// no checkpoints.
+        /// </summary>
+        public string CheckpointFolder { get; set; }
+
+        /// <summary>
+        /// Why the session did not start from the mission's checkpoint (the file is missing or
+        /// damaged, or holds no checkpoint of the mission); null when it did or when the host keeps
+        /// no checkpoints.
+        /// </summary>
+        public string CheckpointReport { get; private set; }
+
+        private string CheckpointPath => Path.Combine(CheckpointFolder, kCheckpointFile);
+
+        private string MissionName => Database.GetEntry<LevelAttributes>(null)?.Name ?? string.Empty;
+
+        /// <summary>
         /// Events in the order the presentation saw them, as the simulation posted them to the
         /// asynchronous system.
         /// </summary>
@@ -88,6 +111,7 @@ namespace CarbonSimulationExample
         /// </summary>
         public void Start()
         {
+            LoadCheckpoint();
             InitializeCommandPools();
             mContext.SetUp();
             Controller.PrimeSimulation();
@@ -118,6 +142,64 @@ namespace CarbonSimulationExample
             mSlotContext.TearDown();
             mContext.TearDown();
             ShutdownCommandPools();
+        }
+
+        /// <summary>
+        /// The mission's checkpoint in the checkpoint file becomes the campaign progress that a
+        /// checkpoint load restores; a file that is missing, damaged or without the mission is
+        /// reported, and the session starts without a checkpoint.
+        /// </summary>
+        private void LoadCheckpoint()
+        {
+            if (CheckpointFolder == null)
+            {
+                return;
+            }
+
+            CheckpointReport = null;
+            SaveLoadManager.SaveCampaignProgress(new CampaignProgressSaveData(true));
+            MissionSaveData? saved = SaveLoadManager.GetCampaignProgress(CheckpointPath, out bool errored);
+            CampaignProgressSaveData progress = default;
+            if (errored)
+            {
+                CheckpointReport = $"The checkpoint file {CheckpointPath} is damaged; the session starts without a checkpoint.";
+            }
+            else if (saved == null)
+            {
+                CheckpointReport = $"There is no checkpoint file {CheckpointPath}; the session starts without a checkpoint.";
+            }
+            else if (saved.Value.missionData == null || !saved.Value.missionData.TryGetValue(MissionName, out progress))
+            {
+                CheckpointReport = $"The checkpoint file {CheckpointPath} holds no checkpoint of {MissionName}; the session starts without a checkpoint.";
+            }
+            else
+            {
+                SaveLoadManager.SaveCampaignProgress(progress);
+                return;
+            }
+
+            Console.Error.WriteLine(CheckpointReport);
+        }
+
+        /// <summary>
+        /// The simulation has taken a checkpoint: the campaign progress it holds is written to the
+        /// checkpoint file as the mission's checkpoint.
+        /// </summary>
+        private void OnSaveCampaignData(SaveCampaignDataEvent evt)
+        {
+            CampaignProgressSaveData? progress = SaveLoadManager.GetCurrentCampaignProgress();
+            if (CheckpointFolder == null || progress == null)
+            {
+                return;
+            }
+
+            var saved = new MissionSaveData(true);
+            saved.missionData[MissionName] = progress.Value;
+            Directory.CreateDirectory(CheckpointFolder);
+            if (!SaveLoadManager.SaveProgressToFile(CheckpointPath, saved))
+            {
+                Console.Error.WriteLine($"The checkpoint could not be written to {CheckpointPath}.");
+            }
         }
 
         /// <summary>

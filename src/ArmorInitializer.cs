@@ -13,7 +13,7 @@ namespace Carbon.Simulation
         /// </summary>
         public static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
         {
-            entity.AddComponent(ArmorComponent.Reserve(attributes.Attributes.GrabAttribute<ArmorAttributes>(ArmorAttributes.Key)));
+            entity.AddComponent(ArmorComponent.Reserve((ArmorAttributes)attributes));
         }
         #endregion
     }

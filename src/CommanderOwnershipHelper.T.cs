@@ -1,5 +1,6 @@
 using System.Runtime.CompilerServices;
 using Carbon.Core.Entities;
+using Carbon.Core.Events;
 
 namespace Carbon.Simulation
 {
@@ -26,6 +27,26 @@ namespace Carbon.Simulation
         public static bool EntityIsOwnedByCommander(Entity<TEntity> entity, Entity<TEntity> commander)
         {
             return entity.TryGetComponent(out CommanderOwnership<TEntity> ownership) && ownership.CommanderEntity == commander;
+        }
+
+        /// <summary>
+        /// The new commander owns the entity from now on (an entity no commander owned gets its
+        /// ownership component), and the change is posted with the old commander.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void ChangeCommanderOwnership(Entity<TEntity> entity, Entity<TEntity> newCommander, IEventBroadcaster eventBroadcaster)
+        {
+            Entity<TEntity> oldCommander = GetCommanderEntityForEntity(entity);
+            if (entity.TryGetComponent(out CommanderOwnership<TEntity> ownership))
+            {
+                ownership.CommanderEntity = newCommander;
+            }
+            else
+            {
+                entity.AddComponent(CommanderOwnership<TEntity>.Reserve(newCommander));
+            }
+
+            eventBroadcaster.Post(CommanderOwnershipChangedEvent<TEntity>.GetEvent(entity, newCommander, oldCommander));
         }
     }
 }

@@ -9,5 +9,9 @@ namespace Carbon.Simulation
         None,
         Kill,
         Despawn,
+        /// <summary>
+        /// Destroyed at once, without going through its death or despawn.
+        /// </summary>
+        ImmediateDestroy,
     }
 }

@@ -197,6 +197,10 @@ namespace Carbon.Simulation
 
             OnEntityPostInitialize(retEntity, entityDescriptor.LifetimeStage);
 
+            // The entity is made: handlers that tag or track new entities see it with its
+            // components.
+            Post(EntityInitializationCompleteEvent<TEntity>.GetEvent(retEntity));
+
             return retEntity;
         }
 

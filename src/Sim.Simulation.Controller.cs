@@ -100,7 +100,8 @@ namespace Carbon.Simulation
             /// services are bound from the host's and its event system is created. The processors
             /// join the deferred context below it, which is set up last, so they bind the host's
             /// services, the simulation's event system, the simulation itself and the services the
-            /// simulation keeps for its processors (team map, heat maps); then they are initialized.
+            /// simulation keeps for its processors (team map, heat maps, checkpoints); then they are
+            /// initialized.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Initialize(ServiceContext hostContext)
@@ -122,6 +123,11 @@ namespace Carbon.Simulation
                 // Processors, stat filters and actions check their requirements through the
                 // simulation's own validator.
                 mContext.Use<RequirementValidator<Sim>>(new SimRequirementValidator());
+                // The checkpoint processor binds the checkpoint service: campaign mode from the
+                // session's settings, the unit inventories a checkpoint keeps from the game data.
+                var checkpointSaveService = new SaveLoad.CheckpointSaveService(mSessionSettings.IsCampaignMode);
+                mContext.Use(checkpointSaveService);
+                mContext.AddSubsystem(checkpointSaveService);
                 DeferredSetupContext = new ServiceContext(mContext);
                 mContext.AddSubsystem(this);
                 mContext.SetUp();

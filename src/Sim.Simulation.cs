@@ -42,8 +42,8 @@ namespace Carbon.Simulation
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
             /// cutscenes, the entities' orders, modes, goals and activation groups, stores, the
             /// power grid and trickles, attachments, displacement, collisions and spreading,
-            /// awareness, targeting, hits, repulsion and capture points, reporting, then the
-            /// despawns batched during the frame last. They are told that the simulation is
+            /// awareness, targeting, hits, repulsion and capture points, reporting, campaign
+            /// checkpoints, then the despawns batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
             /// (InitializeProcessors).
             /// </summary>
@@ -56,6 +56,7 @@ namespace Carbon.Simulation
                     { typeof(AdjacencyAttributes), new List<EntityInitializer<Sim>> { AdjacencyInitializer.CreateInitializer(this) } },
                     { typeof(AggroAttributes), new List<EntityInitializer<Sim>> { AggroInitializer.Initializer } },
                     { typeof(AggroReactionAttributes), new List<EntityInitializer<Sim>> { AggroReactionInitializer.Initializer } },
+                    { typeof(ArmorAttributes), new List<EntityInitializer<Sim>> { ArmorInitializer.Initializer } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
@@ -94,6 +95,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new CapturableProcessor());
                 mProcessors.Add(new EntityTrackerReporterProcessor());
                 mProcessors.Add(new GameStatsProcessor());
+                mProcessors.Add(new SaveLoad.SaveLoadProcessor());
                 mProcessors.Add(new DespawnProcessor());
 
                 SetUp(mSessionSettings.MaxEntities, mSessionSettings.MaxComponentsPerEntity, initializers, mProcessors);

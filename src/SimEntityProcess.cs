@@ -198,6 +198,11 @@ namespace Carbon.Simulation
             {
                 location.Adopt(descriptor.ParentEntity.Get<Position3DModel>());
             }
+
+            // The processors read the entity's place through its position and orientation
+            // components, which start where the entity is made.
+            entity.AddComponent(PositionComponent.Reserve(location.Position));
+            entity.AddComponent(OrientationComponent.Reserve(location.Orientation));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -60,6 +60,11 @@ namespace Carbon.Simulation
         public readonly uint RecoveryFramesPerTick;
 
         /// <summary>
+        /// A campaign session keeps checkpoints of its commanders' units and progress.
+        /// </summary>
+        public readonly bool IsCampaignMode;
+
+        /// <summary>
         /// The settings entry of the session's game settings.
         /// </summary>
         public static SimulationBaseSettings Create(IAttributeDatabase gameSettings)

@@ -111,10 +111,10 @@ namespace Carbon.Simulation
         /// A null broadcaster means Execute never finished a spawn, so there is nothing to remove.
         /// ImmediateDestroy is never applied through this path.
         /// </summary>
-        private static void TryUndoSpawn(State state, SpawnedEntitiesLifetime spawnedLifetimeBehaviour, Core.Entities.DespawnMethod despawnMethod)
+        private static void TryUndoSpawn(State state, SpawnedEntitiesLifetime spawnedLifetimeBehaviour, DespawnMethod despawnMethod)
         {
             // Ignore if this was never spawned
-            if (state.EventBroadcaster == null || despawnMethod == Core.Entities.DespawnMethod.ImmediateDestroy)
+            if (state.EventBroadcaster == null || despawnMethod == DespawnMethod.ImmediateDestroy)
             {
                 return;
             }
@@ -299,7 +299,7 @@ namespace Carbon.Simulation
         {
             // SpawnedEntityRotation is in degrees and is applied on top of the spawn forward
             // direction.
-            var radians = placement.SpawnedEntityRotation * Math.DegreesToRadians;
+            var radians = placement.SpawnedEntityRotation * Real.DegToRad;
             return Orientation2.FromDirection(Vector2.Rotate(relativeSpawnForward.Forward, radians));
         }
 

@@ -7,6 +7,11 @@ namespace Carbon.Simulation
         /// <summary>
         /// BoundWithAction ties spawned entities to the lifetime of the action that spawned them.
         /// </summary>
-        BoundWithAction
+        BoundWithAction,
+        /// <summary>
+        /// OnlySpawn spawns the entities and is done: the action succeeds at once and leaves them
+        /// to their own lifetime.
+        /// </summary>
+        OnlySpawn
     }
 }

@@ -29,13 +29,10 @@ namespace Carbon.Simulation
             {
                 SortedCollection<TechAttributes, int> sortedCollection = TechStateToTechDictionary[techEnum];
 
-                for (int i = 0; i < sortedCollection.Count; i++)
-                {
-                    sortedCollection[i].Release();
-                }
+                sortedCollection.Clear();
             }
 
-            TechStateToTechDictionary.Release();
+            TechStateToTechDictionary.Clear();
         }
     }
 }

@@ -40,7 +40,6 @@ namespace Carbon.Simulation.SaveLoad
         private List<int> mSaveIdList;
         private const int kSaveIdBuffer = 1;
         private bool mIsCampaignMode = true;
-        private static readonly MoveActionProvider sMoveActionProviderInstance = new MoveActionProvider();
         private Entity<Sim> mLocalCommanderEntity;
 
         #endregion Fields
@@ -66,7 +65,7 @@ namespace Carbon.Simulation.SaveLoad
             {
                 if (entity.HasComponent(ArmorComponent.ComponentID) || entity.HasComponent(InteractableComponent.ComponentID))
                 {
-                    EntityBlueprint entityBlueprint = entity.GetSafeBlueprint();
+                    EntityBlueprint entityBlueprint = entity.GetComponent<EntityInitializationComponent<Sim>>()?.Blueprint;
                     if (entityBlueprint != null
                         && !entity.HasComponent(SaveLoadComponent.ComponentID)
                         && !entity.HasComponent(Commander<Sim>.ComponentID))
@@ -200,7 +199,7 @@ namespace Carbon.Simulation.SaveLoad
                 return hash;
             }
 
-            EntityBlueprint entityBlueprint = targetCommander.GetSafeBlueprint();
+            EntityBlueprint entityBlueprint = targetCommander.GetComponent<EntityInitializationComponent<Sim>>()?.Blueprint;
             if (entityBlueprint == null)
             {
                 return hash;
@@ -301,7 +300,7 @@ namespace Carbon.Simulation.SaveLoad
                     continue;
                 }
 
-                EntityBlueprint entityBlueprint = entity.GetSafeBlueprint();
+                EntityBlueprint entityBlueprint = entity.GetComponent<EntityInitializationComponent<Sim>>()?.Blueprint;
                 // inventory
                 Store<Sim> store = entity.GetComponent<Store<Sim>>(Store<Sim>.ComponentID);
                 Dictionary<string, InventorySaveData> inventorySaveDataList = new Dictionary<string, InventorySaveData>();
@@ -430,7 +429,7 @@ namespace Carbon.Simulation.SaveLoad
 
                         // A zero-amount Add transaction after a direct load. It carries no value
                         // and appears to be there so the store notices the inventory changed.
-                        Transaction<Sim> currTransaction = new Transaction<Sim>(pair.Key, Real.Zero, TransactionOperator.Add, commanderEntity, commanderEntity, false);
+                        Transaction<Sim> currTransaction = new Transaction<Sim>(pair.Key, Real.Zero, TransactionOperator.Add, commanderEntity, commanderEntity);
                         StoreHelper<Sim>.AddTransactionToInventory(commanderEntity, currTransaction);
                     }
                 }
@@ -512,8 +511,8 @@ namespace Carbon.Simulation.SaveLoad
                         ExtractorManager.Load(ref newPositionComponent, entityDataLocal.LocationData);
 
                         // The component load alone does not place the unit in the world. This
-                        // repositions it on the height grid, but only if it has movement state, so
-                        // static structures rely on the component load alone.
+                        // repositions it on the height grid, but only if it is a mover, so static
+                        // structures rely on the component load alone.
                         MoveToTarget(newEntity, Target<Sim>.Create(entityDataLocal.LocationData.Position));
                     }
 
@@ -564,11 +563,16 @@ namespace Carbon.Simulation.SaveLoad
             EntityQuery<Sim> query = mEntityProcess.EntitySystem
                 .QueryAlive()
                 .Has(SaveLoadComponent.ComponentID)
-                .HasNot(Commander<Sim>.ComponentID)
-                .HasNot(ProjectileComponent.ComponentID);
+                .HasNot(Commander<Sim>.ComponentID);
             List<Entity<Sim>> entityList = new List<Entity<Sim>>();
             foreach (Entity<Sim> entity in query)
             {
+                // A projectile is made from a blueprint that carries ProjectileAttributes.
+                if (entity.GetComponent<EntityInitializationComponent<Sim>>()?.Blueprint?.ContainsType<ProjectileAttributes>() == true)
+                {
+                    continue;
+                }
+
                 entityList.Add(entity);
             }
 
@@ -580,12 +584,13 @@ namespace Carbon.Simulation.SaveLoad
         /// </summary>
         private bool IsEntityValidToDespawn(Entity<Sim> entity, Entity<Sim> commander)
         {
-            if (!entity.IsValid<Sim>())
+            if (!entity.IsValid)
             {
                 return false;
             }
 
-            if (entity.HasComponent(Commander<Sim>.ComponentID) || entity.HasComponent(Weapon.ComponentID))
+            // An entity with a weapon is one whose blueprint carries WeaponAttributes.
+            if (entity.HasComponent(Commander<Sim>.ComponentID) || entity.GetComponent<EntityInitializationComponent<Sim>>()?.Blueprint?.ContainsType<WeaponAttributes>() == true)
             {
                 return false;
             }
@@ -689,7 +694,7 @@ namespace Carbon.Simulation.SaveLoad
         {
             // The target must still be a live commander entity, otherwise the entity keeps its
             // current owner.
-            if (!newCommander.IsValid<Sim>() || !newCommander.HasComponent(Commander<Sim>.ComponentID))
+            if (!newCommander.IsValid || !newCommander.HasComponent(Commander<Sim>.ComponentID))
             {
                 return;
             }
@@ -704,7 +709,7 @@ namespace Carbon.Simulation.SaveLoad
                 return;
             }
 
-            if (!entityToMove.HasComponent(MovementStateComponent.ComponentID))
+            if (!entityToMove.HasComponent(Mover3DComponent.ComponentID))
             {
                 return;
             }

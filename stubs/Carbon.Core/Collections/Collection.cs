@@ -46,6 +46,16 @@ namespace Carbon.Core.Collections
         {
         }
 
+        // A copy of another collection's items, in its order.
+        public Collection(Collection<T> source)
+            : this(source.Count)
+        {
+            for (int i = 0; i < source.Count; ++i)
+            {
+                Add(source[i]);
+            }
+        }
+
         public int Count => mCount;
 
         public int Length => mCount;

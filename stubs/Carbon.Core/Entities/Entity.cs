@@ -15,6 +15,12 @@ namespace Carbon.Core.Entities
         private readonly EntitySlot<TEntity> mSlot;
         private readonly int mGeneration;
 
+        // Save files write a handle through the LitJson add-on.
+        static Entity()
+        {
+            LitJson.JsonEngineTypes.RegisterEntity<TEntity>();
+        }
+
         internal Entity(EntitySlot<TEntity> slot)
         {
             mSlot = slot;

@@ -24,6 +24,9 @@ namespace Carbon.Core.Numerics.Q64
 
         public Vector2 Right => new Vector2(Real.Sin(Angle), -Real.Cos(Angle));
 
+        // A vector given in the heading's local frame (+X forward), turned into the world frame.
+        public static Vector2 operator *(Orientation2 orientation, Vector2 local) => Vector2.Rotate(local, orientation.Angle);
+
         public static Orientation2 FromDirection(Vector2 direction) => new Orientation2(Real.Atan2(direction.Y, direction.X));
 
         public static Orientation2 FromDirectionOrDefault(Vector2 direction, Orientation2 fallback)

@@ -81,6 +81,14 @@ namespace Carbon.Core.Numerics.Q64
         public static Vector2 operator *(Vector2 a, Real b) => new Vector2(a.X * b, a.Y * b);
         public static Vector2 operator *(Real a, Vector2 b) => new Vector2(a * b.X, a * b.Y);
         public static Vector2 operator /(Vector2 a, Real b) => new Vector2(a.X / b, a.Y / b);
+
+        // Turned counter-clockwise by the angle in radians.
+        public static Vector2 Rotate(Vector2 vector, Real radians)
+        {
+            Real cos = Real.Cos(radians);
+            Real sin = Real.Sin(radians);
+            return new Vector2(vector.X * cos - vector.Y * sin, vector.X * sin + vector.Y * cos);
+        }
         public static bool operator ==(Vector2 a, Vector2 b) => a.X == b.X && a.Y == b.Y;
         public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 

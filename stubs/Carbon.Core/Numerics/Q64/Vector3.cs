@@ -93,7 +93,9 @@ namespace Carbon.Core.Numerics.Q64
 
         public override bool Equals(object obj) => obj is Vector3 other && this == other;
 
-        public override int GetHashCode() => HashCode.Combine(X, Y, Z);
+        // The same on every machine and in every run (unlike HashCode.Combine): checkpoints key
+        // units by it across sessions.
+        public override int GetHashCode() => Carbon.Core.Checksum.Combine(X.GetHashCode(), Y.GetHashCode(), Z.GetHashCode());
 
         public override string ToString() => $"({X}, {Y}, {Z})";
 
