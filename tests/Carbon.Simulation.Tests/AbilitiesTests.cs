@@ -15,8 +15,8 @@ namespace Carbon.Simulation.Tests
 {
     // Sessions of the example host whose scout casts its ability "Zap" (5 damage to a target's
     // health, range 4, cooldown 2 s, getting in range to cast) at a "Dummy" with 100 health, both
-    // from the shipped data. Spawned entities carry no PositionComponent until the movement and
-    // transform parts join, so each test places the scout and the dummy by hand.
+    // from the shipped data. Nothing moves units yet, so each test places the scout and the dummy
+    // by hand.
     [Collection(ExampleHostCollection.Name)]
     public class AbilitiesTests
     {
