@@ -15,30 +15,60 @@ using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Services;
 using Carbon.Core.Threading.Lightweight;
 using Carbon.Core.Utility.Profiler;
+using Carbon.Network;
 using Carbon.Simulation;
 using Carbon.Simulation.Data;
 
 namespace CarbonSimulationExample
 {
     /// <summary>
-    /// The host's part of a session on one machine: it loads the game data, builds the service
-    /// context the controller and the simulation bind from, and starts, watches and ends the
-    /// simulation through SimController.
+    /// The host's part of a session: it loads the game data, builds the service context the
+    /// controller and the simulation bind from, and starts, watches and ends the simulation through
+    /// SimController. On one machine it opens a session of its own; as one peer of a game it plays
+    /// the player slot it is given in the peer session it is given.
     /// </summary>
     public sealed class ExampleHost
     {
+        private static readonly object sCommandPoolsLock = new object();
+        private static int sHostsStarted;
+
         private readonly ServiceContext mContext = new ServiceContext();
         private readonly ServiceContext mSlotContext = new ServiceContext();
         private readonly ConcurrentQueue<string> mEventsSeen = new ConcurrentQueue<string>();
+        private readonly NetworkPlayerID mLocalPlayer;
+        private bool mHoldsCommandPools;
 
-        public ExampleHost(string dataFolder)
+        public ExampleHost(string dataFolder) : this(dataFolder, null, 0)
+        {
+        }
+
+        /// <summary>
+        /// A peer of a game: the session comes from the game's network, the local slot is the
+        /// player slot of the game data (with its network player) this host plays.
+        /// </summary>
+        public ExampleHost(string dataFolder, PeerSession session, int localSlot)
         {
             Database = new AttributeDatabase("game", typeof(Sim).Assembly);
             foreach (string file in Directory.GetFiles(dataFolder, "*.json"))
             {
                 Database.LoadJson(File.ReadAllText(file));
             }
-            Session = new LocalSession { GameSettings = Database };
+            if (session == null)
+            {
+                Session = new LocalSession { GameSettings = Database };
+            }
+            else
+            {
+                session.GameSettings = Database;
+                Session = session;
+                foreach (PlayerLoadoutSlot loadout in SimulationBaseSettings.Create(Database).PlayerLoadouts)
+                {
+                    if (loadout.SlotID == localSlot)
+                    {
+                        mLocalPlayer = loadout.NetworkPlayerID;
+                    }
+                }
+            }
             StatBuffers = new StatBufferProvider(Database);
             Controller = new SimController(Session, new ConsoleErrorReporter(), new HostTaskProcessor());
 
@@ -70,7 +100,7 @@ namespace CarbonSimulationExample
         }
 
         public AttributeDatabase Database { get; }
-        public LocalSession Session { get; }
+        public ISession Session { get; }
         public SimController Controller { get; }
         public PlayerSlotManager Slots { get; } = new PlayerSlotManager();
         public StatBufferProvider StatBuffers { get; }
@@ -95,7 +125,24 @@ namespace CarbonSimulationExample
             mSlotContext.Use((IEventSystem)Controller.SimEventSystem);
             mSlotContext.AddSubsystem(Slots);
             mSlotContext.SetUp();
+            // A peer's game starts with its own player as the machine's player, so its slot is
+            // the local one.
+            if (mLocalPlayer.IsValid())
+            {
+                NetworkManager.Instance.LocalPlayer = new NetworkPlayer(mLocalPlayer);
+            }
             Controller.BeginSimulation();
+        }
+
+        /// <summary>
+        /// The network of a game whose peers are all in this process: the simulation's messages
+        /// are registered with the factory that reads them back at each peer.
+        /// </summary>
+        public static PeerNetwork CreatePeerNetwork()
+        {
+            var factory = new NetworkMessageFactory();
+            CarbonSimNetworkMessageRegistrar.Register(factory);
+            return new PeerNetwork(factory);
         }
 
         public bool WaitUntil(Func<bool> condition, TimeSpan timeout)
@@ -121,9 +168,34 @@ namespace CarbonSimulationExample
         }
 
         /// <summary>
-        /// The player commands the host makes through SimCommandFactory come from its pools.
+        /// The player commands the host makes through SimCommandFactory come from its pools. The
+        /// pools are the process's: the first host to start makes them, the last to stop ends them.
         /// </summary>
-        private static void InitializeCommandPools()
+        private void InitializeCommandPools()
+        {
+            lock (sCommandPoolsLock)
+            {
+                if (!mHoldsCommandPools && sHostsStarted++ == 0)
+                {
+                    MakeCommandPools();
+                }
+                mHoldsCommandPools = true;
+            }
+        }
+
+        private void ShutdownCommandPools()
+        {
+            lock (sCommandPoolsLock)
+            {
+                if (mHoldsCommandPools && --sHostsStarted == 0)
+                {
+                    EndCommandPools();
+                }
+                mHoldsCommandPools = false;
+            }
+        }
+
+        private static void MakeCommandPools()
         {
             SimCommandFactory.InitializeAbilityCommand();
             SimCommandFactory.InitializeToggleAutocastAbilityCommand();
@@ -134,7 +206,7 @@ namespace CarbonSimulationExample
             SimCommandFactory.InitializeRequestSkipNISCommand();
         }
 
-        private static void ShutdownCommandPools()
+        private static void EndCommandPools()
         {
             SimCommandFactory.ShutdownAbilityCommand();
             SimCommandFactory.ShutdownToggleAutocastAbilityCommandPool();

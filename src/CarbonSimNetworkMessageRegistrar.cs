@@ -11,7 +11,9 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static void Register(NetworkMessageFactory messageFactory)
 		{
-			// SimCommandsMessage is written against another version's command API and stays out of the build.
+			// SimCommandsMessage is written against another version's command API and stays out of the build;
+			// this version's commands travel in SessionGameMessageSim.
+			messageFactory.RegisterMessageType(SessionGameMessageSim.ConstructMessage);
 			messageFactory.RegisterMessageType(SimChecksumMessage.ConstructMessage);
 			messageFactory.RegisterMessageType(SimPlayerDropMessage.ConstructMessage);
 			messageFactory.RegisterMessageType(SimRequestResendCommandsMessage.ConstructMessage);
@@ -24,6 +26,7 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static void Deregister(NetworkMessageFactory messageFactory)
 		{
+			messageFactory.RemoveMessageType(SessionGameMessageSim.ConstructMessage);
 			messageFactory.RemoveMessageType(SimChecksumMessage.ConstructMessage);
 			messageFactory.RemoveMessageType(SimPlayerDropMessage.ConstructMessage);
 			messageFactory.RemoveMessageType(SimRequestResendCommandsMessage.ConstructMessage);

@@ -18,10 +18,21 @@ namespace Carbon.Simulation
 
         private ChecksumMemento[] mChecksums = new ChecksumMemento[5];
 
+        /// <summary>
+        /// The frames the simulation has processed, which tell an older frame from one still
+        /// being lodged.
+        /// </summary>
+        private readonly IFrameController mFrames;
+
+        public ChecksumHistory(IFrameController frames)
+        {
+            mFrames = frames;
+        }
+
         // Return: if there is a mismatch in our edge detection (we could be still moving on our tick (not badly) but we can't say for sure)
         public bool LodgeChecksum(int checksum, SimFrameNumber frameNumber, out int lodgedChecksum)
         {
-            ChecksumMemento memento = new ChecksumMemento { mChecksum = checksum, mFrameNumber = frameNumber };
+            ChecksumMemento memento = new ChecksumMemento { mChecksum = checksum, mFrameNumber = frameNumber.Absolute };
             bool edgeDifference = false;
 
             lodgedChecksum = 0;
@@ -33,7 +44,7 @@ namespace Carbon.Simulation
                     edgeDifference = mChecksums[i].mChecksum != memento.mChecksum;
 
                     // The frame number is older and we've been looping the buffer
-                    if (memento.mFrameNumber < SimulationIndex.CurrentIndex)
+                    if (memento.mFrameNumber < mFrames.LastProcessedSimFrame.Absolute)
                     {
                         memento.mFrameNumber = mChecksums[i].mFrameNumber;
                         lodgedChecksum = mChecksums[i].mChecksum;

@@ -9,8 +9,11 @@ using Carbon.Simulation.Commands;
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// The frame history: a frame is complete once the local player and every peer heard from so far
-    /// have pushed it. The command log keeps the last kMaxLoggedCommands lines for the desync dump.
+    /// The frame history: which frames the local player and each peer have pushed. A frame is
+    /// complete, for the frame horizon, once the local player has pushed it; a peer sends a frame
+    /// only as it simulates it, so its input is awaited frame by frame in the advance (through the
+    /// session) rather than ahead of it. The command log keeps the last kMaxLoggedCommands lines for
+    /// the desync dump.
     /// </summary>
     internal sealed partial class ConsistencyRecordStore<TRecord, TRecordBuilder>
     {
@@ -185,18 +188,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsFrameComplete(uint frame)
         {
-            if (!mLocalFrames.Contains(frame))
-            {
-                return false;
-            }
-            foreach (SortedSet<uint> frames in mPeerFrames.Values)
-            {
-                if (!frames.Contains(frame))
-                {
-                    return false;
-                }
-            }
-            return true;
+            return mLocalFrames.Contains(frame);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -168,6 +168,14 @@ namespace Carbon.Simulation
                         consistencyRecord.EndSection(section);
                     }
                 }
+
+                if(consistencyRecord != null)
+                {
+                    // The frame's record closes with the entities alive and the checksum of every
+                    // event posted so far, so a difference in either shows in the frame's checksum.
+                    consistencyRecord.AddElement(kEntityCountLabel, EntitySystem.Count);
+                    consistencyRecord.AddElement(kEventLabel, mEventSystem.EventChecksum);
+                }
             }
         }
 

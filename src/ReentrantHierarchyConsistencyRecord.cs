@@ -1,6 +1,7 @@
 using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Pooling;
+using Carbon.Core.Services;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -213,7 +214,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void BeginSection(Name sectionName)
         {
-            if(!IsActive || !Catalog.CurrentScoped.HasService<GameplayConsistencyDataService>()) { return; }
+            if(!IsActive || !ServiceContext.Static.HasService<GameplayConsistencyDataService>()) { return; }
 
             if(mSectionOverflow != 0)
             {
@@ -254,10 +255,10 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void EndSection(Name sectionName)
         {
-            if(!IsActive || sectionName.Hash == 0 || !Catalog.CurrentScoped.HasService<GameplayConsistencyDataService>()) { return; }
+            if(!IsActive || sectionName.Hash == 0 || !ServiceContext.Static.HasService<GameplayConsistencyDataService>()) { return; }
 
-            RuntimeAssert.That(mSectionFQNComponents.Count > 0);
-            RuntimeAssert.That(mActiveSectionStack.Count > 0);
+            Assert.That(mSectionFQNComponents.Count > 0);
+            Assert.That(mActiveSectionStack.Count > 0);
 
             if(mSectionOverflow > 0)
             {
@@ -265,7 +266,7 @@ namespace Carbon.Simulation
                 return;
             }
 
-            RuntimeAssert.That(mSectionFQNComponents.Count > 0);
+            Assert.That(mSectionFQNComponents.Count > 0);
             mSectionFQNComponents.RemoveAt(mSectionFQNComponents.Count - 1);
 
             mCurrentSectionFQNChecksum = mActiveSectionStack.Pop();
@@ -276,7 +277,7 @@ namespace Carbon.Simulation
             #endif
 
             #if DEBUG
-            RuntimeAssert.That(mSections.TryGetValue(mCurrentSectionFQNChecksum, out var activeSection),
+            Assert.That(mSections.TryGetValue(mCurrentSectionFQNChecksum, out var activeSection),
                                "I couldn't find the previously hashed element from this section!");
             #else
             if(!mSections.TryGetValue(mCurrentSectionFQNChecksum, out var activeSection)) { return; }
@@ -288,7 +289,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void AddElement(Name name, int value)
         {
-            if(!IsActive || !Catalog.CurrentScoped.HasService<GameplayConsistencyDataService>()) { return; }
+            if(!IsActive || !ServiceContext.Static.HasService<GameplayConsistencyDataService>()) { return; }
 
             var element = mObjectPools.mRecordElementPool.Get();
             element.Initialize(name);
@@ -300,7 +301,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void NoOp(Name name)
         {
-            if(!IsActive || !Catalog.CurrentScoped.HasService<GameplayConsistencyDataService>()) { return; }
+            if(!IsActive || !ServiceContext.Static.HasService<GameplayConsistencyDataService>()) { return; }
 
             var element = mObjectPools.mRecordElementPool.Get();
             element.Initialize(name);
@@ -311,6 +312,22 @@ namespace Carbon.Simulation
         #endregion
 
         #region Accessors
+
+        /// <summary>
+        /// A record gathers only while active: one a consumer makes directly is active at once,
+        /// one the builder makes for its pool waits until it is activated.
+        /// </summary>
+        private bool IsActive
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mIsActive; }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void SetActive(bool active)
+        {
+            mIsActive = active;
+        }
 
         public override int ConsistencyChecksum
         {
@@ -421,6 +438,7 @@ namespace Carbon.Simulation
         private Stack<int> mActiveSectionStack;
         private Dictionary<int, List<RecordElement>> mSections;
         private List<RecordElement> mActiveSection;
+        private bool mIsActive = true;
         #endregion
 
         #region Builder

@@ -34,10 +34,29 @@ namespace Carbon.Simulation
             Data = stream.ToArray();
         }
 
+        /// <summary>
+        /// A new empty message; Read fills it in.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Message ConstructMessage(BinaryStreamReader reader)
+        {
+            return new SessionGameMessageSim();
+        }
+
         public override MessageType UniqueType
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get { return SimMessageTypes.SessionGameMessageSim; }
+        }
+
+        /// <summary>
+        /// The message carries the sender's input of its frame; the session counts the frame as
+        /// received from the sender once the message is handled.
+        /// </summary>
+        public override uint InputFrame
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return AbsoluteFrame; }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -27,9 +27,10 @@ namespace Carbon.Simulation
             private ServiceContext mContext;
 
             /// <summary>
-            /// The frame the simulation runs next; every frame before it has been simulated.
+            /// The frame the simulation runs next; every frame before it has been simulated. The
+            /// first frame is 1, as frame 0 means no frame (peers reject a frame 0 message).
             /// </summary>
-            public SimFrameNumber SimHead { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+            public SimFrameNumber SimHead { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = SimFrameNumber._1;
 
             public Real TicksPerSecond
             {

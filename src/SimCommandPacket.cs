@@ -6,8 +6,9 @@ using Carbon.Simulation.Commands;
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Wire form of a frame's commands: their count, then per command its type name and its own
-    /// Write. Read makes each command anew from its type.
+    /// Wire form of a frame's commands: their count, then per command its type name, its place in
+    /// the frame (CommandOrder and the issuing slot's hash, by which every peer sorts the frame)
+    /// and its own Write. Read makes each command anew from its type.
     /// </summary>
     internal static class SimCommandPacket
     {
@@ -18,6 +19,8 @@ namespace Carbon.Simulation
             foreach (SimCommandBase command in commands)
             {
                 writer.WriteString(command.CommandType.FullName);
+                writer.WriteInt32(command.CommandOrder);
+                writer.WriteByte(command.OriginatingPlayerSlotNetworkHash);
                 command.Write(writer);
             }
         }
@@ -30,6 +33,8 @@ namespace Carbon.Simulation
             {
                 Type type = typeof(SimCommandPacket).Assembly.GetType(reader.ReadString(), true);
                 commands[i] = (SimCommandBase)Activator.CreateInstance(type, true);
+                commands[i].CommandOrder = reader.ReadInt32();
+                commands[i].OriginatingPlayerSlotNetworkHash = reader.ReadByte();
                 commands[i].Read(reader);
             }
             return commands;

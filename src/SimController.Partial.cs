@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Carbon.Core;
 using Carbon.Core.Collections;
+using Carbon.Core.Entities;
 using Carbon.Core.HealthChecking;
 using Carbon.Core.MP;
 using Carbon.Core.IO.Streams;
@@ -24,8 +26,37 @@ namespace Carbon.Simulation
         /// </summary>
         private const int kDefaultSimTickPeriodMS = 33;
 
-        private bool mWereAnyPlayersDropped;
+        // Set by the session's thread when a peer leaves, cleared by the drop branch of the tick.
+        private volatile bool mWereAnyPlayersDropped;
         private ServiceContext mHostContext;
+
+        /// <summary>
+        /// The frame checksums lodged so far, the local one and the peers', to spot a frame that
+        /// two peers finished with different checksums.
+        /// </summary>
+        private readonly ChecksumHistory mChecksumHistory;
+        /// <summary>
+        /// The peers' commands by the frame they run on, kept from their arrival until the frame
+        /// runs.
+        /// </summary>
+        private readonly SortedDictionary<uint, List<SimCommandBase>> mRemoteCommands;
+        /// <summary>
+        /// A frame sent to the peers that waits for their input, with the local commands it was
+        /// sent with (null while no frame waits).
+        /// </summary>
+        private SimFrameNumber mAwaitedFrame;
+        private SimCommandBase[] mAwaitedCommands;
+
+        /// <summary>
+        /// Raised on the sim thread after each frame with the frame's checksum.
+        /// </summary>
+        public event AfterSimTickHandler AfterSimTick;
+
+        /// <summary>
+        /// What the controller, the slots, the buffer, the history and the session held when a
+        /// desync or a break-off was handled (null before), for the host to submit.
+        /// </summary>
+        public string DesyncDump => mSim?.DesyncDump;
 
         /// <summary>
         /// Set once the simulation has thrown or ended, so the host's other threads stop too.
@@ -52,6 +83,8 @@ namespace Carbon.Simulation
             kReplayChecksumValidation = true;
             mSimTickPeriodMS = kDefaultSimTickPeriodMS;
             mNumBackloggedTicks = 0;
+            mChecksumHistory = new ChecksumHistory(this);
+            mRemoteCommands = new SortedDictionary<uint, List<SimCommandBase>>();
         }
 
         /// <summary>
@@ -65,11 +98,14 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// Without peers the local channel's frames count as received as soon as they are due:
-        /// none before the game has started, so the tick thread waits for the start;
-        /// once the game has started and the simulation has caught up, its next frame is pushed to
-        /// the history as a local frame and becomes the current frame, which the interactive
-        /// advance then simulates.
+        /// The local channel's frames count as received as soon as they are due: none before the
+        /// game has started, so the tick thread waits for the start; once the game has started and
+        /// the simulation has caught up, its next frame is pushed to the history as a local frame
+        /// and becomes the current frame, which the interactive advance then simulates as soon as
+        /// every peer's input for it is in (without peers at once). With peers, the messages they
+        /// sent are handled first. While a dropped player or a desync waits for its tick the local
+        /// frame holds at the head (the wait for the peers' input ends), so that the tick takes the
+        /// drop or the desync branch; after a drop the frame a peer was awaited for runs on.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ReceiveLocalFrame()
@@ -80,12 +116,122 @@ namespace Carbon.Simulation
             {
                 mCommandBuffer.Wait((int)mSimTickPeriodMS);
             }
-            if (mSession.IsMultiplayerSession || Paused || !mSim.GameStarted || mCurrentFrame > mSim.SimHead)
+            if (mSession.IsMultiplayerSession)
+            {
+                TickNet();
+            }
+            if (mSim.DesyncDetected || mWereAnyPlayersDropped)
+            {
+                mCurrentFrame = mSim.SimHead;
+                mIsStalled = false;
+                return;
+            }
+            if (Paused || !mSim.GameStarted || mCurrentFrame > mSim.SimHead)
             {
                 return;
             }
             mCurrentFrame = mSim.SimHead + 1;
             mHistory.PushMulti(mCurrentFrame);
+        }
+
+        /// <summary>
+        /// Hands back the local commands of a frame that was sent before and still waits for its
+        /// peers; false for a frame not sent yet.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool TakeAwaitedFrame(SimFrameNumber frame, ref Span<SimCommandBase> commands)
+        {
+            if (mAwaitedCommands == null || mAwaitedFrame != frame)
+            {
+                return false;
+            }
+            commands = mAwaitedCommands;
+            mAwaitedCommands = null;
+            return true;
+        }
+
+        /// <summary>
+        /// Keeps a sent frame's local commands until its peers' input is in.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void AwaitFrame(SimFrameNumber frame, Span<SimCommandBase> commands)
+        {
+            mAwaitedFrame = frame;
+            mAwaitedCommands = commands.ToArray();
+        }
+
+        /// <summary>
+        /// A peer's frame of commands: the commands its sender issued itself (the first
+        /// localCommandCount of the packet) belong to the sender's slot commander and wait for
+        /// their frame.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ReceiveRemoteCommands(NetworkPlayerID playerID, SimFrameNumber frame, int localCommandCount, BinaryStreamReader reader)
+        {
+            Span<SimCommandBase> received = mCommandBuffer.DeserializeCommandPacket(reader);
+            Entity<Sim> owner = mPlayerSlotManager.GetPlayerSlotByNetworkID(playerID) >= 0
+                ? mPlayerSlotManager.GetControlEntityByNetworkID(playerID)
+                : Entity<Sim>.None;
+            if (!mRemoteCommands.TryGetValue(frame.Absolute, out List<SimCommandBase> commands))
+            {
+                commands = new List<SimCommandBase>();
+                mRemoteCommands.Add(frame.Absolute, commands);
+            }
+            for (int i = 0; i < received.Length && i < localCommandCount; ++i)
+            {
+                received[i].Initialize(owner);
+                received[i].Frame = frame;
+                commands.Add(received[i]);
+            }
+        }
+
+        /// <summary>
+        /// The peers' commands for the frame join the local ones.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void AddRemoteCommands(SimFrameNumber frame, ref Span<SimCommandBase> commands)
+        {
+            if (!mRemoteCommands.Remove(frame.Absolute, out List<SimCommandBase> remote))
+            {
+                return;
+            }
+            var all = new SimCommandBase[commands.Length + remote.Count];
+            commands.CopyTo(all);
+            remote.CopyTo(all, commands.Length);
+            commands = all;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnRemoteChecksumMessage(NetworkPlayerID playerID, SessionGameMessageBase msg)
+        {
+            var message = (SimChecksumMessage)msg;
+            LodgeFrameChecksum(message.ForFrame, message.CheckSum);
+        }
+
+        /// <summary>
+        /// A frame that two peers finished with different checksums is a desync on that frame.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void LodgeFrameChecksum(SimFrameNumber frame, int checksum)
+        {
+            if (mChecksumHistory.LodgeChecksum(checksum, frame, out _) && !mSim.DesyncDetected)
+            {
+                mRemoteDesyncFrame = frame;
+                mRemoteDesyncReceivedTime = mTickStopwatch.ElapsedMilliseconds;
+                mSim.DesyncDetected = true;
+                Log.Warning($"Desync on frame {frame.Absolute}: the peers' checksums for it differ");
+            }
+        }
+
+        /// <summary>
+        /// A peer left the session: the session no longer waits for its input after the last frame
+        /// it sent, and the tick drops it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnPlayerLeft(NetworkPlayerID player)
+        {
+            Log.Info(nameof(SimController), $"{player} left the session and is dropped");
+            mWereAnyPlayersDropped = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -96,6 +242,7 @@ namespace Carbon.Simulation
                 .AppendLine($"Contiguous input to {mContiguousInputTo}, recovery to {mBufferRecoveryTo}, recovery ticks {mNumRecoveryTicks}, delayed ticks {mDelayedTicksRemaining}")
                 .AppendLine($"Decoupled {mIsDecoupled}, stalled {mIsStalled}, paused {Paused}, players dropped {mWereAnyPlayersDropped}")
                 .AppendLine($"Minimum frame delay {mMinimumSimFrameDelay}, backlogged ticks {mNumBackloggedTicks}, last result {mLastTickResult}, last frame time {mLastTickFrametime}")
+                .AppendLine($"Desync on frame {mRemoteDesyncFrame.Absolute} (noticed at {mRemoteDesyncReceivedTime} ms), broken off {mSim.HasBrokenOff}")
                 .ToString();
         }
 
@@ -121,7 +268,7 @@ namespace Carbon.Simulation
         /// <summary>
         /// Simulates the frame once the players' commands have run: the commands the controller
         /// queued for the frame itself (a slot swap) run with it, then the processors step under the
-        /// frame's consistency record, which is closed with the simulation checksum.
+        /// frame's consistency record, which is closed with the frame's checksum.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AdvanceSim(SimFrameNumber frame)
@@ -129,8 +276,20 @@ namespace Carbon.Simulation
             IConsistencyRecord record = mHistory.BeginFrameRecord(frame);
             mSim.Tick(frame, mNextCommands, record);
             mNextCommands.Clear();
+            // The frame's checksum starts from the seed and takes what the frame's record gathered
+            // (the processors' elements, the entities alive, the events posted), so it shows the
+            // state the frame left.
+            mSimChecksum.ComputeHash(mSim.GetConsistencyChecksumSeed());
+            mSimChecksum.Add(((ConcreteConsistencyRecord)record).ConsistencyChecksum);
             mHistory.EndFrameRecord(record, mSimChecksum);
             mCommandRouter.AdvanceHead(mSim.SimHead, mSimChecksum);
+            if (mSession.IsMultiplayerSession)
+            {
+                // The peers compare every frame's checksum: ours is lodged beside theirs and sent.
+                LodgeFrameChecksum(frame, mSimChecksum.Value);
+                mSession.SendGameMessage(new SimChecksumMessage { CheckSum = mSimChecksum.Value, ForFrame = frame });
+            }
+            AfterSimTick?.Invoke(frame, mSimChecksum.Value);
         }
 
         /// <summary>

@@ -183,6 +183,7 @@ namespace Carbon.Simulation
             // when a simulation is restarted.
             this.mSession.Game.ClearMessageHandlers();
             this.mSession.Game.RegisterMessageHandler<SessionGameMessageSim>(new SessionGameMessageHandler<SessionGameMessageSim>(this.OnRemoteSimMessage));
+            this.mSession.Game.RegisterMessageHandler<SimChecksumMessage>(new SessionGameMessageHandler<SimChecksumMessage>(this.OnRemoteChecksumMessage));
             this.mSim.Bootstrap();
             this.TimeScale = 1f;
             // Resetting the tick baseline here keeps the first frame time from counting the whole
@@ -385,6 +386,7 @@ namespace Carbon.Simulation
 
         private void TickSimOnAdvance()
         {
+            SimFrameNumber headBefore = this.mSim.SimHead;
             if (this.mReplayService.Running)
             {
                 this.TickSimOnAdvanceReplay(this.mBufferRecoveryTo);
@@ -393,7 +395,8 @@ namespace Carbon.Simulation
             else
                 this.TickSimOnAdvanceInteractive(this.mBufferRecoveryTo);
 
-            this.mLastTickResult = SimControllerResultType.OK;
+            // A tick that could run no frame, for the input it lacks from a peer, reports the stall.
+            this.mLastTickResult = this.mIsStalled && this.mSim.SimHead == headBefore ? SimControllerResultType.StalledOnInput : SimControllerResultType.OK;
         }
 
         private void TickSimOnAdvanceInteractive(SimFrameNumber targetFrame)
@@ -418,7 +421,11 @@ namespace Carbon.Simulation
                     this.mDebugMPInfoService.RawData["Local Player"].Latest = $"Sending To {frame.Absolute} Remaining Backlog {frame.Absolute - simulationHead.Absolute}";
                     if (this.mHistory.LatestPushedFrame < frame)
                         this.mHistory.PushMulti(frame);
-                    this.mCommandBuffer.ConsumeCommandsForFrame(simulationHead, ref commands, 0);
+                    // A frame sent before that still waits for its peers keeps the commands it was
+                    // sent with: it is neither consumed nor sent again.
+                    bool awaited = this.TakeAwaitedFrame(simulationHead, ref commands);
+                    if (!awaited)
+                        this.mCommandBuffer.ConsumeCommandsForFrame(simulationHead, ref commands, 0);
                     var localOnly = false;
                     // In replication sessions, a frame that holds any LocalOnlyConsistentCommand
                     // is executed without being sent to peers or waiting for them.
@@ -430,11 +437,14 @@ namespace Carbon.Simulation
 
                     if (!localOnly)
                     {
-                        // The command count is cast to a byte, so the wire field carries only its
-                        // low 8 bits.
-                        this.mSession.SendGameMessage(new SessionGameMessageSim(false, (byte) this.mCommandBuffer.LocalBufferCommandCount, simulationHead.Absolute, commands));
-                        for (int index = 0; index < commands.Length; ++index)
-                            this.mHistory.LogRemoteCommand(commands[index]);
+                        if (!awaited)
+                        {
+                            // The command count is cast to a byte, so the wire field carries only its
+                            // low 8 bits.
+                            this.mSession.SendGameMessage(new SessionGameMessageSim(false, (byte) this.mCommandBuffer.LocalBufferCommandCount, simulationHead.Absolute, commands));
+                            for (int index = 0; index < commands.Length; ++index)
+                                this.mHistory.LogRemoteCommand(commands[index]);
+                        }
                         this.mMessageHandler.DispatchGameMessages();
                     }
 
@@ -451,8 +461,11 @@ namespace Carbon.Simulation
                     // loop stops, marks itself decoupled and retries on a later tick.
                     if (localOnly || this.mSession.AreAllPlayersSynchronized(simulationHead.Absolute))
                     {
-                        // The commands are sorted by CommandOrder before dispatch, so every peer
-                        // executes the same frame in the same order.
+                        this.mIsStalled = false;
+                        // The peers' commands for the frame join the local ones; they are sorted by
+                        // CommandOrder before dispatch, so every peer executes the same frame in the
+                        // same order.
+                        this.AddRemoteCommands(simulationHead, ref commands);
                         this.mCommandBuffer.SortCommandsForTick(ref commands, this.mCommandSorter);
                         foreach (var command in commands)
                         {
@@ -512,6 +525,9 @@ namespace Carbon.Simulation
                     }
                     else
                     {
+                        // The frame waits, stalled, for the input it lacks from a peer.
+                        this.AwaitFrame(simulationHead, commands);
+                        this.mIsStalled = true;
                         this.mIsDecoupled = true;
                         break;
                     }
@@ -618,7 +634,12 @@ namespace Carbon.Simulation
         {
             this.mSim.DesyncDetected = true;
             this.mSim.DesyncDump = this.CreateDesyncDump();
-            Log.Exception(new IllegalStateException(this.mSim.DesyncDump));
+            // The sim halts on a desync and takes this branch every tick; the dump is logged once.
+            if (!this.mHasDesyncBeenLogged)
+            {
+                this.mHasDesyncBeenLogged = true;
+                Log.Exception(new IllegalStateException(this.mSim.DesyncDump));
+            }
             if (!mDebugMPInfoService.RawData.TryGetValue("Local Player", out DebugMultiplayerParticipantInfo localPlayer))
                 this.mDebugMPInfoService.RawData["Local Player"] = localPlayer = new DebugMultiplayerParticipantInfo();
 
@@ -768,7 +789,7 @@ namespace Carbon.Simulation
                     binaryStreamReader.SetPosition(0, SeekOrigin.Begin);
                 binaryStreamReader.PutBytes(message.Data, packetSize);
                 this.mHistory.LogRemoteCommands(playerID, simFrameNumber, packetSize, binaryStreamReader);
-                this.mCommandScratchpad.Add(binaryStreamReader);
+                this.ReceiveRemoteCommands(playerID, simFrameNumber, message.LocalCommandCount, binaryStreamReader);
                 SimFrameNumber latestContiguousFromPlayer = this.mHistory.GetLatestContiguousFromPlayer(playerID);
                 bool hasContiguity = true;
                 try
@@ -903,6 +924,7 @@ namespace Carbon.Simulation
         {
             this.mSessionSettings = SimulationBaseSettings.Create(this.mSession.GameSettings);
             this.mSession.IChiefNetworkMessageDispatcher.TransportExceptionEvent += new TransportExceptionHandler(this.OnReplicationException);
+            this.mSession.PlayerLeft += this.OnPlayerLeft;
             this.mSim = new Sim.Simulation(this.mSession, this.mSessionSettings, this.mSimProfilerHooks, this.mCoTaskRegistry, this.SimWaitWatchdog);
             this.mHistory = this.mSim.ConsistencyRecordStore;
             mDebugMPInfoService = mSim.DebugMPInfoService;
@@ -935,6 +957,7 @@ namespace Carbon.Simulation
             this.mSim.TearDown();
             this.mSim = null;
             this.mSession.IChiefNetworkMessageDispatcher.TransportExceptionEvent = this.mSession.IChiefNetworkMessageDispatcher.TransportExceptionEvent - new TransportExceptionHandler(this.OnReplicationException);
+            this.mSession.PlayerLeft -= this.OnPlayerLeft;
         }
     }
     

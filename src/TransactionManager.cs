@@ -99,7 +99,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ShutdownPool()
         {
-            sTransactionQueuePool.Clear();
+            // The pool is the process's: where several simulations run in one process (peers
+            // of one game), the first to shut down has cleared it already.
+            sTransactionQueuePool?.Clear();
             sTransactionQueuePool = null;
         }
 

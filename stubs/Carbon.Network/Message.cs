@@ -65,5 +65,9 @@ namespace Carbon.Network
         }
 
         public ulong GroupID { get; }
+
+        // The simulation frame whose input the message carries, which a lock-step session counts as
+        // received from its sender once the message is handled; 0 for a message of no frame.
+        public virtual uint InputFrame => 0;
     }
 }

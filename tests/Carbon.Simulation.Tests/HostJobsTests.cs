@@ -146,8 +146,9 @@ namespace Carbon.Simulation.Tests
                 End(host);
             }
             (uint frame, int records, string state) = seen.ToArray()[0];
-            // The commands run before their frame steps: every frame before it left its record.
-            Assert.Equal((int)frame, records);
+            // The commands run before their frame steps: every frame before it (from frame 1) left
+            // its record.
+            Assert.Equal((int)frame - 1, records);
             Assert.Matches($"executed .*{nameof(OnSimCommand)}", state);
         }
 

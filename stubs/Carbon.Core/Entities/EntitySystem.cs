@@ -26,6 +26,23 @@ namespace Carbon.Core.Entities
 
         public int MaxEntityCount => mSlots.Length - 1;
 
+        // The entities alive now.
+        public int Count
+        {
+            get
+            {
+                int count = 0;
+                foreach (EntitySlot<TEntity> slot in mSlots)
+                {
+                    if (slot != null && slot.IsAlive)
+                    {
+                        ++count;
+                    }
+                }
+                return count;
+            }
+        }
+
         public Entity<TEntity> CreateEntity(string debugLabel)
         {
             int id;

@@ -76,11 +76,15 @@ namespace Carbon.Core.Events
     public sealed class ThreadSafeEventSystem : EventSystem, IConsistencyCheckedEventSystem
     {
         private readonly object mLock = new object();
+        private readonly Checksum mChecksum = new Checksum();
+
+        public Checksum EventChecksum => mChecksum;
 
         public override void Post(EventBase evt)
         {
             lock (mLock)
             {
+                mChecksum.Accumulate(evt);
                 base.Post(evt);
             }
         }

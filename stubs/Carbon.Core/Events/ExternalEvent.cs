@@ -16,9 +16,15 @@ namespace Carbon.Core.Events
             }
         }
 
+        // The pool is shared by every simulation in the process, so it is taken under a lock.
         public static T Reserve()
         {
-            T item = sFree.Count > 0 ? sFree.Pop() : (T)Activator.CreateInstance(typeof(T), true);
+            T item;
+            lock (sFree)
+            {
+                item = sFree.Count > 0 ? sFree.Pop() : null;
+            }
+            item ??= (T)Activator.CreateInstance(typeof(T), true);
             item.mInPool = false;
             return item;
         }
@@ -29,12 +35,15 @@ namespace Carbon.Core.Events
 
         internal static void ReturnToPool(T item)
         {
-            if (item.mInPool)
+            lock (sFree)
             {
-                return;
+                if (item.mInPool)
+                {
+                    return;
+                }
+                item.mInPool = true;
+                sFree.Push(item);
             }
-            item.mInPool = true;
-            sFree.Push(item);
         }
 
         public static U Reserve<U>() where U : T => (U)Reserve();
@@ -128,6 +137,12 @@ namespace Carbon.Core.Events
         protected static T Instance { get; set; }
 
         // Drops the pooled instances; handed to DisposableResourceTracker by events that register.
-        protected static void Release_Internal() => sFree.Clear();
+        protected static void Release_Internal()
+        {
+            lock (sFree)
+            {
+                sFree.Clear();
+            }
+        }
     }
 }

@@ -41,6 +41,8 @@ namespace Carbon.Core.Events
     // An event system whose posts are checksummed for the lock-step consistency check.
     public interface IConsistencyCheckedEventSystem : IEventSystem
     {
+        // Every event posted so far, by type, in posting order.
+        Checksum EventChecksum { get; }
     }
 
     // The host's queue of events leaving the simulation.

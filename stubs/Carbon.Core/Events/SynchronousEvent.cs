@@ -19,10 +19,19 @@ namespace Carbon.Core.Events
         public static T Reserve() => Reserve(out _);
 
         // created is true when the pool was empty and a new event was made.
+        // The pool is shared by every simulation in the process, so it is taken under a lock.
         public static T Reserve(out bool created)
         {
-            created = sPool.Count == 0;
-            T item = created ? (T)Activator.CreateInstance(typeof(T), true) : sPool.Pop();
+            T item = null;
+            lock (sPool)
+            {
+                if (sPool.Count > 0)
+                {
+                    item = sPool.Pop();
+                }
+            }
+            created = item == null;
+            item ??= (T)Activator.CreateInstance(typeof(T), true);
             item.mInPool = false;
             return item;
         }
@@ -33,12 +42,15 @@ namespace Carbon.Core.Events
 
         internal static void ReturnToPool(T item)
         {
-            if (item.mInPool)
+            lock (sPool)
             {
-                return;
+                if (item.mInPool)
+                {
+                    return;
+                }
+                item.mInPool = true;
+                sPool.Push(item);
             }
-            item.mInPool = true;
-            sPool.Push(item);
         }
 
         public static T GetEvent() => Reserve();

@@ -19,6 +19,9 @@ namespace Carbon.Core.MP
 
     public delegate void TransportExceptionHandler(Exception exception);
 
+    // A peer has left the session; raised on the thread that saw it leave.
+    public delegate void PlayerLeftHandler(NetworkPlayerID player);
+
     public interface IChiefNetworkMessageDispatcher
     {
         TransportExceptionHandler TransportExceptionEvent { get; set; }
@@ -34,6 +37,8 @@ namespace Carbon.Core.MP
         SessionType SessionType { get; }
         IChiefNetworkMessageDispatcher IChiefNetworkMessageDispatcher { get; }
         void SendGameMessage(SessionGameMessageBase message);
+        // True once the input of the frame from every other player in the session has been received.
         bool AreAllPlayersSynchronized(uint frame);
+        event PlayerLeftHandler PlayerLeft;
     }
 }

@@ -23,6 +23,13 @@ namespace Carbon.Core.MP
 
         public bool AreAllPlayersSynchronized(uint frame) => true;
 
+        // No other player is there to leave.
+        public event PlayerLeftHandler PlayerLeft
+        {
+            add { }
+            remove { }
+        }
+
         public override string ToString() => $"Local session, {Loopback.Count} message(s) in loopback";
     }
 }

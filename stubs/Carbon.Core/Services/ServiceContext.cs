@@ -57,6 +57,12 @@ namespace Carbon.Core.Services
             return Get<T>();
         }
 
+        // Whether a service is registered under T (here, in a parent or in Static).
+        public bool HasService<T>()
+        {
+            return TryFind(typeof(T), out _);
+        }
+
         public void AddSubsystem(object subsystem)
         {
             Add(subsystem, 0);
