@@ -227,7 +227,9 @@ namespace Carbon.Simulation.Tests
             {
                 peers[1].Session.StopSending();
 
+                // What the other peer sent before it stopped is handled within a tick or two.
                 Assert.True(peers[0].Host.WaitUntil(() => peers[0].Host.Controller.Stalled, kTimeout));
+                Thread.Sleep(150);
                 uint stalledAt = peers[0].Processed;
                 Thread.Sleep(300);
                 Assert.Equal(stalledAt, peers[0].Processed);
