@@ -34,8 +34,8 @@ namespace Carbon.Simulation
             DelegatePoolService delegateService = dependencies.DelegateService;
             // Two separate delegates are reserved so that enter and exit each run their own
             // configured actions.
-            IParameterizedActionDelegate<Core.Entities.Entity<Sim>> permEnterActionDelegate = delegateService.GetDelegate<Simulation.Delegates.TriggerVolumeEntitiesModifiedRequirementDelegate>().Initialize(principal, mActionProvider.TriggerVolume.OnTriggerVolumeEntered, dependencies.EntityProcess);
-            IParameterizedActionDelegate<Core.Entities.Entity<Sim>> permExitActionDelegate = delegateService.GetDelegate<Simulation.Delegates.TriggerVolumeEntitiesModifiedRequirementDelegate>().Initialize(principal, mActionProvider.TriggerVolume.OnTriggerVolumeExited, dependencies.EntityProcess);
+            IParameterizedActionDelegate<Core.Entities.Entity<Sim>> permEnterActionDelegate = delegateService.GetDelegate<Simulation.Delegates.TriggerVolumeEntitiesModifiedRequirementDelegate>().Initialize(principal, mActionProvider.TriggerVolume.OnTriggerVolumeEntered?.Resolved, dependencies.EntityProcess);
+            IParameterizedActionDelegate<Core.Entities.Entity<Sim>> permExitActionDelegate = delegateService.GetDelegate<Simulation.Delegates.TriggerVolumeEntitiesModifiedRequirementDelegate>().Initialize(principal, mActionProvider.TriggerVolume.OnTriggerVolumeExited?.Resolved, dependencies.EntityProcess);
 
             dependencies.EntityProcess.Post(AddTriggerVolumeEvent.GetEvent(principal, mActionProvider.TriggerVolume.Name,
                 mActionProvider.TriggerVolume.Radius, mActionProvider.TriggerVolume.HeightConstraints, null, permEnterActionDelegate, permExitActionDelegate,

@@ -50,6 +50,7 @@ namespace Carbon.Simulation
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void SetUp()
             {
+                var requirementValidator = new SimRequirementValidator();
                 var initializers = new Dictionary<Type, List<EntityInitializer<Sim>>>
                 {
                     { typeof(AbilityOrdersAttributes), new List<EntityInitializer<Sim>> { AbilityOrdersInitializer.Initializer } },
@@ -61,6 +62,7 @@ namespace Carbon.Simulation
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
+                    { typeof(TriggerVolumesAttributes), new List<EntityInitializer<Sim>> { TriggerVolumeInitializer.CreateInitializer(this, requirementValidator) } },
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
                 };
                 mProcessors = new Collection<Processor<Sim, SimCreationPayload>>();
@@ -87,6 +89,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new DisplacementMovementProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new SpreadingProcessor());
+                mProcessors.Add(new TriggerVolumeProcessor());
                 mProcessors.Add(new AwarenessProcessor());
                 mProcessors.Add(new TargetingStateMachineProcessor());
                 mProcessors.Add(new HitProcessor());

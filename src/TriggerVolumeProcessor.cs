@@ -7,16 +7,21 @@ using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Grid;
 using Carbon.Core.Map;
-using Carbon.Core.MathTypes;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Pooling;
-using Carbon.Core.SimData;
 using Carbon.Core.Services;
-using Carbon.Scripting.Lua;
 using Carbon.Simulation.Data;
 using static System.Runtime.CompilerServices.MethodImplOptions;
 
 namespace Carbon.Simulation {
+    /// <summary>
+    /// Tracks which entities stand inside each trigger volume. Every frame the volumes are
+    /// indexed by their owners' positions, each positioned entity is tested against the volumes
+    /// near it, and the entities that came in since the last frame run the volume's enter
+    /// callback, those that left its exit callback; both changes are told as
+    /// TriggerVolumeContentsModifiedEvent (for the processors) and TriggerVolumeContentsModified
+    /// (for the scripts).
+    /// </summary>
     public sealed class TriggerVolumeProcessor : SimProcessorBase, IUse<RTSGameMap> {
         static readonly Name kTriggerVolumes;
         static readonly Name kTriggerVolumePositionsName;
@@ -27,11 +32,11 @@ namespace Carbon.Simulation {
         const int kTriggerVolumeModificationsEstimate = 10;
 
         TriggerVolumeSpatialGrid mSpatialGrid;
-        SimRequirementValidator mRequirementValidator;
         EntityProcess<Sim, SimCreationPayload> mEntityProcess;
         GridRect mGridRect;
         HeightGridLayer mHeightGridLayer;
         readonly Collection<Entity<Sim>> mTriggerVolumeScratchpad;
+        readonly Collection<Entity<Sim>> mTriggerVolumeOwnersScratchpad;
         readonly List<KeyValuePair<Entity<Sim>, TriggerVolume>> mVolumesToAdd;
         readonly List<KeyValuePair<Entity<Sim>, string>> mVolumesToRemove;
         readonly StackPool<TriggerVolume> mTriggerVolumePool;
@@ -40,57 +45,93 @@ namespace Carbon.Simulation {
         readonly Action<Entity<Sim>> mProcessTriggerablesDelegate;
         readonly Action<Entity<Sim>, IConsistencyRecord> mProcessTriggerVolumeActionsDelegate;
 
+        [MethodImpl(NoInlining)]
+        public TriggerVolumeProcessor() {
+            mTriggerVolumeScratchpad = new Collection<Entity<Sim>>(kTriggerVolumeEstimate);
+            mTriggerVolumeOwnersScratchpad = new Collection<Entity<Sim>>(kTriggerVolumeEstimate);
+            mVolumesToAdd = new List<KeyValuePair<Entity<Sim>, TriggerVolume>>(kTriggerVolumeModificationsEstimate);
+            mVolumesToRemove = new List<KeyValuePair<Entity<Sim>, string>>(kTriggerVolumeModificationsEstimate);
+            mTriggerVolumePool = new StackPool<TriggerVolume>(kTriggerVolumePoolSize);
+            mUpdateTriggerVolumeHashRectDelegate = UpdateTriggerVolumeHashRect;
+            mSwapTriggerVolumeBuffersDelegate = SwapTriggerVolumeBuffers;
+            mProcessTriggerablesDelegate = ProcessTriggerables;
+            mProcessTriggerVolumeActionsDelegate = ProcessTriggerVolumeActions;
+        }
+
         [MethodImpl(AggressiveInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess) {
             mEntityProcess = entityProcess;
-            mHeightGridLayer = GetCachedService<RTSGameMap>().Terrain.Layer<HeightGridLayer>();
-            mGridRect = mHeightGridLayer.WithinWorldRect;
             mSpatialGrid = TriggerVolumeSpatialGrid.Create(mGridRect);
-            mRequirementValidator = new SimRequirementValidator(entityProcess.Manager, mHeightGridLayer);
 
             // Init singleton components
-            TriggerVolumeComponent.InitializeComponentID(entityProcess.Manager);
+            TriggerVolumeComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
 
             // Register events
-            var unitManager = entityProcess.Manager;
-            unitManager.RegisterEvent<AddTriggerVolumeEvent>(OnAddTriggerVolume);
-            unitManager.RegisterEvent<RemoveTriggerVolumeEvent>(OnRemoveTriggerVolume);
-            unitManager.RegisterEvent<EntityLifetimeStageEvent<Sim>>(OnEntityLifetimeStageEvent);
-            unitManager.RegisterEvent<EntityGridPositionModifiedEvent<Sim>>(MovementProcessor.EntityGridPositionModifiedEvent);
+            var unitManager = entityProcess;
+            unitManager.AddHandler<AddTriggerVolumeEvent>(OnAddTriggerVolume);
+            unitManager.AddHandler<RemoveTriggerVolumeEvent>(OnRemoveTriggerVolume);
+            unitManager.AddHandler<EntityLifetimeStageEvent<Sim>>(OnEntityLifetimeStageEvent);
+            unitManager.AddHandler<TriggerEntityDespawnEvent>(OnTriggerEntityDespawnEvent);
         }
 
         [MethodImpl(AggressiveInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess) {
-            TriggerVolumeComponent.ShutdownComponentID();
+            var unitManager = entityProcess;
+            unitManager.RemoveHandler<AddTriggerVolumeEvent>(OnAddTriggerVolume);
+            unitManager.RemoveHandler<RemoveTriggerVolumeEvent>(OnRemoveTriggerVolume);
+            unitManager.RemoveHandler<EntityLifetimeStageEvent<Sim>>(OnEntityLifetimeStageEvent);
+            unitManager.RemoveHandler<TriggerEntityDespawnEvent>(OnTriggerEntityDespawnEvent);
 
-            var unitManager = entityProcess.Manager;
-            unitManager.RemoveEventHandler<AddTriggerVolumeEvent>(OnAddTriggerVolume);
-            unitManager.RemoveEventHandler<RemoveTriggerVolumeEvent>(OnRemoveTriggerVolume);
-            unitManager.RemoveEventHandler<EntityLifetimeStageEvent<Sim>>(OnEntityLifetimeStageEvent);
-            unitManager.RemoveEventHandler<EntityGridPositionModifiedEvent<Sim>>(MovementProcessor.EntityGridPositionModifiedEvent);
+            TriggerVolumeComponent.ShutdownPooledComponentID();
 
             mEntityProcess = null;
             mHeightGridLayer = null;
             mGridRect = default;
             mSpatialGrid = null;
-            mRequirementValidator = null;
+            mVolumesToAdd.Clear();
+            mVolumesToRemove.Clear();
+        }
+
+        /// <summary>
+        /// The volume is built from the request now and joins its owner's component at the start
+        /// of the next pass.
+        /// </summary>
+        [MethodImpl(AggressiveInlining)]
+        public void OnAddTriggerVolume(AddTriggerVolumeEvent ev) {
+            var volume = mTriggerVolumePool.Reserve();
+            volume.CurrentFrameTriggeringEntities = volume.CurrentFrameTriggeringEntities ?? new Collection<Entity<Sim>>(kTriggerVolumeEstimate);
+            volume.LastFrameTriggeringEntities = volume.LastFrameTriggeringEntities ?? new Collection<Entity<Sim>>(kTriggerVolumeEstimate);
+            volume.Name = ev.TriggerVolumeName;
+            volume.Radius = ev.Radius;
+            volume.HeightConstraint = ev.HeightConstraint;
+            volume.Filter = ev.Filter;
+            volume.OnEntered = ev.OnEntered;
+            volume.OnExited = ev.OnExited;
+            volume.TriggerOnce = ev.TriggerOnce;
+            mVolumesToAdd.Add(new KeyValuePair<Entity<Sim>, TriggerVolume>(ev.TriggerVolumeOwner, volume));
         }
 
         [MethodImpl(AggressiveInlining)]
-        public void OnAddTriggerVolume(AddTriggerVolumeEvent ev) => mVolumesToAdd.Add(new KeyValuePair<Entity<Sim>, TriggerVolume>(ev.Requestor, ev.Volume));
-
-        [MethodImpl(AggressiveInlining)]
-        public void OnRemoveTriggerVolume(RemoveTriggerVolumeEvent ev) => mVolumesToRemove.Add(new KeyValuePair<Entity<Sim>, string>(ev.Requestor, ev.Name));
+        public void OnRemoveTriggerVolume(RemoveTriggerVolumeEvent ev) => mVolumesToRemove.Add(new KeyValuePair<Entity<Sim>, string>(ev.TriggerVolumeOwner, ev.TriggerVolumeName));
 
         [MethodImpl(AggressiveInlining)]
         public void OnEntityLifetimeStageEvent(EntityLifetimeStageEvent<Sim> ev) {
-            if(ev.Manager != mEntityProcess.Manager || ev.NewStage != EntityLifetimeStage.PreDespawning) { return; }
+            if(ev.NewStage != EntityLifetimeStage.Shutdown) { return; }
 
-            var entityToRemove = ev.Entity;
-            var component = entityToRemove.GetComponent<TriggerVolumeComponent>();
-            if(!component.IsValid()) { return; }
+            RemoveAllVolumes(ev.UpdatedEntity);
+        }
 
-            var volumes = component.CurrentVolumes;
+        /// <summary>
+        /// An owner that is despawned takes its volumes out of the grid before it goes.
+        /// </summary>
+        [MethodImpl(AggressiveInlining)]
+        public void OnTriggerEntityDespawnEvent(TriggerEntityDespawnEvent ev) => RemoveAllVolumes(ev.EntityToDespawn);
+
+        [MethodImpl(AggressiveInlining)]
+        void RemoveAllVolumes(Entity<Sim> entityToRemove) {
+            if(!entityToRemove.TryGetComponent(out TriggerVolumeComponent component)) { return; }
+
+            var volumes = component.ActiveTriggerVolumes;
             for(var index = volumes.Count - 1; index >= 0; --index) {
                 this.RemoveVolumeFromComponent(entityToRemove, component, volumes[index], index);
             }
@@ -109,25 +150,39 @@ namespace Carbon.Simulation {
             }
             mVolumesToRemove.Clear();
 
+            // The owners are gathered first, since a volume that triggers once leaves its owner's
+            // component while the owners are walked.
+            mTriggerVolumeOwnersScratchpad.Clear();
+            foreach(var owner in entityProcess.EntitySystem.Query().HasAll<TriggerVolumeComponent>()) {
+                mTriggerVolumeOwnersScratchpad.Add(owner);
+            }
+
             // Update SpatialGrid.
-            entityProcess.Process(mUpdateTriggerVolumeHashRectDelegate, consistencyRecord, TriggerVolumeComponent.ActivePredicate);
+            for(var i = 0; i < mTriggerVolumeOwnersScratchpad.Count; ++i) {
+                mUpdateTriggerVolumeHashRectDelegate(mTriggerVolumeOwnersScratchpad[i], consistencyRecord);
+            }
 
             // Swap the buffers of the trigger volumes.
-            entityProcess.Process(mSwapTriggerVolumeBuffersDelegate, TriggerVolumeComponent.ActivePredicate);
+            for(var i = 0; i < mTriggerVolumeOwnersScratchpad.Count; ++i) {
+                mSwapTriggerVolumeBuffersDelegate(mTriggerVolumeOwnersScratchpad[i]);
+            }
 
             //Get > 0 entities inside each volume using the SpatialGrid.
-            entityProcess.Process(mProcessTriggerablesDelegate, volume => !volume.IsAlert);
+            foreach(var triggerable in entityProcess.EntitySystem.Query().HasAll<PositionComponent>()) {
+                mProcessTriggerablesDelegate(triggerable);
+            }
 
-            //Trigger volumes with entities in their OnEnter,OnExit,OnInside collections
-            entityProcess.Process(mProcessTriggerVolumeActionsDelegate, consistencyRecord, TriggerVolumeComponent.ActivePredicate);
+            //Trigger volumes with entities in their OnEnter,OnExit collections
+            for(var i = 0; i < mTriggerVolumeOwnersScratchpad.Count; ++i) {
+                mProcessTriggerVolumeActionsDelegate(mTriggerVolumeOwnersScratchpad[i], consistencyRecord);
+            }
         }
 
         [MethodImpl(AggressiveInlining)]
         void RemoveVolumeFromComponent(Entity<Sim> volumeOwner, string volumeName) {
-            TriggerVolumeComponent component = volumeOwner.GetComponent<TriggerVolumeComponent>();
-            if(!component.IsValid()) { return; }
+            if(!volumeOwner.TryGetComponent(out TriggerVolumeComponent component)) { return; }
 
-            var volumes = component.CurrentVolumes;
+            var volumes = component.ActiveTriggerVolumes;
             for(var volumeIndexToRemove = 0; volumeIndexToRemove < volumes.Count; ++volumeIndexToRemove) {
                 var volumeToRemove = volumes[volumeIndexToRemove];
                 if(!volumeToRemove.Name.Equals(volumeName)) { continue; }
@@ -139,191 +194,147 @@ namespace Carbon.Simulation {
 
         [MethodImpl(AggressiveInlining)]
         void RemoveVolumeFromComponent(Entity<Sim> volumeOwner, TriggerVolumeComponent component, TriggerVolume volumeToRemove, int indexToRemove) {
-            var volumes = component.CurrentVolumes;
-
-            // Remove trigger volume from SpatialGrid
-            mSpatialGrid.RemoveTriggerVolumeEntity(volumeOwner, volumeToRemove.HashRect);
+            var volumes = component.ActiveTriggerVolumes;
 
             // Remove from the Volumes component
-            component.Modify_CurrentVolumes(volumeOwner, removeAt: indexToRemove);
+            volumes.RemoveAt(indexToRemove);
 
-#if CARBON_DEV
-            if(component.CurrentVolumes.Count < 1 && component.Volumes.Count > 0) {
-                Log.Warning($"{volumeOwner.Name} still has a TriggerVolume component, but all its trigger volumes were removed.");
+            // The owner leaves the SpatialGrid with its last volume.
+            if(volumes.Count < 1) {
+                mSpatialGrid.RemoveTriggerVolumeEntity(volumeOwner, component.SpatialGridRect);
+                component.SpatialGridRect = Rect.Zero;
             }
-#endif
+
+            volumeToRemove.CurrentFrameTriggeringEntities.Clear();
+            volumeToRemove.LastFrameTriggeringEntities.Clear();
+            volumeToRemove.OnEntered = null;
+            volumeToRemove.OnExited = null;
+            volumeToRemove.Filter = null;
+            mTriggerVolumePool.Release(volumeToRemove);
         }
 
+        /// <summary>
+        /// A second volume of the same name on one owner is dropped, since the component keys its
+        /// volumes by name.
+        /// </summary>
         [MethodImpl(AggressiveInlining)]
         void AddVolumeToComponent(Entity<Sim> volumeOwner, TriggerVolume volume) {
-            var component = GetOrAttachTriggerVolumesComponent(volumeOwner);
+            if(!volumeOwner.IsValid) {
+                mTriggerVolumePool.Release(volume);
+                return;
+            }
 
-            // Add to SpatialGrid
-            var updatedRect = mSpatialGrid.AddTriggerVolumeEntity(volumeOwner, volume.Radius);
-            TerrainHelpers.AssertWithinWorld(updatedRect, mHeightGridLayer);
-            volume.HashRect = updatedRect;
+            var component = GetOrAttachTriggerVolumesComponent(volumeOwner);
+            if(component.ActiveTriggerVolumes.Contains(volume.Name)) {
+                mTriggerVolumePool.Release(volume);
+                return;
+            }
 
             // Add to the Volumes component
-            component.Modify_CurrentVolumes(volumeOwner, volume);
+            component.ActiveTriggerVolumes.Add(volume);
+
+            // Add to SpatialGrid
+            if(volumeOwner.TryGetComponent(out PositionComponent position)) {
+                component.SpatialGridRect = mSpatialGrid.AddTriggerVolumeEntity(volumeOwner, position.Position2, volume.Radius);
+            }
         }
 
         [MethodImpl(AggressiveInlining)]
         TriggerVolumeComponent GetOrAttachTriggerVolumesComponent(Entity<Sim> entity) {
-            TriggerVolumeComponent component = entity.ModifyComponent<TriggerVolumeComponent>(true);
-
-            if(component.ModifiedVolumesCache == default) {
-                component.ModifiedVolumesCache = new List<ComponentModification<TriggerVolume>>(kTriggerVolumeModificationsEstimate);
+            if(entity.TryGetComponent(out TriggerVolumeComponent component)) {
+                return component;
             }
 
+            component = entity.AddComponent(TriggerVolumeComponent.Reserve());
             Assert.That(component != null);
             return component;
         }
 
+        /// <summary>
+        /// The owner is indexed at its current position under the radius of its largest volume;
+        /// an owner without a position covers no ground.
+        /// </summary>
         [MethodImpl(AggressiveInlining)]
         void UpdateTriggerVolumeHashRect(Entity<Sim> entity, IConsistencyRecord consistencyRecord) {
             var component = entity.GetComponent<TriggerVolumeComponent>();
 
-            if(!component.IsValid()) { return; }
+            if(component == null || !entity.TryGetComponent(out PositionComponent position)) { return; }
 
-            var components = component.CurrentVolumes;
+            var components = component.ActiveTriggerVolumes;
+            var radius = Real.Zero;
             for(var index = 0; index < components.Count; ++index) {
                 var volume = components[index];
-                var oldVolumeRect = volume.HashRect;
-
-                var currentPosition = entity.GetPosition2d();
-                var worldMatrix = MathConstruction.GetTransformMatrix(default, entity.TurnDirection(), currentPosition);
-                volume.Transform(worldMatrix);
-                volume.HashRect = mSpatialGrid.UpdateTriggerVolumeEntity(entity, oldVolumeRect, volume.Radius);
-                components.Modify_Set(entity, index, volume);
+                radius = Real.Max(radius, volume.Radius);
             }
+
+            var oldVolumeRect = component.SpatialGridRect;
+            var currentPosition = position.Position2;
+            component.SpatialGridRect = mSpatialGrid.UpdateTriggerVolumeEntity(entity, oldVolumeRect, currentPosition, radius);
         }
 
+        /// <summary>
+        /// Last frame's contents are what this frame is compared with; this frame's start empty.
+        /// </summary>
         [MethodImpl(AggressiveInlining)]
         void SwapTriggerVolumeBuffers(Entity<Sim> entity) {
             // Swap buffers on trigger volume
-            entity.GetComponent<TriggerVolumeComponent>().CurrentVolumes.SwapBuffers();
+            var volumes = entity.GetComponent<TriggerVolumeComponent>().ActiveTriggerVolumes;
+            for(var index = 0; index < volumes.Count; ++index) {
+                var volume = volumes[index];
+                var last = volume.LastFrameTriggeringEntities;
+                volume.LastFrameTriggeringEntities = volume.CurrentFrameTriggeringEntities;
+                volume.CurrentFrameTriggeringEntities = last;
+                volume.CurrentFrameTriggeringEntities.Clear();
+            }
         }
 
+        /// <summary>
+        /// Entities inside now and not last frame entered; those inside last frame and not now
+        /// left. A volume that triggers once runs for the first entity that enters it and is then
+        /// removed.
+        /// </summary>
         [MethodImpl(AggressiveInlining)]
         void ProcessTriggerVolumeActions(Entity<Sim> entity, IConsistencyRecord consistencyRecord) {
-            var component = entity.GetComponent<TriggerVolumeComponent>();
+            if(!entity.TryGetComponent(out TriggerVolumeComponent component)) { return; }
 
-            var triggerVolumeOwner = component.Owner;
-            if(triggerVolumeOwner.IsInRecycler()) { return; }
-            if(!triggerVolumeOwner.Exists(consistencyRecord)) { return; }
+            var triggerVolumeOwner = entity;
+            if(!triggerVolumeOwner.IsValid) { return; }
 
-            var position = entity.GetMapPosition2d();
             var removeVolumeIndices = new List<int>();
 
-            var volumes = component.CurrentVolumes;
-            for(var index = 0; index < volumes.RefreshedCount; ++index) {
+            var volumes = component.ActiveTriggerVolumes;
+            for(var index = 0; index < volumes.Count; ++index) {
                 var volumeElement = volumes[index];
 
                 if(volumeElement == null) { continue; }
 
-                //Client side only events - clear/reset
-                volumeElement.OnEnter.Clear();
-                volumeElement.OnExit.Clear();
-                volumeElement.OnInside.Clear();
-
-                bool rebuildHash = false;
-                if(volumeElement.IsMoving) {
-                    position = entity.GetPosition2d();
-                    Matrix2x3 worldMatrix = MathConstruction.GetTransformMatrix(default, entity.TurnDirection(), position);
-                    volumeElement.Transform(worldMatrix);
-                    rebuildHash = true;
-                }
-                else if(!volumeElement.IsActive) {
-                    continue;
-                }
-
                 // Unit Entities.
-                if(volumeElement.OnEnter.RefreshedEntities != null) {
-                    var refreshes = volumeElement.OnEnter.RefreshedEntities;
-                    bool dirty = false;
-                    for(int i = 0; i < refreshes.Count; ++i) {
-                        var triggerableEntity = refreshes[i];
-                        if(!triggerableEntity.Exists(consistencyRecord)) {
-                            dirty = true;
-                            volumeElement.OnEnter.Remove(triggerableEntity);
-                            continue;
-                        }
+                var refreshes = volumeElement.CurrentFrameTriggeringEntities;
+                for(int i = 0; i < refreshes.Count; ++i) {
+                    var triggerableEntity = refreshes[i];
+                    if(volumeElement.LastFrameTriggeringEntities.Contains(triggerableEntity)) { continue; }
 
-                        if(volumeElement.OnExit.Contains(triggerableEntity)) {
-                            dirty = true;
-                            volumeElement.OnEnter.Remove(triggerableEntity);
-                            continue;
-                        }
+                    volumeElement.OnEntered?.Execute(triggerableEntity);
+                    PostContentsModified(triggerVolumeOwner, volumeElement.Name, triggerableEntity, entering: true);
 
-                        if(volumeElement.OnInside.Contains(triggerableEntity)) {
-                            dirty = true;
-                            volumeElement.OnInside.Add(triggerableEntity);
-                            volumeElement.OnEnter.Remove(triggerableEntity);
-                        }
-                    }
-
-                    refreshes = volumeElement.OnInside.RefreshedEntities;
-                    for(int i = 0; i < refreshes.Count; ++i) {
-                        var triggerableEntity = refreshes[i];
-                        if(!triggerableEntity.Exists(consistencyRecord)) {
-                            dirty = true;
-                            volumeElement.OnInside.Remove(triggerableEntity);
-                            continue;
-                        }
-                        if(!MeetsRequirement(triggerableEntity, volumeElement)) {
-                            dirty = true;
-                            volumeElement.OnInside.Remove(triggerableEntity);
-                            volumeElement.OnExit.Add(triggerableEntity);
-                        }
-                    }
-
-                    refreshes = volumeElement.OnExit.RefreshedEntities;
-                    for(int i = 0; i < refreshes.Count; ++i) {
-                        var triggerableEntity = refreshes[i];
-                        if(!triggerableEntity.Exists(consistencyRecord)) {
-                            dirty = true;
-                            volumeElement.OnExit.Remove(triggerableEntity);
-                        }
-                    }
-
-                    if(dirty) {
-                        volumeElement.OnEnter.StageRefresh();
-                        volumeElement.OnInside.StageRefresh();
-                        volumeElement.OnExit.StageRefresh();
+                    //Handle removal designated by the volume.
+                    if(volumeElement.TriggerOnce) {
+                        removeVolumeIndices.Add(index);
+                        break;
                     }
                 }
 
-                if(volumeElement.OnEnter.RefreshedEntities != null && volumeElement.OnEnter.RefreshedEntities.Count > 0) {
-                    if(volumeElement.Animation != null) {
-                        volumeElement.Animation.SetFloat("Flag_OnEnter", 1f);
-                    }
-                }
+                if(removeVolumeIndices.Contains(index)) { continue; }
 
-                if(volumeElement.OnInside.RefreshedEntities != null && volumeElement.OnInside.RefreshedEntities.Count > 0) {
-                    if(volumeElement.Animation != null) {
-                        volumeElement.Animation.SetFloat("Flag_OnStay", 1f);
-                    }
-                }
+                refreshes = volumeElement.LastFrameTriggeringEntities;
+                for(int i = 0; i < refreshes.Count; ++i) {
+                    var triggerableEntity = refreshes[i];
+                    if(volumeElement.CurrentFrameTriggeringEntities.Contains(triggerableEntity)) { continue; }
+                    if(!triggerableEntity.IsValid) { continue; }
 
-                if(volumeElement.OnExit.RefreshedEntities != null && volumeElement.OnExit.RefreshedEntities.Count > 0) {
-                    if(volumeElement.Animation != null) {
-                        volumeElement.Animation.SetFloat("Flag_OnExit", 1f);
-                    }
+                    volumeElement.OnExited?.Execute(triggerableEntity);
+                    PostContentsModified(triggerVolumeOwner, volumeElement.Name, triggerableEntity, entering: false);
                 }
-
-                //Handle removal designated by ability.
-                if(volumeElement.ShouldRemove) {
-                    removeVolumeIndices.Add(index);
-                    continue;
-                }
-
-                //Update Hash if it needs to be hashed for faster collision checking.
-                if(rebuildHash) {
-                    var oldVolumeRect = volumeElement.HashRect;
-                    volumeElement.HashRect = mSpatialGrid.UpdateTriggerVolumeEntity(entity, oldVolumeRect, volumeElement.Radius);
-                }
-
-                component.CurrentVolumes.Modify_Set(triggerVolumeOwner, index, volumeElement);
             }
 
             // Remove volumes that were flagged for destruction
@@ -331,20 +342,25 @@ namespace Carbon.Simulation {
             for(int i = removeVolumeCount - 1; i >= 0; --i) {
                 var indexToRemove = removeVolumeIndices[i];
 
-                var volumeToRemove = component.CurrentVolumes[indexToRemove];
+                var volumeToRemove = component.ActiveTriggerVolumes[indexToRemove];
                 RemoveVolumeFromComponent(triggerVolumeOwner, component, volumeToRemove, indexToRemove);
             }
         }
 
         [MethodImpl(AggressiveInlining)]
-        void ProcessTriggerables(Entity<Sim> triggerableEntity) {
-            if(!triggerableEntity.BelongsToGroup(ownSet: false, EntityGroup.Movable)) { return; }
+        void PostContentsModified(Entity<Sim> triggerVolumeOwner, string volumeName, Entity<Sim> triggerableEntity, bool entering) {
+            mEntityProcess.Post(TriggerVolumeContentsModifiedEvent.GetEvent(triggerVolumeOwner, volumeName, triggerableEntity,
+                entering ? TriggerVolumeContentsModifiedEvent.TriggerVolumeChangeType.Entering : TriggerVolumeContentsModifiedEvent.TriggerVolumeChangeType.Exiting));
+            mEntityProcess.Post(TriggerVolumeContentsModified.GetEvent(triggerVolumeOwner, volumeName, triggerableEntity,
+                entering ? TriggerVolumeContentsModified.TriggerVolumeChangeType.Entering : TriggerVolumeContentsModified.TriggerVolumeChangeType.Exiting));
+        }
 
+        [MethodImpl(AggressiveInlining)]
+        void ProcessTriggerables(Entity<Sim> triggerableEntity) {
             // Query for volumes that might contain this entity
-            var triggerablePosition = triggerableEntity.GetPosition2d();
-            var rectHash = triggerableEntity.GetComponent<MovementComponent>().HashRect;
+            var triggerablePosition = triggerableEntity.GetComponent<PositionComponent>().Position2;
             var entitiesInRegion = mTriggerVolumeScratchpad;
-            mSpatialGrid.Query(rectHash, entitiesInRegion);
+            mSpatialGrid.Query(triggerablePosition, entitiesInRegion);
             for(var i = 0; i < entitiesInRegion.Count; ++i) {
                 var volumeEntity = entitiesInRegion[i];
 
@@ -357,78 +373,76 @@ namespace Carbon.Simulation {
 
         [MethodImpl(AggressiveInlining)]
         void AddToTriggerVolumeIfMeetsRequirements(Entity<Sim> triggerableEntity, Vector2 triggerableEntityPosition, Entity<Sim> triggerVolumeEntity) {
-            TriggerVolumeComponent component = triggerVolumeEntity.GetComponent<TriggerVolumeComponent>();
-            foreach(var volume in component.CurrentVolumes.Buffers) {
-                if(!volume.IsActive) { continue; }
+            if(!triggerVolumeEntity.TryGetComponent(out TriggerVolumeComponent component)) { return; }
+            if(!triggerVolumeEntity.TryGetComponent(out PositionComponent volumePositionComponent)) { return; }
 
+            foreach(var volume in component.ActiveTriggerVolumes) {
                 // Is distance within volume?
-                var radius = volume.Radius;
-                var volumePosition = triggerVolumeEntity.GetPosition2d();
-                Real sqrDistance = (volumePosition - triggerableEntityPosition).SqrMagnitude();
+                var volumePosition = volumePositionComponent.Position2;
+                Real sqrDistance = (volumePosition - triggerableEntityPosition).SqrMagnitude;
 
                 if(!TriggerVolumeProcessor.IsInRange(sqrDistance, volume)) { continue; }
 
-                if(!MeetsHeightConstraints(triggerVolumeEntity, triggerableEntityPosition, volume.HeightConstraint)) { continue; }
+                if(!MeetsHeightConstraints(volumePosition, triggerableEntityPosition, volume.HeightConstraint)) { continue; }
 
-                var report = ReportPool.GetReport();
-                mRequirementValidator.MeetsRequirements(report, volume.Requirements, volumePosition, triggerVolumeEntity, triggerableEntity);
-                if(!report.Success) { continue; }
+                if(!MeetsRequirement(triggerableEntity, volume)) { continue; }
 
                 // Entity doesn't already exist in Volume, add new entry.
-                if(!volume.IsAlert) {
-                    volume.IsAlert = true;
-                    volume.OnEnter.Add(triggerableEntity);
-                    triggerableEntity.GetComponent<TriggerVolumeTriggerableComponent>().Modify_Set(triggerableEntity, new TriggerVolumeTriggerable() { Entity = triggerVolumeEntity, IsAlert = true });
-                    continue;
+                if(!volume.CurrentFrameTriggeringEntities.Contains(triggerableEntity)) {
+                    volume.CurrentFrameTriggeringEntities.Add(triggerableEntity);
                 }
             }
         }
 
         [MethodImpl(AggressiveInlining)]
         static bool IsInRange(Real sqrDistance, TriggerVolume volume) =>
-            volume.Type == TriggerVolumeType.Unit ?
-            sqrDistance <= volume.Radius * volume.Radius :
-            sqrDistance <= (volume.Radius - Real.One / 2) * (volume.Radius - Real.One / 2);
+            sqrDistance <= volume.RadiusSquared;
 
+        /// <summary>
+        /// Heights are compared by the terrain's height tiers under the two positions; a map
+        /// without a height layer is flat, so every constraint holds.
+        /// </summary>
         [MethodImpl(AggressiveInlining)]
-        bool MeetsHeightConstraints(Entity<Sim> triggerVolumeEntity, Vector2 triggerableEntityPosition, HeightConstraint heightConstraint) {
-            var volumeHeight = mHeightGridLayer.GetValue(triggerVolumeEntity.GetPosition2d());
-            var triggerableHeight = mHeightGridLayer.GetValue(triggerableEntityPosition);
+        bool MeetsHeightConstraints(Vector2 triggerVolumePosition, Vector2 triggerableEntityPosition, HeightConstraint heightConstraint) {
+            if(heightConstraint == HeightConstraint.AnyHeight || mHeightGridLayer == null || mGridRect == null) { return true; }
 
-            if(!(triggerableHeight - volumeHeight >= heightConstraint.Relation)) { return false; }
+            var volumeHeight = mGridRect.SnapToGridSampled(triggerVolumePosition, mHeightGridLayer.HeightTier);
+            var triggerableHeight = mGridRect.SnapToGridSampled(triggerableEntityPosition, mHeightGridLayer.HeightTier);
 
-            // Apply a default height additive if the volume doesn't already have one
-            if(heightConstraint.Additive == Real.Zero) {
-                heightConstraint.Additive = new Real(200);
+            switch(heightConstraint) {
+                case HeightConstraint.SameHeight: return triggerableHeight == volumeHeight;
+                case HeightConstraint.SameOrHigher: return triggerableHeight >= volumeHeight;
+                case HeightConstraint.SameOrLower: return triggerableHeight <= volumeHeight;
+                default: return true;
             }
-
-            if(!(triggerableHeight < volumeHeight + (heightConstraint.Relation * heightConstraint.Additive))) { return false; }
-
-            return true;
         }
 
+        /// <summary>
+        /// Entities off the map never count; the volume's filter, when it has one, decides for
+        /// the others.
+        /// </summary>
         [MethodImpl(AggressiveInlining)]
         bool MeetsRequirement(Entity<Sim> triggerableEntity, TriggerVolume volume) {
-            Vector2 triggerablePosition = triggerableEntity.GetPosition2d();
+            Vector2 triggerablePosition = triggerableEntity.GetComponent<PositionComponent>().Position2;
 
-            int xTile = (int)triggerablePosition.x;
-            int yTile = (int)triggerablePosition.y;
-            if(xTile < mGridRect.XPosition.RawLong || xTile > mGridRect.XLimit.RawLong ||
-               yTile < mGridRect.YPosition.RawLong || yTile > mGridRect.YLimit.RawLong) {
+            if(mGridRect != null && mGridRect.IsValid && !mGridRect.Contains(triggerablePosition)) {
                 return false;
             }
 
-            Report report = ReportPool.GetReport();
-            Vector2 volumePosition = volume.WorldPosition;
-            mRequirementValidator.MeetsRequirements(report, volume.Requirements, volumePosition, volume.Owner, triggerableEntity);
-            return report.Success;
+            return volume.Filter == null || volume.Filter.Execute(triggerableEntity);
         }
 
         [MethodImpl(AggressiveInlining)]
-        void IUse<RTSGameMap>.Bind(RTSGameMap service) { }
+        void IUse<RTSGameMap>.Bind(RTSGameMap service) {
+            mGridRect = service.GridRect;
+            mHeightGridLayer = service.GetLayer<HeightGridLayer>();
+        }
 
         [MethodImpl(AggressiveInlining)]
-        void IUse<RTSGameMap>.Unbind(RTSGameMap service) { }
+        void IUse<RTSGameMap>.Unbind(RTSGameMap service) {
+            mGridRect = default;
+            mHeightGridLayer = null;
+        }
 
         [MethodImpl(AggressiveInlining)]
         static TriggerVolumeProcessor() {

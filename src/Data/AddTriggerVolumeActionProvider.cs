@@ -1,6 +1,5 @@
 using Carbon.Attributes;
 using Carbon.Core;
-using Carbon.Simulation.Datum;
 using System.Runtime.CompilerServices;
 
 namespace Carbon.Simulation.Data

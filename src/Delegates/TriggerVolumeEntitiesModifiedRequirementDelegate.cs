@@ -30,12 +30,18 @@ namespace Carbon.Simulation.Delegates
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void OnPoolObjectReleased()
     {
+      mTriggerVolume = Entity<Sim>.None;
+      mOnEntitiesModifiedAction = null;
+      mEventBroadcaster = null;
     }
 
     //----------------- IParameterizedActionDelegate --------------------------
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Execute(Entity<Sim> predicateEntity)
     {
+      // The action runs on the entity that entered or left, with the volume's owner as its
+      // accessory target.
+      ActionHelper.TryExecuteAction(predicateEntity, ActionHelper.GetAccessoryBasedOnEntity(mTriggerVolume), mOnEntitiesModifiedAction, mEventBroadcaster);
     }
   }
 }

@@ -57,6 +57,18 @@ namespace Carbon.Core.Collections
             Insert(occupant, position);
         }
 
+        // Takes the item out of the grid; false when it was not in it.
+        public bool RemoveEntity(T item)
+        {
+            var removed = 0;
+            foreach (var cell in mCells.Values)
+            {
+                removed += cell.RemoveAll(entry => EqualityComparer<T>.Default.Equals(entry.Item, item));
+            }
+
+            return removed > 0;
+        }
+
         // Occupants inside the circle, added to the neighbours; the querying item itself is included.
         public void FindEligibleNeighbors(T occupant, Circle circle, Collection<T> neighbors)
         {
