@@ -11,6 +11,7 @@ using Carbon.Core.HealthChecking;
 using Carbon.Core.Map;
 using Carbon.Core.Metrics;
 using Carbon.Core.MP;
+using Carbon.Core.Pathfinding;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Services;
 using Carbon.Core.Threading.Lightweight;
@@ -65,7 +66,10 @@ namespace CarbonSimulationExample
 
             // The map the processors bind: the level's cells, one world unit each, from the origin.
             LevelAttributes level = Database.GetEntry<LevelAttributes>(null);
-            mContext.Use(new RTSGameMap(new GridRect((ushort)level.Width, (ushort)level.Height, Real.One, Vector2.Zero)));
+            Map = new RTSGameMap(new GridRect((ushort)level.Width, (ushort)level.Height, Real.One, Vector2.Zero));
+            // Every cell is open to every mover until something on the map blocks it.
+            Map.SetLayer(new PathfindingDataLayer(Map.GridRect));
+            mContext.Use(Map);
             mContext.AddSubsystem(Controller);
         }
 
@@ -73,6 +77,7 @@ namespace CarbonSimulationExample
         public LocalSession Session { get; }
         public SimController Controller { get; }
         public PlayerSlotManager Slots { get; } = new PlayerSlotManager();
+        public RTSGameMap Map { get; }
         public StatBufferProvider StatBuffers { get; }
         public IFrameController Frames => Controller;
 

@@ -4,8 +4,8 @@ using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Grid;
-using Carbon.Core.Identity;
-using Carbon.Core.Pipeline;
+using Carbon.Core.Map;
+using Carbon.Core.Services;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
@@ -14,25 +14,39 @@ namespace Carbon.Simulation
     /// Recomputes each entity's adjacency set on every pass. It also keeps neighbours consistent
     /// when entities are destroyed or grid connectivity changes.
     /// </summary>
-    public sealed class AdjacencyProcessor : SimProcessorBase
+    public sealed class AdjacencyProcessor : SimProcessorBase, IUse<RTSGameMap>, IUse<RequirementValidator<Sim>>
     {
         #region private members
-        private AnchorGridLayer<Sim> mAnchorGridLayer;
-        private HeightGridLayer mHeightGridLayer;
         private GridRect mGridRect;
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
-        private SimRequirementValidator mRequirementValidator;
+        private RequirementValidator<Sim> mRequirementValidator;
+        private readonly Collection<Entity<Sim>> mAdjacencyOwners = new Collection<Entity<Sim>>();
+        private readonly Collection<Entity<Sim>> mGridModifierEntities = new Collection<Entity<Sim>>();
+        private readonly SELRENEXHashSet<Entity<Sim>> mPreviouslyAdjacent = new SELRENEXHashSet<Entity<Sim>>();
         #endregion
         #region private static members
-        private static readonly Name sNoOpName = "NoOpName".ToName();
+        private static readonly Name sNoOpName = "NoOpName";
         #endregion
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            // Only entities registered through the attach event are visited.
-            foreach (Entity<Sim> entity in entityProcess.Iterate<AdjacencyComponent>())
+            // The candidates are the entities whose grid modifiers stand on the map.
+            mGridModifierEntities.Clear();
+            foreach (Entity<Sim> entity in entityProcess.EntitySystem.Query().HasAll<GridConnectivityModifier>())
             {
-                UpdateAdjacency(entity);
+                if (entity.GetComponent<GridConnectivityModifier>().IsApplied)
+                {
+                    mGridModifierEntities.Add(entity);
+                }
+            }
+
+            // Only entities registered through the attach event are visited.
+            for (int i = 0; i < mAdjacencyOwners.Count; ++i)
+            {
+                if (mAdjacencyOwners[i].IsValid && mAdjacencyOwners[i].Has<AdjacencyComponent>())
+                {
+                    UpdateAdjacency(mAdjacencyOwners[i]);
+                }
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -40,144 +54,119 @@ namespace Carbon.Simulation
         {
             mEntityProcess = entityProcess;
 
-            entityProcess.Broadcaster.Listen<AdjacencyComponentAttachedEvent<Sim>>(OnAdjacencyComponentAttachedEvent);
-            entityProcess.Broadcaster.Listen<EntityLifetimeStageEvent<Sim>>(OnEntityLifetimeStageEvent);
-            entityProcess.Broadcaster.Listen<GridConnectivityModifierAddedEvent>(OnGridConnectivityModifierAddedEvent);
+            entityProcess.AddHandler<AdjacencyComponentAttachedEvent<Sim>>(OnAdjacencyComponentAttachedEvent);
+            entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(OnEntityLifetimeStageEvent);
+            entityProcess.AddHandler<TriggerEntityDespawnEvent>(OnTriggerEntityDespawnEvent);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            entityProcess.Broadcaster.Ignore<AdjacencyComponentAttachedEvent<Sim>>(OnAdjacencyComponentAttachedEvent);
-            entityProcess.Broadcaster.Ignore<EntityLifetimeStageEvent<Sim>>(OnEntityLifetimeStageEvent);
-            entityProcess.Broadcaster.Ignore<GridConnectivityModifierAddedEvent>(OnGridConnectivityModifierAddedEvent);
+            entityProcess.RemoveHandler<AdjacencyComponentAttachedEvent<Sim>>(OnAdjacencyComponentAttachedEvent);
+            entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(OnEntityLifetimeStageEvent);
+            entityProcess.RemoveHandler<TriggerEntityDespawnEvent>(OnTriggerEntityDespawnEvent);
+            mAdjacencyOwners.Clear();
+            mGridModifierEntities.Clear();
         }
+        /// <summary>
+        /// Two entities are adjacent when the footprint of one touches the cells around the
+        /// other's; the neighbour must pass the adjacency's requirement and, when one is asked for,
+        /// stand in that diplomacy. A neighbour that becomes adjacent runs the adjacency's action.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateAdjacency(Entity<Sim> entity)
         {
             var adjacencyComponent = entity.Get<AdjacencyComponent>();
 
+            mPreviouslyAdjacent.Clear();
+            foreach (Entity<Sim> previous in adjacencyComponent.AdjacencyEntityHashSet)
+            {
+                mPreviouslyAdjacent.Add(previous);
+            }
+
             // Clear the adjacent states in case the adjacencies change.
             adjacencyComponent.AdjacencyEntityHashSet.Clear();
             adjacencyComponent.AdjacencyActionStates.Clear();
 
-            // Adjacent entity.
-            var adjacentEntity = ObjectPool<SELRENEXHashSet<Entity<Sim>>>.Reserve();
+            // An entity whose own footprint is not on the map has no neighbours.
+            if (!entity.TryGetComponent(out GridConnectivityModifier modifier) || !modifier.IsApplied || mGridRect == null)
+            {
+                return;
+            }
 
-            // Get adjacencies for all supported entity types.
-            mAnchorGridLayer.GetPotentiallyInvalidAdjacentElements(entity, adjacentEntity);
+            var worldGrid = new Grid2(System.Math.Max(mGridRect.Columns, mGridRect.Rows));
+            SubGrid2 surroundings = modifier.Connectivity.GetOccupiedRegionAndSurroundingsSubgrid(worldGrid);
 
-            // The candidate set is pooled and is released before the broadcast below. Candidates
-            // may be stale, so each one is filtered in the loop.
             AdjacencyAttributes adjacencyAttributes = adjacencyComponent.Attributes;
 
             // For all the adjacent entity
-            foreach (Entity<Sim> a in adjacentEntity)
+            foreach (Entity<Sim> a in mGridModifierEntities)
             {
-                // Give up if the entity is deleted.
-                if (entity.Has<IsDeletedFlag>())
-                    break;
-                // Candidates that are no longer valid are skipped rather than removed.
-                if (!a.IsValid)
-                {
-                    continue;
-                }
                 // continue to next iteration if same entity.
                 if (a.Id == entity.Id)
                 {
                     continue;
                 }
 
-                // Only neighbours already merged into the grid can become adjacent.
-                if (!a.Has<IsGridMergedFlag>())
+                // Only neighbours whose footprint reaches into the surroundings can be adjacent.
+                if (!Touches(surroundings, a.GetComponent<GridConnectivityModifier>().Connectivity.GetOccupiedRegionSubgrid()))
                 {
                     continue;
                 }
 
-                // Starts as true and is only ever and-ed with check results. The rule loop stops
-                // at the first rule that leaves it true.
+                // Starts as true and is only ever and-ed with check results.
                 bool valid = true;
 
-                // Evaluate requirements
-                foreach (AnchorGridAdjacencyAttributes ag in adjacencyAttributes.AnchorGridAdjacencies)
+                // Validate Target Requirement
+                valid &= ValidateRequirements(a, adjacencyAttributes.Requirements?.Resolved);
+
+                // Diplomacy is checked only when the adjacency names one.
+                if (adjacencyAttributes.DiplomacyToValidate != DiplomacyState.None)
                 {
-                    // Validate Owner Requirement            
-                    bool ownerValid = ValidateRequirements(a, ag.OwnerReq);
-                    // Validate Target Requirement
-                    bool targetValid = ValidateRequirements(a, ag.TargetReq);
-                    // Invalid anyway if both owner and target is invalid
-                    valid &= ownerValid && targetValid;
-
-                    ActionStateContainer actionState = ag.GetActionState(entity, a);
-                    
-                    // Evaluate required actions.
-                    actionState.EvaluateValidity(entity, a);
-                    valid &= actionState.Validity;
-
-                    // Diplomacy is checked only when the rule requires a state other than
-                    // Opposing. A mismatch moves on to the next rule.
-                    if (ag.ValidDiplomacy != DiplomacyState.Opposing)
-                    {
-                        if (!ValidateDiplomacy(entity, a, ag.ValidDiplomacy))
-                            continue;
-                    }
-
-                    // Check for height adjacency.
-                    foreach (HeightGridAdjacencyAttributes hgridAdj in ag.HeightGridAdjacency)
-                    {
-                        valid &= mHeightGridLayer.IsPassable(entity, a, hgridAdj.InvalidHeightDifference);
-                    }
-                    if (valid)
-                    {
-                        break;
-                    }
+                    valid &= ValidateDiplomacy(entity, a, adjacencyAttributes.DiplomacyToValidate);
                 }
+
                 // Action states are cleared above but are not refilled in this method.
                 if (valid)
                 {
                     adjacencyComponent.AdjacencyEntityHashSet.Add(a);
-                    
-                    // The entity loses LodBasedFlag once any accepted neighbour lacks UsesLodFlag.
-                    // The flag is never added back here.
-                    if (entity.Has<LodBasedFlag>() && !a.Has<UsesLodFlag>())
+
+                    if (!mPreviouslyAdjacent.Contains(a))
                     {
-                        entity.Remove<LodBasedFlag>();
+                        ActionHelper.TryExecuteAction(entity, ActionHelper.GetAccessoryBasedOnEntity(a), adjacencyAttributes.ActionOnAdjacencyAdded?.Resolved, mEntityProcess);
                     }
                 }
             }
-            ObjectPool<SELRENEXHashSet<Entity<Sim>>>.Release(adjacentEntity);
-
-            mEntityProcess.Broadcaster.Broadcast(AdjacencyUpdatedEvent.GetEvent(entity));
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool Touches(SubGrid2 surroundings, SubGrid2 occupied)
+        {
+            return !surroundings.IsEmpty && !occupied.IsEmpty
+                && occupied.Min.X <= surroundings.Max.X && occupied.Max.X >= surroundings.Min.X
+                && occupied.Min.Y <= surroundings.Max.Y && occupied.Max.Y >= surroundings.Min.Y;
         }
         /// <summary>
-        /// A null requirement counts as a failure, while a null validation result counts as a pass.
+        /// A missing requirement lets every neighbour through.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ValidateRequirements(Entity<Sim> to, RequirementBase requirement)
         {
-            if (requirement == null)
+            if (requirement == null || mRequirementValidator == null)
             {
-                return false;
+                return true;
             }
 
-            ValidationResultBase validationResult = mRequirementValidator.Validate(requirement, to);
-            
-            return validationResult == null || validationResult.Valid;
+            return RequirementHelper<Sim>.CheckRequirements(mRequirementValidator, new RequirementContext<Sim>(to), requirement);
         }
         /// <summary>
-        /// Fails when from has no CommanderComponent. The to entity is read without a check, so it
-        /// must have a CommanderComponent.
+        /// The relation of the entity's commander to the neighbour's must include the diplomacy
+        /// asked for; an entity without a commander has none.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ValidateDiplomacy(Entity<Sim> from, Entity<Sim> to, DiplomacyState diplomacyToValidate)
         {
-            if (!from.Has<CommanderComponent>())
-            {
-                return false;
-            }
-            var tactics = from.As<EntityWithEnumDiplomacyComponent>().Get<CommanderComponent>().TacticsSystem;
-            DiplomacyState diplomacyState = tactics.GetDiplomacyState(to.Get<CommanderComponent>().Id);
+            DiplomacyState diplomacyState = CommanderRelationHelper.GetDiplomacyState(from, to);
 
-            if (diplomacyState != diplomacyToValidate)
+            if ((diplomacyState & diplomacyToValidate) == 0)
             {
                 return false;
             }
@@ -200,72 +189,50 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnAdjacencyComponentAttachedEvent(AdjacencyComponentAttachedEvent<Sim> ev)
         {
-            // Returns no-ops as we don't need anything from this
-            mEntityProcess.Attach<AdjacencyComponent>(ObjectPool<List<Noop>>.Reserve(), ev.AdjacencyOwner.EntityIndex);
-        }
-        /// <summary>
-        /// Widens the modifier's footprint by a radius on each side: index 0 is left, 1 is top, 2
-        /// is right and 3 is bottom. For example, Left 10 with radius[0] 2 gives 8.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnGridConnectivityModifierAddedEvent(GridConnectivityModifierAddedEvent ev)
-        {
-            ConnectivityModifierComponent gridConnectivityModifierComponent = ev.EntityModifier.Get<ConnectivityModifierComponent>();
-            ConnectivityModifierAttributes gridConnectivityModifierAttributes = gridConnectivityModifierComponent.Attributes;
-            Array<int> gridRadius = gridConnectivityModifierAttributes.ConnectivityModifierRadius;
-            FootprintComponent.FootprintData footprintData = ev.EntityModifier.Get<FootprintComponent>().Data;
-
-            // Set grid rect
-            mGridRect.SetFrom(footprintData.MapLocation.Bottom - gridRadius[3],
-                            footprintData.MapLocation.Left - gridRadius[0],
-                            footprintData.MapLocation.Top + gridRadius[1],
-                            footprintData.MapLocation.Right + gridRadius[2]);
-
-            // Clamp the grid rect between max range and min range.
-            mGridRect.Clamp(0, mAnchorGridLayer.Width, 0, mAnchorGridLayer.Height);
-
-            var entitiesInRadius = ObjectPool<HashSet<Target<Sim>>>.Reserve();
-            entitiesInRadius.Clear();
-            mAnchorGridLayer.IterateRect(mGridRect, entitiesInRadius);
-
-            // Clear adjacencies and action states of previously connected entities.
-            foreach(var targetEntity in entitiesInRadius)
+            if (!mAdjacencyOwners.Contains(ev.AttachedToEntity))
             {
-                Entity<Sim> entity = targetEntity.EntityId;
-
-                // Sets are only cleared here; the next DoProcess pass refills them.
-                if (entity.Has<IsPlacedFlag>() &&
-                    entity.Get<BlueprintImplementationComponent<Sim>>().Blueprint.TryGetAttributesElementByClassSuid<AdjacencyAttributes>(AdjacencyAttributes.ClassSuid) != null &&
-                    (entity.Has<IsDeletedFlag>() == false))
-                {
-                    var adjacencyComponent = entity.Get<AdjacencyComponent>();
-                    adjacencyComponent.AdjacencyEntityHashSet.Clear();
-                    adjacencyComponent.AdjacencyActionStates.Clear();
-                }
+                mAdjacencyOwners.Add(ev.AttachedToEntity);
             }
-
-            ObjectPool<HashSet<Target<Sim>>>.Release(entitiesInRadius);
-
-            ev.EntityModifier.Broadcaster.Broadcast(AdjacencyModifierUpdatedEvent.GetEvent(ev.EntityModifier));
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnEntityLifetimeStageEvent(EntityLifetimeStageEvent<Sim> ev)
         {
-            // On destruction, the entity is removed from each neighbour's sets so that they do not
-            // hold a dead entity until the next pass.
-            if (ev.EntityLifetimeStage == EntityLifetimeStage.Destroyed)
+            if (ev.NewStage == EntityLifetimeStage.Shutdown)
             {
-                if (ev.TargetEntity.Has<AdjacencyComponent>())
-                {
-                    // Check entities adjacent to me
-                    var adjComp = ev.TargetEntity.Get<AdjacencyComponent>();
-                    foreach (var adj in adjComp.AdjacencyEntityHashSet)
-                    {
-                        // Tell them they aren't adjacent anymore
-                        RemoveAdjacentEntity(adj, ev.TargetEntity);
-                    }
-                }
+                OnEntityRemoved(ev.UpdatedEntity);
             }
         }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnTriggerEntityDespawnEvent(TriggerEntityDespawnEvent ev)
+        {
+            OnEntityRemoved(ev.EntityToDespawn);
+        }
+        /// <summary>
+        /// On destruction, the entity is removed from each neighbour's sets so that they do not
+        /// hold a dead entity until the next pass.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnEntityRemoved(Entity<Sim> removedEntity)
+        {
+            if (removedEntity.Has<AdjacencyComponent>())
+            {
+                // Check entities adjacent to me
+                var adjComp = removedEntity.Get<AdjacencyComponent>();
+                foreach (var adj in adjComp.AdjacencyEntityHashSet)
+                {
+                    // Tell them they aren't adjacent anymore
+                    RemoveAdjacentEntity(adj, removedEntity);
+                }
+                mAdjacencyOwners.Remove(removedEntity);
+            }
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RTSGameMap>.Bind(RTSGameMap service) => mGridRect = service.GridRect;
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RTSGameMap>.Unbind(RTSGameMap service) => mGridRect = null;
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Bind(RequirementValidator<Sim> service) => mRequirementValidator = service;
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Unbind(RequirementValidator<Sim> service) => mRequirementValidator = null;
     } // End of AdjacencyProcessor class
 } // End of Carbon.Simulation namespace

@@ -12,36 +12,44 @@ namespace Carbon.Simulation
       public GridSightModifierPayload Sight;
 
       /// <summary>
-      /// Builds the payload with zero yaw. The initializer then replaces Connectivity with a
-      /// payload that uses the entity's actual rotation.
+      /// Builds the payloads at the given anchor. The processor replaces them with payloads at
+      /// the cell the entity stands on when it applies the modifier.
       /// </summary>
       [MethodImpl(MethodImplOptions.NoInlining)]
       public static GridConnectivityModifier Reserve(
          GridConnectivityModifierAttributes connectivityAttributes,
          GridSightModifierAttributes sightAttributes, GridCellID anchor, ConstructionLayer layer)
       {
-         var size =
-            GridConnectivityModifierPayload.GetSizeIn90DegreeIncrements(
-               connectivityAttributes.Size, Real.kZero);
-   
          // Draws the instance from the pool, so every field that matters has to be set here or it
          // keeps values from its last use.
-         var component = kFactory.Create();
+         var component = Reserve();
+         component.Attributes = connectivityAttributes;
+         component.SightAttributes = sightAttributes;
          component.Connectivity = 
             new GridConnectivityModifierPayload(
-               layer,
-               size,
-               Real.kZero,
-               false,
-               false,
+               connectivityAttributes,
                anchor,
-               connectivityAttributes.ObstMod);
+               layer);
          
          component.Sight =
-            new GridSightModifierPayload(sightAttributes.HeightClass, anchor);
+            sightAttributes != null ? new GridSightModifierPayload(sightAttributes, anchor) : default;
+         component.IsApplied = false;
 
          return component;
       }
+
+      /// <summary>
+      /// The attributes the payloads are built from; the processor rebuilds them at the cell the
+      /// entity stands on when it applies the modifier.
+      /// </summary>
+      public GridConnectivityModifierAttributes Attributes;
+      public GridSightModifierAttributes SightAttributes;
+
+      /// <summary>
+      /// True while the modifier's cells are blocked on the map.
+      /// </summary>
+      public bool IsApplied;
+
       /// <summary>
       /// Resets both payloads to default before pooling, so a reused modifier never carries a
       /// previous building's map data.
@@ -51,6 +59,9 @@ namespace Carbon.Simulation
       {
          this.Connectivity = default;
          this.Sight = default;
+         this.Attributes = null;
+         this.SightAttributes = null;
+         this.IsApplied = false;
 
          base.OnPoolObjectReleased();
       }
@@ -61,7 +72,7 @@ namespace Carbon.Simulation
       {
          // The combined checksum covers both connectivity and sight state. A change in either one
          // shows up in the total.
-         return this.Connectivity.Checksum + this.Sight.Checksum;
+         return this.Connectivity.GetChecksum() + this.Sight.GetChecksum();
       }
    }
 }

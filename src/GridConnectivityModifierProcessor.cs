@@ -7,7 +7,6 @@ namespace Carbon.Simulation
    using Carbon.Core.Events;
    using Carbon.Core.Grid;
    using Carbon.Core.Services;
-   using Carbon.Core.Threading;
    using Carbon.Core.Map;
    using Carbon.Core.Numerics.Q64;
    using Carbon.Core.Pathfinding;
@@ -15,14 +14,14 @@ namespace Carbon.Simulation
    using System;
    using System.Collections.Generic;
 
+   /// <summary>
+   /// Applies the grid connectivity modifiers of placed entities to the map: the cells under a
+   /// modifier's footprint are blocked for the movers of its layer while the entity stands, and
+   /// get back the state they had before once it is removed. Modifiers asked for during a frame
+   /// are applied at the start of the next pass, removals after them.
+   /// </summary>
    public partial class GridConnectivityModifierProcessor : SimProcessorBase, IUse<RTSGameMap>, IUse<GameAttributes>, IUse<DebugDraw>
    {
-      private enum ConvexHullRefreshTiming
-      {
-         AfterModification,
-         BeforeModification,
-      }
-
       private enum OccupancyModificationMode
       {
          Direct,
@@ -31,36 +30,22 @@ namespace Carbon.Simulation
       
       private static readonly Name
          sModificationsLabel = new Name(nameof(GridConnectivityModifierProcessor) + "." + nameof(GridConnectivityModifier) + ".Mods"),
-         sUnmodificationsLabel = new Name(nameof(GridConnectivityModifierProcessor) + "." + nameof(GridConnectivityModifier) + ".Unmods"),
-         sGapsLabel = new Name(nameof(GridConnectivityModifierProcessor) + "." + nameof(GridConnectivityModifier) + ".Gaps");
+         sUnmodificationsLabel = new Name(nameof(GridConnectivityModifierProcessor) + "." + nameof(GridConnectivityModifier) + ".Unmods");
 
       private IEventSystem mEventPoster;
 
       private GridRect mGridRect;
-      private EntityOccupancyGridLayer<Sim> mEntityOccupancyGridLayer;
-      private UnbuildableGridLayer<Sim> mUnbuildableGridLayer;
-      private SightGridLayer mSightGridLayer;
-      private Grid2SparseProperty<GridCellTriangle> mPathfindingRevertStates;
-      private readonly System.Collections.Generic.Dictionary<int, Grid2SparseProperty<int>> mUnbuildableRevertStates =
-         new System.Collections.Generic.Dictionary<int, Grid2SparseProperty<int>>();
-      private readonly Grid2SparseProperty<GridCellTriangle> mPathModifierScratchPad;
-      private readonly Grid2SparseProperty<int> mUnbuildableModifierScratchPad;
-      private PathfindingMapData mPathfindingMapData;
-      private Real mMaxDetectedGapRadius;
-      private readonly GridVGChangeData mGridChangeData = new GridVGChangeData();
+      private RTSGameMap mGameMap;
+      /// <summary>
+      /// How many applied modifiers block each cell, and whether the cell was blocked before the
+      /// first of them, so that the last one to go restores it.
+      /// </summary>
+      private readonly Grid2SparseProperty<int> mBlockingModifierCounts = new Grid2SparseProperty<int>(0);
+      private readonly Grid2SparseProperty<bool> mPathfindingRevertStates = new Grid2SparseProperty<bool>(false);
       private readonly Collection<GridCellID> mCellScratchPad = new Collection<GridCellID>();
-      private readonly Collection<GridCellID> mCellTransitionList = new Collection<GridCellID>();
       private readonly Collection<Entity<Sim>> mPendingModifierEntities = new Collection<Entity<Sim>>();
-      private readonly Collection<GridModifierPayloads> mPendingUnmodifies =
-         new Collection<GridModifierPayloads>();
-
-      private readonly BBIHashSet<GridInteriorVertex> mInteriorVertexCondenser = new BBIHashSet<GridInteriorVertex>();
-
-      private PathfindingGridLayer mPathfindingLayer => this.GameSim.Simulation.GridService.PathfindingLayer;
-      private GridGeneratedObstacleConvexHulls mObstacleConvexHulls => this.mPathfindingLayer.ObstacleConvexHulls;
-      private VisibilityGraph mVisibilityGraph => this.mPathfindingLayer.VisibilityGraph;
-      private VGGapLayer mGaps => this.mPathfindingLayer.Gaps;
-      private CornerDistanceLayer mCornerDistanceLayer => this.mPathfindingLayer.CornerDistanceLayer;
+      private readonly Collection<KeyValuePair<Entity<Sim>, GridModifierPayloads>> mPendingUnmodifies =
+         new Collection<KeyValuePair<Entity<Sim>, GridModifierPayloads>>();
 
       private DebugDraw mDebugDraw;
 
@@ -77,25 +62,13 @@ namespace Carbon.Simulation
       {
          base.OnInitialize(entityProcess);
 
-         this.CreatesProcessGroup<ConvexHullRefreshLocal>();
+         GridConnectivityModifier.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
 
-         this.mEventPoster = this.Simulation.EventSimulationSystem;
-         this.Simulation.MapService.ConnectivityModificationRevert.Events.StructuralSplit
-            .AddHandler(this.ModifyMapEventHandler);
+         this.mEventPoster = entityProcess;
+         entityProcess.AddHandler<ModifyMapEvent>(this.ModifyMapEventHandler);
 
-         this.Simulation.EntityService.LifetimeStageAdded.AddHandler(this.EntityLifetimeStageEventHandler);
-         this.Simulation.EntityService.LifetimeStageRemoved.AddHandler(this.EntityLifetimeStageEventHandler);
-
-         var gridService = this.GameSim.Simulation.GridService;
-         this.mGridRect = gridService.GridRect;
-         this.mEntityOccupancyGridLayer = gridService.EntityOccupancyLayer;
-         this.mUnbuildableGridLayer = gridService.UnbuildableLayer;
-         
-         this.mPathfindingRevertStates = gridService.PathfindingRevertStates;
-         this.mPathfindingRevertStates.DefaultValue = new GridCellTriangle();
-
-         this.mPathfindingMapData = gridService.PathfindingMapData;
-         this.mMaxDetectedGapRadius = this.mPathfindingMapData.MaxDetectedGapRadius;
+         entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(this.EntityLifetimeStageEventHandler);
+         entityProcess.AddHandler<TriggerEntityDespawnEvent>(this.TriggerEntityDespawnEventHandler);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -103,734 +76,225 @@ namespace Carbon.Simulation
       {
          base.OnShutdown(entityProcess);
          
-         this.Simulation.EntityService.LifetimeStageAdded.RemoveHandler(this.EntityLifetimeStageEventHandler);
-         this.Simulation.EntityService.LifetimeStageRemoved.RemoveHandler(this.EntityLifetimeStageEventHandler);
+         entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(this.EntityLifetimeStageEventHandler);
+         entityProcess.RemoveHandler<TriggerEntityDespawnEvent>(this.TriggerEntityDespawnEventHandler);
          
-         this.Simulation.MapService.ConnectivityModificationRevert.Events.StructuralSplit
-            .RemoveHandler(this.ModifyMapEventHandler);
+         entityProcess.RemoveHandler<ModifyMapEvent>(this.ModifyMapEventHandler);
+
+         this.mPendingModifierEntities.Clear();
+         this.mPendingUnmodifies.Clear();
+         this.mEventPoster = null;
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      private void UpdateGaps(IConsistencyRecord consistencyRecord)
-      {
-         using (consistencyRecord.PushConsistencyCheckActionScope("UpdateGaps"))
-         using (this.mDebugDraw.Profile(sGapsLabel))
-            this.UpdateGaps();
-      }
-
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      private void UpdateGaps()
-      {
-         var gridVGChangesList = this.mGridChangeData.GetListFromState(GridVGChangeData.State.Empty);
-         bool shouldRegenerateGaps = gridVGChangesList.Count > 0;
-         
-         var pendingUnmodifies = this.mPendingUnmodifies;
-
-         for (int i = 0, count = pendingUnmodifies.Count; i < count; ++i)
-         {
-            var changeData = pendingUnmodifies[i].PathChanges;
-
-            if (changeData.HasTakenCornerChanges() || changeData.HasChanges())
-            {
-               shouldRegenerateGaps = true;
-               break;
-            }
-         }
-
-         if (!shouldRegenerateGaps)
-            return;
-
-         var consistencyRecord = this.GameSim.Simulation.ConsistencyRecord;
-         var cornerDistanceChanges = this.mGridChangeData;
-         var resultNote = this.mVisibilityGraph.ApplyCornerDistanceChanges(cornerDistanceChanges);
-         this.GameSim.Simulation.GridService.PathfindingLayer.VisibilityGraph.Commit(consistencyRecord);
-         var resulocat = this.mCornerDistanceLayer.ApplyChanges(cornerDistanceChanges, VisibilityGraph.kProgressiveCornerSideCount);
-         var result = (resultNote, resulocat);
-         this.GameSim.Simulation.GridService.PathfindingLayer.CornerDistanceLayer.Commit(consistencyRecord);
-         this.mGaps.ClusterChangedCorners(result.resulocat, consistencyRecord, this.GameSim.Scheduler);
-      }
-      
       [MethodImpl(MethodImplOptions.NoInlining)]
       private void ModifyMap(IConsistencyRecord consistencyRecord)
       {
-         bool shouldRegenerateGaps = false; 
          var entities = this.mPendingModifierEntities;
 
-         using (consistencyRecord.PushConsistencyCheckActionScope("ModifyMap"))
-         using (this.mDebugDraw.Profile(sModificationsLabel))
-            for (int i = 0, count = entities.Count; i < count; ++i)
-            {
-               var modifierEntity = entities[i];
-               consistencyRecord.PushConsistencyCheckEntityContextElement(modifierEntity);
+         for (int i = 0, count = entities.Count; i < count; ++i)
+         {
+            var modifierEntity = entities[i];
 
-               var modifier = modifierEntity.GetComponentData<GridConnectivityModifier>();
+            if (!modifierEntity.TryGetComponent(out GridConnectivityModifier modifier) || modifier.IsApplied)
+               continue;
 
-               this.DoModifyMap(modifierEntity, modifier);
-               shouldRegenerateGaps |=
-                  modifier.Connectivity.PathChanges.HasTakenCornerChanges();
+            this.DoModifyMap(modifierEntity, modifier);
+         }
 
-               consistencyRecord.PopConsistencyCheckEntityContextElement();
-            }
-
+         consistencyRecord?.AddElement(sModificationsLabel, entities.Count);
          this.mPendingModifierEntities.Clear();
-
-         if (shouldRegenerateGaps)
-            this.UpdateGaps(consistencyRecord);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
       private void UnmodifyPathFinding(IConsistencyRecord consistencyRecord)
       {
-         bool shouldRegenerateGaps = false;
          var pendingUnmodifies = this.mPendingUnmodifies;
 
-         using (consistencyRecord.PushConsistencyCheckActionScope("UnmodifyMap"))
-         using (this.mDebugDraw.Profile(sUnmodificationsLabel))
-            for (int i = 0, count = pendingUnmodifies.Count; i < count; ++i)
-            {
-               var payload = pendingUnmodifies[i];
-               this.DoUnmodifyMap(payload);
-
-               shouldRegenerateGaps |=
-                  payload.PathChanges.HasTakenCornerChanges();
-            }
+         for (int i = 0, count = pendingUnmodifies.Count; i < count; ++i)
+         {
+            var payload = pendingUnmodifies[i];
+            this.DoUnmodifyMap(payload.Key, payload.Value);
+         }
          
+         consistencyRecord?.AddElement(sUnmodificationsLabel, pendingUnmodifies.Count);
          this.mPendingUnmodifies.Clear();
-
-         if (shouldRegenerateGaps)
-            this.UpdateGaps(consistencyRecord);
       }
 
-#pragma warning disable IDE0060
+      /// <summary>
+      /// The footprint is laid with its centre on the entity's position; an entity without a
+      /// position, or whose footprint has no cells, changes nothing.
+      /// </summary>
       [MethodImpl(MethodImplOptions.NoInlining)]
       private void DoModifyMap(
          Entity<Sim> modifierEntity,
          GridConnectivityModifier modifier)
       {
-         Assert.IsFalse(this.mObstacleConvexHulls.IsRecordingChanges);
-
-         var consistencyRecord = modifierEntity.Simulation.ConsistencyRecord;
-
-
-         if (!modifier.Connectivity.MapModificationData.PathChanges.IsRecorded)
-         {
-            bool shouldShrink = modifier.Connectivity.MapModificationData.OccupancyModifier == ObstacleModifier.No;
-            var modificationMode = modifier.Connectivity.MapModificationData.OccupancyModifier == ObstacleModifier.Yes ? OccupancyModificationMode.Direct : OccupancyModificationMode.Reverse;
-            var meshChangeFlags =
-               shouldShrink
-               ? MeshChangeFlags
-                    .OccluderShrinkResult
-                 | MeshChangeFlags
-                    .OccluderShrinkCastResult
-               : MeshChangeFlags
-                    .OccluderInflateResult
-                 | MeshChangeFlags
-                    .OccluderInflateCastResult;
-
-            var transform =
-               EntityTransform2.GetTransform(
-                  modifierEntity);
-
-            var connectivityDeclarationFlags =
-               modifierEntity.GetConnectivityDeclarationFlags();
-
-            if (connectivityDeclarationFlags.Test(
-                   ConnectivityDeclarationFlags.HasInterior))
-               meshChangeFlags |=
-                  MeshChangeFlags.InteriorInflateResult;
-
-            if (connectivityDeclarationFlags.Test(
-                   ConnectivityDeclarationFlags.HasExterior))
-               meshChangeFlags |=
-                  MeshChangeFlags.ExteriorInflateResult;
-
-            modifier.Connectivity.MapModificationData.PathChanges
-               .MeshID = this.mPathfindingMapData.mGeneratorFactory.GetMatrix(transform.SimPosition,transform.SimRotation)  ;
-
-            this.mPathfindingMapData.mGeneratorFactory.GenerateMesh(
-               true, 
-               consistencyRecord, 
-               modifier.Connectivity.MapModificationData.PathChanges);
-            
-            this.GameSim.Simulation.GridService.PathfindingPathBlockOccupier.Modify(
-               modifierEntity, modifier.Connectivity.MapModificationData, meshChangeFlags, consistencyRecord);
-
-            this.ModifyOccupancyAndPostGridChanges(modifierEntity, modifier.Connectivity, modificationMode);
-            
-
-            return;
-         }
-
-
-         {
-            var modificationMap = this.mEntityOccupancyGridLayer;
-            var state = modifier.Connectivity.MapModificationData.OccupancyModifier == ObstacleModifier.Yes ? 1 : 0;
-
-            if ((state & 1) != 0)
-               modificationMap.FillWithOccupant(
-                  modifier.Connectivity.MapModificationData);
-
-            if ((state & 2) != 0)
-               modificationMap.UnfillOccupant(
-                  modifier.Connectivity.MapModificationData);
-         }
-         
-         var changeData = modifier.Connectivity.PathChanges;
-         
-         var mapData = this.mPathfindingMapData;
-         var gridObstacleMap = mapData.GridVGGraph;
-         gridObstacleMap.Allocate(changeData);
-         Optionals<ConvexObstacleMap.ConvexObstacleGenerator> generator = new Optionals<ConvexObstacleMap.ConvexObstacleGenerator>(modifierEntity);
-
-         var gridUnbuildableMap = mapData.GridUnbuildableMap;
-         gridUnbuildableMap.Allocate(modifier.Connectivity.MapModificationData.PathChanges,
-            modifier.Connectivity.MapModificationData.Size);
-
-         ushort unbuildableGenerationID = modifier.Connectivity.MapModificationData.PathChanges.ChangeID;
-
-
-         foreach (var cell in modifier.Connectivity.GetCells(this.mGridRect))
-         {
-#if DEBUG_SIMULATION_BUILD
-            if (!gridObstacleMap.IsInObstacleFootprint(cell))
-               continue;
-#endif
-            if (!generator.HasValue || (cell != generator.Value.GetSimExitCell()))
-            {
-               GridEntityBlockOccupant.SetStateGameThread(
-                  this.mEntityOccupancyGridLayer,
-                  cell,
-                   modifier.Connectivity.MapModificationData.Id,
-                   modifier.Connectivity.MapModificationData.PathChanges.MeshID);
-               changeData.AddChangedCell(cell);
-            }
-
-            ConvexObstacleMap.SetCellValues(
-               gridObstacleMap,
-               cell,
-               new GridCellTriangle(),
-               mPathModifierScratchPad,
-               0,
-               true,
-               0);
-
-            
-
-            if (gridUnbuildableMap.IsUnbuildable(cell))
-               gridUnbuildableMap.Set(
-                  cell, 0, mUnbuildableModifierScratchPad, 0);
-
-            gridUnbuildableMap.Set(cell, unbuildableGenerationID, ushort.MaxValue);
-            
-         }
-         
-         
-         if (!this.GameSim.Simulation.GridService.PathfindingLayer.GeneratedObstacleConvexHulls.
-            TryBeginInflatingObstacle(consistencyRecord, modifierEntity, out var condHull))
-         {
-
-            var changedHullsList =
-               this.mObstacleConvexHulls.RecordedConvexHullChanges
-               .AddAndReturnModificationList();
-
-            changedHullsList.Regenerations.Add(condHull);
-         }
-
-         this.GameSim.Simulation.GridService.PathfindingPathBlockOccupier.Modify(
-            modifierEntity, modifier.Connectivity.MapModificationData, MeshChangeFlags.InflateResult, consistencyRecord);
-
-         ConvexHullGenerater.TryGenerateConvexHull(Optionals<ConvexHullGenerater>.kNull, consistencyRecord);
-      }
-
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      private static void CleanUnchangedCorners(GridVGChangeData changeData)
-      {
-         ref var added = ref changeData.ChangedCorners.Added;
-         ref var removed = ref changeData.ChangedCorners.Removed;
-
-         Assert.AreEqual(added.Count, removed.Count);
-
-         for (int i = added.Count - 1; i >= 0; --i)
-         {
-            var addedCorner = added[i];
-
-            for (int j = removed.Count - 1; j >= 0; --j)
-            {
-               var removedCorner = removed[j];
-
-               if (addedCorner.RoughlyExactValueEquals(removedCorner))
-               {
-                  added.RemoveAt(i);
-                  removed.RemoveAt(j);
-
-                  break;
-               }
-            }
-         }
-      }
-
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      private Rect GetRegionBroadPhase(GridConnectivityModifierPayload modifier) =>
-         modifier.MapModificationData.OccluderBounds;
-
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      private Rect GetRegionTightBound(GridConnectivityModifierPayload modifier) =>
-         ((OrientedExtents2) modifier.MapModificationData.AsSimExtents).BoundingRect;
-
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      private void BeginGridVGChangeData(
-         GridConnectivityModifierPayload modifier, GridChangeType changeType)
-      {
-         this.mGridChangeData.BeginChangeApply(
-            changeType,
-            modifier.MapModificationData.PathChanges.ChangeID,
-            modifier.MapModificationData.OccluderBounds);
-      }
-
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      private void EndGridVGChangeData(
-         GridConnectivityModifierPayload modifier)
-      {
-         this.mGridChangeData.GenerationId =
-            modifier.MapModificationData.PathChanges.ChangeID;
-      }
-
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      private void ApplyGridChangeData(
-         ConvexHullRefreshTiming timing)
-      {
-         if (timing == ConvexHullRefreshTiming.AfterModification)
-         {
-            var consistencyRecord =
-            this.Simulation.ConsistencyRecord;
-
-            var resultNote = this.mVisibilityGraph.ApplyVisibilityChanges(this.mGridChangeData);
-            this.mVisibilityGraph.Commit(consistencyRecord);
-            var resultCorner = this.mCornerDistanceLayer.ApplyChanges(resultNote, VisibilityGraph.kProgressiveCornerSideCount);
-            this.mCornerDistanceLayer.Commit(consistencyRecord);
-            this.mGaps.ClusterChangedCorners(resultCorner, consistencyRecord, this.GameSim.Scheduler);
-         }
-      }
-
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      private void FindCornerCells(
-         GridConnectivityModifierPayload modifier,
-         Collection<ConvexCorner> foundCorners,
-         Collection<ushort> obstacleGenerators,
-         Collection<ushort> connectedComponents,
-         HashSet<ushort> touchedObstacleIDs)
-      {
-         var changedCorners = modifier.MapModificationData.PathChanges;
-         var modificationEdges = modifier.MapModificationData.ObsMod == 1 ?
-            changedCorners.Added : changedCorners.Removed;
-
-         if (modificationEdges.Count == 0)
+         if (this.mGridRect == null || !modifierEntity.TryGetComponent(out PositionComponent position))
             return;
 
-         for (int i = 0, count = modificationEdges.Count; i < count; ++i)
-         {
-            var convexCorner = modificationEdges[i];
-
-            this.FindCornersGeneratedByCell(
-               convexCorner.Cell,
-               foundCorners,
-               obstacleGenerators);
-         }
-      }
-
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      private void FindCornersMeetingCell(
-         GridCellID cell,
-         Collection<ConvexCorner> foundCorners,
-         Collection<ushort> obstacleGenerators,
-         Collection<ushort> connectedComponents,
-         HashSet<ushort> touchedObstacleIDs)
-      {
-         var cellRenderTransform =
-            this.mGridRect.GetWorldExtents(cell);
-
-         var ccwLeft = cellRenderTransform.TopLeft;
-         var ccwBottom = cellRenderTransform.TopRight;
-         var ccwTop = cellRenderTransform.BottomLeft;
-         CheckAndProcessCorner(new GridInteriorVertex(ccwTop, ccwLeft, ccwBottom), foundCorners, obstacleGenerators, connectedComponents, touchedObstacleIDs);
-      }
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      private void CheckAndProcessCorner(GridInteriorVertex cornerCandidate, Collection<ConvexCorner> foundCorners, Collection<ushort> obstacleGenerators, Collection<ushort> connectedComponents, HashSet<ushort> touchedObstacleIDs)
-      {
-         mInteriorVertexCondenser.Add(cornerCandidate);
-         ConvexHullGenerater.TryGetCornerGenerationInfo(
-            this.mGridRect,
-            cornerCandidate,
-            out var foundCorner,
-            out var obstacleGenerator,
-            out var connectedComponent,
-            out bool isExternallyConnected);
-
-
-
-         if (!foundCorner.IsValid ||
-            !connectedComponent.IsValid)
+         var attributes = modifier.Attributes;
+         var anchor = GetAnchorCell(this.mGridRect, position.Position2, attributes.Foundation);
+         if (anchor == GridCellID.None)
             return;
 
-         if (isExternallyConnected && !touchedObstacleIDs.Contains(foundCorner.Id))
-         {
-            touchedObstacleIDs.Add(foundCorner.Id);
-            Debug.LogFormat("Corner Added from found Corner.Added obstacle {0}", foundCorner.Id);
-         }
+         modifier.Connectivity = new GridConnectivityModifierPayload(attributes, anchor, modifier.Connectivity.Layer);
+         if (modifier.SightAttributes != null)
+            modifier.Sight = new GridSightModifierPayload(modifier.SightAttributes, anchor);
 
-         var uninflatedObstacleMap = this.mObstacleConvexHulls.Uninflated;
-
-         if (uninflatedObstacleMap.TryGetGeneratorID(
-                obstacleGenerator,
-                connectedComponent,
-                out var connectedHullID) &&
-             connectedHullID == foundCorner.Id)
-            return;
-
-         foundCorners.Add(foundCorner);
-         obstacleGenerators.Add(obstacleGenerator);
-         connectedComponents.Add(connectedComponent);
+         this.ModifyOccupancyAndPostGridChanges(modifierEntity, modifier.Connectivity, OccupancyModificationMode.Direct);
+         modifier.IsApplied = true;
       }
 
+      /// <summary>
+      /// The minimum corner of a footprint of the foundation's size centred on the position.
+      /// </summary>
       [MethodImpl(MethodImplOptions.NoInlining)]
-      private void FindCornersGeneratedByCell(
-         GridCellID blockedCell,
-         Collection<ConvexCorner> foundCornerAccumulator,
-         Collection<ushort> obstacleGeneratorsForFoundCorners)
+      private static GridCellID GetAnchorCell(GridRect gridRect, Vector2 position, Grid2 foundation)
       {
-         var corner = new ConvexCornerGenerator(Facing45.RightSide);
+         var centreCell = gridRect.GetCellID(position);
+         if (centreCell == GridCellID.None)
+            return GridCellID.None;
 
-         var cornerCells = corner.CornerCells;
-         Assert.AreEqual(4, cornerCells.Length);
-
-         for (int i = 0; i < 4; ++i, corner.Face45Clockwise())
-         {
-            var originCell = blockedCell.GetNeighborCell(cornerCells[cornerCells.Length - 1 - i]);
-
-            var upCell = originCell.GetNeighborCell(cornerCells[2]);
-
-            if (BoolExtensions.testFalseALL(this.mGridRect.IsValidCell(originCell), this.mGridRect.IsValidCell(upCell), this.IsCellUnblocked(originCell), this.IsCellUnblocked(upCell)))
-               continue;
-
-            var rightCell = upCell.GetNeighborCell(cornerCells[1]);
-
-            if (BoolExtensions.testFalseALL(this.mGridRect.IsValidCell(rightCell), this.IsCellUnblocked(rightCell), this.mGridRect.IsValidCell(blockedCell), !this.IsCellUnblocked(blockedCell)))
-               continue;
-
-            var state = this.mObstacleConvexHulls.Inflated.GetState(blockedCell);
-            
-            if (state.RefCount < 1)
-               continue;
-
-            var upCellState =
-               this.mObstacleConvexHulls.Inflated.GetState(upCell);
-
-            var cellRenderTransform =
-               this.mGridRect.GetWorldExtents(originCell);
-
-            var topLeft = cellRenderTransform.TopLeft;
-            var bottomRight = cellRenderTransform.BottomRight;
-
-            var facing45 = corner.Facing45;
-            var cornerSource =
-               upCellState.CornerSource == Facing45.None
-               ? state.CornerSource
-               : upCellState.CornerSource;
-
-            if
-            (
-               facing45 == Facing45.RightSide ||
-               facing45 == Facing45.BottomSide
-            )
-            {
-               for (int j = 0; j < 6 - 2; ++j)
-               {
-                  var ccwLeft = topLeft.Ccw45Step(cornerSource, j);
-                  var ccwBottom =
-                     bottomRight.Ccw45Step(
-                        cornerSource, j - corner.CornerDiff);
-
-                  var ccwRight =
-                     ccwLeft.Ccw45Step(Facing45.BottomSide, 2);
-
-                  if (GridRect.IsRightOf_CCW(ccwLeft, ccwBottom) &&
-                      GridRect.IsBelowOf_CCW(ccwRight, ccwBottom))
-                  {
-                     var ccwTopLeft =
-                        new Vector2
-                        (
-                           ccwLeft.X,
-                           ccwBottom.Y);
-
-                     var ccwBottomRight =
-                        new Vector2
-                        (
-                           ccwRight.X,
-                           ccwBottom.Y);
-
-                     cornerSource = facing45;
-
-                     
-                     this.CheckAndProcessCorner(
-                        new GridInteriorVertex(ccwLeft, ccwTopLeft, ccwBottomRight),
-                        foundCornerAccumulator,
-                        obstacleGeneratorsForFoundCorners,
-                        new Collection<ushort>(),
-                        new HashSet<ushort>()
-                        );
-                  }
-               }
-            }
-            else
-            {
-               Assert.AreEqual(Facing45.LeftSide, facing45);
-
-               for (int j = 0; j < 6 - 2; ++j)
-               {
-                  var ccwLeft = topLeft.Ccw45Step(cornerSource, j);
-
-                  var ccwBottom =
-                     bottomRight.Ccw45Step(
-                        cornerSource, j - corner.CornerDiff);
-
-                  var ccwRight =
-                     ccwLeft.Ccw45Step(Facing45.BottomSide, 2);
-
-                  if (GridRect.IsRightOf_CCW(ccwBottom, ccwLeft) &&
-                      GridRect.IsBelowOf_CCW(ccwBottom, ccwRight))
-                  {
-                     var ccwTopLeft =
-                        new Vector2
-                        (
-                           ccwLeft.X,
-                           ccwRight.Y);
-
-                     var ccwBottomRight =
-                        new Vector2
-                        (
-                           ccwBottom.X,
-                           ccwBottom.Y);
-
-                     cornerSource = facing45;
-
-                     
-                     this.CheckAndProcessCorner(
-                        new GridInteriorVertex(ccwLeft, ccwTopLeft, ccwBottomRight),
-                        foundCornerAccumulator,
-                        obstacleGeneratorsForFoundCorners,
-                        new Collection<ushort>(),
-                        new HashSet<ushort>()
-                        );
-                  }
-               }
-            }
-         }
+         int offset = (foundation.Dimensions - 1) / 2;
+         return new GridCellID(centreCell.X - offset, centreCell.Y - offset);
       }
 
+      /// <summary>
+      /// Direct blocks every footprint cell on the map; Reverse takes the modifier off them again.
+      /// </summary>
       [MethodImpl(MethodImplOptions.NoInlining)]
       private void ModifyOccupancyAndPostGridChanges(
          Entity<Sim> modifierEntity,
          GridConnectivityModifierPayload modifier,
          OccupancyModificationMode mode)
       {
-         var modificationMap = this.mEntityOccupancyGridLayer;
-         var state = modifier.MapModificationData.OccupancyModifier == ObstacleModifier.Yes? 1 : 0;
+         var modificationMap = this.GetPathfindingLayer(modifier.Layer);
+         var cellIDList = this.mCellScratchPad;
+         this.GetCells(modifier, cellIDList);
 
-         if ((state & 1) != 0)
-            modificationMap.FillWithOccupant(
-               modifier.MapModificationData);
+         for (int i = 0, count = cellIDList.Count; i < count; ++i)
+         {
+            var cell = cellIDList[i];
+            int blockingModifiers = this.mBlockingModifierCounts.GetValue(cell);
 
-         if ((state & 2) != 0)
-            modificationMap.UnfillOccupant(
-               modifier.MapModificationData);
+            if (mode == OccupancyModificationMode.Direct)
+            {
+               if (blockingModifiers == 0 && modificationMap != null)
+               {
+                  this.mPathfindingRevertStates.SetValue(cell, modificationMap.IsBlocked(cell));
+                  modificationMap.SetBlocked(cell, true);
+               }
+               this.mBlockingModifierCounts.SetValue(cell, blockingModifiers + 1);
+            }
+            else if (blockingModifiers > 0)
+            {
+               this.mBlockingModifierCounts.SetValue(cell, blockingModifiers - 1);
+               if (blockingModifiers == 1 && modificationMap != null)
+               {
+                  modificationMap.SetBlocked(cell, this.mPathfindingRevertStates.GetValue(cell));
+                  this.mPathfindingRevertStates.SetValue(cell, false);
+               }
+            }
+         }
+
+         this.mEventPoster?.Post(SyncAnchorGridLayerEvent.GetEvent(
+            modifierEntity,
+            modifier.Anchor,
+            modifier.Foundation,
+            mode == OccupancyModificationMode.Direct ? GridLayerAction.Add : GridLayerAction.Remove));
+      }
+
+      /// <summary>
+      /// The footprint cells that lie on the map.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private void GetCells(GridConnectivityModifierPayload modifier, Collection<GridCellID> cells)
+      {
+         cells.Clear();
+         var occupied = modifier.GetOccupiedRegionSubgrid();
+         for (int y = occupied.Min.Y; y <= occupied.Max.Y; ++y)
+         {
+            for (int x = occupied.Min.X; x <= occupied.Max.X; ++x)
+            {
+               var cell = new GridCellID(x, y);
+               if (this.mGridRect.IsValidCell(cell))
+                  cells.Add(cell);
+            }
+         }
+      }
+
+      /// <summary>
+      /// Ground modifiers block walkers, air modifiers fliers; a map without pathability has
+      /// nothing to block.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private PathfindingGridLayer GetPathfindingLayer(ConstructionLayer layer)
+      {
+         if (this.mGameMap == null)
+            return null;
+
+         switch (layer)
+         {
+            case ConstructionLayer.Ground:
+               return this.mGameMap.GroundPathfindingGridLayer;
+            case ConstructionLayer.Air:
+               return this.mGameMap.AirPathfindingGridLayer;
+            default:
+               return null;
+         }
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
       private void DoUnmodifyMap(
+         Entity<Sim> modifierEntity,
          GridModifierPayloads payloads)
       {
-         var modificationMap = this.mEntityOccupancyGridLayer;
-         var cellIDList = this.mCellScratchPad;
-         
-         GridRect.RasterizeLocationsFromPolygon(
-            this.mGridRect,
-            cellIDList,
-            payloads.Connectivity.MapModificationData.AsSimExtents.AsArray,
-            payloads.Connectivity.MapModificationData.PathChanges.ChangeID);
-
-         var connectivityLayer = this.GameSim.Simulation.GridService.PathfindingMapData;
-         var connectivityMap = connectivityLayer.GridVGGraph;
-
-         using (this. GameSim.Simulation.ConsistencyRecord .PushConsistencyCheckActionScope("RasterizeFromGridMapModifierPayload"))
-         {
-            var consistencyRecord =
-               this.GameSim. Simulation.ConsistencyRecord;
-
-            for (int i = 0, count = cellIDList.Count; i < count; ++i)
-            {
-               var cell = cellIDList[i];
-
-               var currentCell =
-                  this.GetCurrentGridCellIDOnMap(cell, payloads.Connectivity);
-
-#if DEBUG_SIMULATION_BUILD
-               if (!connectivityMap.IsInObstacleFootprint(cell))
-                  continue;
-#endif
-
-               ConvexObstacleMap.SetCellValues(
-                  connectivityMap,
-                  cell,
-                  mPathfindingRevertStates.Get(cell),
-                  mPathModifierScratchPad,
-                  0,
-                  true,
-                  0);
-
-               if (this.mUnbuildableRevertStates.TryGetValue(
-                      payloads.Connectivity.MapModificationData.PathChanges.MeshID,
-                      out var revertUnbuildableMap))
-               {
-                  int revertState = revertUnbuildableMap.Get(cell);
-
-                  if
-                  (
-                     revertState != -1 &&
-                     revertState ==
-                     payloads.Connectivity.MapModificationData.PathChanges.MeshID
-                  )
-                  {
-                     var unbuildableMap =
-                        this.GameSim.Simulation.GridService.UnbuildableLayer;
-
-                     bool occupied =
-                        unbuildableMap.IsUnbuildable(cell) ||
-                        unbuildableMap.IsProdUnbuildable(cell);
-
-                     if (!occupied)
-                        unbuildableMap.Unset(cell, mUnbuildableModifierScratchPad, 0);
-
-                     revertUnbuildableMap.Remove(cell);
-                  }
-               }
-            }
-
-            modificationMap.RemoveOccupant(payloads.Connectivity.MapModificationData, connectivityLayer.GridUnbuildableMap);
-
-            if (!payloads.ObstMod.IsInValid)
-            {
-               consistencyRecord.ConsistencyCheckEntityProcessCacheTickets.Add(
-                  consistencyRecord.GetConsistencyCheckEntityProcessCacheTicket(
-                     this.EntityProcess));
-
-               ConvexHullGenerater.TryGenerateConvexHull(Optionals<ConvexHullGenerater>.kNull, consistencyRecord);
-            }
-         }
-         this.mPathfindingMapData.mGeneratorFactory.RemoveMesh(payloads.Connectivity.MapModificationData.PathChanges.ChangeID,mGridChangeData,this.GameSim.Simulation.ConsistencyRecord);
-      }
-
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      private GridCellID GetCurrentGridCellIDOnMap(
-         GridCellID cellInFoundation,
-         GridConnectivityModifierPayload modifier)
-      {
-         var cellIDList = this.mCellTransitionList;
-
-         cellIDList.Clear();
-         this.GetPartialIteratorBounds(
-            modifier, out var fromCell, out var toCell);
-
-         var partialIterator =
-            modifier.GetPartialIterator(this.mGridRect, fromCell, toCell);
-
-         while (partialIterator.HasNext())
-         {
-            var cell = partialIterator.Next();
-            cellIDList.Add(cell);
-         }
-
-         ConvexObstacleMap.SortLexicographically1D(cellIDList);
-
-         int index =
-            ConvexObstacleMap.LexicoIndexOf(
-               cellIDList, cellInFoundation);
-         Assert.AreNotEqual(-1, index);
-
-         cellIDList.Clear();
-
-         modifier.GetFullIterator(this.mGridRect).WriteToCollectionInBackToFrontOrder(cellIDList);
-         ConvexObstacleMap.SortLexicographically1D(cellIDList);
-
-         return cellIDList[index];
-      }
-
-      [MethodImpl(MethodImplOptions.NoInlining)]
-      private void GetPartialIteratorBounds(
-         GridConnectivityModifierPayload modifier, out GridCellID fromCell, out GridCellID toCell)
-      {
-         var mapModification = modifier.MapModificationData;
-         
-         GridCellID oldCell = mapModification.Cell;
-         var sim = modifier.Simulation;
-   
-         {
-            var simCellID = this.mPathfindingMapData.CellIDToSimCellID(oldCell);
-            var entityBounds = mapModification.AsSimExtents;
-
-            var requiresData1 =
-               sim.GridService.PathfindingMapData
-                  .GridVGGraph.IsWithinObsGenerationPad(simCellID, entityBounds);
-      
-            var cellToOccupy = 
-               requiresData1
-                  ? mGridRect.GetImmediateMinCornerCell(simCellID)
-                  : simCellID;
-         
-
-            fromCell = cellToOccupy;
-
-         }
-
-         {
-            var simCellID = this.mPathfindingMapData.CellIDToSimCellID(oldCell);
-            var entityBounds = mapModification.AsSimExtents;
-
-            var requiresData1 =
-            sim.GridService.PathfindingMapData
-                  .GridVGGraph.IsWithinObsGenerationPad(simCellID, entityBounds);
-            
-            var cellToOccupy =
-               requiresData1
-                  ? mGridRect.GetImmediateMaxExclusiveCornerCell(simCellID)
-                  : mGridRect.GetPostMaxCell(simCellID);
-      
-            
-
-            toCell = cellToOccupy;
-         }
+         this.ModifyOccupancyAndPostGridChanges(modifierEntity, payloads.Connectivity, OccupancyModificationMode.Reverse);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
       private void ModifyMapEventHandler(ModifyMapEvent ev)
       {
-         this.mPendingModifierEntities.Add(ev.MapModification.Occluder);
-         this.mPendingUnmodifies.Add(
-            new GridModifierPayloads
-            (
-               ev.MapModification.Cell,
-               ev.ObsMod
-            ));
+         this.mPendingModifierEntities.Add(ev.ModifierEntity);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
       private void EntityLifetimeStageEventHandler(
          EntityLifetimeStageEvent<Sim> ev)
       {
-         if (ev.Entity.Id.Raw !=
-             this.Simulation.ConsistencyRecord.EventCommandTicket.AssociatedId)
+         if (ev.NewStage != EntityLifetimeStage.Shutdown)
             return;
 
-         this.mPendingModifierEntities.Remove(ev.Entity);
+         this.RemoveModifier(ev.UpdatedEntity);
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private void TriggerEntityDespawnEventHandler(TriggerEntityDespawnEvent ev)
+      {
+         this.RemoveModifier(ev.EntityToDespawn);
+      }
+
+      /// <summary>
+      /// A modifier that was applied is taken off the map in the next pass; one still waiting is
+      /// never applied.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private void RemoveModifier(Entity<Sim> entity)
+      {
+         this.mPendingModifierEntities.Remove(entity);
+
+         if (!entity.TryGetComponent(out GridConnectivityModifier modifier) || !modifier.IsApplied)
+            return;
+
+         modifier.IsApplied = false;
+         this.mPendingUnmodifies.Add(
+            new KeyValuePair<Entity<Sim>, GridModifierPayloads>(
+               entity,
+               new GridModifierPayloads
+               (
+                  modifier.Connectivity,
+                  modifier.Sight
+               )));
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -847,8 +311,17 @@ namespace Carbon.Simulation
       void IUse<GameAttributes>.Unbind(GameAttributes service) {}
 
       [MethodImpl(MethodImplOptions.NoInlining)]
-      void IUse<RTSGameMap>.Bind(RTSGameMap service) {}
+      void IUse<RTSGameMap>.Bind(RTSGameMap service)
+      {
+         this.mGameMap = service;
+         this.mGridRect = service.GridRect;
+      }
+
       [MethodImpl(MethodImplOptions.NoInlining)]
-      void IUse<RTSGameMap>.Unbind(RTSGameMap service) {} 
+      void IUse<RTSGameMap>.Unbind(RTSGameMap service)
+      {
+         this.mGameMap = null;
+         this.mGridRect = null;
+      }
    }
 }

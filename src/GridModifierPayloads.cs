@@ -55,7 +55,11 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ComputePartialBoundaryRegionCells(Grid2 grid, out GridCellID minCell, out GridCellID maxCell)
         {
-            throw null;
+            // The footprint's outer ring of cells is its boundary; what lies inside it differs
+            // from the boundary. A footprint of two cells or fewer across has no such cells.
+            minCell = new GridCellID(Anchor.X + 1, Anchor.Y + 1);
+            maxCell = new GridCellID(Anchor.X + Foundation.Dimensions - 2, Anchor.Y + Foundation.Dimensions - 2);
+            ClampToGrid(grid, ref minCell, ref maxCell);
         }
         
         /// <summary>
@@ -65,7 +69,35 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public SubGrid2 GetOccupiedRegionAndSurroundingsSubgrid(Grid2 worldGrid)
         {
-            throw null;
+            var minCell = new GridCellID(Anchor.X - 1, Anchor.Y - 1);
+            var maxCell = new GridCellID(Anchor.X + Foundation.Dimensions, Anchor.Y + Foundation.Dimensions);
+            ClampToGrid(worldGrid, ref minCell, ref maxCell);
+            return new SubGrid2(minCell, maxCell);
+        }
+
+        /// <summary>
+        /// The cells the footprint covers on the world grid, anchored at its minimum corner.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public SubGrid2 GetOccupiedRegionSubgrid()
+        {
+            return new SubGrid2(Anchor, new GridCellID(Anchor.X + Foundation.Dimensions - 1, Anchor.Y + Foundation.Dimensions - 1));
+        }
+
+        /// <summary>
+        /// Keeps both corners on a grid of that many cells across; a grid without dimensions
+        /// keeps them as they are.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ClampToGrid(Grid2 grid, ref GridCellID minCell, ref GridCellID maxCell)
+        {
+            if (grid.Dimensions <= 0)
+            {
+                return;
+            }
+
+            minCell = new GridCellID(System.Math.Max(minCell.X, 0), System.Math.Max(minCell.Y, 0));
+            maxCell = new GridCellID(System.Math.Min(maxCell.X, grid.Dimensions - 1), System.Math.Min(maxCell.Y, grid.Dimensions - 1));
         }
     }
 

@@ -60,6 +60,7 @@ namespace Carbon.Simulation
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
+                    { typeof(GridConnectivityModifierAttributes), new List<EntityInitializer<Sim>> { GridConnectivityModifierInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
                     { typeof(TriggerVolumesAttributes), new List<EntityInitializer<Sim>> { TriggerVolumeInitializer.CreateInitializer(this, requirementValidator) } },
@@ -89,6 +90,8 @@ namespace Carbon.Simulation
                 mProcessors.Add(new DisplacementMovementProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new SpreadingProcessor());
+                mProcessors.Add(new GridConnectivityModifierProcessor());
+                mProcessors.Add(new AdjacencyProcessor());
                 mProcessors.Add(new TriggerVolumeProcessor());
                 mProcessors.Add(new AwarenessProcessor());
                 mProcessors.Add(new TargetingStateMachineProcessor());

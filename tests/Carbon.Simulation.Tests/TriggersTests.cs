@@ -3,7 +3,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Carbon.Attributes;
+using Carbon.Core.Collections;
 using Carbon.Core.Entities;
+using Carbon.Core.Grid;
+using Carbon.Core.Pathfinding;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
 using CarbonSimulationExample;
@@ -86,6 +89,93 @@ namespace Carbon.Simulation.Tests
 
             Assert.Equal(new[] { "Beacon entered by scout", "Beacon left by scout" }, actions.ToArray());
             Assert.Equal(new[] { "Entering Beacon", "Exiting Beacon" }, changes.ToArray());
+        }
+
+        // The wall's footprint comes from its texture through the asset pipeline, which the
+        // example host does not run; the JSON reader leaves it empty, so the steps give it here.
+        internal static void GiveWallItsFootprint(Sim.Simulation sim)
+        {
+            ((GridConnectivityModifierAttributes)sim.AttributeDB.FindObjectByName("Wall footprint")).Foundation = new Grid2(2);
+        }
+
+        internal static PathfindingGridLayer Walkers(ExampleHost host) => host.Map.GroundPathfindingGridLayer;
+
+        // A wall blocks the two by two cells it stands on for walkers, so no path leads into
+        // them, and frees them when it is despawned.
+        [Fact]
+        public void AGridModifierBlocksItsCellsForPathfindingAndFreesThemWhenRemoved()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            var blocked = new List<string>();
+            Entity<Sim> wall = Entity<Sim>.None;
+            try
+            {
+                SessionSteps.Run(host, sim =>
+                {
+                    GiveWallItsFootprint(sim);
+                    wall = Spawn(sim, "Wall", 10, 10);
+                }, untilNextFrame: true);
+                SessionSteps.Run(host, sim =>
+                {
+                    blocked.Add(Blocked(Walkers(host)));
+                    blocked.Add(Walkers(host).FindPath(new GridCellID(5, 10), new GridCellID(11, 11), new Collection<PathNode>()).Found ? "reached" : "unreachable");
+                    sim.Post(TriggerEntityDespawnEvent.GetEvent(wall));
+                }, untilNextFrame: true);
+                SessionSteps.Run(host, sim =>
+                {
+                    blocked.Add(Blocked(Walkers(host)));
+                    blocked.Add(Walkers(host).FindPath(new GridCellID(5, 10), new GridCellID(11, 11), new Collection<PathNode>()).Found ? "reached" : "unreachable");
+                });
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+
+            Assert.Equal(new[] { "(10, 10) (10, 11) (11, 10) (11, 11)", "unreachable", "", "reached" }, blocked);
+        }
+
+        // The blocked cells of the map, in column order.
+        private static string Blocked(PathfindingGridLayer layer)
+        {
+            var cells = new List<string>();
+            for (int x = 0; x < layer.GridRect.Columns; ++x)
+            {
+                for (int y = 0; y < layer.GridRect.Rows; ++y)
+                {
+                    if (layer.IsBlocked(new GridCellID(x, y)))
+                    {
+                        cells.Add(new GridCellID(x, y).ToString());
+                    }
+                }
+            }
+            return string.Join(" ", cells);
+        }
+
+        // Two walls side by side are adjacent to each other and each runs its adjacency action
+        // once on the other; a wall standing apart has no neighbours.
+        [Fact]
+        public void AdjacentBuildingsAreReportedAdjacent()
+        {
+            var actions = new ConcurrentQueue<string>();
+            var neighbours = new List<string>();
+            Entity<Sim> a = Entity<Sim>.None, b = Entity<Sim>.None, c = Entity<Sim>.None;
+            string NameOf(Entity<Sim> e) => e == a ? "a" : e == b ? "b" : e == c ? "c" : "other";
+            string Neighbours(Entity<Sim> e) => NameOf(e) + ":" + string.Join(",", e.GetComponent<AdjacencyComponent>().AdjacencyEntityHashSet.Select(NameOf));
+            SessionSteps.RunSteps(1,
+                sim =>
+                {
+                    GiveWallItsFootprint(sim);
+                    sim.AddHandler<EnqueueActionEvent>(e => actions.Enqueue(Name(e.Action) + " " + NameOf(e.Principal) + " with " + NameOf(e.Accessory.TargetEntity)));
+                    a = Spawn(sim, "Wall", 10, 10);
+                    b = Spawn(sim, "Wall", 12, 10);
+                    c = Spawn(sim, "Wall", 20, 20);
+                },
+                sim => { },
+                sim => neighbours.AddRange(new[] { Neighbours(a), Neighbours(b), Neighbours(c) }));
+
+            Assert.Equal(new[] { "a:b", "b:a", "c:" }, neighbours);
+            Assert.Equal(new[] { "Wall joined a with b", "Wall joined b with a" }, actions.ToArray());
         }
     }
 }

@@ -43,7 +43,12 @@ namespace Carbon.Core.Collections
                 return kInvalidIndex;
             }
 
-            int slot = mSlots.Count;
+            // The first free slot: a removed item's slot is taken again.
+            int slot = Array.IndexOf(mUsedFields, false);
+            if (slot < 0)
+            {
+                slot = mElements.Length;
+            }
             if (slot == mElements.Length)
             {
                 Array.Resize(ref mElements, slot * 2);
@@ -60,6 +65,21 @@ namespace Carbon.Core.Collections
         public bool TryAdd(T item) => Add(item) != kInvalidIndex;
 
         public bool Contains(T item) => mSlots.ContainsKey(item);
+
+        // Frees the item's slot; the others keep theirs. False when the item was not in the set.
+        public bool Remove(T item)
+        {
+            if (!mSlots.TryGetValue(item, out int slot))
+            {
+                return false;
+            }
+
+            mSlots.Remove(item);
+            mElements[slot] = default;
+            mUsedFields[slot] = false;
+            Data.Remove(slot);
+            return true;
+        }
 
         public void Clear()
         {

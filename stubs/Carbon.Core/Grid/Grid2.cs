@@ -16,8 +16,21 @@ namespace Carbon.Core.Grid
         }
     }
 
+    // A rectangle of a grid's cells, from Min to Max inclusive; empty when Min passes Max.
     public readonly struct SubGrid2
     {
+        public readonly GridCellID Min;
+        public readonly GridCellID Max;
+
+        public SubGrid2(GridCellID min, GridCellID max)
+        {
+            Min = min;
+            Max = max;
+        }
+
+        public bool IsEmpty => Min.X > Max.X || Min.Y > Max.Y;
+
+        public bool Contains(GridCellID cell) => cell.X >= Min.X && cell.X <= Max.X && cell.Y >= Min.Y && cell.Y <= Max.Y;
     }
 
     public struct GridCellTriangle
