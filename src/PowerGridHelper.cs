@@ -22,7 +22,7 @@ namespace Carbon.Simulation
                 if(powerGridComponent == null)
                     continue;
 
-                if(powerGridComponent.PowerGrid.IsCellPowered(cellID))
+                if(powerGridComponent.PoweredCells.GetValue(cellID) > 0)
                     return true;
             }
 
@@ -30,13 +30,13 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// Only IsInsidePowerGrid asks for the inside check. Every other value means the outside
+        /// Only the two inside types ask for the inside check. Every other value means the outside
         /// check.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool ShouldCheckInsidePowerGrid(PowerGridRequirementType validationType)
         {
-            return validationType == PowerGridRequirementType.IsInsidePowerGrid;
+            return validationType == PowerGridRequirementType.OwnerPositionInside || validationType == PowerGridRequirementType.TargetPositionInside;
         }
     }
 }

@@ -305,6 +305,9 @@ namespace Carbon.Simulation
                 powerDistanceSquared
             );
 
+            // The fill grows from the cells in its front, so it starts at the centre cell.
+            scratchpad.Front.Set.Add(centerCellID);
+
             GridAlgorithms.Fill(
                 in fillPredicate,
                 in scratchpad,

@@ -1,8 +1,6 @@
 using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Entities;
-using Carbon.Core.Processes;
-using Carbon.Jobs;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
@@ -16,17 +14,17 @@ namespace Carbon.Simulation
             EntityBlueprint entityBlueprint,
             EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // Reads the provider attributes from the blueprint element; nothing is attached to the
-            // entity here.
-            var extensions = attributes.As<PowerGridProviderAttributes>();
+            // Reads the provider attributes from the blueprint element; the processor powers the
+            // grid around the entity once it stands on the map.
+            var extensions = attributes as PowerGridProviderAttributes;
+            entity.AddComponent(PowerGridProviderComponent.Reserve(extensions));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static EntityInitializer<Sim> CreateInitializer(
             EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var entityInitializer = EntityInitializerPool.Reserve();
-            entityInitializer.OnInitialize += (entity, attributes, entityBlueprint) =>
+            EntityInitializer<Sim> entityInitializer = (entity, attributes, entityBlueprint) =>
             {
                 Initializer(entity, attributes, entityBlueprint, entityProcess);
             };

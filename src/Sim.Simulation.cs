@@ -61,6 +61,7 @@ namespace Carbon.Simulation
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
                     { typeof(GridConnectivityModifierAttributes), new List<EntityInitializer<Sim>> { GridConnectivityModifierInitializer.CreateInitializer(this) } },
+                    { typeof(PowerGridProviderAttributes), new List<EntityInitializer<Sim>> { PowerGridProviderInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
                     { typeof(TriggerVolumesAttributes), new List<EntityInitializer<Sim>> { TriggerVolumeInitializer.CreateInitializer(this, requirementValidator) } },
@@ -84,6 +85,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new StoreProcessor());
+                mProcessors.Add(new PowerGridProviderProcessor());
                 mProcessors.Add(new PowerGridProcessor());
                 mProcessors.Add(new TrickleProcessor());
                 mProcessors.Add(new AttachmentProcessor());

@@ -177,5 +177,38 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(new[] { "a:b", "b:a", "c:" }, neighbours);
             Assert.Equal(new[] { "Wall joined a with b", "Wall joined b with a" }, actions.ToArray());
         }
+
+        // Whether the cell under the entity is powered on its commander's grid.
+        private static string Powered(Sim.Simulation sim, Entity<Sim> entity)
+        {
+            PowerGridComponent grid = sim.LocalCommander.GetComponent<PowerGridComponent>();
+            GridCellID cell = new GridCellID((int)entity.GetComponent<PositionComponent>().Position2.X, (int)entity.GetComponent<PositionComponent>().Position2.Y);
+            return grid != null && grid.PoweredCells.GetValue(cell) > 0 ? "powered" : "unpowered";
+        }
+
+        // A pylon of radius 3 powers the wall two cells away and not the one ten cells away; its
+        // power goes with it when it is despawned.
+        [Fact]
+        public void APowerGridProviderPowersTheBuildingsInItsRadius()
+        {
+            var seen = new List<string>();
+            Entity<Sim> pylon = Entity<Sim>.None, near = Entity<Sim>.None, far = Entity<Sim>.None;
+            SessionSteps.RunSteps(1,
+                sim =>
+                {
+                    GiveWallItsFootprint(sim);
+                    near = Spawn(sim, "Wall", 32, 30);
+                    far = Spawn(sim, "Wall", 40, 30);
+                    pylon = Spawn(sim, "Pylon", 30, 30);
+                },
+                sim =>
+                {
+                    seen.Add(Powered(sim, near) + " " + Powered(sim, far));
+                    sim.Post(TriggerEntityDespawnEvent.GetEvent(pylon));
+                },
+                sim => seen.Add(Powered(sim, near) + " " + Powered(sim, far)));
+
+            Assert.Equal(new[] { "powered unpowered", "unpowered unpowered" }, seen);
+        }
     }
 }
