@@ -2,24 +2,28 @@ using Carbon.Simulation.Data;
 using System;
 using System.Runtime.CompilerServices;
 using Carbon.Core;
+using Carbon.Core.Entities;
 using Carbon.Core.Events;
-using Carbon.Core.Processing;
+using Carbon.Core.Services;
 
 namespace Carbon.Simulation
 {
     /// <summary>
     /// Handles notifying the audio systems of any notification-able gameplay events and accompanying narration.
+    /// The notifications a player hears are the ones its commander's blueprint dispatches
+    /// (NotificationDispatcherAttributes): each trigger for the event whose requirement the
+    /// triggering entity meets tells a NotificationRequestEvent with the trigger's notification.
     /// </summary>
-    public sealed class NotificationProcessor : SimProcessorBase
+    public sealed class NotificationProcessor : SimProcessorBase, IUse<RequirementValidator<Sim>>
     {
         /// <summary>
-        /// Built in OnInitialize; every handler depends on it, so subscribing must happen after
+        /// Bound before OnInitialize; every handler depends on it, so subscribing must happen after
         /// this is set.
         /// </summary>
-        private SimRequirementValidator mRequirementValidator;
+        private RequirementValidator<Sim> mRequirementValidator;
 
         // cached event broadcaster
-        private IEventBroadcaster mEventBroadcaster;
+        private EntityProcess<Sim, SimCreationPayload> mEventBroadcaster;
 
         //-------------------------------------------------------------------------------------------------
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -33,25 +37,18 @@ namespace Carbon.Simulation
         {
             // subscribe to events right away because narration will come from triggers that are set up in 
             // the map start scripts, which are executed before prepare fight but after constructors
-            SimModule sim = entityProcess.GetNetwork<SimModule>(SimModule.sModuleName);
-
-            // The validator must exist before any subscription, because handlers can fire as soon
-            // as they are subscribed.
-            mRequirementValidator = new SimRequirementValidator(sim);
 
             // broadcaster cached for use below
-            mEventBroadcaster = entityProcess.Broadcaster;
+            mEventBroadcaster = entityProcess;
 
             // for all basic trigger events, subscribe to the appropriate event
-            mEventBroadcaster.Subscribe<ConstructionFinishedEvent>(ConstructionFinishedEventHandler);
+            mEventBroadcaster.AddHandler<ConstructionFinishedEvent>(ConstructionFinishedEventHandler);
 
-            // The full and emptied events share one path, which differs only in the trigger ID.
-            mEventBroadcaster.Subscribe<InventoryFullEvent>(InventoryFullEventHandler);
-            mEventBroadcaster.Subscribe<InventoryEmptiedEvent>(InventoryEmptiedEventHandler);
+            mEventBroadcaster.AddHandler<InventoryFullEvent>(InventoryFullEventHandler);
 
             // Subscribed with the Sim type argument; OnShutdown must unsubscribe using the same
             // closed generic type.
-            mEventBroadcaster.Subscribe<TechModifiedEvent<Sim>>(TechModifiedEventHandler);
+            mEventBroadcaster.AddHandler<TechModifiedEvent<Sim>>(TechModifiedEventHandler);
         }
 
         //-------------------------------------------------------------------------------------------------
@@ -59,12 +56,11 @@ namespace Carbon.Simulation
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             // unsubscribe from events so memory can get cleaned up correctly
-            mEventBroadcaster.Unsubscribe<ConstructionFinishedEvent>(ConstructionFinishedEventHandler);
+            mEventBroadcaster.RemoveHandler<ConstructionFinishedEvent>(ConstructionFinishedEventHandler);
             // The set of unsubscriptions must mirror OnInitialize exactly; a missed one keeps this
             // processor reachable through the broadcaster.
-            mEventBroadcaster.Unsubscribe<InventoryFullEvent>(InventoryFullEventHandler);
-            mEventBroadcaster.Unsubscribe<InventoryEmptiedEvent>(InventoryEmptiedEventHandler);
-            mEventBroadcaster.Unsubscribe<TechModifiedEvent<Sim>>(TechModifiedEventHandler);
+            mEventBroadcaster.RemoveHandler<InventoryFullEvent>(InventoryFullEventHandler);
+            mEventBroadcaster.RemoveHandler<TechModifiedEvent<Sim>>(TechModifiedEventHandler);
         }
 
         //-------------------------------------------------------------------------------------------------
@@ -72,27 +68,58 @@ namespace Carbon.Simulation
         private bool ValidateNotification(Core.Entities.Entity<Sim> triggeringEntity, RequirementBase requirement)
         {
             // The failure reason is thrown away; only pass or fail decides whether the
-            // notification plays.
-            string failureReason;
-            return mRequirementValidator.Validate(triggeringEntity, requirement, out failureReason);
+            // notification plays. A trigger without a requirement always plays.
+            if (requirement == null || mRequirementValidator == null)
+            {
+                return true;
+            }
+            return RequirementHelper<Sim>.CheckRequirements(mRequirementValidator, new RequirementContext<Sim>(triggeringEntity), requirement);
+        }
+
+        /// <summary>
+        /// The dispatcher on the blueprint of the entity's commander (the entity itself when it is
+        /// a commander); null when there is none.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static NotificationDispatcherAttributes GetDispatcher(Core.Entities.Entity<Sim> triggeringEntity)
+        {
+            Entity<Sim> commander = triggeringEntity.Has<Commander<Sim>>()
+                ? triggeringEntity
+                : CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(triggeringEntity);
+            if (!commander.IsValid || !commander.TryGetComponent(out EntityInitializationComponent<Sim> initialization) || initialization.Blueprint == null)
+            {
+                return null;
+            }
+            return initialization.Blueprint.FindElement<NotificationDispatcherAttributes>();
+        }
+
+        //-------------------------------------------------------------------------------------------------
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void PostNotification(Core.Entities.Entity<Sim> triggeringEntity, NotificationID notificationID)
+        {
+            if (notificationID != null)
+            {
+                mEventBroadcaster.Post(NotificationRequestEvent.GetEvent(triggeringEntity, notificationID));
+            }
         }
 
         //-------------------------------------------------------------------------------------------------
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CreateBasicNotificationEvent(Core.Entities.Entity<Sim> triggeringEntity, BasicTriggerEventID basicTriggerEventID)
         {
-            // The event is disposed once Broadcast returns, so it goes back to the pool; a
-            // listener that keeps it needs to Clone it.
-            using (NotificationRequestEvent notificationRequestEvent =
-                NotificationRequestEvent.GetEvent(
-                    triggeringEntity,
-                    new BasicTriggerEventNotification(
-                        basicTriggerEventID,
-                        (ev) => ValidateNotification(ev.TriggeringEntity, ev.Notification.Requirement))))
+            var triggers = GetDispatcher(triggeringEntity)?.BasicNotifications;
+            if (triggers == null)
             {
-                // Validation is deferred: the lambda runs only when a listener calls it, and it
-                // reads the entity from the event.
-                mEventBroadcaster.Broadcast(notificationRequestEvent);
+                return;
+            }
+
+            foreach (BasicNotificationEventTrigger trigger in triggers.Items)
+            {
+                if (!trigger.EventID.Equals(basicTriggerEventID) || !ValidateNotification(triggeringEntity, trigger.Requirement?.Resolved))
+                {
+                    continue;
+                }
+                PostNotification(triggeringEntity, trigger.ID?.Resolved);
             }
         }
 
@@ -103,17 +130,27 @@ namespace Carbon.Simulation
             InventoryTriggerEventID inventoryTriggerEventID,
             InventoryAttributes inventoryAttributes)
         {
-            // Same pooling rule as for the basic notification: the event is only valid for the
-            // duration of Broadcast.
-            using (NotificationRequestEvent notificationRequestEvent =
-                NotificationRequestEvent.GetEvent(
-                    triggeringEntity,
-                    new InventoryTriggerEventNotification(
-                        inventoryTriggerEventID,
-                        inventoryAttributes,
-                        (ev) => ValidateNotification(ev.TriggeringEntity, ev.Notification.Requirement))))
+            var triggers = GetDispatcher(triggeringEntity)?.InventoryNotifications;
+            if (triggers == null)
             {
-                mEventBroadcaster.Broadcast(notificationRequestEvent);
+                return;
+            }
+
+            // Each payload names the inventory it is for, so one trigger can play a different
+            // notification per inventory.
+            foreach (InventoryNotificationEventTrigger trigger in triggers.Items)
+            {
+                if (!trigger.EventID.Equals(inventoryTriggerEventID) || !ValidateNotification(triggeringEntity, trigger.Requirement?.Resolved))
+                {
+                    continue;
+                }
+                foreach (InventoryNotificationPayload payload in trigger.InventoryNotifications)
+                {
+                    if (payload.Inventory?.Resolved == inventoryAttributes)
+                    {
+                        PostNotification(triggeringEntity, payload.ID?.Resolved);
+                    }
+                }
             }
         }
 
@@ -124,16 +161,26 @@ namespace Carbon.Simulation
             TechTriggerEventID techTriggerNotificationEventID, 
             TechAttributes techAttributes)
         {
-            // Tech notifications carry their attributes so that listeners can tell what changed.
-            using (NotificationRequestEvent notificationRequestEvent =
-                NotificationRequestEvent.GetEvent(
-                    triggeringEntity,
-                    new TechTriggerEventNotification(
-                        techTriggerNotificationEventID,
-                        techAttributes,
-                        (ev) => ValidateNotification(ev.TriggeringEntity, ev.Notification.Requirement))))
+            var triggers = GetDispatcher(triggeringEntity)?.TechNotifications;
+            if (triggers == null)
             {
-                mEventBroadcaster.Broadcast(notificationRequestEvent);
+                return;
+            }
+
+            // Tech notifications name the tech they are for, so listeners can tell what changed.
+            foreach (TechNotificationEventTrigger trigger in triggers.Items)
+            {
+                if (!trigger.EventID.Equals(techTriggerNotificationEventID) || !ValidateNotification(triggeringEntity, trigger.Requirement?.Resolved))
+                {
+                    continue;
+                }
+                foreach (TechNotificationPayload payload in trigger.TechNotifications)
+                {
+                    if (payload.Tech?.Resolved == techAttributes)
+                    {
+                        PostNotification(triggeringEntity, payload.ID?.Resolved);
+                    }
+                }
             }
         }
 
@@ -143,61 +190,39 @@ namespace Carbon.Simulation
         {
             // The entity that finished construction becomes the entity that triggers the
             // notification.
-            CreateBasicNotificationEvent(ev.Entity, BasicTriggerEventID.ConstructionFinished);
+            CreateBasicNotificationEvent(ev.ConstructedEntity, BasicTriggerEventID.OnEntityFinishedConstruction);
         }
 
         //-------------------------------------------------------------------------------------------------
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InventoryFullEventHandler(InventoryFullEvent ev)
         {
-            InventoryAttributes inventoryAttributes;
-            // Assumes the entity's runtime definition is an inventory-attached one; the item type
-            // is read from there.
-            inventoryAttributes.ItemDefinition =
-                ev.Entity.RuntimeDefinition.GetTypeSafeDefinition<InventoryAttachedRuntimeDefinition>().ItemDefinition;
-
             CreateInventoryNotificationEvent(
-                ev.Entity,
-                InventoryTriggerEventID.InventoryFilled,
-                inventoryAttributes);
-        }
-
-        //-------------------------------------------------------------------------------------------------
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void InventoryEmptiedEventHandler(InventoryEmptiedEvent ev)
-        {
-            InventoryAttributes inventoryAttributes;
-            inventoryAttributes.ItemDefinition =
-                ev.Entity.RuntimeDefinition.GetTypeSafeDefinition<InventoryAttachedRuntimeDefinition>().ItemDefinition;
-            
-            CreateInventoryNotificationEvent(
-                ev.Entity,
-                InventoryTriggerEventID.InventoryEmptied,
-                inventoryAttributes);
+                ev.InventoryOwner,
+                InventoryTriggerEventID.OnInventoryFull,
+                ev.InventoryID);
         }
 
         //-------------------------------------------------------------------------------------------------
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void TechModifiedEventHandler(TechModifiedEvent<Sim> ev)
         {
-            // Either side may have no target, for example when one is first set or is cleared;
-            // TryGetValue leaves the value null in that case.
-            Tech.TargetInfo previousTargetInfo = null;
-            ev.OldTargetInfo.TryGetValue(out previousTargetInfo);
-            Tech.TargetInfo newTargetInfo = null;
-            ev.NewTargetInfo.TryGetValue(out newTargetInfo);
-
-            TechAttributes techAttributes;
-            techAttributes.TechIndex = ev.TechTreeID.mIndex;
-            // Null stands for "no target" on this side, so listeners must handle null on both
-            // PreviousTargetItem and NewTargetItem.
-            techAttributes.PreviousTargetItem = previousTargetInfo != null ? previousTargetInfo.mTargetItemDefinition : null;
-            techAttributes.NewTargetItem = newTargetInfo != null ? newTargetInfo.mTargetItemDefinition : null;
-
-            CreateTechNotificationEvent(
-                ev.Entity,
-                TechTriggerEventID.TechChanged,
-                techAttributes);
+            // Only added and removed tech has a notification.
+            switch (ev.TechModifyOperation)
+            {
+                case ModificationOperation.Add:
+                    CreateTechNotificationEvent(ev.TechOwner, TechTriggerEventID.OnTechAdded, ev.TechAttributes);
+                    break;
+                case ModificationOperation.Remove:
+                    CreateTechNotificationEvent(ev.TechOwner, TechTriggerEventID.OnTechRemoved, ev.TechAttributes);
+                    break;
+            }
         }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Bind(RequirementValidator<Sim> service) => mRequirementValidator = service;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Unbind(RequirementValidator<Sim> service) => mRequirementValidator = null;
     }
 }

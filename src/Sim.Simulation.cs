@@ -80,6 +80,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new BehaviourTreeProcessor());
                 mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new NISProcessor());
+                mProcessors.Add(new NotificationProcessor());
                 mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());

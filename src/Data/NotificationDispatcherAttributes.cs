@@ -72,36 +72,37 @@ namespace Carbon.Simulation.Data
         { }
 
         /// <summary>
-        /// Runs on load so that a bad expression shows up now instead of when its event fires.
+        /// Runs on load so that a bad trigger shows up now instead of when its event fires.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IPostProcessed.OnLoad(IAttributeDatabase attributeDB)
         {
             // Each collection is optional; a null one is skipped.
-            if (m_BasicTriggers != null)
+            if (m_BasicTriggers != null && !m_BasicTriggers.IsValidCollection())
             {
-                foreach (BasicNotificationEventTrigger trigger in m_BasicTriggers.Items)
-                {
-                    trigger.Expression.ValidateSemantics();
-                }
+                throw new MalformedAttributeException(AssetPath, nameof(NotificationDispatcherAttributes), "Basic notifications are invalid.");
             }
             
-            if (m_TechTriggers != null)
+            if (m_TechTriggers != null && !m_TechTriggers.IsValidCollection())
             {
-                foreach (TechNotificationEventTrigger trigger in m_TechTriggers.Items)
-                {
-                    trigger.Expression.ValidateSemantics();
-                }
+                throw new MalformedAttributeException(AssetPath, nameof(NotificationDispatcherAttributes), "Tech notifications are invalid.");
             }
 
             if (m_InventoryTriggers != null)
             {
+                if (!m_InventoryTriggers.IsValidCollection())
+                {
+                    throw new MalformedAttributeException(AssetPath, nameof(NotificationDispatcherAttributes), "Inventory notifications are invalid.");
+                }
+
                 foreach (InventoryNotificationEventTrigger trigger in m_InventoryTriggers.Items)
                 {
-                    trigger.Expression.ValidateSemantics();
-                    // Inventory triggers also carry a payload, so it is checked along with the
-                    // expression.
-                    trigger.Payload.ValidateSemantics();
+                    // Inventory triggers also carry payloads, so they are checked along with the
+                    // trigger.
+                    if (trigger.InventoryNotifications == null)
+                    {
+                        throw new MalformedAttributeException(AssetPath, nameof(NotificationDispatcherAttributes), "An inventory notification has no payloads.");
+                    }
                 }
             }
         }

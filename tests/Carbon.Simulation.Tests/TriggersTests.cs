@@ -210,5 +210,34 @@ namespace Carbon.Simulation.Tests
 
             Assert.Equal(new[] { "powered unpowered", "unpowered unpowered" }, seen);
         }
+
+        // A wall of the player finishes its construction: the commander's dispatcher tells the
+        // presentation its construction notification for that wall; an entity of no commander
+        // has no dispatcher and tells nothing.
+        [Fact]
+        public void ANotificationDispatcherTellsItsEventWhenItsTriggerFires()
+        {
+            var told = new ConcurrentQueue<string>();
+            Entity<Sim> wall = Entity<Sim>.None;
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                SessionSteps.Run(host, sim =>
+                {
+                    sim.AddHandler<NotificationRequestEvent>(e => told.Enqueue(e.Notification.Name + (e.TriggeringEntity == wall ? " for the wall" : " for another")));
+                    GiveWallItsFootprint(sim);
+                    wall = Spawn(sim, "Wall", 10, 10);
+                    sim.Post(ConstructionFinishedEvent.GetEvent(wall));
+                    sim.Post(ConstructionFinishedEvent.GetEvent(sim.MakeEntity("ownerless")));
+                }, untilNextFrame: true);
+                Assert.True(host.WaitUntil(() => host.EventsSeen.Contains(nameof(NotificationRequestEvent)), SessionSteps.Timeout));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+
+            Assert.Equal(new[] { "Construction complete for the wall" }, told.ToArray());
+        }
     }
 }
