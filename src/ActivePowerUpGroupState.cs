@@ -30,8 +30,8 @@ namespace Carbon.Simulation
         private static readonly Collection<int> sPowerUpsScratchlist = new Collection<int>(kPowerUpWeightsCapacity);
         private static readonly Collection<int> sPowerUpWeights = new Collection<int>(kPowerUpWeightsCapacity);
         /// <summary>
-        /// Holds one entry per rarity index per BPS100 of weight above the popup threshold, so its
-        /// length sets the draw odds.
+        /// Holds one entry per rarity index per unit of its weight, so its length sets the draw
+        /// odds.
         /// </summary>
         private static readonly Collection<int> sRarityDrawBag = new Collection<int>(kExpectedMaxWeight);
 
@@ -61,6 +61,11 @@ namespace Carbon.Simulation
                 PowerUpInstance instance = payload.PowerUpGroup.InstanceCollection[i];
                 instance.ResetVersion();
             }
+
+            // The transitions belong to one activation, so each activation starts with none sent.
+            mCountdownTransitionSent = false;
+            mClosedTransitionSent = false;
+            mOpenTransitionSent = false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -69,22 +74,24 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// Once time in state is past the countdown range maximum, all work is skipped and the full
-        /// delta is returned with no transition.
+        /// Once the countdown is over the group's locations spawn their power-ups; once the
+        /// maximum activation time has passed as well, the group closes.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override PowerUpGroupStateTickResult OnTickState(Real deltaTime, PowerUpGroupStatePayload payload)
         {
             PowerUpGroup group = payload.PowerUpGroup;
-            PowerUpManagerAttributes attrs = payload.PowerUpManagerComponent.Attributes;
+            PowerUpManagerComponent manager = payload.PowerUpManagerComponent;
+            PowerUpManagerAttributes attrs = manager.Attributes;
 
             Real remainingDeltaTime = deltaTime;
             bool shouldTransition = false;
 
             bool doClampTimeSpentInState = false;
+            Real activeTime = manager.CountdownTime + manager.MaximumActivationTime;
 
             // Clamp?
-            if (Real.OpGreaterThan(group.TimeSpendInState, attrs.ActiveCountdownTimeRange.Max))
+            if (mClosedTransitionSent)
             {
                 doClampTimeSpentInState = true;
             }
@@ -94,85 +101,57 @@ namespace Carbon.Simulation
                 // Transition to Countdown?
                 if (!mCountdownTransitionSent && IsInCountdown(group))
                 {
-                    // The countdown spawn runs at most once, because the flag is set before any
-                    // spawning and is never cleared in this class.
-                    if (Real.OpGreaterThan(group.TimeSpendInState, attrs.ActiveCountdownTimeAccessor.Value))
+                    // The countdown spawn runs at most once per activation, because the flag is
+                    // set before any spawning.
+                    if (Real.OpGreaterThanOrEqual(group.TimeSpendInState, manager.CountdownTime))
                     {
                         mCountdownTransitionSent = true;
-                        // Spawning happens only when every mandatory instance is already tracked
-                        // and has been picked up or skipped.
-                        if (AllMandatoryInstancesVisited(group))
+                        // Weights are rebuilt from game time before the bag is filled, because
+                        // the bag is derived from the current weights.
+                        UpdateWeightsWithTimes(attrs, sPowerUpWeights, manager.GameTime);
+                        PopulateRarityDrawBag(attrs, sPowerUpWeights, sRarityDrawBag);
+                        bool foundMandatoryPowerUps = false;
+                        int activations = 0;
+
+                        // The locations are taken in order from a drawn one, so each gets its turn.
+                        int count = group.InstanceCollection.Count;
+                        int first = payload.Random.Next(count);
+                        for (int j = 0; j < count && activations < manager.SimultaneousActivationCount; j++)
                         {
-                            // Weights are rebuilt from game time before the bag is filled, because
-                            // the bag is derived from the current weights.
-                            UpdateWeightsWithTimes(attrs, sPowerUpWeights, payload.PowerUpManagerComponent.Entity.GameTime);
-                            PopulateRarityDrawBag(attrs, sPowerUpWeights, sRarityDrawBag);
-                            bool foundMandatoryPowerUps = false;
+                            PowerUpInstance instance = group.InstanceCollection[(first + j) % count];
 
-                            bool canSpawn;
-                            for(int i=0; i< group.InstanceCollection.Count; i++)
+                            // Is this mandatory? One location that may spawn it gets the
+                            // mandatory power-up, the others draw theirs.
+                            PowerUpActionAttributes currentAction;
+                            if (!foundMandatoryPowerUps && manager.MandatoryPowerUp != null && instance.CanSpawnMandatory)
                             {
-                                PowerUpInstance instance = group.InstanceCollection[i];
-                                canSpawn = false;
-
-                                // Is this mandatory?
-                                int rarity = 0;
-                                PowerUpActionAttributes currentAction = instance.Version.CurrentPowerUpAction;
-                                if (currentAction.IsMandatory)
-                                {
-                                    // Don't spawn it if it has been collected, UNLESS it can be reused
-                                    bool hasBeenPickedUp = instance.Version.PickedUpCount > 0;
-                                    // A mandatory action that was picked up respawns only if the
-                                    // group allows reuse or the instance's mandatory flag is
-                                    // already cleared.
-                                    canSpawn = !hasBeenPickedUp || group.ReuseAfterPickup || !instance.CanSpawnMandatory;
-                                    if(canSpawn)
-                                    {
-                                        // Clearing the flag marks that this instance's mandatory
-                                        // spawn has been used.
-                                        instance.CanSpawnMandatory = false;
-                                        foundMandatoryPowerUps = true;
-                                    }
-                                }
-                                else if(sPowerUpWeights.Count > 0)
-                                {
-                                    // Draws a value below BPS100 and compares it with the spawn
-                                    // chance on the same scale, so a chance of at least BPS100
-                                    // always spawns.
-                                    canSpawn = payload.Random.NextLessThanInt32(LGA.Value_BaseAttributes.BPS100) <= currentAction.SpawnChancePerc.Value;
-                                }
-
-                                if(canSpawn)
-                                {
-                                    // Tells the manager a spawn is coming before the entity is
-                                    // built.
-                                    payload.PowerUpManagerComponent.WillSpawnEntity();
-                                    Real spawnTime = attrs.SpawnTimeRange.GetValueInRange(payload.Random.Next());
-                                    Entity<Sim> entity = payload.EntityProcess.BuildEntityFromAttributesAsChildOfEntity(payload.PowerUpManagerComponent.Entity, currentAction.PowerUpAttributes, new SimCreationPayload { SpawnTime = spawnTime });
-                                    // Apply item to entity
-                                    payload.RequirementValidator.AssignTo(entity);
-                                    // Validator state is reset after each assignment so the next
-                                    // spawned entity starts clean.
-                                    payload.RequirementValidator.ResetStates();
-
-                                    // Reset version
-                                    instance.Version.CurrentPowerUpAction = currentAction;
-                                    instance.Version.CurrentPowerUpAttributes = currentAction.PowerUpAttributes;
-                                    instance.Version.PickedUpCount = 0;
-
-                                    PowerUpInstance.SetupSpawnedPowerUp(entity, instance, payload.PowerUpManagerComponent);
-
-                                    // Start plotting the "next" new power up immediately.
-                                    instance.Version.NextPowerUpActionAttributes = PowerUpManagerComponent.GetPowerUpAction(sRarityDrawBag, attrs, payload.Random);
-                                }
+                                currentAction = manager.MandatoryPowerUp;
+                                foundMandatoryPowerUps = true;
+                            }
+                            else
+                            {
+                                currentAction = PowerUpManagerComponent.GetPowerUpAction(sRarityDrawBag, attrs, payload.Random);
                             }
 
-                            if(foundMandatoryPowerUps)
+                            if (currentAction == null)
                             {
-                                // The tracker is cleared only when a mandatory spawn occurred, so
-                                // the mandatory cycle can start again.
-                                group.MandatoryTracker.Clear();
+                                continue;
                             }
+
+                            // Tells the manager a spawn is coming before the entity is built.
+                            payload.PowerUpManagerComponent.WillSpawnEntity();
+                            Entity<Sim> entity = PowerUpHelper.BuildPowerUpEntity(payload.EntityProcess, currentAction, instance.Position, instance.Orientation, instance.Commander);
+                            if (!entity.IsValid)
+                            {
+                                continue;
+                            }
+
+                            // Reset version
+                            instance.Version.ActionAttributes = currentAction;
+                            instance.Version.PickedUpCount = 0;
+
+                            PowerUpInstance.SetupSpawnedPowerUp(entity, instance, payload.PowerUpManagerComponent);
+                            ++activations;
                         }
                     }
                 }
@@ -180,13 +159,13 @@ namespace Carbon.Simulation
                 // Transition to closed?
                 if (!mClosedTransitionSent && IsInClosedState(group))
                 {
-                    // The overshoot past the active maximum is returned so the caller can spend it
+                    // The overshoot past the active time is returned so the caller can spend it
                     // in the closed state within the same frame.
-                    if (Real.OpGreaterThanOrEqual(group.TimeSpendInState, attrs.ActiveTimeRange.Max))
+                    if (Real.OpGreaterThanOrEqual(group.TimeSpendInState, activeTime))
                     {
                         mClosedTransitionSent = true;
                         shouldTransition = true;
-                        remainingDeltaTime = group.TimeSpendInState - attrs.ActiveTimeRange.Max;
+                        remainingDeltaTime = group.TimeSpendInState - activeTime;
                         // The state change happens here, and the result also names the closed
                         // state as the next state.
                         ChangeState(group, ClosedPowerUpGroupState.Instance, payload);
@@ -220,88 +199,58 @@ namespace Carbon.Simulation
             return group.CurrentState is ActivePowerUpGroupState;
         }
 
+        /// <summary>
+        /// One weight per rarity: each properties entry adds its weight, or the weight of the
+        /// last of its time tuples that the game time has reached.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void UpdateWeightsWithTimes(PowerUpManagerAttributes attrs, Collection<int> weights, Real totalGameTime)
         {
-            // Calculate the total bag weights
+            weights.Clear();
             for (int j = 0; j < PowerUpManagerComponent.kNumRarities; ++j)
             {
-                Range<int> rarityAttr = attrs.RarityChance[j];
-                switch (attrs.RarityCurve[j])
+                weights.Add(0);
+            }
+
+            if (attrs.PropertiesCollection == null)
+            {
+                return;
+            }
+
+            // Calculate the total bag weights
+            foreach (PowerUpCollectionProperties properties in attrs.PropertiesCollection)
+            {
+                int weight = properties.Weight;
+                if (properties.TimeWeightTuples != null)
                 {
-                    case PowerUpManagerAttributes.PowerUpRarityCurveType.Linear:
-                        // A zero NumSecondsToMaxChances makes this division undefined.
-                        weights[j] = (int)Interpolate.Linear(rarityAttr.Begin, rarityAttr.End, Min(attrs.NumSecondsToMaxChances.Value, totalGameTime) / attrs.NumSecondsToMaxChances.Value);
-                        break;
-                    case PowerUpManagerAttributes.PowerUpRarityCurveType.Logarithmic:
-                        weights[j] = (int)Interpolate.Logarithmic(rarityAttr.Begin, rarityAttr.End, Min(attrs.NumSecondsToMaxChances.Value, totalGameTime) / attrs.NumSecondsToMaxChances.Value);
-                        break;
-                    case PowerUpManagerAttributes.PowerUpRarityCurveType.None:
-                        weights[j] = rarityAttr.Begin;
-                        break;
-                    default:
-                        throw new ArgumentOutOfRangeException();
+                    foreach (var timeWeight in properties.TimeWeightTuples)
+                    {
+                        if (Real.OpGreaterThanOrEqual(totalGameTime, timeWeight.Key))
+                        {
+                            weight = timeWeight.Value;
+                        }
+                    }
                 }
+                weights[(int)properties.Rarity] += weight;
             }
         }
 
+        /// <summary>
+        /// Holds one entry per rarity index per unit of its weight, so its length sets the draw
+        /// odds.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void PopulateRarityDrawBag(PowerUpManagerAttributes powerUpManagerAttributes, Collection<int> weights, Collection<int> rarityDrawBag)
         {
-            int w = powerUpManagerAttributes.WeightToStartShowingPopups;
             rarityDrawBag.Clear();
             for (int i = 0; i < weights.Count; ++i)
             {
-                if (weights[i] >= w)
+                int reps = weights[i];
+                for (int j = 0; j < reps; ++j)
                 {
-                    int reps = (weights[i] - w) / LGA.Value_BaseAttributes.BPS100;
-                    for (int j = 0; j < reps; ++j)
-                    {
-                        rarityDrawBag.Add(i);
-                    }
+                    rarityDrawBag.Add(i);
                 }
             }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static bool AllMandatoryInstancesVisited(PowerUpGroup group)
-        {
-            bool allVisited = true;
-            Collection<PowerUpInstance> instances = group.InstanceCollection;
-            for (int i = 0; i < group.InstanceCollection.Count; ++i)
-            {
-                PowerUpInstance instance = instances[i];
-
-                // Is instance mandatory?
-                PowerUpActionAttributes currentAction = instance.Version.CurrentPowerUpAction;
-                if (currentAction.IsMandatory)
-                {
-                    // Adding to the tracker returns kInvalidIndex when the instance is already
-                    // present, and that result marks the group as not fully visited.
-                    int tracked = group.MandatoryTracker.Add(instance);
-                    if (tracked == SELRENEXHashSet<PowerUpInstance>.kInvalidIndex)
-                    {
-                        allVisited = false;
-                    }
-
-                    // Don't spawn it if it has been collected, UNLESS it can be reused
-                    bool hasBeenPickedUp = instance.Version.PickedUpCount > 0;
-                    // This adds the instance a second time, so the check depends on the first Add
-                    // above having already inserted it.
-                    if(!group.ReuseAfterPickup
-                        && !instance.CanSpawnMandatory
-                        && group.MandatoryTracker.Add(instance) == SELRENEXHashSet<PowerUpInstance>.kInvalidIndex)
-                    {
-                        continue;
-                    }
-
-                    if (!hasBeenPickedUp)
-                    {
-                        allVisited = false;
-                    }
-                }
-            }
-            return allVisited;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -311,10 +260,10 @@ namespace Carbon.Simulation
             for (int i = 0; i < instances.Count; ++i)
             {
                 PowerUpInstance instance = instances[i];
-                Console.WriteLine($"Released power up with action {instance.Version.CurrentPowerUpAction?.ResourcePath ?? "[NULL]"}");
-                if (!ReferenceEquals(instance.Version.CurrentPowerUpAction, null))
+                System.Console.WriteLine($"Released power up with action {instance.Version.ActionAttributes?.Name ?? "[NULL]"}");
+                if (!ReferenceEquals(instance.Version.ActionAttributes, null))
                 {
-                    Assert.SoftAssert(ReferenceEquals(instance.Version.CurrentPowerUpAction, null), $"Released power up {instance.Version.CurrentPowerUpAction.ResourcePath}");
+                    Assert.SoftAssert(ReferenceEquals(instance.Version.ActionAttributes, null), $"Released power up {instance.Version.ActionAttributes.Name}");
                 }
             }
         }

@@ -33,6 +33,15 @@ namespace Carbon.Simulation
             PowerUpGroup = powerUpGroup;
             PowerUpPools = powerUpStatePools;
         }
+
+        /// <summary>
+        /// The payload for one of the group's instances.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public PowerUpInstanceStatePayload GetInstancePayload(PowerUpInstance instance)
+        {
+            return new PowerUpInstanceStatePayload(PowerUpManagerComponent, EntityProcess, RequirementValidator, PowerUpGlobalAttributes, Random, PowerUpGroup, instance, PowerUpPools);
+        }
     }
 
     /// <summary>

@@ -30,7 +30,7 @@ namespace Carbon.Simulation
         private bool mIsResetReady;
 
         /// <summary>
-        /// Set when the stored entity is destroyed. Only Release clears it.
+        /// Set when the stored entity is despawned. Only Release clears it.
         /// </summary>
         public bool Landed
         {
@@ -43,8 +43,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Release()
         {
-            Entity<Sim> entity = mEntity;
-            EntityLifetimeStageEvent<Sim>.Action.RemoveListener(entity, EntityLifetimeStageEventHandler);
+            mEntity = Entity<Sim>.None;
             mIsResetReady = false;
             Landed = false;
         }
@@ -55,39 +54,36 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnEnter(PowerUpInstanceStatePayload payload)
         {
-            Entity<Sim> entity = payload.Instance.Version.CurrentPowerUpAttributes;
+            Entity<Sim> entity = payload.Instance.Version.PowerUpEntity;
 
-            // Probes are detached again when entering, matching what the open state does on exit.
-            for (int i = 0; i < Data.PowerUpManagerAttributes.kProbeIdx.Length; ++i)
+            // The power-up leaves the map once it is closed, whether it was picked up or its time
+            // ran out.
+            if (entity.IsValid)
             {
-                if (!ReferenceEquals(payload.PowerUpManagerComponent.mProbes[Data.PowerUpManagerAttributes.kProbeIdx[i]], null))
-                {
-                    payload.PowerUpManagerComponent.mProbes[Data.PowerUpManagerAttributes.kProbeIdx[i]].Entity.GetComponent<ProbeComponent>().Detach();
-                }
+                payload.EntityProcess.Post(TriggerEntityDespawnEvent.GetEvent(entity));
+                Landed = true;
             }
 
-            // Get reset flag
-            PowerUpActionAttributes action = payload.Instance.Version.CurrentPowerUpAction;
-            mIsResetReady = action.ShouldReset;
+            // Get reset flag: this version's power-up actions always wait out the closing.
+            mIsResetReady = false;
 
-            payload.PowerUpManagerComponent.OnPowerUpClosed(entity, payload.Instance.Version);
+            payload.PowerUpManagerComponent.OnPowerUpClosed(entity, payload.Instance);
 
-            EntityLifetimeStageEvent<Sim>.Action.AddListener(entity, EntityLifetimeStageEventHandler);
             mEntity = entity;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnExit(PowerUpInstanceStatePayload payload)
         {
-            Entity<Sim> entity = payload.Instance.Version.CurrentPowerUpAttributes;
-            EntityLifetimeStageEvent<Sim>.Action.RemoveListener(entity, EntityLifetimeStageEventHandler);
             mIsResetReady = false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override PowerUpInstanceStateTickResult OnTickState(Real deltaTime, PowerUpInstanceStatePayload payload)
         {
-            PowerUpManagerAttributes attrs = payload.PowerUpManagerComponent.Attributes;
+            // This version's manager attributes give no closing time, so the closing is over at
+            // once.
+            Real closingTime = Real.Zero;
 
             Real remainingDeltaTime = deltaTime;
             bool shouldTransition = false;
@@ -100,11 +96,11 @@ namespace Carbon.Simulation
             }
             else
             {
-                if (Real.OpGreaterThanOrEqual(payload.Instance.Version.TimeSpendInState, attrs.ClosingTimeRange.Max))
+                if (Real.OpGreaterThanOrEqual(payload.Instance.Version.TimeSpentInState, closingTime))
                 {
                     shouldTransition = true;
                     // The overshoot past the closing maximum is carried forward.
-                    remainingDeltaTime = payload.Instance.Version.TimeSpendInState - attrs.ClosingTimeRange.Max;
+                    remainingDeltaTime = payload.Instance.Version.TimeSpentInState - closingTime;
                 }
                 else if (!mIsResetReady)
                 {
@@ -119,14 +115,6 @@ namespace Carbon.Simulation
 
         #endregion
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
-        {
-            if (ev.Entity == mEntity && ev.Type == EntityLifetimeStageEvent<Sim>.EventType.Destroyed)
-            {
-                Landed = true;
-            }
-        }
         #region IChecksumable
         [MethodImpl(MethodImplOptions.NoInlining)]
         public sealed override int GetChecksum()

@@ -41,12 +41,14 @@ namespace Carbon.Simulation
             BasePowerUpGroupState nextState = null;
 
 
-            if (Q64.Real.OpGreaterThanOrEqual(group.TimeSpendInState, attrs.IdleTimeRange.Max))
+            // The idle phase lasts the time until the countdown, as the manager has it now.
+            Q64.Real idleTime = payload.PowerUpManagerComponent.TimeUntilCountdown;
+            if (Q64.Real.OpGreaterThanOrEqual(group.TimeSpendInState, idleTime))
             {
                 nextState = ActivePowerUpGroupState.Instance;
-                // The overshoot past the idle maximum is carried into the active state. For
-                // example, an idle maximum of 5 and 5.3 spent gives 0.3 remaining.
-                remainingDeltaTime = group.TimeSpendInState - attrs.IdleTimeRange.Max;
+                // The overshoot past the idle time is carried into the active state. For
+                // example, an idle time of 5 and 5.3 spent gives 0.3 remaining.
+                remainingDeltaTime = group.TimeSpendInState - idleTime;
                 BasePowerUpGroupState.ChangeState(payload.PowerUpGroup, ActivePowerUpGroupState.Instance, payload);
             }
 

@@ -5,7 +5,6 @@ using Carbon.Core.Pooling;
 using Carbon.Core.Utils;
 using Carbon.Simulation.Buff.Components;
 using Carbon.Simulation.Data;
-using Carbon.Simulation.TriggerVolume;
 using System;
 using System.Runtime.CompilerServices;
 
@@ -19,15 +18,14 @@ namespace Carbon.Simulation
         /// here.
         /// </summary>
         private Entity<Sim> mEntity;
-        private Entity<Sim> mTriggeringEntity = null;
+        private Entity<Sim> mTriggeringEntity = Entity<Sim>.None;
 
         #region IReleasable
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Release()
         {
-            // Removes the listener from the last stored entity only.
-            EntityLifetimeStageEvent<Sim>.Action.RemoveListener(mEntity, EntityLifetimeStageEventHandler);
-            mTriggeringEntity = null;
+            mEntity = Entity<Sim>.None;
+            mTriggeringEntity = Entity<Sim>.None;
         }
         #endregion
 
@@ -37,31 +35,26 @@ namespace Carbon.Simulation
         public override void OnEnter(PowerUpInstanceStatePayload payload)
         {
             // Create trigger volume with attributes
-            Entity<Sim> entity = payload.Instance.Version.CurrentPowerUpAttributes;
+            Entity<Sim> entity = payload.Instance.Version.PowerUpEntity;
 
-            // Probes are attached before the manager is told the power-up is open.
+            // The collection trigger is added before the manager is told the power-up is open.
             CreateTriggerVolumes(payload, entity);
 
-            payload.PowerUpManagerComponent.OnPowerUpOpened(entity, payload.Instance.Version);
+            payload.PowerUpManagerComponent.OnPowerUpOpened(entity, payload.Instance);
 
-            EntityLifetimeStageEvent<Sim>.Action.AddListener(entity, EntityLifetimeStageEventHandler);
             mEntity = entity;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnExit(PowerUpInstanceStatePayload payload)
         {
-            Entity<Sim> entity = payload.Instance.Version.CurrentPowerUpAttributes;
-            // The listener is removed before the probes are detached and the manager is notified
-            // of closing.
-            EntityLifetimeStageEvent<Sim>.Action.RemoveListener(entity, EntityLifetimeStageEventHandler);
-
+            Entity<Sim> entity = payload.Instance.Version.PowerUpEntity;
 
             // Make sure to remove trigger volume
             RemoveTriggerVolumes(payload, entity);
-            payload.PowerUpManagerComponent.OnPowerUpClosed(entity, payload.Instance.Version);
+            payload.PowerUpManagerComponent.OnPowerUpClosed(entity, payload.Instance);
 
-            mTriggeringEntity = null;
+            mTriggeringEntity = Entity<Sim>.None;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -76,62 +69,80 @@ namespace Carbon.Simulation
 
         #endregion
 
+        /// <summary>
+        /// An entity in play that enters the power-up's collection trigger picks it up.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void TriggerVolumeContentsModifiedHandler(TriggerVolumeContentsModified ev)
+        public void TriggerVolumeContentsModifiedHandler(TriggerVolumeContentsModified ev, PowerUpInstanceStatePayload payload)
         {
-            // Reacts only when the contents include the stored entity and the entering entity is
-            // in play. The triggering entity is kept until exit or release.
-            if (ev.TriggerVolumeContents.Contains(mEntity) && ev.TriggerVolumeContentsDelta.IsInPlayStatus())
+            // Reacts only when the volume is the power-up's and the entering entity is in play.
+            // The triggering entity is kept until exit or release.
+            if (ev.TriggerVolumeEntity == payload.Instance.Version.PowerUpEntity
+                && ev.TriggeringChange == TriggerVolumeContentsModified.TriggerVolumeChangeType.Entering
+                && ev.TriggeringEntity.IsAlive)
             {
-                mTriggeringEntity = ev.TriggerVolumeContentsDelta;
-                OnTriggerVolumeTriggered(mTriggeringEntity);
+                mTriggeringEntity = ev.TriggeringEntity;
+                OnTriggerVolumeTriggered(payload, mTriggeringEntity);
             }
         }
 
+        /// <summary>
+        /// The collector gets the power-up's action, the pick-up is told, and the power-up
+        /// closes.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void OnTriggerVolumeTriggered(PowerUpInstanceStatePayload payload, Entity<Sim> collector)
+        {
+            PowerUpInstance instance = payload.Instance;
+            Entity<Sim> entity = instance.Version.PowerUpEntity;
+            PowerUpActionAttributes action = instance.Version.ActionAttributes;
+
+            instance.Version.PickedUpCount++;
+            payload.EntityProcess.Post(PowerUpPickedUpEvent.GetEvent(entity, action, collector, instance.LocationName, Target<Sim>.Create(entity)));
+            ActionHelper.TryExecuteAction(collector, Target<Sim>.Create(entity), action?.Action?.Resolved, payload.EntityProcess);
+
+            ChangeState(instance, ClosedPowerUpInstanceState.Instance, payload);
+        }
+
+        /// <summary>
+        /// The crate's collection trigger becomes its trigger volumes.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void CreateTriggerVolumes(PowerUpInstanceStatePayload payload, Entity<Sim> entity)
         {
-            Data.PowerUpManagerAttributes.PowerUpAttachmentPointType powerUpAttachPointType = payload.PowerUpManagerComponent.Attributes.PowerUpAttachmentPointType;
-            // Probe slots that are null are skipped.
-            for (int i = 0; i < Data.PowerUpManagerAttributes.kProbeIdx.Length; ++i)
+            TriggerVolumesAttributes collectionTrigger = GetCollectionTrigger(entity);
+            // A crate without a collection trigger cannot be picked up.
+            if (collectionTrigger == null)
             {
-                if (!ReferenceEquals(payload.PowerUpManagerComponent.mProbes[Data.PowerUpManagerAttributes.kProbeIdx[i]], null))
-                {
-                    ProbeComponent probeComponent = payload.PowerUpManagerComponent.mProbes[Data.PowerUpManagerAttributes.kProbeIdx[i]].Entity.GetComponent<ProbeComponent>();
-                    switch (powerUpAttachPointType)
-                    {
-                        case Data.PowerUpManagerAttributes.PowerUpAttachmentPointType.Entity:
-                        default:
-                            probeComponent.Attach(entity);
-                            break;
-                        case Data.PowerUpManagerAttributes.PowerUpAttachmentPointType.Location:
-                        case Data.PowerUpManagerAttributes.PowerUpAttachmentPointType.CustomScriptableNode:
-                            probeComponent.Attach(payload.Instance.Version.CustomPowerUpSpawnPoint, payload.Instance.LocationName);
-                            break;
-                        case Data.PowerUpManagerAttributes.PowerUpAttachmentPointType.LocationInheritOrientation:
-                            probeComponent.Attach(payload.Instance.Version.CustomPowerUpSpawnPoint, true);
-                            break;
-                        case Data.PowerUpManagerAttributes.PowerUpAttachmentPointType.LocationInheritFullOrientation:
-                            probeComponent.Attach(payload.Instance.Version.CustomPowerUpSpawnPoint, true, true);
-                            break;
-                    }
-                    probeComponent.FireDurationMaximum = payload.Instance.Version.CurrentPowerUpAction.TriggerDuration;
-                    probeComponent.SetProbeRadius(payload.Instance.Version.CurrentPowerUpAction.TriggerRadius);
-                    probeComponent.SetProbeHeightOffset(payload.Instance.Version.CurrentPowerUpAction.ProbeHeightOffset);
-                }
+                return;
+            }
+
+            foreach (TriggerVolumeDescriptor volume in collectionTrigger.TriggerVolumes)
+            {
+                payload.EntityProcess.Post(AddTriggerVolumeEvent.GetEvent(entity, volume.Name, volume.Radius, volume.HeightConstraints, null, null, null, false));
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void RemoveTriggerVolumes(PowerUpInstanceStatePayload payload, Entity<Sim> entity)
         {
-            for (int i = 0; i < Data.PowerUpManagerAttributes.kProbeIdx.Length; ++i)
+            TriggerVolumesAttributes collectionTrigger = GetCollectionTrigger(entity);
+            if (collectionTrigger == null)
             {
-                if (!ReferenceEquals(payload.PowerUpManagerComponent.mProbes[Data.PowerUpManagerAttributes.kProbeIdx[i]], null))
-                {
-                    payload.PowerUpManagerComponent.mProbes[Data.PowerUpManagerAttributes.kProbeIdx[i]].Entity.GetComponent<ProbeComponent>().Detach();
-                }
+                return;
             }
+
+            foreach (TriggerVolumeDescriptor volume in collectionTrigger.TriggerVolumes)
+            {
+                payload.EntityProcess.Post(RemoveTriggerVolumeEvent.GetEvent(entity, volume.Name));
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static TriggerVolumesAttributes GetCollectionTrigger(Entity<Sim> entity)
+        {
+            EntityBlueprint blueprint = entity.GetComponent<EntityInitializationComponent<Sim>>()?.Blueprint;
+            return blueprint?.FindElement<PowerUpAttributes>()?.CollectionTrigger?.Resolved;
         }
         #region IChecksumable
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -140,7 +151,7 @@ namespace Carbon.Simulation
             unchecked
             {
                 return base.GetChecksum()
-                    + (mTriggeringEntity?.GetChecksum() ?? 0)
+                    + mTriggeringEntity.GetChecksum()
                     ;
             }
         }

@@ -39,22 +39,58 @@ namespace Carbon.Simulation
             PowerUpManagerComponent powerUpManagerComponent = powerUpManager.GetComponent<PowerUpManagerComponent>();
 
             powerUpManagerComponent.WillSpawnEntity();
-            Entity<Sim> entity = entityProcess.BuildEntityFromAttributesAsChildOfEntity(powerUpManager, actionAttributes.PowerUpAttributes, new SimCreationPayload { });
-            // Apply item to entity
-            requirementValidator.AssignTo(entity);
-            requirementValidator.ResetStates();
+            Entity<Sim> entity = BuildPowerUpEntity(entityProcess, actionAttributes, position, orientation, commander);
+            if (!entity.IsValid)
+            {
+                return;
+            }
 
-            // The instance comes from the pool and is not added to any group's collection.
-            PowerUpInstance instance = powerUpPools.Pool<PowerUpInstance>().Get();
-            instance.Version.CurrentPowerUpAction = actionAttributes;
-            instance.Version.CurrentPowerUpAttributes = actionAttributes.PowerUpAttributes;
+            // The instance is not added to any group's collection; the manager keeps it with the
+            // other custom power-ups.
+            PowerUpInstance instance = new PowerUpInstance();
+            instance.Version.ActionAttributes = actionAttributes;
             instance.Version.PickedUpCount = 0;
             // The "custom" location name and false for canSpawnMandatory keep this instance out of
             // mandatory spawning.
             instance.Setup(position, orientation, commander, "custom", false);
             instance.Version.PickedUpCount = 0;
+            powerUpManagerComponent.CustomInstances.Add(instance);
 
             PowerUpInstance.SetupSpawnedPowerUp(entity, instance, powerUpManagerComponent);
+        }
+
+        /// <summary>
+        /// The power-up's crate, made from the action's crate blueprint at the position, owned by
+        /// the commander when there is one, and standing there on the map.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Entity<Sim> BuildPowerUpEntity(EntityProcess<Sim, SimCreationPayload> entityProcess, PowerUpActionAttributes actionAttributes, Vector3 position, Orientation2 orientation, Entity<Sim> commander)
+        {
+            EntityBlueprint crate = actionAttributes?.CrateEBP?.Resolved;
+            if (crate == null)
+            {
+                return Entity<Sim>.None;
+            }
+
+            Entity<Sim> entity = entityProcess.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
+            {
+                Label = crate.Name,
+                Blueprint = crate,
+                LifetimeStage = EntityLifetimeStage.Completed,
+                CreationPayload = new SimCreationPayload
+                {
+                    CommanderEntity = commander,
+                    ParentEntity = commander,
+                    HasPosition = true,
+                    Position = position,
+                    HasOrientation = true,
+                    Orientation = orientation,
+                },
+            });
+
+            PositionComponent positionComponent = entity.GetComponent<PositionComponent>() ?? entity.AddComponent(PositionComponent.Reserve(position));
+            positionComponent.Position3 = position;
+            return entity;
         }
     }
 }

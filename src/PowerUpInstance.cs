@@ -112,6 +112,18 @@ namespace Carbon.Simulation
 
         #endregion
 
+        /// <summary>
+        /// The entity is the power-up the instance now stands for; the processor opens it on its
+        /// next pass.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void SetupSpawnedPowerUp(Entity<Sim> entity, PowerUpInstance instance, PowerUpManagerComponent powerUpManagerComponent)
+        {
+            instance.Version.PowerUpEntity = entity;
+            instance.Version.CurrentState = null;
+            instance.Version.TimeSpentInState = Real.Zero;
+        }
+
         #region IChecksumable
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetChecksum()
@@ -120,7 +132,7 @@ namespace Carbon.Simulation
             // project's compile settings.
             return Position.GetChecksum()
                 + Orientation.GetChecksum()
-                + (Commander?.GetChecksum() ?? 0)
+                + Commander.GetChecksum()
                 + Version.GetChecksum()
                 + (CanSpawnMandatory ? 1 : 0)
                 + (LocationName?.GetHashCode() ?? 0)

@@ -5,7 +5,6 @@ using Carbon.Core.Repository;
 using Carbon.Core.Services;
 using System;
 using System.Runtime.CompilerServices;
-using Q64 = Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Simulation
 {
@@ -75,14 +74,14 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Enter(PowerUpInstanceStatePayload payload)
         {
-            payload.Instance.Version.TimeSpendInState = Q64.Real.Zero;
+            payload.Instance.Version.TimeSpentInState = Q64.Real.Zero;
             OnEnter(payload);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PowerUpInstanceStateTickResult TickState(Q64.Real deltaTime, PowerUpInstanceStatePayload payload)
         {
-            payload.Instance.Version.TimeSpendInState += deltaTime;
+            payload.Instance.Version.TimeSpentInState += deltaTime;
             return OnTickState(deltaTime, payload);
         }
 
@@ -91,7 +90,7 @@ namespace Carbon.Simulation
         {
             // Unlike the group version, exit also clears time in state, so it reads zero during
             // OnExit.
-            payload.Instance.Version.TimeSpendInState = Q64.Real.Zero;
+            payload.Instance.Version.TimeSpentInState = Q64.Real.Zero;
             OnExit(payload);
         }
 

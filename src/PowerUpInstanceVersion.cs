@@ -1,5 +1,7 @@
+using Carbon.Core.Entities;
 using Carbon.Simulation.Data;
 using Carbon.Core.Numerics.Q64;
+using System.Runtime.CompilerServices;
 
 namespace Carbon.Simulation
 {
@@ -17,6 +19,12 @@ namespace Carbon.Simulation
         /// </summary>
         public Real TimeSpentInState; // Time spent in "this" state
 
+        /// <summary>
+        /// The power-up this version put on the map, and how often it was picked up.
+        /// </summary>
+        public Entity<Sim> PowerUpEntity;
+        public int PickedUpCount;
+
         //
         // IMPORTANT
         //
@@ -24,5 +32,28 @@ namespace Carbon.Simulation
         // Otherwise we break the rollback functionality which relies on this version
         // being able to completely restore the state to the values above.
         //
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Reset()
+        {
+            CurrentState = null;
+            ActionAttributes = null;
+            TimeSpentInState = Real.Zero;
+            PowerUpEntity = Entity<Sim>.None;
+            PickedUpCount = 0;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int GetChecksum()
+        {
+            unchecked
+            {
+                return (CurrentState?.GetChecksum() ?? 0)
+                    + (ActionAttributes?.GetChecksum() ?? 0)
+                    + TimeSpentInState.GetChecksum()
+                    + PowerUpEntity.GetChecksum()
+                    + PickedUpCount;
+            }
+        }
     }
 }

@@ -4,7 +4,6 @@ using Carbon.Core.Collections;
 using Carbon.Core.Events;
 using Carbon.Core.Map;
 using Carbon.Core.Numerics.Q64;
-using Carbon.Logging;
 using Carbon.Simulation.Data;
 using Carbon.Core.Services;
 
@@ -15,20 +14,22 @@ using Carbon.Core.Pooling;
 namespace Carbon.Simulation
 {
 	/// <summary>
-	/// Spawns power-ups from per-type pools, either on a timer, in batches on request, or as
-	/// guaranteed single spawns that are retried a limited number of times.
+	/// Runs the level's power-ups: at the start of the game the level's power-up locations form a
+	/// group under one manager; the group idles, counts down, opens power-ups at its locations
+	/// and closes them again when their time is up. A unit that enters an open power-up's
+	/// collection trigger picks it up and gets its action. Power-ups can also be spawned on
+	/// request, and the timings and the mandatory power-up changed.
 	/// </summary>
-	public sealed class PowerUpProcessor : SimProcessorBase, IUse<LevelAttributes>, IUse<RTSGameMap>, IUse<PlayerSlotManager>, IUse<PowerUpService>, IUse<PoolConfigProvider>
+	public sealed class PowerUpProcessor : SimProcessorBase, IUse<LevelAttributes>, IUse<RTSGameMap>, IUse<PlayerSlotManager>, IUse<PowerUpService>, IUse<PoolConfigProvider>, IUse<IFrameController>, IUse<RequirementValidator<Sim>>
 	{
 		private static readonly Name sPowerUpManagerComponentLabel = "PowerUpManager";
 		private static readonly Name sPowerUpComponentLabel = "PowerUp";
 
 		private const int kPooledPowerUpStateCount = 4;
-		private const int kSpawnMandatoryChangeRequestsCount = 4;
 
-		private readonly Real mDeltaTime;
+		private Real mDeltaTime;
 
-		private readonly RequirementValidator<Sim> mRequirementValidator;
+		private RequirementValidator<Sim> mRequirementValidator;
 		private readonly Random mRandom;
 
 		private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
@@ -41,22 +42,15 @@ namespace Carbon.Simulation
 		private PoolManager mPowerUpPools;
 		private PoolConfigProvider mPoolConfigProvider;
 
-		private readonly Collection<SpawnMandatoryChangeRequest> mSpawnMandatoryChangeRequests;
-
 		public const int kExpectedPowerUps = 5;
 
 		private readonly System.Action<Entity<Sim>, IConsistencyRecord> mProcessPowerUpManager;
 
 		public PowerUpProcessor()
 		{
-			mDeltaTime       = SimulationLoop.cTargetSimDeltaTime;
-			mRequirementValidator = new RequirementValidator<Sim>( Log.Error, this );
 			// A fixed seed keeps spawn choices identical on every run of the simulation, given the
 			// same sequence of calls.
 			mRandom = new Random( 1234 );
-
-			mSpawnMandatoryChangeRequests = new
-				Collection<SpawnMandatoryChangeRequest>( clName, kSpawnMandatoryChangeRequestsCount );
 
 			mProcessPowerUpManager = ProcessPowerUpManager;
 		}
@@ -64,243 +58,219 @@ namespace Carbon.Simulation
 		public override void OnInitialize( EntityProcess<Sim, SimCreationPayload> entityProcess )
 		{
 			mEntityProcess = entityProcess;
-			mEntityProcess.EventDispatcher.RegisterExternal<GameStartEvent>( GameStartEventHandler );
-			mEntityProcess.EventDispatcher.RegisterExternal<GameOverEvent>( GameOverEventHandler );
-			mEntityProcess.EventDispatcher.RegisterExternal<RequestSpawnPowerUpEvent>( RequestSpawnPowerUpEventHandler );
-			mEntityProcess.EventDispatcher.RegisterExternal<RequestSpawnMandatoryChangeEvent>( RequestSpawnMandatoryChangeEventHandler );
+			PowerUpManagerComponent.InitializePooledComponentID( entityProcess.EntitySystem, entityProcess.ComponentPools );
+			PositionComponent.InitializePooledComponentID( entityProcess.EntitySystem, entityProcess.ComponentPools );
+			mEntityProcess.AddHandler<GameStartEvent>( GameStartEventHandler );
+			mEntityProcess.AddHandler<GameOverEvent>( GameOverEventHandler );
+			mEntityProcess.AddHandler<RequestSpawnPowerUpEvent>( RequestSpawnPowerUpEventHandler );
+			mEntityProcess.AddHandler<RequestPowerUpFrequencyChangeEvent>( RequestPowerUpFrequencyChangeEventHandler );
+			mEntityProcess.AddHandler<RequestMandatoryPowerUpAssetChangeEvent>( RequestMandatoryPowerUpAssetChangeEventHandler );
+			mEntityProcess.AddHandler<TriggerVolumeContentsModified>( TriggerVolumeContentsModifiedHandler );
 
-			mPowerUpPools                    = new PoolManager( sPowerUpComponentLabel );
+			mPowerUpPools                    = entityProcess.ComponentPools;
 		}
 		
 		public override void OnShutdown( EntityProcess<Sim, SimCreationPayload> entityProcess )
 		{
-			mEntityProcess.EventDispatcher.UnregisterExternal<GameStartEvent>( GameStartEventHandler );
-			mEntityProcess.EventDispatcher.UnregisterExternal<GameOverEvent>( GameOverEventHandler );
-			mEntityProcess.EventDispatcher.UnregisterExternal<RequestSpawnPowerUpEvent>( RequestSpawnPowerUpEventHandler );
-			mEntityProcess.EventDispatcher.UnregisterExternal<RequestSpawnMandatoryChangeEvent>( RequestSpawnMandatoryChangeEventHandler );
+			mEntityProcess.RemoveHandler<GameStartEvent>( GameStartEventHandler );
+			mEntityProcess.RemoveHandler<GameOverEvent>( GameOverEventHandler );
+			mEntityProcess.RemoveHandler<RequestSpawnPowerUpEvent>( RequestSpawnPowerUpEventHandler );
+			mEntityProcess.RemoveHandler<RequestPowerUpFrequencyChangeEvent>( RequestPowerUpFrequencyChangeEventHandler );
+			mEntityProcess.RemoveHandler<RequestMandatoryPowerUpAssetChangeEvent>( RequestMandatoryPowerUpAssetChangeEventHandler );
+			mEntityProcess.RemoveHandler<TriggerVolumeContentsModified>( TriggerVolumeContentsModifiedHandler );
 
-			mPowerUpPools.Dispose();
-
+			mPowerUpManagerEntity = Entity<Sim>.None;
+			mPowerUpPools = null;
 		}
 
 		protected override void DoProcess( EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord )
 		{
-			// Every tick this initializes each type's pool from its InitialPoolSize in the sorted
-			// power-up attributes.
-			foreach( var poolTypeAttributes in mLevelAttributes.PowerUpAttributes.SortedPowerUpAttributes )
+			// A level without power-ups has no manager.
+			if( mPowerUpManagerEntity.IsValid )
 			{
-				int poolSize = poolTypeAttributes.InitialPoolSize;
-				mPowerUpPools.Initialize<PowerUpComponent>
-					( poolTypeAttributes.TypeName, poolSize, nameof( mLevelAttributes.PowerUpAttributes ) );
+				mProcessPowerUpManager( mPowerUpManagerEntity, consistencyRecord );
 			}
 		}
 
+		/// <summary>
+		/// The level's power-up layer gives the manager and its locations: one group holds an
+		/// instance per location, which starts idle.
+		/// </summary>
 		private void GameStartEventHandler( GameStartEvent ev ) 
 		{
-			mPowerUpManagerEntity = mEntityProcess.Entities.CreateSimEntity();
-			PowerUpManagerComponent powerUpManagerComponent = PowerUpManagerComponent.Reserve( mLevelAttributes.PowerUpAttributes );
-			mPowerUpManagerEntity.Add( powerUpManagerComponent );
-			// Asks for an opening batch of three power-ups of every type as soon as the manager
-			// entity exists.
-			mEntityProcess.EventDispatcher.BroadcastExternal( RequestSpawnPowerUpEvent.GetEvent( 3 ) );
+			LevelAttributes.PowerUpLayer layer = mLevelAttributes?.PowerUpEntitiesLayer?.Resolved;
+			PowerUpManagerAttributes attributes = layer?.PowerUpManagerAttributes?.Resolved;
+			if( attributes == null )
+			{
+				return;
+			}
+
+			mPowerUpManagerEntity = mEntityProcess.MakeEntity( sPowerUpManagerComponentLabel );
+			PowerUpManagerComponent powerUpManagerComponent = PowerUpManagerComponent.Reserve( mPowerUpManagerEntity, attributes );
+			mPowerUpManagerEntity.AddComponent( powerUpManagerComponent );
+
+			var group = new PowerUpGroup();
+			if( layer.PlacedPowerUpEntities != null )
+			{
+				foreach( LevelAttributes.PlaceableEntityDescriptor location in layer.PlacedPowerUpEntities )
+				{
+					var instance = new PowerUpInstance();
+					var position = new Vector3( new Vector2( location.CellX, location.CellY ) + new Vector2( Real.Half, Real.Half ), Real.Zero );
+					var orientation = new Orientation2( new Degree( 90 - 45 * (int)location.Orientation ) );
+					PowerUpSpawnerAttributes spawner = location.EntityBlueprint?.Resolved?.FindElement<PowerUpSpawnerAttributes>();
+					instance.Setup( position, orientation, Entity<Sim>.None, location.ScriptVariableName, spawner != null && spawner.CanSpawnMandatory );
+					group.InstanceCollection.Add( instance );
+				}
+			}
+			powerUpManagerComponent.Groups.Add( group );
+			BasePowerUpGroupState.ChangeState( group, IdlePowerUpGroupState.Instance, GetGroupPayload( powerUpManagerComponent, group ) );
 		}
 
 		private void GameOverEventHandler( GameOverEvent ev ) 
 		{
-			// The manager component is read after the entity is recycled, so the collected
-			// power-up entities are still reachable at that point.
-			mEntityProcess.Entities.RecycleEntity( mPowerUpManagerEntity );
-			CleanupStates( mPowerUpManagerEntity.Get<PowerUpManagerComponent>() );
+			if( !mPowerUpManagerEntity.IsValid )
+			{
+				return;
+			}
+
+			// The power-ups still standing leave with the manager, so they do not outlive the
+			// game.
+			CleanupStates( mPowerUpManagerEntity.GetComponent<PowerUpManagerComponent>() );
+			mEntityProcess.Post( TriggerEntityDespawnEvent.GetEvent( mPowerUpManagerEntity ) );
+			mPowerUpManagerEntity = Entity<Sim>.None;
 		}
 
 		private void RequestSpawnPowerUpEventHandler( RequestSpawnPowerUpEvent ev )
 		{
-			PowerUpManagerComponent powerUpManager = mPowerUpManagerEntity.GetIfLocallyKnown<PowerUpManagerComponent>();
-
-			Solids.Decomposed aabb = mRTSGameMap.GetTileMapSolidBounds();
-
-			// Spawns ev.Count of each type in sorted order. The first depleted pool stops the
-			// whole request, so later types in the order get nothing.
-			foreach( var poolTypeAttributes in mLevelAttributes.PowerUpAttributes.SortedPowerUpAttributes )
+			if( !mPowerUpManagerEntity.IsValid )
 			{
-				for( int i = 0; i < ev.Count; i++ )
-				{
-					PowerUpComponent component = mPowerUpPools.Reserve<PowerUpComponent>( poolTypeAttributes.TypeName );
-
-					if( component is null )
-					{
-						mLogger.Event( $"Attempting to reserve one '{poolTypeAttributes.TypeName}' '{sPowerUpComponentLabel}', but the pool is depleted.\n{mPowerUpPools}" );
-						return;
-					}
-
-					clSpawnPowerUp( component, aabb, powerUpManager );
-				}
+				return;
 			}
+
+			PowerUpHelper.SpawnCustomPowerUp( mPowerUpManagerEntity, mEntityProcess, mRequirementValidator, mPowerUpService?.PowerUpGlobalAttributes, mRandom, mPowerUpPools,
+				ev.Position, ev.Orientation, ev.Commander, ev.ActionAttributes );
 		}
 
 		/// <summary>
-		/// Queues the request, then walks every pending request. Each one spawns only while the
-		/// matching slot on the manager is empty, and it is dropped after three failed
-		/// reservations.
+		/// The new timings hold from the next phase on.
 		/// </summary>
-		private void RequestSpawnMandatoryChangeEventHandler( RequestSpawnMandatoryChangeEvent ev )
-		{			
-			// The new request is added before the loop runs, so it gets its first attempt in this
-			// same call.
-			mSpawnMandatoryChangeRequests.Add( new SpawnMandatoryChangeRequest{ PowerUpChangeType = ev.PowerUpChangeType } );
-
-			PowerUpManagerComponent powerUpManager = mPowerUpManagerEntity.GetIfLocallyKnown<PowerUpManagerComponent>();
-			for( int i = 0; i < mSpawnMandatoryChangeRequests.Count; i++ )
+		private void RequestPowerUpFrequencyChangeEventHandler( RequestPowerUpFrequencyChangeEvent ev )
+		{
+			PowerUpManagerComponent powerUpManager = mPowerUpManagerEntity.GetComponent<PowerUpManagerComponent>();
+			if( powerUpManager == null )
 			{
-				// A request that has failed to reserve three times is given up on.
-				if ( mSpawnMandatoryChangeRequests[ i ].Retries >= 3 ) 
-				{
-					// RemoveAt shifts the next request into index i, and continue then moves past
-					// it. That request is skipped until the next call.
-					mSpawnMandatoryChangeRequests.RemoveAt( i );
-					continue;
-				}
+				return;
+			}
 
-				switch( mSpawnMandatoryChangeRequests[ i ].PowerUpChangeType )
-				{
-					case PowerUpChangeType.AirStrike:
+			powerUpManager.TimeUntilCountdown = ev.Request.TimeUntilCountdown;
+			powerUpManager.CountdownTime = ev.Request.CountdownTime;
+			powerUpManager.SimultaneousActivationCount = ev.Request.SimultaneousActivationCount;
+		}
 
-						if( powerUpManager.AirStrikeState == AirStrikeState.NoState ) 
-						{
-							// The PowerUpType value is used as an index into
-							// SortedPowerUpAttributes, so that list's order has to match the enum.
-							var poolTypeAttributes = mLevelAttributes.PowerUpAttributes.SortedPowerUpAttributes[ (int)PowerUpType.AirStrikeType ];
-
-
-							PowerUpComponent airStrikePowerUpComponent = mPowerUpPools.Reserve<PowerUpComponent>( poolTypeAttributes.TypeName );
-
-							if ( airStrikePowerUpComponent is null ) 
-							{
-								// The request is rebuilt with its retry count raised by one, which
-								// ends the request after three depleted attempts.
-								mSpawnMandatoryChangeRequests[i] = new SpawnMandatoryChangeRequest
-									{ PowerUpChangeType = mSpawnMandatoryChangeRequests[ i ].PowerUpChangeType, Retries = mSpawnMandatoryChangeRequests[ i ].Retries + 1 };
-								continue;
-							}
-
-							Solids.Decomposed aabb = mRTSGameMap.GetTileMapSolidBounds();
-
-							clSpawnPowerUp( airStrikePowerUpComponent, aabb, powerUpManager );
-							// Removing the request here also shifts the next entry into index i,
-							// so that entry is not checked in this pass.
-							mSpawnMandatoryChangeRequests.RemoveAt( i );
-						}
-					
-						break;
-
-					case PowerUpChangeType.Immunity:
-
-						// Immunity and overclock are gated on the collected entity being null. Air
-						// strike and EM pulse are gated on their state being NoState.
-						if( powerUpManager.ImmunityPowerUpCollected.IsNull() ) 
-						{
-							var poolTypeAttributes = mLevelAttributes.PowerUpAttributes.SortedPowerUpAttributes[ (int)PowerUpType.ImmunityType ];
-
-							PowerUpComponent immunityPowerUpComponent = mPowerUpPools.Reserve<PowerUpComponent>( poolTypeAttributes.TypeName );
-
-							if ( immunityPowerUpComponent is null ) 
-							{
-								mSpawnMandatoryChangeRequests[i] = new SpawnMandatoryChangeRequest
-									{ PowerUpChangeType = mSpawnMandatoryChangeRequests[ i ].PowerUpChangeType, Retries = mSpawnMandatoryChangeRequests[ i ].Retries + 1 };
-								continue;
-							}
-
-							Solids.Decomposed aabb = mRTSGameMap.GetTileMapSolidBounds();
-
-							clSpawnPowerUp( immunityPowerUpComponent, aabb, powerUpManager );
-							mSpawnMandatoryChangeRequests.RemoveAt( i );
-						}
-
-						break;
-
-					case PowerUpChangeType.EmPulse:
-
-						if( powerUpManager.EmPulseState == EmPulseState.NoState ) 
-						{
-							var poolTypeAttributes = mLevelAttributes.PowerUpAttributes.SortedPowerUpAttributes[ (int)PowerUpType.EmPulseType ];
-
-
-							PowerUpComponent emPulsePowerUpComponent = mPowerUpPools.Reserve<PowerUpComponent>( poolTypeAttributes.TypeName );
-
-							if ( emPulsePowerUpComponent is null ) 
-							{
-								mSpawnMandatoryChangeRequests[i] = new SpawnMandatoryChangeRequest
-									{ PowerUpChangeType = mSpawnMandatoryChangeRequests[ i ].PowerUpChangeType, Retries = mSpawnMandatoryChangeRequests[ i ].Retries + 1 };
-								continue;
-							}
-
-							Solids.Decomposed aabb = mRTSGameMap.GetTileMapSolidBounds();
-
-							clSpawnPowerUp( emPulsePowerUpComponent, aabb, powerUpManager );
-							mSpawnMandatoryChangeRequests.RemoveAt( i );
-						}
-
-						break;
-
-					case PowerUpChangeType.Overclock:
-
-						if( powerUpManager.OverclockPowerUpCollected.IsNull() ) 
-						{
-							var poolTypeAttributes = mLevelAttributes.PowerUpAttributes.SortedPowerUpAttributes[ (int)PowerUpType.OverclockType ];
-
-
-							PowerUpComponent overclockPowerUpComponent = mPowerUpPools.Reserve<PowerUpComponent>( poolTypeAttributes.TypeName );
-
-							if ( overclockPowerUpComponent is null ) 
-							{
-								mSpawnMandatoryChangeRequests[i] = new SpawnMandatoryChangeRequest
-									{ PowerUpChangeType = mSpawnMandatoryChangeRequests[ i ].PowerUpChangeType, Retries = mSpawnMandatoryChangeRequests[ i ].Retries + 1 };
-								continue;
-							}
-
-							Solids.Decomposed aabb = mRTSGameMap.GetTileMapSolidBounds();
-
-							clSpawnPowerUp( overclockPowerUpComponent, aabb, powerUpManager );
-							mSpawnMandatoryChangeRequests.RemoveAt( i );
-						}
-
-						break;
-				}
+		private void RequestMandatoryPowerUpAssetChangeEventHandler( RequestMandatoryPowerUpAssetChangeEvent ev )
+		{
+			PowerUpManagerComponent powerUpManager = mPowerUpManagerEntity.GetComponent<PowerUpManagerComponent>();
+			if( powerUpManager != null )
+			{
+				powerUpManager.MandatoryPowerUp = ev.Request.MandatoryPowerUpDataAsset;
 			}
 		}
 
 		/// <summary>
-		/// Keeps spawning each type while its pool has stock and the interval timer reads as over.
-		/// If the spawn does not reset the timer, this drains the pool in one call.
+		/// An entity entering an open power-up's trigger picks it up.
+		/// </summary>
+		private void TriggerVolumeContentsModifiedHandler( TriggerVolumeContentsModified ev )
+		{
+			PowerUpManagerComponent powerUpManager = mPowerUpManagerEntity.GetComponent<PowerUpManagerComponent>();
+			if( powerUpManager == null || !powerUpManager.TryGetOpenPowerUp( ev.TriggerVolumeEntity, out PowerUpInstance instance ) )
+			{
+				return;
+			}
+
+			PowerUpGroup group = FindGroup( powerUpManager, instance );
+			OpenPowerUpInstanceState.Instance.TriggerVolumeContentsModifiedHandler( ev, GetInstancePayload( powerUpManager, group, instance ) );
+		}
+
+		/// <summary>
+		/// Each group's state runs for the tick, then the state of each of its power-ups; a
+		/// power-up just spawned opens.
 		/// </summary>
 		private void ProcessPowerUpManager( Entity<Sim> powerUpManagerEntity, IConsistencyRecord consistencyRecord )
 		{
-			PowerUpManagerComponent powerUpManager = powerUpManagerEntity.Get<PowerUpManagerComponent>();
+			PowerUpManagerComponent powerUpManager = powerUpManagerEntity.GetComponent<PowerUpManagerComponent>();
 			powerUpManager.DeltaTime = mDeltaTime;
+			powerUpManager.GameTime += mDeltaTime;
 
-			foreach( var poolTypeAttributes in mLevelAttributes.PowerUpAttributes.SortedPowerUpAttributes )
+			foreach( PowerUpGroup group in powerUpManager.Groups )
 			{
-				while( mPowerUpPools.IsPoolDepleted( poolTypeAttributes.TypeName ) == false
-				&& powerUpManager.PowerUpIntervalTimer.IsOver )
+				PowerUpGroupStatePayload payload = GetGroupPayload( powerUpManager, group );
+				group.CurrentState?.TickState( mDeltaTime, payload );
+
+				foreach( PowerUpInstance instance in group.InstanceCollection )
 				{
-					Solids.Decomposed bounds = mRTSGameMap.GetTileMapSolidBounds();
-					// This reservation cannot be null, because the loop condition has just checked
-					// that the pool is not depleted.
-					PowerUpComponent component = mPowerUpPools.Reserve<PowerUpComponent>( poolTypeAttributes.TypeName );
-					clSpawnPowerUp( component, bounds, powerUpManager );
+					ProcessPowerUpInstance( instance, payload.GetInstancePayload( instance ) );
 				}
 			}
+
+			foreach( PowerUpInstance instance in powerUpManager.CustomInstances )
+			{
+				ProcessPowerUpInstance( instance, GetInstancePayload( powerUpManager, null, instance ) );
+			}
+		}
+
+		private void ProcessPowerUpInstance( PowerUpInstance instance, PowerUpInstanceStatePayload payload )
+		{
+			if( instance.Version.CurrentState == null )
+			{
+				if( instance.Version.PowerUpEntity.IsValid )
+				{
+					BasePowerUpInstanceState.ChangeState( instance, OpenPowerUpInstanceState.Instance, payload );
+				}
+				return;
+			}
+
+			instance.Version.CurrentState.TickState( mDeltaTime, payload );
 		}
 
 		private void CleanupStates( PowerUpManagerComponent powerUpManagerComponent ) 
 		{
-			// Recycles the power-up entities the manager still holds, so they do not outlive the
-			// game.
-			if( powerUpManagerComponent.ImmunityPowerUpCollected.IsNotNull() )
-				mEntityProcess.Entities.RecycleEntity( powerUpManagerComponent.ImmunityPowerUpCollected );
+			// Despawns the power-ups the manager still holds, so they do not outlive the game.
+			foreach( PowerUpGroup group in powerUpManagerComponent.Groups )
+			{
+				foreach( PowerUpInstance instance in group.InstanceCollection )
+				{
+					if( instance.Version.PowerUpEntity.IsValid )
+						mEntityProcess.Post( TriggerEntityDespawnEvent.GetEvent( instance.Version.PowerUpEntity ) );
+				}
+			}
 
-			if( powerUpManagerComponent.OverclockPowerUpCollected.IsNotNull() )
-				mEntityProcess.Entities.RecycleEntity( powerUpManagerComponent.OverclockPowerUpCollected );
+			foreach( PowerUpInstance instance in powerUpManagerComponent.CustomInstances )
+			{
+				if( instance.Version.PowerUpEntity.IsValid )
+					mEntityProcess.Post( TriggerEntityDespawnEvent.GetEvent( instance.Version.PowerUpEntity ) );
+			}
+		}
+
+		private static PowerUpGroup FindGroup( PowerUpManagerComponent powerUpManager, PowerUpInstance instance )
+		{
+			foreach( PowerUpGroup group in powerUpManager.Groups )
+			{
+				if( group.InstanceCollection.Contains( instance ) )
+				{
+					return group;
+				}
+			}
+			return null;
+		}
+
+		private PowerUpGroupStatePayload GetGroupPayload( PowerUpManagerComponent powerUpManager, PowerUpGroup group )
+		{
+			return new PowerUpGroupStatePayload( powerUpManager, mEntityProcess, mRequirementValidator, mPowerUpService?.PowerUpGlobalAttributes, mRandom, group, mPowerUpPools );
+		}
+
+		private PowerUpInstanceStatePayload GetInstancePayload( PowerUpManagerComponent powerUpManager, PowerUpGroup group, PowerUpInstance instance )
+		{
+			return new PowerUpInstanceStatePayload( powerUpManager, mEntityProcess, mRequirementValidator, mPowerUpService?.PowerUpGlobalAttributes, mRandom, group, instance, mPowerUpPools );
 		}
 
 		#region IUse
@@ -325,6 +295,12 @@ namespace Carbon.Simulation
 		void IUse<PoolConfigProvider>.Bind( PoolConfigProvider service ) => mPoolConfigProvider = service;
 		void IUse<PoolConfigProvider>.Unbind( PoolConfigProvider service ) =>
 			mPoolConfigProvider = mPoolConfigProvider == service ? null : mPoolConfigProvider;
+
+		void IUse<IFrameController>.Bind( IFrameController service ) => mDeltaTime = Real.One / service.TicksPerSecond;
+		void IUse<IFrameController>.Unbind( IFrameController service ) { }
+
+		void IUse<RequirementValidator<Sim>>.Bind( RequirementValidator<Sim> service ) => mRequirementValidator = service;
+		void IUse<RequirementValidator<Sim>>.Unbind( RequirementValidator<Sim> service ) => mRequirementValidator = null;
 
 		#endregion
 	}

@@ -33,24 +33,33 @@ namespace Carbon.Simulation
 
         private PowerUpActionAttributes mActionAttributes;
         
-        public Vector3 Position { [MethodImpl(MethodImplOptions.NoInlining)] get { throw null; } [MethodImpl(MethodImplOptions.NoInlining)] private set { throw null; } }
+        public Vector3 Position { [MethodImpl(MethodImplOptions.NoInlining)] get { return mPosition; } [MethodImpl(MethodImplOptions.NoInlining)] private set { mPosition = value; } }
 
-        public Orientation2 Orientation { [MethodImpl(MethodImplOptions.NoInlining)] get { throw null; } [MethodImpl(MethodImplOptions.NoInlining)] private set { throw null; } }
+        public Orientation2 Orientation { [MethodImpl(MethodImplOptions.NoInlining)] get { return mOrientation; } [MethodImpl(MethodImplOptions.NoInlining)] private set { mOrientation = value; } }
 
-        public Entity<Sim> Commander { [MethodImpl(MethodImplOptions.NoInlining)] get { throw null; } [MethodImpl(MethodImplOptions.NoInlining)] private set { throw null; } }
+        public Entity<Sim> Commander { [MethodImpl(MethodImplOptions.NoInlining)] get { return mCommander; } [MethodImpl(MethodImplOptions.NoInlining)] private set { mCommander = value; } }
 
-        public PowerUpActionAttributes ActionAttributes { [MethodImpl(MethodImplOptions.NoInlining)] get { throw null; } [MethodImpl(MethodImplOptions.NoInlining)] private set { throw null; } }
+        public PowerUpActionAttributes ActionAttributes { [MethodImpl(MethodImplOptions.NoInlining)] get { return mActionAttributes; } [MethodImpl(MethodImplOptions.NoInlining)] private set { mActionAttributes = value; } }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static RequestSpawnPowerUpEvent GetEvent(Vector3 position, Orientation2 orientation, Entity<Sim> commander, PowerUpActionAttributes actionAttributes)
         {
-            throw null;
+            // The pooled instance is reused, so every field is set here.
+            RequestSpawnPowerUpEvent ev = Reserve();
+            ev.Position = position;
+            ev.Orientation = orientation;
+            ev.Commander = commander;
+            ev.ActionAttributes = actionAttributes;
+            return ev;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnEventReleased()
         {
-            throw null;
+            Position = Vector3.Zero;
+            Orientation = default;
+            Commander = Entity<Sim>.None;
+            ActionAttributes = null;
         }
     }
     
@@ -69,10 +78,10 @@ namespace Carbon.Simulation
         /// </summary>
         [RequiredReference]
         [PropertyMetadata(true, "Default PowerUp Commander", "PowerUp", "The commander used by default by power up.")]
-        public Reference<EntityBlueprint> DefaultPowerUpCommander { [MethodImpl(MethodImplOptions.NoInlining)] get { throw null; } [MethodImpl(MethodImplOptions.NoInlining)] set { throw null; } }
+        public Reference<EntityBlueprint> DefaultPowerUpCommander { [MethodImpl(MethodImplOptions.NoInlining)] get { return mDefaultPowerUpCommander; } [MethodImpl(MethodImplOptions.NoInlining)] set { mDefaultPowerUpCommander = value; } }
         
         [RequiredReference]
         [PropertyMetadata(true, "Untargetable Buff", "PowerUp", "The buff used to make a powerup untargetable.")]
-        public Reference<BuffAttributes> UntargetableBuffAttributes { [MethodImpl(MethodImplOptions.NoInlining)] get { throw null; } [MethodImpl(MethodImplOptions.NoInlining)] set { throw null; } }
+        public Reference<BuffAttributes> UntargetableBuffAttributes { [MethodImpl(MethodImplOptions.NoInlining)] get { return mUntargetableBuffAttributes; } [MethodImpl(MethodImplOptions.NoInlining)] set { mUntargetableBuffAttributes = value; } }
     }
 }

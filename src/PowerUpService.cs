@@ -17,15 +17,25 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SlotCommandersInitializedEventHandler(SlotCommandersInitializedEvent ev)
         {
-            for (int i = 0; i < ev.Commanders.Count; ++i)
+            for (int i = 0; i < ev.SlotInitializedCommanders.Count; ++i)
             {
-                Entity<Sim> commander = ev.Commanders[i];
+                Entity<Sim> commander = ev.SlotInitializedCommanders[i].CommanderEntity;
                 // If more than one commander is local, the last one in the list is kept.
-                if (commander.IsLocalCommander())
+                if (ev.SlotInitializedCommanders[i].SlotIndex == ev.LocalSlot && commander.IsValid)
                 {
                     PowerUpCommander = commander;
                 }
             }
+        }
+
+        /// <summary>
+        /// Asks for a power-up with the action at the target's position, for the local
+        /// commander.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SpawnPowerup(Target<Sim> position, PowerUpActionAttributes actionAttributes)
+        {
+            mEventSystem.Post(RequestSpawnPowerUpEvent.GetEvent(position.TargetPosition, default, PowerUpCommander, actionAttributes));
         }
 
         #region ISetUp
@@ -47,7 +57,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<GameAttributes>.Bind(GameAttributes service)
         {
-            PowerUpGlobalAttributes = service.PowerUpGlobalAttributes;
+            PowerUpGlobalAttributes = service.PowerUpAttributes?.Resolved;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -122,6 +122,11 @@ namespace Carbon.Simulation
                 // Processors, stat filters and actions check their requirements through the
                 // simulation's own validator.
                 mContext.Use<RequirementValidator<Sim>>(new SimRequirementValidator());
+                // The power-ups' service follows the local commander and the game's power-up
+                // attributes for the power-up processor and the scripts.
+                var powerUpService = new PowerUpService();
+                mContext.Use(powerUpService);
+                mContext.AddSubsystem(powerUpService);
                 DeferredSetupContext = new ServiceContext(mContext);
                 mContext.AddSubsystem(this);
                 mContext.SetUp();

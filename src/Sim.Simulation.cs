@@ -96,6 +96,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new GridConnectivityModifierProcessor());
                 mProcessors.Add(new AdjacencyProcessor());
                 mProcessors.Add(new TriggerVolumeProcessor());
+                mProcessors.Add(new PowerUpProcessor());
                 mProcessors.Add(new AwarenessProcessor());
                 mProcessors.Add(new TargetingStateMachineProcessor());
                 mProcessors.Add(new HitProcessor());

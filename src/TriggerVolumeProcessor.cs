@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Collections;
+using Carbon.Core.Delegates;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Grid;
@@ -300,9 +301,12 @@ namespace Carbon.Simulation {
             var triggerVolumeOwner = entity;
             if(!triggerVolumeOwner.IsValid) { return; }
 
-            var removeVolumeIndices = new List<int>();
+            var removeVolumes = new List<TriggerVolume>();
 
-            var volumes = component.ActiveTriggerVolumes;
+            // The callbacks may add, remove or despawn volumes, so the changes of every volume
+            // are gathered before any callback runs.
+            var volumes = new List<TriggerVolume>(component.ActiveTriggerVolumes);
+            var changes = new List<(string Name, IParameterizedActionDelegate<Entity<Sim>> Callback, Entity<Sim> Entity, bool Entering)>();
             for(var index = 0; index < volumes.Count; ++index) {
                 var volumeElement = volumes[index];
 
@@ -314,17 +318,16 @@ namespace Carbon.Simulation {
                     var triggerableEntity = refreshes[i];
                     if(volumeElement.LastFrameTriggeringEntities.Contains(triggerableEntity)) { continue; }
 
-                    volumeElement.OnEntered?.Execute(triggerableEntity);
-                    PostContentsModified(triggerVolumeOwner, volumeElement.Name, triggerableEntity, entering: true);
+                    changes.Add((volumeElement.Name, volumeElement.OnEntered, triggerableEntity, true));
 
                     //Handle removal designated by the volume.
                     if(volumeElement.TriggerOnce) {
-                        removeVolumeIndices.Add(index);
+                        removeVolumes.Add(volumeElement);
                         break;
                     }
                 }
 
-                if(removeVolumeIndices.Contains(index)) { continue; }
+                if(removeVolumes.Contains(volumeElement)) { continue; }
 
                 refreshes = volumeElement.LastFrameTriggeringEntities;
                 for(int i = 0; i < refreshes.Count; ++i) {
@@ -332,17 +335,20 @@ namespace Carbon.Simulation {
                     if(volumeElement.CurrentFrameTriggeringEntities.Contains(triggerableEntity)) { continue; }
                     if(!triggerableEntity.IsValid) { continue; }
 
-                    volumeElement.OnExited?.Execute(triggerableEntity);
-                    PostContentsModified(triggerVolumeOwner, volumeElement.Name, triggerableEntity, entering: false);
+                    changes.Add((volumeElement.Name, volumeElement.OnExited, triggerableEntity, false));
                 }
             }
 
-            // Remove volumes that were flagged for destruction
-            int removeVolumeCount = removeVolumeIndices.Count;
-            for(int i = removeVolumeCount - 1; i >= 0; --i) {
-                var indexToRemove = removeVolumeIndices[i];
+            foreach(var change in changes) {
+                change.Callback?.Execute(change.Entity);
+                PostContentsModified(triggerVolumeOwner, change.Name, change.Entity, change.Entering);
+            }
 
-                var volumeToRemove = component.ActiveTriggerVolumes[indexToRemove];
+            // Remove volumes that were flagged for destruction
+            foreach(var volumeToRemove in removeVolumes) {
+                var indexToRemove = component.ActiveTriggerVolumes.IndexOf(volumeToRemove);
+                if(indexToRemove < 0) { continue; }
+
                 RemoveVolumeFromComponent(triggerVolumeOwner, component, volumeToRemove, indexToRemove);
             }
         }

@@ -239,5 +239,81 @@ namespace Carbon.Simulation.Tests
 
             Assert.Equal(new[] { "Construction complete for the wall" }, told.ToArray());
         }
+
+        // The shipped data with the level's power-up locations laid out.
+        private static string WritePowerUpLevel()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "powerups-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            var data = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
+            foreach (System.Text.Json.Nodes.JsonNode entry in data)
+            {
+                if ((string)entry["type"] == "LevelAttributes")
+                {
+                    entry["PowerUpEntitiesLayer"] = 5740;
+                }
+            }
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
+            return folder;
+        }
+
+        private static Entity<Sim> Crate(Sim.Simulation sim)
+        {
+            foreach (Entity<Sim> entity in sim.EntitySystem.Query().HasAll<EntityInitializationComponent<Sim>>())
+            {
+                if (entity.GetComponent<EntityInitializationComponent<Sim>>().Blueprint.Name == "Crate")
+                {
+                    return entity;
+                }
+            }
+            return Entity<Sim>.None;
+        }
+
+        // The level's power-up group idles for a second, counts down half a second and opens its
+        // mandatory crate at its location; the scout walks onto it, gets the crate's action and
+        // the pick-up is told, and the crate is gone.
+        [Fact]
+        public void APowerUpGroupSpawnsItsPowerUpAfterItsIdleTimeAndAUnitReachingItGetsItsAction()
+        {
+            string dataFolder = WritePowerUpLevel();
+            ExampleHost host = SessionSteps.StartSession(dataFolder, 0);
+            System.IO.Directory.Delete(dataFolder, true);
+            var actions = new ConcurrentQueue<string>();
+            var pickups = new ConcurrentQueue<string>();
+            uint spawnFrame = 0;
+            Entity<Sim> scout = Entity<Sim>.None, crate = Entity<Sim>.None;
+            try
+            {
+                SessionSteps.Run(host, sim =>
+                {
+                    scout = Scout(sim);
+                    Place(scout, 5, 5);
+                    sim.AddHandler<EnqueueActionEvent>(e => actions.Enqueue(Name(e.Action) + (e.Principal == scout ? " for scout" : " for other")));
+                    sim.AddHandler<PowerUpPickedUpEvent>(e => pickups.Enqueue(e.PowerUpAttributes.Name + " at " + e.LocationName + (e.CollectingEntity == scout ? " by scout" : " by other")));
+                }, untilNextFrame: true);
+                for (int i = 0; i < 40 && !crate.IsValid; ++i)
+                {
+                    SessionSteps.Run(host, sim =>
+                    {
+                        crate = Crate(sim);
+                        spawnFrame = sim.SimHead.Absolute;
+                    }, untilNextFrame: true);
+                }
+                Assert.True(crate.IsValid);
+                SessionSteps.Run(host, sim => Place(scout, 40, 40), untilNextFrame: true);
+                SessionSteps.Run(host, sim => { }, untilNextFrame: true);
+                SessionSteps.Run(host, sim => crate = Crate(sim));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+
+            // Ten idle frames and five of countdown at ten frames a second.
+            Assert.InRange(spawnFrame, 15u, 20u);
+            Assert.Equal(new[] { "Speed boost for scout" }, actions.ToArray());
+            Assert.Equal(new[] { "Speed crate at north by scout" }, pickups.ToArray());
+            Assert.False(crate.IsValid);
+        }
     }
 }

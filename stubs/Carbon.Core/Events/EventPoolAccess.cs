@@ -48,7 +48,8 @@ namespace Carbon.Core.Events
                 if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(ExternalEvent<>) || type.GetGenericTypeDefinition() == typeof(SynchronousEvent<>)))
                 {
                     var flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.DeclaredOnly;
-                    var reserve = type.GetMethod("Reserve", flags, Type.EmptyTypes);
+                    // The parameterless Reserve, not its generic Reserve<U> overload.
+                    var reserve = Array.Find(type.GetMethods(flags), m => m.Name == "Reserve" && !m.IsGenericMethodDefinition && m.GetParameters().Length == 0);
                     var put = type.GetMethod("ReturnToPool", flags);
                     return new EventPoolAccess<T>(() => (T)reserve.Invoke(null, null), e => put.Invoke(null, new object[] { e }));
                 }
