@@ -1,8 +1,11 @@
 using System.Runtime.CompilerServices;
-using Carbon.Core.Attributes;
+using Carbon.Core;
+using Carbon.Core.Delegates;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+using Carbon.Simulation.Delegates;
 
 namespace Carbon.Simulation
 {
@@ -15,43 +18,48 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void Initializer( Entity< Sim > entity, RequirementValidator< Sim > requirementValidator, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint, IEventBroadcaster eventBroadcaster )
 		{
+			var capturableAttributes = (CapturableAttributes)attributes;
 			Real captureTime;
 			Real captureReversalTime;
 			Real decayTime;
 			bool deactivateOnCapture;
-			string onCaptureAction;
-			string onShutdown;
+			ActionProviderBase onCaptureAction;
+			DelegatePoolService delegates = new DelegatePoolService();
 
-			// Blueprints that fail the requirement check get no capture behaviour at all.
-			if ( requirementValidator.Run( entityBlueprint ) )
-			{
-				// Missing timings default to 1 second, so the progress ratio never divides by
-				// zero.
-				if ( !Attributes.TryReadReal( attributes,       "captureTime",        out captureTime ) ) captureTime = 1;
-				if ( !Attributes.TryReadReal( attributes,       "captureReversalTime", out captureReversalTime ) ) captureReversalTime = 1;
-				if ( !Attributes.TryReadReal( attributes,       "decayTime",           out decayTime ) ) decayTime = 1;
-				if ( !Attributes.TryReadBool( attributes,       "deactivateOnCapture", out deactivateOnCapture ) ) deactivateOnCapture = false;
-				// When the attribute is missing this leaves null, and the add handler asserts that
-				// the action strings are not null.
-				if ( !attributes.TryGetAttribute( "onCapture",  out onCaptureAction ) ) onCaptureAction = null;
-				if ( !attributes.TryGetAttribute( "onShutdown", out onShutdown ) ) onShutdown = null;
+			// Missing timings default to 1 second, so the progress ratio never divides by
+			// zero.
+			captureTime = capturableAttributes.CaptureTime > 0 ? capturableAttributes.CaptureTime : Real.One;
+			captureReversalTime = capturableAttributes.CaptureReversalTime > 0 ? capturableAttributes.CaptureReversalTime : Real.One;
+			decayTime = capturableAttributes.DecayTime > 0 ? capturableAttributes.DecayTime : Real.One;
+			deactivateOnCapture = capturableAttributes.DeactivateOnCapture;
+			onCaptureAction = capturableAttributes.OnCaptureAction?.Resolved;
 
-				AddCapturableEvent.PostEvent(
+			// The capturable watches a trigger volume of its own: entities entering and leaving it
+			// change who is capturing.
+			string triggerVolumeName = "blueprint:" + entityBlueprint.Name;
+			IParameterizedActionDelegate< Entity< Sim > > onEnter = delegates.GetDelegate< CapturableEntitiesModifiedDelegate >().Initialize( entity, entity, triggerVolumeName, eventBroadcaster, ModificationOperation.Add );
+			IParameterizedActionDelegate< Entity< Sim > > onExit = delegates.GetDelegate< CapturableEntitiesModifiedDelegate >().Initialize( entity, entity, triggerVolumeName, eventBroadcaster, ModificationOperation.Remove );
+			IUnparameterizedActionDelegate onCaptured = onCaptureAction == null ? null : delegates.GetDelegate< CapturableOnCapturedActionDelegate >().Initialize( entity, onCaptureAction, eventBroadcaster );
 
-					eventBroadcaster,
+			eventBroadcaster.Post( AddCapturableEvent.GetEvent(
 
-					entity,
+				entity,
 
-					captureTime,
-					captureReversalTime,
-					decayTime,
-					deactivateOnCapture,
-					Entity< Sim >.sNull,
-					"blueprint:" + entityBlueprint.Name,
-					onCaptureAction,
-					onShutdown
-				);
-			}
+				captureTime,
+				captureReversalTime,
+				decayTime,
+				deactivateOnCapture,
+				onCaptured,
+				entity,
+				triggerVolumeName,
+				capturableAttributes.Radius,
+				capturableAttributes.HeightConstraints,
+				null,
+				onEnter,
+				onExit
+			) );
+
+			eventBroadcaster.Post( AddTriggerVolumeEvent.GetEvent( entity, triggerVolumeName, capturableAttributes.Radius, capturableAttributes.HeightConstraints, null, onEnter, onExit, false ) );
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -6,15 +6,27 @@ using Carbon.Core;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
 using Carbon.Attributes;
+using Carbon.Core.Services;
 
 namespace Carbon.Simulation
 {
-    public sealed class EntityActivationProcessor : SimProcessorBase
+    /// <summary>
+    /// Activates each entity with activation attributes once the requirement for its next
+    /// activation holds, up to its maximum activations, running its activation action.
+    /// </summary>
+    public sealed class EntityActivationProcessor : SimProcessorBase, IUse<IFrameController>, IUse<RequirementValidator<Sim>>
     {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public EntityActivationProcessor()
+        {
+            mProcessEntityActivationDelegate = ProcessActivatableEntity;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             mEntityProcess = entityProcess;
+            EntityActivationComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -26,7 +38,11 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            entityProcess.ForEach(mProcessEntityActivationDelegate, consistencyRecord);
+            mEffectiveTime += mDeltaTime;
+            foreach (Entity<Sim> entity in entityProcess.EntitySystem.Query().HasAll<EntityActivationComponent>())
+            {
+                mProcessEntityActivationDelegate(entity, consistencyRecord);
+            }
         }
 
         #region Private Methods
@@ -37,77 +53,50 @@ namespace Carbon.Simulation
             EntityActivationComponent entityActivationComponent = entity.GetComponent<EntityActivationComponent>();
 
             EntityActivationAttributes attributes = entityActivationComponent.Attributes;
-            // Once the entity has activated MaxActivationCount times, it is never checked again.
-            if (entityActivationComponent.ActivationCount >= attributes.MaxActivationCount)
+            // Once the entity has activated MaximumActivations times, it is never checked again.
+            if (attributes.UseMaximumActivations && entityActivationComponent.ActivationCount >= attributes.MaximumActivations)
+            {
+                return;
+            }
+
+            // An active entity waits to be deactivated before it can activate again.
+            if (EntityActivationHelper.IsActive(entity, entityActivationComponent))
             {
                 return;
             }
 
             // attribute requirement
-            Reference<RequirementBase>[]  requirements = attributes.Requirements;
+            Reference<RequirementBase>[]  requirements = attributes.ActivationRequirements;
             // The requirement checked is chosen by how many activations have already happened.
             RequirementBase selectedRequirement = GetRequirementAtCountOrLastIndex(requirements, entityActivationComponent.ActivationCount);
-            StreamingLogResult result = mRequirementValidator.ValidateRequirement(selectedRequirement, entity, null, mDeltaTime);
-            // While the requirement fails, the start time keeps moving forward. The delay is
-            // therefore counted from the last frame on which the requirement failed, so the
-            // requirement must hold continuously for the whole delay.
-            if (result != StreamingLogResult.Success)
+            bool result = selectedRequirement == null || mRequirementValidator == null
+                || RequirementHelper<Sim>.CheckRequirements(mRequirementValidator, new RequirementContext<Sim>(entity), selectedRequirement);
+            // While the requirement fails, the time of the last failed check is kept.
+            if (!result)
             {
-                entityActivationComponent.ActivationTime = Sim.EffectiveTime;
+                entityActivationComponent.ActivationTime = mEffectiveTime;
                 return;
             }
 
-            Real delay = attributes.Delay != null ? attributes.Delay.Value : Real.Zero;
-            if (delay > Real.Zero)
-            {
-                Real activationTime = entityActivationComponent.ActivationTime;
-                // Half a tick of tolerance lets the activation fire on the tick closest to the
-                // delay. Example: with a delay of 2 and a tick of 0.1, it fires once the elapsed
-                // time reaches 1.95.
-                if (Sim.EffectiveTime - activationTime < (delay - mDeltaTime / 2))
-                {
-                    return;
-                }
-            }
-
             // activate
-            Real activationTimeBroadcast = entity.SimTime == Real.Zero ? entity.SimTime + mDeltaTime : entity.SimTime;
             EntityActivationHelper.ActivateCapturableEntity(entity, entityActivationComponent, false, true, mEntityProcess);
-
-            ActivationTimeComponent activationTimeComponent = entity.GetComponent<ActivationTimeComponent>();
-            activationTimeComponent.ActivationTime = activationTimeBroadcast;
         }
 
         /// <summary>
-        /// Returns the requirement whose ActivationCount matches the count. If none matches, it
-        /// returns the one with the highest ActivationCount. An empty array gives null.
+        /// Returns the requirement at the activation count; once the list runs out, the last one.
+        /// An empty or missing list gives null.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private RequirementBase GetRequirementAtCountOrLastIndex(Reference<RequirementBase>[] requirements, int activationCount)
         {
-            const int invalidRequirementId = -1;
-            RequirementBase selectedRequirement = null;
-            int requirementId = invalidRequirementId;
-            int requirementCount = requirements.Length;
-            for (int index = 0; index < requirementCount; ++index)
+            if (requirements == null || requirements.Length == 0)
             {
-                RequirementBase requirement = requirements[index].Get(mEntityProcess);
-                if (requirement.ActivationCount == activationCount)
-                {
-                    selectedRequirement = requirement;
-                    break;
-                }
-
-                // This tracks the highest ActivationCount as a fallback for counts beyond the last
-                // defined stage.
-                if (requirement.ActivationCount > requirementId)
-                {
-                    requirementId = requirement.ActivationCount;
-                    selectedRequirement = requirement;
-                }
+                return null;
             }
 
-            return selectedRequirement;
+            int requirementCount = requirements.Length;
+            int index = activationCount < requirementCount ? activationCount : requirementCount - 1;
+            return requirements[index]?.Resolved;
         }
 
 
@@ -115,10 +104,23 @@ namespace Carbon.Simulation
 
         #region Fields and Constants
 
-        readonly Real mDeltaTime;
-        readonly RequirementValidator<Sim> mRequirementValidator;
+        Real mDeltaTime;
+        Real mEffectiveTime;
+        RequirementValidator<Sim> mRequirementValidator;
         EntityProcess<Sim, SimCreationPayload> mEntityProcess;
         readonly Action<Entity<Sim>, IConsistencyRecord> mProcessEntityActivationDelegate;
         #endregion
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<IFrameController>.Bind(IFrameController service) => mDeltaTime = Real.One / service.TicksPerSecond;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<IFrameController>.Unbind(IFrameController service) { }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Bind(RequirementValidator<Sim> service) => mRequirementValidator = service;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Unbind(RequirementValidator<Sim> service) => mRequirementValidator = null;
     }
 }

@@ -1,10 +1,12 @@
 using System.Runtime.CompilerServices;
 using Carbon.Core.Entities;
+using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Component checks that treat the HUD and no-HUD component variants as the same capability.
+    /// Interaction checks by the flags of the entity's interaction attributes; an entity whose
+    /// blueprint has none is neither controllable nor targetable.
     /// </summary>
     public static class InteractionHelper
     {
@@ -12,16 +14,25 @@ namespace Carbon.Simulation
         public static bool IsPlayerControllable<TEntity>(Entity<TEntity> entity)
             where TEntity : EntityType
         {
-            // True if either variant is present. An entity with neither is not controllable.
-            return entity.Has<PlayerControllableComponent<TEntity>>() || entity.Has<PlayerControllableNoHUDComponent<TEntity>>();
+            // An entity without interaction attributes is not controllable.
+            InteractionAttributes attributes = GetInteractionAttributes(entity);
+            return attributes != null && attributes.PlayerControllable;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsTargetable<TEntity>(Entity<TEntity> entity)
             where TEntity : EntityType
         {
-            // True if either targetable variant is present.
-            return entity.Has<TargetableComponent<TEntity>>() || entity.Has<TargetableNoHUDComponent<TEntity>>();
+            InteractionAttributes attributes = GetInteractionAttributes(entity);
+            return attributes != null && attributes.Targetable;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static InteractionAttributes GetInteractionAttributes<TEntity>(Entity<TEntity> entity)
+            where TEntity : EntityType
+        {
+            EntityBlueprint blueprint = entity.IsValid ? entity.GetComponent<EntityInitializationComponent<TEntity>>()?.Blueprint : null;
+            return blueprint?.FindElement<InteractionAttributes>();
         }
     }
 }

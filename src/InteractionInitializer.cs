@@ -6,30 +6,20 @@ namespace Carbon.Simulation
 {
     public static class InteractionInitializer
     {
+        /// <summary>
+        /// A targetable entity is announced to the targeting and one the player can control to
+        /// the presentation, once its interaction element is initialized.
+        /// </summary>
         private static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes,
             EntityBlueprint entityBlueprint, IEventBroadcaster eventBroadcaster)
         {
-            // An uninitialized world is set to 0 before the component check, so this happens even
-            // without an interaction component.
-            if (entity.World == Sim.kUninitializedWorld)
-                entity.World = 0;
+            var interactionAttributes = (InteractionAttributes)attributes;
 
-            if (!entity.HasComponent<InteractionComponent>())
-                return;
+            if (interactionAttributes.Targetable)
+                eventBroadcaster.Post(TargetableCreatedEvent.GetEvent(entity));
 
-            var toggleAction = InteractionComponent.Get(entity).ToggleAction;
-            if (toggleAction == null)
-                return;
-
-            // The toggle action is disposed when the blueprint is destroyed, but only if the
-            // entity is flagged for deletion by then.
-            entityBlueprint.Destroying += (sender, args) =>
-            {
-                if (!entity.IsFlaggedForDeletion)
-                    return;
-
-                toggleAction.Dispose();
-            };
+            if (interactionAttributes.PlayerControllable)
+                eventBroadcaster.Post(PlayerControllableEntityCreatedEvent.GetEvent(entity));
         }
 
         public static EntityInitializer<Sim> CreateInitializer(IEventBroadcaster eventBroadcaster)

@@ -57,8 +57,11 @@ namespace Carbon.Simulation
                     { typeof(AdjacencyAttributes), new List<EntityInitializer<Sim>> { AdjacencyInitializer.CreateInitializer(this) } },
                     { typeof(AggroAttributes), new List<EntityInitializer<Sim>> { AggroInitializer.Initializer } },
                     { typeof(AggroReactionAttributes), new List<EntityInitializer<Sim>> { AggroReactionInitializer.Initializer } },
+                    { typeof(CapturableAttributes), new List<EntityInitializer<Sim>> { CapturableInitializer.CreateInitializer(this, requirementValidator) } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
+                    { typeof(InteractionAttributes), new List<EntityInitializer<Sim>> { InteractionInitializer.CreateInitializer(this) } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
+                    { typeof(EntityActivationAttributes), new List<EntityInitializer<Sim>> { EntityActivationInitializer.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
                     { typeof(GridConnectivityModifierAttributes), new List<EntityInitializer<Sim>> { GridConnectivityModifierInitializer.CreateInitializer(this) } },
                     { typeof(PowerGridProviderAttributes), new List<EntityInitializer<Sim>> { PowerGridProviderInitializer.CreateInitializer(this) } },
@@ -101,6 +104,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new TargetingStateMachineProcessor());
                 mProcessors.Add(new HitProcessor());
                 mProcessors.Add(new RepulsorProcessor());
+                mProcessors.Add(new EntityActivationProcessor());
                 mProcessors.Add(new CapturableProcessor());
                 mProcessors.Add(new EntityTrackerReporterProcessor());
                 mProcessors.Add(new GameStatsProcessor());

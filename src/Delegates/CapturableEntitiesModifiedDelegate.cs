@@ -20,10 +20,25 @@ namespace Carbon.Simulation.Delegates
     private IEventBroadcaster mEventBroadcaster;
     private Core.ModificationOperation mOperation;
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public CapturableEntitiesModifiedDelegate Initialize(Entity<Sim> capturableEntity, Entity<Sim> triggerVolumeOwner, string triggerVolumeName, IEventBroadcaster eventBroadcaster, Core.ModificationOperation operation)
+    {
+      mCapturableEntity = capturableEntity;
+      mTriggerVolumeOwner = triggerVolumeOwner;
+      mTriggerVolumeName = triggerVolumeName;
+      mEventBroadcaster = eventBroadcaster;
+      mOperation = operation;
+      return this;
+    }
+
     //----------------- Reference Counting ------------------------------------
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void OnPoolObjectReleased()
     {
+      mCapturableEntity = Entity<Sim>.None;
+      mTriggerVolumeOwner = Entity<Sim>.None;
+      mTriggerVolumeName = null;
+      mEventBroadcaster = null;
     }
 
     //----------------- IParameterizedActionDelegate --------------------------
@@ -31,35 +46,16 @@ namespace Carbon.Simulation.Delegates
     public void Execute(Entity<Sim> predicateEntity)
     {
       // If the changed entity, the capturable or the volume owner has been released, the call logs
-      // an error and stops before touching capturable logic or broadcasting.
-      if (predicateEntity.IsReleased || mCapturableEntity.IsReleased || mTriggerVolumeOwner.IsReleased)
+      // an error and stops before broadcasting.
+      if (!predicateEntity.IsValid || !mCapturableEntity.IsValid || !mTriggerVolumeOwner.IsValid)
       {
-        Logger.LogError($"[{GetType().Name}] Attempting to execute a released timer delegate.", CarbonLogOption.Gameplay);
+        Log.Error($"[{GetType().Name}] Attempting to execute a released timer delegate.");
         return;
       }
 
-      CapturableLogic capturableLogic = mCapturableEntity.Logic.As<CapturableLogic>();
-
-      // Only Add and Remove change the trigger set; any other operation value still broadcasts the
-      // event below.
-      switch (mOperation)
-      {
-        case Core.ModificationOperation.Add:
-          capturableLogic.AddTriggerEntity(predicateEntity);
-          break;
-        case Core.ModificationOperation.Remove:
-          capturableLogic.RemoveTriggerEntity(predicateEntity);
-          break;
-      }
-
-      // The event is filled after the trigger set is updated, so listeners see the capturable
-      // already reflecting this change.
-      var modifiedEvent = EventPool.GetTriggerVolumeEntitiesModifiedEvent();
-      modifiedEvent.CapturableAttributes = mCapturableEntity.Attributes.As<CapturableAttributes>();
-      modifiedEvent.TriggerVolumeName = mTriggerVolumeName;
-      modifiedEvent.TriggerVolumeOwnerHandle = mTriggerVolumeOwner.RefHandle;
-      modifiedEvent.Operation = mOperation;
-      modifiedEvent.TriggerEntityHandle = predicateEntity.RefHandle;
+      // The capturable's processor adds the entity to the capturable's trigger set for Add and
+      // takes it out for Remove when it handles the event.
+      var modifiedEvent = CapturableEntitiesModifiedEvent.GetEvent(predicateEntity, mTriggerVolumeOwner, mCapturableEntity, mTriggerVolumeName, mOperation);
 
       mEventBroadcaster.BroadcastEvent(modifiedEvent);
     }

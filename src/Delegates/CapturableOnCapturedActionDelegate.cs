@@ -15,10 +15,22 @@ namespace Carbon.Simulation.Delegates
     private ActionProviderBase mOnCapturedAction;
     private IEventBroadcaster mEventBroadcaster;
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public CapturableOnCapturedActionDelegate Initialize(Entity<Sim> capturableEntity, ActionProviderBase onCapturedAction, IEventBroadcaster eventBroadcaster)
+    {
+      mCapturableEntity = capturableEntity;
+      mOnCapturedAction = onCapturedAction;
+      mEventBroadcaster = eventBroadcaster;
+      return this;
+    }
+
     //----------------- Reference Counting ------------------------------------
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void OnPoolObjectReleased()
     {
+      mCapturableEntity = Entity<Sim>.None;
+      mOnCapturedAction = null;
+      mEventBroadcaster = null;
     }
 
     //----------------- IUnparameterizedActionDelegate ------------------------
@@ -26,6 +38,8 @@ namespace Carbon.Simulation.Delegates
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Execute()
     {
+      // The captured entity runs the action.
+      ActionHelper.TryExecuteAction(mCapturableEntity, mOnCapturedAction, mEventBroadcaster);
     }
   }
 }

@@ -315,5 +315,87 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(new[] { "Speed crate at north by scout" }, pickups.ToArray());
             Assert.False(crate.IsValid);
         }
+
+        // A shrine whose activation requirement holds activates on its first frame and runs its
+        // activation action once, though it stays for several frames.
+        [Fact]
+        public void AnEntityActivatesOnceItsRequirementHoldsAndRunsItsActivationAction()
+        {
+            var actions = new ConcurrentQueue<string>();
+            Entity<Sim> shrine = Entity<Sim>.None;
+            int count = -1;
+            SessionSteps.RunSteps(1,
+                sim =>
+                {
+                    sim.AddHandler<EnqueueActionEvent>(e => actions.Enqueue(Name(e.Action) + (e.Principal == shrine ? " by shrine" : " by other")));
+                    shrine = Spawn(sim, "Shrine", 15, 15);
+                },
+                sim => { },
+                sim => { },
+                sim => count = shrine.GetComponent<EntityActivationComponent>().ActivationCount);
+
+            Assert.Equal(new[] { "Shrine awakened by shrine" }, actions.ToArray());
+            Assert.Equal(1, count);
+        }
+
+        // The shrine's interaction element announces it as targetable to the simulation and as
+        // player controllable to the presentation; the scout has no interaction element.
+        [Fact]
+        public void AnInteractionElementAnnouncesItsEntityAsTargetableAndControllable()
+        {
+            var targetable = new ConcurrentQueue<Entity<Sim>>();
+            Entity<Sim> shrine = Entity<Sim>.None;
+            var checks = new List<bool>();
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                SessionSteps.Run(host, sim =>
+                {
+                    sim.AddHandler<TargetableCreatedEvent>(e => targetable.Enqueue(e.Entity));
+                    shrine = Spawn(sim, "Shrine", 15, 15);
+                    checks.Add(InteractionHelper.IsTargetable(shrine));
+                    checks.Add(InteractionHelper.IsPlayerControllable(shrine));
+                    checks.Add(InteractionHelper.IsTargetable(Scout(sim)));
+                }, untilNextFrame: true);
+                Assert.True(host.WaitUntil(() => host.EventsSeen.Contains(nameof(PlayerControllableEntityCreatedEvent)), SessionSteps.Timeout));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+
+            Assert.Equal(new[] { true, true, false }, checks);
+            Assert.Equal(new[] { shrine }, targetable.ToArray());
+        }
+
+        // The scout stands in the flag's capture volume for its capture time and captures it.
+        [Fact]
+        public void AUnitInACapturablesVolumeCapturesIt()
+        {
+            Entity<Sim> flag = Entity<Sim>.None, scout = Entity<Sim>.None;
+            var states = new List<int>();
+            var steps = new List<Action<Sim.Simulation>>
+            {
+                sim =>
+                {
+                    scout = Scout(sim);
+                    Place(scout, 30, 30);
+                    flag = Spawn(sim, "Flag", 20, 20);
+                },
+                sim =>
+                {
+                    states.Add(flag.GetComponent<CapturableComponent>().CurrentState);
+                    Place(scout, 20, 21);
+                },
+            };
+            for (int i = 0; i < 14; ++i)
+            {
+                steps.Add(sim => { });
+            }
+            steps.Add(sim => states.Add(flag.GetComponent<CapturableComponent>().CurrentState));
+            SessionSteps.RunSteps(1, steps.ToArray());
+
+            Assert.Equal(new[] { CaptureState.Idle, CaptureState.Captured }, states);
+        }
     }
 }
