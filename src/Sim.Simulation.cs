@@ -40,10 +40,11 @@ namespace Carbon.Simulation
             /// keyed by the blueprint element they read; the processors run in this order every
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
-            /// cutscenes, the entities' orders, modes, goals and activation groups, stores, the
-            /// power grid and trickles, attachments, displacement, collisions and spreading,
-            /// awareness, targeting, hits, repulsion and capture points, reporting, then the
-            /// despawns batched during the frame last. They are told that the simulation is
+            /// cutscenes and notifications, the entities' orders, modes, goals and activation
+            /// groups, stores, the power grid's providers and cells and trickles, attachments,
+            /// displacement, collisions and spreading, grid modifiers and adjacency, trigger
+            /// volumes and power-ups, awareness, targeting, hits, repulsion, activation and
+            /// capture points, reporting, then the despawns batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
             /// (InitializeProcessors).
             /// </summary>

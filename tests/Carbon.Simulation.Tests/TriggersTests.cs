@@ -241,7 +241,7 @@ namespace Carbon.Simulation.Tests
         }
 
         // The shipped data with the level's power-up locations laid out.
-        private static string WritePowerUpLevel()
+        private static string WritePowerUpLevel(double maximumActivationTime = 5)
         {
             string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "powerups-" + Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(folder);
@@ -251,6 +251,10 @@ namespace Carbon.Simulation.Tests
                 if ((string)entry["type"] == "LevelAttributes")
                 {
                     entry["PowerUpEntitiesLayer"] = 5740;
+                }
+                if ((string)entry["type"] == "PowerUpManagerAttributes")
+                {
+                    entry["MaximumActivationTime"] = maximumActivationTime;
                 }
             }
             System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
@@ -396,6 +400,178 @@ namespace Carbon.Simulation.Tests
             SessionSteps.RunSteps(1, steps.ToArray());
 
             Assert.Equal(new[] { CaptureState.Idle, CaptureState.Captured }, states);
+        }
+
+        // Notes the entities a volume's callback ran for.
+        private sealed class Noted : Carbon.Core.Delegates.IParameterizedActionDelegate<Entity<Sim>>, Carbon.Core.Delegates.IParameterizedPredicateDelegate<Entity<Sim>>
+        {
+            public readonly ConcurrentQueue<Entity<Sim>> Entities = new ConcurrentQueue<Entity<Sim>>();
+            public Entity<Sim> Rejected;
+
+            public void Execute(Entity<Sim> argument) => Entities.Enqueue(argument);
+
+            bool Carbon.Core.Delegates.IParameterizedPredicateDelegate<Entity<Sim>>.Execute(Entity<Sim> argument) => argument != Rejected;
+        }
+
+        // Volumes added and removed through the events the add-volume action and its undo post:
+        // a volume that triggers once runs for the first entity in and is gone; a filtered entity
+        // never enters; a removed volume triggers no more.
+        [Fact]
+        public void VolumesTriggerOnceFilterAndGoWhenRemoved()
+        {
+            var once = new Noted();
+            var filtered = new Noted();
+            var removed = new Noted();
+            Entity<Sim> scout = Entity<Sim>.None, other = Entity<Sim>.None, owner = Entity<Sim>.None;
+            bool onceLeft = true;
+            SessionSteps.RunSteps(1,
+                sim =>
+                {
+                    scout = Scout(sim);
+                    Place(scout, 30, 30);
+                    other = Spawn(sim, "Shrine", 31, 31);
+                    owner = Spawn(sim, "Shrine", 5, 5);
+                    filtered.Rejected = scout;
+                    sim.Post(AddTriggerVolumeEvent.GetEvent(owner, "once", 3, HeightConstraint.AnyHeight, null, once, null, true));
+                    sim.Post(AddTriggerVolumeEvent.GetEvent(owner, "filtered", 3, HeightConstraint.AnyHeight, filtered, filtered, null, false));
+                    sim.Post(AddTriggerVolumeEvent.GetEvent(owner, "removed", 3, HeightConstraint.AnyHeight, null, removed, null, false));
+                },
+                sim =>
+                {
+                    Place(scout, 5, 6);
+                    sim.Post(RemoveTriggerVolumeEvent.GetEvent(owner, "removed"));
+                },
+                sim => Place(other, 6, 5),
+                sim => onceLeft = owner.GetComponent<TriggerVolumeComponent>().ActiveTriggerVolumes.Contains("once"));
+
+            Assert.Equal(new[] { scout }, once.Entities.ToArray());
+            Assert.False(onceLeft);
+            Assert.Equal(new[] { other }, filtered.Entities.ToArray());
+            Assert.Empty(removed.Entities);
+        }
+
+        // Overlapping walls share cells: the first one removed frees only its own cells, and a
+        // cell blocked before a wall stood on it stays blocked after the wall goes.
+        [Fact]
+        public void GridModifiersFreeOnlyTheCellsNoOtherModifierBlocks()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            var blocked = new List<string>();
+            Entity<Sim> a = Entity<Sim>.None, b = Entity<Sim>.None;
+            try
+            {
+                SessionSteps.Run(host, sim =>
+                {
+                    GiveWallItsFootprint(sim);
+                    Walkers(host).SetBlocked(new GridCellID(12, 11), true);
+                    a = Spawn(sim, "Wall", 10, 10);
+                    b = Spawn(sim, "Wall", 11, 10);
+                }, untilNextFrame: true);
+                SessionSteps.Run(host, sim =>
+                {
+                    blocked.Add(Blocked(Walkers(host)));
+                    sim.Post(TriggerEntityDespawnEvent.GetEvent(a));
+                }, untilNextFrame: true);
+                SessionSteps.Run(host, sim =>
+                {
+                    blocked.Add(Blocked(Walkers(host)));
+                    sim.Post(TriggerEntityDespawnEvent.GetEvent(b));
+                }, untilNextFrame: true);
+                SessionSteps.Run(host, sim => blocked.Add(Blocked(Walkers(host))));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+
+            Assert.Equal(new[]
+            {
+                "(10, 10) (10, 11) (11, 10) (11, 11) (12, 10) (12, 11)",
+                "(11, 10) (11, 11) (12, 10) (12, 11)",
+                "(12, 11)",
+            }, blocked);
+        }
+
+        // Two pylons power the cells between them twice: removing one leaves those powered and
+        // unpowers only the cells it alone reached.
+        [Fact]
+        public void ACellStaysPoweredWhileAnyProviderReachesIt()
+        {
+            var seen = new List<string>();
+            Entity<Sim> west = Entity<Sim>.None, east = Entity<Sim>.None, between = Entity<Sim>.None, westOnly = Entity<Sim>.None;
+            SessionSteps.RunSteps(1,
+                sim =>
+                {
+                    west = Spawn(sim, "Pylon", 30, 30);
+                    east = Spawn(sim, "Pylon", 34, 30);
+                    between = Spawn(sim, "Shrine", 32, 30);
+                    westOnly = Spawn(sim, "Shrine", 28, 30);
+                },
+                sim =>
+                {
+                    seen.Add(Powered(sim, between) + " " + Powered(sim, westOnly));
+                    sim.Post(TriggerEntityDespawnEvent.GetEvent(west));
+                },
+                sim => seen.Add(Powered(sim, between) + " " + Powered(sim, westOnly)));
+
+            Assert.Equal(new[] { "powered powered", "powered unpowered" }, seen);
+        }
+
+        // A construction notification whose requirement the wall does not meet is not told.
+        [Fact]
+        public void ANotificationWhoseRequirementFailsIsNotTold()
+        {
+            var told = new ConcurrentQueue<string>();
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                SessionSteps.Run(host, sim =>
+                {
+                    var dispatcher = (NotificationDispatcherAttributes)sim.AttributeDB.FindObjectByName("Commander notifications");
+                    dispatcher.BasicNotifications.Items[0].Requirement = ((RequirementBase)sim.AttributeDB.FindObjectByName("Is a shrine")).CreateEntityReference();
+                    sim.AddHandler<NotificationRequestEvent>(e => told.Enqueue(e.Notification.Name));
+                    GiveWallItsFootprint(sim);
+                    sim.Post(ConstructionFinishedEvent.GetEvent(Spawn(sim, "Wall", 10, 10)));
+                    sim.Post(ConstructionFinishedEvent.GetEvent(Spawn(sim, "Shrine", 20, 20)));
+                }, untilNextFrame: true);
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+
+            Assert.Equal(new[] { "Construction complete" }, told.ToArray());
+        }
+
+        // Nobody reaches the crate: it closes when the maximum activation time is up, and the
+        // group idles and counts down again before its next crate.
+        [Fact]
+        public void AnUntakenPowerUpClosesAfterItsActivationTimeAndTheGroupSpawnsAgain()
+        {
+            string dataFolder = WritePowerUpLevel(maximumActivationTime: 1);
+            ExampleHost host = SessionSteps.StartSession(dataFolder, 0);
+            System.IO.Directory.Delete(dataFolder, true);
+            var frames = new ConcurrentQueue<string>();
+            var actions = new ConcurrentQueue<string>();
+            try
+            {
+                SessionSteps.Run(host, sim =>
+                {
+                    sim.AddHandler<EnqueueActionEvent>(e => actions.Enqueue(Name(e.Action)));
+                    sim.AddHandler<AddTriggerVolumeEvent>(e => frames.Enqueue("opened at " + sim.SimHead.Absolute));
+                    sim.AddHandler<TriggerEntityDespawnEvent>(e => frames.Enqueue("closed at " + sim.SimHead.Absolute));
+                });
+                Assert.True(host.WaitUntil(() => frames.Count >= 3, SessionSteps.Timeout));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+
+            // Open after ten idle frames and five of countdown, closed a second later; the next
+            // crate after a frame of closing, another ten idle and five countdown frames.
+            Assert.Equal(new[] { "opened at 16", "closed at 26", "opened at 44" }, frames.Take(3));
+            Assert.Empty(actions);
         }
     }
 }
