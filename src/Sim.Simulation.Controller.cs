@@ -129,6 +129,11 @@ namespace Carbon.Simulation
                 var checkpointSaveService = new SaveLoad.CheckpointSaveService(mSessionSettings.IsCampaignMode);
                 mContext.Use(checkpointSaveService);
                 mContext.AddSubsystem(checkpointSaveService);
+                // The power-ups' service follows the local commander and the game's power-up
+                // attributes for the power-up processor and the scripts.
+                var powerUpService = new PowerUpService();
+                mContext.Use(powerUpService);
+                mContext.AddSubsystem(powerUpService);
                 DeferredSetupContext = new ServiceContext(mContext);
                 mContext.AddSubsystem(this);
                 mContext.SetUp();

@@ -40,17 +40,19 @@ namespace Carbon.Simulation
             /// keyed by the blueprint element they read; the processors run in this order every
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
-            /// cutscenes, the entities' orders and the abilities they cast, modes, goals and
-            /// activation groups, stores, the
-            /// power grid and trickles, attachments, displacement, collisions and spreading,
-            /// awareness, targeting, hits, repulsion and capture points, reporting, campaign
-            /// checkpoints, then the despawns batched during the frame last. They are told that the simulation is
+            /// cutscenes and notifications, the entities' orders and the abilities they cast, modes,
+            /// goals and activation groups, stores, the power grid's providers and cells and
+            /// trickles, attachments, displacement, collisions and spreading, grid modifiers and
+            /// adjacency, trigger volumes and power-ups, awareness, targeting, hits, repulsion,
+            /// activation and capture points, reporting, campaign checkpoints, then the despawns
+            /// batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
             /// (InitializeProcessors).
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void SetUp()
             {
+                var requirementValidator = new SimRequirementValidator();
                 var initializers = new Dictionary<Type, List<EntityInitializer<Sim>>>
                 {
                     { typeof(AbilityCollectionAttributes), new List<EntityInitializer<Sim>> { AbilityCollectionInitializer.CreateInitializer(this) } },
@@ -59,11 +61,17 @@ namespace Carbon.Simulation
                     { typeof(AggroAttributes), new List<EntityInitializer<Sim>> { AggroInitializer.Initializer } },
                     { typeof(AggroReactionAttributes), new List<EntityInitializer<Sim>> { AggroReactionInitializer.Initializer } },
                     { typeof(ArmorAttributes), new List<EntityInitializer<Sim>> { ArmorInitializer.Initializer } },
+                    { typeof(CapturableAttributes), new List<EntityInitializer<Sim>> { CapturableInitializer.CreateInitializer(this, requirementValidator) } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
+                    { typeof(InteractionAttributes), new List<EntityInitializer<Sim>> { InteractionInitializer.CreateInitializer(this) } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
+                    { typeof(EntityActivationAttributes), new List<EntityInitializer<Sim>> { EntityActivationInitializer.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
+                    { typeof(GridConnectivityModifierAttributes), new List<EntityInitializer<Sim>> { GridConnectivityModifierInitializer.CreateInitializer(this) } },
+                    { typeof(PowerGridProviderAttributes), new List<EntityInitializer<Sim>> { PowerGridProviderInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
+                    { typeof(TriggerVolumesAttributes), new List<EntityInitializer<Sim>> { TriggerVolumeInitializer.CreateInitializer(this, requirementValidator) } },
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
                 };
                 mProcessors = new Collection<Processor<Sim, SimCreationPayload>>();
@@ -79,22 +87,29 @@ namespace Carbon.Simulation
                 mProcessors.Add(new BehaviourTreeProcessor());
                 mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new NISProcessor());
+                mProcessors.Add(new NotificationProcessor());
                 mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new AbilitiesProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new StoreProcessor());
+                mProcessors.Add(new PowerGridProviderProcessor());
                 mProcessors.Add(new PowerGridProcessor());
                 mProcessors.Add(new TrickleProcessor());
                 mProcessors.Add(new AttachmentProcessor());
                 mProcessors.Add(new DisplacementMovementProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new SpreadingProcessor());
+                mProcessors.Add(new GridConnectivityModifierProcessor());
+                mProcessors.Add(new AdjacencyProcessor());
+                mProcessors.Add(new TriggerVolumeProcessor());
+                mProcessors.Add(new PowerUpProcessor());
                 mProcessors.Add(new AwarenessProcessor());
                 mProcessors.Add(new TargetingStateMachineProcessor());
                 mProcessors.Add(new HitProcessor());
                 mProcessors.Add(new RepulsorProcessor());
+                mProcessors.Add(new EntityActivationProcessor());
                 mProcessors.Add(new CapturableProcessor());
                 mProcessors.Add(new EntityTrackerReporterProcessor());
                 mProcessors.Add(new GameStatsProcessor());
