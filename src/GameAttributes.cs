@@ -102,5 +102,109 @@ namespace Carbon.Simulation
 
         [PropertyMetadata(true, "Global Game Stat Attributes", "Stats", "The game stats that the simulation and the presentation each track")]
         public Reference<GlobalGameStatAttributes> GameStatAttributes { get; set; }
+
+        #region Production invoices
+        /// <summary>
+        /// Invoices for the costs, one per payer (entity costs to the payer, commander costs to the
+        /// payer's commander, or the payer itself when it is one), added to the list when every
+        /// payer's store holds what its invoice asks; nothing is paid. NotEnoughInventory, and no
+        /// invoice, when one falls short.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public ProductionEnqueueResult BorrowInvoices(Core.Entities.Entity<Sim> payer, Core.Collections.Collection<InventoryCostData> costs, Core.Collections.Collection<InventoryInvoice<Sim>> invoices)
+        {
+            if (costs.Count == 0)
+            {
+                return ProductionEnqueueResult.Success;
+            }
+
+            Core.Entities.Entity<Sim> commander = payer.Has<Commander<Sim>>() ? payer : CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(payer);
+            var borrowed = new Core.Collections.Collection<InventoryInvoice<Sim>>();
+            InventoryInvoice<Sim>.CreateInvoices(payer, commander, costs, borrowed);
+            foreach (InventoryInvoice<Sim> invoice in borrowed)
+            {
+                foreach (InventoryCostData cost in invoice.Costs)
+                {
+                    Inventory inventory = StoreHelper<Sim>.GetInventoryForEntity(invoice.Recipient, cost.Inventory);
+                    if (inventory == null || inventory.CurrentAmount < cost.Amount)
+                    {
+                        InventoryInvoice<Sim>.Release(borrowed);
+                        return ProductionEnqueueResult.NotEnoughInventory;
+                    }
+                }
+            }
+
+            foreach (InventoryInvoice<Sim> invoice in borrowed)
+            {
+                invoices.Add(invoice);
+            }
+            return ProductionEnqueueResult.Success;
+        }
+
+        /// <summary>
+        /// Lets borrowed invoices go unpaid.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void CancelInvoices(Core.Collections.Collection<InventoryInvoice<Sim>> invoices)
+        {
+            InventoryInvoice<Sim>.Release(invoices);
+        }
+
+        /// <summary>
+        /// Borrows the invoices for the costs and pays them from the payers' stores; the paid
+        /// invoices are added to the list. Nothing is taken when a payer falls short.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public ProductionEnqueueResult EnqueueProductionInvoices(Core.Entities.Entity<Sim> payer, Core.Collections.Collection<InventoryCostData> costs, Core.Collections.Collection<InventoryInvoice<Sim>> invoices)
+        {
+            int firstNew = invoices.Count;
+            ProductionEnqueueResult result = BorrowInvoices(payer, costs, invoices);
+            if (result != ProductionEnqueueResult.Success)
+            {
+                return result;
+            }
+
+            for (int i = firstNew; i < invoices.Count; ++i)
+            {
+                foreach (InventoryCostData cost in invoices[i].Costs)
+                {
+                    StoreHelper<Sim>.GetInventoryForEntity(invoices[i].Recipient, cost.Inventory).RemoveAmount(cost.Amount);
+                }
+            }
+            return ProductionEnqueueResult.Success;
+        }
+
+        /// <summary>
+        /// Gives what the invoices paid back to their payers' stores.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static void RefundInvoices(Core.Collections.Collection<InventoryInvoice<Sim>> invoices)
+        {
+            foreach (InventoryInvoice<Sim> invoice in invoices)
+            {
+                foreach (InventoryCostData cost in invoice.Costs)
+                {
+                    StoreHelper<Sim>.GetInventoryForEntity(invoice.Recipient, cost.Inventory)?.AddAmount(cost.Amount);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Moves the last count invoices of the original list to the other list.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static void GetInvoicesFromLastCoupleInvoices(int count, Core.Collections.Collection<InventoryInvoice<Sim>> originalInvoices, Core.Collections.Collection<InventoryInvoice<Sim>> invoices)
+        {
+            int first = System.Math.Max(originalInvoices.Count - count, 0);
+            for (int i = first; i < originalInvoices.Count; ++i)
+            {
+                invoices.Add(originalInvoices[i]);
+            }
+            while (originalInvoices.Count > first)
+            {
+                originalInvoices.RemoveLast();
+            }
+        }
+        #endregion
     }
 }

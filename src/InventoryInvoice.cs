@@ -47,6 +47,11 @@ namespace Carbon.Simulation
             // Clear drops only the references; a released invoice's Costs collection is not
             // returned anywhere.
             sPooledInvoices.Register(x => x.Clear());
+            // The cost scratch collections are made up front, to the size the stack is given.
+            while (sAvailableInventoryCostCollectionsScratchpad.Count < kExpectedInvoiceCostCount * kExpectedInvoicesPerTick)
+            {
+                sAvailableInventoryCostCollectionsScratchpad.Push(new Collection<InventoryCostData>(kExpectedInvoiceCostCount));
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -6,6 +6,14 @@ namespace Carbon.Simulation
         /// Result of trying to add an item to the production queue.
         /// </summary>
         Success,
-        Fail
+        Fail,
+        /// <summary>
+        /// The producer's queue for the item takes no more.
+        /// </summary>
+        QueueFull,
+        /// <summary>
+        /// The payer cannot pay the item's costs.
+        /// </summary>
+        NotEnoughInventory
     }
 }

@@ -37,7 +37,7 @@ namespace Carbon.Simulation
                 var producer = request.ProducerCandidates[i];
                 var productionComponent = producer.GetComponent<ProductionComponent>();
 
-                if(HasEnoughQueueRoom(productionComponent, request.BlueprintToProduce.ProductionAttributes.QueueTag) != ProductionEnqueueResult.Success)
+                if(HasEnoughQueueRoom(productionComponent, request.BlueprintToProduce.GetElement<ProductionAttributes>().QueueTag) != ProductionEnqueueResult.Success)
                     continue;
 
                 // The inventory check only depends on the payer, so it gives the same answer for
@@ -74,7 +74,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void AddItemToProduction(EnqueueProductionRequest request, Entity<Sim> producer, ProductionComponent productionComponent, GameAttributes gameAttributes, Collection<InventoryCostData> costsScratchPad, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var productionAttributes = request.BlueprintToProduce.ProductionAttributes;
+            var productionAttributes = request.BlueprintToProduce.GetElement<ProductionAttributes>();
 
             var queueTag = productionAttributes.QueueTag;
             var maximumBatches = productionAttributes.MaximumBatches;
@@ -85,7 +85,7 @@ namespace Carbon.Simulation
             if(maximumBatches <= 0)
                 maximumBatches = int.MaxValue;
             else
-                maximumBatches = System.Math.Max(maximumBatches - ProductionHelper.AddBlueprintToProductionQueue(producer, request.AmountToProduce, request.BlueprintToProduce, sInvoiceScratchpad, queueTag, productionComponent, request.ActionTable), 0);
+                maximumBatches = System.Math.Max(maximumBatches - ProductionHelper.AddBlueprintToProductionQueue(producer, request.AmountToProduce, request.BlueprintToProduce, sInvoiceScratchpad, queueTag, productionComponent, request.ActionTable, entityProcess), 0);
 
             var canEnqueue = true;
 
@@ -99,11 +99,16 @@ namespace Carbon.Simulation
                     case ProductionEnqueueResult.Success:
                         // Each successful payment queues at most the smaller of AmountToProduce
                         // and the remaining batches.
-                        productionComponent.AddToCurrentProducing((int)queueTag, request.BlueprintToProduce, System.Math.Min(request.AmountToProduce, maximumBatches), (Collection<InventoryInvoice<Sim>> r, Entity<Sim> owner, EntityProcess<Sim, SimCreationPayload> w) => ProductionProcessor.ReleaseItemForSpawning(r, w));
+                        productionComponent.AddToCurrentProducing(queueTag, request.BlueprintToProduce, System.Math.Min(request.AmountToProduce, maximumBatches), (Collection<InventoryInvoice<Sim>> r, Entity<Sim> owner, EntityProcess<Sim, SimCreationPayload> w) => ProductionProcessor.ReleaseItemForSpawning(r, w));
+                        // The paid invoices go to the queued batches, which refund them if they
+                        // are cancelled, and the batches count against the limit.
+                        productionComponent.AddInvoices(queueTag, request.BlueprintToProduce, System.Math.Min(request.AmountToProduce, maximumBatches), sInvoiceScratchpad);
+                        sInvoiceScratchpad.Clear();
+                        maximumBatches -= System.Math.Min(request.AmountToProduce, maximumBatches);
 
                         // After a successful payment, the capped queue is expected to accept
                         // nothing more. A nonzero return is treated as an error.
-                        if(ProductionHelper.AddBlueprintToProductionQueue(producer, request.AmountToProduce, request.BlueprintToProduce, sInvoiceScratchpad, queueTag, productionComponent, request.ActionTable) != 0)
+                        if(ProductionHelper.AddBlueprintToProductionQueue(producer, request.AmountToProduce, request.BlueprintToProduce, sInvoiceScratchpad, queueTag, productionComponent, request.ActionTable, entityProcess) != 0)
                             throw new System.Exception("This should never happen because we are validazing if the producer can produce the item before this method");
                         break;
 
@@ -122,25 +127,25 @@ namespace Carbon.Simulation
             // action table being present.
             if(request.ActionTable != null)
             {
-                producer.EventBroadcaster.BroadcastEvent(FacilityProductionQueueChangedEvent.GetEvent((int)FacilityProductionQueueChangedEvent.ActionID.ItemQueued, producer, queueTag, null));
-                TryTriggerProductionEventFromProductionActionTable(ProductionLoadoutAttributes.ProductionEventID.OnEnqueueProduction, request.ActionTable, producer, entityProcess.EventBroadcaster);
+                entityProcess.Post(FacilityProductionQueueChangedEvent.GetEvent((int)FacilityProductionQueueChangedEvent.ActionID.ItemQueued, producer, queueTag, null));
+                TryTriggerProductionEventFromProductionActionTable(ProductionLoadoutAttributes.ProductionEventID.ProductionBegin, request.ActionTable, producer, entityProcess);
             }
         }
 
         /// <summary>
         /// Returns how many items the per-tag batch cap accepted. If MaximumBatchesTag is 0 there
-        /// is no cap, and the full amount is returned without queueing anything. If the cap is 0,
-        /// the return is 0 and MaximumBatchReachedEvent is sent.
+        /// is no cap, and nothing is queued here, so the return is 0. If the cap is 0, the return
+        /// is 0 and MaximumBatchReachedEvent is sent.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static int AddBlueprintToProductionQueue(Entity<Sim> producer, int amountToProduce, EntityBlueprint blueprintToProduce, Collection<InventoryInvoice<Sim>> originalInvoices, Tag queueTag, ProductionComponent productionComponent, EventTriggerCollection<ProductionLoadoutAttributes.ProductionEventID, ProductionLoadoutAttributes.ProductionSimEventTrigger> actionTable)
+        private static int AddBlueprintToProductionQueue(Entity<Sim> producer, int amountToProduce, EntityBlueprint blueprintToProduce, Collection<InventoryInvoice<Sim>> originalInvoices, Tag queueTag, ProductionComponent productionComponent, EventTriggerCollection<ProductionLoadoutAttributes.ProductionEventID, ProductionLoadoutAttributes.ProductionSimEventTrigger> actionTable, IEventBroadcaster eventBroadcaster)
         {
-            var maxBatchesTag = blueprintToProduce.ProductionAttributes.MaximumBatchesTag;
+            var maxBatchesTag = blueprintToProduce.GetElement<ProductionAttributes>().MaximumBatchesTag;
 
             if(maxBatchesTag == 0)
-                return amountToProduce;
+                return 0;
 
-            var maximumBatches = productionComponent.MaximumBatches((int)queueTag, maxBatchesTag);
+            var maximumBatches = productionComponent.MaximumBatches(queueTag, maxBatchesTag);
             int returnValue;
 
             if(maximumBatches != 0)
@@ -151,11 +156,11 @@ namespace Carbon.Simulation
 
                 // Items queued on this path use the refund-all release callback, unlike the
                 // ordinary path.
-                productionComponent.AddToCurrentProducing((int)queueTag, blueprintToProduce, batchesThatCanBeProduced, (Collection<InventoryInvoice<Sim>> r, Entity<Sim> owner, EntityProcess<Sim, SimCreationPayload> w) => ProductionProcessor.ReleaseItemForSpawning_RefundAll(r, owner, w));
+                productionComponent.AddToCurrentProducing(queueTag, blueprintToProduce, batchesThatCanBeProduced, (Collection<InventoryInvoice<Sim>> r, Entity<Sim> owner, EntityProcess<Sim, SimCreationPayload> w) => ProductionProcessor.ReleaseItemForSpawning_RefundAll(r, owner, w));
 
-                // The list is borrowed from the inventory manager. The finally block returns it
-                // even if queueing throws.
-                var invoices = producer.EntityContext.InventoryManager.BorrowList<InventoryInvoice<Sim>>();
+                // The list only carries the invoices over to the batches. The finally block empties
+                // it even if queueing throws.
+                var invoices = new Collection<InventoryInvoice<Sim>>();
 
                 try
                 {
@@ -165,7 +170,7 @@ namespace Carbon.Simulation
                         returnValue = batchesThatCanBeProduced;
 
                         if(actionTable != null)
-                            EventBroadcasterExtentions.BroadcastEventToEntityAndChildren(producer, MaximumBatchReachedEvent.GetEvent(producer, queueTag, amountToProduce - batchesThatCanBeProduced));
+                            eventBroadcaster.Post(MaximumBatchReachedEvent.GetEvent(producer, queueTag, amountToProduce - batchesThatCanBeProduced));
                     }
                     else
                     {
@@ -174,13 +179,13 @@ namespace Carbon.Simulation
                     }
 
                     if(actionTable != null)
-                        TryTriggerProductionEventFromProductionActionTable(ProductionLoadoutAttributes.ProductionEventID.OnMaxBatchesReached, actionTable, producer, producer.EventBroadcaster);
+                        TryTriggerProductionEventFromProductionActionTable(ProductionLoadoutAttributes.ProductionEventID.OnMaxBatchesReached, actionTable, producer, eventBroadcaster);
 
                     productionComponent.AddInvoices(queueTag, blueprintToProduce, batchesThatCanBeProduced, invoices);
                 }
                 finally
                 {
-                    producer.EntityContext.InventoryManager.Release(invoices);
+                    invoices.Clear();
                 }
             }
             else
@@ -188,7 +193,7 @@ namespace Carbon.Simulation
                 returnValue = 0;
 
                 if(actionTable != null)
-                    EventBroadcasterExtentions.BroadcastEventToEntityAndChildren(producer, MaximumBatchReachedEvent.GetEvent(producer, queueTag, amountToProduce));
+                    eventBroadcaster.Post(MaximumBatchReachedEvent.GetEvent(producer, queueTag, amountToProduce));
             }
 
             return returnValue;
@@ -208,7 +213,7 @@ namespace Carbon.Simulation
             // cancelled and all listeners are notified.
             FlowControl.For(0, productionComponent.MaximumQueues-1, index =>
             {
-                CancelItemHelper(producer, (Tag)index, null, CancelProductionEventTarget.NotifyAll, entityProcess, releaseSpawnPayload);
+                CancelItemHelper(producer, productionComponent.GetQueueTag(index), null, CancelProductionEventTarget.Queue, entityProcess, releaseSpawnPayload);
                 return true;
             });
         }
@@ -225,14 +230,14 @@ namespace Carbon.Simulation
 
             // Only the first item with a matching ItemID is cancelled, and the loop stops right
             // after it.
-            for(var i = 0; i < productionComponent.Producing((int)tag).Count; ++i)
+            for(var i = 0; i < productionComponent.Producing(tag).Count; ++i)
             {
-                var item = productionComponent.ProducingAt((int)tag, i);
+                var item = productionComponent.ProducingAt(tag, i);
 
                 if(item.ItemID != itemID)
                     continue;
 
-                CancelItemHelper(producer, tag, item, CancelProductionEventTarget.NotifyOnlyCanceledItem, entityProcess, releaseSpawnPayload);
+                CancelItemHelper(producer, tag, item, productionComponent.GetQueue(tag).ProductionSlots.Contains(item) ? CancelProductionEventTarget.Production : CancelProductionEventTarget.Queue, entityProcess, releaseSpawnPayload);
                 break;
             }
         }
@@ -248,20 +253,22 @@ namespace Carbon.Simulation
 
             if(productionItem != null)
             {
-                RefundAndReleaseItem(productionItem, producer.EventBroadcaster, releaseSpawnPayload);
+                productionComponent.RemoveItem(productionItem);
+                RefundAndReleaseItem(productionItem, entityProcess, releaseSpawnPayload);
             }
             else
             {
-                FlowControl.For(0, productionComponent.Producing((int)queueTag).Count - 1, i =>
+                FlowControl.For(0, productionComponent.Producing(queueTag).Count - 1, i =>
                 {
-                    var item = productionComponent.ProducingAt((int)queueTag, i);
-                    RefundAndReleaseItem(item, producer.EventBroadcaster, releaseSpawnPayload);
+                    var item = productionComponent.ProducingAt(queueTag, i);
+                    RefundAndReleaseItem(item, entityProcess, releaseSpawnPayload);
                     return true;
                 });
+                productionComponent.ClearQueue(queueTag);
             }
 
-            if(cancelTarget != CancelProductionEventTarget.DontNotify)
-                producer.EventBroadcaster.BroadcastEvent(FacilityProductionQueueChangedEvent.GetEvent((int)FacilityProductionQueueChangedEvent.ActionID.ItemCanceled, producer, queueTag, null));
+            // Whether the item was waiting or in production, the queue's change is told.
+            entityProcess.Post(FacilityProductionQueueChangedEvent.GetEvent((int)FacilityProductionQueueChangedEvent.ActionID.ItemCanceled, producer, queueTag, null));
         }
 
         /// <summary>
@@ -294,10 +301,10 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Tag GetQueueTagByTagsAttributes(ProductionLoadoutAttributes productionLoadoutAttributes, TagsAttributes tagsAttributes)
         {
-            // A loadout override takes priority. Tag.Default means no override, so the blueprint's
-            // own queue tag is used.
-            var value = (Tag)productionLoadoutAttributes.OverrideDefaultTag;
-            return value != Tag.Default ? value : (Tag)tagsAttributes.QueueTag;
+            // A loadout override takes priority. No override means the blueprint's own queue tag
+            // (its first tag) is used.
+            Tag value = productionLoadoutAttributes.OverrideDefaultTag;
+            return value != null ? value : (tagsAttributes.Tags != null && tagsAttributes.Tags.Count > 0 ? tagsAttributes.Tags[0] : null);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -308,21 +315,34 @@ namespace Carbon.Simulation
             if(!productionEvents.TryGetEvent(eventID, out productionSimEventTrigger))
                 return;
 
-            productionSimEventTrigger.Trigger.TriggerActions(productionSimEventTrigger.EventParameters, producerEntity, eventBroadcaster);
+            TriggerActions(productionSimEventTrigger, producerEntity, eventBroadcaster);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void TryTriggerProductionEvent(ProductionLoadoutAttributes.ProductionEventID eventID, ProductionLoadoutAttributes loadoutAttrs, Entity<Sim> producer, IEventBroadcaster eventBroadcaster)
         {
-            if(loadoutAttrs == null || loadoutAttrs.ActionsTable == null)
+            if(loadoutAttrs == null || loadoutAttrs.EventTriggers == null)
                 return;
 
             ProductionLoadoutAttributes.ProductionSimEventTrigger trigger;
 
-            if(!loadoutAttrs.ActionsTable.TryGetEvent(eventID, out trigger))
+            if(!loadoutAttrs.EventTriggers.TryGetEvent(eventID, out trigger))
                 return;
 
-            trigger.Trigger.TriggerActions(trigger.EventParameters, producer, eventBroadcaster);
+            TriggerActions(trigger, producer, eventBroadcaster);
+        }
+
+        /// <summary>
+        /// The trigger's action runs on the producer for the producer's commander.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void TriggerActions(ProductionLoadoutAttributes.ProductionSimEventTrigger trigger, Entity<Sim> producer, IEventBroadcaster eventBroadcaster)
+        {
+            ActionBase action = trigger.TriggeredAction?.Resolved?.Action;
+            if(action == null)
+                return;
+
+            eventBroadcaster.Post(EnqueueActionEvent.GetEvent(action, producer, CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(producer), producer, ActionCollectionCompletionEventType.None, Target<Sim>.None));
         }
 
         /// <summary>
@@ -334,8 +354,8 @@ namespace Carbon.Simulation
         public static int GetPopulationForEntity(Entity<Sim> entity)
         {
             var result = 0;
-            var factionParticipantComponent = entity.GetComponent<FactionParticipantComponent>();
-            var commanders = factionParticipantComponent?.Commanders;
+            var factionParticipantComponent = entity.GetComponent<CommanderOwnership<Sim>>();
+            var commanders = factionParticipantComponent != null ? new Collection<Entity<Sim>> { factionParticipantComponent.CommanderEntity } : null;
 
             if(commanders == null)
                 return 0;
@@ -349,7 +369,7 @@ namespace Carbon.Simulation
                 if(populationComponent == null)
                     continue;
 
-                result += populationComponent.Current;
+                result += populationComponent.Attributes != null ? populationComponent.Attributes.Amount : 0;
             }
 
             return result;
@@ -358,11 +378,11 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static int GetPopulationForBlueprint(EntityBlueprint blueprint, Entity<Sim> commander)
         {
-            var resultBlueprint = commander.GetComponent<FactionModifiersComponent>().GetModifiedEntityBlueprint(blueprint, commander.EntityContext);
+            var resultBlueprint = blueprint;
 
-            var populationAttributes = resultBlueprint.GetAttributes<PopulationAttributes>();
+            var populationAttributes = resultBlueprint.GetElement<PopulationAttributes>();
 
-            return populationAttributes?.PopulationConsumption[0]?.Value ?? 0;
+            return populationAttributes?.Amount ?? 0;
         }
 
         /// <summary>
@@ -383,7 +403,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static ProductionEnqueueResult HasEnoughQueueRoom(ProductionComponent productionComponent, Tag queueTag)
         {
-            return productionComponent.CurrentQueueCapacity((int)queueTag) > 0 ? ProductionEnqueueResult.Success : ProductionEnqueueResult.QueueFull;
+            return productionComponent.CurrentQueueCapacity(queueTag) > 0 ? ProductionEnqueueResult.Success : ProductionEnqueueResult.QueueFull;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -392,9 +412,9 @@ namespace Carbon.Simulation
             numberOfItems = 0;
             totalProductionTimeLeft = Real.Zero;
 
-            for(var i = 0; i < (int)Tag.Maximum; ++i)
+            for(var i = 0; i < productionComponent.MaximumQueues; ++i)
             {
-                foreach(var productionItem in productionComponent.Producing(i))
+                foreach(var productionItem in productionComponent.Producing(productionComponent.GetQueueTag(i)))
                 {
                     // Adds up remaining ticks as raw fixed-point values to get the total time
                     // left.
@@ -408,9 +428,9 @@ namespace Carbon.Simulation
         [Conditional("DEBUG")]
         private static void AssertThatPayerEntityHasInventories(Entity<Sim> payerEntity, ProductionAttributes productionAttributes)
         {
-            for(var i = 0; i < productionAttributes.InventoryCostData.Count; i++)
+            for(var i = 0; i < productionAttributes.InventoryCosts.Count; i++)
             {
-                var result = payerEntity.ShouldHaveInventoryFor(productionAttributes.InventoryCostData[i].ID);
+                var result = StoreHelper<Sim>.HasInventoryForEntity(payerEntity, productionAttributes.InventoryCosts[i].Inventory);
             }
         }
     }

@@ -6,8 +6,9 @@ using System.Runtime.CompilerServices;
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// This only asserts that the buffable component already exists, so the buffable initializer
-    /// must run before this one.
+    /// Gives a producer (an entity with a production loadout) its production component. It asserts
+    /// that the buffable component already exists, so the buffable initializer must run before
+    /// this one.
     /// </summary>
     public static class ProductionInitializer
     {
@@ -19,6 +20,11 @@ namespace Carbon.Simulation
 
             BuffableComponent<Sim> buffableComponent = entity.GetComponent<BuffableComponent<Sim>>();
             ASSERT.IsNotNull(buffableComponent);
+
+            // The producer gets its queues from the production loadout, and the attachment is
+            // told.
+            entity.AttachComponent(ProductionComponent.Reserve((Data.ProductionLoadoutAttributes)attributes));
+            eventBroadcaster.Post(ProductionComponentAttachedEvent.GetEvent(entity));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

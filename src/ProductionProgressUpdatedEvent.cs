@@ -21,9 +21,9 @@ namespace Carbon.Simulation
 
 		private ProductionProgressUpdatedEvent() 
 		{
-			// Sized up front for the most items one tag can hold, so filling it does not
-			// reallocate.
-			ItemIDToElapsedTime = new Dictionary<int, Real>( AbsoluteTagAttributes.MaxItemsPerTag );
+			// Sized up front for the items one queue is expected to hold, so filling it seldom
+			// reallocates.
+			ItemIDToElapsedTime = new Dictionary<int, Real>( ProductionQueue.kExpectedQueueSize );
 		}
 
 		public override ProductionProgressUpdatedEvent Clone()

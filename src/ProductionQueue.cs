@@ -24,6 +24,13 @@ namespace Carbon.Simulation
         public Collection<ProductionItem> ProductionSlots;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public ProductionQueue()
+        {
+            ProductionQueueCollection = new Collection<ProductionItem>(kExpectedQueueSize);
+            ProductionSlots = new Collection<ProductionItem>(kExpectedSlotsSize);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InitializePool()
         {
             using (Profiler.Marker("ProductionQueueReservePool"))
@@ -32,6 +39,7 @@ namespace Carbon.Simulation
                 // The pool is pre-sized for kExpectedQueueSize queues. Reserve must not run before
                 // InitializePool, because the static pool is null until then.
                 sProductionQueuePool.InitializePool(kExpectedQueueSize);
+                sProductionQueuePool.Register(productionQueue => productionQueue.OnRelease());
             }
         }
 
@@ -104,8 +112,8 @@ namespace Carbon.Simulation
             get
             {
                 // Several getters below return a neutral value when no attributes are set (0, or
-                // Tag.kAny for the tag), so an unassigned queue reads as empty.
-                return ProductionQueueAttributeReference != null ? ProductionQueueAttributeReference.ActiveSlots : 0;
+                // no tag), so an unassigned queue reads as empty.
+                return ProductionQueueAttributeReference != null ? ProductionQueueAttributeReference.ProductionSlots : 0;
             }
         }
 
@@ -123,7 +131,7 @@ namespace Carbon.Simulation
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return ProductionQueueAttributeReference != null ? ProductionQueueAttributeReference.Tag : Tag.kAny;
+                return ProductionQueueAttributeReference != null ? ProductionQueueAttributeReference.QueueTag?.Resolved : null;
             }
         }
 
@@ -219,7 +227,7 @@ namespace Carbon.Simulation
                 // This dereferences the attributes without a guard, so it requires a reserved
                 // queue. XOR folding means the same count in both collections cancels to zero. For
                 // example, 3 ^ 3 gives 0.
-                checksum ^= Determinism.Instance.GetChecksumRealValue(ProductionQueueAttributeReference.ProductionBaseTime);
+                checksum ^= ProductionQueueAttributeReference.QueueSize;
                 checksum ^= ProductionQueueCollection.Count;
                 checksum ^= ProductionSlots.Count;
                 return checksum;

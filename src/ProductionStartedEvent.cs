@@ -38,7 +38,7 @@ namespace Carbon.Simulation
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     static ProductionStartedEvent()
-      => Reserve(128, eventID => new ProductionStartedEvent<TEntity>((EventID<TEntity>)eventID));
+      => InitializePool(128);
 
     /// <summary>
     /// Clone takes a separate event from GetEvent with the same values rather than sharing this
@@ -57,7 +57,7 @@ namespace Carbon.Simulation
     {
       // Instances are reused. Every field is overwritten below, so no value from an earlier use
       // survives.
-      ProductionStartedEvent<TEntity> @event = GetEvent<TEntity>();
+      ProductionStartedEvent<TEntity> @event = Reserve();
 
       @event.Blueprint = blueprint;
       @event.ItemID = itemID;

@@ -41,7 +41,7 @@ namespace Carbon.Simulation
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
             /// cutscenes and notifications, the entities' orders and the abilities they cast, modes,
-            /// goals and activation groups, stores, the power grid's providers and cells and
+            /// goals and activation groups, production, stores, the power grid's providers and cells and
             /// trickles, attachments, displacement, collisions and spreading, grid modifiers and
             /// adjacency, trigger volumes and power-ups, awareness, targeting, hits, repulsion,
             /// activation and capture points, reporting, campaign checkpoints, then the despawns
@@ -93,6 +93,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
+                mProcessors.Add(new ProductionProcessor());
                 mProcessors.Add(new StoreProcessor());
                 mProcessors.Add(new PowerGridProviderProcessor());
                 mProcessors.Add(new PowerGridProcessor());

@@ -55,6 +55,24 @@ namespace Carbon.Simulation.Data
         [PropertyMetadata(MustOverride = true, Group = "Entity Production", Description = "If true, this item will move from the queue to the production slots if the queue is stopped.", Name = "Skip to Front")]
         public bool SkipToFront { get { return skipToFront; } set { skipToFront = value; } }
 
+        /// <summary>
+        /// Unset, the blueprint goes to the producer's first queue.
+        /// </summary>
+        [PropertyMetadata(MustOverride = false, Group = "Entity Production", Description = "The tag of the producer's queue this blueprint is produced in. Unset, the producer's first queue.", Name = "Queue Tag")]
+        public Reference<Tag> QueueTag { get; set; }
+
+        /// <summary>
+        /// Zero or less sets no limit.
+        /// </summary>
+        [PropertyMetadata(MustOverride = false, Group = "Entity Production", Description = "How many batches one production request queues at most; zero for no limit.", Name = "Maximum Batches")]
+        public int MaximumBatches { get; set; }
+
+        /// <summary>
+        /// Zero sets no cap.
+        /// </summary>
+        [PropertyMetadata(MustOverride = false, Group = "Entity Production", Description = "How many batches of this blueprint its queue holds at most; zero for no cap.", Name = "Maximum Batches In Queue")]
+        public int MaximumBatchesTag { get; set; }
+
         #endregion
     }
     #endregion

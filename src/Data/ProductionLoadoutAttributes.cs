@@ -14,7 +14,8 @@ namespace Carbon.Simulation.Data
         {
             ProductionBegin,        // A new unit has been enqueued
             ItemProduced,           // A unit has been fully produced
-            ProductionStopped       // Production has stopped on subordinate queues (becomes idle)
+            ProductionStopped,      // Production has stopped on subordinate queues (becomes idle)
+            OnMaxBatchesReached     // A request queued more batches than the queue's cap allows
         }
 
         /// <summary>
@@ -67,6 +68,17 @@ namespace Carbon.Simulation.Data
             set { rallyPoint = value; }
         }
 
+        /// <summary>
+        /// Unset, each produced blueprint goes to its own queue.
+        /// </summary>
+        [PropertyMetadata(exposed: true, category: "Override Default Tag", group: "Production", description: "The queue every blueprint this producer makes goes to, whatever its own queue tag.")]
+        public Reference<Tag> OverrideDefaultTag
+        {
+            get { return overrideDefaultTag; }
+            set { overrideDefaultTag = value; }
+        }
+
+        private Reference<Tag> overrideDefaultTag;
         private bool freeProduction;
         private Real productionRate;
         private Reference<ProductionQueueAttributes>[] productionQueueCollection;
@@ -96,6 +108,18 @@ namespace Carbon.Simulation.Data
         /// </summary>
         public sealed class ProductionSimEventTrigger : SimEventTriggerBase<ProductionEventID>
         {
+            /// <summary>
+            /// The group of the collection's random groups this trigger draws its random actions
+            /// from; unset for none.
+            /// </summary>
+            [PropertyMetadata(exposed: true, category: "Random Group", group: "Triggers", description: "The random group this trigger draws its actions from")]
+            public string SelectedRandomGroupKey { get; set; }
+
+            /// <summary>
+            /// The actions drawn from the selected random group when the data loads.
+            /// </summary>
+            [LitJson.JsonIgnore(LitJson.JsonIgnore.IgnoreFlags.ReadAndWrite)]
+            public System.Collections.Generic.Dictionary<ProductionEventID, ProductionSimEventTrigger> RandomEventTriggerCollection { get; } = new System.Collections.Generic.Dictionary<ProductionEventID, ProductionSimEventTrigger>();
         }
     }
 }

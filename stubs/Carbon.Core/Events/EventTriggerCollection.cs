@@ -11,6 +11,44 @@ namespace Carbon.Core.Events
 
         public List<TTrigger>.Enumerator GetEnumerator() => Items.GetEnumerator();
 
+        // The triggers keyed by their event id (the first trigger of each id).
+        public Dictionary<TEventID, TTrigger> Collection
+        {
+            get
+            {
+                var collection = new Dictionary<TEventID, TTrigger>();
+                foreach (var trigger in Items)
+                {
+                    if (trigger != null && !collection.ContainsKey(trigger.EventID))
+                    {
+                        collection.Add(trigger.EventID, trigger);
+                    }
+                }
+                return collection;
+            }
+        }
+
+        // Named groups of triggers that triggers draw random actions from, and how many actions a
+        // draw from this collection (as a group) takes.
+        public EventTriggerGroup<TEventID, TTrigger> Group { get; set; }
+
+        public int NumberOfAllowedActions { get; set; }
+
+        // The first trigger of the event id.
+        public bool TryGetEvent(TEventID eventID, out TTrigger trigger)
+        {
+            foreach (var item in Items)
+            {
+                if (item != null && EqualityComparer<TEventID>.Default.Equals(item.EventID, eventID))
+                {
+                    trigger = item;
+                    return true;
+                }
+            }
+            trigger = default;
+            return false;
+        }
+
         // Valid when every trigger is present and, for an enum id, names a declared value.
         public bool IsValidCollection()
         {
@@ -27,5 +65,10 @@ namespace Carbon.Core.Events
             }
             return true;
         }
+    }
+
+    public class EventTriggerGroup<TEventID, TTrigger> where TTrigger : IEventTrigger<TEventID>
+    {
+        public Dictionary<string, EventTriggerCollection<TEventID, TTrigger>> Collection { get; set; } = new Dictionary<string, EventTriggerCollection<TEventID, TTrigger>>();
     }
 }

@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Concurrent;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // Production in sessions of the example host over the shipped data: a Barracks (made in a
+    // step for the local commander) trains a Scout through its ability "Train Scout" (10 supplies
+    // from the commander's store, 1 s) and sets its rally point through "Set Rally Point". The
+    // production loadout's initializer waits on the buffs part (BuffableComponent), so the step
+    // that makes the Barracks gives it its production component the way that initializer does.
+    [Collection(ExampleHostCollection.Name)]
+    public class ProductionTests
+    {
+        private const int kMaxFrames = 60;
+
+        private sealed class Scene
+        {
+            public ExampleHost Host;
+            public Entity<Sim> Commander;
+            public Entity<Sim> Barracks;
+            public InventoryAttributes Supplies;
+            public readonly ConcurrentQueue<EntityProducedEvent> Produced = new ConcurrentQueue<EntityProducedEvent>();
+            public readonly ConcurrentQueue<int> Started = new ConcurrentQueue<int>();
+        }
+
+        private static readonly Vector3 kBarracksPosition = new Vector3(20, 20, 0);
+
+        private static Scene Start()
+        {
+            var scene = new Scene { Host = SessionSteps.StartSession() };
+            scene.Commander = scene.Host.Controller.LocalSimCommander;
+            scene.Supplies = scene.Host.Database.GetObject<InventoryAttributes>("Supplies");
+            scene.Host.Controller.SimEventSystem.AddHandler<EntityProducedEvent>(e => scene.Produced.Enqueue(e.Clone()));
+            scene.Host.Controller.SimEventSystem.AddHandler<ProductionStartedEvent<Sim>>(e => scene.Started.Enqueue(e.ItemID));
+            SessionSteps.Run(scene.Host, sim =>
+            {
+                EntityBlueprint barracks = sim.AttributeDB.GetObject<EntityBlueprint>("Barracks");
+                scene.Barracks = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
+                {
+                    Label = "Barracks",
+                    Blueprint = barracks,
+                    LifetimeStage = EntityLifetimeStage.Completed,
+                    CreationPayload = new SimCreationPayload
+                    {
+                        CommanderEntity = scene.Commander,
+                        ParentEntity = scene.Commander,
+                        HasPosition = true,
+                        Position = kBarracksPosition,
+                        HasOrientation = true,
+                    },
+                });
+                scene.Barracks.AttachComponent(ProductionComponent.Reserve(barracks.GetElement<ProductionLoadoutAttributes>()));
+            }, untilNextFrame: true);
+            return scene;
+        }
+
+        private static void Cast(Scene scene, string ability, params Target<Sim>[] targets)
+        {
+            var casters = new Collection<Entity<Sim>>();
+            casters.Add(scene.Barracks);
+            var targetCollection = new Collection<Target<Sim>>();
+            foreach (Target<Sim> target in targets)
+            {
+                targetCollection.Add(target);
+            }
+            var command = new AbilityCommand();
+            command.Setup(scene.Host.Database.GetObject<AbilityAttributes>(ability), casters, targetCollection, OrderQueueOption.Enqueue);
+            command.Initialize(scene.Commander);
+            Assert.True(scene.Host.Controller.ScheduleCommand(command));
+        }
+
+        private static T Read<T>(Scene scene, Func<T> read)
+        {
+            T value = default;
+            SessionSteps.Run(scene.Host, sim => value = read(), untilNextFrame: true);
+            return value;
+        }
+
+        private static bool StepUntil(Scene scene, Func<bool> condition)
+        {
+            for (int i = 0; i < kMaxFrames; ++i)
+            {
+                if (Read(scene, condition))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private static Real Supplies(Scene scene) => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).CurrentAmount;
+
+        private static int Queued(Scene scene) => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count;
+
+        [Fact]
+        public void ATrainOrderTakesTheCostAtOnceAndTheScoutAppearsAtTheBarracksAfterItsBuildTime()
+        {
+            Scene scene = Start();
+            try
+            {
+                Assert.Equal((Real)50, Read(scene, () => Supplies(scene)));
+
+                Cast(scene, "Train Scout");
+                Assert.True(StepUntil(scene, () => Queued(scene) == 1));
+                Assert.Equal((Real)40, Read(scene, () => Supplies(scene)));
+                Assert.Empty(scene.Produced);
+
+                Assert.True(StepUntil(scene, () => scene.Produced.Count == 1 && Queued(scene) == 0));
+                Assert.True(scene.Produced.TryPeek(out EntityProducedEvent produced));
+                Assert.Equal(scene.Barracks, produced.Producer);
+                Assert.Equal("Scout", produced.Blueprint.Name);
+                Assert.Equal(kBarracksPosition, Read(scene, () => PositionComponent.GetPosition3(produced.ProducedEntity)));
+                Assert.Equal(scene.Commander, Read(scene, () => CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(produced.ProducedEntity)));
+                Assert.Equal((Real)40, Read(scene, () => Supplies(scene)));
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        [Fact]
+        public void WithARallyPointSetTheScoutAppearsThere()
+        {
+            Scene scene = Start();
+            try
+            {
+                var rallyPoint = new Vector3(30, 24, 0);
+                Cast(scene, "Set Rally Point", Target<Sim>.Create(rallyPoint));
+                Assert.True(StepUntil(scene, () => scene.Barracks.GetComponent<ProductionComponent>().RallyPoint != Target<Sim>.None));
+
+                Cast(scene, "Train Scout");
+                Assert.True(StepUntil(scene, () => scene.Produced.Count == 1));
+                Assert.True(scene.Produced.TryPeek(out EntityProducedEvent produced));
+                Assert.Equal(rallyPoint, Read(scene, () => PositionComponent.GetPosition3(produced.ProducedEntity)));
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        [Fact]
+        public void ACancelReturnsTheCostAndNoScoutAppears()
+        {
+            Scene scene = Start();
+            try
+            {
+                Cast(scene, "Train Scout");
+                Assert.True(StepUntil(scene, () => scene.Started.Count == 1));
+                Assert.Equal((Real)40, Read(scene, () => Supplies(scene)));
+                Assert.True(scene.Started.TryPeek(out int itemID));
+
+                var cancel = new CancelProductionCommand();
+                cancel.Setup(scene.Barracks, itemID, scene.Host.Database.GetObject<Tag>("Barracks queue tag"));
+                cancel.Initialize(scene.Commander);
+                Assert.True(scene.Host.Controller.ScheduleCommand(cancel));
+
+                Assert.True(StepUntil(scene, () => Queued(scene) == 0));
+                Assert.Equal((Real)50, Read(scene, () => Supplies(scene)));
+                for (int i = 0; i < 15; ++i)
+                {
+                    Read(scene, () => 0);
+                }
+                Assert.Empty(scene.Produced);
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        [Fact]
+        public void AnOrderTheStoreCannotPayIsRefusedAndNothingIsTaken()
+        {
+            Scene scene = Start();
+            try
+            {
+                SessionSteps.Run(scene.Host, sim => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).SetCurrentAmount((Real)9), untilNextFrame: true);
+
+                Cast(scene, "Train Scout");
+                for (int i = 0; i < 15; ++i)
+                {
+                    Assert.Equal(0, Read(scene, () => Queued(scene)));
+                }
+                Assert.Equal((Real)9, Read(scene, () => Supplies(scene)));
+                Assert.Empty(scene.Started);
+                Assert.Empty(scene.Produced);
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+    }
+}
