@@ -90,102 +90,15 @@ namespace Carbon.Simulation
         public static bool ValidateConstruction(Entity<Sim> constructor, Vector2 positionToConstruct, EntityBlueprint blueprintToConstruct, RTSGameMap rtsGameMap,
                                                 out Entity<Sim> anchorEntity)
         {
-            // Three paths exist: perimeter-snapped, anchored to the constructor's anchor entity,
-            // and a plain grid test.
-            ConstructionAttributes constructionAttributes = blueprintToConstruct.ConstructionLegacy;
+            // This version's map has no perimeter ring and no anchor grid, so only the plain
+            // grid test is made: the blueprint must construct at all, and its foundation's place
+            // must be open on its construction layer. No anchor is reported.
+            ConstructionAttributes constructionAttributes = blueprintToConstruct.GetElement<ConstructionAttributes>();
 
-            RTSGameMap snappedGameMap = rtsGameMap;
-            Vector2 snapPosition;
-            bool result;
+            bool result = constructionAttributes != null &&
+                          ConstructionHelper.IsFoundationAreaOpen(rtsGameMap, constructionAttributes.ConstructionLayer, positionToConstruct);
 
-            // Snap structures to the hex-edge via their "action anchors".
-            if (constructionAttributes.PerimeterSnap != PerimeterSnapType.DISABLED)
-            {
-                RTSGameMap map;
-                // The perimeter path returns true even when the foundation is blocked; in that
-                // case only the snap position is clamped to the wall.
-                snappedGameMap.PlaceOnPerimeterRing(positionToConstruct, out map);
-                snapPosition = map.SimPosition;
-                result = ConstructionHelper.IsFoundationAreaOpen(map, constructionAttributes.FoundationLegacy, snapPosition);
-
-                // If we're clamped off then get the closest boundary position and use that position to construct on the snap position and set a flag to indicate the need to reorientate the structure.
-                if (result == false)
-                {
-                    map.ClampToWall(snappedGameMap.MapPosition, out map);
-                    snapPosition = map.SimPosition;
-                }
-                // The anchor is the node entity at the snapped perimeter position, not the
-                // constructor's anchor.
-                anchorEntity = snappedGameMap.TransformToNode<Sim, SimCreationPayload>(map).Entity;
-                return true;
-            }
-
-            // Calculate anchored positions.
-            var mapConstructor = constructor.Get<MapConstructorComponent>();
-            float? anchorHeightOffset;
-            Grid2 grid;
-            GridRect gridRect;
-            // The anchored path applies only when the constructor has an anchor entity, the
-            // blueprint does not require the constructor itself to be anchored, and
-            // GetAnchoredPositions succeeds.
-            if (mapConstructor != null &&
-                mapConstructor.AnchorEntity != null &&
-                constructionAttributes.ConstructorMustBeAnchored == false &&
-                GetAnchoredPositions(mapConstructor.AnchorProvided,
-                                     constructor.Get<MovementComponent>().MaxRange.ToFloat(),
-                                     positionToConstruct,
-                                     mapConstructor.AnchorEntity,
-                                     out snapPosition,
-                                     out Vector2 anchorPoint,
-                                     out grid,
-                                     out gridRect,
-                                     out anchorHeightOffset))
-            {
-                // If we're outside the anchor range, there is no point in testing it.
-                if (((anchorPoint - snapPosition).Magnitude) >
-                    mapConstructor.AnchorEntity.GetOrCreate<ActionAnchorComponent>().AnchorRange.ToFloat())
-                {
-                    // A snap point farther from the anchor than AnchorRange fails without running
-                    // any grid test.
-                    result = false;
-                }
-                else
-                {
-                    // Otherwise snap the map and test it.
-                    snappedGameMap = rtsGameMap.SnapGameMapToPosition(snapPosition, out snapPosition);
-                    // Both the line-of-sight area around the anchor point and the buildable test
-                    // on the snapped map must pass.
-                    var open = rtsGameMap.LineOfSightLayer.IsAreaOpen(new GridRect(anchorPoint, grid)) &&
-                               rtsGameMap.IsBuildableTest(snappedGameMap, gridRect, 5, (int) constructionAttributes.Layer);
-                    result = open;
-                    if (open)
-                    {
-                        // anchorEntity is set only on success; every failure path falls through
-                        // and reports null.
-                        anchorEntity = mapConstructor.AnchorEntity;
-                        return true;
-                    }
-                }
-            }
-            else
-            {
-                // This is the plain path, used when no usable anchor exists.
-                snappedGameMap = rtsGameMap.SnapGameMapToPosition(positionToConstruct, out snapPosition);
-                GridRect snappedGridRect;
-                bool areaBuildable = snappedGameMap.IsAreaBuildable(snapPosition,
-                                                                    constructionAttributes.Layer,
-                                                                    GridConnectivityModifierAttributes.IgnoreStructure,
-                                                                    constructionAttributes.FoundationLegacy);
-                // Even foundation dimensions use the even-size rotation case, so the rect lines up
-                // with grid edges rather than cell centres.
-                snappedGameMap.Rotate(constructor.Position, (constructionAttributes.FoundationLegacy.Dimensions & 1) == 0, out snappedGameMap, out snappedGridRect);
-                bool gridOpen = snappedGameMap.CompletelyUnCoveredByBarrier(snappedGridRect);
-                result = gridOpen && areaBuildable;
-            }
-
-            // Every path that reaches this point reports no anchor, whether the result is true or
-            // false.
-            anchorEntity = null;
+            anchorEntity = Entity<Sim>.None;
             return result;
         }
 
@@ -193,19 +106,19 @@ namespace Carbon.Simulation
         /// Determines whether the specified foundation can be built at a given position on a map.
         /// </summary>
         /// <param name="rtsGameMap">The rts game map.</param>
-        /// <param name="foundation">The foundation.</param>
+        /// <param name="layer">The construction layer of the foundation.</param>
         /// <param name="constructionPosition">The construction position.</param>
         /// <returns>
         ///   <c>true</c> if [is foundation area open] [the specified rts game map]; otherwise, <c>false</c>.
         /// </returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool IsFoundationAreaOpen(RTSGameMap rtsGameMap, Grid2 foundation, Vector2 constructionPosition)
+        public static bool IsFoundationAreaOpen(RTSGameMap rtsGameMap, ConstructionLayer layer, Vector2 constructionPosition)
         {
-            // The foundation is rotated at the position with the even or odd case picked from its
-            // dimensions, and the result is tested against the Structure layer.
-            rtsGameMap.Rotate(constructionPosition, (foundation.Dimensions & 1) == 0, out RTSGameMap map, out GridRect gridRect);
-            return map.CompletelyUnCoveredByBarrier(gridRect) &&
-                   rtsGameMap.IsBuildableTest(map, gridRect, 2, (int) ConstructionLayer.Structure);
+            // A ground foundation needs a cell walkers can enter; one in the air only needs to be
+            // on the map.
+            return layer == ConstructionLayer.Air
+                ? rtsGameMap.GridRect.Contains(constructionPosition)
+                : rtsGameMap.IsPositionValid(constructionPosition);
         }
 
         /// <summary>
@@ -215,7 +128,90 @@ namespace Carbon.Simulation
         [Conditional("DEBUG")]
         public static void AssertEntityIsInGhostStage(Entity<Sim> entity)
         {
-            SimAssert.That(entity.LifetimeStage == ConstructionHelper.kGhostStage);
+            Assert.That(entity.GetComponent<EntityInitializationComponent<Sim>>().CurrentLifetimeStage == ConstructionHelper.kGhostStage);
+        }
+    
+
+        private static readonly Collection<InventoryInvoice<Sim>> sNoInvoices = new Collection<InventoryInvoice<Sim>>();
+
+        /// <summary>
+        /// Creates the construction site of the blueprint at the target in the ghost stage
+        /// (Instantiation), owned by the constructor's commander and under construction, and queues
+        /// it on the constructor.
+        /// On success the state holds the constructor, the process and the site's ID, which marks it
+        /// initialized. Fails for a constructor without a ConstructorComponent.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool TryEnqueueConstruction(IConstructionState state, Entity<Sim> constructor, Target<Sim> target,
+            EntityBlueprint blueprint, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            if (blueprint == null || !constructor.TryGetComponent(out ConstructorComponent constructorComponent))
+            {
+                return false;
+            }
+
+            Entity<Sim> commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(constructor);
+            Entity<Sim> site = entityProcess.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
+            {
+                Label = blueprint.Name,
+                Blueprint = blueprint,
+                LifetimeStage = EntityLifetimeStage.Instantiation,
+                CreationPayload = new SimCreationPayload
+                {
+                    CommanderEntity = commander,
+                    ParentEntity = commander,
+                    HasPosition = true,
+                    Position = target.TargetPosition,
+                    HasOrientation = true,
+                    Orientation = OrientationComponent.GetOrientation2(constructor),
+                },
+            });
+            // The site is under construction from the start, with nothing paid for it yet.
+            site.AttachComponent(UnderConstructionComponent.Reserve(blueprint.GetElement<ConstructionAttributes>(), sNoInvoices));
+
+            constructorComponent.EntityToConstructQueue.Add(site);
+            constructorComponent.ConstructionIDToQueuedEntity[site.GlobalId] = site;
+
+            state.Constructor = constructor;
+            state.EntityProcess = entityProcess;
+            state.ConstructionID = site.GlobalId;
+            return true;
+        }
+
+        /// <summary>
+        /// Whether the state's construction is still queued or under way on its constructor; false
+        /// once it has completed or been cancelled.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool IsStateActive(IConstructionState state)
+        {
+            if (!state.IsInitialized || !state.Constructor.TryGetComponent(out ConstructorComponent constructorComponent))
+            {
+                return false;
+            }
+
+            Entity<Sim> current = constructorComponent.CurrentEntityToConstruct;
+            return constructorComponent.ConstructionIDToQueuedEntity.ContainsKey(state.ConstructionID)
+                || (current != null && current != Entity<Sim>.None && current.GlobalId == state.ConstructionID);
+        }
+
+        /// <summary>
+        /// Takes the state's construction site off its constructor's queue and despawns it; a
+        /// construction already under way is left to run. Returns whether a queued site was removed.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool TryCancelConstructionForState(IConstructionState state)
+        {
+            if (!state.IsInitialized || !state.Constructor.TryGetComponent(out ConstructorComponent constructorComponent)
+                || !constructorComponent.ConstructionIDToQueuedEntity.TryGetValue(state.ConstructionID, out Entity<Sim> site))
+            {
+                return false;
+            }
+
+            constructorComponent.ConstructionIDToQueuedEntity.Remove(state.ConstructionID);
+            constructorComponent.EntityToConstructQueue.Remove(site);
+            state.EntityProcess?.DespawnEntity(site);
+            return true;
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Carbon.Simulation
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     static ConstructionStartedEvent()
-      => Reserve(128, eventID => new ConstructionStartedEvent(eventID));
+      => InitializePool(128);
 
     /// <summary>
     /// Clone takes a separate event from GetEvent that carries the same entity.
@@ -35,7 +35,7 @@ namespace Carbon.Simulation
     public static ConstructionStartedEvent GetEvent(Entity<Sim> entity)
     {
       // This is a reused instance, and its only field is overwritten below.
-      ConstructionStartedEvent @event = GetEvent<Sim>();
+      ConstructionStartedEvent @event = Reserve();
 
       @event.EntityInConstruction = entity;
 

@@ -10,15 +10,15 @@ namespace Carbon.Simulation
         private static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
         {
             // The blueprint element must be the ConstructorAttributes kind, because the cast
-            // result is dereferenced without a null check.
-            entity.Add(ConstructorComponent.Reserve((attributes as EntityBlueprintElement<ConstructorAttributes>).Attributes));
+            // throws for any other.
+            entity.Add(ConstructorComponent.Reserve((ConstructorAttributes)attributes));
         }
 
         [MethodImpl (MethodImplOptions.NoInlining)]
         public static EntityInitializer<Sim> CreateInitializer()
         {
-            // Registers the initializer for the ConstructorAttributes blueprint element type.
-            return new EntityInitializer<Sim>(Initializer, typeof(EntityBlueprintElement<ConstructorAttributes>));
+            // Registered in the simulation's set-up under the ConstructorAttributes element type.
+            return new EntityInitializer<Sim>(Initializer);
         }
     }
 }

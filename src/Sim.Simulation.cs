@@ -41,7 +41,7 @@ namespace Carbon.Simulation
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
             /// cutscenes and notifications, the entities' orders and the abilities they cast, modes,
-            /// goals and activation groups, production, stores, the power grid's providers and cells and
+            /// goals and activation groups, production and construction, stores, the power grid's providers and cells and
             /// trickles, attachments, displacement, collisions and spreading, grid modifiers and
             /// adjacency, trigger volumes and power-ups, awareness, targeting, hits, repulsion,
             /// activation and capture points, reporting, campaign checkpoints, then the despawns
@@ -63,6 +63,7 @@ namespace Carbon.Simulation
                     { typeof(ArmorAttributes), new List<EntityInitializer<Sim>> { ArmorInitializer.Initializer } },
                     { typeof(CapturableAttributes), new List<EntityInitializer<Sim>> { CapturableInitializer.CreateInitializer(this, requirementValidator) } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
+                    { typeof(ConstructorAttributes), new List<EntityInitializer<Sim>> { ConstructorAttributesInitializer.CreateInitializer() } },
                     { typeof(InteractionAttributes), new List<EntityInitializer<Sim>> { InteractionInitializer.CreateInitializer(this) } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
                     { typeof(EntityActivationAttributes), new List<EntityInitializer<Sim>> { EntityActivationInitializer.CreateInitializer(this) } },
@@ -94,6 +95,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new ProductionProcessor());
+                mProcessors.Add(new UnderConstructionProcessor());
                 mProcessors.Add(new StoreProcessor());
                 mProcessors.Add(new PowerGridProviderProcessor());
                 mProcessors.Add(new PowerGridProcessor());

@@ -218,7 +218,11 @@ namespace Carbon.Simulation
             {
                 var positionComponent = entity.Get<Position3DModel>();
                 var commanderPositionComponent = positionComponent.ParentEntity.Get<Position3DModel>();
-                positionComponent.Adopt(commanderPositionComponent);
+                // A parent without a model of its own leaves the entity where it was made.
+                if (commanderPositionComponent != null)
+                {
+                    positionComponent.Adopt(commanderPositionComponent);
+                }
             }
         }
         #endregion

@@ -19,6 +19,13 @@ namespace Carbon.Simulation
         public Real BuiltPercentage;
         public Real ConstructionRate;
 
+        /// <summary>
+        /// The constructors building the site, and the one of them in control of it (None once
+        /// none is).
+        /// </summary>
+        public readonly Collection<Entity<Sim>> BeingConstructedBy = new Collection<Entity<Sim>>();
+        public Entity<Sim> Commander;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public UnderConstructionComponent()
         {
@@ -53,6 +60,8 @@ namespace Carbon.Simulation
                 BuiltPercentage = Real.Zero;
                 ConstructionRate = Real.Zero;
                 ConstructionAttributes = null;
+                BeingConstructedBy.Clear();
+                Commander = Entity<Sim>.None;
                 // The invoices are only cleared here, not released. Releasing them is left to the
                 // completion path in the construction goal.
                 OriginalInvoices.Clear();

@@ -17,7 +17,11 @@ namespace Carbon.Simulation
     /// <summary>
     /// Drives construction for every entity with an UnderConstructionComponent: start and cancel
     /// requests arrive as events, are queued, and are drained once per logic frame in DoProcess
-    /// before the per-entity pass runs.
+    /// before the per-entity pass runs. A constructor asked to build its next queued site
+    /// (StartNextQueuedConstructionRequestEvent) takes it from its queue and asks to start it; a
+    /// started site goes into its Construction stage and is built at its constructor's rate over
+    /// the blueprint's construction time, and once fully built it is Completed and told
+    /// (ConstructionFinishedEvent).
     /// </summary>
     public class UnderConstructionProcessor : SimProcessorBase, IUse<GameAttributes>, IUse<RTSGameMap>
     {
@@ -42,6 +46,18 @@ namespace Carbon.Simulation
         private readonly Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>, IConsistencyRecord> mProcessUnderConstructionDelegate;
         #endregion // DelegateActions
 
+        /// <summary>
+        /// The entity process the requests are handled through, from OnInitialize on.
+        /// </summary>
+        private EntityProcess<Sim, SimCreationPayload> EventManager { get; set; }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public UnderConstructionProcessor()
+            : base(SimProfilerCategory.Construction, nameof(UnderConstructionProcessor))
+        {
+            this.mProcessUnderConstructionDelegate = this.ProcessUnderConstruction;
+        }
+
         /// Initializes the EntityProcess by recording the component type requirements for subsequent
         /// invocations of <see cref="DoProcess"/>.
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -49,12 +65,15 @@ namespace Carbon.Simulation
         {
             base.OnInitialize(entityProcess);
 
-            entityProcess.RequireComponent<UnderConstructionComponent>();
+            this.EventManager = entityProcess;
+            UnderConstructionComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+            ConstructorComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
 
             // Handlers are removed again in OnShutdown. Adding them twice would queue every
             // request twice.
             this.EventManager.AddHandler<StartConstructionRequestEvent>(this.StartConstructionRequestEventHandler);
             this.EventManager.AddHandler<CancelConstructionRequestEvent>(this.CancelConstructionRequestEventHandler);
+            this.EventManager.AddHandler<StartNextQueuedConstructionRequestEvent>(this.StartNextQueuedConstructionRequestEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -64,15 +83,15 @@ namespace Carbon.Simulation
 
             this.EventManager.RemoveHandler<StartConstructionRequestEvent>(this.StartConstructionRequestEventHandler);
             this.EventManager.RemoveHandler<CancelConstructionRequestEvent>(this.CancelConstructionRequestEventHandler);
+            this.EventManager.RemoveHandler<StartNextQueuedConstructionRequestEvent>(this.StartNextQueuedConstructionRequestEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
             // The fixed logic frame delta is used as the progress step, so one frame adds the same
-            // fraction however long it actually took. With a delta of 0.05 a build needs 20 frames
-            // to go from 0 to 1.
-            Real gameDelta = this.mGameAttributes.GameLogicFrameDelta;
+            // time however long it actually took.
+            Real gameDelta = ((SimulationBase)entityProcess).Settings.DeltaTime;
             // We use fixed delta time here, because we don't want to adjust the construction percent every delay.
             this.mDeltaTime = gameDelta;
 
@@ -84,7 +103,7 @@ namespace Carbon.Simulation
 
             // The per-entity pass runs last so it sees the states set by the start and cancel
             // steps in this same frame.
-            entityProcess.EntityCollection.Find(this.mProcessUnderConstructionDelegate, consistencyRecord);
+            entityProcess.EntitySystem.Query().HasAll<UnderConstructionComponent>().Do(this.mProcessUnderConstructionDelegate, entityProcess, consistencyRecord);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -92,17 +111,17 @@ namespace Carbon.Simulation
         {
             foreach (Entity<Sim> constructor in this.mStartConstructionRequests)
             {
-                // A constructor with no ConstructorComponent in its blueprint cannot pick a
-                // target, so its request is dropped.
-                if (!constructor.Blueprint.TryGetElement(out ConstructorComponent constructorComponent))
+                // A constructor with no ConstructorComponent cannot pick a target, so its request
+                // is dropped.
+                if (!constructor.TryGetComponent(out ConstructorComponent constructorComponent))
                 {
                     Debugger.Break();
                     continue;
                 }
 
-                CaptureIDSet constructorIDRecord = constructor.IDs;
+                Entity<Sim> entityToConstruct = constructorComponent.CurrentEntityToConstruct;
 
-                if (constructorComponent.StartConstructionIDTracker.TryGetSelectedEntity(out Entity<Sim> entityToConstruct, constructorIDRecord.CollectionID))
+                if (entityToConstruct.IsValid)
                 {
                     this.TryStartConstruction(constructor, constructorComponent, entityToConstruct, entityProcess);
                 }
@@ -121,24 +140,24 @@ namespace Carbon.Simulation
             if (!entityToConstruct.TryGetComponent(out UnderConstructionComponent underConstructionComponent))
             {
                 Debugger.Break();
-                EventPool.ReturnEvent(entityToConstruct.RefEntityIDs(), null, CancelConstructionRequestEvent.Instance);
+                this.EventManager.Post(CancelConstructionRequestEvent.GetEvent(constructor, entityToConstruct));
                 return;
             }
 
-            CaptureIDSet entityToConstructIDs = entityToConstruct.IDs;
-            // A valid parent pool means construction has already started under some anchor, and
-            // starting again would re-parent it.
-            if (entityToConstructIDs.ParentIDPool != IDPoolRegistry.Instance.INVALID)
+            // A site in its Construction stage has already started, and starting it again would
+            // count its constructor twice.
+            if (GetLifetimeStage(entityToConstruct) != ConstructionHelper.kGhostStage)
             {
                 Debugger.Break();
-                EventPool.ReturnEvent(entityToConstruct.RefEntityIDs(), null, CancelConstructionRequestEvent.Instance);
+                this.EventManager.Post(CancelConstructionRequestEvent.GetEvent(constructor, entityToConstruct));
                 return;
             }
 
             #region CommanderCheck
             // With no commander to replace, the selection is dropped from the tracker so later
             // frames do not retry it.
-            if (!this.mRTSGameMap.TryGetCommanderToBeReplaced(constructor, out Entity<Sim> commanderToBeReplaced))
+            Entity<Sim> commanderToBeReplaced = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(constructor);
+            if (!commanderToBeReplaced.IsValid)
             {
                 // The constructor doesn't have a commander.
                 // The constructor is probably already been destroyed for other reasons. 
@@ -147,47 +166,28 @@ namespace Carbon.Simulation
                 return;
             }
 
-            // If the commander's occupying ID is zero, it means it isn't built on a map yet.
-            if (underConstructionComponent.OccupyingID == 0)
+            // A site without a position isn't placed on the map yet.
+            if (!entityToConstruct.Has<PositionComponent>())
             {
                 // The selection stays in the tracker, so the start is tried again on a later
                 // request.
                 return;
             }
 
-            if (entityToConstruct.TryGetComponent(out DeployableComponent deployableComponent))
-            {
-                if (!this.mRTSGameMap.TryGetOccupyingEntity(underConstructionComponent.OccupyingID, out Entity<Sim> anchor))
-                {
-                    return;
-                }
-
-                #region Anchor
-                // Debug-only check that the anchor fits the deployable's construction attributes
-                // and owns the occupying ID.
-                this.AssertAnchorIsCorrect(entityToConstruct, anchor, deployableComponent.Parent.Attributes);
-
-                // We have an anchor, now perform cleanup so that the placement system can reuse its data to check placement.
-                constructorComponent.CachedOccupyingIDNotEmpty = false;
-                #endregion Anchor
-
-                // Deployables build at the anchor's rate. Anything else builds at the
-                // constructor's own rate.
-                Real constructionRate = anchor.GetSafeElementFromBlueprint<AnchorAttributes, Sim>().ConstructionRate;
-                this.StartConstruction(entityToConstruct, anchor, constructionRate, entityProcess);
-            }
-            else
-            {
-                Real constructionRate = constructorComponent.Attributes.ConstructionRate;
-                this.StartConstruction(entityToConstruct, constructor, constructionRate, entityProcess);
-            }
+            // The site builds at the constructor's own rate.
+            Real constructionRate = constructorComponent.Attributes.ConstructionRate;
+            this.StartConstruction(entityToConstruct, constructor, constructionRate, entityProcess);
             #endregion CommanderCheck
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool RemoveEntityFromConstructionIDTracker(ConstructorComponent constructorComponent, Entity<Sim> entityToRemove)
         {
-            bool canRemove = constructorComponent.StartConstructionIDTracker.RemoveSelectedUUID(entityToRemove, out _);
+            bool canRemove = constructorComponent.CurrentEntityToConstruct == entityToRemove;
+            if (canRemove)
+            {
+                constructorComponent.CurrentEntityToConstruct = Entity<Sim>.None;
+            }
             #region Assertion
             if (!canRemove)
             {
@@ -204,13 +204,15 @@ namespace Carbon.Simulation
             foreach (CancelConstructionRequest request in this.mCancelConstructionRequests)
             {
                 Entity<Sim> constructor = request.Constructor;
-                if (!constructor.Blueprint.TryGetElement(out ConstructorComponent constructorComponent))
+                if (!constructor.TryGetComponent(out ConstructorComponent constructorComponent))
                 {
+                    // A request that names only the site cancels it for everyone building it.
+                    this.CancelConstructionOfSite(request.EntityInConstruction, entityProcess);
                     continue;
                 }
 
-                CaptureIDSet constructorIDRecord = constructor.IDs;
-                if (constructorComponent.StartConstructionIDTracker.TryGetSelectedEntity(out Entity<Sim> entityInConstruction, constructorIDRecord.CollectionID))
+                Entity<Sim> entityInConstruction = constructorComponent.CurrentEntityToConstruct;
+                if (entityInConstruction.IsValid)
                 {
                     this.CancelConstruction(constructor, entityInConstruction, entityProcess);
                 }
@@ -222,46 +224,21 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CancelConstruction(Entity<Sim> constructor, Entity<Sim> entityInConstruction, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // GetElement is used without a check here, because ProcessCancelConstruction has
-            // already confirmed that this element exists.
-            ConstructorComponent constructorComponent = constructor.Blueprint.GetElement<ConstructorComponent>();
+            // GetComponent is used without a check here, because ProcessCancelConstruction has
+            // already confirmed that this component exists.
+            ConstructorComponent constructorComponent = constructor.GetComponent<ConstructorComponent>();
             this.RemoveEntityFromConstructionIDTracker(constructorComponent, entityInConstruction);
 
             this.AssertUnderConstructionComponent(entityInConstruction, out UnderConstructionComponent underConstructionComponent);
 
             /* Since the onConstruction state for both buildings on map or deployer,
              * so that the deployable asset can't be changed back to the state before construction started. */
-            bool deployableAssetStateCanRevert = !(entityInConstruction.TryGetComponent(out DeployableComponent _));
+            bool deployableAssetStateCanRevert = underConstructionComponent.ConstructionAttributes?.DeployerBlueprint?.Resolved == null;
             if (deployableAssetStateCanRevert)
             {
-                Inventory buildVital;
-                bool hasBuildVital;
-                // The refund goes to the commander's inventory first and falls back to the
-                // entity's own inventory. If neither exists, nothing is refunded and the
-                // constructor list is left untouched.
-                if (!this.TryGetInventory(underConstructionComponent.Commander, out Inventory commanderInventory, out _))
-                {
-                    if (!this.TryGetInventory(entityInConstruction, out Inventory investmentInventory, out _))
-                    {
-                        Debugger.Break();
-                        return;
-                    }
-
-                    buildVital = investmentInventory;
-                    hasBuildVital = true;
-                }
-                else
-                {
-                    buildVital = commanderInventory;
-                    hasBuildVital = true;
-                }
-
-                if (hasBuildVital)
-                {
-                    // Passing the negative of the current percentage reverses everything built so
-                    // far. At 0.4 built the call receives -0.4.
-                    this.UpdateBuildVital(entityInConstruction, buildVital, underConstructionComponent, -underConstructionComponent.CurrentPercentage, this.EventManager);
-                }
+                // What was paid for the site goes back to its payers, once.
+                GameAttributes.RefundInvoices(underConstructionComponent.OriginalInvoices);
+                InventoryInvoice<Sim>.Release(underConstructionComponent.OriginalInvoices);
             }
 
             // Remove any occurrence from the destination stage from the list.
@@ -270,24 +247,24 @@ namespace Carbon.Simulation
             if (underConstructionComponent.BeingConstructedBy.Count == 0)
             {
                 // If the entity in construction is their own commander, make its commander to zero, to avoid be returned to commander it is constructed by.
-                if (underConstructionComponent.Commander == constructor.EntityID)
+                if (underConstructionComponent.Commander == constructor)
                 {
                     // Clearing the commander stops the deleted entity from being handed back to
                     // the constructor that is cancelling.
-                    underConstructionComponent.Commander = 0;
+                    underConstructionComponent.Commander = Entity<Sim>.None;
                 }
                 this.DeleteEntity(entityInConstruction, entityProcess);
             }
-            else if (underConstructionComponent.Commander == constructor.EntityID)
+            else if (underConstructionComponent.Commander == constructor)
             {
                 // If commander is set to be the constructor, we switch it to be someone else in the BeingConstructedBy list, for control, will use first item in this list.
-                EntityID anotherConstructor = underConstructionComponent.BeingConstructedBy[0];
+                Entity<Sim> anotherConstructor = underConstructionComponent.BeingConstructedBy[0];
                 underConstructionComponent.Commander = anotherConstructor;
             }
 
-            // The stop event is sent to the constructor itself in both branches, whether or not
+            // The constructor moves on to its next queued site in both branches, whether or not
             // the building survives.
-            this.EventManager.QueueEvent(constructor.RefEntityIDs(), StopEngineeringEvent.Instance, EventBroadcastScope.SelfOnly);
+            this.EventManager.Post(StartNextQueuedConstructionRequestEvent.GetEvent(constructor, null));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -295,69 +272,18 @@ namespace Carbon.Simulation
         {
             this.AssertUnderConstructionComponent(entity, out UnderConstructionComponent underConstructionComponent);
 
-            UnderConstructionState constructionState = underConstructionComponent.EntityConstructionState;
-            switch (constructionState)
+            // Only a started site makes progress: a ghost waits for its constructor to start it.
+            if (GetLifetimeStage(entity) != EntityLifetimeStage.Construction)
             {
-                case UnderConstructionState.Destroying:
-                    // Only buildings leave a DestroyedBuilding behind, and it inherits the sight
-                    // rect so the area stays visible. Other entities are just deleted.
-                    if (entity.Attributes is BuildingAttributes buildingAttributes)
-                    {
-                        ObjectPoolRegistry.Singleton.InvokeCreateObject(entity.GetEntityBlueprintDebugName(), EntityBlueprint.Create<NoneEntity>(nameof(DestroyedBuilding)), out var entityStages);
-                        Entity<Sim> destroyedBuilding = ((EntityLifetimeStagesTuple<Sim, SimCreationPayload>)entityStages).EntityStages.Final;
-                        destroyedBuilding.ChangeAttributes<DestructibleAttributes>(buildingAttributes);
+                return;
+            }
 
-                        if (entity.Blueprint.TryGetElement(out SightComponent sightComponent)
-                            && destroyedBuilding.Blueprint.TryGetElement(out SightComponent newSightComponent))
-                        {
-                            newSightComponent.SightRect = sightComponent.SightRect;
-                        }
+            this.UpdateUnderConstructionProgress(entity, entityProcess, underConstructionComponent);
+            consistencyRecord.AddElement(sBuiltPercentageLabel, (int)underConstructionComponent.BuiltPercentage.RawValue);
 
-                        this.CompleteBuilding(destroyedBuilding, entityProcess);
-                        if (underConstructionComponent.Commander != 0)
-                        {
-                            Debugger.Break();
-                        }
-                    }
-                    this.DeleteEntity(entity, entityProcess);
-                    break;
-
-                case UnderConstructionState.OnMap:
-                    if (entity.TryGetComponent(out ConstructBuildingOrderComponent constructBuildingOrderComponent))
-                    {
-                        CommanderInBuildQueue commanderInQueue = constructBuildingOrderComponent.Commander;
-                        CaptureIDSet commanderInQueueIDSet = commanderInQueue.CaptureIDSet;
-
-                        // The return value is ignored, so if no commander is found, initiator is
-                        // used as it comes back from the call.
-                        this.mRTSGameMap.TryGetCommanderToBeReplaced(entity, out Entity<Sim> initiator);
-                        CaptureIDSet initiatorIDSet = initiator.IDs;
-
-                        /* This event on the constructor to request the constructed building to start construction. */
-                        this.EventManager.QueueEvent(commanderInQueueIDSet, this.EventManager.GetEvent<StartConstructionRequestEvent>(initiatorIDSet), commanderInQueueIDSet.EventBroadcastScope);
-                    }
-                    // The OnMap flag gates the PreConstructionOnMapEvent, so the event is sent
-                    // once per entity however many times the OnMap state is re-entered.
-                    if (!underConstructionComponent.MutuallyExclusiveBuildStatesStatus.StateIsActive(MutuallyExclusiveBuildStates.OnMap))
-                    {
-                        /* Emit this event for game code to create the construct building. */
-                        this.EventManager.QueueEvent(entity.RefEntityIDs(), this.EventManager.GetEvent<PreConstructionOnMapEvent>(underConstructionComponent.Commander));
-
-                        /* Update the construct building state.*/
-                        underConstructionComponent.MutuallyExclusiveBuildStatesStatus.ChangeStateActivationStatus(MutuallyExclusiveBuildStates.OnMap, true);
-                    }
-                    // Leaving OnMap right away means this branch runs for a single frame only.
-                    this.SetConstructionProcessState(entity, UnderConstructionState.Upgrading);
-                    break;
-
-                case UnderConstructionState.Created:
-                case UnderConstructionState.Upgrading:
-                    // Don't process in these two states
-                    break;
-                // Any state not listed above is reset to Created.
-                default:
-                    this.SetConstructionProcessState(entity, UnderConstructionState.Created);
-                    break;
+            if (underConstructionComponent.BuiltPercentage >= Real.One)
+            {
+                this.CompleteBuilding(entity, entityProcess);
             }
         }
 
@@ -366,240 +292,45 @@ namespace Carbon.Simulation
         {
             this.AssertUnderConstructionComponent(entityInConstruction, out UnderConstructionComponent underConstructionComponent);
 
-            // The underConstruction look at the commander that need to be replaced, not the constructor.
-            Entity<Sim> commanderToBeReplaced = underConstructionComponent.GetCommander(this.mRTSGameMap);
+            // The constructor building the site is its commander for control; others may join.
+            underConstructionComponent.ConstructionRate = constructionRate;
+            underConstructionComponent.BeingConstructedBy.Add(anchor);
+            underConstructionComponent.Commander = anchor;
 
-            // If anchor is assigned as the commander, start automatic construction without Engineering
-            if (commanderToBeReplaced == anchor)
+            // The ghost becomes a site in its Construction stage, and the start is told.
+            entityProcess.UpdateEntityLifetimeStage(entityInConstruction, EntityLifetimeStage.Construction);
+            this.EventManager.Post(ConstructionStartedEvent.GetEvent(entityInConstruction));
+
+            // The construction's deployer is spawned as soon as construction begins.
+            EntityBlueprint deployerBlueprint = underConstructionComponent.ConstructionAttributes?.DeployerBlueprint?.Resolved;
+            if (deployerBlueprint != null)
             {
-                // A rate of zero or below counts as upgrading, and no StartConstructOnMapEvent is
-                // sent for it.
-                ProgressMode buildMode = constructionRate > 0 ? ProgressMode.Constructing : ProgressMode.Upgrading;
-                this.UpdateUnderConstructionProgress(entityInConstruction, entityProcess, underConstructionComponent);
-                this.SetConstructionProcessState(entityInConstruction, UnderConstructionState.OnMap);
-
-                if (buildMode == ProgressMode.Constructing)
-                {
-                    Name commanderName = null;
-                    this.mRTSGameMap.TryGetOccupyingEntity(underConstructionComponent.OccupyingID, out Entity<Sim> commanderEntity);
-                    if (commanderEntity != null)
-                    {
-                        commanderName = commanderEntity.Attributes.Name;
-                    }
-                    this.EventManager.QueueEvent(entityInConstruction.RefEntityIDs(), this.EventManager.GetEvent<StartConstructOnMapEvent>(commanderName));
-                }
-            }
-            else
-            {
-                // The selection must be cleared from the anchor's tracker before re-parenting,
-                // otherwise the anchor would start the same target again.
-                if (!this.RemoveEntityFromConstructionIDTracker(anchor.GetSafeElementFromBlueprint<ConstructorComponent, Sim>(), entityInConstruction))
-                {
-                    Debugger.Break();
-                    EventPool.ReturnEvent(entityInConstruction.RefEntityIDs(), null, CancelConstructionRequestEvent.Instance);
-                    return;
-                }
-
-                // Setting the parent pool marks construction as started, which is the condition
-                // TryStartConstruction rejects.
-                entityInConstruction.IDs.ParentIDPool = anchor.IDs.IDPool;
-
-                this.SetConstructionProcessState(entityInConstruction, UnderConstructionState.Created);
-                Commander commander = commanderToBeReplaced.GetSafeElementFromBlueprint<Commander, Sim>();
-                this.EventManager.QueueEvent(entityInConstruction.RefEntityIDs(), this.EventManager.GetEvent<StartConstructionEvent>(commander.Attributes));
-
-                this.EventManager.QueueEvent(commanderToBeReplaced.RefEntityIDs(), StopEngineeringEvent.Instance, EventBroadcastScope.SelfOnly);
+                this.CreateDeployerEntity(anchor, deployerBlueprint, PositionComponent.GetPosition3(entityInConstruction), entityProcess);
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateUnderConstructionProgress(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess, UnderConstructionComponent underConstructionComponent)
         {
-            // This is to percentage to add after the UnderConstructionComponent is added.
-            Real percentageToAdd = underConstructionComponent.EntityConstructionState == UnderConstructionState.Destroying || underConstructionComponent.IsInProgressBuilding ? -this.mDeltaTime : this.mDeltaTime;
+            // This is to percentage to add after the UnderConstructionComponent is added: the
+            // frame's share of the construction time at the constructor's rate. A construction
+            // time of zero builds the site at once.
+            Real constructionTime = underConstructionComponent.ConstructionAttributes != null ? underConstructionComponent.ConstructionAttributes.ConstructionTime : Real.Zero;
+            Real percentageToAdd = constructionTime > Real.Zero ? this.mDeltaTime * underConstructionComponent.ConstructionRate / constructionTime : Real.One;
 
-            // Resources are taken from the carrier's cargo first, then the commander's inventory,
-            // then the entity's own inventory.
-            if (entity.TryGetComponent(out CarrierComponent carrierComponent))
-            {
-                this.UpdateBuiltPercentage(entity, underConstructionComponent, percentageToAdd, carrierComponent.Cargo, entityProcess);
-            }
-            else if (this.TryGetInventory(underConstructionComponent.Commander, out Inventory commanderInventory, out _))
-            {
-                this.UpdateBuiltPercentage(entity, underConstructionComponent, percentageToAdd, commanderInventory, entityProcess);
-            }
-            else if (this.TryGetInventory(entity, out Inventory investmentInventory, out _))
-            {
-                this.UpdateBuiltPercentage(entity, underConstructionComponent, percentageToAdd, investmentInventory, entityProcess);
-            }
-            else
-            {
-                Debugger.Break();
-            }
+            this.UpdateBuiltPercentage(entity, underConstructionComponent, percentageToAdd, entityProcess);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void UpdateBuiltPercentage(Entity<Sim> entity, UnderConstructionComponent underConstructionComponent, Real percentageToAdd, Inventory buildVital, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        private void UpdateBuiltPercentage(Entity<Sim> entity, UnderConstructionComponent underConstructionComponent, Real percentageToAdd, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            this.UpdateBuildVital(entity, buildVital, underConstructionComponent, percentageToAdd, this.EventManager);
-
-            // Progress freezes at 0 while destroying and at 1 otherwise, so a finished or fully
-            // demolished building stops moving.
-            if (!(underConstructionComponent.EntityConstructionState == UnderConstructionState.Destroying && underConstructionComponent.CurrentPercentage == 0)
-                && !(underConstructionComponent.EntityConstructionState != UnderConstructionState.Destroying && underConstructionComponent.CurrentPercentage >= 1))
+            // Progress freezes at 1, so a finished building stops moving.
+            if (underConstructionComponent.BuiltPercentage < Real.One)
             {
-                underConstructionComponent.CurrentPercentage += percentageToAdd;
+                underConstructionComponent.BuiltPercentage += percentageToAdd;
                 // The clamp keeps progress in 0 to 1. At 0.98 with a step of 0.05 the result is 1,
                 // not 1.03.
-                underConstructionComponent.CurrentPercentage = Real.Clamp(underConstructionComponent.CurrentPercentage, Real.Zero, Real.One);
-                // If OnMap set once, no longer increase construction progress
-                if (underConstructionComponent.MutuallyExclusiveBuildStatesStatus.StateIsActive(MutuallyExclusiveBuildStates.OnMap))
-                {
-                    // Once OnMap has been set, progress is pinned at full.
-                    underConstructionComponent.CurrentPercentage = Real.One;
-                }
-            }
-
-            if (underConstructionComponent.EntityConstructionState != UnderConstructionState.Created)
-            {
-                // If MutuallyExclusiveBuildStates.OnMap active, the building is done, change construction state. Also in this state, we don't change the built percentage, don't trigger the percentage updated event.
-                if (underConstructionComponent.MutuallyExclusiveBuildStatesStatus.StateIsActive(MutuallyExclusiveBuildStates.OnMap))
-                {
-                    this.SetConstructionProcessState(entity, UnderConstructionState.Upgrading);
-                }
-            }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void UpdateBuildVital(Entity<Sim> entityUnderConstruction, Inventory buildVital, UnderConstructionComponent underConstructionComponent, Real percentageToAdd, IEventBroadcaster eventBroadcaster)
-        {
-            if (underConstructionComponent.BuildVitalID != VitalsDefinition.Invalid)
-            {
-                if (buildVital.TryGetVitalRunningValue(underConstructionComponent.BuildVitalID, out Real value))
-                {
-                    /* If BuildVital is connected to a inventory, use percentage we added in last delta time, to time build time and get the build vital amount.
-                     * Or else, directly deduct from the build vital. */
-                    Real amount;
-                    bool isInProgressBuilding = underConstructionComponent.IsInProgressBuilding;
-                    // An inventory ID of -1 means the build vital is not filtered to one
-                    // inventory.
-                    bool filterVitalsBuild = underConstructionComponent.BuildVitalInventoryID != -1;
-                    bool isDestroying = underConstructionComponent.EntityConstructionState == UnderConstructionState.Destroying;
-                    // A demolition is taken to have just started while the percentage is still
-                    // exactly 1. The full refund happens only on that frame.
-                    bool isDestroyingBuildingJustStarted = isDestroying && underConstructionComponent.CurrentPercentage == 1;
-                    if ((!isInProgressBuilding && filterVitalsBuild) || isDestroying)
-                    {
-                        percentageToAdd = filterVitalsBuild ? (isDestroying ? this.mDeltaTime : -this.mDeltaTime) : percentageToAdd;
-                        // The cost is spread over build time. With MaxBuildVitalBasedOnTimeBuild
-                        // at 100 and a step of 0.05, the amount is 5.
-                        amount = percentageToAdd * underConstructionComponent.Attributes.MaxBuildVitalBasedOnTimeBuild;
-                        // If in completion stage, percentage to add to built could be negative meaning used underConstructionComponent.Attributes.MaxBuildVitalBasedOnTimeBuild more than required.
-                        if (amount < 0)
-                        {
-                            if (filterVitalsBuild)
-                            {
-                                // If filter vitals build is true, the built percentage should always be the completed percentage, so the build vital will always be all.
-                                amount += underConstructionComponent.AddedBuildVitalToEntityInConstruction;
-                            }
-                            else
-                            {
-                                amount = 0;
-                            }
-                        }
-                        // If in demolishing state, only remove didn't we already removed. to make sure all the build vital has been removed back when demolishing finished
-                        else if (isDestroying)
-                        {
-                            // Demolition refunds everything at once on its first frame and nothing
-                            // after that, so the total returned matches what was added.
-                            amount = isDestroyingBuildingJustStarted ? -underConstructionComponent.AddedBuildVitalToEntityInConstruction : 0;
-                        }
-                        else if (underConstructionComponent.AddedBuildVitalToEntityInConstruction + amount > underConstructionComponent.Attributes.MaxBuildVital)
-                        {
-                            amount = underConstructionComponent.Attributes.MaxBuildVital - underConstructionComponent.AddedBuildVitalToEntityInConstruction;
-                        }
-                    }
-                    else
-                    {
-                        /* BuildVitalAtStart and CurrentPercentageAtStart are updated in destroying started event processing block. */
-                        amount = underConstructionComponent.BuildVitalAtStart * (percentageToAdd / underConstructionComponent.CurrentPercentageAtStart);
-                        if (amount > value)
-                        {
-                            amount = value;
-                        }
-                    }
-
-                    if (amount != 0)
-                    {
-                        Vitals vital;
-                        if (amount < 0)
-                        {
-                            vital = new Vitals(underConstructionComponent.BuildVitalID, value - amount);
-                        }
-                        else
-                        {
-                            vital = new Vitals(underConstructionComponent.BuildVitalID, value - amount);
-                        }
-
-                        // The added total changes only when the inventory change succeeds. A
-                        // failure raises a stall event and does not count the amount, so it is
-                        // charged again on later frames.
-                        ChangeVitalsError changeVitalsError = buildVital.TryChangeVitalsRunningValue(vital);
-                        if (changeVitalsError == ChangeVitalsError.None)
-                        {
-                            underConstructionComponent.AddedBuildVitalToEntityInConstruction += amount;
-                        }
-                        else
-                        {
-                            eventBroadcaster.QueueEvent(entityUnderConstruction.RefEntityIDs(), this.EventManager.GetEvent<ConstructionStallEvent>(changeVitalsError));
-                        }
-                    }
-                }
-                else
-                {
-                    Debugger.Break();
-                    return;
-                }
-            }
-            else
-            {
-                // Vital 0 is used when the component has no build vital of its own.
-                const int defaultBuildVital = 0;
-                if (buildVital.TryGetVitalRunningValue(defaultBuildVital, out Real value))
-                {
-                    // The start percentage is a divisor here, so a value of zero would make the
-                    // amount undefined.
-                    Real amount = percentageToAdd / underConstructionComponent.CurrentPercentageAtStart * underConstructionComponent.BuildVitalAtStart;
-                    if (underConstructionComponent.AddedBuildVitalToEntityInConstruction + amount > underConstructionComponent.Attributes.MaxBuildVital)
-                    {
-                        amount = underConstructionComponent.Attributes.MaxBuildVital - underConstructionComponent.AddedBuildVitalToEntityInConstruction;
-                    }
-
-                    Vitals vital;
-                    if (amount < 0)
-                    {
-                        vital = new Vitals(defaultBuildVital, value - amount);
-                    }
-                    else
-                    {
-                        vital = new Vitals(defaultBuildVital, value - amount);
-                    }
-
-                    ChangeVitalsError changeVitalsError = buildVital.TryChangeVitalsRunningValue(vital);
-                    if (changeVitalsError == ChangeVitalsError.None)
-                    {
-                        underConstructionComponent.AddedBuildVitalToEntityInConstruction += amount;
-                    }
-                    else
-                    {
-                        eventBroadcaster.QueueEvent(entityUnderConstruction.RefEntityIDs(), this.EventManager.GetEvent<ConstructionStallEvent>(changeVitalsError));
-                    }
-                }
-                else
-                {
-                    Debugger.Break();
-                    return;
-                }
+                underConstructionComponent.BuiltPercentage = Real.Clamp(underConstructionComponent.BuiltPercentage, Real.Zero, Real.One);
             }
         }
 
@@ -607,70 +338,51 @@ namespace Carbon.Simulation
         private void CompleteBuilding(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             this.AssertUnderConstructionComponent(entity, out UnderConstructionComponent underConstructionComponent);
-            if (underConstructionComponent.EntityConstructionState == UnderConstructionState.Destroying)
+
+            // What was paid for the site is spent.
+            InventoryInvoice<Sim>.Release(underConstructionComponent.OriginalInvoices);
+
+            // Its constructors are done with it and move on to their next queued sites.
+            for (int i = 0; i < underConstructionComponent.BeingConstructedBy.Count; ++i)
             {
-                if (entity.Attributes is BuildingAttributes buildingAttributes)
+                Entity<Sim> constructor = underConstructionComponent.BeingConstructedBy[i];
+                if (constructor.TryGetComponent(out ConstructorComponent constructorComponent))
                 {
-                    // This section is copied from EntityLifetimeManager.SetIdleState
-                    AudioEventExtensions.RemoveReservation(entity);
-                    ObjectPoolRegistry.Singleton.InvokeCreateObject(entity.GetEntityBlueprintDebugName(), EntityBlueprint.Create<NoneEntity>(nameof(DestroyedBuilding)), out var entityStages);
-                    Entity<Sim> destroyedBuilding = ((EntityLifetimeStagesTuple<Sim, SimCreationPayload>)entityStages).EntityStages.Final;
-                    destroyedBuilding.ChangeAttributes<DestructibleAttributes>(buildingAttributes);
-                    entity.CopyEntityIDsTo(destroyedBuilding);
-                    destroyedBuilding.IDs.EntityBlueprintName = DestructionType.CompleteDestruction.AsString();
-
-                    // Mark this entity as pending destruction and register it for later removal.
-                    // We can not just delete the entity because the stuff we just did have scheduled events
-                    // to change this entity, the the scheduled events would throw exceptions.
-                    entity.LifetimeCondition = LifetimeCondition.Destroyed;
-
-                    // Unlike the Destroying case in ProcessUnderConstruction, this uses GetElement
-                    // without a check, so both entities must carry a SightComponent.
-                    SightComponent sightComponent = entity.Blueprint.GetElement<SightComponent>();
-                    SightComponent newSightComponent = destroyedBuilding.Blueprint.GetElement<SightComponent>();
-                    newSightComponent.SightRect = sightComponent.SightRect;
-
-                    entityProcess.EntityCollection.Remove(entity);
-                    entityProcess.EntityCollection.Add(destroyedBuilding);
-                    this.EventManager.QueueEvent(destroyedBuilding.RefEntityIDs(), this.EventManager.GetEvent<DestroyedEvent>());
-
-                    FogOfWarComponent fowComponent = destroyedBuilding.Blueprint.GetElement<FogOfWarComponent>();
-                    // A new wreck starts unrevealed and shows up only once someone sees it.
-                    fowComponent.IsRevealed = false;
+                    this.RemoveEntityFromConstructionIDTracker(constructorComponent, entity);
+                    this.EventManager.Post(StartNextQueuedConstructionRequestEvent.GetEvent(constructor, null));
                 }
-
-                this.DeleteEntity(entity, entityProcess);
             }
-            else
-            {
-                ConstructBuildingOrderComponent constructBuildingOrderComponent = entity.GetSafeElementFromBlueprint<ConstructBuildingOrderComponent, Sim>();
-                this.EventManager.QueueEvent(constructBuildingOrderComponent.Commander.CaptureIDSet.RefEntityIDs(), FinishOrderEvent.Instance);
 
-                // Removing the component takes the entity out of this processor's pass from then
-                // on.
-                entity.Blueprint.RemoveElement<UnderConstructionComponent>();
+            // Removing the component takes the entity out of this processor's pass from then
+            // on.
+            entity.RemoveComponent<UnderConstructionComponent>();
+            underConstructionComponent.Release();
 
-                //The carrier and barracks will get our parent, finish processing on this construction is done as nothing happens for our parent.
-                CaptureIDSet captureIDSet = entity.IDs;
-                // Resetting the parent pool ends the link to the anchor set when construction
-                // started.
-                captureIDSet.ParentIDPool = IDPoolRegistry.Instance.INVALID;
-            }
+            entityProcess.UpdateEntityLifetimeStage(entity, EntityLifetimeStage.Completed);
+            this.EventManager.Post(ConstructionFinishedEvent.GetEvent(entity));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CreateDeployerEntity(Entity<Sim> commanderEntity, EntityBlueprint deployerEBP, Vector3 constructPosition, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            ObjectPoolRegistry.Singleton.InvokeCreateObject(commanderEntity.GetEntityBlueprintDebugName(), deployerEBP, out var entityStages);
-            Entity<Sim> deployerEntity = ((EntityLifetimeStagesTuple<Sim, SimCreationPayload>)entityStages).EntityStages.Final;
-            TransformComponent commanderTransformComponent = commanderEntity.Blueprint.GetElement<TransformComponent>();
-
-            TransformComponent deployerTransformComponent = deployerEntity.Blueprint.GetElement<TransformComponent>();
-            // The 3D position maps to the 2D map, with X kept and Z used as the second coordinate.
-            // Height is dropped.
-            deployerTransformComponent.Position = Vector2.Create(constructPosition.X, constructPosition.Z);
-            deployerTransformComponent.Rotation = commanderTransformComponent.Rotation;
-            entityProcess.EntityCollection.Add(deployerEntity);
+            Entity<Sim> commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(commanderEntity);
+            // The deployer stands at the construction position and faces the way the commander
+            // entity faces.
+            entityProcess.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
+            {
+                Label = deployerEBP.Name,
+                Blueprint = deployerEBP,
+                LifetimeStage = EntityLifetimeStage.Completed,
+                CreationPayload = new SimCreationPayload
+                {
+                    CommanderEntity = commander,
+                    ParentEntity = commander,
+                    HasPosition = true,
+                    Position = constructPosition,
+                    HasOrientation = true,
+                    Orientation = OrientationComponent.GetOrientation2(commanderEntity),
+                },
+            });
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -682,39 +394,104 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void StartConstructionRequestEventHandler(StartConstructionRequestEvent ev)
         {
-            Entity<Sim> constructor = ev.Entity;
+            Entity<Sim> constructor = ev.Constructor;
 
-            // Check parent to make sure it's the one we need to replace.
-            if (this.mRTSGameMap.CheckParentChildRelationship(constructor, out _))
+            // Check the constructor has a site to start.
+            if (constructor.TryGetComponent(out ConstructorComponent constructorComponent) && constructorComponent.CurrentEntityToConstruct.IsValid)
             {
                 this.mStartConstructionRequests.Add(constructor);
             }
         }
 
+        /// <summary>
+        /// The constructor's next queued site becomes the one it builds (unless it is building
+        /// one), the requester learns its ID, and its start is asked for.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void CancelConstructionRequestEventHandler(CancelConstructionRequestEvent ev)
+        private void StartNextQueuedConstructionRequestEventHandler(StartNextQueuedConstructionRequestEvent ev)
         {
-            CancelConstructionRequest cancelRequest = new(ev.Constructor);
-            this.mCancelConstructionRequests.Add(cancelRequest);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        [Conditional("DEBUG")]
-        private void AssertAnchorIsCorrect(Entity<Sim> entityInConstruction, Entity<Sim> anchor, ConstructionAttributes constructionAttributes)
-        {
-            if (!AssertCanBe(anchor.Attributes, constructionAttributes))
+            Entity<Sim> constructor = ev.Constructor;
+            if (!constructor.TryGetComponent(out ConstructorComponent constructorComponent) || constructorComponent.CurrentEntityToConstruct.IsValid)
             {
-                Debugger.Break();
                 return;
             }
 
-            if (this.mRTSGameMap.IsEntityAssetOccupyingID(entityInConstruction, out int id))
+            // Queued sites that went away meanwhile are skipped.
+            while (!constructorComponent.EntityToConstructQueue.IsEmpty && !constructorComponent.EntityToConstructQueue[0].IsValid)
             {
-                if (id != anchor.EntityID)
-                {
-                    Debugger.Break();
-                }
+                constructorComponent.EntityToConstructQueue.RemoveAt(0);
             }
+            if (constructorComponent.EntityToConstructQueue.IsEmpty)
+            {
+                return;
+            }
+
+            // Remove from queue and dictionary, update current.
+            Entity<Sim> construction = constructorComponent.EntityToConstructQueue[0];
+            constructorComponent.ConstructionIDToQueuedEntity.Remove(construction.GlobalId);
+            constructorComponent.EntityToConstructQueue.RemoveAt(0);
+            constructorComponent.CurrentEntityToConstruct = construction;
+            ev.OverrideConstructionID?.Invoke(construction.GlobalId);
+
+            this.EventManager.Post(StartConstructionRequestEvent.GetEvent(constructor));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void CancelConstructionRequestEventHandler(CancelConstructionRequestEvent ev)
+        {
+            CancelConstructionRequest cancelRequest = ev.Request;
+            this.mCancelConstructionRequests.Add(cancelRequest);
+        }
+
+        /// <summary>
+        /// A site cancelled on its own is cancelled for every constructor building it; a ghost
+        /// nobody builds yet goes at once, its payment refunded.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void CancelConstructionOfSite(Entity<Sim> entityInConstruction, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            if (!entityInConstruction.TryGetComponent(out UnderConstructionComponent underConstructionComponent))
+            {
+                return;
+            }
+
+            if (underConstructionComponent.BeingConstructedBy.Count == 0)
+            {
+                GameAttributes.RefundInvoices(underConstructionComponent.OriginalInvoices);
+                InventoryInvoice<Sim>.Release(underConstructionComponent.OriginalInvoices);
+                this.DeleteEntity(entityInConstruction, entityProcess);
+                return;
+            }
+
+            for (int i = underConstructionComponent.BeingConstructedBy.Count - 1; i >= 0; --i)
+            {
+                this.CancelConstruction(underConstructionComponent.BeingConstructedBy[i], entityInConstruction, entityProcess);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void DeleteEntity(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            if (entity.TryGetComponent(out UnderConstructionComponent underConstructionComponent))
+            {
+                entity.RemoveComponent<UnderConstructionComponent>();
+                underConstructionComponent.Release();
+            }
+            entityProcess.DespawnEntity(entity);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void AssertUnderConstructionComponent(Entity<Sim> entity, out UnderConstructionComponent underConstructionComponent)
+        {
+            underConstructionComponent = entity.GetComponent<UnderConstructionComponent>();
+            Debug.Assert(underConstructionComponent != null, "The entity is not under construction.");
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static EntityLifetimeStage GetLifetimeStage(Entity<Sim> entity)
+        {
+            EntityInitializationComponent<Sim> initialization = entity.GetComponent<EntityInitializationComponent<Sim>>();
+            return initialization != null ? initialization.CurrentLifetimeStage : EntityLifetimeStage.None;
         }
 
         #region DependencyManagement

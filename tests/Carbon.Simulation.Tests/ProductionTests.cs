@@ -28,6 +28,8 @@ namespace Carbon.Simulation.Tests
             public InventoryAttributes Supplies;
             public readonly ConcurrentQueue<EntityProducedEvent> Produced = new ConcurrentQueue<EntityProducedEvent>();
             public readonly ConcurrentQueue<int> Started = new ConcurrentQueue<int>();
+            public uint StartedFrame;
+            public uint ProducedFrame;
         }
 
         private static readonly Vector3 kBarracksPosition = new Vector3(20, 20, 0);
@@ -37,8 +39,8 @@ namespace Carbon.Simulation.Tests
             var scene = new Scene { Host = SessionSteps.StartSession() };
             scene.Commander = scene.Host.Controller.LocalSimCommander;
             scene.Supplies = scene.Host.Database.GetObject<InventoryAttributes>("Supplies");
-            scene.Host.Controller.SimEventSystem.AddHandler<EntityProducedEvent>(e => scene.Produced.Enqueue(e.Clone()));
-            scene.Host.Controller.SimEventSystem.AddHandler<ProductionStartedEvent<Sim>>(e => scene.Started.Enqueue(e.ItemID));
+            scene.Host.Controller.SimEventSystem.AddHandler<EntityProducedEvent>(e => { scene.ProducedFrame = scene.Host.Frames.LastProcessedSimFrame.Absolute; scene.Produced.Enqueue(e.Clone()); });
+            scene.Host.Controller.SimEventSystem.AddHandler<ProductionStartedEvent<Sim>>(e => { scene.StartedFrame = scene.Host.Frames.LastProcessedSimFrame.Absolute; scene.Started.Enqueue(e.ItemID); });
             SessionSteps.Run(scene.Host, sim =>
             {
                 EntityBlueprint barracks = sim.AttributeDB.GetObject<EntityBlueprint>("Barracks");
@@ -113,6 +115,8 @@ namespace Carbon.Simulation.Tests
                 Assert.Empty(scene.Produced);
 
                 Assert.True(StepUntil(scene, () => scene.Produced.Count == 1 && Queued(scene) == 0));
+                // One second (10 frames) after its production started.
+                Assert.InRange(scene.ProducedFrame - scene.StartedFrame, 9u, 11u);
                 Assert.True(scene.Produced.TryPeek(out EntityProducedEvent produced));
                 Assert.Equal(scene.Barracks, produced.Producer);
                 Assert.Equal("Scout", produced.Blueprint.Name);
@@ -197,6 +201,83 @@ namespace Carbon.Simulation.Tests
             finally
             {
                 SessionSteps.EndSession(scene.Host);
+            }
+        }
+    
+
+        // A Worker (made in a step, within its ability's range of the site) builds a Depot
+        // through "Build Depot": 2 s of construction at the worker's rate of 1.
+        [Fact]
+        public void ABuildOrderPlacesTheDepotUnderConstructionAndTheWorkerBuildsItOverItsConstructionTime()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                var started = new ConcurrentQueue<Entity<Sim>>();
+                var finished = new ConcurrentQueue<Entity<Sim>>();
+                uint startFrame = 0, finishFrame = 0;
+                host.Controller.SimEventSystem.AddHandler<ConstructionStartedEvent>(e => { startFrame = host.Frames.LastProcessedSimFrame.Absolute; started.Enqueue(e.EntityInConstruction); });
+                host.Controller.SimEventSystem.AddHandler<ConstructionFinishedEvent>(e => { finishFrame = host.Frames.LastProcessedSimFrame.Absolute; finished.Enqueue(e.ConstructedEntity); });
+                Entity<Sim> commander = host.Controller.LocalSimCommander;
+                Entity<Sim> worker = Entity<Sim>.None;
+                SessionSteps.Run(host, sim =>
+                {
+                    worker = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
+                    {
+                        Label = "Worker",
+                        Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Worker"),
+                        LifetimeStage = EntityLifetimeStage.Completed,
+                        CreationPayload = new SimCreationPayload { CommanderEntity = commander, ParentEntity = commander, HasPosition = true, Position = new Vector3(10, 10, 0), HasOrientation = true },
+                    });
+                }, untilNextFrame: true);
+
+                var casters = new Collection<Entity<Sim>>();
+                casters.Add(worker);
+                var targets = new Collection<Target<Sim>>();
+                var site = new Vector3(12, 10, 0);
+                targets.Add(Target<Sim>.Create(site));
+                var command = new AbilityCommand();
+                command.Setup(host.Database.GetObject<AbilityAttributes>("Build Depot"), casters, targets, OrderQueueOption.Enqueue);
+                command.Initialize(commander);
+                Assert.True(host.Controller.ScheduleCommand(command));
+
+                Entity<Sim> depot = Entity<Sim>.None;
+                Func<Func<bool>, bool> read = condition =>
+                {
+                    bool holds = false;
+                    SessionSteps.Run(host, sim => holds = condition(), untilNextFrame: true);
+                    return holds;
+                };
+                Func<Func<bool>, int> framesUntil = condition =>
+                {
+                    for (int i = 1; i <= kMaxFrames; ++i)
+                    {
+                        if (read(condition))
+                        {
+                            return i;
+                        }
+                    }
+                    return int.MaxValue;
+                };
+                Func<EntityLifetimeStage> stage = () => depot.GetComponent<EntityInitializationComponent<Sim>>().CurrentLifetimeStage;
+
+                Assert.True(framesUntil(() => started.TryPeek(out depot)) < kMaxFrames);
+                Assert.True(read(() => depot.GetComponent<EntityInitializationComponent<Sim>>().Blueprint.Name == "Depot"
+                    && stage() == EntityLifetimeStage.Construction
+                    && PositionComponent.GetPosition3(depot) == site
+                    && worker.GetComponent<ConstructorComponent>().CurrentEntityToConstruct == depot));
+
+                // About two seconds (20 frames) after it started the depot is complete.
+                Assert.True(framesUntil(() => finished.Count == 1) < kMaxFrames);
+                Assert.InRange(finishFrame - startFrame, 19u, 21u);
+                Assert.Equal(depot, Assert.Single(finished));
+                Assert.True(read(() => stage() == EntityLifetimeStage.Completed && !depot.Has<UnderConstructionComponent>()
+                    && !worker.GetComponent<ConstructorComponent>().CurrentEntityToConstruct.IsValid));
+                Assert.True(framesUntil(() => worker.GetComponent<AbilityOrdersComponent>().ActiveOrderStack.Count + worker.GetComponent<AbilityOrdersComponent>().OrderQueue.Count == 0) < kMaxFrames);
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
             }
         }
     }
