@@ -16,8 +16,8 @@ namespace Carbon.Simulation
     /// (ProductionHelper); each frame the first items of every queue, up to its production slots,
     /// advance by the frame's time at the producer's production rate. A finished item's entities
     /// wait the game's spawn delay and then appear at the producer's rally point, or at the
-    /// producer when it has none; a finished item whose blueprint produces a tech gives the tech
-    /// instead. Cancel requests (one item, CancelProductionItemRequestEvent, or a producer's
+    /// producer when it has none; a finished item whose blueprint produces a tech completes the
+    /// tech on the producer's (or its commander's) tech tree instead. Cancel requests (one item, CancelProductionItemRequestEvent, or a producer's
     /// every item, CancelAllProductionRequestEvent) refund the items and take them out.
     /// </summary>
     public sealed class ProductionProcessor : SimProcessorBase, IUse<GameAttributes>
@@ -210,7 +210,12 @@ namespace Carbon.Simulation
                 TechAttributes tech = produceTech.TechToProduce;
                 if (techOwner.IsValid && tech != null)
                 {
-                    entityProcess.Post(ModifyTechEvent<Sim>.GetEvent(techOwner, tech, ModificationOperation.Add));
+                    // The tech is researched once; producing it again changes nothing.
+                    TechTreeComponent<Sim> techTree = TechTreeComponent<Sim>.GetOrAddTechTreeComponent(techOwner);
+                    if (techTree.GetTechState(tech) == null)
+                    {
+                        TechTreeHelpers.AddTech(techOwner, techTree, tech, TechState.Completed, entityProcess);
+                    }
                 }
                 return;
             }

@@ -16,6 +16,71 @@ namespace Carbon.Simulation
 
         public readonly Dictionary<TechState, SortedCollection<TechAttributes, int>> TechStateToTechDictionary;
 
+        /// <summary>
+        /// The counts of the techs available to the owner, as the requirement checks last cached
+        /// them; stale once the tree changes.
+        /// </summary>
+        public Dictionary<TechAttributes, int> CachedAvailableTechs;
+        public bool AvailableTechsStale;
+
+        public TechTreeComponent()
+        {
+            TechStateToTechDictionary = new Dictionary<TechState, SortedCollection<TechAttributes, int>>();
+            foreach (TechState techEnum in EnumWrapperExt.techState)
+            {
+                TechStateToTechDictionary.Add(techEnum, new SortedCollection<TechAttributes, int>(kTechDictionaryInitialSize, null));
+            }
+        }
+
+        /// <summary>
+        /// The state the tech is in on this tree; null when the tree does not hold it.
+        /// </summary>
+        public TechState? GetTechState(TechAttributes techAttributes)
+        {
+            foreach (TechState techEnum in EnumWrapperExt.techState)
+            {
+                if (TechStateToTechDictionary[techEnum].ContainsKey(techAttributes))
+                {
+                    return techEnum;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The tree holds the tech in the state (and in no other), one more instance of it when it
+        /// already held it there.
+        /// </summary>
+        public void RegisterTech(TechAttributes techAttributes, TechState techState)
+        {
+            TechState? previous = GetTechState(techAttributes);
+            int count = 0;
+            if (previous == techState)
+            {
+                count = TechStateToTechDictionary[techState].GetValue(techAttributes);
+            }
+            if (previous != null)
+            {
+                TechStateToTechDictionary[previous.Value].Remove(techAttributes);
+            }
+            TechStateToTechDictionary[techState].Add(techAttributes, count + 1);
+            AvailableTechsStale = true;
+        }
+
+        /// <summary>
+        /// The tree holds the tech no more; the state it was in, or null when it held none.
+        /// </summary>
+        public TechState? UnregisterTech(TechAttributes techAttributes)
+        {
+            TechState? previous = GetTechState(techAttributes);
+            if (previous != null)
+            {
+                TechStateToTechDictionary[previous.Value].Remove(techAttributes);
+                AvailableTechsStale = true;
+            }
+            return previous;
+        }
+
         public static TechTreeComponent<TEntity> GetOrAddTechTreeComponent(Entity<TEntity> entity)
         {
             return entity.GetOrAdd<TechTreeComponent<TEntity>>();
@@ -32,7 +97,8 @@ namespace Carbon.Simulation
                 sortedCollection.Clear();
             }
 
-            TechStateToTechDictionary.Clear();
+            CachedAvailableTechs = null;
+            AvailableTechsStale = false;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
@@ -30,33 +31,20 @@ namespace Carbon.Simulation
             IEventBroadcaster eventBroadcaster)
             where TEntity : EntityType
         {
-            // A tech's TechID must equal the owning entity's unique id; any other pairing is
-            // rejected in debug builds.
-            DebugVerify.That(techAttributes.TechID == entity.GetUniqueID(),
-                $"{entity.GetUniqueID()} ({entity.GetName()}) cannot hold an instance of " +
-                $"{techAttributes.TechID} ({techAttributes.GetName()}), which is meant for use " +
-                $"by a different entity.");
-
             // Adding the same tech twice is only asserted in debug builds; registration still
             // proceeds afterwards.
             if (techTree.GetTechState(techAttributes) != null)
             {
                 Debug.Assert(false,
-                    $"{entity.GetUniqueID()} ({entity.GetName()}) cannot add more than one " +
-                    $"instance of {techAttributes.TechID} ({techAttributes.GetName()}).");
+                    $"{entity} cannot add more than one " +
+                    $"instance of {techAttributes.Name}.");
             }
 
-            ref var record = ref techTree.RegisterTech(techAttributes, techState);
-            // A BaseMultipleLimit of zero also attaches the attributes as a weak component;
-            // RemoveTech detaches it under the same rule.
-            if (record.BaseMultipleLimit == 0)
-                entity.AddWeakComponent<TechAttributes, TEntity>(techAttributes);
+            techTree.RegisterTech(techAttributes, techState);
 
-            techState.EntityComponent.AddToFirst(eventBroadcaster, false);
-            // Ticking is enabled only for an incomplete tech whose prerequisites are already
-            // available.
-            if (!techState.Complete && techTree.IsTechAvailable(techState.AttributesEntity))
-                techState.EntityComponent.EnableTick(eventBroadcaster);
+            // The tree's owner, the tech and its state are told, so what requires the tech sees
+            // it.
+            eventBroadcaster.Post(TechModifiedEvent<TEntity>.GetEvent(entity, techAttributes, ModificationOperation.Add, techState));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -68,26 +56,20 @@ namespace Carbon.Simulation
             IEventBroadcaster eventBroadcaster)
             where TEntity : EntityType
         {
-            // Order matters: disable and unlink the tech's entity component before unregistering
-            // the tech.
-            if (techState.EntityComponent.IsActive)
-                techState.EntityComponent.Disable(eventBroadcaster);
-            techState.EntityComponent.Unlink(eventBroadcaster);
-
-            var techRegistered = techTree.UnregisterTech(techState.AttributesEntity);
+            var techRegistered = techTree.UnregisterTech(techAttributes);
             Debug.Assert(techRegistered == techState,
-                $"{entity.GetUniqueID()} attempted to remove tech state via passed " +
+                $"{entity} attempted to remove tech state via passed " +
                 $"instance that does not agree with the value it actually is holding.");
-            if (techAttributes.BaseMultipleLimit == 0)
-                entity.RemoveComponent<TechAttributes>();
+
+            eventBroadcaster.Post(TechModifiedEvent<TEntity>.GetEvent(entity, techAttributes, ModificationOperation.Remove, techState));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static bool MeetsTechCountRequirement<TEntity>(TechTreeComponent<TEntity> entityTechTree, TechRequirement techRequirement)
             where TEntity : EntityType
         {
-            return MeetsTechCount(entityTechTree, techRequirement.TechAttributes,
-                techRequirement.RequiredTechState, techRequirement.Value, techRequirement.RequirementType);
+            return MeetsTechCount(entityTechTree, techRequirement.Tech,
+                techRequirement.TechStateToCheck, techRequirement.ValueToUse, techRequirement.Operation);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -105,8 +87,26 @@ namespace Carbon.Simulation
             if (entityTechState == null)
                 return valueToCheck <= .0f;
 
-            return operation.ComparePotential(
-                entityTechState.Count, techState.Count, valueToCheck);
+            // The tech counts only in the state asked for.
+            return Compare(
+                entityTechState == techState ? entityTechTree.TechStateToTechDictionary[techState].GetValue(techAttributes) : 0, valueToCheck, operation);
+        }
+
+        /// <summary>
+        /// The count compared with the value by the operation.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static bool Compare(int count, int value, OperationType operation)
+        {
+            switch (operation)
+            {
+                case OperationType.EqualTo: return count == value;
+                case OperationType.GreaterThan: return count > value;
+                case OperationType.LessThan: return count < value;
+                case OperationType.GreaterThanOrEqualTo: return count >= value;
+                case OperationType.LessThanOrEqualTo: return count <= value;
+                default: return count != value;
+            }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -114,11 +114,9 @@ namespace Carbon.Simulation
             Entity<TEntity> entity, TechAttributes techAttributes)
             where TEntity : EntityType
         {
-            // Only valid for techs where zero progress counts as exactly one.
-            Debug.Assert(techAttributes.CountWithCurrentProgress(0) == 1);
-
-            return entity.AsComponentContainer<TechTreeComponent<TEntity>>()
-                .GetTechState(techAttributes)?.AccumulatedDatasetList.Count ?? 0;
+            // Only completed instances count.
+            var techTree = entity.GetComponent<TechTreeComponent<TEntity>>();
+            return techTree != null && techTree.TechStateToTechDictionary[TechState.Completed].TryGetValue(techAttributes, out var count) ? count : 0;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -126,7 +124,7 @@ namespace Carbon.Simulation
             Collection<TechAttributes> requirements,
             bool isSatisfiedByAny)
         {
-            var techTreeComponent = entity.AsComponentContainer<TechTreeComponent<Sim>>();
+            var techTreeComponent = TechTreeComponent<Sim>.GetOrAddTechTreeComponent(entity);
             // The scratchpad must be cleared before every return, because the next fill expects it
             // to start empty.
             TryFillTechScratchpad(techTreeComponent, sTechScratchPad);
@@ -169,7 +167,8 @@ namespace Carbon.Simulation
             // Otherwise the cached counts are copied into the scratchpad, which must be empty at
             // this point.
             Debug.Assert(scratchpad.Count == 0);
-            scratchpad.CloneFrom(techTreeComponent.CachedAvailableTechs);
+            foreach (var pair in techTreeComponent.CachedAvailableTechs)
+                scratchpad.Add(pair.Key, pair.Value);
         }
     }
 }

@@ -280,5 +280,39 @@ namespace Carbon.Simulation.Tests
                 SessionSteps.EndSession(host);
             }
         }
+    
+
+        // "Research Drills" produces the tech Drills (20 supplies, 1 s) for the commander; the
+        // Barracks' ability "Drill" names it as required.
+        [Fact]
+        public void ResearchingTheTechTakesItsCostAndUnlocksTheAbilityThatNamesIt()
+        {
+            Scene scene = Start();
+            try
+            {
+                var modified = new ConcurrentQueue<(Entity<Sim> Owner, TechAttributes Tech, TechState State)>();
+                scene.Host.Controller.SimEventSystem.AddHandler<TechModifiedEvent<Sim>>(e => modified.Enqueue((e.TechOwner, e.TechAttributes, e.CurrentTechState)));
+                TechAttributes drills = scene.Host.Database.GetObject<TechAttributes>("Drills");
+                AbilityAttributes drill = scene.Host.Database.GetObject<AbilityAttributes>("Drill");
+                Func<bool> unlocked = () => AbilitySimHelpers.IsTechCompletedForAbility(scene.Barracks, drill);
+                Assert.False(Read(scene, unlocked));
+
+                Cast(scene, "Research Drills");
+                Assert.True(StepUntil(scene, () => Queued(scene) == 1));
+                Assert.Equal((Real)30, Read(scene, () => Supplies(scene)));
+                Assert.False(Read(scene, unlocked));
+
+                Assert.True(StepUntil(scene, () => Queued(scene) == 0));
+                Assert.Equal(new[] { (scene.Commander, drills, TechState.Completed) }, modified.ToArray());
+                Assert.True(StepUntil(scene, unlocked));
+                Assert.True(Read(scene, () => scene.Commander.GetComponent<TechTreeComponent<Sim>>().TechStateToTechDictionary[TechState.Completed].ContainsKey(drills)));
+                Assert.Empty(scene.Produced);
+                Assert.Equal((Real)30, Read(scene, () => Supplies(scene)));
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
     }
 }
