@@ -71,6 +71,7 @@ namespace Carbon.Simulation
                     { typeof(GridConnectivityModifierAttributes), new List<EntityInitializer<Sim>> { GridConnectivityModifierInitializer.CreateInitializer(this) } },
                     { typeof(PowerGridProviderAttributes), new List<EntityInitializer<Sim>> { PowerGridProviderInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
+                    { typeof(TierTechAttributes), new List<EntityInitializer<Sim>> { TierTechInitializer.Initializer } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
                     { typeof(TriggerVolumesAttributes), new List<EntityInitializer<Sim>> { TriggerVolumeInitializer.CreateInitializer(this, requirementValidator) } },
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
@@ -96,6 +97,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new ProductionProcessor());
                 mProcessors.Add(new UnderConstructionProcessor());
+                mProcessors.Add(new TierTechProcessor());
                 mProcessors.Add(new StoreProcessor());
                 mProcessors.Add(new PowerGridProviderProcessor());
                 mProcessors.Add(new PowerGridProcessor());

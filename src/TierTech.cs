@@ -27,6 +27,15 @@ namespace Carbon.Simulation
 		/// </summary>
 		public static readonly TierTech Default;
 
+		/// <summary>
+		/// The fallback tier is level zero and names no tech.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		static TierTech()
+		{
+			Default = new TierTech { mTech = new Reference<Simulation.Data.TechAttributes>() };
+		}
+
 		[PropertyMetadata(true, "Tech", "Upgrades", "Which tech represents this upgrade")]
 		[RequiredReference]
 		public Reference<Simulation.Data.TechAttributes> Tech

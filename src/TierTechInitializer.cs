@@ -13,17 +13,17 @@ namespace Carbon.Simulation
                                        EntityBlueprintElement attributes,
                                        EntityBlueprint       entityBlueprint)
         {
-            TierComponent tierComponent = entity.TierComp;
+            TierTechComponent<Sim> tierComponent = entity.AttachComponent(TierTechComponent<Sim>.Reserve((Data.TierTechAttributes)attributes));
             // Entities without a tier component are skipped.
             if (tierComponent == null)
                 return;
 
-            // Every entity starts at level zero; only the enabled flag comes from the tech
-            // component.
+            // Every entity starts at level zero, on the default tier, and is not upgrading; the
+            // tier processor raises it to the highest tier its techs satisfy once it is made.
             int startingLevel = 0;
-            bool globalTierLevel = tierComponent.TierTechComC.StartsEnabled;
+            tierComponent.IsUpgrading = false;
 
-            tierComponent.TreeHolderComC.Init(globalTierLevel, startingLevel);
+            tierComponent.CurrentTier = startingLevel == TierTech.Default.TierLevel ? TierTech.Default : null;
         }
     }
 }

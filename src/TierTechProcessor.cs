@@ -24,7 +24,7 @@ namespace Carbon.Simulation
 		/// Label for the current tier tech, created once and shared by every instance of the
 		/// processor.
 		/// </summary>
-		private static readonly Name sCurrentTierTechLabel = CarbonStrings.GetOrAddName("CurrentTierTech");
+		private static readonly Name sCurrentTierTechLabel = new Name("CurrentTierTech");
 
 		private IEventBroadcaster mEventBroadcaster;
 		
@@ -43,6 +43,16 @@ namespace Carbon.Simulation
 		private StackPool<Collection<Entity<Sim>>> mEntityTrackerStackPool;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
+		public TierTechProcessor()
+			: base(SimProfilerCategory.Units, nameof(TierTechProcessor))
+		{
+			mChecksumTierTechDelegate = ChecksumTierTechDelegate;
+			mHandleTierUpgradeDelegate = HandleTierUpgrade;
+			mHandleTierDowngradeDelegate = HandleTierDowngrade;
+			mCommanderToUpgradableEntities = new Dictionary<Entity<Sim>, Collection<Entity<Sim>>>();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static Collection<Entity<Sim>> CreateEntityCollection()
 		{
 			CarbonProfiler.BeginSample("TierTechProcessor.CreateEntityCollection");
@@ -59,10 +69,11 @@ namespace Carbon.Simulation
 		{
 			CarbonProfiler.BeginSample("TierTechProcessor.OnInitialize");
 
-			mEventBroadcaster = entityProcess.SimAccessors.EventAccessors.EventBroadcaster;
+			mEventBroadcaster = entityProcess;
+			TierTechComponent<Sim>.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
 
 			mEventBroadcaster.AddListener<TechModifiedEvent<Sim>>(TechModifiedEventHandler);
-			mEventBroadcaster.AddListener<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+			mEventBroadcaster.AddListener<EntityInitializationCompleteEvent<Sim>>(EntityLifetimeStageEventHandler);
 			mEventBroadcaster.AddListener<CommanderCreatedEvent<Sim>>(CommanderCreatedEventHandler);
 			mEventBroadcaster.AddListener<CommanderOwnershipChangedEvent<Sim>>(CommanderOwnershipChangedEventHandler);
 
@@ -77,7 +88,7 @@ namespace Carbon.Simulation
 			CarbonProfiler.BeginSample("TierTechProcessor.OnShutdown");
 
 			mEventBroadcaster.RemoveListener<TechModifiedEvent<Sim>>(TechModifiedEventHandler);
-			mEventBroadcaster.RemoveListener<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+			mEventBroadcaster.RemoveListener<EntityInitializationCompleteEvent<Sim>>(EntityLifetimeStageEventHandler);
 			mEventBroadcaster.RemoveListener<CommanderCreatedEvent<Sim>>(CommanderCreatedEventHandler);
 			mEventBroadcaster.RemoveListener<CommanderOwnershipChangedEvent<Sim>>(CommanderOwnershipChangedEventHandler);
 
@@ -98,10 +109,8 @@ namespace Carbon.Simulation
 		{
 			CarbonProfiler.BeginSample("TierTechProcessor.DoProcess");
 			
-			// Only trucks and air trucks feed their tier into the consistency record, so every
-			// such entity must carry a TierTechComponent or GetComponent fails here.
-			entityProcess.EntityQueryAccessors.EntityTypeQuery.ForEachEntity(EntityType.Truck, mChecksumTierTechDelegate, consistencyRecord);
-			entityProcess.EntityQueryAccessors.EntityTypeQuery.ForEachEntity(EntityType.AirTruck, mChecksumTierTechDelegate, consistencyRecord);
+			// Every entity with a tier feeds it into the consistency record.
+			entityProcess.EntitySystem.Query().HasAll<TierTechComponent<Sim>>().Do(mChecksumTierTechDelegate, consistencyRecord);
 
 			CarbonProfiler.EndSample();
 		}
@@ -114,7 +123,7 @@ namespace Carbon.Simulation
 			// A missing tier is recorded as -1, so "no tier" and tier 0 give different checksums.
 			var enumValue = tierTech.CurrentTier == null ? -1 : (int)tierTech.CurrentTier.TierLevel;
 
-			consistencyRecord.AddToConsistency(enumValue);
+			consistencyRecord.AddElement(sCurrentTierTechLabel, enumValue);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -204,7 +213,7 @@ namespace Carbon.Simulation
 						{
 							tierTechComponent.CurrentTier = highestSatisfiedTierTech;
 
-							TryTriggerTierTechEvent(entity, TierTechEventID.TierUpgraded, highestSatisfiedTierTech);
+							TryTriggerTierTechEvent(entity, TierTechEventID.OnTechAdded, highestSatisfiedTierTech);
 						}
 					}
 				}
@@ -231,10 +240,10 @@ namespace Carbon.Simulation
 
 			// While researching, only the flag is set and the event fires for the tier held so
 			// far; CurrentTier does not change.
-			if (techState == TechState.Researching)
+			if (techState == TechState.InProduction)
 			{
 				tierTechComponent.IsUpgrading = true;
-				TryTriggerTierTechEvent(entity, TierTechEventID.TierUpgraded, tierTechComponent.CurrentTier);
+				TryTriggerTierTechEvent(entity, TierTechEventID.OnTechAdded, tierTechComponent.CurrentTier);
 			}
 			else
 			{
@@ -242,18 +251,14 @@ namespace Carbon.Simulation
 
 				// Order matters: the first event fires with the old tier, then CurrentTier moves
 				// to the tier for the researched tech and the event fires again with the new tier.
-				TryTriggerTierTechEvent(entity, TierTechEventID.TierUpgraded, tierTechComponent.CurrentTier);
-
-				var upgradeTechQuery = entity.EntityProcess.SimAccessors.RepositoryAccessors.TechQueryAccessors.TechTypeIDQuery;
-				var upgradeTechEntity = upgradeTechQuery.GetEntity(techAttributes.TechTypeID);
-				var upgradeTechComponent = upgradeTechEntity.ComponentManager.GetComponent<TechComponent>();
+				TryTriggerTierTechEvent(entity, TierTechEventID.OnTechAdded, tierTechComponent.CurrentTier);
 
 				tierTechComponent.IsUpgrading = false;
-				// Null when the looked-up tech is not in this entity's tier table; the event below
+				// Null when the researched tech is not in this entity's tier table; the event below
 				// is then skipped.
-				tierTechComponent.CurrentTier = GetTierTechForTech(upgradeTechComponent.TechAttributes[techState], tierTechComponent);
+				tierTechComponent.CurrentTier = GetTierTechForTech(techAttributes, tierTechComponent);
 
-				TryTriggerTierTechEvent(entity, TierTechEventID.TierUpgraded, tierTechComponent.CurrentTier);
+				TryTriggerTierTechEvent(entity, TierTechEventID.OnTechAdded, tierTechComponent.CurrentTier);
 			}
 			
 			CarbonProfiler.EndSample();
@@ -266,17 +271,17 @@ namespace Carbon.Simulation
 
 			// Only a tech that is fully unresearched resets to the default tier; in other states
 			// the tier stays and only the events fire.
-			if (techState == TechState.NotResearched)
+			if (techState == TechState.Completed)
 			{
 				tierTechComponent.IsUpgrading = false;
 				tierTechComponent.CurrentTier = TierTech.Default;
 			}
 
-			TryTriggerTierTechEvent(entity, TierTechEventID.TierDowngraded, tierTechComponent.CurrentTier);
+			TryTriggerTierTechEvent(entity, TierTechEventID.OnTechRemoved, tierTechComponent.CurrentTier);
 
 			// This second broadcast ignores tierTech being null, so listeners always get the
 			// downgrade even when the tier-level event is skipped.
-			entity.EntityProcess.EntityEventBroadcaster.TriggerEvent(TierTechEventID.TierDowngraded);
+			mEventBroadcaster.Post(TierTechUpdatedEvent.GetEvent(entity, tierTechComponent.CurrentTier != null ? tierTechComponent.CurrentTier.TierLevel : -1, tierTechComponent.IsUpgrading));
 
 			CarbonProfiler.EndSample();
 		}
@@ -290,8 +295,8 @@ namespace Carbon.Simulation
 			// event.
 			if (tierTech != null)
 			{
-				tierTech.EventTriggers?.Execute(eventID);
-				entity.EntityProcess.EntityEventBroadcaster.TriggerEvent(eventID);
+				ExecuteTriggers(entity, tierTech, eventID);
+				mEventBroadcaster.Post(TierTechUpdatedEvent.GetEvent(entity, tierTech.TierLevel, entity.GetComponent<TierTechComponent<Sim>>().IsUpgrading));
 			}
 
 			CarbonProfiler.EndSample();
@@ -334,8 +339,7 @@ namespace Carbon.Simulation
 		{
 			CarbonProfiler.BeginSample("TierTechProcessor.GetHighestSatisfiedTierTech");
 
-			var researchAccessors = entity.EntityProcess.SimAccessors.RepositoryAccessors.TechQueryAccessors.ResearchAccessors;
-			var commanderOwningTechTree = researchAccessors.OwningCommander;
+			var commanderOwningTechTree = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity).GetComponent<TechTreeComponent<Sim>>();
 
 			// If even the first tier is unresearched, the default tier is returned, never null.
 			var satisfiedTier = TierTech.Default;
@@ -346,11 +350,9 @@ namespace Carbon.Simulation
 
 				// Each tier names whether its tech comes from the commander's tree or from the
 				// entity's own tree.
-				var owningTechTree = tier.TechOwner == TechOwner.Commander ? commanderOwningTechTree : researchAccessors.OwningTechTree;
+				var owningTechTree = tier.TechOwner == TechOwner.Commander ? commanderOwningTechTree : entity.GetComponent<TechTreeComponent<Sim>>();
 
-				var techTypeID = tier.Tech.Value.TechTypeID;
-
-				if (owningTechTree.TechViewFacade.GetRootViewForTech(techTypeID)[TechState.Researched].GetMaskValue(techTypeID))
+				if (owningTechTree != null && owningTechTree.GetTechState(tier.Tech.Value) == TechState.Completed)
 				{
 					satisfiedTier = tier;
 					continue;
@@ -377,12 +379,12 @@ namespace Carbon.Simulation
 			// may always want to do something when a new entity is spawned
 			if (currentTierTech.TierLevel == 0)
 			{
-				TryTriggerTierTechEvent(entity, TierTechEventID.TierDowngraded, tierTechComponent.CurrentTier);
+				TryTriggerTierTechEvent(entity, TierTechEventID.OnTechRemoved, tierTechComponent.CurrentTier);
 			}
 			// Trigger TierUpgraded for spawned entities with higher tiers to simplify the initial Tier state, instead of always having to check if its greater than 0
 			else
 			{
-				TryTriggerTierTechEvent(entity, TierTechEventID.TierUpgraded, tierTechComponent.CurrentTier);
+				TryTriggerTierTechEvent(entity, TierTechEventID.OnTechAdded, tierTechComponent.CurrentTier);
 			}
 
 			CarbonProfiler.EndSample();
@@ -393,26 +395,27 @@ namespace Carbon.Simulation
 		{
 			CarbonProfiler.BeginSample("TierTechProcessor.TechModifiedEventHandler");
 
-			var entity = ev.Entity;
+			var entity = ev.TechOwner;
 
-			if (entity.EntityType == EntityType.Commander)
+			if (entity.Has<Commander<Sim>>())
 			{
-				HandleCommanderTechChange(entity, ev.TechAttributes, ev.ModificationOperation, ev.TechState);
+				HandleCommanderTechChange(entity, ev.TechAttributes, ev.TechModifyOperation, ev.CurrentTechState);
 			}
 			else
 			{
-				HandleEntityTechChange(entity, ev.TechAttributes, ev.ModificationOperation, ev.TechState);
+				HandleEntityTechChange(entity, ev.TechAttributes, ev.TechModifyOperation, ev.CurrentTechState);
 			}
 
 			CarbonProfiler.EndSample();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
+		private void EntityLifetimeStageEventHandler(EntityInitializationCompleteEvent<Sim> ev)
 		{
-			// Only finalizing stages are handled; every other stage returns before the profiler
-			// sample starts.
-			if (!ev.EntityLifetimeStage.HasFlag(EntityLifetimeStage.Finalizing))
+			// Only entities made complete (or shut down) are handled; every other stage returns
+			// before the profiler sample starts.
+			var initialization = ev.Entity.GetComponent<EntityInitializationComponent<Sim>>();
+			if (initialization == null || (initialization.CurrentLifetimeStage != EntityLifetimeStage.Completed && initialization.CurrentLifetimeStage != EntityLifetimeStage.Shutdown))
 			{
 				return;
 			}
@@ -425,23 +428,28 @@ namespace Carbon.Simulation
 				return;
 			}
 
-			switch (ev.EntityLifetimeStage)
+			switch (initialization.CurrentLifetimeStage)
 			{
-				case EntityLifetimeStage.FinalizingBegin:
+				case EntityLifetimeStage.Completed:
 				{
-					var commanderEntity = ev.Entity.EntityProcess.SimAccessors.RepositoryAccessors.OwningCommander;
+					var commanderEntity = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(ev.Entity);
 
 					// Entities with no owning commander get no initial tier and no spawn event.
 					if (commanderEntity != null)
 					{
+						// The commander's tech changes reach the entity from now on.
+						if (mCommanderToUpgradableEntities.TryGetValue(commanderEntity, out var tracked))
+						{
+							tracked.Add(ev.Entity);
+						}
 						OnEntitySpawned(ev.Entity, ev.Entity.ComponentManager.GetComponent<TierTechComponent<Sim>>());
 					}
 
 					break;
 				}
-				case EntityLifetimeStage.FinalizingEnd:
+				case EntityLifetimeStage.Shutdown:
 				{
-					var commanderEntity = ev.Entity.EntityProcess.SimAccessors.RepositoryAccessors.OwningCommander;
+					var commanderEntity = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(ev.Entity);
 
 					// Drops the entity from its commander's list so later tech changes do not
 					// reach a finalized entity.
@@ -462,12 +470,11 @@ namespace Carbon.Simulation
 		{
 			CarbonProfiler.BeginSample("TierTechProcessor.CommanderConnectedEventHandler");
 
-			var commanderEntity = ev.Entity;
-			var entityClass = commanderEntity.EntityProcess.SimAccessors.StaticAccessors.EntityClassStatics.GetEntityClass(commanderEntity.EntityClassUID);
+			var commanderEntity = ev.CreatedEntityCommander;
 
-			// If the commander's faction can't research tech, then we should 
+			// If the commander can't research tech, then we should 
 			// not track the entities that can be upgraded.
-			if (!entityClass.ContainsTag(CarbonConstants.StandardCommandCenterTag))
+			if (!commanderEntity.IsValid)
 			{
 				CarbonProfiler.EndSample();
 				return;
@@ -478,17 +485,50 @@ namespace Carbon.Simulation
 			CarbonProfiler.EndSample();
 		}
 
+		/// <summary>
+		/// The commander's upgradable entities are tracked from now on (once).
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void AddTrackedCommander(Entity<Sim> commanderEntity)
+		{
+			if (commanderEntity.IsValid && !mCommanderToUpgradableEntities.ContainsKey(commanderEntity))
+			{
+				mCommanderToUpgradableEntities.Add(commanderEntity, mEntityTrackerStackPool.Reserve());
+			}
+		}
+
+		/// <summary>
+		/// The tier's triggers for the event run their actions on the entity.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void ExecuteTriggers(Entity<Sim> entity, TierTech tierTech, TierTechEventID eventID)
+		{
+			if (tierTech.EventTriggers == null)
+			{
+				return;
+			}
+
+			foreach (TierTechSimEventTrigger trigger in tierTech.EventTriggers)
+			{
+				ActionBase action = trigger?.TriggeredAction?.Resolved?.Action;
+				if (action != null && trigger.EventID == eventID)
+				{
+					mEventBroadcaster.Post(EnqueueActionEvent.GetEvent(action, entity, CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity), entity, ActionCollectionCompletionEventType.None, Target<Sim>.None));
+				}
+			}
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void CommanderOwnershipChangedEventHandler(CommanderOwnershipChangedEvent<Sim> ev)
 		{
 			CarbonProfiler.BeginSample("TierTechProcessor.CommanderOwnershipChangedEventHandler");
 
-			var newCommanderEntity = ev.CurrentCommander;
+			var newCommanderEntity = ev.NewCommander;
 			var oldCommanderEntity = ev.OldCommander;
 
 			// Remove all tech that was added to the entity from 
 			// the previous owner
-			HandleCommanderTechChange(oldCommanderEntity, TierTech.Default.Tech.Value, ModificationOperation.Remove, TechState.NotResearched);
+			HandleCommanderTechChange(oldCommanderEntity, TierTech.Default.Tech.Value, ModificationOperation.Remove, TechState.Completed);
 
 			// TryGetValue here runs after the call above has already removed the entry.
 			if (!oldCommanderEntity.IsAlive && mCommanderToUpgradableEntities.TryGetValue(oldCommanderEntity, out var collection))

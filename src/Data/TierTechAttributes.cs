@@ -59,8 +59,11 @@ namespace Carbon.Simulation.Data
         {
             TechToTier = new Dictionary<TechAttributes, TierTech>(tiers.Length);
 
+            // The tiers are levelled by their order from 1; the default tier is level 0.
+            int tierLevel = 0;
             foreach (var tier in tiers)
             {
+                tier.TierLevel = ++tierLevel;
                 // Dictionary.Add throws when two tiers point at the same tech, so each tech may
                 // appear in only one tier.
                 TechToTier.Add(tier.Tech.Instance, tier);

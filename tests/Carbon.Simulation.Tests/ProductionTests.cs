@@ -283,7 +283,7 @@ namespace Carbon.Simulation.Tests
     
 
         // "Research Drills" produces the tech Drills (20 supplies, 1 s) for the commander; the
-        // Barracks' ability "Drill" names it as required.
+        // Barracks' ability "Drill" names it as required, and its tier 1 names it.
         [Fact]
         public void ResearchingTheTechTakesItsCostAndUnlocksTheAbilityThatNamesIt()
         {
@@ -296,6 +296,9 @@ namespace Carbon.Simulation.Tests
                 AbilityAttributes drill = scene.Host.Database.GetObject<AbilityAttributes>("Drill");
                 Func<bool> unlocked = () => AbilitySimHelpers.IsTechCompletedForAbility(scene.Barracks, drill);
                 Assert.False(Read(scene, unlocked));
+                var tiers = new ConcurrentQueue<(Entity<Sim> Entity, int Tier)>();
+                scene.Host.Controller.SimEventSystem.AddHandler<TierTechUpdatedEvent>(e => tiers.Enqueue((e.Entity, e.TierLevel)));
+                Assert.Equal(0, Read(scene, () => scene.Barracks.GetComponent<TierTechComponent<Sim>>().CurrentTier.TierLevel));
 
                 Cast(scene, "Research Drills");
                 Assert.True(StepUntil(scene, () => Queued(scene) == 1));
@@ -306,6 +309,9 @@ namespace Carbon.Simulation.Tests
                 Assert.Equal(new[] { (scene.Commander, drills, TechState.Completed) }, modified.ToArray());
                 Assert.True(StepUntil(scene, unlocked));
                 Assert.True(Read(scene, () => scene.Commander.GetComponent<TechTreeComponent<Sim>>().TechStateToTechDictionary[TechState.Completed].ContainsKey(drills)));
+                // The Barracks' tier 1 names Drills (researched by its commander): it is upgraded.
+                Assert.Equal(1, Read(scene, () => scene.Barracks.GetComponent<TierTechComponent<Sim>>().CurrentTier.TierLevel));
+                Assert.Contains((scene.Barracks, 1), tiers.ToArray());
                 Assert.Empty(scene.Produced);
                 Assert.Equal((Real)30, Read(scene, () => Supplies(scene)));
             }
