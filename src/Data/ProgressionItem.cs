@@ -30,17 +30,13 @@ namespace Carbon.Simulation.Data
                 return;
 
             // Adds the whole array in one call, null entries included.
-            aggregator.Add(_buffs);
+            aggregator.AddRange(_buffs);
         }
 
         void IPostProcessed.OnLoad(IAttributeDatabase attributeDB)
         {
-            // Null entries are skipped here but are still passed on by AggregateBuffs.
-            foreach (BuffAttributes buff in _buffs)
-            {
-                if (buff != null)
-                    buff.tacticalIcon.ResolveAssetPath();
-            }
+            // The buffs' tactical icons were resolved here; this version's buffs carry no icon,
+            // so nothing is left to resolve on load.
         }
     }
 }
