@@ -11,6 +11,7 @@ using Carbon.Core.HealthChecking;
 using Carbon.Core.Map;
 using Carbon.Core.Metrics;
 using Carbon.Core.MP;
+using Carbon.Core.Pathfinding;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Services;
 using Carbon.Core.Threading.Lightweight;
@@ -63,9 +64,12 @@ namespace CarbonSimulationExample
             mContext.Use<IFrameController>(Controller);
             mContext.Use<INISLoaderService>(new HostNISLoader(Database.GetEntry<LevelAttributes>(null)));
 
-            // The map the processors bind: the level's cells, one world unit each, from the origin.
+            // The map the processors bind: the level's cells, one world unit each, from the origin,
+            // with the pathability its custom pathfinding texture gives.
             LevelAttributes level = Database.GetEntry<LevelAttributes>(null);
-            mContext.Use(new RTSGameMap(new GridRect((ushort)level.Width, (ushort)level.Height, Real.One, Vector2.Zero)));
+            var gameMap = new RTSGameMap(new GridRect((ushort)level.Width, (ushort)level.Height, Real.One, Vector2.Zero));
+            gameMap.SetLayer(LoadPathability(gameMap.GridRect, dataFolder, level.CustomPathfinding));
+            mContext.Use(gameMap);
             mContext.AddSubsystem(Controller);
         }
 
@@ -118,6 +122,49 @@ namespace CarbonSimulationExample
             mSlotContext.TearDown();
             mContext.TearDown();
             ShutdownCommandPools();
+        }
+
+        /// <summary>
+        /// Every cell can be walked and flown over, except the cells that the level's custom
+        /// pathfinding texture (a plain PBM bitmap in the data folder: a 1 marks a blocked cell,
+        /// row r of the bitmap is the map's row r and column c its column c) blocks for walkers.
+        /// </summary>
+        private static PathfindingDataLayer LoadPathability(GridRect gridRect, string dataFolder, string customPathfinding)
+        {
+            var pathability = new PathfindingDataLayer(gridRect);
+            string texture = string.IsNullOrEmpty(customPathfinding) ? null : Path.Combine(dataFolder, customPathfinding);
+            if (texture == null || !File.Exists(texture))
+            {
+                return pathability;
+            }
+
+            var values = new List<string>();
+            foreach (string line in File.ReadAllLines(texture))
+            {
+                string content = line.Split('#')[0];
+                values.AddRange(content.Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+            }
+            if (values.Count < 3 || values[0] != "P1")
+            {
+                throw new InvalidDataException($"{texture} is not a plain PBM bitmap.");
+            }
+
+            int width = int.Parse(values[1]);
+            int height = int.Parse(values[2]);
+            string bits = string.Concat(values.GetRange(3, values.Count - 3));
+            PathfindingGridLayer walkers = pathability.GetGridLayer(PathfindingType.Walk);
+            for (int row = 0; row < height; ++row)
+            {
+                for (int column = 0; column < width; ++column)
+                {
+                    var cell = new GridCellID(column, row);
+                    if (bits[row * width + column] == '1' && gridRect.IsValidCell(cell))
+                    {
+                        walkers.SetBlocked(cell, true);
+                    }
+                }
+            }
+            return pathability;
         }
 
         /// <summary>

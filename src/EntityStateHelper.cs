@@ -8,13 +8,12 @@ using Carbon.Simulation.Data;
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Tag queries for entities. A null entity or an entity without a tags component always gives
-    /// false.
+    /// State queries for entities. A null entity always gives false.
     /// </summary>
     public static class EntityStateHelper
     {
         /// <summary>
-        /// Determines if a given entity has the immobilized tag.
+        /// Determines if a given entity is immobilized (holds an immobile stack).
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsImmobile(Entity<Sim> entity)
@@ -22,14 +21,14 @@ namespace Carbon.Simulation
             if (entity == null)
                 return false;
 
-            if (entity.HasComponent(InbuiltComponents.TagsLabel, out TagsComponent tagsComponent) == false)
+            if (entity.TryGetComponent(out ImmobileComponent tagsComponent) == false)
                 return false;
 
-            return tagsComponent.Tags.HasFlag(Tag.Immobilized);
+            return tagsComponent.Stacks > 0;
         }
 
         /// <summary>
-        /// Determines if a given entity has the silenced tag.
+        /// Determines if a given entity is silenced.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsSilenced(Entity<Sim> entity)
@@ -37,36 +36,44 @@ namespace Carbon.Simulation
             if (entity == null)
                 return false;
 
-            if (entity.HasComponent(InbuiltComponents.TagsLabel, out TagsComponent tagsComponent) == false)
-                return false;
-
-            return tagsComponent.Tags.HasFlag(Tag.Silenced);
+            return entity.HasComponent<SilenceComponent>();
         }
 
         /// <summary>
-        /// Determines if a given entity has the idling tag.
+        /// Determines if a given entity idles in every respect the filter names: its movement
+        /// (no movement state, or the idle one) and its orders (no goals, or only its default
+        /// goal). Weapons are not checked. A filter naming nothing never reports idling.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsIdling(Entity<Sim> entity, IdleConditionsFilter filter)
         {
-            if (entity == null)
+            if (entity == null || !entity.IsAlive)
                 return false;
 
-            if (entity.HasComponent(InbuiltComponents.TagsLabel, out TagsComponent tagsComponent) == false)
+            // Filters not listed here never report idling.
+            if (filter == IdleConditionsFilter.None)
                 return false;
 
-            // Tags are checked only after the null and component guards above.
-            switch (filter)
+            if ((filter & IdleConditionsFilter.Movement) != 0)
             {
-                case IdleConditionsFilter.IdleOutsideSharedVision:
-                    // Counts as idle only while Idling is set and Visible is not.
-                    return tagsComponent.Tags.HasFlag(Tag.Idling) && !tagsComponent.Tags.HasFlag(Tag.Visible);
-                case IdleConditionsFilter.Idle:
-                    return tagsComponent.Tags.HasFlag(Tag.Idling);
-                default:
-                    // Filters not listed here never report idling.
+                MovementStateComponent movementSM = entity.GetComponent<MovementStateComponent>();
+                // Counts as idle only while the idle state is current.
+                if (movementSM != null && !(movementSM.CurrentState is IdleMovementState))
                     return false;
             }
+
+            if ((filter & IdleConditionsFilter.Orders) != 0)
+            {
+                GoalsComponent goalsComponent = entity.GetComponent<GoalsComponent>();
+                if (goalsComponent != null)
+                {
+                    GoalBase currentGoal = GoalsProcessor.GetCurrentGoal(entity);
+                    if (goalsComponent.PendingGoalQueue.Count > 0 || (currentGoal != null && currentGoal != goalsComponent.DefaultGoal))
+                        return false;
+                }
+            }
+
+            return true;
         }
     }
 

@@ -75,44 +75,65 @@ namespace Carbon.Simulation
             return true;
         }
 
+        /// <summary>
+        /// A mover starts moving within range of the target; an entity that cannot move has
+        /// nothing to do and the goal ends on its first tick.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Enter(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            base.Enter(entity, entityProcess);
-
-            // The seek target is rebuilt from Target on Enter, Tick and Exit. Removal therefore
-            // relies on SeekTarget values comparing equal when built from the same target.
-            Simulation.SeekTarget seekTarget = new Simulation.SeekTarget(Target);
-
-            MovementComponent<Sim> entityMovementComponent;
+            MovementStateComponent entityMovementComponent;
             if (entity.TryGetComponent(out entityMovementComponent))
             {
-                entityMovementComponent.AddSeekTarget(seekTarget);
+                MovementStateComponent.SetToMoveWithinRange(entity, Target, mMinRange, mMaxRange, entityProcess);
             }
         }
 
+        /// <summary>
+        /// A mover still getting in range of this goal's target stops when the goal exits.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnExit(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            Simulation.SeekTarget seekTarget = new Simulation.SeekTarget(Target);
-
-            MovementComponent<Sim> entityMovementComponent;
-            if (entity.TryGetComponent(out entityMovementComponent))
+            MovementStateComponent entityMovementComponent;
+            if (entity.TryGetComponent(out entityMovementComponent) && entityMovementComponent.CurrentState is GetInRangeToTargetMovementState)
             {
-                entityMovementComponent.RemoveSeekTarget(seekTarget);
+                MovementStateComponent.SetToIdle(entity, entityProcess);
             }
         }
 
+        /// <summary>
+        /// The goal is done once the mover is in range of the target, or cannot move, or its
+        /// movement stopped short (it gave up). A mover in range that should idle on success is
+        /// stopped first; one that exits on arrival stops there as well.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Tick(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            Simulation.SeekTarget seekTarget = new Simulation.SeekTarget(Target);
-
-            MovementComponent<Sim> entityMovementComponent;
-            if (entity.TryGetComponent(out entityMovementComponent))
+            MovementStateComponent entityMovementComponent;
+            if (!entity.TryGetComponent(out entityMovementComponent))
             {
-                // The range is pushed again on every tick, not only on Enter.
-                entityMovementComponent.UpdateSeekTargetRange(seekTarget, mMinRange, mMaxRange);
+                GoalsProcessor.SignalCurrentGoalToExit(entity);
+                return;
+            }
+
+            // The range is pushed again on every tick, not only on Enter.
+            RangeData rangeData = entity.GetComponent<RangeData>();
+            if (rangeData != null)
+            {
+                RangeData.Set(rangeData, mMinRange, mMaxRange, Target);
+            }
+
+            bool isInRange = rangeData != null && rangeData.InRange;
+            bool hasStopped = entityMovementComponent.CurrentState is IdleMovementState;
+            if (isInRange || hasStopped)
+            {
+                if ((mIdleOnSuccess || mExitOnArrival) && !hasStopped)
+                {
+                    MovementStateComponent.SetToIdle(entity, entityProcess);
+                }
+
+                GoalsProcessor.SignalCurrentGoalToExit(entity);
             }
         }
         #endregion

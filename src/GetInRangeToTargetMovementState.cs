@@ -7,9 +7,9 @@ namespace Carbon.Simulation
     using System.Runtime.CompilerServices;
 
     /// <summary>
-    /// Movement state that moves a unit until its clearance circle is within stop range of a
-    /// target, finishing with Success, Failure or InvalidTarget. Instances are pooled, so all state
-    /// must be set in Setup and cleared on release.
+    /// Movement state that moves a unit until it is within the range of its RangeData from a
+    /// target, finishing with Success, Failure or InvalidTarget. Instances are pooled, so all
+    /// state must be set in Setup and cleared on release.
     /// </summary>
     public sealed class GetInRangeToTargetMovementState : PooledMovementStateBase<GetInRangeToTargetMovementState>
     {
@@ -33,72 +33,84 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public sealed override void Enter(Entity<Sim> moverEntity, MovementStatePayload payload)
         {
-            base.Enter(moverEntity, payload);
-
             // An invalid target finishes the movement straight away. TickState then returns early
             // until the state is exited.
-            if (!this.mTarget.IsValid)
+            if (!IsTargetValid(this.mTarget))
             {
-                moverEntity.Get<MoveSystem<Sim>>().RaiseEvent(new MovementFinishedEvent<Sim>(moverEntity, this, MovementFinishedEvent<Sim>.FinishType.InvalidTarget));
+                payload.EventBroadcaster.BroadcastEvent(MovementFinishedEvent<Sim>.GetEvent(moverEntity, this, MovementFinishedEvent<Sim>.FinishType.InvalidTarget));
                 return;
             }
 
-            // Discrete collision detection is only set when the mover has a collider component.
-            if (moverEntity.Has<Collider>())
+            // The mover heads for the target's position along a path; the path is renewed when
+            // the target moves away from its end.
+            var moveDestination = MoverHelper.GetOrAttachMoveDestinationComponent(moverEntity);
+            moveDestination.TerminalPosition2 = this.mTarget.GetValidatedTargetPosition2();
+            moveDestination.InterimPosition2 = moveDestination.TerminalPosition2;
+            moveDestination.TreatInterimAsDirection = false;
+
+            var pathComponent = moverEntity.GetComponent<PathComponent>() ?? moverEntity.AddComponent(PathComponent.Reserve());
+            pathComponent.ForcePathToWaypointValidation = true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void Exit(Entity<Sim> moverEntity, MovementStatePayload payload)
+        {
+            MoverHelper.RemoveMoveDestinationComponent(moverEntity);
+            var pathComponent = moverEntity.GetComponent<PathComponent>();
+            if (pathComponent != null)
             {
-                this.Mover.Movable.CollisionDetectionMode = CollisionDetectionMode.Discrete;
+                moverEntity.DetachComponent<PathComponent>();
+                pathComponent.Release();
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override void Exit(Entity<Sim> moverEntity, MovementStatePayload payload) { }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void TickState(Entity<Sim> moverEntity, MovementStatePayload payload)
         {
-            if (this.mTarget.IsValid == false)
+            if (IsTargetValid(this.mTarget) == false)
             {
                 //Handled with a MovementFinishedEvent in a different loop
                 return;
             }
 
-            var movementComponent = this.Mover.Movable;
-            var moverModifier = moverEntity.Get<MoveModifier>();
-            RangeData rangeData = default;
-            // Stop range is used as the target's clearance and the mover's own clearance as its
-            // radius. Both circles below are built from these values.
-            rangeData.TargetClearance.SetValue(this.Mover.StopRange);
-            rangeData.SelfClearance.SetValue(moverModifier.OwnClearance);
-            var moverCircle = new Circle(this.Mover.WorldPosition2D, rangeData.SelfClearance.Value);
-            var targetCircle = new Circle(this.mTarget.Position2D, rangeData.TargetClearance.Value);
+            var movementComponent = moverEntity.GetComponent<PathComponent>();
+            RangeData rangeData = moverEntity.GetComponent<RangeData>();
+            // The minimum range is kept clear around the target and the maximum range is where
+            // the mover stops; a mover without range data has to reach the target itself.
+            var minRange = rangeData != null ? rangeData.MinRange : Real.Zero;
+            var maxRange = rangeData != null ? rangeData.MaxRange : Real.Zero;
+            var moverCircle = new Circle(PositionComponent.GetPosition2(moverEntity), minRange);
+            var targetCircle = new Circle(this.mTarget.GetValidatedTargetPosition2(), maxRange);
 
             // The range check comes before any movement. A mover that is already in range finishes
-            // this tick without issuing a move command.
-            MovementUtils.CalculateMovementState(movementComponent, moverCircle, targetCircle, rangeData, out bool isWithinRange, out bool isHeadingAway);
+            // this tick without moving.
+            CalculateMovementState(movementComponent, moverCircle, targetCircle, out bool isWithinRange, out bool isHeadingAway);
+            if (rangeData != null)
+            {
+                rangeData.InRange = isWithinRange;
+            }
             if (isWithinRange)
             {
-                moverEntity.Get<MoveSystem<Sim>>().RaiseEvent(new MovementFinishedEvent<Sim>(moverEntity, this, MovementFinishedEvent<Sim>.FinishType.Success));
+                payload.EventBroadcaster.BroadcastEvent(MovementFinishedEvent<Sim>.GetEvent(moverEntity, this, MovementFinishedEvent<Sim>.FinishType.Success));
                 return;
             }
 
-            // Heading away from the target is treated as failure, not as a reason to steer back.
+            // Without a path to the target the mover cannot head there; that is treated as
+            // failure, not as a reason to steer back.
             if (isHeadingAway)
             {
-                moverEntity.Get<MoveSystem<Sim>>().RaiseEvent(new MovementFinishedEvent<Sim>(moverEntity, this, MovementFinishedEvent<Sim>.FinishType.Failure));
+                payload.EventBroadcaster.BroadcastEvent(MovementFinishedEvent<Sim>.GetEvent(moverEntity, this, MovementFinishedEvent<Sim>.FinishType.Failure));
                 return;
             }
             
-            // Inverse stopper mode with the target clearance makes the movable stop at the range
-            // edge rather than at the target centre.
-            movementComponent.StopperMode = StopperMode.Inverse;
-            movementComponent.Stopper = rangeData.TargetClearance;
+            // The path is kept towards where the target is now.
+            var moveDestination = MoverHelper.GetOrAttachMoveDestinationComponent(moverEntity);
+            moveDestination.TerminalPosition2 = targetCircle.Center;
+
             // Calculate movement direction based on situtation
-            var movementDirection = DetermineMovementDirectionFromRangeData(rangeData, moverCircle, targetCircle);
-            Command.NormalMove(moverEntity, movementDirection);
-            if (this.Mover.TurnToFaceDestination)
-            {
-                CommandHelper.TurnToPosition(moverEntity, this.mTarget.Position2D);
-            }
+            var distance = payload.MovementSM.Attributes.MaximumSpeed * payload.RemainingTime;
+            var reached = DetermineMovementDirectionFromRangeData(movementComponent, distance, moverCircle, targetCircle);
+            MovementDelta.AccumulateMovementDelta(moverEntity, reached - moverCircle.Center);
         }
 
         /// <summary>
@@ -108,30 +120,51 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetChecksum() => this.mTarget.GetChecksum();
 
+        /// <summary>
+        /// A target is valid while it is a well-formed target whose entity, if it has one, is
+        /// still alive.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static Vector2 DetermineMovementDirectionFromRangeData(RangeData rangeData, Circle moverCircle, Circle targetCircle)
+        private static bool IsTargetValid(Target<Sim> target)
+        {
+            return target.TargetIsValid && (!target.UseTargetEntity || target.TargetEntity.IsAlive);
+        }
+
+        /// <summary>
+        /// In range when the mover is no nearer to the target than its minimum range (the mover
+        /// circle's radius) and no farther than the maximum range (the target circle's radius),
+        /// within the reach distance. Heading away when it is out of range and has no path left.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void CalculateMovementState(PathComponent pathComponent, Circle moverCircle, Circle targetCircle, out bool isWithinRange, out bool isHeadingAway)
+        {
+            var distance = (targetCircle.Center - moverCircle.Center).Magnitude;
+            isWithinRange = distance <= targetCircle.Radius + MoverHelper.kDestinationReachDistance
+                         && distance + MoverHelper.kDestinationReachDistance >= moverCircle.Radius;
+            isHeadingAway = !isWithinRange && (pathComponent == null || pathComponent.ReversedPath.Count == 0);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Vector2 DetermineMovementDirectionFromRangeData(PathComponent pathComponent, Real distance, Circle moverCircle, Circle targetCircle)
         {
             Vector2 direction;
-            // When the circles overlap, move directly away from the target centre. When the mover
-            // is nested in the target, move toward the centre. Otherwise use the direction already
-            // computed for the destination.
-            if (rangeData.SituationClassification == SituationClassification.Overlap1)
+            // When the mover is nearer than its minimum range, it moves directly away from the
+            // target centre. Otherwise it walks its path towards the target and stops at the edge
+            // of the maximum range.
+            if ((moverCircle.Center - targetCircle.Center).Magnitude < moverCircle.Radius)
             {
                 direction = moverCircle.Center - targetCircle.Center;
-                // Safe normalisation is used because the two centres can coincide, which gives a
-                // zero-length vector.
-                direction = direction.GetSafeNormalized(out _, false);
-            }
-            else if (rangeData.SituationClassification == SituationClassification.NestedInTarget)
-            {
-                direction = targetCircle.Center - moverCircle.Center;
-                direction = direction.GetSafeNormalized(out _, false);
+                // The two centres can coincide, which gives a zero-length vector; the mover then
+                // backs off along X.
+                direction = direction.SqrMagnitude == Real.Zero ? new Vector2(Real.One, Real.Zero) : direction.Normalized;
+                var backOff = Real.Min(distance, moverCircle.Radius - (moverCircle.Center - targetCircle.Center).Magnitude);
+                return moverCircle.Center + direction * backOff;
             }
             else
             {
-                direction = rangeData.DestinationDir;
+                var toEdge = (targetCircle.Center - moverCircle.Center).Magnitude - targetCircle.Radius;
+                return MoverHelper.StepAlongPath(pathComponent, moverCircle.Center, Real.Min(distance, toEdge));
             }
-            return direction;
         }
     }
 }

@@ -89,9 +89,9 @@ namespace Carbon.Simulation
 
 			// Otherwise make sure the goal is cleared
 			GoalsComponent goalComponent = principal.GetComponent<GoalsComponent>(GoalsComponent.ComponentID);
-			// After the first run, the action stays Executing until the goal component reports
-			// Cleared, which is when hold ends.
-			if (goalComponent.ExecutionState != GoalState.Cleared)
+			// After the first run, the action stays Executing until the hold goal is cleared from
+			// the goal component (neither active nor pending), which is when hold ends.
+			if (goalComponent.ActiveGoalStack.Contains(HoldGoal.Instance) || goalComponent.PendingGoalQueue.Contains(HoldGoal.Instance))
 			{
 				return ActionResult.Executing;
 			}

@@ -21,19 +21,19 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Enter(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            SimGlobal.QueueEntityGoalCompletedEvent(entity, GoalResult.Success, entityProcess.EventBroadcaster);
+            entityProcess.Post(EntityGoalCompletedEvent.GetEvent(entity, GoalResult.Complete));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void ExitSubGoal(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            SimGlobal.QueueEntityGoalCompletedEvent(entity, GoalResult.Success, entityProcess.EventBroadcaster);
+            entityProcess.Post(EntityGoalCompletedEvent.GetEvent(entity, GoalResult.Complete));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Tick(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            SimGlobal.QueueEntityGoalCompletedEvent(entity, GoalResult.Success, entityProcess.EventBroadcaster);
+            entityProcess.Post(EntityGoalCompletedEvent.GetEvent(entity, GoalResult.Complete));
         }
     }
 }

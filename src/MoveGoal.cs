@@ -1,4 +1,5 @@
 using Carbon.Attributes;
+using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using System;
@@ -14,16 +15,24 @@ namespace Carbon.Simulation
     {
         #region Fields
         Vector2 mTargetPosition;
+        MoveOrderType mMoveOrderType;
         #endregion
 
         #region IGoal Interface methods
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static MoveGoal Reserve(Vector2 targetPosition, Action<Entity<Sim>, GoalResult> onExitedCallback = null)
         {
+            return Reserve(targetPosition, MoveOrderType.BasicMove, onExitedCallback);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static MoveGoal Reserve(Vector2 targetPosition, MoveOrderType moveOrderType, Action<Entity<Sim>, GoalResult> onExitedCallback = null)
+        {
             // Nothing to verify as destination positions should always be reachable.
             var result = PooledGoalBase<MoveGoal>.Reserve(onExitedCallback);
 
             result.mTargetPosition = targetPosition;
+            result.mMoveOrderType = moveOrderType;
 
             return result;
         }
@@ -33,6 +42,7 @@ namespace Carbon.Simulation
         {
             // Cleared so a pooled goal does not keep its old destination.
             mTargetPosition = Vector2.zero;
+            mMoveOrderType = MoveOrderType.BasicMove;
 
             base.OnPoolObjectReleased();
         }
@@ -54,78 +64,90 @@ namespace Carbon.Simulation
             return true;
         }
 
+        /// <summary>
+        /// The move is ordered as a move order payload, which the mover takes up this same tick.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Enter(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            base.Enter(entity, entityProcess);
+            MoveOrderPayload seekTarget = MoveOrderPayload.Reserve(mTargetPosition, mMoveOrderType, null);
 
-            Simulation.SeekTarget seekTarget = new Simulation.SeekTarget(mTargetPosition);
-
-            MovementComponent<Sim> entityMovementComponent;
+            MovementStateComponent entityMovementComponent;
             if (entity.TryGetComponent(out entityMovementComponent))
             {
-                entityMovementComponent.AddSeekTarget(seekTarget);
+                MoveOrderPayloadProcessor.AddMoveOrderPayload(entity, seekTarget);
             }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        protected override void OnExit(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
-        {
-            Simulation.SeekTarget seekTarget = new Simulation.SeekTarget(mTargetPosition);
-
-            MovementComponent<Sim> entityMovementComponent;
-            if (entity.TryGetComponent(out entityMovementComponent))
+            else
             {
-                entityMovementComponent.RemoveSeekTarget(seekTarget);
+                seekTarget.Release();
             }
         }
 
         /// <summary>
-        /// Debug-only: release builds do nothing on Tick. Arrival is left to the base goal and the
-        /// movement component.
+        /// A mover still on its way to this goal's position, or still holding its order, is
+        /// stopped when the goal exits.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnExit(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            MoveOrderPayload seekTarget = entity.GetComponent<MoveOrderPayload>();
+            if (seekTarget != null && seekTarget.MovementOrderLocation == mTargetPosition)
+            {
+                entity.RemoveComponent<MoveOrderPayload>();
+                seekTarget.Release();
+            }
+
+            MovementStateComponent entityMovementComponent;
+            if (entity.TryGetComponent(out entityMovementComponent) && entityMovementComponent.CurrentState is MoveToPositionMovementState)
+            {
+                MovementStateComponent.SetToIdle(entity, entityProcess);
+            }
+        }
+
+        /// <summary>
+        /// The goal is done once its order was taken up and the mover is idle again. Debug
+        /// builds also check that the mover goes where the goal sent it.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Tick(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             AssertEntityIsMovingToCorrectTarget(entity, mTargetPosition);
+
+            if (!entity.HasComponent<MoveOrderPayload>() && EntityStateHelper.IsIdling(entity, IdleConditionsFilter.Movement))
+            {
+                GoalsProcessor.SignalCurrentGoalToExit(entity);
+            }
         }
 
         /// <summary>
         /// Skips the check when either component is missing, when there is no path, or when the
-        /// path state is not Valid, because only a complete path should end at the goal's position.
+        /// path state is not Complete, because only a complete path should end at the mover's
+        /// destination.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Conditional("DEBUG")]
         private static void AssertEntityIsMovingToCorrectTarget(Entity<Sim> entity, Vector2 targetPosition)
         {
-            MovementComponent<Sim> movementComponent;
-            if(!entity.TryGetComponent<MovementComponent<Sim>>(out movementComponent))
+            MoveDestination movementComponent;
+            if(!entity.TryGetComponent<MoveDestination>(out movementComponent))
             {
                 return;
             }
 
-            PathfindingComponent<Sim> pathfindingComponent;
-            if(!entity.TryGetComponent<PathfindingComponent<Sim>>(out pathfindingComponent))
-            {
-                return;
-            }
-
-            SimPathFinder.Position<Sim> target;
-            Vector2 pathfindingDest;
-            SimPathFinder.PositionState positionState;
-            if (pathfindingComponent.GetPath(out target, out pathfindingDest, out positionState) == false)
+            PathComponent pathfindingComponent;
+            if(!entity.TryGetComponent<PathComponent>(out pathfindingComponent))
             {
                 return;
             }
 
             // Only ensure the destination on complete paths.
-            if (positionState != SimPathFinder.PositionState.Valid)
+            if (VGPathFinder.GetStatus(pathfindingComponent) != PathfindingStatus.Complete)
             {
                 return;
             }
 
-            ASSERT_FMT.IsTrue(movementComponent.TargetPosition == targetPosition, "MOGO target inconsistent. {0} should be going to {1} first, but is going to {2}",
-                entity, targetPosition, movementComponent.TargetPosition);
+            Assert.IsTrue(pathfindingComponent.ReversedPath[0].Position == movementComponent.TerminalPosition2, "MOGO target inconsistent. {0} should be going to {1} first, but is going to {2}",
+                entity, movementComponent.TerminalPosition2, pathfindingComponent.ReversedPath[0].Position);
         }
         #endregion
     }

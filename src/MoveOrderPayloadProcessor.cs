@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using Carbon.Core;
+using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Grid;
@@ -9,21 +10,32 @@ using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Pathfinding;
 using Carbon.Core.Services;
 using Carbon.Simulation.Data;
-using Carbon.Simulation.FlowField;
 
 namespace Carbon.Simulation
 {
-    public partial class MoveOrderPayloadProcessor : SimProcessorBase, IUse< RTSGameMap >, IUse< GroupPositionAdjuster >
+    /// <summary>
+    /// Turns the move orders that actions and goals leave on entities (MoveOrderPayload) into
+    /// movement: the order's location, moved onto the nearest cell the mover can stand on, becomes
+    /// the destination of the mover's move-to-position state.
+    /// </summary>
+    public partial class MoveOrderPayloadProcessor : SimProcessorBase, IUse< RTSGameMap >
     {
         private IEventBroadcaster mEventBroadcaster;
 
         private readonly Action< Entity< Sim > > mProcessMoveOrderDelegate;
 
+        private readonly Collection< Entity< Sim > > mOrderedEntities = new Collection< Entity< Sim > >();
+
         private GridRect mGridRect;
 
         private PathfindingDataLayer mPathfindingDataLayer;
 
-        private GroupPositionAdjuster mGroupPositionAdjuster;
+        [ MethodImpl( MethodImplOptions.NoInlining ) ]
+        public MoveOrderPayloadProcessor()
+            : base( SimProfilerCategory.Movement, nameof( MoveOrderPayloadProcessor ) )
+        {
+            mProcessMoveOrderDelegate = ProcessMoveOrder;
+        }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         void IUse< RTSGameMap >.Bind( RTSGameMap service )
@@ -41,24 +53,25 @@ namespace Carbon.Simulation
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         void IUse< RTSGameMap >.Unbind( RTSGameMap service )
         {
+            service.OnLoadSuccessEvent -= OnGameMapLoaded;
+            mPathfindingDataLayer = null;
         }
 
+        /// <summary>
+        /// The grid and pathability that orders are checked against.
+        /// </summary>
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
-        void IUse< GroupPositionAdjuster >.Bind( GroupPositionAdjuster service )
+        private void OnGameMapLoaded( RTSGameMap gameMap )
         {
-            mGroupPositionAdjuster = service;
-        }
-
-        [ MethodImpl( MethodImplOptions.NoInlining ) ]
-        void IUse< GroupPositionAdjuster >.Unbind( GroupPositionAdjuster service )
-        {
-            mGroupPositionAdjuster = null;
+            mGridRect = gameMap.GridRect;
+            mPathfindingDataLayer = gameMap.Pathability;
         }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         public override void OnInitialize( EntityProcess< Sim, SimCreationPayload > entityProcess )
         {
-            mEventBroadcaster = entityProcess.ProcessState.SimEventBroadcaster;
+            mEventBroadcaster = entityProcess;
+            MoveOrderPayload.InitializePooledComponentID( entityProcess.EntitySystem, entityProcess.ComponentPools );
         }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
@@ -68,53 +81,55 @@ namespace Carbon.Simulation
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         protected override void DoProcess( EntityProcess< Sim, SimCreationPayload > entityProcess, IConsistencyRecord consistencyRecord )
         {
-            var entityDatabase = entityProcess.EntityDatabase;
-
-            var globalEntity = entityDatabase.GlobalEntity;
-            if( globalEntity != null == false )
+            // Visits only entities that currently hold a MoveOrderPayload; each visit removes it.
+            // They are gathered first, since the visits change the entities' components.
+            mOrderedEntities.Clear();
+            foreach( var entity in entityProcess.EntitySystem.Query().HasAll< MoveOrderPayload >() )
             {
-                LogWriter.Simulation.Error.Write( "globalEntity was null" );
-                return;
+                mOrderedEntities.Add( entity );
             }
 
-            var entitiesWithComponent = globalEntity.GetComponent< EntitiesWithComponentCollection >();
-            if( entitiesWithComponent != null == false )
+            for( int i = 0; i < mOrderedEntities.Count; ++i )
             {
-                LogWriter.Simulation.Error.Write( $"entitiesWithComponent was null" );
-                return;
+                mProcessMoveOrderDelegate( mOrderedEntities[ i ] );
             }
-
-            // Visits only entities that currently hold a MoveOrderPayload; each visit removes or
-            // replaces it.
-            entitiesWithComponent.ForEachEntityWithComponentIndex< MoveOrderPayload >( mProcessMoveOrderDelegate );
         }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         private void ProcessMoveOrder( Entity< Sim > entity )
         {
-            // Without a move sub-message the payload is dropped and no new order is issued.
-            var subMessage = entity.GetComponent< SimMessageComponent< UnitSubMessage, MoveOrderSubMessage >>();
+            var payload = entity.GetComponent< MoveOrderPayload >();
+
+            // Without a mover the payload is dropped and no movement starts; the order's callback
+            // hears that it was interrupted.
+            var subMessage = entity.GetComponent< MovementStateComponent >();
             if( subMessage != null == false )
             {
                 entity.RemoveComponent< MoveOrderPayload >();
+                payload.OnExitingCallback?.Invoke( entity, GoalResult.Interrupted );
+                payload.Release();
 
                 return;
             }
 
-            // Read before the payload is removed, so the order targets the entity's own current or
-            // previous position.
-            var targetPosition = entity.GetOrAddCurrentOrPreviousEntityState().PositionComponent.Position;
+            // Read before the payload is removed: a location the mover cannot stand on is moved
+            // to the nearest one it can, so the mover never walks into a blocked cell.
+            var targetPosition = payload.MovementOrderLocation;
+            if( mPathfindingDataLayer != null )
+            {
+                var pathfindingGridLayer = PathfindingSimHelper.GetPathfindingGridLayer( entity, mPathfindingDataLayer );
+                targetPosition = PathfindingSimHelper.GetClosestValidMoveTargetLocation( targetPosition, VGPathFinder.GetPathfindingRadius( entity ), pathfindingGridLayer, mGridRect );
+            }
 
-            // The old payload is removed before the new one is added, so the entity never holds
-            // two.
+            // The payload is removed before the movement starts, so the entity never holds an
+            // order that is already under way.
             entity.RemoveComponent< MoveOrderPayload >();
 
-            var payload = MoveOrderPayload.Reserve( targetPosition, MoveOrderType.Moving, default );
+            var moveParameters = new MoveToPositionParameters( new Vector3( targetPosition, PositionComponent.GetPosition3( entity ).Y ), Dimensions.TwoDimensional, false );
 
-            AddMoveOrderPayload( entity, payload );
+            MovementStateComponent.SetToMoveTo( entity, moveParameters, payload.OnExitingCallback, mEventBroadcaster );
 
-            // Assumes the adjuster is bound; it is null after Unbind.
-            mGroupPositionAdjuster.ClearProvidedPosition( entity );
+            payload.Release();
         }
 
         /// <summary>
@@ -124,15 +139,7 @@ namespace Carbon.Simulation
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         public static GoalBase CreateGoal( Vector2 targetLocation, MoveOrderType movementOrderType, Action< Entity< Sim >, GoalResult > onExitingCallback )
         {
-            var goal = ReservedGoal.Reserve();
-
-            goal.OnEnter += ( entity, entityProcess ) =>
-            {
-                AddMoveOrderPayload(
-                    entity,
-                    MoveOrderPayload.Reserve(
-                        targetLocation, movementOrderType, onExitingCallback ) );
-            };
+            var goal = MoveGoal.Reserve( targetLocation, movementOrderType, onExitingCallback );
 
             return goal;
         }
@@ -140,8 +147,14 @@ namespace Carbon.Simulation
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         public static void AddMoveOrderPayload( Entity< Sim > entity, MoveOrderPayload payload )
         {
-            // Any running movement action is removed so it cannot compete with the new order.
-            entity.RemoveComponent< MovementActionComponent >();
+            // A move order still waiting is removed so it cannot compete with the new order.
+            var pendingPayload = entity.GetComponent< MoveOrderPayload >();
+            if( pendingPayload != null )
+            {
+                entity.RemoveComponent< MoveOrderPayload >();
+                pendingPayload.OnExitingCallback?.Invoke( entity, GoalResult.Interrupted );
+                pendingPayload.Release();
+            }
 
             entity.AddComponent( payload );
         }

@@ -1,5 +1,6 @@
 namespace Carbon.Simulation
 {
+    using System;
     using Carbon.Core.Entities;
     using Carbon.Core.Numerics.Q64;
     using Carbon.Simulation.Data;
@@ -23,15 +24,23 @@ namespace Carbon.Simulation
             this.ArrivalType = arrivalType;
             this.StopOnOverlap = stopOnOverlap;
         }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int GetChecksum()
+        {
+            return unchecked((this.MoveToPosition3D.GetChecksum() * 31 + (int)this.ArrivalType) * 31 + (this.StopOnOverlap ? 1 : 0));
+        }
     }
 
     /// <summary>
-    /// Movement state that moves a unit toward a fixed point. It finishes with Failure as soon as
-    /// the mover is no longer headed there.
+    /// Movement state that moves a unit toward a fixed point along its path. It finishes with
+    /// Success on arrival and with Failure as soon as the mover is no longer headed there.
     /// </summary>
     public sealed class MoveToPositionMovementState : PooledMovementStateBase<MoveToPositionMovementState>
     {
         private MoveToPositionParameters mMoveParameters;
+        private Action<Entity<Sim>, GoalResult> mOnExitingCallback;
+        private GoalResult mResult;
         public MoveToPositionParameters MoveParameters
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -46,24 +55,58 @@ namespace Carbon.Simulation
             this.mMoveParameters = moveParameters;
         }
 
+        /// <summary>
+        /// The callback hears how the move ended when the mover leaves this state: Complete on
+        /// arrival, Interrupted otherwise.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Setup(MoveToPositionParameters moveParameters, Action<Entity<Sim>, GoalResult> onExitingCallback)
+        {
+            this.mMoveParameters = moveParameters;
+            this.mOnExitingCallback = onExitingCallback;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
             this.mMoveParameters = default;
+            this.mOnExitingCallback = null;
+            this.mResult = GoalResult.None;
         }
 
+        /// <summary>
+        /// The mover gets a destination and a path to be built towards it.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public sealed override void Enter(Entity<Sim> moverEntity, MovementStatePayload payload)
         {
-            base.Enter(moverEntity, payload);
+            this.mResult = GoalResult.None;
+
+            var moveDestination = MoverHelper.GetOrAttachMoveDestinationComponent(moverEntity);
+            moveDestination.TerminalPosition3 = this.mMoveParameters.MoveToPosition3D;
+            moveDestination.InterimPosition3 = this.mMoveParameters.MoveToPosition3D;
+            moveDestination.TreatInterimAsDirection = false;
+
+            var pathComponent = moverEntity.GetComponent<PathComponent>() ?? moverEntity.AddComponent(PathComponent.Reserve());
+            pathComponent.ForcePathToWaypointValidation = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Exit(Entity<Sim> moverEntity, MovementStatePayload payload)
         {
-            // On exit, path to the zero vector so the previous path order does not carry on after
-            // this state ends.
-            Command.Pathto(moverEntity, Vector2.Zero);
+            // On exit the destination and path go, so the previous path order does not carry on
+            // after this state ends.
+            MoverHelper.RemoveMoveDestinationComponent(moverEntity);
+            var pathComponent = moverEntity.GetComponent<PathComponent>();
+            if (pathComponent != null)
+            {
+                moverEntity.DetachComponent<PathComponent>();
+                pathComponent.Release();
+            }
+
+            var onExitingCallback = this.mOnExitingCallback;
+            this.mOnExitingCallback = null;
+            onExitingCallback?.Invoke(moverEntity, this.mResult == GoalResult.Complete ? GoalResult.Complete : GoalResult.Interrupted);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -72,32 +115,37 @@ namespace Carbon.Simulation
             var moveParameters = this.MoveParameters;
 
             // Calculate if we arrived at destination
-            var moverModifier = moverEntity.Get<MoveModifier>();
-            var moverSelfClearance = moverModifier.OwnClearance;
-            if (moveParameters.ArrivalType == Dimensions.Type3D)
+            var moverPosition = PositionComponent.GetPosition3(moverEntity);
+            var arrivalPosition = moverPosition;
+            if (moveParameters.ArrivalType == Dimensions.TwoDimensional)
             {
-                // For 3D arrival the radius becomes the larger of clearance and base height, so a
-                // tall unit counts as arrived earlier.
-                moverSelfClearance.SetToMax(moverModifier.OwnHeight.BaseValue);
+                // For 2D arrival the mover's height does not count, so it is taken at the
+                // destination's height.
+                arrivalPosition = new Vector3(moverPosition.XZ, moveParameters.MoveToPosition3D.Y);
             }
-            var moverCircle = new Circle(this.Mover.WorldPosition2D, moverSelfClearance);
 
-            var movementComponent = this.Mover.Movable;            
-            // The heading test uses the mover radius as tolerance. Failing it ends the movement
-            // instead of re-pathing.
-            if (movementComponent.IsHeadedTowards(moveParameters.MoveToPosition3D.To2D(), moverCircle.Radius))
+            if (MoverHelper.ArrivedToDestination(moverEntity, arrivalPosition, moveParameters.MoveToPosition3D, moveParameters.StopOnOverlap))
             {
-                movementComponent.StopperMode = StopperMode.NoClearance;
-                // Stopping on overlap uses a zero stopper. Otherwise the stopper is the radius
-                // minus half the minimum overlap. For example, radius 2 and overlap 1 give 1.5.
-                movementComponent.Stopper = 
-                    (this.Mover.StopOnOverlap || moveParameters.StopOnOverlap)? 
-                    Real.Zero :
-                    moverCircle.Radius - (this.Mover.MinimumOverlap * Real.Half);
+                this.mResult = GoalResult.Complete;
+                payload.EventBroadcaster.BroadcastEvent(MovementFinishedEvent<Sim>.GetEvent(moverEntity, this, MovementFinishedEvent<Sim>.FinishType.Success));
+                return;
+            }
+
+            var movementComponent = moverEntity.GetComponent<PathComponent>();
+            // The mover is headed towards the point while it has a path there. Without one the
+            // movement ends instead of re-pathing.
+            if (movementComponent != null && movementComponent.ReversedPath.Count > 0)
+            {
+                // The mover walks its path at its maximum speed for the tick's remaining time.
+                var distance = payload.MovementSM.Attributes.MaximumSpeed * payload.RemainingTime;
+                var reached = MoverHelper.StepAlongPath(movementComponent, moverPosition.XZ, distance);
+
+                MovementDelta.AccumulateMovementDelta(moverEntity, reached - moverPosition.XZ);
             }
             else
             {
-                moverEntity.Get<MoveSystem<Sim>>().RaiseEvent(new MovementFinishedEvent<Sim>(moverEntity, this, MovementFinishedEvent<Sim>.FinishType.Failure));
+                this.mResult = GoalResult.Interrupted;
+                payload.EventBroadcaster.BroadcastEvent(MovementFinishedEvent<Sim>.GetEvent(moverEntity, this, MovementFinishedEvent<Sim>.FinishType.Failure));
             }
         }
 

@@ -58,10 +58,10 @@ namespace Carbon.Simulation
          Entity<Sim> mover)
       {
          return
-            mover.GetComponent<MovementDelta>(out var component) ?
+            mover.TryGetComponent<MovementDelta>(out var component) ?
             component :
-            mover.AttachComponentImmediate(
-               MovementDelta.kFactory.Create(mover.Simulation));
+            mover.AttachComponent(
+               MovementDelta.Reserve());
       }
 
       /// <summary>
@@ -70,10 +70,10 @@ namespace Carbon.Simulation
       /// </summary>
       [MethodImpl(MethodImplOptions.NoInlining)]
       public static Vector2 GetDelta2(Entity<Sim> entity) =>
-         entity.GetComponentData<MovementDelta>().Delta2;
+         entity.GetComponent<MovementDelta>().Delta2;
       
       [MethodImpl(MethodImplOptions.NoInlining)]
       public static Vector3 GetDelta3(Entity<Sim> entity) =>
-         entity.GetComponentData<MovementDelta>().Delta3;
+         entity.GetComponent<MovementDelta>().Delta3;
    }
 }

@@ -3,21 +3,35 @@ namespace Carbon.Simulation
    using Carbon.Core;
    using Carbon.Core.Collections;
    using Carbon.Core.Entities;
+   using Carbon.Core.Events;
    using Carbon.Core.Numerics.Q64;
    using System.Runtime.CompilerServices;
 
+   /// <summary>
+   /// Applies each mover's accumulated movement delta once per tick: the position moves by it,
+   /// the mover turns towards where it goes at its turning speed, and the velocity the mover had
+   /// is recorded. The deltas start the next tick empty.
+   /// </summary>
    public partial class MovementDeltaProcessor : SimProcessorBase
    {
       private static readonly Name
-         sCurrentPositionLabel = new Name(nameof(MovementDeltaProcessor) + "." + nameof(EntityTransform2) + ".Move.Pre"),
+         sCurrentPositionLabel = new Name(nameof(MovementDeltaProcessor) + "." + nameof(PositionComponent) + ".Move.Pre"),
          sMovementDeltaLabel = new Name(nameof(MovementDeltaProcessor) + "." + nameof(MovementDelta) + ".Move");
 
+      /// <summary>
+      /// A horizontal delta this small (squared) counts as standing still.
+      /// </summary>
+      private static readonly Real kMoveEpsilon = Real.One / 1000000;
+
       private readonly Collection<Entity<Sim>> mUpdatedEntities = new Collection<Entity<Sim>>();
-      private readonly Collection<MovementState> mMovementStates = new Collection<MovementState>();
-      private Real mOneOverDeltaTime = Real.kOne;
+      private readonly Collection<MovementStateComponent> mMovementStates = new Collection<MovementStateComponent>();
+      private Real mOneOverDeltaTime = Real.One;
+      private Real mDeltaTime = Real.One;
+      private IEventBroadcaster mEventBroadcaster;
       private readonly System.Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>, IConsistencyRecord> mProcessMoveDeltaDelegate;
 
-      public MovementDeltaProcessor() =>
+      public MovementDeltaProcessor()
+         : base(SimProfilerCategory.Movement, nameof(MovementDeltaProcessor)) =>
          this.mProcessMoveDeltaDelegate = this.ProcessMovementDelta;
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -29,73 +43,53 @@ namespace Carbon.Simulation
 
          // Computed once per tick. It turns a per-tick delta into a per-second velocity, for
          // example a delta of 0.5 at DeltaTime 0.1 gives a velocity of 5.
-         this.mOneOverDeltaTime = Real.kOne / this.GameSim.DeltaTime;
+         this.mOneOverDeltaTime = Real.One / this.mDeltaTime;
 
-         this.mUpdatedEntities.ExpandNonAlloc(entityProcess.ValidEntities);
+         foreach (var mover in entityProcess.EntitySystem.Query().HasAll<MovementDelta>())
+         {
+            this.mUpdatedEntities.Add(mover);
+         }
 
-         var cacheTicket1 = consistencyRecord.GetConsistencyCheckEntityProcessCacheTicket(entityProcess);
+         consistencyRecord.BeginSection(sMovementDeltaLabel);
 
-         bool isUnordered = this.IsUnordered;
          for (int i = 0, count = this.mUpdatedEntities.Count; i < count; ++i)
          {
             var mover = this.mUpdatedEntities[i];
-            consistencyRecord.PushConsistencyCheckEntityContextElement(mover);
 
-            // Grows the scratch list to at least this mover's component count, so the adds below
-            // have room without reallocating mid-loop.
-            if (this.mMovementStates.Count < mover.ComponentCount)
-               this.mMovementStates.ExpandUninitialized(mover.ComponentCount - this.mMovementStates.Count);
-
-            for (int j = 0, mcount = mover.ComponentCount; j < mcount; ++j)
-            {
-               var component = mover.ComponentAt(j);
-
-               if (!(component is MovementState movementState))
-                  continue;
-
+            var movementState = mover.GetComponent<MovementStateComponent>();
+            if (movementState != null)
                this.mMovementStates.Add(movementState);
-            }
 
-            // In unordered mode, movers are queued on the ".Move" process group instead of being
-            // handled inline. The velocity pass below then reads whatever the scheduled work has
-            // produced.
-            if (isUnordered)
-               this.GameSim.Scheduler.GetProcessGroup(this.GetType().Name + ".Move").Schedule(this.mProcessMoveDeltaDelegate, mover, entityProcess, consistencyRecord);
-            else
-               this.ProcessMovementDelta(mover, entityProcess, consistencyRecord);
-            
-            consistencyRecord.PopConsistencyCheckEntityContextElement();
+            this.mProcessMoveDeltaDelegate(mover, entityProcess, consistencyRecord);
          }
-
-         // Leaves only this process's cache ticket, so the velocity pass is recorded against it
-         // alone.
-         consistencyRecord.ConsistencyCheckEntityProcessCacheTickets.Clear();
-         consistencyRecord.ConsistencyCheckEntityProcessCacheTickets.Add(cacheTicket1);
 
          for (int i = 0, ecount = this.mUpdatedEntities.Count; i < ecount; ++i)
          {
             var mover = this.mUpdatedEntities[i];
-            consistencyRecord.PushConsistencyCheckEntityContextElement(mover);
+            var movementDelta = mover.GetComponent<MovementDelta>();
 
-            for (int j = 0, mcount = mover.ComponentCount; j < mcount; ++j)
+            var delta = movementDelta.Delta3;
+            var movementState = mover.GetComponent<MovementStateComponent>();
+
+            // A zero delta leaves Velocity unchanged, so a mover with no movement this tick
+            // keeps its previous velocity.
+            if (movementState != null && delta != Vector3.kZero)
             {
-               var component = mover.ComponentAt(j);
-
-               if (!(component is MovementState movementState))
-                  continue;
-
-               var delta = movementState.MovementDelta;
-
-               // A zero delta leaves Velocity unchanged, so a mover with no movement this tick
-               // keeps its previous velocity.
-               if (delta.Delta3 != Vector3.kZero)
-               {
-                  movementState.Velocity = delta.Delta3 * this.mOneOverDeltaTime;
-               }
+               movementState.Velocity = delta * this.mOneOverDeltaTime;
             }
 
-            consistencyRecord.PopConsistencyCheckEntityContextElement();
+            var velocity = mover.GetComponent<VelocityComponent>();
+            if (velocity != null && movementState != null)
+            {
+               velocity.Velocity3 = movementState.Velocity;
+            }
+
+            // The delta is used up: next tick's movement accumulates from zero.
+            movementDelta.WasIdle = delta.XZ.SqrMagnitude <= kMoveEpsilon;
+            movementDelta.ClearDelta();
          }
+
+         consistencyRecord.EndSection(sMovementDeltaLabel);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -103,9 +97,9 @@ namespace Carbon.Simulation
       {
          base.OnInitialize(entityProcess);
 
-         this.CreatesProcessGroup<Simulation.MovementDeltaProcessor.MeshHierarchySyncer>();
-         this.UsesProcessGroup<EntityTransformProcessGroup>(sCurrentPositionLabel);
-         this.UsesProcessGroup<Simulation.MovementDeltaProcessor.MeshHierarchySyncer>(sMovementDeltaLabel);
+         MovementDelta.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+         this.mEventBroadcaster = entityProcess;
+         this.mDeltaTime = Real.One / ((Sim.Simulation)entityProcess).TicksPerSecond;
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -114,63 +108,60 @@ namespace Carbon.Simulation
          base.OnShutdown(entityProcess);
 
          this.mMovementStates.Clear();
+         this.mEventBroadcaster = null;
       }
+
       [MethodImpl(MethodImplOptions.NoInlining)]
       public void ProcessMovementDelta(Entity<Sim> mover, EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
       {
-         mover.GetComponent<EntityTransform2>(out var transform);
-         
-         var entityPosition = transform.SimPosition;
-         var delta3 = mover.GetComponentData<MovementDelta>().Delta3;
+         var transform = mover.GetComponent<PositionComponent>();
+         if (transform == null)
+            return;
+
+         var entityPosition = transform.Position3;
+         var delta3 = mover.GetComponent<MovementDelta>().Delta3;
          // The idle test uses only horizontal movement, so a purely vertical delta still counts as
          // idle.
-         bool isIdle = delta3.XZ.LengthSq <= Constants.kMoveEpsilon;
+         bool isIdle = delta3.XZ.SqrMagnitude <= kMoveEpsilon;
 
-         MovementState.DebugCheckMover(entityPosition.XZ, delta3.XZ, transform.SimRotation);
+         consistencyRecord.AddElement(sCurrentPositionLabel, entityPosition.GetChecksum());
 
-         MovementState movementState = MovementState.Debug_CreateFromPositionAndNextPosition(
-                                                      entityPosition.XZ,
-                                                      entityPosition.XZ + delta3.XZ,
-                                                      transform.SimRotation / Constants.kToDegrees,
-                                                      Constants.DebugDrawRedMultiplier);
-
-         TransformModifier2.ModifyMap(mover, movementState);
-
-         // When there is nothing to face and the mover is idle, it only blends toward the snapped
-         // ground height and returns before any turning. A moving mover with no target still goes
+         // When there is nothing to face and the mover is idle, it only takes the vertical part
+         // of the delta and returns before any turning. A moving mover with no target still goes
          // on to the rotation step.
-         if (!HasTargetToFace(mover, entityPosition, isIdle, out var vectorToDesiredFacing))
+         if (!HasTargetToFace(mover, entityPosition, delta3, isIdle, out var vectorToDesiredFacing))
          {
             if (isIdle)
             {
-               // GroundSnapAmount is inverted here, so a snap amount of 0 moves fully to the new
-               // ground position and 1 keeps the current one.
-               transform.SimPosition = Vector3.LerpYCoordClamped(
-                  entityPosition,
-                  new Vector3(movementState.NewPosition, movementState.NewYCoord),
-                  Real.kOne - movementState.GroundSnapAmount);
+               if (delta3.Y != Real.Zero)
+               {
+                  transform.PreviousPosition3 = entityPosition;
+                  transform.Position3 = entityPosition + new Vector3(Real.Zero, delta3.Y, Real.Zero);
+                  this.mEventBroadcaster.BroadcastEvent(PositionChangedEvent.GetEvent(mover, transform.Position3));
+               }
 
                return;
             }
          }
 
-         Real angularSpeed = GetAngularSpeed(mover);
+         if (!isIdle || delta3.Y != Real.Zero)
+         {
+            transform.PreviousPosition3 = entityPosition;
+            transform.Position3 = entityPosition + delta3;
+            this.mEventBroadcaster.BroadcastEvent(PositionChangedEvent.GetEvent(mover, transform.Position3));
+         }
 
-         Real angle = vectorToDesiredFacing.Atan2;
-         Real simRotation = transform.SimRotation;
-         simRotation = simRotation.WrapHalf();
-         // Adding kHalf before the floored mod and wrapping afterwards brings the difference into
-         // a signed range around zero.
-         Real angleDif = Real.FlooredMod(angle - simRotation + Real.kHalf, Real.kOneHalfPi);
-         angleDif = angleDif.WrapHalf();
+         var orientation = mover.GetComponent<OrientationComponent>();
+         if (orientation == null || vectorToDesiredFacing.SqrMagnitude == Real.Zero)
+            return;
 
-         // A second candidate heading offset by kOneHalfPi is also tried, and the one with the
-         // smaller absolute difference wins.
-         Real angleTwo = angle + Real.kOneHalfPi;
-         Real angleDifTwo = Real.FlooredMod(angleTwo - simRotation + Real.kHalf, Real.kOneHalfPi);
-         angleDifTwo = angleDifTwo.WrapHalf();
+         Real angularSpeed = GetAngularSpeed(mover) * this.mDeltaTime;
 
-         angleDif = angleDif.Abs() < angleDifTwo.Abs() ? angleDif : angleDifTwo;
+         Real angle = Real.Atan2(vectorToDesiredFacing.Y, vectorToDesiredFacing.X);
+         Real simRotation = orientation.Orientation2.Angle;
+         // The difference is brought into a signed range around zero, so the mover turns the
+         // short way round.
+         Real angleDif = WrapHalf(angle - simRotation);
 
          // Clamps the turn to the angular speed in both directions, so one tick never rotates past
          // that limit.
@@ -179,44 +170,68 @@ namespace Carbon.Simulation
          else if (angleDif < -angularSpeed)
             angleDif = -angularSpeed;
 
-         movementState.NewRotation = simRotation + angleDif;}
+         orientation.Orientation2 = new Orientation2(WrapHalf(simRotation + angleDif));
+      }
 
+      /// <summary>
+      /// A mover that faces its target in 2D while moving faces the target of its range data;
+      /// otherwise it faces the way it moves.
+      /// </summary>
       [MethodImpl(MethodImplOptions.NoInlining)]
       private static bool TryGetTargetToFace(Entity<Sim> entity, out Target<Sim> target)
       {
+         var movementState = entity.GetComponent<MovementStateComponent>();
+         var rangeData = entity.GetComponent<RangeData>();
+         target = rangeData != null ? rangeData.Target : Target<Sim>.None;
          return
-            TargetComponent.TryGetFacingTarget(entity, out target) ||
-            TargetComponent.TryGetPrimaryTarget(entity, out target);
+            movementState != null && movementState.Attributes != null && movementState.Attributes.FaceTargetIn2DWhenMoving &&
+            movementState.CurrentState is GetInRangeToTargetMovementState && target.TargetIsValid;
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
       private static bool HasTargetToFace(
-         Entity<Sim> entity, Vector3 entityPosition, bool isIdle, out Vector3 vectorToTargetToFace)
+         Entity<Sim> entity, Vector3 entityPosition, Vector3 delta3, bool isIdle, out Vector2 vectorToTargetToFace)
       {
-         // A location target is ignored while idle, so an idle unit does not keep turning toward a
+         // A target is faced only while moving, so an idle unit does not keep turning toward a
          // point it is not moving to.
          if
          (
             TryGetTargetToFace(entity, out var target) &&
-            !(isIdle && target.IsLocation)
+            !isIdle &&
+            target.TryGetValidTargetPosition2(out var targetPosition)
          )
-            return target.GetVectorTo(entityPosition, out vectorToTargetToFace);
+         {
+            vectorToTargetToFace = targetPosition - entityPosition.XZ;
+            return true;
+         }
 
-         vectorToTargetToFace = default;
-         return false;
+         vectorToTargetToFace = delta3.XZ;
+         return !isIdle;
       }
 
+      /// <summary>
+      /// Radians per second: half a turn in the mover's u-turn time; a mover without a turning
+      /// time turns at once.
+      /// </summary>
       [MethodImpl(MethodImplOptions.NoInlining)]
       private static Real GetAngularSpeed(Entity<Sim> entity)
       {
-         var angularSpeed = entity.GetComponent<RTSAngularSpeed>().Speed;
+         var movementState = entity.GetComponent<MovementStateComponent>();
 
-         if (EntityMeshHierarchy.AncestorMeshHierarchyHasAngularSpeed(entity, out var hierarchyAngularSpeed))
-            angularSpeed = hierarchyAngularSpeed;
+         if (movementState == null || movementState.Attributes == null || !movementState.Attributes.HasTurningTime)
+            return Real.MaxValue / 1000;
 
-         // An ancestor mesh hierarchy's angular speed overrides the entity's own before the
-         // maximum is applied and the value is converted to radians.
-         return angularSpeed.Retrigger(Constants.kMaxAngularSpeed) / Constants.kToDegrees;
+         return Real.Pi / movementState.Attributes.TurningTime;
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private static Real WrapHalf(Real angle)
+      {
+         while (angle > Real.Pi)
+            angle -= Real.TwoPi;
+         while (angle <= -Real.Pi)
+            angle += Real.TwoPi;
+         return angle;
       }
    }
 }

@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Pooling;
+using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
@@ -8,25 +12,78 @@ namespace Carbon.Simulation
 	{
 		public MovementStateBase CurrentState;
 
+		/// <summary>
+		/// The mover's blueprint element: its speed and handling.
+		/// </summary>
+		public MoverAttributes Attributes;
+
+		/// <summary>
+		/// The mover's velocity in world units per second: the current state sets it and the
+		/// movement delta processor records the velocity the mover actually had.
+		/// </summary>
+		public Vector3 Velocity;
+
+		/// <summary>
+		/// The mover's MoveDirection component, shared with the states that steer it.
+		/// </summary>
+		public MoveDirection MoveDirection;
+
+		/// <summary>
+		/// Where each state is taken from: singletons are shared, pooled states are reserved per
+		/// transition and released when the mover leaves them.
+		/// </summary>
+		private static readonly Dictionary<Type, Func<MovementStateBase>> sStateSources = new Dictionary<Type, Func<MovementStateBase>>
+		{
+			{ typeof(IdleMovementState), () => IdleMovementState.Instance },
+			{ typeof(MoveToPositionMovementState), () => MoveToPositionMovementState.Reserve() },
+			{ typeof(GetInRangeToTargetMovementState), () => GetInRangeToTargetMovementState.Reserve() },
+		};
+
 		protected override void OnPoolObjectReleased()
 		{
 			CurrentState = null;
+			Attributes = null;
+			Velocity = Vector3.Zero;
+			MoveDirection = null;
+		}
+
+		/// <summary>
+		/// A new machine starts in the idle state.
+		/// </summary>
+		public static MovementStateComponent Reserve( MoverAttributes attributes, MoveDirection moveDirection )
+		{
+			MovementStateComponent movementSM = Reserve();
+			movementSM.Attributes   = attributes;
+			movementSM.MoveDirection = moveDirection;
+			movementSM.CurrentState  = IdleMovementState.Instance;
+			return movementSM;
+		}
+
+		public TMovementState GetMovementState<TMovementState>() where TMovementState : MovementStateBase
+		{
+			return ( TMovementState ) sStateSources[ typeof( TMovementState ) ]();
 		}
 
 		/// <summary>
 		/// Exit always runs on the old state before Enter runs on the new one, and CurrentState
 		/// changes only afterwards, so both hooks still see the old state as current. CurrentState
-		/// must be set before any transition.
+		/// must be set before any transition. A pooled old state goes back to its pool once left.
 		/// </summary>
 		private static void TransitionTo
 			( Entity<Sim> mover, MovementStateComponent movementSM, MovementStateBase newMovementState, IEventBroadcaster eventBroadcaster )
 		{
 			MovementStateBase oldMovementState = movementSM.CurrentState;
+			var payload = new MovementStatePayload( movementSM, eventBroadcaster );
 
-			oldMovementState.ProcessExitingState( mover, eventBroadcaster );
-			newMovementState.ProcessEnteringState( mover, eventBroadcaster );
+			oldMovementState.Exit( mover, payload );
+			newMovementState.Enter( mover, payload );
 
 			movementSM.CurrentState = newMovementState;
+
+			if( oldMovementState != newMovementState && oldMovementState is IReleasable pooledState )
+				pooledState.Release();
+
+			eventBroadcaster.BroadcastEvent( MovementStateTransitionEvent.GetEvent( mover ) );
 		}
 
 		private static MovementStateComponent GetMovementStateMachine( Entity<Sim> mover )
@@ -52,7 +109,8 @@ namespace Carbon.Simulation
 			}
 			else
 			{
-				rangeData = RangeData.Reserve( minRange, maxRange, target );
+				rangeData = RangeData.Reserve();
+				RangeData.Set( rangeData, minRange, maxRange, target );
 				mover.Add( rangeData );
 			}
 
@@ -71,12 +129,12 @@ namespace Carbon.Simulation
 
 		public static void SetToIdleWithZeroVelocity( Entity<Sim> mover, IEventBroadcaster eventBroadcaster )
 		{
-			VelocityData velocity = mover.Get<VelocityData>();
-			velocity.Dynamic = Physics.Vector.Zero;
+			VelocityComponent velocity = mover.Get<VelocityComponent>();
+			if( velocity != null )
+				velocity.Velocity3 = Vector3.Zero;
 
 			MovementStateComponent movementSM = GetMovementStateMachine( mover );
 			MovementStateBase newMovementState = movementSM.GetMovementState<IdleMovementState>();
-				( ( IdleMovementState ) newMovementState ).IsCarryingOver = true;
 
 			TransitionTo( mover, movementSM, newMovementState, eventBroadcaster );
 		}
@@ -84,44 +142,37 @@ namespace Carbon.Simulation
 		public static void SetToMoveTo
 			( Entity<Sim> mover, MoveToPositionParameters moveParameters, IEventBroadcaster eventBroadcaster )
 		{
-			// A null parameter set leaves the current state unchanged.
-			if( moveParameters is null ) 
-				return;
+			SetToMoveTo( mover, moveParameters, null, eventBroadcaster );
+		}
 
-			// Moving always breaks cloak first.
-			if( mover.IsCloaked ) 
-				Uncloaking.SetToUncloak( mover, eventBroadcaster );
-
-			moveParameters.PreviousState = mover.Get<MovementStateComponent>().CurrentState;
-			// The previous target is remembered only when the mover was already moving to a
-			// position. It prefers the A* target when that target is not null.
-			if( moveParameters.PreviousState is MoveToPositionMovementState previousMoveMovementState )
-				moveParameters.PreviousTarget = previousMoveMovementState.MoveTo_Parameters.MoveTargetOnAstar.IsNull()
-					? previousMoveMovementState.MoveTo_Parameters.MoveTargetPosition
-					: previousMoveMovementState.MoveTo_Parameters.MoveTargetOnAstar;
-			else moveParameters.PreviousTarget = default;
-
+		/// <summary>
+		/// The callback hears how the move ended once the mover leaves the move state.
+		/// </summary>
+		public static void SetToMoveTo
+			( Entity<Sim> mover, MoveToPositionParameters moveParameters, Action<Entity<Sim>, GoalResult> onExitingCallback, IEventBroadcaster eventBroadcaster )
+		{
 			MovementStateComponent movementSM  = GetMovementStateMachine( mover );
 			MoveToPositionMovementState newMovementState = movementSM.GetMovementState<MoveToPositionMovementState>();
 
-			newMovementState.MoveTo_Parameters = moveParameters;
+			newMovementState.Setup( moveParameters, onExitingCallback );
 
-			// StartedMoving is broadcast before the transition, so listeners see it ahead of the
-			// state's Enter.
-			eventBroadcaster
-				.BroadcastExternal( StartedMovingEvent<Sim>.GetEvent( mover, mover.Position.Value, mover.Facing ) );
-
+			// Listeners learn that the mover started moving from the transition's
+			// MovementStateTransitionEvent, posted after the state's Enter.
 			TransitionTo( mover, movementSM, newMovementState, eventBroadcaster );
 		}
 
+		/// <summary>
+		/// Reaching a target is getting in range of it with no range, so the target's position is
+		/// the point to reach.
+		/// </summary>
 		public static void SetToReach( Entity<Sim> mover, Target<Sim> target, IEventBroadcaster eventBroadcaster )
 		{
-			MovementStateComponent movementSM  = GetMovementStateMachine( mover );
-			ReachMovementState newMovementState = movementSM.GetMovementState<ReachMovementState>();
+			SetOrCreateRangeDataForEntity( mover, Real.Zero, Real.Zero, target );
 
-			newMovementState.ReachTarget         = target;
-			// The setup step is assigned to a static, so it is shared by every mover.
-			ReachMovementState.SetCurrentState = newMovementState.Setup;
+			MovementStateComponent movementSM  = GetMovementStateMachine( mover );
+			GetInRangeToTargetMovementState newMovementState = movementSM.GetMovementState<GetInRangeToTargetMovementState>();
+
+			newMovementState.Setup( target );
 
 			TransitionTo( mover, movementSM, newMovementState, eventBroadcaster );
 		}
@@ -136,14 +187,15 @@ namespace Carbon.Simulation
 
 		public static void SetToMoveToContactCurrentTarget( Entity<Sim> mover, IEventBroadcaster eventBroadcaster ) 
 		{
-			// Does nothing unless the mover has a valid acquired target. The target's contact
-			// diameter is used as both the minimum and the maximum range.
-			if( mover.TryGet( out TargetableData targetable ) is false
-			 || targetable.AcquiredTarget.IsNull() || targetable.AcquiredTarget.IsValidTarget( mover ) is false ) 
+			// Does nothing unless the mover has a valid current range target. The target's
+			// contact diameter is used as both the minimum and the maximum range; entities of
+			// this version carry no size, so contact is at the target's position.
+			if( mover.TryGet( out RangeData targetable ) is false
+			 || targetable.Target.TargetIsValid is false ) 
 				return;
 
-			Target<Sim> target        = targetable.AcquiredTarget;
-			Real        targetDiameter = target.RetrieveContactDiameter();
+			Target<Sim> target        = targetable.Target;
+			Real        targetDiameter = Real.Zero;
 
 			var moveWithinRange = SetOrCreateRangeDataForEntity( mover, targetDiameter, targetDiameter, target );
 
@@ -155,20 +207,25 @@ namespace Carbon.Simulation
 		{
 			MovementStateComponent movementSM  = GetMovementStateMachine( mover );
 
-			// Movers without TargetableData still move. The acquired target is overwritten only
-			// when it is null or differs from the target.
-			if( mover.TryGet( out TargetableData targetable ) 
-			 && ( targetable.AcquiredTarget.IsNull() || target.Equals( targetable.AcquiredTarget ) is false ) ) 
+			// The range target is overwritten only when it is invalid or differs from the target.
+			if( mover.TryGet( out RangeData targetable ) 
+			 && ( targetable.Target.TargetIsValid is false || target.Equals( targetable.Target ) is false ) ) 
 			{
-				targetable.AcquiredTarget = target;
+				targetable.Target = target;
 			}
 
-			MoveWithinRangeMovementState newMovementState = movementSM.GetMovementState<MoveWithinRangeMovementState>();
+			GetInRangeToTargetMovementState newMovementState = movementSM.GetMovementState<GetInRangeToTargetMovementState>();
+
+			newMovementState.Setup( target );
 
 			TransitionTo( mover, movementSM, newMovementState, eventBroadcaster );
 		}
 
 		#endregion Transition Methods
 
+		public int GetChecksum()
+		{
+			return unchecked( ( CurrentState != null ? CurrentState.GetChecksum() : 0 ) * 31 + Velocity.GetChecksum() );
+		}
 	}
 }

@@ -1,15 +1,15 @@
 using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Entities;
-using Carbon.Core.Processes;
-using Carbon.Jobs;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Attaches a pooled mover component to commanders and to non-autonomous squads when an entity
-    /// is initialized.
+    /// Attaches the pooled mover components to an entity whose blueprint has a mover element when
+    /// the entity is initialized: its movement state machine (idle at first) over the mover's
+    /// attributes, its move direction and velocity, and for a mover in three dimensions its 3D
+    /// mover component.
     /// </summary>
     public static class MoverInitializer
     {
@@ -20,37 +20,23 @@ namespace Carbon.Simulation
             EntityBlueprint entityBlueprint,
             EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            if (entity.EntityType == EntityCategory.Commander)
-            {
-                var owner = entityProcess.Entities.UnwrapCommander(entity);
-                var extensions = attributes.As<CommanderSetupExtensions>();
-                var currentMetaAttributes = entity.GetExtensionAttributes<CommanderMetaAttributes>(ExtensionIndexAttributes<CommanderMetaAttributes>.Default);
-                
-                // The component comes from a pool, so its movement attributes must be set before
-                // it is attached.
-                var component = MoverContainerPool.Reserve();
-                component.Attributes = currentMetaAttributes.MovementAttributes;
-                // For commanders the component goes on the unwrapped commander entity, not on the
-                // initializing entity itself.
-                owner.Components.SetComponent(component);
-            }
-            else if (entity.EntityType == EntityCategory.Squad)
-            {
-                // Autonomous squads never receive a mover component here.
-                if (!entity.GetExtensionAttributes<SquadMetaAttributes>(ExtensionIndexAttributes<SquadMetaAttributes>.Default).Autonomous)
-                {
-                    // Faction values above 2 are logged as errors and get no mover, and faction 2
-                    // is skipped silently, so only faction values 0 and 1 get a mover.
-                    if(2 < entity.EntityType.GetTransientFaction(entity).Value)
-                        The.Logger.Error($"On applying mover component an invalled faction was encountered in {entity}");
-                    else if (2 != entity.EntityType.GetTransientFaction(entity).Value)
-                    {
-                        var component = MoverContainerPool.Reserve();
-                        component.Attributes = entity.GetExtensionAttributes<SquadMetaAttributes>(ExtensionIndexAttributes<SquadMetaAttributes>.Default).MovementAttributes;
-                        entity.Components.SetComponent(component);
-                    }
-                }
+            var currentMetaAttributes = (MoverAttributes)attributes;
 
+            // The components come from pools, so their movement attributes are set before they
+            // are attached.
+            var moveDirection = entity.GetComponent<MoveDirection>() ?? entity.AddComponent(MoveDirection.Reserve());
+            var component = MovementStateComponent.Reserve(currentMetaAttributes, moveDirection);
+            entity.AddComponent(component);
+
+            if (!entity.HasComponent<VelocityComponent>())
+            {
+                entity.AddComponent(VelocityComponent.Reserve());
+            }
+
+            // Only a mover in three dimensions gets the 3D mover component.
+            if (currentMetaAttributes.MoverType == Dimensions.ThreeDimensional && !entity.HasComponent<Mover3DComponent>())
+            {
+                entity.AddComponent(Mover3DComponent.Reserve());
             }
         }
 
@@ -58,10 +44,9 @@ namespace Carbon.Simulation
         public static EntityInitializer<Sim> CreateInitializer(
             EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var entityInitializer = EntityInitializerPool.Reserve();
             // The lambda captures the entity process so that every entity initialized through this
             // initializer sees the same process.
-            entityInitializer.OnInitialize += (entity, attributes, entityBlueprint) =>
+            EntityInitializer<Sim> entityInitializer = (entity, attributes, entityBlueprint) =>
                                               {
                                                   Initializer(entity, attributes, entityBlueprint, entityProcess);
                                               };

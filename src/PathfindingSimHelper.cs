@@ -7,9 +7,8 @@ namespace Carbon.Simulation
     using Carbon.Core.Map;
     using Carbon.Core.Pathfinding;
     using Carbon.Core.Grid;
-    using Carbon.Core.Datastructure;
     using Carbon.Core.Numerics.Q64;
-    using Carbon.Core.Maths;
+    using Carbon.Simulation.Data;
 
     /// <summary>
     /// Picks the pathfinding grid layer for a map, entity or blueprint and finds reachable move
@@ -30,9 +29,8 @@ namespace Carbon.Simulation
         {
             PathfindingDataLayer pathfindingData = rtsGameMap.Pathability;
 
-            // This overload asks the entity's pathfinding controller, unlike the one below, which
-            // goes by tags.
-            PathfindingType pathfindingType = entity.Controller.Get<PathfindableController>().CalculatePathfindingType();
+            // This overload goes by the map's pathability; the one below takes the layer given.
+            PathfindingType pathfindingType = GetPathfindingType(entity);
 
             return pathfindingData.GetGridLayer(pathfindingType);
         }
@@ -56,21 +54,15 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static PathfindingType GetPathfindingType(Entity<Sim> entity)
         {
-            //Challenge, we need to take into account allowed positions from Placement types first, so these will rule
-            HashSet<string> baseTags = entity.Controller.Get<TaggableController>().GetBaseTags();
-
-            if (baseTags.Contains(BuildingTags.Gate))
+            // An entity that moves in three dimensions flies.
+            if (entity.HasComponent<Mover3DComponent>())
             {
-                return PathfindingType.Gate;
+                return PathfindingType.Fly;
             }
 
-            if (baseTags.Contains(BuildingTags.Wall))
-            {
-                return PathfindingType.Wall;
-            }
-
-            // Entities that are neither gate nor wall fall back to their blueprint's tags.
-            return GetPathfindingType(entity.Blueprint);
+            // Other entities fall back to their blueprint.
+            var initialization = entity.GetComponent<EntityInitializationComponent<Sim>>();
+            return initialization != null ? GetPathfindingType(initialization.Blueprint) : PathfindingType.Walk;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -79,22 +71,11 @@ namespace Carbon.Simulation
             bool fly = false;
             bool walk = false;
 
-            // Same order as the entity overload: Gate wins over Wall, and both win over Air.
-            HashSet<string> baseTags = ebp.GetElement<TaggableElement>().GetBaseTags();
-
-            if (baseTags.Contains(BuildingTags.Gate))
-            {
-                return PathfindingType.Gate;
-            }
-
-            if (baseTags.Contains(BuildingTags.Wall))
-            {
-                return PathfindingType.Wall;
-            }
+            MoverAttributes mover = ebp?.GetElement<MoverAttributes>();
 
             // Exactly one of fly and walk is set here, so the None return below is reached only if
             // this branching changes.
-            if (baseTags.Contains(UnitTags.Air))
+            if (mover != null && mover.MoverType == Dimensions.ThreeDimensional)
             {
                 fly = true;
             }
@@ -115,42 +96,32 @@ namespace Carbon.Simulation
             return PathfindingType.None;
         }
 
+        /// <summary>
+        /// The target itself when its cell can be stood on; otherwise the centre of the nearest
+        /// cell where a circle of the move radius touches no blocked cell (the target itself when
+        /// there is none).
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Vector2 GetClosestValidMoveTargetLocation(Vector2 targetPosition, Real moveRadius, PathfindingGridLayer pathfindingGridLayer, GridRect mGridRect)
         {
-            // targetPosition is in grid coordinates and is turned into world space before any
-            // distance is measured.
-            Vector2 newTarget = pathfindingGridLayer.GridToWorld(targetPosition);
+            Vector2 newTarget = targetPosition;
 
-            // With no radius the converted target is returned without checking whether it can be
-            // stood on.
-            if (moveRadius == 0)
+            GridCellID targetCell = mGridRect.GetCellID(targetPosition);
+
+            // With no radius a target on a free cell is returned as it is.
+            if (moveRadius == 0 && !pathfindingGridLayer.IsBlocked(targetCell))
             {
                 return newTarget;
             }
 
-            // The radius is first shrunk by one hundredth of the rectangle width, for example 5 -
-            // 200/100 = 3; if that gives no rectangle, the full radius is used.
-            GridRect validTargetsGridRect = pathfindingGridLayer.GetClampedRectangle(mGridRect, moveRadius - mGridRect.mSize.x / 100);
-
-            if (validTargetsGridRect == null)
-            {
-                validTargetsGridRect = pathfindingGridLayer.GetClampedRectangle(mGridRect, moveRadius);
-            }
             Vector2 closestValidTarget = newTarget;
 
-            // Cells count only when their stand-on walk penalty is exactly 1; the nearest such
-            // cell by squared distance wins, and the target itself is kept if none is found.
-            foreach (Vector2Int g in validTargetsGridRect)
+            // The nearest cell that fits the radius wins, and the target itself is kept if none
+            // is found.
+            GridCellID validCell = pathfindingGridLayer.FindClosestNonBlockedCell(mGridRect, targetCell, moveRadius);
+            if (validCell != GridCellID.None && validCell != targetCell)
             {
-                if (pathfindingGridLayer.StandOnWalkPenalty.GetCellValueUnchecked(g) == 1)
-                {
-                    Vector2 validTarget = pathfindingGridLayer.GridToWorld(g);
-                    if (Vector2.SqrDistance(newTarget, closestValidTarget) > Vector2.SqrDistance(newTarget, validTarget))
-                    {
-                        closestValidTarget = validTarget;
-                    }
-                }
+                closestValidTarget = mGridRect.GetCellCenterPosition(validCell);
             }
 
             return closestValidTarget;

@@ -16,15 +16,15 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InitializePooledState(PoolManager statePools)
         {
-            // Each pool starts with 100 instances, grows by 100 when empty, and stops at 1000.
-            var stats = new PoolConfig();
-            stats.Factory = typeof(TMovementState);
-            stats.DefaultCount = 100;
-            stats.IncreaseByCount = 100;
-            stats.MaximumCount = 1000;
-            var poolConfigs = new[] { stats };
+            // Each pool starts with 100 instances and grows by 100 when empty. A pool the manager
+            // already holds for this state is reused.
+            var stats = new StackPoolSettings<TMovementState>(100, 100, false);
 
-            sStatePool = statePools.GetStackPoolFor<TMovementState>(poolConfigs);
+            if (!statePools.TryGetPool(out sStatePool))
+            {
+                sStatePool = new StackPool<TMovementState>(stats);
+                statePools.AddPool(sStatePool);
+            }
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ShutdownPooledState()
         {
-            DebugFlow.Ensure(
+            Assert.That(
 
             sStatePool != null);
 
@@ -47,7 +47,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TMovementState Reserve()
         {
-            return sStatePool.Pop();
+            return sStatePool.Reserve();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -59,15 +59,14 @@ namespace Carbon.Simulation
             
             ();
             
-            DebugFlow.Ensure(
+            Assert.That(
 
-                sStatePool != null,
-                DebugLevel.Mandatory
+                sStatePool != null
             );
             
             // The self-referencing constraint means this cast yields the instance only when the
             // runtime type is TMovementState.
-            sStatePool.Push(this as TMovementState);
+            sStatePool.Release(this as TMovementState);
         }
 
         protected abstract void OnPoolObjectReleased();

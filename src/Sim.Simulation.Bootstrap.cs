@@ -46,6 +46,8 @@ namespace Carbon.Simulation
                 EntityModeComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
                 VerticalParabolicComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
                 CamouflageProviderComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
+                PositionComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
+                OrientationComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
             }
 
             /// <summary>

@@ -40,7 +40,8 @@ namespace Carbon.Simulation
             /// keyed by the blueprint element they read; the processors run in this order every
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
-            /// cutscenes, the entities' orders, modes, goals and activation groups, stores, the
+            /// cutscenes, the entities' orders, modes and goals, their movement (move orders, then
+            /// movement states along paths, then the moves applied), activation groups, stores, the
             /// power grid and trickles, attachments, displacement, collisions and spreading,
             /// awareness, targeting, hits, repulsion and capture points, reporting, then the
             /// despawns batched during the frame last. They are told that the simulation is
@@ -58,6 +59,7 @@ namespace Carbon.Simulation
                     { typeof(AggroReactionAttributes), new List<EntityInitializer<Sim>> { AggroReactionInitializer.Initializer } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
+                    { typeof(MoverAttributes), new List<EntityInitializer<Sim>> { MoverInitializer.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
@@ -79,6 +81,9 @@ namespace Carbon.Simulation
                 mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
+                mProcessors.Add(new MoveOrderPayloadProcessor());
+                mProcessors.Add(new MovementStateProcessor());
+                mProcessors.Add(new MovementDeltaProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new StoreProcessor());
                 mProcessors.Add(new PowerGridProcessor());

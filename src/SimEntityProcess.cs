@@ -172,6 +172,17 @@ namespace Carbon.Simulation
                 entity.AddComponent(CommanderOwnership<Sim>.Reserve(descriptor.CommanderEntity));
             }
 
+            // An entity made at a position keeps it, and its heading, in the components the
+            // processors read.
+            if (descriptor.HasPosition)
+            {
+                entity.AddComponent(PositionComponent.Reserve(descriptor.Position));
+            }
+            if (descriptor.HasOrientation)
+            {
+                entity.AddComponent(OrientationComponent.Reserve(descriptor.Orientation));
+            }
+
             // Entities without a parent get no Position3DModel here.
             if (descriptor.ParentEntity.IsValid == false)
             {

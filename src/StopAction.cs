@@ -54,8 +54,9 @@ namespace Carbon.Simulation
                 GoalsProcessor.AddGoal(principal, stopGoal);
             }
             
-            // Completion (next tick or later)
-            if(principal.GetComponent<GoalsComponent>().ExecutionState == GoalsComponent.GoalExecutionState.Idle)
+            // Completion (next tick or later): once the stop goal has been entered, the unit has
+            // stopped.
+            if(GoalsProcessor.GetCurrentGoal(principal) == SingletonGoalBase<StopGoal>.Instance)
             {
                 return ActionResult.Success;
             }

@@ -17,14 +17,34 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Enter(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // Applies the null status index, which clears the current status modifier rather than
-            // adding one.
-            entity.GetComponent<EntityStatusModifierComponent>().ApplyStatus(LargeHashedObject<StatusAttributes>.NULL_INDEX);
+            // Drops the pending move order and the current movement rather than adding any.
+            StopMoving(entity, entityProcess);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Tick(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
+        }
+
+        /// <summary>
+        /// The entity's move order still waiting is dropped (its callback hears it was
+        /// interrupted) and a mover goes idle with zero velocity.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void StopMoving(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            MoveOrderPayload pendingOrder = entity.GetComponent<MoveOrderPayload>();
+            if (pendingOrder != null)
+            {
+                entity.RemoveComponent<MoveOrderPayload>();
+                pendingOrder.OnExitingCallback?.Invoke(entity, GoalResult.Interrupted);
+                pendingOrder.Release();
+            }
+
+            if (entity.HasComponent<MovementStateComponent>())
+            {
+                MovementStateComponent.SetToIdleWithZeroVelocity(entity, entityProcess);
+            }
         }
     }
 }

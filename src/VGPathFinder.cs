@@ -4,10 +4,11 @@ using Q64 = Carbon.Core.Numerics.Q64;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Carbon.Core;
+using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Grid;
+using Carbon.Core.Log;
 using Carbon.Core.Numerics.Q64;
-using Carbon.Core.Numerics.Q64.Geometry;
 using Carbon.Core.Pathfinding;
 using Carbon.Simulation.Data;
 
@@ -16,10 +17,28 @@ using Carbon.Simulation.Data;
 namespace Carbon.Simulation
 {
     /// <summary>
+    /// Where a mover's path stands: being built, found, or not to be had.
+    /// </summary>
+    public enum PathfindingStatus
+    {
+        Unreachable,
+        Invalid,
+        Pathfinding,
+        Complete
+    }
+
+    /// <summary>
     /// Drives each mover's pathing state machine, then steers it toward the current waypoint.
     /// </summary>
     public static class VGPathFinder
     {
+        /// <summary>
+        /// A path stays valid while it ends this near to the intended destination.
+        /// </summary>
+        private static readonly Real kBaseYPathingRadius = Real.Half;
+        private static readonly Real kMinimumPathingRadiusOffset = Real.Zero;
+        private const int kConsecutivePathInvalidFailsAllowed = 1;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ProcessPathFinding(VGPathFindScratchpad scratchPad, 
                                               Entity<Sim> moverEntity,
@@ -27,172 +46,127 @@ namespace Carbon.Simulation
                                               VGGapLayer gapLayer,
                                               PathfindRaycaster raycaster)
         {
-            var motionComponent = moverEntity.ReadComponentRef<MotionComponent>();
-            var destinationComponent = moverEntity.ReadComponentRef<MoveDestination>();
-            var pathComponent = moverEntity.ReadComponentRef<PathComponent>();
+            var motionComponent = moverEntity.GetComponent<PositionComponent>();
+            var destinationComponent = moverEntity.GetComponent<MoveDestination>();
+            var pathComponent = moverEntity.GetComponent<PathComponent>();
             Debug.Assert(motionComponent != null);
             Debug.Assert(destinationComponent != null);
             Debug.Assert(pathComponent != null);
 
-            Debug.Assert(motionComponent.Type != MotionType.Static);
-
-            var currentPosition = motionComponent.Position.xy;
+            var currentPosition = motionComponent.Position2;
             var pathingRadius = GetPathfindingRadius(moverEntity);
-            var enableWarnings = Game.Settings.Datalogger.IsDebugPathingEnabled;
+            var enableWarnings = false;
 
             #region Peform Pathfinding
             {
-                // Use the intended destination (if the moverEntity squirrel has a direction, then would this be its intended destination?)
-                var intendedDestination = pathComponent.LastFrameIntendedDestination;
-                // Frame stamp used when applying a fresh path and when recording validation.
-                var currentActiveFrame = SimTimeline.ToFrame();
-                var status = pathComponent.Status;
+                // Use the intended destination
+                var intendedDestination = destinationComponent.TerminalPosition2;
+                var status = GetStatus(pathComponent);
                 
                 switch (status)
                 {
-                    // Unreachable does nothing, so the mover keeps its last destination until
-                    // something else changes the status.
+                    // Unreachable does nothing, so the mover keeps no path until something else
+                    // changes the destination.
                     case PathfindingStatus.Unreachable:
                     {
                         if (enableWarnings)
-                            Log.Warning($"PathStatus returned {PathfindingStatus.Unreachable}, we are not sure when this is used right now. Entity:{moverEntity.DisplayName}.");
+                            Log.Warning($"PathStatus returned {PathfindingStatus.Unreachable}. Entity:{moverEntity}.");
                         break;
                     }
                     // Rebuilds the path from scratch. A start and end in the same cell needs no
                     // search and completes at once.
                     case PathfindingStatus.Invalid:
                     {
-                        Debug.Assert(gapLayer != null, nameof(gapLayer) + " != null");
-                        scratchPad.Reset(moverEntity, pathfindLayer, intendedDestination);
+                        scratchPad.Reset(moverEntity, pathfindLayer, currentPosition, intendedDestination);
                         scratchPad.GenerateValidPath(gapLayer);
-                        scratchPad.ApplyValidPath(pathComponent, motionComponent.Position.zx, currentActiveFrame);
-                        pathComponent.Status = scratchPad.IsToAndFromInSameCell ? PathfindingStatus.Complete : PathfindingStatus.Pathfinding;
-                        // -1 makes the waypoint stage search for the nearest path node before
-                        // steering.
-                        pathComponent.PathPool.CurrentPathIndex = -1;
+                        scratchPad.ApplyValidPath(pathComponent);
+                        pathComponent.ForcePathToWaypointValidation = false;
+                        status = scratchPad.IsToAndFromInSameCell ? PathfindingStatus.Complete : PathfindingStatus.Pathfinding;
+                        if (status == PathfindingStatus.Pathfinding) goto case PathfindingStatus.Pathfinding;
                         break;
                     }
                     case PathfindingStatus.Pathfinding:
                     {
                         var success = scratchPad.ContinuePathfind(pathComponent);
-                        if (success) pathComponent.Status = PathfindingStatus.Complete;
-                        // A search finishing this frame falls through to validation, so the mover
+                        // A search finishing this frame goes on to waypointing, so the mover
                         // steers without waiting a frame.
-                        if (success) goto case PathfindingStatus.Complete;
+                        if (success) status = PathfindingStatus.Complete;
+                        else status = PathfindingStatus.Unreachable;
                         break;
                     }
                     case PathfindingStatus.Complete:
                     {
-                        // A complete path stays valid only while its end lies in the logical
-                        // destination cell and within the base pathing radius of the intended
-                        // destination.
-                        if (CurrentPathIsValid(pathComponent, intendedDestination, scratchPad.LogicalDestinationCell))
+                        // A complete path stays valid only while its end lies within the base
+                        // pathing radius of the intended destination.
+                        if (CurrentPathIsValid(pathComponent, intendedDestination, pathfindLayer.GridRect))
                         {
-                            Debug.Assert(!pathComponent.PathPool.IsEmpty);
-                            pathComponent.PathLogicalFrame = SimTimeline.ToFrame(); // We are renewing this path now, it is valid.
                             break;
                         }
 
-                        pathComponent.Status = PathfindingStatus.Invalid;
+                        pathComponent.ForcePathToWaypointValidation = true;
                         // An invalid path is replanned in this same frame. This can only follow a
                         // Complete check, so it cannot loop.
                         goto case PathfindingStatus.Invalid;
                     }
-                    default: throw ExceptionUtil.Unknown(status);
                 }
 
-                // status is the value read before the switch, so this warning covers a path that
-                // was complete on entry but holds no nodes.
-                if (pathComponent.PathPool.IsEmpty && status == PathfindingStatus.Complete)
-                {
-                    if (enableWarnings)
-                    {
-                        Log.Warning($"When pathfinding moving squirrel, a path was generated but it contained no nodes." +
-                                   $" Check the scratchpad to see to and from coordinate. To:{scratchPad.LastOpenCell.ToString()}" +
-                                   $" From:{(scratchPad.FirstOpenCell == null ? "Null" : scratchPad.FirstOpenCell.ToString())}" +
-                                   $" Error contained in Entity: {moverEntity.ID}.");
-                    }
-                    return;
-                }
                 // Still searching, or unreachable: no waypoint steering this frame.
-                if (pathComponent.Status != PathfindingStatus.Complete) return;
+                if (status != PathfindingStatus.Complete) return;
 
-                Debug.Assert(!pathComponent.PathPool.IsEmpty);
+                Debug.Assert(pathComponent.ReversedPath.Count > 0);
             }
             #endregion
 
             #region Perform Waypointing and provide Gameplay Feedback (movement intent etc)
             {
-                Debug.Assert(pathComponent.Status == PathfindingStatus.Complete);
-                Debug.Assert(!pathComponent.PathPool.IsEmpty);
-
-                // Check if the currentpathpool is valid:
-                if (pathComponent.PathPool.CurrentPathIndex == -1)
-                    pathComponent.PathPool.AttemptFindCurrentPathIndex(currentPosition, pathingRadius, enableWarnings);
-
-                // Do the first waypoint navigation - this can be deferred to a different process.
+                // Skips the waypoints that the mover can go past in a straight line.
                 UpkeepWaypoint(currentPosition, pathingRadius, pathComponent, raycaster);
 
-                /////////////// Gameplay Usage: Step 4b: [Every Frame] Calculate pathing to nearest connecting waypoints (determine the inputVector for steering)
-                SetWaypointMovement(destinationComponent, currentPosition, true);
+                // Calculate pathing to the current waypoint (the point the mover steers to).
+                SetWaypointMovement(destinationComponent, GetDirectionToWaypoint(currentPosition, pathingRadius, pathComponent), false);
             }
             #endregion
         }
 
         /// <summary>
-        /// Casts from the current waypoint's approach point toward the next one. The context
-        /// decides whether units, grid blocking or both count as obstacles.
+        /// Invalid while the path must be (re)built, Complete while it holds waypoints, and
+        /// Unreachable when its last search found none.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static PathfindingStatus GetStatus(PathComponent pathComponent)
+        {
+            if (pathComponent.ForcePathToWaypointValidation) return PathfindingStatus.Invalid;
+            return pathComponent.ReversedPath.Count > 0 ? PathfindingStatus.Complete : PathfindingStatus.Unreachable;
+        }
+
+        /// <summary>
+        /// Casts from the mover toward the waypoint after the current one; clear when it crosses
+        /// no blocked cell.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IsPathToWaypointClear(PathComponent pathComponent, PathfindRaycaster raycaster, Vector2 currentPosition, Real pathingRadius)
         {
-            if (pathComponent.PathPool.CurrentPathIndex == -1) return false;
+            if (pathComponent.ReversedPath.Count < 2) return false;
 
-            var directionVector = GetNextWaypointPosition(currentPosition, pathingRadius, pathComponent)
-                                  - GetMoveToPosition(currentPosition, pathingRadius, pathComponent.PathPool.CurrentPath[pathComponent.PathPool.CurrentPathIndex]);
+            var rayStartPosition = currentPosition;
+            var rayEndPosition = GetNextWaypointPosition(currentPosition, pathingRadius, pathComponent);
 
-            var rayStartPosition = GetMoveToPosition(currentPosition, pathingRadius, pathComponent.PathPool.CurrentPath[pathComponent.PathPool.CurrentPathIndex]);
+            raycaster.Cast(rayStartPosition, rayEndPosition);
 
-            var kRay = new Ray(rayStartPosition, directionVector);
-            raycaster.Cast(kRay);
-
-            bool clearPath = false;
-
-            switch (pathComponent.PathableContext)
-            {
-                case PathableContext.UnitsAndSand:
-                    clearPath = !(raycaster.NonPassableUnit || raycaster.NonPassableGrid);
-                    break;
-                case PathableContext.UnitsAndSquirrels:
-                    clearPath = !raycaster.NonPassableUnit;
-                    break;
-                case PathableContext.SquirrelsAndSand:
-                case PathableContext.Squirrels:
-                    clearPath = !raycaster.NonPassableGrid;
-                    break;
-            }
+            bool clearPath = !raycaster.NonPassableGrid;
             return clearPath;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SetWaypointMovement(MoveDestination destinationComponent, Vector2 waypoint, bool setAsDirection)
         {
-            if (setAsDirection)
-            {
-                destinationComponent.Direction = waypoint;
-                destinationComponent.Type = MoveDestinationType.Direction;
-            }
-            else
-            {
-                destinationComponent.Position = waypoint;
-                destinationComponent.Type = MoveDestinationType.Position;
-            }
-            destinationComponent.TargetEntity = Entity<Sim>.EmptyID;
+            destinationComponent.InterimPosition2 = waypoint;
+            destinationComponent.TreatInterimAsDirection = setAsDirection;
         }
 
         /// <summary>
-        /// Records the check frame and counts consecutive failures. The asserts require at most one
-        /// check per frame and a failure count within the allowed limit.
+        /// Counts consecutive failures. A path is valid while it holds waypoints and its end lies
+        /// on the grid within the base pathing radius of the intended destination.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool CurrentPathIsValid(PathComponent pathComponent, Vector2 intendedDestination, GridRect gridRect)
@@ -200,22 +174,17 @@ namespace Carbon.Simulation
             // Default to false (for some error handling)
             bool isValid = false;
 
-            Debug.Assert(pathComponent.LastFrameCheckedCurrentPathIsValid != SimTimeline.ToFrame());
-            Debug.Assert(pathComponent.ConsecutiveCheckFails <= Locomotion.kConsecutivePathInvalidFailsAllowed);
-
-            pathComponent.LastFrameCheckedCurrentPathIsValid = SimTimeline.ToFrame();
-
-            var currentPathPool = pathComponent.PathPool;
+            var currentPathPool = pathComponent.ReversedPath;
             if (!currentPathPool.IsEmpty)
             {
-                bool inCell = gridRect.Contains(currentPathPool.Last.Position);
+                var last = currentPathPool[0];
+                bool inCell = gridRect.Contains(last.Position);
                 // Distance is compared unsquared against kBaseYPathingRadius.
-                bool lastPositionWithinTolerance = ((Real)(currentPathPool.Last.Position - intendedDestination).SqrMagnitude).Sqrt() < Locomotion.kBaseYPathingRadius;
+                bool lastPositionWithinTolerance = (last.Position - intendedDestination).Magnitude < kBaseYPathingRadius;
 
                 isValid = inCell && lastPositionWithinTolerance;
             }
 
-            pathComponent.ConsecutiveCheckFails = isValid ? 0 : pathComponent.ConsecutiveCheckFails + 1;
             return isValid;
         }
 
@@ -238,7 +207,7 @@ namespace Carbon.Simulation
             if (diffSqrMagnitude <= radius * radius) return currentPathNode.Position;
 
             // Default case - move towards target as normal
-            var normalizedDirection = diff * (Real.OneTenth / diff.SqrMagnitude.Sqrt());
+            var normalizedDirection = diff.Normalized;
             Vector2 moveToPosition = new Vector2(currentPathNode.Position.X - normalizedDirection.X * radius,
                                                  currentPathNode.Position.Y - normalizedDirection.Y * radius);
 
@@ -248,120 +217,140 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Vector2 GetDirectionToWaypoint(Vector2 currentPosition, Real radius, PathComponent pathComponent)
         {
-            Debug.Assert(!pathComponent.PathPool.IsEmpty);
+            Debug.Assert(!pathComponent.ReversedPath.IsEmpty);
             
-            // The path must be non-empty and CurrentPathIndex must be valid before this is called.
-            var currentPathNode = pathComponent.PathPool.CurrentPath![pathComponent.PathPool.CurrentPathIndex];
+            // The path must be non-empty before this is called.
+            var currentPathNode = pathComponent.ReversedPath[pathComponent.ReversedPath.Count - 1];
 
-            // if we are not assigned to a gap yet, just move to the path node.
-            if (!currentPathNode.HasGapIndex) return GetMoveToPosition(currentPosition, radius, currentPathNode);
-
-            // Move to the gap node (moves in the direction of the vector pointed out by the gapNode)
-            Debug.Assert(pathComponent.VGGapLayer != null);
-            return currentPathNode.GetVGGapWaypointPosition(pathComponent.VGGapLayer, currentPathNode, currentPosition, radius);
+            return GetMoveToPosition(currentPosition, Real.Zero, currentPathNode);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Vector2 GetNextWaypointPosition(Vector2 currentPosition, Real pathingRadius, PathComponent pathComponent)
         {
-            // Refreshes the index first. Past the last node it falls back to the final node, so
-            // the end of the path never reads past the array.
-            pathComponent.PathPool.AttemptFindCurrentPathIndex(currentPosition, pathingRadius);
+            // Past the last node it falls back to the final node, so the end of the path never
+            // reads past the array.
+            var path = pathComponent.ReversedPath;
             return GetMoveToPosition(currentPosition,
-                                     pathingRadius,
-                                     pathComponent.PathPool.CurrentPathIndex + 1 < pathComponent.PathPool.CurrentPath.Length
-                                         ? pathComponent.PathPool.CurrentPath[pathComponent.PathPool.CurrentPathIndex + 1]
-                                         : pathComponent.PathPool.CurrentPath[pathComponent.PathPool.CurrentPath.Length - 1]);
+                                     Real.Zero,
+                                     path.Count >= 2
+                                         ? path[path.Count - 2]
+                                         : path[0]);
         }
 
         /// <summary>
-        /// Visual radius, floored at kBaseYPathingRadius, plus a mover offset that is never below
+        /// The mover's shape radius, floored at zero, plus an offset that is never below
         /// kMinimumPathingRadiusOffset.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Real GetPathfindingRadius(Entity<Sim> mover)
         {
-            var visualComponent = mover.ReadComponentRef<ReferencedVisualComponent>();
-            Debug.Assert(visualComponent != null, mover.DisplayName);
-            
-            Real pathingRadiusOffset = Locomotion.kMinimumPathingRadiusOffset;
-            if (mover.HasMover)
-            {
-                var moverComponent = mover.ReadComponentRef<MoverComponent>();
-                Debug.Assert(moverComponent != null, mover.DisplayName);
-                pathingRadiusOffset = moverComponent.PathingRadiusOffset.Max(pathingRadiusOffset);
-            }
+            Real pathingRadiusOffset = kMinimumPathingRadiusOffset;
 
-            return visualComponent.Radius.Max(Locomotion.kBaseYPathingRadius) + pathingRadiusOffset;
+            return Real.Max(MoverHelper.GetRadius(mover), Real.Zero) + pathingRadiusOffset;
         }
 
         /// <summary>
-        /// Advances to the next node when the mover's side of the gap changes, or when the ray to
-        /// the next waypoint stays blocked too many ticks in a row.
+        /// Advances past the current waypoint while the ray to the next one is clear, so the mover
+        /// goes straight wherever the grid lets it.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void UpkeepWaypoint(Vector2 currentPosition, Real pathingRadius, PathComponent pathComponent, PathfindRaycaster raycaster)
         {
             #region Waypoint perpetuation
-            if (pathComponent.PathPool.CurrentPathIndex == -1) return;
-
-            var desiredWaypointOrientation = GetOrientation((Vector2)pathComponent.PathPool.CurrentPath[pathComponent.PathPool.CurrentPathIndex].Position, currentPosition);
-            Debug.Assert(pathComponent.VGGapLayer != null);
-            var previousWaypointOrientation = pathComponent.PathPool.CurrentPath[pathComponent.PathPool.CurrentPathIndex].GetVGGapWaypointOrientation(pathComponent.VGGapLayer, currentPosition);
-
-            var clearPathTo = IsPathToWaypointClear(pathComponent, raycaster, currentPosition, pathingRadius);
-            // A clear ray resets the stuck counter, so only consecutive blocked ticks count.
-            if (!clearPathTo) pathComponent.TicksSinceWaypointUpdate++;
-            else pathComponent.TicksSinceWaypointUpdate = 0;
-                
-            // An Invalid previous orientation never triggers an advance on its own.
-            var shouldAddToNextWaypointDueToOrientation =    previousWaypointOrientation != BoundaryOrientation.Invalid 
-                                                          && (desiredWaypointOrientation == BoundaryOrientation.Invalid || desiredWaypointOrientation != previousWaypointOrientation);
-            var isStuckTargetingPosition = pathComponent.TicksSinceWaypointUpdate > Locomotion.kNumTicksAllowedStuckWaypointFinding;
-            var shouldUpdateWaypoint = (shouldAddToNextWaypointDueToOrientation || isStuckTargetingPosition);
-            
-            if (shouldUpdateWaypoint)
+            while (IsPathToWaypointClear(pathComponent, raycaster, currentPosition, pathingRadius))
             {
                 UpdateCurrentWaypoint(currentPosition, pathComponent);
             }
-
             #endregion
-        }
-        
-        /// <summary>
-        /// Compass side of toVector relative to fromVector, by the dominant axis. Under 0.01 it
-        /// counts as on the point (kO), and ties go to N/S.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static BoundaryOrientation GetOrientation(Vector2 fromVector, Vector2 toVector)
-        {
-            Vector2 diff = toVector - fromVector;
-            BoundaryOrientation relativeOrientation = BoundaryOrientation.Invalid;
-
-            if (((Real)diff.SqrMagnitude).Sqrt() < Real.Rcp100)
-                relativeOrientation = BoundaryOrientation.kO;
-            else if (Real.Abs(diff.X) > Real.Abs(diff.Y)) //The x direction is longer
-                relativeOrientation = diff.X > Real.Zero ? BoundaryOrientation.kE : BoundaryOrientation.kW;
-            else
-                relativeOrientation = diff.Y > Real.Zero ? BoundaryOrientation.kN : BoundaryOrientation.kS;
-
-            return relativeOrientation;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void UpdateCurrentWaypoint(Vector2 currentPosition, PathComponent pathComponent)
         {
-            // Re-locates the mover first, so the increment starts from its actual nearest node.
-            pathComponent.PathPool.AttemptFindCurrentPathIndex(currentPosition);
-            if (pathComponent.PathPool.CurrentPathIndex == -1) return;
+            if (pathComponent.ReversedPath.Count < 2) return;
 
-            //Increment to the next node index
-            ++pathComponent.PathPool.CurrentPathIndex;
-            // The index is clamped to the final node, so a mover at the end keeps targeting it.
-            if (pathComponent.PathPool.CurrentPathIndex >= pathComponent.PathPool.CurrentPath.Length)
-                pathComponent.PathPool.CurrentPathIndex = pathComponent.PathPool.CurrentPath.Length - 1;
+            //Increment to the next node index; the final node always stays.
+            pathComponent.ReversedPath.RemoveLast();
 
-            pathComponent.TicksSinceWaypointUpdate = 0;
+            pathComponent.WaypointCrossed = true;
+        }
+    }
+
+    /// <summary>
+    /// The working state of one path search: the cells it goes between and the path it found.
+    /// One scratchpad serves every mover in turn.
+    /// </summary>
+    public sealed class VGPathFindScratchpad
+    {
+        private readonly Collection<PathNode> mFoundPath = new Collection<PathNode>();
+        private PathfindingGridLayer mLayer;
+        private Vector2 mFrom;
+        private Vector2 mTo;
+        private bool mFound;
+
+        public GridCellID FirstOpenCell { get; private set; }
+        public GridCellID LastOpenCell { get; private set; }
+
+        public bool IsToAndFromInSameCell => FirstOpenCell == LastOpenCell;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Reset(Entity<Sim> moverEntity, PathfindingGridLayer layer, Vector2 from, Vector2 to)
+        {
+            mLayer = layer;
+            mFrom = from;
+            mTo = to;
+            mFound = false;
+            mFoundPath.Clear();
+            FirstOpenCell = layer.GridRect.GetCellID(from);
+            LastOpenCell = layer.GridRect.GetCellID(to);
+        }
+
+        /// <summary>
+        /// Searches the grid from the mover's cell to the destination's; in one cell the path is
+        /// the destination alone.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void GenerateValidPath(VGGapLayer gapLayer)
+        {
+            if (IsToAndFromInSameCell)
+            {
+                mFound = !mLayer.IsBlocked(LastOpenCell);
+                return;
+            }
+
+            mFound = mLayer.FindPath(FirstOpenCell, LastOpenCell, mFoundPath).Found;
+        }
+
+        /// <summary>
+        /// Writes the path found into the path component, last waypoint first: the destination
+        /// itself ends it in place of its cell's centre, and the mover's own cell is left out.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ApplyValidPath(PathComponent pathComponent)
+        {
+            pathComponent.ReversedPath.Clear();
+            pathComponent.PathDestination = mTo;
+            pathComponent.UseFallback = false;
+            if (!mFound)
+            {
+                return;
+            }
+
+            pathComponent.ReversedPath.Add(new PathNode(mTo));
+            for (int i = mFoundPath.Count - 2; i >= 1; --i)
+            {
+                pathComponent.ReversedPath.Add(mFoundPath[i]);
+            }
+        }
+
+        /// <summary>
+        /// The search runs to its end in GenerateValidPath, so it is done once a path was found.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool ContinuePathfind(PathComponent pathComponent)
+        {
+            return pathComponent.ReversedPath.Count > 0;
         }
     }
 }

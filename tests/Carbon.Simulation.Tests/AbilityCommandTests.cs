@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
@@ -28,7 +29,10 @@ namespace Carbon.Simulation.Tests
             {
                 if ((string)entry["type"] == "EntityBlueprint" && (string)entry["name"] == "Scout")
                 {
-                    entry["ElementsArray"].AsArray().Add(1022);
+                    // These orders take the place of the scout's own (5201).
+                    JsonArray elements = entry["ElementsArray"].AsArray();
+                    elements.RemoveAt(elements.Select(e => (int)e).ToList().IndexOf(5201));
+                    elements.Add(1022);
                 }
             }
             data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityOrdersAttributes"", ""id"": 1022, ""name"": ""Scout command orders"", ""ActivationStage"": ""Instantiation"", ""MaxNumberOfQueuedOrders"": 2 }"));

@@ -30,7 +30,10 @@ namespace Carbon.Simulation.Tests
             {
                 if ((string)entry["type"] == "EntityBlueprint" && (string)entry["name"] == "Scout")
                 {
-                    entry["ElementsArray"].AsArray().Add(22);
+                    // These orders take the place of the scout's own (5201).
+                    JsonArray elements = entry["ElementsArray"].AsArray();
+                    elements.RemoveAt(elements.Select(e => (int)e).ToList().IndexOf(5201));
+                    elements.Add(22);
                 }
             }
             data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityOrdersAttributes"", ""id"": 22, ""name"": ""Scout orders"", ""ActivationStage"": ""Instantiation"", ""MaxNumberOfQueuedOrders"": " + maxQueuedOrders + " }"));
