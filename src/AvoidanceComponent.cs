@@ -32,6 +32,17 @@ namespace Carbon.Simulation
     #region Fields
     public static readonly Real sMaxTimePostAvoiding;
     public static readonly Real sMaxTimeToCollision;
+
+    /// <summary>
+    /// A unit keeps to its avoidance for at most a second after the last change, and an obstacle
+    /// less than a second away is a collision to avoid.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    static AvoidanceComponent()
+    {
+      sMaxTimePostAvoiding = Real.One;
+      sMaxTimeToCollision = Real.One;
+    }
     #endregion
 
     #region Fields

@@ -1,10 +1,11 @@
 using System;
 using System.Runtime.CompilerServices;
 using Carbon.Core;
-using Carbon.Core.Async;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
+using Carbon.Core.Map;
 using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Pathfinding;
 using Carbon.Core.Services;
 using Carbon.Simulation.Data;
 
@@ -14,12 +15,15 @@ namespace Carbon.Simulation
   /// Steers moving units around nearby units. Each tick it first decides whether an avoidance
   /// component is needed, then applies its push.
   /// </summary>
-  public class AvoidanceProcessor : SimProcessorBase, IUse<GameAttributes>
+  public class AvoidanceProcessor : SimProcessorBase, IUse<GameAttributes>, IUse<RTSGameMap>
   {
     #region Fields
     private static readonly Name sAvoidanceVectorLabel = new Name("Avoidance");
-    private readonly Real mDeltaTime;
+    private static readonly Collection<Entity<Sim>> sNoAwarenesses = new Collection<Entity<Sim>>(0);
+    private Real mDeltaTime;
     private Real mAwarenessRadius;
+    private RTSGameMap mGameMap;
+    private readonly Collection<Entity<Sim>> mMovers = new Collection<Entity<Sim>>();
 
     private readonly Action<Entity<Sim>, IConsistencyRecord> mDetectAvoidanceDelegate;
     private readonly Action<Entity<Sim>, IConsistencyRecord> mUpdateAvoidanceDelegate;
@@ -28,38 +32,35 @@ namespace Carbon.Simulation
     #region Processor
     #region Initialization and Shutdown
     [MethodImpl(MethodImplOptions.NoInlining)]
+    public AvoidanceProcessor()
+      : base(SimProfilerCategory.Movement, nameof(AvoidanceProcessor))
+    {
+      mDetectAvoidanceDelegate = DetectAvoidance;
+      mUpdateAvoidanceDelegate = UpdateAvoidance;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
     {
-      var entity = entityProcess.Entity;
-      var navigation = entity.NavigationContext;
-      var spot = entity.SpatialContext;
-      var awareness = entity.AwarenessContext;
-      var radius = spot.EntityCircle.Radius;
+      // The avoidance of a tick takes a tick's time.
+      mDeltaTime = Real.One / ((Sim.Simulation)entityProcess).TicksPerSecond;
 
-      if (radius > mAwarenessRadius)
-      {
-        // The radius only grows, so the largest entity radius seen so far is the one handed to
-        // every later avoidance vector.
-        mAwarenessRadius = radius;
-      }
+      AvoidanceComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+      AwarenessComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
 
-      navigation.AvoidanceVector = new SpotRelativeAvoidanceVector(sAvoidanceVectorLabel, entity, mAwarenessRadius);
-
-      // Every Connect here needs a matching Disconnect in OnShutdown, or handlers will keep firing
-      // for entities that have shut down.
-      entity.Events.Connect<EntitySuspensionStateChangedEvent<Sim>>(EntitySuspensionStateChangedEventHandler);
-      entity.Events.Connect<ModifyEntityCollisionEvent>(ModifyEntityCollisionEventHandler);
-      entity.Events.Connect<MovementStateTransitionEvent>(OnMovementStateTransitionEvent);
+      // Every AddHandler here needs a matching RemoveHandler in OnShutdown, or handlers will keep
+      // firing after the processor has shut down.
+      entityProcess.AddHandler<EntitySuspensionStateChangedEvent<Sim>>(EntitySuspensionStateChangedEventHandler);
+      entityProcess.AddHandler<ModifyEntityCollisionEvent>(ModifyEntityCollisionEventHandler);
+      entityProcess.AddHandler<MovementStateTransitionEvent>(OnMovementStateTransitionEvent);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
     {
-      var entity = entityProcess.Entity;
-
-      entity.Events.Disconnect<EntitySuspensionStateChangedEvent<Sim>>(EntitySuspensionStateChangedEventHandler);
-      entity.Events.Disconnect<ModifyEntityCollisionEvent>(ModifyEntityCollisionEventHandler);
-      entity.Events.Disconnect<MovementStateTransitionEvent>(OnMovementStateTransitionEvent);
+      entityProcess.RemoveHandler<EntitySuspensionStateChangedEvent<Sim>>(EntitySuspensionStateChangedEventHandler);
+      entityProcess.RemoveHandler<ModifyEntityCollisionEvent>(ModifyEntityCollisionEventHandler);
+      entityProcess.RemoveHandler<MovementStateTransitionEvent>(OnMovementStateTransitionEvent);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -67,24 +68,36 @@ namespace Carbon.Simulation
     {
       // Awareness is refreshed only on unsuspend, since a suspended entity's awareness may be out
       // of date.
-      if (ev.NewSuspensionState == EntitySuspensionState.Unsuspended)
+      if (ev.NewSuspensionState == SuspensionStateChange.Unsuspend)
       {
-        UpdateEntityForAwareness(ev.Entity);
+        UpdateEntityForAwareness(ev.SuspensionEntity);
       }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void ModifyEntityCollisionEventHandler(ModifyEntityCollisionEvent ev)
     {
-      // A collision change makes the cached awareness stale, so it is flagged inconsistent. The
-      // flag is set through AsyncUtil because it can be touched from more than one thread.
-      AsyncUtil.SetFlag(ref ev.Entity.ConsistencyController.AwarenessIsInconsistent);
+      // A collision change makes the cached awareness stale, so it is dropped until the
+      // awareness processor finds it again.
+      UpdateEntityForAwareness(ev.ModifiedEntity);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnMovementStateTransitionEvent(MovementStateTransitionEvent ev)
     {
-      AsyncUtil.SetFlag(ref ev.Entity.ConsistencyController.AwarenessIsInconsistent);
+      UpdateEntityForAwareness(ev.Entity);
+    }
+
+    /// <summary>
+    /// The entity's awareness is dropped, so it is found afresh.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void UpdateEntityForAwareness(Entity<Sim> entity)
+    {
+      if (entity.TryGetComponent(out AwarenessComponent awareness))
+      {
+        awareness.Awarenesses.Clear();
+      }
     }
     #endregion
 
@@ -92,12 +105,22 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
     {
-      var entity = entityProcess.Entity;
+      mMovers.Clear();
+      foreach (var entity in entityProcess.EntitySystem.Query().HasAll<MovementStateComponent>())
+      {
+        mMovers.Add(entity);
+      }
 
       // Detection runs before update so that a component added this tick is applied in the same
       // tick.
-      entity.OnMaterialized(mDetectAvoidanceDelegate, consistencyRecord);
-      entity.OnMaterialized(mUpdateAvoidanceDelegate, consistencyRecord);
+      for (int i = 0; i < mMovers.Count; ++i)
+      {
+        mDetectAvoidanceDelegate(mMovers[i], consistencyRecord);
+      }
+      for (int i = 0; i < mMovers.Count; ++i)
+      {
+        mUpdateAvoidanceDelegate(mMovers[i], consistencyRecord);
+      }
     }
 
     /// <summary>
@@ -108,12 +131,12 @@ namespace Carbon.Simulation
     {
       // Only units that are moving with a destination are considered. Idle units or units without
       // a destination keep whatever avoidance state they already have.
-      if (entity.UnderlyingType == null || entity.MovementState != RTSEntityMovementState.Moving || entity.Destination == null)
+      if (!entity.IsAlive || !IsMoving(entity) || !HasDestination(entity))
       {
         return;
       }
 
-      var entityCircle = entity.SpatialContext.EntityCircle;
+      var entityCircle = GetEntityCircle(entity);
 
       bool longEnough;
       var directionToDestination = GetDirectionToDestination(entity, entityCircle, out longEnough);
@@ -130,9 +153,14 @@ namespace Carbon.Simulation
         return;
       }
 
-      var avoidance = entity.SimComponents.Get<AvoidanceComponent>();
+      var avoidance = entity.GetComponent<AvoidanceComponent>();
 
-      if (avoidance.Avoiding)
+      if (avoidance != null)
+      {
+        avoidance.TimeSinceAvoidanceStateChanged += mDeltaTime;
+      }
+
+      if (avoidance != null && avoidance.Avoiding)
       {
         UpdateOnGoingAvoidance(entity, entityCircle, directionToDestination, avoidance);
       }
@@ -140,18 +168,19 @@ namespace Carbon.Simulation
       {
         // A zero velocity gives no right vector in FindObstacleToAvoid or CalculateHardAvoidance,
         // so there is nothing to compute.
-        var entityVelocity = entity.AwarenessContext.RelativeTarget.CurrentVelocity;
+        var entityVelocity = GetVelocity(entity);
         if (entityVelocity == Vector2.Zero)
         {
           return;
         }
 
         var obstacle = FindObstacleToAvoid(entity, entityCircle, entityVelocity);
-        if (obstacle != null)
+        if (obstacle != Entity<Sim>.None)
         {
-          var obstacleRelativeVelocity = entity.AwarenessContext.ComputeRelativeTargetForOther(obstacle).CurrentVelocity;
+          var obstacleRelativeVelocity = GetVelocity(obstacle);
 
-          var data = CalculateAvoidance(entityCircle, obstacle.SpatialContext.EntityCircle, entityVelocity, obstacleRelativeVelocity, AvoidanceComponent.Side.None);
+          var data = CalculateAvoidance(entityCircle, GetEntityCircle(obstacle), entityVelocity, obstacleRelativeVelocity, AvoidanceComponent.Side.None);
+          avoidance = avoidance ?? entity.AddComponent(AvoidanceComponent.Reserve());
           avoidance.SetData(data);
         }
       }
@@ -162,28 +191,22 @@ namespace Carbon.Simulation
     {
       // Within one unit of the end of the path, no push is applied, so units can still settle at
       // their goal.
-      if (entity.UnderlyingType == null || (entity.RemainingPathLength <= Real.One))
+      if (!entity.IsAlive || (GetRemainingPathLength(entity) <= Real.One))
       {
         return;
       }
 
-      var entityCircle = entity.SpatialContext.EntityCircle;
-      var entityShape = entityCircle.GetShape();
+      var entityCircle = GetEntityCircle(entity);
+      var entityShape = entityCircle;
 
-      var simComps = entity.SimComponents;
-
-      if (simComps.ContainsKey<AvoidanceComponent>())
+      if (entity.HasComponent<AvoidanceComponent>())
       {
-        var awareness = entity.AwarenessContext;
-        var awarenesses = simComps.Get<AwarenessComponent>().Awarenesses;
+        var awarenesses = GetAwarenesses(entity);
 
-        // When the unit detours they can not watch others
-        entity.Yield(Carbon.Core.Constants.RTS.CollisionPeerTimeout);
+        var avoidance = entity.GetComponent<AvoidanceComponent>();
+        var entityDestination = GetDestination(entity);
 
-        var avoidance = simComps.Get<AvoidanceComponent>();
-        var entityDestination = entity.Destination.Value;
-
-        var velocity = awareness.RelativeTarget.CurrentVelocity;
+        var velocity = GetVelocity(entity);
 
         //push out of the way of our potential awarenesses
         // search for the nearest edge point
@@ -201,8 +224,8 @@ namespace Carbon.Simulation
         {
           var itEntity = awarenesses[i];
 
-          var itEntityCircle = itEntity.SpatialContext.EntityCircle;
-          var itEntityCircleShape = itEntityCircle.GetShape();
+          var itEntityCircle = GetEntityCircle(itEntity);
+          var itEntityCircleShape = itEntityCircle;
 
           // Entities closer than the larger of the two radii are treated as overlapping and
           // dropped from awareness rather than pushed.
@@ -217,7 +240,9 @@ namespace Carbon.Simulation
           if (itDistance2Actual < itDistance2)
           {
             // not awareness anymore
-            awareness.RemoveAwareness(itEntity);
+            awarenesses.RemoveAt(i);
+            --i;
+            --awarenessCount;
             continue;
           }
 
@@ -227,12 +252,12 @@ namespace Carbon.Simulation
           // the threshold. For example, radius 2 at distance squared 16 gives 4/16 = 0.25.
           var itFactor = itDistance2 /  itDistance2Actual;
 
-          var distanceResult = EntityShapeProvider.Instance.Distance(entityShape, 0, itEntityCircleShape, 0);
+          var distanceResult = ShapeDistance(entityShape, itEntityCircleShape);
 
           if (distanceResult.distance < closestDistanceToPoint)
           {
             closestDistanceToPoint = distanceResult.distance;
-            closestDecelSpeed = itEntity.Movement.Speed;
+            closestDecelSpeed = GetVelocity(itEntity).Magnitude;
             closestFactor = itFactor;
             closestLocalPosition = itLocalPosition;
           }
@@ -276,15 +301,15 @@ namespace Carbon.Simulation
 
               submitVec += closestDistanceAbs * toGoalUnorm * translationLength;
 
-              entity.SubmitMove(entityCircle.Position + submitVec);
+              SubmitMove(entity, entityCircle.Position + submitVec);
 
               UpdatePostAvoidance(entity, entityCircle, submitVec.Unorm, avoidance);
             }
           }
           else if (HitMapObstacle(entity, ref closestLocalPosition))
           {
-            var newDir = AISteering.InferWallPseudoNormal(toGoalVector, closestLocalPosition);
-            entity.SubmitMove(entityCircle.Position + newDir * translationLength);
+            var newDir = InferWallPseudoNormal(toGoalVector, closestLocalPosition);
+            SubmitMove(entity, entityCircle.Position + newDir * translationLength);
 
             UpdatePostAvoidance(entity, entityCircle, newDir, avoidance);
           }
@@ -300,14 +325,14 @@ namespace Carbon.Simulation
       AvoidanceComponent avoidanceComponent)
     {
       // The obstacle is looked up before the branches, and every branch except the first reads it.
-      var obstacle = FindObstacleToAvoid(entity, entityCircle, entity.AwarenessContext.RelativeTarget.CurrentVelocity);
+      var obstacle = FindObstacleToAvoid(entity, entityCircle, GetVelocity(entity));
 
       // Check if we can stop avoiding it
       if (avoidanceComponent.MinTimeAvoiding > Real.Zero)
       {
         UpdatePostAvoidance(entity, entityCircle, directionToDestination, avoidanceComponent);
       }
-      else if (obstacle == null || IsObstacleOnDestination(entity, entityCircle, obstacle.SpatialContext.EntityCircle))
+      else if (obstacle == Entity<Sim>.None || IsObstacleOnDestination(entity, entityCircle, GetEntityCircle(obstacle)))
       {
         EndAvoidance(entity);
       }
@@ -318,7 +343,7 @@ namespace Carbon.Simulation
       else if (avoidanceComponent.TimeSinceAvoidanceStateChanged >
                AvoidanceComponent.sMaxTimePostAvoiding)
       {
-        var obstacleCircle = obstacle.SpatialContext.EntityCircle;
+        var obstacleCircle = GetEntityCircle(obstacle);
 
         // Check if we are still near the obstacle as some units like MULE push each other constantly making them believe they are stuck on something when they are not.
         if (avoidanceComponent.Avoiding && Real.Clamp01(Vector2.Distance(entityCircle.Position, obstacleCircle.Position) / (entityCircle.Radius + obstacleCircle.Radius)) < Q64Math.Epsilon1)
@@ -345,12 +370,12 @@ namespace Carbon.Simulation
           AvoidanceComponent.sMaxTimePostAvoiding)
       {
         // Check if someone is avoiding me!
-        var entitiesAwareThatISeeFrom = entity.AwarenessContext.Awareness;
+        var entitiesAwareThatISeeFrom = GetAwarenesses(entity);
         var entitiesToSlowDown = Collection<Entity<Sim>>.Create();
 
         foreach (var entitySeeingMe in entitiesAwareThatISeeFrom)
         {
-          if (entitySeeingMe.SimComponents.ContainsKey<AvoidanceComponent>())
+          if (entitySeeingMe.HasComponent<AvoidanceComponent>())
           {
             entitiesToSlowDown.Add(entitySeeingMe);
           }
@@ -360,13 +385,12 @@ namespace Carbon.Simulation
         // not dodge into each other.
         if (entitiesToSlowDown.Count > 0)
         {
-          entity.RequestMove(entityCircle.Position);
+          SubmitMove(entity, entityCircle.Position);
         }
         else
         {
-          entity.RequestMove(entityCircle.Position + directionToDestination * entity.MovementSpeed * Real.Half);
+          SubmitMove(entity, entityCircle.Position + directionToDestination * GetSpeed(entity) * mDeltaTime * Real.Half);
         }
-        entity.Yield(Carbon.Core.Constants.RTS.CollisionPeerTimeout);
       }
       else
       {
@@ -380,12 +404,8 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     private bool IsObstacleOnDestination(Entity<Sim> entity, Circle entityCircle, Circle obstacleCircle)
     {
-      var data = entity.GamespaceContext.CachedSampling;
-      var samples = data.Samples;
-
-      // This assumes the cached sampling has at least one sample. An empty list makes the index go
-      // out of range.
-      var endDistance = Circle.Distance(obstacleCircle, samples[samples.Count-1].Circle);
+      // The end of the path is the mover at its destination.
+      var endDistance = Circle.Distance(obstacleCircle, new Circle(GetDestination(entity), entityCircle.Radius));
 
       // We can try to find another way.
       return endDistance > Real.Zero;
@@ -397,13 +417,13 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     private Vector2 GetDirectionToDestination(Entity<Sim> entity, Circle entityCircle, out bool longEnough)
     {
-      if (entity.Destination == null)
+      if (!HasDestination(entity))
       {
         longEnough = false;
         return Vector2.Zero;
       }
 
-      var entityDestination = entity.Destination.Value;
+      var entityDestination = GetDestination(entity);
 
       var toDestination = entityDestination - entityCircle.Position;
       var destLength = toDestination.Length;
@@ -431,7 +451,7 @@ namespace Carbon.Simulation
       // The probe starts two radii ahead of the unit, along the heading.
       const int kCheckWindowSize = 2;
 
-      var entityDestination = entity.Destination.Value;
+      var entityDestination = GetDestination(entity);
 
       var forward = new Vector2(-directionToDestination.y, directionToDestination.x);
       var destinationMinus = entityDestination.translate(-forward * entityCircle.Radius);
@@ -443,26 +463,22 @@ namespace Carbon.Simulation
 
       // Two parallel segments, each offset one radius to a side, sweep the unit's width toward the
       // destination. A hit on either means the path is not clear.
-      entity.GamespaceContext.IsInCollision(
+      IsInCollision(
+        entity,
         position - forward * radius,
         destinationMinus,
-        AssetTag.NoTag,
-        AssetType.Any,
-        out hitObstacle,
-        entity.ProtoSim.Attributes.CollisionAttributes.MaxObstacleCostValue);
+        out hitObstacle);
 
       if (hitObstacle)
       {
         return false;
       }
 
-      entity.GamespaceContext.IsInCollision(
+      IsInCollision(
+        entity,
         position + forward * radius,
         destinationPlus,
-        AssetTag.NoTag,
-        AssetType.Any,
-        out hitObstacle,
-        entity.ProtoSim.Attributes.CollisionAttributes.MaxObstacleCostValue);
+        out hitObstacle);
 
       return !hitObstacle;
     }
@@ -473,20 +489,20 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     private Entity<Sim> FindObstacleToAvoid(Entity<Sim> entity, Circle entityCircle, Vector2 entityVelocity)
     {
-      var awarenesses = entity.SimComponents.Get<AwarenessComponent>().Awarenesses;
+      var awarenesses = GetAwarenesses(entity);
       if(awarenesses.Count == 0)
       {
-        return null;
+        return Entity<Sim>.None;
       }
 
       var entityRadius = entityCircle.Radius;
-      var entityShape = entityCircle.GetShape();
+      var entityShape = entityCircle;
       var entityPosition = entityCircle.Position;
 
       // The first awareness seeds the search and fixes the reference side. Awarenesses must hold
       // at least one entry, and the count check above returns null when it is empty.
       var sentryEntity = awarenesses[0];
-      var sentryPosition = sentryEntity.SpatialContext.EntityCircle.Position;
+      var sentryPosition = GetEntityCircle(sentryEntity).Position;
 
       var entityRight = new Vector2(entityVelocity.y, -entityVelocity.x).Unorm;
       var sentryDir = sentryPosition - entityPosition;
@@ -498,11 +514,11 @@ namespace Carbon.Simulation
       for (int i = 1; i < awarenesses.Count; ++i)
       {
         var wantedEntity = awarenesses[i];
-        var otherPosition = wantedEntity.SpatialContext.EntityCircle.Position;
-        var otherShape = wantedEntity.SpatialContext.EntityCircle.GetShape();
+        var otherPosition = GetEntityCircle(wantedEntity).Position;
+        var otherShape = GetEntityCircle(wantedEntity);
         var distance = Vector2.Distance(otherPosition, entityPosition);
 
-        var distanceResult = EntityShapeProvider.Instance.Distance(entityShape, 0, otherShape, 0);
+        var distanceResult = ShapeDistance(entityShape, otherShape);
 
         // For shapes with infinite shape distance, centre distance is used instead. Other
         // candidates are compared by shape distance, so the two measures get mixed in
@@ -523,7 +539,7 @@ namespace Carbon.Simulation
         var otherEntityStatus = otherProj < Real.Zero ? AvoidanceComponent.Side.Left : AvoidanceComponent.Side.Right;
 
         // ignore if this entity is on the other side and we are too far away to prevent collision.
-        if (distance > (entityRadius + wantedEntity.SpatialContext.EntityCircle.Radius + entityRadius) && otherEntityStatus != sentryEntityStatus)
+        if (distance > (entityRadius + GetEntityCircle(wantedEntity).Radius + entityRadius) && otherEntityStatus != sentryEntityStatus)
         {
           continue;
         }
@@ -666,8 +682,8 @@ namespace Carbon.Simulation
       }
 
       // Check if it's a collision
-      var entityShape = entityCircle.GetShape();
-      var distanceResult = EntityShapeProvider.Instance.Distance(entityShape, 0, obstacleCircle.GetShape(), 0);
+      var entityShape = entityCircle;
+      var distanceResult = ShapeDistance(entityShape, obstacleCircle);
 
       var time = CalculateTimeToClosestApproach(entityPosition, obstaclePosition, entityVelocity, obstacleVelocity);
 
@@ -770,15 +786,24 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     private bool HitMapObstacle(Entity<Sim> entity, ref Vector2 normal)
     {
-      var awareness = entity.AwarenessContext;
+      // A blocked cell within one radius ahead along the velocity is an obstacle; its normal
+      // points back from it.
+      var entityCircle = GetEntityCircle(entity);
+      var ahead = GetVelocity(entity).Unorm;
+      bool hitObstacle;
+      IsInCollision(entity, entityCircle.Position, entityCircle.Position + ahead * (entityCircle.Radius + Real.One), out hitObstacle);
+      if (hitObstacle)
+      {
+        normal = -ahead;
+      }
 
-      return awareness.HasObstacleInFactor(Q64Math.ChaoticFactor1, out normal);
+      return hitObstacle;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private bool AlmostArrived(Entity<Sim> entity, Circle entityCircle)
     {
-      var entityDestination = entity.Destination.Value;
+      var entityDestination = GetDestination(entity);
       var distanceToGoal = Vector2.Distance(entityCircle.Position, entityDestination);
 
       return Q64Math.AlmostEqual(distanceToGoal, Real.Zero);
@@ -792,10 +817,144 @@ namespace Carbon.Simulation
     {
       // Removing the component is what ends avoidance, and the next DetectAvoidance starts over
       // with side None.
-      if (entity.SimComponents.ContainsKey<AvoidanceComponent>())
+      var avoidance = entity.GetComponent<AvoidanceComponent>();
+      if (avoidance != null)
       {
-        entity.SimComponents.Remove<AvoidanceComponent>();
+        entity.RemoveComponent<AvoidanceComponent>();
+        avoidance.Release();
       }
+    }
+    #endregion
+
+    #region Entity state
+    /// <summary>
+    /// The distance between two shapes' edges: negative when they overlap.
+    /// </summary>
+    private struct DistanceResult
+    {
+      public Real distance;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static DistanceResult ShapeDistance(Circle first, Circle second)
+    {
+      return new DistanceResult { distance = Circle.Distance(first, second) };
+    }
+
+    /// <summary>
+    /// Where the entity stands, as wide as its shape.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static Circle GetEntityCircle(Entity<Sim> entity)
+    {
+      return new Circle(PositionComponent.GetPosition2(entity), MoverHelper.GetRadius(entity));
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static bool IsMoving(Entity<Sim> entity)
+    {
+      var movementSM = entity.GetComponent<MovementStateComponent>();
+      return movementSM != null && !(movementSM.CurrentState is IdleMovementState);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static bool HasDestination(Entity<Sim> entity)
+    {
+      return entity.HasComponent<MoveDestination>();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static Vector2 GetDestination(Entity<Sim> entity)
+    {
+      return entity.GetComponent<MoveDestination>().TerminalPosition2;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static Vector2 GetVelocity(Entity<Sim> entity)
+    {
+      var movementSM = entity.GetComponent<MovementStateComponent>();
+      return movementSM != null ? movementSM.Velocity.XZ : Vector2.Zero;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static Real GetSpeed(Entity<Sim> entity)
+    {
+      var movementSM = entity.GetComponent<MovementStateComponent>();
+      return movementSM != null && movementSM.Attributes != null ? movementSM.Attributes.MaximumSpeed : Real.Zero;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static Collection<Entity<Sim>> GetAwarenesses(Entity<Sim> entity)
+    {
+      var awareness = entity.GetComponent<AwarenessComponent>();
+      return awareness != null ? awareness.Awarenesses : sNoAwarenesses;
+    }
+
+    /// <summary>
+    /// The length of the mover's path still to go; zero without a path.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static Real GetRemainingPathLength(Entity<Sim> entity)
+    {
+      var pathComponent = entity.GetComponent<PathComponent>();
+      if (pathComponent == null)
+      {
+        return Real.Zero;
+      }
+
+      var length = Real.Zero;
+      var from = PositionComponent.GetPosition2(entity);
+      for (int i = pathComponent.ReversedPath.Count - 1; i >= 0; --i)
+      {
+        var to = pathComponent.ReversedPath[i].Position;
+        length += Vector2.Distance(from, to);
+        from = to;
+      }
+
+      return length;
+    }
+
+    /// <summary>
+    /// The mover moves towards the position this tick, on top of what its state moved it.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static void SubmitMove(Entity<Sim> entity, Vector2 position)
+    {
+      MovementDelta.AccumulateMovementDelta(entity, position - PositionComponent.GetPosition2(entity));
+    }
+
+    /// <summary>
+    /// Whether the segment crosses a cell that blocks the entity's kind of mover.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void IsInCollision(Entity<Sim> entity, Vector2 start, Vector2 end, out bool hitObstacle)
+    {
+      hitObstacle = false;
+      if (mGameMap?.Pathability == null)
+      {
+        return;
+      }
+
+      var raycaster = new PathfindRaycaster(PathfindingSimHelper.GetPathfindingGridLayer(entity, mGameMap));
+      raycaster.Cast(start, end);
+      hitObstacle = raycaster.NonPassableGrid;
+    }
+
+    /// <summary>
+    /// The way along a wall: the goal direction without its part into the wall, or the wall's
+    /// side when the goal lies straight into it.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static Vector2 InferWallPseudoNormal(Vector2 toGoal, Vector2 wallNormal)
+    {
+      var normal = wallNormal.Unorm;
+      var along = toGoal - normal * Vector2.Dot(toGoal, normal);
+      if (along.SqrMagnitude == Real.Zero)
+      {
+        along = new Vector2(-normal.y, normal.x);
+      }
+
+      return along.Unorm;
     }
     #endregion
 
@@ -804,18 +963,30 @@ namespace Carbon.Simulation
     {
       mAwarenessRadius = Real.Zero;
 
-      var mapSize = service.Asset.CollisionMap.TileSize;
-      var mapLongestSize = Q64Math.Max(Real.ValueOf(mapSize.Width), Real.ValueOf(mapSize.Height));
-
-      // avoidance processor will use the longest span of the map as magnitude 
-      // to widen the awareness of the absolute maximum avoidance awareness
-      mAwarenessRadius = mapLongestSize * Real.One;
+      // The avoidance awareness is as wide as the game's movement settings make it.
+      var movementAttributes = service.GlobalMovementAttributes?.Value;
+      if (movementAttributes != null)
+      {
+        mAwarenessRadius = movementAttributes.AvoidanceAwarenessRadius;
+      }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     void IUse<GameAttributes>.Unbind(GameAttributes service)
     {
       mAwarenessRadius = Real.Zero;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void IUse<RTSGameMap>.Bind(RTSGameMap service)
+    {
+      mGameMap = service;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void IUse<RTSGameMap>.Unbind(RTSGameMap service)
+    {
+      mGameMap = null;
     }
     #endregion
   }

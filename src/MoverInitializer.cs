@@ -8,8 +8,8 @@ namespace Carbon.Simulation
     /// <summary>
     /// Attaches the pooled mover components to an entity whose blueprint has a mover element when
     /// the entity is initialized: its movement state machine (idle at first) over the mover's
-    /// attributes, its move direction and velocity, and for a mover in three dimensions its 3D
-    /// mover component.
+    /// attributes, its move direction, velocity and awareness of others, and for a mover in three
+    /// dimensions its 3D mover component.
     /// </summary>
     public static class MoverInitializer
     {
@@ -31,6 +31,12 @@ namespace Carbon.Simulation
             if (!entity.HasComponent<VelocityComponent>())
             {
                 entity.AddComponent(VelocityComponent.Reserve());
+            }
+
+            // A mover is aware of the units near it, so it can avoid them.
+            if (!entity.HasComponent<AwarenessComponent>())
+            {
+                entity.AddComponent(AwarenessComponent.Reserve());
             }
 
             // Only a mover in three dimensions gets the 3D mover component.

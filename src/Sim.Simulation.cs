@@ -83,6 +83,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new MoveOrderPayloadProcessor());
                 mProcessors.Add(new MovementStateProcessor());
+                mProcessors.Add(new AvoidanceProcessor());
                 mProcessors.Add(new MovementDeltaProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new StoreProcessor());

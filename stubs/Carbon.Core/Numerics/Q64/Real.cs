@@ -24,6 +24,8 @@ namespace Carbon.Core.Numerics.Q64
         public static readonly Real OneThousand = new Real(1000 * kOneRaw, true);
         public static readonly Real kZero = Zero;
         public static readonly Real OneDegree = DegToRad;
+        public static readonly Real Epsilon1 = new Real(kOneRaw / 1000, true);
+        public static readonly Real Infinity = MaxValue;
 
         private readonly long mRaw;
 
@@ -139,6 +141,7 @@ namespace Carbon.Core.Numerics.Q64
         public static Real Min(Real a, Real b) => a.mRaw <= b.mRaw ? a : b;
         public static Real Max(Real a, Real b) => a.mRaw >= b.mRaw ? a : b;
         public static Real Clamp(Real value, Real min, Real max) => value < min ? min : (value > max ? max : value);
+        public static Real Clamp01(Real value) => Clamp(value, Zero, One);
 
         // Towards zero, as a whole number.
         public static Real Truncate(Real value)

@@ -75,6 +75,21 @@ namespace Carbon.Core.Numerics.Q64
 
         public static Real Distance(Vector2 a, Vector2 b) => (a - b).Magnitude;
 
+        public static Real SquareMagnitude(Vector2 v) => v.SqrMagnitude;
+
+        // The squared length of a vector taken as an offset.
+        public static Real DistanceSquare(Vector2 offset) => offset.SqrMagnitude;
+
+        // This vector's part along the other (zero along a zero vector).
+        public Vector2 Project(Vector2 onto)
+        {
+            Real ontoSquared = onto.SqrMagnitude;
+            return ontoSquared == Real.Zero ? Zero : onto * (Dot(this, onto) / ontoSquared);
+        }
+
+        // The point moved by the offset.
+        public Vector2 translate(Vector2 offset) => this + offset;
+
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.X + b.X, a.Y + b.Y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.X - b.X, a.Y - b.Y);
         public static Vector2 operator -(Vector2 a) => new Vector2(-a.X, -a.Y);
