@@ -4,7 +4,9 @@ namespace Carbon.Simulation
     using Carbon.Core;
     using Carbon.Core.Collections;
     using Carbon.Core.Entities;
-    using Carbon.Core.Processes;
+    using Carbon.Core.Events;
+    using Carbon.Core.Map;
+    using Carbon.Core.Pathfinding;
     using System;
     using System.Runtime.CompilerServices;
     using Carbon.Core.Numerics;
@@ -12,143 +14,142 @@ namespace Carbon.Simulation
     using Carbon.Core.Services;
 
     /// <summary>
-    /// Each tick, checks displaced entities against other entities and walls, then against terrain,
-    /// and fires the matching displacement triggers.
+    /// Each tick, checks displaced entities against other entities and walls, then against the
+    /// map's blocked cells, and fires the matching displacement triggers.
     /// </summary>
-    public class DisplacementCollisionProcessor : SimProcessorBase, IUse<GameAttributes>
+    public class DisplacementCollisionProcessor : SimProcessorBase, IUse<GameAttributes>, IUse<RTSGameMap>
     {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public DisplacementCollisionProcessor()
+            : base(SimProfilerCategory.Movement, nameof(DisplacementCollisionProcessor))
+        {
+            mProcessEntityCollisionsDelegate = ProcessEntityCollisions;
+            mProcessMapCollisionsDelegate = ProcessMapCollisions;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            mEventBroadcaster = entityProcess;
+            // The displacements it checks come from their pool.
+            DisplacementComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            // Both passes run through the parallel helper, so this processor requires the
-            // multithreaded process.
-            D.Assert(entityProcess.IsMultiThreaded);
+            mDisplacedEntities.Clear();
+            foreach (var entity in entityProcess.EntitySystem.Query().HasAll<DisplacementComponent>())
+            {
+                mDisplacedEntities.Add(entity);
+            }
 
-            var entityTraverser = entityProcess.CreateEntityTraverser(consistencyRecord);
-
-            entityTraverser.ForEachRelevantEntity
-            (
-                DisplacementComponent.ComponentID,
-                entityTraverser.ParallelForEachHelper(mProcessEntityCollisionsDelegate)
-            );
+            for (int i = 0; i < mDisplacedEntities.Count; ++i)
+            {
+                mProcessEntityCollisionsDelegate(mDisplacedEntities[i], entityProcess);
+            }
 
             // The terrain pass runs only after every entity collision pass has finished.
-            entityTraverser.ForEachRelevantEntity
-            (
-                DisplacementComponent.ComponentID,
-                entityTraverser.ParallelForEachHelper(mProcessMapCollisionsDelegate)
-            );
+            for (int i = 0; i < mDisplacedEntities.Count; ++i)
+            {
+                mProcessMapCollisionsDelegate(mDisplacedEntities[i], entityProcess);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessEntityCollisions(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var podType = entity.SimContext.Interface.PropFinderAttributes.PodType;
+            var displacement = entity.GetComponent<DisplacementComponent>();
 
-            var displacement = entity.GetComponent(DisplacementComponent.ComponentID) as DisplacementComponent;
-
-            if(null == displacement)
+            if(null == displacement || !entity.HasComponent<PositionComponent>())
             {
                 return;
             }
 
-            // The pooled query list is returned at the end of this method. An early return added
-            // after this line would leak it.
-            var overlappingCandidates = entityProcess.SpatialGrid.GridQueryPool.Reserve();
+            var podArea = new Circle(PositionComponent.GetPosition2(entity), MoverHelper.GetRadius(entity));
 
-            entityProcess.SpatialGrid.CullForOverlappingPoints
-            (
-                podType,
-                entity.Components.Transform2D.Position2D,
-                entity,
-                overlappingCandidates
-            );
-
-            var podExtents = entity.SimContext.Interface.PropFinderAttributes.SizeInUnitsForFinding;
-            var podArea = new Circle(entity.Components.Transform2D.Position2D, podExtents.X, podExtents.Y);
-
-            var gridIntersector = entityProcess.SpatialGrid.GridIntersectorPool.Reserve();
-
-            // The filter skips entities already listed in HitEntities. This code only reads that
-            // list and never adds to it.
-            gridIntersector.ForPod
-            (
-                podType,
-                (collidingWithEntity) => !displacement.HitEntities.Contains(Entity<Sim>.FromID(collidingWithEntity.EntityID)),
-                podArea,
-                overlappingCandidates,
-                entityProcess.Entities,
-                (collidingWithEntity) =>
+            // The filter skips the entity itself and entities already listed in HitEntities; an
+            // entity is hit once per displacement.
+            foreach (var collidingWithEntity in entityProcess.EntitySystem.Query().HasAll<PositionComponent>())
+            {
+                if (collidingWithEntity == entity || displacement.HitEntities.Contains(collidingWithEntity))
                 {
-                    // A wall fires only the CollideWithWall trigger and no hit event. Without
-                    // mWallTag bound, the result depends on HasTag given a null tag.
-                    if(EntityIsWall(collidingWithEntity, mWallTag))
-                    {
-                        DisplacementHelpers.TriggerEventResponse
-                        (
-                            displacement.EventTriggers,
-                            DisplacementTriggerEventID.CollideWithWall,
-                            entity,
-                            displacement.Creator,
-                            displacement.PrincipalTarget,
-                            displacement.Accessory,
-                            entity.Broadcaster
-                        );
-
-                        return;
-                    }
-
-                    var displacementHitEvent = DisplacementHitEvent.GetEvent(displacement.Creator, entity, Entity<Sim>.FromID(collidingWithEntity.EntityID));
-                    entity.Broadcaster.BroadcastEvent(displacementHitEvent);
+                    continue;
                 }
-            );
 
-            gridIntersector.Release();
-            entityProcess.SpatialGrid.GridQueryPool.Release(ref overlappingCandidates);
+                var otherArea = new Circle(PositionComponent.GetPosition2(collidingWithEntity), MoverHelper.GetRadius(collidingWithEntity));
+                if (Circle.Distance(podArea, otherArea) > Real.Zero)
+                {
+                    continue;
+                }
+
+                mHitScratchpad.Add(collidingWithEntity);
+            }
+
+            for (int i = 0; i < mHitScratchpad.Count; ++i)
+            {
+                var collidingWithEntity = mHitScratchpad[i];
+                displacement.HitEntities.Add(collidingWithEntity);
+
+                // A wall fires only the hit-wall trigger. Without a wall tag bound, nothing counts
+                // as a wall.
+                if(EntityIsWall(collidingWithEntity, mWallTag))
+                {
+                    DisplacementHelpers.TriggerEventResponse
+                    (
+                        displacement.EventTriggers,
+                        DisplacementTriggerEventID.OnHitWall,
+                        entity,
+                        displacement.Creator,
+                        entity,
+                        Target<Sim>.Create(collidingWithEntity),
+                        mEventBroadcaster
+                    );
+
+                    continue;
+                }
+
+                DisplacementHelpers.TriggerEventResponse
+                (
+                    displacement.EventTriggers,
+                    DisplacementTriggerEventID.OnHitEntity,
+                    entity,
+                    displacement.Creator,
+                    entity,
+                    Target<Sim>.Create(collidingWithEntity),
+                    mEventBroadcaster
+                );
+            }
+
+            mHitScratchpad.Clear();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessMapCollisions(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var displacement = entity.GetComponent(DisplacementComponent.ComponentID) as DisplacementComponent;
+            var displacement = entity.GetComponent<DisplacementComponent>();
 
-            if(null == displacement)
+            if(null == displacement || mGameMap?.Pathability == null || !entity.HasComponent<PositionComponent>())
             {
                 return;
             }
 
-            var entityZ = entity.Components.Transform3D.Position.Z;
+            var position = PositionComponent.GetPosition2(entity);
+            var pathfindingGridLayer = PathfindingSimHelper.GetPathfindingGridLayer(entity, mGameMap);
 
-            var terrainGrid = entityProcess.MapInfo.TerrainGridPool.Reserve();
-            // Elevation above the height field is the fallback. When terrain can be queried, the
-            // precise height replaces it.
-            var elevation = entityZ - terrainGrid.HeightFieldElevation(entity.Components.Transform2D.Position2D);
-            var normal = Vector3.Zero;
-
-            if(terrainGrid.TryQueryTerrain(entity.Components.Transform3D.Position))
-            {
-                elevation = entityZ - terrainGrid.QueryHeightAndNormal(entity.Components.Transform3D.Position, out normal);
-            }
-
-            entityProcess.MapInfo.TerrainGridPool.Release(ref terrainGrid);
-
-            // The tolerance is 1/1024, about 0.00098 units. An entity up to that high above the
-            // ground counts as touching it.
-            var ElevationGlueTolerance = (Real)(1.0 / 1024.0);
-
-            // Only height above the ground beyond the tolerance fires
-            // CollideWithProhibitiveTerrain. An entity below the surface never does.
-            if(elevation > ElevationGlueTolerance)
+            // A cell the entity's kind cannot enter (or a place off the map) is prohibitive
+            // terrain: the push hits it as a wall.
+            if(pathfindingGridLayer.IsBlocked(mGameMap.GridRect.GetCellID(position)))
             {
                 DisplacementHelpers.TriggerEventResponse
                 (
                     displacement.EventTriggers,
-                    DisplacementTriggerEventID.CollideWithProhibitiveTerrain,
+                    DisplacementTriggerEventID.OnHitWall,
                     entity,
                     displacement.Creator,
-                    displacement.PrincipalTarget,
-                    displacement.Accessory,
-                    entity.Broadcaster
+                    entity,
+                    Target<Sim>.Create(entity),
+                    mEventBroadcaster
                 );
             }
         }
@@ -156,23 +157,39 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool EntityIsWall(Entity<Sim> collidingWith, Tag wallTag)
         {
-            return collidingWith.SimContext.HasTag(wallTag);
+            return wallTag != null && collidingWith.TryGetComponent(out TagsComponent<Sim> tags) && tags.Contains(wallTag);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<GameAttributes>.Bind(GameAttributes service)
         {
-            // The result of TryGetTag is ignored, so mWallTag stays null when no "Wall" tag
-            // exists.
-            service.TryGetTag(new Name("Wall"), out mWallTag);
+            // mWallTag stays null when the game names no wall tag.
+            mWallTag = service.WallTag?.Resolved;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<GameAttributes>.Unbind(GameAttributes service) { }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RTSGameMap>.Bind(RTSGameMap service)
+        {
+            mGameMap = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RTSGameMap>.Unbind(RTSGameMap service)
+        {
+            mGameMap = null;
+        }
+
         private Tag mWallTag = null;
 
-        private ActionProviderBase mDisplacementStatusActionProvider;
+        private RTSGameMap mGameMap;
+
+        private IEventBroadcaster mEventBroadcaster;
+
+        private readonly Collection<Entity<Sim>> mDisplacedEntities = new Collection<Entity<Sim>>();
+        private readonly Collection<Entity<Sim>> mHitScratchpad = new Collection<Entity<Sim>>();
 
         private readonly Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>> mProcessEntityCollisionsDelegate;
         private readonly Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>> mProcessMapCollisionsDelegate;

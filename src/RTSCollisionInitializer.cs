@@ -9,27 +9,20 @@ namespace Carbon.Simulation
     {
         public static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
         {
-            // Static entities get a zero collision offset and a StaticComponent, after the
-            // collision component is added.
-            CSVEntity csvEntity = CSVDatabase.Instance.FindRow<CSVEntity>(entityBlueprint.EntityUID, false);
-
-            RTSCollisionAttributes rTSCollisionAttributes = RTSCollisionAttributesFactory.Create(csvEntity.rtsCollisionShapeID,
-                                                                                                 csvEntity.isStatic ?
-                                                                                                 Vector2.ZERO : 
-                                                                                                 csvEntity.rtsCollisionOffset);
+            // The blueprint's collision element says how the entity collides with the map and
+            // with others.
+            RTSCollisionAttributes rTSCollisionAttributes = (RTSCollisionAttributes)attributes;
 
             AddRTSCollisionComponent(entity, rTSCollisionAttributes);
-
-            if (csvEntity.isStatic)
-            {
-                entity.Set<StaticComponent>();
-            }
         }
 
         public static void AddRTSCollisionComponent(Entity<Sim> entity, RTSCollisionAttributes collisionAttributes)
         {
-            // The attributes are added to the collision component and also stored on the entity.
-            entity.GetOrAdd<RTSCollisionComponent>().AddCollisionAttributes(collisionAttributes, false);
+            // The attributes go to the map collision contacts and are also stored on the entity.
+            if (!entity.HasComponent<RTSMapObstacleContacts>())
+            {
+                entity.AddComponent(RTSMapObstacleContacts.Reserve(collisionAttributes, collisionAttributes.RemainsInsideMapBounds));
+            }
             entity.Set(collisionAttributes);
         }
     }

@@ -5,18 +5,30 @@ using Carbon.Core.Events;
 using Carbon.Core.Grid;
 using Carbon.Core.Map;
 using Carbon.Core.Numerics.Q64;
-using Carbon.Core.Pipeline;
+using Carbon.Core.Services;
 using Carbon.Core.Utility.Profiler;
 using System;
 
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Keeps moving entities at the right height over the terrain each tick; entities of every
-    /// height type are first reset on request, then only moving ones are stepped.
+    /// Keeps moving entities at the right height over the terrain each tick; an entity is set on
+    /// request and when it is completed, and then only moving ones are stepped. A mover on the
+    /// ground stands on it, one with a height tier offset climbs or sinks to that tier at its
+    /// vertical speed, and a mover in three dimensions keeps its own height.
     /// </summary>
-    public sealed class RTSHeightProcessor : SimProcessorBase
+    public sealed class RTSHeightProcessor : SimProcessorBase, IUse<RTSGameMap>
     {
+        /// <summary>
+        /// How an entity's height follows the terrain.
+        /// </summary>
+        private enum HeightType
+        {
+            _2DMoverGroundHeight,
+            _2DMoverOffsetHeight,
+            _3DMoverGroundClearanceHeight
+        }
+
         // MinHeight is used always as an offset, not direct value (over 0)
         private static readonly Name sMinHeightLabel = new Name(nameof(sMinHeightLabel));
         private static readonly Name sNextHeightLabel = new Name(nameof(sNextHeightLabel));
@@ -25,111 +37,91 @@ namespace Carbon.Simulation
         private GridRect mGridRect;
 
         private HeightGridLayer mHeightGridLayer;
-        private readonly Real mDeltaTime;
+        private Real mDeltaTime;
 
         private IEventBroadcaster mEventBroadcaster;
 
-        private readonly Action<Entity<Sim>, IConsistencyRecord> mSet2DMoverGroundHeightDelegate;
-        private readonly Action<Entity<Sim>, IConsistencyRecord> mSet2DMoverOffsetHeightDelegate;
-        private readonly Action<Entity<Sim>, IConsistencyRecord> mSet3DMoverGroundClearanceHeightDelegate;
+        private readonly Collection<Entity<Sim>> mMatchingEntities = new Collection<Entity<Sim>>();
+
+        public RTSHeightProcessor()
+            : base(SimProfilerCategory.Movement, nameof(RTSHeightProcessor))
+        {
+        }
 
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            mEventBroadcaster = entityProcess.SimRoot.Broadcaster;
+            mEventBroadcaster = entityProcess;
             // Subscribed here and removed in OnShutdown; both subscriptions must stay paired so a
             // restarted process does not receive events twice.
-            mEventBroadcaster.Subscribe<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
-            mEventBroadcaster.Subscribe<SetHeightRequestEvent>(SetHeightRequestEventHandler);
+            entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            entityProcess.AddHandler<SetHeightRequestEvent>(SetHeightRequestEventHandler);
 
-            HeightMap rtsHeightMap = entityProcess.SimRoot.GameMapHub.ActiveGameMapScope.HeightMap;
-            mGridRect = rtsHeightMap.GridRect;
-            // The grid bounds and height layer are taken once from the map that is active at
-            // start, so later map changes are not seen by this processor.
-            mHeightGridLayer = new HeightGridLayer(rtsHeightMap);
+            mDeltaTime = Real.One / ((Sim.Simulation)entityProcess).TicksPerSecond;
+            HeightComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
         }
 
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            mEventBroadcaster.Unsubscribe<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
-            mEventBroadcaster.Unsubscribe<SetHeightRequestEvent>(SetHeightRequestEventHandler);
+            entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            entityProcess.RemoveHandler<SetHeightRequestEvent>(SetHeightRequestEventHandler);
         }
 
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            Real minHeight = mHeightGridLayer.GetMinimumHeight();
-            Entity<Sim>[] matchingEntities = Architype.TransformComponent.MatchingEntitiesAsSpan;
-
-            for (int i = 0, iMax = matchingEntities.Length; i < iMax; i++)
+            mMatchingEntities.Clear();
+            foreach (var mover in entityProcess.EntitySystem.Query().HasAll<MovementStateComponent>())
             {
-                Entity<Sim> entity = matchingEntities[i];
+                mMatchingEntities.Add(mover);
+            }
 
-                HeightComponent hc = entity.Require<HeightComponent>();
-                TransformComponent tc = entity.Require<TransformComponent>();
+            for (int i = 0, iMax = mMatchingEntities.Count; i < iMax; i++)
+            {
+                Entity<Sim> entity = mMatchingEntities[i];
 
-                // A pending reset is handled instead of the per-type step for this tick; the flag
-                // is cleared first so the request is only raised once.
-                if (hc.ShouldResetHeight.Value)
+                PositionComponent tc = entity.GetComponent<PositionComponent>();
+                if (tc == null)
                 {
-                    hc.ShouldResetHeight.Value = false;
-
-                    entity.Update(new SetHeightRequestEvent() 
-                    { 
-                        AppliesToSelfOnly = hc.ResetHeightSelfOnly.Value 
-                    });
-
                     continue;
                 }
 
                 // Entities that are not moving keep their height, which saves the per-type work
                 // below.
-                if (!hc.Moving)
+                if (!IsMoving(entity))
                 {
                     continue;
                 }
 
-                ProfileStep(SimProfilerCategory.RTSHeightProcess, "RTSHeightProcess", () =>
+                switch (GetHeightType(entity))
                 {
-                    switch (hc.Type.Value)
-                    {
-                        case HeightType._2DMoverGroundHeight:
-                            Set2DMoverGroundHeight(entity, consistencyRecord);
-                            break;
-                        case HeightType._2DMoverOffsetHeight:
-                            Set2DMoverOffsetHeight(entity, consistencyRecord);
-                            break;
-                        case HeightType._3DMoverGroundClearanceHeight:
-                            Set3DMoverGroundClearanceHeight(entity, consistencyRecord);
-                            break;
-                        default:
-                            // Any new HeightType value must get a case here, or processing throws
-                            // for every entity of that type.
-                            throw new InvalidOperationException($"invalid type {hc.Type.Value}");
-                    }
-                },
-                entity);
+                    case HeightType._2DMoverGroundHeight:
+                        Set2DMoverGroundHeight(entity, consistencyRecord);
+                        break;
+                    case HeightType._2DMoverOffsetHeight:
+                        Set2DMoverOffsetHeight(entity, consistencyRecord);
+                        break;
+                    case HeightType._3DMoverGroundClearanceHeight:
+                        Set3DMoverGroundClearanceHeight(entity, consistencyRecord);
+                        break;
+                    default:
+                        // Any new HeightType value must get a case here, or processing throws
+                        // for every entity of that type.
+                        throw new InvalidOperationException($"invalid type {GetHeightType(entity)}");
+                }
 
-                // Writes the transform back after the per-type step so the change is kept for this
-                // tick.
-                entity.Set(tc);
+                // Each moving entity's height is recorded after its step.
+                consistencyRecord.AddElement(sNextHeightLabel, tc.Position3.Y.GetChecksum());
             }
-
-            // Each delegate records its own height type over all matching entities, after every
-            // entity has been stepped.
-            ChecksumToEntities(matchingEntities, mSet2DMoverGroundHeightDelegate, consistencyRecord);
-            ChecksumToEntities(matchingEntities, mSet2DMoverOffsetHeightDelegate, consistencyRecord);
-            ChecksumToEntities(matchingEntities, mSet3DMoverGroundClearanceHeightDelegate, consistencyRecord);
         }
 
         private void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
         {
-            // Only the entry into the Complete stage counts, so an entity is set once when it is
-            // fully created and not again on exit.
-            if (ev.TransitionType == EntityLifetimeStageEvent<Sim>.Transition.Enter &&
-                ev.LifetimeStage == LifetimeStage.Complete)
+            // Only the entry into the Completed stage counts, so an entity is set once when it is
+            // fully created.
+            if (ev.NewStage == EntityLifetimeStage.Completed)
             {
-                Entity<Sim> entity = ev.TargetEntity;
+                Entity<Sim> entity = ev.UpdatedEntity;
 
-                if (entity.TypeInfo != Architype.TransformComponent)
+                if (!entity.HasComponent<PositionComponent>() || !entity.HasComponent<MovementStateComponent>())
                 {
                     return;
                 }
@@ -142,163 +134,87 @@ namespace Carbon.Simulation
 
         private void SetHeightRequestEventHandler(SetHeightRequestEvent ev)
         {
-            SetHeight(ev.TargetEntity);
+            if (ev.Entity.HasComponent<PositionComponent>())
+            {
+                SetHeight(ev.Entity);
+            }
         }
 
+        /// <summary>
+        /// The entity stands at its height over the terrain for its type: on the ground, at its
+        /// tier offset, or (in three dimensions) where it is.
+        /// </summary>
         private void SetHeight(Entity<Sim> entity)
         {
-            HeightComponent heightComponent = entity.GetOrAdd<HeightComponent>();
-            TransformComponent transformComponent = entity.Require<TransformComponent>();
+            HeightComponent heightComponent = entity.GetComponent<HeightComponent>();
+            PositionComponent transformComponent = entity.GetComponent<PositionComponent>();
 
-            // Positions outside the height grid get a zero Y orientation and no height-changed
-            // event.
-            if (!mGridRect.Contains(transformComponent.Position))
+            // Positions outside the height grid keep their height and post no change.
+            if (mGridRect != null && !mGridRect.Contains(transformComponent.Position2))
             {
-                transformComponent.Orientation.Y = 0;
                 return;
             }
 
-            entity.Set(transformComponent);
+            HeightType type = GetHeightType(entity);
+            if (type == HeightType._3DMoverGroundClearanceHeight)
+            {
+                return;
+            }
 
-            mEventBroadcaster.Broadcast(new HeightChangedEvent<Sim>(entity));
+            Real height = type == HeightType._2DMoverOffsetHeight
+                ? GetDesiredHeightForOffsetHeightEntity(entity, transformComponent.Position2, heightComponent)
+                : GetGroundHeight(transformComponent.Position2);
+
+            if (height == transformComponent.Position3.Y)
+            {
+                return;
+            }
+
+            transformComponent.Position3 = new Vector3(transformComponent.Position3.X, height, transformComponent.Position3.Z);
+
+            mEventBroadcaster.BroadcastEvent(PositionChangedEvent.GetEvent(entity, transformComponent.Position3));
         }
 
         private void Set2DMoverGroundHeight(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
-            // Tick zero is skipped so nothing is set from the spawn position before the first real
-            // movement.
-            bool isMoving = entity.Has<TargetPoints>() && 
-                            consistencyRecord.TickNumber != 0;
-
-            if (!isMoving)
-            {
-                return;
-            }
-
             SetHeight(entity);
         }
 
         /// <summary>
-        /// Moves an offset-height entity towards its desired height at VerticalSpeed per tick, and
-        /// stops it once it reaches or passes that height.
+        /// Moves an offset-height entity towards its desired height at its vertical speed per
+        /// tick, and stops it once it reaches or passes that height.
         /// </summary>
         private void Set2DMoverOffsetHeight(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
-            HeightComponent heightComponent = entity.Require<HeightComponent>();
-            Real verticalSpeed = heightComponent.VerticalSpeed.Value;
-            Real previousHeight = heightComponent.MinHeight.Value;
+            HeightComponent heightComponent = entity.GetComponent<HeightComponent>();
+            PositionComponent transformComponent = entity.GetComponent<PositionComponent>();
+            Real verticalSpeed = heightComponent.Speed;
+            Real previousHeight = transformComponent.Position3.Y;
 
-            Vector2 currentPos = entity.TryGetNow(out PathfindingMoverComponent pm) ? 
-                                 pm.Position : 
-                                 Vector2.zero;
+            Vector2 currentPos = transformComponent.Position2;
 
             Real desiredHeight = GetDesiredHeightForOffsetHeightEntity(entity, currentPos, heightComponent);
 
-            // A speed of zero counts as going up, so a stopped entity only keeps stepping while
-            // the target is above it.
-            bool isGoingUp = verticalSpeed >= 0;
             Real difference = desiredHeight - previousHeight;
-            // Height differences are compared bit for bit; any nonzero fixed-point difference
-            // counts as outside the threshold.
-            bool outsideThreshold = !Real.BitwiseEquals(difference, Real.Zero);
+            consistencyRecord.AddElement(sMinHeightLabel, previousHeight.GetChecksum());
+            consistencyRecord.AddElement(sVerticalSpeedLabel, verticalSpeed.GetChecksum());
 
-            // check if moving away from axis which means we need to stop moving
-            // also, if we've reached the end, so we don't send too many events
-            if (!heightComponent.Moving ||
-                (isGoingUp && difference <= Real.Zero) ||
-                (!isGoingUp && difference >= Real.Zero) ||
-                !outsideThreshold)
-            {
-                // This check runs only while unscaled time is advancing, so a paused game never
-                // throws here.
-                if (Real.UnscaledDeltaTime > Real.Zero)
-                {
-                    RealEqualityComparer comparer = Real.CreateRealEqualityComparer(Fixed32.FromInt(1000));
-
-                    // The comparer is built with tolerance 1000 from Fixed32, which the message
-                    // calls about 0.001.
-                    if (outsideThreshold && comparer.Equals(heightComponent.MinHeight.Evaluate(), desiredHeight))
-                    {
-                        throw new Exception($"{entity.Construct?.Name} is within the ~0.001 fixed difference threshold " +
-                                            $"but received through input instead of being calculated in post ticks\n" +
-                                            $"Previous Height: {previousHeight}\n" +
-                                            $"Desired Height: {desiredHeight}\n" +
-                                            $"Check that height change events are not an input into the simulation");
-                    }
-                }
-
-                if (outsideThreshold)
-                {
-                    heightComponent.MinHeight.Value = desiredHeight;
-                }
-
-                // The stop event is sent only when speed was nonzero, so a resting entity does not
-                // send it again every tick.
-                if (verticalSpeed != Real.Zero)
-                {
-                    heightComponent.VerticalSpeed.Value = Real.Zero;
-
-                    entity.Update(new OffsetHeightMovedEvent()
-                    {
-                        IsMoving = false,
-                        AddedHeight = Real.Zero
-                    });
-                }
-
-                entity.Set(heightComponent);
-
-                SetHeight(entity);
-
-                return;
-            }
-            
-            // Example: previous 2, speed 1, DeltaTime 0.5 gives a step to 2.5; a desired height of
-            // 3 is not below 2.5, so hasNewHeight is false.
-            bool hasNewHeight = desiredHeight < previousHeight + verticalSpeed * Real.DeltaTime;
-
-            if (hasNewHeight && isGoingUp || !hasNewHeight && !isGoingUp)
-            {
-                if (Real.UnscaledDeltaTime > Real.Zero)
-                {
-                    // this means that the offset height object would not have moved closer or further from 
-                    // its ideal height which can cause the unit to vibrate when testing collidables
-                    throw new Exception($"{entity.Construct?.Name} is being rewarded by the while loop constantly, " +
-                                        $"thus Height Process is returning an inappropriate value\n" +
-                                        $"Previous Height: {previousHeight}\n" +
-                                        $"Desired Height: {desiredHeight}\n" +
-                                        $"Upward Motion? {isGoingUp}");
-                }
-
-
-                return;
-            }
-
-            if (!outsideThreshold)
+            // Already there: nothing to step.
+            if (difference == Real.Zero)
             {
                 return;
             }
 
-            // The new height is the unclamped step, so AddedHeight is always verticalSpeed times
-            // DeltaTime.
-            Real newHeight = previousHeight + verticalSpeed * Real.DeltaTime;
-            Real addedHeight = newHeight - previousHeight;
+            // Example: previous 2, speed 1, DeltaTime 0.5 gives a step of 0.5; a desired height of
+            // 2.2 is reached within it.
+            Real step = verticalSpeed * mDeltaTime;
+            Real newHeight = Real.Abs(difference) <= step
+                ? desiredHeight
+                : previousHeight + (difference > Real.Zero ? step : -step);
 
-            heightComponent.MinHeight.Value = newHeight;
+            transformComponent.Position3 = new Vector3(transformComponent.Position3.X, newHeight, transformComponent.Position3.Z);
 
-            entity.Set(heightComponent);
-            entity.Update(new OffsetHeightMovedEvent()
-            {
-                IsMoving = true,
-                AddedHeight = addedHeight
-            });
-
-            // SetHeight runs only when the desired height lies below the stepped height.
-            if (!hasNewHeight)
-            {
-                return;
-            }
-
-            SetHeight(entity);
+            mEventBroadcaster.BroadcastEvent(PositionChangedEvent.GetEvent(entity, transformComponent.Position3));
         }
 
         private void Set3DMoverGroundClearanceHeight(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
@@ -310,25 +226,66 @@ namespace Carbon.Simulation
         {
             Real ret;
 
-            // A grounded entity with a falling state always wants height zero, ahead of the
-            // terrain lookup.
-            if (entity.TryGetNow(out GroundedComponent gc) && 
-                gc.IsFalling.HasValue)
+            // Without a height grid the terrain is flat at height zero, and an offset has no tier
+            // to go to.
+            if (mHeightGridLayer == null)
             {
                 ret = Real.Zero;
-
-                if (gc.IsFalling.Value)
-                {
-                    entity.Set(gc);
-                }
-
                 return ret;
             }
 
-            // Otherwise the target is the highest terrain overlapping the current position,
-            // sampled with size one.
-            ret = mHeightGridLayer.GetMaximumOverlappingHeight(currentPosition, Real.One);
+            // Otherwise the target is the height of the tier the offset lifts the terrain's tier
+            // at the current position to.
+            ushort tier = mHeightGridLayer.GetHeightTier(mGridRect, currentPosition);
+            ret = mHeightGridLayer.GetHeightAtTier((ushort)(tier + heightComponent.HeightTierOffset));
             return ret;
+        }
+
+        /// <summary>
+        /// The terrain's height at the position; flat at zero without a height grid.
+        /// </summary>
+        private Real GetGroundHeight(Vector2 position)
+        {
+            return mHeightGridLayer != null ? mHeightGridLayer.GetHeight(mGridRect, position) : Real.Zero;
+        }
+
+        /// <summary>
+        /// A mover in three dimensions keeps its own height; one with a height tier offset goes to
+        /// that tier; any other stands on the ground.
+        /// </summary>
+        private static HeightType GetHeightType(Entity<Sim> entity)
+        {
+            if (entity.HasComponent<Mover3DComponent>())
+            {
+                return HeightType._3DMoverGroundClearanceHeight;
+            }
+
+            HeightComponent heightComponent = entity.GetComponent<HeightComponent>();
+            return heightComponent != null && heightComponent.Attributes != null && heightComponent.HeightTierOffset != 0
+                ? HeightType._2DMoverOffsetHeight
+                : HeightType._2DMoverGroundHeight;
+        }
+
+        /// <summary>
+        /// Moving this tick: the movement delta just applied was not idle.
+        /// </summary>
+        private static bool IsMoving(Entity<Sim> entity)
+        {
+            MovementDelta movementDelta = entity.GetComponent<MovementDelta>();
+            return movementDelta != null && !movementDelta.WasIdle;
+        }
+
+        void IUse<RTSGameMap>.Bind(RTSGameMap service)
+        {
+            // The grid bounds and height layer are taken from the map, so later map changes are
+            // not seen by this processor.
+            mGridRect = service.GridRect;
+            mHeightGridLayer = service.GetLayer<HeightGridLayer>();
+        }
+
+        void IUse<RTSGameMap>.Unbind(RTSGameMap service)
+        {
+            mHeightGridLayer = null;
         }
     }
 }

@@ -23,9 +23,26 @@ namespace Carbon.Simulation
     private bool mRemainsInsideMapBoundsFallback;
 
     public readonly Collection<RTSMapContactData> MapConstraintContacts;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public RTSMapObstacleContacts()
+    {
+      MapConstraintContacts = new Collection<RTSMapContactData>(kExpectedMapContacts);
+      XMapBoundContactThisTick = RTSMapContactData.None;
+      YMapBoundContactThisTick = RTSMapContactData.None;
+    }
     #endregion
 
     #region Properties
+    /// <summary>
+    /// The collision attributes the contacts are kept for.
+    /// </summary>
+    public RTSCollisionAttributes Attributes
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get { return mAttributes; }
+    }
+
     public bool RemainsInsideMapBounds
     {
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -71,7 +88,7 @@ namespace Carbon.Simulation
       XMapBoundContactThisTick.Clear();
       YMapBoundContactThisTick.Clear();
 
-      mAttributes = RTSCollisionAttributes.Empty;
+      mAttributes = null;
       mRemainsInsideMapBoundsFallback = false;
     }
     #endregion

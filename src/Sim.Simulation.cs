@@ -41,8 +41,10 @@ namespace Carbon.Simulation
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
             /// cutscenes, the entities' orders, modes and goals, their movement (move orders, then
-            /// movement states along paths, then the moves applied), activation groups, stores, the
-            /// power grid and trickles, attachments, displacement, collisions and spreading,
+            /// movement states along paths and avoidance, then the moves applied), activation
+            /// groups, stores, the power grid and trickles, attachments, displacement and its hits,
+            /// the map's hold on movers (blocked cells and bounds, stuck movers, heights),
+            /// collisions and spreading,
             /// awareness, targeting, hits, repulsion and capture points, reporting, then the
             /// despawns batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
@@ -60,6 +62,7 @@ namespace Carbon.Simulation
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
                     { typeof(MoverAttributes), new List<EntityInitializer<Sim>> { MoverInitializer.CreateInitializer(this) } },
+                    { typeof(RTSCollisionAttributes), new List<EntityInitializer<Sim>> { RTSCollisionInitializer.Initializer } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
@@ -91,6 +94,10 @@ namespace Carbon.Simulation
                 mProcessors.Add(new TrickleProcessor());
                 mProcessors.Add(new AttachmentProcessor());
                 mProcessors.Add(new DisplacementMovementProcessor());
+                mProcessors.Add(new DisplacementCollisionProcessor());
+                mProcessors.Add(new RTSMapCollisionProcessor());
+                mProcessors.Add(new RTSBehaviorProcessor());
+                mProcessors.Add(new RTSHeightProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new SpreadingProcessor());
                 mProcessors.Add(new AwarenessProcessor());

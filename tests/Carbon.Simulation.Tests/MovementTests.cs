@@ -237,5 +237,36 @@ namespace Carbon.Simulation.Tests
                 SessionSteps.EndSession(host);
             }
         }
+
+        // The map holds colliders: the scout (which has map collision) pushed through the blocked
+        // area or off the map ends each frame outside them.
+        [Fact]
+        public void APushIntoTheBlockedAreaOrOffTheMapEndsEachFrameOutsideIt()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                Entity<Sim> scout = Scout(host);
+                foreach (Vector2 push in new[] { new Vector2(4, 0), new Vector2(-16, 0) })
+                {
+                    SessionSteps.Run(host, sim => sim.Post(DisplaceEntityEvent.GetEvent(scout, (Real)10, push, null)), untilNextFrame: true);
+                    Vector2 position = Vector2.Zero;
+                    for (int frame = 0; frame < 4; ++frame)
+                    {
+                        SessionSteps.Run(host, sim => position = PositionComponent.GetPosition2(scout), untilNextFrame: true);
+                        Assert.False(IsBlocked(position), $"{position} is in the blocked area");
+                        Assert.True(position.X >= 0, $"{position} is off the map");
+                    }
+                }
+
+                // Pushed east, the scout stopped at the wall's west side; pushed west, at the map's edge.
+                Vector2 end = PositionAfterFrames(host, scout, 2);
+                Assert.True(end.X >= 0 && end.X < (Real)0.01, $"ended at {end}");
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
     }
 }

@@ -15,6 +15,38 @@ namespace Carbon.Core.Collections
             mComparer = comparer ?? Comparer<T>.Default;
         }
 
+        public int Count => mItems.Count;
+
+        public void Clear() => mItems.Clear();
+
+        // The least item (by the comparer), taken out of the heap.
+        public T Pop()
+        {
+            T top = mItems[0];
+            int last = mItems.Count - 1;
+            mItems[0] = mItems[last];
+            mItems.RemoveAt(last);
+            int index = 0;
+            while (true)
+            {
+                int least = index;
+                for (int child = index * kArity + 1; child <= index * kArity + kArity && child < mItems.Count; ++child)
+                {
+                    if (mComparer.Compare(mItems[child], mItems[least]) < 0)
+                    {
+                        least = child;
+                    }
+                }
+                if (least == index)
+                {
+                    break;
+                }
+                (mItems[least], mItems[index]) = (mItems[index], mItems[least]);
+                index = least;
+            }
+            return top;
+        }
+
         public void Add(T item)
         {
             mItems.Add(item);
