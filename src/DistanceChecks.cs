@@ -62,7 +62,7 @@ namespace Carbon.Simulation
             {
                 // Squared values are compared so no square root is needed; range 3 becomes 9, and
                 // a point at distance (2, 2) has 8 and is in range.
-                Real sqrDistance = (toPosition - fromEntity.Position).SqrMagnitude;
+                Real sqrDistance = (toPosition - PositionComponent.GetPosition2(fromEntity)).SqrMagnitude;
                 // Squaring drops the sign, so a negative range behaves like its positive value.
                 Real rangeSq = range * range;
 
@@ -125,7 +125,7 @@ namespace Carbon.Simulation
             {
                 // The caller passes an already squared range here, so the value must not be
                 // squared again; range 5 has to arrive as 25.
-                Real sqrDistance = SqrDistance2D(fromEntity.Position, toEntity);
+                Real sqrDistance = SqrDistance2D(PositionComponent.GetPosition2(fromEntity), toEntity);
 
                 return sqrDistance <= rangeSq;
             }
@@ -184,7 +184,7 @@ namespace Carbon.Simulation
             {
                 // Both bounds are inclusive; min 2 and max 4 accept squared distances from 4 to
                 // 16. If min exceeds max, nothing passes.
-                Real sqrDistance = SqrDistance2D(fromEntity.Position, toTarget);
+                Real sqrDistance = SqrDistance2D(PositionComponent.GetPosition2(fromEntity), toTarget);
                 Real minRangeSq = minRange * minRange;
                 Real maxRangeSq = maxRange * maxRange;
 
@@ -246,7 +246,7 @@ namespace Carbon.Simulation
                 Entity<Sim> toEntity)
             {
                 // Returns the squared distance, so callers compare it with squared ranges.
-                return (toEntity.Position - fromPosition).SqrMagnitude;
+                return (PositionComponent.GetPosition2(toEntity) - fromPosition).SqrMagnitude;
             }
 
             /// <summary>
@@ -259,7 +259,7 @@ namespace Carbon.Simulation
                 Vector2 fromPosition,
                 Target<Sim> toTarget)
             {
-                return (toTarget.Position - fromPosition).SqrMagnitude;
+                return (toTarget.GetValidatedTargetPosition2() - fromPosition).SqrMagnitude;
             }
         }
 
@@ -281,11 +281,11 @@ namespace Carbon.Simulation
                 Target<Sim> toTarget,
                 Real range)
             {
-                // Each entity is treated as a circle whose radius is Size.X; the Y part of the
-                // size is ignored.
+                // Each entity is treated as a circle whose radius is its shape's; a position
+                // target has none.
                 Real distance = Distance2D(
-                    new Circle(origin: fromEntity.Position, radius: fromEntity.Size.X),
-                    new Circle(origin: toTarget.Position, radius: toTarget.Size.X));
+                    new Circle(origin: PositionComponent.GetPosition2(fromEntity), radius: MoverHelper.GetRadius(fromEntity)),
+                    new Circle(origin: toTarget.GetValidatedTargetPosition2(), radius: (toTarget.UseTargetEntity ? MoverHelper.GetRadius(toTarget.TargetEntity) : Real.Zero)));
 
                 // Edge distance goes negative when the circles overlap, so an overlapping pair
                 // passes even with range 0.
@@ -306,8 +306,8 @@ namespace Carbon.Simulation
                 Real range)
             {
                 Real distance = Distance2D(
-                    new Circle(origin: fromEntity.Position, radius: fromEntity.Size.X),
-                    new Circle(origin: toEntity.Position, radius: toEntity.Size.X));
+                    new Circle(origin: PositionComponent.GetPosition2(fromEntity), radius: MoverHelper.GetRadius(fromEntity)),
+                    new Circle(origin: PositionComponent.GetPosition2(toEntity), radius: MoverHelper.GetRadius(toEntity)));
 
                 return distance <= range;
             }
@@ -326,7 +326,7 @@ namespace Carbon.Simulation
                 Real range)
             {
                 Real distance = Distance2D(
-                    new Circle(origin: fromEntity.Position, radius: fromEntity.Size.X),
+                    new Circle(origin: PositionComponent.GetPosition2(fromEntity), radius: MoverHelper.GetRadius(fromEntity)),
                     toCircle);
 
                 return distance <= range;
@@ -348,7 +348,7 @@ namespace Carbon.Simulation
                 // The position becomes a zero-radius circle, so only the entity's radius is
                 // subtracted.
                 Real distance = Distance2D(
-                    new Circle(origin: fromEntity.Position, radius: fromEntity.Size.X),
+                    new Circle(origin: PositionComponent.GetPosition2(fromEntity), radius: MoverHelper.GetRadius(fromEntity)),
                     new Circle(origin: toPosition, radius: 0));
 
                 return distance <= range;
@@ -369,7 +369,7 @@ namespace Carbon.Simulation
             {
                 Real distance = Distance2D(
                     fromCircle,
-                    new Circle(origin: toTarget.Position, radius: toTarget.Size.X));
+                    new Circle(origin: toTarget.GetValidatedTargetPosition2(), radius: (toTarget.UseTargetEntity ? MoverHelper.GetRadius(toTarget.TargetEntity) : Real.Zero)));
 
                 return distance <= range;
             }
@@ -389,7 +389,7 @@ namespace Carbon.Simulation
             {
                 Real distance = Distance2D(
                     fromCircle,
-                    new Circle(origin: toEntity.Position, radius: toEntity.Size.X));
+                    new Circle(origin: PositionComponent.GetPosition2(toEntity), radius: MoverHelper.GetRadius(toEntity)));
 
                 return distance <= range;
             }
@@ -441,9 +441,9 @@ namespace Carbon.Simulation
                 Circle fromCircle,
                 Target<Sim> toTarget)
             {
-                // The target's Size.X serves as its radius, the same rule the entity overloads
-                // use.
-                return Distance2D(fromCircle, new Circle(origin: toTarget.Position, radius: toTarget.Size.X));
+                // The target entity's shape radius serves as its radius, the same rule the entity
+                // overloads use.
+                return Distance2D(fromCircle, new Circle(origin: toTarget.GetValidatedTargetPosition2(), radius: (toTarget.UseTargetEntity ? MoverHelper.GetRadius(toTarget.TargetEntity) : Real.Zero)));
             }
 
             /// <summary>

@@ -59,8 +59,8 @@ namespace Carbon.Simulation
             var pathComponent = moverEntity.GetComponent<PathComponent>();
             if (pathComponent != null)
             {
-                moverEntity.DetachComponent<PathComponent>();
-                pathComponent.Release();
+                pathComponent.ReversedPath.Clear();
+                pathComponent.ForcePathToWaypointValidation = false;
             }
         }
 

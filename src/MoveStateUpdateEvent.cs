@@ -1,36 +1,26 @@
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
-using Carbon.Core.Pipeline.Execution.Scheduling;
-using Carbon.Core.Pipeline.Systems.Tick;
 using System.Runtime.CompilerServices;
 
 namespace Carbon.Simulation
 {
     /// <summary>
     /// Pooled event that batches entities with their movement states; index i of both collections
-    /// describes the same entity.
+    /// describes the same entity. Posted once per tick for the movers whose moves were applied, so
+    /// its handlers see the states after the moves.
     /// </summary>
     public class MoveStateUpdateEvent : ExternalEvent<MoveStateUpdateEvent>
     {
         public Collection<Entity<Sim>> Entities => mEntities;
-        public Collection<MovementState> MovementStates => mMovementStates;
+        public Collection<MovementStateComponent> MovementStates => mMovementStates;
 
         /// <summary>
         /// The collections are readonly and reused across pool cycles; they are cleared on release
         /// rather than replaced.
         /// </summary>
-        private readonly Collection<Entity<Sim>> mEntities;
-        private readonly Collection<MovementState> mMovementStates;
-
-        /// <summary>
-        /// Runs once per type and registers that handlers of this event run after the
-        /// SteeringSystem, so they see movement states that steering has already updated.
-        /// </summary>
-        static MoveStateUpdateEvent()
-        {
-            new Scheduling<SimContext> ( Scheduling<SimContext>.Get( typeof( MoveStateUpdateEvent ) ) ).HandleAfter<SteeringSystem>();
-        }
+        private readonly Collection<Entity<Sim>> mEntities = new Collection<Entity<Sim>>();
+        private readonly Collection<MovementStateComponent> mMovementStates = new Collection<MovementStateComponent>();
 
         protected override void OnEventReleased()
         {
@@ -48,7 +38,7 @@ namespace Carbon.Simulation
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
-        public static MoveStateUpdateEvent GetEvent( Entity<Sim> entity, MovementState movementState )
+        public static MoveStateUpdateEvent GetEvent( Entity<Sim> entity, MovementStateComponent movementState )
         {
             var evnt                        = Reserve();
 
@@ -60,7 +50,7 @@ namespace Carbon.Simulation
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
-        public static MoveStateUpdateEvent GetEvent( Collection<Entity<Sim>> entities, Collection<MovementState> movementStates )
+        public static MoveStateUpdateEvent GetEvent( Collection<Entity<Sim>> entities, Collection<MovementStateComponent> movementStates )
         {
             var evnt            = Reserve();
 

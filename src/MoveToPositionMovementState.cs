@@ -94,14 +94,14 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Exit(Entity<Sim> moverEntity, MovementStatePayload payload)
         {
-            // On exit the destination and path go, so the previous path order does not carry on
-            // after this state ends.
+            // On exit the destination goes and the path is emptied, so the previous path order does
+            // not carry on after this state ends.
             MoverHelper.RemoveMoveDestinationComponent(moverEntity);
             var pathComponent = moverEntity.GetComponent<PathComponent>();
             if (pathComponent != null)
             {
-                moverEntity.DetachComponent<PathComponent>();
-                pathComponent.Release();
+                pathComponent.ReversedPath.Clear();
+                pathComponent.ForcePathToWaypointValidation = false;
             }
 
             var onExitingCallback = this.mOnExitingCallback;

@@ -25,6 +25,7 @@ namespace Carbon.Simulation
 
       private readonly Collection<Entity<Sim>> mUpdatedEntities = new Collection<Entity<Sim>>();
       private readonly Collection<MovementStateComponent> mMovementStates = new Collection<MovementStateComponent>();
+      private readonly Collection<Entity<Sim>> mMovedEntities = new Collection<Entity<Sim>>();
       private Real mOneOverDeltaTime = Real.One;
       private Real mDeltaTime = Real.One;
       private IEventBroadcaster mEventBroadcaster;
@@ -40,6 +41,8 @@ namespace Carbon.Simulation
          this.mMovementStates.Clear();
 
          this.mUpdatedEntities.Clear();
+
+         this.mMovedEntities.Clear();
 
          // Computed once per tick. It turns a per-tick delta into a per-second velocity, for
          // example a delta of 0.5 at DeltaTime 0.1 gives a velocity of 5.
@@ -57,8 +60,11 @@ namespace Carbon.Simulation
             var mover = this.mUpdatedEntities[i];
 
             var movementState = mover.GetComponent<MovementStateComponent>();
-            if (movementState != null)
+            if (movementState != null && mover.GetComponent<MovementDelta>().Delta3 != Vector3.kZero)
+            {
                this.mMovementStates.Add(movementState);
+               this.mMovedEntities.Add(mover);
+            }
 
             this.mProcessMoveDeltaDelegate(mover, entityProcess, consistencyRecord);
          }
@@ -90,6 +96,10 @@ namespace Carbon.Simulation
          }
 
          consistencyRecord.EndSection(sMovementDeltaLabel);
+
+         // The movers' states after this tick's moves, in one event.
+         if (this.mMovedEntities.Count > 0)
+            this.mEventBroadcaster.BroadcastEvent(MoveStateUpdateEvent.GetEvent(this.mMovedEntities, this.mMovementStates));
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]

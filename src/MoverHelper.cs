@@ -151,17 +151,17 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsEntityCollidingWithOther(Entity<Sim> entity, Entity<Sim> other)
         {
-            var collisionKind = entity.GetComponent<RTSCollisionAttributes>();
+            var collisionKind = entity.GetComponent<RTSCollision>();
             var otherCollisionKind = other.GetComponent
 
-            <RTSCollisionAttributes>();
+            <RTSCollision>();
 
             // Both must be colliders.
             if (collisionKind == null || otherCollisionKind == null)
                 return false;
 
-            var entityCollisionLayer = collisionKind.EntityCollisionLayer;
-            var otherCollisionLayer = otherCollisionKind.EntityCollisionLayer;
+            var entityCollisionLayer = collisionKind.ActiveCollisionLayer;
+            var otherCollisionLayer = otherCollisionKind.ActiveCollisionLayer;
 
             // The two must share a layer.
             if ((entityCollisionLayer & otherCollisionLayer) == RTSCollisionLayer.None)

@@ -18,7 +18,11 @@ namespace Carbon.Simulation
 
         public static void AddRTSCollisionComponent(Entity<Sim> entity, RTSCollisionAttributes collisionAttributes)
         {
-            // The attributes go to the map collision contacts and are also stored on the entity.
+            // The attributes are added to the collision component (which collides on their layer)
+            // and to the map collision contacts, and are also stored on the entity.
+            RTSCollision collision = entity.GetComponent<RTSCollision>() ?? entity.AddComponent(RTSCollision.Reserve(collisionAttributes));
+            collision.Attributes = collisionAttributes;
+            collision.ActiveCollisionLayer = collisionAttributes.EntityCollisionLayer;
             if (!entity.HasComponent<RTSMapObstacleContacts>())
             {
                 entity.AddComponent(RTSMapObstacleContacts.Reserve(collisionAttributes, collisionAttributes.RemainsInsideMapBounds));

@@ -138,6 +138,7 @@ namespace Carbon.Simulation
         public override void OnInitialize(EntityProcess<Sim, Carbon.Simulation.SimCreationPayload> entityProcess)
         {
             RTSMapObstacleContacts.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+            RTSCollision.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
         }
 
         protected override void DoProcess(EntityProcess<Sim, Carbon.Simulation.SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)

@@ -17,22 +17,17 @@ namespace Carbon.Simulation
         {
             mHeightGridLayer = heightLayer;
 
-            // The read callback can only write into a passed state object, so a box carries the
-            // height back out.
-            var initialHeight = new StrongBox< ushort >();
-            mHeightGridLayer.ReadCellComponentData( initialCell, initialHeight, ( box, heightData ) => box.Value = heightData.Height );
-            mInitialHeight = initialHeight.Value;
+            // The height tier of the initial cell is read once and kept.
+            mInitialHeight = mHeightGridLayer.HeightTier[ initialCell ];
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         public bool Invoke( GridCellID id )
         {
-            // Defaults to true, so a cell whose data read never calls back counts as level.
-            var isLevel = new StrongBox< bool >( true );
+            // A cell is level with the initial one when its height tier is the same.
+            var isLevel = mHeightGridLayer.HeightTier[ id ] == mInitialHeight;
 
-            mHeightGridLayer.ReadCellComponentData( id, ( isLevel, mInitialHeight ), ( data, heightData ) => data.isLevel.Value = data.mInitialHeight == heightData.Height );
-
-            return isLevel.Value;
+            return isLevel;
         }
     }
 }

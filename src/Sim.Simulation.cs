@@ -62,6 +62,7 @@ namespace Carbon.Simulation
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
                     { typeof(MoverAttributes), new List<EntityInitializer<Sim>> { MoverInitializer.CreateInitializer(this) } },
+                    { typeof(PathfindingAttributes), new List<EntityInitializer<Sim>> { PathfindingInitializer.Initializer } },
                     { typeof(RTSCollisionAttributes), new List<EntityInitializer<Sim>> { RTSCollisionInitializer.Initializer } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },

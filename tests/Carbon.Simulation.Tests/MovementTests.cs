@@ -13,9 +13,10 @@ namespace Carbon.Simulation.Tests
 {
     // Units move, in sessions of the example host with the shipped data: the scout (at 10, 8) has a
     // mover of speed 4 and ability orders, and the level's pathfinding texture blocks the cells of
-    // columns 12-13, rows 5-11, between the scout and the points east of it. The scout's move, hold
-    // and stop run the way the program runs actions (the Move ability's action on the scout, the
-    // hold action, the stop goal pushed as the stop action pushes it) inside session steps.
+    // columns 12-13, rows 5-11, between the scout and the points east of it. The scout's move, hold,
+    // stop and get-in-range run the way the program runs actions (the Move ability's action on the
+    // scout, the hold action, the stop and get-in-range goals added as their actions add them)
+    // inside session steps.
     [Collection(ExampleHostCollection.Name)]
     public class MovementTests
     {
@@ -58,8 +59,7 @@ namespace Carbon.Simulation.Tests
         {
             action = host.Database.GetObject<AbilityAttributes>("Move").OnCastActions.Resolved.Action;
             ActionStateContainer state = action.GetStateContainer();
-            var context = new ActionContext { Principal = scout, Accessory = Target<Sim>.Create(new Vector3(point, Real.Zero)) };
-            Assert.Equal(ActionResult.Executing, action.Execute(state, ref context, null, new ActionThread()));
+            Assert.Equal(ActionResult.Executing, Poll(action, state, scout, point));
             return state;
         }
 
@@ -262,6 +262,39 @@ namespace Carbon.Simulation.Tests
                 // Pushed east, the scout stopped at the wall's west side; pushed west, at the map's edge.
                 Vector2 end = PositionAfterFrames(host, scout, 2);
                 Assert.True(end.X >= 0 && end.X < (Real)0.01, $"ended at {end}");
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
+        [Fact]
+        public void GetInRangeStopsAtTheRangesEdgeOnTheWayAroundTheBlockedArea()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                Entity<Sim> scout = Scout(host);
+                var point = new Vector2(17, 8);
+                ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
+                var results = new ConcurrentQueue<GoalResult>();
+                // As the get-in-range action adds its goal, once the scout's current goal is left.
+                SessionSteps.Run(host, sim =>
+                {
+                    GoalsProcessor.ExitActiveGoalStack(scout, sim);
+                    GoalsProcessor.AddGoal(scout, GetInRangeGoal.ReserveWithRange(Target<Sim>.Create(new Vector3(point, Real.Zero)), Real.Zero, (Real)3, (entity, result) => results.Enqueue(result)));
+                });
+
+                Assert.True(host.WaitUntil(() => !results.IsEmpty, SessionSteps.Timeout));
+                Vector2 end = PositionAfterFrames(host, scout, 1);
+                Real distance = (point - end).Magnitude;
+                Assert.True(distance <= 3 + kTolerance && distance > (Real)2.5, $"stopped {distance} from the point");
+                foreach (Vector2 position in positions)
+                {
+                    Assert.False(IsBlocked(position), $"{position} is in the blocked area");
+                }
+                Assert.Equal(end, PositionAfterFrames(host, scout, 3));
             }
             finally
             {
