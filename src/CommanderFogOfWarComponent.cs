@@ -31,6 +31,14 @@ namespace Carbon.Simulation
             AttackRecords.Clear();
         }
         /// <summary>
+        /// Back to the start: the owner shares its vision with nobody until it is configured again.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Reset()
+        {
+            VisionReceivers.Clear();
+        }
+        /// <summary>
         /// Linear scan using entity equality. An empty list gives false.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -81,9 +81,9 @@ namespace Carbon.Simulation
             // Gathers from the Self, Friend and Enemy relations one after another into the same
             // collection. Nothing here removes duplicates, so an entity returned under more than
             // one relation would be added more than once.
-            commanderSight.GetItemsFromPoint(mPosition, items, Relation.Self);
-            commanderSight.GetItemsFromPoint(mPosition, items, Relation.Friend);
-            commanderSight.GetItemsFromPoint(mPosition, items, Relation.Enemy);
+            commanderSight.GetItemsFromPoint(mPosition, items, DiplomacyState.Self);
+            commanderSight.GetItemsFromPoint(mPosition, items, DiplomacyState.Friendly);
+            commanderSight.GetItemsFromPoint(mPosition, items, DiplomacyState.Hostile);
         }
     }
 }

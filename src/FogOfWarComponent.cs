@@ -31,6 +31,26 @@ namespace Carbon.Simulation
 
         }
 
+        /// <summary>
+        /// Visible now: some commander sees the entity this tick.
+        /// </summary>
+        public bool EntityIsVisible
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                foreach (var spot in this.CommanderSpotMap)
+                {
+                    if (spot.Value != SpotState.Hidden)
+                    {
+                        return true;
+                    }
+                }
+
+                return false;
+            }
+        }
+
         public override bool EntityIsMemorable
         {
             // An entity stays remembered as long as any commander is listed in LastSeenBy.
@@ -41,13 +61,13 @@ namespace Carbon.Simulation
         public override bool EntityIsInStealthMode
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return this.Attributes.StealthMode; }
+            get { return this.Attributes.Detectability == Detectability.StealthMode; }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static FogOfWarComponent Reserve(FogOfWarAttributes attributes)
         {
-            FogOfWarComponent component = ComponentPool<FogOfWarComponent>.Singleton.GetObject();
+            FogOfWarComponent component = Reserve();
             component.Attributes = attributes;
             return component;
         }
@@ -55,23 +75,22 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
+            base.OnPoolObjectReleased();
             this.LastSeenBy.Clear();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public SpotState GetDefaultSpotState()
         {
-            // A stealth entity defaults to Effective1KM. Any other entity defaults to Detected.
-            return this.Attributes.StealthMode ? SpotState.Effective1KM : SpotState.Detected;
+            // An always revealed entity defaults to Revealed. Any other entity defaults to Hidden.
+            return this.Attributes.Detectability == Detectability.AlwaysRevealed ? SpotState.Revealed : SpotState.Hidden;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public SpotState GetPreviousSpotStateForCommanderOrDefault(Entity<Sim> commander)
         {
-            var previousState = this.GetPreviousSpotState(commander);
-
-            // None means no earlier state is known, so the default is used.
-            if (previousState != SpotState.None)
+            // Without an entry no earlier state is known, so the default is used.
+            if (this.PreviousCommanderSpotMap.TryGetValue(commander, out var previousState))
             {
                 return previousState;
             }
@@ -82,22 +101,22 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool HasSpotStateChanged()
         {
-            var spotMap = this.GetSpotMap();
-            var previousSpotMap = this.GetPreviousSpotMap();
+            var spotMap = this.CommanderSpotMap;
+            var previousSpotMap = this.PreviousCommanderSpotMap;
             foreach (var spot in spotMap)
             {
                 var commander = spot.Key;
                 var spotState = spot.Value;
 
-                // Any Detected entry counts as a change on every call, even if it was Detected
+                // Any Revealed entry counts as a change on every call, even if it was Revealed
                 // before.
-                if (spotState == SpotState.Detected)
+                if (spotState == SpotState.Revealed)
                 {
                     return true;
                 }
 
                 // A commander missing from the previous map counts as unchanged unless it is
-                // Detected.
+                // Revealed.
                 if (previousSpotMap.TryGetValue(commander, out var previousSpotState)
                     && spotState != previousSpotState)
                 {

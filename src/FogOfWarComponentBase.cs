@@ -34,10 +34,9 @@ namespace Carbon.Simulation
             PreviousCommanderSpotMap.Clear();
         }
         /// <summary>
-        /// Adds the state if none exists. Otherwise it replaces the stored state unless three
-        /// things hold: the stealth capability is equal, the stored state has no reveal action, and
-        /// the stored state was spotted later. For example, a stored SpottedAt of 50 against a new
-        /// 40 is kept, so the method returns false.
+        /// Adds the state if none exists. Otherwise it replaces the stored state only when the new
+        /// one is greater (Hidden, then Revealed, then Spotted). For example, a stored Spotted
+        /// against a new Revealed is kept, so the method returns false.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SetCurrentSpotStateForCommanderIfGreater(SpotState spotState, Entity<TEntity> commander)
@@ -48,9 +47,7 @@ namespace Carbon.Simulation
                 return true;
             }
 
-            if (currentSpotState.CanSeeStealthedEntities == spotState.CanSeeStealthedEntities &&
-                currentSpotState.RevealActionId.IsInvalid &&
-                currentSpotState.SpottedAt > spotState.SpottedAt)
+            if (currentSpotState >= spotState)
             {
                 return false;
             }
@@ -78,12 +75,12 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsSeenByCommander(Entity<TEntity> commander)
         {
-            return CommanderSpotMap.ContainsKey(commander) && CommanderSpotMap[commander].IsSeen;
+            return CommanderSpotMap.ContainsKey(commander) && CommanderSpotMap[commander] != SpotState.Hidden;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsSpottedByCommander(Entity<TEntity> commander)
         {
-            return CommanderSpotMap.ContainsKey(commander) && CommanderSpotMap[commander].IsSpotted;
+            return CommanderSpotMap.ContainsKey(commander) && CommanderSpotMap[commander] == SpotState.Spotted;
         }
         #endregion
     } // End of FogOfWarComponentBase class

@@ -1,5 +1,6 @@
 using Carbon.Core.Events;
 using Carbon.Core.Entities;
+using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
@@ -8,12 +9,22 @@ namespace Carbon.Simulation
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static EntityInitializer<Sim> CreateInitializer(IEventBroadcaster eventBroadcaster)
         {
-            EntityInitializer<Sim> initializer = ModuleCore<Sim>.Instance.PoolAccessor.Get<EntityInitializer<Sim>>(ComponentLibrary.InitFogOfWarIndex);
-            initializer.Process = delegate(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
+            EntityInitializer<Sim> initializer = delegate(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
             {
                 Initializer(entity, attributes, eventBroadcaster);
             };
             return initializer;
+        }
+
+        /// <summary>
+        /// The entity gets its fog-of-war component from the element, and the fog of war is told
+        /// that it can now be spotted.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, IEventBroadcaster eventBroadcaster)
+        {
+            entity.AddComponent(FogOfWarComponent.Reserve((FogOfWarAttributes)attributes));
+            eventBroadcaster.BroadcastEvent(FogOfWarComponentAttachedEvent.GetEvent(entity));
         }
     }
 }

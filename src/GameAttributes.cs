@@ -102,5 +102,8 @@ namespace Carbon.Simulation
 
         [PropertyMetadata(true, "Global Game Stat Attributes", "Stats", "The game stats that the simulation and the presentation each track")]
         public Reference<GlobalGameStatAttributes> GameStatAttributes { get; set; }
+
+        [PropertyMetadata(false, "Terrain", "Terrain", "How the terrain bears on the simulation (sight from height tiers)")]
+        public TerrainAttributes Terrain { get; set; } = new TerrainAttributes();
     }
 }

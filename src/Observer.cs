@@ -18,6 +18,16 @@ namespace Carbon.Simulation
 			SightRect = sightRect;
 		}
 
+		/// <summary>
+		/// The observer sees a position inside the circle its sight rect is drawn around: the
+		/// rect's centre, with half its width as the radius.
+		/// </summary>
+		public bool EntityCanSeePosition(Vector2 position)
+		{
+			Real sightRange = SightRect.Width / 2;
+			return (position - SightRect.Center).SqrMagnitude <= sightRange * sightRange;
+		}
+
 		public bool Equals(Observer<TEntity> other)
 		{
 			return Entity.Equals(other.Entity) && SightRect.Equals(other.SightRect);

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
+using Carbon.Core;
 using Carbon.Core.Collections;
-using Carbon.Core.Collections.Extensions;
 using Carbon.Core.Entities;
 using Carbon.Core.Grid;
 using Carbon.Core.Map;
@@ -14,6 +14,13 @@ namespace Carbon.Simulation
     public abstract class SightCheckerBase<TEntity> : IUse<GameAttributes>, IUse<RTSGameMap> where TEntity : EntityType
     {
         #region SightChecker Base
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected SightCheckerBase()
+        {
+            mCommanderSights = new Dictionary<Entity<TEntity>, SightSpatialGrid<TEntity>>(kCommanderSightsCapacity);
+            mEntityScratchpad = new Collection<Entity<TEntity>>(kEntityScratchpadCapacity);
+        }
 
         public abstract bool EntityCanSeePosition(Entity<TEntity> entity, Vector2 position);
 
@@ -28,9 +35,14 @@ namespace Carbon.Simulation
             Assert.That(!mCommanderSights.ContainsKey(commander));
             #endif
 
-            var spatialGrid = new SightSpatialGrid<TEntity>();
-            spatialGrid.Initialize(kSpatialCellInitialCapacity, 0, kSpatialGridCellRatio, 8);
+            var spatialGrid = SightSpatialGrid<TEntity>.Create(mGridRect, kSpatialCellInitialCapacity, kSpatialGridCellRatio);
             mCommanderSights[commander] = spatialGrid;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool HasCommanderSight(Entity<TEntity> commander)
+        {
+            return mCommanderSights.ContainsKey(commander);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -65,7 +77,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CommanderOrVisionProvidersCanSeePosition(Entity<TEntity> commander, Vector2 position)
         {
-            var commandCenter = mGridRect.GetCellForPosition(position.ToInt2());
+            var commandCenter = mGridRect.GetCellID(position);
 
             if(!mGridRect.Contains(commandCenter))
             {
@@ -98,77 +110,75 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public CommanderSightResult<TEntity> QueryCommanderSightAtPosition(Entity<TEntity> commander, Vector2 position)
         {
-            var queryData = new CommanderSightQueryAtPositionData<TEntity>
-            {
-                Position = position
-            };
+            var queryData = new CommanderSightPositionQuery<TEntity>(commander, position, false);
 
-            Entity<TEntity> nearestOwner;
-            var isVisible = QueryCommanderSight(queryData).FirstOrDefault(commander, out nearestOwner);
-
-            return new CommanderSightResult<TEntity>
-            {
-                Entity = nearestOwner,
-                SightStatus = isVisible ? CommanderSightStatus.Visible : CommanderSightStatus.NotVisible
-            };
+            return QueryCommanderSight(queryData);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public CommanderSightResult<TEntity> QueryCommanderSightWithinRadius(Entity<TEntity> commander, Vector2 position, Real radius)
         {
-            var queryData = new CommanderSightQueryWithinRadiusData<TEntity>
-            {
-                Position = position,
-                Radius = radius
-            };
+            var queryData = new CommanderSightCircleQuery<TEntity>(commander, new Circle(position, radius), false);
 
-            Entity<TEntity> nearestOwner;
-            var isVisible = QueryCommanderSight(queryData).FirstOrDefault(commander, out nearestOwner);
-
-            return new CommanderSightResult<TEntity>
-            {
-                Entity = nearestOwner,
-                SightStatus = isVisible ? CommanderSightStatus.Visible : CommanderSightStatus.NotVisible
-            };
+            return QueryCommanderSight(queryData);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public CommanderSightResult<TEntity> QueryCommanderSightAtCircle(Entity<TEntity> commander, Circle circle)
         {
-            var queryData = new CommanderSightQueryAcrossCircleData<TEntity>
-            {
-                Circle = circle
-            };
+            var queryData = new CommanderSightCircleQuery<TEntity>(commander, circle, false);
 
-            Entity<TEntity> nearestOwner;
-            var isVisible = QueryCommanderSight(queryData).FirstOrDefault(commander, out nearestOwner);
-
-            return new CommanderSightResult<TEntity>
-            {
-                Entity = nearestOwner,
-                SightStatus = isVisible ? CommanderSightStatus.Visible : CommanderSightStatus.NotVisible
-            };
+            return QueryCommanderSight(queryData);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public CommanderSightResult<TEntity> QueryCommanderSight<TQuery>(TQuery query)
             where TQuery : ICommanderSightQuery<TEntity>
         {
-            var queryForCommanderSightResults = new CommanderSightQueryForCommanderSightResults<TQuery, TEntity>(query);
-
-            return new CommanderSightResult<TEntity>
+            // The commander's observers near the query are gathered, then the first one that sees
+            // answers it.
+            if (!mCommanderSights.TryGetValue(query.Commander, out var commanderSight))
             {
-                SightStatus = queryForCommanderSightResults.Evaluate(mGridRect, mCommanderSights, mEntityScratchpad)
-            };
+                return CommanderSightResult<TEntity>.Failure;
+            }
+
+            mEntityScratchpad.Clear();
+            query.GatherItems(commanderSight, mEntityScratchpad);
+            for (int i = 0; i < mEntityScratchpad.Count; ++i)
+            {
+                var observingEntity = mEntityScratchpad[i];
+                if (query.CanSee(this, observingEntity))
+                {
+                    mEntityScratchpad.Clear();
+                    return new CommanderSightResult<TEntity>(observingEntity, true, query.DetectStealth);
+                }
+            }
+
+            mEntityScratchpad.Clear();
+            return CommanderSightResult<TEntity>.Failure;
+        }
+
+        /// <summary>
+        /// Whether one of the commander's observers sees the circle; when stealth is to be
+        /// detected, within its stealth detection range.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool CanSee(Entity<TEntity> commander, bool detectStealth, Entity<TEntity> observingEntity, Circle circle)
+        {
+            return detectStealth ? EntityCanDetectStealthAtCircle(observingEntity, circle) : EntityCanSeeCircle(observingEntity, circle);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool CanSee(Entity<TEntity> commander, Vector2 position, Entity<TEntity> observingEntity, bool detectStealth)
+        {
+            return detectStealth ? EntityCanDetectStealthAtCircle(observingEntity, new Circle(position, Real.Zero)) : EntityCanSeePosition(observingEntity, position);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ushort GetBoostedHeightTierAtPosition(Vector2 positionToBoost)
         {
             var terrainSight = mGameAttributes.Terrain.Sight;
-            var worldRect = mGridRect.ToWorldRect();
-            var terrainPos = CommanderSightHelper.WorldToTerrainPosition(positionToBoost, worldRect);
-            var heightTier = mHeightGridLayer.HeightGrid.SampleClamped(terrainPos);
+            var heightTier = mHeightGridLayer.GetHeightTier(mGridRect, positionToBoost);
 
             return terrainSight.BoostTerrainLevel(heightTier);
         }
@@ -177,14 +187,11 @@ namespace Carbon.Simulation
         protected bool BoostedHeightTierIsGreaterOrEqual(Vector2 positionToBoost, Vector2 otherPosition)
         {
             var terrainSight = mGameAttributes.Terrain.Sight;
-            var worldRect = mGridRect.ToWorldRect();
             
-            var terrainPosToBoost = CommanderSightHelper.WorldToTerrainPosition(positionToBoost, worldRect);
-            var heightTierToBoost = mHeightGridLayer.HeightGrid.SampleClamped(terrainPosToBoost);
+            var heightTierToBoost = mHeightGridLayer.GetHeightTier(mGridRect, positionToBoost);
             var boostedHeight = terrainSight.BoostTerrainLevel(heightTierToBoost);
 
-            var terrainOtherPos = CommanderSightHelper.WorldToTerrainPosition(otherPosition, worldRect);
-            var otherHeightTier = mHeightGridLayer.HeightGrid.SampleClamped(terrainOtherPos);
+            var otherHeightTier = mHeightGridLayer.GetHeightTier(mGridRect, otherPosition);
 
             return boostedHeight >= otherHeightTier;
         }
@@ -192,9 +199,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected ushort GetHeightTierAtPosition(Vector2 position)
         {
-            var worldRect = mGridRect.ToWorldRect();
-            var terrainPos = CommanderSightHelper.WorldToTerrainPosition(position, worldRect);
-            return mHeightGridLayer.HeightGrid.SampleClamped(terrainPos);
+            return mHeightGridLayer.GetHeightTier(mGridRect, position);
         }
 
         [Conditional("DEBUG")]
@@ -225,9 +230,10 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<RTSGameMap>.Bind(RTSGameMap service)
         {
-            mGridRect = service.Size;
-            mHeightGridLayer = service.GetHeightLayer() as HeightGridLayer;
-            Assert.That(mHeightGridLayer != null);
+            mGridRect = service.GridRect;
+            // A map may have no height layer (the height tiers are then unknown, as for the
+            // actions that draw at height zero without one), so its absence is not asserted.
+            mHeightGridLayer = service.GetLayer<HeightGridLayer>();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -264,7 +270,7 @@ namespace Carbon.Simulation
 
         #region Properties
 
-        private DictionaryExtensions.KeyIterator< Entity<TEntity>, SightSpatialGrid<TEntity> > CommanderSightKeys
+        private Dictionary<Entity<TEntity>, SightSpatialGrid<TEntity>>.KeyCollection CommanderSightKeys
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get

@@ -13,7 +13,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
         {
-            entity.Blueprint.AddElement<SightComponent>(((SightAttributes)attributes));
+            entity.AddComponent(SightComponent.Reserve(((SightAttributes)attributes)));
         }
         #endregion // Initializer
     }

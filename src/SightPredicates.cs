@@ -18,8 +18,7 @@ namespace Carbon.Simulation
 
         public bool Invoke(Entity<Sim> entity, Real sightRange)
         {
-            Sim sim = WorldFacade.Sim;
-            return SightChecker.CanSeePosition(sim, entity, mPosition, sightRange);
+            return SightChecker.CanSeePosition(entity, mPosition, sightRange);
         }
     }
 
@@ -38,12 +37,11 @@ namespace Carbon.Simulation
         public Vector2 Position => mCircle.Position;
 
         /// <summary>
-        /// Ignores sightRange; visibility depends only on the circle.
+        /// The circle is seen when any of it lies within sightRange.
         /// </summary>
         public bool Invoke(Entity<Sim> entity, Real sightRange)
         {
-            Sim sim = WorldFacade.Sim;
-            return SightChecker.CanSeeCircle(sim, entity, mCircle);
+            return SightChecker.CanSeeCircle(entity, mCircle, sightRange);
         }
     }
 }

@@ -29,57 +29,58 @@ namespace Carbon.Simulation
         private readonly Collection<ObserverUpdate> mObserverUpdateScratchpad =
             new Collection<ObserverUpdate>(sObserverUpdateScratchLabel);
 
+        /// <summary>
+        /// The observers whose sight rect moved this tick, reported together at its end.
+        /// </summary>
+        private readonly Collection<ObserverUpdate> mObserverMoves = new Collection<ObserverUpdate>();
+
         private SightChecker mSightChecker;
 
         private IEventSystem mEventSystem;
 
+        public SightProcessor()
+            : base(SimProfilerCategory.Sight, "Sight Processor")
+        {
+            mRefreshSightRectDelegate = RefreshSightRect;
+            mUpdateObserverInSpatialGridDelegate = UpdateObserverInSpatialGrid;
+        }
+
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var contentModifyComponentEventSegment = entityProcess.Events.ModifyComponentEvent;
-            // A SightComponent being added or removed both refresh the sight rect.
-            contentModifyComponentEventSegment.AddEntryHandler(sSightComponentLabel, mRefreshSightRectDelegate);
-            contentModifyComponentEventSegment.AddExitHandler(sSightComponentLabel, mRefreshSightRectDelegate);
-            entityProcess.Entities.CommanderModified.AddHandler(mUpdateObserverInSpatialGridDelegate);
-
-            mEventSystem.GetEvent<CommanderCreatedEvent<Sim>>().AddHandler(OnCommanderCreatedEvent);
-            mEventSystem.GetEvent<CommanderOwnershipChangedEvent<Sim>>().AddHandler(OnCommanderOwnershipChangedEvent);
-            mEventSystem.GetEvent<EntityLifetimeStageEvent<Sim>>().AddHandler(OnEntityLifetimeStageEvent);
-            mEventSystem.GetEvent<EntityInitializationCompleteEvent<Sim>>().AddHandler(OnEntityInitializationCompleteEvent);
-            mEventSystem.GetEvent<EntitiesKilledEvent>().AddHandler(OnEntitiesKilledEvent);
-            mEventSystem.GetEvent<EntitySuspensionStateChangedEvent<Sim>>().AddHandler(OnEntitySuspensionStateChanged);
+            mEventSystem.AddHandler<CommanderCreatedEvent<Sim>>(OnCommanderCreatedEvent);
+            mEventSystem.AddHandler<CommanderOwnershipChangedEvent<Sim>>(OnCommanderOwnershipChangedEvent);
+            mEventSystem.AddHandler<EntityLifetimeStageEvent<Sim>>(OnEntityLifetimeStageEvent);
+            mEventSystem.AddHandler<EntityInitializationCompleteEvent<Sim>>(OnEntityInitializationCompleteEvent);
+            mEventSystem.AddHandler<EntitiesKilledEvent>(OnEntitiesKilledEvent);
+            mEventSystem.AddHandler<EntitySuspensionStateChangedEvent<Sim>>(OnEntitySuspensionStateChanged);
         }
 
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             // Shutdown removes the same handlers that OnInitialize added.
-            mEventSystem.GetEvent<CommanderCreatedEvent<Sim>>().RemoveHandler(OnCommanderCreatedEvent);
-            mEventSystem.GetEvent<CommanderOwnershipChangedEvent<Sim>>().RemoveHandler(OnCommanderOwnershipChangedEvent);
-            mEventSystem.GetEvent<EntityLifetimeStageEvent<Sim>>().RemoveHandler(OnEntityLifetimeStageEvent);
-            mEventSystem.GetEvent<EntityInitializationCompleteEvent<Sim>>().RemoveHandler(OnEntityInitializationCompleteEvent);
-            mEventSystem.GetEvent<EntitySuspensionStateChangedEvent<Sim>>().RemoveHandler(OnEntitySuspensionStateChanged);
-            mEventSystem.GetEvent<EntitiesKilledEvent>().RemoveHandler(OnEntitiesKilledEvent);
+            mEventSystem.RemoveHandler<CommanderCreatedEvent<Sim>>(OnCommanderCreatedEvent);
+            mEventSystem.RemoveHandler<CommanderOwnershipChangedEvent<Sim>>(OnCommanderOwnershipChangedEvent);
+            mEventSystem.RemoveHandler<EntityLifetimeStageEvent<Sim>>(OnEntityLifetimeStageEvent);
+            mEventSystem.RemoveHandler<EntityInitializationCompleteEvent<Sim>>(OnEntityInitializationCompleteEvent);
+            mEventSystem.RemoveHandler<EntitySuspensionStateChangedEvent<Sim>>(OnEntitySuspensionStateChanged);
+            mEventSystem.RemoveHandler<EntitiesKilledEvent>(OnEntitiesKilledEvent);
 
-            var contentModifyComponentEventSegment = entityProcess.Events.ModifyComponentEvent;
-            contentModifyComponentEventSegment.RemoveEntryHandler(sSightComponentLabel, mRefreshSightRectDelegate);
-            contentModifyComponentEventSegment.RemoveExitHandler(sSightComponentLabel, mRefreshSightRectDelegate);
-            entityProcess.Entities.CommanderModified.RemoveHandler(mUpdateObserverInSpatialGridDelegate);
-
-            Clear();
+            mObserverUpdateScratchpad.Clear();
+            mObserverMoves.Clear();
         }
 
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            // Observers flagged for linking are added once, and the flag is cleared straight after
-            // so they are not linked again.
-            var entities = entityProcess.Entities.Raw;
+            // Observers not yet linked are added once, with the sight rect they have now, so they
+            // are not linked again.
+            var entities = entityProcess.EntitySystem.Query().HasAll<SightComponent>();
             foreach (var entity in entities)
             {
-                var observer = Observer<Sim>.Get(entity);
-                if (!observer.NeedsLinkOnProcess)
+                if (mSightChecker.HasObserver(entity) || !IsActive(entity))
                     continue;
 
-                AddObserverAndPostEvent(observer);
-                observer.NeedsLinkOnProcess = false;
+                mRefreshSightRectDelegate(entity);
+                AddObserverAndPostEvent(GetObserver(entity));
             }
 
             // Ownership changes queued by the event handler are applied once per process. The
@@ -88,24 +89,27 @@ namespace Carbon.Simulation
             {
                 foreach (var observerUpdate in mObserverUpdateScratchpad)
                 {
-                    TransferObserverAndPostEvents(observerUpdate.Observer, observerUpdate.OldCommander, observerUpdate.NewCommander);
+                    TransferObserverAndPostEvents(GetObserver(observerUpdate.Entity), observerUpdate.Commander, CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(observerUpdate.Entity));
+                    consistencyRecord?.AddElement(sObserverUpdateScratchLabel, observerUpdate.Entity.GetChecksum());
                 }
-                consistencyRecord?.Add(new MergeableCollectionReference<ObserverUpdate>(mObserverUpdateScratchpad));
                 mObserverUpdateScratchpad.Clear();
             }
 
-            var entityView = entityProcess.Entities;
+            var entityView = entityProcess.EntitySystem.Query().HasAll<SightComponent>();
             foreach (var entity in entityView)
             {
-                // Entities whose world is behind the current world get their sight rect rebuilt.
-                if (!entity.World.IsAtOrAfter(World))
-                    mRefreshSightRectDelegate(entity);
+                // Every observer's sight rect is rebuilt from where it stands now; a rect that
+                // moved goes to the sight checker.
+                if (!mSightChecker.HasObserver(entity))
+                    continue;
 
-                // Commanders still waiting for a commander sight update are left out of the grid
-                // update here.
-                if (entity.World < entity.LatestWorldUpdate &&
-                    (!Commander<Sim>.HasComponent(entity) || !Commander<Sim>.Get(entity).NeedsCommanderSightUpdate))
-                    UpdateObserverInSpatialGrid(entity, consistencyRecord);
+                var previousSightRect = entity.GetComponent<SightComponent>().SightRect;
+                mRefreshSightRectDelegate(entity);
+                if (entity.GetComponent<SightComponent>().SightRect != previousSightRect)
+                {
+                    mObserverMoves.Add(new ObserverUpdate(entity, previousSightRect, entity.GetComponent<SightComponent>().SightRect, CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity)));
+                    mUpdateObserverInSpatialGridDelegate(entity, consistencyRecord);
+                }
             }
 
             PostUpdateEventIfNeeded();
@@ -113,24 +117,13 @@ namespace Carbon.Simulation
 
         private void UpdateObserverInSpatialGrid(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
-            var sightComponent = SightComponent.Get(entity);
-            // Inactive or concealed entities are taken out of the grid rather than moved.
-            if (!entity.IsActive || sightComponent.IsConcealed)
-                mSightChecker.Remove(entity);
+            var sightComponent = entity.GetComponent<SightComponent>();
+            // Inactive entities are taken out of the grid rather than moved.
+            if (!IsActive(entity))
+                mSightChecker.RemoveObserver(entity);
             else
             {
                 var observerRect = sightComponent.SightRect;
-
-                var entityTransform = entity.Transform;
-                // Without a transform, the sight rect is used as stored.
-                if (entityTransform != null)
-                {
-                    observerRect = new Rect(
-                        observerRect.X + entityTransform.Position.x,
-                        observerRect.Total.y,
-                        observerRect.Value,
-                        -observerRect.Total);
-                }
 
                 mSightChecker.UpdateObserverPosition(entity, observerRect);
             }
@@ -138,188 +131,160 @@ namespace Carbon.Simulation
 
         private void PostUpdateEventIfNeeded()
         {
-            // An observer woken at world W can be reported as handled no earlier than W + 2. For
-            // example, waking at world 10 allows a report at 12.
-            const int kDelayBeforeUpdateAfterWake = 2;
-            var updatedEntities = new Collection<Entity<Sim>>();
-            var entities = mEntityProcess.Entities.GetEntitiesWithComponent<Observer<Sim>>();
-
-            foreach (var entity in entities)
+            // The moves of the tick go out in one event, in the order the observers moved.
+            if (!mObserverMoves.IsEmpty)
             {
-                var observer = Observer<Sim>.Get(entity);
-
-                // HandledVisionChange makes each vision change be reported once. It stays set
-                // until the else branch clears it.
-                if (World >= observer.LatestWakeWorldStamp + kDelayBeforeUpdateAfterWake &&
-                    !observer.NeedsLinkOnProcess && !observer.HandledVisionChange &&
-                    mSightChecker.UpdateWasHandled(entity))
+                var updatedEntities = new Collection<ObserverUpdate>(mObserverMoves.Count);
+                foreach (var observerUpdate in mObserverMoves)
                 {
-                    observer.HandledVisionChange = true;
-                    updatedEntities.Add(entity);
+                    updatedEntities.Add(observerUpdate);
                 }
-                else if (World < observer.LatestWakeWorldStamp + kDelayBeforeUpdateAfterWake ||
-                         observer.NeedsLinkOnProcess)
-                {
-                    //will need observer to to be sent to new grid
-                    if (observer.NeedsLinkOnProcess)
-                    {
-                        AddObserverAndPostEvent(observer);
-                        observer.NeedsLinkOnProcess = false;
-                    }
+                mObserverMoves.Clear();
 
-                    observer.HandledVisionChange = false;
-                }
-            }
-
-            if (!updatedEntities.IsEmpty)
-            {
-                mEventSystem.GetEvent<ObserverEntitiesUpdatedEvent>().Post(e =>
-                {
-                    // An owner is set only when exactly one entity was updated; with several,
-                    // owner is null.
-                    e.owner = updatedEntities.Count == 1 ? updatedEntities[0] : null;
-                    e.entities = updatedEntities;
-                });
+                mEventSystem.Post(ObserversUpdatedEvent.GetEvent(updatedEntities));
             }
         }
 
+        /// <summary>
+        /// A commander sees through the observers it owns: its sight starts empty when it is
+        /// created.
+        /// </summary>
         private void OnCommanderCreatedEvent(CommanderCreatedEvent<Sim> ev)
-            => AddObserverAndPostEvent(Observer<Sim>.Get(ev.entity));
+            => mSightChecker.AddCommanderSight(ev.CreatedEntityCommander);
 
         /// <summary>
         /// Ownership changes are queued here and applied in DoProcess.
         /// </summary>
         private void OnCommanderOwnershipChangedEvent(CommanderOwnershipChangedEvent<Sim> ev)
-            => mObserverUpdateScratchpad.Add(new ObserverUpdate(Observer<Sim>.Get(ev.entity), ev.oldCommanderEntity, ev.newCommanderEntity));
+        {
+            if (!ev.OwnedEntity.HasComponent<SightComponent>())
+                return;
+
+            var sightRect = ev.OwnedEntity.GetComponent<SightComponent>().SightRect;
+            mObserverUpdateScratchpad.Add(new ObserverUpdate(ev.OwnedEntity, sightRect, sightRect, ev.OldCommander));
+        }
 
         private void OnEntityLifetimeStageEvent(EntityLifetimeStageEvent<Sim> ev)
         {
             // Only killable lifetime stages of entities with a SightComponent remove observers.
-            if (!ev.IsKillable)
+            if (ev.NewStage != EntityLifetimeStage.Shutdown)
                 return;
 
-            var entity = ev.Entity;
+            var entity = ev.UpdatedEntity;
 
             if (!entity.HasComponent<SightComponent>())
                 return;
 
-            if (Observer<Sim>.HasComponent(entity))
-                RemoveObserverAndPostEvent(Observer<Sim>.Get(entity));
+            if (mSightChecker.HasObserver(entity))
+                RemoveObserverAndPostEvent(GetObserver(entity));
 
-            mSightChecker.Remove(entity);
+            mSightChecker.RemoveObserver(entity);
         }
 
         private void OnEntityInitializationCompleteEvent(EntityInitializationCompleteEvent<Sim> ev)
         {
-            mRefreshSightRectDelegate(ev.entity);
-            UpdateObserverInSpatialGrid(ev.entity, Session.Consistency);
+            if (!ev.Entity.HasComponent<SightComponent>() || !mSightChecker.HasObserver(ev.Entity))
+                return;
+
+            mRefreshSightRectDelegate(ev.Entity);
+            UpdateObserverInSpatialGrid(ev.Entity, null);
         }
 
         private void OnEntitySuspensionStateChanged(EntitySuspensionStateChangedEvent<Sim> ev)
         {
-            var entity = ev.Entity;
+            var entity = ev.SuspensionEntity;
 
-            if (!entity.HasComponent<Observer<Sim>>())
+            if (!entity.HasComponent<SightComponent>())
                 return;
 
-            var observer = Observer<Sim>.Get(entity);
-
-            if (entity.IsActive)
+            if (ev.NewSuspensionState == SuspensionStateChange.Unsuspend)
             {
-                observer.LatestWakeWorldStamp = World;
-                AddObserverAndPostEvent(observer);
+                // A woken observer is linked again by the next process, with the sight rect it
+                // has then.
+                return;
             }
-            else
+            else if (mSightChecker.HasObserver(entity))
             {
-                // A suspended observer gets a new empty attackable set, and an empty update is
-                // posted with the entity as owner.
-                observer.IsAttackableBy = new HashSet<Entity<Sim>>();
-                mEventSystem.GetEvent<ObserverEntitiesUpdatedEvent>().Post(e =>
-                {
-                    e.owner = entity;
-                    e.entities = new Collection<Entity<Sim>>();
-                });
+                // A suspended observer gives no sight until it wakes.
+                RemoveObserverAndPostEvent(GetObserver(entity));
             }
         }
 
         private void OnEntitiesKilledEvent(EntitiesKilledEvent ev)
         {
-            for (var i = ev.entities.Count - 1; i >= 0; i--)
+            for (var i = ev.KilledEntities.Count - 1; i >= 0; i--)
             {
-                var entity = ev.entities[i];
+                var entity = ev.KilledEntities.GetKeyAtIndex(i);
 
-                if (!Observer<Sim>.HasComponent(entity))
+                if (!mSightChecker.HasObserver(entity))
                     continue;
 
-                var observer = Observer<Sim>.Get(entity);
+                var observer = GetObserver(entity);
 
                 RemoveObserverAndPostEvent(observer);
             }
         }
 
         /// <summary>
-        /// Returns Rect.Undefined when there is no mount or the mount transform is undefined. Range
-        /// is scaled by 10000 world units per inch and truncated, so a range of 2.5 becomes 25000.
+        /// The square around where the entity stands whose half width is its sight range;
+        /// Rect.Zero for an entity without a position.
         /// </summary>
         private static Rect MakeSightRect(Entity<Sim> entity, SightComponent sightComponent)
         {
-            const double kInchesToWorldUnits = 10000.0;
-            var halfSightAngle = sightComponent.SightAngleDegrees / 2;
+            if (!entity.HasComponent<PositionComponent>())
+                return Rect.Zero;
 
-            var mount = sightComponent.Mount;
-            var mountTransform = mount != null ? mount.UpdateTransform(entity) : Transform.Undefined;
-            if (mountTransform.Equals(Transform.Undefined))
-                return Rect.Undefined;
+            var sightRange = sightComponent.Attributes.SightRange;
+            return new Rect(PositionComponent.GetPosition2(entity), sightRange * 2, sightRange * 2);
+        }
 
-            var sightRange = (int)(sightComponent.SightRange * kInchesToWorldUnits);
-            var heading = mountTransform.Heading + halfSightAngle;
-            return new Rect(0, sightRange, -halfSightAngle, heading);
+        private void RefreshSightRect(Entity<Sim> entity)
+        {
+            var sightComponent = entity.GetComponent<SightComponent>();
+            sightComponent.SightRect = MakeSightRect(entity, sightComponent);
+        }
+
+        private static Observer<Sim> GetObserver(Entity<Sim> entity)
+        {
+            return new Observer<Sim>(entity, entity.GetComponent<SightComponent>().SightRect);
+        }
+
+        /// <summary>
+        /// An entity gives sight while it is alive and not suspended.
+        /// </summary>
+        private static bool IsActive(Entity<Sim> entity)
+        {
+            return entity.IsAlive && !entity.HasComponent<SuspendedFlag>();
         }
 
         private void AddObserverAndPostEvent(Observer<Sim> observer)
         {
             mSightChecker.Add(observer.Entity);
+            if (!mSightChecker.HasObserver(observer.Entity))
+                return;
 
-            mEventSystem.GetEvent<ObserverUpdatedEvent>().Post(e =>
-            {
-                e.entity = observer.Entity;
-                e.commanderEntity = observer.OwningCommander;
-            });
+            mEventSystem.Post(ObserverAddedEvent.GetEvent(observer, CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(observer.Entity)));
         }
 
         private void RemoveObserverAndPostEvent(Observer<Sim> observer)
         {
+            var commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(observer.Entity);
             mSightChecker.RemoveObserver(observer.Entity);
 
-            mEventSystem.GetEvent<ObserverRemovedEvent>().Post(e =>
-            {
-                e.entity = observer.Entity;
-                e.commanderEntity = observer.OwningCommander;
-            });
+            mEventSystem.Post(ObserverRemovedEvent.GetEvent(observer, commander));
         }
 
         private void TransferObserverAndPostEvents(Observer<Sim> observer, Entity<Sim> oldCommander, Entity<Sim> newCommander)
         {
-            // Read before TransferObserver so the update event carries the handled state from
-            // before the transfer.
-            var updateHandled = observer.IsAwake && mSightChecker.UpdateWasHandled(observer.Entity);
             mSightChecker.TransferObserver(observer.Entity);
 
             // Events are posted only when the commander actually changes. The removal for the old
-            // commander comes before the update for the new one.
+            // commander comes before the addition for the new one.
             if (oldCommander != newCommander)
             {
-                mEventSystem.GetEvent<ObserverRemovedEvent>().Post(e =>
-                {
-                    e.entity = observer.Entity;
-                    e.commanderEntity = oldCommander;
-                });
-                mEventSystem.GetEvent<ObserverUpdatedEvent>().Post(e =>
-                {
-                    e.entity = observer.Entity;
-                    e.commanderEntity = newCommander;
-                    e.updateHandled = updateHandled;
-                });
+                mEventSystem.Post(ObserverRemovedEvent.GetEvent(observer, oldCommander));
+                if (mSightChecker.HasObserver(observer.Entity))
+                    mEventSystem.Post(ObserverAddedEvent.GetEvent(observer, newCommander));
             }
         }
 

@@ -18,6 +18,12 @@ namespace Carbon.Simulation
     public sealed partial class SightSpatialGrid<TEntity> : SpatialGrid<Entity<TEntity>> where TEntity : EntityType
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
+        private SightSpatialGrid(GridRect gridRect, int cellInitialCapacity, Real cellRatio, SpatialGridType type)
+            : base(gridRect, cellInitialCapacity, cellRatio, type)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static SightSpatialGrid<TEntity> Create(GridRect gridRect, int cellInitialCapacity, Real cellRatio)
         {
             // Grids made here are always Physical.
@@ -42,6 +48,71 @@ namespace Carbon.Simulation
         {
             // Removal is by entity alone; returns false when the entity was not in the grid.
             return RemoveEntity(observer.Entity);
+        }
+
+        /// <summary>
+        /// The observers whose sight rect overlaps the query's circle, in the order they were
+        /// added; whether each one sees is the query's to decide.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void GatherItems<TQuery>(TQuery query, Collection<Entity<TEntity>> items)
+            where TQuery : ICommanderSightQuery<TEntity>
+        {
+            var radius = query.Radius;
+            QueryAreas(items, new Rect(query.Position, radius * 2, radius * 2));
+        }
+
+        /// <summary>
+        /// The observers whose sight rect holds the point and that stand in the given relation to
+        /// the grid's commander. A grid holds its own commander's observers, so only Self finds
+        /// any.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void GetItemsFromPoint(Vector2 point, Collection<Entity<TEntity>> items, DiplomacyState relation)
+        {
+            if (relation != DiplomacyState.Self)
+            {
+                return;
+            }
+
+            QueryAreas(items, new Rect(point, Real.Zero, Real.Zero));
+        }
+
+        /// <summary>
+        /// The observers over one cell of the map, handed out read-only: each cell lists the
+        /// observers whose sight rect overlaps the map cell. The caller gives the collection back
+        /// through DiscardReadOnlyCells.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Collection<Cell> GetCells(GridRect gridRect, GridCellID mapCell)
+        {
+            var entities = new Collection<Entity<TEntity>>();
+            QueryAreas(entities, gridRect.NormalizeCellRect(mapCell));
+
+            var cell = new Cell();
+            foreach (var entity in entities)
+            {
+                TryGetArea(entity, out Rect sightRect);
+                cell.Observers.Add(new Observer<TEntity>(entity, sightRect));
+            }
+
+            var cells = new Collection<Cell>(1);
+            cells.Add(cell);
+            return cells;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void DiscardReadOnlyCells(Collection<Cell> cells)
+        {
+            cells.Clear();
+        }
+
+        /// <summary>
+        /// A read-only view of the observers over one map cell.
+        /// </summary>
+        public sealed class Cell
+        {
+            public readonly Collection<Observer<TEntity>> Observers = new Collection<Observer<TEntity>>();
         }
     }
 }

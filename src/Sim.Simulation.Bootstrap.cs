@@ -46,6 +46,9 @@ namespace Carbon.Simulation
                 EntityModeComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
                 VerticalParabolicComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
                 CamouflageProviderComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
+                PositionComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
+                SightComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
+                FogOfWarComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
             }
 
             /// <summary>

@@ -122,6 +122,10 @@ namespace Carbon.Simulation
                 // Processors, stat filters and actions check their requirements through the
                 // simulation's own validator.
                 mContext.Use<RequirementValidator<Sim>>(new SimRequirementValidator());
+                // What each commander sees: the sight, fog-of-war and snapshot processors share it.
+                var sightChecker = new SightChecker();
+                mContext.Use(sightChecker);
+                mContext.AddSubsystem(sightChecker);
                 DeferredSetupContext = new ServiceContext(mContext);
                 mContext.AddSubsystem(this);
                 mContext.SetUp();

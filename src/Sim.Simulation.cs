@@ -42,7 +42,7 @@ namespace Carbon.Simulation
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
             /// cutscenes, the entities' orders, modes, goals and activation groups, stores, the
             /// power grid and trickles, attachments, displacement, collisions and spreading,
-            /// awareness, targeting, hits, repulsion and capture points, reporting, then the
+            /// camouflage, sight, fog of war and its snapshots, awareness, targeting, hits, repulsion and capture points, reporting, then the
             /// despawns batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
             /// (InitializeProcessors).
@@ -59,7 +59,9 @@ namespace Carbon.Simulation
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
+                    { typeof(FogOfWarAttributes), new List<EntityInitializer<Sim>> { FogOfWarInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
+                    { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
                 };
@@ -87,6 +89,10 @@ namespace Carbon.Simulation
                 mProcessors.Add(new DisplacementMovementProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new SpreadingProcessor());
+                mProcessors.Add(new CamouflageProcessor(mContext.Get<RequirementValidator<Sim>>()));
+                mProcessors.Add(new SightProcessor());
+                mProcessors.Add(new FogOfWarProcessor());
+                mProcessors.Add(new SnapshotCollectionProcessor());
                 mProcessors.Add(new AwarenessProcessor());
                 mProcessors.Add(new TargetingStateMachineProcessor());
                 mProcessors.Add(new HitProcessor());

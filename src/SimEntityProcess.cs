@@ -198,6 +198,9 @@ namespace Carbon.Simulation
             {
                 location.Adopt(descriptor.ParentEntity.Get<Position3DModel>());
             }
+
+            // The processors read the entity's place on the map through its PositionComponent.
+            entity.AddComponent(PositionComponent.Reserve(location.Position));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

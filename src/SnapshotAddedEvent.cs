@@ -5,17 +5,6 @@ namespace Carbon.Simulation
 {
 	public sealed class SnapshotAddedEvent : ExternalEvent<SnapshotAddedEvent>
 	{
-		static SnapshotAddedEvent()
-		{
-			// Returns released events to their pool after clearing them. Clone takes a fresh
-			// pooled instance rather than sharing this one.
-			Release = (ev) =>
-			{
-				ev.OnEventReleased();
-				Pool.Return(ev);
-			};
-		}
-
 		public Entity<Sim> Commander { get; private set; }
 		public Snapshot Snapshot { get; private set; }
 
@@ -29,7 +18,9 @@ namespace Carbon.Simulation
 
 		protected override void OnEventReleased()
 		{
-			Clear();
+			// The pooled event keeps nothing of its last use.
+			Commander = Entity<Sim>.None;
+			Snapshot = default;
 		}
 
 		public override SnapshotAddedEvent Clone()

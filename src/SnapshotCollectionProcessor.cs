@@ -6,6 +6,7 @@ using Carbon.Core.Services;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Threading;
 using Carbon.Core.Entities;
+using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
@@ -26,6 +27,11 @@ namespace Carbon.Simulation
 		private readonly IDGenerator mSnapshotIDGenerator = new IDGenerator();
 		private IEventSystem mEventSystem;
 		private SightChecker mSightChecker;
+
+		public SnapshotCollectionProcessor()
+			: base(SimProfilerCategory.FogOfWar, "Snapshot Collection Processor")
+		{
+		}
 
 		public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
 		{
@@ -53,53 +59,70 @@ namespace Carbon.Simulation
 		private void VerifySnapshots(Entity<Sim> commander, IConsistencyRecord consistencyRecord)
 		{
 			var snapshotCollection = commander.GetComponent<SnapshotCollectionComponent>();
-			using (consistencyRecord.EnterNameScope(commander, CRC64.ComputeChecksum(commander.Type.Name)))
-			using (var scope = consistencyRecord.NewScope())
+			consistencyRecord.BeginSection(sVerifySnapshots);
 			{
 				// The ID generator's current value is recorded, so snapshot ID sequences must
 				// match across peers.
-				scope.AddValue(mSnapshotIDGenerator.CurrentValue, (ulong)0);
-				scope.AddValue(snapshotCollection.Snapshots, (ulong x) => x);
+				consistencyRecord.AddElement(sVerifySnapshots, (int)mSnapshotIDGenerator.CurrentValue);
+				foreach (var snapshot in snapshotCollection.Snapshots)
+				{
+					consistencyRecord.AddElement(sVerifySnapshots, (int)snapshot.ID);
+				}
 			}
+			consistencyRecord.EndSection(sVerifySnapshots);
 		}
 
 		private void OnCommanderCreatedEvent(CommanderCreatedEvent<Sim> ev)
 		{
-			mCommanders.Add(ev.Commander);
+			mCommanders.Add(ev.CreatedEntityCommander);
+			AddSnapshotCollectionComponent(ev.CreatedEntityCommander);
 		}
 
 		private void OnSpotStateEvent(SpotStateEvent ev)
 		{
-			// Targets without visibility never produce or lose snapshots.
-			if (!ev.Target.HasComponent<VisibilityComponent>())
+			// Targets that are not memorable never produce or lose snapshots.
+			var fowComponent = ev.Entity.GetComponent<FogOfWarComponent>();
+			if (fowComponent == null || !fowComponent.Attributes.Memorable)
 			{
 				return;
 			}
 
-			if (ev.GetCommanderSightResult(ev.SpottingCommander).CanSee)
+			// Each commander whose spot state of the target changed gains or loses its snapshots.
+			foreach (var spot in ev.CommanderSpotMap)
 			{
-				// Each time an entity is seen, a new snapshot with a new ID is created. Existing
-				// snapshots of that entity are not replaced here.
-				AddSnapshotAndPostEvent(ev.SpottingCommander, ev.SpottingCommander.GetComponent<SnapshotCollectionComponent>(), CreateSnapshot(ev.Target));
-			}
-			else
-			{
-				// Losing sight removes every snapshot of the target held by this commander, and
-				// one removed event is posted per snapshot.
-				RemoveSnapshotsAtPositionAndPostEvents(ev.SpottingCommander, ev.SpottingCommander.GetComponent<SnapshotCollectionComponent>(), ev.Target);
+				var spottingCommander = spot.Key;
+				if (ev.PreviousCommanderSpotMap.TryGetValue(spottingCommander, out var previousSpotState) && previousSpotState == spot.Value)
+				{
+					continue;
+				}
+
+				if (spot.Value != SpotState.Hidden)
+				{
+					// Each time an entity is seen, a new snapshot with a new ID is created. Existing
+					// snapshots of that entity are not replaced here.
+					AddSnapshotAndPostEvent(spottingCommander, spottingCommander.GetComponent<SnapshotCollectionComponent>(), CreateSnapshot(ev.Entity));
+				}
+				else
+				{
+					// Losing sight removes every snapshot of the target held by this commander, and
+					// one removed event is posted per snapshot.
+					RemoveSnapshotsAtPositionAndPostEvents(spottingCommander, spottingCommander.GetComponent<SnapshotCollectionComponent>(), ev.Entity);
+				}
 			}
 		}
 
 		private static void AddSnapshotCollectionComponent(Entity<Sim> commander)
 		{
-			commander.AddComponent<SnapshotCollectionComponent>();
+			commander.GetOrAdd<SnapshotCollectionComponent>();
 		}
 
 		private Snapshot CreateSnapshot(Entity<Sim> entity)
 		{
 			var id = mSnapshotIDGenerator.NextID();
-			// Only X and Z are kept, so height is dropped from the snapshot position.
-			var circle = new Circle(entity.GetComponent<PositionComponent>().Position.ToVectorXZ(), entity.Type.GetRadiusOrDefault());
+			// Only X and Z are kept, so height is dropped from the snapshot position; the radius is
+			// the blueprint's shape radius, or zero without one.
+			var shapeAttributes = entity.GetComponent<EntityInitializationComponent<Sim>>()?.Blueprint?.FindElement<ShapeAttributes>();
+			var circle = new Circle(entity.GetComponent<PositionComponent>().Position2, shapeAttributes != null ? shapeAttributes.Radius : Real.Zero);
 			return new Snapshot(id, entity, circle);
 		}
 
@@ -150,15 +173,6 @@ namespace Carbon.Simulation
 			}
 
 			return removed;
-		}
-
-		private static bool CommanderCanSnapshotEntity(Entity<Sim> commander, Entity<Sim> entity)
-		{
-			var commanderComponent = commander.GetComponent<CommanderComponent>();
-			var commanderRenderFlags = GetRenderFlagsForCommander(commander);
-			// A RequiredSightValue of 0 lets the commander snapshot anything. Otherwise a render
-			// flag must overlap.
-			return commanderComponent.RequiredSightValue == 0 || (EntityCommon.GetEntityVisibilityComponent(entity).RenderFlags & commanderRenderFlags) != 0;
 		}
 
 		void IUse<IEventSystem>.Bind(IEventSystem service)

@@ -5,17 +5,6 @@ namespace Carbon.Simulation
 {
 	public sealed class SnapshotRemovedEvent : ExternalEvent<SnapshotRemovedEvent>
 	{
-		static SnapshotRemovedEvent()
-		{
-			// Returns released events to their pool after clearing them, the same as
-			// SnapshotAddedEvent.
-			Release = (ev) =>
-			{
-				ev.OnEventReleased();
-				Pool.Return(ev);
-			};
-		}
-
 		public Entity<Sim> Commander { get; private set; }
 		public uint SnapshotID { get; private set; }
 
@@ -29,7 +18,9 @@ namespace Carbon.Simulation
 
 		protected override void OnEventReleased()
 		{
-			Clear();
+			// The pooled event keeps nothing of its last use.
+			Commander = Entity<Sim>.None;
+			SnapshotID = 0;
 		}
 
 		public override SnapshotRemovedEvent Clone()

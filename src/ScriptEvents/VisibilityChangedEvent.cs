@@ -44,9 +44,17 @@ namespace Carbon.Simulation.ScriptEvents
             // The cast needs the key to be present with an integer value before the first event.
             int spotStateValue = (int)mContextTable[kSpotStateCommander];
             
+            // The new state is the highest any commander now has of the entity.
+            int newSpotStateValue = (int)SpotState.Hidden;
+            foreach (var spot in ev.CommanderSpotMap)
+            {
+                if ((int)spot.Value > newSpotStateValue)
+                    newSpotStateValue = (int)spot.Value;
+            }
+
             // Only writes when the stored value is below the new state, and then writes the value
             // it already read.
-            if(spotStateValue < ev.NewSpotState.Value)
+            if(spotStateValue < newSpotStateValue)
                 mContextTable[kSpotStateCommander] = spotStateValue;
             
             base.OnBaseEvent(ev);

@@ -1,11 +1,20 @@
 // Stands in for the absent engine: a grid of square cells that finds the items near a point. Callers insert
 // (or upsert) items with their positions and query a circle; results come cell by cell in a fixed order, each
-// cell in insertion order.
+// cell in insertion order. Items can also be held by the area (rect) they cover, added, moved and removed by
+// item, and found by the areas that overlap a rect, in the order they were added.
 using System.Collections.Generic;
+using Carbon.Core.Grid;
 using Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Core.Collections
 {
+    // What a grid's cells are sized by; the stand-in stores every kind the same way.
+    public enum SpatialGridType
+    {
+        Physical,
+        Logical,
+    }
+
     public class SpatialGrid<T>
     {
         private readonly Dictionary<(long, long), List<(T Item, Vector2 Position)>> mCells = new Dictionary<(long, long), List<(T Item, Vector2 Position)>>();
@@ -20,7 +29,19 @@ namespace Carbon.Core.Collections
             CellCapacityCoefficient = cellCapacityCoefficient;
         }
 
+        // Cells of cellRatio grid cells on a side.
+        public SpatialGrid(GridRect gridRect, int cellInitialCapacity, Real cellRatio, SpatialGridType type)
+            : this(Real.One, cellInitialCapacity)
+        {
+            CellWidth = gridRect.CellWidth * cellRatio;
+            Type = type;
+        }
+
         public Real CellCapacityCoefficient { get; }
+
+        public SpatialGridType Type { get; }
+
+        public bool IsValid => CellWidth > Real.Zero;
 
         public Real CellWidth { get; set; } = Real.One;
 
@@ -91,6 +112,98 @@ namespace Carbon.Core.Collections
                         }
                     }
                 }
+            }
+        }
+
+        private readonly Dictionary<T, (Rect Area, long Order)> mAreas = new Dictionary<T, (Rect Area, long Order)>();
+        private readonly Dictionary<(long, long), List<T>> mAreaCells = new Dictionary<(long, long), List<T>>();
+        private long mNextAreaOrder;
+
+        // Holds the item by the area it covers, in every cell the area overlaps.
+        public void AddEntity(T item, Rect area)
+        {
+            RemoveEntity(item);
+            mAreas.Add(item, (area, mNextAreaOrder++));
+            for (var x = CellOf(area.Min.X); x <= CellOf(area.Max.X); ++x)
+            {
+                for (var y = CellOf(area.Min.Y); y <= CellOf(area.Max.Y); ++y)
+                {
+                    if (!mAreaCells.TryGetValue((x, y), out var cell))
+                    {
+                        cell = new List<T>();
+                        mAreaCells.Add((x, y), cell);
+                    }
+                    cell.Add(item);
+                }
+            }
+        }
+
+        // Moves the item to its new area (it keeps its place in the order), or adds it.
+        public void UpdateEntity(T item, Rect area)
+        {
+            long order = mAreas.TryGetValue(item, out var held) ? held.Order : mNextAreaOrder;
+            AddEntity(item, area);
+            mAreas[item] = (area, order);
+        }
+
+        // False when the item was not held.
+        public bool RemoveEntity(T item)
+        {
+            if (!mAreas.TryGetValue(item, out var held))
+            {
+                return false;
+            }
+
+            mAreas.Remove(item);
+            for (var x = CellOf(held.Area.Min.X); x <= CellOf(held.Area.Max.X); ++x)
+            {
+                for (var y = CellOf(held.Area.Min.Y); y <= CellOf(held.Area.Max.Y); ++y)
+                {
+                    if (mAreaCells.TryGetValue((x, y), out var cell))
+                    {
+                        cell.Remove(item);
+                    }
+                }
+            }
+            return true;
+        }
+
+        public bool TryGetArea(T item, out Rect area)
+        {
+            bool held = mAreas.TryGetValue(item, out var entry);
+            area = entry.Area;
+            return held;
+        }
+
+        // Adds each held item whose area overlaps the rect, once, in the order the items were added.
+        public void QueryAreas(Collection<T> results, Rect rect)
+        {
+            var found = new List<(long Order, T Item)>();
+            var seen = new HashSet<T>();
+            for (var x = CellOf(rect.Min.X); x <= CellOf(rect.Max.X); ++x)
+            {
+                for (var y = CellOf(rect.Min.Y); y <= CellOf(rect.Max.Y); ++y)
+                {
+                    if (!mAreaCells.TryGetValue((x, y), out var cell))
+                    {
+                        continue;
+                    }
+
+                    foreach (T item in cell)
+                    {
+                        var held = mAreas[item];
+                        if (held.Area.Overlaps(rect) && seen.Add(item))
+                        {
+                            found.Add((held.Order, item));
+                        }
+                    }
+                }
+            }
+
+            found.Sort((a, b) => a.Order.CompareTo(b.Order));
+            foreach (var entry in found)
+            {
+                results.Add(entry.Item);
             }
         }
 

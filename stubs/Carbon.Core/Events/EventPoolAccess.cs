@@ -48,7 +48,8 @@ namespace Carbon.Core.Events
                 if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(ExternalEvent<>) || type.GetGenericTypeDefinition() == typeof(SynchronousEvent<>)))
                 {
                     var flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.DeclaredOnly;
-                    var reserve = type.GetMethod("Reserve", flags, Type.EmptyTypes);
+                    // The base also declares a generic Reserve<U>(), which takes no arguments either.
+                    var reserve = Array.Find(type.GetMethods(flags), method => method.Name == "Reserve" && !method.IsGenericMethodDefinition && method.GetParameters().Length == 0);
                     var put = type.GetMethod("ReturnToPool", flags);
                     return new EventPoolAccess<T>(() => (T)reserve.Invoke(null, null), e => put.Invoke(null, new object[] { e }));
                 }

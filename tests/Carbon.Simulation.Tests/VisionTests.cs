@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Carbon.Core.Entities;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Services;
+using Carbon.Simulation;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // Vision and fog of war in a session of the example host over the shipped data: the scout of
+    // slot 0 sees 6 cells (stealth 3) from (10, 8); slot 1's units stand at (14, 8) inside its
+    // sight, at (30, 8) outside it, and a camouflaged one (in stealth mode) at (15, 10), inside its
+    // sight but beyond its stealth detection.
+    [Collection(ExampleHostCollection.Name)]
+    public class VisionTests
+    {
+        private static List<Entity<Sim>> With<TComponent>(Sim.Simulation sim) where TComponent : class
+        {
+            var entities = new List<Entity<Sim>>();
+            foreach (Entity<Sim> entity in sim.EntitySystem.Query().HasAll<TComponent>())
+            {
+                entities.Add(entity);
+            }
+            return entities;
+        }
+
+        private static Entity<Sim> Scout(Sim.Simulation sim)
+        {
+            return With<SightComponent>(sim).Single();
+        }
+
+        // Slot 1's units of the blueprint, nearest to the scout first.
+        private static Entity<Sim>[] Units(Sim.Simulation sim, string blueprint)
+        {
+            return With<FogOfWarComponent>(sim)
+                .Where(entity => entity.DebugLabel == blueprint)
+                .OrderBy(entity => entity.GetComponent<PositionComponent>().Position2.X)
+                .ToArray();
+        }
+
+        private static Entity<Sim> EnemyCommander(Sim.Simulation sim, Entity<Sim> unit)
+        {
+            return unit.GetComponent<CommanderOwnership<Sim>>().CommanderEntity;
+        }
+
+        private static SpotState StateOf(Entity<Sim> unit, Entity<Sim> commander)
+        {
+            return unit.GetComponent<FogOfWarComponent>().GetCurrentSpotStateForCommander(commander);
+        }
+
+        // The sight checker the simulation's sight, fog-of-war and snapshot processors share.
+        private static SightChecker SightCheckerOf(Sim.Simulation sim)
+        {
+            var context = (ServiceContext)typeof(Sim.Simulation).GetField("mContext", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sim);
+            return context.Get<SightChecker>();
+        }
+
+        [Fact]
+        public void TheScoutsCommanderSpotsTheEnemyUnitInsideItsSightRangeAndNotTheOneOutside()
+        {
+            SessionSteps.RunSteps(2, sim =>
+            {
+                Entity<Sim> commander = sim.LocalCommander;
+                Entity<Sim>[] enemies = Units(sim, "Enemy");
+                Assert.Equal(commander, Scout(sim).GetComponent<CommanderOwnership<Sim>>().CommanderEntity);
+                Assert.NotEqual(commander, EnemyCommander(sim, enemies[0]));
+
+                Assert.Equal(SpotState.Spotted, StateOf(enemies[0], commander));
+                Assert.True(enemies[0].GetComponent<FogOfWarComponent>().IsSeenByCommander(commander));
+                Assert.Equal(SpotState.Hidden, StateOf(enemies[1], commander));
+                Assert.False(enemies[1].GetComponent<FogOfWarComponent>().IsSeenByCommander(commander));
+                // The enemy's commander has no observer, so it sees neither of its own units.
+                Assert.Equal(SpotState.Hidden, StateOf(enemies[0], EnemyCommander(sim, enemies[0])));
+            });
+        }
+
+        [Fact]
+        public void AnEnemyMovedOutOfSightIsHiddenOnTheNextFrameAndTheSpotStateEventReachesThePresentation()
+        {
+            ExampleHost host = SessionSteps.StartSession(null, 2);
+            try
+            {
+                var events = new ConcurrentQueue<(Entity<Sim> Unit, SpotState Now, SpotState Before)>();
+                Entity<Sim> commander = host.Controller.LocalSimCommander;
+                Entity<Sim> enemy = Entity<Sim>.None;
+                int seenBefore = 0;
+                SessionSteps.Run(host, sim =>
+                {
+                    enemy = Units(sim, "Enemy")[0];
+                    Assert.Equal(SpotState.Spotted, StateOf(enemy, commander));
+                    host.Controller.SimEventSystem.AddHandler<SpotStateEvent>(e => events.Enqueue((e.Entity, e.CommanderSpotMap[commander], e.PreviousCommanderSpotMap[commander])));
+                    seenBefore = host.EventsSeen.Count(name => name == nameof(SpotStateEvent));
+
+                    // Moved beyond the 6 cells of the scout's sight (and the unit's half cell).
+                    enemy.GetComponent<PositionComponent>().Position2 = new Vector2(17, 8);
+                    Assert.Equal(SpotState.Spotted, StateOf(enemy, commander));
+                }, untilNextFrame: true);
+
+                SessionSteps.Run(host, sim =>
+                {
+                    Assert.Equal(SpotState.Hidden, StateOf(enemy, commander));
+                });
+                Assert.Equal(new[] { (enemy, SpotState.Hidden, SpotState.Spotted) }, events.ToArray());
+                Assert.Equal(seenBefore + 1, host.EventsSeen.Count(name => name == nameof(SpotStateEvent)));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
+        [Fact]
+        public void TheFogOfWarOfTheScoutsCommanderRevealsTheCellsInItsSightRangeAndNoOthers()
+        {
+            SessionSteps.RunSteps(2, sim =>
+            {
+                SightChecker sightChecker = SightCheckerOf(sim);
+                Entity<Sim> commander = sim.LocalCommander;
+                Entity<Sim> enemyCommander = EnemyCommander(sim, Units(sim, "Enemy")[0]);
+                var scout = new Vector2(10, 8);
+                int revealed = 0;
+                for (int x = 0; x < 64; ++x)
+                {
+                    for (int y = 0; y < 64; ++y)
+                    {
+                        var centre = new Vector2(x, y) + new Vector2(Real.Half, Real.Half);
+                        bool inRange = (centre - scout).SqrMagnitude <= 36;
+                        Assert.Equal(inRange, sightChecker.CommanderOrVisionProvidersCanSeePosition(commander, centre));
+                        Assert.False(sightChecker.CommanderOrVisionProvidersCanSeePosition(enemyCommander, centre));
+                        revealed += inRange ? 1 : 0;
+                    }
+                }
+                Assert.True(revealed > 100);
+            });
+        }
+
+        [Fact]
+        public void ACamouflagedUnitIsNotSeenUntilItIsWithinTheScoutsStealthDetectionRange()
+        {
+            Entity<Sim> camouflaged = Entity<Sim>.None;
+            SessionSteps.RunSteps(2,
+                sim =>
+                {
+                    camouflaged = Units(sim, "Camouflaged enemy").Single();
+                    Assert.True(camouflaged.GetComponent<FogOfWarComponent>().EntityIsInStealthMode);
+                    // Within the scout's sight, beyond its stealth detection.
+                    Assert.Equal(SpotState.Hidden, StateOf(camouflaged, sim.LocalCommander));
+
+                    camouflaged.GetComponent<PositionComponent>().Position2 = new Vector2(12, 9);
+                },
+                sim =>
+                {
+                    Assert.Equal(SpotState.Spotted, StateOf(camouflaged, sim.LocalCommander));
+                });
+        }
+    }
+}
