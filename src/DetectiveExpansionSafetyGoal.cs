@@ -30,7 +30,7 @@ namespace Carbon.Simulation
 
         public static DetectiveExpansionSafetyGoal ReserveDetectiveExpansionSafetyGoal(Real checkExpansionSafetyDuration, GlobalAIInfrastructureAttributes globalInfrastructureAttributes, EntityTrackerReporter entityTrackerReporter, TeamMap teamMap, SightChecker sightChecker)
         {
-            var instance = Reserve();
+            var instance = Reserve(null);
             instance.mGlobalBuildAttributes = globalInfrastructureAttributes;
             instance.mEntityTrackerReporter = entityTrackerReporter;
             instance.mTeamMap = teamMap;

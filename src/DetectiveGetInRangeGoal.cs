@@ -32,7 +32,7 @@ namespace Carbon.Simulation
         ///<summary> Forces the unit to move within a spatial range of the follow target. </summary>
         public static DetectiveGetInRangeGoal ReserveWithRange(Target<Sim> target, Real minRange, Real maxRange, GlobalAIInfrastructureAttributes globalInfrastructureAttributes, EntityTrackerReporter entityTrackerReporter, TeamMap teamMap, SightChecker sightChecker)
         {
-            var instance = Reserve();
+            var instance = Reserve(null);
             instance.Target = target;
             instance.mMinRange = minRange;
             instance.mMaxRange = maxRange;
@@ -70,7 +70,7 @@ namespace Carbon.Simulation
         {
             // Invalid or suspended entity targets end the goal at once, before any movement or
             // targeting state is changed.
-            if (!Target.TargetIsValid || (Target.UseTargetEntity && Target.TargetEntity.HasComponent<Sim, SuspendedComponent<Sim>>(SuspendedComponent<Sim>.ComponentID)))
+            if (!Target.TargetIsValid || (Target.UseTargetEntity && Target.TargetEntity.HasComponent<SuspendedFlag>()))
             {
                 SignalReadyToExit(entity);
                 return;

@@ -63,6 +63,15 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
+        /// The observers whose sight rect overlaps the circle, in the order they were added.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void GatherItemsNearCircle(Collection<Entity<TEntity>> items, Circle circle)
+        {
+            QueryAreas(items, new Rect(circle.Center, circle.Radius * 2, circle.Radius * 2));
+        }
+
+        /// <summary>
         /// The observers whose sight rect holds the point and that stand in the given relation to
         /// the grid's commander. A grid holds its own commander's observers, so only Self finds
         /// any.

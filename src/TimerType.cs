@@ -17,6 +17,7 @@ namespace Carbon.Simulation
         TimeSinceActivated,
         TimeSinceLastHitByDamage,
         TimeSinceLastHitByHeal,
-        TimeSinceTornDown
+        TimeSinceTornDown,
+        TimeCheckExpansionSafety
     }
 }

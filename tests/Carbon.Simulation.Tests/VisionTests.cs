@@ -159,5 +159,100 @@ namespace Carbon.Simulation.Tests
                     Assert.Equal(SpotState.Spotted, StateOf(camouflaged, sim.LocalCommander));
                 });
         }
+
+        [Fact]
+        public void AMemorableUnitLeavesASnapshotWithTheCommanderWhileSeenAndTakesItAwayWhenHidden()
+        {
+            ExampleHost host = SessionSteps.StartSession(null, 2);
+            try
+            {
+                Entity<Sim> enemy = Entity<Sim>.None;
+                SessionSteps.Run(host, sim =>
+                {
+                    Entity<Sim>[] enemies = Units(sim, "Enemy");
+                    enemy = enemies[0];
+                    Snapshot snapshot = sim.LocalCommander.GetComponent<SnapshotCollectionComponent>().Snapshots.ToArray().Single();
+                    Assert.Equal(enemy, snapshot.Entity);
+                    Assert.Equal(new Vector2(14, 8), snapshot.Circle.Center);
+                    // The one outside is hidden, the camouflaged one is not memorable, and the
+                    // enemy's commander sees nothing.
+                    Assert.Empty(EnemyCommander(sim, enemy).GetComponent<SnapshotCollectionComponent>().Snapshots.ToArray());
+
+                    enemy.GetComponent<PositionComponent>().Position2 = new Vector2(40, 8);
+                }, untilNextFrame: true);
+
+                SessionSteps.Run(host, sim =>
+                {
+                    Assert.Empty(sim.LocalCommander.GetComponent<SnapshotCollectionComponent>().Snapshots.ToArray());
+                });
+                Assert.Equal(1, host.EventsSeen.Count(name => name == nameof(SnapshotAddedEvent)));
+                Assert.Equal(1, host.EventsSeen.Count(name => name == nameof(SnapshotRemovedEvent)));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
+        [Fact]
+        public void AnAttackerIsRevealedToTheVictimsCommanderForItsRevealDurationOnly()
+        {
+            ExampleHost host = SessionSteps.StartSession(null, 2);
+            try
+            {
+                var events = new ConcurrentQueue<(uint Frame, SpotState State)>();
+                Entity<Sim> commander = host.Controller.LocalSimCommander;
+                uint hitFrame = 0;
+                SessionSteps.Run(host, sim =>
+                {
+                    Entity<Sim> attacker = Units(sim, "Enemy")[1];
+                    Assert.Equal(SpotState.Hidden, StateOf(attacker, commander));
+                    host.Controller.SimEventSystem.AddHandler<SpotStateEvent>(e =>
+                    {
+                        if (e.Entity == attacker)
+                        {
+                            events.Enqueue((sim.SimHead.Absolute, e.CommanderSpotMap[commander]));
+                        }
+                    });
+
+                    hitFrame = sim.SimHead.Absolute;
+                    var payloads = new Carbon.Core.Collections.Collection<HitEvent.EventPayload>();
+                    payloads.Add(new HitEvent.EventPayload(attacker, Scout(sim), HitEvent.HitType.Damage, new Vector3(-1, 0, 0)));
+                    sim.Post(HitEvent.GetEvent(payloads));
+                });
+                Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= hitFrame + 5, SessionSteps.Timeout));
+
+                // 0.25 seconds, counted down by 0.1 a frame before the attackers are revealed:
+                // revealed (and announced) on the frame of the hit and the next, hidden from the
+                // third frame on.
+                Assert.Equal(new[] { (hitFrame, SpotState.Revealed), (hitFrame + 1, SpotState.Revealed), (hitFrame + 2, SpotState.Hidden) }, events.ToArray());
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
+        [Fact]
+        public void ASuspendedScoutGivesNoSightUntilItWakes()
+        {
+            Entity<Sim> enemy = Entity<Sim>.None;
+            SessionSteps.RunSteps(2,
+                sim =>
+                {
+                    enemy = Units(sim, "Enemy")[0];
+                    Assert.Equal(SpotState.Spotted, StateOf(enemy, sim.LocalCommander));
+                    sim.Post(ModifyEntitySuspensionStateEvent.GetEvent(Scout(sim), SuspensionStateChange.Suspend));
+                },
+                sim =>
+                {
+                    Assert.Equal(SpotState.Hidden, StateOf(enemy, sim.LocalCommander));
+                    sim.Post(ModifyEntitySuspensionStateEvent.GetEvent(Scout(sim), SuspensionStateChange.Unsuspend));
+                },
+                sim =>
+                {
+                    Assert.Equal(SpotState.Spotted, StateOf(enemy, sim.LocalCommander));
+                });
+        }
     }
 }
