@@ -254,5 +254,34 @@ namespace Carbon.Simulation.Tests
                     Assert.Equal(SpotState.Spotted, StateOf(enemy, sim.LocalCommander));
                 });
         }
+
+        [Fact]
+        public void AUnitEnteringACamouflageNetHidesThereWhenItMeetsTheHideRequirementUntilItLeaves()
+        {
+            SessionSteps.RunSteps(2,
+                sim =>
+                {
+                    Entity<Sim> net = With<CamouflageProviderComponent>(sim).Single();
+                    Entity<Sim> enemy = Units(sim, "Enemy")[0];
+                    Entity<Sim> camouflaged = Units(sim, "Camouflaged enemy").Single();
+                    foreach (Entity<Sim> unit in new[] { enemy, camouflaged })
+                    {
+                        sim.Post(TriggerVolumeContentsModifiedEvent.GetEvent(net, "Camouflage net", unit, TriggerVolumeContentsModifiedEvent.TriggerVolumeChangeType.Entering));
+                        Assert.Equal(net, unit.GetComponent<InsideCamouflageComponent>().CamouflageProviderEntity);
+                    }
+
+                    // The net hides only what its requirement names (the enemy blueprint).
+                    Assert.True(enemy.GetComponent<InsideCamouflageComponent>().IsHidden);
+                    Assert.False(camouflaged.GetComponent<InsideCamouflageComponent>().IsHidden);
+
+                    sim.Post(TriggerVolumeContentsModifiedEvent.GetEvent(net, "Camouflage net", enemy, TriggerVolumeContentsModifiedEvent.TriggerVolumeChangeType.Exiting));
+                    Assert.False(enemy.HasComponent<InsideCamouflageComponent>());
+                },
+                sim =>
+                {
+                    // A net without upkeep leaves the hidden state as it was set on entering.
+                    Assert.False(Units(sim, "Camouflaged enemy").Single().GetComponent<InsideCamouflageComponent>().IsHidden);
+                });
+        }
     }
 }
