@@ -199,8 +199,10 @@ namespace Carbon.Simulation
                 location.Adopt(descriptor.ParentEntity.Get<Position3DModel>());
             }
 
-            // The processors read the entity's place on the map through its PositionComponent.
+            // The processors read the entity's place through its position and orientation
+            // components, which start where the entity is made.
             entity.AddComponent(PositionComponent.Reserve(location.Position));
+            entity.AddComponent(OrientationComponent.Reserve(location.Orientation));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

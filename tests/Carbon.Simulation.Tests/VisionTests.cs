@@ -2,7 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Services;
@@ -13,13 +15,58 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    // Vision and fog of war in a session of the example host over the shipped data: the scout of
-    // slot 0 sees 6 cells (stealth 3) from (10, 8); slot 1's units stand at (14, 8) inside its
-    // sight, at (30, 8) outside it, and a camouflaged one (in stealth mode) at (15, 10), inside its
-    // sight but beyond its stealth detection.
+    // Vision and fog of war in a session of the example host over the shipped data with a second
+    // player slot: the scout of slot 0 sees 6 cells (stealth 3) from (10, 8); slot 1 starts at
+    // (20, 8) with the data's enemy loadout: units at (14, 8) inside the scout's sight, at (30, 8)
+    // outside it, a camouflaged one (in stealth mode) at (15, 10), inside its sight but beyond its
+    // stealth detection, and a camouflage net at (20, 8).
     [Collection(ExampleHostCollection.Name)]
     public class VisionTests
     {
+        private static string WriteData()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vision-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
+            data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(
+                @"{ ""SlotID"": 1, ""Name"": ""Enemy"", ""PlayerType"": ""Human"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
+            data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
+                @"{ ""MapLocation"": { ""X"": 20, ""Y"": 8 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": 5620 }"));
+            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
+            return folder;
+        }
+
+        private static ExampleHost StartSession()
+        {
+            string dataFolder = WriteData();
+            try
+            {
+                return SessionSteps.StartSession(dataFolder, 2);
+            }
+            finally
+            {
+                Directory.Delete(dataFolder, true);
+            }
+        }
+
+        // Runs each step as a command on its own frame, each after the previous step's frame is
+        // fully processed.
+        private static void RunSteps(params Action<Sim.Simulation>[] steps)
+        {
+            ExampleHost host = StartSession();
+            try
+            {
+                foreach (Action<Sim.Simulation> step in steps)
+                {
+                    SessionSteps.Run(host, step, untilNextFrame: true);
+                }
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
         private static List<Entity<Sim>> With<TComponent>(Sim.Simulation sim) where TComponent : class
         {
             var entities = new List<Entity<Sim>>();
@@ -64,7 +111,7 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void TheScoutsCommanderSpotsTheEnemyUnitInsideItsSightRangeAndNotTheOneOutside()
         {
-            SessionSteps.RunSteps(2, sim =>
+            RunSteps(sim =>
             {
                 Entity<Sim> commander = sim.LocalCommander;
                 Entity<Sim>[] enemies = Units(sim, "Enemy");
@@ -83,7 +130,7 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void AnEnemyMovedOutOfSightIsHiddenOnTheNextFrameAndTheSpotStateEventReachesThePresentation()
         {
-            ExampleHost host = SessionSteps.StartSession(null, 2);
+            ExampleHost host = StartSession();
             try
             {
                 var events = new ConcurrentQueue<(Entity<Sim> Unit, SpotState Now, SpotState Before)>();
@@ -118,7 +165,7 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void TheFogOfWarOfTheScoutsCommanderRevealsTheCellsInItsSightRangeAndNoOthers()
         {
-            SessionSteps.RunSteps(2, sim =>
+            RunSteps(sim =>
             {
                 SightChecker sightChecker = SightCheckerOf(sim);
                 Entity<Sim> commander = sim.LocalCommander;
@@ -144,7 +191,7 @@ namespace Carbon.Simulation.Tests
         public void ACamouflagedUnitIsNotSeenUntilItIsWithinTheScoutsStealthDetectionRange()
         {
             Entity<Sim> camouflaged = Entity<Sim>.None;
-            SessionSteps.RunSteps(2,
+            RunSteps(
                 sim =>
                 {
                     camouflaged = Units(sim, "Camouflaged enemy").Single();
@@ -163,7 +210,7 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void AMemorableUnitLeavesASnapshotWithTheCommanderWhileSeenAndTakesItAwayWhenHidden()
         {
-            ExampleHost host = SessionSteps.StartSession(null, 2);
+            ExampleHost host = StartSession();
             try
             {
                 Entity<Sim> enemy = Entity<Sim>.None;
@@ -197,7 +244,7 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void AnAttackerIsRevealedToTheVictimsCommanderForItsRevealDurationOnly()
         {
-            ExampleHost host = SessionSteps.StartSession(null, 2);
+            ExampleHost host = StartSession();
             try
             {
                 var events = new ConcurrentQueue<(uint Frame, SpotState State)>();
@@ -237,7 +284,7 @@ namespace Carbon.Simulation.Tests
         public void ASuspendedScoutGivesNoSightUntilItWakes()
         {
             Entity<Sim> enemy = Entity<Sim>.None;
-            SessionSteps.RunSteps(2,
+            RunSteps(
                 sim =>
                 {
                     enemy = Units(sim, "Enemy")[0];
@@ -258,7 +305,7 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void AUnitEnteringACamouflageNetHidesThereWhenItMeetsTheHideRequirementUntilItLeaves()
         {
-            SessionSteps.RunSteps(2,
+            RunSteps(
                 sim =>
                 {
                     Entity<Sim> net = With<CamouflageProviderComponent>(sim).Single();
