@@ -34,6 +34,12 @@ namespace Carbon.Simulation
         /// </summary>
         private readonly Collection<ObserverUpdate> mObserverMoves = new Collection<ObserverUpdate>();
 
+        /// <summary>
+        /// The entities whose despawn was requested since the last process: they give no sight,
+        /// and are not linked again before they go at the end of the frame.
+        /// </summary>
+        private readonly HashSet<Entity<Sim>> mDespawning = new HashSet<Entity<Sim>>();
+
         private SightChecker mSightChecker;
 
         private IEventSystem mEventSystem;
@@ -53,6 +59,7 @@ namespace Carbon.Simulation
             mEventSystem.AddHandler<EntityInitializationCompleteEvent<Sim>>(OnEntityInitializationCompleteEvent);
             mEventSystem.AddHandler<EntitiesKilledEvent>(OnEntitiesKilledEvent);
             mEventSystem.AddHandler<EntitySuspensionStateChangedEvent<Sim>>(OnEntitySuspensionStateChanged);
+            mEventSystem.AddHandler<TriggerEntityDespawnEvent>(OnTriggerEntityDespawnEvent);
         }
 
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
@@ -64,9 +71,11 @@ namespace Carbon.Simulation
             mEventSystem.RemoveHandler<EntityInitializationCompleteEvent<Sim>>(OnEntityInitializationCompleteEvent);
             mEventSystem.RemoveHandler<EntitySuspensionStateChangedEvent<Sim>>(OnEntitySuspensionStateChanged);
             mEventSystem.RemoveHandler<EntitiesKilledEvent>(OnEntitiesKilledEvent);
+            mEventSystem.RemoveHandler<TriggerEntityDespawnEvent>(OnTriggerEntityDespawnEvent);
 
             mObserverUpdateScratchpad.Clear();
             mObserverMoves.Clear();
+            mDespawning.Clear();
         }
 
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
@@ -76,7 +85,7 @@ namespace Carbon.Simulation
             var entities = entityProcess.EntitySystem.Query().HasAll<SightComponent>();
             foreach (var entity in entities)
             {
-                if (mSightChecker.HasObserver(entity) || !IsActive(entity))
+                if (mSightChecker.HasObserver(entity) || !IsActive(entity) || mDespawning.Contains(entity))
                     continue;
 
                 mRefreshSightRectDelegate(entity);
@@ -113,6 +122,7 @@ namespace Carbon.Simulation
             }
 
             PostUpdateEventIfNeeded();
+            mDespawning.Clear();
         }
 
         private void UpdateObserverInSpatialGrid(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
@@ -223,6 +233,20 @@ namespace Carbon.Simulation
 
                 RemoveObserverAndPostEvent(observer);
             }
+        }
+
+        /// <summary>
+        /// An entity on its way out (despawned at the end of the frame) gives no more sight.
+        /// </summary>
+        private void OnTriggerEntityDespawnEvent(TriggerEntityDespawnEvent ev)
+        {
+            var entity = ev.EntityToDespawn;
+            mDespawning.Add(entity);
+
+            if (!mSightChecker.HasObserver(entity))
+                return;
+
+            RemoveObserverAndPostEvent(GetObserver(entity));
         }
 
         /// <summary>

@@ -303,6 +303,24 @@ namespace Carbon.Simulation.Tests
         }
 
         [Fact]
+        public void ADespawnedScoutGivesNoMoreSight()
+        {
+            Entity<Sim> enemy = Entity<Sim>.None;
+            RunSteps(
+                sim =>
+                {
+                    enemy = Units(sim, "Enemy")[0];
+                    sim.Post(TriggerEntityDespawnEvent.GetEvent(Scout(sim)));
+                },
+                sim =>
+                {
+                    Assert.Empty(With<SightComponent>(sim));
+                    Assert.Equal(SpotState.Hidden, StateOf(enemy, sim.LocalCommander));
+                    Assert.False(SightCheckerOf(sim).CommanderOrVisionProvidersCanSeePosition(sim.LocalCommander, new Vector2(10, 8)));
+                });
+        }
+
+        [Fact]
         public void AUnitEnteringACamouflageNetHidesThereWhenItMeetsTheHideRequirementUntilItLeaves()
         {
             RunSteps(
