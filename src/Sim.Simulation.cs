@@ -43,8 +43,9 @@ namespace Carbon.Simulation
             /// cutscenes and notifications, the entities' orders and the abilities they cast, modes,
             /// goals and activation groups, stores, the power grid's providers and cells and
             /// trickles, attachments, displacement, collisions and spreading, grid modifiers and
-            /// adjacency, trigger volumes and power-ups, awareness, targeting, hits, repulsion,
-            /// activation and capture points, reporting, campaign checkpoints, then the despawns
+            /// adjacency, trigger volumes and power-ups, camouflage, sight, fog of war and its
+            /// snapshots, awareness, targeting, hits, repulsion, activation and capture points,
+            /// reporting, campaign checkpoints, then the despawns
             /// batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
             /// (InitializeProcessors).
@@ -67,9 +68,11 @@ namespace Carbon.Simulation
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
                     { typeof(EntityActivationAttributes), new List<EntityInitializer<Sim>> { EntityActivationInitializer.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
+                    { typeof(FogOfWarAttributes), new List<EntityInitializer<Sim>> { FogOfWarInitializer.CreateInitializer(this) } },
                     { typeof(GridConnectivityModifierAttributes), new List<EntityInitializer<Sim>> { GridConnectivityModifierInitializer.CreateInitializer(this) } },
                     { typeof(PowerGridProviderAttributes), new List<EntityInitializer<Sim>> { PowerGridProviderInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
+                    { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
                     { typeof(TriggerVolumesAttributes), new List<EntityInitializer<Sim>> { TriggerVolumeInitializer.CreateInitializer(this, requirementValidator) } },
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
@@ -105,6 +108,10 @@ namespace Carbon.Simulation
                 mProcessors.Add(new AdjacencyProcessor());
                 mProcessors.Add(new TriggerVolumeProcessor());
                 mProcessors.Add(new PowerUpProcessor());
+                mProcessors.Add(new CamouflageProcessor(mContext.Get<RequirementValidator<Sim>>()));
+                mProcessors.Add(new SightProcessor());
+                mProcessors.Add(new FogOfWarProcessor());
+                mProcessors.Add(new SnapshotCollectionProcessor());
                 mProcessors.Add(new AwarenessProcessor());
                 mProcessors.Add(new TargetingStateMachineProcessor());
                 mProcessors.Add(new HitProcessor());
