@@ -16,30 +16,64 @@ using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Services;
 using Carbon.Core.Threading.Lightweight;
 using Carbon.Core.Utility.Profiler;
+using Carbon.Network;
 using Carbon.Simulation;
 using Carbon.Simulation.Data;
+using Carbon.Simulation.SaveLoad;
 
 namespace CarbonSimulationExample
 {
     /// <summary>
-    /// The host's part of a session on one machine: it loads the game data, builds the service
-    /// context the controller and the simulation bind from, and starts, watches and ends the
-    /// simulation through SimController.
+    /// The host's part of a session: it loads the game data, builds the service context the
+    /// controller and the simulation bind from, and starts, watches and ends the simulation through
+    /// SimController. On one machine it opens a session of its own; as one peer of a game it plays
+    /// the player slot it is given in the peer session it is given.
     /// </summary>
     public sealed class ExampleHost
     {
+        private static readonly object sCommandPoolsLock = new object();
+        private static int sHostsStarted;
+
         private readonly ServiceContext mContext = new ServiceContext();
         private readonly ServiceContext mSlotContext = new ServiceContext();
         private readonly ConcurrentQueue<string> mEventsSeen = new ConcurrentQueue<string>();
+        private readonly PresentationEvents mPresentationEvents;
+        private readonly NetworkPlayerID mLocalPlayer;
+        private bool mHoldsCommandPools;
 
-        public ExampleHost(string dataFolder)
+        private const string kCheckpointFile = "campaign.json";
+
+        public ExampleHost(string dataFolder) : this(dataFolder, null, 0)
+        {
+        }
+
+        /// <summary>
+        /// A peer of a game: the session comes from the game's network, the local slot is the
+        /// player slot of the game data (with its network player) this host plays.
+        /// </summary>
+        public ExampleHost(string dataFolder, PeerSession session, int localSlot)
         {
             Database = new AttributeDatabase("game", typeof(Sim).Assembly);
             foreach (string file in Directory.GetFiles(dataFolder, "*.json"))
             {
                 Database.LoadJson(File.ReadAllText(file));
             }
-            Session = new LocalSession { GameSettings = Database };
+            if (session == null)
+            {
+                Session = new LocalSession { GameSettings = Database };
+            }
+            else
+            {
+                session.GameSettings = Database;
+                Session = session;
+                foreach (PlayerLoadoutSlot loadout in SimulationBaseSettings.Create(Database).PlayerLoadouts)
+                {
+                    if (loadout.SlotID == localSlot)
+                    {
+                        mLocalPlayer = loadout.NetworkPlayerID;
+                    }
+                }
+            }
             StatBuffers = new StatBufferProvider(Database);
             Controller = new SimController(Session, new ConsoleErrorReporter(), new HostTaskProcessor());
 
@@ -50,7 +84,9 @@ namespace CarbonSimulationExample
             mContext.Use(new ScopeBasedProfiler<SimProfilerCategory>());
             mContext.Use(new DebugDraw());
             mContext.Use(new Carbon.Audio.ExternalAudioSourcesMetadataService());
-            mContext.Use<IAsynchronousEventSystem>(new PresentationEvents(mEventsSeen));
+            mPresentationEvents = new PresentationEvents(mEventsSeen);
+            mPresentationEvents.Subscribe(new EventConsumer<SaveCampaignDataEvent>(OnSaveCampaignData));
+            mContext.Use<IAsynchronousEventSystem>(mPresentationEvents);
             mContext.Use(Slots);
             mContext.Use<ISimulationMetrics>(new HostMetrics());
             mContext.Use<ISimControllerMetrics>(new HostMetrics());
@@ -67,18 +103,44 @@ namespace CarbonSimulationExample
             // The map the processors bind: the level's cells, one world unit each, from the origin,
             // with the pathability its custom pathfinding texture gives.
             LevelAttributes level = Database.GetEntry<LevelAttributes>(null);
-            var gameMap = new RTSGameMap(new GridRect((ushort)level.Width, (ushort)level.Height, Real.One, Vector2.Zero));
-            gameMap.SetLayer(LoadPathability(gameMap.GridRect, dataFolder, level.CustomPathfinding));
-            mContext.Use(gameMap);
+            Map = new RTSGameMap(new GridRect((ushort)level.Width, (ushort)level.Height, Real.One, Vector2.Zero));
+            // Every cell is open to every mover until something on the map blocks it, but for the
+            // cells the level's texture blocks for walkers.
+            Map.SetLayer(LoadPathability(Map.GridRect, dataFolder, level.CustomPathfinding, mLevelBlockedCells));
+            mContext.Use(Map);
             mContext.AddSubsystem(Controller);
         }
 
         public AttributeDatabase Database { get; }
-        public LocalSession Session { get; }
+        public ISession Session { get; }
         public SimController Controller { get; }
         public PlayerSlotManager Slots { get; } = new PlayerSlotManager();
+        public RTSGameMap Map { get; }
+
+        /// <summary>
+        /// The cells the level's custom pathfinding texture blocks for walkers.
+        /// </summary>
+        public IReadOnlyCollection<GridCellID> LevelBlockedCells => mLevelBlockedCells;
+        private readonly List<GridCellID> mLevelBlockedCells = new List<GridCellID>();
         public StatBufferProvider StatBuffers { get; }
         public IFrameController Frames => Controller;
+
+        /// <summary>
+        /// The folder the host keeps the campaign's checkpoint file in; without one the host keeps
+        /// no checkpoints.
+        /// </summary>
+        public string CheckpointFolder { get; set; }
+
+        /// <summary>
+        /// Why the session did not start from the mission's checkpoint (the file is missing or
+        /// damaged, or holds no checkpoint of the mission); null when it did or when the host keeps
+        /// no checkpoints.
+        /// </summary>
+        public string CheckpointReport { get; private set; }
+
+        private string CheckpointPath => Path.Combine(CheckpointFolder, kCheckpointFile);
+
+        private string MissionName => Database.GetEntry<LevelAttributes>(null)?.Name ?? string.Empty;
 
         /// <summary>
         /// Events in the order the presentation saw them, as the simulation posted them to the
@@ -92,6 +154,7 @@ namespace CarbonSimulationExample
         /// </summary>
         public void Start()
         {
+            LoadCheckpoint();
             InitializeCommandPools();
             mContext.SetUp();
             Controller.PrimeSimulation();
@@ -99,7 +162,24 @@ namespace CarbonSimulationExample
             mSlotContext.Use((IEventSystem)Controller.SimEventSystem);
             mSlotContext.AddSubsystem(Slots);
             mSlotContext.SetUp();
+            // A peer's game starts with its own player as the machine's player, so its slot is
+            // the local one.
+            if (mLocalPlayer.IsValid())
+            {
+                NetworkManager.Instance.LocalPlayer = new NetworkPlayer(mLocalPlayer);
+            }
             Controller.BeginSimulation();
+        }
+
+        /// <summary>
+        /// The network of a game whose peers are all in this process: the simulation's messages
+        /// are registered with the factory that reads them back at each peer.
+        /// </summary>
+        public static PeerNetwork CreatePeerNetwork()
+        {
+            var factory = new NetworkMessageFactory();
+            CarbonSimNetworkMessageRegistrar.Register(factory);
+            return new PeerNetwork(factory);
         }
 
         public bool WaitUntil(Func<bool> condition, TimeSpan timeout)
@@ -129,7 +209,7 @@ namespace CarbonSimulationExample
         /// pathfinding texture (a plain PBM bitmap in the data folder: a 1 marks a blocked cell,
         /// row r of the bitmap is the map's row r and column c its column c) blocks for walkers.
         /// </summary>
-        private static PathfindingDataLayer LoadPathability(GridRect gridRect, string dataFolder, string customPathfinding)
+        private static PathfindingDataLayer LoadPathability(GridRect gridRect, string dataFolder, string customPathfinding, List<GridCellID> blockedCells)
         {
             var pathability = new PathfindingDataLayer(gridRect);
             string texture = string.IsNullOrEmpty(customPathfinding) ? null : Path.Combine(dataFolder, customPathfinding);
@@ -161,6 +241,7 @@ namespace CarbonSimulationExample
                     if (bits[row * width + column] == '1' && gridRect.IsValidCell(cell))
                     {
                         walkers.SetBlocked(cell, true);
+                        blockedCells.Add(cell);
                     }
                 }
             }
@@ -168,9 +249,92 @@ namespace CarbonSimulationExample
         }
 
         /// <summary>
-        /// The player commands the host makes through SimCommandFactory come from its pools.
+        /// The mission's checkpoint in the checkpoint file becomes the campaign progress that a
+        /// checkpoint load restores; a file that is missing, damaged or without the mission is
+        /// reported, and the session starts without a checkpoint.
         /// </summary>
-        private static void InitializeCommandPools()
+        private void LoadCheckpoint()
+        {
+            if (CheckpointFolder == null)
+            {
+                return;
+            }
+
+            CheckpointReport = null;
+            SaveLoadManager.SaveCampaignProgress(new CampaignProgressSaveData(true));
+            MissionSaveData? saved = SaveLoadManager.GetCampaignProgress(CheckpointPath, out bool errored);
+            CampaignProgressSaveData progress = default;
+            if (errored)
+            {
+                CheckpointReport = $"The checkpoint file {CheckpointPath} is damaged; the session starts without a checkpoint.";
+            }
+            else if (saved == null)
+            {
+                CheckpointReport = $"There is no checkpoint file {CheckpointPath}; the session starts without a checkpoint.";
+            }
+            else if (saved.Value.missionData == null || !saved.Value.missionData.TryGetValue(MissionName, out progress))
+            {
+                CheckpointReport = $"The checkpoint file {CheckpointPath} holds no checkpoint of {MissionName}; the session starts without a checkpoint.";
+            }
+            else
+            {
+                SaveLoadManager.SaveCampaignProgress(progress);
+                return;
+            }
+
+            Console.Error.WriteLine(CheckpointReport);
+        }
+
+        /// <summary>
+        /// The simulation has taken a checkpoint: the campaign progress it holds is written to the
+        /// checkpoint file as the mission's checkpoint.
+        /// </summary>
+        private void OnSaveCampaignData(SaveCampaignDataEvent evt)
+        {
+            CampaignProgressSaveData? progress = SaveLoadManager.GetCurrentCampaignProgress();
+            if (CheckpointFolder == null || progress == null)
+            {
+                return;
+            }
+
+            var saved = new MissionSaveData(true);
+            saved.missionData[MissionName] = progress.Value;
+            Directory.CreateDirectory(CheckpointFolder);
+            if (!SaveLoadManager.SaveProgressToFile(CheckpointPath, saved))
+            {
+                Console.Error.WriteLine($"The checkpoint could not be written to {CheckpointPath}.");
+            }
+        }
+
+        /// <summary>
+        /// The player commands the host makes through SimCommandFactory come from its pools. The
+        /// pools are the process's: the first host to start makes them, the last to stop ends them.
+        /// </summary>
+        private void InitializeCommandPools()
+        {
+            lock (sCommandPoolsLock)
+            {
+                if (!mHoldsCommandPools && sHostsStarted++ == 0)
+                {
+                    MakeCommandPools();
+                }
+                mHoldsCommandPools = true;
+            }
+        }
+
+        private void ShutdownCommandPools()
+        {
+            lock (sCommandPoolsLock)
+            {
+                if (mHoldsCommandPools && --sHostsStarted == 0)
+                {
+                    EndCommandPools();
+                }
+                mHoldsCommandPools = false;
+            }
+        }
+
+        private static void MakeCommandPools()
         {
             SimCommandFactory.InitializeAbilityCommand();
             SimCommandFactory.InitializeToggleAutocastAbilityCommand();
@@ -181,7 +345,7 @@ namespace CarbonSimulationExample
             SimCommandFactory.InitializeRequestSkipNISCommand();
         }
 
-        private static void ShutdownCommandPools()
+        private static void EndCommandPools()
         {
             SimCommandFactory.ShutdownAbilityCommand();
             SimCommandFactory.ShutdownToggleAutocastAbilityCommandPool();

@@ -48,7 +48,8 @@ namespace Carbon.Simulation
             // The pool config provider must be bound through IUse before initialization.
             Assert.That(mPoolConfigProvider != null);
 
-            // Pools are created per processor here and disposed in OnShutdown.
+            // Pools are created per processor here and disposed in OnShutdown. The states and goals
+            // take theirs from the latest one, so simulations in one process share them.
             mMovementStatePools = new PoolManager(mPoolConfigProvider);
             MoveToPositionMovementState.InitializePooledState(mMovementStatePools);
             GetInRangeToTargetMovementState.InitializePooledState(mMovementStatePools);
@@ -83,10 +84,6 @@ namespace Carbon.Simulation
 
             entityProcess.RemoveHandler<MovementFinishedEvent<Sim>>(MovementFinishedEventHandler);
 
-            MoveToPositionMovementState.ShutdownPooledState();
-            GetInRangeToTargetMovementState.ShutdownPooledState();
-            MoveGoal.ShutdownPool();
-            GetInRangeGoal.ShutdownPool();
             
             // After this, the processor needs OnInitialize again before its pools can be used.
             mMovementStatePools.Dispose();

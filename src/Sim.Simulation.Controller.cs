@@ -27,9 +27,10 @@ namespace Carbon.Simulation
             private ServiceContext mContext;
 
             /// <summary>
-            /// The frame the simulation runs next; every frame before it has been simulated.
+            /// The frame the simulation runs next; every frame before it has been simulated. The
+            /// first frame is 1, as frame 0 means no frame (peers reject a frame 0 message).
             /// </summary>
-            public SimFrameNumber SimHead { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+            public SimFrameNumber SimHead { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; } = SimFrameNumber._1;
 
             public Real TicksPerSecond
             {
@@ -100,7 +101,8 @@ namespace Carbon.Simulation
             /// services are bound from the host's and its event system is created. The processors
             /// join the deferred context below it, which is set up last, so they bind the host's
             /// services, the simulation's event system, the simulation itself and the services the
-            /// simulation keeps for its processors (team map, heat maps); then they are initialized.
+            /// simulation keeps for its processors (team map, heat maps, checkpoints); then they are
+            /// initialized.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Initialize(ServiceContext hostContext)
@@ -122,6 +124,20 @@ namespace Carbon.Simulation
                 // Processors, stat filters and actions check their requirements through the
                 // simulation's own validator.
                 mContext.Use<RequirementValidator<Sim>>(new SimRequirementValidator());
+                // What each commander sees: the sight, fog-of-war and snapshot processors share it.
+                var sightChecker = new SightChecker();
+                mContext.Use(sightChecker);
+                mContext.AddSubsystem(sightChecker);
+                // The checkpoint processor binds the checkpoint service: campaign mode from the
+                // session's settings, the unit inventories a checkpoint keeps from the game data.
+                var checkpointSaveService = new SaveLoad.CheckpointSaveService(mSessionSettings.IsCampaignMode);
+                mContext.Use(checkpointSaveService);
+                mContext.AddSubsystem(checkpointSaveService);
+                // The power-ups' service follows the local commander and the game's power-up
+                // attributes for the power-up processor and the scripts.
+                var powerUpService = new PowerUpService();
+                mContext.Use(powerUpService);
+                mContext.AddSubsystem(powerUpService);
                 DeferredSetupContext = new ServiceContext(mContext);
                 mContext.AddSubsystem(this);
                 mContext.SetUp();

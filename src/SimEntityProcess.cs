@@ -172,17 +172,6 @@ namespace Carbon.Simulation
                 entity.AddComponent(CommanderOwnership<Sim>.Reserve(descriptor.CommanderEntity));
             }
 
-            // An entity made at a position keeps it, and its heading, in the components the
-            // processors read.
-            if (descriptor.HasPosition)
-            {
-                entity.AddComponent(PositionComponent.Reserve(descriptor.Position));
-            }
-            if (descriptor.HasOrientation)
-            {
-                entity.AddComponent(OrientationComponent.Reserve(descriptor.Orientation));
-            }
-
             // Entities without a parent get no Position3DModel here.
             if (descriptor.ParentEntity.IsValid == false)
             {
@@ -209,6 +198,11 @@ namespace Carbon.Simulation
             {
                 location.Adopt(descriptor.ParentEntity.Get<Position3DModel>());
             }
+
+            // The processors read the entity's place through its position and orientation
+            // components, which start where the entity is made.
+            entity.AddComponent(PositionComponent.Reserve(location.Position));
+            entity.AddComponent(OrientationComponent.Reserve(location.Orientation));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

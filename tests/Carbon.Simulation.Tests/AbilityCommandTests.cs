@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
-using System.Linq;
 using System.Text.Json.Nodes;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
@@ -16,7 +15,7 @@ using Assert = Xunit.Assert;
 namespace Carbon.Simulation.Tests
 {
     // The player's ability command in a session of the example host whose scout takes ability
-    // orders (the data shape of AbilityOrdersTests, with ids of its own).
+    // orders (its AbilityOrdersAttributes in the data), with an ability of its own.
     [Collection(ExampleHostCollection.Name)]
     public class AbilityCommandTests
     {
@@ -25,17 +24,6 @@ namespace Carbon.Simulation.Tests
             string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "abilitycommand-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            foreach (JsonNode entry in data)
-            {
-                if ((string)entry["type"] == "EntityBlueprint" && (string)entry["name"] == "Scout")
-                {
-                    // These orders take the place of the scout's own (5201).
-                    JsonArray elements = entry["ElementsArray"].AsArray();
-                    elements.RemoveAt(elements.Select(e => (int)e).ToList().IndexOf(5201));
-                    elements.Add(1022);
-                }
-            }
-            data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityOrdersAttributes"", ""id"": 1022, ""name"": ""Scout command orders"", ""ActivationStage"": ""Instantiation"", ""MaxNumberOfQueuedOrders"": 2 }"));
             data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityAttributes"", ""id"": 1040, ""name"": ""Strike"" }"));
             File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
             return folder;

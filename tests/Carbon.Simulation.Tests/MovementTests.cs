@@ -13,7 +13,7 @@ namespace Carbon.Simulation.Tests
 {
     // Units move, in sessions of the example host with the shipped data: the scout (at 10, 8) has a
     // mover of speed 4 and ability orders, and the level's pathfinding texture blocks the cells of
-    // columns 12-13, rows 5-11, between the scout and the points east of it. The scout's move, hold,
+    // columns 14-15, rows 6-10, between the scout and the points east of it. The scout's move, hold,
     // stop and get-in-range run the way the program runs actions (the Move ability's action on the
     // scout, the hold action, the stop and get-in-range goals added as their actions add them)
     // inside session steps.
@@ -37,7 +37,7 @@ namespace Carbon.Simulation.Tests
 
         private static bool IsBlocked(Vector2 position)
         {
-            return position.X >= 12 && position.X < 14 && position.Y >= 5 && position.Y < 12;
+            return position.X >= 14 && position.X < 16 && position.Y >= 6 && position.Y < 11;
         }
 
         // The scout's positions, one per tick it moved, as the simulation posts them.
@@ -87,7 +87,7 @@ namespace Carbon.Simulation.Tests
             try
             {
                 Entity<Sim> scout = Scout(host);
-                var point = new Vector2(17, 8);
+                var point = new Vector2(19, 8);
                 ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
                 Vector2 start = Vector2.Zero;
                 ActionBase action = null;
@@ -114,8 +114,8 @@ namespace Carbon.Simulation.Tests
                     Assert.False(IsBlocked(path[i]), $"{path[i]} is in the blocked area");
                     travelled += step;
                 }
-                // The straight line (7) crosses the blocked area; the way around it is longer.
-                Assert.True(travelled > (Real)8, $"travelled {travelled}");
+                // The straight line (9) crosses the blocked area; the way around it is longer.
+                Assert.True(travelled > (Real)10, $"travelled {travelled}");
 
                 // Arrived, the scout stays.
                 SessionSteps.Run(host, sim => { }, untilNextFrame: true);
@@ -151,7 +151,7 @@ namespace Carbon.Simulation.Tests
             try
             {
                 Entity<Sim> scout = Scout(host);
-                var point = new Vector2(17, 8);
+                var point = new Vector2(19, 8);
                 ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
                 ActionBase move = null;
                 ActionStateContainer moveState = null;
@@ -185,7 +185,7 @@ namespace Carbon.Simulation.Tests
             try
             {
                 Entity<Sim> scout = Scout(host);
-                var point = new Vector2(17, 8);
+                var point = new Vector2(19, 8);
                 ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
                 ActionBase move = null;
                 ActionStateContainer moveState = null;
@@ -218,7 +218,7 @@ namespace Carbon.Simulation.Tests
             try
             {
                 Entity<Sim> scout = Scout(host);
-                var point = new Vector2((Real)12.5, (Real)8.5);
+                var point = new Vector2((Real)14.5, (Real)8.5);
                 ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
                 ActionBase move = null;
                 ActionStateContainer moveState = null;
@@ -230,7 +230,7 @@ namespace Carbon.Simulation.Tests
                 {
                     Assert.False(IsBlocked(position), $"{position} is in the blocked area");
                 }
-                Assert.Equal(new Vector2((Real)11.5, (Real)8.5), PositionAfterFrames(host, scout, 1));
+                Assert.Equal(new Vector2((Real)13.5, (Real)8.5), PositionAfterFrames(host, scout, 1));
             }
             finally
             {
@@ -247,21 +247,29 @@ namespace Carbon.Simulation.Tests
             try
             {
                 Entity<Sim> scout = Scout(host);
-                foreach (Vector2 push in new[] { new Vector2(4, 0), new Vector2(-16, 0) })
+                foreach (Vector2 push in new[] { new Vector2(6, 0), new Vector2(-16, 0) })
                 {
                     SessionSteps.Run(host, sim => sim.Post(DisplaceEntityEvent.GetEvent(scout, (Real)10, push, null)), untilNextFrame: true);
                     Vector2 position = Vector2.Zero;
-                    for (int frame = 0; frame < 4; ++frame)
+                    bool pushed = true;
+                    DateTime end = DateTime.UtcNow + SessionSteps.Timeout;
+                    while (pushed && DateTime.UtcNow < end)
                     {
-                        SessionSteps.Run(host, sim => position = PositionComponent.GetPosition2(scout), untilNextFrame: true);
+                        SessionSteps.Run(host, sim =>
+                        {
+                            position = PositionComponent.GetPosition2(scout);
+                            pushed = scout.HasComponent<DisplacementComponent>();
+                        }, untilNextFrame: true);
                         Assert.False(IsBlocked(position), $"{position} is in the blocked area");
                         Assert.True(position.X >= 0, $"{position} is off the map");
                     }
+                    Assert.False(pushed);
+                    Assert.True(push.X < 0 || position.X < 14, $"pushed east to {position}");
                 }
 
                 // Pushed east, the scout stopped at the wall's west side; pushed west, at the map's edge.
-                Vector2 end = PositionAfterFrames(host, scout, 2);
-                Assert.True(end.X >= 0 && end.X < (Real)0.01, $"ended at {end}");
+                Vector2 stopped = PositionAfterFrames(host, scout, 1);
+                Assert.True(stopped.X >= 0 && stopped.X < (Real)0.01, $"ended at {stopped}");
             }
             finally
             {
@@ -276,7 +284,7 @@ namespace Carbon.Simulation.Tests
             try
             {
                 Entity<Sim> scout = Scout(host);
-                var point = new Vector2(17, 8);
+                var point = new Vector2(19, 8);
                 ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
                 var results = new ConcurrentQueue<GoalResult>();
                 // As the get-in-range action adds its goal, once the scout's current goal is left.
