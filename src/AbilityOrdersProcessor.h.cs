@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
@@ -241,10 +242,15 @@ namespace Carbon.Simulation {
                 }
             }
 
-            // With nothing running, the oldest queued order starts.
+            // With nothing running, the oldest queued order starts, and the goals the entity runs
+            // meanwhile (its default goal, or what an earlier order left) give way to it.
             if (abilityOrders.ActiveOrderStack.Count == 0 && abilityOrders.OrderQueue.Count > 0)
             {
                 AbilityOrder nextOrder = abilityOrders.OrderQueue.DequeueHead();
+                if (entity.HasComponent<GoalsComponent>())
+                {
+                    GoalsProcessor.ExitActiveGoalStack(entity, entityProcess);
+                }
                 AssertNoActiveGoalsOnOrderDequeue(entity, nextOrder);
                 OnAbilityOrderQueueModified(entity, abilityOrders);
                 StartOrderForEntity(entity, entity.GetAbilityMatchingAttributes(nextOrder.Ability), abilityOrders, nextOrder);
@@ -567,14 +573,19 @@ namespace Carbon.Simulation {
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void SetGetInRange(Entity<Sim> entity, Target<Sim> targetToGetInRangeOf, Ability abilityToCast) {
             // The caster closes the distance through a get-in-range goal with the ability's
-            // range, unless it is already getting in range of that target. The goal is the
-            // movement part's (GetInRangeGoal, not built yet); until it is joined nothing moves
-            // the caster:
-            //     if (!(GoalsProcessor.GetCurrentGoal(entity) is GetInRangeGoal goal && goal.Target == targetToGetInRangeOf))
-            //     {
-            //         GoalsProcessor.AddGoal(entity, GetInRangeGoal.ReserveWithRange(targetToGetInRangeOf,
-            //             abilityToCast.Attributes.MinimumRange, abilityToCast.Attributes.MaximumRange));
-            //     }
+            // range, unless it is already getting in range of that target (the goal running or
+            // waiting to start).
+            GoalsComponent goals = entity.GetComponent<GoalsComponent>();
+            if (goals == null)
+            {
+                return;
+            }
+            if (!(GoalsProcessor.GetCurrentGoal(entity) is GetInRangeGoal goal && goal.Target == targetToGetInRangeOf)
+                && !goals.PendingGoalQueue.Any(pending => pending is GetInRangeGoal waiting && waiting.Target == targetToGetInRangeOf))
+            {
+                GoalsProcessor.AddGoal(entity, GetInRangeGoal.ReserveWithRange(targetToGetInRangeOf,
+                    abilityToCast.Attributes.MinimumRange, abilityToCast.Attributes.MaximumRange));
+            }
         }
 
         /// <summary>

@@ -132,14 +132,15 @@ namespace Carbon.Simulation
 
         /// <summary>
         /// In range when the mover is no nearer to the target than its minimum range (the mover
-        /// circle's radius) and no farther than the maximum range (the target circle's radius),
-        /// within the reach distance. Heading away when it is out of range and has no path left.
+        /// circle's radius, within the reach distance) and no farther than the maximum range (the
+        /// target circle's radius; the reach distance when there is none). Heading away when it is
+        /// out of range and has no path left.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void CalculateMovementState(PathComponent pathComponent, Circle moverCircle, Circle targetCircle, out bool isWithinRange, out bool isHeadingAway)
         {
             var distance = (targetCircle.Center - moverCircle.Center).Magnitude;
-            isWithinRange = distance <= targetCircle.Radius + MoverHelper.kDestinationReachDistance
+            isWithinRange = distance <= Real.Max(targetCircle.Radius, MoverHelper.kDestinationReachDistance)
                          && distance + MoverHelper.kDestinationReachDistance >= moverCircle.Radius;
             isHeadingAway = !isWithinRange && (pathComponent == null || pathComponent.ReversedPath.Count == 0);
         }
@@ -162,8 +163,11 @@ namespace Carbon.Simulation
             }
             else
             {
-                var toEdge = (targetCircle.Center - moverCircle.Center).Magnitude - targetCircle.Radius;
-                return MoverHelper.StepAlongPath(pathComponent, moverCircle.Center, Real.Min(distance, toEdge));
+                // The mover stops a little inside the range's edge, so rounding never leaves it
+                // just outside.
+                var inside = targetCircle.Radius > Real.Zero ? MoverHelper.kDestinationReachDistance / 2 : Real.Zero;
+                var toEdge = (targetCircle.Center - moverCircle.Center).Magnitude - targetCircle.Radius + inside;
+                return MoverHelper.StepAlongPath(pathComponent, moverCircle.Center, Real.Min(distance, Real.Max(toEdge, Real.Zero)));
             }
         }
     }

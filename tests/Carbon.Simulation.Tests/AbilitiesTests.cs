@@ -15,8 +15,7 @@ namespace Carbon.Simulation.Tests
 {
     // Sessions of the example host whose scout casts its ability "Zap" (5 damage to a target's
     // health, range 4, cooldown 2 s, getting in range to cast) at a "Dummy" with 100 health, both
-    // from the shipped data. Nothing moves units yet, so each test places the scout and the dummy
-    // by hand.
+    // from the shipped data. Each test places the scout and the dummy by hand.
     [Collection(ExampleHostCollection.Name)]
     public class AbilitiesTests
     {
@@ -146,7 +145,7 @@ namespace Carbon.Simulation.Tests
         }
 
         [Fact]
-        public void AnAbilityTheScoutLacksChangesNothingAndAnOrderOutOfRangeWaitsUntilItsTargetIsInRange()
+        public void AnAbilityTheScoutLacksChangesNothingAndAnOrderOutOfRangeGetsTheScoutInRangeAndCasts()
         {
             Scene scene = Start(dummyDistance: 6);
             try
@@ -158,20 +157,13 @@ namespace Carbon.Simulation.Tests
                 Assert.True(StepUntil(scene, () => created.Count == 1 && Orders(scene) == 0));
                 Assert.Equal((Real)100, Read(scene, () => Health(scene)));
 
-                // Out of range the order stays, asking the scout to get in range; nothing is cast.
+                // Out of range the order asks the scout to get in range; it closes in, and the
+                // order casts once the dummy is within range.
                 Command(scene, scene.Zap, scene.Dummy);
                 Assert.True(StepUntil(scene, () => created.Count == 2));
-                for (int i = 0; i < 5; ++i)
-                {
-                    Assert.Equal(1, Read(scene, () => Orders(scene)));
-                }
-                Assert.Equal(AbilityStateFlags.Idle, Read(scene, () => ZapState(scene)));
-                Assert.Equal((Real)100, Read(scene, () => Health(scene)));
-
-                // Once the dummy is within range the waiting order casts.
-                SessionSteps.Run(scene.Host, sim => scene.Dummy.GetComponent<PositionComponent>().Position3 = new Vector3(4, 0, 0));
                 Assert.True(StepUntil(scene, () => Orders(scene) == 0));
                 Assert.Equal((Real)95, Read(scene, () => Health(scene)));
+                Assert.True(Read(scene, () => (PositionComponent.GetPosition2(scene.Dummy) - PositionComponent.GetPosition2(scene.Scout)).Magnitude) <= 4);
             }
             finally
             {

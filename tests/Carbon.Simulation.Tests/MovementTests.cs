@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
+using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation;
@@ -12,11 +14,11 @@ using Assert = Xunit.Assert;
 namespace Carbon.Simulation.Tests
 {
     // Units move, in sessions of the example host with the shipped data: the scout (at 10, 8) has a
-    // mover of speed 4 and ability orders, and the level's pathfinding texture blocks the cells of
-    // columns 14-15, rows 6-10, between the scout and the points east of it. The scout's move, hold,
-    // stop and get-in-range run the way the program runs actions (the Move ability's action on the
-    // scout, the hold action, the stop and get-in-range goals added as their actions add them)
-    // inside session steps.
+    // mover of speed 4, ability orders and the abilities Move, Hold and Stop, and the level's
+    // pathfinding texture blocks the cells of columns 14-15, rows 6-10, between the scout and the
+    // points east of it. The player's AbilityCommand orders the scout; an order that should take
+    // over from the running one is given after cancelling that one, as the cancel action does.
+    // Get-in-range runs its goal as its action adds it.
     [Collection(ExampleHostCollection.Name)]
     public class MovementTests
     {
@@ -54,30 +56,51 @@ namespace Carbon.Simulation.Tests
             return positions;
         }
 
-        // The Move ability's action, executed for the scout towards the point.
-        private static ActionStateContainer Move(ExampleHost host, Entity<Sim> scout, Vector2 point, out ActionBase action)
+        // The player's command: the scout casts the named ability at the point (or with no target).
+        private static void Command(ExampleHost host, Entity<Sim> scout, string ability, Vector2? point = null)
         {
-            action = host.Database.GetObject<AbilityAttributes>("Move").OnCastActions.Resolved.Action;
-            ActionStateContainer state = action.GetStateContainer();
-            Assert.Equal(ActionResult.Executing, Poll(action, state, scout, point));
-            return state;
-        }
-
-        private static ActionResult Poll(ActionBase action, ActionStateContainer state, Entity<Sim> scout, Vector2 point)
-        {
-            var context = new ActionContext { Principal = scout, Accessory = Target<Sim>.Create(new Vector3(point, Real.Zero)) };
-            return action.Execute(state, ref context, null, new ActionThread());
-        }
-
-        private static ActionResult RunUntilDone(ExampleHost host, ActionBase action, ActionStateContainer state, Entity<Sim> scout, Vector2 point)
-        {
-            ActionResult result = ActionResult.Executing;
-            DateTime end = DateTime.UtcNow + SessionSteps.Timeout;
-            while (result == ActionResult.Executing && DateTime.UtcNow < end)
+            var casters = new Collection<Entity<Sim>>();
+            casters.Add(scout);
+            var targets = new Collection<Target<Sim>>();
+            if (point.HasValue)
             {
-                SessionSteps.Run(host, sim => result = Poll(action, state, scout, point), untilNextFrame: true);
+                targets.Add(Target<Sim>.Create(new Vector3(point.Value, Real.Zero)));
             }
-            return result;
+            var command = new AbilityCommand();
+            AbilityAttributes abilityAttributes = host.Database.GetObject<AbilityAttributes>(ability);
+            command.Setup(abilityAttributes, casters, targets, OrderQueueOption.Enqueue);
+            command.Initialize(host.Controller.LocalSimCommander);
+            // Returns once the command has become the scout's order.
+            var created = new ConcurrentQueue<AbilityAttributes>();
+            Carbon.Core.Events.EventHandler<AbilityOrderCreatedEvent> handler = e => created.Enqueue(e.Ability);
+            host.Controller.SimEventSystem.AddHandler(handler);
+            Assert.True(host.Controller.ScheduleCommand(command));
+            Assert.True(host.WaitUntil(() => created.Contains(abilityAttributes), SessionSteps.Timeout));
+            host.Controller.SimEventSystem.RemoveHandler(handler);
+        }
+
+        // As the cancel action asks: the scout's running order stops.
+        private static void CancelRunningOrder(Sim.Simulation sim, Entity<Sim> scout)
+        {
+            sim.Post(CancelAbilityOrderRequestEvent.GetEvent(scout, (AbilityAttributes)null, AbilityOrderStatusFilter.Active, false));
+        }
+
+        private static int Orders(Entity<Sim> scout)
+        {
+            AbilityOrdersComponent orders = scout.GetComponent<AbilityOrdersComponent>();
+            return orders.ActiveOrderStack.Count + orders.OrderQueue.Count;
+        }
+
+        // Runs frames until the scout has no orders left and stands idle.
+        private static void RunUntilDone(ExampleHost host, Entity<Sim> scout)
+        {
+            bool done = false;
+            DateTime end = DateTime.UtcNow + SessionSteps.Timeout;
+            while (!done && DateTime.UtcNow < end)
+            {
+                SessionSteps.Run(host, sim => done = Orders(scout) == 0 && EntityStateHelper.IsIdling(scout, IdleConditionsFilter.Movement), untilNextFrame: true);
+            }
+            Assert.True(done);
         }
 
         [Fact]
@@ -90,15 +113,10 @@ namespace Carbon.Simulation.Tests
                 var point = new Vector2(19, 8);
                 ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
                 Vector2 start = Vector2.Zero;
-                ActionBase action = null;
-                ActionStateContainer state = null;
-                SessionSteps.Run(host, sim =>
-                {
-                    start = PositionComponent.GetPosition2(scout);
-                    state = Move(host, scout, point, out action);
-                });
+                SessionSteps.Run(host, sim => start = PositionComponent.GetPosition2(scout));
+                Command(host, scout, "Move", point);
 
-                Assert.Equal(ActionResult.Success, RunUntilDone(host, action, state, scout, point));
+                RunUntilDone(host, scout);
 
                 var path = new List<Vector2> { start };
                 path.AddRange(positions);
@@ -153,22 +171,22 @@ namespace Carbon.Simulation.Tests
                 Entity<Sim> scout = Scout(host);
                 var point = new Vector2(19, 8);
                 ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
-                ActionBase move = null;
-                ActionStateContainer moveState = null;
-                SessionSteps.Run(host, sim => moveState = Move(host, scout, point, out move));
+                Command(host, scout, "Move", point);
                 WaitForMoves(host, positions, 3);
 
-                var hold = new HoldAction.State();
-                SessionSteps.Run(host, sim => Assert.Equal(ActionResult.Executing, HoldAction.Execute(hold, scout, sim)));
+                SessionSteps.Run(host, sim => CancelRunningOrder(sim, scout));
+                Command(host, scout, "Hold");
                 // The hold goal starts once the goals have left the current one.
                 Vector2 held = PositionAfterFrames(host, scout, 3);
-
-                Assert.Equal(held, PositionAfterFrames(host, scout, 5));
                 Assert.NotEqual(point, held);
+                Assert.Equal(held, PositionAfterFrames(host, scout, 5));
+
+                // A move ordered while the scout holds waits behind the hold.
+                Command(host, scout, "Move", point);
+                Assert.Equal(held, PositionAfterFrames(host, scout, 5));
                 SessionSteps.Run(host, sim =>
                 {
-                    Assert.Equal(ActionResult.Executing, HoldAction.Execute(hold, scout, sim));
-                    Assert.Equal(ActionResult.Success, Poll(move, moveState, scout, point));
+                    Assert.Equal(2, Orders(scout));
                     Assert.Same(HoldGoal.Instance, GoalsProcessor.GetCurrentGoal(scout));
                 });
             }
@@ -187,19 +205,13 @@ namespace Carbon.Simulation.Tests
                 Entity<Sim> scout = Scout(host);
                 var point = new Vector2(19, 8);
                 ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
-                ActionBase move = null;
-                ActionStateContainer moveState = null;
-                SessionSteps.Run(host, sim => moveState = Move(host, scout, point, out move));
+                Command(host, scout, "Move", point);
                 WaitForMoves(host, positions, 3);
 
-                // As the stop action does: the goals are left and the stop goal is queued.
-                SessionSteps.Run(host, sim =>
-                {
-                    GoalsProcessor.ExitActiveGoalStack(scout, sim);
-                    GoalsProcessor.AddGoal(scout, StopGoal.Instance);
-                });
+                SessionSteps.Run(host, sim => CancelRunningOrder(sim, scout));
+                Command(host, scout, "Stop");
 
-                Assert.Equal(ActionResult.Success, RunUntilDone(host, move, moveState, scout, point));
+                RunUntilDone(host, scout);
                 Vector2 stopped = PositionAfterFrames(host, scout, 0);
                 Assert.True((point - stopped).Magnitude > (Real)3, $"stopped at {stopped}");
                 Assert.Equal(stopped, PositionAfterFrames(host, scout, 3));
@@ -220,11 +232,9 @@ namespace Carbon.Simulation.Tests
                 Entity<Sim> scout = Scout(host);
                 var point = new Vector2((Real)14.5, (Real)8.5);
                 ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
-                ActionBase move = null;
-                ActionStateContainer moveState = null;
-                SessionSteps.Run(host, sim => moveState = Move(host, scout, point, out move));
+                Command(host, scout, "Move", point);
 
-                Assert.Equal(ActionResult.Success, RunUntilDone(host, move, moveState, scout, point));
+                RunUntilDone(host, scout);
                 Assert.NotEmpty(positions);
                 foreach (Vector2 position in positions)
                 {
