@@ -56,5 +56,14 @@ namespace Carbon.Simulation
         }
 
         #endregion // Comparison //
+
+        /// <summary>
+        /// The buff and its stack count; a buffer's checksum folds these in applied order.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int GetChecksum()
+        {
+            return ((Buff != null ? Buff.GetChecksum() : 0) * 31) + Scalar;
+        }
     }
 }

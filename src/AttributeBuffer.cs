@@ -62,8 +62,8 @@ namespace Carbon.Simulation
             ID = obj.ID;
 
             mRawObj = obj;
-            mBaseObj = mRawObj.Duplicate(migrationCharacteristics, null);
-            mBuffedObj = mRawObj.Duplicate(migrationCharacteristics, null);
+            mBaseObj = (ObjectBase)mRawObj.DeepCopy();
+            mBuffedObj = (ObjectBase)mRawObj.DeepCopy();
 
             mPropertyAccessorMap.Clear();
             UnprocessedBuffModifications.Clear();
@@ -94,17 +94,18 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool AddBuff(BuffAttributes buff, int scalar = 1)
         {
-            return UnprocessedBuffModifications.Add(new BuffModifiedAction(ID, buff, scalar));
+            UnprocessedBuffModifications.Add(new BuffModifiedAction(ModificationOperation.Add, new AppliedBuffEntry(buff, scalar), ID));
+            return true;
         }
 
         /// <summary>
-        /// Same constructor as AddBuff with the argument order swapped (buff first, then ID); this
-        /// order is how the action is marked as a removal.
+        /// The same modification as AddBuff, marked as a removal by its Remove mode.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool RemoveBuff(BuffAttributes buff, int scalar = 1)
         {
-            return UnprocessedBuffModifications.Add(new BuffModifiedAction(buff, ID, scalar));
+            UnprocessedBuffModifications.Add(new BuffModifiedAction(ModificationOperation.Remove, new AppliedBuffEntry(buff, scalar), ID));
+            return true;
         }
 
         /// <summary>
@@ -165,9 +166,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void MigrateWithReplacedReferences(ObjectMigrationCharacteristics migrationCharacteristics)
         {
-            mRawObj = mRawObj.Duplicate(migrationCharacteristics, null);
-            mBaseObj = mBaseObj.Duplicate(migrationCharacteristics, null);
-            mBuffedObj = mBuffedObj.Duplicate(migrationCharacteristics, null);
+            mRawObj = (ObjectBase)mRawObj.DeepCopy();
+            mBaseObj = (ObjectBase)mBaseObj.DeepCopy();
+            mBuffedObj = (ObjectBase)mBuffedObj.DeepCopy();
         }
 
         /// <summary>
@@ -187,25 +188,25 @@ namespace Carbon.Simulation
                 // Each modification must target this buffer's object. Cascaded parent
                 // modifications are rerouted by the bucket before they reach here.
                 ASSERT.IsTrue(
-                    buffChange.Suid == mBuffedObj.ID && buffChange.Buff != null,
+                    buffChange.TargetID == mBuffedObj.ID && buffChange.BuffEntry.Buff != null,
                     "Cascaded a BuffModifiedAction to the wrong AttributeBuffer or applied a null buff"
                 );
 
-                CacheProperty(buffChange.Buff);
+                CacheProperty(buffChange.BuffEntry.Buff);
                 // Sorting by precedence before each change keeps the apply order fixed on every
                 // client, which the checksum depends on.
                 SortBuffs();
 
-                if(buffChange.IsAddition())
+                if(buffChange.Mode == ModificationOperation.Add)
                 {
-                    AppliedBuffs.Add(new AppliedBuffEntry(buffChange.Buff, buffChange.Scalar));
+                    AppliedBuffs.Add(new AppliedBuffEntry(buffChange.BuffEntry.Buff, buffChange.BuffEntry.Scalar));
                 }
                 else
                 {
                     //Remove that buff mod from AppliedBuffs
                     for(int j = AppliedBuffs.Count - 1; j >= 0; --j)
                     {
-                        if(AppliedBuffs[j].Attributes.ID == buffChange.Buff.ID)
+                        if(AppliedBuffs[j].Buff.ID == buffChange.BuffEntry.Buff.ID)
                         {
                             AppliedBuffs.RemoveAt(j);
                             break;
@@ -223,11 +224,11 @@ namespace Carbon.Simulation
                 {
                     AppliedBuffEntry appliedBuff = iterator.Current;
 
-                    CacheProperty(appliedBuff.Attributes);
+                    CacheProperty(appliedBuff.Buff);
 
-                    BuffPathAccess operation = mPropertyAccessorMap[appliedBuff.Attributes];
+                    BuffPathAccess operation = mPropertyAccessorMap[appliedBuff.Buff];
 
-                    operation.ApplyBuff(operation.Buffed, appliedBuff.Attributes, appliedBuff.Scalar);
+                    operation.ApplyBuff(operation.Buffed, appliedBuff.Buff, appliedBuff.Scalar);
                 }
             }
 
@@ -248,10 +249,10 @@ namespace Carbon.Simulation
             {
                 AppliedBuffEntry appliedBuff = AppliedBuffs[i];
 
-                CacheProperty(appliedBuff.Attributes);
+                CacheProperty(appliedBuff.Buff);
 
-                BuffPathAccess operation = mPropertyAccessorMap[appliedBuff.Attributes];
-                var extractedRaw = ((BuffAttributes)operation.Unbuffed).ResolveModificationWithBuff(
+                BuffPathAccess operation = mPropertyAccessorMap[appliedBuff.Buff];
+                var extractedRaw = appliedBuff.Buff.ResolveModificationWithBuff(
                     operation.Buffed, appliedBuff.Scalar, mBaseObj
                 );
                 // A null result means this buff has nothing to write back into the raw object.
@@ -261,7 +262,7 @@ namespace Carbon.Simulation
                 }
 
                 MethodInfo apply = GetApplyModificationAction(extractedRaw.GetType());
-                object[] parameters = { mRawObj, appliedBuff.Attributes, -appliedBuff.Scalar };
+                object[] parameters = { mRawObj, appliedBuff.Buff, -appliedBuff.Scalar };
 
                 apply.Invoke(null, parameters);
 
@@ -332,10 +333,22 @@ namespace Carbon.Simulation
                 Buffed = buffedObj,
                 Unbuffed = unbuffedObj,
 
-                ApplyBuff = (ApplyModificationAction)GetApplyModificationAction(buffedObj.GetType()).CreateDelegate(typeof(ApplyModificationAction))
+                ApplyBuff = ApplyBuffToMember
             };
 
             return true;
+        }
+
+        /// <summary>
+        /// Writes the buffed value into the target's PropertyName member: the member's value goes
+        /// through the ApplyBuff of its type (int, bool or Q64 Real) with the buff and its stacks.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ApplyBuffToMember(object target, BuffAttributes buff, int scalar)
+        {
+            PropertyInfo property = target.GetType().GetProperty(buff.PropertyName);
+            MethodInfo apply = GetApplyModificationAction(property.PropertyType);
+            property.SetValue(target, apply.Invoke(null, new object[] { property.GetValue(target), buff, scalar }));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

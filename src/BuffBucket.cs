@@ -228,11 +228,11 @@ namespace Carbon.Simulation
 
 				if(request.Operation == ModificationOperation.Add)
 				{
-					bma = new BuffModifiedAction(request.Buffer.ID, request.Buff, request.Scalar); 
+					bma = new BuffModifiedAction(ModificationOperation.Add, new AppliedBuffEntry(request.Buff, request.Scalar), request.Buffer.ID);
 				}
                 else
                 {
-					bma = new BuffModifiedAction(request.Buff, request.Buffer.ID, request.Scalar);
+					bma = new BuffModifiedAction(ModificationOperation.Remove, new AppliedBuffEntry(request.Buff, request.Scalar), request.Buffer.ID);
 				}
 
 				ApplyBuffModification(bma);
@@ -267,13 +267,13 @@ namespace Carbon.Simulation
 					for (int i = 0; i < parentModifications.Count; ++i)
 					{
 						BuffModifiedAction parentBuffMod = parentModifications[i];
-						if(parentBuffMod.Origin != attributeBuffer.ID)
+						if(parentBuffMod.TargetID != attributeBuffer.ID)
 						{
 							attributeBuffer.UnprocessedBuffModifications.Add(parentBuffMod);
 							// This runs for every matching parent modification, so with more than
 							// one it adds the same key again. The collection's handling of
 							// duplicate keys decides the result.
-							mDirtyBuffAttributes.Add(attributeBuffer.ID, attributeBuffer);
+							mDirtyBuffAttributes[attributeBuffer.ID] = attributeBuffer;
 						}
 					}
 				}
@@ -312,10 +312,10 @@ namespace Carbon.Simulation
 			
 			AttributeBuffer buffer;
 			// A modification for an object this bucket does not hold is ignored without any error.
-			if(BufferMap.TryGetValue(bma.Suid, out buffer))
+			if(BufferMap.TryGetValue(bma.TargetID, out buffer))
 			{
 				buffer.UnprocessedBuffModifications.Add(bma);
-				mDirtyBuffAttributes.Add(bma.Suid, buffer);
+				mDirtyBuffAttributes[bma.TargetID] = buffer;
 			}
 		}
 		
@@ -368,9 +368,9 @@ namespace Carbon.Simulation
 		}
 
 		/// <summary>
-		/// A buff already applied (matched by reference) has its stack count edited in place. Only
-		/// a first add, or a removal that takes the count to zero or below, is queued on the
-		/// buffer.
+		/// A buff already applied (matched by reference) has its stack count edited in place, and
+		/// its buffer is recalculated with the new count. Only a first add, or a removal that takes
+		/// the count to zero or below, is queued as a request for the buffer.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UpdateBuffRequests(AttributeBuffer attributeBuffer, BuffAttributes buff, ModificationOperation buffAction, int scalar)
@@ -380,7 +380,7 @@ namespace Carbon.Simulation
 			for (int i = 0; i < attributeBuffer.AppliedBuffs.Count; ++i)
 			{
 				appliedBuffEntry = attributeBuffer.AppliedBuffs[i];
-				if (ReferenceEquals(buff, appliedBuffEntry.Attributes))
+				if (ReferenceEquals(buff, appliedBuffEntry.Buff))
 				{
 					foundAt = i;
 					break;
@@ -398,10 +398,11 @@ namespace Carbon.Simulation
 						appliedBuffEntry.Scalar += scalar;
 
 						attributeBuffer.AppliedBuffs[foundAt] = appliedBuffEntry;
+						mDirtyBuffAttributes[attributeBuffer.ID] = attributeBuffer;
 					}
 					else
                     {
-						attributeBuffer.AddBuff(buff, scalar);
+						mBuffRequests.Add(new BuffRequest(attributeBuffer, buff, buffAction, scalar));
 					}
 				}
 				break;
@@ -415,11 +416,12 @@ namespace Carbon.Simulation
 						{
 							// Removal goes through the queue, so the entry stays in AppliedBuffs
 							// until the next CalculateBuffs.
-							attributeBuffer.RemoveBuff(appliedBuffEntry.Attributes);
+							mBuffRequests.Add(new BuffRequest(attributeBuffer, appliedBuffEntry.Buff, buffAction, scalar));
 						}
 						else
                         {
 							attributeBuffer.AppliedBuffs[foundAt] = appliedBuffEntry;
+							mDirtyBuffAttributes[attributeBuffer.ID] = attributeBuffer;
 						}
                     }
 					else

@@ -20,6 +20,11 @@ namespace Carbon.Simulation
         public AppliedBuffEntry BuffEntry { get { return _buffEntry; } set { _buffEntry = value; } }
         public Suid TargetID { get { return _targetID; } set { _targetID = value; } }
 
+        /// <summary>
+        /// A modification adds or removes a buff that is set.
+        /// </summary>
+        public bool IsValid { get { return (_mode == ModificationOperation.Add || _mode == ModificationOperation.Remove) && _buffEntry.Buff != null; } }
+
         public BuffModifiedAction(ModificationOperation mode, AppliedBuffEntry buffEntry, Suid targetID)
         {
             _mode = mode;

@@ -23,8 +23,8 @@ namespace Carbon.Simulation
         /// </summary>
         internal static IComparer<AppliedBuffEntry> BuffComparison = new FunctionBasedComparer<AppliedBuffEntry>(CompareBuffs);
 
-        public static readonly ObjectMigrationCharacteristics kDefaultAttributeDuplicationCharacteristics = new ObjectMigrationCharacteristics(TypedMigrationKey.Identity);
-        public static readonly ObjectMigrationCharacteristics kDefaultAttributeMigrationCharacteristics = new ObjectMigrationCharacteristics(Environment.ReferenceResolveData);
+        public static readonly ObjectMigrationCharacteristics kDefaultAttributeDuplicationCharacteristics = new ObjectMigrationCharacteristics { CopyProperties = true, PropertyBindingFlags = kBuffableBindingFlags };
+        public static readonly ObjectMigrationCharacteristics kDefaultAttributeMigrationCharacteristics = new ObjectMigrationCharacteristics { MaintainClassReferences = true, CopyProperties = true, PropertyBindingFlags = kBuffableBindingFlags };
 
         /// <summary>
         /// Each lookup gives the exact parameter types to pick one ApplyBuff overload. The
@@ -38,7 +38,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int CompareBuffs(AppliedBuffEntry a, AppliedBuffEntry b)
         {
-            return a.Attributes.Precedence.CompareTo(b.Attributes.Precedence);
+            return a.Buff.Precedence.CompareTo(b.Buff.Precedence);
         }
 
         //Apply buffs

@@ -20,21 +20,27 @@ namespace Carbon.Simulation
             where TEntity : EntityType
         {
             Suid suid = attribute.Suid;
-            InterfaceCollection buffs = commander.Get<PlayableCommanderComponent>().AttributesContainer.AffectingBuffs;
-            // Only BuffAttributes entries are inspected. The first match ends the search, because
-            // the buffed element is looked up by suid no matter which buff matched.
-            foreach (BuffAttributes buff in buffs.IterateByType<BuffAttributes>())
+            BuffableComponent<TEntity> buffs = commander.GetComponent<BuffableComponent<TEntity>>();
+            if (buffs == null)
+                return attribute;
+            // The buffs applied to the commander's buffers are inspected. The first match ends the
+            // search, because the buffed element is looked up by suid no matter which buff matched.
+            foreach (AttributeBuffer buffer in buffs.Bucket.BufferMap)
             {
-                if (buff.Attributes.TryGetValue(suid) != null)
-                    return commander.GetBuffedElement<TAttribute, TEntity>(suid);
+                foreach (AppliedBuffEntry buff in buffer.AppliedBuffs)
+                {
+                    if (buff.Buff.Target == suid || buff.Buff.Target == Suid.Zero)
+                        return commander.GetBuffedElement<TAttribute, TEntity>(suid);
+                }
             }
             return attribute;
         }
 
         /// <summary>
-        /// Rebuilds entityBlueprint.BuffableAttributes from scratch. It holds the blueprint's own
-        /// attributes that have a Buffable part, plus everything that type buffs on the blueprint
-        /// target. scratchpad is shared working storage and is left empty on return.
+        /// Rebuilds entityBlueprint.BuffableReferences from scratch. It holds the blueprint's own
+        /// elements (but the buffable flag element itself), plus everything that the starting
+        /// buffs of its buffable element target. scratchpad is shared working storage and is left
+        /// empty on return.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void GetBuffableAttributes(EntityBlueprint entityBlueprint, IAttributeDatabase attributeDatabase, SELRENEXHashSet<ObjectBase> scratchpad)
@@ -42,9 +48,10 @@ namespace Carbon.Simulation
             // Cleared first so entries left by an earlier caller do not leak into this blueprint.
             scratchpad.Clear();
 
-            foreach (EntityBlueprintElement attributes in entityBlueprint.Attributes)
+            foreach (Reference<EntityBlueprintElement> element in entityBlueprint.ElementsArray)
             {
-                if (attributes.Buffable == null)
+                EntityBlueprintElement attributes = element.Resolved;
+                if (attributes is BuffableAttributes)
                     continue;
 
                 // The set drops duplicates when a buff below targets an attribute that is already
@@ -52,27 +59,54 @@ namespace Carbon.Simulation
                 scratchpad.Add(attributes);
             }
 
-            foreach (EntityBlueprintElement attribute in entityBlueprint.Attributes)
+            foreach (Reference<EntityBlueprintElement> element in entityBlueprint.ElementsArray)
             {
-                if (attribute.ClassSuid != BuffAttributes.ClassSuid)
+                if (!(element.Resolved is BuffableAttributes buffable) || buffable.StartingBuffs == null)
                     continue;
 
-                if (!IsTypeBuff((BuffAttributes)attribute))
-                    continue;
+                foreach (Reference<BuffAttributes> attribute in buffable.StartingBuffs)
+                {
+                    if (!IsTypeBuff(attribute.Resolved))
+                        continue;
 
-                GetAttributesTargetedBy(attributeDatabase, (BuffAttributes)attribute, scratchpad);
+                    GetAttributesTargetedBy(attributeDatabase, attribute.Resolved, scratchpad);
+                }
             }
 
-            // A new collection replaces the old one, so earlier contents are discarded rather than
+            // A new array replaces the old one, so earlier contents are discarded rather than
             // merged.
-            entityBlueprint.BuffableAttributes = new InterfaceCollection();
+            entityBlueprint.BuffableReferences = new ObjectBase[scratchpad.Count];
 
+            int index = 0;
             foreach (ObjectBase attribute in scratchpad)
             {
-                entityBlueprint.BuffableAttributes.Add(attribute);
+                entityBlueprint.BuffableReferences[index++] = attribute;
             }
 
             scratchpad.Clear();
+        }
+
+        /// <summary>
+        /// True while the buff is applied to one of the entity's buffers.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool IsActiveBuffed<TEntity>(Entity<TEntity> entity, BuffAttributes buff)
+            where TEntity : EntityType
+        {
+            BuffableComponent<TEntity> buffableComponent = entity.GetComponent<BuffableComponent<TEntity>>();
+            if (buffableComponent == null)
+                return false;
+
+            foreach (AttributeBuffer buffer in buffableComponent.Bucket.BufferMap)
+            {
+                foreach (AppliedBuffEntry applied in buffer.AppliedBuffs)
+                {
+                    if (ReferenceEquals(applied.Buff, buff))
+                        return true;
+                }
+            }
+
+            return false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -90,18 +124,12 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsBuffAppliedToType(BuffAttributes buff, System.Type type)
         {
-            if (buff.AppliedToTypes == null)
+            if (buff.TargetAttributesTypeReference == null)
                 return false;
 
-            foreach (var element in buff.AppliedToTypes)
-            {
-                // Types are compared for exact equality, so a derived type does not match its
-                // base.
-                if (element.EntityType == type)
-                    return true;
-            }
-
-            return false;
+            // Types are compared for exact equality, so a derived type does not match its
+            // base.
+            return buff.TargetAttributesTypeReference == type;
         }
 
         /// <summary>
@@ -113,68 +141,48 @@ namespace Carbon.Simulation
         {
             foreach (var modificaton in buffModifications)
             {
-                if (IsTypeBuff(modificaton.Buff) && IsBuffAppliedToType(modificaton.Buff, type))
+                if (IsTypeBuff(modificaton.BuffEntry.Buff) && IsBuffAppliedToType(modificaton.BuffEntry.Buff, type))
                     return true;
             }
             return false;
         }
 
         /// <summary>
-        /// Adds every attribute the buff targets that is a BuffableAttributes but neither an
-        /// EntityBlueprintElement nor an EntityBlueprintCollection. A buff with null Attributes
-        /// adds nothing.
+        /// Adds the attributes object the buff targets when it is no EntityBlueprintElement (the
+        /// blueprint's elements are added by the blueprint itself). A buff with no target adds
+        /// nothing.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void GetAttributesTargetedBy(IAttributeDatabase attributeDatabase, BuffAttributes buff, HashSet<ObjectBase> buffables)
+        public static void GetAttributesTargetedBy(IAttributeDatabase attributeDatabase, BuffAttributes buff, SELRENEXHashSet<ObjectBase> buffables)
         {
-            if (buff.Attributes == null)
+            if (buff.Target == Suid.Zero)
                 return;
 
-            for (int i = 0; i < buff.Attributes.Count; i++)
-            {
-                Suid suid = buff.Attributes.SortedSuid(i);
+            // The target comes through the buff's resolved reference, the entry the database
+            // holds under that id.
+            ObjectBase element = buff.TargetAttributes.Resolved;
+            if (element == null)
+                return;
 
-                ObjectBase element = attributeDatabase.GetObject(suid);
-                if (!(element is BuffableAttributes))
-                    continue;
+            if (element is EntityBlueprintElement)
+                return;
 
-                if (element is EntityBlueprintElement)
-                    continue;
-
-                if (element is EntityBlueprintCollection)
-                    continue;
-
-                buffables.Add(element);
-
-                // For a structure, each upgrade entry is added as well, so lookups of upgrades by
-                // suid resolve through BuffableAttributes.
-                if (element is StructureAttributes structure)
-                {
-                    // This continue skips only the upgrades; the structure itself is already in
-                    // the set.
-                    if (structure.Upgradeable == null || structure.Upgradeable.Entries == null)
-                        continue;
-
-                    for (int upgradeIndex = 0; upgradeIndex < structure.Upgradeable.Entries.Count; upgradeIndex++)
-                    {
-                        var upgrade = structure.Upgradeable.Entries[upgradeIndex];
-                        buffables.Add(upgrade);
-                    }
-                }
-            }
+            buffables.Add(element);
         }
 
         /// <summary>
-        /// Uses the blueprint from the entity's BlueprintImplementationComponent. The element found
-        /// by type is dereferenced, so the blueprint must contain a TElement.
+        /// Uses the blueprint the entity was initialized from. Null when the entity has no
+        /// blueprint or the blueprint has no TElement.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TElement GetBuffedElement<TElement, TEntity>(this Entity<TEntity> entity)
             where TElement : EntityBlueprintElement, new()
             where TEntity : EntityType
         {
-            var blueprintImplementationComponent = entity.Get<BlueprintImplementationComponent<TEntity>>();
-            TElement unbuffed = blueprintImplementationComponent.Blueprint.Collection.TryGetElementByType<TElement>();
+            var blueprintImplementationComponent = entity.GetComponent<EntityInitializationComponent<TEntity>>();
+            TElement unbuffed = blueprintImplementationComponent?.Blueprint.FindElement<TElement>();
+            if (unbuffed == null)
+                return null;
             return entity.GetBuffedElement<TElement, TEntity>(blueprintImplementationComponent.Blueprint, unbuffed.Suid);
         }
 
@@ -183,7 +191,9 @@ namespace Carbon.Simulation
             where TElement : EntityBlueprintElement, new()
             where TEntity : EntityType
         {
-            TElement unbuffed = blueprint.Collection.TryGetElementByType<TElement>();
+            TElement unbuffed = blueprint.FindElement<TElement>();
+            if (unbuffed == null)
+                return null;
             return entity.GetBuffedElement<TElement, TEntity>(blueprint, unbuffed.Suid);
         }
 
@@ -192,30 +202,27 @@ namespace Carbon.Simulation
             where TElement : ObjectBase
             where TEntity : EntityType
         {
-            var blueprintImplementationComponent = entity.Get<BlueprintImplementationComponent<TEntity>>();
+            var blueprintImplementationComponent = entity.GetComponent<EntityInitializationComponent<TEntity>>();
             return entity.GetBuffedElement<TElement, TEntity>(blueprintImplementationComponent.Blueprint, suid);
         }
 
         /// <summary>
-        /// Lookup order is as follows. A suid that is not buffable returns the unbuffed element,
-        /// found by type. An upgrade entry is read from the committed container by suid. Anything
-        /// else is read from the committed container by the unbuffed suid. The result is null if
-        /// the container lacks the suid or holds another type.
+        /// Lookup order is as follows. A suid that has no buffer in the entity's buff bucket (or an
+        /// entity without one) returns the unbuffed element, found by type. Anything else is the
+        /// buffed copy in the bucket's buffer for the suid. The result is null if the blueprint
+        /// lacks the element or the buffer holds another type.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TElement GetBuffedElement<TElement, TEntity>(this Entity<TEntity> entity, EntityBlueprint blueprint, Suid suid)
             where TElement : ObjectBase
             where TEntity : EntityType
         {
-            TElement unbuffed = blueprint.BuffableAttributes.TryGet(suid) as TElement;
-            if (unbuffed == null)
-                return blueprint.Collection.TryGetElementByType<TElement>();
+            var attributesContainerComponent = entity.GetComponent<BuffableComponent<TEntity>>();
+            AttributeBuffer unbuffed = null;
+            if (attributesContainerComponent == null || !attributesContainerComponent.Bucket.BufferMap.TryGetValue(suid, out unbuffed))
+                return blueprint.GetElementByType(typeof(TElement)) as TElement;
 
-            if (unbuffed is StructureUpgradeEntry)
-                return entity.Get<AttributesContainerComponent<TEntity>>().AttributesContainer.Commit().TryGet(suid) as TElement;
-
-            var attributesContainerComponent = entity.Get<AttributesContainerComponent<TEntity>>();
-            ObjectBase buffed = attributesContainerComponent.AttributesContainer.Commit().TryGet(unbuffed.Suid);
+            ObjectBase buffed = unbuffed.BuffedObj;
 
             return buffed as TElement;
         }

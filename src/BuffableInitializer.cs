@@ -22,6 +22,14 @@ namespace Carbon.Simulation
             // overlap or nest.
             ASSERT.IsTrue(sAttributesScratchpad.Count == 0, "Concurrent access to BuffableInitializer!");
 
+            // The blueprint's buffable objects, which GetBuffableAttributes leaves in its
+            // BuffableReferences, each get a buffer in the bucket.
+            BuffableHelper.GetBuffableAttributes(entityBlueprint, attributeDatabase, sAttributesScratchpad);
+            foreach (ObjectBase buffable in entityBlueprint.BuffableReferences)
+            {
+                sAttributesScratchpad.Add(buffable);
+            }
+
             var buffableComponent = BuffableComponent<TEntity>.Reserve(sAttributesScratchpad);
             entity.AssignComponent(buffableComponent);
             // Cleared right after Reserve so the next entity starts with an empty set, which the
@@ -32,7 +40,7 @@ namespace Carbon.Simulation
             BuffBucketCreatedEvent<TEntity> bucketCreatedEvent = BuffBucketCreatedEvent<TEntity>.Reserve(entity, buffableComponent.Bucket);
             // Broadcast only after the component is assigned, so listeners can reach the bucket
             // through the entity.
-            eventBroadcaster.BroadcastEvent(BuffBucketCreatedEvent<TEntity>.kEventID, bucketCreatedEvent);
+            eventBroadcaster.BroadcastEvent(bucketCreatedEvent);
         }
         #endregion Nested types
 

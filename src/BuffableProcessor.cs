@@ -1,6 +1,7 @@
 using Carbon.Attributes;
 using Carbon.Core;
 using Carbon.Core.Collections;
+using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Pooling;
 using Carbon.Network;
@@ -16,6 +17,7 @@ namespace Carbon.Simulation
     public class BuffableProcessor : SimProcessorBase
     {
 		private readonly Collection<ModifyBuffRequest<Sim>> mBuffRequests = new Collection<ModifyBuffRequest<Sim>>();
+		private readonly Collection<BuffModifiedAction> mModificationScratchpad = new Collection<BuffModifiedAction>();
 
 		private IEventBroadcaster mEventBroadcaster;
 		
@@ -23,16 +25,18 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
+			BuffableComponent<Sim>.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+
 			// The buffer pool must exist before any bucket is initialized. Shutdown releases it
 			// last, after queued requests are returned.
 			BuffBucket<Sim>.InitializePool();
 
-			ModifyBuffRequest<Sim>.EnsurePoolRegistration();
+			ModifyBuffRequest<Sim>.InitializePool();
 
-			entityProcess.EventMediator.RegisterListener(ModifyBuffRequestEvent.kEventID, ModifyBuffRequestEventHandler);
-			entityProcess.EventMediator.RegisterListener(EntityLifetimeStageEvent<Sim>.kEventID, EntityLifetimeStageEventHandler);
+			entityProcess.AddHandler<ModifyBuffRequestEvent>(ModifyBuffRequestEventHandler);
+			entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
 
-			mEventBroadcaster = entityProcess.CreationPayload.EventBroadcaster;
+			mEventBroadcaster = entityProcess;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -41,18 +45,20 @@ namespace Carbon.Simulation
 			for (int i = 0; i < mBuffRequests.Count; ++i)
 			{
 				ModifyBuffRequest<Sim> request = mBuffRequests[i];
-				request.ReleaseToPool();
+				ModifyBuffRequest<Sim>.Release(request);
 			}
 			mBuffRequests.Clear();
 
 			ModifyBuffRequest<Sim>.ShutdownPool();
 
-            entityProcess.EventMediator.UnregisterListener(ModifyBuffRequestEvent.kEventID, ModifyBuffRequestEventHandler);
-			entityProcess.EventMediator.UnregisterListener(EntityLifetimeStageEvent<Sim>.kEventID, EntityLifetimeStageEventHandler);
+            entityProcess.RemoveHandler<ModifyBuffRequestEvent>(ModifyBuffRequestEventHandler);
+			entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
 
 			mEventBroadcaster = null;
 
 			BuffBucket<Sim>.ShutdownPool();
+
+			BuffableComponent<Sim>.ShutdownPooledComponentID();
         }
         #endregion
         
@@ -66,35 +72,46 @@ namespace Carbon.Simulation
             {
                 ModifyBuffRequest<Sim> request = mBuffRequests[i];
 
-				Entity<Sim> entity;
+				Entity<Sim> entity = request.EntityToBuff;
 				// Requests for entities that are gone, or that have no buffable component, are
 				// dropped. Each request is still returned to the pool.
-				if(!entitySystem.TryGetEntityByInstanceID(request.Entity, out entity))
+				if(!entitySystem.Contains(entity))
                 {
-					request.ReleaseToPool();
+					ModifyBuffRequest<Sim>.Release(request);
 					continue;
                 }
 
 				var component = entity.GetComponent<BuffableComponent<Sim>>();
 				if(component == null)
                 {
-					request.ReleaseToPool();
+					ModifyBuffRequest<Sim>.Release(request);
 					continue;
 				}
 
-				if (request.Action == ModificationOperation.Add)
+				for (int j = 0; j < request.BuffsToApply.Count; ++j)
 				{
-					component.Bucket.AddBuff(request.Buff, request.Scalar);
-				}
-				else
-				{
-					component.Bucket.RemoveBuff(request.Buff, request.Scalar);
+					if (request.BuffModification == ModificationOperation.Add)
+					{
+						component.Bucket.AddBuff(request.BuffsToApply[j], request.Scalar);
+					}
+					else
+					{
+						component.Bucket.RemoveBuff(request.BuffsToApply[j], request.Scalar);
+					}
 				}
 
-				request.ReleaseToPool();
+				ModifyBuffRequest<Sim>.Release(request);
             }
 
             mBuffRequests.Clear();
+
+			// The buckets recalculate the buffers the requests made dirty, so the buffed copies
+			// show the changes from this point of the update on.
+			foreach (Entity<Sim> entity in entitySystem.Query().HasAll<BuffableComponent<Sim>>())
+			{
+				entity.GetComponent<BuffableComponent<Sim>>().Bucket.RecalculateDirtyBuffs(mModificationScratchpad);
+			}
+			mModificationScratchpad.Clear();
         }
         #endregion
 
@@ -102,14 +119,10 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ModifyBuffRequestEventHandler(ModifyBuffRequestEvent ev)
         {
-			// Add() hands out a pooled request stored in the list. Every field is overwritten, so
-			// nothing remains from its last use.
-			ModifyBuffRequest<Sim> request = mBuffRequests.Add();
-
-			request.Entity = ev.Entity;
-			request.Buff = ev.Buff;
-			request.Scalar = ev.Scalar;
-			request.Action = ev.Action;
+			// Reserve hands out a pooled request that is stored in the list. Every field is
+			// overwritten, so nothing remains from its last use.
+			ModifyBuffRequest<Sim> request = ModifyBuffRequest<Sim>.Reserve(ev.EntityToBuff, ev.BuffsToApply, ev.BuffModification, ev.Scalar);
+			mBuffRequests.Add(request);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

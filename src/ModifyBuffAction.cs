@@ -85,6 +85,14 @@ namespace Carbon.Simulation
                 return ActionResult.Failure;
             }
 
+            // An entity immune to abilities takes no buffs from their actions. Its buffed immunity
+            // is read, so buffs can grant or remove the immunity.
+            ImmunityAttributes immunity = BuffableHelper.GetBuffedElement<ImmunityAttributes, Sim>(entityToBuff);
+            if (immunity != null && immunity.IsImmuneToAbilities)
+            {
+                return ActionResult.Failure;
+            }
+
             // The modify request is posted before the notification, with a count of 1.
             eventBroadcaster.Post(ModifyBuffRequestEvent.GetEvent(entityToBuff, buffsToApply, buffModification, 1, processRequestImmediately));
             eventBroadcaster.Post(NotifyBuffRequestEvent.GetEvent(entityToBuff, buffsToApply, buffModification));

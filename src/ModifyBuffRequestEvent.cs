@@ -18,6 +18,16 @@ namespace Carbon.Simulation
         public ModificationOperation BuffModification { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
         public int Scalar { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
         public bool ProcessRequestImmediately { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+        /// <summary>
+        /// The pool makes the event once; its buff list is reused, sized for the most buffs a
+        /// request may carry.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ModifyBuffRequestEvent()
+        {
+            BuffsToApply = new Collection<BuffAttributes>(ModifyBuffRequest<Sim>.kExpectedBuffsPerFramePerEntity);
+        }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ModifyBuffRequestEvent GetEvent(Entity<Sim> entityToBuff, ICollection<BuffAttributes> buffsToApply,
                                   ModificationOperation buffModification, int scalar = 1,

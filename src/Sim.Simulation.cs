@@ -40,7 +40,7 @@ namespace Carbon.Simulation
             /// keyed by the blueprint element they read; the processors run in this order every
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
-            /// cutscenes, the entities' orders, modes, goals and activation groups, stores, the
+            /// cutscenes, the entities' buffs, orders, modes, goals and activation groups, stores, the
             /// power grid and trickles, attachments, displacement, collisions and spreading,
             /// awareness, targeting, hits, repulsion and capture points, reporting, then the
             /// despawns batched during the frame last. They are told that the simulation is
@@ -56,6 +56,7 @@ namespace Carbon.Simulation
                     { typeof(AdjacencyAttributes), new List<EntityInitializer<Sim>> { AdjacencyInitializer.CreateInitializer(this) } },
                     { typeof(AggroAttributes), new List<EntityInitializer<Sim>> { AggroInitializer.Initializer } },
                     { typeof(AggroReactionAttributes), new List<EntityInitializer<Sim>> { AggroReactionInitializer.Initializer } },
+                    { typeof(BuffableAttributes), new List<EntityInitializer<Sim>> { BuffableInitializer<Sim>.CreateInitializer(this, AttributeDB, true) } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
@@ -76,6 +77,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new BehaviourTreeProcessor());
                 mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new NISProcessor());
+                mProcessors.Add(new BuffableProcessor());
                 mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());

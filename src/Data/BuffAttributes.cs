@@ -80,6 +80,99 @@ namespace Carbon.Simulation.Data
             return EntityTypeBlueprintingComponent.ResolveTargetElement(targetType, targetAttributes.Target);
         }
 
+        /// <summary>
+        /// The id of the attributes object the buff is applied on; Suid.Zero (no target) stands
+        /// for every buffable object of the entity.
+        /// </summary>
+        [PropertyMetadata(Expose = false)]
+        [JsonIgnore(JsonIgnore.Both)]
+        public Suid Target { get { return targetAttributes != null ? targetAttributes.EntryId : Suid.Zero; } }
+
+        /// <summary>
+        /// Buffs apply in this order, lowest first: Set before the others, then Combine, then
+        /// Multiply, and Override after all of them (the order of the BuffOperation values).
+        /// </summary>
+        [PropertyMetadata(Expose = false)]
+        [JsonIgnore(JsonIgnore.Both)]
+        public int Precedence { get { return (int)mode; } }
+
+        /// <summary>
+        /// The value with the buff applied scalar times (its stacks): Set and Override give the
+        /// buff's value, Combine adds it once per stack, Multiply multiplies by it once per stack
+        /// (a negative scalar takes the stacks off again).
+        /// </summary>
+        public Numerics.Q64.Real Apply(Numerics.Q64.Real current, int scalar)
+        {
+            switch (mode)
+            {
+                case BuffOperation.Combine:
+                    return current + value * scalar;
+                case BuffOperation.Multiply:
+                    for (int i = 0; i < scalar; ++i)
+                        current = current * value;
+                    for (int i = 0; i > scalar; --i)
+                        current = current / value;
+                    return current;
+                default:
+                    return value;
+            }
+        }
+
+        public int Apply(int current, int scalar)
+        {
+            return (int)Apply((Numerics.Q64.Real)current, scalar);
+        }
+
+        /// <summary>
+        /// True/false values are 1 and 0: Combine makes the value true while the buff is 1,
+        /// Multiply keeps it true only while the buff is 1.
+        /// </summary>
+        public bool Apply(bool current, int scalar)
+        {
+            bool buffValue = !value.IsZero;
+            switch (mode)
+            {
+                case BuffOperation.Combine:
+                    return current || (buffValue && scalar > 0);
+                case BuffOperation.Multiply:
+                    return current && (buffValue || scalar <= 0);
+                default:
+                    return buffValue;
+            }
+        }
+
+        /// <summary>
+        /// The object of the given raw attributes whose PropertyName member the buff changes: the
+        /// raw object itself when it is the target (or the buff targets every object), else the
+        /// object it holds with the target's id; null when there is none or it has no such member.
+        /// </summary>
+        public ObjectBase ResolveModificationTargetObject(ObjectBase raw)
+        {
+            ObjectBase target = Target == Suid.Zero ? raw : raw.GetMemberValueByIndex(Target) as ObjectBase;
+            if (target == null || propertyName == null || target.GetType().GetProperty(propertyName) == null)
+                return null;
+
+            return target;
+        }
+
+        /// <summary>
+        /// The object of the buffed copy that stands for obj (the one with obj's id); obj itself
+        /// when the buffed copy holds no such object.
+        /// </summary>
+        public object Resolve(ObjectBase buffed, ObjectBase obj)
+        {
+            return buffed.GetMemberValueByIndex(obj.ID) ?? obj;
+        }
+
+        /// <summary>
+        /// A buff is shown only on the entity's buffed copy; the raw object is the shared data
+        /// entry of every entity built from it, so no buff has a value to write back into it.
+        /// </summary>
+        public object ResolveModificationWithBuff(object buffed, int scalar, ObjectBase baseObj)
+        {
+            return null;
+        }
+
         public static SELRENEXPropertyPath ResolvePropertyPath(BuffAttributes buffAttributes, IAttributeDatabase attributeDB)
         {
             SELRENEXPropertyPath result = null;

@@ -10,8 +10,8 @@ namespace Carbon.Simulation.Data
 	public class ModifyBuffActionProvider : ActionProviderBase
 	{
 		/// <summary>
-		/// The selected buff references. CreateAction sends ResolvedBuffs instead, which is only
-		/// filled by ResolveBuffs.
+		/// The selected buff references. CreateAction sends ResolvedBuffs instead, which is filled
+		/// by ResolveBuffs once the provider is loaded.
 		/// </summary>
 		Reference<BuffAttributes>[] _buffsToApply;
 
@@ -67,6 +67,14 @@ namespace Carbon.Simulation.Data
 		/// <returns>The initialized action</returns>
 		protected override ActionBase CreateAction() {
 			return new ModifyBuffAction(this);
+		}
+
+		/// <summary>
+		/// The buffs are resolved once the database has resolved the references.
+		/// </summary>
+		protected override void OnLoadComplete(IAttributeDatabase attributeDB) {
+			base.OnLoadComplete(attributeDB);
+			ResolveBuffs();
 		}
 
 		/// <summary>

@@ -45,6 +45,13 @@ namespace Carbon.Attributes
 
         // A copy of the entry that keeps its id and shares what its fields reference.
         public ObjectBase Clone() => (ObjectBase)MemberwiseClone();
+
+        // The entry itself or the entry held (at any depth) in one of its fields that has the
+        // given id; null when none has it.
+        public object GetMemberValueByIndex(Suid id) => Utilities.FindMember(this, id, 0);
+
+        // Whether the entry is, or holds in its fields, the entry with the given id.
+        public bool ContainsObject(Suid id) => GetMemberValueByIndex(id) != null;
     }
 
     public interface IPostProcessed
