@@ -25,6 +25,19 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
+        /// Empties a released component's collection for its next owner; a component that never
+        /// had one has nothing to empty.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void DeallocateEntityCollection<T>(Collection<T> collection)
+        {
+            if (collection != null)
+            {
+                collection.Clear();
+            }
+        }
+
+        /// <summary>
         /// Empties the dictionary, creating it when the component never had one.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -24,6 +24,17 @@ namespace Carbon.Simulation
         public ActionStateContainer ActionState;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public StatusEffect()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public StatusEffect(StatusEffectAttributes attributes)
+        {
+            Attributes = attributes;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetChecksum()
         {
             // Contributes nothing to the checksum for now.
