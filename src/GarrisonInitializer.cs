@@ -1,6 +1,7 @@
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Pipeline.Providers;
+using Carbon.Simulation.Data;
 using System.Runtime.CompilerServices;
 
 namespace Carbon.Simulation
@@ -14,30 +15,31 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint, IEventBroadcaster eventBroadcaster)
         {
-            // The entity's attributes are assumed to include IHostAttributes. The result is used
-            // without a null check.
-            var payloador = attributes.FindAttribute<IHostAttributes>();
+            // The initializer is registered for the garrison element, so the attributes are one.
+            // The result is used without a null check.
+            var payloador = attributes as GarrisonAttributes;
 
             var onLoadAction = default(ActionProviderBase);
             var onUnloadAction = default(ActionProviderBase);
             var deathPenaltyAction = default(ActionProviderBase);
 
-            // An action is resolved only when its Suid is valid. Otherwise it stays null, which
+            // An action is resolved only when its reference is set. Otherwise it stays null, which
             // the event carries as "no action".
-            if (payloador.OnLoadActionSuid.IsValid())
+            if (payloador.OnLoadAction != null && payloador.OnLoadAction.IsValid)
             {
-                onLoadAction = entityBlueprint.GetActionProvider<ActionProviderBase>(payloador.OnLoadActionSuid);
+                onLoadAction = payloador.OnLoadAction.Resolved;
             }
-            if (payloador.OnUnloadActionSuid.IsValid())
+            if (payloador.OnUnloadAction != null && payloador.OnUnloadAction.IsValid)
             {
-                onUnloadAction = entityBlueprint.GetActionProvider<ActionProviderBase>(payloador.OnUnloadActionSuid);
+                onUnloadAction = payloador.OnUnloadAction.Resolved;
             }
-            if(payloador.DeathPenaltyActionSuid.IsValid())
+            if(payloador.DeathPenalty != null && payloador.DeathPenalty.IsValid)
             {
-                deathPenaltyAction = entityBlueprint.GetActionProvider<ActionProviderBase>(payloador.DeathPenaltyActionSuid);
+                deathPenaltyAction = payloador.DeathPenalty.Resolved;
             }
 
-            eventBroadcaster.SendEvent(AddHostComponentRequestEvent.GetEvent(entity, payloador, payloador.CapacityPolicy, onLoadAction, onUnloadAction, deathPenaltyAction, payloador.UseSuspension));
+            // A garrison has no unload policy and does not suspend its occupants.
+            eventBroadcaster.SendEvent(AddHostComponentRequestEvent.GetEvent(entity, payloador, UnloadPolicy.None, onLoadAction, onUnloadAction, deathPenaltyAction, false));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

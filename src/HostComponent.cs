@@ -8,8 +8,8 @@ using System.Runtime.CompilerServices;
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Pooled per-host state. It holds pending load requests and the loaded occupants, which the
-    /// processor unloads, keyed by entity.
+    /// Pooled per-host state. It holds pending load requests and the occupants queued to unload,
+    /// keyed by entity; the occupants inside are the base's Occupants.
     /// </summary>
     public sealed class HostComponent : HostComponentBase<Sim, HostComponent>
     {
@@ -18,8 +18,8 @@ namespace Carbon.Simulation
         /// </summary>
         public readonly Collection<LoadRequest> LoadRequests = new();
         /// <summary>
-        /// Current occupants, with each entity as its own key. The capacity of 32 bounds how many
-        /// can be held.
+        /// Occupants queued to unload at the processor's next step, with each entity as its own
+        /// key. The capacity of 32 bounds how many can be queued.
         /// </summary>
         public readonly SortedCollection<Entity<Sim>, Entity<Sim>> EntitiesToUnload = new(32, new EntityKeyComparer<Sim>());
 
@@ -60,13 +60,13 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// The host attributes argument is not stored. Only the policy, the actions and the
-        /// suspension flag are kept.
+        /// The base keeps the host attributes (its capacity); the policy, the actions and the
+        /// suspension flag are kept here.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static HostComponent Reserve(IHostAttributes hostAttributes, UnloadPolicy unloadPolicy, ActionProviderBase onLoadAction, ActionProviderBase onUnloadAction, ActionProviderBase deathPenaltyAction, bool useSuspension)
         {
-            HostComponent hostComponent = Reserve();
+            HostComponent hostComponent = Reserve<HostComponent>(hostAttributes);
 
             hostComponent.Policy = unloadPolicy;
             hostComponent.OnLoadActionProvider = onLoadAction;
@@ -75,6 +75,29 @@ namespace Carbon.Simulation
             hostComponent.UseSuspension = useSuspension;
 
             return hostComponent;
+        }
+
+        /// <summary>
+        /// Removes from the host the occupant node of the entity queued to unload at the given
+        /// index; false when that entity is not in the host.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool RemoveNodeAt(int index)
+        {
+            return Occupants.Remove(EntitiesToUnload.GetKeyAtIndex(index));
+        }
+
+        /// <summary>
+        /// Queues the occupant's node for removal (its unload) at the processor's next step; an
+        /// entity not in the host, or already queued, is ignored.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void RemoveNodeWithKeyOrIgnore(Entity<Sim> occupant)
+        {
+            if (Occupants.Contains(occupant) && !EntitiesToUnload.ContainsKey(occupant))
+            {
+                EntitiesToUnload.Add(occupant, occupant);
+            }
         }
 
         /// <summary>

@@ -1,5 +1,8 @@
 using Carbon.Attributes;
 using Carbon.Core.Entities;
+using Carbon.Core.Events;
+using Carbon.Core.Grid;
+using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Pooling;
 using System.Runtime.CompilerServices;
 
@@ -10,78 +13,107 @@ namespace Carbon.Simulation
         where TComponent : HostComponentBase<TEntity, TComponent>, new()
     {
         /// <summary>
-        /// Places the occupant, records it, attaches the garrison component, then announces the
-        /// state change. Listeners therefore see a fully registered occupant.
+        /// One cell along +X from the host: where an unloaded occupant comes back onto the map.
+        /// </summary>
+        private static readonly Vector3 kExitOffset = new Vector3(1, 0, 0);
+
+        /// <summary>
+        /// Takes the occupant off the map, records it, then announces the state change. Listeners
+        /// therefore see a fully registered occupant.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void LoadOccupantIntoHost(Entity<TEntity> occupantEntity, Entity<TEntity> hostEntity,
-            HostComponentBase<TEntity, TComponent> hostComponent, IOccupantAttributes occupantAttributes)
+            HostComponentBase<TEntity, TComponent> hostComponent, IOccupantAttributes occupantAttributes, IEventBroadcaster eventBroadcaster)
         {
-            // Occupants that can move start as Loading, and those without Movement are Attached at
-            // once.
-            var newState = OccupantState.Loading;
-            var occupantEntityAsSim = occupantEntity.As<Sim>();
-            var movement = occupantEntityAsSim.Get<Movement>();
+            // Occupants on the map (with a place on it) leave it as they load; those off the map
+            // are loaded as they are.
+            var newState = OccupantState.Load;
+            var occupantEntityAsSim = occupantEntity;
+            var movement = occupantEntityAsSim.GetComponent<Position3DModel>();
             if (movement != null)
             {
-                var hex = hostComponent.Attributes.EnterHexOffset;
-                // possible for host attributes/HexOffset to be invalid (when hosting a building for example), and if
-                // that's the case, always attempt to load at the host's origin
-                if (OffsetCoord.IsValid(hex))
+                // The occupant's place on the map, and the position the processors read, go with
+                // it into the host.
+                occupantEntityAsSim.Remove<Position3DModel>();
+                if (occupantEntityAsSim.TryGetComponent(out PositionComponent position))
                 {
-                    var hostGridPosition = hostEntity.Get<Grid>().Position;
-                    // Turns the host-relative offset into world grid space. Example: host at
-                    // (10,4) and offset origin at grid (1,1) give a base of (9,3), to which the
-                    // offset is added.
-                    var gridOrigin = hostGridPosition - GridCoord.CalculateFrom(OffsetCoord.kOrigin);
-                    hex += gridOrigin;
+                    occupantEntityAsSim.Remove<PositionComponent>();
+                    position.Release();
                 }
-                else
-                {
-                    hex = hostEntity.Get<Grid>().Position;
-                }
-                movement.TryInsertAtGridPosition(hex, Orientation.Heading.North);
-            }
-            else
-            {
-                newState = OccupantState.Attached;
             }
             hostComponent.Occupants.Add(occupantEntity);
 
-            AttachGarrisonComponent(occupantEntityAsSim, newState);
-
-            SendOccupantStateChangedEvent(hostEntity, occupantEntity, newState, occupantAttributes.ModuleLoadingActionSuid);
+            SendOccupantStateChangedEvent(hostEntity, occupantEntity, newState, occupantAttributes.OccupantSuid, eventBroadcaster);
         }
 
+        /// <summary>
+        /// An occupant can be loaded while it exists and is in no host, and its size fits in the
+        /// host's free slots.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void UnloadOccupantFromHost(Entity<TEntity> occupantEntity,
-            HostComponentBase<TEntity, TComponent> hostComponent)
+        public static bool TryLoadIntoHost(Entity<TEntity> occupantEntity, HostComponentBase<TEntity, TComponent> hostComponent, IOccupantAttributes occupantAttributes)
+        {
+            if (!occupantEntity.IsValid || occupantEntity.Has<OccupantComponent<TEntity>>())
+            {
+                return false;
+            }
+
+            return GetHostSlotsTaken(hostComponent) + occupantAttributes.Size <= hostComponent.Attributes.HostCapacity;
+        }
+
+        /// <summary>
+        /// Puts the occupant back onto the map beside its host (one cell along +X, within the
+        /// map's bounds), takes its occupant component off, then announces the state change.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void UnloadOccupantFromHost(Entity<TEntity> occupantEntity, Entity<TEntity> hostEntity,
+            HostComponentBase<TEntity, TComponent> hostComponent, GridRect mapBounds, IEventBroadcaster eventBroadcaster)
         {
             // The occupant is removed before placement, so slot counts seen during the state
             // change already exclude it.
             hostComponent.Occupants.Remove(occupantEntity);
 
-            var occupantEntityAsSim = occupantEntity.As<Sim>();
-            var movement = occupantEntityAsSim.Get<Movement>();
+            var occupantEntityAsSim = occupantEntity;
+            var movement = hostEntity.GetComponent<Position3DModel>();
             if (movement != null)
             {
-                var hex = hostComponent.Attributes.ExitHexOffset;
-                if (OffsetCoord.IsValid(hex))
+                var hex = movement.Position + kExitOffset;
+                if (hex.X >= mapBounds.AnchorCorner.X + mapBounds.Columns * mapBounds.CellWidth)
                 {
-                    // Convert the offset coord to grid space
-                    var gridOrigin = GridCoord.kOrigin - GridCoord.CalculateFrom(OffsetCoord.kOrigin);
-                    hex += gridOrigin;
-                    movement.TryInsertAtGridPosition(hex, Orientation.Heading.North);
+                    // A host at the map's edge puts its occupant on the other side.
+                    hex = movement.Position - kExitOffset;
                 }
-                else
+                var place = occupantEntityAsSim.Add<Position3DModel>();
+                place.Adopt(movement);
+                place.Adopt(hex);
+                if (hostEntity.Has<PositionComponent>())
                 {
-                    movement.TryInsertAtGridPosition(GridCoord.kOrigin, Orientation.Heading.North);
+                    occupantEntityAsSim.AddComponent(PositionComponent.Reserve(hex));
                 }
             }
 
             DetachGarrisonComponent(occupantEntityAsSim);
-            // Unloading always reports Idle with a default provider Suid.
-            SendOccupantStateChangedEvent(hostComponent.Owner.As<Sim>(), occupantEntity, OccupantState.Idle, default(Suid));
+            // Unloading always reports Unload with a default provider Suid.
+            SendOccupantStateChangedEvent(hostEntity, occupantEntity, OccupantState.Unload, default(Suid), eventBroadcaster);
+        }
+
+        /// <summary>
+        /// The occupant component goes back to its pool as the occupant leaves its host.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void DetachGarrisonComponent(Entity<TEntity> occupantEntity)
+        {
+            if (occupantEntity.TryGetComponent(out OccupantComponent<TEntity> occupantComponent))
+            {
+                occupantEntity.Remove<OccupantComponent<TEntity>>();
+                occupantComponent.Release();
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void SendOccupantStateChangedEvent(Entity<TEntity> hostEntity, Entity<TEntity> occupantEntity, OccupantState state, Suid occupantProviderSuid, IEventBroadcaster eventBroadcaster)
+        {
+            eventBroadcaster.Post(OccupantStateChangedEvent<TEntity>.GetEvent(hostEntity, occupantEntity, state, occupantProviderSuid));
         }
 
         /// <summary>
@@ -94,24 +126,24 @@ namespace Carbon.Simulation
             var size = 0;
             foreach (var occupant in hostComponent.Occupants)
             {
-                size += occupant.Get<OccupantComponent>().Attributes.HostSize;
+                size += occupant.GetComponent<OccupantComponent<TEntity>>().Attributes.Size;
             }
             return size;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool CanOccupantEnterHost(Entity<TEntity> occupant, IOccupantAttributes occupantAttributes, HostComponentBase<TEntity, TComponent> hostComponent)
+        public static bool CanOccupantEnterHost(Entity<TEntity> occupant, IOccupantAttributes occupantAttributes, Entity<Sim> hostEntity, HostComponentBase<TEntity, TComponent> hostComponent)
         {
             // check to make sure we're not full
-            var occupantSize = occupantAttributes.HostSize;
+            var occupantSize = occupantAttributes.Size;
             // Example: 6 taken plus size 3 against capacity 8 gives 9, so the occupant is refused.
-            if (GetHostSlotsTaken(hostComponent) + occupantSize > hostComponent.Attributes.Capacity)
+            if (GetHostSlotsTaken(hostComponent) + occupantSize > hostComponent.Attributes.HostCapacity)
             {
                 return false;
             }
 
-            // A second check that also counts pending load requests and free attachment slots.
-            if (!HostSimHelper.WillHostHaveSpaceForOccupant(hostComponent.Owner.As<Sim>(), occupantAttributes))
+            // A second check that also counts pending load requests.
+            if (!HostSimHelper.WillHostHaveSpaceForOccupant(hostEntity, occupantAttributes))
             {
                 return false;
             }
@@ -129,13 +161,11 @@ namespace Carbon.Simulation
             if(entity != null)
             {
                 var hostComponent = entity.Get<HostComponent>();
-                var occupantSize = occupantAttributes.HostSize;
-                if (GetSlotsTakenIncludingLoadRequests(hostComponent) + occupantSize <= hostComponent.Attributes.Capacity)
+                var occupantSize = occupantAttributes.Size;
+                if (GetSlotsTakenIncludingLoadRequests(hostComponent) + occupantSize <= hostComponent.Attributes.HostCapacity)
                 {
-                    var enteringAttachments = entity.Get<Attachments>()?.GetContainer(AttachmentSize.Unsized);
-                    // A host without Attachments, or without an unsized container, does not limit
-                    // entry. Otherwise at least one matching slot must remain.
-                    return enteringAttachments == null || enteringAttachments.GetSlotsRemainingFor(occupantAttributes.OccupyingAttachmentSourceSuids) != 0;
+                    // Hosts here have no attachment slots that would limit entry further.
+                    return true;
                 }
             }
             return true;
@@ -149,7 +179,7 @@ namespace Carbon.Simulation
                 var hostComponent = entity.Get<HostComponent>();
                 // Pending load requests count as taken, so several requests in one tick cannot
                 // overfill the host.
-                return GetSlotsTakenIncludingLoadRequests(hostComponent) >= hostComponent.Attributes.Capacity;
+                return GetSlotsTakenIncludingLoadRequests(hostComponent) >= hostComponent.Attributes.HostCapacity;
             }
             return false;
         }
@@ -163,7 +193,7 @@ namespace Carbon.Simulation
             var slotsTaken = HostHelper<Sim, HostComponent>.GetHostSlotsTaken(hostComponent);
             foreach(var loadRequest in hostComponent.LoadRequests)
             {
-                slotsTaken += loadRequest.OccupantAttributes.HostSize;
+                slotsTaken += loadRequest.OccupantAttributes.Size;
             }
             return slotsTaken;
         }

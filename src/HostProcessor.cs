@@ -23,21 +23,24 @@ namespace Carbon.Simulation
         private static readonly Name sHostEntityLabel = new(nameof(HostProcessor));
 
         private GridRect mGridRect;
-        private HeightGridLayer mHeightGridLayer;
         private readonly Collection<Entity<Sim>> mOccupantScratchpad = new();
         private IEventBroadcaster mEventBroadcaster;
 
         private readonly Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>, IConsistencyRecord> mProcessHostDelegate;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public HostProcessor()
+        {
+            mProcessHostDelegate = ProcessHost;
+        }
 
         #region IUse<RTSGameMap>
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<RTSGameMap>.Bind(RTSGameMap service)
         {
-            // Caches the map's content bounds and height layer, which are used to place occupants
-            // on unload.
-            mGridRect = service.ContentRect.ToGrid();
-            mHeightGridLayer = service.HeightGridLayer;
+            // Caches the map's bounds, which occupants are placed within on unload.
+            mGridRect = service.GridRect;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -50,13 +53,11 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            SimService.Instance.Use<Carbon.Core.Map.RTSGameMap>(this);
-            mEventBroadcaster = SimService.Instance.EventBroadcaster;
+            // The map is bound with the simulation's deferred context, before this runs.
+            mEventBroadcaster = entityProcess;
 
-            IEntityStateManagement<Sim> entityManager = SimService.Instance.EntityManager;
-
-            // Registers this processor as an entity so that ForEach can select hosts for it.
-            entityManager.Acquire(sHostEntityLabel, this, out Entity<Sim> entity);
+            HostComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+            OccupantComponent<Sim>.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
 
             mEventBroadcaster.Subscribe<AddHostComponentRequestEvent>(AddHostComponentRequestEventHandler);
             mEventBroadcaster.Subscribe<SelfLoadRequestEvent>(SelfLoadRequestEventHandler);
@@ -70,13 +71,22 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            SimService.Instance.Unuse<RTSGameMap>(this);
+            mEventBroadcaster.Unsubscribe<AddHostComponentRequestEvent>(AddHostComponentRequestEventHandler);
+            mEventBroadcaster.Unsubscribe<SelfLoadRequestEvent>(SelfLoadRequestEventHandler);
+            mEventBroadcaster.Unsubscribe<LoadEntityRequestEvent>(LoadEntityRequestEventHandler);
+            mEventBroadcaster.Unsubscribe<UnloadEntityRequestEvent>(UnloadEntityRequestEventHandler);
+            mEventBroadcaster.Unsubscribe<UnloadAllFromHostRequestEvent>(UnloadAllRequestEventHandler);
+            mEventBroadcaster.Unsubscribe<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            mEventBroadcaster.Unsubscribe<EntitiesKilledEvent>(EntitiesKilledEventHandler);
+
+            OccupantComponent<Sim>.ShutdownPooledComponentID();
+            HostComponent.ShutdownPooledComponentID();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            SimService.Instance.EntityManager.ForEach<HostProcessor>(mProcessHostDelegate, entityProcess, consistencyRecord);
+            entityProcess.EntitySystem.Query().HasAll<HostComponent>().Do(mProcessHostDelegate, entityProcess, consistencyRecord);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -84,7 +94,7 @@ namespace Carbon.Simulation
         {
             // Unloading runs before loading, so an occupant queued for unload is not counted as
             // still present when new requests are checked.
-            HostComponent hostComponent = hostEntity.GetDataOnly<HostComponent>();
+            HostComponent hostComponent = hostEntity.GetComponent<HostComponent>();
 
             ProcessEntitiesToUnload(hostEntity, hostComponent);
             ProcessLoadRequests(hostEntity, hostComponent);
@@ -93,8 +103,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessEntitiesToUnload(Entity<Sim> hostEntity, HostComponent hostComponent)
         {
-            // The count is fixed before the loop while nodes are removed by index, which shifts
-            // the remaining nodes. The collection is cleared after the loop.
+            // The count is fixed before the loop; each queued occupant's node is removed from the
+            // host as it is unloaded. The queue is cleared after the loop.
             for (ushort i = 0, count = hostComponent.EntitiesToUnload.Count; i < count; ++i)
             {
                 Entity<Sim> occupantEntity = hostComponent.EntitiesToUnload.GetNodeAtUnsafe(i).Key;
@@ -107,10 +117,11 @@ namespace Carbon.Simulation
                     Assert.Fail($"Tried to remove node '{occupantEntity}' from host at index '{i}' failed.");
                 }
 
-                occupantEntity.Invoke(SimEntityTypeLogic.UnloadFromHost,
+                HostHelper<Sim, HostComponent>.UnloadOccupantFromHost(occupantEntity,
                                         hostEntity,
-                                        mHeightGridLayer,
-                                        mGridRect);
+                                        hostComponent,
+                                        mGridRect,
+                                        mEventBroadcaster);
             }
 
             hostComponent.EntitiesToUnload.Clear();
@@ -121,37 +132,34 @@ namespace Carbon.Simulation
         {
             // Fills the scratchpad with the current occupants, so its fullness reflects host
             // capacity.
-            hostEntity.Invoke(SimEntityTypeLogic.GetOccupants,
-                                mOccupantScratchpad);
+            mOccupantScratchpad.Clear();
+            mOccupantScratchpad.AddRange(hostComponent.Occupants);
 
-            for (ushort i = 0, count = hostComponent.LoadRequests.Count; i < count; ++i)
+            for (int i = 0, count = hostComponent.LoadRequests.Count; i < count; ++i)
             {
                 LoadRequest loadRequest = hostComponent.LoadRequests[i];
 
                 // Once the host is full, the remaining requests are dropped without being
                 // released, because LoadRequests is cleared after the loop.
-                if (mOccupantScratchpad.Full())
+                if (mOccupantScratchpad.Count >= hostComponent.Attributes.HostCapacity)
                 {
                     break;
                 }
 
-                // Loading can fail per occupant. Its request is released either way.
-                bool loadSuccessful = loadRequest.OccupantEntity.Invoke(SimEntityTypeLogic.TryLoadIntoHost,
-                                                                            hostEntity,
-                                                                            mHeightGridLayer,
-                                                                            mGridRect,
-                                                                            loadRequest.OccupantAttributes.EdgeDetectionEnumFlags);
+                // Loading can fail per occupant: one that is gone or already in a host, or one
+                // too big for the slots left.
+                bool loadSuccessful = HostHelper<Sim, HostComponent>.TryLoadIntoHost(loadRequest.Occupant,
+                                                                            hostComponent,
+                                                                            loadRequest.OccupantAttributes);
 
                 if (loadSuccessful)
                 {
                     // Added to the scratchpad so that later requests in the same pass see the
                     // reduced capacity.
-                    mOccupantScratchpad.Add(loadRequest.OccupantEntity);
+                    mOccupantScratchpad.Add(loadRequest.Occupant);
 
-                    LoadOccupantIntoHost(loadRequest.OccupantEntity, hostEntity, hostComponent, loadRequest.OccupantAttributes);
+                    LoadOccupantIntoHost(loadRequest.Occupant, hostEntity, hostComponent, loadRequest.OccupantAttributes);
                 }
-
-                SimService.Instance.EntityCreationHandler.TryReleaseLoadRequestRemoval(loadRequest, out var _);
             }
 
             // Every request is consumed in one pass, whether it was loaded or skipped.
@@ -161,99 +169,57 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadOccupantIntoHost(Entity<Sim> occupantEntity, Entity<Sim> hostEntity, HostComponent hostComponent, IOccupantAttributes occupantAttributes)
         {
-            // Components that are not sim components go directly onto the occupant using this
-            // override record. Sim components are submitted through the creation handler.
-            var overrideDict = this.NonSimComponentOverrideRecord;
-
-            for (ushort i = 0, count = occupantAttributes.GetNonSimComponentCount(); i < count; ++i)
-            {
-                IEntityComponent entityComponent = occupantAttributes.ProduceNonSimComponent(i);
-
-                if (entityComponent is ISimComponent simComponent)
-                {
-                    SimService.Instance.EntityCreationHandler.SubmitSimComponent(occupantEntity, simComponent);
-                }
-                else
-                {
-                    entityComponent.AddToEntity(occupantEntity, overrideDict);
-                }
-            }
-
-            // Recorded as an occupant so that a later unload pass will remove it.
-            hostComponent.EntitiesToUnload.Add(occupantEntity, occupantEntity);
+            // Recorded as an occupant (it leaves the map) so that a later unload pass can remove
+            // it.
+            HostHelper<Sim, HostComponent>.LoadOccupantIntoHost(occupantEntity, hostEntity, hostComponent, occupantAttributes, mEventBroadcaster);
 
             OccupantComponent<Sim> occupantComponent = OccupantComponent<Sim>.Reserve(hostEntity, occupantAttributes);
 
-            SimService.Instance.EntityCreationHandler.SubmitSimComponent(occupantEntity, occupantComponent);
+            occupantEntity.AddComponent(occupantComponent);
 
-            var payload = new LoadIntoHostRequestEvent(hostEntity, occupantEntity, occupantAttributes);
-
-            mEventBroadcaster.Publish(payload);
-
-            mEventBroadcaster.Publish(LoadedIntoHostEvent.GetEvent(occupantEntity));
-
-            // OnLoadActionProvider must not be null here, unlike the unload action, which is
-            // null-checked.
-            hostComponent.OnLoadActionProvider.Invoke(occupantEntity, hostEntity);
+            // The host's load action runs with the occupant as its principal and the host as its
+            // accessory; a host without one runs none.
+            ActionHelper.TryExecuteAction(occupantEntity, ActionHelper.GetAccessoryBasedOnEntity(hostEntity), hostComponent.OnLoadActionProvider, mEventBroadcaster);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UnloadOccupant(Entity<Sim> hostEntity, Entity<Sim> occupantEntity, bool skipOnUnloadEffects = false)
         {
-            // An unload request already on the occupant means one is in flight, so a second
+            // An occupant already queued to unload has its request in flight, so a second
             // request is not sent.
-            if (occupantEntity.Has<UnloadFromHostRequestEvent>())
-            {
-                return;
-            }
-
-            if (!hostEntity.TryGetDataOnly(out HostComponent hostComponent))
+            if (!hostEntity.TryGetComponent(out HostComponent hostComponent))
             {
                 Assert.Fail($"CANNOT UNLOAD: {occupantEntity}. Host Entity is not valid");
 
                 return;
             }
 
-            UnloadFromHostRequestEvent unloadFromHostRequestEvent = UnloadFromHostRequestEvent.GetEvent(hostEntity: hostEntity,
-                                                                                                        occupantEntity: occupantEntity,
-                                                                                                        skipOnUnloadEffects: skipOnUnloadEffects);
+            if (hostComponent.EntitiesToUnload.ContainsKey(occupantEntity))
+            {
+                return;
+            }
 
-            mEventBroadcaster.Publish(unloadFromHostRequestEvent);
-            // Resets the occupant's emotion data to the default when it leaves.
-            occupantEntity.AddDataOnly(EntityEmotionComponent.kDefaultValue);
-
-            var postOccupantRemovedEvent = LoadedFromHostEvent.GetEvent(occupantEntity);
-
-            mEventBroadcaster.Publish(postOccupantRemovedEvent);
-
-            hostComponent.OnUnloadActionProvider?.Invoke(occupantEntity, hostEntity);
+            // The host's unload action runs as the occupant leaves; a host without one runs none.
+            ActionHelper.TryExecuteAction(occupantEntity, ActionHelper.GetAccessoryBasedOnEntity(hostEntity), hostComponent.OnUnloadActionProvider, mEventBroadcaster);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void EnqueueLoadRequest(Entity<Sim> hostEntity, Entity<Sim> occupant, IOccupantAttributes occupantAttributes)
         {
-            LoadRequest loadRequest;
+            LoadRequest loadRequest = new LoadRequest(occupant, occupantAttributes);
 
-            loadRequest.HostEntity = hostEntity;
-            loadRequest.OccupantEntity = occupant;
-            loadRequest.OccupantAttributes = occupantAttributes;
-
-            hostEntity.InvokeUnpacked(SimEntityTypeLogic.EnqueueLoadRequest, loadRequest);
+            hostEntity.GetComponent<HostComponent>().LoadRequests.Add(loadRequest);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void EnqueueAllOccupantsToUnload(HostComponent hostComponent)
         {
-            for (ushort i = 0, count = hostComponent.EntitiesToUnload.Count; i < count; ++i)
+            for (int i = 0, count = hostComponent.Occupants.Count; i < count; ++i)
             {
-                Entity<Sim> occupantEntity = hostComponent.EntitiesToUnload.GetNodeAtUnsafe(i).Key;
+                Entity<Sim> occupantEntity = hostComponent.Occupants[i];
 
-                if (occupantEntity.TryGetNonPointer(out Sim sim))
-                {
-                    sim.Get<EntityAliveComponent>().IsAlive = false;
-                }
-
-                occupantEntity.Invoke(SimEntityTypeLogic.AddHostHandleDataOnly);
+                // Each occupant is queued to unload with the host, its node still in the host.
+                hostComponent.EntitiesToUnload[occupantEntity] = occupantEntity;
             }
         }
 
@@ -269,7 +235,7 @@ namespace Carbon.Simulation
                 return;
             }
 
-            HostComponent hostComponent = hostEntity.GetDataOnly<HostComponent>();
+            HostComponent hostComponent = hostEntity.GetComponent<HostComponent>();
 
             ProcessLoadRequests(hostEntity, hostComponent);
             EnqueueAllOccupantsToUnload(hostComponent);
@@ -279,7 +245,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleOccupantDestruction(Entity<Sim> occupantEntity, bool skipOnUnloadEffects = false)
         {
-            if (occupantEntity.IsNotValid)
+            if (!occupantEntity.IsValid)
             {
                 Assert.Fail($"CANNOT UNLOAD: {occupantEntity}. Occupant Entity is not valid");
                 return;
@@ -287,26 +253,27 @@ namespace Carbon.Simulation
 
             // An entity without an occupant component is not inside a host, so there is nothing to
             // do.
-            if (!occupantEntity.TryGetDataOnly(out OccupantComponent<Sim> occupantComponent))
+            if (!occupantEntity.TryGetComponent(out OccupantComponent<Sim> occupantComponent))
             {
                 return;
             }
 
             Entity<Sim> hostEntity = occupantComponent.Host;
 
-            if (hostEntity.IsNotValid)
+            if (!hostEntity.IsValid)
             {
                 return;
             }
 
-            if (!hostEntity.TryGetDataOnly(out HostComponent hostComponent))
+            if (!hostEntity.TryGetComponent(out HostComponent hostComponent))
             {
                 return;
             }
 
             UnloadOccupant(hostEntity, occupantEntity, skipOnUnloadEffects);
 
-            // If the occupant is already absent from the host, removal is skipped without error.
+            // The occupant's node is queued for removal at the host's next step; one already
+            // absent from the host is skipped without error.
             hostComponent.RemoveNodeWithKeyOrIgnore(occupantEntity);
         }
 
@@ -314,7 +281,7 @@ namespace Carbon.Simulation
         private void AddHostComponentRequestEventHandler(AddHostComponentRequestEvent ev)
         {
             // Only one host component is allowed per entity.
-            if (ev.HostEntity.Has<HostComponent>())
+            if (ev.Entity.Has<HostComponent>())
             {
                 Assert.Fail("entity already has host component");
 
@@ -322,59 +289,47 @@ namespace Carbon.Simulation
             }
 
             HostComponent hostComponent = HostComponent.Reserve(ev.HostAttributes,
-                                                                ev.UnloadPolicy,
-                                                                ev.OnLoadActionProvider,
-                                                                ev.OnUnloadActionProvider,
-                                                                ev.DeathPenaltyActionProvider,
+                                                                ev.Policy,
+                                                                ev.OnLoadAction,
+                                                                ev.OnUnloadAction,
+                                                                ev.DeathPenaltyAction,
                                                                 ev.UseSuspension);
 
-            SimService.Instance.EntityCreationHandler.SubmitSimComponent(ev.HostEntity, hostComponent);
+            ev.Entity.AddComponent(hostComponent);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SelfLoadRequestEventHandler(SelfLoadRequestEvent ev)
         {
-            if (ev.Occupant.IsNotValid)
+            if (!ev.Occupant.IsValid)
             {
                 return;
             }
 
-            if (ev.Host.IsNotValid)
+            if (!ev.Host.IsValid)
             {
                 return;
             }
 
-            if (!ev.Occupant.TryGetNonPointer(out Sim occupantSim) ||
-                !ev.Host.TryGetNonPointer(out Sim hostSim))
-            {
-                Assert.Fail($"Tried to self load entities that were not {nameof(TransitionaryPointer<Sim>)} based. Host:{ev.Host} Occupant:{ev.Occupant}.");
-
-                return;
-            }
-
-            if (!hostSim.TryGetComponent(out TransformComponent hostTransform) ||
-                !occupantSim.TryGetComponent(out TransformComponent occupantTransform))
+            if (!ev.Host.TryGetComponent(out Position3DModel hostTransform) ||
+                !ev.Occupant.TryGetComponent(out Position3DModel occupantTransform))
             {
                 return;
             }
 
-            // A self load snaps the occupant to the host's transform, and change events are then
-            // published so listeners see the move.
-            occupantTransform.CopyStateFrom(hostTransform);
+            // A self load snaps the occupant to the host's place and facing, and a change event is
+            // then published so listeners see the move.
+            occupantTransform.Adopt(hostTransform);
 
             var occupantPositionChangedEvent = PositionChangedEvent.GetEvent(ev.Occupant, occupantTransform.Position);
 
             mEventBroadcaster.Publish(occupantPositionChangedEvent);
-
-            var occupantRotationChangedEvent = RotationChangedEvent.GetEvent(ev.Occupant, occupantTransform.Rotation);
-
-            mEventBroadcaster.Publish(occupantRotationChangedEvent);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadEntityRequestEventHandler(LoadEntityRequestEvent ev)
         {
-            if (!ev.Host.TryGetDataOnly(out HostComponent hostComponent))
+            if (!ev.Host.TryGetComponent(out HostComponent hostComponent))
             {
                 Assert.Fail("CANNOT ENQUEUE LOAD REQUEST: Host Entity is not valid");
 
@@ -398,7 +353,7 @@ namespace Carbon.Simulation
         {
             Entity<Sim> host = ev.Host;
 
-            if (!host.TryGetDataOnly(out HostComponent hostComponent))
+            if (!host.TryGetComponent(out HostComponent hostComponent))
             {
                 Assert.Fail("Host Entity is not valid");
 
@@ -412,18 +367,18 @@ namespace Carbon.Simulation
                 return;
             }
 
-            for (ushort i = 0, count = hostComponent.LoadRequests.Count; i < count; ++i)
+            for (int i = 0, count = hostComponent.LoadRequests.Count; i < count; ++i)
             {
-                Entity<Sim> loadRequestOccupant = hostComponent.LoadRequests[i].OccupantEntity;
+                Entity<Sim> loadRequestOccupant = hostComponent.LoadRequests[i].Occupant;
 
-                HandleOccupantDestruction(loadRequestOccupant, ev.SkipOnUnloadEffects);
+                HandleOccupantDestruction(loadRequestOccupant);
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UnloadEntityRequestEventHandler(UnloadEntityRequestEvent ev)
         {
-            HandleOccupantDestruction(ev.OccupantEntity);
+            HandleOccupantDestruction(ev.Occupant);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -431,11 +386,11 @@ namespace Carbon.Simulation
         {
             // Every destroyed entity is passed along, and HandleHostDestruction ignores entities
             // that are not hosts.
-            switch (ev.Type)
+            switch (ev.NewStage)
             {
-                case LifetimeStageEventType.Destroy:
+                case EntityLifetimeStage.Shutdown:
                     {
-                        HandleHostDestruction(ev.Entity);
+                        HandleHostDestruction(ev.UpdatedEntity);
 
                         break;
                     }
@@ -447,7 +402,7 @@ namespace Carbon.Simulation
         {
             for (var i = 0; i < ev.KilledEntities.Count; i++)
             {
-                var killedEntity = ev.KilledEntities[i];
+                var killedEntity = ev.KilledEntities.Keys[i];
 
                 if (killedEntity.Has<OccupantComponent<Sim>>())
                 {

@@ -41,7 +41,7 @@ namespace Carbon.Simulation
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
             /// cutscenes, the entities' buffs, orders, modes, goals and activation groups, stores, the
-            /// power grid and trickles, attachments, displacement, collisions and spreading,
+            /// power grid and trickles, attachments, hosts, displacement, collisions and spreading,
             /// awareness, targeting, hits, repulsion and capture points, reporting, then the
             /// despawns batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
@@ -60,6 +60,7 @@ namespace Carbon.Simulation
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
+                    { typeof(GarrisonAttributes), new List<EntityInitializer<Sim>> { GarrisonInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
@@ -86,6 +87,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new PowerGridProcessor());
                 mProcessors.Add(new TrickleProcessor());
                 mProcessors.Add(new AttachmentProcessor());
+                mProcessors.Add(new HostProcessor());
                 mProcessors.Add(new DisplacementMovementProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new SpreadingProcessor());

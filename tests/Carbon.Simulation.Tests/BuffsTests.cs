@@ -27,9 +27,9 @@ namespace Carbon.Simulation.Tests
         }
 
         // One execution of the action for the principal, with a tick's time on the thread.
-        internal static ActionResult Run(Sim.Simulation sim, ActionProviderBase provider, ActionStateContainer state, Entity<Sim> principal, ActionThread thread)
+        internal static ActionResult Run(Sim.Simulation sim, ActionProviderBase provider, ActionStateContainer state, Entity<Sim> principal, ActionThread thread, Entity<Sim> accessory = default)
         {
-            var context = new ActionContext { Principal = principal, EfficiencyScalar = Real.One };
+            var context = new ActionContext { Principal = principal, EfficiencyScalar = Real.One, Accessory = accessory.IsValid ? Target<Sim>.Create(accessory) : Target<Sim>.None };
             thread.SetRemainingTickTime(kTick);
             return provider.Action.Execute(state, ref context, Dependencies(sim), thread);
         }
