@@ -38,7 +38,7 @@ namespace Carbon.Simulation
 
         /// <summary>
         /// Rebuilds entityBlueprint.BuffableReferences from scratch. It holds the blueprint's own
-        /// elements (but the buffable flag element itself), plus everything that the starting
+        /// elements (except the buffable flag element itself), plus everything that the starting
         /// buffs of its buffable element target. scratchpad is shared working storage and is left
         /// empty on return.
         /// </summary>
@@ -158,9 +158,9 @@ namespace Carbon.Simulation
             if (buff.Target == Suid.Zero)
                 return;
 
-            // The target comes through the buff's resolved reference, the entry the database
-            // holds under that id.
-            ObjectBase element = buff.TargetAttributes.Resolved;
+            Suid suid = buff.Target;
+
+            ObjectBase element = attributeDatabase.GetObject(suid);
             if (element == null)
                 return;
 
