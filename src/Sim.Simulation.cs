@@ -40,9 +40,9 @@ namespace Carbon.Simulation
             /// keyed by the blueprint element they read; the processors run in this order every
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
-            /// cutscenes and notifications, the entities' orders and the abilities they cast, modes,
+            /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast, modes,
             /// goals and activation groups, stores, the power grid's providers and cells and
-            /// trickles, attachments, displacement, collisions and spreading, grid modifiers and
+            /// trickles, attachments, hosts, displacement, collisions and spreading, grid modifiers and
             /// adjacency, trigger volumes and power-ups, camouflage, sight, fog of war and its
             /// snapshots, awareness, targeting, hits, repulsion, activation and capture points,
             /// reporting, campaign checkpoints, then the despawns
@@ -63,6 +63,7 @@ namespace Carbon.Simulation
                     { typeof(AggroReactionAttributes), new List<EntityInitializer<Sim>> { AggroReactionInitializer.Initializer } },
                     { typeof(ArmorAttributes), new List<EntityInitializer<Sim>> { ArmorInitializer.Initializer } },
                     { typeof(CapturableAttributes), new List<EntityInitializer<Sim>> { CapturableInitializer.CreateInitializer(this, requirementValidator) } },
+                    { typeof(BuffableAttributes), new List<EntityInitializer<Sim>> { BuffableInitializer<Sim>.CreateInitializer(this, AttributeDB, true) } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(InteractionAttributes), new List<EntityInitializer<Sim>> { InteractionInitializer.CreateInitializer(this) } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
@@ -71,6 +72,7 @@ namespace Carbon.Simulation
                     { typeof(FogOfWarAttributes), new List<EntityInitializer<Sim>> { FogOfWarInitializer.CreateInitializer(this) } },
                     { typeof(GridConnectivityModifierAttributes), new List<EntityInitializer<Sim>> { GridConnectivityModifierInitializer.CreateInitializer(this) } },
                     { typeof(PowerGridProviderAttributes), new List<EntityInitializer<Sim>> { PowerGridProviderInitializer.CreateInitializer(this) } },
+                    { typeof(GarrisonAttributes), new List<EntityInitializer<Sim>> { GarrisonInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
@@ -91,6 +93,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new NISProcessor());
                 mProcessors.Add(new NotificationProcessor());
+                mProcessors.Add(new BuffableProcessor());
                 mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new AbilitiesProcessor());
                 mProcessors.Add(new EntityModeProcessor());
@@ -101,6 +104,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new PowerGridProcessor());
                 mProcessors.Add(new TrickleProcessor());
                 mProcessors.Add(new AttachmentProcessor());
+                mProcessors.Add(new HostProcessor());
                 mProcessors.Add(new DisplacementMovementProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new SpreadingProcessor());
