@@ -15,10 +15,7 @@ namespace Carbon.Simulation
         /// Initialize the UnlockAllTechForRosterActionProvider datastructure.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public UnlockAllTechForRosterActionProvider()
-        {
-            ArgumentList = new Collection<ArgumentListEntry> { };
-        }
+        public UnlockAllTechForRosterActionProvider() : base() { }
 
         /// <summary>
         /// Create the action that unlocks all roster inaccessible tech when button is pressed.
@@ -26,10 +23,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override ActionBase CreateAction()
         {
-            UnlockAllRosterInaccessibleTechAction unlockAllTechForRosterAction = Pool.GetObject<UnlockAllRosterInaccessibleTechAction>();
+            UnlockAllTechForRosterAction unlockAllTechForRosterAction = new UnlockAllTechForRosterAction(this);
 
-            unlockAllTechForRosterAction.Initialize(this);
-            return unlockAllTechForRosterAction;       
+            return unlockAllTechForRosterAction;
         }
     }
 }
