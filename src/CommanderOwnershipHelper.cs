@@ -3,12 +3,13 @@ using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
-using Carbon.Simulation.Commander;
 
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Contains static helper methods for working with commander ownership.
+    /// Contains static helper methods for working with commander ownership. The owner is kept in
+    /// the entity's CommanderOwnership component (see ActionHelper.TryExecuteAction); an entity
+    /// without one is owned by no commander.
     /// </summary>
     public static class CommanderOwnershipHelper<TEntity> where TEntity : EntityType
     {
@@ -35,9 +36,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Entity<TEntity> GetCommanderEntityForEntity(Entity<TEntity> entity)
         {
-            // Ownership state is not checked here, unlike EntityIsOwnedByCommander, so the result
-            // stands even for an entity not in the Owned state.
-            return entity.Commander.GetCommanderEntity(entity);
+            // An entity no commander owns gives None.
+            return entity.TryGetComponent(out CommanderOwnership<TEntity> ownership) ? ownership.CommanderEntity : Entity<TEntity>.None;
         }
         
         /// <summary>
@@ -46,9 +46,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Boolean EntityIsOwnedByCommander(Entity<TEntity> entity, Entity<TEntity> commander)
         {
-            // The state check comes first, so the commander lookup runs only for entities in the
-            // Owned state.
-            return entity.CommanderOwnershipState == CommanderOwnershipState.Owned && entity.Commander.GetCommanderEntity(entity) == commander;
+            // The component check comes first, so an entity no commander owns is owned by none.
+            return entity.TryGetComponent(out CommanderOwnership<TEntity> ownership) && ownership.CommanderEntity == commander;
         }
         
         #endregion // Lookup Methods
@@ -65,11 +64,11 @@ namespace Carbon.Simulation
         public static void AssignCommanderOwnershipComponent(Entity<TEntity> entity, Entity<TEntity> commander, IEventBroadcaster eventBroadcaster)
         {
             // The new component must be in place before ChangeCommanderOwnership, which reads the
-            // entity's commander data.
-            EntityOwnershipComponent ownershipComponent = new EntityOwnershipComponent(commander);
-            entity.EntityOwnership = ownershipComponent;
+            // entity's commander data; it starts without an owner, so the change goes from none.
+            CommanderOwnership<TEntity> ownershipComponent = CommanderOwnership<TEntity>.Reserve(Entity<TEntity>.None);
+            entity.AddComponent(ownershipComponent);
 
-            // This raises CommanderChanged and then OwnershipGained, in that order.
+            // This raises the ownership change from no commander to the new one.
             ChangeCommanderOwnership(entity, commander, eventBroadcaster);
         }
         
@@ -86,11 +85,10 @@ namespace Carbon.Simulation
         {
             // The component is cleared before the event is raised, so listeners already see the
             // entity without an owner.
-            entity.EntityOwnership = null;
+            entity.RemoveComponent<CommanderOwnership<TEntity>>();
             
-            // Only OwnershipLost is raised here; no CommanderChangedEvent goes out when ownership
-            // is removed.
-            Middleware<TEntity>.Core.EntityOwnershipChangedEvent.GetEvent(entity, oldCommander, EntityOwnershipChangeType.OwnershipLost).Raise(eventBroadcaster);
+            // The loss is raised as a change from the old commander to none.
+            eventBroadcaster.Post(CommanderOwnershipChangedEvent<TEntity>.GetEvent(entity, Entity<TEntity>.None, oldCommander));
         }
 
         /// <summary>
@@ -102,26 +100,21 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ChangeCommanderOwnership(Entity<TEntity> entity, Entity<TEntity> newCommander, IEventBroadcaster eventBroadcaster)
         {
-            // An empty commander list maps to Invalid, which the range check below turns into a
-            // null old commander.
-            Int32 oldCommanderPrivatePlayerID = (entity.Commander.Items.Count == 0) ? Middleware<TEntity>.Core.PrivatePlayerID.Invalid : entity.Commander.GetCommanderEntity(entity).CommanderPrivatePlayerData.PrivatePlayerID;
-            // The old owner's player ID doubles as an index into Items; an ID out of range gives
-            // null.
-            Entity<TEntity> oldCommander = entity.Commander.Items.IsIndexInRange(oldCommanderPrivatePlayerID)
-                                               ? entity.Commander.Items[oldCommanderPrivatePlayerID]
-                                               : null;
+            // An entity no commander owned has None as its old commander.
+            Entity<TEntity> oldCommander = GetCommanderEntityForEntity(entity);
             
             // The old commander must be captured before this call, because it rewrites the
-            // entity's commander.
-            entity.Commander.ChangeCommander(entity, newCommander.CommanderPrivatePlayerData.PrivatePlayerID);
+            // entity's commander; an entity without the component gets one.
+            if (!entity.TryGetComponent(out CommanderOwnership<TEntity> ownership))
+            {
+                ownership = entity.AddComponent(CommanderOwnership<TEntity>.Reserve(newCommander));
+            }
+            ownership.CommanderEntity = newCommander;
 
-            // CommanderChanged is raised before OwnershipGained, so listeners see the switch
-            // before the gain.
-            eventBroadcaster.Raise(CommanderChangedEvent<TEntity>.GetEvent(entity, oldCommander, newCommander));
-
-            eventBroadcaster.Raise(Middleware<TEntity>.Core.EntityOwnershipChangedEvent.GetEvent(entity,
-                                                                                                  newCommander,
-                                                                                                  EntityOwnershipChangeType.OwnershipGained));
+            // Listeners see the switch with both the old and the new commander.
+            eventBroadcaster.Post(CommanderOwnershipChangedEvent<TEntity>.GetEvent(entity,
+                                                                                  newCommander,
+                                                                                  oldCommander));
         }
 
         #endregion // Ownership Methods
