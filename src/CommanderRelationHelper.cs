@@ -1,6 +1,7 @@
 using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
+using Carbon.Core.Events;
 using Carbon.Core.Header;
 using Carbon.Core.Pooling;
 using Carbon.Simulation.Data;
@@ -9,21 +10,18 @@ using System.Runtime.CompilerServices;
 
 namespace Carbon.Simulation
 {
+    /// <summary>
+    /// Relation lookups: an entity belongs to the commander in its CommanderOwnership component,
+    /// and a commander keeps the relations it has to other commanders in its
+    /// CommanderRelationCollection; a missing entry is the default (neutral) relation (see
+    /// CommanderRelationProcessor).
+    /// </summary>
     public static class CommanderRelationHelper
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static ComponentID<TEntity, object> GetNoneComponent<TEntity>() where TEntity : EntityType
         {
-            switch (typeof(TEntity))
-            {
-                // Only Sim has a none component; other entity types get a default ID.
-                case var _ when typeof(TEntity) == typeof(Sim):
-                    {
-                        var cid = SimComponentID.None as ComponentID<TEntity, object>;
-                        return cid;
-                    }
-            }
-
+            // No component is stored under the default ID, so no commander carries it.
             return default;
         }
 
@@ -37,16 +35,15 @@ namespace Carbon.Simulation
             {
                 // The relation collection is created on first use, so an initiator needs no
                 // collection beforehand.
-                relationComponent = initiator.AddComponent<CommanderRelationCollection<Sim>>();
+                relationComponent = initiator.AddComponent(new CommanderRelationCollection<Sim>());
             }
+
+            DiplomacyState oldDiplomacyState = GetDiplomacyState(initiator, receiver);
 
             // Only the initiator's side changes; the receiver's relation back stays as it was.
             UpdateOrCreateRelation(relationComponent, receiver, newDiplomacyState);
 
-            if (initiator.TryGetComponent<Socket<Sim>>(out var socketComponent) && socketComponent != null)
-            {
-                socketComponent.GlobalSubject.FireEvent(CommanderRelationshipChangedEvent.Create(initiator, receiver, newDiplomacyState));
-            }
+            eventBroadcaster.Post(CommanderRelationChangedEvent.GetEvent(initiator, receiver, oldDiplomacyState, newDiplomacyState));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -67,12 +64,20 @@ namespace Carbon.Simulation
             CommanderRelationCollection<TEntity>.AllCommanders.Clear();
             var allCommanders = CommanderRelationCollection<TEntity>.AllCommanders;
 
-            foreach (var commanderToBeCompared in commanderToCheck.DB.Resolve(Entity<TEntity>.CommanderVirtualCID))
+            // The commanders compared are those the commander holds a relation to; a commander
+            // without relations has none to compare. The collection is not cleared first.
+            if (!commanderToCheck.IsValid || !commanderToCheck.TryGetComponent<CommanderRelationCollection<TEntity>>(out var commanderRelationsComponent) || commanderRelationsComponent == null)
             {
-                allCommanders.Add(commanderToBeCompared);
+                return;
             }
 
-            var commanderRelationsComponent = commanderToCheck.GetComponent<CommanderRelationCollection<TEntity>>();
+            foreach (var relationToBeCompared in commanderRelationsComponent)
+            {
+                if (relationToBeCompared != null)
+                {
+                    allCommanders.Add(relationToBeCompared.RelatedCommander);
+                }
+            }
 
             var allCommanderCount = allCommanders.Count;
             for (var commanderIndex = 0; commanderIndex < allCommanderCount; ++commanderIndex)
@@ -84,17 +89,23 @@ namespace Carbon.Simulation
                     continue;
                 }
 
+                // Commanders that are gone or eliminated (terminal) are never included.
+                if (!commander.IsAlive || (commander.TryGetComponent<Commander<TEntity>>(out var commanderComponent) && commanderComponent.CurrentParticipationStatus == ParticipationStatus.Eliminated))
+                {
+                    continue;
+                }
+
                 // Commanders carrying the required component are always included, whatever their
                 // relation.
-                if (commander.HasComponent(requiredComponent.DataType))
+                if (commander.HasComponent(requiredComponent))
                 {
                     entityCollection.Add(commander);
                     continue;
                 }
 
-                // A commander is skipped only when a stored relation exists and differs;
-                // commanders with no stored relation are included.
-                if (commanderToCheck.DB.Inspect(commanderRelationsComponent.ID).TryLookup(commanderToCheck.DB, commanderToCheck, CommanderRelationCollection<TEntity>.ComponentID, out var commanderRelationComponent) && commanderRelationComponent != null && commanderRelationComponent.TryGetKeyedItem(commander, out var relation) && relation != null && (relation.CurrentRelation != diplomacyState))
+                // A commander is skipped when its stored relation shares no flag with the
+                // diplomacy state asked for.
+                if (commanderRelationsComponent.TryGetValue(commander, out var relation) && relation != null && ((relation.CurrentRelation & diplomacyState) == 0))
                 {
                     continue;
                 }
@@ -134,16 +145,24 @@ namespace Carbon.Simulation
         public static DiplomacyState GetDiplomacyState<TEntity>(Entity<TEntity> from, Entity<TEntity> to)
             where TEntity : EntityType
         {
+            // An entity stands for its commander; either side without a commander has no relation.
+            from = GetCommander(from);
+            to = GetCommander(to);
+            if (!from.IsValid || !to.IsValid)
+            {
+                return DiplomacyState.None;
+            }
+
             if (from == to)
             {
-                // A commander is always its own ally.
-                return DiplomacyState.Ally;
+                // A commander is always its own self.
+                return DiplomacyState.Self;
             }
 
             if (!from.TryGetComponent<CommanderRelationCollection<TEntity>>(out var relationComponent) || relationComponent == null || !relationComponent.Contains(to))
             {
-                // A missing collection or entry falls back to the game mode's default relation.
-                return from.Simulation.GameAttributes.GameModeAttributes.DefaultRelationBetweenCommanders;
+                // A missing collection or entry falls back to the default relation.
+                return DiplomacyState.Default;
             }
 
             return relationComponent[to].CurrentRelation;
@@ -160,8 +179,8 @@ namespace Carbon.Simulation
 
             var relationState = GetDiplomacyState(from, to);
             // The from == to check is redundant after GetDiplomacyState, which already returns
-            // Ally for self.
-            return (relationState == DiplomacyState.Ally) || (from == to);
+            // Self for self.
+            return (relationState == DiplomacyState.Friendly) || (relationState == DiplomacyState.Self) || (from == to);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -173,16 +192,16 @@ namespace Carbon.Simulation
                 return false;
             }
 
-            return GetDiplomacyState(from, to) == DiplomacyState.Enemy;
+            return GetDiplomacyState(from, to) == DiplomacyState.Hostile;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void UpdateOrCreateRelation<TEntity>(CommanderRelationCollection<TEntity> relationCollection, Entity<TEntity> relationTo, DiplomacyState newRelationState)
             where TEntity : EntityType
         {
-            if (!relationCollection.TryGetKeyedItem(relationTo, out var relation) || relation == null)
+            if (!relationCollection.TryGetValue(relationTo, out var relation) || relation == null)
             {
-                relation = StackPool<CommanderRelation<TEntity>>.Shared.Reserve();
+                relation = new CommanderRelation<TEntity>(relationTo, newRelationState);
                 relationCollection.Add(relation);
             }
 
@@ -192,36 +211,26 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// Get the commander relation collection if available. Might be on the entity itself or on a global entity if using multiple commanders per player
+        /// Get the commander relation collection if available. It is on the entity itself, or on
+        /// the commander that owns the entity.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static CommanderRelationCollection<TEntity> GetCommanderRelationCollection<TEntity>(Entity<TEntity> entity, out Entity<TEntity> relationOwner) where TEntity : EntityType
         {
-            var relationCollection = entity.GetComponent<CommanderRelationCollection<TEntity>>();
+            var relationCollection = entity.IsValid ? entity.GetComponent<CommanderRelationCollection<TEntity>>() : null;
             if (relationCollection != null)
             {
-                // With global relations enabled, an entity's own collection is returned without an
-                // owner.
-                relationOwner = entity.Simulation.GameModeAttributes.CanRelateByGlobalEntities ? default : entity;
+                relationOwner = entity;
                 return relationCollection;
             }
 
-            if (!entity.Simulation.GameModeAttributes.CanRelateByGlobalEntities)
+            // Falls back to the commander that owns the entity.
+            var commander = GetCommander(entity);
+            relationCollection = commander.IsValid ? commander.GetComponent<CommanderRelationCollection<TEntity>>() : null;
+            if (relationCollection != null)
             {
-                relationOwner = default;
-                return default;
-            }
-
-            // Returns the first global entity holding a collection; the container order decides
-            // ties.
-            foreach (var globalEntity in entity.Simulation.Global.Container.AllEntities)
-            {
-                relationCollection = globalEntity.GetComponent<CommanderRelationCollection<TEntity>>();
-                if (relationCollection != null)
-                {
-                    relationOwner = globalEntity;
-                    return relationCollection;
-                }
+                relationOwner = commander;
+                return relationCollection;
             }
 
             relationOwner = default;
@@ -229,7 +238,7 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// Get the relation attributes for the provided entity to use. Prioritizes CommanderRelationComponent attributes if available
+        /// Get the relation attributes for the provided entity to use. Prioritizes the relation owner's CommanderRelationAttributes blueprint element if available
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static CommanderRelationAttributes GetEntityRelationAttributes<TEntity>(Entity<TEntity> entity, CommanderRelationAttributes defaultAttributes)
@@ -237,17 +246,17 @@ namespace Carbon.Simulation
         {
             GetCommanderRelationCollection(entity, out var relationOwner);
             // Without an owner or relation component, the defaults passed in apply.
-            if (relationOwner == null || !relationOwner.TryGetComponent<CommanderRelationComponent>(out var attributesInformationComponent))
+            if (!relationOwner.IsValid || !relationOwner.TryGetComponent<EntityInitializationComponent<TEntity>>(out var attributesInformationComponent))
             {
                 return defaultAttributes;
             }
 
-            if (attributesInformationComponent == null || attributesInformationComponent.Attributes == null)
+            if (attributesInformationComponent == null || attributesInformationComponent.Blueprint == null || attributesInformationComponent.Blueprint.GetElement<CommanderRelationAttributes>() == null)
             {
                 return defaultAttributes;
             }
 
-            return attributesInformationComponent.Attributes;
+            return attributesInformationComponent.Blueprint.GetElement<CommanderRelationAttributes>();
         }
 
         /// <summary>
@@ -257,7 +266,7 @@ namespace Carbon.Simulation
         public static bool IsVisionShared<TEntity>(Entity<TEntity> visionProvider, Entity<TEntity> visionReceiver, GameAttributes gameAttributes)
             where TEntity : EntityType
         {
-            var relationAttributes = CommanderRelationHelper.GetEntityRelationAttributes(visionProvider, gameAttributes.GameModeAttributes.CommanderRelationAttributes);
+            var relationAttributes = CommanderRelationHelper.GetEntityRelationAttributes(visionProvider, gameAttributes.DefaultCommanderRelationAttributes?.Target);
 
             /*
              * The relation attributes cannot be invalid at all times!
@@ -281,7 +290,7 @@ namespace Carbon.Simulation
              * and RelationB will be needed by RelationComponentA.
              */
             var commanderRelation = CommanderRelationHelper.GetDiplomacyState(visionProvider, visionReceiver);
-            return commanderRelation.Equals(visionReceiver) || (relationAttributes != null && CommanderRelationHelper.SatisfiesDiplomacyFilter(visionProvider, visionReceiver, relationAttributes.SharesVisionWith));
+            return commanderRelation.Equals(visionReceiver) || (relationAttributes != null && CommanderRelationHelper.SatisfiesDiplomacyFilter(visionProvider, visionReceiver, relationAttributes.ShareVisionFilter));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -293,21 +302,36 @@ namespace Carbon.Simulation
                 return true;
             }
 
-            // Invalid and TriggerRelationCheck throw only after the self check, so asking about
+            // None and TriggerRelationCheck throw only after the self check, so asking about
             // self never throws.
-            if ((diplomacyFilter == DiplomacyState.Invalid) || (diplomacyFilter == DiplomacyState.TriggerRelationCheck))
+            if ((diplomacyFilter == DiplomacyState.None) || (diplomacyFilter == DiplomacyState.TriggerRelationCheck))
             {
                 throw new InvalidOperationException($"Diplomacy state \"{diplomacyFilter}\" is not supported");
             }
 
-            if (CommanderRelationHelper.GetDiplomacyState(from, to) == DiplomacyState.Ally && diplomacyFilter == DiplomacyState.Ally)
+            if (CommanderRelationHelper.GetDiplomacyState(from, to) == DiplomacyState.Friendly && diplomacyFilter == DiplomacyState.Friendly)
             {
                 return true;
             }
 
-            // Any matches every pair; Ally matches only allies; Enemy and the other states match
-            // only from == to.
-            return diplomacyFilter == DiplomacyState.Any;
+            // All matches every pair; Friendly matches only friends; Hostile and the other states
+            // match only from == to.
+            return diplomacyFilter == DiplomacyState.All;
+        }
+
+        /// <summary>
+        /// The entity itself when it is a commander, else the commander that owns it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Entity<TEntity> GetCommander<TEntity>(Entity<TEntity> entity)
+            where TEntity : EntityType
+        {
+            if (!entity.IsValid)
+            {
+                return Entity<TEntity>.None;
+            }
+
+            return entity.HasComponent<Commander<TEntity>>() ? entity : CommanderOwnershipHelper<TEntity>.GetCommanderEntityForEntity(entity);
         }
     }
 }
