@@ -93,5 +93,17 @@ namespace Carbon.Simulation
 			get { return mHeatMapDecreaseDelegate; }
 			protected set { mHeatMapDecreaseDelegate = value; }
 		}
+
+		/// <summary>
+		/// A cell's heat after deltaTime: DecreaseHeatAmount less per DecreaseHeatTime, in
+		/// proportion to the time passed, never below zero. With no decrease time the whole
+		/// amount goes at once.
+		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public Real CalculateDecreasedHeatForHeatMap(Real originalHeat, Real deltaTime)
+		{
+			Real decrease = mDecreaseHeatTime > Real.Zero ? (Real)mDecreaseHeatAmount * deltaTime / mDecreaseHeatTime : (Real)mDecreaseHeatAmount;
+			return Real.Max(Real.Zero, originalHeat - decrease);
+		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Carbon.Attributes;
 using Carbon.Audio;
@@ -165,7 +166,7 @@ namespace Carbon.Simulation
             var pointX = Numbers.Clamp(heatRect.Min.X, 0, hmComponent.InfluenceMap.GridRect.RightExtent - 1);
             var pointY = Numbers.Clamp(heatRect.Max.Y, 0, hmComponent.InfluenceMap.GridRect.TopExtent - 1);
 
-            var cellSize = hmComponent.Attributes.HeatMapCellSize;
+            var cellSize = hmComponent.Attributes.CellSize;
             var xColumn = (ushort) (pointX / cellSize);
             var yRow = (ushort) (pointY / cellSize);
 
@@ -225,7 +226,7 @@ namespace Carbon.Simulation
         {
 #if DEBUG
             var cellIdAsRect = heatMapComponent.InfluenceMap.GridRect.NormalizeCellRect(cell);
-            Debug.Assert(cellIdAsRect.Intersects(heatRect), "Cannot blend from areas of the map that do not overlap");
+            Debug.Assert(cellIdAsRect.Overlaps(heatRect), "Cannot blend from areas of the map that do not overlap");
 #endif
 
             IncreaseCellHeat(heatMapComponent, cell, increaseHeatAmount);
@@ -288,7 +289,7 @@ namespace Carbon.Simulation
             {
                 var attribute = heatMapAttributes[i];
 
-                if (attribute.Value.HeatMapID == eventType)
+                if (attribute.Value.HeatMapEventType == eventType)
                 {
                     return true;
                 }

@@ -69,5 +69,10 @@ namespace Carbon.Core.Numerics.Q64
         public bool Contains(Vector2 point) => point.X >= Min.X && point.X <= Max.X && point.Y >= Min.Y && point.Y <= Max.Y;
 
         public bool Overlaps(Rect other) => Min.X <= other.Max.X && other.Min.X <= Max.X && Min.Y <= other.Max.Y && other.Min.Y <= Max.Y;
+
+        // The unit cells the min and max corners fall in (coordinates rounded down).
+        public Carbon.Core.Grid.GridCellID MinCellID => new Carbon.Core.Grid.GridCellID((int)Min.X, (int)Min.Y);
+
+        public Carbon.Core.Grid.GridCellID MaxCellID => new Carbon.Core.Grid.GridCellID((int)Max.X, (int)Max.Y);
     }
 }
