@@ -1,49 +1,107 @@
 using System.Runtime.CompilerServices;
+using Carbon.Core;
 using Carbon.Core.Entities;
-using Carbon.Simulation.Data;
+using Carbon.Core.Profiling;
 
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Resolves an entity relation description slot by slot, starting at the subject.
+    /// Resolves an entity relation description slot by slot, starting at the subject. A derived
+    /// class must assign sGetWeaponOwner before AttackWeaponOwner is used.
     /// </summary>
-    public static class EntityRelationHelper<TEntity> where TEntity : EntityType
+    public abstract class EntityRelationHelper<TEntity> where TEntity : EntityType
     {
-        public delegate bool RelativeEntityDelegate(Entity<TEntity> entity, out Entity<TEntity> relativeEntity);
+        protected delegate bool RelativeEntityDelegate(Entity<TEntity> entity, out Entity<TEntity> relativeEntity);
+
+        protected static RelativeEntityDelegate sGetWeaponOwner;
 
         /// <summary>
-        /// Bound by the weapon side, which knows where a weapon keeps its holder. While it is
-        /// unbound, a weapon-owner step finds nothing and the walk fails.
+        /// Optional trace of the relation steps taken. While it is null, nothing is recorded.
         /// </summary>
-        public static RelativeEntityDelegate sGetWeaponOwner;
+        private static System.Text.StringBuilder sRelativeEntityStackStringBuilder;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool TryFindRelativeEntity(Entity<TEntity> subject, EntityRelationDescription relationDescription, out Entity<TEntity> relativeEntity)
+        public static Entity<TEntity> FindRelativeEntity(Entity<TEntity> subject, Carbon.Simulation.Data.EntityRelationDescription relationDescription)
         {
-            // The walk starts at the subject; SubjectEntity and NonRelative leave it as it is, so
-            // RelationSelf returns the subject itself.
+            TryFindRelativeEntity(subject, relationDescription, out var relativeEntity);
+            return relativeEntity;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool TryFindRelativeEntity(Entity<TEntity>                       subject,
+                                                 Data.EntityRelationDescription relationDescription,
+                                                 out Entity<TEntity> relativeEntity)
+        {
+            using var s1 = Profiler.Marker("EntityRelationHelperTryFindRelativeEntity");
+
+            // The walk starts at the subject. An all-SubjectEntity or NonRelative description
+            // returns the subject itself.
             relativeEntity = subject;
 
-            for (var i = 0; i < EntityRelationDescription.kMaxSlots; ++i)
+            sRelativeEntityStackStringBuilder?.Clear();
+            
+            // Every slot is visited, so each slot must hold a usable relation type. Invalid or
+            // unknown types abort with false.
+            for (var i = 0; i < Data.EntityRelationDescription.kMaxSlots; ++i)
             {
                 switch (relationDescription[i].Type)
                 {
-                    case EntityRelationType.SubjectEntity:
-                    case EntityRelationType.NonRelative:
-                        break;
-                    case EntityRelationType.AttackWeaponOwner:
-                        // Successive slots chain: two owner slots give the owner's owner.
-                        if (sGetWeaponOwner == null || !sGetWeaponOwner(relativeEntity, out relativeEntity))
+                    case Carbon.Simulation.Data.EntityRelationType.AttackWeaponOwner:
                         {
+                            // Replaces relativeEntity with its weapon owner, so successive slots
+                            // chain, for example two OWN slots give the owner's owner. While no
+                            // derived class has bound the look-up, the step finds nothing.
+                            if (sGetWeaponOwner == null || !sGetWeaponOwner(relativeEntity, out relativeEntity))
+                            {
+                                return false;
+                            }
+
+                            sRelativeEntityStackStringBuilder?.Append(" OWN");
+
+                            break;
+                        }
+                    // NonRelative leaves the current entity unchanged, like SubjectEntity.
+                    case Data.EntityRelationType.NonRelative:
+                        {
+                            sRelativeEntityStackStringBuilder?.Append(" NON");
+
+                            break;
+                        }
+                    case Data.EntityRelationType.SubjectEntity:
+                        {
+                            sRelativeEntityStackStringBuilder?.Append(" SUB");
+
+                            break;
+                        }
+                    case Data.EntityRelationType.Invalid:
+                        {
+                            Assert.Fail("Trying to use an invalid entity relation.");
+
                             return false;
                         }
-                        break;
                     default:
-                        return false;
+                        {
+                            Assert.Fail($"Type({relationDescription[i].Type}) is not supposed to be used as an {nameof(Data.EntityRelationDescription)}.");
+
+                            return false;
+                        }
                 }
             }
 
             return true;
+        }
+    }
+
+    /// <summary>
+    /// Binds the weapon-owner lookup for Sim entities. The static constructor runs before the first
+    /// access to members of this class.
+    /// </summary>
+    public class SimEntityRelationHelper : EntityRelationHelper<Sim>
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static SimEntityRelationHelper()
+        {
+            sGetWeaponOwner = Sim.GetWeaponOwner;
         }
     }
 }

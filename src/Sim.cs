@@ -8,5 +8,17 @@ namespace Carbon.Simulation
     /// </summary>
     public sealed partial class Sim : EntityType
     {
+        /// <summary>
+        /// The entity holding the weapon entity (the weapon-owner step of an entity relation,
+        /// which SimEntityRelationHelper binds). The weapon keeps its holder in its weapon
+        /// component, which this build does not make yet (Weapon.cs stays out), so no entity is a
+        /// weapon and none has an owner.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static bool GetWeaponOwner(Entity<Sim> weaponEntity, out Entity<Sim> weaponOwner)
+        {
+            weaponOwner = Entity<Sim>.None;
+            return false;
+        }
     }
 }

@@ -23,6 +23,12 @@ namespace Carbon.Simulation.Tests
             return holder != null;
         }
 
+        // Binds the weapon-owner step the way SimEntityRelationHelper does for Sim.
+        private sealed class KindRelationHelper : EntityRelationHelper<Kind>
+        {
+            public static void Bind() => sGetWeaponOwner = GetHolder;
+        }
+
         [Fact]
         public void TwoWeaponOwnerStepsGiveTheOwnersOwnerAndAMissingOwnerFails()
         {
@@ -32,7 +38,7 @@ namespace Carbon.Simulation.Tests
             var gun = entities.CreateEntity("gun");
             gun.Add<Holder>().Owner = tank;
             tank.Add<Holder>().Owner = pilot;
-            EntityRelationHelper<Kind>.sGetWeaponOwner = GetHolder;
+            KindRelationHelper.Bind();
             var ownersOwner = new EntityRelationDescription(EntityRelationType.AttackWeaponOwner, EntityRelationType.AttackWeaponOwner);
 
             Assert.True(EntityRelationHelper<Kind>.TryFindRelativeEntity(gun, ownersOwner, out var found));
