@@ -18,7 +18,11 @@ namespace Carbon.Simulation
         
         private TagsAttributes mAttributes;
 
-        public readonly BoolArray LiveTagsFlags;
+        /// <summary>
+        /// One flag per tag id (TagsHelper.GetMaxTagsFlagsLength), sized again when a component
+        /// is reserved after the game data's tag count changed.
+        /// </summary>
+        public BoolArray LiveTagsFlags;
         
         /// <summary>
         /// Expected upper bound of pending tag modifications.
@@ -30,6 +34,7 @@ namespace Carbon.Simulation
         public TagsComponent()
         {
             TagModifications = new Collection<IdentifiedTagModification>(kMaxExpectedModfications);
+            LiveTagsFlags = new BoolArray(TagsHelper.GetMaxTagsFlagsLength());
         }
         
         #endregion Fields
@@ -52,6 +57,10 @@ namespace Carbon.Simulation
         public static TagsComponent<TEntity> Reserve(TagsAttributes attributes)
         {
             TagsComponent<TEntity> component = Reserve();
+            if (component.LiveTagsFlags.Length != TagsHelper.GetMaxTagsFlagsLength())
+            {
+                component.LiveTagsFlags = new BoolArray(TagsHelper.GetMaxTagsFlagsLength());
+            }
 
             for (int blueprintTags = 0; blueprintTags < attributes.Tags.Count; ++blueprintTags)
             {

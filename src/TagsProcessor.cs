@@ -54,6 +54,8 @@ namespace Carbon.Simulation
                             else
                                 ev.Entity.Get<TagsComponent<Sim>>().TagModifications.Add(mod);
                         }
+                        // The live flags follow the modifications.
+                        TagsHelper.RecalculateFlags(ev.Entity.Get<TagsComponent<Sim>>());
                         break;
                     }
                 // Removal uses the same check as addition, and each rejected entry is logged
@@ -65,6 +67,7 @@ namespace Carbon.Simulation
                                 Log.Debug(nameof(TagsProcessor), "{0}: Tried to remove undefined tag, skipping process", ev.Entity);
                             else
                                 ev.Entity.Get<TagsComponent<Sim>>().TagModifications.Remove(mod);
+                        TagsHelper.RecalculateFlags(ev.Entity.Get<TagsComponent<Sim>>());
                         break;
                     }
                 default:

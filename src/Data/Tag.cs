@@ -10,7 +10,7 @@ using LitJson;
 namespace Carbon.Simulation.Data
 {
     [AttributeType]
-    public class Tag : ObjectBase, IEquatable<Tag>, IComparable<Tag>, IHasID
+    public class Tag : ObjectBase, IEquatable<Tag>, IComparable<Tag>, IHasID, IPostProcessed
     {
         #region Fields
 
@@ -112,6 +112,14 @@ namespace Carbon.Simulation.Data
         public int CompareTo(Tag other)
         {
             return _tagID.CompareTo(other._tagID);
+        }
+
+        /// <summary>
+        /// The ids are worked out again whenever game data loads.
+        /// </summary>
+        void IPostProcessed.OnLoad(IAttributeDatabase attributeDB)
+        {
+            TagsHelper.AssignTagIDs(attributeDB);
         }
 
         #endregion Methods

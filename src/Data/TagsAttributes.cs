@@ -11,8 +11,14 @@ using LitJson;
 namespace Carbon.Simulation.Data
 {
     [AttributeType]
-    public sealed class TagsAttributes : EntityBlueprintElement
+    public sealed class TagsAttributes : EntityBlueprintElement, IPostProcessed
     {
+        /// <summary>
+        /// The number of tags the game data holds, set when the tag ids are assigned
+        /// (TagsHelper.AssignTagIDs).
+        /// </summary>
+        public static int TagCount;
+
         #region Properties
 
         /// <summary>
@@ -50,5 +56,53 @@ namespace Carbon.Simulation.Data
         }
 
         #endregion Constructors
+
+        #region IPostProcessed
+
+        /// <summary>
+        /// Bakes Tags from BaseTags and then each collection's tags (each tag once, in that order)
+        /// and BaseTagsFlags from them, once the tag ids are assigned.
+        /// </summary>
+        void IPostProcessed.OnLoad(IAttributeDatabase attributeDB)
+        {
+            TagsHelper.AssignTagIDs(attributeDB);
+
+            Tags = new Collection<Tag>();
+            AddTags(BaseTags);
+            if (BaseTagCollections != null)
+            {
+                foreach (Reference<TagCollectionAttributes> collection in BaseTagCollections)
+                {
+                    if (collection != null && collection.Target != null)
+                    {
+                        AddTags(collection.Target.Tags);
+                    }
+                }
+            }
+
+            BaseTagsFlags = new BoolArray(TagsHelper.GetMaxTagsFlagsLength());
+            for (int i = 0; i < Tags.Count; ++i)
+            {
+                BaseTagsFlags.SetValue(Tags[i].TagID.Value, true);
+            }
+        }
+
+        private void AddTags(Reference<Tag>[] tags)
+        {
+            if (tags == null)
+            {
+                return;
+            }
+
+            foreach (Reference<Tag> tag in tags)
+            {
+                if (tag != null && tag.Target != null && !Tags.Contains(tag.Target))
+                {
+                    Tags.Add(tag.Target);
+                }
+            }
+        }
+
+        #endregion IPostProcessed
     }
 }

@@ -5,6 +5,12 @@ namespace Carbon.Core.Collections
     {
         private bool[] mValues;
 
+        // As many flags as asked for, all clear.
+        public BoolArray(int length)
+        {
+            mValues = new bool[length];
+        }
+
         public int Length => mValues?.Length ?? 0;
 
         public void SetValue(int index, bool value) => mValues[index] = value;
