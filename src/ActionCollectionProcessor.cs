@@ -1,16 +1,14 @@
 using Carbon.Core;
 using Carbon.Core.Collections;
+using Carbon.Core.Delegates;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
-using Carbon.Core.Events.Consumers;
-using Carbon.Core.Events.PubSub;
 using Carbon.Core.Map;
 using Carbon.Core.Numerics.Q64;
-using Carbon.Core.Pipeline;
 using Carbon.Core.Pooling;
-using Carbon.Core.RAM;
 using Carbon.Core.Services;
-using Carbon.Core.SharedMemory;
+using Carbon.Core.Utility.Profiler;
+using Carbon.Simulation.Data;
 using System;
 using System.Runtime.CompilerServices;
 
@@ -18,14 +16,20 @@ namespace Carbon.Simulation
 {
     /// <summary>
     /// Runs each entity's action collection once per sim frame, and also serves queued actions and
-    /// starting actions. Action threads and trigger contexts come from fixed pools, and running out
-    /// of threads raises a consistency exception rather than dropping work.
+    /// starting actions. An entity's action collection is the action threads it runs
+    /// (ActionCollectionComponent): a queued action gets a thread (run at once unless deferred),
+    /// each frame every thread that is not done runs on with the frame's tick time, a done thread
+    /// is terminated, and once none is left the collection completes as its completion event
+    /// type asks. The processor creates the ActionDependencies the actions run with. Action
+    /// threads and trigger contexts come from fixed pools, and running out of threads raises a
+    /// consistency exception rather than dropping work.
     /// </summary>
     public class ActionCollectionProcessor : SimProcessorBase,
         IActionTriggerer<StartingActionsActionTriggerContext, StartingActionsActionTriggerParameters>,
         IUse<GameAttributes>,
         IUse<RTSGameMap>,
-        IUse<DebugDraw>
+        IUse<DebugDraw>,
+        IUse<RequirementValidator<Sim>>
     {
         [MethodImpl( MethodImplOptions.NoInlining )]
         void IUse<GameAttributes>.Bind( GameAttributes service )
@@ -67,14 +71,27 @@ namespace Carbon.Simulation
             mDebugDraw = null;
         }
 
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        void IUse<RequirementValidator<Sim>>.Bind( RequirementValidator<Sim> service )
+        {
+            mRequirementValidator = service;
+        }
+
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        void IUse<RequirementValidator<Sim>>.Unbind( RequirementValidator<Sim> service )
+        {
+            mRequirementValidator = null;
+        }
+
         private static readonly Name sActionContextLabel = new Name( "ActionContext" );
 
         private ActionDependencies mActionDependencyContainer;
 
-        private readonly Real mTickLength;
-        private readonly Carbon.Core.Numerics.Q64.Random mRandomGenerator;
+        private Real mTickLength;
+        private Carbon.Core.Numerics.Q64.Random mRandomGenerator;
 
-        private readonly SimRequirementValidator mRequirementValidator;
+        private RequirementValidator<Sim> mRequirementValidator;
+        private readonly DelegatePoolService mDelegateService = new DelegatePoolService();
 
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
 
@@ -94,6 +111,17 @@ namespace Carbon.Simulation
         private const int kActionTriggerContextPoolGrowth = 10;
         private readonly StackPool<StartingActionsActionTriggerContext> mActionTriggerContextPool;
 
+        /// <summary>
+        /// The threads reserved from the pool, by handle, so a termination request finds its
+        /// thread.
+        /// </summary>
+        private readonly System.Collections.Generic.Dictionary<ActionThread.ThreadHandle, ActionThread> mReservedThreads = new System.Collections.Generic.Dictionary<ActionThread.ThreadHandle, ActionThread>();
+
+        /// <summary>
+        /// A thread run when it was queued has used this frame's tick time already.
+        /// </summary>
+        private readonly System.Collections.Generic.HashSet<ActionThread> mExecutedThisFrame = new System.Collections.Generic.HashSet<ActionThread>();
+
         private SimFrameNumber mCurrentSimFrame;
 
         private readonly Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>, IConsistencyRecord> mProcessActionsDelegate;
@@ -103,83 +131,85 @@ namespace Carbon.Simulation
         private DebugDraw mDebugDraw;
 
         [MethodImpl( MethodImplOptions.NoInlining )]
+        public ActionCollectionProcessor()
+            : base( SimProfilerCategory.Actions, nameof( ActionCollectionProcessor ) )
+        {
+            mActionThreadPool = new StackPool<ActionThread>( kActionThreadPoolSize, kActionThreadPoolGrowth );
+            mActionTriggerContextPool = new StackPool<StartingActionsActionTriggerContext>( kActionTriggerContextPoolSize, kActionTriggerContextPoolGrowth );
+            mProcessActionsDelegate = ProcessActions;
+        }
+
+        [MethodImpl( MethodImplOptions.NoInlining )]
         protected override void DoProcess( EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord )
         {
             // Processing after shutdown would touch pools and services that OnShutdown has already
             // unbound.
-            Assert.False( entityProcess.IsShutdown );
+            Assert.True( mEntityProcess != null );
 
-            var entityManager = entityProcess.EntityManager;
+            // The frame is taken from the simulation's head, so the requirement validator never
+            // sees a stale frame.
+            mCurrentSimFrame = ( (Sim.Simulation)entityProcess ).SimHead;
 
-            var sim = entityManager.Container;
+            entityProcess.EntitySystem.Query().HasAll<ActionCollectionComponent>().Do( mProcessActionsDelegate, entityProcess, consistencyRecord );
 
-            var simClock = sim.GetService<SimClock>();
-            
-            // The frame is taken from the clock here as well as from SimTickStartEvent, so the
-            // requirement validator never sees a stale frame.
-            mCurrentSimFrame = simClock.CurrentSimFrame;
-
-            entityManager.ApplyToEntities( ActionCollectionComponent.TypeId, Implementation.Entities.Never, mProcessActionsDelegate, consistencyRecord );
+            mExecutedThisFrame.Clear();
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         public override void OnInitialize( EntityProcess<Sim, SimCreationPayload> entityProcess )
         {
-            // Declares an ordering dependency on ActionProcessor in the processing pipeline.
-            entityProcess.AddDependency<ActionProcessor>();
+            mEntityProcess = entityProcess;
 
-            Assert.AreNotEqual( entityProcess.EntityWorldState, EntityWorldState.Simulation );
+            // The action collections live as long as the process.
+            ActionCollectionComponent.InitializePooledComponentID( entityProcess.EntitySystem, entityProcess.ComponentPools );
 
-            var eventScheduler = entityProcess.EventScheduler;
-
-            eventScheduler.Subscribe<EnqueueActionEvent>( EnqueueActionEventHandler );
-            eventScheduler.Subscribe<TerminateActionThreadEvent>( TerminateActionThreadEventHandler );
-            eventScheduler.Subscribe<SimTickStartEvent>( SimTickStartEventHandler );
-            eventScheduler.Subscribe<EntityLifetimeStageEvent<Sim>>( EntityLifetimeStageEventHandler );
-            eventScheduler.Subscribe<TriggerStartingActionsEvent>( TriggerStartingActionsEventHandler );
-            eventScheduler.Subscribe<ActionThreadTerminatedEvent>( ActionThreadTerminatedEventHandler );
+            entityProcess.AddHandler<EnqueueActionEvent>( EnqueueActionEventHandler );
+            entityProcess.AddHandler<TerminateActionThreadEvent>( TerminateActionThreadEventHandler );
+            entityProcess.AddHandler<SimTickStartEvent>( SimTickStartEventHandler );
+            entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>( EntityLifetimeStageEventHandler );
+            entityProcess.AddHandler<TriggerStartingActionsEvent>( TriggerStartingActionsEventHandler );
+            entityProcess.AddHandler<ActionThreadTerminatedEvent>( ActionThreadTerminatedEventHandler );
             
-            var sim = entityProcess.EntityManager.Container;
+            var sim = (SimulationBase)entityProcess;
 
-            var simClock = sim.GetService<SimClock>();
+            mCurrentSimFrame = ( (Sim.Simulation)entityProcess ).SimHead;
+            mTickLength = sim.Settings.DeltaTime;
+            mRandomGenerator = sim.SimRNG;
 
-            mCurrentSimFrame = simClock.CurrentSimFrame;
-
-            // The Unbind/Bind order matters here: mRTSGameMap must be bound before the
-            // ConditionalUse below reads it.
-            IUse<GameAttributes>.Use( entityProcess, true );
-            IUse<RTSGameMap>.Use( entityProcess, true );
-            IUse.ConditionalUse( mRTSGameMap != null, entityProcess, this );
-            IUse.ConditionalUse( entityProcess.EntityWorldState == EntityWorldState.Simulation, entityProcess, this );
+            // The services are bound by now (the deferred context binds them before the
+            // processors are initialized), so the actions' dependencies can be made.
+            mActionDependencyContainer = new ActionDependencies( mGameAttributes, mTickLength, mRandomGenerator, entityProcess, mRTSGameMap, mRequirementValidator, mProfiler, mDebugDraw, mDelegateService );
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         public override void OnShutdown( EntityProcess<Sim, SimCreationPayload> entityProcess )
         {
-            var eventScheduler = entityProcess.EventScheduler;
+            entityProcess.RemoveHandler<EnqueueActionEvent>( EnqueueActionEventHandler );
+            entityProcess.RemoveHandler<TerminateActionThreadEvent>( TerminateActionThreadEventHandler );
+            entityProcess.RemoveHandler<SimTickStartEvent>( SimTickStartEventHandler );
+            entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>( EntityLifetimeStageEventHandler );
+            entityProcess.RemoveHandler<TriggerStartingActionsEvent>( TriggerStartingActionsEventHandler );
+            entityProcess.RemoveHandler<ActionThreadTerminatedEvent>( ActionThreadTerminatedEventHandler );
 
-            eventScheduler.Unsubscribe<EnqueueActionEvent>( EnqueueActionEventHandler );
-            eventScheduler.Unsubscribe<TerminateActionThreadEvent>( TerminateActionThreadEventHandler );
-            eventScheduler.Unsubscribe<SimTickStartEvent>( SimTickStartEventHandler );
-            eventScheduler.Unsubscribe<EntityLifetimeStageEvent<Sim>>( EntityLifetimeStageEventHandler );
-            eventScheduler.Unsubscribe<TriggerStartingActionsEvent>( TriggerStartingActionsEventHandler );
-            eventScheduler.Unsubscribe<ActionThreadTerminatedEvent>( ActionThreadTerminatedEventHandler );
-
-            // These calls mirror OnInitialize so that each Use(true) is paired with a Use(false).
-            IUse<GameAttributes>.Use( entityProcess, false );
-            IUse<RTSGameMap>.Use( entityProcess, false );
-            IUse.ConditionalUse( mRTSGameMap != null, entityProcess, this );
-            IUse.ConditionalUse( entityProcess.EntityWorldState == EntityWorldState.Simulation, entityProcess, this );
+            mReservedThreads.Clear();
+            mExecutedThisFrame.Clear();
+            ActionCollectionComponent.ShutdownPooledComponentID();
+            mActionDependencyContainer = null;
+            mEntityProcess = null;
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         private void EnqueueActionEventHandler( EnqueueActionEvent ev )
         {
-            Assert.NotNull( ev.ActionData );
+            // An event without an action, or for an owner that is gone, queues nothing.
+            if ( ev.Action == null || !ev.ExecutingEntity.IsValid )
+            {
+                return;
+            }
 
-            // The final true asks for failed validation to be reported. No trigger context is
-            // passed, so completion is signalled only through DoneCallback.
-            var thread = ReserveActionThread( ev.ActionData.Action, ev.ActionData.Dependencies, ev.ActionData.ActionCollectionOwner, ev.ActionData.ExecutingCommander, ev.ActionData.Principal, ev.ActionData.Accessory, ev.ActionData.ActionStateContainer, ev.ActionData.DoneCallback, null, true );
+            // The thread runs for the executing entity's action collection; the trigger context
+            // and the termination delegate come with the event.
+            var thread = ReserveActionThread( ev.Action, ev.ExecutingEntity, ev.ExecutingCommander, ev.Principal, ev.Accessory, ev.EfficiencyScalar, ev.ExternalStateContainer, ev.OnActionThreadTerminated, ev.ActionTriggerContext, ev.ReportFailedValidation );
 
             if ( thread == null )
             {
@@ -187,33 +217,34 @@ namespace Carbon.Simulation
                 // so the sim crashes. This will signal that we need a way to handle this
                 // situation more gracefully.
                 //
-                throw new ConsistencyException( new Message { Primary = "Sim action engine has exhausted thread capacity." }, this );
+                throw new ConsistencyException( "Sim action engine has exhausted thread capacity." );
             }
 
-            QueueActionForExecution( thread, ev.ActionCompletionEventType, true );
+            QueueActionForExecution( thread, ev.ActionCompletionEventType, ev.ExecuteImmediately );
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         private void TerminateActionThreadEventHandler( TerminateActionThreadEvent ev )
         {
             // Termination of an unreserved thread would act on a pooled object that may already
-            // belong to another owner.
-            Assert.True( mActionThreadPool.IsReserved( ev.ActionThread ) );
-
-            // Termination is deferred by two hops, first to the process invoke queue and then to
-            // the next sim frame, so the thread is not torn down while it may still be running
-            // this frame. The reservation is checked again at that point because the thread could
-            // have been released in between.
-            mEntityProcess.RequestInvoke( self =>
+            // belong to another owner, so a handle that names no reserved thread does nothing.
+            if ( !mReservedThreads.TryGetValue( ev.ThreadHandle, out var thread ) || !mActionThreadPool.IsReserved( thread ) )
             {
-                self.InvokeOnNextSimFrame( fwd => { Assert.True( mActionThreadPool.IsReserved( ev.ActionThread ) ); ev.ActionThread.Terminate(); } );
-            } );
+                return;
+            }
+
+            // The thread is not torn down while it may still be running this frame: it is marked
+            // failed, so its action collection terminates it on its next pass.
+            if ( !thread.IsComplete )
+            {
+                thread.SetResult( ActionResult.Failure );
+            }
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         private void SimTickStartEventHandler( SimTickStartEvent ev )
         {
-            mCurrentSimFrame = ev.CurrentSimFrame;
+            mCurrentSimFrame = ev.Frame;
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
@@ -221,24 +252,27 @@ namespace Carbon.Simulation
         {
             // If this entity has an ActivationGroupOwnershipComponent, dissociate it now so the activation radius
             // is recomputed on the next frame. This ensures that the spatial query service is current with respect
-            // to entity deletion. This effectively makes ActionProcessor depend on and follow SpatialQueryProcessor.
+            // to entity deletion.
             //
             ActivationGroupHelper.OnDeleted( mEntityProcess, ev );
 
-            if ( ev.Stage == EntityLifetimeStage.Deleting )
+            if ( ev.NewStage == EntityLifetimeStage.Shutdown )
             {
                 // If this entity was executing any actions, terminate them now.
                 //
-                ev.Entity.Components.ApplyTo<ActionCollectionComponent>( ( entity, actionCollectionComponent ) =>
+                if ( ev.UpdatedEntity.TryGetComponent( out ActionCollectionComponent actionCollectionComponent ) )
                 {
-                    foreach ( var child in actionCollectionComponent.Children )
+                    foreach ( var child in actionCollectionComponent.Children.ToArray() )
                     {
-                        // With executeImmediately false, a thread whose root state is Complete is
-                        // terminated and any other thread is only resumed. Nothing new runs for a
-                        // dying entity.
-                        QueueActionForExecution( child, ActionCollectionCompletionEventType.Silent, false );
+                        // A thread that is not done yet fails; nothing new runs for a dying
+                        // entity, and its collection completes without a completion event.
+                        if ( !child.IsComplete )
+                        {
+                            child.SetResult( ActionResult.Failure );
+                        }
+                        FinishThread( ev.UpdatedEntity, actionCollectionComponent, child );
                     }
-                } );
+                }
             }
         }
 
@@ -247,75 +281,77 @@ namespace Carbon.Simulation
         {
             // A null owner, a null list or an empty list returns before a trigger context is
             // reserved, so nothing leaks from the pool.
-            if ( ev.ActionOwner == null
-              || ev.StartingActions == null
-              || ev.StartingActions.Length == 0 )
+            if ( !ev.Entity.IsValid
+              || ev.ActionCollectionAttributes == null
+              || ev.ActionCollectionAttributes.StartingActions == null
+              || ev.ActionCollectionAttributes.StartingActions.Length == 0 )
             {
                 return;
             }
 
-            // One context is shared by all starting actions, and each thread reports to its
-            // CommonStartingActionCompleted.
-            var triggerContext = ActionTriggerer.Reserve( new StartingActionsActionTriggerParameters { ActionEntity = ev.ActionOwner, Commander = ev.Commander, StartingActions = ev.StartingActions } );
+            // The starting actions run for the entity on behalf of its commander.
+            var commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity( ev.Entity );
 
-            foreach ( var item in ev.StartingActions )
+            foreach ( var item in ev.ActionCollectionAttributes.StartingActions )
             {
-                Assert.NotNull( item );
+                Assert.True( item != null && item.Target != null );
 
-                var thread = ReserveActionThread( item.Action, item.Dependencies, ev.ActionOwner, ev.Commander, ev.Principal, ev.Accessory, ev.ActionStateContainer, triggerContext.CommonStartingActionCompleted, triggerContext, true );
+                // Each starting action's thread has a context of its own, handed back when the
+                // thread terminates (ActionThreadTerminatedEventHandler).
+                var triggerContext = ActionTriggerer.Reserve( new StartingActionsActionTriggerParameters( ev.Entity ) );
+
+                var thread = ReserveActionThread( item.Target.Action, ev.Entity, commander, ev.Entity, Target<Sim>.None, Real.One, null, null, triggerContext, true );
 
                 if ( thread == null )
                 {
-                    // The context is invalidated before throwing so that its OnInvalidated handler
-                    // returns it to the pool.
-                    triggerContext.Invalidate();
+                    // The context goes back to the pool before throwing.
+                    ActionTriggerer.Release( triggerContext );
 
                     // If we couldn't reserve an action thread, trigger a consistency exception
                     // so the sim crashes. This will signal that we need a way to handle this
                     // situation more gracefully.
                     //
-                    throw new ConsistencyException( new Message { Primary = "Sim action engine has exhausted thread capacity." }, this );
+                    throw new ConsistencyException( "Sim action engine has exhausted thread capacity." );
                 }
 
-                QueueActionForExecution( thread, ActionCollectionCompletionEventType.Silent, true );
+                QueueActionForExecution( thread, ev.ActionCollectionAttributes.CompletionEventType, true );
             }
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         private void ActionThreadTerminatedEventHandler( ActionThreadTerminatedEvent ev )
         {
-            ReleaseActionThread( ev.ActionThread );
+            // Only threads started for starting actions carry their context; its pool slot is
+            // handed back once the thread is over.
+            if ( ev.Thread != null && ev.Thread.ActionTriggerContext is StartingActionsActionTriggerContext context && mActionTriggerContextPool.IsReserved( context ) )
+            {
+                ActionTriggerer.Release( context );
+            }
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         private void QueueActionForExecution( ActionThread thread, ActionCollectionCompletionEventType actionCompletionEventType, bool executeImmediately )
         {
-            // None is passed by ProcessActions, which would trip this assert in debug builds.
-            Assert.AreNotEqual( actionCompletionEventType, ActionCollectionCompletionEventType.None );
-
-            mEntityProcess.RequestInvoke( self =>
+            // The thread joins its owner's action collection, which keeps the most drastic
+            // completion asked for (kill over despawn over removing the component over none).
+            var owner = thread.ActionCollectionOwner;
+            var actionCollectionComponent = ActionCollectionComponent.Get( owner );
+            actionCollectionComponent.Children.Add( thread );
+            if ( actionCompletionEventType > actionCollectionComponent.CompletionEventType )
             {
-                var rootActionState = thread.RootActionState;
-                // A completed root is terminated rather than re-run. Termination later raises
-                // ActionThreadTerminatedEvent, which releases the thread.
-                if ( rootActionState != null && rootActionState.Status == ActionStatus.Complete )
-                {
-                    thread.Terminate();
-                    return;
-                }
+                actionCollectionComponent.CompletionEventType = actionCompletionEventType;
+            }
 
-                // The resumed event is sent only for threads that were not finished, so Done
-                // threads are never announced again.
-                if ( thread.LastResult != ThreadResult.Done )
+            if ( executeImmediately )
+            {
+                // Run now with this frame's tick time; a thread that is done at once is
+                // terminated at once.
+                ExecuteThread( thread );
+                if ( thread.IsComplete )
                 {
-                    ActionThreadResumedEvent.GetEvent( thread ).TrySend();
+                    FinishThread( owner, actionCollectionComponent, thread );
                 }
-                
-                if ( executeImmediately )
-                {
-                    thread.Execute();
-                }
-            } );
+            }
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
@@ -323,245 +359,119 @@ namespace Carbon.Simulation
         {
             var actionCollectionComponent = ActionCollectionComponent.Get( entity );
 
-            // Failure is ignored here; mapCoords keeps its default value and is still compared
-            // below.
-            mRTSGameMap.TryGetMapCoords( entity, out var mapCoords );
-
-            // The environment is reserved again only when it is missing or when the map
-            // coordinates or the attribute lookup have changed. Otherwise the existing one is
-            // reused across frames.
-            if ( actionCollectionComponent.Environment == null
-              || mapCoords != actionCollectionComponent.Environment.MapCoordinates
-              || mGameAttributes != actionCollectionComponent.Environment.GameAttributeLookup )
-            {
-                actionCollectionComponent.Environment = Sim.ActionEnvironment.Reserve( mapCoords, mGameAttributes );
-            }
-
-            var actionCollection = actionCollectionComponent.ActionCollection;
-
-            mRequirementValidator.Initialize( mCurrentSimFrame, entity );
-
-            // An invalid commander falls back to the owning entity itself.
-            var executingCommander = actionCollectionComponent.CommanderEntity != Entity<Sim>.Invalid
-                                   ? actionCollectionComponent.CommanderEntity
-                                   : entity;
-
-            Entity<Sim> principal = Entity<Sim>.Invalid;
-            if ( actionCollectionComponent.PrincipalTarget.HasValue )
-            {
-                // principal is set only when the target is valid and otherwise stays Invalid.
-                actionCollectionComponent.PrincipalTarget.Value.OperateIfValid( null, ( processContext, entityValue ) => { principal = entityValue; } );
-            }
-
-            Target<Sim> accessory = Target<Sim>.Empty;
-            if ( actionCollectionComponent.AccessoryTarget.HasValue )
-            {
-                accessory = actionCollectionComponent.AccessoryTarget.Value;
-            }
-
-            // The old children are snapshotted before clearing, so threads from the previous frame
-            // can still be matched to actions by root action.
+            // The children are snapshotted, so threads queued while the collection runs (an
+            // action queueing another on its own owner) wait for the next frame.
             var parentInfoArray = actionCollectionComponent.Children.ToArray();
-            actionCollectionComponent.Children.Clear();
 
-            actionCollectionComponent.ActionStateContainer.Clear();
-            // The snapshot keeps iteration stable even if the collection changes during the loop.
-            var actionDataArray = actionCollection.Actions.ToArray();
-
-            var decidedActionData = false;
-            foreach ( var actionData in actionDataArray )
+            foreach ( var thread in parentInfoArray )
             {
-                if ( actionData.Action == null )
+                // A thread run when it was queued this frame has used the frame's tick time; a
+                // done one only waits to be terminated.
+                if ( !thread.IsComplete && !mExecutedThisFrame.Contains( thread ) )
                 {
-                    continue;
+                    ExecuteThread( thread );
                 }
 
-                var actionStateContainer = actionData.ActionStateContainer;
-                actionStateContainer.Clear();
-
-                var dependencies = actionData.Dependencies;
-
-                // Only an outright Fail skips the action. Other qualities, such as partial
-                // results, still let it run.
-                if ( dependencies.TryValidate( mRequirementValidator, executingCommander, null, Target<Sim>.Empty ).Quality == SimRequirementValidator.ResultQuality.Fail )
+                // Each thread removes and releases itself when it finishes. The last one to
+                // finish triggers completion.
+                if ( thread.IsComplete )
                 {
-                    if ( actionData.ActionImportance == ActionCollectionImportance.ExpectedToSucceed )
-                    {
-                        actionCollection.Result.Quality = ActionResult.Failure;
-                    }
-                    continue;
+                    FinishThread( entity, actionCollectionComponent, thread );
                 }
-
-                if ( actionData.PrincipalRequirement != null )
-                {
-                    if ( actionData.PrincipalRetargeting != null )
-                    {
-                        // Retargeting overwrites principal, and that value carries over to the
-                        // actions that follow in this loop.
-                        var valid = actionData.PrincipalRetargeting.OperateIfValid( null, ( processContext, targetEntity ) =>
-                        {
-                            principal = targetEntity;
-                        }, entity );
-
-                        if ( !valid )
-                        {
-                            continue;
-                        }
-                    }
-
-                    if ( actionData.PrincipalRequirement.Validate( mRequirementValidator, principal, null, Target<Sim>.Empty ).Quality != ActionResult.Success )
-                    {
-                        if ( actionData.ActionImportance == ActionCollectionImportance.ExpectedToSucceed )
-                        {
-                            actionCollection.Result.Quality = ActionResult.Failure;
-                        }
-                        continue;
-                    }
-                }
-
-                // Only the first action that passes validation decides the collection result and
-                // how the previous threads are kept or retired. Later actions are only appended.
-                if ( !decidedActionData )
-                {
-                    var parentInfo = Array.Find( parentInfoArray, ( parent ) => parent.ActionThread.RootActionState.Action == actionData.Action );
-
-                    actionCollection.Result.Quality = ActionResult.Success;
-                    actionCollection.Results.Clear();
-
-                    decidedActionData = true;
-
-                    // Action State Preservation
-                    //
-                    if ( parentInfo != null )
-                    {
-                        // An in-progress thread is kept, together with every previous child, and
-                        // the other children are retired. Missing commander, principal or
-                        // accessory values are filled from it.
-                        if ( parentInfo.ActionThread.RootActionState.Status == ActionStatus.InProgress )
-                        {
-                            // Action has an active thread in progress, so keep it running.
-                            //
-                            actionCollectionComponent.Children = new Collection<ActionThread>( parentInfoArray );
-
-                            if ( !executingCommander.HasValue )
-                            {
-                                executingCommander = parentInfo.ExecutingCommander;
-                            }
-
-                            if ( !principal.HasValue )
-                            {
-                                principal = parentInfo.Principal;
-                            }
-
-                            if ( accessory.Equals( Target<Sim>.Empty ) )
-                            {
-                                accessory = parentInfo.Accessory;
-                            }
-
-                            foreach ( var child in parentInfoArray )
-                            {
-                                if ( child != parentInfo )
-                                {
-                                    QueueActionForExecution( child, ActionCollectionCompletionEventType.Silent, false );
-                                }
-                            }
-                        }
-                        else
-                        {
-                            // We previously tried, and have the previous result.
-                            QueueActionForExecution( parentInfo.ActionThread, ActionCollectionCompletionEventType.Silent, false );
-                        }
-                    }
-                    else
-                    {
-                        // Action has no parent thread or state, so start a new one if the validation succeeds.
-                        // This will replace the old state with a new state new thread.
-                        //
-                        foreach ( var child in parentInfoArray )
-                        {
-                            QueueActionForExecution( child, ActionCollectionCompletionEventType.Silent, false );
-                        }
-                    }
-                }
-
-                // A new thread is reserved for every passing action even when an older one was
-                // kept, so Children can hold both. A null thread from an exhausted pool is only
-                // asserted against here, not handled.
-                var thread = ReserveActionThread( actionData.Action, actionData.Dependencies, entity, executingCommander, principal, accessory, actionStateContainer, null, null, true );
-                Assert.NotNull( thread );
-
-                QueueActionForExecution( thread, ActionCollectionCompletionEventType.None, false );
-
-                if ( actionData.ActionImportance == ActionCollectionImportance.ExpectedToSucceed )
-                {
-                    actionCollection.Results.Add( thread.RootActionState.ActionResult );
-                }
-                
-                actionCollectionComponent.Children.Add( thread );
             }
 
-            // When no action passed, the collection fails and its common information is dropped.
-            if ( !decidedActionData )
+            if ( consistencyRecord != null )
             {
-                actionCollection.Result.Quality = ActionResult.Failure;
-                actionCollection.CommonInformation = null;
-            }
-
-            // With no children no callbacks will fire, so completion has to be reported right
-            // away.
-            if ( actionCollectionComponent.Children.Count == 0 )
-            {
-                // Might be in a bad state; send final events for all actions now while we know it's safe to do so.
-                //
-                OnActionCollectionComplete( entity, actionCollection, mEntityProcess );
-            }
-            else
-            {
-                foreach ( var thread in actionCollectionComponent.Children )
-                {
-                    // Each thread removes and releases itself when it finishes. The last one to
-                    // finish triggers completion.
-                    thread.CompletionCallback = actualResult => 
-                    {
-                        actionCollectionComponent.Children.Remove( thread );
-                        ReleaseActionThread( thread );
-
-                        if ( actionCollectionComponent.Children.Count == 0 )
-                        {
-                            OnActionCollectionComplete( entity, actionCollection, mEntityProcess );
-                        }
-                    };
-                }
+                consistencyRecord.AddElement( sActionContextLabel, actionCollectionComponent.Children.Count );
             }
         }
 
+        /// <summary>
+        /// Runs the thread's root action with the frame's tick time. Before its first run the
+        /// action's principal requirement is checked: while it fails the thread takes the state
+        /// the provider asks for (Success skips the action quietly, Failure stops it, Executing
+        /// tries again on the next frame).
+        /// </summary>
         [MethodImpl( MethodImplOptions.NoInlining )]
-        private static void OnActionCollectionComplete( Entity<Sim> actionCollectionOwner, ActionCollection actionCollection, EntityProcess<Sim, SimCreationPayload> entityProcess )
+        private void ExecuteThread( ActionThread thread )
         {
-            // If execution resulted in a definitive quality, fake it and send the event
-            // until the result results structure is populated the way we need it to be
-            // for game logic.
-            //
-            if ( actionCollection.Result.Quality != ActionResult.Executing )
-            {
-                actionCollection.Results.Clear();
-                actionCollection.Results.Add( actionCollection.Result );
+            mExecutedThisFrame.Add( thread );
+            thread.SetRemainingTickTime( mTickLength );
 
-                entityProcess.EventScheduler.Send( ActionCollectionCompleteEvent<Sim>.GetEvent( actionCollectionOwner, actionCollection ) );
+            var actionProvider = thread.RootAction.ActionProvider;
+            if ( thread.LastResult == ActionResult.Ready && actionProvider != null && actionProvider.PrincipalRequirement != null && actionProvider.PrincipalRequirement.Target != null )
+            {
+                var requirementContext = new RequirementContext<Sim>( thread.Principal, thread.ExecutingCommander );
+                if ( !RequirementHelper<Sim>.CheckRequirements( mRequirementValidator, requirementContext, actionProvider.PrincipalRequirement.Target ) )
+                {
+                    if ( actionProvider.ActionStateOnFailedValidation != ActionResult.Executing )
+                    {
+                        thread.SetResult( actionProvider.ActionStateOnFailedValidation == ActionResult.Success ? ActionResult.Success : ActionResult.Failure );
+                    }
+                    return;
+                }
             }
 
-            // Intentional fallthrough. Task tickets that were generated via prop action
-            // triggers will always have a failure result, so they'll be completed by
-            // the result handling here.
+            thread.Execute( mActionDependencyContainer );
+        }
+
+        /// <summary>
+        /// Terminates a done thread: it leaves its action collection, is told it is over, its end
+        /// is announced and it goes back to the pool; a collection left without threads
+        /// completes.
+        /// </summary>
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        private void FinishThread( Entity<Sim> entity, ActionCollectionComponent actionCollectionComponent, ActionThread thread )
+        {
+            if ( !actionCollectionComponent.Children.Remove( thread ) )
+            {
+                return;
+            }
+
+            thread.Terminate();
+            mEntityProcess.Post( ActionThreadTerminatedEvent.GetEvent( thread ) );
+            ReleaseActionThread( thread );
+
+            if ( actionCollectionComponent.Children.Count == 0 )
+            {
+                OnActionCollectionComplete( entity, actionCollectionComponent, mEntityProcess );
+            }
+        }
+
+        /// <summary>
+        /// The collection's source is handled as its completion event type asks: the component
+        /// goes, the entity is despawned or killed, or (None) nothing happens.
+        /// </summary>
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        private static void OnActionCollectionComplete( Entity<Sim> actionCollectionOwner, ActionCollectionComponent actionCollection, EntityProcess<Sim, SimCreationPayload> entityProcess )
+        {
+            var completionEventType = actionCollection.CompletionEventType;
+            actionCollection.CompletionEventType = ActionCollectionCompletionEventType.None;
+
+            switch ( completionEventType )
+            {
+                case ActionCollectionCompletionEventType.RemoveComponent:
+                    actionCollectionOwner.RemoveComponent<ActionCollectionComponent>();
+                    break;
+                case ActionCollectionCompletionEventType.DespawnEntity:
+                    entityProcess.Post( TriggerEntityDespawnEvent.GetEvent( actionCollectionOwner ) );
+                    break;
+                case ActionCollectionCompletionEventType.KillEntity:
+                    entityProcess.Post( TriggerEntityKillRequestEvent.GetEvent( actionCollectionOwner, Entity<Sim>.None, Entity<Sim>.None ) );
+                    break;
+            }
+
+            // Intentional fallthrough for None: the collection stays, empty, for the actions
+            // queued on it later.
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         private ActionThread ReserveActionThread( ActionBase rootAction, 
-                                                  ActionDependencies dependencies, 
                                                   Entity<Sim> actionCollectionOwner, 
                                                   Entity<Sim> executingCommander, 
                                                   Entity<Sim> principal, 
                                                   Target<Sim> accessory, 
+                                                  Real efficiencyScalar, 
                                                   ActionStateContainer externalStateContainer, 
                                                   ActionThreadDelegate onTerminated, 
                                                   IActionTriggerContext actionTriggerContext, 
@@ -569,40 +479,25 @@ namespace Carbon.Simulation
         {
             var pooledThread = mActionThreadPool.Reserve();
 
-            // Not sure if we reached the pool size limit, if this code is reached try to recover by releasing all disconnected terminated threads first
+            // Not sure if we reached the pool size limit, if this code is reached a null is
+            // handed back to the caller.
             //
             if ( pooledThread == null )
             {
-                // The cleanup reclaims terminated threads that no longer have an owner, and the
-                // reserve is tried once more. A second null goes back to the caller.
-                ActionThreadCleanupHelper.TrySafeCleanup( mActionThreadPool, true );
-
-                // Attempting to reserve again
-                //
-                pooledThread = mActionThreadPool.Reserve();
-
-                if ( pooledThread == null )
-                {
-                    return null;
-                }
+                return null;
             }
 
-            // Validation of dependencies which stand further down the action tree, and actions normally get
-            // validated at the end before the action executes. This would incorrectly cause Actions like
-            // HasItem or Equip to fail on the root if an item used by a deeper level in the action tree.
-            //
-            dependencies.Validate( mRequirementValidator, executingCommander, null, Target<Sim>.Empty );
+            pooledThread.Initialize( rootAction, actionCollectionOwner, executingCommander, principal, accessory, efficiencyScalar, externalStateContainer, onTerminated, actionTriggerContext, reportFailedValidation );
+            mReservedThreads[ pooledThread.Handle ] = pooledThread;
 
-            // The setup lambda captures mEntityProcess, so each entity created by the action is
-            // set up against the current sim.
-            pooledThread.Value.Initialize( rootAction, actionCollectionOwner, executingCommander, principal, accessory, externalStateContainer, onTerminated, entity => { ActionEntitySetupHelper.Setup( entity, mEntityProcess.EntityManager.Container ); }, actionTriggerContext, reportFailedValidation );
-
-            return pooledThread.Value;
+            return pooledThread;
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         private void ReleaseActionThread( ActionThread thread )
         {   
+            mReservedThreads.Remove( thread.Handle );
+            mExecutedThisFrame.Remove( thread );
             mActionThreadPool.Release( thread );
         }
 
@@ -620,13 +515,10 @@ namespace Carbon.Simulation
         {
             var triggerContext = mActionTriggerContextPool.Reserve();
 
-            triggerContext.Value.Initialize( parameters );
+            // The context starts facing the entity's way (see StartingActionsActionTriggerContext).
+            triggerContext.Orientation = Orientation2.LocalForward;
 
-            // The context returns itself to the pool when it is invalidated, so callers do not
-            // release it explicitly after invalidation.
-            triggerContext.Value.OnInvalidated += t => { Assert.True( mActionTriggerContextPool.IsReserved( triggerContext.Value ) ); mActionTriggerContextPool.Release( triggerContext.Value ); };
-
-            return triggerContext.Value;
+            return triggerContext;
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]

@@ -25,5 +25,21 @@ namespace Carbon.Simulation
         public readonly ScopeBasedProfiler<SimProfilerCategory> Profiler;
         public readonly DebugDraw DebugDraw;
         public readonly DelegatePoolService DelegateService;
+
+        /// <summary>
+        /// Made by the action collection processor once the simulation's services are bound.
+        /// </summary>
+        public ActionDependencies(GameAttributes gameAttributes, Real tickLength, Random randomGenerator, EntityProcess<Sim, SimCreationPayload> entityProcess, RTSGameMap gameMap, RequirementValidator<Sim> requirementValidator, ScopeBasedProfiler<SimProfilerCategory> profiler, DebugDraw debugDraw, DelegatePoolService delegateService)
+        {
+            GameAttributes = gameAttributes;
+            TickLength = tickLength;
+            RandomGenerator = randomGenerator;
+            EntityProcess = entityProcess;
+            GameMap = gameMap;
+            RequirementValidator = requirementValidator;
+            Profiler = profiler;
+            DebugDraw = debugDraw;
+            DelegateService = delegateService;
+        }
     }
 }

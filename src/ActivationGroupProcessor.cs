@@ -33,12 +33,17 @@ namespace Carbon.Simulation
         public override void OnInitialize( EntityProcess<Sim, SimCreationPayload> entityProcess )
         {
             // Runs after the processors that destroy entities (its place in the simulation's
-            // processor list), so this frame's dead members are pruned this frame.
+            // processor list), so this frame's dead members are pruned this frame. The group
+            // components ActivationGroupHelper reserves live as long as the process.
+            ActivationGroupComponent.InitializePooledComponentID( entityProcess.EntitySystem, entityProcess.ComponentPools );
+            ActivationGroupOwnershipComponent.InitializePooledComponentID( entityProcess.EntitySystem, entityProcess.ComponentPools );
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         public override void OnShutdown( EntityProcess<Sim, SimCreationPayload> entityProcess )
         {
+            ActivationGroupComponent.ShutdownPooledComponentID();
+            ActivationGroupOwnershipComponent.ShutdownPooledComponentID();
         }
 
         [MethodImpl( MethodImplOptions.NoInlining )]

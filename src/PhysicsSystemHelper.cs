@@ -254,6 +254,30 @@ namespace Carbon.Simulation
         }
     }
 
+    public static partial class ActivationGroupHelper
+    {
+        /// <summary>
+        /// An entity that is shut down leaves its activation group, so the group's outline is
+        /// worked out without it on the next frame (a group left with one member or none is
+        /// dissolved by the activation group processor).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void OnDeleted(EntityProcess<Sim, SimCreationPayload> entityProcess, EntityLifetimeStageEvent<Sim> ev)
+        {
+            if (ev.NewStage != EntityLifetimeStage.Shutdown || !ev.UpdatedEntity.TryGetComponent(out ActivationGroupOwnershipComponent ownership))
+            {
+                return;
+            }
+
+            if (PhysicsSystemHelper.GetActivationGroup(ownership.GroupEntity, out ActivationGroupComponent activationGroup))
+            {
+                activationGroup.Entities.Remove(ev.UpdatedEntity);
+            }
+
+            ev.UpdatedEntity.RemoveComponent<ActivationGroupOwnershipComponent>();
+        }
+    }
+
     /// <summary>
     /// Activation group look-ups on the physics side.
     /// </summary>

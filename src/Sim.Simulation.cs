@@ -40,7 +40,7 @@ namespace Carbon.Simulation
             /// keyed by the blueprint element they read; the processors run in this order every
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
-            /// cutscenes, the entities' orders, modes, goals and activation groups, stores, the
+            /// cutscenes, the entities' orders and action collections, modes, goals and activation groups, stores, the
             /// power grid and trickles, attachments, displacement, collisions and spreading,
             /// awareness, targeting, hits, repulsion and capture points, reporting, then the
             /// despawns batched during the frame last. They are told that the simulation is
@@ -78,6 +78,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new NISProcessor());
                 mProcessors.Add(new AbilityOrdersProcessor());
+                mProcessors.Add(new ActionCollectionProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());

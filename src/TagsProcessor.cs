@@ -16,6 +16,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim,SimCreationPayload> entityProcess)
         {
+            // The tags components the initializer reserves live as long as the process.
+            TagsComponent<Sim>.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
             entityProcess.AddHandler<ApplyTagsModificationEvent>(ApplyTagsModificationEventHandler);
         }
 
@@ -23,6 +25,7 @@ namespace Carbon.Simulation
         public override void OnShutdown(EntityProcess<Sim,SimCreationPayload> entityProcess)
         {
             entityProcess.RemoveHandler<ApplyTagsModificationEvent>(ApplyTagsModificationEventHandler);
+            TagsComponent<Sim>.ShutdownPooledComponentID();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

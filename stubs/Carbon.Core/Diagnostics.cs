@@ -29,6 +29,14 @@ namespace Carbon.Core
         public static CarbonException Nullity(string name) => new CarbonException($"'{name}' must not be null.");
     }
 
+    // The simulation can no longer stay consistent with its peers; it stops.
+    public class ConsistencyException : CarbonException
+    {
+        public ConsistencyException(string message) : base(message)
+        {
+        }
+    }
+
     public class IllegalStateException : Exception
     {
         public IllegalStateException(string message) : base(message)
