@@ -1,6 +1,7 @@
 namespace Carbon.Simulation
 {
     using Carbon.Core;
+    using Carbon.Core.Checksumming;
     using Carbon.Core.Collections;
     using Carbon.Core.Entities;
     using Carbon.Core.Events;
@@ -25,6 +26,23 @@ namespace Carbon.Simulation
         private readonly Collection<Entity<TEntity>> mTeams = new Collection<Entity<TEntity>>(kMaxTeams);
         private readonly Collection<Entity<TEntity>> mActiveTeams = new Collection<Entity<TEntity>>();
         private bool mGameOverEventIssued;
+
+        /// <summary>
+        /// Tells a match's checksum apart from other components'; worked out from the type's name,
+        /// so every peer gets the same value.
+        /// </summary>
+        private static readonly int kTypeChecksum = ComputeTypeChecksum();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static int ComputeTypeChecksum()
+        {
+            int checksum = StableChecksumComputer.kSeed;
+            foreach (char character in typeof(Match<TEntity>).FullName)
+            {
+                checksum = Checksum32.Compute(character, checksum);
+            }
+            return checksum;
+        }
         public bool GameOverEventIssued
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -40,9 +58,9 @@ namespace Carbon.Simulation
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Match<TEntity> Reserve()
+        public static new Match<TEntity> Reserve()
         {
-            var matchComponent = Match<TEntity>.ReserveBase();
+            var matchComponent = PooledComponentBase<TEntity, Match<TEntity>>.Reserve();
             // Pooled instances are reused, so the game-over flag is reset on reserve as well as on
             // release.
             matchComponent.mGameOverEventIssued = false;
@@ -99,18 +117,15 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsSinglePlayerGame()
         {
-            // Counts flagged players across all teams. The match counts as 1v1 only when exactly
-            // two match, and HasAnyFlags means either flag is enough.
-            Collection<Player> players = new Collection<Player>();
+            // Counts the players (the teams' active commanders) across all teams. The match
+            // counts as 1v1 only when exactly two play.
+            Collection<Entity<TEntity>> players = new Collection<Entity<TEntity>>();
             foreach (Entity<TEntity> teamEntity in mTeams)
             {
-                var teamComponent = teamEntity.Get<Team>();
-                foreach (var player in teamComponent.Players)
+                var teamComponent = teamEntity.Get<Team<TEntity>>();
+                foreach (var player in teamComponent.ActiveCommanders)
                 {
-                    if (player.Prototype.TypeFlags.HasAnyFlags(PlayerFlags.IsPlayer | PlayerFlags.Active))
-                    {
-                        players.Add(player);
-                    }
+                    players.Add(player);
                 }    
             }
 
@@ -141,6 +156,11 @@ namespace Carbon.Simulation
         }
     }
 
+    /// <summary>
+    /// Keeps the match: an entity holding the Match component follows the teams created and
+    /// eliminated, takes the game-over request into the simulation's GameOverRequest and turns a
+    /// commander's quit into its elimination.
+    /// </summary>
     public class MatchProcessor : SimProcessorBase
     {
         private static readonly Name sMatchLabel = new Name(nameof(MatchProcessor) + ":" + nameof(Match<Sim>));
@@ -151,17 +171,42 @@ namespace Carbon.Simulation
         private GameOverRequest mGameOverRequest;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public MatchProcessor()
+            : base(SimProfilerCategory.Other, nameof(MatchProcessor))
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             this.mEntityProcess = entityProcess;
+            this.mDeltaTime = ((SimulationBase)entityProcess).Settings.DeltaTime;
+            this.mGameOverRequest = ((Sim.Simulation)entityProcess).GameOverRequest;
 
-            var entity = entityProcess.CreateEntity(new EntityCreationData<Sim>(EntityPoolingGroup<Sim>.BattleSim))
-                .Add(Match<Sim>.Reserve(), out this.mMatchEntity);
+            Match<Sim>.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+            this.mMatchEntity = entityProcess.EntitySystem.CreateEntity(sMatchLabel);
+            this.mMatchEntity.Add(Match<Sim>.Reserve());
+
+            entityProcess.AddHandler<EliminateCommanderEvent>(EliminateCommander);
+            entityProcess.AddHandler<RequestGameOverEvent>(RequestGameOverEventHandler);
+            entityProcess.AddHandler<GameOverEvent>(GameOverEventHandler);
+            entityProcess.AddHandler<TeamEliminatedEvent<Sim>>(TeamEliminatedEventHandler);
+            entityProcess.AddHandler<TeamCreatedEvent<Sim>>(TeamCreatedEventHandler);
+            entityProcess.AddHandler<CommanderQuitEvent<Sim>>(CommanderQuitEventHandler);
+            entityProcess.AddHandler<SimLifetimeStageEvent>(SimLifetimeStageEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
+            entityProcess.RemoveHandler<EliminateCommanderEvent>(EliminateCommander);
+            entityProcess.RemoveHandler<RequestGameOverEvent>(RequestGameOverEventHandler);
+            entityProcess.RemoveHandler<GameOverEvent>(GameOverEventHandler);
+            entityProcess.RemoveHandler<TeamEliminatedEvent<Sim>>(TeamEliminatedEventHandler);
+            entityProcess.RemoveHandler<TeamCreatedEvent<Sim>>(TeamCreatedEventHandler);
+            entityProcess.RemoveHandler<CommanderQuitEvent<Sim>>(CommanderQuitEventHandler);
+            entityProcess.RemoveHandler<SimLifetimeStageEvent>(SimLifetimeStageEventHandler);
+            Match<Sim>.ShutdownPooledComponentID();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -176,7 +221,15 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void EliminateCommander(EliminateCommanderEvent ev)
         {
-            CommandHelper.DestroyEntity(ev.EliminatedEntity, 0);
+            // The commander leaves play: it is marked eliminated and its elimination is posted,
+            // which its team counts (TeamProcessor). One already eliminated is left as it is.
+            if (!ev.CommanderToEliminate.TryGetComponent(out Commander<Sim> commander) || commander.CurrentParticipationStatus == ParticipationStatus.Eliminated)
+            {
+                return;
+            }
+
+            commander.CurrentParticipationStatus = ParticipationStatus.Eliminated;
+            this.mEntityProcess.Post(CommanderEliminatedEvent<Sim>.GetEvent(ev.CommanderToEliminate));
         }
 
         /// <summary>
@@ -185,14 +238,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RequestGameOverEventHandler(RequestGameOverEvent ev)
         {
-            this.mGameOverRequest.Requested = true;
-
-            // A default VictoriousTeam leaves any earlier winner in place; only Requested is set.
-            if (ev.VictoriousTeam != default)
-            {
-                this.mGameOverRequest.WinningTeam = ev.VictoriousTeam;
-                this.mGameOverRequest.HasWinningTeam = true;
-            }
+            // The request keeps the commander rank and the delay after which the victor is
+            // evaluated; a later request replaces an earlier one.
+            this.mGameOverRequest.Activate(ev.CommanderRank, ev.Delay);
         }
 
         /// <summary>
@@ -211,13 +259,13 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void TeamEliminatedEventHandler(TeamEliminatedEvent<Sim> ev)
         {
-            this.mMatchEntity.Get<Match<Sim>>().HandleTeamElimination(ev.TeamEntity);
+            this.mMatchEntity.Get<Match<Sim>>().HandleTeamElimination(ev.EliminatedTeam);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void TeamCreatedEventHandler(TeamCreatedEvent<Sim> ev)
         {
-            this.mMatchEntity.Get<Match<Sim>>().AddTeam(ev.Team);
+            this.mMatchEntity.Get<Match<Sim>>().AddTeam(ev.NewTeam);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -225,22 +273,14 @@ namespace Carbon.Simulation
         {
             // An invalid commander, or one that is already dead, is ignored so it cannot be
             // eliminated twice.
-            if (!ev.CommanderEntity.IsValid || !ev.CommanderEntity.IsAlive)
+            if (!ev.QuittingCommander.IsValid || !ev.QuittingCommander.IsAlive)
             {
                 return;
             }
             
-            var playerComponent = ev.PlayerEntity.Get<Player>();
-            // Both the quitting player's entry and the commander's match player are marked
-            // inactive before elimination is posted.
-            playerComponent.Prototype.TypeFlags.SetFlag(PlayerFlags.Active, false);
-
-            var commanderPlayerComponent = ev.CommanderEntity.Get<PlayerSlot>();
-            commanderPlayerComponent.MatchPlayer.Prototype.TypeFlags.SetFlag(PlayerFlags.Active, false);
-            
             // Elimination goes through a posted event rather than a direct call, so it passes
             // through the event system.
-            this.mMatchEntity.Post(ev.CommanderEntity.ToEvent(new EliminateCommanderEvent(ev.CommanderEntity)));
+            this.mEntityProcess.Post(EliminateCommanderEvent.GetEvent(ev.QuittingCommander));
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]

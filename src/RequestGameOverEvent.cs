@@ -1,7 +1,6 @@
 using Carbon.Core.Events;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Scripting.Lua;
-using Carbon.Simulation.Common.Components;
 using Carbon.Simulation.Data;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
@@ -37,9 +36,9 @@ namespace Carbon.Simulation
         /// <param name="delay">A delay after which to actually attempt to evaluate the victor.</param>
         public static RequestGameOverEvent GetEvent(LuaTable commanderTable, Real delay)
         {
-            // The Lua table is turned into a list of entity references, bounded by the entity
-            // index range.
-            Collection<Entity<Sim>> commanderCollection = GetReferenceListFromLuaTable<Entity<Sim>>(commanderTable, Entity<Sim>.MaximumIndex);
+            // The Lua table's array part is turned into a list of entity references, in table
+            // order.
+            Collection<Entity<Sim>> commanderCollection = GetReferenceListFromLuaTable<Entity<Sim>>(commanderTable, commanderTable.Length);
 
             return GetEvent(commanderCollection, delay);
         }
@@ -49,9 +48,9 @@ namespace Carbon.Simulation
         {
             var result = Reserve();
             result.CommanderRank = Collection<Entity<Sim>>.Reserve();
-            // The given list is referenced rather than copied, unlike GameOverEvent. It is
-            // disposed on release through the wrapper reserved here.
-            result.CommanderRank.Reference(commanderRank);
+            // The given list is copied into the collection reserved here, which is disposed on
+            // release; the caller keeps its own list.
+            result.CommanderRank.AddRange(commanderRank);
             result.Delay = delay;
 
             return result;
@@ -60,7 +59,22 @@ namespace Carbon.Simulation
         public static RequestGameOverEvent GetEvent(Entity<Sim> victoriousEntity, Real delay)
         {
             // A one-commander list is reserved here.
-            return GetEvent(Collection<Entity<Sim>>.Reserve(victoriousEntity), delay);
+            Collection<Entity<Sim>> commanderRank = Collection<Entity<Sim>>.Reserve();
+            commanderRank.Add(victoriousEntity);
+            return GetEvent(commanderRank, delay);
+        }
+
+        /// <summary>
+        /// The first values of the table's array part (1 to count), converted to T.
+        /// </summary>
+        private static Collection<T> GetReferenceListFromLuaTable<T>(LuaTable table, int count)
+        {
+            Collection<T> references = Collection<T>.Reserve(count);
+            for (int index = 1; index <= count && index <= table.Length; ++index)
+            {
+                references.Add((T)table[index]);
+            }
+            return references;
         }
 
         protected override void OnEventReleased()

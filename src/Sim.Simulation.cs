@@ -38,8 +38,8 @@ namespace Carbon.Simulation
             /// <summary>
             /// Builds the entity process, then the simulation's own set-up. The initializers are
             /// keyed by the blueprint element they read; the processors run in this order every
-            /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
-            /// relations, the level's script, the AI's maps and behaviour trees, objectives,
+            /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams, the
+            /// match and relations, the level's script, the AI's maps and behaviour trees, objectives,
             /// cutscenes, the entities' orders and action collections, modes, goals and activation groups, stores, the
             /// power grid and trickles, attachments, displacement, collisions and spreading,
             /// awareness, targeting, hits, repulsion and capture points, reporting, then the
@@ -71,6 +71,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new TimerProcessor());
                 mProcessors.Add(new CommanderProcessor());
                 mProcessors.Add(new TeamProcessor());
+                mProcessors.Add(new MatchProcessor());
                 mProcessors.Add(new CommanderRelationProcessor());
                 mProcessors.Add(new SimScriptProcessor());
                 mProcessors.Add(new HeatMapProcessor());

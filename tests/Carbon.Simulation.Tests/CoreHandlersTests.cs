@@ -1,5 +1,7 @@
 using System;
 using Carbon.Core.Entities;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Commands;
 using Carbon.Simulation.Data;
 using CarbonSimulationExample;
 using Xunit;
@@ -147,6 +149,66 @@ namespace Carbon.Simulation.Tests
                 Assert.True(alertAfterRaise);
                 Assert.False(alertAtTheEnd);
                 Assert.False(collectionAtTheEnd);
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
+        // The match turns a player's quit into its commander's elimination; its team, left
+        // without an active commander, is eliminated on the team processor's next pass.
+        [Fact]
+        public void APlayersQuitEliminatesItsCommanderAndThenItsTeam()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                Entity<Sim> commander = host.Controller.LocalSimCommander;
+                Team<Sim> team = null;
+                foreach (Entity<Sim> entity in host.Controller.EntitySystem.Query().HasAll<Team<Sim>>())
+                {
+                    team = entity.GetComponent<Team<Sim>>();
+                }
+                Assert.Equal(ParticipationStatus.Active, commander.GetComponent<Commander<Sim>>().CurrentParticipationStatus);
+                Assert.Equal(ParticipationStatus.Active, team.CurrentParticipationStatus);
+
+                Assert.True(host.Controller.ScheduleCommand(SimCommandFactory.CreatePlayerQuitCommand(commander)));
+
+                Assert.True(host.WaitUntil(() => team.CurrentParticipationStatus == ParticipationStatus.Eliminated, SessionSteps.Timeout));
+                Assert.Equal(ParticipationStatus.Eliminated, commander.GetComponent<Commander<Sim>>().CurrentParticipationStatus);
+                Assert.Equal(0, team.CommanderCount);
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
+        // A game-over request is kept in the simulation's game-over request with its rank and
+        // its delay, which is held to at most 15 seconds.
+        [Fact]
+        public void AGameOverRequestIsKeptWithItsRankAndItsDelay()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                Entity<Sim> commander = host.Controller.LocalSimCommander;
+                bool active = false;
+                Entity<Sim>[] rank = null;
+                Real delay = Real.Zero;
+
+                SessionSteps.Run(host, sim =>
+                {
+                    sim.Post(RequestGameOverEvent.GetEvent(commander, (Real)20));
+                    active = sim.GameOverRequest.IsActive;
+                    rank = sim.GameOverRequest.CommanderRank.ToArray();
+                    delay = sim.GameOverRequest.Delay;
+                });
+
+                Assert.True(active);
+                Assert.Equal(new[] { commander }, rank);
+                Assert.Equal((Real)15, delay);
             }
             finally
             {
