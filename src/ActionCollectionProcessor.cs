@@ -265,7 +265,7 @@ namespace Carbon.Simulation
                     foreach ( var child in actionCollectionComponent.Children.ToArray() )
                     {
                         // A thread that is not done yet fails; nothing new runs for a dying
-                        // entity, and its collection completes without a completion event.
+                        // entity, and its collection completes once the last thread is gone.
                         if ( !child.IsComplete )
                         {
                             child.SetResult( ActionResult.Failure );
