@@ -26,9 +26,10 @@ namespace Carbon.Simulation
         public readonly DebugDraw DebugDraw;
         public readonly DelegatePoolService DelegateService;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public ActionDependencies(GameAttributes gameAttributes, Real tickLength, Random randomGenerator, EntityProcess<Sim, SimCreationPayload> entityProcess, RTSGameMap gameMap,
-                                  RequirementValidator<Sim> requirementValidator, ScopeBasedProfiler<SimProfilerCategory> profiler, DebugDraw debugDraw, DelegatePoolService delegateService)
+        /// <summary>
+        /// Made by the action collection processor once the simulation's services are bound.
+        /// </summary>
+        public ActionDependencies(GameAttributes gameAttributes, Real tickLength, Random randomGenerator, EntityProcess<Sim, SimCreationPayload> entityProcess, RTSGameMap gameMap, RequirementValidator<Sim> requirementValidator, ScopeBasedProfiler<SimProfilerCategory> profiler, DebugDraw debugDraw, DelegatePoolService delegateService)
         {
             GameAttributes = gameAttributes;
             TickLength = tickLength;

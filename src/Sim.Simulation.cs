@@ -38,9 +38,10 @@ namespace Carbon.Simulation
             /// <summary>
             /// Builds the entity process, then the simulation's own set-up. The initializers are
             /// keyed by the blueprint element they read; the processors run in this order every
-            /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
-            /// relations, the level's script, the AI's maps and behaviour trees, objectives,
-            /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast, modes,
+            /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams, the
+            /// match and relations, the level's script, the AI's maps and behaviour trees, objectives,
+            /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
+            /// action collections, modes,
             /// goals and activation groups, stores, the power grid's providers and cells and
             /// trickles, attachments, hosts, displacement, collisions and spreading, grid modifiers and
             /// adjacency, trigger volumes and power-ups, camouflage, sight, fog of war and its
@@ -75,6 +76,7 @@ namespace Carbon.Simulation
                     { typeof(GarrisonAttributes), new List<EntityInitializer<Sim>> { GarrisonInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
+                    { typeof(TagsAttributes), new List<EntityInitializer<Sim>> { TagsComponentInitializer<Sim>.Initializer } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
                     { typeof(TriggerVolumesAttributes), new List<EntityInitializer<Sim>> { TriggerVolumeInitializer.CreateInitializer(this, requirementValidator) } },
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
@@ -86,6 +88,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new TimerProcessor());
                 mProcessors.Add(new CommanderProcessor());
                 mProcessors.Add(new TeamProcessor());
+                mProcessors.Add(new MatchProcessor());
                 mProcessors.Add(new CommanderRelationProcessor());
                 mProcessors.Add(new SimScriptProcessor());
                 mProcessors.Add(new HeatMapProcessor());
@@ -96,6 +99,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new BuffableProcessor());
                 mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new AbilitiesProcessor());
+                mProcessors.Add(new ActionCollectionProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
