@@ -11,6 +11,7 @@ namespace Carbon.Simulation
     public sealed class ModifyBuffRequest<TEntity> where TEntity : EntityType
     {
         private static StackPool<ModifyBuffRequest<TEntity>> sModifyBuffRequestPool;
+        private static int sPoolUsers;
 
         private const int kPoolWatermarkGrowth = 100;
         /// <summary>
@@ -37,12 +38,22 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InitializePool()
         {
+            // The pool is the process's: peers of one game in one process share it, the first to
+            // initialize makes it and the last to shut down ends it.
+            if (sPoolUsers++ > 0)
+            {
+                return;
+            }
             sModifyBuffRequestPool = new StackPool<ModifyBuffRequest<TEntity>>(0, kPoolWatermarkGrowth);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ShutdownPool()
         {
+            if (--sPoolUsers > 0)
+            {
+                return;
+            }
             sModifyBuffRequestPool.Release();
             sModifyBuffRequestPool = default;
         }

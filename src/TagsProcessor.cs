@@ -16,6 +16,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim,SimCreationPayload> entityProcess)
         {
+            // The tags components the initializer reserves live as long as the process.
+            TagsComponent<Sim>.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
             entityProcess.AddHandler<ApplyTagsModificationEvent>(ApplyTagsModificationEventHandler);
         }
 
@@ -23,6 +25,7 @@ namespace Carbon.Simulation
         public override void OnShutdown(EntityProcess<Sim,SimCreationPayload> entityProcess)
         {
             entityProcess.RemoveHandler<ApplyTagsModificationEvent>(ApplyTagsModificationEventHandler);
+            TagsComponent<Sim>.ShutdownPooledComponentID();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -54,6 +57,8 @@ namespace Carbon.Simulation
                             else
                                 ev.Entity.Get<TagsComponent<Sim>>().TagModifications.Add(mod);
                         }
+                        // The live flags follow the modifications.
+                        TagsHelper.RecalculateFlags(ev.Entity.Get<TagsComponent<Sim>>());
                         break;
                     }
                 // Removal uses the same check as addition, and each rejected entry is logged
@@ -65,6 +70,7 @@ namespace Carbon.Simulation
                                 Log.Debug(nameof(TagsProcessor), "{0}: Tried to remove undefined tag, skipping process", ev.Entity);
                             else
                                 ev.Entity.Get<TagsComponent<Sim>>().TagModifications.Remove(mod);
+                        TagsHelper.RecalculateFlags(ev.Entity.Get<TagsComponent<Sim>>());
                         break;
                     }
                 default:
