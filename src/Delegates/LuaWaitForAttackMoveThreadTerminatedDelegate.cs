@@ -29,9 +29,9 @@ namespace Carbon.Simulation.Delegates
 
         public void Execute(ActionThread thread)
         {
-            // Executing and Invalid mean the thread has not really ended, so the delegate stays
+            // Executing and Ready mean the thread has not really ended, so the delegate stays
             // alive for a later call.
-            if (thread.LastExecutionResult == ActionResult.Executing || thread.LastExecutionResult == ActionResult.Invalid)
+            if (thread.LastResult == ActionResult.Executing || thread.LastResult == ActionResult.Ready)
             {
                 return;
             }

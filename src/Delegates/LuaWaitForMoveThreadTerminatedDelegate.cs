@@ -29,9 +29,9 @@ namespace Carbon.Simulation.Delegates
 
         public void Execute(ActionThread thread)
         {
-            // Executing and Invalid mean the thread has not really ended; the callback waits for a
+            // Executing and Ready mean the thread has not really ended; the callback waits for a
             // later call.
-            if (thread.LastExecutionResult == ActionResult.Executing || thread.LastExecutionResult == ActionResult.Invalid)
+            if (thread.LastResult == ActionResult.Executing || thread.LastResult == ActionResult.Ready)
             {
                 return;
             }
@@ -40,7 +40,7 @@ namespace Carbon.Simulation.Delegates
             {
                 // The cast throws InvalidCastException, which the catch does not handle, if the
                 // root state is not a MoveAction.State; the value is otherwise unused.
-                MoveAction.State state = (MoveAction.State)thread.RootStateContainer;
+                MoveAction.State state = (MoveAction.State)thread.RootActionState;
                 mLuaEnv.LuaCallBegin(mOnTerminated);
                 mLuaEnv.LuaCallInvoke();
                 mLuaEnv.LuaCallEnd();
