@@ -41,12 +41,14 @@ namespace Carbon.Simulation
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams, the
             /// match and relations, the level's script, the AI's maps and behaviour trees, objectives,
             /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
-            /// action collections, modes,
-            /// goals and activation groups, stores, the power grid's providers and cells and
-            /// trickles, attachments, hosts, displacement, collisions and spreading, grid modifiers and
-            /// adjacency, trigger volumes and power-ups, camouflage, sight, fog of war and its
-            /// snapshots, awareness, targeting, hits, repulsion, activation and capture points,
-            /// reporting, campaign checkpoints, then the despawns
+            /// action collections, modes and goals, their movement (move orders, then movement
+            /// states along paths and avoidance, then the moves applied), activation groups, stores,
+            /// the power grid's providers and cells and trickles, attachments, hosts, displacement
+            /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,
+            /// heights), collisions and spreading, grid modifiers and adjacency, trigger volumes and
+            /// power-ups, camouflage, sight, fog of war and its snapshots, awareness, targeting,
+            /// hits, repulsion, activation and capture points, reporting, campaign checkpoints, then
+            /// the despawns
             /// batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
             /// (InitializeProcessors).
@@ -68,6 +70,9 @@ namespace Carbon.Simulation
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(InteractionAttributes), new List<EntityInitializer<Sim>> { InteractionInitializer.CreateInitializer(this) } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
+                    { typeof(MoverAttributes), new List<EntityInitializer<Sim>> { MoverInitializer.CreateInitializer(this) } },
+                    { typeof(PathfindingAttributes), new List<EntityInitializer<Sim>> { PathfindingInitializer.Initializer } },
+                    { typeof(RTSCollisionAttributes), new List<EntityInitializer<Sim>> { RTSCollisionInitializer.Initializer } },
                     { typeof(EntityActivationAttributes), new List<EntityInitializer<Sim>> { EntityActivationInitializer.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
                     { typeof(FogOfWarAttributes), new List<EntityInitializer<Sim>> { FogOfWarInitializer.CreateInitializer(this) } },
@@ -102,6 +107,10 @@ namespace Carbon.Simulation
                 mProcessors.Add(new ActionCollectionProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
+                mProcessors.Add(new MoveOrderPayloadProcessor());
+                mProcessors.Add(new MovementStateProcessor());
+                mProcessors.Add(new AvoidanceProcessor());
+                mProcessors.Add(new MovementDeltaProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new StoreProcessor());
                 mProcessors.Add(new PowerGridProviderProcessor());
@@ -110,6 +119,10 @@ namespace Carbon.Simulation
                 mProcessors.Add(new AttachmentProcessor());
                 mProcessors.Add(new HostProcessor());
                 mProcessors.Add(new DisplacementMovementProcessor());
+                mProcessors.Add(new DisplacementCollisionProcessor());
+                mProcessors.Add(new RTSMapCollisionProcessor());
+                mProcessors.Add(new RTSBehaviorProcessor());
+                mProcessors.Add(new RTSHeightProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new SpreadingProcessor());
                 mProcessors.Add(new GridConnectivityModifierProcessor());
