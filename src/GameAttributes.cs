@@ -103,6 +103,9 @@ namespace Carbon.Simulation
         [PropertyMetadata(true, "Global Game Stat Attributes", "Stats", "The game stats that the simulation and the presentation each track")]
         public Reference<GlobalGameStatAttributes> GameStatAttributes { get; set; }
 
+        [PropertyMetadata(false, "Terrain", "Terrain", "How the terrain bears on the simulation (sight from height tiers)")]
+        public TerrainAttributes Terrain { get; set; } = new TerrainAttributes();
+
         #region Production invoices
         /// <summary>
         /// Invoices for the costs, one per payer (entity costs to the payer, commander costs to the

@@ -124,6 +124,10 @@ namespace Carbon.Simulation
                 // Processors, stat filters and actions check their requirements through the
                 // simulation's own validator.
                 mContext.Use<RequirementValidator<Sim>>(new SimRequirementValidator());
+                // What each commander sees: the sight, fog-of-war and snapshot processors share it.
+                var sightChecker = new SightChecker();
+                mContext.Use(sightChecker);
+                mContext.AddSubsystem(sightChecker);
                 // The checkpoint processor binds the checkpoint service: campaign mode from the
                 // session's settings, the unit inventories a checkpoint keeps from the game data.
                 var checkpointSaveService = new SaveLoad.CheckpointSaveService(mSessionSettings.IsCampaignMode);

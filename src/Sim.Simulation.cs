@@ -38,13 +38,17 @@ namespace Carbon.Simulation
             /// <summary>
             /// Builds the entity process, then the simulation's own set-up. The initializers are
             /// keyed by the blueprint element they read; the processors run in this order every
-            /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
-            /// relations, the level's script, the AI's maps and behaviour trees, objectives,
-            /// cutscenes and notifications, the entities' orders and the abilities they cast, modes,
-            /// goals and activation groups, production and construction, stores, the power grid's providers and cells and
-            /// trickles, attachments, displacement, collisions and spreading, grid modifiers and
-            /// adjacency, trigger volumes and power-ups, awareness, targeting, hits, repulsion,
-            /// activation and capture points, reporting, campaign checkpoints, then the despawns
+            /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams, the
+            /// match and relations, the level's script, the AI's maps and behaviour trees, objectives,
+            /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
+            /// action collections, modes and goals, their movement (move orders, then movement
+            /// states along paths and avoidance, then the moves applied), activation groups, production, construction and tiers, stores,
+            /// the power grid's providers and cells and trickles, attachments, hosts, displacement
+            /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,
+            /// heights), collisions and spreading, grid modifiers and adjacency, trigger volumes and
+            /// power-ups, camouflage, sight, fog of war and its snapshots, awareness, targeting,
+            /// hits, repulsion, activation and capture points, reporting, campaign checkpoints, then
+            /// the despawns
             /// batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
             /// (InitializeProcessors).
@@ -62,16 +66,25 @@ namespace Carbon.Simulation
                     { typeof(AggroReactionAttributes), new List<EntityInitializer<Sim>> { AggroReactionInitializer.Initializer } },
                     { typeof(ArmorAttributes), new List<EntityInitializer<Sim>> { ArmorInitializer.Initializer } },
                     { typeof(CapturableAttributes), new List<EntityInitializer<Sim>> { CapturableInitializer.CreateInitializer(this, requirementValidator) } },
+                    { typeof(BuffableAttributes), new List<EntityInitializer<Sim>> { BuffableInitializer<Sim>.CreateInitializer(this, AttributeDB, true) } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(ConstructorAttributes), new List<EntityInitializer<Sim>> { ConstructorAttributesInitializer.CreateInitializer() } },
                     { typeof(InteractionAttributes), new List<EntityInitializer<Sim>> { InteractionInitializer.CreateInitializer(this) } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
+                    { typeof(MoverAttributes), new List<EntityInitializer<Sim>> { MoverInitializer.CreateInitializer(this) } },
+                    { typeof(PathfindingAttributes), new List<EntityInitializer<Sim>> { PathfindingInitializer.Initializer } },
+                    { typeof(RTSCollisionAttributes), new List<EntityInitializer<Sim>> { RTSCollisionInitializer.Initializer } },
                     { typeof(EntityActivationAttributes), new List<EntityInitializer<Sim>> { EntityActivationInitializer.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
+                    { typeof(FogOfWarAttributes), new List<EntityInitializer<Sim>> { FogOfWarInitializer.CreateInitializer(this) } },
                     { typeof(GridConnectivityModifierAttributes), new List<EntityInitializer<Sim>> { GridConnectivityModifierInitializer.CreateInitializer(this) } },
                     { typeof(PowerGridProviderAttributes), new List<EntityInitializer<Sim>> { PowerGridProviderInitializer.CreateInitializer(this) } },
+                    { typeof(GarrisonAttributes), new List<EntityInitializer<Sim>> { GarrisonInitializer.CreateInitializer(this) } },
+                    { typeof(ProductionLoadoutAttributes), new List<EntityInitializer<Sim>> { ProductionInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(TierTechAttributes), new List<EntityInitializer<Sim>> { TierTechInitializer.Initializer } },
+                    { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
+                    { typeof(TagsAttributes), new List<EntityInitializer<Sim>> { TagsComponentInitializer<Sim>.Initializer } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
                     { typeof(TriggerVolumesAttributes), new List<EntityInitializer<Sim>> { TriggerVolumeInitializer.CreateInitializer(this, requirementValidator) } },
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
@@ -83,6 +96,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new TimerProcessor());
                 mProcessors.Add(new CommanderProcessor());
                 mProcessors.Add(new TeamProcessor());
+                mProcessors.Add(new MatchProcessor());
                 mProcessors.Add(new CommanderRelationProcessor());
                 mProcessors.Add(new SimScriptProcessor());
                 mProcessors.Add(new HeatMapProcessor());
@@ -90,10 +104,16 @@ namespace Carbon.Simulation
                 mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new NISProcessor());
                 mProcessors.Add(new NotificationProcessor());
+                mProcessors.Add(new BuffableProcessor());
                 mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new AbilitiesProcessor());
+                mProcessors.Add(new ActionCollectionProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
+                mProcessors.Add(new MoveOrderPayloadProcessor());
+                mProcessors.Add(new MovementStateProcessor());
+                mProcessors.Add(new AvoidanceProcessor());
+                mProcessors.Add(new MovementDeltaProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new ProductionProcessor());
                 mProcessors.Add(new UnderConstructionProcessor());
@@ -103,13 +123,22 @@ namespace Carbon.Simulation
                 mProcessors.Add(new PowerGridProcessor());
                 mProcessors.Add(new TrickleProcessor());
                 mProcessors.Add(new AttachmentProcessor());
+                mProcessors.Add(new HostProcessor());
                 mProcessors.Add(new DisplacementMovementProcessor());
+                mProcessors.Add(new DisplacementCollisionProcessor());
+                mProcessors.Add(new RTSMapCollisionProcessor());
+                mProcessors.Add(new RTSBehaviorProcessor());
+                mProcessors.Add(new RTSHeightProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new SpreadingProcessor());
                 mProcessors.Add(new GridConnectivityModifierProcessor());
                 mProcessors.Add(new AdjacencyProcessor());
                 mProcessors.Add(new TriggerVolumeProcessor());
                 mProcessors.Add(new PowerUpProcessor());
+                mProcessors.Add(new CamouflageProcessor(mContext.Get<RequirementValidator<Sim>>()));
+                mProcessors.Add(new SightProcessor());
+                mProcessors.Add(new FogOfWarProcessor());
+                mProcessors.Add(new SnapshotCollectionProcessor());
                 mProcessors.Add(new AwarenessProcessor());
                 mProcessors.Add(new TargetingStateMachineProcessor());
                 mProcessors.Add(new HitProcessor());

@@ -12,9 +12,7 @@ namespace Carbon.Simulation.Tests
 {
     // Production in sessions of the example host over the shipped data: a Barracks (made in a
     // step for the local commander) trains a Scout through its ability "Train Scout" (10 supplies
-    // from the commander's store, 1 s) and sets its rally point through "Set Rally Point". The
-    // production loadout's initializer waits on the buffs part (BuffableComponent), so the step
-    // that makes the Barracks gives it its production component the way that initializer does.
+    // from the commander's store, 1 s) and sets its rally point through "Set Rally Point".
     [Collection(ExampleHostCollection.Name)]
     public class ProductionTests
     {
@@ -32,7 +30,7 @@ namespace Carbon.Simulation.Tests
             public uint ProducedFrame;
         }
 
-        private static readonly Vector3 kBarracksPosition = new Vector3(20, 20, 0);
+        private static readonly Vector3 kBarracksPosition = new Vector3(20, 0, 20);
 
         private static Scene Start()
         {
@@ -58,7 +56,6 @@ namespace Carbon.Simulation.Tests
                         HasOrientation = true,
                     },
                 });
-                scene.Barracks.AttachComponent(ProductionComponent.Reserve(barracks.GetElement<ProductionLoadoutAttributes>()));
             }, untilNextFrame: true);
             return scene;
         }
@@ -136,7 +133,7 @@ namespace Carbon.Simulation.Tests
             Scene scene = Start();
             try
             {
-                var rallyPoint = new Vector3(30, 24, 0);
+                var rallyPoint = new Vector3(30, 0, 24);
                 Cast(scene, "Set Rally Point", Target<Sim>.Create(rallyPoint));
                 Assert.True(StepUntil(scene, () => scene.Barracks.GetComponent<ProductionComponent>().RallyPoint != Target<Sim>.None));
 
@@ -205,8 +202,8 @@ namespace Carbon.Simulation.Tests
         }
     
 
-        // A Worker (made in a step, within its ability's range of the site) builds a Depot
-        // through "Build Depot": 2 s of construction at the worker's rate of 1.
+        // A Worker (made in a step, 8 away from the site: it walks within its ability's range of 3)
+        // builds a Depot through "Build Depot": 2 s of construction at the worker's rate of 1.
         [Fact]
         public void ABuildOrderPlacesTheDepotUnderConstructionAndTheWorkerBuildsItOverItsConstructionTime()
         {
@@ -227,14 +224,14 @@ namespace Carbon.Simulation.Tests
                         Label = "Worker",
                         Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Worker"),
                         LifetimeStage = EntityLifetimeStage.Completed,
-                        CreationPayload = new SimCreationPayload { CommanderEntity = commander, ParentEntity = commander, HasPosition = true, Position = new Vector3(10, 10, 0), HasOrientation = true },
+                        CreationPayload = new SimCreationPayload { CommanderEntity = commander, ParentEntity = commander, HasPosition = true, Position = new Vector3(10, 0, 20), HasOrientation = true },
                     });
                 }, untilNextFrame: true);
 
                 var casters = new Collection<Entity<Sim>>();
                 casters.Add(worker);
                 var targets = new Collection<Target<Sim>>();
-                var site = new Vector3(12, 10, 0);
+                var site = new Vector3(18, 0, 20);
                 targets.Add(Target<Sim>.Create(site));
                 var command = new AbilityCommand();
                 command.Setup(host.Database.GetObject<AbilityAttributes>("Build Depot"), casters, targets, OrderQueueOption.Enqueue);
@@ -262,6 +259,7 @@ namespace Carbon.Simulation.Tests
                 Func<EntityLifetimeStage> stage = () => depot.GetComponent<EntityInitializationComponent<Sim>>().CurrentLifetimeStage;
 
                 Assert.True(framesUntil(() => started.TryPeek(out depot)) < kMaxFrames);
+                Assert.True(read(() => (PositionComponent.GetPosition3(worker) - site).Magnitude <= (Real)3));
                 Assert.True(read(() => depot.GetComponent<EntityInitializationComponent<Sim>>().Blueprint.Name == "Depot"
                     && stage() == EntityLifetimeStage.Construction
                     && PositionComponent.GetPosition3(depot) == site

@@ -117,13 +117,13 @@ namespace Carbon.Simulation.Tests
                 }, untilNextFrame: true);
                 SessionSteps.Run(host, sim =>
                 {
-                    blocked.Add(Blocked(Walkers(host)));
+                    blocked.Add(Blocked(host));
                     blocked.Add(Walkers(host).FindPath(new GridCellID(5, 10), new GridCellID(11, 11), new Collection<PathNode>()).Found ? "reached" : "unreachable");
                     sim.Post(TriggerEntityDespawnEvent.GetEvent(wall));
                 }, untilNextFrame: true);
                 SessionSteps.Run(host, sim =>
                 {
-                    blocked.Add(Blocked(Walkers(host)));
+                    blocked.Add(Blocked(host));
                     blocked.Add(Walkers(host).FindPath(new GridCellID(5, 10), new GridCellID(11, 11), new Collection<PathNode>()).Found ? "reached" : "unreachable");
                 });
             }
@@ -135,15 +135,17 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(new[] { "(10, 10) (10, 11) (11, 10) (11, 11)", "unreachable", "", "reached" }, blocked);
         }
 
-        // The blocked cells of the map, in column order.
-        private static string Blocked(PathfindingGridLayer layer)
+        // The blocked cells of the map, in column order, but for those the level's pathfinding
+        // texture blocks.
+        private static string Blocked(ExampleHost host)
         {
+            PathfindingGridLayer layer = Walkers(host);
             var cells = new List<string>();
             for (int x = 0; x < layer.GridRect.Columns; ++x)
             {
                 for (int y = 0; y < layer.GridRect.Rows; ++y)
                 {
-                    if (layer.IsBlocked(new GridCellID(x, y)))
+                    if (layer.IsBlocked(new GridCellID(x, y)) && !host.LevelBlockedCells.Contains(new GridCellID(x, y)))
                     {
                         cells.Add(new GridCellID(x, y).ToString());
                     }
@@ -469,15 +471,15 @@ namespace Carbon.Simulation.Tests
                 }, untilNextFrame: true);
                 SessionSteps.Run(host, sim =>
                 {
-                    blocked.Add(Blocked(Walkers(host)));
+                    blocked.Add(Blocked(host));
                     sim.Post(TriggerEntityDespawnEvent.GetEvent(a));
                 }, untilNextFrame: true);
                 SessionSteps.Run(host, sim =>
                 {
-                    blocked.Add(Blocked(Walkers(host)));
+                    blocked.Add(Blocked(host));
                     sim.Post(TriggerEntityDespawnEvent.GetEvent(b));
                 }, untilNextFrame: true);
-                SessionSteps.Run(host, sim => blocked.Add(Blocked(Walkers(host))));
+                SessionSteps.Run(host, sim => blocked.Add(Blocked(host)));
             }
             finally
             {
