@@ -193,6 +193,16 @@ namespace Carbon.Simulation
         }
         private ActionBase mAction;
 
+        /// <summary>
+        /// How the action is named where a script's use of it is reported: its data's name, or
+        /// its kind for a provider built in code.
+        /// </summary>
+        public string ActionDescription
+        {
+            [MethodImpl( MethodImplOptions.NoInlining )]
+            get { return Name ?? GetType().Name; }
+        }
+
         [MethodImpl( MethodImplOptions.NoInlining )]
         protected virtual void OnLoadComplete( IAttributeDatabase attributeDB )
         {

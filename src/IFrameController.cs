@@ -14,5 +14,14 @@ namespace Carbon.Simulation
         SimFrameNumber CurrentSimFrame { get; }
         SimFrameNumber LastProcessedSimFrame { get; }
         Real TicksPerSecond { get; }
+
+        /// <summary>
+        /// The event system the frame hooks of the level's script go to (null: none). The
+        /// controller runs no hooks of its own: the script processor runs the script's per-frame
+        /// callbacks with the frame, so there is nothing to keep.
+        /// </summary>
+        void SetLuaHooks(Carbon.Core.Events.IEventSystem eventSystem)
+        {
+        }
     }
 }

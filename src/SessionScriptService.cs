@@ -15,7 +15,8 @@ namespace Carbon.Simulation
 {
     /// <summary>
     /// Owns the session Lua environment and saves and loads the difficulty and game-mode settings
-    /// to a file under the persistent data path.
+    /// to a file under the persistent data path. The session keeps both settings; the local
+    /// player's slot brings them as its metagame data when the commanders are made.
     /// </summary>
     public class SessionScriptService : ISetUp, IUse<IEventSystem>
     {
@@ -45,6 +46,13 @@ namespace Carbon.Simulation
 
         private Path<HostPathSystem> mPersistencePath;
 
+        /// <summary>
+        /// The session's difficulty and game mode, as the metagame data names them.
+        /// </summary>
+        public string Difficulty { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        public string GameMode { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
         public LuaEnv LuaEnv
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -68,7 +76,8 @@ namespace Carbon.Simulation
             LuaEnv.ScreenPrint += OnScreenPrint;
             // The save path is fixed at setup: persistent data path joined with
             // PersistenceData.sav.
-            mPersistencePath = new Path<HostPathSystem>(Path.HostPathSystem, FileSystem.PersistentDataPath).Combine(new Path<HostPathSystem>(Path.HostPathSystem, "PersistenceData.sav"));
+            mPersistencePath = new Path<HostPathSystem>(default, FileSystem.PersistentDataPath).Combine(new Path<HostPathSystem>(default, "PersistenceData.sav"));
+            mEventSystem.AddHandler<SlotCommandersInitializedEvent>(OnSlotCommandersInitialized);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -76,9 +85,26 @@ namespace Carbon.Simulation
         {
             // Handlers are removed before shutdown so the environment holds no references to this
             // service.
+            mEventSystem.RemoveHandler<SlotCommandersInitializedEvent>(OnSlotCommandersInitialized);
             LuaEnv.DebugPrint -= OnDebugPrint;
             LuaEnv.ScreenPrint -= OnScreenPrint;
             LuaEnv.Shutdown();
+        }
+
+        /// <summary>
+        /// The local player's slot brings the session's settings as its metagame data; a slot
+        /// without any leaves them as they are.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnSlotCommandersInitialized(SlotCommandersInitializedEvent ev)
+        {
+            foreach (Data.CommanderInitializationInfo slot in ev.SlotInitializedCommanders)
+            {
+                if (slot.SlotIndex == ev.LocalSlot && !string.IsNullOrEmpty(slot.MetagameSerializedData))
+                {
+                    SetMetagameTableData(slot.MetagameSerializedData);
+                }
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -117,8 +143,8 @@ namespace Carbon.Simulation
             if (value.ValueType == LuaValueType.Table)
             {
                 LuaTable luaTable = value.CastValue<LuaTable>();
-                ((GameScriptService)ModuleLua<Sim>.Instance.ScriptServiceContainer.GetScriptService<GameScriptService>()).Difficulty = luaTable.GetFieldValueCasted<string>("Difficulty");
-                ((GameScriptService)ModuleLua<Sim>.Instance.ScriptServiceContainer.GetScriptService<GameScriptService>()).GameMode = luaTable.GetFieldValueCasted<string>("GameMode");
+                Difficulty = luaTable.GetFieldValueCasted<string>("Difficulty");
+                GameMode = luaTable.GetFieldValueCasted<string>("GameMode");
             }
             else
             {
@@ -143,7 +169,7 @@ namespace Carbon.Simulation
             // A missing or empty file only logs an error and keeps the current settings.
             if (!string.IsNullOrEmpty(text))
             {
-                Log<Sim>.Log(typeof(PersistenceAuthority), LogSeverity.Debug, $"Succesfully read data from disk from {mPersistencePath}");
+                ModuleCore<Sim>.Instance.Log.Log(typeof(PersistenceAuthority).Name, LogSeverity.Debug, $"Succesfully read data from disk from {mPersistencePath}");
                 SetMetagameTableData(text);
             }
             else
@@ -160,10 +186,10 @@ namespace Carbon.Simulation
             switch (type)
             {
                 case MetaDataType.Difficulty:
-                    result = ((GameScriptService)ModuleLua<Sim>.Instance.ScriptServiceContainer.GetScriptService<GameScriptService>()).Difficulty;
+                    result = Difficulty;
                     break;
                 case MetaDataType.GameMode:
-                    result = ((GameScriptService)ModuleLua<Sim>.Instance.ScriptServiceContainer.GetScriptService<GameScriptService>()).GameMode;
+                    result = GameMode;
                     break;
             }
             return result;
@@ -181,10 +207,10 @@ namespace Carbon.Simulation
                 switch (type)
                 {
                     case MetaDataType.Difficulty:
-                        text = ((GameScriptService)ModuleLua<Sim>.Instance.ScriptServiceContainer.GetScriptService<GameScriptService>()).Difficulty;
+                        text = Difficulty;
                         break;
                     case MetaDataType.GameMode:
-                        text = ((GameScriptService)ModuleLua<Sim>.Instance.ScriptServiceContainer.GetScriptService<GameScriptService>()).GameMode;
+                        text = GameMode;
                         break;
                 }
                 val = Caster.Cast(text, default(TValue));

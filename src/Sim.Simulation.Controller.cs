@@ -138,6 +138,10 @@ namespace Carbon.Simulation
                 var powerUpService = new PowerUpService();
                 mContext.Use(powerUpService);
                 mContext.AddSubsystem(powerUpService);
+                // The session's script service keeps the local player's difficulty and game mode.
+                var sessionScriptService = new SessionScriptService();
+                mContext.Use(sessionScriptService);
+                mContext.AddSubsystem(sessionScriptService);
                 DeferredSetupContext = new ServiceContext(mContext);
                 mContext.AddSubsystem(this);
                 mContext.SetUp();

@@ -10,6 +10,13 @@ namespace Carbon.Simulation
         Instantiation = 10,
         Setup = 20,
         PostSetup = 30,
+        /// <summary>
+        /// The level script's stages between set-up and running, which the events module steps
+        /// through: its script has run, then the scripts are ready, then the simulation is.
+        /// </summary>
+        LuaScriptExecuted = 32,
+        ScriptsReady = 34,
+        Ready = 36,
         Running = 40,
         PreTeardown = 50,
         Teardown = 60,

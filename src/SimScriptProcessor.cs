@@ -11,6 +11,8 @@ using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Services;
 using Carbon.Scripting.Lua;
 using Carbon.Simulation.Data;
+using Carbon.Simulation.ScriptEvents;
+using Carbon.Simulation.ScriptModules;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -23,7 +25,7 @@ namespace Carbon.Simulation
 	/// and registered entities to it as Lua globals. If no script is configured, no LuaEnv is
 	/// created and the per-tick work is skipped.
 	/// </summary>
-	public sealed class SimScriptProcessor : SimProcessorBase, IUse<GameAttributes>, IUse<RTSGameMap>, IUse<IFrameController>, IUse<TeamMap>, IUse<ExternalAudioSourcesMetadataService>, IUse<IAttributeDatabase>, IUse<LevelAttributes>
+	public sealed class SimScriptProcessor : SimProcessorBase, IUse<GameAttributes>, IUse<RTSGameMap>, IUse<IFrameController>, IUse<TeamMap>, IUse<ExternalAudioSourcesMetadataService>, IUse<IAttributeDatabase>, IUse<LevelAttributes>, IDependentSubsystem
 	{
 		private const string kBaseName = "Script Processor";
 		private const string kRegisteredEntitiesTableName = "entities";
@@ -54,13 +56,41 @@ namespace Carbon.Simulation
 		static readonly Dictionary<string, Type> sExportedEnums = new Dictionary<string, Type>
 		{
 			{ "TargetType", typeof(TargetType) },
-			{ "TriggerVolumeContentsModifiedChangeType", typeof(TriggerVolumeContentsModified.TriggerVolumeChangeType) }
+			{ "TriggerVolumeContentsModifiedChangeType", typeof(TriggerVolumeContentsModified.TriggerVolumeChangeType) },
+			{ "ScriptEventTypes", typeof(ScriptEventTypes) }
 		};
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public SimScriptProcessor()
 			: base(SimProfilerCategory.Scripts, kBaseName)
 		{
+		}
+
+		/// <summary>
+		/// The modules the level's script calls are made with the processor and bound from the
+		/// simulation's context as it is; they join the script's Lua environment when the processor
+		/// is initialized. A processor bound by hand has none.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		void IDependentSubsystem.AddSubsystemDependents(ServiceContext context)
+		{
+			mScriptModules = new Module[]
+			{
+				new ActionsModule(),
+				new AssetsModule(),
+				new AudioModule(),
+				new EventsModule(new TriggerVolumeChangedEvent(), new ActionExecutedEvent(), new CommanderOwnershipChangedEvent(),
+					new ScriptEvents.EntityLifetimeStageEvent(), new ScriptEvents.TransactionAppliedEvent(), new ProductionCompleteEvent(),
+					new ScriptEvents.TechModifiedEvent(), new VisibilityChangedEvent(), new NISStatusChangedEvent(), new ScriptEvents.PowerUpPickedUpEvent(),
+					new ScriptEvents.NISCustomEvent(), new ScriptEvents.AIGroupStateChangedEvent(), new ScriptEvents.AIGroupMovementEvent(),
+					new ScriptEvents.StatusEffectTriggerEvent(), new AbilityStateTransitionEvent(), new ScriptEvents.TargetNominationChangedEvent(),
+					new SimPlayerLeftMatchEvent()),
+				new TalkingHeadModule(),
+			};
+			foreach (Module module in mScriptModules)
+			{
+				context.AddSubsystemDependent(module);
+			}
 		}
 
 		void IUse<GameAttributes>.Bind(GameAttributes service)
@@ -116,6 +146,16 @@ namespace Carbon.Simulation
 				// Init is called again every tick with the frame length in seconds as a double.
 				// The same closure is called once without arguments in OnInitialize.
 				mLuaEnv.Call(script.Init, (double)(Real.One / mFrameController.TicksPerSecond));
+				// Then the modules that keep time (the every-frame callbacks, the talking heads) do
+				// their frame, and their checksums join the frame's record.
+				foreach (Module module in mScriptModules ?? Array.Empty<Module>())
+				{
+					if (module is IUpdateableModule updateableModule)
+					{
+						updateableModule.Update();
+						consistencyRecord.AddElement(updateableModule.GetLabel(), updateableModule.GetChecksum());
+					}
+				}
 				// mFrameGCType 1 forces a full collection and logs the registry size. Type 2
 				// instead refreshes the tracked memory info. Any other value only runs the script.
 				if (mUseFrameGC && (mFrameGCType == 1))
@@ -179,6 +219,10 @@ namespace Carbon.Simulation
 				// Modules load before the enum tables and before Init, so module code cannot
 				// depend on those globals at load time.
 				mLuaEnv.LoadModules(mScriptModules);
+				foreach (Module module in mScriptModules ?? Array.Empty<Module>())
+				{
+					module.Initialize(mLuaEnv);
+				}
 
 				foreach (var exportedEnum in sExportedEnums)
 				{
@@ -251,6 +295,10 @@ namespace Carbon.Simulation
 			entityProcess.RemoveHandler<RegisterScriptEntityEvent>(OnRegisterScriptEntityEvent);
 			entityProcess.RemoveHandler<GameOverEvent>(OnGameOverEvent);
 			entityProcess.RemoveHandler<GameStartEvent>(OnGameStartEvent);
+			foreach (Module module in mScriptModules ?? Array.Empty<Module>())
+			{
+				module.Shutdown();
+			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -15,6 +15,13 @@ namespace Carbon.Simulation
     public sealed class CancelSpeechEvent : ExternalEvent<CancelSpeechEvent>
     {
         public Entity<Sim> Entity { get; private set; }
+
+        public static CancelSpeechEvent GetEvent(Entity<Sim> entity)
+        {
+            CancelSpeechEvent ev = Reserve();
+            ev.Entity = entity;
+            return ev;
+        }
     }
 
     public sealed class TriggerOneShotAudioActionEvent : ExternalEvent<TriggerOneShotAudioActionEvent>
@@ -41,6 +48,15 @@ namespace Carbon.Simulation
         public Entity<Sim> Entity { get; private set; }
         public WwiseShortID SpeechEvent { get; private set; }
         public string FileID { get; private set; }
+
+        public static TriggerSpeechFileIDEvent GetEvent(Entity<Sim> entity, WwiseShortID speechEvent, string fileID)
+        {
+            TriggerSpeechFileIDEvent ev = Reserve();
+            ev.Entity = entity;
+            ev.SpeechEvent = speechEvent;
+            ev.FileID = fileID;
+            return ev;
+        }
     }
 
     public sealed class TriggerUICinematicModeEvent : ExternalEvent<TriggerUICinematicModeEvent>

@@ -28,8 +28,8 @@ namespace Carbon.Simulation.Delegates
 
         public void Execute(ActionThread thread)
         {
-            // Only a finished thread triggers the callback; Executing and Invalid are ignored.
-            if (thread.LastExecutionResult == ActionResult.Executing || thread.LastExecutionResult == ActionResult.Invalid)
+            // Only a finished thread triggers the callback; Executing and Ready (never run) are ignored.
+            if (thread.LastResult == ActionResult.Executing || thread.LastResult == ActionResult.Ready)
             {
                 return;
             }

@@ -39,8 +39,8 @@ namespace Carbon.Simulation.ScriptEvents
             ContextTable = mLuaEnv.NewTable();
 
             // get frameNumber
-            ContextTable[kFrameNumber] = (uint)frameController.SimulatedFrames + 1;
-            ContextTable[kTotalElapsedTime] = frameController.CurrentTime;
+            ContextTable[kFrameNumber] = frameController.LastProcessedSimFrame.Absolute + 1;
+            ContextTable[kTotalElapsedTime] = (double)((int)frameController.LastProcessedSimFrame.Absolute / frameController.TicksPerSecond);
         }
     }
 }

@@ -39,6 +39,10 @@ namespace Carbon.Simulation.ScriptEvents
             mLuaEnv.Initialize(luaEnv);
             mCallbackProviderDelegate = callbackProviderDelegate;
             mRunDelegate = runDelegate;
+            // The table the events fill for their callbacks, and the subscription Shutdown ends
+            // (none without an event system: the event is then run by hand).
+            mContextTable = mLuaEnv.NewTable();
+            mEventSystem?.AddHandler<BaseEventType>(OnBaseEvent);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -5,7 +5,11 @@ using Carbon.Attributes;
 using Carbon.Audio;
 using Carbon.Core;
 using Carbon.Core.Collections;
+using Carbon.Core.Delegates;
 using Carbon.Core.Entities;
+using Carbon.Core.Logging;
+using Carbon.Core.Services;
+using Carbon.Simulation.Delegates;
 using Carbon.Core.Map;
 using Carbon.Core.Pipeline;
 using Carbon.Core.Promises;
@@ -22,7 +26,7 @@ namespace Carbon.Simulation.ScriptModules
 	/// inputs and logs or returns instead of throwing, so a bad script call leaves the simulation
 	/// running.
 	/// </summary>
-	public class ActionsModule : Module
+	public partial class ActionsModule : Module, IUse<EntityProcess<Sim, SimCreationPayload>>, IUse<GameAttributes>, IUse<RTSGameMap>, IUse<PowerUpService>
 	{
 		private const string kActionModuleName = "actions";
 
@@ -39,21 +43,11 @@ namespace Carbon.Simulation.ScriptModules
 		private const string kInvalidEntity = "[WG][TRIAGE TO DESIGN] Cannot run script command on invalid entity!  Entity is none or may have already been deleted!";
 		private const string kInvalidBlueprint = "[WG][TRIAGE TO DESIGN] Cannot run script command using invalid blueprint!";
 
-		/// <summary>
-		/// One stateless provider instance per order kind is shared by all modules; these are
-		/// created once in the static constructor and are never replaced.
-		/// </summary>
-		private static readonly MoveActionProvider sMoveActionProviderInstance;
-		private static readonly GetInRangeActionProvider sGetInRangeActionProviderInstance;
-		private static readonly AttackActionProvider sAttackActionProviderInstance;
-		private static readonly AttackGroundActionProvider sAttackGroundActionProviderInstance;
-		private static readonly AttackMoveActionProvider sAttackMoveActionProviderInstance;
-		private static readonly StopActionProvider sStopActionProviderInstance;
-
 		private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
 		private GameAttributes mGameAttributes;
 		private RTSGameMap mRTSGameMap;
-		private readonly PowerUpService mPowerUpService;
+		private PowerUpService mPowerUpService;
+		private readonly DelegatePoolService mDelegates = new DelegatePoolService();
 
 		private LuaTable mActionContextTable;
 		private LuaTable mRequirementContextTable;
@@ -76,22 +70,67 @@ namespace Carbon.Simulation.ScriptModules
 		public override string ModuleName { [MethodImpl(MethodImplOptions.NoInlining)] get { return kActionModuleName; } }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
+		void IUse<EntityProcess<Sim, SimCreationPayload>>.Bind(EntityProcess<Sim, SimCreationPayload> service)
+		{
+			mEntityProcess = service;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		void IUse<EntityProcess<Sim, SimCreationPayload>>.Unbind(EntityProcess<Sim, SimCreationPayload> service)
+		{
+			mEntityProcess = null;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		void IUse<GameAttributes>.Bind(GameAttributes service)
+		{
+			mGameAttributes = service;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		void IUse<GameAttributes>.Unbind(GameAttributes service)
+		{
+			mGameAttributes = null;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		void IUse<RTSGameMap>.Bind(RTSGameMap service)
+		{
+			mRTSGameMap = service;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		void IUse<RTSGameMap>.Unbind(RTSGameMap service)
+		{
+			mRTSGameMap = null;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		void IUse<PowerUpService>.Bind(PowerUpService service)
+		{
+			mPowerUpService = service;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		void IUse<PowerUpService>.Unbind(PowerUpService service)
+		{
+			mPowerUpService = null;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void Initialize()
 		{
-			mGameAttributes = Context.GameAttributes;
-			// The entity process must be found here; SpawnEntity and the despawn and kill calls
-			// use it without a null check.
-			mEntityProcess = Context.FindProcess<EntityProcess<Sim, SimCreationPayload>>();
-			mRTSGameMap = Context.MapProcess.RTSGameMap;
+			// The entity process, the game attributes and the map are bound from the simulation's
+			// context; SpawnEntity and the despawn and kill calls use the process without a null check.
 
 			mActionContextTable = new LuaTable();
 			// One table object is created and published as the Lua global "actionContext". Later
 			// calls refill that same table and never replace it, so scripts keep a valid reference
 			// to it.
-			FlushActionContextTable(Context.Lua.Globals, mActionContextTable);
+			FlushActionContextTable(mLuaEnv.GlobalEnv, mActionContextTable);
 
 			mRequirementContextTable = new LuaTable();
-			FlushRequirementContextTable(Context.Lua.Globals, mRequirementContextTable);
+			FlushRequirementContextTable(mLuaEnv.GlobalEnv, mRequirementContextTable);
 
 			mSpawnPayload = new EntityMakerPayload<SimCreationPayload>[1];
 			mSpawnPlacements = new SpawnPlacement[1];
@@ -102,8 +141,8 @@ namespace Carbon.Simulation.ScriptModules
 
 			// Subscriptions are matched by Shutdown; the same handler delegates must be
 			// unsubscribed there.
-			Context.EventBuffer.Subscribe<ScriptActionPromiseEvent>(OnExecuteScriptActionPromiseEvent);
-			Context.EventBuffer.Subscribe<ScriptRequirementPromiseEvent>(OnExecuteRequirementPromiseScriptEvent);
+			mEntityProcess.AddHandler<ScriptActionPromiseEvent>(OnExecuteScriptActionPromiseEvent);
+			mEntityProcess.AddHandler<ScriptRequirementPromiseEvent>(OnExecuteRequirementPromiseScriptEvent);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -116,8 +155,8 @@ namespace Carbon.Simulation.ScriptModules
 			mRosterScratchpad = null;
 			mRTSGameMap = null;
 
-			Context.EventBuffer.Unsubscribe<ScriptActionPromiseEvent>(OnExecuteScriptActionPromiseEvent);
-			Context.EventBuffer.Unsubscribe<ScriptRequirementPromiseEvent>(OnExecuteRequirementPromiseScriptEvent);
+			mEntityProcess.RemoveHandler<ScriptActionPromiseEvent>(OnExecuteScriptActionPromiseEvent);
+			mEntityProcess.RemoveHandler<ScriptRequirementPromiseEvent>(OnExecuteRequirementPromiseScriptEvent);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -128,7 +167,7 @@ namespace Carbon.Simulation.ScriptModules
 				return false;
 			}
 
-			if (blueprint.BlueprintOwner == null)
+			if (blueprint.ElementsArray == null)
 			{
 				return false;
 			}
@@ -144,7 +183,7 @@ namespace Carbon.Simulation.ScriptModules
 				return false;
 			}
 
-			if (!Context.GameLogicProcess.Exists(entity))
+			if (!mEntityProcess.EntitySystem.Contains(entity))
 			{
 				return false;
 			}
@@ -191,18 +230,18 @@ namespace Carbon.Simulation.ScriptModules
 		{
 			Debug.Assert(ev != null);
 
-			if (ev.ActionToRun is ActionScript)
+			if (ev.ScriptToRun != null)
 			{
-				Entity<Sim> principal = ev.Principal;
-				Entity<Sim> accessory = null;
+				Entity<Sim> principal = ev.Context.Principal;
+				Entity<Sim> accessory = Entity<Sim>.None;
 
-				TargetAttributes targetAttributes = ev.AccessoryTarget as TargetAttributes;
-				if (targetAttributes != null && targetAttributes.MapTarget != null)
+				Target<Sim> targetAttributes = ev.Context.Accessory;
+				if (targetAttributes.TargetIsValid && targetAttributes.UseTargetEntity)
 				{
-					Entity<Sim> entity = targetAttributes.MapTarget;
+					Entity<Sim> entity = targetAttributes.TargetEntity;
 					// The accessory stays null unless the map target is a live entity, so the
 					// script sees nil rather than a deleted entity.
-					if (entity != Entity<Sim>.None && !entity.IsDeleted)
+					if (entity != Entity<Sim>.None && entity.IsValid)
 					{
 						accessory = entity;
 					}
@@ -210,12 +249,11 @@ namespace Carbon.Simulation.ScriptModules
 
 				Debug.Assert(principal != null);
 
-				// The thread is created before the table is populated, and the script starts only
-				// after population, so it reads the values for this event. Efficiency is zero and
-				// there is no owner or commander.
-				ActionThread thread = Context.ActionThreadManager.CreateThread(mActionContextTable);
-				PopulateActionContextTable(mActionContextTable, principal, Real.Zero, accessory, null, null);
-				thread.StartThread(ev.ActionToRun.Script);
+				// The table is populated before the script starts, so it reads the values for
+				// this event. Efficiency is zero and there is no owner or commander. The script's
+				// action fails when the script raises an error or returns false.
+				PopulateActionContextTable(mActionContextTable, principal, Real.Zero, Target<Sim>.Create(accessory), Entity<Sim>.None, Entity<Sim>.None);
+				ev.ActionResultCallback(RunScript(ev.ScriptToRun, ev.ScriptSource) is false ? ActionResult.Failure : ActionResult.Success);
 			}
 		}
 
@@ -224,28 +262,39 @@ namespace Carbon.Simulation.ScriptModules
 		{
 			Debug.Assert(ev != null);
 
-			IPromise promise = ev.PromiseRequirementResult;
-			RequirementAttributes requirement = ev.Requirement;
-			ScriptPromise scriptPromise = promise as ScriptPromise;
+			Action<bool> promise = ev.RequirementCallback;
 
-			// Promises that are already resolved, or that are not ScriptPromises, are skipped so
-			// the requirement script never runs twice for one promise.
-			if (scriptPromise != null && !scriptPromise.IsResolved)
+			// A request with no callback to resolve is skipped, so the requirement script only
+			// runs for someone waiting on it.
+			if (promise != null)
 			{
-				if (requirement.ScriptToRun != null)
+				if (ev.ScriptToRun != null)
 				{
-					// Resolution handling is registered before the script starts, so a script that
-					// resolves the promise at once is still observed.
-					Context.PromiseManager.ExecuteWhenResolved(scriptPromise);
-
-					Entity<Sim> principal = ev.Entity;
+					Entity<Sim> principal = ev.Subject;
 					Debug.Assert(principal != null);
 
-					ActionThread script = Context.ActionThreadManager.CreateThread(mRequirementContextTable);
+					// The subject meets the requirement when the script's chunk returns true.
 					PopulateRequirementContextTable(mRequirementContextTable, principal);
-					script.AddPromise(scriptPromise);
-					script.StartThread(requirement.ScriptToRun);
+					promise(RunScript(ev.ScriptToRun, ev.ScriptSource) is true);
 				}
+			}
+		}
+
+		/// <summary>
+		/// Runs a script's text in the module's Lua environment and gives the first value its chunk
+		/// returns; a Lua error is printed to the environment and gives false.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private object RunScript(string script, string source)
+		{
+			try
+			{
+				return mLuaEnv.DoString(script, source);
+			}
+			catch (LuaInterpreterException e)
+			{
+				mLuaEnv.Print(e.Message);
+				return false;
 			}
 		}
 
@@ -256,15 +305,14 @@ namespace Carbon.Simulation.ScriptModules
 			Debug.Assert(ValidateEntity(entity));
 			// Asserts fire only in debug builds. The runtime check below is what protects release
 			// builds, and it covers only the entity.
-			Debug.Assert(ability.Magnitude >= Real.Zero);
-			Debug.Assert(entity.Components.Contains<AbilityCapabilityComponent>());
+			Debug.Assert(entity.Components.Contains<AbilityCollectionComponent>());
 
 			if (!ValidateEntity(entity))
 			{
 				return;
 			}
 
-			entity.Components.Get<AbilityCapabilityComponent>().ModifyAbility(ability, ModificationOperation.Add);
+			mEntityProcess.Post(ModifyAbilityCollectionRequestEvent.GetEvent(entity, ability, ModificationOperation.Add));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -272,14 +320,14 @@ namespace Carbon.Simulation.ScriptModules
 		public void RemoveAbilityRequest(Entity<Sim> entity, AbilityObjectBase ability)
 		{
 			Debug.Assert(ValidateEntity(entity));
-			Debug.Assert(entity.Components.Contains<AbilityCapabilityComponent>());
+			Debug.Assert(entity.Components.Contains<AbilityCollectionComponent>());
 
 			if (!ValidateEntity(entity))
 			{
 				return;
 			}
 
-			entity.Components.Get<AbilityCapabilityComponent>().ModifyAbility(ability, ModificationOperation.Remove);
+			mEntityProcess.Post(ModifyAbilityCollectionRequestEvent.GetEvent(entity, ability, ModificationOperation.Remove));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -288,14 +336,14 @@ namespace Carbon.Simulation.ScriptModules
 		{
 			Debug.Assert(ValidateEntity(entity));
 			Debug.Assert(statusEffectAttributes != null);
-			Debug.Assert(entity.Components.Contains<StatusEffectCapabilityComponent>());
+			Debug.Assert(entity.Components.Contains<StatusEffectComponent<Sim>>());
 
 			if (!ValidateEntity(entity) || statusEffectAttributes == null)
 			{
 				return;
 			}
 
-			entity.Components.Get<StatusEffectCapabilityComponent>().ModifyStatusEffect(statusEffectAttributes, operation);
+			mEntityProcess.Post(ModifyEntityStatusEffectEvent<Sim>.GetEvent(entity, statusEffectAttributes, operation));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -310,7 +358,7 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			entity.Components.Get<AbilityCapabilityComponent>().SetAutocastState(abilityAttributes, autocastActive);
+			mEntityProcess.Post(SetAbilityAutocastStateEvent.GetEvent(entity, abilityAttributes, autocastActive));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -327,11 +375,10 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			AbilityCapabilityComponent abilityCapability = executingCommander.Components.Get<AbilityCapabilityComponent>();
-
-			// The shared target scratchpad is passed as it stands; nothing here fills it from
+			// The commander orders its casters through the ability orders. The shared caster and
+			// target scratchpads are passed as they stand; nothing here fills them from
 			// targetsTable or castersTable.
-			abilityCapability.RunAbility(ability, mTargetScratchpad, queueOption);
+			mEntityProcess.Post(EnqueueAbilityOrderEvent.GetEvent(executingCommander, ability, mEntityScratchpad, mTargetScratchpad, queueOption));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -339,11 +386,11 @@ namespace Carbon.Simulation.ScriptModules
 		{
 			if (fulfillmentStatus == AbilityOrderFulfillmentStatus.Interrupted)
 			{
-				Context.EventBuffer.Publish(Sim.Id, new AbilityOrderInterruptedEvent(ability, false));
+				Context.Log.WriteLineFormat("[WG] The order of {0} was interrupted.", ability);
 			}
-			else if (fulfillmentStatus == AbilityOrderFulfillmentStatus.UnableToIssue)
+			else if (fulfillmentStatus == AbilityOrderFulfillmentStatus.Invalidated)
 			{
-				Context.EventBuffer.Publish(Sim.Id, new AbilityOrderIssueFailedEvent(ability));
+				Context.Log.WriteLineFormat("[WG] The order of {0} could no longer be completed.", ability);
 			}
 		}
 
@@ -362,44 +409,13 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			AbilityCapabilityComponent abilityCapability = executingCommander.Components.Get<AbilityCapabilityComponent>();
-
-			UniqueOrderID uniqueOrderID = abilityCapability.RunAbility(ability, mTargetScratchpad, queueOption);
-
-			Reactor reactor = Context.GetReactor();
-			EventBuffer<Sim> eventBuffer = Context.EventBuffer;
-
-			// Three handlers race for the same order ID. Whichever sees it first invokes
-			// onFinished once and terminates the reactor, so the other two never fire for this
-			// order.
-			reactor.Add<AbilityOrderFulfilledEvent>(eventBuffer, eventData =>
-			{
-				if (uniqueOrderID == eventData.UniqueOrderID)
+			// The order tells its own delegate how it was fulfilled (interrupted, invalidated, a
+			// success or a failure), which hands it on to onFinished.
+			mEntityProcess.Post(EnqueueAbilityOrderEvent.GetEvent(executingCommander, ability, mEntityScratchpad, mTargetScratchpad, queueOption,
+				(fulfillmentStatus, fulfilledAbility) =>
 				{
-					// The order ID comparison filters out events from unrelated orders that pass
-					// through the same event buffer.
-					onFinished.Invoke(new AbilityOrderFulfillmentStatus(eventData.FulfillmentStatus), eventData.Ability);
-					reactor.Terminate();
-				}
-			});
-
-			reactor.Add<AbilityOrderInterruptedEvent>(eventBuffer, eventData =>
-			{
-				if (uniqueOrderID == eventData.UniqueOrderID)
-				{
-					onFinished.Invoke(new AbilityOrderFulfillmentStatus(AbilityOrderFulfillmentStatus.Interrupted), eventData.Ability);
-					reactor.Terminate();
-				}
-			});
-
-			reactor.Add<AbilityOrderIssueFailedEvent>(eventBuffer, eventData =>
-			{
-				if (uniqueOrderID == eventData.UniqueOrderID)
-				{
-					onFinished.Invoke(new AbilityOrderFulfillmentStatus(AbilityOrderFulfillmentStatus.UnableToIssue), eventData.Ability);
-					reactor.Terminate();
-				}
-			});
+					onFinished.Invoke(fulfillmentStatus, fulfilledAbility);
+				}));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -430,39 +446,21 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			AttributeBlockComponent abilityAttributeBlock = executingEntity.Components.Get<AttributeBlockComponent>();
-			ActionAbilityComponent actionAbilityComponent = executingEntity.Components.Get<ActionAbilityComponent>();
-			// An action counts as externally run only when an external order ID is set. This flag
-			// changes how usability is judged.
-			bool isExternallyRun = actionAbilityComponent != null && actionAbilityComponent.ExternalOrderID != UniqueOrderID.Invalid;
-
-			AttributeBlockOwner owner = AttributeBlockOwner.Entity(executingEntity, executingCommander, principal);
-
-			// Usability is checked before any attempt to run. Unusable actions are logged with the
-			// state's type name and have no side effects.
-			ActionUseableState actionUseableState = actionToRun.GetActionUseableState(abilityAttributeBlock, owner, null, isExternallyRun);
-			if (actionUseableState is ActionUnuseable)
-			{
-				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to run {0} on {1} reason: non-usable: {2}", actionToRun.ActionDescription, executingEntity, actionUseableState.GetType().Name);
-				return;
-			}
-
-			Real inefficiency;
-			// A missing ActionAbilityComponent is treated the same as a failed run. inefficiency
-			// is only assigned when TryRunIndividualAction succeeds, which is why the scalar is
-			// computed after this check.
-			if (actionAbilityComponent == null || !actionAbilityComponent.TryRunIndividualAction(actionToRun, mTargetScratchpad, executingCommander, out inefficiency, false))
+			// An action without data to run cannot run. The executing entity's action collection
+			// runs it on a thread of its own, at once, with the full efficiency; it checks the
+			// action's principal requirement before the first run, and an unusable action ends
+			// there as its data says (ActionStateOnFailedValidation).
+			if (actionToRun.Action == null)
 			{
 				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to run {0} on {1} reason: unable to run individual action.", actionToRun.ActionDescription, executingEntity);
 				return;
 			}
 
-			ActionThread thread = Context.ActionThreadManager.CreateThread(mActionContextTable);
-			// The context table is filled after the thread is created and before ExecuteActions,
-			// so the actions read this call's principal and scalar.
-			PopulateActionContextTable(mActionContextTable, principal, owner.GetEfficiencyScalar(inefficiency), accessory, executingEntity, executingCommander);
+			// The context table is filled before the thread starts, so the actions read this
+			// call's principal and scalar.
+			PopulateActionContextTable(mActionContextTable, principal, Real.One, accessory, executingEntity, executingCommander);
 
-			actionToRun.ExecuteActions(thread, abilityAttributeBlock, owner, accessory);
+			mEntityProcess.Post(EnqueueActionEvent.GetEvent(actionToRun.Action, executingEntity, executingCommander, principal, ActionCollectionCompletionEventType.RemoveComponent, accessory));
 		}
 
 		/// <summary>
@@ -496,52 +494,18 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			AttributeBlockComponent abilityAttributeBlock = executingEntity.Components.Get<AttributeBlockComponent>();
-			ActionAbilityComponent actionAbilityComponent = executingEntity.Components.Get<ActionAbilityComponent>();
-			bool isExternallyRun = actionAbilityComponent != null && actionAbilityComponent.ExternalOrderID != UniqueOrderID.Invalid;
-
-			AttributeBlockOwner owner = AttributeBlockOwner.Entity(executingEntity, executingCommander, principal);
-
-			ActionUseableState actionUseableState = actionToRun.GetActionUseableState(abilityAttributeBlock, owner, null, isExternallyRun);
-			if (actionUseableState is ActionUnuseable)
-			{
-				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to run {0} on {1} reason: non-usable: {2}", actionToRun.ActionDescription, executingEntity, actionUseableState.GetType().Name);
-				return;
-			}
-
-			Real inefficiency;
-			if (actionAbilityComponent == null || !actionAbilityComponent.TryRunIndividualAction(actionToRun, mTargetScratchpad, executingCommander, out inefficiency, false))
+			if (actionToRun.Action == null)
 			{
 				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to run {0} on {1} reason: unable to run individual action.", actionToRun.ActionDescription, executingEntity);
 				return;
 			}
 
-			ActionThread thread = Context.ActionThreadManager.CreateThread(mActionContextTable);
-			PopulateActionContextTable(mActionContextTable, principal, owner.GetEfficiencyScalar(inefficiency), accessory, executingEntity, executingCommander);
+			PopulateActionContextTable(mActionContextTable, principal, Real.One, accessory, executingEntity, executingCommander);
 
-			actionToRun.ExecuteActions(thread, abilityAttributeBlock, owner, accessory);
-
-			Reactor reactor = Context.GetReactor();
-			// The reactor is terminated after the callback, so one wait fires at most once.
-			reactor.AddWhenTerminated(thread, eventData =>
-			{
-				onTerminated.Invoke(eventData);
-
-				reactor.Terminate();
-			});
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[LuaExport]
-		public void GetInRange(Entity<Sim> entityToGetInRange, Target<Sim> target)
-		{
-			if (!ValidateEntity(entityToGetInRange))
-			{
-				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to run GetInRange on invalid entity {0}!", entityToGetInRange != null ? entityToGetInRange.ToString() : "NULL");
-				return;
-			}
-
-			sGetInRangeActionProviderInstance.GetInRange(Context, entityToGetInRange, target);
+			// The thread's delegate hears of its end, so one wait fires at most once.
+			LuaEnqueActionThreadTerminatedDelegate onThreadTerminated = mDelegates.GetDelegate<LuaEnqueActionThreadTerminatedDelegate>().Initialize(onTerminated, mLuaEnv);
+			mEntityProcess.Post(EnqueueActionEvent.GetEvent(actionToRun.Action, executingEntity, executingCommander, principal, ActionCollectionCompletionEventType.RemoveComponent, accessory,
+				false, null, onThreadTerminated.Execute));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -554,7 +518,7 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			mGameAttributes.TargetSetTransform(entityToTeleport.Components.Get<PhysicsComponent>(), target, false);
+			SimTransformHelper.SetEntityPosition(entityToTeleport, target.GetValidatedTargetPosition2(), mRTSGameMap.GetLayer<HeightGridLayer>(), mRTSGameMap.GridRect, mEntityProcess);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -567,7 +531,7 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			PhysicsComponent physicsComponent = entity.Components.Get<PhysicsComponent>();
+			OrientationComponent physicsComponent = entity.Components.Get<OrientationComponent>();
 			if (physicsComponent == null)
 			{
 				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to RotateEntity on entity {0} without PhysicsComponent!", entity);
@@ -576,7 +540,7 @@ namespace Carbon.Simulation.ScriptModules
 
 			// Relative rotation: the value is added to the current rotation. Compare
 			// SetEntityRotation, which replaces it.
-			physicsComponent.Rotation += rotation;
+			physicsComponent.Orientation2 = new Orientation2(physicsComponent.Orientation2.Angle + new Orientation2(new Degree(rotation)).Angle);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -589,38 +553,14 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			PhysicsComponent physicsComponent = entity.Components.Get<PhysicsComponent>();
+			OrientationComponent physicsComponent = entity.Components.Get<OrientationComponent>();
 			if (physicsComponent == null)
 			{
 				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to SetEntityRotation on entity {0} without PhysicsComponent!", entity);
 				return;
 			}
 
-			physicsComponent.Rotation = rotation;
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[LuaExport]
-		public void CancelRallyPoint(Entity<Sim> productionOwner)
-		{
-			// There is no entity or component check. The order is published as an event instead of
-			// being applied directly.
-			SetRallyPointCancellationOrder cancelRallyPointOrder = new SetRallyPointCancellationOrder(productionOwner.Components.Get<ProductionComponent>().GetEntityId());
-			Context.EventBuffer.Publish(Sim.Id, new IssueOrderEvent(cancelRallyPointOrder));
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[LuaExport]
-		public void SetRallyPoint(Entity<Sim> productionOwner, Target<Sim> destination)
-		{
-			// Invalid destinations are ignored silently, with no log entry.
-			if (destination == null || !destination.IsValid)
-			{
-				return;
-			}
-
-			SetRallyPointOrder rallyPointOrder = new SetRallyPointOrder(productionOwner.Components.Get<ProductionComponent>().GetEntityId(), destination);
-			Context.EventBuffer.Publish(Sim.Id, new IssueOrderEvent(rallyPointOrder));
+			physicsComponent.Orientation2 = new Orientation2(new Degree(rotation));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -632,116 +572,13 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			CaptureComponent entityCapture = capturableEntity.Components.Get<CaptureComponent>();
+			CapturableComponent entityCapture = capturableEntity.Components.Get<CapturableComponent>();
 			if (entityCapture == null)
 			{
 				return;
 			}
 
-			entityCapture.SetCaptured(capturingEntity);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[LuaExport]
-		public void Attack(Entity<Sim> entityToMove, Target<Sim> destination)
-		{
-			if (entityToMove == null)
-			{
-				return;
-			}
-
-			sAttackActionProviderInstance.Attack(Context, entityToMove, destination);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[LuaExport]
-		public void AttackGround(Entity<Sim> attackerEntity, Target<Sim> groundTarget)
-		{
-			if (attackerEntity == null)
-			{
-				return;
-			}
-
-			sAttackGroundActionProviderInstance.AttackGround(Context, attackerEntity, groundTarget);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[LuaExport]
-		public void Move(Entity<Sim> entityToMove, Target<Sim> destination)
-		{
-			if (entityToMove == null)
-			{
-				return;
-			}
-
-			sMoveActionProviderInstance.Move(Context, entityToMove, destination);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[LuaExport]
-		public void WaitForMove(Entity<Sim> entityToMove, Target<Sim> destination, LuaClosure onTerminated)
-		{
-			if (entityToMove == null)
-			{
-				return;
-			}
-
-			ActionThread orderThread = sMoveActionProviderInstance.Move(Context, entityToMove, destination);
-
-			// A null thread means no move order started; no callback is registered, so
-			// onTerminated is never invoked.
-			if (orderThread == null)
-			{
-				return;
-			}
-
-			Reactor reactor = Context.GetReactor();
-			reactor.AddWhenTerminated(orderThread, eventData =>
-			{
-				onTerminated.Invoke(eventData);
-
-				reactor.Terminate();
-			});
-		}
-
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[LuaExport]
-		public void AttackMove(Entity<Sim> entityToAttackMove, Target<Sim> destination)
-		{
-			if (entityToAttackMove == null)
-			{
-				Context.Log.WriteLine("[WG][TRIAGE TO DESIGN] Error trying to run AttackMove on an invalid entity");
-				return;
-			}
-
-			sAttackMoveActionProviderInstance.AttackMove(Context, entityToAttackMove, destination);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[LuaExport]
-		public void WaitForAttackMove(Entity<Sim> entityToAttackMove, Target<Sim> destination, LuaClosure onTerminated)
-		{
-			if (entityToAttackMove == null)
-			{
-				Context.Log.WriteLine("[WG][TRIAGE TO DESIGN] Error trying to run AttackMove on an invalid entity");
-				return;
-			}
-
-			ActionThread orderThread = sAttackMoveActionProviderInstance.AttackMove(Context, entityToAttackMove, destination);
-
-			if (orderThread == null)
-			{
-				return;
-			}
-
-			Reactor reactor = Context.GetReactor();
-			reactor.AddWhenTerminated(orderThread, eventData =>
-			{
-				onTerminated.Invoke(eventData);
-
-				reactor.Terminate();
-			});
+			mEntityProcess.Post(ForceCaptureEvent.GetEvent(capturableEntity, capturingEntity));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -756,7 +593,7 @@ namespace Carbon.Simulation.ScriptModules
 
 			// prefering to not allocate a new array here to reduce the amount of GC load while scripting is in use so this has to not be re-entrant (triggering buff changes from buff changes due to scripting)
 			mBuffScratchpad[0] = buff;
-			Context.GameLogicProcess.RecordAndProcessBuffModifyRequest(buffTarget, mBuffScratchpad, transactionOperator, 0, 1);
+			mEntityProcess.Post(ModifyBuffRequestEvent.GetEvent(buffTarget, mBuffScratchpad, transactionOperator));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -771,19 +608,19 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			if (!inventoryOwner.Components.Contains<InventoryComponent>())
+			if (!inventoryOwner.Components.Contains<Store<Sim>>())
 			{
 				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to ModifyInventory on target {0} without InventoryComponent!", inventoryOwner);
 				return;
 			}
 
-			InventoryComponent component = inventoryOwner.Components.Get<InventoryComponent>();
+			Store<Sim> component = inventoryOwner.Components.Get<Store<Sim>>();
 			if (component == null)
 			{
 				return;
 			}
 
-			InventoryStoreAttributes storeAttributes = component.GetStore(inventoryID);
+			Inventory storeAttributes = component.InventoryManager.GetInventory(inventoryID);
 			if (storeAttributes == null)
 			{
 				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to ModifyInventory on target {0} inventory store {1} does not exist!", inventoryOwner, inventoryID != null ? inventoryID.ToString() : "NULL");
@@ -793,15 +630,15 @@ namespace Carbon.Simulation.ScriptModules
 			bool isPositive = amountToModify > 0;
 			// Subtracting from a store that holds zero or less is refused before reaching the
 			// component.
-			if (!isPositive && storeAttributes.AmountInStore <= 0)
+			if (!isPositive && storeAttributes.CurrentAmount <= Real.Zero)
 			{
 				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to ModifyInventory on target {0} inventory store {1} inappropriate subtract operation while inventory is empty!", inventoryOwner, inventoryID != null ? inventoryID.ToString() : "NULL");
 				return;
 			}
 
-			// This method automatically maps the amount into the store's preferred transaction unit.
-			TransactionUnit proposedTransactionUnit = isPositive ? storeAttributes.PreferredIncreaseTransactionUnit : storeAttributes.PreferredDecreaseTransactionUnit;
-			component.ModifyInventoryWithUnit(inventoryOwner.Id, inventoryID, amountToModify, transactionOperator, proposedTransactionUnit);
+			// An inventory prefers no transaction unit of its own, so the amount is taken as it is.
+			TransactionUnit proposedTransactionUnit = TransactionUnit.Flat;
+			ModifyInventoryAction.Execute(inventoryOwner, inventoryID, amountToModify, transactionOperator, proposedTransactionUnit, Entity<Sim>.None);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -820,14 +657,14 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			if (!inventoryOwner.Components.Contains<InventoryComponent>())
+			if (!inventoryOwner.Components.Contains<Store<Sim>>())
 			{
 				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to ModifyInventoryWithUnit on target {0} without InventoryComponent!", inventoryOwner);
 				return;
 			}
 
-			InventoryComponent component = inventoryOwner.Components.Get<InventoryComponent>();
-			component.ModifyInventoryWithUnit(inventoryOwner.Id, inventoryID, amountToModify, transactionOperator, transactionUnit);
+			Store<Sim> component = inventoryOwner.Components.Get<Store<Sim>>();
+			ModifyInventoryAction.Execute(inventoryOwner, inventoryID, amountToModify, transactionOperator, transactionUnit, Entity<Sim>.None);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -840,14 +677,14 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			if (!storeOwner.Components.Contains<InventoryComponent>())
+			if (!storeOwner.Components.Contains<Store<Sim>>())
 			{
 				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to ModifyTransactionHandling on target {0} without InventoryComponent!", storeOwner);
 				return;
 			}
 
-			InventoryComponent component = storeOwner.Components.Get<InventoryComponent>();
-			component.ModifyTransactionHandling(inventoryID, transactionHandlingMode, minimumAmount);
+			Store<Sim> component = storeOwner.Components.Get<Store<Sim>>();
+			ModifyTransactionHandlingAction.Execute(storeOwner, inventoryID, transactionHandlingMode, minimumAmount, mEntityProcess);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -860,17 +697,17 @@ namespace Carbon.Simulation.ScriptModules
 				return false;
 			}
 
-			if (!storeOwner.Components.Contains<InventoryComponent>())
+			if (!storeOwner.Components.Contains<Store<Sim>>())
 			{
 				Context.Log.WriteLineFormat("[WG][TRIAGE TO DESIGN] Error trying to get inventory of type {1} for {0} without InventoryComponent!", storeOwner, inventoryID);
 				return false;
 			}
 
-			InventoryComponent component = storeOwner.Components.Get<InventoryComponent>();
+			Store<Sim> component = storeOwner.Components.Get<Store<Sim>>();
 
 			Debug.Assert(component != null);
 
-			return component.HasInventoryOfType(inventoryID);
+			return component.InventoryManager.GetInventory(inventoryID) != null;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -883,71 +720,21 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			if (!inventoryOwner.Components.Contains<InventoryComponent>())
+			if (!inventoryOwner.Components.Contains<Store<Sim>>())
 			{
 				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to SetInventoryValue on target {0} without InventoryComponent!", inventoryOwner);
 				return;
 			}
 
-			InventoryComponent component = inventoryOwner.Components.Get<InventoryComponent>();
-			InventoryStoreAttributes storeAttributes = component != null ? component.GetStore(inventoryID) : null;
+			Store<Sim> component = inventoryOwner.Components.Get<Store<Sim>>();
+			Inventory storeAttributes = component != null ? component.InventoryManager.GetInventory(inventoryID) : null;
 			if (storeAttributes == null)
 			{
 				Context.Log.WriteLine("[WG] [TRIAGE TO DESIGN] Error trying to set inventory value but the inventory store requested does not exist: BIOMOD, its data is barnacled!");
 				return;
 			}
 
-			component.SetInventoryValue(inventoryOwner.Id, storeAttributes, amount);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[LuaExport]
-		public void ProduceEntity(Entity<Sim> productionOwner, Entity<Sim> payerEntity, EntityBlueprint blueprintToProduce, int amountToProduce)
-		{
-			if (productionOwner == null)
-			{
-				Context.Log.WriteLine("[WG] [TRIAGE TO DESIGN] Trying to produce from invalid entity!");
-				return;
-			}
-
-			if (!productionOwner.Components.Contains<ProductionComponent>())
-			{
-				Context.Log.WriteLine("[WG] [TRIAGE TO DESIGN] Trying to produce from invalid entity!");
-				return;
-			}
-
-			ProductionComponent productionComponent = productionOwner.Components.Get<ProductionComponent>();
-
-			if (payerEntity == null)
-			{
-				Context.Log.WriteLine("[WG] [TRIAGE TO DESIGN] Trying to produce but the payer does not exist");
-				return;
-			}
-
-			// The supplied payer is replaced by its PayeeComponent's payer, so production is
-			// charged to that entity. The component is assumed to be present.
-			payerEntity = payerEntity.Components.Get<PayeeComponent>().Payer;
-
-			if (payerEntity == null)
-			{
-				Context.Log.WriteLine("[WG] [TRIAGE TO DESIGN] Trying to produce but the payer does not exist");
-				return;
-			}
-
-			// Only zero is rejected; negative amounts are passed through to SubmitOrder.
-			if (amountToProduce == 0)
-			{
-				Context.Log.WriteLine("[WG] [TRIAGE TO DESIGN] Trying to produce but amount was sent as 0, no production");
-				return;
-			}
-
-			if (blueprintToProduce == null)
-			{
-				Context.Log.WriteLine("[WG] [TRIAGE TO DESIGN] Trying to produce but valid entity blueprint was sent: BIOMOD, its data is barnacled!");
-				return;
-			}
-
-			productionComponent.SubmitOrder(blueprintToProduce.GetInstanceID(), payerEntity, amountToProduce);
+			mEntityProcess.Post(SetInventoryValueEvent.GetEvent(inventoryOwner, inventoryID, amount));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -960,37 +747,17 @@ namespace Carbon.Simulation.ScriptModules
 				return Entity<Sim>.None;
 			}
 
-			RegistryComponent registry = registryOwner.Components.Get<RegistryComponent>();
+			EntityRegistryCollection<Sim> registry = registryOwner.Components.Get<EntityRegistryCollection<Sim>>();
 			if (registry == null)
 			{
 				Context.Log.WriteLineFormat("[WG][TRIAGE TO DESIGN] Error trying to access registry from non-registryowner: BIOMOD, its data is barnacled! for owner {0}", registryOwner);
 				return Entity<Sim>.None;
 			}
 
-			return registry.RequestRegisteredEntity(requestMode, register);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[LuaExport]
-		public void Stop(Entity<Sim> entityToStop)
-		{
-			if (!ValidateEntity(entityToStop))
-			{
-				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Error trying to run StopAction on invalid entity {0}!", entityToStop != null ? entityToStop.ToString() : "NULL");
-				return;
-			}
-
-			// These checks repeat the validation above; the only new condition is the
-			// ActionAbilityComponent requirement.
-			Debug.Assert(ValidateEntity(entityToStop));
-			Debug.Assert(entityToStop.Components.Contains<ActionAbilityComponent>());
-
-			if (!ValidateEntity(entityToStop) || !entityToStop.Components.Contains<ActionAbilityComponent>())
-			{
-				return;
-			}
-
-			sStopActionProviderInstance.Stop(Context, entityToStop);
+			// The registry hands the entity it gives up back at once.
+			Entity<Sim> requestedEntity = Entity<Sim>.None;
+			mEntityProcess.Post(RequestRegisteredEntityEvent.GetEvent(registryOwner, register, requestMode, entity => requestedEntity = entity));
+			return requestedEntity;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -1017,7 +784,7 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			AttachComponent attach = entity.Components.Get<AttachComponent>();
+			AttachmentComponent attach = entity.Components.Get<AttachmentComponent>();
 			Debug.Assert(attach != null);
 
 			if (attach == null)
@@ -1026,7 +793,7 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			attach.Attach(toEntity.Id, offset, detachOption);
+			AttachmentHelpers.Attach(entity, toEntity, offset, detachOption, mEntityProcess);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -1041,7 +808,7 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			AttachComponent attach = entity.Components.Get<AttachComponent>();
+			AttachmentComponent attach = entity.Components.Get<AttachmentComponent>();
 			Debug.Assert(attach != null);
 
 			if (attach == null)
@@ -1050,7 +817,7 @@ namespace Carbon.Simulation.ScriptModules
 				return;
 			}
 
-			attach.Detach();
+			AttachmentHelpers.Detach(entity, mEntityProcess);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -1103,13 +870,26 @@ namespace Carbon.Simulation.ScriptModules
 			{
 				// blueprintToSpawn is always null in this branch, so the log always prints "NULL".
 				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Blueprint Invalid!! {0}!", blueprintToSpawn != null ? blueprintToSpawn.ToString() : "NULL");
-				return null;
+				return Entity<Sim>.None;
 			}
 
-			mSpawnPayload[0] = new EntityMakerPayload<SimCreationPayload>(blueprintToSpawn.GetInstanceID(), owningEntity.GetId());
-			mSpawnPlacements[0] = new SpawnPlacement(spawnTarget, false, offset + new Vector3(Real.Zero, Real.Zero, Real.Zero), useSpawnAngle, spawnAngle);
+			// The owning entity is the spawn's parent, and its commander (itself for a commander)
+			// owns it.
+			Entity<Sim> commander = owningEntity.HasComponent<Commander<Sim>>() ? owningEntity : CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(owningEntity);
+			mSpawnPayload[0] = new EntityMakerPayload<SimCreationPayload> { Label = blueprintToSpawn.Name, Blueprint = blueprintToSpawn, LifetimeStage = EntityLifetimeStage.Completed, CreationPayload = new SimCreationPayload { CommanderEntity = commander, ParentEntity = owningEntity } };
+			mSpawnPlacements[0] = new SpawnPlacement { Offset = offset + new Vector3(Real.Zero, Real.Zero, Real.Zero), CoordinateSpace = SpawnedEntitiesCoordinateSpace.World, SpawnedEntityRotation = spawnAngle };
 
-			Carbon.Core.Entities.Entity<Sim>[] result = mEntityProcess.CreateEntities(mSpawnPayload, mSpawnPlacements);
+			// The entity stands at the target, moved by the placement's offset, and faces the
+			// spawn angle when one is given; without them it stands and faces as its owner does.
+			if (spawnTarget.TryGetValidTargetPosition2(out Vector2 spawnPosition))
+			{
+				mSpawnPayload[0].CreationPayload.HasPosition = true;
+				mSpawnPayload[0].CreationPayload.Position = new Vector3(spawnPosition + new Vector2(mSpawnPlacements[0].Offset.X, mSpawnPlacements[0].Offset.Y), mSpawnPlacements[0].Offset.Z);
+			}
+			mSpawnPayload[0].CreationPayload.HasOrientation = useSpawnAngle;
+			mSpawnPayload[0].CreationPayload.Orientation = new Orientation2(new Degree(spawnAngle));
+
+			Carbon.Core.Entities.Entity<Sim>[] result = { mEntityProcess.MakeAndInitializeEntity(mSpawnPayload[0]) };
 
 			return result[0];
 		}
@@ -1121,7 +901,7 @@ namespace Carbon.Simulation.ScriptModules
 			if (!ValidateEntity(owningEntity))
 			{
 				Context.Log.Write("[WG] [TRIAGE TO DESIGN] Trying to spawn entity from an invalid Entity!");
-				return null;
+				return Entity<Sim>.None;
 			}
 
 			return SpawnEntity(owningEntity, spawnTarget, blueprintToSpawn, Vector3.Zero, 0, false);
@@ -1134,7 +914,7 @@ namespace Carbon.Simulation.ScriptModules
 			if (!ValidateEntity(owningEntity))
 			{
 				Context.Log.Write("[WG] [TRIAGE TO DESIGN] Trying to spawn entity from an invalid Entity!");
-				return null;
+				return Entity<Sim>.None;
 			}
 
 			return SpawnEntity(owningEntity, spawnTarget, blueprintToSpawn, Vector3.Zero, spawnAngle, true);
@@ -1147,7 +927,7 @@ namespace Carbon.Simulation.ScriptModules
 			if (!ValidateEntity(owningEntity))
 			{
 				Context.Log.Write("[WG] [TRIAGE TO DESIGN] Trying to spawn entity from an invalid Entity!");
-				return null;
+				return Entity<Sim>.None;
 			}
 
 			return SpawnEntity(owningEntity, spawnTarget, blueprintToSpawn, offset, 0, false);
@@ -1164,7 +944,7 @@ namespace Carbon.Simulation.ScriptModules
 
 			mEntityScratchpad.Clear();
 
-			GarrisonTransportComponent garrisonTransport = garrisonEntity.Components.Get<GarrisonTransportComponent>();
+			HostComponent garrisonTransport = garrisonEntity.Components.Get<HostComponent>();
 			if (garrisonTransport != null)
 			{
 				// Lua arrays are 1-based, so element i is read at key 1 + i; for example, a length
@@ -1172,7 +952,7 @@ namespace Carbon.Simulation.ScriptModules
 				uint capacity = (uint)entitiesToGarrison.Length;
 				for (uint i = 0; i < capacity; ++i)
 				{
-					garrisonTransport.Load((Entity<Sim>)entitiesToGarrison[1 + i]);
+					LoadEntityAction.Execute(garrisonEntity, (Entity<Sim>)entitiesToGarrison[1 + i], mEntityProcess);
 				}
 			}
 		}
@@ -1181,17 +961,11 @@ namespace Carbon.Simulation.ScriptModules
 		[LuaExport]
 		public void DespawnEntity(Entity<Sim> entityToDespawn)
 		{
-			// Carrier payload and recoil state are cleared before removal. Despawn and kill differ
-			// only in the reason that is recorded.
+			// Despawn and kill differ only in what is requested for the entity: its despawn or its
+			// kill.
 			if (entityToDespawn != null)
 			{
-				if (entityToDespawn.Components.Contains<CarrierComponent>())
-				{
-					entityToDespawn.Components.Get<CarrierComponent>().ClearPayload();
-				}
-
-				entityToDespawn.Components.Get<RecoilCapabilityComponent>()?.Cleanup();
-				mEntityProcess.RemoveEntity(entityToDespawn.Id, EntityDestroyedReason.Remove);
+				RemoveEntityAction.Execute(entityToDespawn, DespawnMethod.Despawn, mEntityProcess);
 			}
 		}
 
@@ -1201,13 +975,7 @@ namespace Carbon.Simulation.ScriptModules
 		{
 			if (entityToKill != null)
 			{
-				if (entityToKill.Components.Contains<CarrierComponent>())
-				{
-					entityToKill.Components.Get<CarrierComponent>().ClearPayload();
-				}
-
-				entityToKill.Components.Get<RecoilCapabilityComponent>()?.Cleanup();
-				mEntityProcess.RemoveEntity(entityToKill.Id, EntityDestroyedReason.LuaKilled);
+				RemoveEntityAction.Execute(entityToKill, DespawnMethod.Kill, mEntityProcess);
 			}
 		}
 
@@ -1216,15 +984,15 @@ namespace Carbon.Simulation.ScriptModules
 		public void ModifySuspensionState(Entity<Sim> entity, SuspensionStateChange newSuspensionState)
 		{
 			Debug.Assert(ValidateEntity(entity));
-			Debug.Assert(newSuspensionState.IsValid);
-			Debug.Assert(entity.Components.Contains<SuspensionCapabilityComponent>());
+			Debug.Assert(Enum.IsDefined(newSuspensionState));
+			Debug.Assert(!entity.Components.Contains<Commander<Sim>>());
 
-			if (!ValidateEntity(entity) || !newSuspensionState.IsValid)
+			if (!ValidateEntity(entity) || !Enum.IsDefined(newSuspensionState))
 			{
 				return;
 			}
 
-			entity.Components.Get<SuspensionCapabilityComponent>().ModifySuspensionState(newSuspensionState);
+			mEntityProcess.Post(ModifyEntitySuspensionStateEvent.GetEvent(entity, newSuspensionState));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -1233,14 +1001,13 @@ namespace Carbon.Simulation.ScriptModules
 		{
 			Debug.Assert(ValidateEntity(entity));
 			Debug.Assert(!string.IsNullOrWhiteSpace(trigger));
-			Debug.Assert(entity.Components.Contains<AnimationCapabilityComponent>());
 
 			if (!ValidateEntity(entity) || string.IsNullOrWhiteSpace(trigger))
 			{
 				return;
 			}
 
-			entity.Components.Get<AnimationCapabilityComponent>().SetAnimationTrigger(trigger);
+			mEntityProcess.Post(SetAnimationTriggerEvent.GetEvent(entity, trigger));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -1249,14 +1016,13 @@ namespace Carbon.Simulation.ScriptModules
 		{
 			Debug.Assert(ValidateEntity(entity));
 			Debug.Assert(!string.IsNullOrWhiteSpace(parameter));
-			Debug.Assert(entity.Components.Contains<AnimationCapabilityComponent>());
 
 			if (!ValidateEntity(entity) || string.IsNullOrWhiteSpace(parameter))
 			{
 				return;
 			}
 
-			entity.Components.Get<AnimationCapabilityComponent>().SetAnimationBool(parameter, value);
+			mEntityProcess.Post(SetAnimationBoolEvent.GetEvent(entity, parameter, value));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -1265,14 +1031,13 @@ namespace Carbon.Simulation.ScriptModules
 		{
 			Debug.Assert(ValidateEntity(entity));
 			Debug.Assert(!string.IsNullOrWhiteSpace(parameter));
-			Debug.Assert(entity.Components.Contains<AnimationCapabilityComponent>());
 
 			if (!ValidateEntity(entity) || string.IsNullOrWhiteSpace(parameter))
 			{
 				return;
 			}
 
-			entity.Components.Get<AnimationCapabilityComponent>().SetAnimationInt(parameter, value);
+			mEntityProcess.Post(SetAnimationIntEvent.GetEvent(entity, parameter, value));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -1281,14 +1046,13 @@ namespace Carbon.Simulation.ScriptModules
 		{
 			Debug.Assert(ValidateEntity(entity));
 			Debug.Assert(!string.IsNullOrWhiteSpace(parameter));
-			Debug.Assert(entity.Components.Contains<AnimationCapabilityComponent>());
 
 			if (!ValidateEntity(entity) || string.IsNullOrWhiteSpace(parameter))
 			{
 				return;
 			}
 
-			entity.Components.Get<AnimationCapabilityComponent>().SetAnimationFloat(parameter, value);
+			mEntityProcess.Post(SetAnimationFloatEvent.GetEvent(entity, parameter, (float)value));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -1309,7 +1073,7 @@ namespace Carbon.Simulation.ScriptModules
 		public void AddRosterToCommander(Entity<Sim> commander, LuaTable luaRosters)
 		{
 			// Bring with you a precompiled roster via lua.
-			IRoster roster = commander.Components.Get<RosterComponent>()?.Roster;
+			Commander<Sim> roster = commander.Components.Get<Commander<Sim>>();
 			if (roster == null)
 			{
 				Context.Log.WriteLineFormat("[WG] [TRIAGE TO DESIGN] Cannot spawn luaRoster to {0}!", commander);
@@ -1331,7 +1095,7 @@ namespace Carbon.Simulation.ScriptModules
 			}
 
 			RosterItemAttributes[] rosterToAdd = mRosterScratchpad.Count > 0 ? mRosterScratchpad.ToArray() : null;
-			roster.AddRosterToCommander(rosterToAdd);
+			mEntityProcess.Post(ModifyRosterEvent.GetEvent(commander, rosterToAdd != null ? new Collection<RosterItemAttributes>(mRosterScratchpad) : null, ModifyRosterOperation.Add));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -1346,7 +1110,7 @@ namespace Carbon.Simulation.ScriptModules
 				return false;
 			}
 
-			entity.Components.Get<InventoryComponent>().RemoveInventoryFromEntity();
+			mEntityProcess.Post(InventoryRegistrationRequestEvent.GetEvent(entity, StoreHelper<Sim>.GetInventoryForEntity(entity, inventoryID)?.Attributes, ModificationOperation.Remove));
 
 			return true;
 		}
@@ -1355,26 +1119,15 @@ namespace Carbon.Simulation.ScriptModules
 		[Conditional("DEBUG")]
 		private void AssertEntityCanModifyAbility(Entity<Sim> entity, AbilityObjectBase ability, ModificationOperation operation)
 		{
-			AbilityCapabilityComponent abilityCapabilityComponent = entity.Components.Get<AbilityCapabilityComponent>();
+			AbilityCollectionComponent abilityCapabilityComponent = entity.Components.Get<AbilityCollectionComponent>();
 
-			bool missingAbility = object.ReferenceEquals(abilityCapabilityComponent.GetAbility(ability.GetInstanceID()), Carbon.Attributes.ObjectBase.None);
+			bool missingAbility = !(ability is AbilityAttributes abilityAttributes && abilityCapabilityComponent.Abilities.Contains(abilityAttributes));
 
 			Debug.Assert(operation != ModificationOperation.Subtract);
 			Debug.Assert(operation != ModificationOperation.Multiply);
 
 			Debug.Assert(operation != ModificationOperation.Add || missingAbility);
 			Debug.Assert(operation != ModificationOperation.Remove || !missingAbility);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		static ActionsModule()
-		{
-			sMoveActionProviderInstance = new MoveActionProvider();
-			sGetInRangeActionProviderInstance = new GetInRangeActionProvider();
-			sAttackActionProviderInstance = new AttackActionProvider();
-			sAttackGroundActionProviderInstance = new AttackGroundActionProvider();
-			sAttackMoveActionProviderInstance = new AttackMoveActionProvider();
-			sStopActionProviderInstance = new StopActionProvider();
 		}
 	}
 }

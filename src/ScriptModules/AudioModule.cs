@@ -7,6 +7,7 @@ using Carbon.Core.Native;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Pooling;
 using Carbon.Core.Preconditions;
+using Carbon.Core.Services;
 using Carbon.Scripting.Lua;
 using Real = Carbon.Core.Numerics.Q64.Real;
 
@@ -16,7 +17,7 @@ namespace Carbon.Simulation.ScriptModules
     /// Lua-facing "audio" module that turns script requests into host audio calls: positional
     /// events, global events, localized speech and speech tag overrides.
     /// </summary>
-    public class AudioModule : Module
+    public class AudioModule : Module, IUse<EntityProcess<Sim, SimCreationPayload>>, IUse<ExternalAudioSourcesMetadataService>
     {
         private const int kExpectedTagCollectionSize = 16;
         private const string kAssetsModuleName = "audio";
@@ -32,6 +33,31 @@ namespace Carbon.Simulation.ScriptModules
         public override string ModuleName
         {
             get { return kAssetsModuleName; }
+        }
+
+        public override void Initialize()
+        {
+            mTagCollection = new AudioTagCollection(kExpectedTagCollectionSize);
+        }
+
+        void IUse<EntityProcess<Sim, SimCreationPayload>>.Bind(EntityProcess<Sim, SimCreationPayload> service)
+        {
+            mEntityProcess = service;
+        }
+
+        void IUse<EntityProcess<Sim, SimCreationPayload>>.Unbind(EntityProcess<Sim, SimCreationPayload> service)
+        {
+            mEntityProcess = null;
+        }
+
+        void IUse<ExternalAudioSourcesMetadataService>.Bind(ExternalAudioSourcesMetadataService service)
+        {
+            mExternalAudioSourcesMetadataService = service;
+        }
+
+        void IUse<ExternalAudioSourcesMetadataService>.Unbind(ExternalAudioSourcesMetadataService service)
+        {
+            mExternalAudioSourcesMetadataService = null;
         }
         
         #region Audio
@@ -49,11 +75,9 @@ namespace Carbon.Simulation.ScriptModules
             
             if(sourceEntity.IsAlive)
             {
-                // Clear before filling, because FillAudioTagCollection adds to whatever the
-                // collection already holds.
+                // The presentation plays it at the entity; the event carries no tags.
                 mTagCollection.Clear();
-                sourceEntity.FillAudioTagCollection(mTagCollection);
-                mHostCall.TriggerAudio(sourceEntity.Id, audioEvent, true, mTagCollection);
+                mEntityProcess.Post(TriggerAudioActionEvent.GetEvent(sourceEntity, audioEvent));
             }
             else
             {
@@ -70,9 +94,8 @@ namespace Carbon.Simulation.ScriptModules
                 return;
             }
 
-            // Global events have no source, so the null entity's id is passed along with no tag
-            // collection.
-            mHostCall.TriggerAudio(Entity<Sim>.nullEntity.Id, audioEvent, true, null);
+            // Global events have no source, so no entity is passed along.
+            mEntityProcess.Post(TriggerAudioActionEvent.GetEvent(Entity<Sim>.None, audioEvent));
         }
         
         [LuaExport]
@@ -87,8 +110,7 @@ namespace Carbon.Simulation.ScriptModules
             }
 
             mTagCollection.Clear();
-            sourceEntity.FillAudioTagCollection(mTagCollection);
-            mHostCall.TriggerSpeechForLocID(sourceEntity.Id, speechEventID, LocStringID.FromString(locID), mTagCollection);
+            mEntityProcess.Post(TriggerSpeechFileIDEvent.GetEvent(sourceEntity, speechEventID, LocStringID.FromString(locID).Value));
         }
 
         /// <summary>
@@ -111,7 +133,7 @@ namespace Carbon.Simulation.ScriptModules
         [LuaExport]
         public void CancelSpeech(Entity<Sim> entity)
         {
-            mHostCall.CancelSpeech(entity.Id);
+            mEntityProcess.Post(CancelSpeechEvent.GetEvent(entity));
         }
 
         /// <summary>
@@ -127,13 +149,14 @@ namespace Carbon.Simulation.ScriptModules
         [LuaExport]
         public void SetSpeechOverrideTag(Entity<Sim> entity, WwiseShortID key, WwiseShortID value)
         {
-            mHostCall.SetSpeechOverrideTag(entity.Id, key, value);
+            mEntityProcess.Post(SetSpeechTagEvent.GetEvent(entity, new AudioTag(value, key.ToString())));
         }
         
         [LuaExport]
         public void ClearSpeechOverrideTag(Entity<Sim> entity, WwiseShortID key)
         {
-            mHostCall.ClearSpeechOverrideTag(entity.Id, key);
+            // A tag of the key with no value clears its override.
+            mEntityProcess.Post(SetSpeechTagEvent.GetEvent(entity, new AudioTag(WwiseShortID.Zero, key.ToString())));
         }
         #endregion Audio
     }

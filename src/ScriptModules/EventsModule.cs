@@ -8,6 +8,7 @@ using Carbon.Core.Exceptions;
 using Carbon.Core.Execution;
 using Carbon.Core.Native;
 using Carbon.Core.Preconditions;
+using Carbon.Core.Services;
 using Carbon.Scripting.Lua;
 using Carbon.Simulation.ScriptEvents;
 using Carbon.Simulation.Validation;
@@ -18,7 +19,7 @@ namespace Carbon.Simulation.ScriptModules
     /// Lua-facing "events" module. It keeps per-event-type lists of Lua callbacks, drives the sim
     /// lifetime stages, and runs EveryFrame callbacks on each update.
     /// </summary>
-    public class EventsModule : Module, IUpdateableModule
+    public class EventsModule : Module, IUpdateableModule, IUse<IEventSystem>, IUse<IFrameController>
     {
         private const string kModuleName = "events";
         /// <summary>
@@ -47,6 +48,35 @@ namespace Carbon.Simulation.ScriptModules
         {
             get { return kModuleName; }
         }
+
+        /// <summary>
+        /// The script events given here forward their simulation events to the listeners of their
+        /// event type once the simulation is loaded.
+        /// </summary>
+        public EventsModule(params ILuaEvent[] propagatedEvents)
+        {
+            mPropagatedEvents = propagatedEvents;
+        }
+
+        void IUse<IEventSystem>.Bind(IEventSystem service)
+        {
+            mEventSystem = service;
+        }
+
+        void IUse<IEventSystem>.Unbind(IEventSystem service)
+        {
+            mEventSystem = null;
+        }
+
+        void IUse<IFrameController>.Bind(IFrameController service)
+        {
+            mFrameController = service;
+        }
+
+        void IUse<IFrameController>.Unbind(IFrameController service)
+        {
+            mFrameController = null;
+        }
         
         public override void Initialize()
         {
@@ -55,8 +85,10 @@ namespace Carbon.Simulation.ScriptModules
             mLuaHooksActive = false;
             mEveryFrameEvent = default;
 
-            var simLifeTimeEvent = new SimLifetimeStageEvent(SimLifetimeStage.Init);
+            var simLifeTimeEvent = SimLifetimeStageEvent.GetEvent(SimLifetimeStage.None, SimLifetimeStage.Instantiation);
             OnSimLifetimeStageEvent(simLifeTimeEvent);
+            // The later stages arrive as the simulation passes them.
+            mEventSystem.AddHandler<SimLifetimeStageEvent>(OnSimLifetimeStageEvent);
         }
         
         public override void Shutdown()
@@ -64,6 +96,7 @@ namespace Carbon.Simulation.ScriptModules
             // Unhook before clearing, because DeactivateLuaHooks only does its work while
             // mLuaHooksActive is still true.
             DeactivateLuaHooks();
+            mEventSystem.RemoveHandler<SimLifetimeStageEvent>(OnSimLifetimeStageEvent);
             mEventListeners.Clear();
             mEveryFrameEvent = default;
             mLuaHooksActive = false;
@@ -71,19 +104,19 @@ namespace Carbon.Simulation.ScriptModules
         
         private void OnSimLifetimeStageEvent(SimLifetimeStageEvent ev)
         {
-            switch (ev.Stage)
+            switch (ev.NewStage)
             {
-                case SimLifetimeStage.Init:
+                case SimLifetimeStage.Instantiation:
                 {
                     break;
                 }
-                case SimLifetimeStage.LuaHooksSetup:
+                case SimLifetimeStage.Setup:
                 {
                     mFrameController.SetLuaHooks(mEventSystem);
                     mLuaHooksActive = true;
                     break;
                 }
-                case SimLifetimeStage.Loaded:
+                case SimLifetimeStage.PostSetup:
                 {
                     mEveryFrameEvent = new EveryFrameEvent();
                     mSetupCompleteEvent = new SetupCompleteEvent();
@@ -94,15 +127,15 @@ namespace Carbon.Simulation.ScriptModules
                     {
                         foreach (ILuaEvent propagatedEvent in mPropagatedEvents)
                         {
-                            mEventSystem.SubscribeWhenReady(propagatedEvent);
+                            propagatedEvent.Initialize(mLuaEnv, mEventSystem, TryGetCallbacks, Run);
                         }
                         
                         mPropagatedEvents = Array.Empty<ILuaEvent>();
                     }
                     else
                     {
-                        mEventSystem.SubscribeWhenReady(mEveryFrameEvent);
-                        mEventSystem.SubscribeWhenReady(mSetupCompleteEvent);
+                        mEveryFrameEvent.Initialize(mLuaEnv);
+                        mSetupCompleteEvent.Initialize(mLuaEnv);
                     }
                     break;
                 }
@@ -110,7 +143,7 @@ namespace Carbon.Simulation.ScriptModules
                 // recursion, so ScriptsReady listeners run within this same call.
                 case SimLifetimeStage.LuaScriptExecuted:
                 {
-                    SimLifetimeStageEvent stageEvent = new SimLifetimeStageEvent(SimLifetimeStage.ScriptsReady);
+                    SimLifetimeStageEvent stageEvent = SimLifetimeStageEvent.GetEvent(SimLifetimeStage.LuaScriptExecuted, SimLifetimeStage.ScriptsReady);
                     OnSimLifetimeStageEvent(stageEvent);
                     break;
                 }
@@ -119,7 +152,7 @@ namespace Carbon.Simulation.ScriptModules
                     // Clearing the flag here means a later DeactivateLuaHooks does not unsubscribe
                     // or clear the frame controller's hooks.
                     mLuaHooksActive = false;
-                    SimLifetimeStageEvent stageEvent = new SimLifetimeStageEvent(SimLifetimeStage.Ready);
+                    SimLifetimeStageEvent stageEvent = SimLifetimeStageEvent.GetEvent(SimLifetimeStage.ScriptsReady, SimLifetimeStage.Ready);
                     OnSimLifetimeStageEvent(stageEvent);
                     break;
                 }
@@ -131,11 +164,11 @@ namespace Carbon.Simulation.ScriptModules
                     }
                     break;
                 }
-                case SimLifetimeStage.Simming:
+                case SimLifetimeStage.Running:
                 {
                     break;
                 }
-                case SimLifetimeStage.SimShutdown:
+                case SimLifetimeStage.PreTeardown:
                 {
                     DeactivateLuaHooks();
                     break;
@@ -144,7 +177,7 @@ namespace Carbon.Simulation.ScriptModules
                 {
                     // Any stage not handled above is treated as unrecoverable.
                     Errors.Unrecoverable(CarbonErrorCodes.InvalidHandlerAccess,
-                        $"Lifetime type {ev.Stage} is unknown in {nameof(SimLifetimeStageEvent)}");
+                        $"Lifetime type {ev.NewStage} is unknown in {nameof(SimLifetimeStageEvent)}");
                     break;
                 }
             }
@@ -154,8 +187,8 @@ namespace Carbon.Simulation.ScriptModules
         {
             if (mLuaHooksActive)
             {
-                mEventSystem.Unsubscribe(mEveryFrameEvent);
-                mEventSystem.Unsubscribe(mSetupCompleteEvent);
+                mEveryFrameEvent.Shutdown();
+                mSetupCompleteEvent.Shutdown();
                 mFrameController.SetLuaHooks(null);
             }
         }

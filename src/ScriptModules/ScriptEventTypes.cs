@@ -29,6 +29,10 @@ namespace Carbon.Simulation.ScriptModules
         StatusEffectTrigger,
         AbilityStateChanged,
         TargetNominationChanged,
-        PlayerLeftMatchEvent
+        PlayerLeftMatchEvent,
+        /// <summary>
+        /// Once the level's scripts have run and the simulation is ready.
+        /// </summary>
+        ScriptsReady
     }
 }

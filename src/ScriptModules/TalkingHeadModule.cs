@@ -8,6 +8,8 @@ using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Execution;
 using Carbon.Core.Pooling;
+using Carbon.Core.Services;
+using Carbon.Attributes;
 using Carbon.Core.Time;
 using Carbon.Simulation.EntityComponent;
 using Carbon.Simulation.QuerySystem;
@@ -71,23 +73,21 @@ namespace Carbon.Simulation.ScriptModules
             if (mActiveTalkingHead == null)
             {
                 mActiveTalkingHead = line;
-                KernelTimer timer = new KernelTimer(secondsTime, MilliCarbTime.Type.Real);
 
                 //specific to LOCAL Machine Only!!!
                 uint requestID = 0;
                 
-                mEventBroadcaster.Broadcast(new TalkingHeadLineEvent(assetBundle, bundlePath, subtitle, audioTrigger, timer, requestID));
+                mEventBroadcaster.Post(ShowTalkingHeadEvent.GetEvent(Commander, GetAvatar(assetBundle, bundlePath), subtitle));
             }
             else if (priority > mActiveTalkingHead.Priority)
             {
                 StopCurrentTalkingHead(false);
                 mActiveTalkingHead = line;
-                KernelTimer timer = new KernelTimer(secondsTime, MilliCarbTime.Type.Real);
 
                 //specific to LOCAL Machine Only!!!
                 uint requestID = 0;
 
-                mEventBroadcaster.Broadcast(new TalkingHeadLineEvent(assetBundle, bundlePath, subtitle, audioTrigger, timer, requestID));
+                mEventBroadcaster.Post(ShowTalkingHeadEvent.GetEvent(Commander, GetAvatar(assetBundle, bundlePath), subtitle));
             }
             else
             {
@@ -96,11 +96,10 @@ namespace Carbon.Simulation.ScriptModules
             
             // The fields are filled after the line is placed, which is fine because the queue
             // holds a reference to the line rather than a copy.
-            line.AssetTableEntry = assetBundle;
-            line.BundlePath = bundlePath;
+            line.Avatar = GetAvatar(assetBundle, bundlePath);
             line.Subtitle = subtitle;
-            line.AudioID = WwiseShortID.TryComputeFromString(audioTrigger, WwiseShortID.Zero);
-            line.SecondsTotal = secondsTime;
+            line.AudioTrigger = audioTrigger;
+            line.RemainingDisplayTime = secondsTime;
             line.Priority = priority;
             // One callback is queued per accepted line, whether the line plays now or waits.
             mCallbackQueue.Enqueue(new TalkingHeadCallback(callback, false));
@@ -112,9 +111,9 @@ namespace Carbon.Simulation.ScriptModules
             {
                 // Countdown in sim seconds, e.g. a 3.0 s line with 0.5 s ticks ends on the sixth
                 // tick.
-                mActiveTalkingHead.SecondsTotal -= tickLength;
+                mActiveTalkingHead.RemainingDisplayTime -= tickLength;
 
-                if (mActiveTalkingHead.SecondsTotal <= Real.Zero)
+                if (mActiveTalkingHead.RemainingDisplayTime <= Real.Zero)
                 {
                     var current = mActiveTalkingHead;
 
@@ -122,14 +121,11 @@ namespace Carbon.Simulation.ScriptModules
                     {
                         TalkingHeadLine nextTalkingHead = mTalkingHeadQueue.Dequeue();
                         mActiveTalkingHead = nextTalkingHead;
-                        KernelTimer timer = new KernelTimer(nextTalkingHead.SecondsTotal, MilliCarbTime.Type.Real);
                         
                         //specific to LOCAL Machine Only!!!
                         uint requestID = 0;
                         
-                        // Queued lines store only the hashed audio ID, so its string form is what
-                        // gets broadcast, not the original trigger name.
-                        mEventBroadcaster.Broadcast(new TalkingHeadLineEvent(nextTalkingHead.AssetTableEntry, nextTalkingHead.BundlePath, nextTalkingHead.Subtitle, nextTalkingHead.AudioID.ToString(), timer, requestID));
+                        mEventBroadcaster.Post(ShowTalkingHeadEvent.GetEvent(Commander, nextTalkingHead.Avatar, nextTalkingHead.Subtitle));
                     }
                     else
                     {
@@ -162,7 +158,7 @@ namespace Carbon.Simulation.ScriptModules
             }
             else
             {
-                Real[] talkingHeadPriorities = ScratchPad.NonAlloc<Real, TalkingHeadQueueTranslationSystemTag>(mTalkingHeadQueue.Count);
+                Real[] talkingHeadPriorities = new Real[mTalkingHeadQueue.Count];
 
                 // The queue is rotated once to snapshot its priorities, leaving its order
                 // unchanged, because Queue has no indexed access.
@@ -193,9 +189,8 @@ namespace Carbon.Simulation.ScriptModules
         {
             if (mActiveTalkingHead != null)
             {
-                // A broadcast with null subtitle and audio and an expired timer tells listeners to
-                // take the current line down.
-                mEventBroadcaster.Broadcast(new TalkingHeadLineEvent(mActiveTalkingHead.AssetTableEntry, mActiveTalkingHead.BundlePath, null, null, KernelTimer.Timeout, 0));
+                // Listeners take the current line down.
+                mEventBroadcaster.Post(HideTalkingHeadEvent.GetEvent(Commander));
 
                 ReleaseTalkingHead(mActiveTalkingHead, skipped);
             }
@@ -207,11 +202,10 @@ namespace Carbon.Simulation.ScriptModules
         {
             // Clear every field before returning the line to the pool so the next Pop starts
             // empty.
-            line.AssetTableEntry = null;
-            line.BundlePath = null;
+            line.Avatar = null;
             line.Subtitle = null;
-            line.AudioID = default;
-            line.SecondsTotal = default;
+            line.AudioTrigger = null;
+            line.RemainingDisplayTime = default;
             line.Priority = Real.Zero;
 
             mTalkingHeadPool.Release(line);
@@ -266,7 +260,7 @@ namespace Carbon.Simulation.ScriptModules
 
                 unsafe
                 {
-                    checksum = Fnv1a32.Continue((uint)(current.Callback.GetPointer().Raw.ToInt64()), checksum);
+                    checksum = Fnv1a32.Continue((uint)current.Callback.GetHashCode(), checksum);
                     checksum = Fnv1a32.Continue(current.Skipped ? 1u : 0u, checksum);
                 }
 
@@ -274,6 +268,32 @@ namespace Carbon.Simulation.ScriptModules
             }
 
             return checksum;
+        }
+
+        /// <summary>
+        /// Ends the queue with its owner: every line goes back to the pool and the pending
+        /// callbacks are dropped without running; nothing is broadcast.
+        /// </summary>
+        public void Release()
+        {
+            if (mActiveTalkingHead != null)
+            {
+                ReleaseTalkingHead(mActiveTalkingHead, true);
+                mActiveTalkingHead = null;
+            }
+            while (mTalkingHeadQueue.Count > 0)
+            {
+                ReleaseTalkingHead(mTalkingHeadQueue.Dequeue(), true);
+            }
+            mCallbackQueue.Clear();
+        }
+
+        /// <summary>
+        /// The portrait of a line: the bundle path within the asset table entry.
+        /// </summary>
+        private static StreamableAssetDescriptor GetAvatar(string assetBundle, string bundlePath)
+        {
+            return new StreamableAssetDescriptor { Path = assetBundle + "/" + bundlePath };
         }
 
         private struct TalkingHeadCallback
@@ -302,6 +322,119 @@ namespace Carbon.Simulation.ScriptModules
         protected override Entity<Sim> GetKeyForItem(TalkingHeadQueue item)
         {
             return item.Commander;
+        }
+    }
+
+    /// <summary>
+    /// Lua-facing "talkingheads" module: a script shows a commander's talking heads through the
+    /// commander's queue (made on its first line), which the module counts down each frame.
+    /// </summary>
+    public class TalkingHeadModule : Module, IUpdateableModule, IUse<EntityProcess<Sim, SimCreationPayload>>, IUse<IFrameController>
+    {
+        private const string kModuleName = "talkingheads";
+        private readonly Name kModuleLabel = Name.FromString("TalkingHeadModule");
+
+        private readonly TalkingHeadQueueCollection mQueues = new TalkingHeadQueueCollection();
+        private readonly DelegatePoolService mDelegates = new DelegatePoolService();
+        private StackPool<TalkingHeadLine> mTalkingHeadPool;
+        private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+        private IFrameController mFrameController;
+
+        public override string ModuleName
+        {
+            get { return kModuleName; }
+        }
+
+        /// <summary>
+        /// The lines come from one pool of the module, sized for a full queue.
+        /// </summary>
+        public override void Initialize()
+        {
+            mTalkingHeadPool = new StackPool<TalkingHeadLine>(TalkingHeadQueue.kTalkingHeadQueueCapacity);
+        }
+
+        public override void Shutdown()
+        {
+            foreach (TalkingHeadQueue queue in mQueues)
+            {
+                queue.Release();
+            }
+            mQueues.Clear();
+            base.Shutdown();
+        }
+
+        /// <summary>
+        /// Shows the line to the commander's player for the given seconds, or queues it behind
+        /// the current line of equal or higher priority; onFinished hears whether it was skipped.
+        /// </summary>
+        [LuaExport]
+        public void ShowTalkingHead(Entity<Sim> commander, string assetBundle, string bundlePath, string subtitle, string audioTrigger, Real seconds, Real priority, LuaClosure onFinished)
+        {
+            if (!mQueues.TryGetValue(commander, out TalkingHeadQueue queue))
+            {
+                queue = new TalkingHeadQueue();
+                queue.Reserve(mTalkingHeadPool, mEntityProcess, commander);
+                mQueues.Add(queue);
+            }
+
+            var callback = mDelegates.GetDelegate<Delegates.LuaParameterizedActionDelegate<bool>>().Initialize(onFinished, mLuaEnv);
+            queue.Enqueue(assetBundle, bundlePath, subtitle, audioTrigger, seconds, callback, priority);
+        }
+
+        /// <summary>
+        /// Takes the commander's current line down; every pending line's callback runs at once.
+        /// </summary>
+        [LuaExport]
+        public void ClearTalkingHeads(Entity<Sim> commander)
+        {
+            if (mQueues.TryGetValue(commander, out TalkingHeadQueue queue))
+            {
+                queue.Clear();
+            }
+        }
+
+        void IUpdateableModule.Update()
+        {
+            Real tickLength = Real.One / mFrameController.TicksPerSecond;
+            foreach (TalkingHeadQueue queue in mQueues)
+            {
+                queue.Update(tickLength);
+            }
+        }
+
+        Name IUpdateableModule.GetLabel()
+        {
+            return kModuleLabel;
+        }
+
+        int IUpdateableModule.GetChecksum()
+        {
+            int checksum = 0;
+            foreach (TalkingHeadQueue queue in mQueues)
+            {
+                checksum = Fnv1a32.Continue((uint)queue.GetChecksum(), checksum);
+            }
+            return checksum;
+        }
+
+        void IUse<EntityProcess<Sim, SimCreationPayload>>.Bind(EntityProcess<Sim, SimCreationPayload> service)
+        {
+            mEntityProcess = service;
+        }
+
+        void IUse<EntityProcess<Sim, SimCreationPayload>>.Unbind(EntityProcess<Sim, SimCreationPayload> service)
+        {
+            mEntityProcess = null;
+        }
+
+        void IUse<IFrameController>.Bind(IFrameController service)
+        {
+            mFrameController = service;
+        }
+
+        void IUse<IFrameController>.Unbind(IFrameController service)
+        {
+            mFrameController = null;
         }
     }
 }

@@ -55,6 +55,8 @@ namespace Carbon
 
         public static void WriteError(LogTag tag, string message) => LogSink.Write("Error", message);
 
+        public static void WriteError(LogTag tag, string format, params object[] args) => LogSink.Write("Error", format, args);
+
         public static void WriteToPlayer(string channel, string message) => LogSink.Write("Player", message);
 
         public static ILogScope CreateMessageScope() => new LogScope();

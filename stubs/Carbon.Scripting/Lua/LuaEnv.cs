@@ -142,6 +142,19 @@ namespace Carbon.Scripting.Lua
             }
         }
 
+        // Runs the code as a chunk of the given name and gives the first value it returns (null for none).
+        public object DoString(string code, string chunkName)
+        {
+            try
+            {
+                return LuaInterop.ToClr(State.Script.DoString(code, null, chunkName));
+            }
+            catch (InterpreterException e)
+            {
+                throw new LuaInterpreterException(e);
+            }
+        }
+
         // Lua's require: the module's result, loaded once.
         public LuaValue Require(string moduleName)
         {

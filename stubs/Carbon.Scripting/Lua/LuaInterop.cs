@@ -1,7 +1,9 @@
 // Stands in for the absent engine: turns C# values into Lua values and back. Numbers, strings,
 // booleans and enums become Lua values; tables and closures keep their wrappers; any other C#
-// object travels as userdata and comes back as the same object.
+// object travels as userdata and comes back as the same object. A string passed for a type names it.
 using System;
+using System.Collections.Concurrent;
+using System.Linq;
 using System.Globalization;
 using System.Reflection;
 using MoonSharp.Interpreter;
@@ -98,12 +100,50 @@ namespace Carbon.Scripting.Lua
                     return conversion.Invoke(null, new object[] { number });
                 }
             }
+            if (type == typeof(Type) && clr is string typeName)
+            {
+                // A script names a C# type by its name, as the bindings export the types.
+                return FindType(typeName) ?? throw new ScriptRuntimeException($"no type is named {typeName}");
+            }
             if (type == typeof(string))
             {
                 return value.CastToString();
             }
             throw new ScriptRuntimeException($"cannot pass a Lua {value.Type.ToLuaTypeString()} as {type.Name}");
         }
+
+        // By full name, else by name; the assemblies are searched in the order of their names, so
+        // every peer finds the same type.
+        private static Type FindType(string name)
+        {
+            return sTypes.GetOrAdd(name, typeName =>
+            {
+                var assemblies = AppDomain.CurrentDomain.GetAssemblies().OrderBy(a => a.FullName, StringComparer.Ordinal).ToArray();
+                foreach (var byFullName in new[] { true, false })
+                {
+                    foreach (var assembly in assemblies)
+                    {
+                        Type[] types;
+                        try
+                        {
+                            types = assembly.GetTypes();
+                        }
+                        catch (ReflectionTypeLoadException e)
+                        {
+                            types = e.Types.Where(t => t != null).ToArray();
+                        }
+                        var found = types.FirstOrDefault(t => t.IsPublic && (byFullName ? t.FullName == typeName : t.Name == typeName));
+                        if (found != null)
+                        {
+                            return found;
+                        }
+                    }
+                }
+                return null;
+            });
+        }
+
+        private static readonly ConcurrentDictionary<string, Type> sTypes = new ConcurrentDictionary<string, Type>();
 
         private static MethodInfo FindConversion(Type type, string name)
         {

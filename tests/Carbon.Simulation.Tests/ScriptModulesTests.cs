@@ -1,0 +1,315 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.Json.Nodes;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Services;
+using Carbon.Scripting.Lua;
+using Carbon.Simulation.Commands;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // The level's Lua script and the modules it calls, in sessions of the example host whose level
+    // names the shipped mission script (data/mission.lua) and places its sentry post (data 6403):
+    // while the level loads the script listens to every frame and to power-ups picked up; on the
+    // first frame it spawns a sentry (data 6400) at the post, plays a sound at it, shows the first
+    // commander a one-second talking head and waits for the sentry to raise the alert after a
+    // second ("Raise alert after a second").
+    [Collection(ExampleHostCollection.Name)]
+    public class ScriptModulesTests
+    {
+        // The data and the mission script in a folder of their own; the level names the script by
+        // its path, which has no dots (require reads them as folders).
+        private static string WriteData(string metagameData = null)
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "lua" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string shipped = System.IO.Path.Combine(AppContext.BaseDirectory, "data");
+            File.Copy(System.IO.Path.Combine(shipped, "mission.lua"), System.IO.Path.Combine(folder, "mission.lua"));
+            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(shipped, "game.json"))).AsArray();
+            data[2]["ScriptModule"] = System.IO.Path.Combine(folder, "mission");
+            data[2]["PlacedEntitiesLayer"] = 6403;
+            if (metagameData != null)
+            {
+                data[0]["PlayerLoadouts"][0]["MetagameSerializedData"] = metagameData;
+            }
+            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
+            return folder;
+        }
+
+        private static void InSession(Action<ExampleHost> test, string metagameData = null)
+        {
+            string folder = WriteData(metagameData);
+            ExampleHost host = SessionSteps.StartSession(folder, 2);
+            try
+            {
+                test(host);
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        private static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+                if (field != null)
+                {
+                    return (T)field.GetValue(owner);
+                }
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
+        // A global of the level script, read on the simulation thread.
+        private static object Global(Sim.Simulation sim, string name)
+        {
+            var processors = Field<Collection<Processor<Sim, SimCreationPayload>>>(sim, "mProcessors");
+            SimScriptProcessor scripts = processors.OfType<SimScriptProcessor>().Single();
+            return Field<LuaEnv>(scripts, "mLuaEnv").GetGlobal(name);
+        }
+
+        private static object Global(ExampleHost host, string name)
+        {
+            object value = null;
+            SessionSteps.Run(host, sim => value = Global(sim, name));
+            return value;
+        }
+
+        private static void RunScript(ExampleHost host, string script)
+        {
+            var command = new ExecuteScriptCommand();
+            command.Setup(script);
+            Assert.True(host.Controller.ScheduleCommand(command));
+        }
+
+        private static void WaitFrames(ExampleHost host, uint frames)
+        {
+            uint until = host.Frames.LastProcessedSimFrame.Absolute + frames;
+            Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= until, SessionSteps.Timeout));
+        }
+
+        private static bool HasTag(ExampleHost host, Entity<Sim> entity, string requirement)
+        {
+            return RequirementHelper<Sim>.CheckRequirements(new SimRequirementValidator(), new RequirementContext<Sim>(entity),
+                                                            host.Database.GetObject<TagRequirement>(requirement));
+        }
+
+        // The unit the script spawned on the first frame exists afterwards, made from the sentry's
+        // blueprint, owned by the first commander and parented to it.
+        [Fact]
+        public void TheLevelScriptSpawnsItsUnitFromItsBlueprint()
+        {
+            InSession(host =>
+            {
+                Entity<Sim> sentry = Entity<Sim>.None;
+                Entity<Sim> commander = Entity<Sim>.None, owner = Entity<Sim>.None;
+                string blueprint = null;
+                SessionSteps.Run(host, sim =>
+                {
+                    sentry = (Entity<Sim>)Global(sim, "sentry");
+                    commander = sim.LocalCommander;
+                    owner = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(sentry);
+                    blueprint = sentry.GetComponent<EntityInitializationComponent<Sim>>()?.Blueprint?.Name;
+                });
+
+                Assert.True(sentry.IsValid);
+                Assert.Equal("Sentry", blueprint);
+                Assert.Equal(commander, owner);
+            });
+        }
+
+        // The script listens to power-ups picked up: a pick-up posted once runs its callback once.
+        [Fact]
+        public void TheScriptsEventSubscriptionRunsWhenTheEventIsPosted()
+        {
+            InSession(host =>
+            {
+                object before = null, after = null;
+                SessionSteps.Run(host, sim =>
+                {
+                    before = Global(sim, "pickups");
+                    sim.Post(PowerUpPickedUpEvent.GetEvent(Entity<Sim>.None, null, sim.LocalCommander, "north", Target<Sim>.None));
+                    after = Global(sim, "pickups");
+                });
+
+                Assert.Equal(0.0, before);
+                Assert.Equal(1.0, after);
+            });
+        }
+
+        // A command runs before the frame's processors, so on frame n the every-frame callback has
+        // run once for each of the n - 1 frames before.
+        [Fact]
+        public void TheEveryFrameCallbackRunsOncePerFrame()
+        {
+            InSession(host =>
+            {
+                var seen = new List<(uint Frame, double Frames)>();
+                SessionSteps.Run(host, sim => seen.Add((sim.SimHead.Value, (double)Global(sim, "frames"))), untilNextFrame: true);
+                WaitFrames(host, 3);
+                SessionSteps.Run(host, sim => seen.Add((sim.SimHead.Value, (double)Global(sim, "frames"))));
+
+                Assert.True(seen[1].Frame >= seen[0].Frame + 3);
+                Assert.All(seen, s => Assert.Equal(s.Frame - 1, s.Frames));
+            });
+        }
+
+        // The sound the script plays and its talking head are posted to the presentation; the
+        // talking head's line ends after its second without being skipped.
+        [Fact]
+        public void TheScriptsSoundAndTalkingHeadReachThePresentation()
+        {
+            InSession(host =>
+            {
+                Assert.True(host.WaitUntil(() => host.EventsSeen.Contains(nameof(TriggerAudioActionEvent)), SessionSteps.Timeout));
+                Assert.True(host.WaitUntil(() => host.EventsSeen.Contains(nameof(ShowTalkingHeadEvent)), SessionSteps.Timeout));
+                Assert.Null(Global(host, "talkingHeadSkipped"));
+
+                WaitFrames(host, 12);
+                Assert.Equal(false, Global(host, "talkingHeadSkipped"));
+            });
+        }
+
+        // The action the script runs on its sentry waits a second before it raises the alert; the
+        // end of its thread reaches the script's callback.
+        [Fact]
+        public void AnActionStartedFromTheScriptRunsAndItsThreadsEndReachesTheScript()
+        {
+            InSession(host =>
+            {
+                Entity<Sim> sentry = Entity<Sim>.None;
+                bool alertAtStart = true, alertAtEnd = false;
+                object raisedAtStart = null, raisedAtEnd = null;
+                SessionSteps.Run(host, sim =>
+                {
+                    sentry = (Entity<Sim>)Global(sim, "sentry");
+                    alertAtStart = HasTag(host, sentry, "Is alert");
+                    raisedAtStart = Global(sim, "alertRaised");
+                });
+                WaitFrames(host, 12);
+                SessionSteps.Run(host, sim =>
+                {
+                    alertAtEnd = HasTag(host, sentry, "Is alert");
+                    raisedAtEnd = Global(sim, "alertRaised");
+                });
+
+                Assert.False(alertAtStart);
+                Assert.Null(raisedAtStart);
+                Assert.True(alertAtEnd);
+                Assert.Equal(true, raisedAtEnd);
+            });
+        }
+
+        // A spawn for no owner is refused with the actions module's report, and the session and
+        // the script go on.
+        [Fact]
+        public void ACallWithAWrongArgumentReportsTheModulesErrorAndTheSessionGoesOn()
+        {
+            InSession(host =>
+            {
+                var errors = new StringWriter();
+                TextWriter standardError = System.Console.Error;
+                System.Console.SetError(TextWriter.Synchronized(new TeeWriter(standardError, errors)));
+                try
+                {
+                    RunScript(host, "refused = actions.SpawnEntityFromBlueprint(nil, nil, assets.GetCarbonAssetByName(\"Sentry\", \"EntityBlueprint\"))");
+                    Assert.True(host.WaitUntil(() => errors.ToString().Contains("Trying to spawn entity from an invalid Entity!"), SessionSteps.Timeout));
+                }
+                finally
+                {
+                    System.Console.SetError(standardError);
+                }
+
+                double framesThen = (double)Global(host, "frames");
+                WaitFrames(host, 3);
+                Assert.True((double)Global(host, "frames") >= framesThen + 3);
+                Assert.False(((Entity<Sim>)Global(host, "refused")).IsValid);
+            });
+        }
+
+        // The local player's slot brings the session's difficulty and game mode as its metagame
+        // data; they are written to the persistence file and read back from it.
+        [Fact]
+        public void TheSessionKeepsTheLocalPlayersDifficultyAndModeAndPersistsThem()
+        {
+            string persistence = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "persist" + Guid.NewGuid().ToString("N"));
+            string persistedFolder = Carbon.Core.FileSystem.PersistentDataPath;
+            Carbon.Core.FileSystem.PersistentDataPath = persistence;
+            try
+            {
+                InSession(host =>
+                {
+                    string difficulty = null, mode = null, readBack = null;
+                    SessionSteps.Run(host, sim =>
+                    {
+                        var service = Field<ServiceContext>(sim, "mContext").Get<SessionScriptService>();
+                        difficulty = service.GetValue<string>(SessionScriptService.MetaDataType.Difficulty);
+                        mode = service.GetValue<string>(SessionScriptService.MetaDataType.GameMode);
+                        service.WritePersistence();
+                        service.Difficulty = "Easy";
+                        service.ReadPersistence();
+                        readBack = service.Difficulty;
+                    });
+
+                    Assert.Equal("Hard", difficulty);
+                    Assert.Equal("Skirmish", mode);
+                    Assert.Equal("Hard", readBack);
+                    Assert.True(File.Exists(System.IO.Path.Combine(persistence, "PersistenceData.sav")));
+                }, "{[\"LocalMetagame\"]={[\"Difficulty\"]=\"Hard\",[\"GameMode\"]=\"Skirmish\"}}");
+            }
+            finally
+            {
+                Carbon.Core.FileSystem.PersistentDataPath = persistedFolder;
+                if (Directory.Exists(persistence))
+                {
+                    Directory.Delete(persistence, true);
+                }
+            }
+        }
+
+        // Writes to both writers, so the console keeps what the test reads.
+        private sealed class TeeWriter : TextWriter
+        {
+            private readonly TextWriter mFirst;
+            private readonly TextWriter mSecond;
+
+            public TeeWriter(TextWriter first, TextWriter second)
+            {
+                mFirst = first;
+                mSecond = second;
+            }
+
+            public override Encoding Encoding => mFirst.Encoding;
+
+            public override void Write(char value)
+            {
+                mFirst.Write(value);
+                mSecond.Write(value);
+            }
+
+            public override void Write(string value)
+            {
+                mFirst.Write(value);
+                mSecond.Write(value);
+            }
+
+            public override void WriteLine(string value)
+            {
+                mFirst.WriteLine(value);
+                mSecond.WriteLine(value);
+            }
+        }
+    }
+}
