@@ -377,7 +377,10 @@ namespace Carbon.Simulation.ScriptModules
                 mQueues.Add(queue);
             }
 
-            var callback = mDelegates.GetDelegate<Delegates.LuaParameterizedActionDelegate<bool>>().Initialize(onFinished, mLuaEnv);
+            // A line shown without a callback still takes its place in the callback queue.
+            IParameterizedActionDelegate<bool> callback = onFinished != null
+                ? mDelegates.GetDelegate<Delegates.LuaParameterizedActionDelegate<bool>>().Initialize(onFinished, mLuaEnv)
+                : NoCallback.Instance;
             queue.Enqueue(assetBundle, bundlePath, subtitle, audioTrigger, seconds, callback, priority);
         }
 
@@ -435,6 +438,21 @@ namespace Carbon.Simulation.ScriptModules
         void IUse<IFrameController>.Unbind(IFrameController service)
         {
             mFrameController = null;
+        }
+
+        private sealed class NoCallback : IParameterizedActionDelegate<bool>
+        {
+            public static readonly NoCallback Instance = new NoCallback();
+
+            public void Execute(bool skipped)
+            {
+            }
+
+            // The same on every peer, as the queue's checksum takes it.
+            public override int GetHashCode()
+            {
+                return 0;
+            }
         }
     }
 }

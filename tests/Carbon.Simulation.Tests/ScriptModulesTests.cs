@@ -279,6 +279,53 @@ namespace Carbon.Simulation.Tests
             }
         }
 
+        // A callback's Lua error does not keep the next listener of its event from running, and a
+        // removed listener runs no more.
+        [Fact]
+        public void AListenersErrorSparesTheOthersAndARemovedListenerRunsNoMore()
+        {
+            InSession(host =>
+            {
+                RunScript(host, "bad = function() badRuns = (badRuns or 0) + 1; error('boom') end\n" +
+                                "events.AddListener(ScriptEventTypes.PowerupPickedUp, bad)\n" +
+                                "events.AddListener(ScriptEventTypes.PowerupPickedUp, function() after = (after or 0) + 1 end)");
+                WaitFrames(host, 2);
+                SessionSteps.Run(host, sim => sim.Post(PowerUpPickedUpEvent.GetEvent(Entity<Sim>.None, null, sim.LocalCommander, "north", Target<Sim>.None)));
+                RunScript(host, "events.RemoveListener(ScriptEventTypes.PowerupPickedUp, bad)");
+                WaitFrames(host, 2);
+                SessionSteps.Run(host, sim => sim.Post(PowerUpPickedUpEvent.GetEvent(Entity<Sim>.None, null, sim.LocalCommander, "north", Target<Sim>.None)));
+
+                Assert.Equal(1.0, Global(host, "badRuns"));
+                Assert.Equal(2.0, Global(host, "after"));
+                Assert.Equal(2.0, Global(host, "pickups"));
+            });
+        }
+
+        // Talking heads of one commander queue by priority: a line of the current line's priority
+        // waits, a higher one takes the current line down and shows at once.
+        [Fact]
+        public void ATalkingHeadOfHigherPriorityTakesTheCurrentLineDownAndOneOfEqualPriorityWaits()
+        {
+            InSession(host =>
+            {
+                // The mission's own line (a second long) is over.
+                WaitFrames(host, 12);
+                int shown = host.EventsSeen.Count(e => e == nameof(ShowTalkingHeadEvent));
+                int hidden = host.EventsSeen.Count(e => e == nameof(HideTalkingHeadEvent));
+
+                RunScript(host, "talkingheads.ShowTalkingHead(commanders[1], 'Portraits', 'A', 'first', 'vo', 5, 1, nil)\n" +
+                                "talkingheads.ShowTalkingHead(commanders[1], 'Portraits', 'B', 'second', 'vo', 5, 1, nil)\n" +
+                                "talkingheads.ShowTalkingHead(commanders[1], 'Portraits', 'C', 'urgent', 'vo', 5, 2, nil)\n" +
+                                "shownAll = true");
+                Assert.True(host.WaitUntil(() => host.EventsSeen.Count(e => e == nameof(ShowTalkingHeadEvent)) >= shown + 2, SessionSteps.Timeout));
+                WaitFrames(host, 2);
+
+                Assert.Equal(true, Global(host, "shownAll"));
+                Assert.Equal(shown + 2, host.EventsSeen.Count(e => e == nameof(ShowTalkingHeadEvent)));
+                Assert.Equal(hidden + 1, host.EventsSeen.Count(e => e == nameof(HideTalkingHeadEvent)));
+            });
+        }
+
         // Writes to both writers, so the console keeps what the test reads.
         private sealed class TeeWriter : TextWriter
         {

@@ -6,7 +6,10 @@ namespace Carbon.Core.Delegates
         public T GetDelegate<T>()
             where T : PooledDelegateBase<T>, new()
         {
-            return PooledDelegateBase<T>.sPool.Reserve();
+            lock (PooledDelegateBase<T>.sPool)
+            {
+                return PooledDelegateBase<T>.sPool.Reserve();
+            }
         }
     }
 }

@@ -8,10 +8,14 @@ namespace Carbon.Core.Delegates
     {
         internal static readonly StackPool<T> sPool = new StackPool<T>();
 
+        // The pool is shared by every simulation in the process, so it is used under a lock.
         public void Release()
         {
             OnPoolObjectReleased();
-            sPool.Release((T)this);
+            lock (sPool)
+            {
+                sPool.Release((T)this);
+            }
         }
 
         protected abstract void OnPoolObjectReleased();
