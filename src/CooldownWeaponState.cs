@@ -92,8 +92,8 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// When the cooldown expires, any remaining random-delay allowance is spent first. Each
-        /// branch that goes back to Idle reports the burst end exactly once.
+        /// When the cooldown expires, the branch that goes back to Idle reports the burst end
+        /// exactly once.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override WeaponStateBase OnTickState(Entity<Sim> entity, WeaponStatePayload payload)
@@ -101,25 +101,6 @@ namespace Carbon.Simulation
             // Proceed
             if (TimeRemaining <= 0)
             {
-                // Random chance to delay the weapon
-                if (payload.CachedWeaponAttributes.RandomDelayChance > 0 &&
-                    payload.RandomDelaysConsumed < payload.CachedWeaponAttributes.RandomDelayMax)
-                {
-                    // Capped at RandomDelayMax, so a positive RandomDelayChance cannot keep
-                    // diverting to Idle forever.
-                    payload.RandomDelaysConsumed++;
-
-                    // Indicate burst end event
-                    WeaponEntityComponent weaponEntityComponent = entity.Get<WeaponEntityComponent>();
-
-                    // Because this is a cooldown state, burst end is reported before cooldown. This is to ensure good
-                    // timing of reporting burst start/end
-                    weaponEntityComponent.OnBurstEnded();
-
-                    // A random delay returns to Idle without decrementing the remaining bursts.
-                    return IdleWeaponState.Instance;
-                }
-
                 // Each tick after expiry consumes one burst, and TimeRemaining is not reset, so
                 // later bursts run with no cooldown between them.
                 mBurstsRemaining--;
@@ -128,11 +109,11 @@ namespace Carbon.Simulation
                 if (mBurstsRemaining <= 0)
                 {
                     // Indicate burst end event
-                    WeaponEntityComponent weaponEntityComponent = entity.Get<WeaponEntityComponent>();
+                    Weapon weaponEntityComponent = payload.WeaponStateMachine;
 
                     // Because this is a cooldown state, burst end is reported before cooldown. This is to ensure good
                     // timing of reporting burst start/end
-                    weaponEntityComponent.OnBurstEnded();
+                    weaponEntityComponent.OnBurstEnded(entity);
 
                     // With burstsRemaining at zero or below on entry, the first expiry already
                     // ends the burst.

@@ -1,10 +1,10 @@
 #region Using Directives
 
 using System;
+using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Entities;
 using Carbon.Core.Pooling;
-using Carbon.Core.Time;
 using Carbon.Simulation.Data;
 using Carbon.Core.Numerics.Q64;
 
@@ -71,20 +71,21 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Setup(WeaponAttributes weaponAttributes)
         {
-            // Starts a fresh burst with the full configured burst count.
-            Setup(weaponAttributes.BurstCount, weaponAttributes);
+            // Starts a fresh burst: one burst of the weapon's shots.
+            Setup(1, weaponAttributes);
         }
 
         //! Setup this state with the given behavior on entering an already-running burst
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Setup(int burstsRemaining, WeaponAttributes weaponAttributes)
         {
-            // Passes BurstCount as the shots remaining for the burst and marks it as a new burst,
-            // so Enter reports a burst start.
+            // Passes ShotsPerBurst as the shots remaining for the burst, spread evenly over the
+            // burst's time, and marks it as a new burst, so Enter reports a burst start.
+            int shotsPerBurst = weaponAttributes.ShotsPerBurst > 0 ? weaponAttributes.ShotsPerBurst : 1;
             Setup(
                 burstsRemaining,
-                weaponAttributes.BurstCount,
-                weaponAttributes.DurationBetweenShots,
+                shotsPerBurst,
+                weaponAttributes.EffectiveBurstTime / shotsPerBurst,
                 weaponAttributes.BurstGraceTime,
                 true);
         }
@@ -158,14 +159,14 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Enter(Entity<Sim> entity, WeaponStatePayload payload)
         {
-            // Entity.Get is used, so the entity must already carry a WeaponEntityComponent.
-            WeaponEntityComponent weaponEntityComponent = entity.Get<WeaponEntityComponent>();
+            // The weapon is the state machine the payload carries.
+            Weapon weaponEntityComponent = payload.WeaponStateMachine;
 
             // If this state is entered already in burst grace...
             if (mWasBurstGraceActive)
             {
                 // Enter grace
-                weaponEntityComponent.EnterBurstGrace();
+                weaponEntityComponent.EnterBurstGrace(entity);
             }
 
             // Consumed on the first Enter, so entering again later in the same burst does not
@@ -173,7 +174,7 @@ namespace Carbon.Simulation
             if (mTriggerBurstStartOnEnter)
             {
                 // Report burst started
-                weaponEntityComponent.OnBurstStarted();
+                weaponEntityComponent.OnBurstStarted(entity);
 
                 // Don't report burst start again if this the state is re-entered later...
                 mTriggerBurstStartOnEnter = false;
@@ -211,12 +212,13 @@ namespace Carbon.Simulation
         protected override WeaponStateBase OnTickState(Entity<Sim> entity, WeaponStatePayload payload)
         {
             // Check to ensure reloading has not become required while the gun was delayed
-            if (CanWeaponFire(entity.Get<WeaponEntityComponent>().Weapon) == false)
+            if (CanWeaponFire(payload.WeaponStateMachine) == false)
             {
                 // Check to ensure this state can be delayed
-                if (EventsIf.Assert(
+                Debug.Assert(
                     mBurstEndingEventTriggered == false,
-                    $"{nameof(EjectRoundWeaponState)} has requested to be delayed when it's already burst-ending"))
+                    $"{nameof(EjectRoundWeaponState)} has requested to be delayed when it's already burst-ending");
+                if (mBurstEndingEventTriggered == false)
                 {
                     // Indicate burst end triggered
                     mBurstEndingEventTriggered = true;
@@ -225,10 +227,10 @@ namespace Carbon.Simulation
                     TimeRemaining = 0;
 
                     // Report burst end
-                    WeaponEntityComponent weaponEntityComponent = entity.Get<WeaponEntityComponent>();
-                    // Reported at most once per setup because the assert guards on the flag that
+                    Weapon weaponEntityComponent = payload.WeaponStateMachine;
+                    // Reported at most once per setup because the check guards on the flag that
                     // was set just above.
-                    weaponEntityComponent.OnBurstEnded();
+                    weaponEntityComponent.OnBurstEnded(entity);
                 }
             }
 
@@ -239,7 +241,7 @@ namespace Carbon.Simulation
             int currentShotNum = totalShotsFired - firedShots;
 
             // Compute shot start times; if this state is meant to end soon
-            if (TimeRemaining - (mDurationBetweenShots * currentShotNum) <= Time.FixedDeltaTime)
+            if (TimeRemaining - (mDurationBetweenShots * currentShotNum) <= payload.DeltaTime)
             {
                 // Eject a final round
                 EjectRound(entity, payload);
@@ -265,8 +267,8 @@ namespace Carbon.Simulation
                     // If there are no more bursts left...
                     if (IsBurstGraceActive(payload) == false && mBurstsRemaining <= 0)
                     {
-                        // Exit
-                        return IdleWeaponState.Instance;
+                        // Exit: the burst ends with its cooldown
+                        return payload.WeaponStateMachine.CurrentBurstEndState;
                     }
 
                     // Or start a new burst
@@ -317,7 +319,7 @@ namespace Carbon.Simulation
         {
             // The payload counters are incremented only after the component ejects, so both always
             // move by exactly one per round.
-            entity.Get<WeaponEntityComponent>().EjectRound();
+            payload.WeaponStateMachine.EjectRound(entity);
             
             payload.ShotsFiredForBurst++;
             payload.TotalShotsFired++;
@@ -340,7 +342,7 @@ namespace Carbon.Simulation
                 {
                     // Each call adds one fixed step, so grace ends after a set number of ticks and
                     // does not depend on frame time.
-                    payload.BurstGraceAccumulator += Time.FixedDeltaTime;
+                    payload.BurstGraceAccumulator += payload.DeltaTime;
 
                     if (payload.BurstGraceAccumulator < effectiveBurstGraceTime)
                     {

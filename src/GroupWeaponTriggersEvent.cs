@@ -9,7 +9,7 @@ using Carbon.Simulation.Data;
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Networked event that batches weapon trigger entries into a single send.
+    /// Event that batches weapon trigger entries into a single send.
     /// </summary>
     public sealed class GroupWeaponTriggersEvent : ExternalEvent<GroupWeaponTriggersEvent>
     {
@@ -18,16 +18,9 @@ namespace Carbon.Simulation
         
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static GroupWeaponTriggersEvent()
-        {
-            GroupWeaponTriggersEvents.RegisterNetworkAction();
-        }
-
-
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public override GroupWeaponTriggersEvent Clone()
         {
-            GroupWeaponTriggersEvent triggeredWeaponEvent = GroupWeaponTriggersEvents.Collection.Obtain();
+            GroupWeaponTriggersEvent triggeredWeaponEvent = GetEvent();
             // The collection reference is shared, not copied, so the clone and the source see the
             // same entries.
             triggeredWeaponEvent.mTriggeredEvents = mTriggeredEvents;
@@ -39,7 +32,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static GroupWeaponTriggersEvent GetEvent(Collection<WeaponTriggerEventEntry> triggeredEvents)
         {
-            GroupWeaponTriggersEvent triggeredWeaponEvent = GroupWeaponTriggersEvents.Collection.Obtain();
+            GroupWeaponTriggersEvent triggeredWeaponEvent = GetEvent();
             // The event keeps the caller's collection by reference. Any later change the caller
             // makes to it shows up in this event.
             triggeredWeaponEvent.mTriggeredEvents = triggeredEvents;
@@ -51,7 +44,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected override void OnEventReleased()
         {
-            GroupWeaponTriggersEvents.Collection.Ignore(this);
+            mTriggeredEvents = null;
         }
 
 

@@ -7,8 +7,7 @@ using Carbon.Core.Pooling;
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Networked event announcing a holder's new primary weapon. It is pooled through
-    /// PrimaryWeaponChangedEvents.Collection.
+    /// Event announcing a holder's new primary weapon. It is pooled like the other weapon events.
     /// </summary>
     public sealed class PrimaryWeaponChangedEvent<TEntity> : ExternalEvent<PrimaryWeaponChangedEvent<TEntity>> where TEntity : EntityType
     {
@@ -31,24 +30,13 @@ namespace Carbon.Simulation
 
 
         /// <summary>
-        /// Runs once per closed TEntity type, so each instantiation registers its own network
-        /// action.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static PrimaryWeaponChangedEvent()
-        {
-            PrimaryWeaponChangedEvents.RegisterNetworkAction();
-        }
-
-
-        /// <summary>
         /// Copies both properties into a fresh pooled instance. New properties must be added here
         /// as well.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public override PrimaryWeaponChangedEvent<TEntity> Clone()
         {
-            PrimaryWeaponChangedEvent<TEntity> primaryWeaponChangedEvent = PrimaryWeaponChangedEvents.Collection.Obtain();
+            PrimaryWeaponChangedEvent<TEntity> primaryWeaponChangedEvent = GetEvent();
             primaryWeaponChangedEvent.NewPrimaryWeaponEntity = NewPrimaryWeaponEntity;
             primaryWeaponChangedEvent.WeaponHolderEntity = WeaponHolderEntity;
 
@@ -59,7 +47,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static PrimaryWeaponChangedEvent<TEntity> GetEvent(Entity<TEntity> newPrimaryWeaponEntity, Entity<TEntity> weaponHolderEntity)
         {
-            PrimaryWeaponChangedEvent<TEntity> primaryWeaponChangedEvent = PrimaryWeaponChangedEvents.Collection.Obtain();
+            PrimaryWeaponChangedEvent<TEntity> primaryWeaponChangedEvent = GetEvent();
             primaryWeaponChangedEvent.NewPrimaryWeaponEntity = newPrimaryWeaponEntity;
             primaryWeaponChangedEvent.WeaponHolderEntity = weaponHolderEntity;
 
@@ -70,7 +58,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected override void OnEventReleased()
         {
-            PrimaryWeaponChangedEvents.Collection.Ignore(this);
+            NewPrimaryWeaponEntity = null;
+            WeaponHolderEntity = null;
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
-using Carbon.Core.Pipeline;
 using Carbon.Core.Utility.Profiler;
 using Carbon.Simulation.Data;
 using Q64 = Carbon.Core.Numerics.Q64;
@@ -18,100 +17,82 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Entity<Sim> CreateProjectileEntity(EntityProcess<Sim, SimCreationPayload> entityProcess, ProjectileCreationPayload projectileCreationPayload, Q64.Random randomGenerator, ScopeBasedProfiler<SimProfilerCategory> profiler)
         {
+            EntityBlueprint projectileBlueprint = projectileCreationPayload.ProjectileBlueprint;
+            ProjectileAttributes projectileAttributes = projectileBlueprint.GetElement<ProjectileAttributes>();
+
             // Aim is resolved before the entity exists so the same scattered target feeds both the
             // initial orientation and the trajectory.
-            Target<Sim> projectileTarget = DetermineInitialAimAtTarget(projectileCreationPayload.LaunchingEntity, projectileCreationPayload.LaunchingTargetingAttributes.ProjectileAttributes, projectileCreationPayload.TargetAtLaunch, projectileCreationPayload.ProjectileScatterRadius, randomGenerator);
-            Q64.Vector3 aimAtPosition = projectileTarget.Position;
+            Target<Sim> projectileTarget = DetermineInitialAimAtTarget(projectileCreationPayload.LaunchingEntity, projectileAttributes, projectileCreationPayload.TargetAtLaunch, projectileCreationPayload.ProjectileScatterRadius, randomGenerator);
+            Q64.Vector3 aimAtPosition = projectileTarget.TargetPosition;
 
-            SimCreationPayload projectileCreationData = SimCreator.CreateSimCreationPayload(projectileCreationPayload.ProjectileBlueprint, projectileAssociatedOverride: null, profiler);
-
-            projectileCreationData.InitialPosition = projectileCreationPayload.LaunchingPosition;
-
-            // Only the last spawn entry that uses the launching entity's position is kept; each
-            // matching entry overwrites both offset and initial position.
-            Q64.Vector3 spawnPositionOffset = Q64.Vector3Zero;
-
-            foreach (ProjectileSpawnAttributes projectileSpawnAttribute in projectileCreationPayload.LaunchingTargetingAttributes.ProjectileAttributes.ProjectileSpawns)
+            // The projectile is made where it is launched, for the launching commander, as a
+            // child of the launching entity.
+            SimCreationPayload projectileCreationData = new SimCreationPayload
             {
-                if (!projectileSpawnAttribute.UseLaunchingEntityPositionForSpawn)
-                    continue;
+                CommanderEntity = projectileCreationPayload.LaunchingCommander,
+                ParentEntity = projectileCreationPayload.LaunchingEntity,
+                HasPosition = true,
+                Position = projectileCreationPayload.LaunchingPosition,
+            };
 
-                Q64.Vector3 offsetPosition = projectileSpawnAttribute.PositionOffset;
-                spawnPositionOffset = projectileSpawnAttribute.PositionOffset;
+            // Orientation is derived from the spawn position, facing the aim on the ground plane.
+            Q64.Vector3 toAim = aimAtPosition - projectileCreationData.Position;
+            projectileCreationData.HasOrientation = true;
+            projectileCreationData.Orientation = Orientation2.FromDirectionOrDefault(new Q64.Vector2(toAim.X, toAim.Z), Orientation2.Zero);
 
-                // The offset is rotated by the launcher's orientation unless the spawn is flagged
-                // as world oriented. The result replaces the launch position rather than adding to
-                // it.
-                projectileCreationData.InitialPosition = QuaternionExt.TransformQuaternion(projectileSpawnAttribute.WorldOrientationBlueprintFlag ? Q64.QuaternionIdentity : projectileCreationPayload.LaunchingEntity.Orientation.Current.Value, ref offsetPosition);
-            }
-            
-            // Orientation is derived from the final spawn position, so it has to come after the
-            // spawn loop.
-            projectileCreationData.InitialOrientation = OrientationComponent.CalculateOrientationFromVector(aimAtPosition - projectileCreationData.InitialPosition);
-            // Runs once the entity and its components exist; the captured aim target and spawn
-            // offset are fixed at this point.
-            projectileCreationData.OnCreationProcess = new Action<Entity<Sim>, Sim>((projectileEntity, simulation) =>
+            Entity<Sim> projectileEntity = entityProcess.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
             {
-                ProjectileComponent projectile = projectileEntity.GetComponent<ProjectileComponent>();
-
-                projectile.LaunchingEntity = projectileCreationPayload.LaunchingEntity;
-                projectile.WeaponProxy = projectileCreationPayload.WeaponProxy;
-                projectile.LaunchingCommander = projectileCreationPayload.LaunchingCommander;
-                projectile.Target = projectileTarget;
-                
-                TrajectoryAttributes trajectoryAttributes = projectileCreationPayload.LaunchingTargetingAttributes.ProjectileAttributes.TrajectoryAttributes;
-
-                // With no trajectory attributes the projectile gets no trajectory and is expected
-                // to be idle.
-                if (!trajectoryAttributes)
-                {
-                    DebugExt.Assert(projectileEntity.IsIdle, $"Projectile will not fly into target, despite having a raw and unsolved trajectory Entity <{projectileEntity}> <{projectile.WeaponProxy}>");
-                }
-                else
-                {
-                    projectile.Trajectory = trajectoryAttributes.CreateRaw3DTrajectory(
-                                            projectileCreationData.InitialPosition,
-                                            aimAtPosition,
-                                            projectileCreationPayload.LaunchingEntity.Orientation.Current.Value,
-                                            projectileCreationPayload.LaunchingTargetingAttributes.BurstLockOn,
-                                            simulation.CurrentFrame);
-
-                    // Parenting to the launcher only happens when the launching entity is still
-                    // valid.
-                    if (projectileCreationPayload.LaunchingEntity)
-                    {
-                        TransformComponent transformComponent = projectileEntity.GetComponent<TransformComponent>();
-
-                        // The offset is re-rotated by the launcher's current orientation so the
-                        // projectile rides the launcher from the spawn point.
-                        transformComponent.Offset = new Transform(QuaternionExt.TransformQuaternion(projectileCreationPayload.LaunchingEntity.Orientation.Current.Value, spawnPositionOffset), Q64.QuaternionIdentity);
-                        transformComponent.Parent = projectileCreationPayload.LaunchingEntity;
-
-                        // The forwarded velocity component is always added when parented; it is
-                        // zero unless the attributes ask for the launcher's velocity.
-                        projectileEntity.AddComponent<ProjectileForwardedOwnerVelocityComponent>().Value = !projectile.Attributes.AppliesLaunchingEntityVelocity ? Q64.Vector3Zero : projectileCreationPayload.WeaponProxy.LaunchingEntityForwardedVelocity.Value;
-                    }
-                }
+                Label = projectileBlueprint.Name,
+                Blueprint = projectileBlueprint,
+                LifetimeStage = EntityLifetimeStage.Completed,
+                CreationPayload = projectileCreationData,
             });
 
-            return entityProcess.Create(projectileCreationData);
+            // Runs once the entity and its components exist; the captured aim target is fixed at
+            // this point.
+            ProjectileComponent projectile = projectileEntity.AddComponent(ProjectileComponent.Reserve(projectileAttributes));
+
+            projectile.LaunchingEntity = projectileCreationPayload.LaunchingEntity;
+            projectile.WeaponProxy = projectileCreationPayload.WeaponProxy;
+            projectile.LaunchingCommander = projectileCreationPayload.LaunchingCommander;
+            projectile.Target = projectileTarget;
+            projectile.LastKnownTargetPosition = aimAtPosition;
+            projectile.CurrentState = UninitializedProjectileState.Instance;
+
+            // The projectile flies at its mover's speed; with no mover it gets no speed and is
+            // expected to be idle until its lifetime ends.
+            MoverAttributes moverAttributes = projectileBlueprint.GetElement<MoverAttributes>();
+            projectile.Speed = moverAttributes != null ? moverAttributes.MaximumSpeed : Real.Zero;
+            Debug.Assert(moverAttributes != null || projectileAttributes.HasLifetime, $"Projectile will not fly into target, despite having no speed Entity <{projectileEntity}> <{projectile.WeaponProxy}>");
+
+            // The projectile keeps aiming at its target through a targeting state machine of its
+            // own, which follows the one target as the projectile's attributes say.
+            if (projectileCreationPayload.LaunchingTargetingAttributes != null)
+            {
+                SingleTargetTargetingState projectileStateTargetingState = SingleTargetTargetingState.Reserve();
+                projectileStateTargetingState.Setup(projectileTarget, projectileAttributes.TrackingMode, projectileAttributes.LeadingMode, Q64.Vector3.Zero);
+                TargetingInitializer.AttachTargetingStateMachineComponent(projectileEntity, projectileCreationPayload.LaunchingTargetingAttributes, projectileStateTargetingState, entityProcess, profiler);
+            }
+
+            entityProcess.Post(ProjectileComponentAttachedEvent.GetEvent(projectileEntity));
+
+            return projectileEntity;
         }
 
         /// <summary>
-        /// Returns the target unchanged when aim is position based, when the radius is about zero,
-        /// when the entity has no RadiusComponent, or when the target sits away from the entity and
-        /// the entity's radius is at least the scatter radius. Otherwise the target is shifted by a
-        /// random point in the scatter circle.
+        /// Returns the target unchanged when the scatter radius is zero or the target is not valid.
+        /// Otherwise the target becomes the position shifted by a random point in the scatter
+        /// circle.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Target<Sim> DetermineInitialAimAtTarget(Entity<Sim> projectileEntity, ProjectileAttributes projectileAttributes, Target<Sim> initialTarget, Real projectileScatterRadius, Q64.Random randomGenerator)
         {
-            if (projectileAttributes.IdealTargetContacted == IdealTargetContactedBy.Position || Real.IsZeroApprox(projectileScatterRadius) || !projectileEntity.TryGetComponent(out RadiusComponent radius) || !(initialTarget.Position.IsApproxEqual(projectileEntity.Position.Value) || radius.Value < projectileScatterRadius))
+            if (projectileScatterRadius <= Real.Zero || !initialTarget.TargetIsValid)
                 return initialTarget;
 
             Q64.Vector3 randomConeDirection = CalculateScatterWithinCircle(projectileScatterRadius, randomGenerator);
 
-            return initialTarget.Position + randomConeDirection;
+            return Target<Sim>.Create(initialTarget.TargetPosition + randomConeDirection);
         }
 
         /// <summary>
@@ -125,11 +106,11 @@ namespace Carbon.Simulation
             Real sqrRadius = radius * radius;
 
             Real sqrRandomOffset = sqrRadius * randomGenerator.NextReal();
-            Real angle = Real.PI2 * randomGenerator.NextReal();
+            Real angle = Real.TwoPi * randomGenerator.NextReal();
 
             // The Y component is a tiny positive value, not zero, so the offset is never purely
             // horizontal.
-            Q64.Vector3 randomConeDirection = new Q64.Vector3(Real.Sqrt(sqrRandomOffset) * Real.Cos(angle), 0.00000000000_000001, Real.Sqrt(sqrRandomOffset) * Real.Sin(angle));
+            Q64.Vector3 randomConeDirection = new Q64.Vector3(Real.Sqrt(sqrRandomOffset) * Real.Cos(angle), Real.FromRawValue(1), Real.Sqrt(sqrRandomOffset) * Real.Sin(angle));
 
             return randomConeDirection;
         }
@@ -144,25 +125,14 @@ namespace Carbon.Simulation
             if (!projectile.HasTarget)
                 return;
 
-            // Tolerance in world units between the projectile's position and its target when
-            // created.
-            const double kMaxDebugProjectileInitialTargetDistanceError = 0.0001;
+            // Tolerance in world units between the projectile's aim and its target when created.
+            Real kMaxDebugProjectileInitialTargetDistanceError = Real.FromRawValue(1 << 18);
 
-            Real distanceToTarget = Q64.Vector3.Distance(projectileEntity.Position.Value, projectile.Target.Position);
+            Real distanceToTarget = (projectile.LastKnownTargetPosition - projectile.Target.TargetPosition).Magnitude;
 
             bool isDistanceCorrect = distanceToTarget <= kMaxDebugProjectileInitialTargetDistanceError;
 
-            // Projectiles with scatter are allowed to start targeting anywhere inside the scatter radius.
-            if (!isDistanceCorrect)
-            {
-                if (projectileEntity.TryGetComponent(out RadiusComponent radius))
-                {
-                    if (distanceToTarget <= radius.Value)
-                        return;
-                }
-            }
-
-            DebugExt.Assert(isDistanceCorrect, $"Projectile: {projectile} will not start by aiming at the target position correctly. Distance To Target: {distanceToTarget}, TargetPosition: {projectile.Target.Position}, ProjectilePosition: {projectileEntity.Position.Value}");
+            Debug.Assert(isDistanceCorrect, $"Projectile: {projectile} will not start by aiming at the target position correctly. Distance To Target: {distanceToTarget}, TargetPosition: {projectile.Target.TargetPosition}, ProjectilePosition: {PositionComponent.GetPosition3(projectileEntity)}");
         }
     }
 }

@@ -1,3 +1,5 @@
+using Carbon.Core.Numerics.Q64;
+
 namespace Carbon.Simulation
 {
     /// <summary>
@@ -5,5 +7,14 @@ namespace Carbon.Simulation
     /// </summary>
     public sealed class ProjectileStatePayload
     {
+        /// <summary>
+        /// The length of the processor's tick.
+        /// </summary>
+        public Real DeltaTime;
+
+        /// <summary>
+        /// The process the projectile lives in, which its states post through.
+        /// </summary>
+        public EntityProcess<Sim, SimCreationPayload> EntityProcess;
     }
 }

@@ -2,37 +2,35 @@ using Q64 = Carbon.Core.Numerics.Q64;
 using Carbon.Attributes;
 using Carbon.Core;
 using Carbon.Core.Entities;
-using Carbon.Core.Grid;
 using Carbon.Core.Numerics.Q64;
-using Carbon.Core.Pipeline;
 using Carbon.Core.Pooling;
 using Carbon.Core.Services;
 using Carbon.Simulation.Data;
 using System;
 using System.Runtime.CompilerServices;
-using HeightCircle = Carbon.Simulation.HeightCircle<Carbon.Simulation.Sim>;
-using HeightRectangle = Carbon.Simulation.HeightRectangle<Carbon.Simulation.Sim>;
 
 namespace Carbon.Simulation
 {
+    /// <summary>
+    /// Flies the projectiles: each tick every projectile's state moves it towards its target; a
+    /// projectile that arrives hits what it flew at with its weapon (a WeaponHitEvent, which the
+    /// hit processor applies to the target's vitals) and the triggers of its attributes run; a
+    /// projectile that detonates on arrival, or whose lifetime is over, is despawned.
+    /// </summary>
     [SystemBinding("/root/sim/processors")]
     public sealed partial class ProjectilesProcessor : SimProcessorBase, IActionTriggerer<ProjectileActionTriggerContext, ProjectileActionTriggerParameters>, IUse<IFrameController>
     {
         /// <summary>
-        /// Label under which Define stores the projectile's current state, paired with sTargetLabel
+        /// Label under which the projectile's current state is recorded, paired with sTargetLabel
         /// for its target.
         /// </summary>
-        private static readonly Name sCurrentStateLabel = Name.Reserve("CurrentState");
+        private static readonly Name sCurrentStateLabel = new Name("CurrentState");
 
-        private static readonly Name sTargetLabel = Name.Reserve("Target");
+        private static readonly Name sTargetLabel = new Name("Target");
 
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
 
-        private readonly Q64.Real mDeltaTime;
-
-        private readonly GridRect mGridRect;
-
-        private readonly HeightGridLayer mHeightGridLayer;
+        private Q64.Real mDeltaTime;
 
         /// <summary>
         /// Initial pool capacity for trigger contexts; 40 * 60 = 2400 contexts before the pool has
@@ -46,7 +44,25 @@ namespace Carbon.Simulation
 
         private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessProjectilesDelegate;
 
+        /// <summary>
+        /// The projectiles that are ticked, in the order their components were attached.
+        /// </summary>
+        private readonly Carbon.Core.Collections.Collection<Entity<Sim>> mProcessComponentCollection = new Carbon.Core.Collections.Collection<Entity<Sim>>();
+
+        /// <summary>
+        /// One payload serves every projectile state's tick.
+        /// </summary>
+        private readonly ProjectileStatePayload mPayload = new ProjectileStatePayload();
+
         private IFrameController mFrameController;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ProjectilesProcessor()
+            : base(SimProfilerCategory.Other, nameof(ProjectilesProcessor))
+        {
+            mActionTriggerContextPool = new StackPool<ProjectileActionTriggerContext>(kActionTriggerContextPoolSize, kActionTriggerContextPoolGrowth);
+            mProcessProjectilesDelegate = ProcessProjectiles;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<IFrameController>.Bind(IFrameController service)
@@ -63,21 +79,20 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // The process is cached first because every handler and job below reads it through
+            // The process is cached first because every handler below reads it through
             // mEntityProcess, not through a parameter.
             mEntityProcess = entityProcess;
+            mDeltaTime = ((SimulationBase)entityProcess).Settings.DeltaTime;
 
-            // Needs the frame controller to be bound already; Bind is what sets mFrameController.
-            mFrameController.Bind(this);
+            ProjectileComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
 
-            mEntityProcess.Entity.RegisterEvents<ProjectileComponentAttachedEvent>(ProjectileComponentAttachedEventHandler);
-            mEntityProcess.Entity.RegisterEvents<ProjectileCreatedEvent<Sim>>(ProjectileCreatedEventHandler);
-            mEntityProcess.Entity.RegisterEvents<ProjectileCollidedEvent<Sim>>(ProjectileCollidedEventHandler);
-            mEntityProcess.Entity.RegisterEvents<ProjectileArrivedEvent<Sim>>(ProjectileArrivedEventHandler);
-            mEntityProcess.Entity.RegisterEvents<DetonateProjectileEvent<Sim>>(DetonateProjectileEventHandler);
-            mEntityProcess.Entity.RegisterEvents<TargetCandidatesChangedEvent>(TargetCandidatesChangedEventHandler);
-            mEntityProcess.Entity.RegisterEvents<EntitiesKilledEvent>(EntitiesKilledEventHandler);
-            mEntityProcess.Entity.RegisterEvents<ActionThreadTerminatedEvent>(ActionThreadTerminatedEventHandler);
+            mEntityProcess.AddHandler<ProjectileComponentAttachedEvent>(ProjectileComponentAttachedEventHandler);
+            mEntityProcess.AddHandler<ProjectileCreatedEvent<Sim>>(ProjectileCreatedEventHandler);
+            mEntityProcess.AddHandler<ProjectileArrivedEvent<Sim>>(ProjectileArrivedEventHandler);
+            mEntityProcess.AddHandler<DetonateProjectileEvent<Sim>>(DetonateProjectileEventHandler);
+            mEntityProcess.AddHandler<TargetCandidatesChangedEvent>(TargetCandidatesChangedEventHandler);
+            mEntityProcess.AddHandler<EntitiesKilledEvent>(EntitiesKilledEventHandler);
+            mEntityProcess.AddHandler<ActionThreadTerminatedEvent>(ActionThreadTerminatedEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -85,28 +100,30 @@ namespace Carbon.Simulation
         {
             // Deregistration mirrors OnInitialize handler by handler, so a handler added there
             // must also be removed here.
-            mEntityProcess.Entity.DeregisterEvents<ProjectileComponentAttachedEvent>(ProjectileComponentAttachedEventHandler);
-            mEntityProcess.Entity.DeregisterEvents<ProjectileCreatedEvent<Sim>>(ProjectileCreatedEventHandler);
-            mEntityProcess.Entity.DeregisterEvents<ProjectileCollidedEvent<Sim>>(ProjectileCollidedEventHandler);
-            mEntityProcess.Entity.DeregisterEvents<ProjectileArrivedEvent<Sim>>(ProjectileArrivedEventHandler);
-            mEntityProcess.Entity.DeregisterEvents<DetonateProjectileEvent<Sim>>(DetonateProjectileEventHandler);
-            mEntityProcess.Entity.DeregisterEvents<TargetCandidatesChangedEvent>(TargetCandidatesChangedEventHandler);
-            mEntityProcess.Entity.DeregisterEvents<EntitiesKilledEvent>(EntitiesKilledEventHandler);
-            mEntityProcess.Entity.DeregisterEvents<ActionThreadTerminatedEvent>(ActionThreadTerminatedEventHandler);
-
-            // The frame controller is unbound before the component collection is cleared, so no
-            // further DoProcess can enqueue a job over a half-cleared collection.
-            mFrameController.Unbind(this);
+            mEntityProcess.RemoveHandler<ProjectileComponentAttachedEvent>(ProjectileComponentAttachedEventHandler);
+            mEntityProcess.RemoveHandler<ProjectileCreatedEvent<Sim>>(ProjectileCreatedEventHandler);
+            mEntityProcess.RemoveHandler<ProjectileArrivedEvent<Sim>>(ProjectileArrivedEventHandler);
+            mEntityProcess.RemoveHandler<DetonateProjectileEvent<Sim>>(DetonateProjectileEventHandler);
+            mEntityProcess.RemoveHandler<TargetCandidatesChangedEvent>(TargetCandidatesChangedEventHandler);
+            mEntityProcess.RemoveHandler<EntitiesKilledEvent>(EntitiesKilledEventHandler);
+            mEntityProcess.RemoveHandler<ActionThreadTerminatedEvent>(ActionThreadTerminatedEventHandler);
 
             mProcessComponentCollection.Clear();
+            mEntityProcess = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            // Projectile ticking runs as a queued job over every collected ProjectileComponent,
-            // not inline on the calling thread.
-            mEntityProcess.EnqueueJob(mProcessProjectilesDelegate, mProcessComponentCollection);
+            // Projectiles that are gone are dropped first; those attached while processing wait
+            // for the next tick.
+            mProcessComponentCollection.RemoveAll(projectileEntity => !projectileEntity.IsAlive || !projectileEntity.HasComponent<ProjectileComponent>());
+
+            var projectiles = mProcessComponentCollection.ToArray();
+            for (int i = 0; i < projectiles.Length; i++)
+            {
+                mProcessProjectilesDelegate(projectiles[i], consistencyRecord);
+            }
         }
 
         /// <summary>
@@ -117,6 +134,11 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessProjectiles(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
+            if (!entity.IsAlive)
+            {
+                return;
+            }
+
             var projectile = entity.GetComponent<ProjectileComponent>();
             var currentState = projectile.CurrentState;
             if (currentState == null)
@@ -124,129 +146,46 @@ namespace Carbon.Simulation
                 return;
             }
 
-            var payloadManager = entity.Simulation.ACTPayloadManager;
-            // The payload comes from a pool and is released at the end of the method, so no
-            // reference to it may outlive this call.
-            var payload = payloadManager.Reserve<ProjectileStatePayload>();
+            var payload = mPayload;
             payload.DeltaTime = mDeltaTime;
-            payload.GridRect = mGridRect;
-            payload.HeightGridLayer = mHeightGridLayer;
             payload.EntityProcess = mEntityProcess;
 
-            var nextState = currentState.Tick(entity, payload, out var current);
+            var nextState = currentState.Tick(entity, payload, mDeltaTime);
 
-            // A default SubjectID means "stay in the current state"; any other value names the
-            // state to enter.
-            if (nextState != default(SubjectID<Sim, ACTState>))
+            // it is possible for a state to trigger events that cause the owning entity to be
+            // killed. If this happens, we should not try and update any internal state.
+            if (!entity.IsAlive || projectile.CurrentState != currentState)
             {
-                var nextStatePrototype = nextState.Lookup<ProjectileStateBase>(mEntityProcess.Transaction);
-
-                TransitionStates(entity, projectile, currentState, nextStatePrototype, payload);
+                return;
             }
 
-            // it is possible for ACTs to trigger events that cause the owning entity to be killed. If this happens, we should not try and update any internal state.
-            if (entity.Active)
+            // The same state means "stay in the current state"; any other names the state to
+            // enter, and none means the flight is finished.
+            if (nextState != currentState)
             {
-                //If the current state has a terminal status after updating, this implies the State is finished.
-                if (current?.ACT.Status == ACTStatus.Success)
-                {
-                    // Clearing the state stops later ticks; ProcessProjectiles returns early from
-                    // now on for this projectile.
-                    projectile.CurrentState = null;
-                }
+                TransitionStates(entity, projectile, currentState, nextState, payload);
             }
 
-            // Released on every path that gets past the null check, including after a transition,
-            // which also uses this payload.
-            payload.ReleasePoolObject();
+            consistencyRecord?.AddElement(sCurrentStateLabel, projectile.CurrentState != null ? projectile.CurrentState.GetChecksum() : 0);
+            consistencyRecord?.AddElement(sTargetLabel, projectile.Target.GetChecksum());
         }
 
         /// <summary>
-        /// Runs the exit action of the old state, swaps in single-target targeting, runs the enter
-        /// action, defines the new state and then runs its fire action, in that order. A null
-        /// toState only clears the current state.
+        /// Runs the exit of the old state, then the enter of the new state, which becomes the
+        /// current one. A null toState only clears the current state.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void TransitionStates(Entity<Sim> entity, ProjectileComponent projectile, ProjectileStateBase fromState, ProjectileStateBase toState, ProjectileStatePayload payload)
         {
-            // The exit action runs only when the payload carries a valid fire event, so a state
-            // left without one triggers no exit action.
-            if (fromState != null && payload.FireEventIDContext != ProjectileTriggerEventID.Invalid)
+            if (fromState != null)
             {
-                var fromStateOnExit = fromState.Exit;
-                var exitAction = fromStateOnExit.ActionToTrigger;
-                if (exitAction != default(SubjectID<Sim, ACTState>))
-                {
-                    var payloadManager = entity.Simulation.ACTPayloadManager;
-                    // This pooled parameters object is reserved and released around the trigger
-                    // but is not passed to it.
-                    var actPayload = payloadManager.Reserve<ProjectileActionTriggerParameters>();
-
-                    TriggerActionForProjectile(mEntityProcess, exitAction.Lookup<ActionBase>(mEntityProcess.Transaction), entity, projectile.Commander, payload.Target, ProjectileTriggerEventID.Invalid);
-
-                    actPayload.ReleasePoolObject();
-                }
+                fromState.Exit(entity, payload);
             }
 
             if (toState != null)
             {
-                var db = mEntityProcess.Transaction;
-                var statePayload = payload.GetACTPayload<ProjectileStatePayload>();
-                var targetingComponent = entity.GetComponent<TargetingComponent>();
-                // Projectile states must use pooled single-target targeting; any other
-                // configuration throws here rather than leaving the projectile without a target.
-                if (toState.TargetingStateMachine.TargetingState.Lookup(db) is IPooledTargetingState ps)
-                {
-                    switch (ps.SpecificTargeting)
-                    {
-                        case SingleTargetTargetingStateAttributes ta:
-                            var projectileStateTargetingState = SingleTargetTargetingState.Reserve();
-                            projectileStateTargetingState.Setup(statePayload.Target, ta.TargetTrackingMode, ta.TargetLeadingMode, ta.Offset);
-                            targetingComponent.SetTargetingState(projectileStateTargetingState);
-                            break;
-
-                        default:
-                            throw new InvalidOperationException("Projectiles need to have a SingleTargetTargetingStateAttributes on the ProjectileState Prototypes as TargetingStateMachine");
-                    }
-                }
-                else
-                {
-                    throw new InvalidOperationException("Projectiles need to have a SingleTargetTargetingState on the ProjectileState Prototypes as TargetingStateMachine");
-                }
-                // Targeting is reset after the new targeting state is set, so candidates come from
-                // the new state's Enter.
-                targetingComponent.ResetTargeting(entity, payload);
-
-
-                var toStateOnEnter = toState.Enter;
-                var actionToTrigger = toStateOnEnter.ActionToTrigger;
-                if (actionToTrigger != default(SubjectID<Sim, ACTState>))
-                {
-                    var payloadManager = entity.Simulation.ACTPayloadManager;
-                    var actPayload = payloadManager.Reserve<ProjectileActionTriggerParameters>();
-
-                    TriggerActionForProjectile(mEntityProcess, actionToTrigger.Lookup<ActionBase>(mEntityProcess.Transaction), entity, projectile.Commander, payload.Target, ProjectileTriggerEventID.Invalid);
-
-                    actPayload.ReleasePoolObject();
-                }
-
-                // The new state is defined before the fire action, so the fire action runs with
-                // CurrentState already pointing at it.
-                var actSubjectID = toState.Define(mEntityProcess.Transaction, sCurrentStateLabel, sTargetLabel, payload.Target);
-                projectile.CurrentState = actSubjectID.Lookup<ProjectileStateBase>(mEntityProcess.Transaction);
-
-                var fireActionToTrigger = toState.Fire.ActionToTrigger;
-                if (fireActionToTrigger != default(SubjectID<Sim, ACTState>))
-                {
-                    var payloadManager = entity.Simulation.ACTPayloadManager;
-                    var actPayload = payloadManager.Reserve<ProjectileActionTriggerParameters>();
-
-                    // Only the fire action carries the projectile's CurrentFireEventID; the enter
-                    // and exit actions pass Invalid.
-                    TriggerActionForProjectile(mEntityProcess, fireActionToTrigger.Lookup<ActionBase>(mEntityProcess.Transaction), entity, projectile.Commander, payload.Target, projectile.CurrentFireEventID);
-
-                    actPayload.ReleasePoolObject();
-                }
+                toState.Enter(entity, payload);
+                projectile.CurrentState = toState;
             }
             else
             {
@@ -257,89 +196,69 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProjectileCreatedEventHandler(ProjectileCreatedEvent<Sim> ev)
         {
-            OnProjectileCreated(ev.Entity);
+            OnProjectileCreated(ev.ProjectileEntity);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProjectileComponentAttachedEventHandler(ProjectileComponentAttachedEvent ev)
         {
-            var projectileComponent = ev.Entity.GetComponent<ProjectileComponent>();
-            // Only projectiles added here get ticked by DoProcess, and the collection is emptied
-            // only on shutdown.
-            mProcessComponentCollection.Add(projectileComponent);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ProjectileCollidedEventHandler(ProjectileCollidedEvent<Sim> ev)
-        {
-            OnProjectileCollided(ev.Entity, ev.CollidedWith, ev.CollisionPosition, ev.CollisionType);
+            // Only projectiles added here get ticked by DoProcess.
+            mProcessComponentCollection.Add(ev.AttachedToEntity);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProjectileArrivedEventHandler(ProjectileArrivedEvent<Sim> ev)
         {
-            OnProjectileArrived(ev.Entity, ev.ArrivalPosition, ev.ArrivalTargetEntity);
+            OnProjectileArrived(ev.ProjectileEntity, ev.ArrivalPosition, ev.ArrivalTargetEntity);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DetonateProjectileEventHandler(DetonateProjectileEvent<Sim> ev)
         {
-            DetonateProjectile(ev.Entity, ev.DetonationPosition, ev.DetonationTargetEntity);
+            DetonateProjectile(ev.ProjectileEntity, ev.DetonationPosition, ev.DetonationTargetEntity);
         }
 
+        /// <summary>
+        /// A projectile whose targeting picks a new attack target flies at that target from now on.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void TargetCandidatesChangedEventHandler(TargetCandidatesChangedEvent ev)
         {
             // Target-candidate changes from entities without a projectile component are ignored.
-            if (!ev.Entity.TryGetComponent<ProjectileComponent>(out var projectileComponent) || projectileComponent == null)
+            if (!ev.TargetingEntity.TryGetComponent<ProjectileComponent>(out var projectileComponent) || projectileComponent == null)
             {
                 return;
             }
 
-            var actionToTrigger = projectileComponent.CurrentHitEffects?.TargetLockedAction.ActionToTrigger;
-            if (actionToTrigger == default(SubjectID<Sim, ACTState>))
+            // Nothing changes when there is no candidate; the projectile keeps flying where it
+            // last aimed.
+            if (!ev.NewTargetCandidates.AttackTarget.TargetIsValid)
             {
                 return;
             }
 
-            // Nothing is triggered when there are no candidates or the first candidate is already
-            // dead; only candidate 0 is ever used.
-            if (!projectileComponent.TargetingComponent.TargetCandidates.Any() || mEntityProcess.Transaction.IsDead(mEntityProcess.Transaction.Inspect(projectileComponent.TargetingComponent.TargetCandidates[0].Entity)))
-            {
-                return;
-            }
-
-            TriggerActionForProjectile(mEntityProcess, actionToTrigger.Lookup<ActionBase>(mEntityProcess.Transaction), ev.Entity, projectileComponent.Commander, projectileComponent.TargetingComponent.TargetCandidates[0], ProjectileTriggerEventID.Invalid);
+            projectileComponent.Target = ev.NewTargetCandidates.AttackTarget;
         }
 
         /// <summary>
-        /// React when any entities within the simulation are killed. This is used for things like interrupting projectiles afflicted with a singular target when it dies.
+        /// React when any entities within the simulation are killed. A projectile whose single
+        /// target dies flies on to where the target was.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void EntitiesKilledEventHandler(EntitiesKilledEvent ev)
         {
-            // Killers are matched to killed entities by index; when Killers is shorter, the
-            // event's source entry stands in as killer.
-            var count = ev.Entities.Length;
-            for (var entityIndex = 0; entityIndex < count; ++entityIndex)
+            foreach (var killed in ev.KilledEntities)
             {
-                var killedEntity = ev.Entities[entityIndex].ID.Lookup(mEntityProcess.Transaction);
-                if (killedEntity == null || !killedEntity.TryGetComponent<ProjectileComponent>(out var killedProjectileComponent) || killedProjectileComponent == null)
+                var killedEntity = killed.Key;
+                for (int i = 0; i < mProcessComponentCollection.Count; i++)
                 {
-                    continue;
-                }
+                    var projectile = mProcessComponentCollection[i].GetComponent<ProjectileComponent>();
+                    if (projectile == null || !projectile.Target.TargetIsValid || !projectile.Target.UseTargetEntity || projectile.Target.TargetEntity != killedEntity)
+                    {
+                        continue;
+                    }
 
-                var db = mEntityProcess.Transaction;
-                var killerID = ev.Killers.Length > entityIndex ? ev.Killers[entityIndex] : db.Inspect(ev.SourceEntryID);
-                var killer = killerID.Lookup(db);
-
-                var targetingStateMachineComponent = killedEntity.GetComponent<TargetingComponent>();
-                // A projectile is re-ticked at once only when its single target is the very entity
-                // that killed it.
-                if (targetingStateMachineComponent.TargetingState is SingleTargetTargetingState singleTargetTargetingState && killer != null && singleTargetTargetingState.Target.Entity.Entity == killer)
-                {
-                    (mEntityProcess as Carbon.Simulation.Controllers.FrameController.Partition.ProcessComponents.EntityProcess).WaitUntilJobSystemIsIdle();
-                    ProcessProjectiles(killedEntity, default);
+                    projectile.Target = Target<Sim>.Create(projectile.LastKnownTargetPosition);
                 }
             }
         }
@@ -347,22 +266,18 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ActionThreadTerminatedEventHandler(ActionThreadTerminatedEvent ev)
         {
-            var act = ev.RegistryIndex;
             // Terminations of other action kinds are skipped; only this processor's own contexts
             // go back to its pool.
-            if (!act.Is<ProjectileActionTriggerContext>())
+            if (ev.Thread == null || !(ev.Thread.ActionTriggerContext is ProjectileActionTriggerContext context))
             {
                 return;
             }
 
-            var context = act.Resolve<ProjectileActionTriggerContext>();
             ActionTriggerer.Release(context);
         }
 
         /// <summary>
-        /// ACTs can fire events which trigger effects in this processor (projectiles being the main one).
-        /// Certain events are generated by flow inside of this processor itself, and the event is then immediately processed.
-        /// This was done so that all events would have a similar structure and process through the same branch of ProjectileComponent's CurrentHitEffects and DeathEffects.
+        /// Events of a projectile's flight fire the triggers of its attributes for that event.
         /// </summary>
         /// <param name="triggerEventID">TriggerEventID of trigger that fired</param>
         /// <param name="projectileEntity">Projectile entity in question</param>
@@ -373,252 +288,137 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void TriggerEventResponse(ProjectileTriggerEventID triggerEventID, Entity<Sim> projectileEntity, ProjectileComponent projectile, Target<Sim> triggeringTarget, Q64.Vector3 triggeredAtPosition, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // Nothing happens while the simulation holds no entities.
-            var entities = entityProcess.Entity.DB.Resolve(Sim.EntitiesCID);
-            if (entities.HasCount == 0)
+            var eventTriggers = projectile.Attributes.EventTriggers;
+            if (eventTriggers == null)
             {
                 return;
             }
 
-            // A setup event without additional hit effects is dropped; other events go on without
-            // them.
-            var setupEvent = triggerEventID == ProjectileTriggerEventID.AdditionalHitEffectsSetup;
-            var hasAdditionalHitEffects = TryGetAdditionalHitEffects(projectile, entityProcess, out var additionalHitEffects);
-            if (setupEvent && !hasAdditionalHitEffects)
+            // Every trigger of the event fires its action at the triggering target.
+            foreach (var trigger in eventTriggers)
             {
-                return;
-            }
-
-            // Every event first fires the target-locked action at the triggering target, whether
-            // or not it is the damage-in-range event.
-            var actToTrigger = projectile.CurrentHitEffects.TargetLockedAction.ActionToTrigger;
-            if (actToTrigger != default(SubjectID<Sim, ACTState>))
-            {
-                TriggerActionForProjectile(entityProcess, actToTrigger.Lookup<ActionBase>(entityProcess.Transaction), projectileEntity, projectile.Commander, triggeringTarget, triggerEventID);
-            }
-
-            if (projectile.CurrentHitEffects.DamageInRangeEvent != ProjectileTriggerEventID.Invalid && triggerEventID == projectile.CurrentHitEffects.DamageInRangeEvent)
-            {
-                var damagableTargetCommandersInRange = Setup_DamagableTargetCommandersInRange(entityProcess, projectileEntity, entities.Resolve(), projectile.AreaOfEffect, triggeredAtPosition, v => v);
-                var targetLockedTarget = projectile.CurrentHitEffects.TargetLockedAction.OtherTarget;
-                if (damagableTargetCommandersInRange != default(SubjectID<Sim, CommanderRelationCollection<Sim>>))
+                if (trigger == null || trigger.EventID != triggerEventID)
                 {
-                    foreach (var otherEntity in new EntitiesPerTeamEnumerable(entityProcess.Transaction, damagableTargetCommandersInRange.Lookup(entityProcess.Transaction)))
-                    {
-                        // When additional hit effects override the locked action, only the entity
-                        // named by the locked target is hit.
-                        if (setupEvent && additionalHitEffects.OverrideTargetLockedAction)
-                        {
-                            if (!otherEntity.DB.Inspect(targetLockedTarget.GetEntity<Sim>()).Equals(otherEntity.ID))
-                            {
-                                continue;
-                            }
-                        }
-
-                        switch (targetLockedTarget.Type)
-                        {
-                            case ProjectileTargetType.Commander:
-                                TriggerOnHitEffects(entityProcess, projectileEntity, projectile, otherEntity, triggeredAtPosition, projectile.CurrentHitEffects.DamageInRangeEvent);
-                                break;
-                            case ProjectileTargetType.SelfTargetCommander:
-                            case ProjectileTargetType.SelfCommander:
-                                {
-                                    var projectileCommander = projectile.Commander.Lookup(entityProcess.Transaction);
-                                    if (projectileCommander == null || otherEntity != projectileCommander)
-                                    {
-                                        break;
-                                    }
-
-                                    TriggerOnHitEffects(entityProcess, projectileEntity, projectile, projectileCommander, triggeredAtPosition, projectile.CurrentHitEffects.DamageInRangeEvent);
-                                    // The projectile's own commander is hit at most once, and the
-                                    // whole response stops after that hit.
-                                    return;
-                                }
-                            default:
-                                // Only Commander, SelfTargetCommander and SelfCommander targets
-                                // are handled; any other type throws.
-                                throw new InvalidOperationException($"Projectiles In Range Event does not support \"{targetLockedTarget.Type}\".");
-                        }
-                    }
+                    continue;
                 }
+
+                TriggerActionForProjectile(entityProcess, trigger.TriggeredAction?.Resolved?.Action, projectileEntity, projectile.LaunchingCommander, triggeringTarget.TargetIsValid ? triggeringTarget : Target<Sim>.Create(triggeredAtPosition), triggerEventID);
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnProjectileCreated(Entity<Sim> projectileEntity)
         {
-            var entityProcess = projectileEntity.SimProcess<Sim, SimCreationPayload>();
+            var entityProcess = mEntityProcess;
             var projectileComponent = projectileEntity.GetComponent<ProjectileComponent>();
-            TriggerEventResponse(ProjectileTriggerEventID.ProjectileCreated, projectileEntity, projectileComponent, default, default, entityProcess);
+            TriggerEventResponse(ProjectileTriggerEventID.OnCreated, projectileEntity, projectileComponent, default, PositionComponent.GetPosition3(projectileEntity), entityProcess);
         }
 
+        /// <summary>
+        /// The projectile hits what it arrived at, its arrival triggers run, and it detonates there
+        /// when it detonates on arrival.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnProjectileCollided(Entity<Sim> projectileEntity, Entity<Sim> collidedWithEntity, Q64.Vector3 collisionPosition, CollisionMoment collisionType)
+        private void OnProjectileArrived(Entity<Sim> projectileEntity, Q64.Vector3 arrivalPosition, Entity<Sim> arrivalTargetEntity)
         {
-            var entityProcess = projectileEntity.SimProcess<Sim, SimCreationPayload>();
+            var entityProcess = mEntityProcess;
             var projectileComponent = projectileEntity.GetComponent<ProjectileComponent>();
-
-            // A collision responds only when additional hit effects exist and the collision moment
-            // matches the one they fire on.
-            if (!TryGetAdditionalHitEffects(projectileComponent, entityProcess, out var additionalHitEffects) || collisionType != additionalHitEffects.CollisionMomentThatFires)
+            if (projectileComponent == null)
             {
                 return;
             }
 
-            // Any failure to build the label ref is ignored; the default ref then reaches Lookup.
-            entityProcess.Transaction.TryInitializeLabelRef(collidedWithEntity.ID, Target<Sim>.Label, out var collidedWithTarget);
+            var arrivalTarget = arrivalTargetEntity.IsAlive ? Target<Sim>.Create(arrivalTargetEntity) : Target<Sim>.None;
 
-            TriggerEventResponse(ProjectileTriggerEventID.AdditionalHitEffectsSetup, projectileEntity, projectileComponent, collidedWithTarget.Lookup(collidedWithEntity), collisionPosition, entityProcess);
-        }
+            TriggerWeaponHitEffects(projectileEntity, projectileComponent, arrivalTarget, arrivalPosition, entityProcess);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnProjectileArrived(Entity<Sim> projectileEntity, Q64.Vector3 arrivalPosition, Entity<Sim> arrivalTargetEntity)
-        {
-            var entityProcess = projectileEntity.SimProcess<Sim, SimCreationPayload>();
-            var projectileComponent = projectileEntity.GetComponent<ProjectileComponent>();
+            TriggerEventResponse(ProjectileTriggerEventID.OnArrival, projectileEntity, projectileComponent, arrivalTarget, arrivalPosition, entityProcess);
 
-            entityProcess.Transaction.TryInitializeLabelRef(arrivalTargetEntity.ID, Target<Sim>.Label, out var arrivalTarget);
-
-            TriggerEventResponse(ProjectileTriggerEventID.ProjectileArrived, projectileEntity, projectileComponent, arrivalTarget.Lookup(arrivalTargetEntity), arrivalPosition, entityProcess);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void DetonateProjectile(Entity<Sim> projectileEntity, Q64.Vector3 detonationPosition, Entity<Sim> detonationTargetEntity)
-        {
-            var entityProcess = projectileEntity.SimProcess<Sim, SimCreationPayload>();
-            var projectileComponent = projectileEntity.GetComponent<ProjectileComponent>();
-
-            entityProcess.Transaction.TryInitializeLabelRef(detonationTargetEntity.ID, Target<Sim>.Label, out var detonationTarget);
-
-            TriggerEventResponse(ProjectileTriggerEventID.ProjectileDetonated, projectileEntity, projectileComponent, detonationTarget.Lookup(detonationTargetEntity), detonationPosition, entityProcess);
+            if (projectileComponent.Attributes.DetonateOnArrival)
+            {
+                DetonateProjectile(projectileEntity, arrivalPosition, arrivalTargetEntity);
+            }
         }
 
         /// <summary>
-        /// Setup the default OnHitEffects, based on what valid targets were found by the projectile (if any). By default, only <see cref="ProjectileTargetType.Commander"/> effects get triggered
+        /// The projectile's detonation triggers run and it is despawned.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void DetonateProjectile(Entity<Sim> projectileEntity, Q64.Vector3 detonationPosition, Entity<Sim> detonationTargetEntity)
+        {
+            var entityProcess = mEntityProcess;
+            var projectileComponent = projectileEntity.GetComponent<ProjectileComponent>();
+            if (projectileComponent == null)
+            {
+                return;
+            }
+
+            var detonationTarget = detonationTargetEntity.IsAlive ? Target<Sim>.Create(detonationTargetEntity) : Target<Sim>.None;
+
+            TriggerEventResponse(ProjectileTriggerEventID.OnDetonation, projectileEntity, projectileComponent, detonationTarget, detonationPosition, entityProcess);
+
+            projectileComponent.CurrentState = null;
+            entityProcess.Post(TriggerEntityDespawnEvent.GetEvent(projectileEntity));
+        }
+
+        /// <summary>
+        /// A projectile launched by a weapon hits for that weapon: the hit is reported as the
+        /// weapon's hit of the entity the projectile arrived at (the hit processor applies it),
+        /// and the weapon's on-hit action runs on that entity.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void TriggerWeaponHitEffects(Entity<Sim> projectileEntity, ProjectileComponent projectile, Target<Sim> hitTarget, Q64.Vector3 hitPosition, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var entities = entityProcess.Entity.DB.Resolve(Sim.EntitiesCID);
-            if (entities.HasCount == 0)
+            if (projectile.WeaponProxy == WeaponProxy.None || !hitTarget.TargetIsValid)
             {
                 return;
             }
 
-            (SubjectID<Sim, HeightCircle>, SubjectID<Sim, HeightRectangle>) areaOfEffect = (default, default);
+            var shotDirection = (hitPosition - projectile.LastKnownTargetPosition).LongEnough()
+                ? (hitPosition - projectile.LastKnownTargetPosition).Normalized
+                : PositionComponent.GetForward3(projectileEntity);
+            entityProcess.Post(WeaponHitEvent.GetEvent(hitTarget, hitPosition, shotDirection, projectile.WeaponProxy.Attributes, projectile.LaunchingEntity, projectile.WeaponProxy.WeaponHolder));
 
-            // The area of effect is used only when a damage-in-range event is configured;
-            // otherwise the search uses an empty area.
-            if (projectile.CurrentHitEffects.DamageInRangeEvent != ProjectileTriggerEventID.Invalid)
-            {
-                areaOfEffect = projectile.AreaOfEffect;
-            }
-
-            switch (projectile.WeaponHitEffects.FriendlyHit.ProjectileTargetType)
-            {
-                case ProjectileTargetType.Commander:
-                    {
-                        // The friendly hit searches with a predicate that is true for commanders
-                        // that are not friendly to or the same as the projectile's commander.
-                        if (TryGetOtherEntityCommander(entityProcess, projectileEntity, hitTarget, entities, areaOfEffect, projectile.WeaponHitEffects.FriendlyHit.ProjectileTargetType, v => !CommanderRelationHelper.IsFriendlyOrSelf(v, projectile.Commander.Lookup(entityProcess.Transaction)), out var commander))
-                        {
-                            TriggerOnHitEffects(entityProcess, projectileEntity, projectile, commander, hitPosition, ProjectileTriggerEventID.FriendlyHit);
-                        }
-                        break;
-                    }
-
-                case ProjectileTargetType.SelfCommander:
-                    TriggerOnHitEffects(entityProcess, projectileEntity, projectile, projectile.Commander.Lookup(entityProcess.Transaction), hitPosition, ProjectileTriggerEventID.FriendlyHit);
-                    break;
-
-                default:
-                    break;
-            }
-
-            switch (projectile.WeaponHitEffects.HostileHit.ProjectileTargetType)
-            {
-                case ProjectileTargetType.Commander:
-                    {
-                        // The hostile search passes commanders that are not hostile to the
-                        // projectile's commander, mirroring the friendly case.
-                        if (TryGetOtherEntityCommander(entityProcess, projectileEntity, hitTarget, entities, areaOfEffect, projectile.WeaponHitEffects.HostileHit.ProjectileTargetType, v => !CommanderRelationHelper.IsHostile(v, projectile.Commander.Lookup(entityProcess.Transaction)), out var commander))
-                        {
-                            TriggerOnHitEffects(entityProcess, projectileEntity, projectile, commander, hitPosition, ProjectileTriggerEventID.HostileHit);
-                        }
-                        break;
-                    }
-
-                case ProjectileTargetType.SelfCommander:
-                    TriggerOnHitEffects(entityProcess, projectileEntity, projectile, projectile.Commander.Lookup(entityProcess.Transaction), hitPosition, ProjectileTriggerEventID.HostileHit);
-                    break;
-
-                default:
-                    {
-                        // Any other hostile target type searches with no relation filter at all.
-                        if (TryGetOtherEntityCommander(entityProcess, projectileEntity, hitTarget, entities, areaOfEffect, projectile.WeaponHitEffects.HostileHit.ProjectileTargetType, v => true, out var commander))
-                        {
-                            TriggerOnHitEffects(entityProcess, projectileEntity, projectile, commander, hitPosition, ProjectileTriggerEventID.HostileHit);
-                        }
-                    }
-                    break;
-            }
+            TriggerOnHitEffects(entityProcess, projectileEntity, projectile, hitTarget.TargetEntity, hitPosition, ProjectileTriggerEventID.OnArrival);
         }
 
         /// <summary>
-        /// Trigger the OnHitEffects, the default effect is to damage or heal the target
+        /// Trigger the OnHitEffects: the weapon's on-hit action on the hit entity
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void TriggerOnHitEffects(EntityProcess<Sim, SimCreationPayload> entityProcess, Entity<Sim> projectileEntity, ProjectileComponent projectile, Entity<Sim> hitEntity, Q64.Vector3 hitPosition, ProjectileTriggerEventID triggerEventID)
         {
             // Dead entities receive no hit effects.
-            if (!hitEntity.Alive)
+            if (!hitEntity.IsAlive)
             {
                 return;
             }
 
-            var actionToTrigger = projectile.CurrentHitEffects.OtherEntityTargetLockedAction.ActionToTrigger;
-            if (actionToTrigger != default(SubjectID<Sim, ACTState>))
+            var actionToTrigger = projectile.WeaponProxy.OnShotHitAction;
+            if (actionToTrigger != null)
             {
-                // The hit entity is wrapped as a weak target, so the action keeps no strong
-                // reference to it.
-                TriggerActionForProjectile(entityProcess, actionToTrigger.Lookup<ActionBase>(entityProcess.Transaction), projectileEntity, projectile.Commander, hitEntity.ID.GetRef<Sim>().Resolve(entityProcess.Transaction, WeakTarget<Sim>.Label).Lookup(hitEntity), triggerEventID);
-                return;
+                TriggerActionForProjectile(entityProcess, actionToTrigger, projectileEntity, projectile.LaunchingCommander, Target<Sim>.Create(hitEntity), triggerEventID);
             }
         }
 
         /// <summary>
-        /// Trigger a projectiles act, this will queue up an action for execution
+        /// Trigger a projectile's action, this will queue up an action for execution on its target
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void TriggerActionForProjectile(EntityProcess<Sim, SimCreationPayload> entityProcess, ActionBase actionToTrigger, Entity<Sim> projectileEntity, Entity<Sim> projectileCommander, Target<Sim> target, ProjectileTriggerEventID triggerEventID)
         {
-            // A state whose action cannot be looked up fails loudly here rather than queueing an
-            // empty command.
+            // A trigger without an action does nothing.
             if (actionToTrigger == null)
             {
-                throw new InvalidOperationException($"Projectile {projectileEntity} attempted to trigger an invalid action");
+                return;
             }
 
-            var parameters = ActionTriggerer.Reserve();
-            parameters.Sim = projectileEntity.Simulation;
-            parameters.Creator = projectileEntity;
-            parameters.Source = projectileEntity;
-            parameters.Target = target;
-            parameters.EntityProcess = entityProcess;
-            parameters.InitialActor = projectileCommander;
-            parameters.PerceptionGrantingEntity = projectileEntity;
-            // The action runs on the current frame, not a later one.
-            parameters.ExecuteOnFrame = EntitySystem.CurrentFrame;
-            parameters.ValueBags.InitializeDefaultValueBag(actionToTrigger.DefaultVariables);
-            // The parent event value is written only for a non-default event ID, so actions
-            // triggered with the default ID get no parent-event bag.
-            if (triggerEventID != default)
-            {
-                parameters.ValueBags.InitializeValueBag<EventID>(ActionBase.sParentEventValueBagLabel).Value = triggerEventID;
-            }
-
-            var command = ActionStarter.CreateCommand(actionToTrigger, parameters);
-            ActionStarter.Process(command, default, default);
+            // An entity target is the principal of the action; a position is its accessory, with
+            // the projectile as the principal.
+            var principal = target.TargetIsValid && target.UseTargetEntity ? target.TargetEntity : projectileEntity;
+            var context = ActionTriggerer.Reserve(new ProjectileActionTriggerParameters(projectileEntity));
+            entityProcess.Post(EnqueueActionEvent.GetEvent(actionToTrigger, projectileEntity, projectileCommander, principal,
+                ActionCollectionCompletionEventType.None, target, actionTriggerContext: context));
         }
 
 
@@ -632,13 +432,14 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// IActionTriggerer
+        /// IActionTriggerer: the action faces the way the projectile flies.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         ProjectileActionTriggerContext IActionTriggerer<ProjectileActionTriggerContext, ProjectileActionTriggerParameters>.Reserve(ProjectileActionTriggerParameters parameters)
         {
             var context = mActionTriggerContextPool.Reserve();
-            context.Initialize(parameters);
+            var orientation = parameters.ProjectileEntity.GetComponent<OrientationComponent>();
+            context.Orientation = orientation != null ? orientation.Orientation2 : default;
 
             return context;
         }
@@ -646,12 +447,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IActionTriggerer<ProjectileActionTriggerContext, ProjectileActionTriggerParameters>.Release(ProjectileActionTriggerContext actionTriggerContext)
         {
-            // Raising termination inside Release means ActionThreadTerminatedEventHandler calls
-            // Release again for the same context once the event is handled.
-            actionTriggerContext.Entity.Global.SafeEnqueue(new ActionThreadTerminatedEvent { RegistryIndex = actionTriggerContext.Index });
-
-            // The context returns to the pool after the event is enqueued, so the event carries
-            // only its index.
+            // The context returns to the pool with its orientation cleared.
+            actionTriggerContext.Orientation = default;
             mActionTriggerContextPool.Release(actionTriggerContext);
         }
     }

@@ -79,20 +79,20 @@ namespace Carbon.Simulation
         {
             // Enter and Exit pair the reload-requested and reloaded events, so listeners see each
             // reload begin and end.
-            WeaponEntityComponent weaponEntityComponent = entity.Get<WeaponEntityComponent>();
+            Weapon weaponEntityComponent = payload.WeaponStateMachine;
 
             // Report reload requested
-            weaponEntityComponent.OnReloadRequested();
+            weaponEntityComponent.OnReloadRequested(entity);
         }
 
         //! Exit this state
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Exit(Entity<Sim> entity, WeaponStatePayload payload)
         {
-            WeaponEntityComponent weaponEntityComponent = entity.Get<WeaponEntityComponent>();
+            Weapon weaponEntityComponent = payload.WeaponStateMachine;
 
             // Report reload ended
-            weaponEntityComponent.OnReloaded();
+            weaponEntityComponent.OnReloaded(entity);
         }
 
         //! Simulation approach: Tick this state

@@ -42,7 +42,7 @@ namespace Carbon.Simulation
             /// relations, the level's script, the AI's maps and behaviour trees, objectives,
             /// cutscenes, the entities' orders, modes, goals and activation groups, stores, the
             /// power grid and trickles, attachments, displacement, collisions and spreading,
-            /// awareness, targeting, hits, repulsion and capture points, reporting, campaign
+            /// awareness, targeting, hits, deaths (kills, death actions and rewards), repulsion and capture points, reporting, campaign
             /// checkpoints, then the despawns batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
             /// (InitializeProcessors).
@@ -91,6 +91,8 @@ namespace Carbon.Simulation
                 mProcessors.Add(new AwarenessProcessor());
                 mProcessors.Add(new TargetingStateMachineProcessor());
                 mProcessors.Add(new HitProcessor());
+                mProcessors.Add(new VitalsProcessor());
+                mProcessors.Add(new EntityLifetimeProcessor());
                 mProcessors.Add(new RepulsorProcessor());
                 mProcessors.Add(new CapturableProcessor());
                 mProcessors.Add(new EntityTrackerReporterProcessor());

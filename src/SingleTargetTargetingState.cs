@@ -34,7 +34,9 @@ namespace Carbon.Simulation
         /// <summary>
         /// -1 stands for "no valid position known yet" and is restored on release and on Exit.
         /// </summary>
-        private Vector3 mLastKnownValidTargetEntityPosition = -1;
+        private Vector3 mLastKnownValidTargetEntityPosition = kNoPosition;
+
+        private static readonly Vector3 kNoPosition = new Vector3(-1, -1, -1);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Setup(Target<Sim> initialTarget, TargetTrackingMode targetTrackingMode, TargetLeadingMode targetLeadingMode, Vector3 offset) {
@@ -49,9 +51,7 @@ namespace Carbon.Simulation
         {
             mInitialTarget = default;
             mCurrentAimAtTarget = default;
-            mLastKnownValidTargetEntityPosition = -1;
-
-            base.OnPoolObjectReleased();
+            mLastKnownValidTargetEntityPosition = kNoPosition;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -82,7 +82,7 @@ namespace Carbon.Simulation
         public override TargetCandidates Exit(Entity<Sim> entity, TargetingStateMachinePayload payload)
         {
             mCurrentAimAtTarget = default;
-            mLastKnownValidTargetEntityPosition = -1;
+            mLastKnownValidTargetEntityPosition = kNoPosition;
 
             return default;
         }
@@ -93,15 +93,14 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override TargetCandidates Tick(Entity<Sim> entity, TargetingStateMachinePayload payload)
         {
-            // Projectiles homing on the previous position never update their aim after Enter.
-            if (mTargetTrackingMode == TargetTrackingMode.HomePreviousPosition)
+            // Projectiles that do not track never update their aim after Enter.
+            if (mTargetTrackingMode == TargetTrackingMode.NonTracking)
             {
-                return default;
+                return TargetCandidates.From(mCurrentAimAtTarget);
             }
 
-            // The target counts as lost when its entity cannot be resolved or has no board surface
-            // component.
-            if (!mCurrentAimAtTarget.Entity.TryGetRef<Sim>(out var entityRef) || !entityRef.Resolve(payload.Database, WeakTarget<Sim>.Label).TryLookup(payload.Database, out var entityTarget) || entityTarget == null || !entityTarget.TryGetComponent<BoardFlatSurfaceComponent>(out var boardFlatSurfaceComponent) || boardFlatSurfaceComponent == null)
+            // The target counts as lost when its entity is gone or has no position.
+            if (mCurrentAimAtTarget.TargetIsValid && mCurrentAimAtTarget.UseTargetEntity && (!mCurrentAimAtTarget.TargetEntity.IsAlive || !mCurrentAimAtTarget.TargetEntity.HasComponent<PositionComponent>()))
             {
                 return default;
             }
@@ -119,21 +118,21 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// We are defining the target as invalid once its position is off the grid
+        /// We are defining the target as invalid once its position is off the map (negative
+        /// coordinates)
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IsTargetValid(Entity<Sim> targetingEntity, TargetingStateMachinePayload payload, Target<Sim> target)
         {
-            // Grid bounds are half-open: x in [0, Width) and z in [0, Depth). Height is ignored.
-            return target.Position.x >= 0 && target.Position.z >= 0 && target.Position.x < payload.GridRect.Width && target.Position.z < payload.GridRect.Depth;
+            // Height is ignored.
+            return target.TargetIsValid && target.TargetPosition.X >= 0 && target.TargetPosition.Z >= 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetCurrentAimAtTarget(Target<Sim> newTarget)
         {
-            var projTemplateComp = this.TargetingStateMachine.BackingVM.Entity.GetComponent<ProjectileTemplateComponent>();
-            // Without a projectile template on the backing entity the aim is left unchanged.
-            if (projTemplateComp == null) return;
+            // Without a valid target the aim is left unchanged.
+            if (!newTarget.TargetIsValid) return;
 
             mCurrentAimAtTarget = GetTargetWithAdjustedOffset(newTarget, mOffset);
         }
@@ -141,25 +140,23 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Vector3 CalculateTargetPositionWithLeading(Entity<Sim> aimingEntity, Target<Sim> target)
         {
-            var targetPosition = target.Position;
+            var targetPosition = target.TargetPosition;
 
-            switch (target.Type)
+            switch (target.UseTargetEntity)
             {
-                case TargetType.Entity:
+                case true:
                     {
-                        if (!target.TryGetEntityRef(out var entityRef) || !entityRef.Resolve(aimingEntity.DB, WeakTarget<Sim>.Label).TryLookup(aimingEntity.DB, out var entityToCheck) || entityToCheck == null || !entityToCheck.TryGetComponent<MoveComponent>(out var moveComponent))
+                        // A target entity that moved since the last tick is led by how far it moved.
+                        if (!target.TargetEntity.TryGetComponent<PositionComponent>(out var moveComponent))
                         {
                             return targetPosition;
                         }
 
-                        var entityMoveComponentVelocity = moveComponent.Velocity;
-                        // When the entity has no velocity, the velocity of its last tile-move
-                        // intent is used instead; 0 when there are no intents.
-                        var tileMoveComponentVelocity = moveComponent.OccupationIntent.TileMoveForwardIntents.Count > 0 ? moveComponent.OccupationIntent.TileMoveForwardIntents[moveComponent.OccupationIntent.TileMoveForwardIntents.Count - 1].Velocity : 0;
-                        var shouldLead = (entityMoveComponentVelocity != 0) || (entityMoveComponentVelocity == 0 && tileMoveComponentVelocity != 0);
+                        var entityMoveComponentVelocity = moveComponent.Position3 - moveComponent.PreviousPosition3;
+                        var shouldLead = entityMoveComponentVelocity.LongEnough();
                         if (shouldLead)
                         {
-                            targetPosition = CalculateLeadingOffset(entityMoveComponentVelocity == 0 ? tileMoveComponentVelocity : entityMoveComponentVelocity, aimingEntity, target, targetPosition);
+                            targetPosition = CalculateLeadingOffset(entityMoveComponentVelocity.Magnitude, aimingEntity, target, targetPosition);
                         }
                     }
                     break;
@@ -167,9 +164,9 @@ namespace Carbon.Simulation
                 // A target that is not an entity leads by the aiming entity's own velocity.
                 default:
                     {
-                        if (aimingEntity.TryGetComponent<MoveComponent>(out var moveComponent) && moveComponent.Velocity != 0)
+                        if (aimingEntity.TryGetComponent<PositionComponent>(out var moveComponent) && (moveComponent.Position3 - moveComponent.PreviousPosition3).LongEnough())
                         {
-                            targetPosition = CalculateLeadingOffset(moveComponent.Velocity, aimingEntity, target, targetPosition);
+                            targetPosition = CalculateLeadingOffset((moveComponent.Position3 - moveComponent.PreviousPosition3).Magnitude, aimingEntity, target, targetPosition);
                         }
                     }
                     break;
@@ -184,10 +181,10 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Vector3 CalculateLeadingOffset(Q64.Real projectileSpeed, Entity<Sim> aimingEntity, Target<Sim> target, Vector3 targetPosition)
         {
-            var aimingFromPosition = new Vector3(aimingEntity.Transform.Position.x, 0, aimingEntity.Transform.Position.z);
-            // The target velocity is the direction times 0, so the target is treated as
-            // stationary.
-            return CalculateLeadingOffset(aimingFromPosition, projectileSpeed, targetPosition, target.Direction * 0);
+            var aimingPosition = PositionComponent.GetPosition3(aimingEntity);
+            var aimingFromPosition = new Vector3(aimingPosition.X, 0, aimingPosition.Z);
+            // The target velocity is zero, so the target is treated as stationary.
+            return CalculateLeadingOffset(aimingFromPosition, projectileSpeed, targetPosition, Vector3.Zero);
         }
 
         /// <summary>
@@ -198,9 +195,10 @@ namespace Carbon.Simulation
         {
             // Solves |P + V t - S| = s t for t, giving a t² + b t + c = 0. Example: V = 0 and s =
             // 2 give a = -4, b = 0 and c equal to the squared distance.
-            var a = targetVelocity.sqrMagnitude - (projectileSpeed * projectileSpeed);
-            var b = 2 * Vector3.Dot(targetVelocity, shooterPosition - targetPosition);
-            var c = (shooterPosition - targetPosition).sqrMagnitude;
+            var a = targetVelocity.SqrMagnitude - (projectileSpeed * projectileSpeed);
+            var toShooter = shooterPosition - targetPosition;
+            var b = 2 * ((targetVelocity.X * toShooter.X) + (targetVelocity.Y * toShooter.Y) + (targetVelocity.Z * toShooter.Z));
+            var c = toShooter.SqrMagnitude;
 
             // solve quadratic equation for time
             var discriminant = (b * b) - (4 * a * c); // this is the discriminant of the quadratic equation ie how many real roots the equation has
@@ -210,9 +208,8 @@ namespace Carbon.Simulation
                 return targetPosition;
             }
 
-            // Square root evaluated at gameplay tolerance, which keeps fixed-point results
-            // identical across clients.
-            Q64.Math.Sqrt(discriminant, Q64.Tolerance.Gameplay).Cook(out var sqrt);
+            // Square root in fixed point, which keeps results identical across clients.
+            var sqrt = Q64.Real.Sqrt(discriminant);
 
             var root1 = (-b + sqrt) / (2 * a); // root1 = coefficient of time shot fires at + time shot takes till impact
             var root2 = (-b - sqrt) / (2 * a); // root2 = coefficient of time when shot fires - time shot takes till impact
@@ -236,46 +233,49 @@ namespace Carbon.Simulation
                     return root1;
                 }
 
-                return Q64.Math.Min(root1, root2);
+                return Q64.Real.Min(root1, root2);
+            }
+
+            // Without a quadratic term the time cannot be solved for; the target is not led.
+            if (a == 0)
+            {
+                return targetPosition;
             }
 
             var chosenRoot = ChooseRoot(root1, root2);
-            chosenRoot = Q64.Math.Min(kMaxLeadingOffset, chosenRoot);
-            chosenRoot = Q64.Math.Max(kMaxLeadingOffsetNeg, chosenRoot);
+            chosenRoot = Q64.Real.Min(kMaxLeadingOffset, chosenRoot);
+            chosenRoot = Q64.Real.Max(kMaxLeadingOffsetNeg, chosenRoot);
 
             // With zero target velocity the lead is always zero, whatever root was chosen.
-            var solvedLead = chosenRoot * targetVelocity;
+            var solvedLead = targetVelocity * chosenRoot;
             return targetPosition + solvedLead;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Target<Sim> GetTargetWithAdjustedOffset(Target<Sim> target, Vector3 offset)
         {
-            switch (target.Type)
+            switch (target.UseTargetEntity)
             {
-                case TargetType.Position:
-                    // The offset is applied and the result is flattened to 2D, so the height part
-                    // of the offset is dropped for positions.
-                    return new Target<Sim>((target.Position + offset).To2D());
+                case false:
+                    // The offset is applied and the result is flattened to the ground, so the
+                    // height part of the offset is dropped for positions.
+                    var position = target.TargetPosition + offset;
+                    return Target<Sim>.Create(new Vector2(position.X, position.Z));
 
-                case TargetType.Entity:
-                    if (!target.TryGetEntityRef(out var entityRef))
+                case true:
+                    if (!target.TargetEntity.IsValid)
                     {
                         throw new InvalidOperationException("Invalid target");
                     }
 
                     // Entity targets reject any height offset rather than dropping it.
-                    if (!offset.DimensionY.IsZero())
+                    if (offset.Y != 0)
                     {
                         throw new InvalidOperationException("Height offsets are not supported for entity targets");
                     }
 
-                    return new Target<Sim>((target.Position + offset).To2D(), target.Direction, default, entityRef);
+                    return offset.LongEnough() ? Target<Sim>.Create(target.TargetEntity, offset) : target;
             }
-
-            // Target types other than position and entity keep their original target and ignore
-            // the offset.
-            return target;
         }
     }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Runtime.CompilerServices;
+using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
 
 
 namespace Carbon.Simulation
@@ -18,7 +20,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public sealed override void Enter(Entity<Sim> entity, WeaponStatePayload payload)
         {
-            WeaponComponentStaticData weapon = GetWeaponComponentStaticData(entity);
+            Weapon weapon = payload.WeaponStateMachine;
 
             // The state timer is reset to its maximum on every entry.
             payload.CurrentStateTimeRemaining = GetMaxStateTime(weapon.Attributes);
@@ -61,10 +63,32 @@ namespace Carbon.Simulation
         {
             // The checksum depends only on type identities, so it is the same for every weapon in
             // this state.
-            int upper = Instance.UpperControlBlockType.GetHashCode();
-            int lower = Instance.GetType().GetHashCode();
+            int upper = ReflectionTypeHelpers.GetType<WeaponStateBase>.kFullNameHashCode;
+            int lower = ReflectionTypeHelpers.GetType<TWeaponState>.kFullNameHashCode;
 
             return unchecked(0 ^ upper ^ lower);
+        }
+
+
+        /// <summary>
+        /// How long the state lasts at most from its entry; a shared state lasts no set time.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual Real GetMaxStateTime(WeaponAttributes weaponAttributes)
+        {
+            return Real.Zero;
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual void OnStateEnter(Entity<Sim> entity, WeaponStatePayload payload)
+        {
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual void OnStateExit(Entity<Sim> entity, WeaponStatePayload payload)
+        {
         }
     }
 }

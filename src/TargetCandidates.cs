@@ -33,6 +33,16 @@ namespace Carbon.Simulation
         /// propose.
         /// </summary>
         public static readonly TargetCandidates None = new TargetCandidates(Target<Sim>.None, false, Target<Sim>.None);
+
+        /// <summary>
+        /// Candidates of one target: it is the attack target, counted in range, and the move
+        /// target; an invalid target gives None.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static TargetCandidates From(Target<Sim> target)
+        {
+            return target.TargetIsValid ? new TargetCandidates(target, true, target) : None;
+        }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Equals(TargetCandidates other)

@@ -4,7 +4,6 @@ using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
-using Carbon.Core.Fsm;
 using Carbon.Core.Utility.Profiler;
 using Carbon.Simulation.Data;
 
@@ -60,23 +59,37 @@ namespace Carbon.Simulation
             IEventBroadcaster eventBroadcaster,
             ScopeBasedProfiler<SimProfilerCategory> profiler)
         {
-            // The copy keeps later changes to the caller's attributes from affecting the value
-            // read below.
-            TargetingAttributes copy = new TargetingAttributes();
-            copy.Copy(targetingAttributes);
-            
-            ScopeBasedProfiler<SimProfilerCategory> scopedProfiler = entity.ChangeSet.EntityManager.EntityContext.SimGame.ScopeBasedProfiler;
-            TargetingStateMachine targetingStateMachine = entity.AttachNewComponent<TargetingStateMachine>(initialState, eventBroadcaster, scopedProfiler);
+            // The state machine reads the attributes as given; they are game data and do not
+            // change while the game runs.
+            TargetingStateMachine targetingStateMachine = TargetingStateMachine.Reserve(targetingAttributes);
+            entity.AddComponent(targetingStateMachine);
 
-            // One candidate slot per action when attacking with multiple weapons, otherwise one;
-            // e.g. 3 actions give capacity 3.
-            int expectedReactions = copy.AttacksWithMultipleWeapons ? copy.AttackerStateAttributes.Actions.Count : 1;
-            Collection<Target<Sim>> currentTargetCandidates =
-                Collection<Target<Sim>>.Create(expectedReactions);
-			
-            targetingStateMachine.CurrentTargetCandidates = currentTargetCandidates;
+            // The initial state is entered at once, so the entity has its first candidates before
+            // the targeting processor ticks it.
+            targetingStateMachine.CurrentState = initialState;
+            if (initialState != null)
+            {
+                TargetCandidates currentTargetCandidates = initialState.Enter(entity, new TargetingStateMachinePayload(targetingStateMachine, profiler));
+                TargetingStateMachineProcessor.SetTargetCandidates(entity, targetingStateMachine, currentTargetCandidates, eventBroadcaster, eventBroadcaster != null);
+            }
             
             return targetingStateMachine;
+        }
+
+        /// <summary>
+        /// An entity whose blueprint has targeting attributes gets its targeting state machine,
+        /// starting in the attributes' idle targeting state.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static EntityInitializer<Sim> CreateInitializer(IEventBroadcaster eventBroadcaster)
+        {
+            return (entity, attributes, entityBlueprint) =>
+            {
+                TargetingAttributes targetingAttributes = (TargetingAttributes)attributes;
+                TargetingStateProvider idleTargetingStateProvider = targetingAttributes.TargetingBehaviour?.Resolved?.IdleTargetingState?.Resolved;
+                TargetingStateBase initialState = idleTargetingStateProvider != null ? idleTargetingStateProvider.GetTargetingState() : NoTargetsTargetingState.Instance;
+                AttachTargetingStateMachineComponent(entity, targetingAttributes, initialState, eventBroadcaster, null);
+            };
         }
     }
 }

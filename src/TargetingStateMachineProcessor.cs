@@ -124,7 +124,7 @@ namespace Carbon.Simulation
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void SetTargetCandidates(Entity<Sim> targetingEntity, TargetingStateMachine targetingSM, TargetCandidates targetCandidates, EntityProcess<Sim, SimCreationPayload> eventBroadcaster, bool broadcastChanges = true)
+        public static void SetTargetCandidates(Entity<Sim> targetingEntity, TargetingStateMachine targetingSM, TargetCandidates targetCandidates, IEventBroadcaster eventBroadcaster, bool broadcastChanges = true)
         {
             if (!broadcastChanges)
             {

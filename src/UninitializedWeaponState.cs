@@ -14,8 +14,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected override WeaponStateBase OnTickState(Entity<Sim> entity, WeaponStatePayload payload)
         {
-            WeaponComponent weaponComponent = entity.GetComponent<WeaponComponent>();
-            weaponComponent.State = IdleWeaponState.Instance;
+            Weapon weaponComponent = payload.WeaponStateMachine;
+            weaponComponent.CurrentState = IdleWeaponState.Instance;
             // The state is assigned directly above, so no transition state is returned.
             return null;
         }

@@ -14,25 +14,31 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsVitalInventoryType(InventoryAttributes inventoryAttributes, GameAttributes gameAttributes)
         {
-            // InventoryID is used directly as an index into the game's inventory table.
-            var inventoryIndex = inventoryAttributes.InventoryID;
-
-            // The count test keeps the indexer in range. For example, with 3 inventories, ID 2
-            // passes and ID 3 returns false without indexing.
-            return gameAttributes.Inventories.Count >= inventoryIndex + 1 && gameAttributes.Inventories[inventoryIndex].Vitals != null;
+            // An inventory is a vital when one of the game's vitals tracks it.
+            return GetVitalAttributes(inventoryAttributes, gameAttributes) != null;
         }
 
         /// <summary>
-        /// Unlike IsVitalInventoryType, this does no range check; callers must pass an ID that is
-        /// in range.
+        /// The game's vital that tracks the inventory, or null when none does.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static VitalsAttributes GetVitalAttributes(InventoryAttributes inventoryAttributes, GameAttributes gameAttributes)
         {
-            var inventoryIndex = inventoryAttributes.InventoryID;
-            var newVitalsAttr = gameAttributes.Inventories[inventoryIndex].Vitals;
+            if (inventoryAttributes == null || gameAttributes?.VitalAttributes == null)
+            {
+                return null;
+            }
 
-            return newVitalsAttr;
+            foreach (var vitalReference in gameAttributes.VitalAttributes)
+            {
+                VitalsAttributes newVitalsAttr = vitalReference;
+                if (newVitalsAttr != null && (InventoryAttributes)newVitalsAttr.TrackingInventory == inventoryAttributes)
+                {
+                    return newVitalsAttr;
+                }
+            }
+
+            return null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -45,23 +51,24 @@ namespace Carbon.Simulation
             // comparison.
             var mostDamagedVitalHealthRatio = Real.MaxValue;
 
-            using(var inventories = entity.GetComponent<SimObjectInventoriesComponent>().Inventories.GetScopedPoolObject())
+            if (entity.TryGetComponent(out Store<TEntity> store))
             {
-                for(int i = 0; i < inventories.Value.Count; i++)
+                var inventories = store.InventoryManager.Inventories.Values;
+                for(int i = 0; i < inventories.Count; i++)
                 {
-                    var inventory = inventories.Value[i];
+                    var inventory = inventories[i];
 
-                    if (!IsVitalInventoryType(inventory.Attributes, gameAttributes))
+                    if (!IsVitalInventoryType(inventory.Attributes.Inventory, gameAttributes))
                     {
                         continue;
                     }
 
                     // A strict less-than keeps the earliest inventory on ties. For example, two
                     // vitals at ratio 0.5 return the first one.
-                    if (inventory.Vitals.HealthRatio < mostDamagedVitalHealthRatio)
+                    if (inventory.PercentFull < mostDamagedVitalHealthRatio)
                     {
                         mostDamagedVitalInventory = inventory;
-                        mostDamagedVitalHealthRatio = inventory.Vitals.HealthRatio;
+                        mostDamagedVitalHealthRatio = inventory.PercentFull;
                     }
                 }
             }
@@ -76,7 +83,7 @@ namespace Carbon.Simulation
             var mostDamagedVitalInventory = GetMostCriticalVital(entity, gameAttributes);
 
             // Returns the default attributes when no vital inventory exists.
-            return mostDamagedVitalInventory?.Attributes ?? default(InventoryAttributes);
+            return mostDamagedVitalInventory?.Attributes?.Inventory ?? default(InventoryAttributes);
         }
     }
 }

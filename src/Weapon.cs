@@ -1,17 +1,16 @@
 using System.Runtime.CompilerServices;
-using Carbon.Core.Actions;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
-using Carbon.Core.ExpressionTrees;
 using Carbon.Core.Numerics.Q64;
-using Carbon.Core.Numerics.Q64.Fixed;
-using Carbon.Core.Pipeline;
-using Carbon.Core.Utility;
-using Carbon.Core.Utility.Debugging;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
+    /// <summary>
+    /// The weapon of a weapon entity and its state machine: the weapon states (idle, windup,
+    /// eject round, cooldown, reload) run on it, and the counters they keep for its bursts and
+    /// reloads live here, read through WeaponStatePayload.
+    /// </summary>
     public class Weapon : WeaponComponentBase<Sim, Weapon>
     {
         public const bool kDefaultEnabled = true;
@@ -34,12 +33,110 @@ namespace Carbon.Simulation
         public int EnabledCount;
 
         /// <summary>
+        /// Whether the primary or leading weapon of its holder's weapon array.
+        /// </summary>
+        public bool PrimaryWeapon;
+        public bool LeadingWeapon;
+
+        /// <summary>
+        /// Set by the processor each tick: the weapon is enabled and its target can be fired at.
+        /// </summary>
+        public bool EjectRequested;
+
+        /// <summary>
+        /// Bursts fired since the last reload; the weapon reloads after Frequency of them.
+        /// </summary>
+        public int CurrentBurst;
+        public int ShotsFiredForBurst;
+        public int TotalShotsFired;
+        public Real BurstGraceAccumulator;
+
+        /// <summary>
+        /// Between a burst's start and its end (cooldown included).
+        /// </summary>
+        public bool IsBursting;
+        public bool IsInBurstGrace;
+
+        /// <summary>
+        /// The weapon states count their time down only once it is initialized; a weapon starts
+        /// initialized.
+        /// </summary>
+        public bool TimeInitialized = true;
+
+        /// <summary>
+        /// The time left in the weapon's current state when that state is shared by every weapon
+        /// (a singleton state keeps no time of its own).
+        /// </summary>
+        public Real CurrentStateTimeRemaining;
+
+        /// <summary>
+        /// The broadcaster the weapon reports its bursts, shots and reloads through, set by the
+        /// processor before the weapon's states tick.
+        /// </summary>
+        public IEventBroadcaster EventBroadcaster;
+
+        /// <summary>
         /// Enable and disable requests act as a counter. The weapon fires only while the count is
         /// at least 1 and starts at 1.
         /// </summary>
         public bool Enabled => EnabledCount >= 1;
         public ActionBase OnShotFiredAction { get; private set; }
         public ActionBase OnShotHitAction { get; private set; }
+
+        /// <summary>
+        /// A weapon that fires continuously never needs to reload; any other is loaded until it
+        /// has fired Frequency bursts.
+        /// </summary>
+        public bool IsLoaded => Attributes == null || Attributes.ContinuousFire || CurrentBurst < Attributes.Frequency;
+
+        /// <summary>
+        /// The state a burst begins with: windup when the weapon winds up, else ejecting rounds.
+        /// </summary>
+        public WeaponStateBase CurrentBurstCaliberState
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                if (Attributes.EffectiveWindupTime > Real.Zero)
+                {
+                    var windupWeaponState = new WindupWeaponState();
+                    windupWeaponState.Setup(Attributes.EffectiveWindupTime);
+                    return windupWeaponState;
+                }
+
+                var ejectRoundWeaponState = new EjectRoundWeaponState();
+                ejectRoundWeaponState.Setup(Attributes);
+                return ejectRoundWeaponState;
+            }
+        }
+
+        /// <summary>
+        /// The state a finished burst goes on to: cooldown, which reports the burst's end.
+        /// </summary>
+        public WeaponStateBase CurrentBurstEndState
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                var cooldownWeaponState = new CooldownWeaponState();
+                cooldownWeaponState.Setup(Attributes.EffectiveCooldownTime, 1);
+                return cooldownWeaponState;
+            }
+        }
+
+        /// <summary>
+        /// The state of a weapon that has fired its bursts: reload.
+        /// </summary>
+        public WeaponStateBase CurrentReloadState
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                var reloadWeaponState = new ReloadWeaponState();
+                reloadWeaponState.Setup(Attributes.EffectiveReloadTime);
+                return reloadWeaponState;
+            }
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool IsEnabled()
@@ -50,16 +147,15 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Weapon Reserve(WeaponAttributes attributes)
         {
-            var wsm = Create();
+            var wsm = Reserve();
 
             wsm.Attributes = attributes;
             wsm.EnabledCount = kDefaultEnabledCount;
+            wsm.TimeInitialized = true;
+            wsm.CurrentState = UninitializedWeaponState.Instance;
 
-            // One basic attack provider is shared by both the shot-fired and shot-hit actions.
-            var basicAttackAction = CreateBasicAttackAction(attributes);
-
-            InitializeOnShotFiredAction(wsm, attributes, basicAttackAction);
-            InitializeOnShotHitAction(wsm, attributes, basicAttackAction);
+            InitializeOnShotFiredAction(wsm, attributes);
+            InitializeOnShotHitAction(wsm, attributes);
 
             return wsm;
         }
@@ -67,14 +163,18 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
-            // The built actions are released before the base reset, and they are not nulled,
-            // because Reserve rebuilds them.
-            OnShotFiredAction.Release();
-            OnShotHitAction.Release();
+            // The actions belong to the providers in the game data; they are only let go of here,
+            // and Reserve looks them up again.
+            OnShotFiredAction = null;
+            OnShotHitAction = null;
 
             // Reset the state of the component
 
             base.OnPoolObjectReleased();
+
+            Attributes = null;
+            HolderEntity = Entity<Sim>.None;
+            Target = Target<Sim>.None;
 
             CurrentState = default;
 
@@ -91,112 +191,107 @@ namespace Carbon.Simulation
             CurrentMuzzle = default;
 
             EnabledCount = default;
+
+            PrimaryWeapon = default;
+            LeadingWeapon = default;
+            EjectRequested = default;
+            CurrentBurst = default;
+            ShotsFiredForBurst = default;
+            TotalShotsFired = default;
+            BurstGraceAccumulator = default;
+            IsBursting = default;
+            IsInBurstGrace = default;
+            TimeInitialized = true;
+            CurrentStateTimeRemaining = default;
+            EventBroadcaster = null;
         }
 
+        /// <summary>
+        /// The firing entity's action for a shot of this weapon that hits (FiringEntityOnHitAction).
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static WeaponModifyVitalsActionProvider CreateBasicAttackAction(WeaponAttributes attributes)
+        static void InitializeOnShotFiredAction(Weapon weapon, WeaponAttributes attributes)
         {
-            var components = new[] { AttackCategoryComponentType.AttackCategoryComponentIndex };
+            ActionProviderBase onShotFiredActionProvider = attributes.FiringEntityOnHitAction?.Resolved;
 
-            var intent = (int)attributes.AttackIntent;
-            var type = (int)attributes.AttackType;
-
-            // Intent and type are combined with a bitwise OR, so their enum values are expected to
-            // occupy separate bits.
-            var intentType = intent | type;
-
-            // Damage applies only to the target or vertexed targets that carry the attack category
-            // with this intent and type. Afterwards the intent is added, the category assigned,
-            // the intent reset to None, and the target status refreshed.
-            var modifyExpressions = new ExpressionProviderBase[] { new IfExpressionProvider(
-                new RestrictToExpressionProvider(ExecutionAttribute.Restrict(ExecutionAttribute.TargetEntity, ExecutionAttribute.TargetEntitiesVertexed),
-                                                 new ConditionalDenotationProvider(components, ConditionalDenotation.HasAll, new IntentAndTypeProvider(DenotationOperation.None, intentType))),
-
-                new BlockExpressionProvider(new ExpressionProviderBase[]
-                                            {
-                                                new BlockExpressionProvider(attributes.DamageExpressions),
-
-                                                new BlockExpressionProvider(new IntentAndTypeProvider(DenotationOperation.Additive, intentType),
-                                                                            new AttackCategoryComponentAccessorProvider(DenotationOperation.Assignment, ComponentOperation.Assignment, attributes.AttackCategory),
-                                                                            new IntentAndTypeProvider(DenotationOperation.Assignment, (int)IntentType.None),
-
-                                                                            new VoidFunctionProvider(TargetingFunctions.RefreshTargetStatus))
-                })) };
-
-            var action = new WeaponModifyVitalsActionProvider(ExecutionAttribute.EmptyAttributes, modifyExpressions);
-
-            return action;
+            weapon.OnShotFiredAction = onShotFiredActionProvider?.Action;
         }
 
+        /// <summary>
+        /// The weapon's action on what its shot hits (OnHitAction); the damage itself is the hit's
+        /// amount through the vitals, and the area of effect is run beside it.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static void InitializeOnShotFiredAction(Weapon weapon, WeaponAttributes attributes, WeaponModifyVitalsActionProvider basicAttackAction)
+        static void InitializeOnShotHitAction(Weapon weapon, WeaponAttributes attributes)
         {
-            // The basic attack runs on fire only when there is no PrimaryOnShotHitAction.
-            // Otherwise the damage is applied on hit.
-            var onShotFiredActionProvider = Provider(basicAttackAction).IfNot(attributes.PrimaryOnShotHitAction);
+            ActionProviderBase onShotHitActionProvider = attributes.OnHitAction?.Resolved;
 
-            onShotFiredActionProvider = attributes.OnShotFiredPrefireAction.Perform(onShotFiredActionProvider);
+            weapon.OnShotHitAction = onShotHitActionProvider?.Action;
+        }
 
-            // Each continuous indirect damage expression adds one area-of-effect action on fire.
-            foreach (var weaponIndirectDamageActionProvider in attributes.ContinuousIndirectDamageExpressions)
+        #region Burst, shot and reload reports (the weapon states call these)
+
+        /// <summary>
+        /// A burst begins: its shots are counted from zero.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void OnBurstStarted(Entity<Sim> weaponEntity)
+        {
+            IsBursting = true;
+            ShotsFiredForBurst = 0;
+            BurstGraceAccumulator = Real.Zero;
+            EventBroadcaster?.Post(WeaponBurstBeginEvent.GetEvent(weaponEntity));
+        }
+
+        /// <summary>
+        /// The burst is over: it counts towards the bursts before a reload.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void OnBurstEnded(Entity<Sim> weaponEntity)
+        {
+            if (!IsBursting)
             {
-                var continuousActionWrapper = attributes.AreaOfEffectAction.Some(Provider(weaponIndirectDamageActionProvider));
-                var continuousAreaProvider = attributes.AreaOfEffectSelector.Select(continuousActionWrapper);
-
-                onShotFiredActionProvider += continuousAreaProvider;
+                return;
             }
 
-            weapon.OnShotFiredAction = onShotFiredActionProvider.ToAction();
+            IsBursting = false;
+            IsInBurstGrace = false;
+            ++CurrentBurst;
+            EventBroadcaster?.Post(WeaponBurstEndEvent.GetEvent(weaponEntity));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static void InitializeOnShotHitAction(Weapon weapon, WeaponAttributes attributes, WeaponModifyVitalsActionProvider basicAttackAction)
+        public void EnterBurstGrace(Entity<Sim> weaponEntity)
         {
-            var onShotHitActionProvider = attributes.PrimaryOnShotHitAction;
-            // The area damage is appended after the primary hit action, and the postfire action
-            // comes last.
-            var areaActionProvider = CreateWeaponAreaOfEffectAction(attributes, onShotHitActionProvider, basicAttackAction);
+            IsInBurstGrace = true;
+            EventBroadcaster?.Post(WeaponBurstGraceBeginEvent.GetEvent(weaponEntity));
+        }
 
-            onShotHitActionProvider += areaActionProvider;
-            onShotHitActionProvider += attributes.OnShotHitPostfireAction;
-
-            weapon.OnShotHitAction = onShotHitActionProvider.ToAction();
+        /// <summary>
+        /// One round leaves the weapon: the processor fires it at the weapon's target.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void EjectRound(Entity<Sim> weaponEntity)
+        {
+            EventBroadcaster?.Post(WeaponFiredShotEvent.GetEvent(weaponEntity, Target));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static ActionProviderBase CreateWeaponAreaOfEffectAction(WeaponAttributes attributes, ActionProviderBase originalActionExecutedByAOE, WeaponModifyVitalsActionProvider basicAttackAction)
+        public void OnReloadRequested(Entity<Sim> weaponEntity)
         {
-            var actionProvider = originalActionExecutedByAOE;
-
-            foreach (var weaponIndirectDamageActionProvider in attributes.DiscreteIndirectDamageExpressions)
-            {
-                var indirectDamageActionProvider = attributes.AreaOfEffectAction.Some(Provider(weaponIndirectDamageActionProvider));
-
-                indirectDamageActionProvider = attributes.AreaOfEffectSelector.Select(indirectDamageActionProvider);
-
-                // Discrete area damage is filtered, and it is skipped when a primary on-hit action
-                // exists.
-                indirectDamageActionProvider = attributes.AreaOfEffectFilter.Filter(indirectDamageActionProvider).IfNot(attributes.PrimaryOnShotHitAction);
-
-                actionProvider += indirectDamageActionProvider;
-            }
-
-            if (attributes.DamageExpressions.Length > 0)
-            {
-                // Add the AreaOfEffectAction
-                var areaOfEffectAction = attributes.AreaOfEffectAction;
-                var directDamageActionProvider = areaOfEffectAction.Some(basicAttackAction);
-
-                // First select the targets as usual:
-                var selectedActionProvider = attributes.AreaOfEffectSelector.Select(directDamageActionProvider ?? attributes.AreaOfEffectAction.Some(Provider(attributes.PrimaryOnShotHitAction)));
-
-                // Then filter them:
-                var filteredActionProvider = attributes.AreaOfEffectFilter.Filter(selectedActionProvider);
-
-                actionProvider += filteredActionProvider;
-            }
-
-            return actionProvider;
+            WeaponHelper.TriggerEventResponse(weaponEntity, this, WeaponTriggerEventID.OnReloadBegin, EventBroadcaster);
         }
+
+        /// <summary>
+        /// The weapon is loaded again: its bursts are counted from zero.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void OnReloaded(Entity<Sim> weaponEntity)
+        {
+            CurrentBurst = 0;
+            WeaponHelper.TriggerEventResponse(weaponEntity, this, WeaponTriggerEventID.OnReloadEnd, EventBroadcaster);
+        }
+
+        #endregion
     }
 }

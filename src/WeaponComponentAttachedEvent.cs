@@ -1,14 +1,12 @@
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
-using Carbon.Core.Events.Parameters;
 
 namespace Carbon.Simulation
 {
     /// <summary>
     /// Pooled event carrying the entity and attributes from which a weapon component is built.
     /// </summary>
-    public class WeaponComponentAttachedEvent : ExternalEvent<WeaponComponentAttachedEvent>,
-        IComponentAttachedEvent<Sim>
+    public class WeaponComponentAttachedEvent : ExternalEvent<WeaponComponentAttachedEvent>
     {
         public Entity<Sim> AttachedToEntity { get; private set; }
         public Data.WeaponAttributes Attributes { get; private set; }
@@ -19,7 +17,7 @@ namespace Carbon.Simulation
         /// </summary>
         public static WeaponComponentAttachedEvent GetEvent(Entity<Sim> attachedToEntity, Data.WeaponAttributes attributes)
         {
-            var evt = GetEvent<WeaponComponentAttachedEvent, EventParameters>(attachedToEntity);
+            var evt = GetEvent();
             evt.AttachedToEntity = attachedToEntity;
             evt.Attributes = attributes;
 

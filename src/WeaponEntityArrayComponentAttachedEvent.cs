@@ -1,6 +1,5 @@
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
-using Carbon.Core.Events.Parameters;
 
 namespace Carbon.Simulation
 {
@@ -8,14 +7,13 @@ namespace Carbon.Simulation
     /// Pooled event raised when a weapon entity array is attached to an entity; instances are
     /// reused, so fields are reset on release.
     /// </summary>
-    public class WeaponEntityArrayComponentAttachedEvent : ExternalEvent<WeaponEntityArrayComponentAttachedEvent>,
-        IComponentAttachedEvent<Sim>
+    public class WeaponEntityArrayComponentAttachedEvent : ExternalEvent<WeaponEntityArrayComponentAttachedEvent>
     {
         public Entity<Sim> AttachedToEntity { get; private set; }
 
         public static WeaponEntityArrayComponentAttachedEvent GetEvent(Entity<Sim> attachedToEntity)
         {
-            var evt = GetEvent<WeaponEntityArrayComponentAttachedEvent, EventParameters>(attachedToEntity);
+            var evt = GetEvent();
             evt.AttachedToEntity = attachedToEntity;
 
             return evt;

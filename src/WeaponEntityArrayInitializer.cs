@@ -14,7 +14,7 @@ namespace Carbon.Simulation
             var weaponEntityArrayAttributes = attributes as WeaponEntityArrayAttributes;
 
             // Blueprint elements of other types are skipped.
-            if (weaponEntityArrayAttributes.HasReference())
+            if (weaponEntityArrayAttributes != null)
             {
                 InitWeaponEntityArray(entity, weaponEntityArrayAttributes, entityBlueprint, entityProcess, profiler);
             }
@@ -33,23 +33,23 @@ namespace Carbon.Simulation
 
             try
             {
-                // The array is bound before the weapons are added. Any failure disposes the
+                // The array is bound before the weapons are added. Any failure removes the
                 // reserved array and rethrows.
-                BlueprintBinderBase<Sim, SimCreationPayload>.ReinitializeProperty(entity, weaponEntityArray, profiler);
+                entity.AddComponent(weaponEntityArray);
 
                 for (var i = 0; i < weaponEntityArrayAttributes.PermanentWeapons.Length; i++)
                 {
-                    var weapon = InitializeWeaponBinding(weaponEntityArrayAttributes.PermanentWeapons[i], entity, entityProcess);
-
-                    weaponEntityArray.AddPermanentWeapon(weapon);
+                    // Equipping the weapon adds it to the holder's array.
+                    InitializeWeaponBinding(weaponEntityArrayAttributes.PermanentWeapons[i], entity, entityProcess);
                 }
 
-                // The array is registered with the runner only after every weapon has been bound.
-                SimRunner.WeaponEntityArrayRunner.Values.Add(entity, weaponEntityArray);
+                // The array is announced only after every weapon has been bound.
+                entityProcess.Post(WeaponEntityArrayComponentAttachedEvent.GetEvent(entity));
             }
             catch(Exception)
             {
-                weaponEntityArray.DisposeIfReferenceIsNotNull();
+                entity.RemoveComponent<WeaponEntityArray<Sim>>();
+                weaponEntityArray.Release();
 
                 throw;
             }
@@ -58,13 +58,12 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         static Entity<Sim> InitializeWeaponBinding(WeaponBindingBase weaponBinding, Entity<Sim> weaponOwner, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // The owner is set on the binding before the entity is resolved from it.
-            weaponBinding.SetReference(weaponOwner);
+            // The weapon entity is made from the binding's blueprint for its owner, then equipped.
+            EntityBlueprint weaponBlueprint = weaponBinding.Blueprint;
+            var weapon = WeaponHelper.CreateWeaponEntity(weaponBlueprint, weaponOwner, WeaponBuffParentOption.WeaponHolder, entityProcess);
 
-            var weapon = entityProcess.GetEntityFromBinding(weaponBinding);
-
-            // we need to init so the components gets added to the Entity
-            entityProcess.BindAndInitializeComponentsOfEntity(weapon);
+            // we need to equip so the weapon is held by the Entity
+            WeaponHelper.EquipWeapon(weapon, weaponBlueprint, weaponOwner, entityProcess, weaponBinding.EnabledByDefault);
 
             return weapon;
         }

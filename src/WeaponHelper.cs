@@ -1,19 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using Carbon.Core;
 using Carbon.Core.Collections;
-using Carbon.Core.Components;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
-using Carbon.Core.Events.Messages;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
 using Name = Carbon.Core.Name;
-using Transform2D = Carbon.Core.Transform2D;
-using Transform3D = Carbon.Core.Transform3D;
 
 namespace Carbon.Simulation
 {
+    /// <summary>
+    /// Weapons of this version: a weapon is an entity of its own, made from a weapon blueprint
+    /// (WeaponAttributes) and held in its holder's WeaponEntityArray; its Weapon component runs the
+    /// weapon states and names its holder and target.
+    /// </summary>
     public static class WeaponHelper
     {
         /// <summary>
@@ -28,24 +30,22 @@ namespace Carbon.Simulation
         {
             sFromWeaponStateMap = new Dictionary<Type, WeaponTriggerEventID>
                                   {
-                                      { typeof(CooldownState), WeaponTriggerEventID.OnCooldownFromState },
-                                      { typeof(HitState), WeaponTriggerEventID.OnHitFromState },
-                                      { typeof(NoneState), WeaponTriggerEventID.OnNoneFromState },
-                                      { typeof(ReadyState), WeaponTriggerEventID.OnReadyFromState },
-                                      { typeof(CacheTargetState), WeaponTriggerEventID.OnCacheTargetFromState },
-                                      { typeof(ReloadState), WeaponTriggerEventID.OnReloadFromState },
-                                      { typeof(WindupState), WeaponTriggerEventID.OnWindupFromState }
+                                      { typeof(CooldownWeaponState), WeaponTriggerEventID.OnCooldownEnd },
+                                      { typeof(EjectRoundWeaponState), WeaponTriggerEventID.OnEjectRoundEnd },
+                                      { typeof(UninitializedWeaponState), WeaponTriggerEventID.None },
+                                      { typeof(IdleWeaponState), WeaponTriggerEventID.OnIdleEnd },
+                                      { typeof(ReloadWeaponState), WeaponTriggerEventID.OnReloadEnd },
+                                      { typeof(WindupWeaponState), WeaponTriggerEventID.OnWindupEnd }
                                   };
 
             sToWeaponStateMap = new Dictionary<Type, WeaponTriggerEventID>
                                 {
-                                    { typeof(CooldownState), WeaponTriggerEventID.OnCooldownToState },
-                                    { typeof(HitState), WeaponTriggerEventID.OnHitToState },
-                                    { typeof(NoneState), WeaponTriggerEventID.OnNoneToState },
-                                    { typeof(ReadyState), WeaponTriggerEventID.OnReadyToState },
-                                    { typeof(CacheTargetState), WeaponTriggerEventID.OnCacheTargetToState },
-                                    { typeof(ReloadState), WeaponTriggerEventID.OnReloadToState },
-                                    { typeof(WindupState), WeaponTriggerEventID.OnWindupToState }
+                                    { typeof(CooldownWeaponState), WeaponTriggerEventID.OnCooldownBegin },
+                                    { typeof(EjectRoundWeaponState), WeaponTriggerEventID.OnEjectRoundBegin },
+                                    { typeof(UninitializedWeaponState), WeaponTriggerEventID.None },
+                                    { typeof(IdleWeaponState), WeaponTriggerEventID.OnIdleBegin },
+                                    { typeof(ReloadWeaponState), WeaponTriggerEventID.OnReloadBegin },
+                                    { typeof(WindupWeaponState), WeaponTriggerEventID.OnWindupBegin }
                                 };
         }
 
@@ -54,16 +54,15 @@ namespace Carbon.Simulation
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Real CalculateDamagePerSecond(WeaponAttributes weaponAttributes)
         {
-            // Reload is stored in ticks, so it is divided by TicksPerSecond to turn it into
-            // seconds like the other timings.
+            // The timings are the effective ones, scaled by the weapon's attack rate.
             return CalculateDamagePerSecond(
-                weaponAttributes.Hits.WeaponDamages.Value,
-                weaponAttributes.Hits.Frequency.Value,
-                weaponAttributes.Hits.ShotsPerBurst.Value,
-                weaponAttributes.Timings.Burst.Value,
-                weaponAttributes.Timings.Cooldown.Value,
-                weaponAttributes.Timings.Windup.Value,
-                weaponAttributes.TimingsInTicks.Reload / Sim.Attributes.TicksPerSecond);
+                weaponAttributes.Amount,
+                weaponAttributes.Frequency,
+                weaponAttributes.ShotsPerBurst,
+                weaponAttributes.EffectiveBurstTime,
+                weaponAttributes.EffectiveCooldownTime,
+                weaponAttributes.EffectiveWindupTime,
+                weaponAttributes.EffectiveReloadTime);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -96,18 +95,46 @@ namespace Carbon.Simulation
 
         #region Equip/Unequip Helpers
 
+        /// <summary>
+        /// Gives the entity made from a weapon blueprint its weapon: the Weapon component over the
+        /// blueprint's WeaponAttributes, announced to the weapons processor.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static Weapon CreateWeaponComponent(Entity<Sim> weaponEntity, WeaponAttributes weaponAttributes, IEventBroadcaster eventBroadcaster)
+        {
+            var weapon = weaponEntity.AddComponent(Weapon.Reserve(weaponAttributes));
+            eventBroadcaster?.Post(WeaponComponentAttachedEvent.GetEvent(weaponEntity, weaponAttributes));
+            return weapon;
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Entity<Sim> CreateWeaponEntity(EntityBlueprint weaponBlueprint,
             Entity<Sim> weaponOwner,
             WeaponBuffParentOption buffParentOption,
             EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // A six-character random suffix keeps names distinct when the same owner equips the
-            // same blueprint more than once.
+            // The owner's name and a count of its weapons keep names distinct when the same owner
+            // equips the same blueprint more than once.
+            var weaponArray = weaponOwner.GetComponent<WeaponEntityArray<Sim>>();
             var weaponName = new Name(
-                $"{weaponOwner.GetName()}'s {weaponBlueprint.GetName()} #{Guid.NewGuid().ToString("N").Substring(0, 6).ToUpperInvariant()}");
+                $"{weaponOwner.DebugLabel}'s {weaponBlueprint.Name} #{(weaponArray != null ? weaponArray.AllWeapons.Count : 0)}");
 
-            return entityProcess.CreateSimWeapon(weaponName, weaponBlueprint, weaponOwner, buffParentOption);
+            // The weapon is made where its holder stands, for the holder's commander; it is the
+            // holder's child.
+            var positionComponent = weaponOwner.GetComponent<PositionComponent>();
+            return entityProcess.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
+            {
+                Label = weaponName.ToString(),
+                Blueprint = weaponBlueprint,
+                LifetimeStage = EntityLifetimeStage.Completed,
+                CreationPayload = new SimCreationPayload
+                {
+                    CommanderEntity = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(weaponOwner),
+                    ParentEntity = weaponOwner,
+                    HasPosition = positionComponent != null,
+                    Position = positionComponent != null ? positionComponent.Position3 : Vector3.Zero,
+                },
+            });
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -118,77 +145,66 @@ namespace Carbon.Simulation
             bool enabledOnEquip = true,
             bool temporaryWeapon = false)
         {
-            var eventBroadcaster = entityProcess.GetEventBroadcaster();
-            var eventSystem = entityProcess.GetEventSystem();
+            var eventBroadcaster = entityProcess;
 
-            var weaponArrayComponent = weaponOwner.AsComponentContainer<WeaponArrayComponent>();
-            ref var weaponEntityArray = ref temporaryWeapon ? ref weaponArrayComponent.TemporaryWeaponArray : ref weaponArrayComponent.PermanentWeaponArray;
+            var weaponEntityArray = weaponOwner.GetComponent<WeaponEntityArray<Sim>>();
+            if (weaponEntityArray == null)
+            {
+                weaponEntityArray = weaponOwner.AddComponent(WeaponEntityArray<Sim>.Reserve(null));
+            }
             // Each array may hold at most one weapon per blueprint.
-            if (weaponEntityArray.HasWeaponWithBlueprint(weaponBlueprint))
+            if (GetWeaponMatchingBlueprint(weaponOwner, weaponBlueprint) != Entity<Sim>.None)
                 throw new InvalidOperationException("The weapon sim already has one name-equal weapon.");
 
-            var entityComponent = weaponEntity.AsComponentContainer<EntityComponent>();
-            // The entity component is added to the broadcaster before the weapon is placed in the
-            // array and equipped.
-            entityComponent.AddToFirst(eventBroadcaster, false);
+            if (temporaryWeapon)
+                weaponEntityArray.AddTemporaryWeapon(weaponEntity);
+            else
+                weaponEntityArray.AddPermanentWeapon(weaponEntity);
 
-            weaponEntityArray.AddWeapon(weaponEntity);
+            var weapon = weaponEntity.GetComponent<Weapon>();
+            weapon.HolderEntity = weaponOwner;
+            weapon.PrimaryWeapon = weaponEntityArray.PrimaryWeapon == weaponEntity;
+            weapon.LeadingWeapon = weaponEntityArray.LeadingWeapon == weaponEntity;
 
-            var weaponComponent = weaponEntity.AsComponentContainer<WeaponComponent>();
-            weaponComponent.EquipWeaponWith(weaponOwner, eventSystem);
-
-            var weapon = weaponEntity.Component<Weapon>();
-            // Only the first aggro entry with a non-zero radius creates an AggroComponent; the
-            // rest are ignored.
-            foreach(var aggro in weapon.WeaponAttributes.Aggro.AggroEntries)
-            {
-                if(aggro.Radius == .0f)
-                    continue;
-                var aggroComp = weaponEntity.Construct<AggroComponent>();
-                aggroComp.SetAggro(aggro.Radius, aggro.AggroMapping);
-                break;
-            }
-
-            weapon.OnEquipped(weaponOwner);
-            ((WeaponEntityArray<Sim>)weaponEntityArray).WeaponEquippedDelegate?.Invoke(weaponEntity);
-            // Running starts last, after the owner link, aggro, OnEquipped and the equipped
-            // delegate are all in place.
-            if(enabledOnEquip)
-                weaponComponent.StartRunning(eventSystem);
+            eventBroadcaster.Post(WeaponEquippedEvent<Sim>.GetEvent(weaponEntity, weaponOwner, temporaryWeapon));
+            // Running starts last, after the owner link is in place; a weapon equipped disabled
+            // waits for an enable request.
+            if(!enabledOnEquip)
+                weapon.EnabledCount = 0;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void UnequipWeapon(Entity<Sim> weaponEntity,
-            EntityProcess<Sim, SimCreationPayload> entityProcess,
+            IEventBroadcaster eventBroadcaster,
             bool temporaryWeapon = false)
         {
-            var weaponComponent = weaponEntity.AsComponentContainer<WeaponComponent>();
-            // The owner is read before UnequipWeaponFrom, which is called further down.
-            var weaponOwner = weaponComponent.WeaponOwner;
+            var weaponComponent = weaponEntity.GetComponent<Weapon>();
+            if (weaponComponent == null)
+                return;
 
-            var eventBroadcaster = entityProcess.GetEventBroadcaster();
-            var weapon = weaponEntity.Component<Weapon>();
-            // Mirrors the equip check on entry count: the equip path skips zero-radius entries and
-            // can leave no AggroComponent, so this unlink has no such guard.
-            if(weapon.WeaponAttributes.Aggro.AggroEntries.Count > 0)
-                weaponEntity.Component<AggroComponent>().Unlink(eventBroadcaster);
+            // The owner is read before the weapon lets go of it, further down.
+            var weaponOwner = weaponComponent.HolderEntity;
 
-            weaponComponent.UnequipWeaponFrom(weaponOwner);
-
-            var weaponArrayComponent = weaponOwner.AsComponentContainer<WeaponArrayComponent>();
+            var weaponEntityArray = weaponOwner.GetComponent<WeaponEntityArray<Sim>>();
             // temporaryWeapon must match the flag used at equip time, or the removal targets the
             // wrong array.
-            ref var weaponEntityArray = ref temporaryWeapon ? ref weaponArrayComponent.TemporaryWeaponArray : ref weaponArrayComponent.PermanentWeaponArray;
-            weaponEntityArray.RemoveWeapon(weaponEntity);
-            ((WeaponEntityArray<Sim>)weaponEntityArray).WeaponUnequippedDelegate?.Invoke(weaponEntity);
+            if (weaponEntityArray != null && weaponEntityArray.AllWeapons.Contains(weaponEntity))
+            {
+                if (temporaryWeapon)
+                    weaponEntityArray.RemoveTemporaryWeapon(weaponEntity);
+                else
+                    weaponEntityArray.RemovePermanentWeapon(weaponEntity);
+            }
+
+            weaponComponent.HolderEntity = Entity<Sim>.None;
+            eventBroadcaster.Post(WeaponUnequippedEvent<Sim>.GetEvent(weaponEntity, weaponOwner, temporaryWeapon));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static bool IsWeaponAOE(WeaponAttributes weaponAttributes)
         {
-            // Area of effect here means a projectile hit that carries an explosion area.
-            return weaponAttributes.Targeting.OnHit.HitType == HitType.Projectile
-                   && weaponAttributes.Targeting.OnHit.ExplosionAttributes.Area.HasValue;
+            // Area of effect here means a weapon whose hits splash over an area.
+            return weaponAttributes.AreaOfEffectAction != null;
         }
 
         #endregion
@@ -225,8 +241,8 @@ namespace Carbon.Simulation
             IEventBroadcaster eventBroadcaster)
         {
             TriggerEventResponse(
-                weapon.WeaponAttributes.OnKilledActions,
-                WeaponTriggerEventID.OnKilled,
+                weapon.Attributes.HolderEventTriggers,
+                WeaponTriggerEventID.OnEntityKilled,
                 killingEntity,
                 killingEntityCommander,
                 killedEntity,
@@ -237,57 +253,47 @@ namespace Carbon.Simulation
         public static void TriggerEventResponse(Entity<Sim> weaponEntity, Weapon weapon,
             WeaponTriggerEventID eventID, IEventBroadcaster eventBroadcaster)
         {
-            var weaponOwner = weapon.WeaponOwner;
-            // The owner's commander is passed as both the executing commander and the principal.
-            var weaponOwnerCommander = weaponOwner.AsComponentContainer<VitalOwnerComponent>().Owner;
+            if (eventID == WeaponTriggerEventID.None || eventBroadcaster == null)
+            {
+                return;
+            }
+
+            var weaponOwner = weapon.HolderEntity;
+            // The owner's commander is passed as the executing commander.
+            var weaponOwnerCommander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(weaponOwner);
 
             switch (eventID)
             {
-                case WeaponTriggerEventID.OnCooldownToState:
-                case WeaponTriggerEventID.OnHitToState:
-                case WeaponTriggerEventID.OnNoneToState:
-                case WeaponTriggerEventID.OnReadyToState:
-                case WeaponTriggerEventID.OnCacheTargetToState:
-                case WeaponTriggerEventID.OnReloadToState:
-                case WeaponTriggerEventID.OnWindupToState:
-                    TriggerEventResponse(
-                        weapon.WeaponAttributes.OnStateTransitionToActions,
-                        eventID,
-                        weaponEntity,
-                        weaponOwnerCommander,
-                        weaponOwnerCommander,
-                        eventBroadcaster);
-                    break;
-                case WeaponTriggerEventID.OnCooldownFromState:
-                case WeaponTriggerEventID.OnHitFromState:
-                case WeaponTriggerEventID.OnNoneFromState:
-                case WeaponTriggerEventID.OnReadyFromState:
-                case WeaponTriggerEventID.OnCacheTargetFromState:
-                case WeaponTriggerEventID.OnReloadFromState:
-                case WeaponTriggerEventID.OnWindupFromState:
-                    TriggerEventResponse(
-                        weapon.WeaponAttributes.OnStateTransitionFromActions,
-                        eventID,
-                        weaponEntity,
-                        weaponOwnerCommander,
-                        weaponOwnerCommander,
-                        eventBroadcaster);
-                    break;
-                case WeaponTriggerEventID.OnFire:
-                    TriggerEventResponse(
-                        weapon.WeaponAttributes.OnFireActions,
-                        eventID,
-                        weaponEntity,
-                        weaponOwnerCommander,
-                        weaponOwnerCommander,
-                        eventBroadcaster);
-                    break;
-                default:
-                    // OnKilled is not handled here; it goes through TriggerOnEntityKilledActions.
+                case WeaponTriggerEventID.OnEntityKilled:
+                    // OnEntityKilled is not handled here; it goes through TriggerOnEntityKilledActions.
                     throw new ArgumentOutOfRangeException(nameof(eventID), eventID, null);
+                default:
+                    // The holder's triggers run on the holder, the target's on the weapon's
+                    // target entity.
+                    TriggerEventResponse(
+                        weapon.Attributes.HolderEventTriggers,
+                        eventID,
+                        weaponEntity,
+                        weaponOwnerCommander,
+                        weaponOwner,
+                        eventBroadcaster);
+                    if (weapon.Target.TargetIsValid && weapon.Target.UseTargetEntity)
+                    {
+                        TriggerEventResponse(
+                            weapon.Attributes.TargetEventTriggers,
+                            eventID,
+                            weaponEntity,
+                            weaponOwnerCommander,
+                            weapon.Target.TargetEntity,
+                            eventBroadcaster);
+                    }
+                    break;
             }
         }
 
+        /// <summary>
+        /// Every trigger of the event queues its action on the principal.
+        /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void TriggerEventResponse(
             EventTriggerCollection<WeaponTriggerEventID, WeaponSimEventTrigger> eventTriggers,
@@ -297,12 +303,55 @@ namespace Carbon.Simulation
             Entity<Sim> principal,
             IEventBroadcaster eventBroadcaster)
         {
-            eventTriggers.ExecuteEventByID(
-                eventID,
-                executingEntity,
-                executingCommander,
-                principal,
-                eventBroadcaster);
+            if (eventTriggers == null || !principal.IsValid)
+            {
+                return;
+            }
+
+            foreach (var trigger in eventTriggers)
+            {
+                if (trigger == null || trigger.EventID != eventID)
+                {
+                    continue;
+                }
+
+                ActionBase action = trigger.TriggeredAction?.Resolved?.Action;
+                if (action == null)
+                {
+                    continue;
+                }
+
+                eventBroadcaster.Post(EnqueueActionEvent.GetEvent(action, executingEntity, executingCommander, principal,
+                    ActionCollectionCompletionEventType.None, Target<Sim>.None));
+            }
+        }
+
+        /// <summary>
+        /// Store the new target first, then broadcast the change, so listeners read the new target
+        /// from the weapon. A null weapon is ignored.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static Target<Sim> ChangeTargetForWeapon(Entity<Sim> weaponEntity, Weapon weapon, Target<Sim> newTarget, IEventBroadcaster eventBroadcaster)
+        {
+            if (weapon == null)
+            {
+                return Target<Sim>.None;
+            }
+
+            var previousTarget = weapon.Target;
+            if (previousTarget == newTarget)
+            {
+                return newTarget;
+            }
+
+            // Update weapon to have new target
+            weapon.Target = newTarget;
+            weapon.TargetDirtyStatus = WeaponTargetDirtyStatus.Clean;
+
+            // Broadcast for anyone that cares
+            eventBroadcaster?.Post(WeaponTargetChangedEvent<Sim>.GetEvent(weaponEntity, previousTarget, newTarget));
+
+            return newTarget;
         }
 
         #endregion
@@ -314,24 +363,27 @@ namespace Carbon.Simulation
             EntityBlueprint weaponBlueprint)
             where TEntity : EntityType
         {
-            var weaponArray = weaponHolder.AsComponentContainer<WeaponArrayComponent>();
-            var permanentWeaponArray = weaponArray.PermanentWeaponArray;
+            var weaponArray = weaponHolder.GetComponent<WeaponEntityArray<TEntity>>();
+            if (weaponArray == null)
+                return default;
+
+            var permanentWeaponArray = weaponArray.PermanentWeapons;
             // Permanent weapons are searched before temporary ones, so the permanent match wins
             // when both exist.
             for (var i = 0; i < permanentWeaponArray.Count; ++i)
             {
-                var weaponEntity = permanentWeaponArray[i];
-                var blueprintComponent = weaponEntity.Component<BlueprintOwnerComponent>();
-                if (blueprintComponent.Attributes.Blueprint == weaponBlueprint)
+                var weaponEntity = permanentWeaponArray[i].WeaponEntity;
+                var blueprintComponent = weaponEntity.GetComponent<EntityInitializationComponent<TEntity>>();
+                if (blueprintComponent != null && blueprintComponent.Blueprint == weaponBlueprint)
                     return weaponEntity;
             }
 
-            var temporaryWeaponArray = weaponArray.TemporaryWeaponArray;
+            var temporaryWeaponArray = weaponArray.TemporaryWeapons;
             for (var i = 0; i < temporaryWeaponArray.Count; ++i)
             {
-                var weaponEntity = temporaryWeaponArray[i];
-                var blueprintComponent = weaponEntity.Component<BlueprintOwnerComponent>();
-                if (blueprintComponent.Attributes.Blueprint == weaponBlueprint)
+                var weaponEntity = temporaryWeaponArray[i].WeaponEntity;
+                var blueprintComponent = weaponEntity.GetComponent<EntityInitializationComponent<TEntity>>();
+                if (blueprintComponent != null && blueprintComponent.Blueprint == weaponBlueprint)
                     return weaponEntity;
             }
 
@@ -341,54 +393,60 @@ namespace Carbon.Simulation
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Entity<Sim> GetWeaponHolderFromWeapon(Entity<Sim> weaponEntity)
         {
-            return weaponEntity.Component<Weapon>().WeaponOwner;
+            var weapon = weaponEntity.GetComponent<Weapon>();
+            return weapon != null ? weapon.HolderEntity : Entity<Sim>.None;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Vector2 GetWeaponPosition2(Entity<Sim> weaponEntity)
         {
-            ref var owner = ref weaponEntity.Component<VitalOwnerComponent>();
-            // The weapon's own position is used only when it is independent, and it is the local
-            // position. Otherwise the owner's world position is used, and zero when the owner has
-            // none.
-            owner.Owner.TryGetComponent<SpatialComponent>(out var ownerSpatialComponent);
-            if (weaponEntity.TryGetComponent<SpatialComponent>(out var spatialComponent)
-                && spatialComponent.DependencyState == SpatialDependencyState.Independent)
-                return spatialComponent.State.LocalPosition;
-
-            if (ownerSpatialComponent != null)
-                return ownerSpatialComponent.State.WorldPosition;
-
-            return Vector2.Zero;
+            var position = GetWeaponPosition3(weaponEntity);
+            return new Vector2(position.X, position.Z);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Vector3 GetWeaponPosition3(Entity<Sim> weaponEntity)
         {
-            ref var owner = ref weaponEntity.Component<VitalOwnerComponent>();
-            // Same fallback order as GetWeaponPosition2, using the facing component.
-            owner.Owner.TryGetComponent<FacingComponent_V1>(out var ownerFacingComponent);
-            if (weaponEntity.TryGetComponent<FacingComponent_V1>(out var facingComponent)
-                && facingComponent.DependencyState == SpatialDependencyState.Independent)
-                return facingComponent.State.LocalPosition;
+            // A held weapon is where its holder stands; a weapon without a holder is at its own
+            // position, and at zero when it has none.
+            var owner = GetWeaponHolderFromWeapon(weaponEntity);
+            owner.TryGetComponent<PositionComponent>(out var ownerPositionComponent);
+            if (ownerPositionComponent != null)
+                return ownerPositionComponent.Position3;
 
-            if (ownerFacingComponent != null)
-                return ownerFacingComponent.State.WorldPosition;
+            if (weaponEntity.TryGetComponent<PositionComponent>(out var positionComponent))
+                return positionComponent.Position3;
 
             return Vector3.Zero;
         }
 
+        /// <summary>
+        /// Whether the target is within the weapon's range, measured in 2D from the weapon: not
+        /// nearer than MinRange, not farther than MaxRange; a weapon that ignores range reaches
+        /// every target.
+        /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static Real GetWeaponRadius(Entity<Sim> weaponEntity)
+        public static bool IsTargetInWeaponRange(Entity<Sim> weaponEntity, Weapon weapon, Target<Sim> target)
         {
-            return weaponEntity.Component<SizeClassComponent>().State.Value.CollisionRadius;
+            if (!target.TargetIsValid)
+                return false;
+
+            if (weapon.Attributes.IgnoreRange)
+                return true;
+
+            var targetPosition = target.TargetPosition;
+            var distanceSquared = Vector2.SqrDistance(GetWeaponPosition2(weaponEntity), new Vector2(targetPosition.X, targetPosition.Z));
+            return distanceSquared >= weapon.Attributes.MinRange * weapon.Attributes.MinRange
+                && distanceSquared <= weapon.Attributes.MaxRange * weapon.Attributes.MaxRange;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static AggroComponent GetWeaponAggroComponent(Entity<Sim> weaponEntity)
         {
-            return weaponEntity.IsAlive
-                ? weaponEntity.TryGetComponent(out AggroComponent aggroComponent) ? aggroComponent : null
+            // A weapon aggroes through its holder's aggro.
+            var weaponHolder = GetWeaponHolderFromWeapon(weaponEntity);
+            return weaponHolder.IsAlive
+                ? weaponHolder.TryGetComponent(out AggroComponent aggroComponent) ? aggroComponent : null
                 : null;
         }
 
@@ -397,24 +455,24 @@ namespace Carbon.Simulation
         {
             switch (eventID)
             {
-                case WeaponTriggerEventID.OnNoneToState:
-                case WeaponTriggerEventID.OnReadyToState:
-                case WeaponTriggerEventID.OnCooldownToState:
-                case WeaponTriggerEventID.OnWindupToState:
-                // OnFire and OnKilled count as transitions into a state.
-                case WeaponTriggerEventID.OnFire:
-                case WeaponTriggerEventID.OnHitToState:
-                case WeaponTriggerEventID.OnKilled:
-                case WeaponTriggerEventID.OnCacheTargetToState:
-                case WeaponTriggerEventID.OnReloadToState:
+                case WeaponTriggerEventID.OnIdleBegin:
+                case WeaponTriggerEventID.OnCooldownBegin:
+                case WeaponTriggerEventID.OnWindupBegin:
+                // Burst events and OnEntityKilled count as transitions into a state.
+                case WeaponTriggerEventID.OnBurstBegin:
+                case WeaponTriggerEventID.OnBurstEnding:
+                case WeaponTriggerEventID.OnBurstEnd:
+                case WeaponTriggerEventID.OnBurstGraceBegin:
+                case WeaponTriggerEventID.OnEntityKilled:
+                case WeaponTriggerEventID.OnEjectRoundBegin:
+                case WeaponTriggerEventID.OnReloadBegin:
                     return true;
-                case WeaponTriggerEventID.OnNoneFromState:
-                case WeaponTriggerEventID.OnReadyFromState:
-                case WeaponTriggerEventID.OnCooldownFromState:
-                case WeaponTriggerEventID.OnWindupFromState:
-                case WeaponTriggerEventID.OnHitFromState:
-                case WeaponTriggerEventID.OnCacheTargetFromState:
-                case WeaponTriggerEventID.OnReloadFromState:
+                case WeaponTriggerEventID.OnIdleEnd:
+                case WeaponTriggerEventID.OnCooldownEnd:
+                case WeaponTriggerEventID.OnWindupEnd:
+                case WeaponTriggerEventID.OnEjectRoundEnd:
+                case WeaponTriggerEventID.OnBurstGraceEnd:
+                case WeaponTriggerEventID.OnReloadEnd:
                     return false;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(eventID), eventID, null);
@@ -426,17 +484,15 @@ namespace Carbon.Simulation
             where TEntity : EntityType
             where TWeaponComponent : WeaponComponentBase<TEntity, TWeaponComponent>, new()
         {
-            weaponHolder = weaponEntity.AsComponentContainer<TWeaponComponent>().WeaponOwner;
-            // A holder is reported only when it still lists this weapon in one of its arrays;
-            // otherwise the out value is reset to default.
+            var weaponComponent = weaponEntity.GetComponent<TWeaponComponent>();
+            weaponHolder = weaponComponent != null ? weaponComponent.HolderEntity : default;
+            // A holder is reported only when it still lists this weapon in its array; otherwise
+            // the out value is reset to default.
             if (weaponHolder == default)
                 return false;
 
-            var weaponArrayComponent = weaponHolder.AsComponentContainer<WeaponArrayComponent>();
-            if (weaponArrayComponent.PermanentWeaponArray.Contains(weaponEntity))
-                return true;
-
-            if (weaponArrayComponent.TemporaryWeaponArray.Contains(weaponEntity))
+            var weaponArrayComponent = weaponHolder.GetComponent<WeaponEntityArray<TEntity>>();
+            if (weaponArrayComponent != null && weaponArrayComponent.AllWeapons.Contains(weaponEntity))
                 return true;
 
             weaponHolder = default;
@@ -447,7 +503,8 @@ namespace Carbon.Simulation
         public static Entity<TEntity> GetPrimaryWeapon<TEntity>(Entity<TEntity> weaponHolder)
             where TEntity : EntityType
         {
-            return weaponHolder.AsComponentContainer<WeaponArrayComponent>().PrimaryWeapon;
+            var weaponArray = weaponHolder.GetComponent<WeaponEntityArray<TEntity>>();
+            return weaponArray != null ? weaponArray.PrimaryWeapon : default;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -455,51 +512,28 @@ namespace Carbon.Simulation
             Entity<TEntity> newPrimaryWeapon, IEventBroadcaster eventBroadcaster)
             where TEntity : EntityType
         {
-            ref var oldPrimary = ref weaponHolder.Component<WeaponArrayComponent>().PermanentWeaponArray.PrimaryWeapon;
+            var oldPrimary = weaponEntityArray.PrimaryWeapon;
             if (oldPrimary.IsAlive)
             {
-                ref var oldPrimarySpatialComponent = ref oldPrimary.Component<SpatialComponent>();
-                // An attached old primary is detached but keeps its local position and rotation,
-                // read before and written back after ChangeWorldRelation.
-                if (oldPrimarySpatialComponent.DependencyState != SpatialDependencyState.Independent)
-                {
-                    var position = oldPrimarySpatialComponent.State.LocalPosition;
-                    var rotation = oldPrimarySpatialComponent.State.LocalRotation;
-                    oldPrimarySpatialComponent.ChangeWorldRelation(
-                        weaponHolder, SpatialDependencyState.Independent, eventBroadcaster);
-                    oldPrimarySpatialComponent.State.LocalPosition = position;
-                    oldPrimarySpatialComponent.State.LocalRotation = rotation;
-                    Trace.Assert(oldPrimarySpatialComponent.DependencyState == SpatialDependencyState.Independent);
-                }
-
-                ref var oldPrimaryWeapon = ref oldPrimary.Component<Weapon>();
-                oldPrimaryWeapon.PrimaryWeapon = false;
+                var oldPrimaryWeapon = oldPrimary.GetComponent<Weapon>();
+                if (oldPrimaryWeapon != null)
+                    oldPrimaryWeapon.PrimaryWeapon = false;
             }
 
-            ref var newPrimarySpatialComponent = ref newPrimaryWeapon.Component<SpatialComponent>();
-            var offset = weaponEntityArray.PrimaryWeaponOffset;
-            // The array's primary offset is turned into world space through the holder before the
-            // new primary is attached.
-            var worldPOffset = weaponHolder.AsComponentContainer<SpatialComponent>().ToWorldPosition(offset.Position);
-            var worldROffset = weaponHolder.AsComponentContainer<SpatialComponent>().ToWorldRotation(offset.Rotation);
-            var worldRelation = new SpatialComponent.WorldRelation(
-                weaponHolder,
-                SpatialDependencyState.DependencyPrioritizeClientState,
-                worldPOffset,
-                worldROffset);
-            newPrimarySpatialComponent.ChangeWorldRelation(worldRelation, eventBroadcaster);
-
-            ref var newPrimaryWeaponComponent = ref newPrimaryWeapon.Component<Weapon>();
-            newPrimaryWeaponComponent.PrimaryWeapon = true;
-            // The write goes through a ref into the permanent array's PrimaryWeapon slot.
-            oldPrimary = newPrimaryWeapon;
+            var newPrimaryWeaponComponent = newPrimaryWeapon.GetComponent<Weapon>();
+            if (newPrimaryWeaponComponent != null)
+                newPrimaryWeaponComponent.PrimaryWeapon = true;
+            // The write goes into the array's PrimaryWeapon slot.
+            weaponEntityArray.PrimaryWeapon = newPrimaryWeapon;
+            eventBroadcaster?.Post(PrimaryWeaponChangedEvent<TEntity>.GetEvent(newPrimaryWeapon, weaponHolder));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Entity<TEntity> GetLeadingWeapon<TEntity>(Entity<TEntity> weaponHolder)
             where TEntity : EntityType
         {
-            return weaponHolder.AsComponentContainer<WeaponArrayComponent>().LeadingWeapon;
+            var weaponArray = weaponHolder.GetComponent<WeaponEntityArray<TEntity>>();
+            return weaponArray != null ? weaponArray.LeadingWeapon : default;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -507,53 +541,32 @@ namespace Carbon.Simulation
             Entity<TEntity> newLeadingWeapon, IEventBroadcaster eventBroadcaster)
             where TEntity : EntityType
         {
-            // Unlike the primary swap, the old leading weapon keeps its spatial attachment; only
-            // its flag is cleared.
-            ref var oldLeading = ref weaponHolder.Component<WeaponArrayComponent>().PermanentWeaponArray.LeadingWeapon;
+            // Only the leading flags change; the weapons stay where they are.
+            var oldLeading = weaponEntityArray.LeadingWeapon;
             if (oldLeading.IsAlive)
             {
-                ref var oldLeadingWeapon = ref oldLeading.Component<Weapon>();
-                oldLeadingWeapon.LeadingWeapon = false;
+                var oldLeadingWeapon = oldLeading.GetComponent<Weapon>();
+                if (oldLeadingWeapon != null)
+                    oldLeadingWeapon.LeadingWeapon = false;
             }
 
-            ref var newLeadingSpatialComponent = ref newLeadingWeapon.Component<SpatialComponent>();
-            var offset = weaponEntityArray.LeadingWeaponOffset;
-            var worldPOffset = weaponHolder.AsComponentContainer<SpatialComponent>().ToWorldPosition(offset.Position);
-            var worldROffset = weaponHolder.AsComponentContainer<SpatialComponent>().ToWorldRotation(offset.Rotation);
-            var worldRelation = new SpatialComponent.WorldRelation(
-                weaponHolder,
-                SpatialDependencyState.DependencyPrioritizeClientState,
-                worldPOffset,
-                worldROffset);
-            newLeadingSpatialComponent.ChangeWorldRelation(worldRelation, eventBroadcaster);
-
-            ref var newLeadingWeaponComponent = ref newLeadingWeapon.Component<Weapon>();
-            newLeadingWeaponComponent.LeadingWeapon = true;
-            // The write goes through a ref into the permanent array's LeadingWeapon slot.
-            oldLeading = newLeadingWeapon;
+            var newLeadingWeaponComponent = newLeadingWeapon.GetComponent<Weapon>();
+            if (newLeadingWeaponComponent != null)
+                newLeadingWeaponComponent.LeadingWeapon = true;
+            // The write goes into the array's LeadingWeapon slot.
+            weaponEntityArray.LeadingWeapon = newLeadingWeapon;
+            eventBroadcaster?.Post(LeadingWeaponChangedEvent<TEntity>.GetEvent(newLeadingWeapon, weaponHolder));
         }
 
         [System.Diagnostics.Conditional("DEBUG")]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void AssertWeaponTargetMeetsRequirements(Entity<Sim> weaponEntity, Weapon weapon)
         {
-            var weaponOwner = weapon.WeaponOwner;
-            var primaryTarget = AggroHandler.GetPrimaryTarget(weaponOwner.Component<AggroComponent>());
+            var weaponOwner = weapon.HolderEntity;
+            var primaryTarget = weapon.Target.UseTargetEntity ? weapon.Target.TargetEntity : Entity<Sim>.None;
             Debug.Assert(primaryTarget.IsAlive);
-            var weaponOwnerSpatial = weaponOwner.AsComponentContainer<SpatialComponent>();
-            var primaryTargetSpatial = primaryTarget.AsComponentContainer<SpatialComponent>();
-            var dist = (primaryTargetSpatial.State.WorldPosition - weaponOwnerSpatial.State.WorldPosition).FastLength;
-            Debug.Assert(dist <= weapon.WeaponAttributes.Targeting.MaxRange);
-            Vector2 lookDir;
-            lookDir = (primaryTargetSpatial.State.WorldPosition - weaponOwnerSpatial.State.WorldPosition)
-                .DivideNoThrow(dist);
-            var angleMagnitudeValue = weapon.WeaponAttributes.Targeting.WindupFacingAngle.Value;
-            // WindupFacingAngle is a fraction of a full turn, from 0 to 0.5. Example: 0.25 gives
-            // 2π × 0.25 = π/2 radians. The value is clamped up to Tolerance.Angle first.
-            Debug.Assert(angleMagnitudeValue >= 0 && angleMagnitudeValue <= .5f);
-            Real angleRadians = 2f * Real.Pi * Coercion.ClampAbove(angleMagnitudeValue, Tolerance.Angle);
-
-            Debug.Assert(QuaternionCalc.DirectionAlignedWithRotation(lookDir, weaponOwnerSpatial.State.Rotation, angleRadians));
+            var dist = (weapon.Target.TargetPosition - GetWeaponPosition3(weaponEntity)).Magnitude;
+            Debug.Assert(weapon.Attributes.IgnoreRange || dist <= weapon.Attributes.MaxRange);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -562,14 +575,18 @@ namespace Carbon.Simulation
             where TEntity : EntityType
             where TWeaponComponent : WeaponComponentBase<TEntity, TWeaponComponent>, new()
         {
-            var permanentWeaponArray = weaponHolder.Component<WeaponArrayComponent>().PermanentWeaponArray;
+            var weaponArray = weaponHolder.GetComponent<WeaponEntityArray<TEntity>>();
+            if (weaponArray == null)
+                return default;
+
+            var permanentWeaponArray = weaponArray.PermanentWeapons;
             for (var i = 0; i < permanentWeaponArray.Count; ++i)
             {
-                ref var weaponEntity = ref permanentWeaponArray[i];
-                ref var weaponComponent = ref weaponEntity.Component<TWeaponComponent>();
-                // Returns the first permanent weapon whose attached agent is inactive, or default
+                var weaponEntity = permanentWeaponArray[i].WeaponEntity;
+                var weaponComponent = weaponEntity.GetComponent<TWeaponComponent>();
+                // Returns the first permanent weapon that is not busy with a target, or default
                 // if every one is busy.
-                if (weaponComponent.AttachedAgent.Agent.IsActive)
+                if (weaponComponent == null || weaponComponent.Target.TargetIsValid)
                     continue;
 
                 return weaponEntity;

@@ -4,7 +4,6 @@ using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Entities;
-using Carbon.Core.Time;
 using Carbon.Core.Numerics.Q64;
 
 #endregion
@@ -73,7 +72,7 @@ namespace Carbon.Simulation
         {
             // Catches two states initializing time without a reset between them; this check and
             // flag exist only in DEBUG builds.
-            payload.Asserts.IsTrueSafe(payload.TimeInitialized == false,
+            Debug.Assert(payload.TimeInitialized == false,
                 $"Time was already initialized while initializing state: {GetType().Name}");
 
             payload.TimeInitialized = true;

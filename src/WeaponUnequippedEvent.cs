@@ -7,8 +7,8 @@ using Carbon.Core.Pooling;
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Networked event raised when a weapon leaves its holder. Instances are pooled through
-    /// WeaponUnequippedEvents.Collection.
+    /// Event raised when a weapon leaves its holder. Instances are pooled like the other weapon
+    /// events.
     /// </summary>
     public sealed class WeaponUnequippedEvent<TEntity> : ExternalEvent<WeaponUnequippedEvent<TEntity>> where TEntity : EntityType
     {
@@ -40,24 +40,13 @@ namespace Carbon.Simulation
 
 
         /// <summary>
-        /// Runs once per closed TEntity type, so each generic instantiation registers its own
-        /// network action before the first event of that type is used.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static WeaponUnequippedEvent()
-        {
-            WeaponUnequippedEvents.RegisterNetworkAction();
-        }
-
-
-        /// <summary>
         /// Copies every property into a fresh pooled instance. Any property added later must also
         /// be copied here, or clones will carry stale pool data.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public override WeaponUnequippedEvent<TEntity> Clone()
         {
-            WeaponUnequippedEvent<TEntity> weaponUnequippedEvent = WeaponUnequippedEvents.Collection.Obtain();
+            WeaponUnequippedEvent<TEntity> weaponUnequippedEvent = GetEvent();
             weaponUnequippedEvent.WeaponEntity = WeaponEntity;
             weaponUnequippedEvent.PreviousWeaponHolderEntity = PreviousWeaponHolderEntity;
             weaponUnequippedEvent.TemporaryWeapon = TemporaryWeapon;
@@ -72,7 +61,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static WeaponUnequippedEvent<TEntity> GetEvent(Entity<TEntity> weaponEntity, Entity<TEntity> previousWeaponHolderEntity, bool temporaryWeapon = false)
         {
-            WeaponUnequippedEvent<TEntity> weaponUnequippedEvent = WeaponUnequippedEvents.Collection.Obtain();
+            WeaponUnequippedEvent<TEntity> weaponUnequippedEvent = GetEvent();
             weaponUnequippedEvent.WeaponEntity = weaponEntity;
             weaponUnequippedEvent.PreviousWeaponHolderEntity = previousWeaponHolderEntity;
             weaponUnequippedEvent.TemporaryWeapon = temporaryWeapon;
@@ -85,7 +74,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected override void OnEventReleased()
         {
-            WeaponUnequippedEvents.Collection.Ignore(this);
+            WeaponEntity = null;
+            PreviousWeaponHolderEntity = null;
         }
     }
 }

@@ -43,6 +43,30 @@ namespace Carbon.Simulation.Data
 			set;
 		}
 
+		/// <summary>
+		/// The weapons the entity holds for good: the primary weapon (when it names a blueprint),
+		/// then the secondaries. Computed from the two, not stored.
+		/// </summary>
+		[LitJson.JsonIgnore(LitJson.JsonIgnore.OnReadWrite)]
+		[PropertyMetadata(false, "", "", "")]
+		public WeaponBindingBase[] PermanentWeapons
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get
+			{
+				var weapons = new System.Collections.Generic.List<WeaponBindingBase>();
+				if (PrimaryWeapon != null && PrimaryWeapon.Blueprint != null && PrimaryWeapon.Blueprint.Resolved != null)
+				{
+					weapons.Add(PrimaryWeapon);
+				}
+				if (SecondaryWeapons != null)
+				{
+					weapons.AddRange(SecondaryWeapons);
+				}
+				return weapons.ToArray();
+			}
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public WeaponEntityArrayAttributes()
 		{ }

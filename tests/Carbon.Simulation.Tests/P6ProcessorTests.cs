@@ -24,7 +24,9 @@ namespace Carbon.Simulation.Tests
             var host = new ExampleHost(System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
             var service = new ReporterService();
             var processor = new EntityTrackerReporterProcessor();
-            var blueprint = new EntityBlueprint { ID = new Suid(1000) };
+            var blueprint = new EntityBlueprint { ID = new Suid(1000), ElementsArray = new Reference<EntityBlueprintElement>[0] };
+            // Loaded as the database loads a blueprint: the lifetime stage handlers look up its elements.
+            ((IPostProcessed)blueprint).OnLoad(null);
             Entity<Sim> commander = default, owned = default, unowned = default;
             EntityTrackerReporter reporter = null;
             host.Start();
