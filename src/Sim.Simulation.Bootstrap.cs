@@ -49,6 +49,8 @@ namespace Carbon.Simulation
                 ArmorComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
                 PositionComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
                 OrientationComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
+                SightComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
+                FogOfWarComponent.InitializePooledComponentID(EntitySystem, ComponentPools);
             }
 
             /// <summary>
