@@ -10,7 +10,8 @@ namespace Carbon.Simulation
 {
     /// <summary>
     /// Entry point for setting up ability orders on an entity from its blueprint element: the
-    /// entity gets an AbilityOrdersComponent over its AbilityOrdersAttributes.
+    /// entity gets an AbilityOrdersComponent over its AbilityOrdersAttributes, and a GoalsComponent
+    /// whose default goal the attributes name.
     /// </summary>
     public class AbilityOrdersInitializer
     {
@@ -18,6 +19,8 @@ namespace Carbon.Simulation
         public static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
         {
             entity.AttachComponent(AbilityOrdersComponent.Reserve((AbilityOrdersAttributes)attributes));
+            // The orders are carried out as goals, starting from the default one.
+            entity.AttachComponent(GoalsComponent.Reserve((AbilityOrdersAttributes)attributes));
         }
     }
 }

@@ -241,10 +241,15 @@ namespace Carbon.Simulation {
                 }
             }
 
-            // With nothing running, the oldest queued order starts.
+            // With nothing running, the oldest queued order starts, and the goals the entity runs
+            // meanwhile (its default goal, or what an earlier order left) give way to it.
             if (abilityOrders.ActiveOrderStack.Count == 0 && abilityOrders.OrderQueue.Count > 0)
             {
                 AbilityOrder nextOrder = abilityOrders.OrderQueue.DequeueHead();
+                if (entity.HasComponent<GoalsComponent>())
+                {
+                    GoalsProcessor.ExitActiveGoalStack(entity, entityProcess);
+                }
                 AssertNoActiveGoalsOnOrderDequeue(entity, nextOrder);
                 OnAbilityOrderQueueModified(entity, abilityOrders);
                 StartOrderForEntity(entity, entity.GetAbilityMatchingAttributes(nextOrder.Ability), abilityOrders, nextOrder);

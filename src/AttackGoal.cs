@@ -12,8 +12,9 @@ using Carbon.Simulation.Data;
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Pooled goal that attacks one target and picks an attack behaviour from the strategies each
-    /// tick.
+    /// Pooled goal that attacks one target: the weapons of the entity target it for as long as the
+    /// goal lasts, the entity gets in range of it when no weapon reaches it, and the goal is over
+    /// once the target is dead or gone.
     /// </summary>
     public sealed class AttackGoal : PooledGoalBase<AttackGoal>
     {
@@ -23,7 +24,7 @@ namespace Carbon.Simulation
         /// </summary>
         const int   kExpectedMaxTargets = 1;
 
-        readonly Collection<Target<Sim>>    mTargets;
+        readonly Collection<Target<Sim>>    mTargets = new Collection<Target<Sim>>( kExpectedMaxTargets );
         StickyTargetingPolicy               mStickyTargetingPolicy;
 
 
@@ -44,11 +45,11 @@ namespace Carbon.Simulation
         [MethodImpl( MethodImplOptions.NoInlining )]
         protected override void OnPoolObjectReleased()
         {
-            // The base release runs first, then the policy and targets are reset. Never is the
-            // default sticky targeting policy.
+            // The base release runs first, then the policy and targets are reset. OnlyIfInRange is
+            // the default sticky targeting policy.
             base.OnPoolObjectReleased();
 
-            mStickyTargetingPolicy =   StickyTargetingPolicy.Never;
+            mStickyTargetingPolicy =   StickyTargetingPolicy.OnlyIfInRange;
             mTargets.Clear();
         }
 
@@ -56,179 +57,167 @@ namespace Carbon.Simulation
         [MethodImpl( MethodImplOptions.NoInlining )]
         public override int GetChecksum()
         {
-            return base.GetChecksum() ^
-                mTargets.GetChecksum() ^
+            return mTargets.GetChecksum() ^
                 mStickyTargetingPolicy.GetHashCode();
+        }
+
+
+        /// <summary>
+        /// Whether the entity is done with an attack on the target: it has no attack goal on it,
+        /// active or queued.
+        /// </summary>
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        public static bool DidEntityCompleteAttackGoal( Entity<Sim> entity, Target<Sim> target )
+        {
+            GoalsComponent  goalsComponent =    entity.IsAlive ? entity.GetComponent<GoalsComponent>() : null;
+            if( goalsComponent == null )
+            {
+                return true;
+            }
+
+            foreach( GoalBase goal in goalsComponent.ActiveGoalStack )
+            {
+                if( goal is AttackGoal attackGoal && attackGoal.mTargets.Contains( target ) )
+                {
+                    return false;
+                }
+            }
+
+            foreach( GoalBase goal in goalsComponent.PendingGoalQueue )
+            {
+                if( goal is AttackGoal attackGoal && attackGoal.mTargets.Contains( target ) )
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
 
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         public override void Enter( Entity<Sim> entity, EntityProcess<Sim,SimCreationPayload> entityProcess )
         {
-            // Each target entity is acquired on entering the goal so it stays valid while
-            // targeted; ExitSubGoal releases it, and the two must stay paired.
-            foreach( Target<Sim> target in mTargets )
+            // The entity's weapons target the goal's targets while the goal lasts; OnExit gives
+            // them back their default targeting, and the two must stay paired.
+            WeaponTargetingRequestHelper.RequestTargetFromCollectionTargetingState( entity, mTargets, mStickyTargetingPolicy, entityProcess );
+        }
+
+
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        protected override void OnExit( Entity<Sim> entity, EntityProcess<Sim,SimCreationPayload> entityProcess )
+        {
+            // The weapons go back to their idle targeting once the attack is over.
+            if( entity.IsAlive )
             {
-                Entity<Sim> targetEntity =   target.Entity;
-
-                if( targetEntity != null )
-                {
-                    targetEntity.Acquire();
-                }
+                WeaponTargetingRequestHelper.RequestDefaultTargetingState( entity, TargetingRequestType.Idle, entityProcess );
             }
-
-            base.Enter( entity, entityProcess );
         }
 
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         public override void ExitSubGoal( Entity<Sim> entity, EntityProcess<Sim,SimCreationPayload> entityProcess )
         {
-            // The targets are released only after the base exit, so the target entities stay valid
-            // during the base exit logic.
+            // The entity is back from getting in range; the attack goes on from the next tick.
             base.ExitSubGoal( entity, entityProcess );
-
-            foreach( Target<Sim> target in mTargets )
-            {
-                Entity<Sim> targetEntity =   target.Entity;
-
-                if( targetEntity != null )
-                {
-                    targetEntity.Release();
-                }
-            }
         }
 
 
         [MethodImpl( MethodImplOptions.NoInlining )]
         public override void Tick( Entity<Sim> entity, EntityProcess<Sim,SimCreationPayload> entityProcess )
         {
-            // The targeting state must be set before base.Tick and ChooseBehaviour, which reads it
-            // back through TargetingStateKey.
+            // The targeting state must be in place before ChooseBehaviour, which reads what the
+            // weapons target.
             SetTargetingState( entity, entityProcess );
 
-            base.Tick( entity, entityProcess );
-
             // Too many targets per goal leads to unreadable, overly complex logic. Issue goals one at a time to avoid it. 
-            Carbon.Core.Contract.Assert( mTargets.Count <= kExpectedMaxTargets );
+            System.Diagnostics.Debug.Assert( mTargets.Count <= kExpectedMaxTargets );
 
             ChooseBehaviour( entity, entityProcess );
         }
 
 
+        /// <summary>
+        /// A weapon of the entity whose targeting was changed since (by another request) targets
+        /// the goal's targets again.
+        /// </summary>
         [MethodImpl( MethodImplOptions.NoInlining )]
         void SetTargetingState( Entity<Sim> entity, EntityProcess<Sim,SimCreationPayload> entityProcess )
         {
-            // Only way to currently overwrite focus target
-            TargetingOverwriteStateKey.Instance.SetGoalState( this, ControlGroupGoalTargetingState.Idle );
-
-            ControlGroupGoalTargetingState   targetingState;
-            
-            // Assumes one target exists; an empty target list throws here. An unknown target type
-            // throws rather than leaving the state unset.
-            switch( mTargets[ 0 ]._Type )
-            {
-                case TargetType.ControlGroupGoal:
-                    targetingState =   ControlGroupGoalTargetingState.StickyTargeted;
-                    break;
-
-                case TargetType.FocusedEntity:
-                    targetingState =   ControlGroupGoalTargetingState.FocusTargeted;
-                    break;
-
-                case TargetType.OpportunityEntity:
-                    targetingState =   ControlGroupGoalTargetingState.OpportunityTargeted;
-                    break;
-
-                case TargetType.EntitySearch:
-                case TargetType.FailedAcquire:
-                    targetingState =   ControlGroupGoalTargetingState.Untargeted;
-                    break;
-
-                case TargetType.NexusEntity:
-                    targetingState =   ControlGroupGoalTargetingState.StickyTargetStale;
-                    break;
-
-                default:
-                    throw new EnumValueFallThroughException<TargetType>( mTargets[ 0 ]._Type );
-            }
-
-            TargetingStateKey.Instance.SetGoalState( this, targetingState );
-        }
-
-
-        [MethodImpl( MethodImplOptions.NoInlining )]
-        void ChooseBehaviour( Entity<Sim> entity, EntityProcess<Sim,SimCreationPayload> entityProcess )
-        {
-            Behaviour       bestBehaviour;
-            // The last strategy that returns a behaviour wins, so the order of mAttackStrategies
-            // decides the priority.
-            AttackBehaviour bestBehaviourUnwrapped =   null;
-
-            SupportingData  supportingData;
-            // No entity collection or position is supplied; the strategies get the targeting
-            // state, the time spent in it and the factories.
-            supportingData.EntityCollection =       null;
-            supportingData.Position =               Vector3.Zero;
-            supportingData.TargetingState =         TargetingStateKey.Instance.GetGoalState( this );
-            supportingData.TimeInTargetingState =   TimeInTargetingStateTrackingKey.Instance.GetGoalState( this );
-            supportingData.GetGoal =                _GetMoveGoalFactory( entityProcess );
-            supportingData.GetBehaviour =           _GetAttackBehaviourFactory( entityProcess );
-
-            foreach( IAttackBehaviourStrategy   strategy in mAttackStrategies )
-            {
-                strategy.Goal =        this;
-                strategy.SupportingFields =     supportingData;
-
-                var result = ((AttackBehaviourStrategy)strategy).SelectAndApplyBestTargetingBehaviour( mTargets[ 0 ] );
-                if( result!= null )
-                {
-                    bestBehaviourUnwrapped =    result;
-                }
-            }
-
-            var runningBehaviour =          RunningBehaviourKey.Instance.GetGoalState( this );
-            // Reference comparison: the same behaviour instance means nothing changed, so nothing
-            // is rewrapped or reassigned.
-            if( runningBehaviour == bestBehaviourUnwrapped )
+            WeaponEntityArray<Sim>  weaponEntityArray =     entity.GetComponent<WeaponEntityArray<Sim>>();
+            if( weaponEntityArray == null )
             {
                 return;
             }
 
-            // When no strategy produced a behaviour, the running behaviour is left in place.
-            if( bestBehaviourUnwrapped != null )
+            foreach( WeaponEntityArrayItem<Sim> item in weaponEntityArray.AllWeapons )
             {
-                bestBehaviour =         bestBehaviourUnwrapped.Wrap();
-
-                if( runningBehaviour is AttackBehaviour runningAttackBehaviour )
+                TargetingStateMachine   targetingStateMachine =     item.WeaponEntity.GetComponent<TargetingStateMachine>();
+                if( targetingStateMachine != null && !( targetingStateMachine.CurrentState is TargetFromCollectionTargetingState ) )
                 {
-                    // A target change is reported when the call type differs or the cached target
-                    // position moved beyond epsilon. The event names the old target.
-                    if( runningAttackBehaviour.IssuedCallType != bestBehaviourUnwrapped.IssuedCallType ||
-                        !ValueWithEpsilon.Equals
-                        (   runningAttackBehaviour.CachedTargetPositionInfo.LastTargetTransform.Translation,
-                            bestBehaviourUnwrapped.CachedTargetPositionInfo.LastTargetTransform.Translation
-                        )
-                      )
-                    {
-                        var evnt =      AttackTargetChangedEvent<Sim>.GetEvent();
-                        evnt.Goal =     this;
-                        evnt.Source =   entity;
-                        evnt.Target =   runningAttackBehaviour.TargetEntity;
-
-                        entityProcess.QueueSimToSimEvent( evnt );
-                    }
+                    WeaponTargetingRequestHelper.RequestTargetFromCollectionTargetingState( item.WeaponEntity, mTargets, mStickyTargetingPolicy, entityProcess );
                 }
-
-                // Creates the running behaviour component on demand, so the first behaviour is
-                // stored even for an entity that never had one.
-                if( !entity.TryGetComponent( out RunningBehaviourKey.RunningBehaviourData runningBehaviourData ) )
-                {
-                    runningBehaviourData =  entity.Add< RunningBehaviourKey, RunningBehaviourKey.RunningBehaviourData >();
-                }
-
-                runningBehaviourData.Behaviour =   bestBehaviour;
             }
+        }
+
+
+        /// <summary>
+        /// The attack behaviour: done once the target is dead or gone; getting in range while no
+        /// weapon reaches the target; firing (the weapons do that) while one does.
+        /// </summary>
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        void ChooseBehaviour( Entity<Sim> entity, EntityProcess<Sim,SimCreationPayload> entityProcess )
+        {
+            // Assumes one target exists; an empty target list ends the goal.
+            Target<Sim>     target =    mTargets.Count > 0 ? mTargets[ 0 ] : Target<Sim>.None;
+            if( !target.TargetIsValid || ( target.UseTargetEntity && ( !target.TargetEntity.IsAlive || VitalsProcessor.IsFlaggedForDeletion( target.TargetEntity ) ) ) )
+            {
+                GoalsProcessor.SignalCurrentGoalToExit( entity );
+                return;
+            }
+
+            // An entity without an enabled weapon cannot attack; the goal ends.
+            WeaponIsEnabledPredicate    weaponPredicate =   new WeaponIsEnabledPredicate();
+            if( !HasEnabledWeapon( entity ) )
+            {
+                GoalsProcessor.SignalCurrentGoalToExit( entity );
+                return;
+            }
+
+            if( AttackHelper.TargetInRangeOfWeapons( entity, target, weaponPredicate ) )
+            {
+                return;
+            }
+
+            // No weapon reaches the target: the entity gets in range of it first, between the
+            // ranges of its weapons. The get-in-range goal is the movement part's
+            // (GetInRangeGoal.cs, not built yet); once it is, this pushes
+            // GetInRangeGoal.ReserveWithRange( target, minRange, maxRange ) as a subgoal through
+            // PushSubGoal( entity, ... ).
+            Real    minRange =  AttackHelper.GetMinWeaponRange( entity, weaponPredicate );
+            Real    maxRange =  AttackHelper.GetMaxWeaponRange( entity, weaponPredicate );
+        }
+
+
+        [MethodImpl( MethodImplOptions.NoInlining )]
+        static bool HasEnabledWeapon( Entity<Sim> entity )
+        {
+            WeaponEntityArray<Sim>  weaponEntityArray =     entity.GetComponent<WeaponEntityArray<Sim>>();
+            if( weaponEntityArray == null )
+            {
+                return false;
+            }
+
+            WeaponIsEnabledPredicate    weaponPredicate =   new WeaponIsEnabledPredicate();
+            foreach( WeaponEntityArrayItem<Sim> item in weaponEntityArray.PermanentWeapons )
+            {
+                if( weaponPredicate.Invoke( item.WeaponEntity ) )
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
     }
 }

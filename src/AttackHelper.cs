@@ -1,9 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Algorithms;
-using Carbon.Core.CollisionDetection;
 using Carbon.Core.Collections;
-using Carbon.Core.Controllers.Simulation;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Utility.Profiler;
@@ -12,6 +10,11 @@ using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
+    /// <summary>
+    /// What an attacking entity can reach with its weapons: the weapons it holds for good (its
+    /// primary weapons) and the temporary one it may hold as well, each filtered by a weapon
+    /// predicate.
+    /// </summary>
     public static partial class AttackHelper
     {
         /// <summary>
@@ -23,8 +26,7 @@ namespace Carbon.Simulation
         public static Real GetMaxWeaponRange<TWeaponPredicate>(Entity<Sim> targetingEntity, TWeaponPredicate weaponPredicate, bool includeTemporaryWeapons = false) where TWeaponPredicate : IPredicate<Entity<Sim>>
         {
             Real maxWeaponRange = -1;
-            WeaponCollection sWeapons = targetingEntity.Simulation<Sim>().GetSystem<WeaponSystem>().Weapons;
-            Collection<Entity<Sim>> weapons = sWeapons.GetPrimaryWeapons(targetingEntity, out Entity<Sim> tempWeapon);
+            Collection<Entity<Sim>> weapons = GetPrimaryWeapons(targetingEntity, out Entity<Sim> tempWeapon);
 
             if (weapons is not null)
             {
@@ -34,15 +36,15 @@ namespace Carbon.Simulation
                     if (!weaponPredicate.Invoke(weaponEntity))
                         continue;
                     
-                    WeaponComponent weaponComponent = weaponEntity.GetComponent<WeaponComponent>();
-                    maxWeaponRange = Real.Max(maxWeaponRange, weaponComponent.WeaponAttributes.MaxRange);
+                    Weapon weaponComponent = weaponEntity.GetComponent<Weapon>();
+                    maxWeaponRange = Real.Max(maxWeaponRange, weaponComponent.Attributes.MaxRange);
                 }
             }
 
             if (includeTemporaryWeapons && tempWeapon != default && weaponPredicate.Invoke(tempWeapon))
             {
-                WeaponComponent weaponComponent = tempWeapon.GetComponent<WeaponComponent>();
-                maxWeaponRange = Real.Max(maxWeaponRange, weaponComponent.WeaponAttributes.MaxRange);
+                Weapon weaponComponent = tempWeapon.GetComponent<Weapon>();
+                maxWeaponRange = Real.Max(maxWeaponRange, weaponComponent.Attributes.MaxRange);
             }
 
             // Throws when no weapon matched, including when the entity has no primary weapons,
@@ -63,8 +65,7 @@ namespace Carbon.Simulation
         public static Real GetMinWeaponRange<TWeaponPredicate>(Entity<Sim> targetingEntity, TWeaponPredicate weaponPredicate, bool includeTemporaryWeapons = false) where TWeaponPredicate : IPredicate<Entity<Sim>>
         {
             Real minWeaponRange = Real.MaxValue;
-            WeaponCollection sWeapons = targetingEntity.Simulation<Sim>().GetSystem<WeaponSystem>().Weapons;
-            Collection<Entity<Sim>> weapons = sWeapons.GetPrimaryWeapons(targetingEntity, out Entity<Sim> tempWeapon);
+            Collection<Entity<Sim>> weapons = GetPrimaryWeapons(targetingEntity, out Entity<Sim> tempWeapon);
             
             if (weapons is not null)
             {
@@ -74,15 +75,15 @@ namespace Carbon.Simulation
                     if (!weaponPredicate.Invoke(weaponEntity))
                         continue;
                     
-                    WeaponComponent weaponComponent = weaponEntity.GetComponent<WeaponComponent>();
-                    minWeaponRange = Real.Min(minWeaponRange, weaponComponent.WeaponAttributes.MinRange);
+                    Weapon weaponComponent = weaponEntity.GetComponent<Weapon>();
+                    minWeaponRange = Real.Min(minWeaponRange, weaponComponent.Attributes.MinRange);
                 }
             }
             
             if (includeTemporaryWeapons && tempWeapon != default && weaponPredicate.Invoke(tempWeapon))
             {
-                WeaponComponent weaponComponent = tempWeapon.GetComponent<WeaponComponent>();
-                minWeaponRange = Real.Min(minWeaponRange, weaponComponent.WeaponAttributes.MinRange);
+                Weapon weaponComponent = tempWeapon.GetComponent<Weapon>();
+                minWeaponRange = Real.Min(minWeaponRange, weaponComponent.Attributes.MinRange);
             }
 
             // Throws when nothing matched. A weapon whose MinRange is exactly Real.MaxValue is
@@ -95,102 +96,47 @@ namespace Carbon.Simulation
 
 
         /// <summary>
-        /// True as soon as any matching weapon reaches the target. Only entity and tile targets are
-        /// handled; any other TargetType throws.
+        /// True as soon as any matching weapon reaches the target, an entity or a position.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool TargetInRangeOfWeapons<TWeaponPredicate>(Entity<Sim> targetingEntity, Target<Sim> target, TWeaponPredicate weaponPredicate, bool includeTemporaryWeapons = false) where TWeaponPredicate : IPredicate<Entity<Sim>>
         {
-            Simulation<Sim> sim = targetingEntity.Simulation<Sim>();
-            WeaponCollection sWeapons = sim.GetSystem<WeaponSystem>().Weapons;
-            
-            Vector2 startPosition2 = sim.GetSystem<SpatialMap2DSystem>().GetPosition2(targetingEntity);
-            if (target.TargetType == TargetType.Entity)
-            {
-                Entity<Sim> targetEntity = target.ToEntity();
-                Vector2 endPosition2 = sim.GetSystem<SpatialMap2DSystem>().GetPosition2(targetEntity);
-                
-                // Unlike the range helpers, this branch has no null check on primaryWeapons.
-                Collection<Entity<Sim>> primaryWeapons = sWeapons.GetPrimaryWeapons(targetingEntity, out Entity<Sim> tempWeapon);
-                for (int i = 0; i < primaryWeapons.Count; i++)
-                {
-                    Entity<Sim> weapon = primaryWeapons[i];
-                    if (!weaponPredicate.Invoke(weapon))
-                        continue;
-                    
-                    if (TargetInRangeOfWeapon(weapon, target, startPosition2, endPosition2))
-                        return true;
-                }
-                
-                if (includeTemporaryWeapons && tempWeapon != default && weaponPredicate.Invoke(tempWeapon))
-                {
-                    if (TargetInRangeOfWeapon(tempWeapon, target, startPosition2, endPosition2))
-                        return true;
-                }
+            if (!target.TargetIsValid)
+                return false;
 
-                return false;
-            }
-            
-            else if (target.TargetType == TargetType.Tile)
+            Collection<Entity<Sim>> primaryWeapons = GetPrimaryWeapons(targetingEntity, out Entity<Sim> tempWeapon);
+            if (primaryWeapons is not null)
             {
-                CollisionCircle2 targetCollision2;
-                targetCollision2.Center = target.ToTileCenterPosition();
-                // Tile targets are treated as a circle of radius 5/10, that is 0.5, around the
-                // tile centre, assuming Real(5, 10) means the ratio 5/10.
-                targetCollision2.Radius = new Real(5, 10);
-                
-                Collection<Entity<Sim>> primaryWeapons = sWeapons.GetPrimaryWeapons(targetingEntity, out Entity<Sim> tempWeapon);
                 for (int i = 0; i < primaryWeapons.Count; i++)
                 {
                     Entity<Sim> weapon = primaryWeapons[i];
                     if (!weaponPredicate.Invoke(weapon))
                         continue;
                     
-                    if (TargetInRangeOfWeapon(weapon, target, startPosition2, targetCollision2))
+                    if (TargetInRangeOfWeapon(weapon, target))
                         return true;
                 }
-                
-                if (includeTemporaryWeapons && tempWeapon != default && weaponPredicate.Invoke(tempWeapon))
-                {
-                    if (TargetInRangeOfWeapon(tempWeapon, target, startPosition2, targetCollision2))
-                        return true;
-                }
-                
-                return false;
             }
-            
-            // Reached only for a TargetType other than Entity or Tile.
-            throw new System.Exception("Unexpected Path!");
+                
+            if (includeTemporaryWeapons && tempWeapon != default && weaponPredicate.Invoke(tempWeapon))
+            {
+                if (TargetInRangeOfWeapon(tempWeapon, target))
+                    return true;
+            }
+
+            return false;
         }
         
         
         /// <summary>
-        /// Searches candidates within the maximum range of the matching weapons, then picks among
-        /// them using the minimum range. Both calls throw if no weapon matches.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static Target<Sim> GetBestTargetInRangeOfWeapons(Entity<Sim> targetingEntity, TargetFilterAttributes targetFilterAttributes, WeaponMatchesTargetingEntityPredicate weaponPredicate, byte minTargetPriority, ScopeBasedProfiler<SimProfilerCategory> profiler, bool includeTemporaryWeapons = false)
-        {
-            TargetingSystem sTargeting = targetingEntity.Simulation<Sim>().GetSystem<TargetingSystem>();
-            
-            Real maxWeaponRange = GetMaxWeaponRange(targetingEntity, weaponPredicate, includeTemporaryWeapons);
-            Collection<Target<Sim>> potentialTargets = sTargeting.GetPotentialTargets(targetingEntity, maxWeaponRange, targetFilterAttributes.LineOfSightFlags, profiler);
-            
-            return GetBestTargetFromCollectionInRangeOfWeapons(targetingEntity, potentialTargets, targetFilterAttributes, weaponPredicate, minTargetPriority, profiler, includeTemporaryWeapons);
-        }
-        
-        
-        /// <summary>
-        /// Same choice as above, but uses a caller-supplied candidate list instead of querying
-        /// TargetingSystem.
+        /// Picks among the candidates, using the minimum range of the matching weapons. Throws if
+        /// no weapon matches.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static Target<Sim> GetBestTargetFromCollectionInRangeOfWeapons(Entity<Sim> targetingEntity, Collection<Target<Sim>> targets, TargetFilterAttributes targetFilterAttributes, WeaponMatchesTargetingEntityPredicate weaponPredicate, byte minTargetPriority, ScopeBasedProfiler<SimProfilerCategory> profiler, bool includeTemporaryWeapons = false)
         {
-            TargetingSystem sTargeting = targetingEntity.Simulation<Sim>().GetSystem<TargetingSystem>();
-            
             Real minWeaponRange = GetMinWeaponRange(targetingEntity, weaponPredicate, includeTemporaryWeapons);
-            Target<Sim> bestTarget = sTargeting.GetBestTarget(targetingEntity, targets, targetFilterAttributes, minWeaponRange, minTargetPriority, profiler);
+            Target<Sim> bestTarget = GetBestTarget(targetingEntity, targets, targetFilterAttributes, minWeaponRange);
             
             return bestTarget;
         }
@@ -202,82 +148,121 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static Target<Sim> GetBestTargetFromCollection(Entity<Sim> targetingEntity, Collection<Target<Sim>> targets, TargetFilterAttributes targetFilterAttributes, byte minTargetPriority, ScopeBasedProfiler<SimProfilerCategory> profiler)
         {
-            TargetingSystem sTargeting = targetingEntity.Simulation<Sim>().GetSystem<TargetingSystem>();
-
-            Target<Sim> bestTarget = sTargeting.GetBestTarget(targetingEntity, targets, targetFilterAttributes, 0, minTargetPriority, profiler);
+            Target<Sim> bestTarget = GetBestTarget(targetingEntity, targets, targetFilterAttributes, 0);
 
             return bestTarget;
         }
 
         
         /// <summary>
-        /// Re-runs the full filter pipeline on a single target. It returns true only if the target
-        /// survives the filter with the current weapon ranges, facing and line-of-sight rules.
+        /// Re-runs the filter on a single target. It returns true only if the target passes the
+        /// filter and a matching weapon reaches it.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool ValidateCurrentAttackTarget(Entity<Sim> targetingEntity, Target<Sim> attackTarget, TargetFilterAttributes targetFilterAttributes, WeaponMatchesTargetingEntityPredicate weaponPredicate, ScopeBasedProfiler<SimProfilerCategory> profiler, bool includeTemporaryWeapons = false)
         {
-            Simulation<Sim> sim = targetingEntity.Simulation<Sim>();
-            TargetingSystem sTargeting = sim.GetSystem<TargetingSystem>();
-            
-            Real minWeaponRange = GetMinWeaponRange(targetingEntity, weaponPredicate, includeTemporaryWeapons);
-            Real maxWeaponRange = GetMaxWeaponRange(targetingEntity, weaponPredicate, includeTemporaryWeapons);
-            Collection<Target<Sim>> targets = new Collection<Target<Sim>> { attackTarget };
-            
-            Real targetingEntityRadius = GetTargetingEntityRadius(targetingEntity);
-            // The distance is measured from the targeting entity's edge to the target's exterior.
-            // It is passed as both distance bounds to FilterPotentialTargets below.
-            Real targetingEntityDistanceToTarget = attackTarget.DistanceToTargetExterior(targetingEntity.Simulation<Sim>(), GetTargetingEntityPosition2(targetingEntity), targetingEntityRadius, out _);
-            IPredicate<Target<Sim>> awayFromTargetPredicate = attackTarget.AwayFromTargetPredicate(targetingEntityDistanceToTarget);
-            IPredicate<Target<Sim>> engagedFromFacingPredicates = sTargeting.CreateEngagedFromFacingPredicateAggregate(targetingEntity);
-            IPredicate<Target<Sim>>[] engagedFromFacingPredicateAggregate = new IPredicate<Target<Sim>>[] { awayFromTargetPredicate, engagedFromFacingPredicates };
-            
-            CollisionCircle2 targetingEntityCollision2;
-            targetingEntityCollision2.Center = GetTargetingEntityPosition2(targetingEntity);
-            targetingEntityCollision2.Radius = GetTargetingEntityRadius(targetingEntity);
-            
-            targets = sTargeting.FilterPotentialTargets(targetingEntity, targets, targetingEntityDistanceToTarget, targetingEntityDistanceToTarget, targetingEntityCollision2, minWeaponRange, maxWeaponRange, targetFilterAttributes.TargetCategoryFlags, targetFilterAttributes.HeightConstraints, targetFilterAttributes.TargetType, targetFilterAttributes.LineOfSightFlags, true, false, engagedFromFacingPredicateAggregate, profiler, profilerName: SimProfilerCategory.ValidateTargetExists);
-
-            if (targets.Count <= 0)
+            Entity<Sim> commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(targetingEntity);
+            if (targetFilterAttributes != null && !TargetHelper<Sim>.TargetMeetsRequirements<Weapon>(targetingEntity, commander, attackTarget, targetFilterAttributes, TargetRequirements.All))
                 return false;
 
-            return true;
+            return TargetInRangeOfWeapons(targetingEntity, attackTarget, weaponPredicate, includeTemporaryWeapons);
         }
 
 
         /// <summary>
-        /// Passes zero positions to the four-argument overload.
+        /// Whether the weapon's targeting lets it attack the target, and, when asked, whether the
+        /// target is in its range.
         /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static bool CanWeaponAttackTarget(Entity<Sim> weaponEntity, Target<Sim> target, bool requireTargetInRange)
+        {
+            TargetFilterAttributes targetFilterAttributes = weaponEntity.GetComponent<TargetingStateMachine>()?.Attributes?.TargetFilters;
+            Entity<Sim> commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(weaponEntity);
+            if (targetFilterAttributes != null && !TargetHelper<Sim>.TargetMeetsRequirements<Weapon>(weaponEntity, commander, target, targetFilterAttributes, TargetRequirements.All))
+                return false;
+
+            return !requireTargetInRange || TargetInRangeOfWeapon(weaponEntity, target);
+        }
+
+
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool TargetInRangeOfWeapon(Entity<Sim> weaponEntity, Target<Sim> target)
         {
-            return TargetInRangeOfWeapon(weaponEntity, target, Vector2.Zero, Vector2.Zero);
+            Weapon weapon = weaponEntity.GetComponent<Weapon>();
+            return weapon != null && WeaponHelper.IsTargetInWeaponRange(weaponEntity, weapon, target);
         }
 
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static Vector2 GetTargetingEntityPosition2(Entity<Sim> targetingEntity)
         {
-            return targetingEntity.Simulation<Sim>().GetSystem<SpatialMap2DSystem>().GetPosition2(targetingEntity);
+            return targetingEntity.HasComponent<Weapon>() ? WeaponHelper.GetWeaponPosition2(targetingEntity) : PositionComponent.GetPosition2(targetingEntity);
         }
 
 
+        /// <summary>
+        /// This version gives entities no collision volume, so every targeting entity has a zero
+        /// radius.
+        /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static Real GetTargetingEntityRadius(Entity<Sim> targetingEntity)
         {
-            Simulation<Sim> sim = targetingEntity.Simulation<Sim>();
-            GroundCollisionVolumeSystem sGroundCollisionVolume = sim.GetSystem<GroundCollisionVolumeSystem>();
-            
-            // Entities without a collision volume, or simulations without the ground collision
-            // system, get a zero radius.
-            if (sGroundCollisionVolume is not null && sim.HasComponent<CollisionVolume2Component>(targetingEntity))
+            return default;
+        }
+
+
+        /// <summary>
+        /// The weapons the entity holds for good, and its first temporary weapon (default when it
+        /// has none); none at all without a weapon array.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static Collection<Entity<Sim>> GetPrimaryWeapons(Entity<Sim> targetingEntity, out Entity<Sim> tempWeapon)
+        {
+            tempWeapon = default;
+            WeaponEntityArray<Sim> weaponEntityArray = targetingEntity.GetComponent<WeaponEntityArray<Sim>>();
+            if (weaponEntityArray == null)
+                return null;
+
+            if (weaponEntityArray.TemporaryWeapons.Count > 0)
+                tempWeapon = weaponEntityArray.TemporaryWeapons[0].WeaponEntity;
+
+            var weapons = new Collection<Entity<Sim>>(weaponEntityArray.PermanentWeapons.Count);
+            foreach (WeaponEntityArrayItem<Sim> item in weaponEntityArray.PermanentWeapons)
             {
-                CollisionVolume2Component collisionVolume2Component = targetingEntity.GetComponent<CollisionVolume2Component>();
-                CollisionCircle2 collision2 = new CollisionCircle2(0, collisionVolume2Component.BaseRadius);
-                return collision2.Radius;
+                if (item.WeaponEntity.IsAlive)
+                    weapons.Add(item.WeaponEntity);
+            }
+            return weapons;
+        }
+
+
+        /// <summary>
+        /// The closest target the filter lets the entity attack, not nearer than the minimum
+        /// range; none when no target qualifies.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private static Target<Sim> GetBestTarget(Entity<Sim> targetingEntity, Collection<Target<Sim>> targets, TargetFilterAttributes targetFilterAttributes, Real minWeaponRange)
+        {
+            Entity<Sim> commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(targetingEntity);
+            Vector2 position = GetTargetingEntityPosition2(targetingEntity);
+            Target<Sim> bestTarget = Target<Sim>.None;
+            Real bestDistanceSq = Real.MaxValue;
+            for (int i = 0; i < targets.Count; i++)
+            {
+                Target<Sim> target = targets[i];
+                if (!target.TargetIsValid || (targetFilterAttributes != null && !TargetHelper<Sim>.TargetMeetsRequirements<Weapon>(targetingEntity, commander, target, targetFilterAttributes, TargetRequirements.All)))
+                    continue;
+
+                Vector3 targetPosition = target.TargetPosition;
+                Real distanceSq = Vector2.SqrDistance(position, new Vector2(targetPosition.X, targetPosition.Z));
+                if (distanceSq < minWeaponRange * minWeaponRange || distanceSq >= bestDistanceSq)
+                    continue;
+
+                bestDistanceSq = distanceSq;
+                bestTarget = target;
             }
 
-            return default;
+            return bestTarget;
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
-using Carbon.Core.Logging;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation;
 using Carbon.Simulation.Data;
@@ -11,8 +10,9 @@ using Carbon.Simulation.Data;
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Pooled goal that moves toward a point and engages targets found along the way. It stays
-    /// queued (IsPersisting) until something exits it.
+    /// Pooled goal that moves toward a point and engages targets found along the way: while it
+    /// lasts the entity's weapons target as when moving (the targets they meet on the way), and the
+    /// goal is over once the entity stands at the point.
     /// </summary>
     public sealed class AttackMoveGoal : PooledGoalBase<AttackMoveGoal>
     {
@@ -21,13 +21,16 @@ namespace Carbon.Simulation
         /// </summary>
         private Vector2 mTargetPosition;
 
+        /// <summary>
+        /// How close to the point counts as standing at it.
+        /// </summary>
+        private static readonly Real kArrivalDistance = Real.Half;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AttackMoveGoal Reserve(Vector2 destination, Action<Entity<Sim>, GoalResult> onExitingCallback = null)
         {
-            AttackMoveGoal goal = Reserve();
+            AttackMoveGoal goal = Reserve(onExitingCallback);
             goal.mTargetPosition = destination;
-            goal.OnExitCallback = onExitingCallback;
-            goal.IsPersisting = true;
             
             return goal;
         }
@@ -44,24 +47,47 @@ namespace Carbon.Simulation
         {
             // The destination is part of the checksum, so two goals that differ only by target
             // position compare as different.
-            return base.GetChecksum() ^ mTargetPosition.GetHashCode();
+            return mTargetPosition.GetChecksum();
+        }
+
+        /// <summary>
+        /// Whether the entity is done with an attack-move to the point: it has no attack-move goal
+        /// to it, active or queued.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool DidEntityCompleteAttackMoveGoal(Entity<Sim> entity, Vector2 targetPosition)
+        {
+            GoalsComponent goalsComponent = entity.IsAlive ? entity.GetComponent<GoalsComponent>() : null;
+            if (goalsComponent == null)
+            {
+                return true;
+            }
+
+            foreach (GoalBase goal in goalsComponent.ActiveGoalStack)
+            {
+                if (goal is AttackMoveGoal attackMoveGoal && attackMoveGoal.mTargetPosition == targetPosition)
+                {
+                    return false;
+                }
+            }
+
+            foreach (GoalBase goal in goalsComponent.PendingGoalQueue)
+            {
+                if (goal is AttackMoveGoal attackMoveGoal && attackMoveGoal.mTargetPosition == targetPosition)
+                {
+                    return false;
+                }
+            }
+
+            return true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Enter(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var goalTargetComponent = entity.GetComponent<GoalTargetComponent>();
-            // Starts by targeting the ground point; after this, Tick re-chooses behaviour whenever
-            // HasTarget becomes false.
-            goalTargetComponent.Target = new GoalTarget(mTargetPosition);
-
-            var entityAttributesComponent = entity.GetComponent<EntityAttributesComponent>();
-            // Lets the unit open fire without being hit first while the goal lasts. OnExit puts
-            // this back, so the two methods must stay paired.
-            if (entityAttributesComponent.TryGetAttributes(out RangedAttackAttributes rangedAttackAttributes))
-                rangedAttackAttributes.RetaliateOnly = false;
-            if (entityAttributesComponent.TryGetAttributes(out MeleeAttackAttributes meleeAttackAttributes))
-                meleeAttackAttributes.RetaliateOnly = false;
+            // Lets the unit open fire at what it meets while the goal lasts. OnExit puts its idle
+            // targeting back, so the two methods must stay paired.
+            WeaponTargetingRequestHelper.RequestDefaultTargetingState(entity, TargetingRequestType.Moving, entityProcess);
 
             ChooseBehaviour(entity, entityProcess);
         }
@@ -69,91 +95,54 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnExit(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var entityAttributesComponent = entity.GetComponent<EntityAttributesComponent>();
-            if (entityAttributesComponent.TryGetAttributes(out RangedAttackAttributes rangedAttackAttributes))
-                rangedAttackAttributes.RetaliateOnly = true;
-            if (entityAttributesComponent.TryGetAttributes(out MeleeAttackAttributes meleeAttackAttributes))
-                meleeAttackAttributes.RetaliateOnly = true;
-            
-            var goalTargetComponent = entity.GetComponent<GoalTargetComponent>();
-            goalTargetComponent.HasTarget = false;
-            // Releases range data that ChooseMoveOrAttack may have attached; a range listener
-            // could otherwise outlive the goal.
-            entity.GetComponent<RangeData>().SafeRelease();
+            if (entity.IsAlive)
+            {
+                WeaponTargetingRequestHelper.RequestDefaultTargetingState(entity, TargetingRequestType.Idle, entityProcess);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Tick(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var cmp = entity.GetComponent<GoalTargetComponent>();
-            if (cmp.HasTarget == false)
-            {
-                ChooseBehaviour(entity, entityProcess);
-            }
+            ChooseBehaviour(entity, entityProcess);
         }
 
         /// <summary>
-        /// Ranged units first search for a target. Melee units go straight to move-or-attack. Units
-        /// with neither attack do nothing here.
+        /// At the point the goal is over. Units whose weapons hold a target they reach attack it
+        /// (the weapons fire by themselves); the others move on toward the point.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ChooseBehaviour(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var entityAttributesComponent = entity.GetComponent<EntityAttributesComponent>();
-            if (entityAttributesComponent.HasAttributes<RangedAttackAttributes>())
+            if (!entity.HasComponent<PositionComponent>() || Vector2.SqrDistance(PositionComponent.GetPosition2(entity), mTargetPosition) <= kArrivalDistance * kArrivalDistance)
             {
-                AcquireTargetGoal combatGoal = AcquireTargetGoal.Reserve();
-                combatGoal.TargetSearchType = TargetSearchType.Order;
-                // On success GoalTargetComponent holds the found entity. On failure it falls back
-                // to moving toward the attack-move point. Any other result leaves things
-                // unchanged.
-                combatGoal.OnExitCallback = (localEntityFromClosure, result) =>
-                {
-                    if (result == GoalResult.Success)
-                    {
-                        ChooseMoveOrAttack(localEntityFromClosure, eventBroadcaster: entityProcess.EventBroadcaster);
-                    }
-                    else if (result == GoalResult.Failure)
-                    {
-                        var goalTargetComponent = localEntityFromClosure.GetComponent<GoalTargetComponent>();
-                        goalTargetComponent.Target = new GoalTarget(mTargetPosition);
-                        AiGoals.Enter.Move(localEntityFromClosure, mTargetPosition);
-                    }
-                };
+                GoalsProcessor.SignalCurrentGoalToExit(entity);
+                return;
+            }
 
-                // Queued as a separate locked-in goal; the callback above runs when that goal
-                // exits.
-                entity.Sim.EnqueueGoal(entity, combatGoal, GoalPriority.NormalLockedIn);
-            }
-            else if (entityAttributesComponent.HasAttributes<MeleeAttackAttributes>())
-            {
-                ChooseMoveOrAttack(entity, entityProcess.EventBroadcaster);
-            }
+            ChooseMoveOrAttack(entity, entityProcess);
         }
 
+        /// <summary>
+        /// A weapon that holds a target in its range keeps the unit attacking; otherwise the unit
+        /// moves on. Moving is the movement part's (its move goals are not built yet); once they
+        /// are, this enters MoveOrderPayloadProcessor.CreateGoal(mTargetPosition,
+        /// MoveOrderType.AttackMove, null) as a subgoal through PushSubGoal(entity, ...).
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ChooseMoveOrAttack(Entity<Sim> entity, IEventBroadcaster eventBroadcaster)
         {
-            var entityAttributesComponent = entity.GetComponent<EntityAttributesComponent>();
-            if (entityAttributesComponent.TryGetAttributes(out RangedAttackAttributes rangedAttackAttributes))
+            WeaponEntityArray<Sim> weaponEntityArray = entity.GetComponent<WeaponEntityArray<Sim>>();
+            if (weaponEntityArray != null)
             {
-                // Assumes Target holds an entity here, because this path is only reached after a
-                // successful search. A melee unit reaching this method has no ranged attributes
-                // and goes to the else branch.
-                Entity<Sim> target = entity.GetComponent<GoalTargetComponent>().Target.Entity;
-                AiGoals.Enter.AttackTarget(entity, target);
-
-                EntityGoalCompletedEvent _event = target.Sim.EntityGoalCompletedEventPool.Reserve().Initialize(target, GoalResult.Success);
-                // The event fires once the target is within attack radius. If the listener is not
-                // attached, nobody owns the event, so it is returned to the pool right away.
-                if (!SimGlobal.AttachRangeListener(entity, DolphinRange.INSTANCE, target, rangedAttackAttributes.Scope.AttackRadius, _event, eventBroadcaster))
+                foreach (WeaponEntityArrayItem<Sim> item in weaponEntityArray.AllWeapons)
                 {
-                    _event.Release();
+                    Weapon weapon = item.WeaponEntity.GetComponent<Weapon>();
+                    if (weapon != null && weapon.IsEnabled() && WeaponHelper.IsTargetInWeaponRange(item.WeaponEntity, weapon, weapon.Target))
+                    {
+                        return;
+                    }
                 }
-            }
-            else
-            {
-                AiGoals.Enter.Move(entity, mTargetPosition);
             }
         }
     }

@@ -62,7 +62,14 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static GoalsComponent Reserve(AbilityOrdersAttributes abilityOrdersAttributes)
     {
-      return Reserve();
+      GoalsComponent goalsComponent = Reserve();
+
+      // The entity falls back to the attributes' default goal whenever it has no other orders;
+      // without one it does nothing.
+      GoalProvider defaultGoalProvider = abilityOrdersAttributes.DefaultGoal?.Resolved;
+      goalsComponent.DefaultGoal = defaultGoalProvider != null ? defaultGoalProvider.GetGoal() : NoOpGoal.Instance;
+
+      return goalsComponent;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

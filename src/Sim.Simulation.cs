@@ -44,7 +44,7 @@ namespace Carbon.Simulation
             /// goals and activation groups, stores, the power grid's providers and cells and
             /// trickles, attachments, hosts, displacement, collisions and spreading, grid modifiers and
             /// adjacency, trigger volumes and power-ups, camouflage, sight, fog of war and its
-            /// snapshots, awareness, targeting, hits, deaths (kills, death actions and rewards), repulsion, activation and capture points,
+            /// snapshots, awareness, targeting, weapons and projectiles, hits, deaths (kills, death actions and rewards), repulsion, activation and capture points,
             /// reporting, campaign checkpoints, then the despawns
             /// batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
@@ -75,9 +75,12 @@ namespace Carbon.Simulation
                     { typeof(GarrisonAttributes), new List<EntityInitializer<Sim>> { GarrisonInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
+                    { typeof(TargetingAttributes), new List<EntityInitializer<Sim>> { TargetingInitializer.CreateInitializer(this) } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
                     { typeof(TriggerVolumesAttributes), new List<EntityInitializer<Sim>> { TriggerVolumeInitializer.CreateInitializer(this, requirementValidator) } },
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
+                    { typeof(WeaponAttributes), new List<EntityInitializer<Sim>> { WeaponInitializer.CreateInitializer(this) } },
+                    { typeof(WeaponEntityArrayAttributes), new List<EntityInitializer<Sim>> { WeaponEntityArrayInitializer.CreateInitializer(this, mProfiler) } },
                 };
                 mProcessors = new Collection<Processor<Sim, SimCreationPayload>>();
                 mProcessors.Add(new TagsProcessor());
@@ -118,6 +121,8 @@ namespace Carbon.Simulation
                 mProcessors.Add(new SnapshotCollectionProcessor());
                 mProcessors.Add(new AwarenessProcessor());
                 mProcessors.Add(new TargetingStateMachineProcessor());
+                mProcessors.Add(new WeaponsProcessor());
+                mProcessors.Add(new ProjectilesProcessor());
                 mProcessors.Add(new HitProcessor());
                 mProcessors.Add(new VitalsProcessor());
                 mProcessors.Add(new EntityLifetimeProcessor());

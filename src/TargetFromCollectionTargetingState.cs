@@ -7,7 +7,6 @@ using Carbon.Core.Entities;
 using Carbon.Core.Logging;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Utility.Profiler;
-using Carbon.Service;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
@@ -17,7 +16,7 @@ namespace Carbon.Simulation
         #region Fields
         
         private const int kExpectedMaxTargets = 1;
-        private readonly Collection<Target<Sim>> mTargetCollection;
+        private readonly Collection<Target<Sim>> mTargetCollection = new Collection<Target<Sim>>(kExpectedMaxTargets);
         private StickyTargetingPolicy mStickyTargetingPolicy;
         private const bool kIncludeTemporaryWeapons = true;
         #endregion Fields
@@ -103,18 +102,23 @@ namespace Carbon.Simulation
         {
             ScopeBasedProfiler<SimProfilerCategory> profiler = payload.Profiler;
 
-            ProtectedEntityLookup protectedEntityLookup = this.SimGame.SimContext.Manager.EntityContext.ProtectedEntityLookup;
-            TargetFilterAttributes targetFilterAttributes = targetingEntity.GetComponent<TargetingAttributeComponent>().TargetFilterAttributes;
+            TargetFilterAttributes targetFilterAttributes = payload.TargetingSM.Attributes?.TargetFilters;
             Target<Sim> attackTarget = Target<Sim>.None;
-            Fixed64 minDistance = Fixed64.MaxValue;
+            Real minDistance = Real.MaxValue;
 
             byte minTargetPriority = byte.MaxValue; // Note: priority 0 is highest
             for (int index = 0; index < mTargetCollection.Count; index++)
             {
                 Target<Sim> target = mTargetCollection[index];
                 
-                Entity<Sim> targetEntity = target.GetEntity(protectedEntityLookup);
-                if (targetEntity.IsEmpty())
+                // Positions stay as move targets; an entity that is gone is dropped.
+                if (!target.UseTargetEntity)
+                {
+                    continue;
+                }
+
+                Entity<Sim> targetEntity = target.TargetEntity;
+                if (!targetEntity.IsAlive)
                 {
                     LogChannel.Logger.Warn(
                         "{0}'s target at {1} was already released! Removing from saved targets!",
@@ -124,31 +128,21 @@ namespace Carbon.Simulation
                     continue;
                 }
                 
-                TargetingUtils.ConstructTargetFilterContext(targetingEntity, targetEntity, attackTarget,
-                    targetFilterAttributes, false, out GridCell<Sim> targetingEntityGridCell, out _, 
-                    out bool targetIsAttackable, out bool alternateTargetInRange, out _, 
-                    out Fixed64 targetDistanceSq);
+                TargetHelper<Sim>.ConstructTargetFilterContext(targetingEntity, targetEntity,
+                    targetFilterAttributes, 
+                    out bool targetIsAttackable, out bool alternateTargetInRange, 
+                    out Real targetDistanceSq);
                 
                 if (targetIsAttackable && alternateTargetInRange && targetDistanceSq <= minDistance)
                 {
                     minDistance = targetDistanceSq;
                     attackTarget = target;
-    #if DEBUG
-                    LogChannel.Logger.Assert(targetEntity.HasComponent<HealthComponent>() || targetEntity.HasComponent<ShieldComponent>(), 
-                        "Attackable entity needs HealthComponent or ShieldComponent! Target: {0}, target {1}", targetEntity, index);
-    #endif
-                }
-                
-                if (mStickyTargetingPolicy == StickyTargetingPolicy.IterateUntilValid)
-                {
-                    mTargetCollection.RemoveAt(index);
-                    --index;
                 }
             }
 
             Target<Sim> moveTarget = Target<Sim>.None;
             // We have a valid attack target, let's keep it!
-            if (!attackTarget.IsEmpty())
+            if (attackTarget.TargetIsValid)
             {
                 return new TargetCandidates(attackTarget, true, attackTarget);
             } 
@@ -158,25 +152,18 @@ namespace Carbon.Simulation
             {
                 moveTarget = mTargetCollection[mTargetCollection.Count - 1];
 				
-    #if CARBON_PROFILER
-                profiler.Start(SimProfilerCategory.TargetingSM_ValidateAndUpdateTargets__ValidateCurrentAttackTarget);
-    #endif
-				
                 bool validAttackTarget = this.ValidateCurrentAttackTarget(targetingEntity, moveTarget,
                     targetFilterAttributes, profiler,
                     out bool inRange);
 				
-    #if CARBON_PROFILER
-                profiler.Stop(SimProfilerCategory.TargetingSM_ValidateAndUpdateTargets__ValidateCurrentAttackTarget);
-    #endif
-				
-                if (validAttackTarget)
+                // A sticky target held only while in range is dropped once it leaves range.
+                if (validAttackTarget && (inRange || mStickyTargetingPolicy == StickyTargetingPolicy.AtAnyRange))
                 {
                     return new TargetCandidates(moveTarget, inRange, moveTarget);
                 }
                 else
                 {
-                    if (mStickyTargetingPolicy == StickyTargetingPolicy.IterateUntilValid)
+                    if (mStickyTargetingPolicy == StickyTargetingPolicy.OnlyIfInRange && validAttackTarget)
                     {
                         mTargetCollection.RemoveAt(mTargetCollection.Count - 1);
                     }
@@ -184,31 +171,16 @@ namespace Carbon.Simulation
                     Target<Sim> validTarget = this.GetNextBestTargetFromCollection(targetingEntity,
                         targetFilterAttributes, minTargetPriority, profiler);
 					
-                    if (!validTarget.IsEmpty())
+                    if (validTarget.TargetIsValid)
                     {
                         return new TargetCandidates(validTarget, true, moveTarget);
                     }
-                }
-            }
-            // No move targets and no attack target! We need to find one
-            else
-            {
-    #if CARBON_PROFILER
-                profiler.Start(
-                    SimProfilerCategory.TargetingSM_ValidateAndUpdateTargets__GetNextBestTargetFromCollection);
-    #endif
-				
-                Target<Sim> validTarget = this.GetNextBestTargetFromCollection(targetingEntity, targetFilterAttributes,
-                    minTargetPriority, profiler);
-				
-    #if CARBON_PROFILER
-                profiler.Stop(
-                    SimProfilerCategory.TargetingSM_ValidateAndUpdateTargets__GetNextBestTargetFromCollection);
-    #endif
-				
-                if (!validTarget.IsEmpty())
-                {
-                    return new TargetCandidates(validTarget, true, validTarget);
+
+                    // A position to move to is still a move target.
+                    if (!moveTarget.UseTargetEntity)
+                    {
+                        return new TargetCandidates(Target<Sim>.None, false, moveTarget);
+                    }
                 }
             }
 
@@ -227,26 +199,16 @@ namespace Carbon.Simulation
         {
             inRange = false;
             
-            ProtectedEntityLookup protectedEntityLookup = this.SimGame.SimContext.Manager.EntityContext.ProtectedEntityLookup;
-            
-            Entity<Sim> targetEntity = attackTarget.GetEntity(protectedEntityLookup);
-            if (targetEntity.IsEmpty())
+            if (!attackTarget.TargetIsValid || !attackTarget.UseTargetEntity || !attackTarget.TargetEntity.IsAlive)
             {
                 return false;
             }
+
+            Entity<Sim> targetEntity = attackTarget.TargetEntity;
             
-    #if CARBON_PROFILER
-            profiler.Start(SimProfilerCategory.TargetingSM_ValidateCurrentAttackTarget__ConstructTargetFilterContext);
-    #endif
-            
-            TargetingUtils.ConstructTargetFilterContext(targetingEntity, targetEntity, attackTarget,
-                targetFilterAttributes, kIncludeTemporaryWeapons, out GridCell<Sim> targetingEntityGridCell,
-                out GridCell<Sim> targetGridCell, out bool targetIsAttackable, out bool alternateTargetInRange,
-                out _, out _);
-            
-    #if CARBON_PROFILER
-            profiler.Stop(SimProfilerCategory.TargetingSM_ValidateCurrentAttackTarget__ConstructTargetFilterContext);
-    #endif
+            TargetHelper<Sim>.ConstructTargetFilterContext(targetingEntity, targetEntity,
+                targetFilterAttributes, out bool targetIsAttackable, out bool alternateTargetInRange,
+                out _);
 
             inRange = alternateTargetInRange;
             
@@ -260,39 +222,26 @@ namespace Carbon.Simulation
             byte minTargetPriority,
             ScopeBasedProfiler<SimProfilerCategory> profiler)
         {
-            ProtectedEntityLookup protectedEntityLookup = this.SimGame.SimContext.Manager.EntityContext.ProtectedEntityLookup;
             Target<Sim> validTarget = Target<Sim>.None;
             for (int index = 0; index < mTargetCollection.Count; ++index)
             {
                 Target<Sim> target = mTargetCollection[index];
-                Entity<Sim> targetEntity = target.GetEntity(protectedEntityLookup);
-                if (targetEntity.IsEmpty())
+                if (!target.UseTargetEntity || !target.TargetEntity.IsAlive)
                 {
                     continue;
                 }
                 
                 // Early exit check (matters because this is a hot function)
-                // Casting the target's Entity type to the attacking entity's Entity type, so that we can use
-                //  AttackerComponent to do a sanity check and an early out if there's no active weapon to filter with.
-                Entity<Sim> autoTargettingEntity = targetingEntity.ChangeSet.EntityManager.EntityContext.On(targetingEntity.Type);
-                AttackerComponent attackerComponent = autoTargettingEntity.GetComponent<AttackerComponent>();
-                if(attackerComponent == null || !attackerComponent.HasActiveWeapon()) {
+                // A weapon that cannot fire has no target to pick.
+                Weapon weapon = targetingEntity.GetComponent<Weapon>();
+                if(weapon != null && !weapon.IsEnabled()) {
                     return validTarget;
                 }
                 
-    #if CARBON_PROFILER
-                profiler.Start(SimProfilerCategory.TargetingSM__ConstructTargetFilterContext);
-    #endif
-                target = mTargetCollection[index];
-                TargetingUtils.ConstructTargetFilterContext(targetingEntity, targetEntity, validTarget,
-                    targetFilterAttributes, kIncludeTemporaryWeapons, out GridCell<Sim> targetingEntityGridCell,
-                    out _, out bool targetIsAttackable, out _, out _, out _);
+                TargetHelper<Sim>.ConstructTargetFilterContext(targetingEntity, target.TargetEntity,
+                    targetFilterAttributes, out bool targetIsAttackable, out bool targetInRange, out _);
 
-    #if CARBON_PROFILER
-                profiler.Stop(SimProfilerCategory.TargetingSM__ConstructTargetFilterContext);
-    #endif
-
-                if (targetIsAttackable)
+                if (targetIsAttackable && targetInRange)
                 {
                     validTarget = target;
                     return validTarget;

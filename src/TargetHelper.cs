@@ -2,14 +2,18 @@ using System.Runtime.CompilerServices;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Grid;
-using Carbon.Core.Numerics;
 using Carbon.Core.Numerics.Q64;
-using Carbon.Core.Numerics.Q64.Util;
 using Carbon.Core.Pathfinding;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
+    /// <summary>
+    /// Whether a target passes a target filter (TargetFilterAttributes): the kind of target, the
+    /// alliance between the targeting entity's commander and the target, the target being
+    /// targetable (alive, with vitals, not suspended) and damaged where asked, the filter's
+    /// requirements, and for a position the pathable, in-bounds and buildable filters.
+    /// </summary>
     public static class TargetHelper<TEntity> where TEntity : EntityType
     {
         /// <summary>
@@ -19,7 +23,6 @@ namespace Carbon.Simulation
         static GameAttributes sGameAttributes;
         static RequirementValidator<TEntity> sRequirementValidator;
         static PathfindingGridLayer sPathfindingGridLayer;
-        static UnbuildableGridLayer<TEntity> sUnbuildableGridLayer;
         static GridRect sGridRect;
 
         static bool sInitialized;
@@ -29,13 +32,11 @@ namespace Carbon.Simulation
             GameAttributes gameAttributes,
             RequirementValidator<TEntity> requirementValidator,
             PathfindingGridLayer pathfindingGridLayer,
-            UnbuildableGridLayer<TEntity> unbuildableGridLayer,
             GridRect gridRect)
         {
             sGameAttributes = gameAttributes;
             sRequirementValidator = requirementValidator;
             sPathfindingGridLayer = pathfindingGridLayer;
-            sUnbuildableGridLayer = unbuildableGridLayer;
             sGridRect = gridRect;
             sInitialized = true;
         }
@@ -56,23 +57,14 @@ namespace Carbon.Simulation
             bool clearFailureReasonsOnCompletion = true)
             where TWeaponComponent : WeaponComponentBase<TEntity, TWeaponComponent>, new()
         {
-            var targetPosition = target.TargetPosition;
-
-            // The cell is worked out from the XZ plane only, so the height of the target is
-            // ignored.
-            var subCellPosition = sGridRect.GetPositionFractionFromAbsolutePosition(targetPosition.XZ);
-
-            var cellID = sGridRect.GetCellIDFromGridPositionFraction(new CellPositionFractionInt(subCellPosition.X, subCellPosition.Y));
-
-            // The unpathable and buildable terrain filters apply only when the targeting entity is
-            // a Sim.
-            if (targetingEntity.IsSim())
+            if (!target.TargetIsValid)
             {
-                if (!DoesPositionPassUnpathableFilter(target.TargetPosition.XZ, cellID, targetFilter) ||
-                    !DoesPositionPassBuildableFilter(target.TargetPosition.XZ, cellID, targetFilter))
-                {
-                    return false;
-                }
+                return false;
+            }
+
+            if ((neededRequirements & TargetRequirements.TargetType) != 0 && !DoesTargetPassTargetTypeFilter(targetFilter, target))
+            {
+                return false;
             }
 
             if (target.UseTargetEntity)
@@ -81,27 +73,9 @@ namespace Carbon.Simulation
 
                 if (!targetEntity.IsAlive)
                 {
-                    // The cached target results of the targeting entity are cleared when its
-                    // target has died.
-                    targetingEntity.ClearAllTargetResults();
-
                     // A target is invalid if it is not alive.
 
                     return false;
-                }
-
-                // This throws if the targeting entity has no Weapon component, so TWeaponComponent
-                // alone does not make the call safe.
-                var weaponAttributes = targetingEntity.Get<Weapon>().Attributes;
-
-                var dbId = weaponAttributes.TargetDatabaseId;
-
-                if (targetingEntity.IsSim() && dbId.HasValue)
-                {
-                    if (!targetingEntity.TargetIsValidFromDatabase(dbId.Value, targetEntity))
-                    {
-                        return false;
-                    }
                 }
 
                 return TargetEntityMeetsRequirements<TWeaponComponent>(
@@ -135,17 +109,12 @@ namespace Carbon.Simulation
         {
             // The filters run from cheapest to most expensive, and the first failure ends the
             // check.
-            if (!DoesEntityPassAllianceFilter(targetFilter, targetEntity, targetingCommander))
+            if ((neededRequirements & TargetRequirements.Alliance) != 0 && !DoesEntityPassAllianceFilter(targetFilter, targetEntity, targetingCommander))
             {
                 return false;
             }
 
-            if (!DoesEntityPassTargetabilityFilter(targetEntity))
-            {
-                return false;
-            }
-
-            if (!DoesEntityPassTagsFilter(targetFilter.RequiredTags, targetFilter.ExcludedTags, targetEntity))
+            if ((neededRequirements & TargetRequirements.Targetability) != 0 && !DoesEntityPassTargetabilityFilter(targetFilter, targetingEntity, targetEntity))
             {
                 return false;
             }
@@ -155,19 +124,18 @@ namespace Carbon.Simulation
                 return false;
             }
 
-            // With no commander, only the fallback required tags decide the result, and the
-            // requirement validator is skipped.
-            if (!targetingCommander.HasReference())
+            // With no validator or no requirement, the filters above decide the result.
+            RequirementBase targetEntityRequirement = targetFilter.TargetEntityRequirement;
+            if (sRequirementValidator == null || targetEntityRequirement == null)
             {
-                return DoesEntityPassTagsFilter(targetFilter.RequiredTagsIfCommanderNotPresent, targetEntity);
+                return true;
             }
 
-            if (!sRequirementValidator.ValidateAllRequirements(
-                    targetingEntity,
-                    targetEntity,
-                    sGameAttributes,
-                    (int)TargetRequirementsHelpers.GetWeaponID<TWeaponComponent, TEntity>(),
-                    neededRequirements,
+            if (!RequirementHelper<TEntity>.CheckRequirements(
+                    sRequirementValidator,
+                    new RequirementContext<TEntity>(targetEntity, targetingCommander),
+                    targetEntityRequirement,
+                    true,
                     clearFailureReasonsOnCompletion))
             {
                 return false;
@@ -184,26 +152,35 @@ namespace Carbon.Simulation
             TargetFilterAttributes targetFilter,
             bool clearFailureReasonsOnCompletion = true)
         {
-            var subCellPosition = sGridRect.GetPositionFractionFromAbsolutePosition(targetPosition.XZ);
+            // The cell is worked out from the ground plane only, so the height of the target is
+            // ignored.
+            var position = new Vector2(targetPosition.X, targetPosition.Z);
 
-            var cellID = sGridRect.GetCellIDFromGridPositionFraction(new CellPositionFractionInt(subCellPosition.X, subCellPosition.Y));
-
-            // A position that fails the buildable filter can still pass if the cached Buildable
-            // requirement validates.
-            if (!DoesPositionPassBuildableFilter(targetPosition.XZ, cellID, targetFilter))
+            if (sGridRect != null && !targetFilter.AllowOutOfBoundsPosition && !sGridRect.Contains(position))
             {
-                if (!sRequirementValidator.ValidateRequirementsIfChecksumUnknown(
-                        targetingEntity,
-                        Entity<TEntity>.None,
-                        sGameAttributes,
-                        TargetRequirementsBit.Buildable,
-                        targetingEntity.Get<TargetTrackerGroup>().Cache))
-                {
-                    return false;
-                }
+                return false;
             }
 
-            return true;
+            var cellID = sGridRect != null ? sGridRect.GetCellID(position) : default;
+
+            if (!DoesPositionPassUnpathableFilter(position, cellID, targetFilter) ||
+                !DoesPositionPassBuildableFilter(position, cellID, targetFilter))
+            {
+                return false;
+            }
+
+            RequirementBase targetPositionRequirement = targetFilter.TargetPositionRequirement;
+            if (sRequirementValidator == null || targetPositionRequirement == null)
+            {
+                return true;
+            }
+
+            return RequirementHelper<TEntity>.CheckRequirements(
+                sRequirementValidator,
+                new RequirementContext<TEntity>(targetingEntity, targetingCommander),
+                targetPositionRequirement,
+                true,
+                clearFailureReasonsOnCompletion);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -212,24 +189,14 @@ namespace Carbon.Simulation
             GridCellID cellID,
             TargetFilterAttributes targetFilter)
         {
-            var requirements = TargetRequirementsBit.Unpathable;
-
-            // The filter is off unless ExcludeUnpathability is set. A failing position passes only
-            // if the requirement was already checked and found valid.
-            if (!targetFilter.ExcludeUnpathability)
+            // The filter is off when the filter allows unpathable positions, or there is no
+            // pathfinding grid.
+            if (targetFilter.AllowUnpathablePosition || sPathfindingGridLayer == null)
             {
                 return true;
             }
 
-            if (!sPathfindingGridLayer.IsPositionPathable(position.ToVec2f(), cellID))
-            {
-                if (!sRequirementValidator.HasCheckedRequirementAndIsValid(requirements))
-                {
-                    return false;
-                }
-            }
-
-            return true;
+            return !sPathfindingGridLayer.IsBlocked(cellID);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -238,22 +205,16 @@ namespace Carbon.Simulation
             GridCellID cellID,
             TargetFilterAttributes targetFilter)
         {
-            var requirements = TargetRequirementsBit.Buildable;
-
-            if (!targetFilter.ExcludeStatics)
+            // The filter is off unless the filter names a layer to build on. This version keeps no
+            // grid of unbuildable cells (UnbuildableGridLayer.cs is another version's and stays
+            // out), so the ground that can be built on is the ground the pathfinding grid does
+            // not block.
+            if (targetFilter.LayerMustAbleToBuildOn == ConstructionLayer.None || sPathfindingGridLayer == null)
             {
                 return true;
             }
 
-            if (!sUnbuildableGridLayer.IsPositionBuildable(position, cellID))
-            {
-                if (!sRequirementValidator.HasCheckedRequirementAndIsValid(requirements))
-                {
-                    return false;
-                }
-            }
-
-            return true;
+            return !sPathfindingGridLayer.IsBlocked(cellID);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -262,79 +223,108 @@ namespace Carbon.Simulation
             Entity<TEntity> targetEntity,
             Entity<TEntity> targetingCommander)
         {
-            // IsEnemy decides which accept flag applies. Allies are every non-enemy, including
-            // neutral entities and the commander itself.
-            switch (targetingCommander.IsEnemy(targetEntity))
+            // The relation of the targeting commander to the target's commander decides which
+            // flag applies: self, friendly, neutral or hostile. Without a commander on either side
+            // the target counts as neutral.
+            var diplomacyState = targetingCommander is Entity<Sim> commander && targetEntity is Entity<Sim> target
+                ? CommanderRelationHelper.GetDiplomacyState(commander, target)
+                : DiplomacyState.None;
+            if (diplomacyState == DiplomacyState.None)
             {
-                case false:
-                    if (!targetFilterAttributes.AcceptsAllies)
-                    {
-                        return false;
-                    }
-
-                    break;
-
-                case true:
-                    if (!targetFilterAttributes.AcceptsEnemies)
-                    {
-                        return false;
-                    }
-
-                    break;
+                diplomacyState = DiplomacyState.Neutral;
             }
 
-            return true;
+            return (targetFilterAttributes.AllianceTargetingFlags & diplomacyState) != 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool DoesTargetPassTargetTypeFilter(TargetFilterAttributes targetFilterAttributes, Target<TEntity> target)
         {
-            // An entity target needs AcceptsTargetTypeEntity, and a position target needs
-            // AcceptsTargetTypePosition.
-            if (!targetFilterAttributes.AcceptsTargetTypeEntity && target.UseTargetEntity)
+            // An entity target needs the Entity flag, and a position target needs the Position
+            // flag.
+            if (!targetFilterAttributes.TargetType.HasFlag(TargetType.Entity) && target.UseTargetEntity)
             {
                 return false;
             }
 
-            return targetFilterAttributes.AcceptsTargetTypePosition || target.UseTargetEntity;
+            return targetFilterAttributes.TargetType.HasFlag(TargetType.Position) || target.UseTargetEntity;
         }
 
+        /// <summary>
+        /// The attacker's own entity (its weapon's holder) is a target only when the filter says
+        /// so. A dead or suspended entity, or one without vitals to damage, is not targetable
+        /// unless the filter takes non-targetable entities.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool DoesEntityPassTargetabilityFilter(Entity<TEntity> targetEntity)
+        public static bool DoesEntityPassTargetabilityFilter(TargetFilterAttributes targetFilterAttributes, Entity<TEntity> targetingEntity, Entity<TEntity> targetEntity)
         {
-            var targetable = targetEntity.Get<TargetableBase>();
-
-            // Only the concrete Targetable type passes. Other TargetableBase subclasses and a
-            // missing component both fail.
-            return targetable is Targetable;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool DoesEntityPassTagsFilter(BoolArray requiredTags, BoolArray excludedTags, Entity<TEntity> entity)
-        {
-            if (!DoesEntityPassTagsFilter(requiredTags, entity))
+            if (!targetFilterAttributes.CanTargetSelf && (targetEntity == targetingEntity || IsAttackerOf(targetEntity, targetingEntity)))
             {
                 return false;
             }
 
-            return !entity.HasAnyEntityTag(excludedTags);
+            if (targetFilterAttributes.CanTargetNonTargetable)
+            {
+                return true;
+            }
+
+            if (!(targetEntity is Entity<Sim> target) || !target.IsAlive || VitalsProcessor.IsFlaggedForDeletion(target) || target.Has<SuspendedFlag>())
+            {
+                return false;
+            }
+
+            // Only entities with vitals can be attacked.
+            return VitalsHelper.GetMostCriticalVital(target, sGameAttributes) != null;
         }
 
+        /// <summary>
+        /// Whether the entity holds the targeting weapon.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool DoesEntityPassTagsFilter(BoolArray requiredTags, Entity<TEntity> entity)
+        private static bool IsAttackerOf(Entity<TEntity> entity, Entity<TEntity> targetingEntity)
         {
-            // A required-tags set must match at least one tag. Whether an empty set passes depends
-            // on HasAnyEntityTag.
-            return entity.HasAnyEntityTag(requiredTags);
+            return targetingEntity is Entity<Sim> weaponEntity && entity is Entity<Sim> holder && WeaponHelper.GetWeaponHolderFromWeapon(weaponEntity) == holder && holder.IsValid;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool DoesEntityPassDamageFilter(TargetFilterAttributes targetFilterAttributes, Entity<TEntity> targetEntity)
         {
-            // A DeathProgression component marks an entity for death.
-            var isMarkedForDeath = targetEntity.GetOrNull<DeathProgression>() != null;
+            // Only a target with a vital below its full amount counts as damaged.
+            if (!targetFilterAttributes.TargetMustBeDamaged)
+            {
+                return true;
+            }
 
-            return targetFilterAttributes.AcceptsMarkedForDeath || !isMarkedForDeath;
+            var mostCriticalVital = VitalsHelper.GetMostCriticalVital(targetEntity, sGameAttributes);
+            return mostCriticalVital != null && mostCriticalVital.PercentFull < Real.One;
+        }
+
+        /// <summary>
+        /// What a targeting entity needs to know of a target: whether its filter lets it attack
+        /// the target, whether the target is in its range (a weapon's range; anything else reaches
+        /// every target), and the squared distance between them on the ground plane.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void ConstructTargetFilterContext(
+            Entity<Sim> targetingEntity,
+            Entity<Sim> targetEntity,
+            TargetFilterAttributes targetFilterAttributes,
+            out bool targetIsAttackable,
+            out bool targetInRange,
+            out Real targetDistanceSq)
+        {
+            var target = Target<Sim>.Create(targetEntity);
+            var targetingCommander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(targetingEntity);
+
+            targetIsAttackable = targetEntity.IsAlive && (targetFilterAttributes == null || TargetHelper<Sim>.TargetMeetsRequirements<Weapon>(
+                targetingEntity, targetingCommander, target, targetFilterAttributes, TargetRequirements.All));
+
+            var weapon = targetingEntity.GetComponent<Weapon>();
+            targetInRange = targetIsAttackable && (weapon == null || WeaponHelper.IsTargetInWeaponRange(targetingEntity, weapon, target));
+
+            var from = weapon != null ? WeaponHelper.GetWeaponPosition2(targetingEntity) : PositionComponent.GetPosition2(targetingEntity);
+            var to = targetEntity.IsAlive && targetEntity.HasComponent<PositionComponent>() ? PositionComponent.GetPosition2(targetEntity) : from;
+            targetDistanceSq = Vector2.SqrDistance(from, to);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

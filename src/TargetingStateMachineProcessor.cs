@@ -6,19 +6,64 @@ using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Logging;
+using Carbon.Core.Map;
+using Carbon.Core.Pooling;
 using Carbon.Core.Utility.Profiler;
 using Carbon.Core.Services;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
-    public sealed class TargetingStateMachineProcessor : SimProcessorBase
+    public sealed class TargetingStateMachineProcessor : SimProcessorBase, IUse<GameAttributes>, IUse<RequirementValidator<Sim>>, IUse<RTSGameMap>
     {
         #region Fields
 
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+        private GameAttributes mGameAttributes;
+        private RequirementValidator<Sim> mRequirementValidator;
+        private RTSGameMap mGameMap;
 
         #endregion Fields
+
+        #region IUse Members
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<GameAttributes>.Bind(GameAttributes service)
+        {
+            mGameAttributes = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<GameAttributes>.Unbind(GameAttributes service)
+        {
+            mGameAttributes = null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Bind(RequirementValidator<Sim> service)
+        {
+            mRequirementValidator = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Unbind(RequirementValidator<Sim> service)
+        {
+            mRequirementValidator = null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RTSGameMap>.Bind(RTSGameMap service)
+        {
+            mGameMap = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RTSGameMap>.Unbind(RTSGameMap service)
+        {
+            mGameMap = null;
+        }
+
+        #endregion
 
         #region Methods
 
@@ -29,7 +74,17 @@ namespace Carbon.Simulation
             
             base.OnInitialize(entityProcess);
 
+            // The state machines and the pooled targeting states come from these pools.
+            TargetingStateMachine.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+            PooledTargetingStateBase<TargetFromCollectionTargetingState>.InitializePooledState(entityProcess.ComponentPools);
+            PooledTargetingStateBase<SingleTargetTargetingState>.InitializePooledState(entityProcess.ComponentPools);
+
+            // The target filters read the game's vitals, requirements and map.
+            TargetHelper<Sim>.Initialize(mGameAttributes, mRequirementValidator,
+                mGameMap?.GroundPathfindingGridLayer, mGameMap?.GridRect);
+
             entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(this.OnEntityLifetimeStageEvent);
+            entityProcess.AddHandler<TargetingStateRequestEvent>(this.OnTargetingStateRequestEvent);
             entityProcess.AddHandler<TargetCandidatesChangeRequestEvent>(this.OnTargetCandidatesChangeRequestEvent);
             entityProcess.AddHandler<TargetingStateMachineRemovalRequestEvent>(this.OnTargetingStateMachineRemovalRequestEvent);
         }
@@ -38,10 +93,12 @@ namespace Carbon.Simulation
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(this.OnEntityLifetimeStageEvent);
+            entityProcess.RemoveHandler<TargetingStateRequestEvent>(this.OnTargetingStateRequestEvent);
             entityProcess.RemoveHandler<TargetCandidatesChangeRequestEvent>(this.OnTargetCandidatesChangeRequestEvent);
             entityProcess.RemoveHandler<TargetingStateMachineRemovalRequestEvent>(this.OnTargetingStateMachineRemovalRequestEvent);
             
             mEntityProcess = null;
+            TargetHelper<Sim>.Shutdown();
             
             base.OnShutdown(entityProcess);
         }
@@ -49,9 +106,19 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
+            // The entities are listed first: a tick may make or remove entities.
+            var entities = new Collection<Entity<Sim>>();
             foreach (Entity<Sim> entity in entityProcess.EntitySystem.Query().HasAll<TargetingStateMachine>())
             {
-                this.ProcessTargetingStateMachine(entity, consistencyRecord);
+                entities.Add(entity);
+            }
+
+            for (int i = 0; i < entities.Count; i++)
+            {
+                if (entities[i].IsAlive)
+                {
+                    this.ProcessTargetingStateMachine(entities[i], consistencyRecord);
+                }
             }
         }
         
@@ -64,7 +131,7 @@ namespace Carbon.Simulation
                 return;
             }
 
-            TargetingStateMachinePayload payload = new TargetingStateMachinePayload(targetingSM, mProfiler);
+            TargetingStateMachinePayload payload = new TargetingStateMachinePayload(targetingSM, mProfiler, mEntityProcess.EntitySystem);
             TargetCandidates targetCandidates = targetingSM.CurrentState.Tick(entity, payload);
             SetTargetCandidates(entity, targetingSM, targetCandidates, mEntityProcess);
         }
@@ -73,8 +140,31 @@ namespace Carbon.Simulation
         private static TargetCandidates TransitionTo(Entity<Sim> entity, TargetingStateMachine targetingSM, TargetingStateMachinePayload payload, TargetingStateBase newTargetingState)
         {
             targetingSM.CurrentState?.Exit(entity, payload);
+            // A pooled state that is left goes back to its pool.
+            if (targetingSM.CurrentState != newTargetingState && targetingSM.CurrentState is IReleasable releasable)
+            {
+                releasable.Release();
+            }
             targetingSM.CurrentState = newTargetingState;
             return newTargetingState.Enter(entity, payload);
+        }
+
+        /// <summary>
+        /// The entity's targeting state machine switches to the requested state, whose first
+        /// candidates are posted.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnTargetingStateRequestEvent(TargetingStateRequestEvent ev)
+        {
+            Entity<Sim> entity = ev.ReceiverEntity;
+            if (!entity.IsAlive || !entity.TryGetComponent<TargetingStateMachine>(out TargetingStateMachine targetingSM) || ev.RequestedTargetingState == null)
+            {
+                return;
+            }
+
+            var payload = new TargetingStateMachinePayload(targetingSM, mProfiler, mEntityProcess.EntitySystem);
+            TargetCandidates targetCandidates = TransitionTo(entity, targetingSM, payload, ev.RequestedTargetingState);
+            SetTargetCandidates(entity, targetingSM, targetCandidates, mEntityProcess);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -120,13 +210,19 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnTargetCandidatesChangeRequestEvent(TargetCandidatesChangeRequestEvent ev)
         {
-            ev.TargetingEntity.GetComponent<TargetingStateMachine>().Candidates = ev.RequestedTargetCandidates;
+            TargetingStateMachine targetingSM = ev.TargetingEntity.GetComponent<TargetingStateMachine>();
+            if (targetingSM == null)
+            {
+                return;
+            }
+
+            SetTargetCandidates(ev.TargetingEntity, targetingSM, ev.RequestedTargetCandidates, mEntityProcess);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetTargetCandidates(Entity<Sim> targetingEntity, TargetingStateMachine targetingSM, TargetCandidates targetCandidates, IEventBroadcaster eventBroadcaster, bool broadcastChanges = true)
         {
-            if (!broadcastChanges)
+            if (!broadcastChanges || eventBroadcaster == null)
             {
                 targetingSM.Candidates = targetCandidates;
                 return;
@@ -155,26 +251,40 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static TargetingStateBase GetInitialState(Entity<Sim> entity, TargetingStateMachine targetingSM)
         {
-            // This version has no movement or combat targeting states; an entity starts idle.
+            // An entity starts idle.
             return GetIdleTargetingState(targetingSM);
         }
         
+        /// <summary>
+        /// The overriding idle state, else the one the targeting behaviour names for an idle
+        /// entity, else no targets.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TargetingStateBase GetIdleTargetingState(TargetingStateMachine targetingSM)
         {
-            return targetingSM.OverriddenIdleTargetingState ?? NoTargetsTargetingState.Instance;
+            if (targetingSM.OverriddenIdleTargetingState != null)
+            {
+                return targetingSM.OverriddenIdleTargetingState;
+            }
+
+            TargetingStateProvider idleTargetingStateProvider = targetingSM.Attributes?.TargetingBehaviour?.Resolved?.IdleTargetingState?.Resolved;
+            return idleTargetingStateProvider?.GetTargetingState() ?? NoTargetsTargetingState.Instance;
         }
 
+        /// <summary>
+        /// The state the targeting behaviour names for a moving entity; none when it names none.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TargetingStateBase GetMovingTargetingState(TargetingAttributes targetingAttributes)
         {
-            return null;
+            TargetingStateProvider movingTargetingStateProvider = targetingAttributes?.TargetingBehaviour?.Resolved?.MovingTargetingState?.Resolved;
+            return movingTargetingStateProvider?.GetTargetingState();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ShutdownTargetingStateMachineComponent(Entity<Sim> entity, TargetingStateMachine targetingSM, bool broadcastTargetCandidateChanges)
         {
-            TransitionTo(entity, targetingSM, new TargetingStateMachinePayload(targetingSM, mProfiler), GetIdleTargetingState(targetingSM));
+            TransitionTo(entity, targetingSM, new TargetingStateMachinePayload(targetingSM, mProfiler, mEntityProcess.EntitySystem), GetIdleTargetingState(targetingSM));
             SetTargetCandidates(entity, targetingSM, TargetCandidates.None, 
                 mEntityProcess, broadcastTargetCandidateChanges);
         }

@@ -23,14 +23,14 @@ namespace Carbon.Simulation
         [Obsolete("This method should only be called internally.")]
         public override TargetCandidates Enter(Entity<Sim> entity, TargetingStateMachinePayload payload)
         {
-            return payload.TargetCandidateCollection;
+            return payload.TargetingSM.Candidates;
         }
 
         [Invasive]
         [Obsolete("This method should only be called internally.")]
         public override TargetCandidates Exit(Entity<Sim> entity, TargetingStateMachinePayload payload)
         {
-            return payload.TargetCandidateCollection;
+            return payload.TargetingSM.Candidates;
         }
 
         [Invasive]
@@ -39,7 +39,7 @@ namespace Carbon.Simulation
         {
             // A no-op tick keeps units without a working targeting setup receiving events without
             // any search.
-            return payload.TargetCandidateCollection;
+            return payload.TargetingSM.Candidates;
         }
     }
 }

@@ -138,6 +138,22 @@ namespace Carbon.Simulation
             }
         }
 
+        /// <summary>
+        /// Whether the weapon entity is the targeting entity's weapon: the targeting entity is
+        /// the weapon itself or its holder.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool WeaponMatchesTargetingEntity(Entity<Sim> weaponEntity, Entity<Sim> targetingEntity)
+        {
+            if (weaponEntity == targetingEntity)
+            {
+                return true;
+            }
+
+            var weapon = weaponEntity.GetComponent<Weapon>();
+            return weapon != null && weapon.HolderEntity == targetingEntity;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool IsEnabled()
         {

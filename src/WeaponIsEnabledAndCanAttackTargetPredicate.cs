@@ -9,7 +9,7 @@ namespace Carbon.Simulation
 	/// <summary>
 	/// WeaponIsEnabledAndCanAttackTargetPredicate is used to check if a weapon
 	/// entity is is enabled and  can attack the current target aquired by
-	/// <see cref="WeaponTargetingSystem"/>.
+	/// its targeting state machine.
 	/// </summary>
 	public struct WeaponIsEnabledAndCanAttackTargetPredicate : IPredicate<Entity<Sim>>
 	{
@@ -36,7 +36,7 @@ namespace Carbon.Simulation
 			}
 
 			// Assumes every live weapon entity carries a Weapon.
-			var weaponComponent = weaponEntity.ComponentManager.GetComponent<Weapon>();
+			var weaponComponent = weaponEntity.GetComponent<Weapon>();
 
 			if (!weaponComponent.IsEnabled())
 			{
@@ -44,7 +44,7 @@ namespace Carbon.Simulation
 			}
 
 			// Range is checked only when mRequireTargetInRange is set.
-			return CombatHelper.CanWeaponAttackTarget(weaponEntity, mTarget, mRequireTargetInRange);
+			return AttackHelper.CanWeaponAttackTarget(weaponEntity, mTarget, mRequireTargetInRange);
 		}
 	}
 }

@@ -24,9 +24,9 @@ namespace Carbon.Simulation
 				return false;
 			}
 
-			var weaponComponent = weaponEntity.ComponentManager.GetComponent<Weapon>();
+			var weaponComponent = weaponEntity.GetComponent<Weapon>();
 
-			if (!weaponComponent.IsEnabled())
+			if (weaponComponent == null || !weaponComponent.IsEnabled())
 			{
 				return false;
 			}

@@ -27,7 +27,7 @@ namespace Carbon.Simulation
             Weapon weaponComponent = weaponEntity.GetComponent<Weapon>();
             // A weapon still in UninitializedWeaponState is rejected before any matching, so it
             // never contributes range or targets.
-            if (weaponComponent.CurrentStateType == typeof(UninitializedWeaponState))
+            if (weaponComponent == null || weaponComponent.CurrentState == null || weaponComponent.CurrentState.GetType() == typeof(UninitializedWeaponState))
                 return false;
 
             return Weapon.WeaponMatchesTargetingEntity(weaponEntity, TargetingEntity);

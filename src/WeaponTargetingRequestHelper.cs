@@ -9,7 +9,8 @@ namespace Carbon.Simulation
 	using Carbon.Simulation.Data;
 
 	/// <summary>
-	/// A set of helper functions to create weapon targeting changes. Will add WeaponTargetingRequestComponent if it is not exist, update targeting request, then post an event to WeaponTargetingSystem.
+	/// A set of helper functions to create weapon targeting changes. Will add WeaponTargetingRequestComponent if it is not exist, update targeting request, then post an event to the targeting state machine processor.
+	/// A request on an entity without a targeting state machine goes to the weapons it holds.
 	/// </summary>
 	public static class WeaponTargetingRequestHelper
 	{
@@ -24,16 +25,14 @@ namespace Carbon.Simulation
 			CarbonProfiler.BeginSample("WeaponTargetingRequestHelper.RequestSingletonTargetingState");
 
 			// The request component is replaced even when no event is posted below.
-			UpdateWeaponTargetingRequestComponent(entity, TargetingRequestType.RequestedTargetingState, StaticAllocations.WeaponTargetingStates.GetOrAdd<TSingletonTargetingState>());
+			TargetingStateBase requestedTargetingState = SingletonTargetingStateBase<TSingletonTargetingState>.Instance;
 
-			// While a missile or counter measure targets the entity, the request is stored but not
-			// posted.
-			bool shouldPostChangeRequest = !entity.ComponentManager.HasComponent<TargetedByMissileComponent>() 
-				&& !entity.ComponentManager.HasComponent<TargetedByCounterMeasureComponent>();
+			// While the entity is gone, the request is neither stored nor posted.
+			bool shouldPostChangeRequest = entity.IsAlive;
 
 			if (shouldPostChangeRequest)
 			{
-				eventBroadcaster.TriggerEvent(TargetCandidatesChangeRequestEvent.GetEvent(entity, TargetCandidates.Explicit));
+				RequestTargetingState(entity, TargetingRequestType.Custom, requestedTargetingState, eventBroadcaster);
 			}
 
 			CarbonProfiler.EndSample();
@@ -49,18 +48,14 @@ namespace Carbon.Simulation
 		{
 			CarbonProfiler.BeginSample("WeaponTargetingRequestHelper.RequestDefaultTargetingState");
 
-			UpdateWeaponTargetingRequestComponent(entity, targetingRequestType, null);
-
-			//if there is no missile or counter measure targeting the weapon,
-			//we still need to trigger the event, as it is will not be overriden
-			//by missiles targeting weapon (and vice versa)
-			bool shouldPostChangeRequest = !entity.ComponentManager.HasComponent<TargetedByMissileComponent>() 
-			                               && !entity.ComponentManager.HasComponent<TargetedByCounterMeasureComponent>();
+			//while the entity lives, we still need to trigger the event, as the
+			//default state of each targeting state machine is its own
+			bool shouldPostChangeRequest = entity.IsAlive;
 
 
 			if (shouldPostChangeRequest)
 			{
-				eventBroadcaster.TriggerEvent(TargetCandidatesChangeRequestEvent.GetEvent(entity, targetingRequestType.ToTargetCandidates()));
+				RequestTargetingState(entity, targetingRequestType, null, eventBroadcaster);
 			}
 
 			CarbonProfiler.EndSample();
@@ -71,23 +66,13 @@ namespace Carbon.Simulation
 		{
 			CarbonProfiler.BeginSample("WeaponTargetingRequestHelper.RequestTargetFromCollectionTargetingState");
 
-			// The targeting state is shared, so these settings replace those of any earlier
-			// request through this state.
-			var targetingState = StaticAllocations.WeaponTargetingStates.GetOrAdd<TargetFromCollectionTargetingState>();
-			
-			targetingState.SetSticktyTargetingPolicy(stickyTargetingPolicy);
-			targetingState.SetRequestedTargets(targets);
-
-			UpdateWeaponTargetingRequestComponent(entity, TargetingRequestType.RequestedTargetingState, targetingState);
-
-			// Same missile and counter-measure gate as the other requests; the request stays
-			// stored either way.
-			var shouldTriggerEvent = !entity.ComponentManager.HasComponent<TargetedByMissileComponent>() 
-				&& !entity.ComponentManager.HasComponent<TargetedByCounterMeasureComponent>();
+			// Same gate as the other requests; each targeting state machine gets a state of its
+			// own with these settings.
+			var shouldTriggerEvent = entity.IsAlive;
 
 			if (shouldTriggerEvent)
 			{
-				eventBroadcaster.TriggerEvent(TargetCandidatesChangeRequestEvent.GetEvent(entity, TargetCandidates.Explicit));
+				RequestTargetingState(entity, TargetingRequestType.Custom, null, eventBroadcaster, targets, stickyTargetingPolicy);
 			}
 
 			CarbonProfiler.EndSample();
@@ -102,13 +87,60 @@ namespace Carbon.Simulation
 
 			// Remove before register so an entity never holds two request components; the newest
 			// request always wins.
-			entity.ComponentManager.RemoveComponentIfExist<WeaponTargetingRequestComponent>();
+			if (entity.TryGetComponent(out WeaponTargetingRequestComponent previousRequestComponent))
+			{
+				entity.RemoveComponent<WeaponTargetingRequestComponent>();
+				previousRequestComponent.Release();
+			}
 
 			var targetingRequestComponent = WeaponTargetingRequestComponent.Reserve(targetingRequestType, requestedCustomTargetingState);
 
-			entity.ComponentManager.RegisterComponent(targetingRequestComponent);
+			entity.AddComponent(targetingRequestComponent);
 
 			CarbonProfiler.EndSample();
+		}
+
+		/// <summary>
+		/// Stores the request on each entity it goes to (the entity's targeting state machine, or
+		/// else each weapon it holds) and asks that entity's state machine for the state: the
+		/// requested one, a state of its own that targets from the collection, or its default for
+		/// the request type (idle, or moving when it has a moving state).
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void RequestTargetingState(Entity<Sim> entity, TargetingRequestType targetingRequestType, TargetingStateBase requestedCustomTargetingState, IEventBroadcaster eventBroadcaster,
+			Collection<Target<Sim>> targets = null, StickyTargetingPolicy stickyTargetingPolicy = StickyTargetingPolicy.OnlyIfInRange)
+		{
+			if (!entity.TryGetComponent(out TargetingStateMachine targetingStateMachine))
+			{
+				if (entity.TryGetComponent(out WeaponEntityArray<Sim> weaponEntityArray))
+				{
+					foreach (var item in weaponEntityArray.AllWeapons)
+					{
+						if (item.WeaponEntity.HasComponent<TargetingStateMachine>())
+						{
+							RequestTargetingState(item.WeaponEntity, targetingRequestType, requestedCustomTargetingState, eventBroadcaster, targets, stickyTargetingPolicy);
+						}
+					}
+				}
+				return;
+			}
+
+			TargetingStateBase targetingState = requestedCustomTargetingState;
+			if (targets != null)
+			{
+				var targetFromCollectionTargetingState = PooledTargetingStateBase<TargetFromCollectionTargetingState>.Reserve();
+				targetFromCollectionTargetingState.Setup(targets, stickyTargetingPolicy);
+				targetingState = targetFromCollectionTargetingState;
+			}
+			else if (targetingState == null)
+			{
+				targetingState = targetingRequestType == TargetingRequestType.Moving
+					? TargetingStateMachineProcessor.GetMovingTargetingState(targetingStateMachine.Attributes) ?? TargetingStateMachineProcessor.GetIdleTargetingState(targetingStateMachine)
+					: TargetingStateMachineProcessor.GetIdleTargetingState(targetingStateMachine);
+			}
+
+			UpdateWeaponTargetingRequestComponent(entity, targetingRequestType, targetingState);
+			eventBroadcaster.Post(TargetingStateRequestEvent.GetEvent(entity, targetingState));
 		}
 	}
 }

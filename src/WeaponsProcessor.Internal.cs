@@ -101,6 +101,11 @@ namespace Carbon.Simulation
             WeaponTargetingRequestComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
             mWeaponStatePools = entityProcess.ComponentPools;
 
+            // The attack orders' goals come from their pools; the latest pools serve every
+            // simulation in the process, so they are not shut down with it.
+            AttackGoal.InitializePool();
+            AttackMoveGoal.InitializePool();
+
             entityProcess.AddHandler<EntitySuspensionStateChangedEvent<Sim>>(EntitySuspensionStateChangedEventHandler);
             entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
             entityProcess.AddHandler<WeaponComponentAttachedEvent>(WeaponComponentAttachedEventHandler);

@@ -12,7 +12,7 @@ namespace Carbon.Simulation.Data
         /// </summary>
         public override TargetingStateBase GetTargetingState()
         {
-            return new TargetingStateClosestInRange();
+            return new TargetClosestWithinWeaponRangeTargetingState();
         }
     }
 }
