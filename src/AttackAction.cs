@@ -94,6 +94,13 @@ namespace Carbon.Simulation
                     // The AtAnyRange policy keeps the principal on this target whatever the
                     // distance.
                     AttackGoal attackGoal = AttackGoal.Reserve(accessory, StickyTargetingPolicy.AtAnyRange, completionDelegate.Execute);
+                    // The default goal the entity runs meanwhile gives way to the attack, as it
+                    // gives way to an order that starts.
+                    GoalsComponent goalsComponent = principal.GetComponent<GoalsComponent>();
+                    if (goalsComponent != null && goalsComponent.ActiveGoalStack.Count > 0 && GoalsProcessor.GetCurrentGoal(principal) == goalsComponent.DefaultGoal)
+                    {
+                        GoalsProcessor.ExitActiveGoalStack(principal, dependencies.EntityProcess);
+                    }
                     GoalsProcessor.AddGoal(principal, attackGoal);
                 }
                 else

@@ -74,6 +74,8 @@ namespace Carbon.Simulation {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess) {
             mEntityProcess = entityProcess;
+            // The rewards are paid through pooled invoices.
+            InventoryInvoice<Sim>.InitializePool();
             entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(OnEntityLifetimeStageEvent);
             entityProcess.AddHandler<ActionThreadTerminatedEvent>(OnActionThreadTerminatedEvent);
             entityProcess.AddHandler<EntitiesKilledEvent>(OnEntitiesKilledEvent);

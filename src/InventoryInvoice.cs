@@ -47,6 +47,15 @@ namespace Carbon.Simulation
             // Clear drops only the references; a released invoice's Costs collection is not
             // returned anywhere.
             sPooledInvoices.Register(x => x.Clear());
+
+            // The scratch collections are made up front, up to the 400 the stack is sized for.
+            lock (sAvailableInventoryCostCollectionsScratchpad)
+            {
+                while (sAvailableInventoryCostCollectionsScratchpad.Count < kExpectedInvoiceCostCount * kExpectedInvoicesPerTick)
+                {
+                    sAvailableInventoryCostCollectionsScratchpad.Push(new Collection<InventoryCostData>(kExpectedInvoiceCostCount));
+                }
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -79,7 +79,7 @@ namespace Carbon.Simulation
             Target<Sim> heldTarget = CurrentTarget.AttackTarget;
             if (heldTarget.TargetIsValid && heldTarget.UseTargetEntity)
             {
-                TargetHelper<Sim>.ConstructTargetFilterContext(entity, heldTarget.TargetEntity, targetFilterAttributes,
+                TargetHelper<Sim>.ConstructTargetFilterContext(entity, heldTarget.TargetEntity, targetFilterAttributes, TargetRequirements.All,
                     out bool heldIsAttackable, out bool heldInRange, out _);
                 if (heldIsAttackable && heldInRange)
                 {
@@ -98,7 +98,7 @@ namespace Carbon.Simulation
                         continue;
                     }
 
-                    TargetHelper<Sim>.ConstructTargetFilterContext(entity, candidate, targetFilterAttributes,
+                    TargetHelper<Sim>.ConstructTargetFilterContext(entity, candidate, targetFilterAttributes, TargetRequirements.All,
                         out bool targetIsAttackable, out bool targetInRange, out Real targetDistanceSq);
                     if (targetIsAttackable && targetInRange && targetDistanceSq < closestDistanceSq)
                     {

@@ -19,6 +19,12 @@ namespace Carbon.Simulation
         private readonly Collection<Target<Sim>> mTargetCollection = new Collection<Target<Sim>>(kExpectedMaxTargets);
         private StickyTargetingPolicy mStickyTargetingPolicy;
         private const bool kIncludeTemporaryWeapons = true;
+
+        /// <summary>
+        /// The targets are asked for by name (an attack order), so the alliance between the
+        /// commanders does not keep them from being attacked; the rest of the filter does.
+        /// </summary>
+        private const TargetRequirements kRequestedTargetRequirements = TargetRequirements.All & ~TargetRequirements.Alliance;
         #endregion Fields
 
         #region State Methods
@@ -129,7 +135,7 @@ namespace Carbon.Simulation
                 }
                 
                 TargetHelper<Sim>.ConstructTargetFilterContext(targetingEntity, targetEntity,
-                    targetFilterAttributes, 
+                    targetFilterAttributes, kRequestedTargetRequirements, 
                     out bool targetIsAttackable, out bool alternateTargetInRange, 
                     out Real targetDistanceSq);
                 
@@ -207,7 +213,7 @@ namespace Carbon.Simulation
             Entity<Sim> targetEntity = attackTarget.TargetEntity;
             
             TargetHelper<Sim>.ConstructTargetFilterContext(targetingEntity, targetEntity,
-                targetFilterAttributes, out bool targetIsAttackable, out bool alternateTargetInRange,
+                targetFilterAttributes, kRequestedTargetRequirements, out bool targetIsAttackable, out bool alternateTargetInRange,
                 out _);
 
             inRange = alternateTargetInRange;
@@ -239,7 +245,7 @@ namespace Carbon.Simulation
                 }
                 
                 TargetHelper<Sim>.ConstructTargetFilterContext(targetingEntity, target.TargetEntity,
-                    targetFilterAttributes, out bool targetIsAttackable, out bool targetInRange, out _);
+                    targetFilterAttributes, kRequestedTargetRequirements, out bool targetIsAttackable, out bool targetInRange, out _);
 
                 if (targetIsAttackable && targetInRange)
                 {

@@ -225,14 +225,10 @@ namespace Carbon.Simulation
         {
             // The relation of the targeting commander to the target's commander decides which
             // flag applies: self, friendly, neutral or hostile. Without a commander on either side
-            // the target counts as neutral.
+            // there is no relation, and no flag applies.
             var diplomacyState = targetingCommander is Entity<Sim> commander && targetEntity is Entity<Sim> target
                 ? CommanderRelationHelper.GetDiplomacyState(commander, target)
                 : DiplomacyState.None;
-            if (diplomacyState == DiplomacyState.None)
-            {
-                diplomacyState = DiplomacyState.Neutral;
-            }
 
             return (targetFilterAttributes.AllianceTargetingFlags & diplomacyState) != 0;
         }
@@ -301,14 +297,16 @@ namespace Carbon.Simulation
 
         /// <summary>
         /// What a targeting entity needs to know of a target: whether its filter lets it attack
-        /// the target, whether the target is in its range (a weapon's range; anything else reaches
-        /// every target), and the squared distance between them on the ground plane.
+        /// the target (checking the needed requirements), whether the target is in its range (a
+        /// weapon's range; anything else reaches every target), and the squared distance between
+        /// them on the ground plane.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ConstructTargetFilterContext(
             Entity<Sim> targetingEntity,
             Entity<Sim> targetEntity,
             TargetFilterAttributes targetFilterAttributes,
+            TargetRequirements neededRequirements,
             out bool targetIsAttackable,
             out bool targetInRange,
             out Real targetDistanceSq)
@@ -317,7 +315,7 @@ namespace Carbon.Simulation
             var targetingCommander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(targetingEntity);
 
             targetIsAttackable = targetEntity.IsAlive && (targetFilterAttributes == null || TargetHelper<Sim>.TargetMeetsRequirements<Weapon>(
-                targetingEntity, targetingCommander, target, targetFilterAttributes, TargetRequirements.All));
+                targetingEntity, targetingCommander, target, targetFilterAttributes, neededRequirements));
 
             var weapon = targetingEntity.GetComponent<Weapon>();
             targetInRange = targetIsAttackable && (weapon == null || WeaponHelper.IsTargetInWeaponRange(targetingEntity, weapon, target));

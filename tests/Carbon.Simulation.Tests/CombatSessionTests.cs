@@ -1,0 +1,360 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json.Nodes;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation;
+using Carbon.Simulation.Data;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // Sessions of the example host with the shipped data and a second player, the raiders (slot
+    // 1), whose raider (8 health, light armor, a reward of 5 supplies to its killer's commander and
+    // a death action) starts at (16, 8). The scout at (10, 8) holds the "Scout gun" (3 damage, 1
+    // more against light armor, range 3, a shot a second) and its "Attack" ability. Nothing moves
+    // units yet, so the tests place them by hand.
+    [Collection(ExampleHostCollection.Name)]
+    public class CombatSessionTests
+    {
+        private const int kMaxFrames = 80;
+
+        private sealed class Scene
+        {
+            public ExampleHost Host;
+            public Entity<Sim> Commander;
+            public Entity<Sim> Scout;
+            public Entity<Sim> Raider;
+            public InventoryAttributes Health;
+            public InventoryAttributes Supplies;
+        }
+
+        private static string WriteData()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "combat-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
+            data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(
+                @"{ ""SlotID"": 1, ""Name"": ""Raiders"", ""PlayerType"": ""AI"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
+            data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
+                @"{ ""MapLocation"": { ""X"": 16, ""Y"": 8 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": 5940 }"));
+            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
+            return folder;
+        }
+
+        private static Scene Start()
+        {
+            string dataFolder = WriteData();
+            var scene = new Scene { Host = SessionSteps.StartSession(dataFolder) };
+            Directory.Delete(dataFolder, true);
+            scene.Commander = scene.Host.Controller.LocalSimCommander;
+            scene.Health = scene.Host.Database.GetObject<InventoryAttributes>("Health");
+            scene.Supplies = scene.Host.Database.GetObject<InventoryAttributes>("Supplies");
+            foreach (Entity<Sim> entity in scene.Host.Controller.EntitySystem.Query().HasAll<EntityInitializationComponent<Sim>>())
+            {
+                string blueprint = entity.GetComponent<EntityInitializationComponent<Sim>>().Blueprint?.Name;
+                if (blueprint == "Scout")
+                {
+                    scene.Scout = entity;
+                }
+                else if (blueprint == "Raider")
+                {
+                    scene.Raider = entity;
+                }
+            }
+            Assert.True(scene.Scout.IsValid && scene.Raider.IsValid);
+            return scene;
+        }
+
+        private static void Place(Scene scene, Entity<Sim> entity, int x, int y)
+        {
+            SessionSteps.Run(scene.Host, sim => entity.GetComponent<PositionComponent>().Position3 = new Vector3(x, 0, y), untilNextFrame: true);
+        }
+
+        private static Entity<Sim> Spawn(Scene scene, string blueprint, Entity<Sim> commander, int x, int y)
+        {
+            Entity<Sim> entity = Entity<Sim>.None;
+            SessionSteps.Run(scene.Host, sim =>
+            {
+                entity = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
+                {
+                    Label = blueprint,
+                    Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>(blueprint),
+                    LifetimeStage = EntityLifetimeStage.Completed,
+                    CreationPayload = new SimCreationPayload
+                    {
+                        CommanderEntity = commander,
+                        ParentEntity = commander,
+                        HasPosition = true,
+                        Position = new Vector3(x, 0, y),
+                        HasOrientation = true,
+                    },
+                });
+            }, untilNextFrame: true);
+            return entity;
+        }
+
+        private static void Command(Scene scene, string ability, Entity<Sim> target)
+        {
+            var casters = new Collection<Entity<Sim>>();
+            casters.Add(scene.Scout);
+            var targets = new Collection<Target<Sim>>();
+            targets.Add(Target<Sim>.Create(target));
+            var command = new AbilityCommand();
+            command.Setup(scene.Host.Database.GetObject<AbilityAttributes>(ability), casters, targets, OrderQueueOption.Enqueue);
+            command.Initialize(scene.Commander);
+            Assert.True(scene.Host.Controller.ScheduleCommand(command));
+        }
+
+        // Reads a value on the simulation thread, once the frame after this step is processed.
+        private static T Read<T>(Scene scene, Func<T> read)
+        {
+            T value = default;
+            SessionSteps.Run(scene.Host, sim => value = read(), untilNextFrame: true);
+            return value;
+        }
+
+        // Steps frames until the condition holds; false if it never does.
+        private static bool StepUntil(Scene scene, Func<bool> condition)
+        {
+            for (int i = 0; i < kMaxFrames; ++i)
+            {
+                if (Read(scene, condition))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private static Real Amount(Entity<Sim> entity, InventoryAttributes inventory) => StoreHelper<Sim>.GetInventoryForEntity(entity, inventory).CurrentAmount;
+
+        private static Target<Sim> WeaponTarget(Entity<Sim> holder)
+        {
+            Entity<Sim> weaponEntity = holder.GetComponent<WeaponEntityArray<Sim>>().PrimaryWeapon;
+            return weaponEntity.GetComponent<Weapon>().Target;
+        }
+
+        private static int Orders(Scene scene)
+        {
+            AbilityOrdersComponent orders = scene.Scout.GetComponent<AbilityOrdersComponent>();
+            return orders.ActiveOrderStack.Count + orders.OrderQueue.Count;
+        }
+
+        // The frames at which the entity lost health, and how much.
+        private static ConcurrentQueue<(uint Frame, Real Amount)> WatchDamage(Scene scene, Entity<Sim> entity)
+        {
+            var damage = new ConcurrentQueue<(uint, Real)>();
+            scene.Host.Controller.SimEventSystem.AddHandler<VitalTransactionCreatedEvent<Sim>>(e =>
+            {
+                if (e.VitalOwner == entity && e.VitalTransaction.Operator == TransactionOperator.Remove)
+                {
+                    damage.Enqueue((scene.Host.Frames.LastProcessedSimFrame.Absolute, e.VitalTransaction.Amount));
+                }
+            });
+            return damage;
+        }
+
+        [Fact]
+        public void AnAttackOrderFiresAtTheWeaponsRateEachHitTakesTheDamageAfterTheArmorModifierAndTheRaiderDiesAndDespawnsAtZero()
+        {
+            Scene scene = Start();
+            try
+            {
+                var damage = WatchDamage(scene, scene.Raider);
+                var killed = new ConcurrentQueue<KillEntityPayload>();
+                scene.Host.Controller.SimEventSystem.AddHandler<EntitiesKilledEvent>(e =>
+                {
+                    foreach (var pair in e.KilledEntities)
+                    {
+                        killed.Enqueue(pair.Value);
+                    }
+                });
+
+                // The raider comes within the gun's range (2 away) and the scout is ordered to
+                // attack it.
+                SessionSteps.Run(scene.Host, sim => scene.Raider.GetComponent<PositionComponent>().Position3 = new Vector3(12, 0, 8));
+                Command(scene, "Attack", scene.Raider);
+
+                Assert.True(StepUntil(scene, () => !scene.Raider.IsValid && Orders(scene) == 0));
+
+                // Two hits of 3 + 1 (light armor) a second apart empty the raider's 8 health.
+                (uint Frame, Real Amount)[] hits = damage.ToArray();
+                Assert.Equal(2, hits.Length);
+                Assert.Equal((Real)4, hits[0].Amount);
+                Assert.Equal((Real)4, hits[1].Amount);
+                Assert.Equal(10u, hits[1].Frame - hits[0].Frame);
+
+                // It died once, killed by the scout for the local commander, and is despawned.
+                KillEntityPayload kill = Assert.Single(killed);
+                Assert.Equal(scene.Scout, kill.KillingEntity);
+                Assert.Equal(scene.Commander, kill.KillingEntityCommander);
+                Assert.Null(Read(scene, () => WeaponTarget(scene.Scout).TargetIsValid ? "target" : null));
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        [Fact(Skip = "The scout gets in range through the movement part's GetInRangeGoal, which joins with movement; AttackGoal leaves a note where it pushes it")]
+        public void AnAttackOrderOnARaiderOutOfRangeGetsTheScoutInRangeFirst()
+        {
+            Scene scene = Start();
+            try
+            {
+                var damage = WatchDamage(scene, scene.Raider);
+                Command(scene, "Attack", scene.Raider);
+
+                Assert.True(StepUntil(scene, () => !damage.IsEmpty));
+                Vector2 scout = PositionComponent.GetPosition2(scene.Scout);
+                Assert.True(Vector2.Distance(scout, new Vector2(16, 8)) <= (Real)3);
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        [Fact]
+        public void AnIdleScoutTargetsARaiderThatComesWithinRangeByItselfButNeverAFriendlyUnit()
+        {
+            Scene scene = Start();
+            try
+            {
+                Entity<Sim> gun = Read(scene, () => scene.Scout.GetComponent<WeaponEntityArray<Sim>>().PrimaryWeapon);
+                var targets = new ConcurrentQueue<Target<Sim>>();
+                scene.Host.Controller.SimEventSystem.AddHandler<WeaponTargetChangedEvent<Sim>>(e =>
+                {
+                    if (e.WeaponEntity == gun)
+                    {
+                        targets.Enqueue(e.NewTarget);
+                    }
+                });
+
+                // A second scout of the local commander stands next to the scout, in its gun's
+                // range: it is never targeted.
+                Entity<Sim> friend = Spawn(scene, "Scout", scene.Commander, 11, 8);
+                var friendDamage = WatchDamage(scene, friend);
+                var raiderDamage = WatchDamage(scene, scene.Raider);
+                for (int i = 0; i < 5; ++i)
+                {
+                    Assert.False(Read(scene, () => WeaponTarget(scene.Scout).TargetIsValid));
+                }
+                Assert.Empty(targets);
+
+                // The raider comes within range, and the idle scout fires at it.
+                Place(scene, scene.Raider, 12, 8);
+                Assert.True(StepUntil(scene, () => !raiderDamage.IsEmpty));
+                Assert.Equal(Target<Sim>.Create(scene.Raider), targets.ToArray()[0]);
+                Assert.All(targets, target => Assert.NotEqual(Target<Sim>.Create(friend), target));
+                Assert.Empty(friendDamage);
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        [Fact]
+        public void ALauncherProjectileFliesToTheRaiderAndHitsOnArrival()
+        {
+            Scene scene = Start();
+            try
+            {
+                var damage = WatchDamage(scene, scene.Raider);
+                var launched = new ConcurrentQueue<(uint Frame, Entity<Sim> Projectile)>();
+                scene.Host.Controller.SimEventSystem.AddHandler<ProjectileComponentAttachedEvent>(e => launched.Enqueue((scene.Host.Frames.LastProcessedSimFrame.Absolute, e.AttachedToEntity)));
+
+                // The launcher (bolts of 2 damage flying 5 a second, range 6) stands 4 from the
+                // raider.
+                Spawn(scene, "Launcher", scene.Commander, 12, 8);
+                Assert.True(StepUntil(scene, () => !launched.IsEmpty));
+                (uint Frame, Entity<Sim> Projectile) bolt = launched.ToArray()[0];
+
+                // On the way the bolt moves towards the raider and the raider is not hit yet.
+                Real x = Read(scene, () => bolt.Projectile.IsValid ? PositionComponent.GetPosition3(bolt.Projectile).X : (Real)0);
+                Assert.True(x > (Real)12 && x < (Real)16);
+                Assert.True(damage.IsEmpty);
+
+                Assert.True(StepUntil(scene, () => !damage.IsEmpty));
+                (uint Frame, Real Amount) hit = damage.ToArray()[0];
+                Assert.Equal((Real)2, hit.Amount);
+                Assert.InRange((int)(hit.Frame - bolt.Frame), 7, 9);
+                Assert.True(StepUntil(scene, () => !bolt.Projectile.IsValid));
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        [Fact]
+        public void AKillCommandKillsTheRaiderRunsItsDeathActionPaysItsKillerCommanderAndDespawnsItAndOnTheDeadRaiderChangesNothing()
+        {
+            Scene scene = Start();
+            try
+            {
+                var deathActions = new ConcurrentQueue<Entity<Sim>>();
+                var killed = new ConcurrentQueue<KillEntityPayload>();
+                ActionBase raiderFalls = scene.Host.Database.GetObject<ActionProviderBase>("Raider falls").Action;
+                scene.Host.Controller.SimEventSystem.AddHandler<EnqueueActionEvent>(e =>
+                {
+                    if (e.Action == raiderFalls)
+                    {
+                        deathActions.Enqueue(e.Principal);
+                    }
+                });
+                scene.Host.Controller.SimEventSystem.AddHandler<EntitiesKilledEvent>(e =>
+                {
+                    foreach (var pair in e.KilledEntities)
+                    {
+                        killed.Enqueue(pair.Value);
+                    }
+                });
+
+                // The scout's first hit makes the raiders hostile to the local commander.
+                Place(scene, scene.Raider, 12, 8);
+                Assert.True(StepUntil(scene, () => Amount(scene.Raider, scene.Health) == (Real)4));
+                Real supplies = Read(scene, () => Amount(scene.Commander, scene.Supplies));
+
+                Kill(scene, scene.Raider);
+                Assert.True(StepUntil(scene, () => !scene.Raider.IsValid));
+                KillEntityPayload kill = Assert.Single(killed);
+                Assert.Equal(scene.Commander, kill.KillingEntity);
+                Assert.Equal(new[] { scene.Raider }, deathActions.ToArray());
+                Assert.Equal(supplies + 5, Read(scene, () => Amount(scene.Commander, scene.Supplies)));
+
+                Kill(scene, scene.Raider);
+                for (int i = 0; i < 3; ++i)
+                {
+                    Assert.Equal(supplies + 5, Read(scene, () => Amount(scene.Commander, scene.Supplies)));
+                }
+                Assert.Single(killed);
+                Assert.Single(deathActions);
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+
+        private static void Kill(Scene scene, Entity<Sim> entity)
+        {
+#pragma warning disable 0618
+            var kill = new KillEntityCommand();
+#pragma warning restore 0618
+            var targets = new Collection<Entity<Sim>>();
+            targets.Add(entity);
+            kill.Setup(targets);
+            kill.Initialize(scene.Commander);
+            Assert.True(scene.Host.Controller.ScheduleCommand(kill));
+        }
+    }
+}
