@@ -91,7 +91,8 @@ namespace Carbon.Simulation
                 return ActionResult.Success;
             }
 
-            if (casterEntity.HasComponent<DeathComponent<Sim>>(ComponentBase<Sim, DeathComponent<Sim>>.ComponentID))
+            // A caster that is dying fires no more.
+            if (VitalsProcessor.IsFlaggedForDeletion(casterEntity))
             {
                 return ActionResult.Success;
             }

@@ -283,6 +283,48 @@ namespace Carbon.Simulation
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool DoesEntityPassTagsFilter(BoolArray requiredTags, BoolArray excludedTags, Entity<TEntity> entity)
+        {
+            if (!DoesEntityPassTagsFilter(requiredTags, entity))
+            {
+                return false;
+            }
+
+            return !HasAnyEntityTag(excludedTags, entity);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool DoesEntityPassTagsFilter(BoolArray requiredTags, Entity<TEntity> entity)
+        {
+            // A required-tags set must match at least one tag, so an empty set passes no entity.
+            return HasAnyEntityTag(requiredTags, entity);
+        }
+
+        /// <summary>
+        /// Whether the entity's live tags hold any tag of the set; an entity without tags holds
+        /// none.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasAnyEntityTag(BoolArray tags, Entity<TEntity> entity)
+        {
+            if (!entity.TryGetComponent(out TagsComponent<TEntity> tagsComponent))
+            {
+                return false;
+            }
+
+            int length = tags.Length < tagsComponent.LiveTagsFlags.Length ? tags.Length : tagsComponent.LiveTagsFlags.Length;
+            for (int i = 0; i < length; i++)
+            {
+                if (tags[i] && tagsComponent.LiveTagsFlags[i])
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool DoesEntityPassDamageFilter(TargetFilterAttributes targetFilterAttributes, Entity<TEntity> targetEntity)
         {
             // Only a target with a vital below its full amount counts as damaged.
