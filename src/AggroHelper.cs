@@ -5,23 +5,25 @@ using Carbon.Core.Algorithms;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Events;
-using Carbon.Core.Services;
-using Carbon.Core.Utility;
-using Carbon.Main;
-using Carbon.Physics;
-using Carbon.Simulation.BehaviourTree;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
+	/// <summary>
+	/// A unit's aggro: a unit with an AggroComponent that picks a target by itself (its weapons'
+	/// idle targeting, or a reaction to a hit on an ally) begins aggro on it, remembering where it
+	/// stood (its leash position); it keeps the aggro while the target lives within its aggro
+	/// range, leashes once it went farther than its leash range from there, and after the aggro
+	/// ends cannot begin another one for its leash cooldown.
+	/// </summary>
 	public static partial class AggroHelper
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Boolean IsAggroTargetValidForWeapons<TWeaponPredicate>(Entity<Sim> targetingEntity, Target<Sim> aggroTarget, TWeaponPredicate weaponPredicate) where TWeaponPredicate : IPredicate<Entity<Sim>>
 		{
-			// Liveness is judged with the targeting entity's group-leader status. The weapon
-			// predicate takes no part in the result.
-			return aggroTarget.IsTargetEntityTargetLive(targetingEntity.IsGroupLeader<Sim>(true));
+			// Liveness is judged on the target alone. The weapon predicate takes no part in the
+			// result.
+			return aggroTarget.TargetIsValid && aggroTarget.UseTargetEntity && aggroTarget.TargetEntity.IsAlive && !VitalsProcessor.IsFlaggedForDeletion(aggroTarget.TargetEntity);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -29,164 +31,101 @@ namespace Carbon.Simulation
 		{
 			// Squared distances are compared, and a target exactly at aggro range counts as in
 			// range.
-			return target.TargetEntity.DistanceSquared(targetingEntity) <= GetAggroRange(targetingEntity).Squared;
+			Vector3 targetPosition = target.TargetPosition;
+			return Vector2.SqrDistance(PositionComponent.GetPosition2(targetingEntity), new Vector2(targetPosition.X, targetPosition.Z)) <= GetAggroRange(targetingEntity) * GetAggroRange(targetingEntity);
 		}
 
 		
 		/// <summary>
-		/// Uses the aggro component's range first, then the unit's vision range. Without either it
-		/// returns 0, so only a target at zero distance is in range.
+		/// Uses the aggro component's range. Without one it returns 0, so only a target at zero
+		/// distance is in range.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Real GetAggroRange(Entity<Sim> targetingEntity)
 		{
 			AggroComponent aggroComponent;
 			if (TryGetAggroComponentForEntity(targetingEntity, out aggroComponent))
-				return aggroComponent.AggroRange;
-
-			UnitComponent unitComponent;
-			if (targetingEntity.GetComponent(out unitComponent))
-				return unitComponent.VisionRange;
+				return aggroComponent.Attributes.Range;
 
 			return (Real)0;
 		}
 
 
 		/// <summary>
-		/// Restores the pre-aggro target, and copies the aggro range onto the unit. Adds the
-		/// relative-updating component with the leash range, then broadcasts AggroBegun.
+		/// The unit aggroes on the target from where it stands, which becomes its leash position,
+		/// then broadcasts AggroBegun.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static void BeginAggro(Entity<Sim> aggroEntity, IEventBroadcaster eventBroadcaster)
+		public static void BeginAggro(Entity<Sim> aggroEntity, Target<Sim> aggroTarget, IEventBroadcaster eventBroadcaster)
 		{
 			AggroComponent aggroComponent = aggroEntity.GetComponent<AggroComponent>();
 
-			Target<Sim> preAggroTarget = aggroComponent.PreAggroTarget;
-			UnitComponent unitComponent = aggroEntity.GetComponent<UnitComponent>();
-			unitComponent.Target = preAggroTarget;
-			unitComponent.AggroRange = aggroComponent.AggroRange;
+			aggroComponent.CurrentAggroState = AggroState.InAggro;
+			aggroComponent.AggroReactionTarget = aggroTarget;
+			aggroComponent.LeashPosition2D = PositionComponent.GetPosition2(aggroEntity);
 
-
-			aggroEntity.DecipherEntityAs(out Entity<Sim> entity);
-
-			entity.AddComponent<AggroRelativeUpdatingComponent<Sim>, AggroRelativeUpdatingComponent<Sim>>(
-				new AggroRelativeUpdatingComponent<Sim>(
-					new Optional<Entity<Sim>>(aggroEntity), new Optional<TNode<EntityKey, Int32>.Iterator>(),
-					aggroComponent.LeashRange));
-
-			eventBroadcaster.AddEvent(AggroBegunEvent.GetEvent(aggroEntity));
+			eventBroadcaster.Post(AggroBegunEvent.GetEvent(aggroEntity));
 		}
 
 
 		/// <summary>
-		/// Restores the pre-aggro target and drops relative updating. The current order is cleared
-		/// only when an attack order component is present.
+		/// The unit gives up its target and heads back to its leash position; its weapons go back
+		/// to their idle targeting.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static void BeginLeash(Entity<Sim> aggroEntity)
+		public static void BeginLeash(Entity<Sim> aggroEntity, IEventBroadcaster eventBroadcaster)
 		{
 			AggroComponent aggroComponent = aggroEntity.GetComponent<AggroComponent>();
 
-			Target<Sim> preAggroTarget = aggroComponent.PreAggroTarget;
-			UnitComponent unitComponent = aggroEntity.GetComponent<UnitComponent>();
-			unitComponent.Target = preAggroTarget;
+			aggroComponent.CurrentAggroState = AggroState.RetreatMove;
+			aggroComponent.AggroReactionTarget = Target<Sim>.None;
 
-
-			aggroEntity.DecipherEntityAs(out Entity<Sim> entity);
-
-			entity.ReleaseComponent<Sim, AggroRelativeUpdatingComponent<Sim>>();
-
-			AttackOrderComponent attackOrderComponent;
-			if (!aggroEntity.GetComponent(out attackOrderComponent)) 
-				return;
-
-			aggroEntity.ClearCurrentOrder();
+			WeaponTargetingRequestHelper.RequestDefaultTargetingState(aggroEntity, TargetingRequestType.Idle, eventBroadcaster);
 		}
 
 
 		/// <summary>
-		/// Zeroes the unit's aggro range and releases the three aggro-related components. A
-		/// still-valid attack order whose ability target can be recomputed is then cancelled and
-		/// set again as current.
+		/// Clears the target and starts the leash cooldown, during which the unit begins no aggro.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void EndAggro(Entity<Sim> aggroEntity)
 		{
 			AggroComponent aggroComponent = aggroEntity.GetComponent<AggroComponent>();
 
-			Target<Sim> preAggroTarget = aggroComponent.PreAggroTarget;
-			UnitComponent unitComponent = aggroEntity.GetComponent<UnitComponent>();
-			unitComponent.Target = preAggroTarget;
-			unitComponent.AggroRange = (Real)0;
-
-
-			aggroEntity.DecipherEntityAs(out Entity<Sim> entity);
-
-			entity.ReleaseComponent<Sim, AggroRelativeUpdatingComponent<Sim>>();
-			entity.ReleaseComponent<Sim, AggroComponent>();
-			entity.ReleaseComponent<Sim, RecursiveVisibilityOverrideRangeComponent>();
-
-			var attackOrder = aggroEntity.GetCurrentOrder<AttackOrderComponent>();
-			if (!attackOrder.RuntimeIsValid)
-				return;
-
-			Entity<Sim> orderEntity = aggroEntity.GetCurrentOrderEntity();
-			if (!attackOrder.CalculateAndSetAbilityTarget(orderEntity))
-				return;
-
-			Order<Sim>.CancelCurrentOrder(aggroEntity);
-
-			aggroEntity.SetCurrentOrder(attackOrder);
+			aggroComponent.CurrentAggroState = AggroState.NotInAggro;
+			aggroComponent.AggroReactionTarget = Target<Sim>.None;
+			aggroComponent.LeashTimer = aggroComponent.Attributes.LeashCooldown;
 		}
 
 
 		/// <summary>
-		/// Missing transform data never counts as outside. The check compares the spawn point with
-		/// the entity's origin against the squared leash range.
+		/// Compares the leash position with the entity's position against the squared leash range;
+		/// an entity without a position never counts as outside.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Boolean IsOutsideLeashRange(Entity<Sim> aggroEntity, AggroComponent aggroComponent)
 		{
-			FixedLocalTransformComponent fixedLocalTransformComponent;
-			if (!aggroEntity.GetComponent(out fixedLocalTransformComponent))
+			PositionComponent positionComponent;
+			if (!aggroEntity.TryGetComponent(out positionComponent))
 				return false;
 
-			TransformQ<Sim> transformQ;
-			if (!Sim.GetService(out transformQ))
-				return false;
-
-			TransformQComponent component = aggroComponent.SpawnEntity.GetComponent<TransformQComponent>();
-			Vector2 vector = transformQ.TransformPoint(
-				SpaceRemotenessQ.FromState(component.Reality, component.Motion), Vector2.Zero);
-			Vector2 vector2 = transformQ.TransformPoint(fixedLocalTransformComponent.Origin, Vector2.Zero);
-			return vector.DistanceSquared(vector2) > aggroComponent.LeashRangeSquared;
+			Real leashRange = aggroComponent.Attributes.LeashRange;
+			return Vector2.SqrDistance(aggroComponent.LeashPosition2D, positionComponent.Position2) > leashRange * leashRange;
 		}
 
 
 		/// <summary>
-		/// Looks first at the entity's own current order, then at the parent's user-data entity,
-		/// then at de-ordered aggro types. Sets the component to null when none is valid.
+		/// Looks first at the entity's own aggro component, then, for a weapon, at its holder's.
+		/// Sets the component to null when none is found.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Boolean TryGetAggroComponentForEntity(Entity<Sim> targetingEntity, out AggroComponent aggroComponent)
 		{
-			Entity<Sim> aggroEntity;
-			if (targetingEntity.TryGetCurrentOrderEntity(AggroTypes.All, out aggroEntity, out aggroComponent) && 
-				IsValidAggroEntityForAggroComponent(aggroEntity, aggroComponent))
+			if (targetingEntity.TryGetComponent(out aggroComponent))
 				return true;
 
-			Entity<Sim> userData;
-			if (targetingEntity.GetComponent<TransformComponent>().Parent.TryGetUserData(out userData) && 
-				userData.TryGetCurrentOrderEntity(AggroTypes.All, out aggroEntity, out aggroComponent) && 
-				IsValidAggroEntityForAggroComponent(aggroEntity, aggroComponent))
-				return true;
-
-			if (targetingEntity.TryGetCurrentOrderEntity(AggroTypes.DeOrdered, out aggroEntity, out aggroComponent) && 
-				IsValidAggroEntityForAggroComponent(aggroEntity, aggroComponent))
-				return true;
-
-			aggroComponent = null;
-			return false;
+			aggroComponent = WeaponHelper.GetWeaponAggroComponent(targetingEntity);
+			return aggroComponent != null;
 		}
 
 
@@ -198,9 +137,9 @@ namespace Carbon.Simulation
 		public static Target<Sim> GetGroupAggroTarget(Entity<Sim> targetingEntity)
 		{
 			AIGroupMemberComponent<Sim> aigroupMemberComponent;
-			if (targetingEntity.GetComponent(out aigroupMemberComponent))
-				return AIGroupHelper<Sim>.GetAIGroupComponent(aigroupMemberComponent.AIGroupEntity).AttackTarget;
-			return Target.None;
+			if (targetingEntity.TryGetComponent(out aigroupMemberComponent) && aigroupMemberComponent.AIGroupEntity.TryGetComponent(out AIGroupComponent<Sim> aigroupComponent))
+				return aigroupComponent.AttackTarget;
+			return Target<Sim>.None;
 		}
 	}
 }

@@ -1,26 +1,23 @@
 using System;
 using System.Runtime.CompilerServices;
 using Carbon.Core;
-using Carbon.Core.Algorithms.Adaptors;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Collections;
 using Carbon.Core.Events;
-using Carbon.Physics;
-using Carbon.Main;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
 	/// <summary>
-	/// Each tick decides, for every entity with aggro state, whether aggro ends, leashing starts,
-	/// or nothing changes.
+	/// Each tick decides, for every entity with aggro state, whether aggro begins, ends, leashing
+	/// starts, or nothing changes.
 	/// </summary>
 	public sealed class AggroProcessor : SimProcessorBase
 	{
 		// Fields
 		private readonly Action<Entity<Sim>, IEventBroadcaster> mProcessAggroDelegate;
-		private readonly Real mDeltaTime;
+		private Real mDeltaTime;
 
 		// Methods
 
@@ -32,6 +29,7 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
 		{
+			this.mDeltaTime = ((SimulationBase)entityProcess).Settings.DeltaTime;
 		}
 
 		
@@ -44,115 +42,82 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
 		{
-			SimulationAttributes simulationAttributes;
-			if (!entityProcess.Resolve<SimulationAttributes>(out simulationAttributes))
-				return;
+			IEventBroadcaster eventBroadcaster = entityProcess;
 
-			IEventBroadcaster eventBroadcaster = entityProcess.Context.EventSystem.EventBroadcaster<Sim>(true);
-
-			EntityCollection<Tuple<AggroComponent, TransientAggroStateComponent, UnitComponent>, Sim> collection =
-				Sim.Entities.
-					With<AggroComponent>().
-					With<TransientAggroStateComponent>().
-					With<UnitComponent>();
-			foreach (var pair in collection)
+			var collection = new Collection<Entity<Sim>>();
+			foreach (Entity<Sim> entity in entityProcess.EntitySystem.Query().HasAll<AggroComponent>())
 			{
-				var _entity = pair.Key;
-				var entity = EntityKey.FromEntity(_entity);
+				collection.Add(entity);
+			}
 
-				var aggroComponent = pair.Value.Item1;
-				var transientAggroStateComponent = pair.Value.Item2;
-				var unitComponent = pair.Value.Item3;
+			foreach (var _entity in collection)
+			{
+				if (!_entity.IsAlive || VitalsProcessor.IsFlaggedForDeletion(_entity) || !_entity.HasComponent<PositionComponent>())
+					continue;
 
-				Target<Sim> target = transientAggroStateComponent.Target;
-				Entity<Sim> targetEntity = target.TargetEntity;
-				if (!targetEntity.IsEntityAlive())
+				var aggroComponent = _entity.GetComponent<AggroComponent>();
+
+				// The leash cooldown runs down while the unit waits to aggro again.
+				if (aggroComponent.LeashTimer > Real.Zero)
 				{
-					this.mProcessAggroDelegate(_entity, eventBroadcaster);
-					return;
+					aggroComponent.LeashTimer = Real.Max(Real.Zero, aggroComponent.LeashTimer - this.mDeltaTime);
 				}
 
-				// Aggro ends when the target is out of range and not externally managed, and there
-				// is either no aggroed distraction or the target is no longer valid.
-				if (!AggroHelper.IsInAggroRange(_entity, target) && 
-					!aggroComponent.ExternallyManaged && 
-					(aggroComponent.AggroedDistraction.IsEmpty || 
-						!Sim.EntityIsValidEntityTarget(_entity, targetEntity, unitComponent.CurrentOrRecentTeamMatching))
-				)
+				if (aggroComponent.CurrentAggroState == AggroState.NotInAggro)
 				{
-					this.mProcessAggroDelegate(_entity, eventBroadcaster);
-					return;
-				}
-
-				AIGroupMemberComponent<Sim> aigroupMemberComponent;
-				if (_entity.GetComponent<AIGroupMemberComponent<Sim>>(out aigroupMemberComponent))
-				{
-					AIGroupComponent<Sim> aggroGroupComponent = Sim.Entities.FromKey(
-						aigroupMemberComponent.AIGroupEntity).GetComponent<AIGroupComponent<Sim>>();
-
-					// A member of an attack group ends its own aggro while the commander holds a
-					// valid aggro order.
-					if (aggroGroupComponent.Type == AIGroupType.Attack && 
-						Sim.Entities.FromKey(aggroGroupComponent.Commander).GetCurrentOrderEntity(AggroTypes.All, out var aggroEntity, out aggroComponent) && 
-						IsValidAggroEntityForAggroComponent(aggroEntity, aggroComponent))
+					// A unit whose weapons picked a target by themselves within its aggro range
+					// begins aggro on it, unless its leash cooldown still runs.
+					Target<Sim> weaponTarget = GetWeaponsTarget(_entity);
+					if (aggroComponent.LeashTimer <= Real.Zero &&
+						AggroHelper.IsAggroTargetValidForWeapons(_entity, weaponTarget, new WeaponIsEnabledPredicate()) &&
+						AggroHelper.IsInAggroRange(_entity, weaponTarget))
 					{
-						this.mProcessAggroDelegate(_entity, eventBroadcaster);
-						return;
+						AggroHelper.BeginAggro(_entity, weaponTarget, eventBroadcaster);
 					}
+					continue;
 				}
-				else if (aggroComponent.AttackOrderDestination && 
-						_entity.ThereExistsNextOrder<AttackOrderComponent, AttackOrderComponent>())
+
+				Target<Sim> target = aggroComponent.AggroReactionTarget;
+				if (aggroComponent.CurrentAggroState == AggroState.InAggro && !AggroHelper.IsAggroTargetValidForWeapons(_entity, target, new WeaponIsEnabledPredicate()))
 				{
 					this.mProcessAggroDelegate(_entity, eventBroadcaster);
-					return;
+					continue;
 				}
 
-				// BeginLeashing starts the leash once. Aggro then ends only after the entity is
-				// back inside leash range.
-				if (aggroComponent.Leashing != AggroLeashState.NotLeashing)
+				// Aggro ends when the target is out of range and no weapon of the unit still
+				// targets it.
+				if (aggroComponent.CurrentAggroState == AggroState.InAggro &&
+					!AggroHelper.IsInAggroRange(_entity, target) &&
+					GetWeaponsTarget(_entity) != target)
 				{
-					if (aggroComponent.Leashing == AggroLeashState.BeginLeashing)
-						AggroHelper.BeginLeash(_entity);
+					this.mProcessAggroDelegate(_entity, eventBroadcaster);
+					continue;
+				}
 
+				// A member of a group ends its own aggro while its group holds an attack target.
+				if (AggroHelper.GetGroupAggroTarget(_entity).TargetIsValid)
+				{
+					this.mProcessAggroDelegate(_entity, eventBroadcaster);
+					continue;
+				}
+
+				// BeginLeash starts the leash once. Aggro then ends only after the entity is
+				// back inside leash range.
+				if (aggroComponent.CurrentAggroState != AggroState.InAggro)
+				{
 					if (AggroHelper.IsOutsideLeashRange(_entity, aggroComponent)) 
-						return;
+						continue;
 
 					this.mProcessAggroDelegate(_entity, eventBroadcaster);
 				}
 				else
 				{
-					// Outside leash range, aggro ends without an attack destination. A unit that
-					// stops when possible heads back to spawn; otherwise it leashes without a
-					// return order.
+					// Outside leash range the unit gives up its target and heads back. Moving
+					// back is the movement part's (not built yet): a unit that does not move is
+					// back at once.
 					if (AggroHelper.IsOutsideLeashRange(_entity, aggroComponent))
 					{
-						if (!aggroComponent.AttackOrderDestination)
-						{
-							this.mProcessAggroDelegate(_entity, eventBroadcaster);
-						}
-						else if (aggroComponent.StopsWhenPossible)
-						{
-							Sim.Orders.MoveToLocation(_entity, aggroComponent.SpawnOrigin, true);
-							aggroComponent.Leash(true);
-						}
-						else
-						{
-							aggroComponent.Leash(false);
-						}
-					}
-					else if (!aggroComponent.StopsWhenPossible)
-					{
-						aggroComponent.Leash(false);
-					}
-					else if (!aggroComponent.ReturnOrderDestination)
-					{
-						this.mProcessAggroDelegate(_entity, eventBroadcaster);
-						aggroComponent.Leash(true);
-					}
-					else
-					{
-						Sim.Orders.MoveToLocation(_entity, aggroComponent.SpawnOrigin, true);
-						aggroComponent.Leash(true);
+						AggroHelper.BeginLeash(_entity, eventBroadcaster);
 					}
 				}
 			}
@@ -160,15 +125,36 @@ namespace Carbon.Simulation
 
 		
 		/// <summary>
-		/// Aggro state is torn down before AggroEnded is broadcast, so listeners see the released
-		/// components.
+		/// Aggro state is torn down before AggroEnded is broadcast, so listeners see the cleared
+		/// state.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ProcessAggro(Entity<Sim> entity, IEventBroadcaster eventBroadcaster)
 		{
 			AggroHelper.EndAggro(entity);
 
-			eventBroadcaster.AddEvent(AggroEndedEvent.GetEvent(entity));
+			eventBroadcaster.Post(AggroEndedEvent.GetEvent(entity));
+		}
+
+
+		/// <summary>
+		/// The first entity target one of the unit's weapons holds; none for a unit without one.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static Target<Sim> GetWeaponsTarget(Entity<Sim> entity)
+		{
+			WeaponEntityArray<Sim> weaponEntityArray = entity.GetComponent<WeaponEntityArray<Sim>>();
+			if (weaponEntityArray == null)
+				return Target<Sim>.None;
+
+			foreach (WeaponEntityArrayItem<Sim> item in weaponEntityArray.AllWeapons)
+			{
+				Weapon weapon = item.WeaponEntity.GetComponent<Weapon>();
+				if (weapon != null && weapon.Target.TargetIsValid && weapon.Target.UseTargetEntity)
+					return weapon.Target;
+			}
+
+			return Target<Sim>.None;
 		}
 	}
 }

@@ -5,17 +5,16 @@ namespace Carbon.Simulation
     using Carbon.Core.Collections;
     using Carbon.Core.Entities;
     using Carbon.Core.Events;
-    using Carbon.Core.Events.EventPool;
-    using Carbon.Core.Numerics;
     using Carbon.Core.Numerics.Q64;
     using Q64 = Carbon.Core.Numerics.Q64;
-    using Carbon.Core.Processes;
     using Carbon.Simulation.Data;
-    using Carbon.Core.Services;
-    using Carbon.Core.Profiling;
-    using static Carbon.Core.Diagnostics.Profiling;
     using System;
 
+    /// <summary>
+    /// A unit that is hit alerts the units of its side within its aggro report range; each of
+    /// them that is not in aggro and does not ignore the reaction aggroes on the aggressor: its
+    /// weapons target it and its aggro begins.
+    /// </summary>
     public sealed partial class AggroReactionProcessor : SimProcessorBase
     {
         /// <summary>
@@ -25,39 +24,24 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            D.Assert(null != entityProcess);
+            System.Diagnostics.Debug.Assert(null != entityProcess);
 
-            entityProcess.Broadcaster.AddHandler(new EventHandlerDescriptor<HitEvent>(this.OnHitEvent));
+            mEntityProcess = entityProcess;
+            entityProcess.AddHandler<HitEvent>(this.OnHitEvent);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            D.Assert(null != entityProcess);
+            System.Diagnostics.Debug.Assert(null != entityProcess);
 
-            entityProcess.Broadcaster.RemoveHandler(new EventHandlerDescriptor<HitEvent>(this.OnHitEvent));
+            entityProcess.RemoveHandler<HitEvent>(this.OnHitEvent);
+            mAggroMap.Clear();
+            mEntityProcess = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
-        {
-            D.Assert(entityProcess.IsMultiThreaded);
-
-            var entityTraverser = entityProcess.CreateEntityTraverser(consistencyRecord);
-
-            entityTraverser.ForEachRelevantEntity
-            (
-                AggroReactionComponent.ComponentID,
-                entityTraverser.ParallelForEachHelper(mProcessAggroReactionDelegate)
-            );
-        }
-
-        /// <summary>
-        /// Checks the collected reports against one reactor in sight tests. It raises aggro for the
-        /// first aggressor that passes and then stops.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ProcessAggroReaction(Entity<Sim> reactorToAggro)
         {
             // Nothing in this file sets mAggroMapDirty back to false, so once a hit arrives the
             // map is scanned on every later tick.
@@ -65,16 +49,38 @@ namespace Carbon.Simulation
             {
                 return;
             }
-            
-            var aggroReactionComponent = reactorToAggro.GetComponent(AggroReactionComponent.ComponentID) as AggroReactionComponent;
 
-            D.Assert(null != aggroReactionComponent);
+            var reactors = new Collection<Entity<Sim>>();
+            foreach (Entity<Sim> entity in entityProcess.EntitySystem.Query().HasAll<AggroReactionComponent>())
+            {
+                reactors.Add(entity);
+            }
 
-            var aggroControlMultipliers = reactorToAggro.GetComponent(AggroControlMultipliersComponent.ComponentID) as AggroControlMultipliersComponent;
-            var fieldOfView = reactorToAggro.GetComponent(FieldOfViewComponent.ComponentID) as FieldOfViewComponent;
-            
-            D.Assert(null != aggroControlMultipliers);
-            D.Assert(null != fieldOfView);
+            foreach (var reactorToAggro in reactors)
+            {
+                mProcessAggroReactionDelegate(reactorToAggro);
+            }
+        }
+
+        /// <summary>
+        /// Checks the collected reports against one reactor. It raises aggro for the first
+        /// aggressor whose report reaches it and then stops.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ProcessAggroReaction(Entity<Sim> reactorToAggro)
+        {
+            var aggroReactionComponent = reactorToAggro.GetComponent<AggroReactionComponent>();
+            var aggroComponent = reactorToAggro.GetComponent<AggroComponent>();
+
+            // Units already aggroed, or without aggro, hear nothing; so does a unit that ignores
+            // the reaction.
+            if(null == aggroReactionComponent || null == aggroComponent || AggroState.NotInAggro != aggroComponent.CurrentAggroState ||
+               aggroReactionComponent.Attributes.IgnoreReaction || !reactorToAggro.HasComponent<PositionComponent>() || VitalsProcessor.IsFlaggedForDeletion(reactorToAggro))
+            {
+                return;
+            }
+
+            var reactorPosition2D = PositionComponent.GetPosition2(reactorToAggro);
 
             foreach(var aggroReport in mAggroMap)
             {
@@ -86,83 +92,31 @@ namespace Carbon.Simulation
                     continue;
                 }
 
-                // Aggressors that are not consistent for this reactor's scope are skipped to keep
-                // parallel results deterministic.
-                if(false == reactorToAggro.ScopedConsistencyRecord.IsEntityConsistent(aggressor.EntityID))
+                // Aggressors that are gone are skipped.
+                if(false == aggressor.IsAlive || VitalsProcessor.IsFlaggedForDeletion(aggressor))
                 {
                     continue;
                 }
 
-                if(false == aggroReport.AggressorCircle.Overlaps(aggroReport.ReportArea))
+                // Only reports of the reactor's own side reach it: the hit unit is its own or a
+                // friend's.
+                if(false == IsOfReactorSide(reactorToAggro, aggroReport.Victim))
                 {
                     continue;
                 }
 
-                // With the alignment propensity off, only aggressors that pass the relationship
-                // test are considered.
-                if(false == aggroReactionComponent.Attributes.AttackAlignmentPropensity)
-                {
-                    if(false == relationDescription.RelationshipIs(reactorToAggro, aggressor))
-                    {
-                        continue;
-                    }
-                }
-
-                // With the same-type propensity off, an aggressor carrying a tag the reactor also
-                // has is ignored.
-                if(false == aggroReactionComponent.Attributes.AttackSameTypePropensity)
-                {
-                    if(reactorToAggro.SimContext.HasTag(aggressor.SimContext.Interface.Tag))
-                    {
-                        continue;
-                    }
-                }
-
-                var distanceSquaredToAggressor = aggressor.Components.Transform2D.Position2D.DistanceSquared(reactorToAggro.Components.Transform2D.Position2D);
-                
-                // The range is the base reaction range times a real built from the multiplier
-                // name's hash code.
-                var controlMultNormalizedSightDistance =   aggroControlMultipliers.Attributes.AggroReactionRange
-                                                         * Convert.ToReal(aggroReactionComponent.Attributes.AggroReactionRangeControlMultiplierIDName.GetHashCode());
-                var controlMultNormalizedSightDistanceSquared = controlMultNormalizedSightDistance * controlMultNormalizedSightDistance;
-                
-                // The comparison uses squared distances to avoid a square root. For example, a
-                // range of 10 gives a limit of 100, so a distance of 9 (81) passes.
-                if(distanceSquaredToAggressor >= controlMultNormalizedSightDistanceSquared)
+                // An aggressor of the reactor's own side is not answered.
+                if(IsOfReactorSide(reactorToAggro, aggressor))
                 {
                     continue;
                 }
 
-                // Alpha runs from 1 at the reactor down to 0 at the range edge. With a limit of
-                // 100 and a squared distance of 81, it is 0.19.
-                var inverseDistanceAlpha = (controlMultNormalizedSightDistanceSquared - distanceSquaredToAggressor) / controlMultNormalizedSightDistanceSquared;
-                
-                if(inverseDistanceAlpha < aggroReactionComponent.Attributes.AggroReactionFoVInverseDistanceAlphaThreshold)
+                if(false == aggroReport.ReportArea.Contains(reactorPosition2D))
                 {
                     continue;
                 }
 
-                var aggroReactionDirection = (aggressor.Components.Transform2D.Position2D - reactorToAggro.Components.Transform2D.Position2D).GetNormalized();
-                var dot = Q64.Vector2.DotProduct(fieldOfView.FieldOfViewDirection, aggroReactionDirection);
-
-                // Y distance is measured from 0.5. For direction Y of 0.2, ySightDistance is 0.3
-                // and the inverse is 0.4. For Y of 0.5 or more, the distance is Y minus 0.5.
-                var YConfinementForSight = Q64.Real.Half;
-                var ySightDistance = aggroReactionDirection.Y > YConfinementForSight ? ((aggroReactionDirection.Y - YConfinementForSight).Max(Q64.Real.Zero)) : YConfinementForSight - aggroReactionDirection.Y;
-                var inverseYSightDistance = (YConfinementForSight - ySightDistance) / YConfinementForSight;
-                
-                var controlMultBaseFoVAngle = Convert.ToReal(fieldOfView.Attributes.BaseFOVAngleNameIDName.GetHashCode());
-                // The angle range is the larger of the base angle and pi minus the base angle, so
-                // it is never under pi/2.
-                var controlMultFOVAngleRange = (Constants.kPi - controlMultBaseFoVAngle).Max(controlMultBaseFoVAngle);
-                var controlMultAngularFOVClamp = RealMath.ACos(Real.One - (controlMultFOVAngleRange * inverseDistanceAlpha * inverseYSightDistance));
-                
-                if(dot < Constants.kUnitCosine * controlMultAngularFOVClamp)
-                {
-                    continue;
-                }
-
-                AggroHelpers.AggressorAggroedReactorBroadcastHandler(reactorToAggro, aggressor, reactorToAggro.Broadcaster);
+                AggressorAggroedReactorBroadcastHandler(reactorToAggro, aggressor, mEntityProcess);
 
                 // Only the first qualifying aggressor is acted on per reactor per tick.
                 break;
@@ -170,185 +124,82 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// On a hit, records the attacker and collects a hearing report for each idle unit near the
-        /// target that can hear it. The reports then feed ProcessAggroReaction.
+        /// The reactor's weapons target the aggressor at any range, and its aggro on it begins.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void AggressorAggroedReactorBroadcastHandler(Entity<Sim> reactorToAggro, Entity<Sim> aggressor, IEventBroadcaster eventBroadcaster)
+        {
+            var aggressorTarget = new Collection<Target<Sim>>(1);
+            aggressorTarget.Add(Target<Sim>.Create(aggressor));
+            WeaponTargetingRequestHelper.RequestTargetFromCollectionTargetingState(reactorToAggro, aggressorTarget, StickyTargetingPolicy.AtAnyRange, eventBroadcaster);
+
+            AggroHelper.BeginAggro(reactorToAggro, Target<Sim>.Create(aggressor), eventBroadcaster);
+        }
+
+        /// <summary>
+        /// Whether the entity is the reactor's own or a friend's (its commander is the reactor's or
+        /// friendly to it).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsOfReactorSide(Entity<Sim> reactorToAggro, Entity<Sim> entity)
+        {
+            var diplomacyState = CommanderRelationHelper.GetDiplomacyState(reactorToAggro, entity);
+            return (diplomacyState & (DiplomacyState.Self | DiplomacyState.Friendly)) != 0;
+        }
+
+        /// <summary>
+        /// On a hit, records the attacker with the area in which the hit unit alerts its side:
+        /// its aggro report range around it. The reports then feed ProcessAggroReaction.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnHitEvent(HitEvent ev)
         {
-            // Self-hits are ignored, since they would only make a unit aggro on itself.
-            if(ev.Source == ev.Target)
+            foreach (var payload in ev.Payloads)
             {
-                return;
-            }
-
-            // The dirty flag is set before the bounding-circle check, so the map is scanned even
-            // when this hit adds no report.
-            mAggroMapDirty = true;
-
-            // Only this hit's reports are gathered here. The spatial map keeps entries from
-            // earlier hits.
-            mAggroReportAccumulator.Clear();
-
-            ev.Source.Components.Transform2D.UpdateBoundingCircle();
-            var sourcePosition2D = ev.Source.Components.Transform2D.Position2D;
-
-            var aggroReactorSourceBoundingCircle = ev.Source.SimContext.TryGetBoundingCircle();
-            var aggroReactorTargetBoundingCircle = ev.Target.SimContext.TryGetBoundingCircle();
-
-            if(false == aggroReactorSourceBoundingCircle.HasValue || false == aggroReactorTargetBoundingCircle.HasValue)
-            {
-                return;
-            }
-
-            const int AggroReactionOrigin = 0;
-
-            // The first report covers the source's own circle. The loop at the end inserts it
-            // along with any heard reports.
-            mAggroReportAccumulator.Add(new AggroReactionReport(ev.Source, aggroReactorSourceBoundingCircle.Value, aggroReactorSourceBoundingCircle.Value));
-
-            mAggroMap.InsertCircleOnX(sourcePosition2D.X, sourcePosition2D.Y, AggroReactionOrigin);
-            mAggroMap.InsertCircleOnY(sourcePosition2D.Y, sourcePosition2D.X, AggroReactionOrigin);
-
-            var entityProcess = EntityProcess.Current as EntityProcess<Sim, SimCreationPayload>;
-
-            var podType = ev.Source.SimContext.Interface.PropFinderAttributes.PodType;
-
-            var overlappingCandidates = entityProcess.SpatialGrid.GridQueryPool.Reserve();
-
-            entityProcess.SpatialGrid.CullForOverlappingPoints
-            (
-                podType,
-                aggroReactorTargetBoundingCircle.Value.Center,
-                ev.Source,
-                overlappingCandidates
-            );
-
-            // When nothing is nearby, the query list is released here, because the end-of-method
-            // release is not reached.
-            if(overlappingCandidates.Count <= 0)
-            {
-                entityProcess.SpatialGrid.GridQueryPool.Release(ref overlappingCandidates);
-                return;
-            }
-
-            var gridIntersector = entityProcess.SpatialGrid.GridIntersectorPool.Reserve();
-
-            // The filter keeps only units with an AggroComponent still in NotInAggro. Units already
-            // aggroed or without aggro hear nothing.
-            gridIntersector.ForPod
-                (
-                podType,
-                (entityToAggroReact) =>
+                // Self-hits are ignored, since they would only make a unit aggro on itself.
+                if(payload.Source == payload.Target)
                 {
-                    D.Assert(null != entityToAggroReact);
-
-                    var aggroComponent = entityToAggroReact.GetComponent(AggroComponent.ComponentID) as AggroComponent;
-
-                    if(null == aggroComponent)
-                    {
-                        return false;
-                    }
-
-                    if(AggroState.NotInAggro != aggroComponent.CurrentAggroState)
-                    {
-                        return false;
-                    }
-
-                    return true;
-                },
-                aggroReactorTargetBoundingCircle.Value,
-                overlappingCandidates,
-                entityProcess.Entities,
-                (reactorToAggro) =>
-            {
-                D.Assert(null != reactorToAggro);
-
-                var aggroReactionComponent = reactorToAggro.GetComponent(AggroReactionComponent.ComponentID) as AggroReactionComponent;
-                var aggroControlMultipliers = reactorToAggro.GetComponent(AggroControlMultipliersComponent.ComponentID) as AggroControlMultipliersComponent;
-
-                D.Assert(null != aggroReactionComponent);
-                D.Assert(null != aggroControlMultipliers);
-
-                if(false == aggroReactionComponent.Attributes.HeardReportsFromAttackAlignmentPropensity)
-                {
-                    if(false == relationDescription.RelationshipIs(reactorToAggro, ev.Source))
-                    {
-                        D.Trace("Is not relationship");
-                        return;
-                    }
-                    else
-                    {
-                        D.Trace("Is a relationship");
-                    }
+                    continue;
                 }
 
-                if(false == aggroReactionComponent.Attributes.HeardReportsFromAttackSameTypePropensity)
+                // A hit unit without a report range alerts nobody.
+                if(false == payload.Target.TryGetComponent(out AggroReactionComponent aggroReactionComponent) ||
+                   aggroReactionComponent.Attributes.AggroReportRange <= Q64.Real.Zero ||
+                   false == payload.Target.HasComponent<PositionComponent>() ||
+                   false == payload.Source.HasComponent<PositionComponent>())
                 {
-                    if(reactorToAggro.SimContext.HasTag(ev.Source.SimContext.Interface.Tag))
-                    {
-                        D.Trace("Is same type");
-                        return;
-                    }
-                    else
-                    {
-                        D.Trace("Is not same type");
-                    }
-                }
-                
-                // As with sight range, hearing range is the base range times a real built from the
-                // multiplier name's hash code.
-                var controlMultNormalizedHearingDistance =   aggroReactionComponent.Attributes.HearingAggroReactionRange
-                                                           * Convert.ToReal(aggroReactionComponent.Attributes.HeardReportsAggroReactionRangeControlMultiplierIDName.GetHashCode());
-                var controlMultNormalizedHearingDistanceSquared = controlMultNormalizedHearingDistance * controlMultNormalizedHearingDistance;
-                
-                var distanceSquaredToAggressor = ev.Source.Components.Transform2D.Position2D.DistanceSquared(reactorToAggro.Components.Transform2D.Position2D);
-
-                if(distanceSquaredToAggressor >= controlMultNormalizedHearingDistanceSquared)
-                {
-                    D.Trace("Not close enough to hear: " + distanceSquaredToAggressor + " before " + controlMultNormalizedHearingDistanceSquared);
-                    return;
-                }
-                else
-                {
-                    D.Trace("Close enough to hear: " + distanceSquaredToAggressor + " before " + controlMultNormalizedHearingDistanceSquared);
+                    continue;
                 }
 
+                // The dirty flag is set once a hit adds a report.
                 mAggroMapDirty = true;
 
-                // The report area is a circle of hearing radius around the listener.
-                // ProcessAggroReaction requires the aggressor circle to overlap it.
-                mAggroReportAccumulator.Add(new AggroReactionReport(ev.Source, aggroReactorSourceBoundingCircle.Value, new Circle(reactorToAggro.Components.Transform2D.Position2D, controlMultNormalizedHearingDistance, controlMultNormalizedHearingDistance)));
-            }
-            );
+                var sourcePosition2D = PositionComponent.GetPosition2(payload.Source);
+                var targetPosition2D = PositionComponent.GetPosition2(payload.Target);
 
-            entityProcess.SpatialGrid.GridIntersectorPool.Release(ref gridIntersector);
-            entityProcess.SpatialGrid.GridQueryPool.Release(ref overlappingCandidates);
+                // The report area is a circle of the report range around the hit unit.
+                // ProcessAggroReaction requires the reactor to stand in it.
+                var aggroReport = new AggroReactionReport(payload.Source, payload.Target, new Circle(sourcePosition2D, Q64.Real.Zero), new Circle(targetPosition2D, aggroReactionComponent.Attributes.AggroReportRange));
 
-            foreach(var aggroReport in mAggroReportAccumulator)
-            {
-                var aggressorPosition2D = aggroReport.Aggressor.Components.Transform2D.Position2D;
-
-                // Insertion uses the aggressor's X and the source's Y. Every report from this hit
-                // has the source as its aggressor, so this is the source position.
-                var yForInsertion = sourcePosition2D.Y;
-
-                D.Trace("Inserting now- {0}, over {1}", aggroReport.Aggressor, aggroReport.ReportArea);
-
-                mAggroMap.InsertOnX(aggressorPosition2D.X, yForInsertion, aggroReport);
+                // A report of the same aggressor and area is kept once.
+                if(false == mAggroMap.Contains(aggroReport))
+                {
+                    mAggroMap.Add(aggroReport);
+                }
             }
         }
 
         /// <summary>
-        /// One heard or seen attack: the aggressor, its bounding circle, and the area in which the
-        /// report applies. Equality and hashing cover all three fields.
+        /// One hit report: the aggressor, the unit it hit, its bounding circle, and the area in
+        /// which the report applies. Equality and hashing cover all four fields.
         /// </summary>
         private struct AggroReactionReport : IEquatable<AggroReactionReport>
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public AggroReactionReport(Entity<Sim> aggressor, Circle aggressorCircle, Circle reportArea)
+            public AggroReactionReport(Entity<Sim> aggressor, Entity<Sim> victim, Circle aggressorCircle, Circle reportArea)
             {
                 Aggressor = aggressor;
+                Victim = victim;
                 AggressorCircle = aggressorCircle;
                 ReportArea = reportArea;
             }
@@ -357,6 +208,7 @@ namespace Carbon.Simulation
             public bool Equals(AggroReactionReport other)
             {
                 return Aggressor == other.Aggressor
+                && Victim == other.Victim
                 && AggressorCircle == other.AggressorCircle
                 && ReportArea == other.ReportArea;
             }
@@ -380,6 +232,7 @@ namespace Carbon.Simulation
                     var hashCode = Aggressor.GetHashCode();
                     // 397 is an odd prime multiplier. The unchecked block lets the hash wrap on
                     // overflow instead of throwing.
+                    hashCode = (hashCode * 397) ^ Victim.GetHashCode();
                     hashCode = (hashCode * 397) ^ AggressorCircle.GetHashCode();
                     hashCode = (hashCode * 397) ^ ReportArea.GetHashCode();
                     return hashCode;
@@ -388,18 +241,24 @@ namespace Carbon.Simulation
 
             public readonly Entity<Sim> Aggressor;
 
+            public readonly Entity<Sim> Victim;
+
             public readonly Circle AggressorCircle;
 
             public readonly Circle ReportArea;
         }
 
         private const int kExpectedLocalAggroReports = 40;
-        private static readonly Real kSpatialGridCellRatio = Constants.kDefaultSpatialGridCellRatio;
 
+        private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
         private bool mAggroMapDirty = false;
-        private readonly Collection<AggroReactionReport> mAggroReportAccumulator = new Collection<AggroReactionReport>(kExpectedLocalAggroReports);
-        private readonly SpatialGrid<AggroReactionReport> mAggroMap = new SpatialGrid<AggroReactionReport>(kSpatialGridCellRatio);
+        private readonly Collection<AggroReactionReport> mAggroMap = new Collection<AggroReactionReport>(kExpectedLocalAggroReports);
 
         private readonly Action<Entity<Sim>> mProcessAggroReactionDelegate;
+
+        public AggroReactionProcessor()
+        {
+            mProcessAggroReactionDelegate = ProcessAggroReaction;
+        }
     }
 }

@@ -44,7 +44,7 @@ namespace Carbon.Simulation
             /// goals and activation groups, stores, the power grid's providers and cells and
             /// trickles, attachments, hosts, displacement, collisions and spreading, grid modifiers and
             /// adjacency, trigger volumes and power-ups, camouflage, sight, fog of war and its
-            /// snapshots, awareness, targeting, weapons and projectiles, hits, deaths (kills, death actions and rewards), repulsion, activation and capture points,
+            /// snapshots, awareness, targeting, weapons and projectiles, hits, deaths (kills, death actions and rewards), aggro, repulsion, activation and capture points,
             /// reporting, campaign checkpoints, then the despawns
             /// batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
@@ -126,6 +126,8 @@ namespace Carbon.Simulation
                 mProcessors.Add(new HitProcessor());
                 mProcessors.Add(new VitalsProcessor());
                 mProcessors.Add(new EntityLifetimeProcessor());
+                mProcessors.Add(new AggroReactionProcessor());
+                mProcessors.Add(new AggroProcessor());
                 mProcessors.Add(new RepulsorProcessor());
                 mProcessors.Add(new EntityActivationProcessor());
                 mProcessors.Add(new CapturableProcessor());

@@ -239,7 +239,7 @@ namespace Carbon.Simulation.Tests
 
                 // A second scout of the local commander stands next to the scout, in its gun's
                 // range: it is never targeted.
-                Entity<Sim> friend = Spawn(scene, "Scout", scene.Commander, 11, 8);
+                Entity<Sim> friend = Spawn(scene, "Scout", scene.Commander, 9, 8);
                 var friendDamage = WatchDamage(scene, friend);
                 var raiderDamage = WatchDamage(scene, scene.Raider);
                 for (int i = 0; i < 5; ++i)
@@ -248,9 +248,12 @@ namespace Carbon.Simulation.Tests
                 }
                 Assert.Empty(targets);
 
-                // The raider comes within range, and the idle scout fires at it.
-                Place(scene, scene.Raider, 12, 8);
+                // The raider comes within range, and the idle scout fires at it; its aggro begins.
+                var aggro = new ConcurrentQueue<Entity<Sim>>();
+                scene.Host.Controller.SimEventSystem.AddHandler<AggroBegunEvent>(e => aggro.Enqueue(e.AggroEntity));
+                Place(scene, scene.Raider, 13, 8);
                 Assert.True(StepUntil(scene, () => !raiderDamage.IsEmpty));
+                Assert.True(StepUntil(scene, () => Array.IndexOf(aggro.ToArray(), scene.Scout) >= 0));
                 Assert.Equal(Target<Sim>.Create(scene.Raider), targets.ToArray()[0]);
                 Assert.All(targets, target => Assert.NotEqual(Target<Sim>.Create(friend), target));
                 Assert.Empty(friendDamage);
@@ -344,6 +347,31 @@ namespace Carbon.Simulation.Tests
             }
         }
 
+
+        [Fact]
+        public void AHitScoutAlertsItsSideAndItsGunAnswersTheAggressorOutOfRange()
+        {
+            Scene scene = Start();
+            try
+            {
+                var aggro = new ConcurrentQueue<Entity<Sim>>();
+                scene.Host.Controller.SimEventSystem.AddHandler<AggroBegunEvent>(e => aggro.Enqueue(e.AggroEntity));
+                Entity<Sim> raiders = Read(scene, () => scene.Raider.GetComponent<CommanderOwnership<Sim>>().CommanderEntity);
+
+                // A launcher of the raiders 5 from the scout, beyond its gun's range, hits it.
+                Entity<Sim> launcher = Spawn(scene, "Launcher", raiders, 15, 8);
+                Assert.True(StepUntil(scene, () => Amount(scene.Scout, scene.Health) < (Real)10));
+
+                // Alerted by its own hit (its report range is 6), the scout's gun turns to the
+                // launcher though it is out of range, and the scout's aggro begins.
+                Assert.True(StepUntil(scene, () => WeaponTarget(scene.Scout) == Target<Sim>.Create(launcher)));
+                Assert.Contains(scene.Scout, aggro);
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
 
         private static void Kill(Scene scene, Entity<Sim> entity)
         {
