@@ -100,11 +100,13 @@ namespace CarbonSimulationExample
             mContext.Use<IFrameController>(Controller);
             mContext.Use<INISLoaderService>(new HostNISLoader(Database.GetEntry<LevelAttributes>(null)));
 
-            // The map the processors bind: the level's cells, one world unit each, from the origin.
+            // The map the processors bind: the level's cells, one world unit each, from the origin,
+            // with the pathability its custom pathfinding texture gives.
             LevelAttributes level = Database.GetEntry<LevelAttributes>(null);
             Map = new RTSGameMap(new GridRect((ushort)level.Width, (ushort)level.Height, Real.One, Vector2.Zero));
-            // Every cell is open to every mover until something on the map blocks it.
-            Map.SetLayer(new PathfindingDataLayer(Map.GridRect));
+            // Every cell is open to every mover until something on the map blocks it, but for the
+            // cells the level's texture blocks for walkers.
+            Map.SetLayer(LoadPathability(Map.GridRect, dataFolder, level.CustomPathfinding, mLevelBlockedCells));
             mContext.Use(Map);
             mContext.AddSubsystem(Controller);
         }
@@ -114,6 +116,12 @@ namespace CarbonSimulationExample
         public SimController Controller { get; }
         public PlayerSlotManager Slots { get; } = new PlayerSlotManager();
         public RTSGameMap Map { get; }
+
+        /// <summary>
+        /// The cells the level's custom pathfinding texture blocks for walkers.
+        /// </summary>
+        public IReadOnlyCollection<GridCellID> LevelBlockedCells => mLevelBlockedCells;
+        private readonly List<GridCellID> mLevelBlockedCells = new List<GridCellID>();
         public StatBufferProvider StatBuffers { get; }
         public IFrameController Frames => Controller;
 
@@ -194,6 +202,50 @@ namespace CarbonSimulationExample
             mSlotContext.TearDown();
             mContext.TearDown();
             ShutdownCommandPools();
+        }
+
+        /// <summary>
+        /// Every cell can be walked and flown over, except the cells that the level's custom
+        /// pathfinding texture (a plain PBM bitmap in the data folder: a 1 marks a blocked cell,
+        /// row r of the bitmap is the map's row r and column c its column c) blocks for walkers.
+        /// </summary>
+        private static PathfindingDataLayer LoadPathability(GridRect gridRect, string dataFolder, string customPathfinding, List<GridCellID> blockedCells)
+        {
+            var pathability = new PathfindingDataLayer(gridRect);
+            string texture = string.IsNullOrEmpty(customPathfinding) ? null : Path.Combine(dataFolder, customPathfinding);
+            if (texture == null || !File.Exists(texture))
+            {
+                return pathability;
+            }
+
+            var values = new List<string>();
+            foreach (string line in File.ReadAllLines(texture))
+            {
+                string content = line.Split('#')[0];
+                values.AddRange(content.Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+            }
+            if (values.Count < 3 || values[0] != "P1")
+            {
+                throw new InvalidDataException($"{texture} is not a plain PBM bitmap.");
+            }
+
+            int width = int.Parse(values[1]);
+            int height = int.Parse(values[2]);
+            string bits = string.Concat(values.GetRange(3, values.Count - 3));
+            PathfindingGridLayer walkers = pathability.GetGridLayer(PathfindingType.Walk);
+            for (int row = 0; row < height; ++row)
+            {
+                for (int column = 0; column < width; ++column)
+                {
+                    var cell = new GridCellID(column, row);
+                    if (bits[row * width + column] == '1' && gridRect.IsValidCell(cell))
+                    {
+                        walkers.SetBlocked(cell, true);
+                        blockedCells.Add(cell);
+                    }
+                }
+            }
+            return pathability;
         }
 
         /// <summary>

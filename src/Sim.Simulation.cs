@@ -38,14 +38,18 @@ namespace Carbon.Simulation
             /// <summary>
             /// Builds the entity process, then the simulation's own set-up. The initializers are
             /// keyed by the blueprint element they read; the processors run in this order every
-            /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams and
-            /// relations, the level's script, the AI's maps and behaviour trees, objectives,
-            /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast, modes,
-            /// goals and activation groups, stores, the power grid's providers and cells and
-            /// trickles, attachments, hosts, displacement, collisions and spreading, grid modifiers and
-            /// adjacency, trigger volumes and power-ups, camouflage, sight, fog of war and its
-            /// snapshots, awareness, targeting, weapons and projectiles, hits, deaths (kills, death actions and rewards), aggro, repulsion, activation and capture points,
-            /// reporting, campaign checkpoints, then the despawns
+            /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams, the
+            /// match and relations, the level's script, the AI's maps and behaviour trees, objectives,
+            /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
+            /// action collections, modes and goals, their movement (move orders, then movement
+            /// states along paths and avoidance, then the moves applied), activation groups, stores,
+            /// the power grid's providers and cells and trickles, attachments, hosts, displacement
+            /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,
+            /// heights), collisions and spreading, grid modifiers and adjacency, trigger volumes and
+            /// power-ups, camouflage, sight, fog of war and its snapshots, awareness, targeting,
+            /// weapons and projectiles, hits, deaths (kills, death actions and rewards), aggro,
+            /// repulsion, activation and capture points, reporting, campaign checkpoints, then
+            /// the despawns
             /// batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
             /// (InitializeProcessors).
@@ -67,6 +71,9 @@ namespace Carbon.Simulation
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(InteractionAttributes), new List<EntityInitializer<Sim>> { InteractionInitializer.CreateInitializer(this) } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
+                    { typeof(MoverAttributes), new List<EntityInitializer<Sim>> { MoverInitializer.CreateInitializer(this) } },
+                    { typeof(PathfindingAttributes), new List<EntityInitializer<Sim>> { PathfindingInitializer.Initializer } },
+                    { typeof(RTSCollisionAttributes), new List<EntityInitializer<Sim>> { RTSCollisionInitializer.Initializer } },
                     { typeof(EntityActivationAttributes), new List<EntityInitializer<Sim>> { EntityActivationInitializer.CreateInitializer(this) } },
                     { typeof(EntityModeAttributes), new List<EntityInitializer<Sim>> { EntityModeInitializer.Initializer } },
                     { typeof(FogOfWarAttributes), new List<EntityInitializer<Sim>> { FogOfWarInitializer.CreateInitializer(this) } },
@@ -76,6 +83,7 @@ namespace Carbon.Simulation
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
                     { typeof(TargetingAttributes), new List<EntityInitializer<Sim>> { TargetingInitializer.CreateInitializer(this) } },
+                    { typeof(TagsAttributes), new List<EntityInitializer<Sim>> { TagsComponentInitializer<Sim>.Initializer } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
                     { typeof(TriggerVolumesAttributes), new List<EntityInitializer<Sim>> { TriggerVolumeInitializer.CreateInitializer(this, requirementValidator) } },
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
@@ -89,6 +97,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new TimerProcessor());
                 mProcessors.Add(new CommanderProcessor());
                 mProcessors.Add(new TeamProcessor());
+                mProcessors.Add(new MatchProcessor());
                 mProcessors.Add(new CommanderRelationProcessor());
                 mProcessors.Add(new SimScriptProcessor());
                 mProcessors.Add(new HeatMapProcessor());
@@ -99,8 +108,13 @@ namespace Carbon.Simulation
                 mProcessors.Add(new BuffableProcessor());
                 mProcessors.Add(new AbilityOrdersProcessor());
                 mProcessors.Add(new AbilitiesProcessor());
+                mProcessors.Add(new ActionCollectionProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
+                mProcessors.Add(new MoveOrderPayloadProcessor());
+                mProcessors.Add(new MovementStateProcessor());
+                mProcessors.Add(new AvoidanceProcessor());
+                mProcessors.Add(new MovementDeltaProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new StoreProcessor());
                 mProcessors.Add(new PowerGridProviderProcessor());
@@ -109,6 +123,10 @@ namespace Carbon.Simulation
                 mProcessors.Add(new AttachmentProcessor());
                 mProcessors.Add(new HostProcessor());
                 mProcessors.Add(new DisplacementMovementProcessor());
+                mProcessors.Add(new DisplacementCollisionProcessor());
+                mProcessors.Add(new RTSMapCollisionProcessor());
+                mProcessors.Add(new RTSBehaviorProcessor());
+                mProcessors.Add(new RTSHeightProcessor());
                 mProcessors.Add(new RTSCollisionResolutionProcessor());
                 mProcessors.Add(new SpreadingProcessor());
                 mProcessors.Add(new GridConnectivityModifierProcessor());
