@@ -112,13 +112,15 @@ namespace Carbon.Simulation
                         return ActionResult.Failure;
                     }
 
-                     // We can use direct movement orders if we can move... The movement part's
-                     // MovementStateComponent and MoveOrderPayloadProcessor are not built yet;
-                     // once they are, an entity that has a MovementStateComponent gets
-                     // MoveOrderPayload.Reserve(targetPosition, MoveOrderType.AttackMove,
-                     // completionDelegate.Execute) through
-                     // MoveOrderPayloadProcessor.AddMoveOrderPayload(principal, attackMoveOrder),
-                     // with the completion delegate initialized as above.
+                     // We can use direct movement orders if we can move...
+                    if( principal.HasComponent<MovementStateComponent>() )
+                    {
+                        Delegates.AttackActionOrderExitingDelegate completionDelegate = dependencies.DelegateService.GetDelegate<Delegates.AttackActionOrderExitingDelegate>();
+                        completionDelegate.Initialize(state);
+                        MoveOrderPayload attackMoveOrder = MoveOrderPayload.Reserve(targetPosition, MoveOrderType.AttackMove, completionDelegate.Execute);
+                        MoveOrderPayloadProcessor.AddMoveOrderPayload(principal, attackMoveOrder);
+                    }
+                    else
                     {
                         // If we can't move, we already have arrived because we can't move. Complete instantly.
                         return ActionResult.Success;

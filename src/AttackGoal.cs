@@ -190,12 +190,10 @@ namespace Carbon.Simulation
             }
 
             // No weapon reaches the target: the entity gets in range of it first, between the
-            // ranges of its weapons. The get-in-range goal is the movement part's
-            // (GetInRangeGoal.cs, not built yet); once it is, this pushes
-            // GetInRangeGoal.ReserveWithRange( target, minRange, maxRange ) as a subgoal through
-            // PushSubGoal( entity, ... ).
+            // ranges of its weapons; the attack goes on once the subgoal is over.
             Real    minRange =  AttackHelper.GetMinWeaponRange( entity, weaponPredicate );
             Real    maxRange =  AttackHelper.GetMaxWeaponRange( entity, weaponPredicate );
+            PushSubGoal( entity, GetInRangeGoal.ReserveWithRange( target, minRange, maxRange ) );
         }
 
 

@@ -79,6 +79,20 @@ namespace Carbon.Simulation
                 }
             }
 
+            // An attack-move given as a move order is not over while the order waits or the mover
+            // walks to its point (the order's callback tells when the walk ends).
+            MoveOrderPayload moveOrder = entity.GetComponent<MoveOrderPayload>();
+            if (moveOrder != null && moveOrder.MovementOrderType == MoveOrderType.AttackMove && moveOrder.MovementOrderLocation == targetPosition)
+            {
+                return false;
+            }
+
+            MovementStateComponent movementStateComponent = entity.GetComponent<MovementStateComponent>();
+            if (movementStateComponent != null && movementStateComponent.CurrentState is MoveToPositionMovementState)
+            {
+                return false;
+            }
+
             return true;
         }
 

@@ -17,8 +17,8 @@ namespace Carbon.Simulation.Tests
     // Sessions of the example host with the shipped data and a second player, the raiders (slot
     // 1), whose raider (8 health, light armor, a reward of 5 supplies to its killer's commander and
     // a death action) starts at (16, 8). The scout at (10, 8) holds the "Scout gun" (3 damage, 1
-    // more against light armor, range 3, a shot a second) and its "Attack" ability. Nothing moves
-    // units yet, so the tests place them by hand.
+    // more against light armor, range 3, a shot a second) and its "Attack" ability. Most tests
+    // place the units by hand; the approach test lets the scout walk.
     [Collection(ExampleHostCollection.Name)]
     public class CombatSessionTests
     {
@@ -99,12 +99,16 @@ namespace Carbon.Simulation.Tests
             return entity;
         }
 
-        private static void Command(Scene scene, string ability, Entity<Sim> target)
+        private static void Command(Scene scene, string ability, Entity<Sim> target) => Command(scene, ability, Target<Sim>.Create(target));
+
+        private static void Command(Scene scene, string ability, Vector2 point) => Command(scene, ability, Target<Sim>.Create(new Vector3(point, Real.Zero)));
+
+        private static void Command(Scene scene, string ability, Target<Sim> target)
         {
             var casters = new Collection<Entity<Sim>>();
             casters.Add(scene.Scout);
             var targets = new Collection<Target<Sim>>();
-            targets.Add(Target<Sim>.Create(target));
+            targets.Add(target);
             var command = new AbilityCommand();
             command.Setup(scene.Host.Database.GetObject<AbilityAttributes>(ability), casters, targets, OrderQueueOption.Enqueue);
             command.Initialize(scene.Commander);
@@ -202,7 +206,7 @@ namespace Carbon.Simulation.Tests
             }
         }
 
-        [Fact(Skip = "The scout gets in range through the movement part's GetInRangeGoal, which joins with movement; AttackGoal leaves a note where it pushes it")]
+        [Fact]
         public void AnAttackOrderOnARaiderOutOfRangeGetsTheScoutInRangeFirst()
         {
             Scene scene = Start();
@@ -214,6 +218,37 @@ namespace Carbon.Simulation.Tests
                 Assert.True(StepUntil(scene, () => !damage.IsEmpty));
                 Vector2 scout = PositionComponent.GetPosition2(scene.Scout);
                 Assert.True(Vector2.Distance(scout, new Vector2(16, 8)) <= (Real)3);
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        [Fact]
+        public void AnAttackMoveFiresOnTheRaiderMetOnTheWayAndEndsAtThePoint()
+        {
+            Scene scene = Start();
+            try
+            {
+                // The raider stands beside the way from (10, 8) to (14, 1).
+                Place(scene, scene.Raider, 13, 5);
+                var damage = WatchDamage(scene, scene.Raider);
+                Command(scene, "Attack move", new Vector2(14, 1));
+                Assert.True(StepUntil(scene, () => Orders(scene) > 0));
+
+                // The order ends when the scout stands at the point, not before.
+                Vector2 scout = Vector2.Zero;
+                Assert.True(StepUntil(scene, () =>
+                {
+                    scout = PositionComponent.GetPosition2(scene.Scout);
+                    return Orders(scene) == 0;
+                }));
+                Assert.True(Vector2.Distance(scout, new Vector2(14, 1)) <= Real.Half);
+
+                // The scout fired on the way (4 a hit).
+                Assert.NotEmpty(damage);
+                Assert.All(damage, hit => Assert.Equal((Real)4, hit.Amount));
             }
             finally
             {
