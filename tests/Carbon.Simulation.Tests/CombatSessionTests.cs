@@ -348,6 +348,16 @@ namespace Carbon.Simulation.Tests
                         deathActions.Enqueue(e.Principal);
                     }
                 });
+                // The thread that runs it ends with success (the event comes once the thread is
+                // back in its pool, so only its principal and result are left to read).
+                var raiderThreads = new ConcurrentQueue<ActionResult>();
+                SessionSteps.Run(scene.Host, sim => sim.AddHandler<ActionThreadTerminatedEvent>(e =>
+                {
+                    if (e.Thread.Principal == scene.Raider)
+                    {
+                        raiderThreads.Enqueue(e.Thread.LastResult);
+                    }
+                }));
                 scene.Host.Controller.SimEventSystem.AddHandler<EntitiesKilledEvent>(e =>
                 {
                     foreach (var pair in e.KilledEntities)
@@ -366,6 +376,7 @@ namespace Carbon.Simulation.Tests
                 KillEntityPayload kill = Assert.Single(killed);
                 Assert.Equal(scene.Commander, kill.KillingEntity);
                 Assert.Equal(new[] { scene.Raider }, deathActions.ToArray());
+                Assert.Equal(new[] { ActionResult.Success }, raiderThreads.ToArray());
                 Assert.Equal(supplies + 5, Read(scene, () => Amount(scene.Commander, scene.Supplies)));
 
                 Kill(scene, scene.Raider);
@@ -375,6 +386,7 @@ namespace Carbon.Simulation.Tests
                 }
                 Assert.Single(killed);
                 Assert.Single(deathActions);
+                Assert.Single(raiderThreads);
             }
             finally
             {
