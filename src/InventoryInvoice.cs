@@ -47,14 +47,10 @@ namespace Carbon.Simulation
             // Clear drops only the references; a released invoice's Costs collection is not
             // returned anywhere.
             sPooledInvoices.Register(x => x.Clear());
-
-            // The scratch collections are made up front, up to the 400 the stack is sized for.
-            lock (sAvailableInventoryCostCollectionsScratchpad)
+            // The cost scratch collections are made up front, to the size the stack is given.
+            while (sAvailableInventoryCostCollectionsScratchpad.Count < kExpectedInvoiceCostCount * kExpectedInvoicesPerTick)
             {
-                while (sAvailableInventoryCostCollectionsScratchpad.Count < kExpectedInvoiceCostCount * kExpectedInvoicesPerTick)
-                {
-                    sAvailableInventoryCostCollectionsScratchpad.Push(new Collection<InventoryCostData>(kExpectedInvoiceCostCount));
-                }
+                sAvailableInventoryCostCollectionsScratchpad.Push(new Collection<InventoryCostData>(kExpectedInvoiceCostCount));
             }
         }
 
