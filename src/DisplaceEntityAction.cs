@@ -37,9 +37,9 @@ namespace Carbon.Simulation
 												EventTriggerCollection<DisplacementTriggerEventID, DisplacementSimEventTrigger> eventTriggers,
 												EntityProcess<Sim, SimCreationPayload> entityProcess)
 		{
-			// Entities without a Mover cannot be displaced; this counts as success so the action
+			// Entities without a mover cannot be displaced; this counts as success so the action
 			// chain continues.
-			if (EntityExtensions.HasComponent<Sim, Mover>(entityToDisplace, Mover.ComponentID) == false)
+			if (EntityExtensions.HasComponent<Sim, MovementStateComponent>(entityToDisplace, MovementStateComponent.ComponentID) == false)
 			{
 				return ActionResult.Success;
 			}
@@ -52,22 +52,22 @@ namespace Carbon.Simulation
 			// so the later divisions by its length stay defined and the direction is arbitrary.
 			if(displacement.LongEnough() == false)
 			{
-				displacement = new Vector2(Math.WorkingPrecision, Real.Zero);
+				displacement = new Vector2(Real.Epsilon1, Real.Zero);
 			}
 
 			Real currentDistance = displacement.Length;
 
 			Vector2 desiredSimDisplacement;
 
-			// Radial mode moves the entity to a distance from the origin; otherwise offsetDistance
-			// is moved along the origin-to-entity line.
-			if(relativeTo == DisplacementRelativity.Radial)
+			// Relative to the target, the entity moves to a distance from the origin; otherwise
+			// offsetDistance is moved along the origin-to-entity line.
+			if(relativeTo == DisplacementRelativity.Target)
 			{
 				if(!pullBehindCasterAllowed && displacementType == DisplacementType.Pull)
 				{
 					// A negative radius would place the entity on the other side of the origin, so
 					// it is clamped to zero.
-					offsetDistance = Math.Max(Real.Zero, offsetDistance);
+					offsetDistance = Real.Max(Real.Zero, offsetDistance);
 				}
 
 				// Already close enough for a pull or far enough for a push; no event is posted.
@@ -90,7 +90,7 @@ namespace Carbon.Simulation
 				{
 					// Stops a pull from passing the origin: entity 3 away with offset 5 is pulled
 					// only 3.
-					offsetDistance = Math.Min(currentDistance, offsetDistance);
+					offsetDistance = Real.Min(currentDistance, offsetDistance);
 				}
 
 				// Pull reverses the direction so the entity moves toward the origin.

@@ -38,6 +38,8 @@ namespace Carbon.Simulation
       [MethodImpl(MethodImplOptions.NoInlining)]
       protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
       {
+         this.ProcessTeleports(entityProcess);
+
          this.mMovementStates.Clear();
 
          this.mUpdatedEntities.Clear();
@@ -108,6 +110,8 @@ namespace Carbon.Simulation
          base.OnInitialize(entityProcess);
 
          MovementDelta.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+         TeleportDestination.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+         entityProcess.AddHandler<TeleportEntityRequestEvent>(this.TeleportEntityRequestEventHandler);
          this.mEventBroadcaster = entityProcess;
          this.mDeltaTime = Real.One / ((Sim.Simulation)entityProcess).TicksPerSecond;
       }
@@ -117,6 +121,7 @@ namespace Carbon.Simulation
       {
          base.OnShutdown(entityProcess);
 
+         entityProcess.RemoveHandler<TeleportEntityRequestEvent>(this.TeleportEntityRequestEventHandler);
          this.mMovementStates.Clear();
          this.mEventBroadcaster = null;
       }
@@ -232,6 +237,59 @@ namespace Carbon.Simulation
             return Real.MaxValue / 1000;
 
          return Real.Pi / movementState.Attributes.TurningTime;
+      }
+
+      /// <summary>
+      /// A teleport request keeps the entity's destination until this tick's moves are applied;
+      /// a later request of the same tick replaces it.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private void TeleportEntityRequestEventHandler(TeleportEntityRequestEvent ev)
+      {
+         var entity = ev.TeleportedEntity;
+         if (!entity.IsAlive || !entity.HasComponent<PositionComponent>())
+            return;
+
+         var destination = entity.GetComponent<TeleportDestination>();
+         if (destination == null)
+            destination = entity.AddComponent(TeleportDestination.Reserve());
+         destination.DestinationPosition = ev.NewPosition;
+      }
+
+      /// <summary>
+      /// Teleported entities are put at their destinations before the movers' deltas apply: a
+      /// mover stops where it was going, and the entity stands at the destination from this tick.
+      /// </summary>
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      private void ProcessTeleports(EntityProcess<Sim, SimCreationPayload> entityProcess)
+      {
+         this.mUpdatedEntities.Clear();
+         foreach (var entity in entityProcess.EntitySystem.Query().HasAll<TeleportDestination>())
+         {
+            this.mUpdatedEntities.Add(entity);
+         }
+
+         for (int i = 0; i < this.mUpdatedEntities.Count; ++i)
+         {
+            var entity = this.mUpdatedEntities[i];
+            var destination = entity.GetComponent<TeleportDestination>();
+            var transform = entity.GetComponent<PositionComponent>();
+            if (transform != null)
+            {
+               if (entity.HasComponent<MovementStateComponent>())
+                  MovementStateComponent.SetToIdleWithZeroVelocity(entity, entityProcess);
+               // What the mover had gathered to move this tick is dropped with its move.
+               entity.GetComponent<MovementDelta>()?.ClearDelta();
+
+               var position = new Vector3(destination.DestinationPosition.X, transform.Position3.Y, destination.DestinationPosition.Y);
+               transform.PreviousPosition3 = position;
+               transform.Position3 = position;
+               this.mEventBroadcaster.BroadcastEvent(PositionChangedEvent.GetEvent(entity, position));
+            }
+
+            entity.RemoveComponent<TeleportDestination>();
+            destination.Release();
+         }
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]

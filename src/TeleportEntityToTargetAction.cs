@@ -47,7 +47,7 @@ namespace Carbon.Simulation
 
 		private static Vector2 GetSearchPosition(Entity<Sim> sourceEntity, Target<Sim> target, ActionEntitySelection entityToTeleportSelection)
 		{
-			return entityToTeleportSelection == ActionEntitySelection.Source || entityToTeleportSelection == ActionEntitySelection.Principal
+			return entityToTeleportSelection == ActionEntitySelection.Source
 				? PositionComponent.GetPosition2( sourceEntity )
 				: target.GetValidatedTargetPosition2();
 		}
@@ -55,7 +55,7 @@ namespace Carbon.Simulation
 		private static Vector2 GetTeleportDestination(Entity<Sim> sourceEntity, Target<Sim> target,
 			ActionEntitySelection entityToTeleport)
 		{
-			return entityToTeleport == ActionEntitySelection.Source || entityToTeleport == ActionEntitySelection.Principal
+			return entityToTeleport == ActionEntitySelection.Source
 				? target.GetValidatedTargetPosition2()
 				: PositionComponent.GetPosition2( sourceEntity );
 		}
@@ -63,7 +63,7 @@ namespace Carbon.Simulation
 		private static ActionResult HandleIndividualTeleport(Entity<Sim> sourceEntity, Target<Sim> target, ActionEntitySelection entityToTeleportSelection, Vector2 rawTeleportDestination, Vector2 searchPosition, Real sqrMaxPlacementRadius, PathfindingDataLayer pathfindindData, GridRect gridRect, IEventBroadcaster eventBroadcaster )
 		{
 			Entity<Sim> entityToTeleport;
-			if ( entityToTeleportSelection == ActionEntitySelection.Source || entityToTeleportSelection == ActionEntitySelection.Principal )
+			if ( entityToTeleportSelection == ActionEntitySelection.Source )
 			{
 				entityToTeleport = sourceEntity;
 			}
@@ -142,8 +142,8 @@ namespace Carbon.Simulation
 			if ( !( rtsCollision?.Attributes.OverlapsMapObstacles ?? false ) )
 			{
 				GridCellID cellID = gridRect.GetCellID( teleportDestination );
-				Shape shape = teleporter.GetComponent<Sim, Shape>( Shape.ComponentID );
-				// With no Shape a radius of one is used for the free-cell search.
+				ShapeAttributes shape = teleporter.GetComponent<EntityInitializationComponent<Sim>>()?.Blueprint?.GetElement<ShapeAttributes>();
+				// With no shape a radius of one is used for the free-cell search.
 				Real shapeRadius = shape?.Radius ?? Real.One;
 				cellID = PathfindingSimHelper.GetPathfindingGridLayer( teleporter, pathfindingData ).FindClosestNonBlockedCell( gridRect, cellID, shapeRadius );
 				teleportDestination = gridRect.GetCellCenterPosition( cellID );

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // Group and special movement in sessions of the example host over the shipped data: the scout
+    // (at 10, 8, a mover of speed 4) and the units the tests make beside it. Actions are queued
+    // as built code queues them (ActionHelper.TryExecuteAction posts EnqueueActionEvent) and run by
+    // the action collection; orders are the player's AbilityCommand.
+    [Collection(ExampleHostCollection.Name)]
+    public class GroupMovementTests
+    {
+        private static readonly Real kTolerance = (Real)0.01;
+
+        private static Entity<Sim> Scout(ExampleHost host)
+        {
+            Entity<Sim> scout = Entity<Sim>.None;
+            SessionSteps.Run(host, sim => scout = BuffsTests.Scout(sim));
+            Assert.True(scout.IsValid);
+            return scout;
+        }
+
+        private static Vector2 Position(ExampleHost host, Entity<Sim> entity)
+        {
+            Vector2 position = Vector2.Zero;
+            SessionSteps.Run(host, sim => position = PositionComponent.GetPosition2(entity));
+            return position;
+        }
+
+        private static void Queue(ExampleHost host, Entity<Sim> principal, string action, Target<Sim> accessory)
+        {
+            SessionSteps.Run(host, sim => Assert.True(ActionHelper.TryExecuteAction(principal, accessory, host.Database.GetObject<ActionProviderBase>(action), sim)), untilNextFrame: true);
+        }
+
+        // Runs frames until the condition holds on the simulation thread.
+        private static void RunUntil(ExampleHost host, Func<Sim.Simulation, bool> condition)
+        {
+            bool done = false;
+            DateTime end = DateTime.UtcNow + SessionSteps.Timeout;
+            while (!done && DateTime.UtcNow < end)
+            {
+                SessionSteps.Run(host, sim => done = condition(sim), untilNextFrame: true);
+            }
+            Assert.True(done);
+        }
+
+        private static void AssertNear(Vector2 expected, Vector2 actual)
+        {
+            Assert.True((expected - actual).Magnitude <= kTolerance, $"expected {expected}, was {actual}");
+        }
+
+        // "Shove" pushes its principal 4 away from the origin (its accessory) along the line from
+        // it; "Shove out to range" pushes it out to 6 from the origin (both at 4 a tick).
+        [Fact]
+        public void ADisplacementPushesTheUnitByTheActionsDistance()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                Entity<Sim> scout = Scout(host);
+                Assert.Equal(new Vector2(10, 8), Position(host, scout));
+
+                Queue(host, scout, "Shove", Target<Sim>.Create(new Vector3(new Vector2(12, 8), Real.Zero)));
+                RunUntil(host, sim => !scout.HasComponent<DisplacementComponent>());
+                AssertNear(new Vector2(6, 8), Position(host, scout));
+
+                // 2 from the origin now, pushed out to 6 from it: 4 further along the line.
+                Queue(host, scout, "Shove out to range", Target<Sim>.Create(new Vector3(new Vector2(6, 10), Real.Zero)));
+                RunUntil(host, sim => !scout.HasComponent<DisplacementComponent>());
+                AssertNear(new Vector2(6, 4), Position(host, scout));
+
+                // Already out of range, the unit stays.
+                Queue(host, scout, "Shove out to range", Target<Sim>.Create(new Vector3(new Vector2(6, 11), Real.Zero)));
+                SessionSteps.Run(host, sim => Assert.False(scout.HasComponent<DisplacementComponent>()), untilNextFrame: true);
+                AssertNear(new Vector2(6, 4), Position(host, scout));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
+        // The teleport action's request (TeleportEntityRequestEvent) puts the unit at its target
+        // the next time the moves are applied, and stops the move it was on.
+        [Fact]
+        public void ATeleportRequestPutsTheUnitAtItsTargetAndEndsItsMove()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                Entity<Sim> scout = Scout(host);
+                var teleported = new ConcurrentQueue<Vector2>();
+                host.Controller.SimEventSystem.AddHandler<PositionChangedEvent>(e =>
+                {
+                    if (e.Entity == scout)
+                    {
+                        teleported.Enqueue(e.NewPosition.XZ);
+                    }
+                });
+                SessionSteps.Run(host, sim =>
+                {
+                    MoveOrderPayloadProcessor.AddMoveOrderPayload(scout, MoveOrderPayload.Reserve(new Vector2(10, 20), MoveOrderType.BasicMove, null));
+                }, untilNextFrame: true);
+                SessionSteps.Run(host, sim => sim.Post(TeleportEntityRequestEvent.GetEvent(scout, new Vector2(30, 30))), untilNextFrame: true);
+
+                Assert.Equal(new Vector2(30, 30), Position(host, scout));
+                Assert.Contains(new Vector2(30, 30), teleported);
+                SessionSteps.Run(host, sim => { }, untilNextFrame: true);
+                SessionSteps.Run(host, sim => Assert.True(EntityStateHelper.IsIdling(scout, IdleConditionsFilter.Movement)));
+                Assert.Equal(new Vector2(30, 30), Position(host, scout));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+    }
+}
