@@ -82,6 +82,11 @@ namespace Carbon.Simulation
 	
 		public Target<Sim> AttackTarget;
 
+		/// <summary>
+		/// The target the group's members follow (the follow node orders its follow ability at it).
+		/// </summary>
+		public Target<Sim> FollowTarget;
+
 		public AIGroupMemberComponent()
 		{
 			this.GroupMemberAbilities = new Collection<GroupMemberAbility>(kExpectedNumberOfAbilities);
@@ -98,6 +103,7 @@ namespace Carbon.Simulation
 			this.ActiveAbility = null;
 			this.MoveTarget = Target<Sim>.None;
 			this.AttackTarget = Target<Sim>.None;
+			this.FollowTarget = Target<Sim>.None;
 		}
 	}
 }

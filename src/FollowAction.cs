@@ -75,10 +75,10 @@ namespace Carbon.Simulation
 
 		protected override ActionResult OnExecute(State state, Entity<Sim> principal, Entity<Sim> accessory, ref ActionContext context, ActionDependencies dependencies, ActionThread thread)
 		{
-			return Execute(state, principal, accessory, dependencies.DelegateService);
+			return Execute(state, principal, accessory, dependencies.DelegateService, dependencies.EntityProcess);
 		}
 
-		private ActionResult Execute(State state, Entity<Sim> entity, Entity<Sim> targetEntity, DelegatePoolService delegatePool)
+		private ActionResult Execute(State state, Entity<Sim> entity, Entity<Sim> targetEntity, DelegatePoolService delegatePool, EntityProcess<Sim, SimCreationPayload> entityProcess)
 		{
 			if (state.FirstExecute)
 			{
@@ -91,6 +91,13 @@ namespace Carbon.Simulation
 
 				var leadTarget = FollowGoal.Reserve(targetEntity, mActionProvider.TargetFollowDistance,
 					mActionProvider.MaximumFollowDistance, callback.Execute);
+				// The default goal the entity runs meanwhile gives way to the follow, as it gives
+				// way to an order that starts.
+				GoalsComponent goalsComponent = entity.GetComponent<GoalsComponent>();
+				if (goalsComponent != null && goalsComponent.ActiveGoalStack.Count > 0 && GoalsProcessor.GetCurrentGoal(entity) == goalsComponent.DefaultGoal)
+				{
+					GoalsProcessor.ExitActiveGoalStack(entity, entityProcess);
+				}
 				GoalsProcessor.AddGoal(entity, leadTarget);
 			}
 			// Follow never ends on its own; only the goal's exit callback completes it, and any

@@ -57,67 +57,166 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Enter(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            throw null;
+            // The follower starts by finding where it stands to its leader.
+            DetermineStateIfValid(entity, entityProcess);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnExit(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            throw null;
+            // A follower still closing in on its leader stops where it is.
+            MovementStateComponent movementSM;
+            if (mState == FollowState.Follow && entity.TryGetComponent(out movementSM) && movementSM.CurrentState is GetInRangeToTargetMovementState)
+            {
+                MovementStateComponent.SetToIdle(entity, entityProcess);
+            }
+            mState = FollowState.None;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void ExitSubGoal(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            throw null;
+            // Back from a sub-goal the follower may stand anywhere: it looks again from scratch.
+            mState = FollowState.None;
+            DetermineStateIfValid(entity, entityProcess);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Tick(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            throw null;
+            // Following never ends by itself: an order queued behind it takes over.
+            if (HasQueuedOrders(entity))
+            {
+                GoalsProcessor.SignalCurrentGoalToExit(entity);
+                return;
+            }
+
+            DetermineStateIfValid(entity, entityProcess);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DetermineStateIfValid(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            throw null;
+            // A leader that is gone (or a follower or leader without a position) ends the goal.
+            if (!mTargetEntity.IsAlive || !mTargetEntity.HasComponent<PositionComponent>() || !entity.HasComponent<PositionComponent>())
+            {
+                GoalsProcessor.SignalCurrentGoalToExit(entity);
+                return;
+            }
+
+            DetermineState(entity, entityProcess);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DetermineState(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            throw null;
+            Real distance = (PositionComponent.GetPosition2(mTargetEntity) - PositionComponent.GetPosition2(entity)).Magnitude;
+
+            switch (mState)
+            {
+                case FollowState.None:
+                    // Farther than the distance to keep, the follower closes in; otherwise it
+                    // waits where it is.
+                    if (distance > mTargetDistance)
+                    {
+                        Follow(entity, entityProcess);
+                    }
+                    else
+                    {
+                        Idle(entity, entityProcess);
+                    }
+                    break;
+
+                case FollowState.Idle:
+                    // An idle follower sets off again only once the leader is past the maximum
+                    // distance.
+                    if (distance > mMaxDistance)
+                    {
+                        Follow(entity, entityProcess);
+                    }
+                    else
+                    {
+                        CheckIdleAggro(entity, entityProcess);
+                    }
+                    break;
+
+                case FollowState.Follow:
+                    // Within the distance to keep, the follower stops; else it goes on after the
+                    // leader.
+                    if (distance <= mTargetDistance)
+                    {
+                        Idle(entity, entityProcess);
+                    }
+                    else
+                    {
+                        Follow(entity, entityProcess);
+                    }
+                    break;
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool HasQueuedOrders(Entity<Sim> entity)
         {
-            throw null;
+            AbilityOrdersComponent abilityOrders;
+            return entity.TryGetComponent(out abilityOrders) && abilityOrders.OrderQueue.Count > 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Follow(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            throw null;
+            mState = FollowState.Follow;
+
+            // The mover gets in range of the leader (it tracks the leader as it moves); a mover
+            // already doing so is left to it.
+            MovementStateComponent movementSM;
+            if (!entity.TryGetComponent(out movementSM))
+            {
+                return;
+            }
+            RangeData rangeData = entity.GetComponent<RangeData>();
+            bool followingLeader = movementSM.CurrentState is GetInRangeToTargetMovementState
+                && rangeData != null && rangeData.Target.UseTargetEntity && rangeData.Target.TargetEntity == mTargetEntity;
+            if (!followingLeader)
+            {
+                MovementStateComponent.SetToMoveWithinRange(entity, Target<Sim>.Create(mTargetEntity), Real.Zero, mTargetDistance, entityProcess);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Idle(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            throw null;
+            mState = FollowState.Idle;
+
+            // The follower stops where it is.
+            MovementStateComponent movementSM;
+            if (entity.TryGetComponent(out movementSM) && !(movementSM.CurrentState is IdleMovementState))
+            {
+                MovementStateComponent.SetToIdle(entity, entityProcess);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void IdleAggro(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            throw null;
+            // In aggro the follower is left to fight where it is: it stays idle for the follow
+            // and its movement is not stopped.
+            mState = FollowState.Idle;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CheckIdleAggro(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            throw null;
+            // An idle follower whose aggro took it up is left to it; otherwise it stays put.
+            AggroComponent aggro;
+            if (entity.TryGetComponent(out aggro) && aggro.CurrentAggroState != AggroState.NotInAggro)
+            {
+                IdleAggro(entity, entityProcess);
+            }
+            else
+            {
+                Idle(entity, entityProcess);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

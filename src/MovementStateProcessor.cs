@@ -57,6 +57,7 @@ namespace Carbon.Simulation
             // The goals that move a mover come from their own pools.
             MoveGoal.InitializePool();
             GetInRangeGoal.InitializePool();
+            FollowGoal.InitializePool();
 
             // The components a mover is made with and those its states attach.
             MovementStateComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);

@@ -1,3 +1,4 @@
+using Carbon.Core.Delegates;
 using Carbon.Core.Entities;
 using Carbon.Core.Pooling;
 
@@ -49,6 +50,11 @@ namespace Carbon.Simulation.BehaviourTree
                 mEntityProcess = value;
             }
         }
+
+        /// <summary>
+        /// The pooled delegates the nodes hand to the orders they give.
+        /// </summary>
+        public DelegatePoolService DelegatePoolService { get; } = new DelegatePoolService();
 
         public TeamMap TeamMap
         {

@@ -77,10 +77,10 @@ namespace Carbon.Simulation.BehaviourTree
                 context.Entity,
                 target,
                 OrderQueueOption.ClearAndEnqueue,
-                completeDelegate,
+                completeDelegate.Execute,
                 runtime.OnAbilityOrderInitialised);
 
-            context.EventBroadcaster.Post(enqueueAbilityOrder);
+            context.EntityProcess.Post(enqueueAbilityOrder);
         }
 
         protected override void OnTick(AIContext context)
@@ -122,7 +122,7 @@ namespace Carbon.Simulation.BehaviourTree
             if (!runtime.IsDone())
             {
                 CancelAbilityOrderRequestEvent cancelEvent = CancelAbilityOrderRequestEvent.GetEvent(context.Entity, runtime.AbilityOrderID, AbilityOrderStatusFilter.Active | AbilityOrderStatusFilter.Queued, true);
-                context.EventBroadcaster.Post(cancelEvent);
+                context.EntityProcess.Post(cancelEvent);
             }
         }
     }

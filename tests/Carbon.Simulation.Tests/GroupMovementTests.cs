@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
@@ -56,6 +57,38 @@ namespace Carbon.Simulation.Tests
         {
             Assert.True((expected - actual).Magnitude <= kTolerance, $"expected {expected}, was {actual}");
         }
+
+        private static Entity<Sim> Make(ExampleHost host, string blueprint, Vector2 position)
+        {
+            Entity<Sim> entity = Entity<Sim>.None;
+            SessionSteps.Run(host, sim => entity = BuffsTests.Make(sim, host.Controller.LocalSimCommander, blueprint, position), untilNextFrame: true);
+            return entity;
+        }
+
+        // The player's command: the casters cast the named ability at the target; returns once it
+        // has become their order.
+        private static void Command(ExampleHost host, IEnumerable<Entity<Sim>> casterEntities, string ability, Target<Sim> target)
+        {
+            var casters = new Collection<Entity<Sim>>();
+            foreach (Entity<Sim> caster in casterEntities)
+            {
+                casters.Add(caster);
+            }
+            var targets = new Collection<Target<Sim>>();
+            targets.Add(target);
+            var command = new AbilityCommand();
+            AbilityAttributes abilityAttributes = host.Database.GetObject<AbilityAttributes>(ability);
+            command.Setup(abilityAttributes, casters, targets, OrderQueueOption.Enqueue);
+            command.Initialize(host.Controller.LocalSimCommander);
+            var created = new ConcurrentQueue<AbilityAttributes>();
+            Carbon.Core.Events.EventHandler<AbilityOrderCreatedEvent> handler = e => created.Enqueue(e.Ability);
+            host.Controller.SimEventSystem.AddHandler(handler);
+            Assert.True(host.Controller.ScheduleCommand(command));
+            Assert.True(host.WaitUntil(() => created.Contains(abilityAttributes), SessionSteps.Timeout));
+            host.Controller.SimEventSystem.RemoveHandler(handler);
+        }
+
+        private static Target<Sim> Point(Real x, Real y) => Target<Sim>.Create(new Vector3(new Vector2(x, y), Real.Zero));
 
         // "Shove" pushes its principal 4 away from the origin (its accessory) along the line from
         // it; "Shove out to range" pushes it out to 6 from the origin (both at 4 a tick).
@@ -116,6 +149,53 @@ namespace Carbon.Simulation.Tests
                 SessionSteps.Run(host, sim => { }, untilNextFrame: true);
                 SessionSteps.Run(host, sim => Assert.True(EntityStateHelper.IsIdling(scout, IdleConditionsFilter.Movement)));
                 Assert.Equal(new Vector2(30, 30), Position(host, scout));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
+        // "Follow" keeps the follower within 2 of its leader once it closes in, and it sets off
+        // again once the leader is more than 3 away; both move at 4 a second (0.4 a tick).
+        [Fact]
+        public void AFollowerKeepsWithinItsFollowDistanceWhileTheLeaderMoves()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                Entity<Sim> follower = Scout(host);
+                Entity<Sim> leader = Make(host, "Scout", new Vector2(10, 14));
+
+                Command(host, new[] { follower }, "Follow", Target<Sim>.Create(leader));
+                // The follower closes in to 2 from the leader and waits there.
+                RunUntil(host, sim => GoalsProcessor.GetCurrentGoal(follower) is FollowGoal
+                    && (PositionComponent.GetPosition2(leader) - PositionComponent.GetPosition2(follower)).Magnitude <= 2 + kTolerance
+                    && EntityStateHelper.IsIdling(follower, IdleConditionsFilter.Movement));
+                Vector2 waited = Position(host, follower);
+                Assert.True(waited.Y > 11, $"waited at {waited}");
+
+                Command(host, new[] { leader }, "Move", Point(10, 30));
+                var distances = new List<Real>();
+                bool leaderArrived = false;
+                DateTime end = DateTime.UtcNow + SessionSteps.Timeout;
+                while (!leaderArrived && DateTime.UtcNow < end)
+                {
+                    SessionSteps.Run(host, sim =>
+                    {
+                        distances.Add((PositionComponent.GetPosition2(leader) - PositionComponent.GetPosition2(follower)).Magnitude);
+                        leaderArrived = (PositionComponent.GetPosition2(leader) - new Vector2(10, 30)).Magnitude <= kTolerance;
+                    }, untilNextFrame: true);
+                }
+                Assert.True(leaderArrived);
+                // Behind by at most the maximum distance and the tick it takes to set off.
+                Assert.All(distances, distance => Assert.True(distance <= 3 + (Real)0.4 + kTolerance, $"{distance} behind"));
+                Assert.Contains(distances, distance => distance > 2 + kTolerance);
+
+                // The leader stopped: the follower ends within 2 of it, still following.
+                RunUntil(host, sim => EntityStateHelper.IsIdling(follower, IdleConditionsFilter.Movement)
+                    && (PositionComponent.GetPosition2(leader) - PositionComponent.GetPosition2(follower)).Magnitude <= 2 + kTolerance);
+                SessionSteps.Run(host, sim => Assert.IsType<FollowGoal>(GoalsProcessor.GetCurrentGoal(follower)));
             }
             finally
             {
