@@ -11,9 +11,20 @@ using System.Runtime.CompilerServices;
 
 namespace Carbon.Simulation
 {
+    /// <summary>
+    /// Arranges a group ordered to one point around it: the members of an activation group whose
+    /// ability uses entity spacing keep their places relative to one another at the destination
+    /// (Formation.Arrange), apart from one another. It runs before the move orders are taken up,
+    /// and moves each member's order to its place in the formation.
+    /// </summary>
     public sealed class FormationProcessor : SimProcessorBase
     {
         static readonly Name sActivationGroupsToArrangeLabel = new Name(typeof(FormationProcessor), nameof(mActivationGroupsToArrange));
+
+        /// <summary>
+        /// The space a member keeps to its neighbours besides its shape.
+        /// </summary>
+        static readonly Real kMemberSpacing = Real.One / 4;
 
         readonly Collection<Circle> mCircleScratchpad = new Collection<Circle>();
         readonly Collection<Entity<Sim>> mEntityScratchpad = new Collection<Entity<Sim>>();
@@ -23,16 +34,23 @@ namespace Carbon.Simulation
 
         Dictionary<Entity<Sim>, Target<Sim>> mActivationGroupsToArrange;
 
+        readonly Collection<Entity<Sim>> mArrangedGroups = new Collection<Entity<Sim>>();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public FormationProcessor()
+            : base(SimProfilerCategory.Movement, nameof(FormationProcessor))
+        {
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             // These need to be the same size to be able to pair checksums
-            mOffsetScratchpad.EnsureCapacity(UnitConstants.OffsetLimit);
-            mCircleScratchpad.EnsureCapacity(UnitConstants.OffsetLimit);
+            mOffsetScratchpad.EnsureCapacity(AbilityOrderBase.kMaxEntitiesPerAbilityOrder);
+            mCircleScratchpad.EnsureCapacity(AbilityOrderBase.kMaxEntitiesPerAbilityOrder);
 
-            Sim.Instance.EventManager
-                .OnAnyEvent<AbilityOrderTransitionEvent>(AbilityOrderTransitionEventHandler)
-                .OnAnyEvent<AbilityOrderReleasedEvent>(AbilityOrderReleasedEventHandler);
+            entityProcess.AddHandler<AbilityOrderTransitionEvent>(AbilityOrderTransitionEventHandler);
+            entityProcess.AddHandler<AbilityOrderReleasedEvent>(AbilityOrderReleasedEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -43,9 +61,8 @@ namespace Carbon.Simulation
             mOffsetScratchpad.Clear();
             mCircleScratchpad.Clear();
 
-            Sim.Instance.EventManager
-                .ClearOnAnyEvent<AbilityOrderTransitionEvent>(AbilityOrderTransitionEventHandler)
-                .ClearOnAnyEvent<AbilityOrderReleasedEvent>(AbilityOrderReleasedEventHandler);
+            entityProcess.RemoveHandler<AbilityOrderTransitionEvent>(AbilityOrderTransitionEventHandler);
+            entityProcess.RemoveHandler<AbilityOrderReleasedEvent>(AbilityOrderReleasedEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -54,239 +71,105 @@ namespace Carbon.Simulation
             if (mActivationGroupsToArrange == null)
                 return;
 
+            mArrangedGroups.Clear();
             foreach (var keyValuePair in mActivationGroupsToArrange)
             {
                 var squadEntity = keyValuePair.Key;
                 var squadTarget = keyValuePair.Value;
 
-                squadEntity.Query(DebugLevel.Normal);
-
-                // Guard against dead entities
-                if (squadEntity.IsAlive == false)
-                    continue;
-                
-
-                DebugFlow.Ensure(squadEntity.Type == EntityType.Squad && squadEntity.HasComponent
-
-                <NavData.Squad>() && squadEntity.HasComponent<NavConfig>());
-
-
-                const bool fillBeyondMaxCapacity = false;
-
-                QuasiFormationGenerator.GetOffsetsAndCircles(squadEntity, mOffsetScratchpad, mCircleScratchpad, fillBeyondMaxCapacity);
-
-                NavigationGoal squadNavGoal = squadEntity.GetComponent<Mover>().Goal;
-
-                ref readonly NavConfig squadNavConfig = ref squadEntity.GetComponent
-
-                <NavConfig>();
-
-                foreach (var attachedEntity in squadEntity.EnumerateRelations<NavData.Squad>())
+                // The members are those of the group that hold their move order now, in the
+                // entity system's order.
+                mEntityScratchpad.Clear();
+                mCircleScratchpad.Clear();
+                mOffsetScratchpad.Clear();
+                foreach (var attachedEntity in entityProcess.EntitySystem.Query().HasAll<MoveOrderPayload>())
                 {
-                    attachedEntity.Query(DebugLevel.Normal);
-
-                    var abilityOrderEntry = attachedEntity.EnumerateComponents<AbilityOrderEntry>().Where(x => mFormationAbilityOrderIDs.Contains(x.OrderID.As<IAbilityOrderID>())).FirstOrDefault();
-
-                    if (abilityOrderEntry.OrderID.Value.IsNonZero())
+                    if (IsFormationMember(attachedEntity, squadEntity) && attachedEntity.HasComponent<PositionComponent>())
                     {
-                        var attachedUnit = abilityOrderEntry.Executor;
-
-                        ref var attachedUnitMover = ref attachedUnit.GetComponent<Mover>();
-
-                        ref readonly NavConfig unitNavConfig = ref attachedUnit.GetComponent<NavConfig>();
-
-
-                        // NOTE: if we don't remove, the offset from last time will still fix us where we are if we try to move again in range, rather than trip a process
-                        squadEntity.DetachComponentAsync<NavData.Squad>(attachedUnit);
-
-                        if (mOffsetScratchpad.Count == 0) // Ignore this guy if we have no empty spaces
-                            continue;
-
-                        // Find the first empty slot that this guy can make it too, and remove it from the empty slot lists.
-                        var assignedOffset = OffsetFinderGenerator.FindBestOffset(mOffsetScratchpad, mCircleScratchpad, unitNavConfig.UnitSize, unitNavConfig.IsAirborne);
-
-                        var offsetPosition = TargetHelpers.GetOffsetPositionInTargetFacing(squadTarget, assignedOffset);
-
-
-                        attachedUnitMover.BeginJump(new Target<Sim>(offsetPosition), out bool deferredMove);
-
-                        if (deferredMove == false)
-                        {
-                            var itemAssigned = QuasiFormationGenerator.CreateNewAssignedFormationOrder(squadEntity, attachedUnit, squadTarget.TargetingPosition, offsetPosition, (Target<Sim>?)null, squadNavGoal.Type, squadNavGoal.Tags, squadNavConfig.DestinationReachDistance, squadNavConfig.IsSpreading, squadNavConfig.IsStrafing, squadNavConfig.TopSpeed);
-                            itemAssigned.AsDynamic().FormationGroup.Value = squadEntity.Id;
-
-                            attachedUnit.AttachRelationComponent(itemAssigned, squadEntity);
-
-                            #if DEBUG
-                            var overlapCount = 0;
-                            var formationOffsetsFromTargetFacing = QuasiFormationGenerator.GetOffsets(squadEntity, unitNavConfig.UnitSize);
-                            foreach (var relationEntity in squadEntity.EnumerateRelations<NavData.Squad>())
-                            {
-                                relationEntity.Query(DebugLevel.Normal);
-
-                                if (relationEntity.HasComponent<IFormationOrder>() == false)
-                                    continue;
-
-                                var attachedOrder = relationEntity.EnumerateComponents<IFormationOrder>().FirstOrDefault();
-
-                                var attachedFormationPosition = TargetHelpers.GetOffsetPositionInTargetFacing(squadTarget, attachedOrder.OffsetFromTargetFacing);
-
-                                if (attachedFormationPosition.IsApproximately(offsetPosition, 0.0125))
-                                {
-                                    ++overlapCount;       
-                                }
-
-                            }
-                            DebugFlow.Ensure
-                            (
-                                overlapCount <= 1,
-                                errorOrAssertText: Exceptions.NotNonExistentNorSpawning
-                            );
-                            #endif
-                        }
-
-                    }
-                    else if(attachedEntity.IsAlive == false)
-                    {
-                        DebugFlow.Ensure
-                        (
-                            attachedEntity.HasComponent<NavData.Squad>() == false,
-                            DebugLevel.High, 
-                            errorOrAssertText: Exceptions.PotentialDataIntegrityViolation
-                        );
+                        mEntityScratchpad.Add(attachedEntity);
+                        mCircleScratchpad.Add(new Circle(PositionComponent.GetPosition2(attachedEntity), MoverHelper.GetRadius(attachedEntity) + kMemberSpacing));
                     }
                 }
+
+                // The group waits until its members' move orders are given; it is arranged once.
+                if (mEntityScratchpad.Count == 0)
+                    continue;
+                mArrangedGroups.Add(squadEntity);
+
+                // Formations apply to two or more entities.
+                if (mEntityScratchpad.Count < 2)
+                    continue;
+
+                Vector2 destination = squadTarget.GetValidatedTargetPosition2();
+                Formation.Arrange(mCircleScratchpad, destination);
+
+                // Each member's order goes to its place in the formation.
+                for (int i = 0; i < mEntityScratchpad.Count; ++i)
+                {
+                    var attachedUnit = mEntityScratchpad[i];
+                    var offsetPosition = mCircleScratchpad[i].Center;
+                    mOffsetScratchpad.Add(new OffsetFromDestination(attachedUnit, offsetPosition - destination));
+                    attachedUnit.GetComponent<MoveOrderPayload>().MovementOrderLocation = offsetPosition;
+                }
+
+                consistencyRecord.AddElement(sActivationGroupsToArrangeLabel, mOffsetScratchpad.Count);
+            }
+
+            for (int i = 0; i < mArrangedGroups.Count; ++i)
+            {
+                mActivationGroupsToArrange.Remove(mArrangedGroups[i]);
             }
         }
 
+        /// <summary>
+        /// A member runs a formation order of the group as its current order.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        bool IsFormationMember(Entity<Sim> entity, Entity<Sim> squadEntity)
+        {
+            AbilityOrdersComponent abilityOrders = entity.GetComponent<AbilityOrdersComponent>();
+            if (abilityOrders == null || abilityOrders.ActiveOrderStack.Count == 0)
+                return false;
+
+            AbilityOrder abilityOrder = abilityOrders.ActiveOrderStack[abilityOrders.ActiveOrderStack.Count - 1];
+            return abilityOrder.ActivationGroupOwner == squadEntity && mFormationAbilityOrderIDs.Contains(abilityOrder.AbilityOrderID);
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void AbilityOrderTransitionEventHandler(AbilityOrderTransitionEvent ev)
         {
-            if (mFormationAbilityOrderIDs.Contains(ev.EntityID.As<IAbilityOrderID>()))
+            switch (ev.ToState)
             {
-                var abilityOrderEntry = ev.Entity;
+                // An order of an ability that keeps its entities apart, given at a point, is a
+                // formation order.
+                case AbilityOrderStatus.Queued:
+                    if (ev.Ability != null && ev.Ability.UseEntitySpacing && ev.Target.TargetIsValid && !ev.Target.UseTargetEntity)
+                    {
+                        mFormationAbilityOrderIDs.Add(ev.AbilityOrderID);
+                    }
+                    break;
 
-                var target = abilityOrderEntry.DataRead.AbilityOrderData.Target;
-                
-                var squadEntity = abilityOrderEntry.GetAttachedEntity<IFormationOrder>(NavData.Squad.Singleton);
-
-                var assignedFormationOrder = squadEntity.FindEntityAttachable<IFormationOrder, NavData.Squad>(abilityOrderEntry.Executor);
-
-                var abilityOrder = abilityOrderEntry.Order;
-
-
-                Throw.If(
-
-                    abilityOrder is JumpAbilityOrder == false,
-                    DebugLevel.Mandatory, 
-                    errorOrAssertText: Exceptions.NotNonExistentNorSpawning
-                );
-
-
-                ref var abilityOrderEntryComponent = ref ev.Entity.GetComponent<AbilityOrderEntry>();
-
-                switch (ev.TransitionProgressionType)
-                {
-                    case AbilityOrderProgressionStateType.Active:
-                        #if DEBUG
-                        var squadEntityTarget = squadEntity.GetComponent
-
-                        <NavData.Squad.Arranging>().Target;
-                        DebugFlow.Ensure(
-
-                            target.TargetingPosition.Position == squadEntityTarget.TargetingPosition.Position
-                        );
-                        #endif
-
-                        var offsetPosition = TargetHelpers.GetOffsetPositionInTargetFacing(target, assignedFormationOrder.OffsetFromTargetFacing);
-                        abilityOrderEntryComponent.DataWrite.AbilityOrderData.AssignTarget(new Target<Sim>(offsetPosition));
-
-                        abilityOrderEntryComponent.Order.AttachCloneRelationAsync(abilityOrderEntry);
-                        break;
-
-                    case AbilityOrderProgressionStateType.Completed:
-                    case AbilityOrderProgressionStateType.Failed:
-                        {
-                            if (mActivationGroupsToArrange == null)
-                                mActivationGroupsToArrange = SimPools.Reserve<Dictionary<Entity<Sim>, Target<Sim>>>(sActivationGroupsToArrangeLabel);
-                            mActivationGroupsToArrange[squadEntity] = target;
-                        }
-                        break;
-                }
+                // Once it starts, its group is arranged at the target.
+                case AbilityOrderStatus.Started:
+                    if (mFormationAbilityOrderIDs.Contains(ev.AbilityOrderID))
+                    {
+                        if (mActivationGroupsToArrange == null)
+                            mActivationGroupsToArrange = new Dictionary<Entity<Sim>, Target<Sim>>();
+                        mActivationGroupsToArrange[ev.ActivationGroupOwner] = ev.Target;
+                    }
+                    break;
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void AbilityOrderReleasedEventHandler(AbilityOrderReleasedEvent ev)
         {
-            if (mFormationAbilityOrderIDs.Contains(ev.EntityID.As<IAbilityOrderID>()))
+            // A released order is no formation order any more; with none left, no group waits.
+            if (mFormationAbilityOrderIDs.Contains(ev.AbilityOrderID))
             {
-                if (ev.IsChangingStates)
-                {
-                    #if DEBUG
-                    var primaryMode = ev.PrimaryMode;
-                    var abilityOrderEntry = ev.Entity;
-                    Throw.If(
-                        primaryMode == AbilityOrderProgressionStateType.Completed ||
-                        primaryMode == AbilityOrderProgressionStateType.Failed,
-                        DebugLevel.Mandatory, 
-                        errorOrAssertText: Exceptions.NotNonExistentNorSpawning
-                    );
-
-
-                    var squadEntity = abilityOrderEntry.GetAttachedEntity<IFormationOrder>(NavData.Squad.Singleton);
-
-                    DebugFlow.Ensure(
-
-                        squadEntity.HasComponent<NavData.Squad.Arranging>() && squadEntity.HasComponent
-
-                        <NavConfig>()
-                    );
-
-
-                    var formationOrder = abilityOrderEntry.FindAttachedRelation<IFormationOrder>(NavData.Squad.Singleton);
-                    #endif
-                }
-                else
-                {
-                    switch (ev.Phase)
-                    {
-                        case LifecyclePhase.Released:
-                            {
-                                var abilityOrderEntry = ev.Entity;
-                                
-                                abilityOrderEntry.AsPreReleasing();
-
-                                var squadEntity = abilityOrderEntry.GetAttachedEntity<IFormationOrder>(NavData.Squad.Singleton);
-
-                                ref var abilityOrderEntryComponent = ref ev.Entity.GetComponent<AbilityOrderEntry>();
-
-                                if (mActivationGroupsToArrange == null)
-                                    mActivationGroupsToArrange = SimPools.Reserve<Dictionary<Entity<Sim>, Target<Sim>>>(sActivationGroupsToArrangeLabel);
-                                mActivationGroupsToArrange.Remove(squadEntity);
-
-                                abilityOrderEntryComponent.Order.ReleaseCloneRelationAsync(abilityOrderEntry);
-                            }
-                            break;
-
-                        case LifecyclePhase.Releasing:
-                            {
-                                var abilityOrderEntry = ev.Entity;
-
-                                var squadEntity = abilityOrderEntry.GetAttachedEntity<IFormationOrder>(NavData.Squad.Singleton);
-
-                                ref var abilityOrderEntryComponent = ref ev.Entity.GetComponent<AbilityOrderEntry>();
-
-                                if (mActivationGroupsToArrange == null)
-                                    mActivationGroupsToArrange = SimPools.Reserve<Dictionary<Entity<Sim>, Target<Sim>>>(sActivationGroupsToArrangeLabel);
-                                mActivationGroupsToArrange.Remove(squadEntity);
-
-                                abilityOrderEntryComponent.Order.ReleaseCloneRelationAsync(abilityOrderEntry);
-                            }
-                            break;
-                    }
-                }
+                mFormationAbilityOrderIDs.Remove(ev.AbilityOrderID);
+                if (mFormationAbilityOrderIDs.Count == 0 && mActivationGroupsToArrange != null)
+                    mActivationGroupsToArrange.Clear();
             }
         }
     }

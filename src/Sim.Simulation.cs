@@ -41,7 +41,8 @@ namespace Carbon.Simulation
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams, the
             /// match and relations, the level's script, the AI's maps and behaviour trees, objectives,
             /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
-            /// action collections, modes and goals, their movement (move orders, then movement
+            /// action collections, modes and goals, their movement (groups ordered to a point arranged
+            /// in formation, move orders, then movement
             /// states along paths and avoidance, then the moves applied), activation groups, stores,
             /// the power grid's providers and cells and trickles, attachments, hosts, displacement
             /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,
@@ -107,6 +108,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new ActionCollectionProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
+                mProcessors.Add(new FormationProcessor());
                 mProcessors.Add(new MoveOrderPayloadProcessor());
                 mProcessors.Add(new MovementStateProcessor());
                 mProcessors.Add(new AvoidanceProcessor());

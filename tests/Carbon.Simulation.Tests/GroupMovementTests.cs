@@ -88,6 +88,12 @@ namespace Carbon.Simulation.Tests
             host.Controller.SimEventSystem.RemoveHandler(handler);
         }
 
+        private static int Orders(Entity<Sim> entity)
+        {
+            AbilityOrdersComponent orders = entity.GetComponent<AbilityOrdersComponent>();
+            return orders.ActiveOrderStack.Count + orders.OrderQueue.Count;
+        }
+
         private static Target<Sim> Point(Real x, Real y) => Target<Sim>.Create(new Vector3(new Vector2(x, y), Real.Zero));
 
         // "Shove" pushes its principal 4 away from the origin (its accessory) along the line from
@@ -196,6 +202,49 @@ namespace Carbon.Simulation.Tests
                 RunUntil(host, sim => EntityStateHelper.IsIdling(follower, IdleConditionsFilter.Movement)
                     && (PositionComponent.GetPosition2(leader) - PositionComponent.GetPosition2(follower)).Magnitude <= 2 + kTolerance);
                 SessionSteps.Run(host, sim => Assert.IsType<FollowGoal>(GoalsProcessor.GetCurrentGoal(follower)));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
+        // Troopers (radius 0.5, kept 0.25 further apart in formation) ordered together with
+        // "Formation move" keep their places relative to one another around the point, none
+        // overlapping another; alone, a trooper goes to the point itself.
+        [Fact]
+        public void ThreeUnitsOrderedToOnePointEndAroundItWithoutOverlapping()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                var troopers = new[]
+                {
+                    Make(host, "Trooper", new Vector2(20, 20)),
+                    Make(host, "Trooper", new Vector2(20, 21)),
+                    Make(host, "Trooper", new Vector2(21, 20)),
+                };
+                var point = new Vector2(30, 20);
+                Command(host, troopers, "Formation move", Point(point.X, point.Y));
+                RunUntil(host, sim => troopers.All(trooper => Orders(trooper) == 0 && EntityStateHelper.IsIdling(trooper, IdleConditionsFilter.Movement)));
+
+                Vector2[] ends = troopers.Select(trooper => Position(host, trooper)).ToArray();
+                Vector2 center = (ends[0] + ends[1] + ends[2]) / 3;
+                Assert.True((center - point).Magnitude <= (Real)0.5, $"the group's centre is {center}");
+                for (int i = 0; i < ends.Length; ++i)
+                {
+                    Assert.True((ends[i] - point).Magnitude <= 2, $"trooper {i} ended at {ends[i]}");
+                    for (int j = i + 1; j < ends.Length; ++j)
+                    {
+                        Real apart = (ends[i] - ends[j]).Magnitude;
+                        Assert.True(apart >= (Real)1.5 - kTolerance, $"troopers {i} and {j} are {apart} apart");
+                    }
+                }
+
+                Entity<Sim> alone = Make(host, "Trooper", new Vector2(20, 30));
+                Command(host, new[] { alone }, "Formation move", Point(30, 30));
+                RunUntil(host, sim => Orders(alone) == 0 && EntityStateHelper.IsIdling(alone, IdleConditionsFilter.Movement));
+                AssertNear(new Vector2(30, 30), Position(host, alone));
             }
             finally
             {

@@ -52,6 +52,26 @@ namespace Carbon.Core.Collections
 
         public bool Contains(T item) => mIndices.ContainsKey(item);
 
+        // The last item takes the removed one's place.
+        public bool Remove(T item)
+        {
+            if (!mIndices.TryGetValue(item, out int index))
+            {
+                return false;
+            }
+
+            int last = mItems.Count - 1;
+            if (index != last)
+            {
+                T moved = mItems[last];
+                mItems[index] = moved;
+                mIndices[moved] = index;
+            }
+            mItems.RemoveAt(last);
+            mIndices.Remove(item);
+            return true;
+        }
+
         public void Clear()
         {
             mItems.Clear();
