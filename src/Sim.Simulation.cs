@@ -42,8 +42,8 @@ namespace Carbon.Simulation
             /// match and relations, the level's script, the AI's maps and behaviour trees, objectives,
             /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
             /// action collections, modes and goals, their movement (groups ordered to a point arranged
-            /// in formation, move orders, then movement
-            /// states along paths and avoidance, then the moves applied), activation groups, stores,
+            /// in formation, move orders, then movement states along paths, spline followers along
+            /// their splines and avoidance, then the moves applied), activation groups, stores,
             /// the power grid's providers and cells and trickles, attachments, hosts, displacement
             /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,
             /// heights), collisions and spreading, grid modifiers and adjacency, trigger volumes and
@@ -81,6 +81,7 @@ namespace Carbon.Simulation
                     { typeof(PowerGridProviderAttributes), new List<EntityInitializer<Sim>> { PowerGridProviderInitializer.CreateInitializer(this) } },
                     { typeof(GarrisonAttributes), new List<EntityInitializer<Sim>> { GarrisonInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
+                    { typeof(SplineFollowingAttributes), new List<EntityInitializer<Sim>> { SplineFollowingInitializer.CreateInitializer(this) } },
                     { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
                     { typeof(TagsAttributes), new List<EntityInitializer<Sim>> { TagsComponentInitializer<Sim>.Initializer } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
@@ -111,6 +112,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new FormationProcessor());
                 mProcessors.Add(new MoveOrderPayloadProcessor());
                 mProcessors.Add(new MovementStateProcessor());
+                mProcessors.Add(new SplineFollowingProcessor());
                 mProcessors.Add(new AvoidanceProcessor());
                 mProcessors.Add(new MovementDeltaProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());

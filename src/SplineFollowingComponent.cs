@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using Carbon.Core;
 using Carbon.Core.Data;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
@@ -20,6 +21,43 @@ namespace Carbon.Simulation
 
         public Real PreviousSplineSpeed;
 
+        /// <summary>
+        /// The last destination point set on the spline for the follower.
+        /// </summary>
+        public ParametrizedSplinePoint LastSplinePointSet;
+
+        /// <summary>
+        /// The follower turns to face the way it moves along the spline.
+        /// </summary>
+        public bool OrientTowardsMovement;
+
+        /// <summary>
+        /// The follower may keep a constant velocity (free movement) rather than the spline's.
+        /// </summary>
+        public bool AllowConstantVelocity;
+
+        /// <summary>
+        /// The follower sets off towards a world destination even while idle.
+        /// </summary>
+        public bool MoveTowardsDestinationImmediately;
+
+        /// <summary>
+        /// A displacement scheduled for a later record holds the move towards a world destination
+        /// until then; the default schedules none.
+        /// </summary>
+        public ConsistencyRecordID DisplacementToMakeOnOrAfterThisConsistencyRecordId;
+
+        /// <summary>
+        /// A component following the spline of the id.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static SplineFollowingComponent Reserve(SplineID splineID)
+        {
+            SplineFollowingComponent component = Reserve();
+            component.SplineId = splineID;
+            return component;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
@@ -29,6 +67,11 @@ namespace Carbon.Simulation
             Spline = null;
             CurrentSplinePoint = default(ParametrizedSplinePoint);
             PreviousSplineSpeed = default(Real);
+            LastSplinePointSet = default(ParametrizedSplinePoint);
+            OrientTowardsMovement = false;
+            AllowConstantVelocity = false;
+            MoveTowardsDestinationImmediately = false;
+            DisplacementToMakeOnOrAfterThisConsistencyRecordId = default(ConsistencyRecordID);
             base.OnPoolObjectReleased();
         }
     }

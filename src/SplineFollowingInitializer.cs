@@ -1,5 +1,6 @@
 using System.Runtime.CompilerServices;
 using Carbon.Core.Entities;
+using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
@@ -8,19 +9,16 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var attachArgs = new SimAttachArgs<SplineFollowingComponent>(entityProcess.Context);
-            entity.AttachSplineFollowingComponent(attachArgs);
+            var attachArgs = (SplineFollowingAttributes)attributes;
+            SplineFollowingProcessor.StartFollowingSpline(entity, attachArgs.Spline, ((Sim.Simulation)entityProcess).AttributeDB.GetEntry<LevelAttributes>(null).SplineLayerRef.Value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static EntityInitializer<Sim> CreateInitializer(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // The initializer object comes from a shared pool slot, so the closure set below is
-            // replaced on every call.
-            EntityInitializer<Sim> initializer = ModuleCore<Sim>.Instance.PoolAccessor.Get<EntityInitializer<Sim>>(ComponentLibrary.InitSplineFollowingIndex);
-            // The closure captures entityProcess so the attach args are built against this
-            // process's context.
-            initializer.Process = delegate(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
+            // The closure captures entityProcess so the follower starts on the spline of this
+            // process's level.
+            EntityInitializer<Sim> initializer = delegate(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
             {
                 Initializer(entity, attributes, entityBlueprint, entityProcess);
             };

@@ -251,5 +251,52 @@ namespace Carbon.Simulation.Tests
                 SessionSteps.EndSession(host);
             }
         }
+
+        // The rail runner (a mover of speed 4) follows the level's spline 1 through (20, 40),
+        // (25, 40), (30, 45) and (35, 45) from where it is made, at its start.
+        [Fact]
+        public void AUnitOnASplineReachesItsEnd()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                var positions = new ConcurrentQueue<Vector2>();
+                Entity<Sim> runner = Entity<Sim>.None;
+                SessionSteps.Run(host, sim =>
+                {
+                    runner = BuffsTests.Make(sim, host.Controller.LocalSimCommander, "Rail runner", new Vector2(20, 40));
+                    sim.AddHandler<PositionChangedEvent>(e =>
+                    {
+                        if (e.Entity == runner)
+                        {
+                            positions.Enqueue(e.NewPosition.XZ);
+                        }
+                    });
+                });
+
+                var end = new Vector2(35, 45);
+                RunUntil(host, sim => (PositionComponent.GetPosition2(runner) - end).Magnitude <= kTolerance);
+
+                // On its way it passes the spline's points, no faster than its speed.
+                var path = new List<Vector2> { new Vector2(20, 40) };
+                path.AddRange(positions);
+                for (int i = 1; i < path.Count; ++i)
+                {
+                    Assert.True((path[i] - path[i - 1]).Magnitude <= (Real)0.4 + kTolerance, $"step {i} from {path[i - 1]} to {path[i]}");
+                }
+                foreach (Vector2 point in new[] { new Vector2(25, 40), new Vector2(30, 45) })
+                {
+                    Assert.Contains(path, position => (position - point).Magnitude <= (Real)0.4);
+                }
+
+                // At the end it stays.
+                SessionSteps.Run(host, sim => { }, untilNextFrame: true);
+                AssertNear(end, Position(host, runner));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
     }
 }

@@ -8,6 +8,48 @@ namespace Carbon.Core.Data
         public SplineID ID { get; set; }
         public Vector3[] Points { get; set; }
 
+        private bool mTraversedFirstPoint;
+
+        // The spline's first point (marked traversed once a mover has passed it).
+        public ParametrizedSplinePoint RootSplinePoint =>
+            new ParametrizedSplinePoint(0, Real.Zero) { ParametrizedSpline = this, TraversedFirstPoint = mTraversedFirstPoint };
+
+        // The spline's last point.
+        public ParametrizedSplinePoint EndSplinePoint =>
+            new ParametrizedSplinePoint(System.Math.Max((Points?.Length ?? 1) - 1, 0), Real.Zero) { ParametrizedSpline = this, TraversedFirstPoint = true };
+
+        public void SetTraversedFirstPoint(ParametrizedSplinePoint point)
+        {
+            if (point.Index == 0 && point.Weight == Real.Zero)
+            {
+                mTraversedFirstPoint = true;
+            }
+        }
+
+        // The place on the spline nearest the position (on the ground plane), sampled sixteen
+        // times along each segment.
+        public ParametrizedSplinePoint GetParameterForClosestPositionOnSpline(Vector3 position)
+        {
+            ParametrizedSplinePoint best = RootSplinePoint;
+            Real bestSqrDistance = Real.MaxValue;
+            int segments = System.Math.Max((Points?.Length ?? 1) - 1, 0);
+            for (int index = 0; index <= segments; ++index)
+            {
+                int samples = index == segments ? 1 : 16;
+                for (int sample = 0; sample < samples; ++sample)
+                {
+                    var point = new ParametrizedSplinePoint(index, (Real)sample / 16) { ParametrizedSpline = this, TraversedFirstPoint = true };
+                    Real sqrDistance = (GetPosition(point).XZ - position.XZ).SqrMagnitude;
+                    if (sqrDistance < bestSqrDistance)
+                    {
+                        best = point;
+                        bestSqrDistance = sqrDistance;
+                    }
+                }
+            }
+            return best;
+        }
+
         // The point at Weight (0..1) along the segment from Points[Index] to Points[Index + 1]; the end
         // points stand in for the missing neighbours of the first and last segment.
         public Vector3 GetPosition(ParametrizedSplinePoint point)

@@ -11,11 +11,21 @@ namespace Carbon.Core.Data
         public int Index;
         public Real Weight;
         public CatmullRomSpline ParametrizedSpline;
+        // Whether a mover has passed the spline's first point on its way along it.
+        public bool TraversedFirstPoint;
 
         public ParametrizedSplinePoint(int index, Real weight)
         {
             Index = index;
             Weight = weight;
         }
+
+        // Places on a spline are ordered by segment, then by weight along it.
+        public static bool operator >=(ParametrizedSplinePoint a, ParametrizedSplinePoint b) => a.Index > b.Index || (a.Index == b.Index && a.Weight >= b.Weight);
+        public static bool operator <=(ParametrizedSplinePoint a, ParametrizedSplinePoint b) => b >= a;
+        public static bool operator ==(ParametrizedSplinePoint a, ParametrizedSplinePoint b) => a.Index == b.Index && a.Weight == b.Weight;
+        public static bool operator !=(ParametrizedSplinePoint a, ParametrizedSplinePoint b) => !(a == b);
+        public override bool Equals(object obj) => obj is ParametrizedSplinePoint other && this == other;
+        public override int GetHashCode() => Index * 31 + Weight.GetHashCode();
     }
 }

@@ -4,5 +4,7 @@ namespace Carbon.Core.Utility
     public static class Precondition
     {
         public static void CheckWithArg(bool condition, string format, params object[] args) => Assert.That(condition, format, args);
+
+        public static void Check(bool condition, string message) => Assert.That(condition, message);
     }
 }
