@@ -2,6 +2,7 @@ using Carbon.AI;
 using Carbon.Core;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
+using Carbon.Simulation.Delegates;
 
 namespace Carbon.Simulation.BehaviourTree
 {
@@ -31,7 +32,7 @@ namespace Carbon.Simulation.BehaviourTree
 
         protected override void OnEnter(AIContext context)
         {
-            MoveNodeRuntime runtime = Runtime.Cast<MoveNodeRuntime>();
+            MoveNodeRuntime runtime = GetRuntime<MoveNodeRuntime>(context);
             // The destination is resolved once when the node is entered and is not recomputed on
             // later ticks.
             runtime.Destination = MoveNodeHelpers.GetMoveTarget(context.Entity, mAttributes);
@@ -41,38 +42,47 @@ namespace Carbon.Simulation.BehaviourTree
             {
                 // Lerp from zero to the velocity by t gives velocity × t. For example, velocity
                 // (2, 0) with t = 0.5 gives an offset of (1, 0).
-                Vector2 targetPositionOffset = Vector2.Lerp(Vector2.Zero, context.Entity.GetVelocity(), mAttributes.AnticipationTime);
+                Vector2 targetPositionOffset = Vector2.Lerp(Vector2.Zero, context.Entity.GetComponent<VelocityComponent>()?.Velocity2 ?? Vector2.Zero, mAttributes.AnticipationTime);
 
                 // Only entity targets get the anticipation offset; position targets are used
                 // unchanged.
-                if (runtime.Destination.Mode == TargetMode.Entity)
+                if (runtime.Destination.UseTargetEntity)
                 {
                     // Rebuilds the target as the same entity plus the offset, which replaces any
                     // offset it held before.
-                    runtime.Destination = new Target<Sim>(runtime.Destination.Data.Entity, targetPositionOffset);
+                    runtime.Destination = Target<Sim>.Create(runtime.Destination.TargetEntity, new Vector3(targetPositionOffset, Real.Zero));
                 }
             }
             
-            context.EntityProcess.SimulateMove(context.Entity, runtime.Destination);
+            // The move is the entity's move ability ordered at the destination; the order's
+            // outcome comes back through the runtime.
+            var completeDelegate = context.DelegatePoolService.GetDelegate<MoveNodeAbilityOrderFulfilledDelegate>();
+            completeDelegate.Initialize(runtime);
+            context.EntityProcess.Post(EnqueueAbilityOrderEvent.GetEvent(CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(context.Entity),
+                mAttributes.MoveAbility, context.Entity, runtime.Destination, OrderQueueOption.ClearAndEnqueue,
+                completeDelegate.Execute, runtime.OnAbilityOrderInitialised));
         }
 
         protected override void OnTick(AIContext context)
         {
-            MoveNodeRuntime runtime = Runtime.Cast<MoveNodeRuntime>();
+            MoveNodeRuntime runtime = GetRuntime<MoveNodeRuntime>(context);
 
-            if(runtime.CompletedStatus.IsCompleted())
+            if(runtime.CompletedStatus != AbilityOrderFulfillmentStatus.None)
             {
                 // Resets the status before succeeding, so one completion yields exactly one
                 // success.
-                runtime.CompletedStatus = AbilityOrderFulfillmentStatus.NotComplete;
+                runtime.CompletedStatus = AbilityOrderFulfillmentStatus.None;
 
-                Transition(context, Success());
+                runtime.Result = BehaviourTreeNodeResult.Success;
+                return;
             }
+
+            runtime.Result = BehaviourTreeNodeResult.Executing;
         }
 
         protected override void OnExit(AIContext context)
         {
-            MoveNodeRuntime runtime = Runtime.Cast<MoveNodeRuntime>();
+            MoveNodeRuntime runtime = GetRuntime<MoveNodeRuntime>(context);
         }
 
         public class MoveNodeRuntime : NodePooledRuntimeBase<MoveNodeRuntime>
@@ -93,7 +103,7 @@ namespace Carbon.Simulation.BehaviourTree
                 Assert.IsTrue(AbilityOrderID.IsValid());
 
                 CompletedStatus = completedStatus;
-                AbilityOrderID = ID<IAbilityOrderID>.kInvalid;
+                AbilityOrderID = ID<IAbilityOrderID>.None;
             }
 
             public void OnAbilityOrderInitialised(AbilityOrder abilityOrder)

@@ -8,14 +8,14 @@ namespace Carbon.Simulation.BehaviourTree
     public static class MoveNodeHelpers
     {
         /// <summary>
-        /// Uses the strategy target of the entity's parent team.
+        /// Uses the move target of the entity's AI group.
         /// </summary>
         private static Target<Sim> GetMoveTargetForMember(Entity<Sim> entity)
         {
-            Team team = entity.FindParentTeam();
-            var traits = team.GetStrategyTraits();
+            AIGroupMemberComponent<Sim> team = entity.GetComponent<AIGroupMemberComponent<Sim>>();
+            var traits = team?.MoveTarget ?? Target<Sim>.None;
 
-            return traits.GetTarget();
+            return traits;
         }
 
         /// <summary>
@@ -24,81 +24,77 @@ namespace Carbon.Simulation.BehaviourTree
         /// </summary>
         private static Target<Sim> GetMoveTargetFromOffset(Entity<Sim> entity, AIMoveNodeAttributes attributes)
         {
-            Transform transform = entity.GetComponent<Transform>();
-            Vector2 newPoint = transform.FromLocal(attributes.Offset.Offset);
+            OrientationComponent transform = entity.GetComponent<OrientationComponent>();
+            Vector2 newPoint = PositionComponent.GetPosition2(entity) + (transform != null ? transform.Orientation2 * attributes.Offset.Offset : attributes.Offset.Offset);
             
-            return new Target<Sim>(newPoint);
+            return Target<Sim>.Create(newPoint);
         }
 
         /// <summary>
-        /// Returns kInvalid when the entity has no assigned ability order; otherwise returns that
-        /// order's primary target.
+        /// Returns None when the entity runs no ability order; otherwise returns that order's
+        /// primary target.
         /// </summary>
         private static Target<Sim> GetMoveTargetFromAbilityTarget(Entity<Sim> entity)
         {
-            Target<Sim> result = Target<Sim>.kInvalid;
+            Target<Sim> result = Target<Sim>.None;
 
-            ID<IAbilityOrderID> assignedAbilityOrder = entity.GetAssignedAbilityOrderID();
+            AbilityOrdersComponent assignedAbilityOrder = entity.GetComponent<AbilityOrdersComponent>();
 
-            if (assignedAbilityOrder.IsValid())
+            if (assignedAbilityOrder != null && assignedAbilityOrder.ActiveOrderStack.Count > 0)
             {
-                AbilityOrder order = entity.GetAbilityController().GetProcessedAbilityOrder(assignedAbilityOrder);
-                result = order.PrimaryTarget;
+                AbilityOrder order = assignedAbilityOrder.ActiveOrderStack[assignedAbilityOrder.ActiveOrderStack.Count - 1];
+                result = order.Targets.Count > 0 ? order.Targets[0] : Target<Sim>.None;
             }
 
             return result;
         }
         
         /// <summary>
-        /// Picks a point away from the linked hostile entity, or returns kInvalid when there is
-        /// none.
+        /// Picks a point away from the entity that last hurt it (its repulsor's source), or returns
+        /// None when there is none.
         /// </summary>
         private static Target<Sim> GetMoveTargetFromRepulsor(Entity<Sim> entity)
         {
-            Entity<Sim> escapeFrom = entity.GetLinkedSingleEntity(typeof(HostileEntityLifetime), 0);
-            Target<Sim> result = Target<Sim>.kInvalid;
+            RepulsorComponent repulsor = entity.GetComponent<RepulsorComponent>();
+            Entity<Sim> escapeFrom = repulsor != null && repulsor.Sources.Count > 0 ? repulsor.Sources[0].Source.TargetEntity : Entity<Sim>.None;
+            Target<Sim> result = Target<Sim>.None;
 
-            if(escapeFrom.IsValid())
+            if(escapeFrom.IsValid && escapeFrom.HasComponent<PositionComponent>())
             {
-                Transform transform = entity.GetTransform();
+                Vector2 transform = PositionComponent.GetPosition2(entity);
                 // The vector points from the hostile entity toward this entity. It is normalised
-                // to a direction, scaled by Vectors.Half2, and then added back onto the entity's
+                // to a direction, halved, and then added back onto the entity's
                 // position.
-                result = transform.WorldPosition - escapeFrom.GetTransform().WorldPosition;
+                Vector2 away = transform - PositionComponent.GetPosition2(escapeFrom);
                 
-                result.Data.Position.Normalize();
-                result.Data.Position *= Vectors.Half2;
-                result.Data.Position += transform.WorldPosition;
+                away.Normalize();
+                away *= Real.Half;
+                result = Target<Sim>.Create(away + transform);
             }
 
             return result;
         }
 
         /// <summary>
-        /// Returns kInvalid when the entity lacks AgentMove, for the None type, and for any type
-        /// the switch does not list.
+        /// Returns None when the entity is no mover and for any type the switch does not list.
         /// </summary>
         public static Target<Sim> GetMoveTarget(Entity<Sim> entity, AIMoveNodeAttributes attributes)
         {
-            Target<Sim> result = Target<Sim>.kInvalid;
+            Target<Sim> result = Target<Sim>.None;
 
-            FunctionList functions = entity.GetFunctions();
-
-            if(functions.HasCapability(Capability.AgentMove))
+            // Only a mover can be moved.
+            if(entity.HasComponent<MovementStateComponent>())
             {
                 switch (attributes.PositionType)
                 {
-                    case MovePositionType.AbilityTarget:
+                    case MovePositionType.Ability:
                         result = GetMoveTargetFromAbilityTarget(entity);
                         break;
-                    case MovePositionType.Member:
+                    case MovePositionType.Group:
                         result = GetMoveTargetForMember(entity);
                         break;
                     case MovePositionType.Offset:
                         result = GetMoveTargetFromOffset(entity, attributes);
-                        break;
-                    case MovePositionType.None:
-                        result = Target<Sim>.kInvalid;
                         break;
                     case MovePositionType.Repulsor:
                         result = GetMoveTargetFromRepulsor(entity);

@@ -97,6 +97,9 @@ namespace Carbon.Core.Numerics.Q64
         public static Vector2 operator *(Real a, Vector2 b) => new Vector2(a * b.X, a * b.Y);
         public static Vector2 operator /(Vector2 a, Real b) => new Vector2(a.X / b, a.Y / b);
 
+        // From a to b by t (0 gives a, 1 gives b).
+        public static Vector2 Lerp(Vector2 a, Vector2 b, Real t) => a + (b - a) * t;
+
         // Turned counter-clockwise by the angle in radians.
         public static Vector2 Rotate(Vector2 vector, Real radians)
         {
