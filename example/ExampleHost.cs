@@ -107,6 +107,8 @@ namespace CarbonSimulationExample
             // Every cell is open to every mover until something on the map blocks it, but for the
             // cells the level's texture blocks for walkers.
             Map.SetLayer(LoadPathability(Map.GridRect, dataFolder, level.CustomPathfinding, mLevelBlockedCells));
+            // The level is flat: every cell stands on the ground at height zero, a tier a unit tall.
+            Map.SetLayer(new HeightGridLayer(Map.GridRect, Real.One));
             mContext.Use(Map);
             mContext.AddSubsystem(Controller);
         }

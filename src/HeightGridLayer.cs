@@ -46,6 +46,27 @@ namespace Carbon.Simulation
         private Func<GridRect, Vector2, Real> mHeightSamplingFunction;
 
         /// <summary>
+        /// A layer over the grid's cells, each at tier zero and height zero with its normal up
+        /// until SetHeight gives it others; a tier is the given cell height tall.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public HeightGridLayer(GridRect gridRect, Real cellHeight)
+        {
+            HeightTier = new Grid2Property<ushort>(gridRect.Columns, gridRect.Rows);
+            HeightField = new Grid2Property<Real>(gridRect.Columns, gridRect.Rows);
+            TerrainNormal = new Grid2Property<Vector3>(gridRect.Columns, gridRect.Rows);
+            for (int x = 0; x < gridRect.Columns; ++x)
+            {
+                for (int y = 0; y < gridRect.Rows; ++y)
+                {
+                    TerrainNormal[new GridCellID(x, y)] = new Vector3(Real.Zero, Real.One, Real.Zero);
+                }
+            }
+            CellHeight = cellHeight;
+            HalfCellHeight = cellHeight / 2;
+        }
+
+        /// <summary>
         /// Used only when the snapped sample is not positive. Neighbour cells outside the grid fall
         /// back to the sampled height at the map position.
         /// </summary>

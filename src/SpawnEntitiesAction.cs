@@ -233,7 +233,7 @@ namespace Carbon.Simulation
 
                 // Height is sampled from the terrain at the final 2D position, so it follows any
                 // open-cell adjustment.
-                entityToSpawn.CreationPayload.Position = new Core.Numerics.Q64.Vector3(resolvedSpawnPosition.X, resolvedSpawnPosition.Y, heightGridLayer.GetHeight(gridRect, resolvedSpawnPosition));
+                entityToSpawn.CreationPayload.Position = new Core.Numerics.Q64.Vector3(resolvedSpawnPosition, heightGridLayer.GetHeight(gridRect, resolvedSpawnPosition));
 
                 if (hasSpawnRotation)
                 {

@@ -215,6 +215,17 @@ namespace Carbon.Attributes
                 return reference;
             }
 
+            // An entry named by its id where a field holds the entry itself (a spawn payload's
+            // blueprint, say): the entry must come before the one that names it.
+            if (typeof(ObjectBase).IsAssignableFrom(type) && (data.IsInt || data.IsLong))
+            {
+                if (!mEntries.TryGetValue(new Suid((uint)Number(data)), out ObjectBase entry) || !type.IsInstanceOfType(entry))
+                {
+                    throw new MalformedAttributeException(type.Name, type.Name, $"No earlier {type.Name} has the id {Number(data)}.");
+                }
+                return entry;
+            }
+
             if (data.IsArray)
             {
                 return ReadList(data, type);

@@ -298,5 +298,38 @@ namespace Carbon.Simulation.Tests
                 SessionSteps.EndSession(host);
             }
         }
+
+        // "Place markers" spawns two markers around its target, 2 east and 3 south of it, for the
+        // scout's commander.
+        [Fact]
+        public void ASpawnActionCreatesItsEntitiesAtTheirOffsets()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                Entity<Sim> scout = Scout(host);
+                Queue(host, scout, "Place markers", Point(30, 30));
+
+                var markers = new List<Vector2>();
+                SessionSteps.Run(host, sim =>
+                {
+                    foreach (Entity<Sim> entity in sim.EntitySystem.Query().HasAll<PositionComponent>())
+                    {
+                        if (entity.GetComponent<EntityInitializationComponent<Sim>>()?.Blueprint?.Name == "Marker")
+                        {
+                            markers.Add(PositionComponent.GetPosition2(entity));
+                            Assert.Equal(CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(scout), CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity));
+                        }
+                    }
+                });
+                Assert.Equal(2, markers.Count);
+                Assert.Contains(new Vector2(32, 30), markers);
+                Assert.Contains(new Vector2(30, 27), markers);
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
     }
 }
