@@ -331,5 +331,33 @@ namespace Carbon.Simulation.Tests
                 SessionSteps.EndSession(host);
             }
         }
+
+        // Following never ends by itself: an order queued behind it takes over, and a follow
+        // whose leader is gone ends with its order.
+        [Fact]
+        public void AFollowGivesWayToAQueuedOrderAndEndsWithItsLeader()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                Entity<Sim> follower = Scout(host);
+                Entity<Sim> leader = Make(host, "Scout", new Vector2(10, 14));
+                Command(host, new[] { follower }, "Follow", Target<Sim>.Create(leader));
+                RunUntil(host, sim => GoalsProcessor.GetCurrentGoal(follower) is FollowGoal);
+
+                Command(host, new[] { follower }, "Move", Point(4, 8));
+                RunUntil(host, sim => Orders(follower) == 0 && EntityStateHelper.IsIdling(follower, IdleConditionsFilter.Movement));
+                AssertNear(new Vector2(4, 8), Position(host, follower));
+
+                Command(host, new[] { follower }, "Follow", Target<Sim>.Create(leader));
+                RunUntil(host, sim => GoalsProcessor.GetCurrentGoal(follower) is FollowGoal);
+                SessionSteps.Run(host, sim => sim.Post(TriggerEntityDespawnEvent.GetEvent(leader)), untilNextFrame: true);
+                RunUntil(host, sim => Orders(follower) == 0 && !(GoalsProcessor.GetCurrentGoal(follower) is FollowGoal));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
     }
 }
