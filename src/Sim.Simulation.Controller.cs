@@ -122,8 +122,11 @@ namespace Carbon.Simulation
                 mContext.Use<GameStatsUpdaterServiceBase>(gameStatsService);
                 mContext.AddSubsystem(gameStatsService);
                 // Processors, stat filters and actions check their requirements through the
-                // simulation's own validator.
-                mContext.Use<RequirementValidator<Sim>>(new SimRequirementValidator());
+                // simulation's own validator; it binds the services its handlers read (sight,
+                // map, events, the entity process).
+                var requirementValidator = new SimRequirementValidator();
+                mContext.Use<RequirementValidator<Sim>>(requirementValidator);
+                mContext.AddSubsystem(requirementValidator);
                 // What each commander sees: the sight, fog-of-war and snapshot processors share it.
                 var sightChecker = new SightChecker();
                 mContext.Use(sightChecker);

@@ -57,7 +57,7 @@ namespace Carbon.Simulation
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void SetUp()
             {
-                var requirementValidator = new SimRequirementValidator();
+                var requirementValidator = (SimRequirementValidator)mContext.Get<RequirementValidator<Sim>>();
                 var initializers = new Dictionary<Type, List<EntityInitializer<Sim>>>
                 {
                     { typeof(AbilityCollectionAttributes), new List<EntityInitializer<Sim>> { AbilityCollectionInitializer.CreateInitializer(this) } },
