@@ -2,11 +2,27 @@ using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
+using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
     public sealed partial class DropOffInitializer
     {
+        #region Type Specific Initialization
+
+        /// <summary>
+        /// Marks the entity a drop-off and announces it, so the harvest processor lists it with
+        /// its commander's drop-offs.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint, IEventBroadcaster eventBroadcaster)
+        {
+            entity.AddComponent(DropOffComponent.Reserve(attributes as DropOffAttributes));
+            eventBroadcaster.Post(DropOffComponentAttachedEvent.GetEvent(entity));
+        }
+
+        #endregion
+
         #region Initializer Construction
 
         /// <summary>
@@ -16,10 +32,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static EntityInitializer<Sim> CreateInitializer(IEventBroadcaster eventBroadcaster)
         {
-            EntityInitializer<Sim> dropOffInitializer = EntityInitializer<Sim>.Create(eventBroadcaster);
-
-            dropOffInitializer.AddTypeSpecificInitialization(
-                (entity, attributes, entityBlueprint) => Initializer(entity, attributes, entityBlueprint, eventBroadcaster));
+            EntityInitializer<Sim> dropOffInitializer =
+                (entity, attributes, entityBlueprint) => Initializer(entity, attributes, entityBlueprint, eventBroadcaster);
 
             return dropOffInitializer;
         }

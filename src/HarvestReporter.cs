@@ -14,6 +14,43 @@ namespace Carbon.Simulation
 
 		public readonly System.Collections.Generic.Dictionary<Entity<Sim>, Collection<Entity<Sim>>> DropOffsPerCommander;
 
+		/// <summary>
+		/// The interval each harvester works at, as its processor last reported it.
+		/// </summary>
+		public readonly System.Collections.Generic.Dictionary<Entity<Sim>, Core.Numerics.Q64.Real> JobIntervals;
+
+		private Core.Name mComponentLabel;
+		private Core.Name mEntityLabel;
+		private Action<Entity<Sim>, IConsistencyRecord> mProcessDelegate;
+		private ConsistencyLevel mConsistencyLevel;
+
+		public HarvestReporter()
+		{
+			AllResourceNodes = new Collection<Entity<Sim>>( kExpectedResourceNodeCount );
+			DropOffsPerCommander = new System.Collections.Generic.Dictionary<Entity<Sim>, Collection<Entity<Sim>>>();
+			JobIntervals = new System.Collections.Generic.Dictionary<Entity<Sim>, Core.Numerics.Q64.Real>();
+		}
+
+		/// <summary>
+		/// Names what the processor reports with: the labels of the harvester and its component, the
+		/// harvester's tick and how strictly its reports take part in the consistency checks.
+		/// </summary>
+		public void Configure( Core.Name componentLabel, Action<Entity<Sim>, IConsistencyRecord> processDelegate, Core.Name entityLabel, ConsistencyLevel consistencyLevel )
+		{
+			mComponentLabel = componentLabel;
+			mProcessDelegate = processDelegate;
+			mEntityLabel = entityLabel;
+			mConsistencyLevel = consistencyLevel;
+		}
+
+		/// <summary>
+		/// A harvester's job this tick: the interval it works at (harvesting a node, or carrying).
+		/// </summary>
+		public void ReportJob( Entity<Sim> harvester, Core.Numerics.Q64.Real interval )
+		{
+			JobIntervals[ harvester ] = interval;
+		}
+
 		public void RegisterCommander( Entity<Sim> commander )
 		{
 			Guard.IsValid( commander );
@@ -25,6 +62,7 @@ namespace Carbon.Simulation
 		{
 			// The commander must be registered first, or the dictionary lookup throws.
 			DropOffsPerCommander[ commander ].Add( dropOff );
+			dropOff.GetOrAdd<DropOffReporterData>();
 
 			UpdateResourceNodesForDropOff( dropOff, eventBroadcaster );
 		}
@@ -32,6 +70,7 @@ namespace Carbon.Simulation
 		public void AddResourceNodeEntity( Entity<Sim> resourceNode, IEventBroadcaster eventBroadcaster )
 		{
 			AllResourceNodes.Add( resourceNode );
+			resourceNode.GetOrAdd<ResourceReporterInfo>();
 			UpdateClosestDropOffForResourceNode( resourceNode, eventBroadcaster );
 		}
 
@@ -44,7 +83,7 @@ namespace Carbon.Simulation
 			{
 				var dropOffIdToCheck = resource.Get<ResourceReporterInfo>().ClosestDropOffID;
 
-				if( dropOff.GuidComponent.IGuid == dropOffIdToCheck.Guid )
+				if( dropOff == dropOffIdToCheck )
 					UpdateClosestDropOffForResourceNode( resource, eventBroadcaster );
 			}
 		}
@@ -58,12 +97,12 @@ namespace Carbon.Simulation
 		{
 			foreach( Entity<Sim> resource in AllResourceNodes )
 			{
-				ref var currentClosestDropOffData = ref resource.Get<ResourceReporterInfo>();
+				var currentClosestDropOffData = resource.Get<ResourceReporterInfo>();
 				var currentClosestDropOffId       = currentClosestDropOffData.ClosestDropOffID;
 
 				// The stored closest ID is a drop-off, so it is resolved to the drop-off entity
 				// here despite the variable name.
-				Entity<Sim> commander = currentClosestDropOffId.IsValid ? mGameAttributes.HandleGuidRegistry.ResolveEntity<Sim>( currentClosestDropOffId.Guid ) : null;
+				Entity<Sim> commander = currentClosestDropOffId;
 
 				// The new candidate is compared against the current one unless the current
 				// drop-off already points back at this node, in which case every drop-off is
@@ -72,7 +111,7 @@ namespace Carbon.Simulation
 				    ||
 				    (
 					    ( currentClosestDropOffId.IsValid )
-					    && ( commander.Get<DropOffReporterData>().ClosestResourceID != resource.GuidComponent.IGuid )
+					    && ( commander.Get<DropOffReporterData>().ClosestResourceID != resource )
 					)
 				)
 				{
@@ -96,14 +135,100 @@ namespace Carbon.Simulation
 
 		private void UpdateClosestDropOffForResourceNode( Entity<Sim> resourceNode, IEventBroadcaster eventBroadcaster )
 		{
-			ref var resourceNodeClosestDropOffInfo = ref resourceNode.Get<ResourceReporterInfo>();
+			var resourceNodeClosestDropOffInfo = resourceNode.Get<ResourceReporterInfo>();
 			// The closest data is reset before the full scan, so a node with no drop-offs ends up
 			// Invalid.
-			resourceNodeClosestDropOffInfo.ClosestDropOffID = Identification.Invalid;
+			resourceNodeClosestDropOffInfo.ClosestDropOffID = Entity<Sim>.Invalid;
 			resourceNodeClosestDropOffInfo.ClosestDropOffCost = default;
 			resourceNodeClosestDropOffInfo.ResourceMiningCost = default;
 
 			clCheckAllDropOffsForClosest( ref resourceNodeClosestDropOffInfo, resourceNode, eventBroadcaster );
 		}
+
+		/// <summary>
+		/// The candidate becomes the node's closest drop-off when the node has none or the
+		/// candidate is nearer than the one it has.
+		/// </summary>
+		private void clCheckNewDropOffCandidateAgainstCurrent( Entity<Sim> dropOffCandidate, ref ResourceReporterInfo info, Entity<Sim> resourceNode, IEventBroadcaster eventBroadcaster )
+		{
+			if( !dropOffCandidate.Has<PositionComponent>() || !resourceNode.Has<PositionComponent>() )
+				return;
+
+			var cost = ( PositionComponent.GetPosition2( dropOffCandidate ) - PositionComponent.GetPosition2( resourceNode ) ).SqrMagnitude;
+			if( info.ClosestDropOffID.IsValid && cost >= info.ClosestDropOffCost )
+				return;
+
+			SetClosestDropOff( info, resourceNode, dropOffCandidate, cost, eventBroadcaster );
+		}
+
+		/// <summary>
+		/// Looks through the drop-offs of every commander for the one nearest the node (the first
+		/// found of equally near ones).
+		/// </summary>
+		private void clCheckAllDropOffsForClosest( ref ResourceReporterInfo info, Entity<Sim> resourceNode, IEventBroadcaster eventBroadcaster )
+		{
+			if( !resourceNode.Has<PositionComponent>() )
+				return;
+
+			Entity<Sim> closest = info.ClosestDropOffID;
+			var closestCost = info.ClosestDropOffCost;
+			foreach( Collection<Entity<Sim>> dropOffs in DropOffsPerCommander.Values )
+			{
+				foreach( Entity<Sim> dropOff in dropOffs )
+				{
+					if( !dropOff.IsValid || !dropOff.Has<PositionComponent>() )
+						continue;
+
+					var cost = ( PositionComponent.GetPosition2( dropOff ) - PositionComponent.GetPosition2( resourceNode ) ).SqrMagnitude;
+					if( closest.IsValid && cost >= closestCost )
+						continue;
+
+					closest = dropOff;
+					closestCost = cost;
+				}
+			}
+
+			SetClosestDropOff( info, resourceNode, closest, closestCost, eventBroadcaster );
+		}
+
+		/// <summary>
+		/// The node and the drop-off learn of each other, and a change of the node's closest
+		/// drop-off is announced.
+		/// </summary>
+		private void SetClosestDropOff( ResourceReporterInfo info, Entity<Sim> resourceNode, Entity<Sim> dropOff, Core.Numerics.Q64.Real cost, IEventBroadcaster eventBroadcaster )
+		{
+			var nodeComponent = resourceNode.Get<ResourceNodeComponent<Sim>>();
+			Entity<Sim> previous = nodeComponent != null ? nodeComponent.ClosestDropOff : Entity<Sim>.Invalid;
+
+			info.ClosestDropOffID = dropOff;
+			info.ClosestDropOffCost = cost;
+			if( dropOff.IsValid )
+				dropOff.GetOrAdd<DropOffReporterData>().ClosestResourceID = resourceNode;
+			if( nodeComponent == null || previous == dropOff )
+				return;
+
+			nodeComponent.ClosestDropOff = dropOff;
+			eventBroadcaster?.Post( ClosestDropOffUpdatedEvent.GetEvent( resourceNode, previous, dropOff ) );
+		}
+	}
+
+	/// <summary>
+	/// What the harvest reporter keeps on a resource node: its closest drop-off and what reaching
+	/// it costs (the squared distance).
+	/// </summary>
+	public sealed class ResourceReporterInfo
+	{
+		public Entity<Sim> ClosestDropOffID;
+		public Core.Numerics.Q64.Real ClosestDropOffCost;
+		public Core.Numerics.Q64.Real ResourceMiningCost;
+	}
+
+	/// <summary>
+	/// What the harvest reporter keeps on a drop-off: the resource node it was last found closest
+	/// to.
+	/// </summary>
+	public sealed class DropOffReporterData
+	{
+		public Entity<Sim> ClosestResourceID;
 	}
 }

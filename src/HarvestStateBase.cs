@@ -30,28 +30,33 @@ namespace Carbon.Simulation
         #region State Helper Methods
 
         /// <summary>
-        /// True when a square of side interactionRange, centered on the harvester and widened by
-        /// the margin of error, overlaps any collision slice of the target. A target with no slices
-        /// always yields false.
+        /// True when the harvester stands within interactionRange of the target, widened by the
+        /// margin of error. A target (or harvester) that is not on the map always yields false.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected bool IsHarvesterCloseEnough(Entity<Sim> harvester, Entity<Sim> target, Real interactionRange)
         {
-	        Shape<Sim> targetShape = target.As<Shape<Sim>>();
-            ReadOnlyBuffer<RectF> slices = targetShape.CollisionData.Slices;
-            int count = slices.Count;
+	        PositionComponent targetShape = target.As<PositionComponent>();
+            if (targetShape == null || !harvester.Has<PositionComponent>())
+                return false;
 
-            for (int i = 0; i < count; i++)
-            {
-	            // The query rect does not change between iterations, so building it inside the
-	            // loop gives the same result every pass.
-	            BoundingRect<Sim> queryRect = BoundingRect<Sim>.GetRect(interactionRange, interactionRange);
-	            queryRect = queryRect.Translate(harvester.GetPosition()).AddMarginOfError();
-	            if (queryRect.Overlaps(slices[i]))
-		            return true;
-            }
+            // The reach is measured between the two positions and widened by the margin of error,
+            // as a mover sent within a range stops at its edge.
+            return DistanceChecks.CenterToCenter.InRange2D(harvester, PositionComponent.GetPosition2(target), interactionRange + kMarginOfError);
+        }
 
-            return false;
+        /// <summary>
+        /// How far past its reach a harvester still counts as close enough.
+        /// </summary>
+        private static readonly Real kMarginOfError = Real.Epsilon1;
+
+        /// <summary>
+        /// A state that answers a harvester event (a node queued up to, a failed move, ...)
+        /// overrides this; the others let it pass.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual void GetCustomEventResponse(HarvesterTriggerEventPayload payload)
+        {
         }
 
         /// <summary>

@@ -28,6 +28,16 @@ namespace Carbon.Simulation
         /// </summary>
         public readonly Action<Entity<Sim>, Entity<Sim>> UpdateHarvesterCurrentNodeAction;
 
+        /// <summary>
+        /// The harvester's component, the one the payload carries.
+        /// </summary>
+        public HarvesterSimComponent HarvesterComponent => Component;
+
+        /// <summary>
+        /// The resource node the harvester works now.
+        /// </summary>
+        public Entity<Sim> ResourceNode => Component.CurrentResourceNode;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public HarvestStatePayload(
             Entity<Sim> harvester,

@@ -3,7 +3,7 @@ using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
-using static Carbon.Core.Log;
+using static Carbon.Core.Log.LogCategories;
 
 namespace Carbon.Simulation
 {
@@ -72,14 +72,14 @@ namespace Carbon.Simulation
                 }
 
                 // add the node as a possible queued select
-                if (resourceNodeComponent.AssignedHarvesters.Count >= resourceNodeComponent.Attributes.MaxAssignedCount)
+                if (resourceNodeComponent.AssignedHarvesters.Count >= resourceNodeComponent.Attributes.MaxNumberOfHarvesters)
                 {
                     resourceNodeComponent.QueuedHarvesters.Add(harvester);
                     continue;
                 }
 
                 // add as a possible direct select
-                if (resourceNodeComponent.AssignedHarvesters.Count < resourceNodeComponent.Attributes.MaxAssignedCount)
+                if (resourceNodeComponent.AssignedHarvesters.Count < resourceNodeComponent.Attributes.MaxNumberOfHarvesters)
                 {
                     resourceNodeComponent.AssignedHarvesters.Add(harvester);
                     bestResourceNode = nodeProximity.NearbyResourceNodes[i];
@@ -112,18 +112,18 @@ namespace Carbon.Simulation
                 movement.HarvesterTargetFinderAttributesInstance;
 
             // query world root for resource nodes
-            HarvesterInventoryComponent harvesterInventory =
-                harvester.GetComponent<HarvesterInventoryComponent>();
+            HarvesterSimComponent harvesterInventory =
+                harvester.GetComponent<HarvesterSimComponent>();
             Collection<Target<Sim>> targets =
-                ((IResourceTargeter<Sim>)harvesterInventory.ClosestBestResourceNode.GetComponent<
+                ((IResourceTargeter<Sim>)harvesterInventory.CurrentResourceNode.GetComponent<
                     ResourceNodeComponent<Sim>>()).GetTargets(
-                QueryType.ClosestDropOff, harvester, harvesterInventory.ClosestBestResourceNode);
+                QueryType.ClosestDropOff, harvester, harvesterInventory.CurrentResourceNode);
             if (targets.Count <= 0)
             {
                 // Empty query result gives Invalid; callers must check for it before use.
                 return Entity<Sim>.Invalid;
             }
-            return targets[0].Value;
+            return targets[0].TargetEntity;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -137,7 +137,7 @@ namespace Carbon.Simulation
             Entity<Sim> bestResourceNode = GetClosestBestResourceNode(harvester, harvesterTargetFinderAttributes.SearchingRange,
                 harvesterTargetFinderAttributes.ResourceTypeAccepted);
 
-            if (bestResourceNode.IsInvalid())
+            if (!bestResourceNode.IsValid)
             {
                 // Second try at double the searching range, e.g. range 10 becomes 20.
                 Entity<Sim> expandedSearch = GetClosestBestResourceNode(harvester,
@@ -160,7 +160,7 @@ namespace Carbon.Simulation
             HarvesterTargetFinderAttributes harvesterTargetFinderAttributes,
             Collection<Target<Sim>> targetScratchpad)
         {
-            Entity<Sim> bestResourceNode = harvester.GetComponent<HarvesterInventoryComponent>().ClosestBestResourceNode;
+            Entity<Sim> bestResourceNode = harvester.GetComponent<HarvesterSimComponent>().CurrentResourceNode;
             ((IResourceTargeter<Sim>)bestResourceNode.GetComponent<ResourceNodeComponent<Sim>>()).GetTargets(
                 QueryType.ClosestDropOff, harvester, bestResourceNode);
         }

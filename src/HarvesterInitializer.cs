@@ -2,6 +2,7 @@ using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
+using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
@@ -18,9 +19,18 @@ namespace Carbon.Simulation
         {
             // The component starts in the harvesting state singleton, so TransitionState to that
             // state type returns true at once without calling Enter.
-            HarvesterSimComponent harvesterComponent = entity.AddPoolComponent(HarvesterSimComponent.Reserve(attributes.HarvesterAttributes, HarvestingHarvestState.Create()));
-            // The value 5 is passed as is to the gather point reserve.
-            GatherPointComponent<Sim> gatherPoint = entity.AddPoolComponent(GatherPointComponent<Sim>.None.Reserve(5));
+            HarvesterAttributes harvesterAttributes = attributes as HarvesterAttributes;
+            HarvesterSimComponent harvesterComponent = entity.AddPoolComponent(HarvesterSimComponent.Reserve(harvesterAttributes, HarvestingHarvestState.Create()));
+            // Where the harvester looks for nodes and heads to.
+            entity.AddComponent(new HarvesterNodeProximityComponent());
+            entity.AddComponent(new HarvesterMovementComponent());
+
+            // The harvester carries its cargo in its store, an inventory for each resource it can
+            // harvest (its maximum is what it carries a trip).
+            foreach (InventoryCapacityAttributes cargo in harvesterAttributes.Inventories)
+            {
+                StoreHelper<Sim>.RegisterInventory(entity, cargo, eventBroadcaster);
+            }
         }
 
         #endregion
@@ -34,10 +44,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static EntityInitializer<Sim> CreateInitializer(IEventBroadcaster eventBroadcaster)
         {
-            EntityInitializer<Sim> entityInitializer = EntityInitializer<Sim>.Create(eventBroadcaster);
-
-            entityInitializer.AddTypeSpecificInitialization(
-                (entity, attributes, entityBlueprint) => Initializer(entity, attributes, entityBlueprint, eventBroadcaster));
+            EntityInitializer<Sim> entityInitializer =
+                (entity, attributes, entityBlueprint) => Initializer(entity, attributes, entityBlueprint, eventBroadcaster);
 
             return entityInitializer;
         }

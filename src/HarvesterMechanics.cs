@@ -19,6 +19,7 @@ using Carbon.Core.Pipeline;
 using Carbon.Core.Properties;
 using Carbon.Core.Services;
 using Carbon.Simulation.Data;
+using LitJson;
 
 namespace Carbon.Simulation
 {
@@ -38,6 +39,47 @@ namespace Carbon.Simulation
         [PropertyMetadata(true, "Target Type", "Harvester", "Which type of the entity the harvester must look for")]
         public HarvesterTargetType TargetType                   { [MethodImpl(MethodImplOptions.NoInlining)] get => targetType; [MethodImpl(MethodImplOptions.NoInlining)] set => targetType = value; }
 
+        [PropertyMetadata(true, "Searching Range", "Harvester", "How far the harvester looks for a node; a search that finds none looks again twice as far")]
+        public Real SearchingRange                              { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        [PropertyMetadata(true, "Resource Type Accepted", "Harvester", "The resource of the nodes the harvester looks for")]
+        public InventoryAttributes ResourceTypeAccepted         { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        [PropertyMetadata(true, "Resource Requirements", "Harvester", "What a node must meet for the harvester to take it")]
+        public RequirementBase ResourceRequirements             { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        #endregion
+
+        #region Targets
+
+        /// <summary>
+        /// A harvester's own copy (its movement component's) keeps where it is headed: the target
+        /// it ends at, the node it is at and the one it moves to now.
+        /// </summary>
+        [JsonIgnore]
+        [PropertyMetadata(false, "", "", "")]
+        public Entity<Sim> FinalTarget                          { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        [JsonIgnore]
+        [PropertyMetadata(false, "", "", "")]
+        public Entity<Sim> CurrentNode                          { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        [JsonIgnore]
+        [PropertyMetadata(false, "", "", "")]
+        public Entity<Sim> MovementTarget                       { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        /// <summary>
+        /// Drops every target, and the requirements copied from the finder searched with.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Invalidate()
+        {
+            FinalTarget = Entity<Sim>.Invalid;
+            CurrentNode = Entity<Sim>.Invalid;
+            MovementTarget = Entity<Sim>.Invalid;
+            ResourceRequirements = null;
+        }
+
         #endregion
 
         #region Construction
@@ -55,15 +97,15 @@ namespace Carbon.Simulation
         {
             switch (targetType)
             {
-                case HarvesterTargetType.Node:
-                    return typeof(NodeTargetFinder);
+                case HarvesterTargetType.ResourceNode:
+                    return typeof(HarvesterTargetFinderAttributes);
 
-                case HarvesterTargetType.Dropoff:
-                    return typeof(DropOffTargetFinder);
+                case HarvesterTargetType.DropOff:
+                    return typeof(HarvesterTargetFinderAttributes);
             }
 
-            DebugService.LogError($"Could not initialize harvester {nameof(TargetFinderAttributes)} {nameof(TargetType)}: {targetType}");
-            return typeof(TargetFinderBase);
+            Log.Error($"Could not initialize harvester {nameof(TargetFinderAttributesBase)} {nameof(TargetType)}: {targetType}");
+            return typeof(TargetFinderAttributesBase);
         }
 
         #endregion
@@ -84,7 +126,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ResourceNodeComponentAttachedEvent GetEvent(Entity<Sim> entity)
         {
-            ResourceNodeComponentAttachedEvent retEvent = ObjectPool<ResourceNodeComponentAttachedEvent>.Reserve();
+            ResourceNodeComponentAttachedEvent retEvent = Reserve();
 
             retEvent.AttachedToEntity = entity;
 
@@ -93,7 +135,7 @@ namespace Carbon.Simulation
 
         #if !(UNITY_EDITOR || UNITY_STANDALONE || UNITY_WEBGL) || UNITY_EDITOR
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected override void OnEventReleased() => ObjectPool<ResourceNodeComponentAttachedEvent>.Release(this);
+        protected override void OnEventReleased() { } // Release hands the event back to its pool.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override ResourceNodeComponentAttachedEvent Clone() => GetEvent(AttachedToEntity);
         #endif
@@ -114,7 +156,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static StartHarvestingRequestEvent GetEvent(Entity<Sim> harvester, Entity<Sim> resourceNode)
         {
-            StartHarvestingRequestEvent retEvent = ObjectPool<StartHarvestingRequestEvent>.Reserve();
+            StartHarvestingRequestEvent retEvent = Reserve();
 
             retEvent.HarvesterEntity = harvester;
             retEvent.ResourceNode = resourceNode;
@@ -124,7 +166,7 @@ namespace Carbon.Simulation
 
         #if !(UNITY_EDITOR || UNITY_STANDALONE || UNITY_WEBGL) || UNITY_EDITOR
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected override void OnEventReleased() => ObjectPool<StartHarvestingRequestEvent>.Release(this);
+        protected override void OnEventReleased() { } // Release hands the event back to its pool.
         #endif
         #endregion
     }
@@ -144,7 +186,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ReturnCargoRequestEvent GetEvent(Entity<Sim> harvester, Entity<Sim> dropOff)
         {
-            ReturnCargoRequestEvent retEvent = ObjectPool<ReturnCargoRequestEvent>.Reserve();
+            ReturnCargoRequestEvent retEvent = Reserve();
 
             retEvent.HarvesterEntity = harvester;
             retEvent.DropOff = dropOff;
@@ -154,12 +196,12 @@ namespace Carbon.Simulation
 
         #if !(UNITY_EDITOR || UNITY_STANDALONE || UNITY_WEBGL) || UNITY_EDITOR
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected override void OnEventReleased() => ObjectPool<ReturnCargoRequestEvent>.Release(this);
+        protected override void OnEventReleased() { } // Release hands the event back to its pool.
         #endif
         #endregion
     }
 
-    public sealed class HarvestProcessor : SimProcessorBase, IUse<ReporterService>, IUse<RTSGameMap>
+    public sealed class HarvestProcessor : SimProcessorBase, IUse<ReporterService>, IUse<RTSGameMap>, IUse<RequirementValidator<Sim>>
     {
         #region Static Fields
 
@@ -189,6 +231,39 @@ namespace Carbon.Simulation
 
         private IEventBroadcaster mEventBroadcaster;
         private SimRequirementValidator mSimValidator;
+        private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+
+        private readonly Delegates.HarvestProcessorOrderExitingDelegate mOrderExitingDelegate = new Delegates.HarvestProcessorOrderExitingDelegate();
+
+        #endregion
+
+        #region Construction
+
+        /// <summary>
+        /// The delegates are made once, so a tick hands the states the same ones.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public HarvestProcessor()
+        {
+            mProcessHarvestDelegate = ProcessHarvest;
+            mHandleQueuedHarvesters = HandleQueuedHarvesters;
+            mSetToMoveAction = SetToMove;
+            mUnloadHarvesterFromNodeAction = UnloadHarvesterFromNode;
+            mHandleGoalExit = HandleGoalExit;
+            mTriggerEventResponse = TriggerEventResponse;
+            mUpdateHarvesterCurrentNodeAction = UpdateHarvesterCurrentNode;
+        }
+
+        /// <summary>
+        /// The payload of one harvester's tick: the harvester, its component and the processor's
+        /// callbacks.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private HarvestStatePayload GetPayload(Entity<Sim> harvester, HarvesterSimComponent harvesterComponent)
+        {
+            return new HarvestStatePayload(harvester, harvesterComponent, mDeltaTime, mSetToMoveAction,
+                mUnloadHarvesterFromNodeAction, mTriggerEventResponse, mUpdateHarvesterCurrentNodeAction);
+        }
 
         #endregion
 
@@ -199,41 +274,46 @@ namespace Carbon.Simulation
         {
             base.OnInitialize(entityProcess);
 
-            mSimValidator = SimServices.Get<SimRequirementValidator>();
-            mEventBroadcaster = SimServices.Get<IEventBroadcaster>();
-            SimServices.Get<EntityLifetimeService>();
+            mEventBroadcaster = entityProcess;
+            mEntityProcess = entityProcess;
 
-            SimServices.BindAll(this);
+            HarvestTargetHelper.Initialize(mHarvestReporter, mSimValidator);
 
             // Processing
-            entityProcess.InitializeComponentSparseSet(default(HarvesterSimComponent));
+            HarvesterSimComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
 
             // Infrastructure components
-            ObjectPool<HarvesterSimComponent>.CommitPreReserve();
+            ResourceNodeComponent<Sim>.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+            DropOffComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
 
             // Initial subscription state
-            entityProcess.Subscribe<CommanderCreatedEvent<Sim>>();
+            entityProcess.AddHandler<CommanderCreatedEvent<Sim>>(CommanderCreatedEventHandler);
             
             // Event subscriptions
-            entityProcess
-                .Subscribe<StartHarvestingRequestEvent>()
-                .Subscribe<ReturnCargoRequestEvent>()
-                .Subscribe<DropOffComponentAttachedEvent>()
-                .Subscribe<ResourceNodeComponentAttachedEvent>()
-                .Subscribe<HostWithOccupantsDestroyedEvent>()
-                .Subscribe<EntityLifetimeStageEvent<Sim>>()
-                .Subscribe<CommanderOwnershipChangedEvent<Sim>>()
-                .Subscribe<StopHarvestCycleEvent>();
+            entityProcess.AddHandler<StartHarvestingRequestEvent>(StartHarvestingRequestEventHandler);
+            entityProcess.AddHandler<ReturnCargoRequestEvent>(ReturnCargoRequestEventHandler);
+            entityProcess.AddHandler<DropOffComponentAttachedEvent>(DropOffComponentAttachedEventHandler);
+            entityProcess.AddHandler<ResourceNodeComponentAttachedEvent>(ResourceNodeComponentAttachedEventHandler);
+            entityProcess.AddHandler<HostWithOccupantsDestroyedEvent>(HostWithOccupantsDestroyedEventHandler);
+            entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            entityProcess.AddHandler<CommanderOwnershipChangedEvent<Sim>>(CommanderOwnershipChangedEventHandler);
+            entityProcess.AddHandler<StopHarvestCycleEvent>(StopHarvestCycleEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            mEventBroadcaster.UnSubscribeAll(this);
+            entityProcess.RemoveHandler<CommanderCreatedEvent<Sim>>(CommanderCreatedEventHandler);
+            entityProcess.RemoveHandler<StartHarvestingRequestEvent>(StartHarvestingRequestEventHandler);
+            entityProcess.RemoveHandler<ReturnCargoRequestEvent>(ReturnCargoRequestEventHandler);
+            entityProcess.RemoveHandler<DropOffComponentAttachedEvent>(DropOffComponentAttachedEventHandler);
+            entityProcess.RemoveHandler<ResourceNodeComponentAttachedEvent>(ResourceNodeComponentAttachedEventHandler);
+            entityProcess.RemoveHandler<HostWithOccupantsDestroyedEvent>(HostWithOccupantsDestroyedEventHandler);
+            entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            entityProcess.RemoveHandler<CommanderOwnershipChangedEvent<Sim>>(CommanderOwnershipChangedEventHandler);
+            entityProcess.RemoveHandler<StopHarvestCycleEvent>(StopHarvestCycleEventHandler);
 
-            SimServices.Unbind<ReporterService>();
-            SimServices.Unbind<RTSGameMap>();
-            SimServices.Unbind<SimRequirementValidator>(this);
+            HarvestTargetHelper.Shutdown();
         }
         #endregion
 
@@ -242,27 +322,33 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            mDeltaTime = TimeService.SimDeltaTime;
+            mDeltaTime = ((SimulationBase)entityProcess).Settings.DeltaTime;
 
-            entityProcess.ProcessAll(mProcessHarvestDelegate, consistencyRecord);
-            entityProcess.LeaseQueue(mHandleQueuedHarvesters, consistencyRecord);
+            foreach (Entity<Sim> harvester in entityProcess.EntitySystem.Query().HasAll<HarvesterSimComponent>())
+                mProcessHarvestDelegate(harvester, consistencyRecord);
+            // A node leases its queue to one waiting harvester a tick.
+            foreach (Entity<Sim> resourceNode in entityProcess.EntitySystem.Query().HasAll<ResourceNodeComponent<Sim>>())
+                mHandleQueuedHarvesters(resourceNode, consistencyRecord);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleQueuedHarvesters(Entity<Sim> resourceNode, IConsistencyRecord consistencyRecord)
         {
-            var harvesterComponent = consistencyRecord.Entities.GetComponent<HarvesterSimComponent>(sHarvesterComponentLabel);
-            var harvesterEntity = consistencyRecord.Entities.GetEntity(sHarvesterEntityLabel);
+            ResourceNodeComponent<Sim> queueNode = resourceNode.As<ResourceNodeComponent<Sim>>();
+            if (queueNode.QueuedHarvesters.Count == 0)
+                return;
+            var harvesterEntity = queueNode.QueuedHarvesters[0];
+            var harvesterComponent = harvesterEntity.As<HarvesterSimComponent>();
 
             bool isCorrectNode;
-            if (harvesterComponent.CurrentResourceNode.IsAlive() && harvesterComponent.CurrentResourceNode.Equals(consistencyRecord.Source))
+            if (harvesterComponent.CurrentResourceNode.IsAlive && harvesterComponent.CurrentResourceNode.Equals(resourceNode))
             {
                 isCorrectNode = true;
             }
             else
             {
                 isCorrectNode = harvesterEntity.TryTransitionState(HarvestingHarvestState.Create(), 
-                    new HarvestStatePayload(consistencyRecord.Source, harvesterEntity, harvesterComponent, mDeltaTime));
+                    GetPayload(harvesterEntity, harvesterComponent));
 
                 if (isCorrectNode)
                     TriggerEventResponse(harvesterEntity, HarvesterTriggerEventID.QueueUpToAnotherNode, harvesterComponent.CurrentCargoType);
@@ -272,32 +358,31 @@ namespace Carbon.Simulation
             {
                 HarvestStateBase harvestState = harvesterComponent.CurrentState;
 
-                HarvestStatePayload harvestStatePayload = new HarvestStatePayload(resourceNode, harvesterEntity, harvesterComponent, mDeltaTime);
+                HarvestStatePayload harvestStatePayload = GetPayload(harvesterEntity, harvesterComponent);
                 harvestState.Enter(harvestStatePayload);
 
-                UpdateHarvesterCurrentNode(consistencyRecord.Source, resourceNode);
+                UpdateHarvesterCurrentNode(harvesterEntity, resourceNode);
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessHarvest(Entity<Sim> harvester, IConsistencyRecord consistencyRecord)
         {
-            HarvesterSimComponent harvesterComponent = consistencyRecord.Entities.GetComponent<HarvesterSimComponent>(sHarvesterComponentLabel);
+            HarvesterSimComponent harvesterComponent = harvester.As<HarvesterSimComponent>();
             harvesterComponent.ElapsedTime += mDeltaTime;
 
-            HarvestStatePayload harvestStatePayload = new HarvestStatePayload(harvesterComponent.CurrentResourceNode,
-                consistencyRecord.Source, harvesterComponent, mDeltaTime);
+            HarvestStatePayload harvestStatePayload = GetPayload(harvester, harvesterComponent);
 
             harvesterComponent.CurrentState.OnTickState(harvestStatePayload);
 
             if (harvesterComponent.IsHarvestingNode)
-                mHarvestReporter.ReportJob(consistencyRecord.Source, harvesterComponent.Attributes.HarvestingInterval);
+                mHarvestReporter.ReportJob(harvester, harvesterComponent.Attributes.HarvestDuration);
             else
-                mHarvestReporter.ReportJob(consistencyRecord.Source, harvesterComponent.Attributes.MovementInterval);
+                mHarvestReporter.ReportJob(harvester, harvesterComponent.Attributes.DropOffDuration);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool TransitionState(HarvesterSimComponent harvesterComponent, HarvestStateBase newState, HarvestStatePayload payload)
+        internal static bool TransitionState(HarvesterSimComponent harvesterComponent, HarvestStateBase newState, HarvestStatePayload payload)
         {
             if (harvesterComponent.CurrentState.GetType() == newState.GetType())
                 return true;
@@ -315,62 +400,55 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetToMove(HarvestStatePayload payload, Entity<Sim> targetEntity)
         {
-            payload.HarvesterComponent.HasGoal = true;
-            
-            Store<Sim> store = targetEntity.As<Store<Sim>>();
-            Store.StoreMedium medium = store.Medium;
-
-            if (medium == Store.StoreMedium.Fluid)
+            // A target that is gone gives the harvester nowhere to go.
+            if (!targetEntity.IsValid)
             {
-                MovementHelper.SetMoveTarget(payload.Harvester, targetEntity.As<INavigateable>(), onGoalExit: mHandleGoalExit);
                 return;
             }
-            
-            Real thickness = medium == Store.StoreMedium.Solid ? Real.Three : Real.Two;
-            Position<Sim> targetEntityPosition = targetEntity.GetPosition();
 
-            MovementHelper.SetMoveTarget(payload.Harvester, MovementTarget<Sim>.GetMoveTarget(targetEntityPosition.X, targetEntityPosition.Z,
-                thickness, thickness, GoalRadiusMode.OutsideOTBounds,
-                layerGridBuffer: Buffer<PathfindingGridLayer>.None), onGoalExit: mHandleGoalExit);
+            // The goals the harvester runs give way to the move.
+            GoalsProcessor.ExitActiveGoalStack(payload.Harvester, mEntityProcess);
+            payload.HarvesterComponent.HasGoal = true;
+            
+            // The harvester goes within its reach of the target (its node or its drop-off).
+            Real thickness = payload.Component.Attributes.MinInteractionDistance;
+            GoalsProcessor.AddGoal(payload.Harvester, GetInRangeGoal.ReserveWithRange(Target<Sim>.Create(targetEntity), Real.Zero,
+                thickness, onExitingCallback: mHandleGoalExit));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadHarvesterIntoNode(Entity<Sim> harvester, Entity<Sim> resourceNode)
         {
-            Debug.Assert(!harvester.GetIfHost().TryGetAsserted(out SpatialHost<Sim> _), 
-                $"{nameof(harvester)} is already loaded into a node {harvester.GetIfHost().Get<SpatialHost<Sim>>().Host}");
+            Debug.Assert(!resourceNode.As<ResourceNodeComponent<Sim>>().AssignedHarvesters.Contains(harvester), 
+                $"{nameof(harvester)} is already loaded into a node {resourceNode}");
 
-            Position<Sim> harvesterPosition = harvester.GetPosition();
-            Rotation<Sim> harvesterRotation = harvester.GetRotation();
-            Scale<Sim> harvesterScale = harvester.GetScale();
-            TeamBinding<Sim> harvesterTeam = harvester.GetTeam();
-            
-            resourceNode.AddChildEntity(harvester, harvesterPosition, harvesterRotation, harvesterScale, teamBinding: harvesterTeam);
+            resourceNode.As<ResourceNodeComponent<Sim>>().EnterHarvester(harvester);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UnloadHarvesterFromNode(Entity<Sim> harvester)
         {
-            bool hasHost = harvester.GetIfHost().TryGetAsserted(out SpatialHost<Sim> simHost);
+            ResourceNodeComponent<Sim> simHost = harvester.As<HarvesterSimComponent>().CurrentResourceNode.As<ResourceNodeComponent<Sim>>();
+            bool hasHost = simHost != null;
 
             if (!hasHost)
                 return;
 
-            Entity<Sim> occupant = simHost.Host.GetIfOccupant();
-            
-            occupant.RemoveChildEntityHover(harvester, Real.One, Position<Sim>.ZeroMeters);
+            simHost.ExitHarvester(harvester);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleGoalExit(Entity<Sim> harvester, GoalResult goalResult)
         {
+            mOrderExitingDelegate.Execute(harvester, goalResult);
+
             switch (goalResult)
             {
-                case GoalResult.Success:
-                case GoalResult.Repath: break;
+                case GoalResult.Complete:
+                case GoalResult.AutoExit: break;
 
-                case GoalResult.Failure:
-                case GoalResult.NoPath:
+                case GoalResult.Interrupted:
+                case GoalResult.Exit:
                 {
                     TriggerEventResponse(harvester, HarvesterTriggerEventID.GoalExitUnsuccessfulFailureNoPath, 
                         harvester.As<HarvesterSimComponent>().CurrentCargoType);
@@ -391,6 +469,13 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateHarvesterCurrentNode(Entity<Sim> harvester, Entity<Sim> newNode)
         {
+            // A drop-off (or none) becomes the harvester's drop-off link; it harvests only nodes.
+            if (!newNode.Has<ResourceNodeComponent<Sim>>())
+            {
+                harvester.As<HarvesterSimComponent>().CurrentDropOff = newNode;
+                return;
+            }
+
             ResourceNodeComponent<Sim> oldNodeComponent = harvester.As<HarvesterSimComponent>().CurrentResourceNode.As<ResourceNodeComponent<Sim>>();
 
             if (oldNodeComponent != null)
@@ -399,13 +484,13 @@ namespace Carbon.Simulation
                 Debug.Assert(exited, "The harvester is not registered in the old node.");
             }
 
-            ResourceNodeComponent<Sim> inAnotherNode = newNode.As<ResourceNodeComponent<Sim>>()
-                              ?? newNode.As<ChildProxy<Sim>>()?.Map.As<ResourceNodeComponent<Sim>>();
+            ResourceNodeComponent<Sim> inAnotherNode = newNode.As<ResourceNodeComponent<Sim>>();
 
             bool entered = inAnotherNode.EnterHarvester(harvester);
             Debug.Assert(entered, "The harvester was already registered in the given new node.");
             
             harvester.As<HarvesterSimComponent>().CurrentResourceNode = newNode;
+            mEventBroadcaster.Post(HarvesterCurrentNodeUpdatedEvent.GetEvent(harvester, newNode));
 
             InventoryAttributes cargoType = harvester.As<HarvesterSimComponent>().CurrentCargoType;
             TriggerEventResponse(harvester, HarvesterTriggerEventID.QueueUpToAnotherNode, cargoType);
@@ -418,11 +503,11 @@ namespace Carbon.Simulation
             if (resourceNodeComponent == null)
                 return;
 
-            foreach (Entity<Sim> harvester in resourceNodeComponent.Harvesters)
+            foreach (Entity<Sim> harvester in resourceNodeComponent.AssignedHarvesters)
             {
                 HarvestingHarvestState harvestingState = HarvestingHarvestState.Create();
-                bool transitionResult = harvester.TryTransitionState(harvestingState, new HarvestStatePayload(entity, harvester,
-                        harvester.As<HarvesterSimComponent>(), mDeltaTime));
+                bool transitionResult = harvester.TryTransitionState(harvestingState, GetPayload(harvester,
+                        harvester.As<HarvesterSimComponent>()));
 
                 Debug.Assert(transitionResult, "Transit state result to HarvestingState should always return true");
                 TriggerEventResponse(harvester, HarvesterTriggerEventID.QueueUpToAnotherNode, harvester.As<HarvesterSimComponent>().CurrentCargoType);
@@ -435,9 +520,12 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void StartHarvestingRequestEventHandler(StartHarvestingRequestEvent ev)
         {
-            HarvestStatePayload payload = new HarvestStatePayload(ev.ResourceNode,
-                ev.HarvesterEntity, ev.HarvesterEntity.As<HarvesterSimComponent>(), mDeltaTime);
+            HarvestStatePayload payload = GetPayload(
+                ev.HarvesterEntity, ev.HarvesterEntity.As<HarvesterSimComponent>());
             
+            // The node becomes the harvester's node, and the harvester harvests it once there.
+            UpdateHarvesterCurrentNode(ev.HarvesterEntity, ev.ResourceNode);
+            ev.HarvesterEntity.TryTransitionState(HarvestingHarvestState.Create(), payload);
             SetToMove(payload, ev.ResourceNode);
         }
         
@@ -445,13 +533,16 @@ namespace Carbon.Simulation
         private void ReturnCargoRequestEventHandler(ReturnCargoRequestEvent ev)
         {
             if (ev.HarvesterEntity.As<HarvesterSimComponent>().ResourceNodeTypeIsDirty)
-                SetToMove(new HarvestStatePayload(ev.HarvesterEntity, ev.HarvesterEntity, ev.HarvesterEntity.As<HarvesterSimComponent>(), mDeltaTime), ev.DropOff);
+                SetToMove(GetPayload(ev.HarvesterEntity, ev.HarvesterEntity.As<HarvesterSimComponent>()), ev.DropOff);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CommanderCreatedEventHandler(CommanderCreatedEvent<Sim> ev)
         {
-            HarvesterSimComponent harvesterComponent = ev.Entity.As<HarvesterSimComponent>();
+            // Every commander gets its list of drop-offs.
+            mHarvestReporter.RegisterCommander(ev.CreatedEntityCommander);
+
+            HarvesterSimComponent harvesterComponent = ev.CreatedEntityCommander.As<HarvesterSimComponent>();
             if (harvesterComponent == null)
                 return;
         }
@@ -459,25 +550,30 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DropOffComponentAttachedEventHandler(DropOffComponentAttachedEvent ev)
         {
+            // A drop-off serves its commander; one without a commander serves nobody.
+            Entity<Sim> commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(ev.AttachedToEntity);
+            if (commander.IsValid)
+                mHarvestReporter.AddDropOffEntity(commander, ev.AttachedToEntity, mEventBroadcaster);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ResourceNodeComponentAttachedEventHandler(ResourceNodeComponentAttachedEvent ev)
         {
+            mHarvestReporter.AddResourceNodeEntity(ev.AttachedToEntity, mEventBroadcaster);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HostWithOccupantsDestroyedEventHandler(HostWithOccupantsDestroyedEvent ev)
         {
-            Debug.Assert(ev.Entity.HasHost() == false);
+            Debug.Assert(ev.HostEntity.Has<OccupantComponent<Sim>>() == false);
 
-            HandleDestroyedEntity(ev.Entity);
+            HandleDestroyedEntity(ev.HostEntity);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
         {
-            HarvesterSimComponent harvesterComponent = ev.Entity.As<HarvesterSimComponent>();
+            HarvesterSimComponent harvesterComponent = ev.UpdatedEntity.As<HarvesterSimComponent>();
             if (harvesterComponent == null)
                 return;
         }
@@ -486,11 +582,12 @@ namespace Carbon.Simulation
         private void StopHarvestCycleEventHandler(StopHarvestCycleEvent ev)
         {
             Entity<Sim> harvestCycleEntity = ev.HarvesterEntity;
-            harvestCycleEntity.Destroy();
 
-            HarvestStatePayload harvestStatePayload = new HarvestStatePayload(harvestCycleEntity.As<HarvesterSimComponent>().CurrentResourceNode,
-                harvestCycleEntity, harvestCycleEntity.As<HarvesterSimComponent>(), mDeltaTime);
+            HarvestStatePayload harvestStatePayload = GetPayload(
+                harvestCycleEntity, harvestCycleEntity.As<HarvesterSimComponent>());
             harvestCycleEntity.As<HarvesterSimComponent>().CurrentState.Exit(harvestStatePayload);
+            // The cycle ends: the harvester stops harvesting where it is.
+            harvestCycleEntity.As<HarvesterSimComponent>().CurrentState = IdleHarvestState.Create();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -506,7 +603,8 @@ namespace Carbon.Simulation
         {
             mReporterService = service;
 
-            mHarvestReporter = service.GetReporter<HarvestReporter>();
+            mHarvestReporter = HarvestReporter.Create();
+            service.AddReporter(mHarvestReporter);
             mHarvestReporter.Configure(sHarvesterComponentLabel, mProcessHarvestDelegate, sHarvesterEntityLabel, consistencyLevel: ConsistencyLevel.Required);
         }
 
@@ -519,22 +617,25 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<RTSGameMap>.Bind(RTSGameMap service)
         {
-            var gridLayers = service.DynamicMapSchema.GridLayers;
-            int layerCount = gridLayers.Count;
-
-            for (int i = 0; i < layerCount; i++)
+            // The layer the harvesters walk on, which changes as buildings stand.
+            PathfindingGridLayer pathfindingGridLayer = service.GroundPathfindingGridLayer;
+            if (pathfindingGridLayer != null)
             {
-                PathfindingGridLayer pathfindingGridLayer = gridLayers[i] as PathfindingGridLayer;
-                if (pathfindingGridLayer == null)
-                    continue;
-
-                if (!pathfindingGridLayer.Layer.IsStatic)
-                {
-                    mPathfindingGridLayer = pathfindingGridLayer;
-                    mGridRect = pathfindingGridLayer.GetValidGridRect();
-                    break;
-                }
+                mPathfindingGridLayer = pathfindingGridLayer;
+                mGridRect = pathfindingGridLayer.GridRect;
             }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Bind(RequirementValidator<Sim> service)
+        {
+            mSimValidator = service as SimRequirementValidator;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<RequirementValidator<Sim>>.Unbind(RequirementValidator<Sim> service)
+        {
+            mSimValidator = null;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<RTSGameMap>.Unbind(RTSGameMap service)

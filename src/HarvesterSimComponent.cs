@@ -45,7 +45,7 @@ namespace Carbon.Simulation
         #endregion
     }
 
-    public sealed class HarvesterSimComponent : HarvesterComponentBase<Sim, HarvesterSimComponent>
+    public sealed class HarvesterSimComponent : HarvesterComponentBase<Sim, HarvesterSimComponent>, IHarvester<Sim>
     {
         #region State
 
@@ -53,6 +53,18 @@ namespace Carbon.Simulation
         public HarvestStateBase CurrentState;
 
         public Entity<Sim> CurrentDropOff;
+
+        /// <summary>
+        /// The drop-off the returning state heads for; Invalid until one is chosen.
+        /// </summary>
+        public Entity<Sim> TargetDropOffEntity;
+        public Entity<Sim> ClosestResourceNode;
+
+        /// <summary>
+        /// The node the harvester works with now: its drop-off while it has one, its resource node
+        /// otherwise.
+        /// </summary>
+        public Entity<Sim> CurrentNode => CurrentDropOff.IsValid ? CurrentDropOff : CurrentResourceNode;
 
         public bool HasGoal;
         public bool ResourceNodeTypeIsDirty;
@@ -65,6 +77,43 @@ namespace Carbon.Simulation
         public bool IsHarvestingNode;
 
         public bool IsDroppingOff;
+
+        /// <summary>
+        /// Set once the harvester first heads back with cargo; it stays set.
+        /// </summary>
+        public bool IsReturning;
+
+        /// <summary>
+        /// Loaded into its node: the harvester stands within its reach of the node it is assigned
+        /// to. The harvesting state sets it each time it looks at the node.
+        /// </summary>
+        public bool IsLoaded { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+        #endregion
+
+        #region Harvesting
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void CancelHarvester()
+        {
+            IsLoaded = false;
+        }
+
+        /// <summary>
+        /// Takes from the node's inventory of the resource as much as the deposit inventory has
+        /// room for (what the node has left when that is less) and puts it in the deposit.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void StartHarvesting(Entity<Sim> resourceNode, InventoryAttributes resourceType, Inventory depositInventory)
+        {
+            Inventory nodeInventory = StoreHelper<Sim>.GetInventoryForEntity(resourceNode, resourceType);
+            if (nodeInventory == null || depositInventory == null)
+            {
+                return;
+            }
+
+            Real taken = nodeInventory.RemoveAmount(depositInventory.ActiveCap - depositInventory.CurrentAmount);
+            depositInventory.AddAmount(taken);
+        }
         #endregion
         
         #region Setup and Teardown
@@ -89,6 +138,10 @@ namespace Carbon.Simulation
         protected override void OnPoolObjectReleased()
         {
             base.OnPoolObjectReleased();
+            TargetDropOffEntity = Entity<Sim>.None;
+            ClosestResourceNode = Entity<Sim>.None;
+            IsReturning = false;
+            IsLoaded = false;
         }
 
         /// <summary>

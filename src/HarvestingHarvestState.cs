@@ -57,27 +57,9 @@ namespace Carbon.Simulation
 
             // The harvester is parented into the node only when it is not already somewhere inside
             // the node's host chain, so a repeated Enter does not add it twice.
-            if (IsHarvesterLoadedIntoNode(entity, payload.ResourceNode) == false)
+            if (IsHarvesterLoadedIntoNode(entity, payload.ResourceNode) == false && payload.ResourceNode.Has<ResourceNodeComponent<Sim>>())
             {
-                Position<Sim> harvesterPosition = entity.GetPosition();
-                Rotation<Sim> harvesterRotation = entity.GetRotation();
-                Scale<Sim> harvesterScale = entity.GetScale();
-                TeamBinding<Sim> harvesterTeam = entity.GetTeam();
-
-                // When coming from the move state, Z is rescaled by the ratio of the old radius to
-                // the new radius. For example, an old radius of 4, a new radius of 2 and Z of 3
-                // give Z of 6.
-                HarvesterHarvestToMoveState harvesterHarvestMoveState = entity.As<HarvesterSimComponent>().CurrentState as HarvesterHarvestToMoveState;
-
-                if (harvesterHarvestMoveState != null)
-                {
-                    Real oldFOV = harvesterHarvestMoveState.Radius;
-                    Real newFOV = entity.As<HarvesterSimComponent>().Attributes.HarvestTriggerRadius;
-
-                    harvesterPosition = new Position<Sim>(harvesterPosition.X, harvesterPosition.Y, harvesterPosition.Z * (oldFOV / newFOV));
-                }
-
-                payload.ResourceNode.AddChildEntity(entity, harvesterPosition, harvesterRotation, harvesterScale, teamBinding: harvesterTeam);
+                payload.ResourceNode.As<ResourceNodeComponent<Sim>>().EnterHarvester(entity);
             }
 
             // Enter always accepts, so a transition into this state never fails.
@@ -111,6 +93,13 @@ namespace Carbon.Simulation
                 return false;
             }
 
+            // A harvester sent to a node with nothing left stops there.
+            if (payload.Component.CurrentResourceNode.As<ResourceNodeComponent<Sim>>().IsDepleted)
+            {
+                payload.Harvester.TryTransitionState(IdleHarvestState.Create(), payload);
+                return false;
+            }
+
             // In the code shown, HarvestResource always returns false, so this branch is never
             // taken and the tick always goes on to retargeting.
             if (HarvestResource(payload))
@@ -133,29 +122,15 @@ namespace Carbon.Simulation
         #region State Specific Helper Methods
 
         /// <summary>
-        /// Walks up the host chain from the harvester's direct host and returns true if any
-        /// ancestor is the given node. This handles harvesters that are nested through child
-        /// proxies.
+        /// True when the given node lists the harvester as loaded into it (assigned to it).
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsHarvesterLoadedIntoNode(Entity<Sim> harvester, Entity<Sim> resourceNode)
         {
-            // The first lookup reads the host without a Try, so this assumes the harvester already
-            // has a spatial host.
-            ChildProxy<Sim> loadedNode = harvester.GetIfHost().Get<SpatialHost<Sim>>().Host.As<ChildProxy<Sim>>();
-            Entity<Sim> loadedNodeAsEntity = loadedNode.Map.CastToEntity();
+            // A node keeps the harvesters loaded into it among those assigned to it.
+            ResourceNodeComponent<Sim> loadedNode = resourceNode.As<ResourceNodeComponent<Sim>>();
 
-            while (loadedNode != null)
-            {
-                if (loadedNodeAsEntity == resourceNode)
-                    return true;
-
-                loadedNode = loadedNodeAsEntity.GetIfHost().TryGetAsserted(out SpatialHost<Sim> spatialHost) ?
-                    spatialHost.Host.As<ChildProxy<Sim>>() : null;
-                loadedNodeAsEntity = loadedNode?.Map.CastToEntity();
-            }
-
-            return false;
+            return loadedNode != null && loadedNode.AssignedHarvesters.Contains(harvester);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -176,25 +151,22 @@ namespace Carbon.Simulation
             Entity<Sim> resourceNode = payload.ResourceNode;
 
             // A node with no spatial host cannot be harvested.
-            if (!resourceNode.GetIfHost().TryGetAsserted(out SpatialHost<Sim> nodeHost))
+            if (!resourceNode.TryGetComponent(out PositionComponent nodeHost))
                 return false;
 
             var harvesterComponent = harvester.As<HarvesterSimComponent>();
-            Shape<Sim> harvestAreaShape = Shape<Sim>.GetCircularShape(harvesterComponent.Attributes.HarvestTriggerRadius, default(Buffer<Mesh>));
+            harvesterComponent.IsLoaded = IsHarvesterCloseEnough(harvester, resourceNode, harvesterComponent.Attributes.MinInteractionDistance) && IsHarvesterLoadedIntoNode(harvester, resourceNode);
 
             IInventoryOwner<Sim> resourceNodeOwnerComponent = resourceNode.As<IInventoryOwner<Sim>>();
             Store<Sim> nodeStore = resourceNode.As<Store<Sim>>();
 
-            Inventory harvesterInventory = harvester.GetIfInventoryOwner().Inventory;
+            Inventory harvesterInventory = StoreHelper<Sim>.GetInventoryForEntity(harvester, resourceNode.As<ResourceNodeComponent<Sim>>().InventoryID);
             InventoryAttributes currentCargoType = harvesterComponent.CurrentCargoType;
 
-            if (!nodeStore.TryGetAttributes(out StoreAttributes nodeStoreAttributes))
+            if (nodeStore == null)
                 return false;
 
-            ReadOnlyBuffer<InventoryAttributes> sortedTypes = nodeStoreAttributes.SupportedInventoryTypes;
-            
-            RectF boardQuery = RectF.From(nodeStoreAttributes.HalfExtents.FromX, nodeStoreAttributes.HalfExtents.FromZ, 
-                nodeStoreAttributes.HalfExtents.ToX, nodeStoreAttributes.HalfExtents.ToZ);
+            System.Collections.Generic.IReadOnlyList<InventoryAttributes> sortedTypes = nodeStore.InventoryManager.Inventories.Keys;
             
 
             // IsLoaded means the harvester is parented inside the node. If it is not loaded, the
@@ -212,24 +184,12 @@ namespace Carbon.Simulation
                 
                 InventoryAttributes resourceNodeType = type;
 
-                if (resourceNodeOwnerComponent.SupportsInventoryType(ref resourceNodeType) == false)
+                if (resourceNodeOwnerComponent.SupportsInventoryType(ref resourceNodeType) == false || harvesterInventory == null)
                     continue;
 
-                bool overlaps = false;
-
-                 // Overlap tests the harvest circle, placed at the node, against the store's half
-                 // extents. It chooses between the harvesting and movement intervals and decides
-                 // whether IsHarvestingNode is set.
-                 for (int h = 0; h < harvestAreaShape.CollisionData.Slices.Count; h++)
-                 {
-                     RectF harvesterOffsets = harvestAreaShape.CollisionData.Slices[h]
-                                                             .Translate(resourceNode.GetPosition());
-                     
-                     overlaps |= harvesterOffsets.Overlaps(boardQuery);
-                     
-                     if (overlaps)
-                         break;
-                 }
+                 // Overlap tests whether the harvester stands at the node, within its reach. It
+                 // decides whether the harvesting interval runs and whether IsHarvestingNode is set.
+                bool overlaps = isHarvesterSpawned;
 
                 var harvesterState = harvesterComponent.CurrentState;
                 // check if the compatible inventory is ready to be extracted
@@ -242,7 +202,7 @@ namespace Carbon.Simulation
 
                         // If the node cannot supply WithdrawRate for a ready type, the whole call
                         // stops rather than trying the next type.
-                        if (!extractInventory.CanTakeResource(type, harvesterComponent.Attributes.WithdrawRate))
+                        if (!extractInventory.CanTakeResource(type, harvesterInventory.ActiveCap - harvesterInventory.CurrentAmount))
                             return false;
 
                         // A harvester in another state that reaches the node switches to
@@ -261,7 +221,7 @@ namespace Carbon.Simulation
                         // For example, a HarvestingInterval of 2 extracts once every 2 sim seconds
                         // of ElapsedTime. The timer resets to zero rather than carrying any excess
                         // over.
-                        Real harvestInterval = overlaps ? harvestAttributes.HarvestingInterval : harvestAttributes.MovementInterval;
+                        Real harvestInterval = overlaps ? harvestAttributes.HarvestDuration : Real.MaxValue;
                         
                         if (harvesterComponent.ElapsedTime < harvestInterval)
                             return false;
@@ -280,7 +240,7 @@ namespace Carbon.Simulation
                         if (IsHarvesterCargoReady(harvester, harvesterComponent))
                         {
                             harvesterComponent.IsHarvestingNode = false;
-                            harvesterComponent.TryStartCurrentState();
+                            harvester.TryTransitionState(ReturningHarvestState.Create(), payload);
                         }
 
                         return false;
@@ -333,13 +293,6 @@ namespace Carbon.Simulation
             // We haven't detected any cargo type to harvest yet
             if (currentCargoType == InventoryAttributes.Free)
             {
-                // Determine the order of types to take based on file attributes + what node we're extracting
-                InventoryAttributes[] takeOrder = harvesterStore.GetProperConsumeOrder(newCargoType);
-
-                harvesterStore.Drop(InventoryAttributes.Free);
-                Real inventoryCapacity = harvesterStore.GetCapacity(newCargoType);
-                harvesterStore.SetupInventory(takeOrder, inventoryCapacity);
-
                 payload.HarvesterComponent.CurrentCargoType = newCargoType;
             }
         }
@@ -356,21 +309,21 @@ namespace Carbon.Simulation
             HarvesterSimComponent harvesterComponent = payload.HarvesterComponent;
             InventoryAttributes cargoType = harvesterComponent.CurrentCargoType;
 
-            if (harvesterComponent.Attributes.HarvestCheckRadius == Real.Zero)
+            if (harvesterComponent.Attributes.ResourceNodeSearchRadius == Real.Zero)
                 return false;
 
-            Entity<Sim> bestResourceNode = ResourceNodeTargetFinderBase.FindTargetResourceNode(payload.Harvester, cargoType);
+            Entity<Sim> bestResourceNode = HarvestTargetHelper.GetClosestBestResourceNode(payload.Harvester, harvesterComponent.Attributes.ResourceNodeSearchRadius, cargoType);
 
-            if (!bestResourceNode.IsAlive() && !moveEvenIfNodeIsAtCapacity)
+            if (!bestResourceNode.IsAlive && !moveEvenIfNodeIsAtCapacity)
             {
-                payload.Harvester.TryTransitionState(HarvestingMoveState.Create(), payload);
+                payload.SetToMoveAction(payload, harvesterComponent.CurrentResourceNode);
                 return false;
             }
 
             if (!moveEvenIfNodeIsAtCapacity)
-                return bestResourceNode.IsAlive();
+                return bestResourceNode.IsAlive;
 
-            if (!bestResourceNode.IsAlive())
+            if (!bestResourceNode.IsAlive)
             {
                 // If no better node is found, the harvester falls back to its current node.
                 bestResourceNode = harvesterComponent.CurrentResourceNode;
@@ -379,9 +332,9 @@ namespace Carbon.Simulation
             // Transition to moveState only if we haven't done a setMove call before
             if (!harvesterComponent.ResourceNodeTypeIsDirty)
             {
-                payload.Harvester.TryTransitionState(HarvestingMoveState.Create(), payload);
+                payload.SetToMoveAction(payload, bestResourceNode);
                 
-                if (!bestResourceNode.IsAlive())
+                if (!bestResourceNode.IsAlive)
                     bestResourceNode = harvesterComponent.CurrentResourceNode;
 
                 harvesterComponent.ResourceNodeTypeIsDirty = true;
@@ -412,8 +365,8 @@ namespace Carbon.Simulation
 
             var harvester = entity.As<IHarvester<Sim>>();
 
-            bool hasHost = entity.GetIfHost().TryGetAsserted(out SpatialHost<Sim> simHost);
-            bool isHostResourceNode = hasHost ? simHost.Host.Occupant.As<ResourceNodeComponent<Sim>>() != null : false;
+            bool hasHost = IsHarvesterLoadedIntoNode(entity, harvesterComponent.CurrentResourceNode);
+            bool isHostResourceNode = hasHost ? harvesterComponent.CurrentResourceNode.As<ResourceNodeComponent<Sim>>() != null : false;
             
             Debug.Assert(harvester != null, $"{entity} should have {nameof(IHarvester<Sim>)} interface");
             Debug.Assert(harvester.IsLoaded, $"The harvester should be loaded before it attempts to harvest a {nameof(ResourceNodeComponent<Sim>)}");

@@ -320,6 +320,16 @@ namespace Carbon.Simulation
         #endregion
 
         /// <summary>
+        /// True when some of this inventory's resource can be taken toward the amount asked: the
+        /// resource is this inventory's, the amount is positive and more than the minimum is held.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool CanTakeResource(InventoryAttributes resource, Real amount)
+        {
+            return resource == mInventoryAttributes.Inventory.Target && amount > Real.Zero && mCurrentAmount > mMinimumAmount;
+        }
+
+        /// <summary>
         /// Resets a pooled instance for a new owner. Attributes must be stored before ActiveCap is
         /// written, because the ActiveCap setter compares against AbsoluteCap.
         /// </summary>

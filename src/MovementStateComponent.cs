@@ -104,6 +104,8 @@ namespace Carbon.Simulation
 				existingMoveWithinRangeData.MinRange = minRange;
 				existingMoveWithinRangeData.MaxRange = maxRange;
 				existingMoveWithinRangeData.Target   = target;
+				// Whether the mover was in its former range says nothing of the new one.
+				existingMoveWithinRangeData.InRange  = false;
 
 				rangeData = existingMoveWithinRangeData;
 			}

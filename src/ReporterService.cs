@@ -96,6 +96,18 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
+        ///     Takes a reporter added with AddReporter out of the service again; nothing happens when another of its type was added.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ReleaseReporter<TReporter>(Reporter<TReporter> reporter) where TReporter : Reporter<TReporter>, new()
+        {
+            if (this.mReporterMap.TryGetValue(Reporter<TReporter>.ID, out ReporterBase added) && added == reporter)
+            {
+                this.mReporterMap.Remove(Reporter<TReporter>.ID);
+            }
+        }
+
+        /// <summary>
         /// The id must be the static ID of the reporter type, the same key used by AddReporter.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]

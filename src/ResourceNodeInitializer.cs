@@ -15,26 +15,21 @@ namespace Carbon.Simulation
         {
             // Core
 			const string component0Key = "Resource Node Component";
-			// Keys must match the blueprint element's keys exactly.
+			// The element read is the node's attributes themselves.
 			ResourceNodeAttributes component0Attributes = 
-			    attributes.Get<ResourceNodeAttributes>(component0Key);
-            entity.AddComponent(ResourceNodeComponent<Sim>.Reserve(
+			    attributes as ResourceNodeAttributes;
+            ResourceNodeComponent<Sim> component0 = entity.AddComponent(ResourceNodeComponent<Sim>.Reserve(
 			    component0Attributes));
            
-            const string component1Key = "Resource Post Spawn Attributes";
-            var component1Attributes = attributes.Get<ResourcePostSpawnAttributes>(component1Key);
-            entity.AddComponent(new ResourcePostSpawnComponent().Initialize(
-                component1Attributes.IdleTimeLock,
-                component1Attributes.AliveTimeLock,
-                component1Attributes.TriggerIdleDespawn));
+            // The node's resource is an inventory of its store, which starts at its amount.
+            const string component1Key = "Resource Node Inventory";
+            var component1Attributes = component0Attributes.Inventory;
+            StoreHelper<Sim>.RegisterInventory(entity, component1Attributes, eventBroadcaster);
+            component0.Store = entity.GetComponent<Store<Sim>>();
 
-            // Skipped without a broadcaster, leaving the entity with no spatial component from
-            // this path.
-            eventBroadcaster?.Broadcast(AttachSpatialComponentEvent.GetEvent(
-                entity,
-                SpatialData.Position,
-                SpatialData.Orientation,
-                SpatialData.Scale));
+            // Skipped without a broadcaster, leaving the node unknown to the harvest processor.
+            eventBroadcaster?.Post(ResourceNodeComponentAttachedEvent.GetEvent(
+                entity));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -5,7 +5,7 @@ using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
-using static Carbon.Core.Log;
+using static Carbon.Core.Log.LogCategories;
 
 namespace Carbon.Simulation
 {
@@ -66,12 +66,14 @@ namespace Carbon.Simulation
                 return true;
             }
 
-            if (payload.Component.IsDroppingOff)
+            if (payload.Component.IsDroppingOff && IsHarvesterCloseEnough(payload.Harvester, payload.Component.TargetDropOffEntity, payload.Component.Attributes.MinInteractionDistance))
             {
                 // Cargo was dropped off at this time
                 // Attempt to find another node to traverse
-                DropOffCargo(payload, payload.Component.LastInventoryDropped);
+                DropOffCargo(payload, payload.Component.CurrentCargoType);
                 payload.SetToMoveAction(payload, payload.Component.CurrentNode);
+                // Back to the node for more, or idle once the node is gone.
+                payload.Harvester.TryTransitionState(payload.Component.CurrentNode.IsValid ? HarvestingHarvestState.Create() : IdleHarvestState.Create(), payload);
             }
             // True once a drop-off target is held; false only if none was set up this tick.
             return payload.Component.IsDroppingOff;
@@ -93,13 +95,13 @@ namespace Carbon.Simulation
 
             // The harvester is unlinked from the drop-off before any transfer, so a failed
             // transfer below still leaves it without a current node.
-            if (dropOffEntity.IsAlive())
+            if (dropOffEntity.IsAlive)
             {
                 payload.UpdateHarvesterCurrentNodeAction(payload.Harvester, Entity<Sim>.Invalid);
                 // add designated inventory to drop off inventory
                 // remove cargo from harvester
-                NodeInventoryComponent inventory = dropOffEntity.GetComponent<NodeInventoryComponent>();
-                HarvesterInventoryComponent harvesterInventory = payload.Harvester.GetComponent<HarvesterInventoryComponent>();
+                Store<Sim> inventory = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(dropOffEntity).GetComponent<Store<Sim>>();
+                Inventory harvesterInventory = StoreHelper<Sim>.GetInventoryForEntity(payload.Harvester, cargoType);
                 if (inventory == null || harvesterInventory == null)
                 {
                     LogCategory(LogFilter.Debug, "Harvest", $"HC Harvester({payload.Harvester}) " +
@@ -109,50 +111,51 @@ namespace Carbon.Simulation
                 {
                     // None type or a count of zero or less means nothing to hand over; aborting
                     // here avoids adding an empty load.
-                    if (harvesterInventory.CurrentInventoryType == InventoryAttributes.None ||
-                        harvesterInventory.CurrentInventoryCount <= 0)
+                    if (cargoType == InventoryAttributes.None ||
+                        harvesterInventory.CurrentAmount <= 0)
                     {
                         Abort("The current inventory of a harvester ({0}) is invalid", payload.Harvester);
                         return;
                     }
                     // The drop-off is credited before the harvester is emptied, so cargo is never
                     // cleared without being stored.
-                    if (inventory.AddInventory(harvesterInventory.CurrentInventoryType, harvesterInventory.CurrentInventoryCount))
+                    if (inventory.InventoryManager.ContainsInventory(cargoType))
                     {
+                        inventory.InventoryManager.GetInventory(cargoType).AddAmount(harvesterInventory.CurrentAmount);
                         LogCategory(LogFilter.Debug, "Harvest", $"HC Harvester({payload.Harvester}) " +
-                            $"added {harvesterInventory.CurrentInventoryCount} {harvesterInventory.CurrentInventoryType} " +
-                            $"to Drop Off({dropOffEntity}).. new count: {inventory.CurrentInventoryCounts[(int)harvesterInventory.CurrentInventoryType]}");
+                            $"added {harvesterInventory.CurrentAmount} {cargoType} " +
+                            $"to Drop Off({dropOffEntity}).. new count: {inventory.InventoryManager.GetInventory(cargoType).CurrentAmount}");
 
                         // clear harvester inventory
-                        harvesterInventory.SetInventory(harvesterInventory.CurrentInventoryType, 0);
+                        harvesterInventory.SetCurrentAmount(Real.Zero);
                     }
                     // This should not be possible since, it would require an inventory larger than the int.maxvalue to fail
                     else
                     {
                         Abort("Attempted to add {0} to inventory {1} of entity {2} but the addition exceeded the integer max value",
-                            harvesterInventory.CurrentInventoryCount, harvesterInventory.CurrentInventoryType, dropOffEntity);
+                            harvesterInventory.CurrentAmount, cargoType, dropOffEntity);
                         return;
                     }
                     // Cache nearest node
-                    Entity<Sim> cachedClosestNode = harvesterInventory.ClosestBestResourceNode;
+                    Entity<Sim> cachedClosestNode = payload.Component.CurrentResourceNode;
                     // Dont remove inventory from resource but do decrement current allocated and
                     // check and update node as depleted
-                    ResourceNodeComponent<Sim> resourceNode = harvesterInventory.ClosestBestResourceNode.GetComponent<ResourceNodeComponent<Sim>>();
-                    if (resourceNode != null)
+                    ResourceNodeComponent<Sim> resourceNode = cachedClosestNode.GetComponent<ResourceNodeComponent<Sim>>();
+                    if (resourceNode != null && resourceNode.IsDepleted)
                     {
-                        Event<HarvestReporter>.Broadcast("Harvest", "ReturningHarvestState", LogFilter.Debug, "HC Harvester({0}) added {1} {2} " +
-                            "to Drop Off({3})", payload.Harvester, harvesterInventory.CurrentInventoryCount, harvesterInventory.CurrentInventoryType, dropOffEntity);
+                        LogCategory(LogFilter.Debug, "Harvest", string.Format("HC Harvester({0}) added {1} {2} " +
+                            "to Drop Off({3})", payload.Harvester, harvesterInventory.CurrentAmount, cargoType, dropOffEntity));
 
                         // Any non-HitPoints cargo marks the source node inactive and wipes every
                         // cached reference to it on the harvester, so no component keeps steering
                         // toward it.
-                        if (cargoType != InventoryAttributes.HitPoints)
+                        if (cargoType != InventoryAttributes.None)
                         {
                             resourceNode.MarkNodeAsInactive();
 
                             // void invalid references
                             payload.Component.ClosestResourceNode = Entity<Sim>.Invalid;
-                            harvesterInventory.ClosestBestResourceNode = Entity<Sim>.Invalid;
+                            payload.Component.CurrentResourceNode = Entity<Sim>.Invalid;
                             payload.Component.TargetDropOffEntity = Entity<Sim>.Invalid;
 
                             // void invalid references in dependent components
@@ -169,20 +172,20 @@ namespace Carbon.Simulation
                             movement.HarvesterTargetFinderAttributesInstance.Invalidate();
 
                             // add to dependent
-                            Event<ResourceNodeDepletedEvent>.Broadcast(ResourceNodeDepletedEvent.GetEvent(
-                                cachedClosestNode,
-                                resourceNode.InventoryID));
+                            payload.TriggerEventResponse(payload.Harvester,
+                                HarvesterTriggerEventID.OnHarvestingNodeEnd,
+                                resourceNode.InventoryID);
                         }
                         else
                         {
                             if (cachedClosestNode != null)
                             {
-                                Event<HarvestReporter>.Broadcast("Harvest", "ReturningHarvestState", LogFilter.Debug, "HC Harvester({0}) added {1} {2} back" +
-                                    "to Resource Node({3})", payload.Harvester, harvesterInventory.CurrentInventoryCount, harvesterInventory.CurrentInventoryType,
-                                    harvesterInventory.ClosestBestResourceNode);
+                                LogCategory(LogFilter.Debug, "Harvest", string.Format("HC Harvester({0}) added {1} {2} back" +
+                                    "to Resource Node({3})", payload.Harvester, harvesterInventory.CurrentAmount, cargoType,
+                                    cachedClosestNode));
                                 // HitPoints cargo goes back to the resource node, keyed by the
                                 // drop-off's inventory ID; the count added is the one read here.
-                                if (!resourceNode.AddInventory(inventory.InventoryID, harvesterInventory.CurrentInventoryCount))
+                                if (!resourceNode.AddInventory(cargoType, harvesterInventory.CurrentAmount))
                                 {
                                     Abort("Attempted to add {0} back to resource node {1} of ID {2} but the addition exceeded while the current node count" +
                                     "was {3} and the max was {4}");
@@ -192,7 +195,7 @@ namespace Carbon.Simulation
                     }
                     // Runs on every path that reached the transfer, including a missing resource
                     // node, so the harvester ends with no cargo type.
-                    harvesterInventory.CurrentInventoryType = InventoryAttributes.None;
+                    payload.Component.CurrentCargoType = InventoryAttributes.None;
                 }
             }
             else
@@ -213,7 +216,7 @@ namespace Carbon.Simulation
         {
             // A dead or never-set target drops the dropping-off flag, forcing a fresh search
             // below.
-            if (!payload.Component.TargetDropOffEntity.IsAlive() || payload.Component.TargetDropOffEntity.IsDead())
+            if (!payload.Component.TargetDropOffEntity.IsAlive || payload.Component.TargetDropOffEntity.IsEntityDead())
             {
                 payload.Component.IsDroppingOff = false;
             }
@@ -225,15 +228,15 @@ namespace Carbon.Simulation
                     // Reports the failure with the harvester's own inventory ID so listeners know
                     // which resource was being carried.
                     payload.TriggerEventResponse(payload.Harvester, HarvesterTriggerEventID.ResourceNodeNotFound,
-                        payload.Component.Attributes.InventoryID);
+                        payload.Component.CurrentCargoType);
                     return false;
                 }
                 // Set closest node target destination
                 payload.Component.TargetDropOffEntity = closestDropOff;
-                Event<ClosestDropOffUpdatedEvent>.Broadcast(ClosestDropOffUpdatedEvent.GetEvent(
+                payload.UpdateHarvesterCurrentNodeAction(
                                                                         payload.Harvester,
-                                                                        payload.Component.CurrentNode,
-                                                                        closestDropOff));
+                                                                        closestDropOff);
+                payload.SetToMoveAction(payload, closestDropOff);
 
                 // Set last, after the target and update event, so a target is in place whenever
                 // the flag is true.
@@ -247,15 +250,15 @@ namespace Carbon.Simulation
         private void AssertHarvesterHasNonEmptyInventoryOfType(Entity<Sim> harvester,
             InventoryAttributes inventoryType)
         {
-            HarvesterInventoryComponent harvesterInventory =
-                harvester.GetComponent<HarvesterInventoryComponent>();
+            Inventory harvesterInventory =
+                StoreHelper<Sim>.GetInventoryForEntity(harvester, inventoryType);
             if (harvesterInventory == null)
             {
                 Abort("Tried to drop off cargo ({1}) on harvester ({0}) with no harvester inventory component..",
                     harvester, inventoryType);
                 return;
             }
-            if (harvesterInventory.CurrentInventoryCount <= 0)
+            if (harvesterInventory.CurrentAmount <= 0)
             {
                 Abort("Tried to drop off cargo ({1})  on harvester ({0}) with no current inventory..",
                     harvester, inventoryType);

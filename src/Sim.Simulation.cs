@@ -43,6 +43,7 @@ namespace Carbon.Simulation
             /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
             /// action collections, modes and goals, their movement (move orders, then movement
             /// states along paths and avoidance, then the moves applied), activation groups, stores,
+            /// harvesting (between nodes and drop-offs),
             /// the power grid's providers and cells and trickles, attachments, hosts, displacement
             /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,
             /// heights), collisions and spreading, grid modifiers and adjacency, trigger volumes and
@@ -66,6 +67,7 @@ namespace Carbon.Simulation
                     { typeof(AggroReactionAttributes), new List<EntityInitializer<Sim>> { AggroReactionInitializer.Initializer } },
                     { typeof(ArmorAttributes), new List<EntityInitializer<Sim>> { ArmorInitializer.Initializer } },
                     { typeof(CapturableAttributes), new List<EntityInitializer<Sim>> { CapturableInitializer.CreateInitializer(this, requirementValidator) } },
+                    { typeof(DropOffAttributes), new List<EntityInitializer<Sim>> { DropOffInitializer.CreateInitializer(this) } },
                     { typeof(BuffableAttributes), new List<EntityInitializer<Sim>> { BuffableInitializer<Sim>.CreateInitializer(this, AttributeDB, true) } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(InteractionAttributes), new List<EntityInitializer<Sim>> { InteractionInitializer.CreateInitializer(this) } },
@@ -79,7 +81,9 @@ namespace Carbon.Simulation
                     { typeof(GridConnectivityModifierAttributes), new List<EntityInitializer<Sim>> { GridConnectivityModifierInitializer.CreateInitializer(this) } },
                     { typeof(PowerGridProviderAttributes), new List<EntityInitializer<Sim>> { PowerGridProviderInitializer.CreateInitializer(this) } },
                     { typeof(GarrisonAttributes), new List<EntityInitializer<Sim>> { GarrisonInitializer.CreateInitializer(this) } },
+                    { typeof(HarvesterAttributes), new List<EntityInitializer<Sim>> { HarvesterInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
+                    { typeof(ResourceNodeAttributes), new List<EntityInitializer<Sim>> { ResourceNodeInitializer.CreateInitializer(this) } },
                     { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
                     { typeof(TagsAttributes), new List<EntityInitializer<Sim>> { TagsComponentInitializer<Sim>.Initializer } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
@@ -113,6 +117,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new MovementDeltaProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new StoreProcessor());
+                mProcessors.Add(new HarvestProcessor());
                 mProcessors.Add(new PowerGridProviderProcessor());
                 mProcessors.Add(new PowerGridProcessor());
                 mProcessors.Add(new TrickleProcessor());

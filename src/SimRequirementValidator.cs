@@ -70,6 +70,23 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
+        /// Whether a resource node suits a harvester: the node meets the resource requirements the
+        /// harvester looks for nodes with (kept in its movement component's target finder), checked
+        /// for the harvester. A harvester that asks for none takes any node there is.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool CheckListsSupport(Entity<Sim> harvester, Entity<Sim> resourceNode)
+        {
+            if (!resourceNode.IsValid)
+            {
+                return false;
+            }
+
+            RequirementBase requirement = harvester.GetComponent<HarvesterMovementComponent>()?.HarvesterTargetFinderAttributesInstance.ResourceRequirements;
+            return requirement == null || CheckRequirementsSatisfied(new RequirementContext<Sim>(resourceNode, harvester), requirement);
+        }
+
+        /// <summary>
         /// Resolves which entity a relative requirement refers to: the relation description is
         /// walked from the subject; a walk that finds nothing gives null, so the check fails.
         /// </summary>

@@ -1,13 +1,14 @@
 using System.Runtime.CompilerServices;
 using Carbon.Core.Entities;
 using Carbon.Core.Pooling;
+using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
     /// <summary>
     /// The inventory of a simulation entity.
     /// </summary>
-    public class Store<TEntity> : PooledComponentBase<TEntity, Store<TEntity>>
+    public class Store<TEntity> : PooledComponentBase<TEntity, Store<TEntity>>, IInventoryOwner<TEntity>
         where TEntity : EntityType
     {
         public readonly InventoryManager<TEntity> InventoryManager;
@@ -26,6 +27,37 @@ namespace Carbon.Simulation
             InventoryManager.Inventories.Clear();
             TransactionManager.TransactionQueues.Clear();
         }
+
+        #region Inventory Owner
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool SupportsInventoryType(ref InventoryAttributes inventoryType)
+        {
+            return InventoryManager.ContainsInventory(inventoryType);
+        }
+
+        /// <summary>
+        /// Ready once its changes are settled: no transaction waits in its queue.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool IsInventoryReady(ref InventoryAttributes inventoryType)
+        {
+            TransactionQueue<TEntity> queue = TransactionManager.GetTransactionQueue(inventoryType);
+            return InventoryManager.ContainsInventory(inventoryType) && (queue == null || queue.Count == 0);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool HasResources(ref InventoryAttributes inventoryType)
+        {
+            Inventory inventory = InventoryManager.GetInventory(inventoryType);
+            return inventory != null && !inventory.IsEmpty;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Inventory GetInventory(ref InventoryAttributes inventoryType)
+        {
+            return InventoryManager.GetInventory(inventoryType);
+        }
+        #endregion
 
         #region Static Methods
         [MethodImpl(MethodImplOptions.NoInlining)]

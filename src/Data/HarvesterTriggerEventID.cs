@@ -15,6 +15,12 @@ namespace Carbon.Simulation.Data
         OnCargoAdded,
         OnCargoRemoved,
         OnDroppingOffStart,
-        OnDroppingOffEnd
+        OnDroppingOffEnd,
+        /// <summary>The harvester has cargo and no drop-off of its commander to take it to.</summary>
+        ResourceNodeNotFound,
+        /// <summary>The harvester was queued up to (or switched to) another node.</summary>
+        QueueUpToAnotherNode,
+        /// <summary>The harvester's move ended in failure or found no path.</summary>
+        GoalExitUnsuccessfulFailureNoPath
     }
 }

@@ -18,6 +18,18 @@ namespace Carbon.Simulation.Data
     [AttributeType]
     public class InventoryAttributes : ObjectBase
     {
+        /// <summary>
+        /// No inventory: what a harvester carries when it carries nothing, and a node type not yet
+        /// known.
+        /// </summary>
+        public static readonly InventoryAttributes None = null;
+
+        /// <summary>
+        /// A harvester's cargo before the first resource it takes fixes its type; it carries
+        /// nothing yet.
+        /// </summary>
+        public static readonly InventoryAttributes Free = None;
+
         [PropertyMetadata(true, "Display Name", "")]
         public string DisplayName { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
 

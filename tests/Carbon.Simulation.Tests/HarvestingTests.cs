@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation;
+using Carbon.Simulation.Data;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // Harvesting, in sessions of the example host with the shipped data: the scout (at 10, 8) is a
+    // harvester that carries 2 "Ore" a trip, takes 0.5 s at a node and reaches 1 around it, and has
+    // the ability "Harvest"; an "Ore node" holds 4 ore; a "Depot" is a drop-off, and the commander's
+    // store holds ore (up to 100). Each test makes the node and the depot where it needs them.
+    [Collection(ExampleHostCollection.Name)]
+    public class HarvestingTests
+    {
+        private const int kMaxFrames = 120;
+
+        private sealed class Scene
+        {
+            public ExampleHost Host;
+            public Entity<Sim> Commander;
+            public Entity<Sim> Scout;
+            public Entity<Sim> Node;
+            public Entity<Sim> Depot;
+            public InventoryAttributes Ore;
+        }
+
+        // An entity of the blueprint at the point, owned by the commander (or by nobody).
+        private static Entity<Sim> Spawn(Sim.Simulation sim, string blueprintName, Entity<Sim> owner, int x, int y)
+        {
+            return sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
+            {
+                Label = blueprintName,
+                Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>(blueprintName),
+                LifetimeStage = EntityLifetimeStage.Completed,
+                CreationPayload = new SimCreationPayload
+                {
+                    CommanderEntity = owner,
+                    ParentEntity = sim.LocalCommander,
+                    HasPosition = true,
+                    Position = new Vector3(x, 0, y),
+                    HasOrientation = true,
+                },
+            });
+        }
+
+        // Starts a session with the node (north of the scout) and, unless told otherwise, the
+        // commander's depot (south of it).
+        private static Scene Start(bool withDepot = true)
+        {
+            var scene = new Scene { Host = SessionSteps.StartSession() };
+            scene.Commander = scene.Host.Controller.LocalSimCommander;
+            scene.Ore = scene.Host.Database.GetObject<InventoryAttributes>("Ore");
+            foreach (Entity<Sim> entity in scene.Host.Controller.EntitySystem.Query().HasAll<HarvesterSimComponent>())
+            {
+                scene.Scout = entity;
+            }
+
+            SessionSteps.Run(scene.Host, sim =>
+            {
+                scene.Node = Spawn(sim, "Ore node", Entity<Sim>.None, 10, 6);
+                if (withDepot)
+                {
+                    scene.Depot = Spawn(sim, "Depot", sim.LocalCommander, 10, 11);
+                }
+            }, untilNextFrame: true);
+            return scene;
+        }
+
+        private static void Command(Scene scene, string ability, Entity<Sim> target)
+        {
+            var casters = new Collection<Entity<Sim>>();
+            casters.Add(scene.Scout);
+            var targets = new Collection<Target<Sim>>();
+            targets.Add(Target<Sim>.Create(target));
+            var command = new AbilityCommand();
+            command.Setup(scene.Host.Database.GetObject<AbilityAttributes>(ability), casters, targets, OrderQueueOption.Enqueue);
+            command.Initialize(scene.Commander);
+            Assert.True(scene.Host.Controller.ScheduleCommand(command));
+        }
+
+        private static Real Ore(Scene scene, Entity<Sim> entity) => StoreHelper<Sim>.GetInventoryForEntity(entity, scene.Ore).CurrentAmount;
+
+        private static Type HarvestState(Scene scene) => scene.Scout.GetComponent<HarvesterSimComponent>().CurrentState.GetType();
+
+        // What the commander's store, the node and the scout's cargo hold after a frame.
+        private struct Amounts
+        {
+            public Real Store;
+            public Real Node;
+            public Real Cargo;
+            public Type State;
+        }
+
+        // Steps frames, keeping the amounts of each, until the condition holds (or the frames run
+        // out).
+        private static List<Amounts> StepUntil(Scene scene, Func<Amounts, bool> condition, int maxFrames = kMaxFrames)
+        {
+            var seen = new List<Amounts>();
+            for (int i = 0; i < maxFrames; ++i)
+            {
+                Amounts amounts = default;
+                SessionSteps.Run(scene.Host, sim => amounts = new Amounts
+                {
+                    Store = Ore(scene, scene.Commander),
+                    Node = Ore(scene, scene.Node),
+                    Cargo = Ore(scene, scene.Scout),
+                    State = HarvestState(scene),
+                }, untilNextFrame: true);
+                seen.Add(amounts);
+                if (condition(amounts))
+                {
+                    break;
+                }
+            }
+            return seen;
+        }
+
+        // The store's amounts in the order they were held.
+        private static List<Real> Distinct(List<Amounts> seen, Func<Amounts, Real> amount)
+        {
+            var values = new List<Real>();
+            foreach (Amounts amounts in seen)
+            {
+                if (values.Count == 0 || values[values.Count - 1] != amount(amounts))
+                {
+                    values.Add(amount(amounts));
+                }
+            }
+            return values;
+        }
+
+        // The harvest order sends the scout to the node; it takes its carry amount (2), brings it
+        // to the depot, where the commander's store grows by 2, and goes back until the node is
+        // empty (4 in two trips); then it stops.
+        [Fact]
+        public void AHarvestOrderCarriesTheNodesOreToTheDepotTripByTripUntilTheNodeIsEmpty()
+        {
+            Scene scene = Start();
+            try
+            {
+                Command(scene, "Harvest", scene.Node);
+                List<Amounts> seen = StepUntil(scene, a => a.Store == 4 && a.State == typeof(IdleHarvestState));
+
+                Amounts last = seen[seen.Count - 1];
+                Assert.Equal((Real)4, last.Store);
+                Assert.Equal(Real.Zero, last.Node);
+                Assert.Equal(Real.Zero, last.Cargo);
+                Assert.Equal(typeof(IdleHarvestState), last.State);
+                Assert.Equal(new List<Real> { 0, 2, 4 }, Distinct(seen, a => a.Store));
+                Assert.Equal(new List<Real> { 4, 2, 0 }, Distinct(seen, a => a.Node));
+                Assert.Equal(new List<Real> { 0, 2, 0, 2, 0 }, Distinct(seen, a => a.Cargo));
+
+                // Nothing more comes once the node is empty.
+                StepUntil(scene, a => false, 10).ForEach(a => Assert.Equal((Real)4, a.Store));
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+    }
+}
