@@ -42,7 +42,7 @@ namespace Carbon.Simulation
             /// match and relations, the level's script, the AI's maps and behaviour trees, objectives,
             /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
             /// action collections, modes and goals, their movement (move orders, then movement
-            /// states along paths and avoidance, then the moves applied), activation groups, stores,
+            /// states along paths and avoidance, then the moves applied), activation groups, production, construction and tiers, stores,
             /// harvesting (between nodes and drop-offs),
             /// the power grid's providers and cells and trickles, attachments, hosts, displacement
             /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,
@@ -70,6 +70,7 @@ namespace Carbon.Simulation
                     { typeof(DropOffAttributes), new List<EntityInitializer<Sim>> { DropOffInitializer.CreateInitializer(this) } },
                     { typeof(BuffableAttributes), new List<EntityInitializer<Sim>> { BuffableInitializer<Sim>.CreateInitializer(this, AttributeDB, true) } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
+                    { typeof(ConstructorAttributes), new List<EntityInitializer<Sim>> { ConstructorAttributesInitializer.CreateInitializer() } },
                     { typeof(InteractionAttributes), new List<EntityInitializer<Sim>> { InteractionInitializer.CreateInitializer(this) } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },
                     { typeof(MoverAttributes), new List<EntityInitializer<Sim>> { MoverInitializer.CreateInitializer(this) } },
@@ -82,8 +83,10 @@ namespace Carbon.Simulation
                     { typeof(PowerGridProviderAttributes), new List<EntityInitializer<Sim>> { PowerGridProviderInitializer.CreateInitializer(this) } },
                     { typeof(GarrisonAttributes), new List<EntityInitializer<Sim>> { GarrisonInitializer.CreateInitializer(this) } },
                     { typeof(HarvesterAttributes), new List<EntityInitializer<Sim>> { HarvesterInitializer.CreateInitializer(this) } },
+                    { typeof(ProductionLoadoutAttributes), new List<EntityInitializer<Sim>> { ProductionInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(ResourceNodeAttributes), new List<EntityInitializer<Sim>> { ResourceNodeInitializer.CreateInitializer(this) } },
+                    { typeof(TierTechAttributes), new List<EntityInitializer<Sim>> { TierTechInitializer.Initializer } },
                     { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
                     { typeof(TagsAttributes), new List<EntityInitializer<Sim>> { TagsComponentInitializer<Sim>.Initializer } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
@@ -116,6 +119,9 @@ namespace Carbon.Simulation
                 mProcessors.Add(new AvoidanceProcessor());
                 mProcessors.Add(new MovementDeltaProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
+                mProcessors.Add(new ProductionProcessor());
+                mProcessors.Add(new UnderConstructionProcessor());
+                mProcessors.Add(new TierTechProcessor());
                 mProcessors.Add(new StoreProcessor());
                 mProcessors.Add(new HarvestProcessor());
                 mProcessors.Add(new PowerGridProviderProcessor());
