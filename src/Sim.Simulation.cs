@@ -48,7 +48,8 @@ namespace Carbon.Simulation
             /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,
             /// heights), collisions and spreading, grid modifiers and adjacency, trigger volumes and
             /// power-ups, camouflage, sight, fog of war and its snapshots, awareness, targeting,
-            /// hits, repulsion, activation and capture points, reporting, campaign checkpoints, then
+            /// weapons and projectiles, hits, deaths (kills, death actions and rewards), aggro,
+            /// repulsion, activation and capture points, reporting, campaign checkpoints, then
             /// the despawns
             /// batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
@@ -88,10 +89,13 @@ namespace Carbon.Simulation
                     { typeof(ResourceNodeAttributes), new List<EntityInitializer<Sim>> { ResourceNodeInitializer.CreateInitializer(this) } },
                     { typeof(TierTechAttributes), new List<EntityInitializer<Sim>> { TierTechInitializer.Initializer } },
                     { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
+                    { typeof(TargetingAttributes), new List<EntityInitializer<Sim>> { TargetingInitializer.CreateInitializer(this) } },
                     { typeof(TagsAttributes), new List<EntityInitializer<Sim>> { TagsComponentInitializer<Sim>.Initializer } },
                     { typeof(TrickleAttributesCollection), new List<EntityInitializer<Sim>> { TrickleInitializer.CreateInitializer(this) } },
                     { typeof(TriggerVolumesAttributes), new List<EntityInitializer<Sim>> { TriggerVolumeInitializer.CreateInitializer(this, requirementValidator) } },
                     { typeof(VerticalParabolicAttributes), new List<EntityInitializer<Sim>> { VerticalParabolicInitializer.Initializer } },
+                    { typeof(WeaponAttributes), new List<EntityInitializer<Sim>> { WeaponInitializer.CreateInitializer(this) } },
+                    { typeof(WeaponEntityArrayAttributes), new List<EntityInitializer<Sim>> { WeaponEntityArrayInitializer.CreateInitializer(this, mProfiler) } },
                 };
                 mProcessors = new Collection<Processor<Sim, SimCreationPayload>>();
                 mProcessors.Add(new TagsProcessor());
@@ -146,7 +150,13 @@ namespace Carbon.Simulation
                 mProcessors.Add(new SnapshotCollectionProcessor());
                 mProcessors.Add(new AwarenessProcessor());
                 mProcessors.Add(new TargetingStateMachineProcessor());
+                mProcessors.Add(new WeaponsProcessor());
+                mProcessors.Add(new ProjectilesProcessor());
                 mProcessors.Add(new HitProcessor());
+                mProcessors.Add(new VitalsProcessor());
+                mProcessors.Add(new EntityLifetimeProcessor());
+                mProcessors.Add(new AggroReactionProcessor());
+                mProcessors.Add(new AggroProcessor());
                 mProcessors.Add(new RepulsorProcessor());
                 mProcessors.Add(new EntityActivationProcessor());
                 mProcessors.Add(new CapturableProcessor());
