@@ -164,5 +164,59 @@ namespace Carbon.Simulation.Tests
                 SessionSteps.EndSession(scene.Host);
             }
         }
+
+        // A node that has run dry gives nothing: the scout sent to it stops harvesting there and
+        // carries nothing.
+        [Fact]
+        public void AHarvestOrderOnAnEmptyNodeGivesNothingAndTheScoutStops()
+        {
+            Scene scene = Start();
+            try
+            {
+                SessionSteps.Run(scene.Host, sim => StoreHelper<Sim>.GetInventoryForEntity(scene.Node, scene.Ore).SetCurrentAmount(Real.Zero));
+                Command(scene, "Harvest", scene.Node);
+                List<Amounts> seen = StepUntil(scene, a => a.State == typeof(IdleHarvestState));
+
+                Assert.Equal(typeof(IdleHarvestState), seen[seen.Count - 1].State);
+                seen.AddRange(StepUntil(scene, a => false, 10));
+                seen.ForEach(a =>
+                {
+                    Assert.Equal(Real.Zero, a.Store);
+                    Assert.Equal(Real.Zero, a.Node);
+                    Assert.Equal(Real.Zero, a.Cargo);
+                });
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        // Without a drop-off of its commander the scout keeps the cargo it took and takes no more;
+        // the commander's store does not change.
+        [Fact]
+        public void WithoutADepotTheScoutKeepsItsCargoAndTheStoreDoesNotGrow()
+        {
+            Scene scene = Start(withDepot: false);
+            try
+            {
+                Command(scene, "Harvest", scene.Node);
+                List<Amounts> seen = StepUntil(scene, a => a.Cargo == 2);
+                Assert.Equal((Real)2, seen[seen.Count - 1].Cargo);
+
+                List<Amounts> after = StepUntil(scene, a => false, 20);
+                after.ForEach(a =>
+                {
+                    Assert.Equal(Real.Zero, a.Store);
+                    Assert.Equal((Real)2, a.Node);
+                    Assert.Equal((Real)2, a.Cargo);
+                    Assert.Equal(typeof(ReturningHarvestState), a.State);
+                });
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
     }
 }
