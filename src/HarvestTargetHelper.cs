@@ -16,9 +16,20 @@ namespace Carbon.Simulation
         private static HarvestReporter sHarvestReporter;
         private static SimRequirementValidator sValidator;
 
+        /// <summary>
+        /// The simulations of the process that use the helper: the first to initialize sets it,
+        /// the last to shut down clears it.
+        /// </summary>
+        private static int sUsers;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Initialize(HarvestReporter reporter, SimRequirementValidator validator)
         {
+            if (sUsers++ > 0)
+            {
+                return;
+            }
+
             sHarvestReporter = reporter;
             sValidator = validator;
         }
@@ -27,6 +38,11 @@ namespace Carbon.Simulation
         public static void Shutdown()
         {
             // After Shutdown, calls that use the validator fail until Initialize runs again.
+            if (--sUsers > 0)
+            {
+                return;
+            }
+
             sHarvestReporter = null;
             sValidator = null;
         }
