@@ -41,8 +41,10 @@ namespace Carbon.Simulation
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams, the
             /// match and relations, the level's script, the AI's maps and behaviour trees, objectives,
             /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
-            /// action collections, modes and goals, their movement (move orders, then movement
-            /// states along paths and avoidance, then the moves applied), activation groups, production, construction and tiers, stores,
+            /// action collections, modes and goals, their movement (groups ordered to a point arranged
+            /// in formation, move orders, then movement states along paths, spline followers along
+            /// their splines and avoidance, then the moves applied), activation groups, production,
+            /// construction and tiers, stores,
             /// harvesting (between nodes and drop-offs),
             /// the power grid's providers and cells and trickles, attachments, hosts, displacement
             /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,
@@ -88,6 +90,7 @@ namespace Carbon.Simulation
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(ResourceNodeAttributes), new List<EntityInitializer<Sim>> { ResourceNodeInitializer.CreateInitializer(this) } },
                     { typeof(TierTechAttributes), new List<EntityInitializer<Sim>> { TierTechInitializer.Initializer } },
+                    { typeof(SplineFollowingAttributes), new List<EntityInitializer<Sim>> { SplineFollowingInitializer.CreateInitializer(this) } },
                     { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
                     { typeof(TargetingAttributes), new List<EntityInitializer<Sim>> { TargetingInitializer.CreateInitializer(this) } },
                     { typeof(TagsAttributes), new List<EntityInitializer<Sim>> { TagsComponentInitializer<Sim>.Initializer } },
@@ -118,8 +121,10 @@ namespace Carbon.Simulation
                 mProcessors.Add(new ActionCollectionProcessor());
                 mProcessors.Add(new EntityModeProcessor());
                 mProcessors.Add(new GoalsProcessor());
+                mProcessors.Add(new FormationProcessor());
                 mProcessors.Add(new MoveOrderPayloadProcessor());
                 mProcessors.Add(new MovementStateProcessor());
+                mProcessors.Add(new SplineFollowingProcessor());
                 mProcessors.Add(new AvoidanceProcessor());
                 mProcessors.Add(new MovementDeltaProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
