@@ -45,6 +45,7 @@ namespace Carbon.Simulation
             /// in formation, move orders, then movement states along paths, spline followers along
             /// their splines and avoidance, then the moves applied), activation groups, production,
             /// construction and tiers, stores,
+            /// harvesting (between nodes and drop-offs),
             /// the power grid's providers and cells and trickles, attachments, hosts, displacement
             /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,
             /// heights), collisions and spreading, grid modifiers and adjacency, trigger volumes and
@@ -69,6 +70,7 @@ namespace Carbon.Simulation
                     { typeof(AggroReactionAttributes), new List<EntityInitializer<Sim>> { AggroReactionInitializer.Initializer } },
                     { typeof(ArmorAttributes), new List<EntityInitializer<Sim>> { ArmorInitializer.Initializer } },
                     { typeof(CapturableAttributes), new List<EntityInitializer<Sim>> { CapturableInitializer.CreateInitializer(this, requirementValidator) } },
+                    { typeof(DropOffAttributes), new List<EntityInitializer<Sim>> { DropOffInitializer.CreateInitializer(this) } },
                     { typeof(BuffableAttributes), new List<EntityInitializer<Sim>> { BuffableInitializer<Sim>.CreateInitializer(this, AttributeDB, true) } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(ConstructorAttributes), new List<EntityInitializer<Sim>> { ConstructorAttributesInitializer.CreateInitializer() } },
@@ -83,8 +85,10 @@ namespace Carbon.Simulation
                     { typeof(GridConnectivityModifierAttributes), new List<EntityInitializer<Sim>> { GridConnectivityModifierInitializer.CreateInitializer(this) } },
                     { typeof(PowerGridProviderAttributes), new List<EntityInitializer<Sim>> { PowerGridProviderInitializer.CreateInitializer(this) } },
                     { typeof(GarrisonAttributes), new List<EntityInitializer<Sim>> { GarrisonInitializer.CreateInitializer(this) } },
+                    { typeof(HarvesterAttributes), new List<EntityInitializer<Sim>> { HarvesterInitializer.CreateInitializer(this) } },
                     { typeof(ProductionLoadoutAttributes), new List<EntityInitializer<Sim>> { ProductionInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
+                    { typeof(ResourceNodeAttributes), new List<EntityInitializer<Sim>> { ResourceNodeInitializer.CreateInitializer(this) } },
                     { typeof(TierTechAttributes), new List<EntityInitializer<Sim>> { TierTechInitializer.Initializer } },
                     { typeof(SplineFollowingAttributes), new List<EntityInitializer<Sim>> { SplineFollowingInitializer.CreateInitializer(this) } },
                     { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
@@ -128,6 +132,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new UnderConstructionProcessor());
                 mProcessors.Add(new TierTechProcessor());
                 mProcessors.Add(new StoreProcessor());
+                mProcessors.Add(new HarvestProcessor());
                 mProcessors.Add(new PowerGridProviderProcessor());
                 mProcessors.Add(new PowerGridProcessor());
                 mProcessors.Add(new TrickleProcessor());
