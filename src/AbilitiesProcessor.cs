@@ -191,6 +191,7 @@ namespace Carbon.Simulation
             // are torn down.
             entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
             entityProcess.AddHandler<TechModifiedEvent<Sim>>(OnTechModifiedEvent);
+            entityProcess.AddHandler<ActionThreadTerminatedEvent>(ActionThreadTerminatedEventHandler);
             entityProcess.AddHandler<CastAbilityEvent>(CastAbilityEventHandler);
             entityProcess.AddHandler<AbilityCollectionComponentAttachedEvent>(OnAbilityCollectionComponentAttached);
             entityProcess.AddHandler<ModifyAbilityCollectionRequestEvent>(ModifyAbilityCollectionRequestEventHandler);
@@ -204,6 +205,7 @@ namespace Carbon.Simulation
         {
             entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
             entityProcess.RemoveHandler<TechModifiedEvent<Sim>>(OnTechModifiedEvent);
+            entityProcess.RemoveHandler<ActionThreadTerminatedEvent>(ActionThreadTerminatedEventHandler);
             entityProcess.RemoveHandler<CastAbilityEvent>(CastAbilityEventHandler);
             entityProcess.RemoveHandler<AbilityCollectionComponentAttachedEvent>(OnAbilityCollectionComponentAttached);
             entityProcess.RemoveHandler<ModifyAbilityCollectionRequestEvent>(ModifyAbilityCollectionRequestEventHandler);
@@ -531,6 +533,22 @@ namespace Carbon.Simulation
             {
                 completedTech.Remove(ev.TechAttributes);
             }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ActionThreadTerminatedEventHandler(ActionThreadTerminatedEvent ev)
+        {
+            // Only the threads of the cast's trigger actions carry a context from this
+            // processor's pool; any other container is not the abilities' to release.
+            AbilityActionTriggerContext abilityActionTriggerContext = ev.Thread?.ActionTriggerContext as AbilityActionTriggerContext;
+            if (abilityActionTriggerContext == null || !mActionTriggerContextPool.IsReserved(abilityActionTriggerContext))
+            {
+                return;
+            }
+
+            // The context goes back to the pool once its thread is over, whatever the thread's
+            // result.
+            ActionTriggerer.Release(abilityActionTriggerContext);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -24,20 +24,45 @@ namespace Carbon.Simulation
 		{
 			// Each map must hold every ability state type that has trigger events; a type missing
 			// here makes the lookups below throw KeyNotFoundException.
-			sFromAbilityStateMap = new Dictionary<Type, AbilityTriggerEventID>(7);
+			sFromAbilityStateMap = new Dictionary<Type, AbilityTriggerEventID>(8);
 			sFromAbilityStateMap.Add(typeof(LockedAbilityState), AbilityTriggerEventID.OnLockedEnd);
 			sFromAbilityStateMap.Add(typeof(IdleAbilityState), AbilityTriggerEventID.OnIdleEnd);
 			sFromAbilityStateMap.Add(typeof(AutocastAbilityState), AbilityTriggerEventID.OnAutocastdEnd);
+			sFromAbilityStateMap.Add(typeof(ApproachAbilityState), AbilityTriggerEventID.OnApproachEnd);
 			sFromAbilityStateMap.Add(typeof(CastAbilityState), AbilityTriggerEventID.OnCastEnd);
 			sFromAbilityStateMap.Add(typeof(ActivatedAbilityState), AbilityTriggerEventID.OnActivatedEnd);
 			sFromAbilityStateMap.Add(typeof(CooldownAbilityState), AbilityTriggerEventID.OnCooldownEnd);
-			sToAbilityStateMap = new Dictionary<Type, AbilityTriggerEventID>(7);
+			sToAbilityStateMap = new Dictionary<Type, AbilityTriggerEventID>(8);
 			sToAbilityStateMap.Add(typeof(LockedAbilityState), AbilityTriggerEventID.OnLockedBegin);
 			sToAbilityStateMap.Add(typeof(IdleAbilityState), AbilityTriggerEventID.OnIdleBegin);
 			sToAbilityStateMap.Add(typeof(AutocastAbilityState), AbilityTriggerEventID.OnAutocastBegin);
+			sToAbilityStateMap.Add(typeof(ApproachAbilityState), AbilityTriggerEventID.OnApproachBegin);
 			sToAbilityStateMap.Add(typeof(CastAbilityState), AbilityTriggerEventID.OnCastBegin);
 			sToAbilityStateMap.Add(typeof(ActivatedAbilityState), AbilityTriggerEventID.OnActivatedBegin);
 			sToAbilityStateMap.Add(typeof(CooldownAbilityState), AbilityTriggerEventID.OnCooldownBegin);
+		}
+		
+		/// <summary>
+		/// "Accumulate" the inventory costs of an ability for the supplied producer entity (the
+		/// caster that pays them): one cost entry per activation cost of the ability, each
+		/// naming its inventory, amount and the party that pays it (the producer or its
+		/// commander).
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void AccumulateInventoryCostsForAbility<TEntity>(Entity<TEntity> producer, AbilityAttributes abilityAttributes, Collection<InventoryCostData> inventoryCostDataScratchpad)
+			where TEntity : EntityType
+		{
+			// The scratchpad is not cleared here, so callers have to clear it first or the new
+			// entries are appended after the old ones.
+			if(abilityAttributes.InventoryCosts == null)
+			{
+				return;
+			}
+					for(var i=0; i<abilityAttributes.InventoryCosts.Count; ++i)
+					{
+						var inventoryCostData = new InventoryCostData(abilityAttributes.InventoryCosts[i]);
+						inventoryCostDataScratchpad.Add(inventoryCostData);
+					}
 		}
 		
 		/// <summary>

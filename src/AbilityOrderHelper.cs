@@ -83,12 +83,32 @@ namespace Carbon.Simulation
             Entity<Sim> entity,
             AbilityAttributes abilityAttributes)
         {
-            return GetAbilityOrderContainingAbility(entity, abilityAttributes) is not null;
+            if (entity.TryGetComponent(out AbilityOrdersComponent abilityOrders) is false)
+            {
+                return false;
+            }
+            AbilityOrder currentAbilityOrder = GetCurrentAbilityOrder(abilityOrders);
+            // The current order is checked first, then the queue front to back; the first match
+            // wins.
+            if (currentAbilityOrder is not null && currentAbilityOrder.Ability == abilityAttributes)
+            {
+                return true;
+            }
+            var queuedAbilityOrders = abilityOrders.OrderQueue;
+            for (int i = 0; i < queuedAbilityOrders.Count; ++i)
+            {
+                var queuedAbilityOrder = queuedAbilityOrders[i];
+                if (queuedAbilityOrder.Ability == abilityAttributes)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>
-        /// The current order is checked first, then the queue front to back; the first match
-        /// wins.
+        /// Same search order as HasAbilityOrderContainingAbility, but returns the matching order
+        /// instead of a flag.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AbilityOrder GetAbilityOrderContainingAbility(

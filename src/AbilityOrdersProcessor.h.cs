@@ -538,9 +538,12 @@ namespace Carbon.Simulation {
             if (targetOutOfRange.TargetIsValid)
             {
                 // Out of range: an ability that gets in range to cast asks its caster to close the
-                // distance and casts once in range; any other cannot be cast from here.
+                // distance and casts once in range (the order's targets, not yet valid, are what
+                // the ability approaches); any other cannot be cast from here.
                 if (abilityToCast.Attributes.GetInRangeToCast)
                 {
+                    abilityToCast.MostRecentCastInput.Clear();
+                    abilityToCast.MostRecentCastInput.Setup(abilityOrder.Targets, mInventoryInvoiceScratchpad, abilityOrder.IssuingCommander, abilityOrder.AbilityOrderID);
                     SetGetInRange(entity, targetOutOfRange, abilityToCast);
                 }
                 else

@@ -24,8 +24,15 @@ namespace Carbon.Simulation
 		public const int kTechRequirementsEstimate = 4;
 
 		private static RequirementValidator<Sim> sRequirementValidator;
+		private static Collection<InventoryCostData> sInventoryCostDataScratchpad;
+		private static Collection<InventoryInvoice<Sim>> sInventoryInvoiceScratchpad;
 		private static Collection<TechAttributes> sTechScratchpad;
 		private static bool sInitialized;
+		/// <summary>
+		/// The simulations of the process that use these helpers: the first to initialize makes
+		/// the scratchpads, the last to shut down ends them.
+		/// </summary>
+		private static int sUsers;
 
 
 		/// <summary>
@@ -36,7 +43,13 @@ namespace Carbon.Simulation
 		{
 			// Every static scratchpad below is shared by all callers, so these helpers are not
 			// reentrant and must be initialised before first use.
+			if(sUsers++ > 0)
+			{
+				return;
+			}
 			sRequirementValidator = requirementValidator;
+			sInventoryCostDataScratchpad = new Collection<InventoryCostData>(32);
+			sInventoryInvoiceScratchpad = new Collection<InventoryInvoice<Sim>>(7);
 			sTechScratchpad = new Collection<TechAttributes>(kTechRequirementsEstimate);
 			sInitialized = true;
 		}
@@ -47,18 +60,27 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void Shutdown()
 		{
+			if(--sUsers > 0)
+			{
+				return;
+			}
 			sRequirementValidator = null;
+			sInventoryCostDataScratchpad = null;
+			sInventoryInvoiceScratchpad = null;
 			sTechScratchpad = null;
 			sInitialized = false;
 		}
 
 		/// <summary>
-		/// Validate an ability. The filter names the checks to make.
+		/// Validate an ability. The filter names the checks to make; the activation cost check
+		/// borrows the ability's invoices into its most recent cast input, and the upkeep cost
+		/// check borrows the upkeep due.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool ValidateAbility(GameAttributes gameAttributes, Entity<Sim> issuingCommander, Entity<Sim> casterEntity, Collection<Target<Sim>> targets, Ability ability, AbilityRequirementsFilter requirementsFilter, bool manualInput, Dictionary<UpkeepCost,UpkeepCostTimer> upkeepCostTimers=null)
 		{
-			// The checks run from cheapest to costliest.
+			// The checks run from cheapest to costliest, ending with costs. Cost checks start
+			// purchases, so they run only after everything else has passed.
 			if(!ValidateToggleActivation(ability, requirementsFilter))
 			{
 				return false;
@@ -72,6 +94,49 @@ namespace Carbon.Simulation
 				return false;
 			}
 			if(!ValidateAbilityRequirements(casterEntity, issuingCommander, targets, ability.Attributes, manualInput, requirementsFilter))
+			{
+				return false;
+			}
+			if(!ValidateAbilityTargetingRequirements(casterEntity, issuingCommander, targets, ability, requirementsFilter, manualInput))
+			{
+				return false;
+			}
+			if(!ValidateAbilityCosts(casterEntity, issuingCommander, gameAttributes, ability, requirementsFilter, upkeepCostTimers))
+			{
+				return false;
+			}
+			return true;
+		}
+		
+		/// <summary>
+		/// Validate ability using a polished copy of the invoices.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static bool ValidateAbilityWithInvoices(GameAttributes gameAttributes, Entity<Sim> issuingCommander, Entity<Sim> casterEntity, Collection<Target<Sim>> targets, Ability ability, AbilityRequirementsFilter requirementsFilter, bool manualInput, Collection<InventoryInvoice<Sim>> abilityInvoices)
+		{
+			if(!ValidateToggleActivation(ability, requirementsFilter))
+			{
+				return false;
+			}
+			if(!ValidateAbilityLock(ability, requirementsFilter))
+			{
+				return false;
+			}
+			if(!ValidateAbilityCooldown(ability, requirementsFilter))
+			{
+				return false;
+			}
+			if(!ValidateAbilityRequirements(casterEntity, issuingCommander, targets, ability.Attributes, manualInput, requirementsFilter))
+			{
+				return false;
+			}
+			if(!ValidateAbilityTargetingRequirements(casterEntity, issuingCommander, targets, ability, requirementsFilter, manualInput))
+			{
+				return false;
+			}
+			// The invoices are consumed from the front while being checked, so abilityInvoices is
+			// emptied up to and including the first failing invoice.
+			if(!ValidateAbilityCostsWithInvoices(gameAttributes, requirementsFilter, abilityInvoices))
 			{
 				return false;
 			}
@@ -189,6 +254,246 @@ namespace Carbon.Simulation
             {
                 return false;
             }
+			return true;
+		}
+
+		/// <summary>
+		/// Validate whether or not an ability's costs are met.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static bool ValidateAbilityCosts(Entity<Sim> casterEntity, Entity<Sim> issuingCommander, GameAttributes gameAttributes, Ability ability, AbilityRequirementsFilter requirementsFilter, Dictionary<UpkeepCost,UpkeepCostTimer> upkeepCostTimers)
+		{
+			if(!ValidateAbilityActivationCosts(casterEntity, issuingCommander, gameAttributes, ability, requirementsFilter))
+			{
+				return false;
+			}
+			if(!ValidateAbilityUpkeepCosts(casterEntity, issuingCommander, gameAttributes, ability, requirementsFilter, upkeepCostTimers))
+			{
+				return false;
+			}
+			return true;
+		}
+		
+		/// <summary>
+		/// Validate whether or not an ability's activation costs are met: the caster pays its
+		/// own costs from its store and its commander's costs from the commander's store, and
+		/// the invoices are borrowed into the ability's most recent cast input (nothing is paid
+		/// yet).
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static bool ValidateAbilityActivationCosts(Entity<Sim> casterEntity, Entity<Sim> issuingCommander, GameAttributes gameAttributes, Ability ability, AbilityRequirementsFilter requirementsFilter)
+		{
+			if(!requirementsFilter.HasFlag(AbilityRequirementsFilter.ActivationCost))
+			{
+				return true;
+			}
+			// Old invoices are cleared first so that the result reflects only this check. A failed
+			// purchase leaves no invoice.
+			InventoryInvoice<Sim>.Release(ability.MostRecentCastInput.ActivationInvoices);
+			var costGroupOwner = casterEntity;
+			sInventoryCostDataScratchpad.Clear();
+			AbilityHelpers.AccumulateInventoryCostsForAbility(casterEntity, ability.Attributes, sInventoryCostDataScratchpad);
+					
+			var purchaseStatus =
+				gameAttributes.BorrowInvoices(
+					costGroupOwner,
+					sInventoryCostDataScratchpad,
+					ability.MostRecentCastInput.ActivationInvoices);
+			if(purchaseStatus != ProductionEnqueueResult.Success)
+			{
+				return false;
+			}
+					
+			// Here the purchase is only initiated; finishing it happens elsewhere (the cast state
+			// pays the invoices once the cast time is over).
+			return true;
+		}
+
+		/// <summary>
+		/// Validate whether or not an ability's upkeep costs are met: each upkeep whose payments
+		/// are due is borrowed for the payments due, to be paid by PayAbilityUpkeepCosts.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static bool ValidateAbilityUpkeepCosts(Entity<Sim> casterEntity, Entity<Sim> issuingCommander, GameAttributes gameAttributes, Ability ability, AbilityRequirementsFilter requirementsFilter, Dictionary<UpkeepCost,UpkeepCostTimer> upkeepCostTimers)
+		{
+			if(!requirementsFilter.HasFlag(AbilityRequirementsFilter.UpkeepCost))
+			{
+				return true;
+			}
+			// A null timer dictionary means the ability has no upkeep, which counts as met.
+			if(upkeepCostTimers == null)
+			{
+				return true;
+			}
+			// Upkeep borrowed by an earlier check and not paid is let go.
+			InventoryInvoice<Sim>.Release(sInventoryInvoiceScratchpad);
+            foreach(var costTimer in upkeepCostTimers)
+            {
+                var upkeepCost = costTimer.Key;
+                var costTimerValue = costTimer.Value;
+                // The timers are moved forward by the ability's activated state; a cost is
+                // checked once a payment interval has passed since its last payment.
+                if(costTimerValue.PaymentsToBeMadeThisTick <= 0)
+                {
+                    continue;
+                }
+				var costGroupOwner = casterEntity;
+				sInventoryCostDataScratchpad.Clear();
+				var costData = new InventoryCostData(upkeepCost.Cost);
+				costData.Amount *= costTimerValue.PaymentsToBeMadeThisTick;
+				sInventoryCostDataScratchpad.Add(costData);
+						
+                var purchaseStatus =
+					gameAttributes.BorrowInvoices(
+						costGroupOwner,
+						sInventoryCostDataScratchpad,
+						sInventoryInvoiceScratchpad);
+				// An unmet upkeep purchase is skipped rather than failing validation, so
+				// this method returns true once the null check and filter are passed; the
+				// upkeep stays due and unpaid.
+				if(purchaseStatus != ProductionEnqueueResult.Success)
+				{
+					continue;
+				}
+            }
+			return true;
+		}
+		
+		/// <summary>
+		/// Validate ability costs, using a polished copy of the invoices: each invoice's payer
+		/// must still hold what it asks.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static bool ValidateAbilityCostsWithInvoices(GameAttributes gameAttributes, AbilityRequirementsFilter requirementsFilter, Collection<InventoryInvoice<Sim>> abilityInvoices)
+		{
+			if(!requirementsFilter.HasFlag(AbilityRequirementsFilter.ActivationCost))
+			{
+				return true;
+			}
+			while(abilityInvoices.Count != 0)
+			{
+				var abilityActivationInvoice = abilityInvoices.TakeFromFront();
+				var purchaseStatus =
+					gameAttributes.BorrowInvoices(
+						abilityActivationInvoice.Recipient,
+						abilityActivationInvoice.Costs,
+						sInventoryInvoiceScratchpad);
+				// The check borrows nothing it keeps.
+				InventoryInvoice<Sim>.Release(sInventoryInvoiceScratchpad);
+				if(purchaseStatus != ProductionEnqueueResult.Success)
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+		
+		/// <summary>
+		/// Pay ability upkeep costs: the upkeep borrowed by the last check is paid from its
+		/// payers' stores, and each paid upkeep is no longer due.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void PayAbilityUpkeepCosts(Entity<Sim> casterEntity, Entity<Sim> issuingCommander, GameAttributes gameAttributes, Ability ability, Dictionary<UpkeepCost,UpkeepCostTimer> upkeepCostTimers)
+		{
+            // The paid copies are added after the borrowed invoices and go with them.
+            for(int i = 0, iend = sInventoryInvoiceScratchpad.Count; i < iend; ++i)
+            {
+                var upkeepInvoice = sInventoryInvoiceScratchpad[i];
+                if(gameAttributes.EnqueueProductionInvoices(upkeepInvoice.Recipient, upkeepInvoice.Costs, sInventoryInvoiceScratchpad) != ProductionEnqueueResult.Success)
+                {
+                    continue;
+                }
+                foreach(var paidCost in upkeepInvoice.Costs)
+                {
+                    // Each upkeep cost is its own inventory's, so the paid cost names its upkeep.
+                    var upkeepCost = ability.Attributes.UpkeepCosts[paidCost.Inventory];
+                    var costTimerValue = upkeepCostTimers[upkeepCost];
+                    upkeepCostTimers[upkeepCost] = new UpkeepCostTimer(costTimerValue.TimeSinceLastPayment, 0);
+                }
+            }
+			InventoryInvoice<Sim>.Release(sInventoryInvoiceScratchpad);
+		}
+
+		/// <summary>
+		/// Validate whether or not an ability's targeting requirements are met: the ability's
+		/// required tech is completed for the issuing commander, an automatic cast's first target
+		/// is in range, and the targets pass the ability's target filters.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static bool ValidateAbilityTargetingRequirements(Entity<Sim> casterEntity, Entity<Sim> issuingCommander, Collection<Target<Sim>> targets, Ability ability, AbilityRequirementsFilter requirementsFilter, bool manualInput)
+		{
+			// The tech scratchpad is shared with IsTechCompletedForAbility, so it is cleared
+			// before every use.
+			sTechScratchpad.Clear();
+
+			if(requirementsFilter.HasFlag(AbilityRequirementsFilter.ActivationRequirement))
+			{
+				var techComplete = true;
+				ability.Attributes.GetAbilityRelevantTech(sTechScratchpad);
+				// Tech is checked against the issuing commander's tree here, while
+				// IsTechCompletedForAbility reads the tech tree of the ability owner.
+						for(int i = 0, iend = sTechScratchpad.Count; i < iend; i++)
+						{
+							if(TechTreeHelpers.GetCompletedTechCount(issuingCommander, sTechScratchpad[i]) == 0)
+							{
+								techComplete = false;
+								break;
+							}
+						}
+				if(!techComplete)
+				{
+					return false;
+				}
+			}
+			
+			if(requirementsFilter.HasFlag(AbilityRequirementsFilter.Targeting))
+            {
+                // Range is checked only for automatic input. A missing first target gives the
+                // default target from GetOrDefault.
+                if(!manualInput)
+                {
+                    if(!RangeRequirementsMet(casterEntity, targets.GetOrDefault(0), ability.Attributes))
+                    {
+                        return false;
+                    }
+                }
+            }
+			if(requirementsFilter.HasFlag(AbilityRequirementsFilter.Targeting))
+            {
+                if(!WhiteListCheck(ability.Attributes.TargetFilters, casterEntity, issuingCommander, targets))
+                {
+                    return false;
+                }
+            }
+            return true;
+		}
+
+		/// <summary>
+		/// Whether each target passes the ability's target filters (its type, and for an entity
+		/// its alliance with the commander and its targetability); an ability without filters
+		/// takes any target.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static bool WhiteListCheck(TargetFilterAttributes targetFilters, Entity<Sim> casterEntity, Entity<Sim> issuingCommander, Collection<Target<Sim>> targets)
+		{
+			if(targetFilters == null)
+			{
+				return true;
+			}
+			for(int i = 0, iend = targets.Count; i < iend; ++i)
+			{
+				var target = targets[i];
+				if(!TargetHelper<Sim>.DoesTargetPassTargetTypeFilter(targetFilters, target))
+				{
+					return false;
+				}
+				if(target.UseTargetEntity
+					&& (!TargetHelper<Sim>.DoesEntityPassAllianceFilter(targetFilters, target.TargetEntity, issuingCommander)
+						|| !TargetHelper<Sim>.DoesEntityPassTargetabilityFilter(targetFilters, casterEntity, target.TargetEntity)))
+				{
+					return false;
+				}
+			}
 			return true;
 		}
 
@@ -345,13 +650,7 @@ namespace Carbon.Simulation
 		public static bool IsTechCompletedForAbility(Entity<Sim> abilityOwner, AbilityAttributes abilityAttributes)
 		{
 			sTechScratchpad.Clear();
-			if(abilityAttributes.RequiredTech != null)
-			{
-				for(int i = 0; i < abilityAttributes.RequiredTech.Length; ++i)
-				{
-					sTechScratchpad.Add(abilityAttributes.RequiredTech[i]);
-				}
-			}
+			abilityAttributes.GetAbilityRelevantTech(sTechScratchpad);
 			// With no relevant tech, the ability counts as researched.
 			if(sTechScratchpad.Count == 0)
 			{

@@ -2,6 +2,7 @@ using Carbon.Core.Events;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Carbon.Core;
@@ -39,6 +40,7 @@ namespace Carbon.Simulation
             mCastActionContext = default(ActionContext);
             mActionTriggerContext.SecondaryAccessory = default(Target<Sim>);
             mCastActionResult = ActionResult.Ready;
+            mUpkeepCostTimers.Clear();
         }
         
         public override System.Type GetType()
@@ -54,6 +56,11 @@ namespace Carbon.Simulation
         public override void Enter(Entity<Sim> entity, AbilityStatePayload payload)
         {
             Ability ability = payload.Ability;
+
+            if (ability.Attributes.HasUpkeepCosts)
+            {
+                CreateOrResetUpkeepCostTimers(mUpkeepCostTimers, ability.Attributes);
+            }
 
             var minChargeDuration = GetMinChannelDuration(ability);
             mMinChannelTimeRemaining = GetChannelDuration(ability.Attributes, minChargeDuration);
@@ -103,6 +110,14 @@ namespace Carbon.Simulation
 
         protected override AbilityStateBase OnTickState(Entity<Sim> entity, AbilityStatePayload payload, Q64 deltaTime)
         {
+            Ability ability = payload.Ability;
+            var abilityAttributes = ability.Attributes;
+            
+            if (abilityAttributes.HasUpkeepCosts)
+            {
+                UpdateUpkeepCostTimers(ability.Attributes, deltaTime);
+            }
+
             if (mCastActionThread != null)
             {
                 ExecuteCastAction(entity, payload, deltaTime);
@@ -116,6 +131,11 @@ namespace Carbon.Simulation
             }
 
             if (ValidateWillingDeactivationForToggleAbility(payload, out exitState))
+            {
+                return exitState;
+            }
+
+            if (ValidateForcedDeactivation(entity, payload, mUpkeepCostTimers, out exitState))
             {
                 return exitState;
             }
@@ -135,6 +155,11 @@ namespace Carbon.Simulation
                 hashCode = (hashCode * kPrimeHashNumberMultiplier) + mCastActionResult.GetHashCode();
                 hashCode = (hashCode * kPrimeHashNumberMultiplier) + mCastActionThreadTerminatedTrigger.GetHashCode();
                 hashCode = (hashCode * kPrimeHashNumberMultiplier) + mMinChannelTimeRemaining.GetHashCode();
+                // The timers' values, not the dictionary's identity, so that peers agree.
+                foreach (var timer in mUpkeepCostTimers.Values)
+                {
+                    hashCode = (hashCode * kPrimeHashNumberMultiplier) + timer.TimeSinceLastPayment.GetHashCode() + timer.PaymentsToBeMadeThisTick;
+                }
                 hashCode = (hashCode * kPrimeHashNumberMultiplier) + mIsForcedDeactivation.GetHashCode();
             }
 
@@ -161,6 +186,46 @@ namespace Carbon.Simulation
         #endregion
         
         #region Utilities
+
+        /// <summary>
+        /// Each upkeep cost's timer counts the time since its last payment; every interval that
+        /// passes makes one more payment due, to be paid by the forced-deactivation check.
+        /// </summary>
+        private void UpdateUpkeepCostTimers(AbilityAttributes abilityAttributes, Q64 deltaTime)
+        {
+            foreach (var upkeepCost in abilityAttributes.UpkeepCosts)
+            {
+                Assert.True(mUpkeepCostTimers.ContainsKey(upkeepCost),
+                    $"{this.GetType().Name} detected a missing upkeep cost timer!");
+                var costTimer = mUpkeepCostTimers[upkeepCost];
+                Q64 timeSinceLastPayment = costTimer.TimeSinceLastPayment + deltaTime;
+                int paymentsToBeMade = costTimer.PaymentsToBeMadeThisTick;
+                // An upkeep without an interval is due every tick.
+                if (upkeepCost.Interval <= Q64.Zero)
+                {
+                    timeSinceLastPayment = Q64.Zero;
+                    ++paymentsToBeMade;
+                }
+                while (upkeepCost.Interval > Q64.Zero && timeSinceLastPayment >= upkeepCost.Interval)
+                {
+                    timeSinceLastPayment -= upkeepCost.Interval;
+                    ++paymentsToBeMade;
+                }
+                mUpkeepCostTimers[upkeepCost] = new UpkeepCostTimer(timeSinceLastPayment, paymentsToBeMade);
+            }
+        }
+
+        /// <summary>
+        /// Every upkeep cost of the ability starts a fresh timer, with nothing due.
+        /// </summary>
+        private static void CreateOrResetUpkeepCostTimers(Dictionary<UpkeepCost, UpkeepCostTimer> upkeepCostTimers, AbilityAttributes abilityAttributes)
+        {
+            upkeepCostTimers.Clear();
+            foreach (var upkeepCost in abilityAttributes.UpkeepCosts)
+            {
+                upkeepCostTimers[upkeepCost] = UpkeepCostTimer.Default;
+            }
+        }
 
         /// <summary>
         /// The ability's cast action, with a fresh state container, runs for the commander that
@@ -396,6 +461,62 @@ namespace Carbon.Simulation
             return false;
         }
         
+        /// <summary>
+        /// An active ability whose upkeep requirement no longer holds, or whose upkeep due its
+        /// payers cannot pay, is forced out of activation; the upkeep due is paid otherwise.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool ValidateForcedDeactivation(Entity<Sim> entity, AbilityStatePayload payload, 
+            Dictionary<UpkeepCost, UpkeepCostTimer> upkeepCostTimers, out AbilityStateBase exitState)
+        {
+            var state = (ActivatedAbilityState)payload.Ability.CurrentState;
+            var ability = payload.Ability;
+            Entity<Sim> issuingCommander = ability.InUseCastInput.IssuingCommander.IsValid
+                ? ability.InUseCastInput.IssuingCommander
+                : CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity);
+            var abilityAttributes = payload.Ability.Attributes;
+            // The upkeep requirement is checked, and the upkeep due borrowed, each tick.
+            if (!AbilitySimHelpers.ValidateAbility(payload.GameAttributes, issuingCommander, entity, ability.InUseCastInput.Targets, ability,
+                    AbilityRequirementsFilter.UpkeepRequirement | AbilityRequirementsFilter.UpkeepCost, ability.InUseCastInput.ManualInput,
+                    abilityAttributes.HasUpkeepCosts ? upkeepCostTimers : null))
+            {
+                state.mIsForcedDeactivation = true;
+                exitState = GetPostActivationState(payload);
+                return true;
+            }
+            
+            if (abilityAttributes.HasUpkeepCosts)
+            {
+                AbilitySimHelpers.PayAbilityUpkeepCosts(entity, issuingCommander, payload.GameAttributes, ability, upkeepCostTimers);
+                bool anyUpkeepCostUnfulfilled = false;
+                
+                foreach (var upkeepCost in abilityAttributes.UpkeepCosts)
+                {
+                    Assert.True(upkeepCostTimers.ContainsKey(upkeepCost),
+                        $"{payload.Ability.CurrentState.GetType().Name} did not have a valid UpkeepCostTimer instance for UpkeepCost {upkeepCost}.");
+                    
+                    var upkeepCostTimer = upkeepCostTimers[upkeepCost];
+
+                    // A payment still due after paying is one its payer could not pay.
+                    if (upkeepCostTimer.PaymentsToBeMadeThisTick > 0)
+                    {
+                        anyUpkeepCostUnfulfilled = true;
+                        break;
+                    }
+                }
+                
+                if (anyUpkeepCostUnfulfilled)
+                {
+                    state.mIsForcedDeactivation = true;
+                    exitState = GetPostActivationState(payload);
+                    return true;
+                }
+            }
+
+            exitState = null;
+            return false;
+        }
+        
         [ConditionalAttribute("DEBUG")]
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AssertExitAbilityState(Ability ability, bool isForcedDeactivation)
@@ -423,6 +544,10 @@ namespace Carbon.Simulation
         private bool mCastActionThreadTerminatedTrigger;
         private bool mAbilityCastLifetimeElapsed;
         private bool mIsForcedDeactivation;
+
+        private const int kExpectedMaxUpkeepCosts = 3;
+        private readonly Dictionary<UpkeepCost, UpkeepCostTimer> mUpkeepCostTimers =
+            new Dictionary<UpkeepCost, UpkeepCostTimer>(kExpectedMaxUpkeepCosts);
         #endregion
     }
 }

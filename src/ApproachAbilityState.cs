@@ -14,7 +14,7 @@ namespace Carbon.Simulation
     public sealed class ApproachAbilityState : SingletonAbilityStateBase<ApproachAbilityState>
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override AbilityStateFlags GetStateFlag() => AbilityStateFlags.Approaching;
+        public override AbilityStateFlags GetStateFlag() => AbilityStateFlags.Approach;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override AbilityStateBase OnTickState(Entity<Sim> entity, AbilityStatePayload payload, Real deltaTime)
@@ -34,16 +34,17 @@ namespace Carbon.Simulation
                 if (!CasterHasGetInRangeGoal(entity, payload))
                 {
                     AbilityStateBase abilityExitState =
-                        payload.AbilitySystemComponent.GetAbilityExitState(payload.Ability.Object);
+                        CooldownAbilityState.GetPostCooldownState(payload.Ability.AutocastActive);
 
                     // If the exit state is not a hold position state we don't want to exit early and instead
                     // allow the caster to move on to the get in range goal. This allows us to accurately go through
                     // the state transition so that we can fire requests like face target and so forth, which would
                     // otherwise not fire if we had skipped the ability.
-                    if (abilityExitState is HoldPositionState or UninitializedAbilityState)
+                    if (abilityExitState is IdleAbilityState or UninitializedAbilityState)
                     {
-                        // Null is the early-exit result. Every other path returns a state.
-                        return null;
+                        // The early exit goes straight to waiting for the cast input, which the
+                        // order gives once its caster is in range.
+                        return abilityExitState;
                     }
                 }
             }
@@ -58,12 +59,41 @@ namespace Carbon.Simulation
             return this;
         }
 
+        /// <summary>
+        /// The ability is to approach when an order for it waits for its caster to get in range:
+        /// the order's targets are the ability's most recent cast input, not yet valid, and the
+        /// caster has (or is about to start) a get-in-range goal toward its first target.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool IsApproachRequested(Entity<Sim> entity, AbilityStatePayload payload)
+        {
+            var abilityCastInput = payload.Ability.MostRecentCastInput;
+            if (abilityCastInput.IsValid || abilityCastInput.Targets.Count == 0)
+            {
+                return false;
+            }
+
+            var abilityOrder = AbilityOrderHelper.GetAbilityOrder(entity, abilityCastInput.AbilityOrderID, true, false);
+            return abilityOrder != null
+                && abilityOrder.Ability == payload.Ability.Attributes
+                && GetCasterGetInRangeGoal(entity, payload) != null;
+        }
+
+        /// <summary>
+        /// The approach is done once the caster is within the ability's range of its target.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsApproachCriteriaMet(Entity<Sim> entity, AbilityStatePayload payload)
+        {
+            return AbilitySimHelpers.RangeRequirementsMet(entity, GetAbilityTarget(payload), payload.Ability.Attributes);
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool CasterHasGetInRangeGoal(
             Entity<Sim> entity,
             AbilityStatePayload payload)
         {
-            var getInRangeGoal = payload.AbilitySystemComponent.ActiveGetInRangeGoal;
+            var getInRangeGoal = GetCasterGetInRangeGoal(entity, payload);
             if (getInRangeGoal != null)
             {
                 // Debug-only check, compiled out in builds without DEBUG.
@@ -75,7 +105,7 @@ namespace Carbon.Simulation
         }
         
         /// <summary>
-        /// Returns true with an exit state only when the forced-approach goal is missing. A present
+        /// Returns true with an exit state only when the approach's goal is missing. A present
         /// goal means keep approaching, with exitState null.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -84,28 +114,13 @@ namespace Carbon.Simulation
             AbilityStatePayload payload, 
             out AbilityStateBase exitState)
         {
-            var abilitySystemComponent = payload.AbilitySystemComponent;
-            // This reads the forced-approach goal, not ActiveGetInRangeGoal, which
-            // CasterHasGetInRangeGoal uses.
-            var getInRangeGoal = abilitySystemComponent.GetCurrentForceApproachAbilityStateGetInRangeGoal();
+            var getInRangeGoal = GetCasterGetInRangeGoal(entity, payload);
 
             // The approach state is designed around having a GetInRangeGoal. It is acquired as the
-            // approachState's only means of progressing toward being able to cast an ability. If
-            // one isn't present it means something bad has happened on a previous tick.
-            // Ex - a structure might have killed/canceled the InRangeGoal because the target wasn't authoritative.
+            // approachState's only means of progressing toward being able to cast an ability. Once
+            // it is gone (reached, or dropped by another order) the approach is over.
             if (getInRangeGoal == null)
             {
-                // If this was forced by a NIS, we want to exit out of the whole thing while
-                // skipping the post-ability state of the NIS to prevent it from getting into a bad state on the client.
-                if (abilitySystemComponent.IsAbilityForced() && 
-                    abilitySystemComponent.IsGetInRangeGoalCanceledDuringForcedApproach())
-                {
-                    // Uninitialized instead of the post-approach state, so the post-ability state
-                    // is skipped for a forced ability whose goal was cancelled.
-                    exitState = UninitializedAbilityState.Instance;
-                    return true;
-                }
-                
                 exitState = GetPostApproachState(entity, payload);
                 return true;
             }
@@ -116,91 +131,73 @@ namespace Carbon.Simulation
             return false;
         }
 
-        // We can only ever safely call this when we are forced or when we know an action is in progress and the
-        // active get in range goal has not specifically been canceled.
+        // We can only ever safely call this when we know an order is in progress and its get in range goal
+        // has come to an end.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AbilityStateBase GetPostApproachState(Entity<Sim> entity, AbilityStatePayload payload)
         {
-            var ac = payload.AbilitySystemComponent;
-            // A missing goal is logged and answered with Uninitialized, so callers always get a
-            // state back, never null.
-            var getInRangeGoal = ac.GetCurrentForceApproachAbilityStateGetInRangeGoal();
+            // A missing goal is answered with Uninitialized, so callers always get a state back,
+            // never null.
+            var getInRangeGoal = GetCasterGetInRangeGoal(entity, payload);
             if (getInRangeGoal == null)
             {
-                // If we were here but weren't forced, and we don't have an InRangeGoal to act on then
-                // something is wrong. This means our primary mechanism for acquiring a path to the ability
-                // target is not happening and we should exit. However, after some testing it appeared
-                // to happen somehow in a pathing order scenario and so the approach ability preserved but did
-                // not fire.
-                Logger.LogWithStackTrace("ApproachAbilityState was able to complete without " +
-                                         "an active GetInRangeGoal on a non-forced ability. This would prevent the " +
-                                         "ability from firing.");
- 
-                return UninitializedAbilityState.Instance;
+                // The goal that brought the caster to its target is over: the ability starts again
+                // from its initial state, where the cast input its order gives once the caster is
+                // in range begins the cast.
+                var uninitializedState = AbilityUtility.ReserveState<UninitializedAbilityState>(payload.AbilityStatePools);
+                uninitializedState.Setup(false);
+                return uninitializedState;
             }
             
             // If there is no target, we have no post approachState to look forward to.
             var target = getInRangeGoal.Target;
-            if (target.ValidTargetSpecified is false)
+            if (target.TargetIsValid is false)
             {
-                return HoldPositionState.Instance;
+                return IdleAbilityState.Instance;
             }
 
-            var abilityEffectSystem = entity.Vault.AbilityEffectSystem;
-            Ability effectAbility = null;
-            ForceEffect<Sim> forceEffect = default;
+            // Still getting in range of a valid target: the approach goes on.
+            return Instance;
+        }
 
-            // The effect source is picked in this order: the payload's forces (first entry only),
-            // then the active forced ability's checksum, then the next queued ability. Only the
-            // last path sets effectAbility.
-            if (payload.ForcedApproachForces is not null && payload.ForcedApproachForces.Length > 0)
+        /// <summary>
+        /// The target the ability approaches: the first target of its most recent cast input.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Target<Sim> GetAbilityTarget(AbilityStatePayload payload)
+        {
+            return payload.Ability.MostRecentCastInput.Targets.GetOrDefault(0);
+        }
+
+        /// <summary>
+        /// The caster's get-in-range goal toward the ability's target, running or waiting to
+        /// start; null when there is none.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static GetInRangeGoal GetCasterGetInRangeGoal(Entity<Sim> entity, AbilityStatePayload payload)
+        {
+            var goals = entity.GetComponent<GoalsComponent>();
+            if (goals == null)
             {
-                forceEffect = payload.ForcedApproachForces[0];
-            }
-            // If there is no caster we might still have a forced effect
-            else if (ac.IsAbilityForced())
-            {
-                var forcedAbilityChecksum = ac.ActiveForcedAbilityChecksum;
-                forceEffect = abilityEffectSystem.GetForceEffect(forcedAbilityChecksum);
-            }
-            // Sometimes, due to a sidecar/pathfinding shenanigan don't know what we need to do.
-            // Instead of forcing here, tell them to continue.
-            else if (ac.NextQueuedAbilityPayload.AbilityType is AbilityType.None)
-            {
-                // With nothing queued, reinitialize rather than guess at an effect.
-                return UninitializedAbilityState.Instance;
-            }
-            else
-            {
-                var nextQueuedAbilityChecksum = ac.NextQueuedAbilityPayload.AbilityChecksum;
-                effectAbility = abilityEffectSystem.GetAbility(nextQueuedAbilityChecksum);
+                return null;
             }
 
-            // If we might have a force effect
-            if (AbilityForceTargetingShared.TargetIsValidForForce(entity, target, forceEffect, false))
+            var target = GetAbilityTarget(payload);
+            foreach (var goal in goals.ActiveGoalStack)
             {
-                // A ForcedAbilityIndex gives a Forced state for that index; without one, it is a
-                // Force state for Shared_Apply_Move.
-                var abilityType 
-                    = forceEffect.ForcedAbilityIndex.HasValue 
-                        ? AbilityType.Forced
-                        : AbilityType.Force;
-
-                return abilityEffectSystem.GetAbilityLifetimeState(
-                    forceEffect.ForcedAbilityIndex ?? AbilityIndex.Shared_Apply_Move, abilityType);
+                if (goal is GetInRangeGoal getInRangeGoal && getInRangeGoal.Target == target)
+                {
+                    return getInRangeGoal;
+                }
             }
-            
-            // If this is an effect ability from a pathing order
-            // we can't count on normal force validation since the
-            // target is invalid for the type of effect.
-            if (effectAbility is not null && effectAbility.IsForceEffect)
+            foreach (var goal in goals.PendingGoalQueue)
             {
-                // Fallback for force-effect abilities whose target fails TargetIsValidForForce.
-                return abilityEffectSystem.GetAbilityLifetimeState(effectAbility.Index, AbilityType.Standard);
+                if (goal is GetInRangeGoal getInRangeGoal && getInRangeGoal.Target == target)
+                {
+                    return getInRangeGoal;
+                }
             }
-            
-            // We don't have a valid target for approach.
-            return HoldPositionState.Instance;
+            return null;
         }
 
         /// <summary>
@@ -215,13 +212,8 @@ namespace Carbon.Simulation
             GetInRangeGoal getInRangeGoal)
         {
             // The GetInRangeGoal's target must match the ability caster's target, which is exposed as the payload's
-            // ability target. If they do not match, then something external is changing the GetInRangeGoal, or else
-            // a CMD_FORCE_ENTITY_APPROACH_COMPLETE was executed at the wrong time.
-            Assert.That(getInRangeGoal.Target == payload.AbilityTarget);
-
-            // If the ability is no longer targeting the same target that the get in range goal targets, we have
-            // probably been interrupted by a higher-priority command.
-            Assert.That(payload.AbilityTarget == payload.AbilitySystemComponent.CurrentAbilityTarget);
+            // ability target. If they do not match, then something external is changing the GetInRangeGoal.
+            Assert.That(getInRangeGoal.Target == GetAbilityTarget(payload));
         }
     }
 }

@@ -17,6 +17,7 @@ namespace Carbon.Simulation
 	public sealed class CastAbilityState : AbilityStateBase, IReleasable
 	{
 		private Real mCastTime;
+		private readonly Collection<InventoryInvoice<Sim>> mPaidInvoices;
 
 		/// <summary>
 		/// DEPRECATED
@@ -26,6 +27,7 @@ namespace Carbon.Simulation
 		public CastAbilityState()
 			: base()
 		{
+            mPaidInvoices = new Collection<InventoryInvoice<Sim>>(7);
 		}
 		
 		/// <summary>
@@ -46,6 +48,8 @@ namespace Carbon.Simulation
             // Every field is reset so that a pooled instance carries nothing over into its next
             // use.
             mCastTime = Real.Zero;
+            // The paid copies are records of this cast only; they go back to their pool with it.
+            InventoryInvoice<Sim>.Release(mPaidInvoices);
 		}
 
 		/// <summary>
@@ -87,12 +91,40 @@ namespace Carbon.Simulation
 		}
 
 		/// <summary>
-		/// Tick this state once the cast time has passed: the ability becomes active. Once cast
-		/// time has started, nothing but the caster's death cancels it.
+		/// Tick this state once the cast time has passed: the cast input's activation invoices
+		/// are paid and the ability becomes active. Once cast time has started, nothing but the
+		/// caster's death, or payers that can no longer pay the invoices, cancels it.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override AbilityStateBase OnTickState(Entity<Sim> entity, AbilityStatePayload payload, Real deltaTime)
 		{
+			var ability = payload.Ability;
+			var abilityCastInput = ability.InUseCastInput;
+
+			AbilityStateBase exitState;
+			if(ValidateInterruption(entity, payload, out exitState))
+			{
+				return exitState;
+			}
+
+			var releasePurchase = false;
+			for(var i = 0; i < abilityCastInput.ActivationInvoices.Count; ++i)
+			{
+				var activationInvoice = abilityCastInput.ActivationInvoices[i];
+				// One paid copy is kept for each invoice its payer pays.
+				if(payload.GameAttributes.EnqueueProductionInvoices(activationInvoice.Recipient, activationInvoice.Costs, mPaidInvoices) != ProductionEnqueueResult.Success)
+				{
+					continue;
+				}
+				releasePurchase = true;
+			}
+            // releasePurchase is true only if at least one invoice was paid: the input's invoices
+            // are used up.
+            if(releasePurchase)
+            {
+                InventoryInvoice<Sim>.Release(abilityCastInput.ActivationInvoices);
+            }
+
 			var activatedState = AbilityUtility.ReserveState<ActivatedAbilityState>(payload.AbilityStatePools);
 			activatedState.Setup();
 			return activatedState;
@@ -105,8 +137,48 @@ namespace Carbon.Simulation
 			{
 				int checksum = GetType().GetHashCode();
 				checksum = checksum * 31 + mCastTime.GetChecksum();
+				for(int i = 0; i < mPaidInvoices.Count; ++i)
+				{
+					checksum = checksum * 31 + mPaidInvoices[i].GetChecksum();
+				}
 				return checksum;
 			}
+		}
+
+		/// <summary>
+		/// Check if the cast should be interrupted, and to what we should
+		/// transition instead if so: a cast whose activation invoices their payers can no longer
+		/// pay ends without activating, its order failed.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private bool ValidateInterruption(Entity<Sim> entity, AbilityStatePayload payload, out AbilityStateBase exitState)
+		{
+			var ability = payload.Ability;
+			var abilityCastInput = ability.InUseCastInput;
+			// The check takes a copy of the invoices, emptied as it goes; the paid copies are
+			// made after it.
+			InventoryInvoice<Sim>.Copy(mPaidInvoices, abilityCastInput.ActivationInvoices);
+			bool castConditionsMet = AbilitySimHelpers.ValidateAbilityWithInvoices(payload.GameAttributes, abilityCastInput.IssuingCommander, entity, abilityCastInput.Targets, ability, AbilityRequirementsFilter.ActivationCost, abilityCastInput.ManualInput, mPaidInvoices);
+			InventoryInvoice<Sim>.Release(mPaidInvoices);
+			// A non-null exitState is what ends the cast.
+			exitState = null;
+			if(castConditionsMet)
+			{
+				return false;
+			}
+
+			AbilityOrder abilityOrder = AbilityOrderHelper.GetAbilityOrder(entity, abilityCastInput.AbilityOrderID, true, false);
+			if(abilityOrder != null && abilityOrder.CompletedStatus == AbilityOrderFulfillmentStatus.None)
+			{
+				abilityOrder.CompletedStatus = AbilityOrderFulfillmentStatus.AllFailure;
+			}
+			abilityCastInput.Clear();
+			exitState = CooldownAbilityState.GetPostCooldownState(ability.AutocastActive);
+			if(exitState != null)
+			{
+				return true;
+			}
+			return false;
 		}
 	} // class CastAbilityState
 } // namespace Carbon.Simulation

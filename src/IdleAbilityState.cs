@@ -35,9 +35,12 @@ namespace Carbon.Simulation
 
                 case AbilityCastInput.InputAction.End:
                 case AbilityCastInput.InputAction.None:
-                // End and None have no effect while idle, and the ability stays in this state.
+                // End and None have no effect while idle, and the ability stays in this state,
+                // unless an order for it waits for its caster to get in range: it approaches.
                 default:
-                    return this;
+                    return ApproachAbilityState.IsApproachRequested(entity, payload)
+                        ? (AbilityStateBase)ApproachAbilityState.Instance
+                        : this;
             }
         }
     }

@@ -387,6 +387,28 @@ namespace Carbon.Simulation.Data {
             set { m_upkeepCosts = value; }
         }
 
+        /// <summary>
+        /// Derived from UpkeepCosts: whether the ability pays any upkeep while it is active.
+        /// </summary>
+        [JsonIgnore(JsonIgnore.Both)]
+        [PropertyMetadata(false, "", "", "")]
+        public bool HasUpkeepCosts {
+            get { return m_upkeepCosts != null && m_upkeepCosts.Count > 0; }
+        }
+
+        /// <summary>
+        /// Adds the techs the ability needs (its required tech, all of which must be completed)
+        /// to the list.
+        /// </summary>
+        public void GetAbilityRelevantTech(Collection<TechAttributes> techs) {
+            if (m_requiredTech == null) {
+                return;
+            }
+            for (int i = 0; i < m_requiredTech.Length; ++i) {
+                techs.Add(m_requiredTech[i]);
+            }
+        }
+
         [PropertyMetadata(true, "Stateful Event trigger", "Event trigger",
             "The state-based effects to trigger for start/end in response to ability trigger events")]
         public Collection<AbilityStatefulEventTrigger> StatefulEventTriggers
