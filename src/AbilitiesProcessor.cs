@@ -182,6 +182,11 @@ namespace Carbon.Simulation
             PoolConfigProvider.AddStaticPoolIfNeeded(mAbilityStatePools, typeof(IdleAbilityState));
 
             AbilitySimHelpers.Initialize(mRequirementValidator);
+            // The targets an ability order issued by an action is given are found among the
+            // simulation's entities.
+#pragma warning disable 618
+            TargetFinderHelper.Initialize(entityProcess.EntitySystem, mProfiler);
+#pragma warning restore 618
 
             var simulation = (SimulationBase)entityProcess;
             mActionDependencies = new ActionDependencies(mGameAttributes, mDeltaTime, simulation.SimRNG, entityProcess, mGameMap,
@@ -219,6 +224,9 @@ namespace Carbon.Simulation
             mCompletedTech.Clear();
             AbilityCollectionComponent.ShutdownPooledComponentID();
             AbilitySimHelpers.Shutdown();
+#pragma warning disable 618
+            TargetFinderHelper.Shutdown();
+#pragma warning restore 618
             mAbilityStatePools = null;
             mActionDependencies = null;
             mEntityProcess = null;

@@ -21,8 +21,16 @@ namespace Carbon.Simulation
                                                   Collection<Target<Sim>>   targetCollectionToPopulate);
                                                        
         private static Dictionary<Type, TargetFinderDelegate> sTargetFinderMap;
-        private static EntityProximityService sEntityProximityService;
+        /// <summary>
+        /// The entities searched: those of the simulation that initialized this helper first.
+        /// </summary>
+        private static EntitySystem<Sim> sEntitySystem;
         private static ScopeBasedProfiler<SimProfilerCategory> sProfiler;
+        /// <summary>
+        /// The simulations of the process that use this helper: the first to initialize sets it
+        /// up, the last to shut down ends it.
+        /// </summary>
+        private static int sUsers;
         /// <summary>
         /// Shared static scratch buffer; reuse from more than one caller at a time would mix
         /// results.
@@ -31,18 +39,22 @@ namespace Carbon.Simulation
 
         [Invasive]
         [Obsolete("This method should only be called internally.")]
-        public static void Initialize(EntityProximityService entityProximityService, ScopeBasedProfiler<SimProfilerCategory> profiler)
+        public static void Initialize(EntitySystem<Sim> entitySystem, ScopeBasedProfiler<SimProfilerCategory> profiler)
         {
+            if (sUsers++ > 0)
+            {
+                return;
+            }
+
             // A fresh map each initialize; Find throws if called before this or after Shutdown.
             sTargetFinderMap = new Dictionary<Type, TargetFinderDelegate>();
             sEntityScratchpad.Clear();
 
-            sEntityProximityService = entityProximityService;
+            sEntitySystem           = entitySystem;
             sProfiler               = profiler;
 
-            // The harvester and closest finders throw NotSupportedException, so only
-            // area-of-effect attributes yield results.
-            sTargetFinderMap[typeof(HarvesterTargetFinderAttributes)] = FindForHarvesterTargetFinderAttributes;
+            // The closest finder throws NotSupportedException, so only area-of-effect attributes
+            // yield results.
             sTargetFinderMap[typeof(ClosestTargetFinderAttributes)] = FindForClosestTargetFinderAttributes;
             sTargetFinderMap[typeof(AreaOfEffectTargetFinderAttributes)] = FindForAreaOfEffectTargetFinderAttributes;
         }
@@ -51,11 +63,16 @@ namespace Carbon.Simulation
         [Obsolete("This method should only be called internally.")]
         public static void Shutdown()
         {
+            if (--sUsers > 0)
+            {
+                return;
+            }
+
             sTargetFinderMap.Clear();
             sTargetFinderMap = null;
             sEntityScratchpad.Clear();
 
-            sEntityProximityService = null;
+            sEntitySystem           = null;
             sProfiler               = null;
         }
 
@@ -64,7 +81,7 @@ namespace Carbon.Simulation
                                 TargetFinderContext       context,
                                 Collection<Target<Sim>>   targetCollectionToPopulate)
         {
-            using (sProfiler.CookedCPUScope(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_Find))
+            using (sProfiler.CookedCPUScope(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(Find)))
             {
                 // Lookup is by exact runtime type; a subclass of a registered attributes type is
                 // not matched and throws.
@@ -100,7 +117,7 @@ namespace Carbon.Simulation
                                                  int                         numTargets,
                                                  Collection<Target<Sim>>     scratchpad)
         {
-            sProfiler.CookedCPUBegin(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindTargetsForAbility);
+            sProfiler.CookedCPUBegin(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(FindTargetsForAbility));
 
             // Find the entities that qualify for ability issuance.
             scratchpad.Clear();
@@ -112,7 +129,7 @@ namespace Carbon.Simulation
             Vector2 sourcePosition = context.SearchPosition;
             // With HasDirection false this converts a default orientation; the weighting below
             // then depends on that default.
-            Vector2 searchDirectionVector = context.SearchDirection.ToUnitVector();
+            Vector2 searchDirectionVector = context.SearchDirection.Forward;
             
             // Zero or one result needs no selection and is returned as found.
             if (found > 1)
@@ -120,14 +137,14 @@ namespace Carbon.Simulation
                 if (numTargets == 1)
                 {
                     Target<Sim> furthestDistance = scratchpad[0];
-                    Real furthest = (sourcePosition - furthestDistance.WorldPosition).SquaredMagnitude;
+                    Real furthest = (sourcePosition - furthestDistance.TargetPosition.XZ).SqrMagnitude;
                     
                     foreach (Target<Sim> target in scratchpad)
                     {
-                        Real newDistance = (sourcePosition - target.WorldPosition).SquaredMagnitude;
+                        Real newDistance = (sourcePosition - target.TargetPosition.XZ).SqrMagnitude;
                         // Squared distance is scaled by (dot + 1), from 0 to 2: a target straight
                         // ahead at distance 3 scores 9 × 2 = 18, one directly behind scores 0.
-                        newDistance *= (Vector2.Dot( (target.WorldPosition - sourcePosition).Normal, searchDirectionVector) + 1);
+                        newDistance *= (Vector2.Dot( (target.TargetPosition.XZ - sourcePosition).Normalized, searchDirectionVector) + 1);
                         
                         // With one target wanted, the highest weighted score wins.
                         if (newDistance > furthest)
@@ -148,60 +165,56 @@ namespace Carbon.Simulation
                         // The starting candidate is always entry 0, unweighted and possibly
                         // already invalid, and the winner must score strictly below it.
                         Target<Sim> lowestDistance = scratchpad[0];
-                        Real lowest = (sourcePosition - lowestDistance.WorldPosition).SquaredMagnitude;
+                        int lowestIndex = 0;
+                        Real lowest = (sourcePosition - lowestDistance.TargetPosition.XZ).SqrMagnitude;
                     
                         for (int j = 0; j < found; j++)
                         {
                             Target<Sim> target = scratchpad[j];
-                            if (!target.IsValid)
+                            if (!target.TargetIsValid)
                                 continue;
                         
-                            Real newDistance = (sourcePosition - target.WorldPosition).SquaredMagnitude;
-                            newDistance *= (Vector2.Dot( (target.WorldPosition - sourcePosition).Normal, searchDirectionVector) + 1);
+                            Real newDistance = (sourcePosition - target.TargetPosition.XZ).SqrMagnitude;
+                            newDistance *= (Vector2.Dot( (target.TargetPosition.XZ - sourcePosition).Normalized, searchDirectionVector) + 1);
                             
                             if (newDistance < lowest)
                             {
                                 lowest = newDistance;
                                 lowestDistance = target;
+                                lowestIndex = j;
                             }
                         }
-                        // Marking the chosen target invalid excludes it from later passes.
-                        lowestDistance.SetInvalid();
+                        // Marking the chosen target invalid excludes it from later passes; a target
+                        // is a value, so its place in the scratchpad is marked.
+                        scratchpad[lowestIndex] = Target<Sim>.None;
                     }
 
                     // Now we have a bunch of invalid targets.  Remove the invalid ones
-                    scratchpad.RemoveIfAndAppendRemoved(target => !target.IsValid, out var removalBuffer);
+                    scratchpad.RemoveIfAndAppendRemoved(target => !target.TargetIsValid, out var removalBuffer);
                     // The removal buffer is cleared right away so removed targets are not kept
                     // around.
                     removalBuffer.Clear();
                 }
             }
 
-            sProfiler.CookedCPUEnd(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindTargetsForAbility);
+            sProfiler.CookedCPUEnd(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(FindTargetsForAbility));
         }
 
         private static void FindForAreaOfEffectAttributes(TargetFinderAttributesBase attributes,
                                                           TargetFinderContext context,
                                                           Collection<Target<Sim>> targetCollectionToPopulate)
         {
-            sProfiler.CookedCPUBegin(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindForAreaOfEffectAttributes);
+            sProfiler.CookedCPUBegin(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(FindForAreaOfEffectTargetFinderAttributes));
 
             // The cast throws if this delegate is registered for another attributes type.
             AreaOfEffectTargetFinderAttributes AOEAttributes = (AreaOfEffectTargetFinderAttributes)attributes;
             
-            sEntityProximityService.FindTargetsInAreaOfEffect(Circle.From(context.SearchPosition, AOEAttributes.SearchRadius),
+            FindTargetsInAreaOfEffect(new Circle(context.SearchPosition, AOEAttributes.TravelRange),
                                                               targetCollectionToPopulate);
 
-            sProfiler.CookedCPUEnd(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindForAreaOfEffectAttributes);
+            sProfiler.CookedCPUEnd(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(FindForAreaOfEffectTargetFinderAttributes));
         }
 
-        private static void FindForHarvesterTargetFinderAttributes(TargetFinderAttributesBase attributes, 
-                                                                   TargetFinderContext context, 
-                                                                   Collection<Target<Sim>> targetScratchpad)
-        {
-            throw new NotSupportedException();
-        }
-        
         private static void FindForClosestTargetFinderAttributes(TargetFinderAttributesBase attributes, 
                                                                  TargetFinderContext context, 
                                                                  Collection<Target<Sim>> targetScratchpad)
@@ -214,14 +227,30 @@ namespace Carbon.Simulation
                                                                       Collection<Target<Sim>> targetCollectionToPopulate)
         {
 
-            sProfiler.CookedCPUBegin(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindForAreaOfEffectAttributes);
+            sProfiler.CookedCPUBegin(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(FindForAreaOfEffectTargetFinderAttributes));
 
             AreaOfEffectTargetFinderAttributes AOEAttributes = (AreaOfEffectTargetFinderAttributes)attributes;
             
-            sEntityProximityService.FindTargetsInAreaOfEffect(Circle.From(context.SearchPosition, AOEAttributes.SearchRadius),
+            FindTargetsInAreaOfEffect(new Circle(context.SearchPosition, AOEAttributes.TravelRange),
                                                               targetCollectionToPopulate);
 
-            sProfiler.CookedCPUEnd(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindForAreaOfEffectAttributes);
+            sProfiler.CookedCPUEnd(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(FindForAreaOfEffectTargetFinderAttributes));
+        }
+
+        /// <summary>
+        /// Appends a target for every living entity with a position inside the circle (edges count
+        /// as inside), visited in id order as the weapons' own range queries visit them.
+        /// </summary>
+        private static void FindTargetsInAreaOfEffect(Circle area, Collection<Target<Sim>> targetCollectionToPopulate)
+        {
+            Real radiusSquared = area.Radius * area.Radius;
+            foreach (Entity<Sim> entity in sEntitySystem.QueryAlive().HasAll<PositionComponent>())
+            {
+                if ((PositionComponent.GetPosition2(entity) - area.Position).SqrMagnitude <= radiusSquared)
+                {
+                    targetCollectionToPopulate.Add(Target<Sim>.Create(entity));
+                }
+            }
         }
     }
 }

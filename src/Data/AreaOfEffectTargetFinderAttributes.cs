@@ -55,7 +55,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl( MethodImplOptions.NoInlining )]
         public override Type GetTargetFinderType()
         {
-            return typeof( Plugins.AreaOfEffectTargetFinder );
+            return typeof( RTS.RTSAreaOfEffectTargetFinder );
         }
     }
 }
