@@ -58,11 +58,11 @@ namespace Carbon.Simulation
 			{
 				return;
 			}
-					for(var i=0; i<abilityAttributes.InventoryCosts.Count; ++i)
-					{
-						var inventoryCostData = new InventoryCostData(abilityAttributes.InventoryCosts[i]);
-						inventoryCostDataScratchpad.Add(inventoryCostData);
-					}
+			for(var i=0; i<abilityAttributes.InventoryCosts.Count; ++i)
+			{
+				var inventoryCostData = new InventoryCostData(abilityAttributes.InventoryCosts[i]);
+				inventoryCostDataScratchpad.Add(inventoryCostData);
+			}
 		}
 		
 		/// <summary>

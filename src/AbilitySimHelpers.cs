@@ -293,7 +293,7 @@ namespace Carbon.Simulation
 			var costGroupOwner = casterEntity;
 			sInventoryCostDataScratchpad.Clear();
 			AbilityHelpers.AccumulateInventoryCostsForAbility(casterEntity, ability.Attributes, sInventoryCostDataScratchpad);
-					
+
 			var purchaseStatus =
 				gameAttributes.BorrowInvoices(
 					costGroupOwner,
@@ -303,7 +303,7 @@ namespace Carbon.Simulation
 			{
 				return false;
 			}
-					
+
 			// Here the purchase is only initiated; finishing it happens elsewhere (the cast state
 			// pays the invoices once the cast time is over).
 			return true;
@@ -342,7 +342,7 @@ namespace Carbon.Simulation
 				var costData = new InventoryCostData(upkeepCost.Cost);
 				costData.Amount *= costTimerValue.PaymentsToBeMadeThisTick;
 				sInventoryCostDataScratchpad.Add(costData);
-						
+
                 var purchaseStatus =
 					gameAttributes.BorrowInvoices(
 						costGroupOwner,
@@ -432,14 +432,14 @@ namespace Carbon.Simulation
 				ability.Attributes.GetAbilityRelevantTech(sTechScratchpad);
 				// Tech is checked against the issuing commander's tree here, while
 				// IsTechCompletedForAbility reads the tech tree of the ability owner.
-						for(int i = 0, iend = sTechScratchpad.Count; i < iend; i++)
-						{
-							if(TechTreeHelpers.GetCompletedTechCount(issuingCommander, sTechScratchpad[i]) == 0)
-							{
-								techComplete = false;
-								break;
-							}
-						}
+				for(int i = 0, iend = sTechScratchpad.Count; i < iend; i++)
+				{
+					if(TechTreeHelpers.GetCompletedTechCount(issuingCommander, sTechScratchpad[i]) == 0)
+					{
+						techComplete = false;
+						break;
+					}
+				}
 				if(!techComplete)
 				{
 					return false;
@@ -688,5 +688,25 @@ namespace Carbon.Simulation
             }
             return doesHaveAbility;
         }
+
+		/// <summary>
+		/// Force entity to face another target: a caster that can turn (one with an
+		/// orientation) turns at once to face the target's position, and the presentation is
+		/// told.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void TryMakeCasterFaceTarget(Entity<Sim> casterEntity, Target<Sim> targetToFace, IEventBroadcaster eventBroadcaster)
+		{
+			var casterView = casterEntity.GetComponent<OrientationComponent>();
+			if (casterView != null
+				&& TryGetPosition2D(casterEntity, out Vector2 casterPosition)
+				&& TryGetPosition2D(targetToFace, out Vector2 targetPosition)
+				&& targetPosition != casterPosition)
+			{
+				casterView.Orientation2 = Orientation2.FromDirection(targetPosition - casterPosition);
+				var orientationChangedEvent = OrientationChangedEvent.GetEvent(casterEntity, casterView.Orientation2);
+				eventBroadcaster.BroadcastEvent(orientationChangedEvent);
+			}
+		}
 	} // class AbilitySimHelpers
 } // namespace Carbon.Simulation

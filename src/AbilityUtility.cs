@@ -19,6 +19,12 @@ namespace Carbon.Simulation
         {
             payload.EventBroadcaster.Post(CastAbilityEvent.GetEvent(entity, payload.Ability));
 
+            // An ability with a facing policy turns its caster to its target as the cast begins.
+            if (payload.Ability.Attributes.FacingPolicy != Data.AbilityFacingPolicy.None)
+            {
+                AbilitySimHelpers.TryMakeCasterFaceTarget(entity, AbilityHelpers.GetFirstTarget(entity, payload.Ability), payload.EventBroadcaster);
+            }
+
             CastAbilityState castState = ReserveState<CastAbilityState>(payload.AbilityStatePools);
             castState.Setup(payload.Ability.Attributes.CastTime);
             return castState;

@@ -43,7 +43,7 @@ namespace Carbon.Simulation
                     if (abilityExitState is IdleAbilityState or UninitializedAbilityState)
                     {
                         // The early exit goes straight to waiting for the cast input, which the
-                        // order gives once its caster is in range.
+                        // order gives once its caster is in range. Every other path returns a state.
                         return abilityExitState;
                     }
                 }
@@ -105,8 +105,9 @@ namespace Carbon.Simulation
         }
         
         /// <summary>
-        /// Returns true with an exit state only when the approach's goal is missing. A present
-        /// goal means keep approaching, with exitState null.
+        /// Returns true with an exit state only when the approach's goal is missing while the
+        /// caster is still out of range. A present goal means keep approaching, with exitState
+        /// null.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool ValidateInterruption(
@@ -117,8 +118,9 @@ namespace Carbon.Simulation
             var getInRangeGoal = GetCasterGetInRangeGoal(entity, payload);
 
             // The approach state is designed around having a GetInRangeGoal. It is acquired as the
-            // approachState's only means of progressing toward being able to cast an ability. Once
-            // it is gone (reached, or dropped by another order) the approach is over.
+            // approachState's only means of progressing toward being able to cast an ability. If
+            // one isn't present it means something bad has happened on a previous tick.
+            // Ex - another order might have killed/canceled the InRangeGoal, or its path ended short of the range.
             if (getInRangeGoal == null)
             {
                 exitState = GetPostApproachState(entity, payload);
@@ -131,22 +133,25 @@ namespace Carbon.Simulation
             return false;
         }
 
-        // We can only ever safely call this when we know an order is in progress and its get in range goal
-        // has come to an end.
+        // We can only ever safely call this when we know an order is in progress and the
+        // active get in range goal has not specifically been canceled.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AbilityStateBase GetPostApproachState(Entity<Sim> entity, AbilityStatePayload payload)
         {
-            // A missing goal is answered with Uninitialized, so callers always get a state back,
-            // never null.
+            // A missing goal is logged and answered with Uninitialized, so callers always get a
+            // state back, never null.
             var getInRangeGoal = GetCasterGetInRangeGoal(entity, payload);
             if (getInRangeGoal == null)
             {
-                // The goal that brought the caster to its target is over: the ability starts again
-                // from its initial state, where the cast input its order gives once the caster is
-                // in range begins the cast.
-                var uninitializedState = AbilityUtility.ReserveState<UninitializedAbilityState>(payload.AbilityStatePools);
-                uninitializedState.Setup(false);
-                return uninitializedState;
+                // If we were here, and we don't have an InRangeGoal to act on then
+                // something is wrong. This means our primary mechanism for acquiring a path to the ability
+                // target is not happening and we should exit. The ability starts again from its initial
+                // state; its order, if it still waits, asks its caster to get in range again.
+                Logger.LogWithStackTrace("ApproachAbilityState was able to complete without " +
+                                         "an active GetInRangeGoal on a non-forced ability. This would prevent the " +
+                                         "ability from firing.");
+ 
+                return ReserveUninitializedState(payload);
             }
             
             // If there is no target, we have no post approachState to look forward to.
@@ -156,8 +161,26 @@ namespace Carbon.Simulation
                 return IdleAbilityState.Instance;
             }
 
-            // Still getting in range of a valid target: the approach goes on.
-            return Instance;
+            // If the target is still one the ability may be cast on, the approach goes on.
+            if (AbilitySimHelpers.TargetingRequirementsMet(entity, payload.Ability.MostRecentCastInput.IssuingCommander, payload.Ability.MostRecentCastInput.Targets, payload.Ability.Attributes, true))
+            {
+                return Instance;
+            }
+            
+            // We don't have a valid target for approach.
+            return IdleAbilityState.Instance;
+        }
+
+        /// <summary>
+        /// A pooled uninitialized state, with no autocast to set up: the ability re-enters its
+        /// initial state (idle, or autocast while that is active).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static AbilityStateBase ReserveUninitializedState(AbilityStatePayload payload)
+        {
+            var uninitializedState = AbilityUtility.ReserveState<UninitializedAbilityState>(payload.AbilityStatePools);
+            uninitializedState.Setup(false);
+            return uninitializedState;
         }
 
         /// <summary>
@@ -212,7 +235,8 @@ namespace Carbon.Simulation
             GetInRangeGoal getInRangeGoal)
         {
             // The GetInRangeGoal's target must match the ability caster's target, which is exposed as the payload's
-            // ability target. If they do not match, then something external is changing the GetInRangeGoal.
+            // ability target. If they do not match, then something external is changing the GetInRangeGoal, or else
+            // the ability's order changed its targets at the wrong time.
             Assert.That(getInRangeGoal.Target == GetAbilityTarget(payload));
         }
     }

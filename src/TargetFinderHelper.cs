@@ -81,7 +81,7 @@ namespace Carbon.Simulation
                                 TargetFinderContext       context,
                                 Collection<Target<Sim>>   targetCollectionToPopulate)
         {
-            using (sProfiler.CookedCPUScope(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(Find)))
+            using (sProfiler.CookedCPUScope(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_Find))
             {
                 // Lookup is by exact runtime type; a subclass of a registered attributes type is
                 // not matched and throws.
@@ -117,7 +117,7 @@ namespace Carbon.Simulation
                                                  int                         numTargets,
                                                  Collection<Target<Sim>>     scratchpad)
         {
-            sProfiler.CookedCPUBegin(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(FindTargetsForAbility));
+            sProfiler.CookedCPUBegin(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindTargetsForAbility);
 
             // Find the entities that qualify for ability issuance.
             scratchpad.Clear();
@@ -197,14 +197,14 @@ namespace Carbon.Simulation
                 }
             }
 
-            sProfiler.CookedCPUEnd(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(FindTargetsForAbility));
+            sProfiler.CookedCPUEnd(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindTargetsForAbility);
         }
 
         private static void FindForAreaOfEffectAttributes(TargetFinderAttributesBase attributes,
                                                           TargetFinderContext context,
                                                           Collection<Target<Sim>> targetCollectionToPopulate)
         {
-            sProfiler.CookedCPUBegin(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(FindForAreaOfEffectTargetFinderAttributes));
+            sProfiler.CookedCPUBegin(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindForAreaOfEffectAttributes);
 
             // The cast throws if this delegate is registered for another attributes type.
             AreaOfEffectTargetFinderAttributes AOEAttributes = (AreaOfEffectTargetFinderAttributes)attributes;
@@ -212,7 +212,7 @@ namespace Carbon.Simulation
             FindTargetsInAreaOfEffect(new Circle(context.SearchPosition, AOEAttributes.TravelRange),
                                                               targetCollectionToPopulate);
 
-            sProfiler.CookedCPUEnd(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(FindForAreaOfEffectTargetFinderAttributes));
+            sProfiler.CookedCPUEnd(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindForAreaOfEffectAttributes);
         }
 
         private static void FindForClosestTargetFinderAttributes(TargetFinderAttributesBase attributes, 
@@ -227,14 +227,14 @@ namespace Carbon.Simulation
                                                                       Collection<Target<Sim>> targetCollectionToPopulate)
         {
 
-            sProfiler.CookedCPUBegin(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(FindForAreaOfEffectTargetFinderAttributes));
+            sProfiler.CookedCPUBegin(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindForAreaOfEffectAttributes);
 
             AreaOfEffectTargetFinderAttributes AOEAttributes = (AreaOfEffectTargetFinderAttributes)attributes;
             
             FindTargetsInAreaOfEffect(new Circle(context.SearchPosition, AOEAttributes.TravelRange),
                                                               targetCollectionToPopulate);
 
-            sProfiler.CookedCPUEnd(SimProfilerCategory.Targeting, nameof(TargetFinderHelper) + "." + nameof(FindForAreaOfEffectTargetFinderAttributes));
+            sProfiler.CookedCPUEnd(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindForAreaOfEffectAttributes);
         }
 
         /// <summary>
