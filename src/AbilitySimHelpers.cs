@@ -72,9 +72,10 @@ namespace Carbon.Simulation
 		}
 
 		/// <summary>
-		/// Validate an ability. The filter names the checks to make; the activation cost check
-		/// borrows the ability's invoices into its most recent cast input, and the upkeep cost
-		/// check borrows the upkeep due.
+		/// Validate an ability.
+		/// The filter names the checks to make; the activation cost check borrows the ability's
+		/// invoices into its most recent cast input, and the upkeep cost check borrows the upkeep
+		/// due.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool ValidateAbility(GameAttributes gameAttributes, Entity<Sim> issuingCommander, Entity<Sim> casterEntity, Collection<Target<Sim>> targets, Ability ability, AbilityRequirementsFilter requirementsFilter, bool manualInput, Dictionary<UpkeepCost,UpkeepCostTimer> upkeepCostTimers=null)
@@ -145,7 +146,8 @@ namespace Carbon.Simulation
 
 		/// <summary>
 		/// Validate whether or not an ability's toggle activation requirements
-		/// are met: a toggle's ability cannot activate while the ability it toggles to is active.
+		/// are met.
+		/// A toggle's ability cannot activate while the ability it toggles to is active.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static bool ValidateToggleActivation(Ability ability, AbilityRequirementsFilter requirementsFilter)
@@ -275,10 +277,10 @@ namespace Carbon.Simulation
 		}
 		
 		/// <summary>
-		/// Validate whether or not an ability's activation costs are met: the caster pays its
-		/// own costs from its store and its commander's costs from the commander's store, and
-		/// the invoices are borrowed into the ability's most recent cast input (nothing is paid
-		/// yet).
+		/// Validate whether or not an ability's activation costs are met.
+		/// The caster pays its own costs from its store and its commander's costs from the
+		/// commander's store; the invoices are borrowed into the ability's most recent cast input
+		/// (nothing is paid yet).
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static bool ValidateAbilityActivationCosts(Entity<Sim> casterEntity, Entity<Sim> issuingCommander, GameAttributes gameAttributes, Ability ability, AbilityRequirementsFilter requirementsFilter)
@@ -288,7 +290,7 @@ namespace Carbon.Simulation
 				return true;
 			}
 			// Old invoices are cleared first so that the result reflects only this check. A failed
-			// purchase leaves no invoice.
+			// purchase leaves no invoice, and the order is refused.
 			InventoryInvoice<Sim>.Release(ability.MostRecentCastInput.ActivationInvoices);
 			var costGroupOwner = casterEntity;
 			sInventoryCostDataScratchpad.Clear();
@@ -304,14 +306,15 @@ namespace Carbon.Simulation
 				return false;
 			}
 
-			// Here the purchase is only initiated; finishing it happens elsewhere (the cast state
-			// pays the invoices once the cast time is over).
+			// Here the purchase is only initiated; finishing it happens elsewhere.
+			// (The cast state pays the invoices once the cast time is over.)
 			return true;
 		}
 
 		/// <summary>
-		/// Validate whether or not an ability's upkeep costs are met: each upkeep whose payments
-		/// are due is borrowed for the payments due, to be paid by PayAbilityUpkeepCosts.
+		/// Validate whether or not an ability's upkeep costs are met.
+		/// Each upkeep whose payments are due is borrowed for the payments due, to be paid by
+		/// PayAbilityUpkeepCosts.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static bool ValidateAbilityUpkeepCosts(Entity<Sim> casterEntity, Entity<Sim> issuingCommander, GameAttributes gameAttributes, Ability ability, AbilityRequirementsFilter requirementsFilter, Dictionary<UpkeepCost,UpkeepCostTimer> upkeepCostTimers)
@@ -349,8 +352,8 @@ namespace Carbon.Simulation
 						sInventoryCostDataScratchpad,
 						sInventoryInvoiceScratchpad);
 				// An unmet upkeep purchase is skipped rather than failing validation, so
-				// this method returns true once the null check and filter are passed; the
-				// upkeep stays due and unpaid.
+				// this method returns true once the null check and filter are passed.
+				// The upkeep stays due and unpaid.
 				if(purchaseStatus != ProductionEnqueueResult.Success)
 				{
 					continue;
@@ -360,8 +363,8 @@ namespace Carbon.Simulation
 		}
 		
 		/// <summary>
-		/// Validate ability costs, using a polished copy of the invoices: each invoice's payer
-		/// must still hold what it asks.
+		/// Validate ability costs, using a polished copy of the invoices.
+		/// Each invoice's payer must still hold what it asks.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static bool ValidateAbilityCostsWithInvoices(GameAttributes gameAttributes, AbilityRequirementsFilter requirementsFilter, Collection<InventoryInvoice<Sim>> abilityInvoices)
@@ -389,8 +392,9 @@ namespace Carbon.Simulation
 		}
 		
 		/// <summary>
-		/// Pay ability upkeep costs: the upkeep borrowed by the last check is paid from its
-		/// payers' stores, and each paid upkeep is no longer due.
+		/// Pay ability upkeep costs.
+		/// The upkeep borrowed by the last check is paid from its payers' stores, and each paid
+		/// upkeep is no longer due.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void PayAbilityUpkeepCosts(Entity<Sim> casterEntity, Entity<Sim> issuingCommander, GameAttributes gameAttributes, Ability ability, Dictionary<UpkeepCost,UpkeepCostTimer> upkeepCostTimers)
@@ -415,9 +419,9 @@ namespace Carbon.Simulation
 		}
 
 		/// <summary>
-		/// Validate whether or not an ability's targeting requirements are met: the ability's
-		/// required tech is completed for the issuing commander, an automatic cast's first target
-		/// is in range, and the targets pass the ability's target filters.
+		/// Validate whether or not an ability's targeting requirements are met.
+		/// The ability's required tech is completed for the issuing commander, an automatic
+		/// cast's first target is in range, and the targets pass the ability's target filters.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static bool ValidateAbilityTargetingRequirements(Entity<Sim> casterEntity, Entity<Sim> issuingCommander, Collection<Target<Sim>> targets, Ability ability, AbilityRequirementsFilter requirementsFilter, bool manualInput)
@@ -498,8 +502,8 @@ namespace Carbon.Simulation
 		}
 
 		/// <summary>
-		/// Check whether a given set of targets meet an ability's targeting requirements: the
-		/// ability gets as many targets as its target input asks for, and an entity target is
+		/// Check whether a given set of targets meet an ability's targeting requirements.
+		/// The ability gets as many targets as its target input asks for, and an entity target is
 		/// alive.
 		/// If an ability would cause its caster to move to be within range of an entity, it must "retry" in subsequent checks.
 		/// </summary>
@@ -576,8 +580,8 @@ namespace Carbon.Simulation
 		}
 
 		/// <summary>
-		/// Check whether an entity is within minimum and maximum range of a target. An ability
-		/// that does not use its range limits is in range of anything.
+		/// Check whether an entity is within minimum and maximum range of a target.
+		/// An ability that does not use its range limits is in range of anything.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool RangeRequirementsMet(Entity<Sim> casterEntity, Target<Sim> target, AbilityAttributes abilityAttributes)
@@ -690,9 +694,9 @@ namespace Carbon.Simulation
         }
 
 		/// <summary>
-		/// Force entity to face another target: a caster that can turn (one with an
-		/// orientation) turns at once to face the target's position, and the presentation is
-		/// told.
+		/// Force entity to face another target.
+		/// A caster that can turn (one with an orientation) turns at once to face the target's
+		/// position, and the presentation is told.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void TryMakeCasterFaceTarget(Entity<Sim> casterEntity, Target<Sim> targetToFace, IEventBroadcaster eventBroadcaster)

@@ -91,9 +91,11 @@ namespace Carbon.Simulation
 		}
 
 		/// <summary>
-		/// Tick this state once the cast time has passed: the cast input's activation invoices
-		/// are paid and the ability becomes active. Once cast time has started, nothing but the
-		/// caster's death, or payers that can no longer pay the invoices, cancels it.
+		/// Tick this state, by checking whether the state transition criteria
+		/// have been met.
+		/// Once the cast time has passed, the cast input's activation invoices are paid and the
+		/// ability becomes active. Once cast time has started, nothing but the caster's death, or
+		/// payers that can no longer pay the invoices, cancels it.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override AbilityStateBase OnTickState(Entity<Sim> entity, AbilityStatePayload payload, Real deltaTime)
@@ -118,8 +120,8 @@ namespace Carbon.Simulation
 				}
 				releasePurchase = true;
 			}
-            // releasePurchase is true only if at least one invoice was paid: the input's invoices
-            // are used up.
+            // releasePurchase is true only if at least one transaction was taken.
+            // The input's invoices are then used up.
             if(releasePurchase)
             {
                 InventoryInvoice<Sim>.Release(abilityCastInput.ActivationInvoices);
@@ -147,8 +149,9 @@ namespace Carbon.Simulation
 
 		/// <summary>
 		/// Check if the cast should be interrupted, and to what we should
-		/// transition instead if so: a cast whose activation invoices their payers can no longer
-		/// pay ends without activating, its order failed.
+		/// transition instead if so.
+		/// A cast whose activation invoices their payers can no longer pay ends without
+		/// activating, its order failed.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool ValidateInterruption(Entity<Sim> entity, AbilityStatePayload payload, out AbilityStateBase exitState)
