@@ -452,9 +452,9 @@ namespace Carbon.Simulation
 			
 			if(requirementsFilter.HasFlag(AbilityRequirementsFilter.Targeting))
             {
-                // Range is checked only for automatic input. A missing first target gives the
-                // default target from GetOrDefault.
-                if(!manualInput)
+                // Range is checked only for automatic input, and only for a target it was given:
+                // targets found automatically are looked for when the ability casts.
+                if(!manualInput && targets.Count > 0)
                 {
                     if(!RangeRequirementsMet(casterEntity, targets.GetOrDefault(0), ability.Attributes))
                     {
