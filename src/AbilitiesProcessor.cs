@@ -182,6 +182,11 @@ namespace Carbon.Simulation
             PoolConfigProvider.AddStaticPoolIfNeeded(mAbilityStatePools, typeof(IdleAbilityState));
 
             AbilitySimHelpers.Initialize(mRequirementValidator);
+            // The targets an ability order issued by an action is given are found among the
+            // simulation's entities.
+#pragma warning disable 618
+            TargetFinderHelper.Initialize(entityProcess.EntitySystem, mProfiler);
+#pragma warning restore 618
 
             var simulation = (SimulationBase)entityProcess;
             mActionDependencies = new ActionDependencies(mGameAttributes, mDeltaTime, simulation.SimRNG, entityProcess, mGameMap,
@@ -191,6 +196,7 @@ namespace Carbon.Simulation
             // are torn down.
             entityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
             entityProcess.AddHandler<TechModifiedEvent<Sim>>(OnTechModifiedEvent);
+            entityProcess.AddHandler<ActionThreadTerminatedEvent>(ActionThreadTerminatedEventHandler);
             entityProcess.AddHandler<CastAbilityEvent>(CastAbilityEventHandler);
             entityProcess.AddHandler<AbilityCollectionComponentAttachedEvent>(OnAbilityCollectionComponentAttached);
             entityProcess.AddHandler<ModifyAbilityCollectionRequestEvent>(ModifyAbilityCollectionRequestEventHandler);
@@ -204,6 +210,7 @@ namespace Carbon.Simulation
         {
             entityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
             entityProcess.RemoveHandler<TechModifiedEvent<Sim>>(OnTechModifiedEvent);
+            entityProcess.RemoveHandler<ActionThreadTerminatedEvent>(ActionThreadTerminatedEventHandler);
             entityProcess.RemoveHandler<CastAbilityEvent>(CastAbilityEventHandler);
             entityProcess.RemoveHandler<AbilityCollectionComponentAttachedEvent>(OnAbilityCollectionComponentAttached);
             entityProcess.RemoveHandler<ModifyAbilityCollectionRequestEvent>(ModifyAbilityCollectionRequestEventHandler);
@@ -217,6 +224,9 @@ namespace Carbon.Simulation
             mCompletedTech.Clear();
             AbilityCollectionComponent.ShutdownPooledComponentID();
             AbilitySimHelpers.Shutdown();
+#pragma warning disable 618
+            TargetFinderHelper.Shutdown();
+#pragma warning restore 618
             mAbilityStatePools = null;
             mActionDependencies = null;
             mEntityProcess = null;
@@ -531,6 +541,22 @@ namespace Carbon.Simulation
             {
                 completedTech.Remove(ev.TechAttributes);
             }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ActionThreadTerminatedEventHandler(ActionThreadTerminatedEvent ev)
+        {
+            // Only the threads of the cast's trigger actions carry a context from this
+            // processor's pool; any other container is not the abilities' to release.
+            AbilityActionTriggerContext abilityActionTriggerContext = ev.Thread?.ActionTriggerContext as AbilityActionTriggerContext;
+            if (abilityActionTriggerContext == null || !mActionTriggerContextPool.IsReserved(abilityActionTriggerContext))
+            {
+                return;
+            }
+
+            // The context goes back to the pool once its thread is over, whatever the thread's
+            // result.
+            ActionTriggerer.Release(abilityActionTriggerContext);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
