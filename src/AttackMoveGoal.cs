@@ -11,8 +11,9 @@ namespace Carbon.Simulation
 {
     /// <summary>
     /// Pooled goal that moves toward a point and engages targets found along the way: while it
-    /// lasts the entity's weapons target as when moving (the targets they meet on the way), and the
-    /// goal is over once the entity stands at the point.
+    /// lasts the entity's weapons target as when moving (the targets they meet on the way), the
+    /// entity stops while a weapon holds a target in its range and goes on once none does, and the
+    /// goal is over once the entity stands at the point (or its walk there ends).
     /// </summary>
     public sealed class AttackMoveGoal : PooledGoalBase<AttackMoveGoal>
     {
@@ -25,6 +26,12 @@ namespace Carbon.Simulation
         /// How close to the point counts as standing at it.
         /// </summary>
         private static readonly Real kArrivalDistance = Real.Half;
+
+        /// <summary>
+        /// Whether the goal has the entity walking to the point: set when it orders the walk,
+        /// cleared when it stops the entity to fight.
+        /// </summary>
+        private bool mMoveOrdered;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AttackMoveGoal Reserve(Vector2 destination, Action<Entity<Sim>, GoalResult> onExitingCallback = null)
@@ -39,6 +46,7 @@ namespace Carbon.Simulation
         protected override void OnPoolObjectReleased()
         {
             mTargetPosition = Vector2.Zero;
+            mMoveOrdered = false;
             base.OnPoolObjectReleased();
         }
 
@@ -112,7 +120,14 @@ namespace Carbon.Simulation
             if (entity.IsAlive)
             {
                 WeaponTargetingRequestHelper.RequestDefaultTargetingState(entity, TargetingRequestType.Idle, entityProcess);
+
+                // A walk the goal ordered does not outlive it.
+                if (mMoveOrdered)
+                {
+                    StopMoving(entity, entityProcess);
+                }
             }
+            mMoveOrdered = false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -130,6 +145,8 @@ namespace Carbon.Simulation
         {
             if (!entity.HasComponent<PositionComponent>() || Vector2.SqrDistance(PositionComponent.GetPosition2(entity), mTargetPosition) <= kArrivalDistance * kArrivalDistance)
             {
+                // The walk's last steps to the point are left to the mover.
+                mMoveOrdered = false;
                 GoalsProcessor.SignalCurrentGoalToExit(entity);
                 return;
             }
@@ -138,13 +155,13 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// A weapon that holds a target in its range keeps the unit attacking; otherwise the unit
-        /// moves on. Moving is the movement part's (its move goals are not built yet); once they
-        /// are, this enters MoveOrderPayloadProcessor.CreateGoal(mTargetPosition,
-        /// MoveOrderType.AttackMove, null) as a subgoal through PushSubGoal(entity, ...).
+        /// A weapon that holds a target in its range keeps the unit attacking: it stops where it
+        /// stands while its weapons fire. Otherwise the unit moves on toward the point, through a
+        /// move order its mover takes up this same tick. A walk that ended by itself without the
+        /// unit at the point (the point cannot be reached any nearer) ends the goal.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ChooseMoveOrAttack(Entity<Sim> entity, IEventBroadcaster eventBroadcaster)
+        private void ChooseMoveOrAttack(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             WeaponEntityArray<Sim> weaponEntityArray = entity.GetComponent<WeaponEntityArray<Sim>>();
             if (weaponEntityArray != null)
@@ -152,11 +169,76 @@ namespace Carbon.Simulation
                 foreach (WeaponEntityArrayItem<Sim> item in weaponEntityArray.AllWeapons)
                 {
                     Weapon weapon = item.WeaponEntity.GetComponent<Weapon>();
-                    if (weapon != null && weapon.IsEnabled() && WeaponHelper.IsTargetInWeaponRange(item.WeaponEntity, weapon, weapon.Target))
+                    Target<Sim> target = weapon != null ? weapon.Target : Target<Sim>.None;
+                    bool targetAlive = target.TargetIsValid && (!target.UseTargetEntity || (target.TargetEntity.IsAlive && !VitalsProcessor.IsFlaggedForDeletion(target.TargetEntity)));
+                    if (targetAlive && weapon.IsEnabled() && WeaponHelper.IsTargetInWeaponRange(item.WeaponEntity, weapon, target))
                     {
+                        if (mMoveOrdered)
+                        {
+                            StopMoving(entity, entityProcess);
+                            mMoveOrdered = false;
+                        }
                         return;
                     }
                 }
+            }
+
+            // Without a mover the unit cannot go on; it stays and fights what comes.
+            if (!entity.HasComponent<MovementStateComponent>())
+            {
+                return;
+            }
+
+            if (mMoveOrdered)
+            {
+                if (IsMoving(entity))
+                {
+                    return;
+                }
+
+                GoalsProcessor.SignalCurrentGoalToExit(entity);
+                return;
+            }
+
+            MoveOrderPayloadProcessor.AddMoveOrderPayload(entity, MoveOrderPayload.Reserve(mTargetPosition, MoveOrderType.BasicMove, null));
+            mMoveOrdered = true;
+        }
+
+        /// <summary>
+        /// Whether the unit's walk to the point is under way: its move order waits, or its mover
+        /// moves to a position.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool IsMoving(Entity<Sim> entity)
+        {
+            MoveOrderPayload moveOrder = entity.GetComponent<MoveOrderPayload>();
+            if (moveOrder != null && moveOrder.MovementOrderLocation == mTargetPosition)
+            {
+                return true;
+            }
+
+            MovementStateComponent movementStateComponent = entity.GetComponent<MovementStateComponent>();
+            return movementStateComponent != null && movementStateComponent.CurrentState is MoveToPositionMovementState;
+        }
+
+        /// <summary>
+        /// The unit's walk to the point stops: a move order that still waits is dropped, and a
+        /// mover under way goes idle where it stands.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void StopMoving(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            MoveOrderPayload moveOrder = entity.GetComponent<MoveOrderPayload>();
+            if (moveOrder != null && moveOrder.MovementOrderLocation == mTargetPosition)
+            {
+                entity.RemoveComponent<MoveOrderPayload>();
+                moveOrder.Release();
+            }
+
+            MovementStateComponent movementStateComponent = entity.GetComponent<MovementStateComponent>();
+            if (movementStateComponent != null && movementStateComponent.CurrentState is MoveToPositionMovementState)
+            {
+                MovementStateComponent.SetToIdle(entity, entityProcess);
             }
         }
     }

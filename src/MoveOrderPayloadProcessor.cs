@@ -16,11 +16,15 @@ namespace Carbon.Simulation
     /// <summary>
     /// Turns the move orders that actions and goals leave on entities (MoveOrderPayload) into
     /// movement: the order's location, moved onto the nearest cell the mover can stand on, becomes
-    /// the destination of the mover's move-to-position state.
+    /// the destination of the mover's move-to-position state. An attack-move order of an entity
+    /// that runs goals becomes its attack-move goal (CreateGoal), which walks it there and stops
+    /// it to fight on the way.
     /// </summary>
     public partial class MoveOrderPayloadProcessor : SimProcessorBase, IUse< RTSGameMap >
     {
         private IEventBroadcaster mEventBroadcaster;
+
+        private EntityProcess< Sim, SimCreationPayload > mEntityProcess;
 
         private readonly Action< Entity< Sim > > mProcessMoveOrderDelegate;
 
@@ -71,6 +75,7 @@ namespace Carbon.Simulation
         public override void OnInitialize( EntityProcess< Sim, SimCreationPayload > entityProcess )
         {
             mEventBroadcaster = entityProcess;
+            mEntityProcess = entityProcess;
             MoveOrderPayload.InitializePooledComponentID( entityProcess.EntitySystem, entityProcess.ComponentPools );
         }
 
@@ -125,6 +130,24 @@ namespace Carbon.Simulation
             // order that is already under way.
             entity.RemoveComponent< MoveOrderPayload >();
 
+            // An attack-move is carried out by the goal for its order type, queued on the entity's
+            // goals with the order's callback; the default goal the entity runs meanwhile gives
+            // way to it, as it gives way to an attack order.
+            var goalsComponent = entity.GetComponent< GoalsComponent >();
+            if( payload.MovementOrderType == MoveOrderType.AttackMove && goalsComponent != null )
+            {
+                var goal = CreateGoal( targetPosition, payload.MovementOrderType, payload.OnExitingCallback );
+                if( goalsComponent.ActiveGoalStack.Count > 0 && GoalsProcessor.GetCurrentGoal( entity ) == goalsComponent.DefaultGoal )
+                {
+                    GoalsProcessor.ExitActiveGoalStack( entity, mEntityProcess );
+                }
+                GoalsProcessor.AddGoal( entity, goal );
+
+                payload.Release();
+
+                return;
+            }
+
             var moveParameters = new MoveToPositionParameters( new Vector3( targetPosition, PositionComponent.GetPosition3( entity ).Y ), Dimensions.TwoDimensional, false );
 
             MovementStateComponent.SetToMoveTo( entity, moveParameters, payload.OnExitingCallback, mEventBroadcaster );
@@ -134,11 +157,17 @@ namespace Carbon.Simulation
 
         /// <summary>
         /// The payload is reserved only when the goal is entered, so a goal that never starts
-        /// reserves nothing from the pool.
+        /// reserves nothing from the pool. An attack-move order's goal is the attack-move goal,
+        /// which orders its walks itself.
         /// </summary>
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         public static GoalBase CreateGoal( Vector2 targetLocation, MoveOrderType movementOrderType, Action< Entity< Sim >, GoalResult > onExitingCallback )
         {
+            if( movementOrderType == MoveOrderType.AttackMove )
+            {
+                return AttackMoveGoal.Reserve( targetLocation, onExitingCallback );
+            }
+
             var goal = MoveGoal.Reserve( targetLocation, movementOrderType, onExitingCallback );
 
             return goal;

@@ -10,13 +10,18 @@ namespace Carbon.Simulation
     {
         /// <summary>
         /// The entity holding the weapon entity (the weapon-owner step of an entity relation,
-        /// which SimEntityRelationHelper binds). The weapon keeps its holder in its weapon
-        /// component, which this build does not make yet (Weapon.cs stays out), so no entity is a
-        /// weapon and none has an owner.
+        /// which SimEntityRelationHelper binds). The weapon keeps its holder in its Weapon
+        /// component; a weapon has an owner while that holder still holds it in its weapon array,
+        /// and an entity that is no weapon has none.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static bool GetWeaponOwner(Entity<Sim> weaponEntity, out Entity<Sim> weaponOwner)
         {
+            if (WeaponHelper.TryGetWeaponHolderFromWeapon<Sim, Weapon>(weaponEntity, out weaponOwner))
+            {
+                return true;
+            }
+
             weaponOwner = Entity<Sim>.None;
             return false;
         }

@@ -226,7 +226,7 @@ namespace Carbon.Simulation.Tests
         }
 
         [Fact]
-        public void AnAttackMoveFiresOnTheRaiderMetOnTheWayAndEndsAtThePoint()
+        public void AnAttackMoveStopsToFightTheRaiderMetOnTheWayAndThenGoesOnToThePoint()
         {
             Scene scene = Start();
             try
@@ -234,6 +234,15 @@ namespace Carbon.Simulation.Tests
                 // The raider stands beside the way from (10, 8) to (14, 1).
                 Place(scene, scene.Raider, 13, 5);
                 var damage = WatchDamage(scene, scene.Raider);
+                // Where the scout stands at each hit on the raider.
+                var scoutAtHits = new ConcurrentQueue<Vector2>();
+                scene.Host.Controller.SimEventSystem.AddHandler<VitalTransactionCreatedEvent<Sim>>(e =>
+                {
+                    if (e.VitalOwner == scene.Raider && e.VitalTransaction.Operator == TransactionOperator.Remove)
+                    {
+                        scoutAtHits.Enqueue(PositionComponent.GetPosition2(scene.Scout));
+                    }
+                });
                 Command(scene, "Attack move", new Vector2(14, 1));
                 Assert.True(StepUntil(scene, () => Orders(scene) > 0));
 
@@ -246,9 +255,13 @@ namespace Carbon.Simulation.Tests
                 }));
                 Assert.True(Vector2.Distance(scout, new Vector2(14, 1)) <= Real.Half);
 
-                // The scout fired on the way (4 a hit).
-                Assert.NotEmpty(damage);
+                // The scout stopped to fire on the way until the raider died (two hits of 4, the
+                // scout standing still between them), then went on.
+                Assert.False(scene.Raider.IsValid);
+                Assert.Equal(2, damage.Count);
                 Assert.All(damage, hit => Assert.Equal((Real)4, hit.Amount));
+                Vector2[] stands = scoutAtHits.ToArray();
+                Assert.Equal(stands[0], stands[1]);
             }
             finally
             {
