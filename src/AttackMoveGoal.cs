@@ -161,7 +161,7 @@ namespace Carbon.Simulation
         /// unit at the point (the point cannot be reached any nearer) ends the goal.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ChooseMoveOrAttack(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        private void ChooseMoveOrAttack(Entity<Sim> entity, IEventBroadcaster eventBroadcaster)
         {
             WeaponEntityArray<Sim> weaponEntityArray = entity.GetComponent<WeaponEntityArray<Sim>>();
             if (weaponEntityArray != null)
@@ -175,7 +175,7 @@ namespace Carbon.Simulation
                     {
                         if (mMoveOrdered)
                         {
-                            StopMoving(entity, entityProcess);
+                            StopMoving(entity, eventBroadcaster);
                             mMoveOrdered = false;
                         }
                         return;
@@ -226,7 +226,7 @@ namespace Carbon.Simulation
         /// mover under way goes idle where it stands.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void StopMoving(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        private void StopMoving(Entity<Sim> entity, IEventBroadcaster eventBroadcaster)
         {
             MoveOrderPayload moveOrder = entity.GetComponent<MoveOrderPayload>();
             if (moveOrder != null && moveOrder.MovementOrderLocation == mTargetPosition)
@@ -238,7 +238,7 @@ namespace Carbon.Simulation
             MovementStateComponent movementStateComponent = entity.GetComponent<MovementStateComponent>();
             if (movementStateComponent != null && movementStateComponent.CurrentState is MoveToPositionMovementState)
             {
-                MovementStateComponent.SetToIdle(entity, entityProcess);
+                MovementStateComponent.SetToIdle(entity, eventBroadcaster);
             }
         }
     }

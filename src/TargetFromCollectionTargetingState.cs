@@ -189,6 +189,17 @@ namespace Carbon.Simulation
                     }
                 }
             }
+            // No move targets and no attack target! We need to find one
+            else
+            {
+                Target<Sim> validTarget = this.GetNextBestTargetFromCollection(targetingEntity, targetFilterAttributes,
+                    minTargetPriority, profiler);
+				
+                if (validTarget.TargetIsValid)
+                {
+                    return new TargetCandidates(validTarget, true, validTarget);
+                }
+            }
 
             // Neither a move target or an attack target could be found... Let the SM know!
             return new TargetCandidates(Target<Sim>.None, false, Target<Sim>.None);

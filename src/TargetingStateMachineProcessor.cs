@@ -14,16 +14,41 @@ using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
-    public sealed class TargetingStateMachineProcessor : SimProcessorBase, IUse<GameAttributes>, IUse<RequirementValidator<Sim>>, IUse<RTSGameMap>
+    public sealed class TargetingStateMachineProcessor : SimProcessorBase, IUse<PoolConfigProvider>, IUse<GameAttributes>, IUse<RequirementValidator<Sim>>, IUse<RTSGameMap>
     {
         #region Fields
 
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+        private PoolManager mTargetingStatePools;
+        private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessTargetingStateMachineDelegate;
+        private PoolConfigProvider mPoolConfigProvider;
         private GameAttributes mGameAttributes;
         private RequirementValidator<Sim> mRequirementValidator;
         private RTSGameMap mGameMap;
 
         #endregion Fields
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TargetingStateMachineProcessor()
+        {
+            mProcessTargetingStateMachineDelegate = this.ProcessTargetingStateMachine;
+        }
+
+        #region IUse<PoolConfigProvider> Members
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<PoolConfigProvider>.Bind(PoolConfigProvider service)
+        {
+            mPoolConfigProvider = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<PoolConfigProvider>.Unbind(PoolConfigProvider service)
+        {
+            mPoolConfigProvider = null;
+        }
+
+        #endregion
 
         #region IUse Members
 
@@ -74,10 +99,15 @@ namespace Carbon.Simulation
             
             base.OnInitialize(entityProcess);
 
-            // The state machines and the pooled targeting states come from these pools.
+            // The state machines come from the component pools, the pooled targeting states from
+            // the processor's own pools: the states that target from a collection are made as the
+            // requests need them, and no targets is one shared state.
             TargetingStateMachine.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
-            PooledTargetingStateBase<TargetFromCollectionTargetingState>.InitializePooledState(entityProcess.ComponentPools);
-            PooledTargetingStateBase<SingleTargetTargetingState>.InitializePooledState(entityProcess.ComponentPools);
+            mTargetingStatePools = new PoolManager(mPoolConfigProvider?.GetConfigFromCurrentState());
+            PoolConfigProvider.AddComponentPoolIfNeeded(mTargetingStatePools, typeof(TargetFromCollectionTargetingState));
+            PoolConfigProvider.AddStaticPoolIfNeeded(mTargetingStatePools, typeof(NoTargetsTargetingState));
+            PooledTargetingStateBase<TargetFromCollectionTargetingState>.InitializePooledState(mTargetingStatePools);
+            PooledTargetingStateBase<SingleTargetTargetingState>.InitializePooledState(mTargetingStatePools);
 
             // The target filters read the game's vitals, requirements and map.
             TargetHelper<Sim>.Initialize(mGameAttributes, mRequirementValidator,
@@ -97,10 +127,14 @@ namespace Carbon.Simulation
             entityProcess.RemoveHandler<TargetCandidatesChangeRequestEvent>(this.OnTargetCandidatesChangeRequestEvent);
             entityProcess.RemoveHandler<TargetingStateMachineRemovalRequestEvent>(this.OnTargetingStateMachineRemovalRequestEvent);
             
+            this.mTargetingStatePools.Dispose();
+            
+            mTargetingStatePools = null;
             mEntityProcess = null;
             TargetHelper<Sim>.Shutdown();
             
             base.OnShutdown(entityProcess);
+            mPoolConfigProvider = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -117,7 +151,7 @@ namespace Carbon.Simulation
             {
                 if (entities[i].IsAlive)
                 {
-                    this.ProcessTargetingStateMachine(entities[i], consistencyRecord);
+                    mProcessTargetingStateMachineDelegate(entities[i], consistencyRecord);
                 }
             }
         }

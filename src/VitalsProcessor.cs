@@ -202,7 +202,7 @@ namespace Carbon.Simulation
         /// Changes the vitals of principal by amount. Damage starts at the first vital the entity
         /// has; what a vital cannot absorb goes on to the next vital only when the vital allows
         /// bleed-over. Healing fills the vitals the same way up to their caps. Excluded vitals are
-        /// skipped. Without canKill a damage change leaves every vital above its minimum. An entity
+        /// skipped by damage. Without canKill a damage change leaves every vital above its minimum. An entity
         /// without a Store, a zero or negative amount and the None operator change nothing.
         /// </remarks>
         public static void ApplyVitalChangeToEntity(Entity<Sim> principal, Target<Sim> damageOrigin,
@@ -299,6 +299,7 @@ namespace Carbon.Simulation
 
         /// <summary>
         /// The game's vitals in their order, less the excluded ones.
+        /// Exclusions apply only to decrements, so healing reaches every vital.
         /// </summary>
         private static void GetNonExcludedVitals(GameAttributes gameAttributes, VitalsExclusionAttributes vitalsExclusionAttributes, VitalsOperator vitalsOperator,
             Collection<VitalsAttributes> vitalsCollectionScratchpad)
@@ -307,8 +308,14 @@ namespace Carbon.Simulation
             for (var i = 0; i < vitals.Length; ++i)
             {
                 VitalsAttributes vitalsAttributes = vitals[i];
-                if (vitalsAttributes == null || IsVitalExcluded(vitalsAttributes, vitalsExclusionAttributes))
+                if (vitalsAttributes == null)
                     continue;
+
+                if (vitalsOperator == VitalsOperator.Damage)
+                {
+                    if (IsVitalExcluded(vitalsAttributes, vitalsExclusionAttributes))
+                        continue;
+                }
 
                 vitalsCollectionScratchpad.Add(vitalsAttributes);
             }

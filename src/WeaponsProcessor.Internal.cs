@@ -230,10 +230,22 @@ namespace Carbon.Simulation
             weapon.EventBroadcaster = mEntityProcess;
             weapon.EjectRequested = CanFireAtTarget(weaponEntity, weapon);
 
+            // A weapon without a target may no longer lead its holder's weapons.
+            if (!weapon.Target.TargetIsValid)
+            {
+                // Losing the target triggers a leader re-evaluation for the holder's whole
+                // array.
+                if (weaponHolder.TryGetComponent(out WeaponEntityArray<Sim> weaponEntityArray))
+                {
+                    EvaluateLeadingWeaponForWeaponHolder(weaponHolder, weaponEntityArray);
+                }
+            }
+
             var payload = new WeaponStatePayload(weapon, mEntityProcess, mWeaponStatePools, mDeltaTime);
 
             // The tick's time is spent by the first state; a state entered during the tick starts
             // counting from the next one.
+            // Will also fire Burst End events based on which state they're in, and their context
             weapon.ProcessorTimeRemainingForTick = mDeltaTime;
             weapon.BreakProcessingForTick = false;
             for (int transition = 0; transition < kMaxStateTransitionsPerTick && !weapon.BreakProcessingForTick; ++transition)
@@ -473,8 +485,9 @@ namespace Carbon.Simulation
 
         /// <summary>
         /// A killed holder with a held array has its leader re-evaluated at once, without waiting
-        /// for candidate updates; the weapons of the killer that were aiming at the killed entity
-        /// run their entity-killed triggers.
+        /// for candidate updates.
+        /// The weapons of the killer that were aiming at the killed entity run their
+        /// entity-killed triggers.
         /// </summary>
         private void EntitiesKilledEventHandler(EntitiesKilledEvent ev)
         {
@@ -483,6 +496,13 @@ namespace Carbon.Simulation
             {
                 var killedEntity = killed.Key;
                 var killingEntity = killed.Value.KillingEntity;
+
+                // Weapon holder died, this is also handled by target manager, but we must handle this
+                // event for leading weapon reassignment
+                if (killedEntity.TryGetComponent(out WeaponEntityArray<Sim> weaponEntityArray))
+                {
+                    EvaluateLeadingWeaponForWeaponHolder(killedEntity, weaponEntityArray);
+                }
 
                 if (killingEntity.TryGetComponent(out WeaponEntityArray<Sim> killerWeaponArray))
                 {
@@ -700,6 +720,7 @@ namespace Carbon.Simulation
         /// </summary>
         private Vector3 UpdateFiringPositionToBoundBoneLocation(Entity<Sim> weaponEntity, Weapon weapon, Vector3 firingPosition, Target<Sim> target)
         {
+            // Get weapon offset from attributes
             var localSkeleton = GetCurrentTurretForWeaponAndIncrement(weapon);
             if (localSkeleton == null)
             {
