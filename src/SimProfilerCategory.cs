@@ -35,5 +35,14 @@ namespace Carbon.Simulation
         SimController,
         SimControllerDestinationMinusHead,
         CostRatioTimeModifierOrTimePausedMode,
+        // The targeting state machines' ticks and state changes, and the target-from-collection
+        // targeting state's steps, measured in profiling builds (CARBON_PROFILER).
+        TargetingSM_Tick,
+        TargetingSM_ChangeTargetingState,
+        TargetingSM_ValidateAndUpdateTargets,
+        TargetingSM_ValidateAndUpdateTargets__ValidateCurrentAttackTarget,
+        TargetingSM_ValidateAndUpdateTargets__GetNextBestTargetFromCollection,
+        TargetingSM_ValidateCurrentAttackTarget__ConstructTargetFilterContext,
+        TargetingSM__ConstructTargetFilterContext,
     }
 }

@@ -158,9 +158,17 @@ namespace Carbon.Simulation
             {
                 moveTarget = mTargetCollection[mTargetCollection.Count - 1];
 				
+    #if CARBON_PROFILER
+                profiler.Start(SimProfilerCategory.TargetingSM_ValidateAndUpdateTargets__ValidateCurrentAttackTarget);
+    #endif
+				
                 bool validAttackTarget = this.ValidateCurrentAttackTarget(targetingEntity, moveTarget,
                     targetFilterAttributes, profiler,
                     out bool inRange);
+				
+    #if CARBON_PROFILER
+                profiler.Stop(SimProfilerCategory.TargetingSM_ValidateAndUpdateTargets__ValidateCurrentAttackTarget);
+    #endif
 				
                 // A sticky target held only while in range is dropped once it leaves range.
                 if (validAttackTarget && (inRange || mStickyTargetingPolicy == StickyTargetingPolicy.AtAnyRange))
@@ -192,8 +200,18 @@ namespace Carbon.Simulation
             // No move targets and no attack target! We need to find one
             else
             {
+    #if CARBON_PROFILER
+                profiler.Start(
+                    SimProfilerCategory.TargetingSM_ValidateAndUpdateTargets__GetNextBestTargetFromCollection);
+    #endif
+				
                 Target<Sim> validTarget = this.GetNextBestTargetFromCollection(targetingEntity, targetFilterAttributes,
                     minTargetPriority, profiler);
+				
+    #if CARBON_PROFILER
+                profiler.Stop(
+                    SimProfilerCategory.TargetingSM_ValidateAndUpdateTargets__GetNextBestTargetFromCollection);
+    #endif
 				
                 if (validTarget.TargetIsValid)
                 {
@@ -223,9 +241,17 @@ namespace Carbon.Simulation
 
             Entity<Sim> targetEntity = attackTarget.TargetEntity;
             
+    #if CARBON_PROFILER
+            profiler.Start(SimProfilerCategory.TargetingSM_ValidateCurrentAttackTarget__ConstructTargetFilterContext);
+    #endif
+            
             TargetHelper<Sim>.ConstructTargetFilterContext(targetingEntity, targetEntity,
                 targetFilterAttributes, kRequestedTargetRequirements, out bool targetIsAttackable, out bool alternateTargetInRange,
                 out _);
+            
+    #if CARBON_PROFILER
+            profiler.Stop(SimProfilerCategory.TargetingSM_ValidateCurrentAttackTarget__ConstructTargetFilterContext);
+    #endif
 
             inRange = alternateTargetInRange;
             
@@ -255,8 +281,15 @@ namespace Carbon.Simulation
                     return validTarget;
                 }
                 
+    #if CARBON_PROFILER
+                profiler.Start(SimProfilerCategory.TargetingSM__ConstructTargetFilterContext);
+    #endif
                 TargetHelper<Sim>.ConstructTargetFilterContext(targetingEntity, target.TargetEntity,
                     targetFilterAttributes, kRequestedTargetRequirements, out bool targetIsAttackable, out bool targetInRange, out _);
+
+    #if CARBON_PROFILER
+                profiler.Stop(SimProfilerCategory.TargetingSM__ConstructTargetFilterContext);
+    #endif
 
                 if (targetIsAttackable && targetInRange)
                 {

@@ -18,6 +18,11 @@ namespace Carbon.Simulation
     {
         #region Fields
 
+        private static readonly Name sCurrentStateLabel = new Name("CurrentState");
+        private static readonly Name sAttackTargetCandidateLabel = new Name("AttackTargetCandidate");
+        private static readonly Name sAttackTargetCandidateInRangeLabel = new Name("AttackTargetCandidateInRange");
+        private static readonly Name sMoveTargetCandidateLabel = new Name("MoveTargetCandidate");
+
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
         private PoolManager mTargetingStatePools;
         private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessTargetingStateMachineDelegate;
@@ -165,9 +170,32 @@ namespace Carbon.Simulation
                 return;
             }
 
-            TargetingStateMachinePayload payload = new TargetingStateMachinePayload(targetingSM, mProfiler, mEntityProcess.EntitySystem);
+            ScopeBasedProfiler<SimProfilerCategory> profiler = mProfiler;
+            
+#if CARBON_PROFILER
+            profiler.Log(sCurrentStateLabel, targetingSM.CurrentState.GetType());
+            if (targetingSM.Candidates.AttackTarget.TargetIsValid)
+            {
+                profiler.Log(sAttackTargetCandidateLabel, targetingSM.Candidates.AttackTarget);
+                profiler.Log(sAttackTargetCandidateInRangeLabel, targetingSM.Candidates.AttackTargetInRange);
+                profiler.Log(sMoveTargetCandidateLabel, targetingSM.Candidates.MoveTarget);
+            }
+
+            profiler.Start(SimProfilerCategory.TargetingSM_Tick);
+#endif
+	        
+            TargetingStateMachinePayload payload = new TargetingStateMachinePayload(targetingSM, profiler, mEntityProcess.EntitySystem);
             TargetCandidates targetCandidates = targetingSM.CurrentState.Tick(entity, payload);
             SetTargetCandidates(entity, targetingSM, targetCandidates, mEntityProcess);
+            
+#if CARBON_PROFILER
+            profiler.Log(sCurrentStateLabel, targetingSM.CurrentState.GetType());
+            profiler.Log(sAttackTargetCandidateLabel, targetingSM.Candidates.AttackTarget);
+            profiler.Log(sAttackTargetCandidateInRangeLabel, targetingSM.Candidates.AttackTargetInRange);
+            profiler.Log(sMoveTargetCandidateLabel, targetingSM.Candidates.MoveTarget);
+
+            profiler.Stop(SimProfilerCategory.TargetingSM_Tick);
+#endif
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -196,9 +224,19 @@ namespace Carbon.Simulation
                 return;
             }
 
-            var payload = new TargetingStateMachinePayload(targetingSM, mProfiler, mEntityProcess.EntitySystem);
-            TargetCandidates targetCandidates = TransitionTo(entity, targetingSM, payload, ev.RequestedTargetingState);
+            ScopeBasedProfiler<SimProfilerCategory> profiler = mProfiler;
+            TargetingStateMachinePayload payload = new TargetingStateMachinePayload(targetingSM, profiler, mEntityProcess.EntitySystem);
+            TargetingStateBase newState = ev.RequestedTargetingState;
+
+#if CARBON_PROFILER
+            profiler.Start(SimProfilerCategory.TargetingSM_ChangeTargetingState);
+#endif
+            TargetCandidates targetCandidates = TransitionTo(entity, targetingSM, payload, newState);
             SetTargetCandidates(entity, targetingSM, targetCandidates, mEntityProcess);
+            
+#if CARBON_PROFILER
+            profiler.Stop(SimProfilerCategory.TargetingSM_ChangeTargetingState);
+#endif
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
