@@ -14,16 +14,46 @@ using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
-    public sealed class TargetingStateMachineProcessor : SimProcessorBase, IUse<GameAttributes>, IUse<RequirementValidator<Sim>>, IUse<RTSGameMap>
+    public sealed class TargetingStateMachineProcessor : SimProcessorBase, IUse<PoolConfigProvider>, IUse<GameAttributes>, IUse<RequirementValidator<Sim>>, IUse<RTSGameMap>
     {
         #region Fields
 
+        private static readonly Name sCurrentStateLabel = new Name("CurrentState");
+        private static readonly Name sAttackTargetCandidateLabel = new Name("AttackTargetCandidate");
+        private static readonly Name sAttackTargetCandidateInRangeLabel = new Name("AttackTargetCandidateInRange");
+        private static readonly Name sMoveTargetCandidateLabel = new Name("MoveTargetCandidate");
+
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+        private PoolManager mTargetingStatePools;
+        private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessTargetingStateMachineDelegate;
+        private PoolConfigProvider mPoolConfigProvider;
         private GameAttributes mGameAttributes;
         private RequirementValidator<Sim> mRequirementValidator;
         private RTSGameMap mGameMap;
 
         #endregion Fields
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TargetingStateMachineProcessor()
+        {
+            mProcessTargetingStateMachineDelegate = this.ProcessTargetingStateMachine;
+        }
+
+        #region IUse<PoolConfigProvider> Members
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<PoolConfigProvider>.Bind(PoolConfigProvider service)
+        {
+            mPoolConfigProvider = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<PoolConfigProvider>.Unbind(PoolConfigProvider service)
+        {
+            mPoolConfigProvider = null;
+        }
+
+        #endregion
 
         #region IUse Members
 
@@ -74,10 +104,15 @@ namespace Carbon.Simulation
             
             base.OnInitialize(entityProcess);
 
-            // The state machines and the pooled targeting states come from these pools.
+            // The state machines come from the component pools, the pooled targeting states from
+            // the processor's own pools: the states that target from a collection are made as the
+            // requests need them, and no targets is one shared state.
             TargetingStateMachine.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
-            PooledTargetingStateBase<TargetFromCollectionTargetingState>.InitializePooledState(entityProcess.ComponentPools);
-            PooledTargetingStateBase<SingleTargetTargetingState>.InitializePooledState(entityProcess.ComponentPools);
+            mTargetingStatePools = new PoolManager(mPoolConfigProvider?.GetConfigFromCurrentState());
+            PoolConfigProvider.AddComponentPoolIfNeeded(mTargetingStatePools, typeof(TargetFromCollectionTargetingState));
+            PoolConfigProvider.AddStaticPoolIfNeeded(mTargetingStatePools, typeof(NoTargetsTargetingState));
+            PooledTargetingStateBase<TargetFromCollectionTargetingState>.InitializePooledState(mTargetingStatePools);
+            PooledTargetingStateBase<SingleTargetTargetingState>.InitializePooledState(mTargetingStatePools);
 
             // The target filters read the game's vitals, requirements and map.
             TargetHelper<Sim>.Initialize(mGameAttributes, mRequirementValidator,
@@ -97,10 +132,14 @@ namespace Carbon.Simulation
             entityProcess.RemoveHandler<TargetCandidatesChangeRequestEvent>(this.OnTargetCandidatesChangeRequestEvent);
             entityProcess.RemoveHandler<TargetingStateMachineRemovalRequestEvent>(this.OnTargetingStateMachineRemovalRequestEvent);
             
+            this.mTargetingStatePools.Dispose();
+            
+            mTargetingStatePools = null;
             mEntityProcess = null;
             TargetHelper<Sim>.Shutdown();
             
             base.OnShutdown(entityProcess);
+            mPoolConfigProvider = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -117,7 +156,7 @@ namespace Carbon.Simulation
             {
                 if (entities[i].IsAlive)
                 {
-                    this.ProcessTargetingStateMachine(entities[i], consistencyRecord);
+                    mProcessTargetingStateMachineDelegate(entities[i], consistencyRecord);
                 }
             }
         }
@@ -131,9 +170,32 @@ namespace Carbon.Simulation
                 return;
             }
 
-            TargetingStateMachinePayload payload = new TargetingStateMachinePayload(targetingSM, mProfiler, mEntityProcess.EntitySystem);
+            ScopeBasedProfiler<SimProfilerCategory> profiler = mProfiler;
+            
+#if CARBON_PROFILER
+            profiler.Log(sCurrentStateLabel, targetingSM.CurrentState.GetType());
+            if (targetingSM.Candidates.AttackTarget.TargetIsValid)
+            {
+                profiler.Log(sAttackTargetCandidateLabel, targetingSM.Candidates.AttackTarget);
+                profiler.Log(sAttackTargetCandidateInRangeLabel, targetingSM.Candidates.AttackTargetInRange);
+                profiler.Log(sMoveTargetCandidateLabel, targetingSM.Candidates.MoveTarget);
+            }
+
+            profiler.Start(SimProfilerCategory.TargetingSM_Tick);
+#endif
+	        
+            TargetingStateMachinePayload payload = new TargetingStateMachinePayload(targetingSM, profiler, mEntityProcess.EntitySystem);
             TargetCandidates targetCandidates = targetingSM.CurrentState.Tick(entity, payload);
             SetTargetCandidates(entity, targetingSM, targetCandidates, mEntityProcess);
+            
+#if CARBON_PROFILER
+            profiler.Log(sCurrentStateLabel, targetingSM.CurrentState.GetType());
+            profiler.Log(sAttackTargetCandidateLabel, targetingSM.Candidates.AttackTarget);
+            profiler.Log(sAttackTargetCandidateInRangeLabel, targetingSM.Candidates.AttackTargetInRange);
+            profiler.Log(sMoveTargetCandidateLabel, targetingSM.Candidates.MoveTarget);
+
+            profiler.Stop(SimProfilerCategory.TargetingSM_Tick);
+#endif
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -162,9 +224,19 @@ namespace Carbon.Simulation
                 return;
             }
 
-            var payload = new TargetingStateMachinePayload(targetingSM, mProfiler, mEntityProcess.EntitySystem);
-            TargetCandidates targetCandidates = TransitionTo(entity, targetingSM, payload, ev.RequestedTargetingState);
+            ScopeBasedProfiler<SimProfilerCategory> profiler = mProfiler;
+            TargetingStateMachinePayload payload = new TargetingStateMachinePayload(targetingSM, profiler, mEntityProcess.EntitySystem);
+            TargetingStateBase newState = ev.RequestedTargetingState;
+
+#if CARBON_PROFILER
+            profiler.Start(SimProfilerCategory.TargetingSM_ChangeTargetingState);
+#endif
+            TargetCandidates targetCandidates = TransitionTo(entity, targetingSM, payload, newState);
             SetTargetCandidates(entity, targetingSM, targetCandidates, mEntityProcess);
+            
+#if CARBON_PROFILER
+            profiler.Stop(SimProfilerCategory.TargetingSM_ChangeTargetingState);
+#endif
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
