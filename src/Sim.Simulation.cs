@@ -60,6 +60,9 @@ namespace Carbon.Simulation
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void SetUp()
             {
+                // The relation look-ups find a weapon's owner once the simulation's relation
+                // helper has bound it.
+                RuntimeHelpers.RunClassConstructor(typeof(SimEntityRelationHelper).TypeHandle);
                 var requirementValidator = (SimRequirementValidator)mContext.Get<RequirementValidator<Sim>>();
                 var initializers = new Dictionary<Type, List<EntityInitializer<Sim>>>
                 {
