@@ -20,7 +20,7 @@ namespace Carbon.Simulation
     /// </summary>
     public abstract class EntityProcess<TEntity, TCreationPayload> : ISetUp, IDependentSubsystem, IEventSystem, IEventBroadcaster, IEventReceiver, IEntityMaker<TEntity, TCreationPayload>, IUse<PoolConfigProvider> where TEntity : EntityType where TCreationPayload : struct, IParentProvider<TEntity>
     {
-        protected IEventSystem EventSystem { [MethodImpl(MethodImplOptions.NoInlining)] get { return mEventSystem; } }
+        public IEventSystem EventSystem { [MethodImpl(MethodImplOptions.NoInlining)] get { return mEventSystem; } }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Post(EventBase evt)

@@ -2,9 +2,11 @@ using System;
 using System.Runtime.CompilerServices;
 using Carbon.Attributes;
 using Carbon.Core;
+using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Logging;
+using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Services;
 using Carbon.Entities;
 using Carbon.Entities.Factory;
@@ -13,8 +15,9 @@ using Carbon.Simulation.Data;
 namespace Carbon.Simulation
 {
     /// <summary>
-    /// Recomputes population attributes and refund costs for entities, both every process pass and
-    /// when commander ownership, strategy elements or lifetime stages change.
+    /// Counts each commander's units in its population inventory (a unit takes the population its
+    /// blueprint gives it, up to the inventory's cap), both every process pass and when commander
+    /// ownership or a commander's lifetime changes.
     /// </summary>
     public sealed class PopulationProcessor : SimProcessorBase, IUse<GameAttributes>
     {
@@ -24,6 +27,12 @@ namespace Carbon.Simulation
         
         private IEventBroadcaster mEventBroadcaster;
         private InventoryAttributes mPopulationInventoryAttributes;
+        private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+
+        /// <summary>
+        /// The units of the commander counted last (GetUnits fills it anew each time).
+        /// </summary>
+        private readonly Collection<Entity<Sim>> mUnits = new Collection<Entity<Sim>>();
 
         #endregion Fields
         
@@ -33,23 +42,25 @@ namespace Carbon.Simulation
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             base.OnInitialize(entityProcess);
+            mEntityProcess = entityProcess;
+            mEventBroadcaster = entityProcess;
+            PopulationComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
 
-            EntityLifetimePolicy<Sim> policy = entityProcess.EntityManager.EntityLifetimePolicy;
-            // Registration for both stages is what routes lifetime events to
-            // OnEntityLifetimeStageEvent.
-            policy.Register(Lifetime.SpawnedOrInitial, this);
-            policy.Register(Lifetime.CleanedUpOrRestored, this);
+            // A commander made (and in its team) is this version's spawned stage of a commander:
+            // CommanderCreatedEvent routes it to OnEntityLifetimeStageEvent.
+            mEventBroadcaster.AddHandler<CommanderCreatedEvent<Sim>>(this.OnEntityLifetimeStageEvent);
             
-            GameEvents gameEvents = ((Sim) entityProcess.EntityManager.EntityContext).GameEvents;
-            gameEvents.CommanderOwnershipChanged.Subscribe(this.OnCommanderOwnershipChangedEvent);
+            mEventBroadcaster.AddHandler<CommanderOwnershipChangedEvent<Sim>>(this.OnCommanderOwnershipChangedEvent);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // Null-conditional because Bind may never have run with a non-null service, leaving
-            // the broadcaster unset.
-            mEventBroadcaster?.UnsubscribeAll(this);
+            // Null-conditional because OnInitialize may never have run, leaving the broadcaster
+            // unset.
+            mEventBroadcaster?.RemoveHandler<CommanderCreatedEvent<Sim>>(this.OnEntityLifetimeStageEvent);
+            mEventBroadcaster?.RemoveHandler<CommanderOwnershipChangedEvent<Sim>>(this.OnCommanderOwnershipChangedEvent);
+            PopulationComponent.ShutdownPooledComponentID();
             
             base.OnShutdown(entityProcess);
         }
@@ -57,11 +68,49 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            while(entityProcess.NextPopulationComponentEntity(out Entity<Sim> entity, out PopulationComponent population))
+            // Each pass every commander's population is counted anew from the units it owns now.
+            foreach (Entity<Sim> commander in entityProcess.EntitySystem.Query().HasAll<Commander<Sim>>())
             {
-                TransactionOperator transactionOperator = entityProcess.TransactionManager.GetTransactionOperator(entity);
-                this.UpdatePopulation(entity, population, transactionOperator);
+                this.CountPopulation(commander);
             }
+        }
+
+        /// <summary>
+        /// The commander's population inventory is set to nothing, then each of its units appends
+        /// its population.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void CountPopulation(Entity<Sim> commander)
+        {
+            Inventory inventory = StoreHelper<Sim>.GetInventoryForEntity(commander, mPopulationInventoryAttributes);
+            if (inventory == null)
+            {
+                return;
+            }
+
+            inventory.SetCurrentAmount(Real.Zero);
+            foreach (Entity<Sim> entity in this.GetUnits(commander))
+            {
+                TransactionOperator transactionOperator = TransactionOperator.Append;
+                this.UpdatePopulation(entity, entity.GetComponent<PopulationComponent>(), transactionOperator);
+            }
+        }
+
+        /// <summary>
+        /// The living entities with a population that the commander owns, in id order.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Collection<Entity<Sim>> GetUnits(Entity<Sim> commander)
+        {
+            mUnits.Clear();
+            foreach (Entity<Sim> entity in mEntityProcess.EntitySystem.Query().HasAll<PopulationComponent>())
+            {
+                if (CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity) == commander && !EntityLifetimeHelper.IsEntityDead(entity))
+                {
+                    mUnits.Add(entity);
+                }
+            }
+            return mUnits;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -73,57 +122,28 @@ namespace Carbon.Simulation
                                  "should not ever happen. Will retry next cycle!";
             try
             {
-                // A fresh, ownerless inventory is built each call, so the result depends only on
-                // what PopulationGiven writes into it.
-                Inventory inventory = new Inventory(
-                    Owner.CreateEmpty(),
-                    mPopulationInventoryAttributes.InventorySize,
-                    this.mPopulationInventoryAttributes.MaximumAllowedWeight,
-                    this.SimGame);
+                // The unit counts in its commander's population inventory.
+                Entity<Sim> commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity);
+                Inventory inventory = StoreHelper<Sim>.GetInventoryForEntity(commander, mPopulationInventoryAttributes);
                 
                 // Buildable population
-                CarbonFormulas.PopulationGiven(entity, inventory, SimGame);
+                Real population = populationComponent.Attributes != null ? populationComponent.Attributes.Amount : 0;
                 
-                // An inventory with no slots has its attributes rebuilt from its own weight and
-                // size instead of being copied.
-                if (inventory.InternalSize < 1)
+                if (inventory == null)
                 {
-                    LogChannel.Logger.Assert(inventory.InternalSize < 1,
-                        "Replacing PopulationComponent.Attributes on {0} with an empty Inventory!",
+                    LogChannel.Logger.Assert(inventory != null,
+                        "Counting the population of {0} without its commander's population inventory!",
                         entity);
-                    
-                    populationComponent.Attributes = new InventoryAttributes(inventory.Attributes.MaximumAllowedWeight,
-                        inventory.Attributes.InventorySize);
-                }
-                else
-                {
-                    populationComponent.Attributes = inventory.Attributes;
+                    return;
                 }
 
-                // AI players are skipped here; a null player counts as not AI, so entities with no
-                // player still get refund costs.
-                if (!(entity.GetPlayer()?.IsAISimPlayer ?? false))
+                // AI players are skipped here; a commander that is no AI player's counts, so
+                // entities of a human or observer commander take their population.
+                if (!(commander.GetComponent<Commander<Sim>>()?.PlayerType == PlayerType.AI))
                 {
-                    // Update population refund cost
-                    InventoryAttributes attributes = populationComponent.Attributes;
-                    // Each slot index is cast to an ItemId, so slot order must match item id
-                    // order.
-                    for (int inventoryType = 0; inventoryType < attributes.InventorySize; ++inventoryType)
-                    {
-                        Inventory.ModifyFundsData modifyFundsData =
-                            inventory.PayFunds((ItemId)inventoryType, attributes[inventoryType], transactionOperator);
-                        inventory.MoveFundsToLootRefund(modifyFundsData, this.SimGame.SimContext.Manager,
-                            transactionOperator);
-                        
-                        // this operation must not lead to a state where we have failed to correctly pair
-                        // all population refunds. If this condition occurs, we should print debug logging whenever
-                        // entities are created and destroyed (population upkeep + refunds) to know which entity is
-                        // causing this issue.
-                        if (transactionOperator.FailedToAddPopRefundWhenPayingFunds)
-                        {
-                            LogChannel.Logger.Error("Failed to pair population refund when paying funds! Entity: {0}", entity);
-                        }
-                    }
+                    // The unit takes its population: appended (taken away for Remove), the
+                    // inventory keeping the count within its cap.
+                    inventory.AddAmount(transactionOperator == TransactionOperator.Remove ? -population : population);
                 }
             }
             catch (Exception exception)
@@ -140,118 +160,23 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnCommanderOwnershipChangedEvent(CommanderOwnershipChangedEvent<Sim> ev)
         {
-            EntityManager<Sim> entityManager = ev.Receiver.ChangeSet.EntityManager;
-            // Units may already be gone from the entity manager, so each one is checked before it
-            // is updated.
-            foreach (Entity<Sim> entity in ev.Receiver.CommanderComponent.Units)
-            {
-                if (entityManager.HaveEntity(entity))
-                {
-                    this.UpdatePopulation(entity, entity.GetComponent<PopulationComponent>(), ev.Receiver.GetTransactionOperator());
-                }
-            }
-
-            // Entities in the construction queue are updated as well, so queued units also follow
-            // the new owner.
-            foreach (ConstructionQueueSlot constructionQueueEntry in ev.Receiver.CommanderComponent
-                .ConstructionQueueComponent)
-            {
-                Entity<Sim> entity = constructionQueueEntry.Entity;
-                if (entityManager.HaveEntity(entity))
-                {
-                    this.UpdatePopulation(entity, entity.GetComponent<PopulationComponent>(), ev.Receiver.GetTransactionOperator());
-                }
-            }
+            // The new owner counts its units anew, the entity now among them, and the old owner
+            // its own without it.
+            this.CountPopulation(ev.NewCommander);
+            this.CountPopulation(ev.OldCommander);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnEntityLifetimeStageEvent(EntityLifetimeStageEvent<Sim> ev)
+        private void OnEntityLifetimeStageEvent(CommanderCreatedEvent<Sim> ev)
         {
-            Entity<Sim> entity = ev.Receiver;
-            switch (ev.Stage)
+            Entity<Sim> entity = ev.CreatedEntityCommander;
+            // A spawning commander triggers a count of every commander's population, not only
+            // its own.
+            if (entity.Has<Commander<Sim>>())
             {
-                case Lifetime.SpawnedOrInitial:
+                foreach (Entity<Sim> commander in mEntityProcess.EntitySystem.Query().HasAll<Commander<Sim>>())
                 {
-                    // A spawning commander triggers an update of every entity that has a
-                    // PopulationComponent, not only its own units.
-                    if (entity.HasComponent<CommanderComponent>())
-                    {
-                        EntityList<Sim> entityList =
-                            EntityList<Sim>.Create<PopulationComponent>(entity.ChangeSet.EntityManager.EntityContext);
-                        foreach (Entity<Sim> commanderDependant in entityList)
-                        {
-                            TransactionOperator transactionOperator =
-                                entity.ChangeSet.EntityManager.TransactionManager
-                                    .GetTransactionOperator(commanderDependant);
-                            
-                            this.UpdatePopulation(commanderDependant,
-                                commanderDependant.GetComponent<PopulationComponent>(), transactionOperator);
-                        }
-                    }
-                
-                    // Srategy element need to update all other commanders
-                    if (entity.HasComponent<StrategyComponent>())
-                    {
-                        // A strategy entity refreshes the units of every player's commander.
-                        foreach (Player player in entity.ChangeSet.EntityManager.EntityContext.Players)
-                        {
-                            Entity<Sim> commanderEntity = player.CommanderEntity;
-                            TransactionOperator transactionOperator =
-                                commanderEntity.ChangeSet.EntityManager.TransactionManager
-                                    .GetTransactionOperator(commanderEntity);
-                            
-                            foreach (Entity<Sim> commanderDependant in commanderEntity
-                                .GetComponent<CommanderComponent>().Units)
-                            {
-                                this.UpdatePopulation(commanderDependant,
-                                    commanderDependant.GetComponent<PopulationComponent>(), transactionOperator);
-                            }
-                        }
-                    }
-                
-                    // update population for owned entities like the carbon security operator or ai traffic controller
-                    // when an ai strategy element is spawned during match initialization.
-                    if (entity.HasComponent<StrategyElementComponent>() && entity.GetPlayer().IsAISimPlayer)
-                    {
-                        // For AI strategy elements, every entity owned by the strategy's commander
-                        // player is updated.
-                        Player player = entity.GetStrategyElement().Strategy.Commander.Player;
-                        foreach (Entity<Sim> ownedEntity in player.GetOwnedEntities())
-                        {
-                            TransactionOperator transactionOperator =
-                                ownedEntity.ChangeSet.EntityManager.TransactionManager.
-                                    GetTransactionOperator(ownedEntity);
-                            
-                            this.UpdatePopulation(ownedEntity, ownedEntity.GetComponent<PopulationComponent>(), 
-                                transactionOperator);
-                        }
-                    }
-
-                    break;
-                }
-                // Cleanup only matters for strategy elements; other entities fall through with no
-                // work.
-                case Lifetime.CleanedUpOrRestored when entity.HasComponent<StrategyElementComponent>():
-                {
-                    Player owningPlayer = entity.GetPlayer();
-                    
-                    if (!owningPlayer.IsAISimPlayer)
-                    {
-                        Entity<Sim> commanderEntity = owningPlayer.CommanderEntity;
-                        TransactionOperator transactionOperator =
-                            entity.ChangeSet.EntityManager.TransactionManager.GetTransactionOperator(commanderEntity);
-
-                        // Unsubscribing happens before the units are updated, so no broadcast
-                        // handlers of this processor fire during the refresh.
-                        mEventBroadcaster.UnsubscribeAll(this);
-                        foreach (Entity<Sim> commanderDependant in commanderEntity.GetComponent<CommanderComponent>().Units)
-                        {
-                            this.UpdatePopulation(commanderDependant,
-                                commanderDependant.GetComponent<PopulationComponent>(), transactionOperator);
-                        }
-                    }
-                    
-                    break;
+                    this.CountPopulation(commander);
                 }
             }
         }
@@ -265,8 +190,7 @@ namespace Carbon.Simulation
                 return;
             }
 			
-            mEventBroadcaster = SimGame.SimContext.Manager.GlobalEventBroadcaster;
-            mPopulationInventoryAttributes = service.PopulationInventoryAttributes;
+            mPopulationInventoryAttributes = service.PrimaryPopulationInventory?.Resolved;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -277,7 +201,7 @@ namespace Carbon.Simulation
                 return;
             }
 			
-            mEventBroadcaster = null;
+            mPopulationInventoryAttributes = null;
         }
 
         #endregion

@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using Carbon.Attributes;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Services;
@@ -9,7 +10,10 @@ namespace Carbon.Simulation
 {
     /// <summary>
     /// Tracks resource points and per-commander collectors by listening to simulation events. The
-    /// reporter itself is created lazily on the first process tick.
+    /// reporter itself is created lazily on the first process tick (or the first event handled
+    /// before it). A resource point is an entity of a monitored resource type (it carries the type's
+    /// tag) that a commander owns (its top entity); a collector is a harvester, its anchor the
+    /// resource node it works, which it holds for its commander.
     /// </summary>
     public sealed class ResourceReporterProcessor : SimProcessorBase, IUse<GameAttributes>, IUse<ReporterService>
     {
@@ -32,11 +36,12 @@ namespace Carbon.Simulation
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             this.mEntityProcess = entityProcess;
-            this.mEntityProcess.EventSystem.AddListener<EntityLifetimeStageEvent<Sim>>(this.EntityLifetimeStageEventHandler);
-            this.mEntityProcess.EventSystem.AddListener<CommanderJoinedTeamEvent<Sim>>(this.CommanderJoinedTeamEventHandler);
+            this.mEntityProcess.EventSystem.AddListener<EntityInitializationCompleteEvent<Sim>>(this.EntityLifetimeStageEventHandler);
+            this.mEntityProcess.EventSystem.AddListener<CommanderCreatedEvent<Sim>>(this.CommanderJoinedTeamEventHandler);
+            this.mEntityProcess.EventSystem.AddListener<HarvesterCurrentNodeUpdatedEvent>(this.HarvesterCurrentNodeUpdatedEventHandler);
             // The listeners can fire before DoProcess has created mResourceReporter, and the
             // handlers read that field.
-            this.mEntityProcess.EventSystem.AddListener<SyncAnchorGridComponentEvent>(this.SyncAnchorGridComponentEventHandler);
+            this.mEntityProcess.EventSystem.AddListener<CommanderOwnershipChangedEvent<Sim>>(this.SyncAnchorGridComponentEventHandler);
         }
 
 
@@ -45,76 +50,74 @@ namespace Carbon.Simulation
         {
             // The listeners are removed through the field saved in OnInitialize, so OnInitialize
             // must have run first.
-            this.mEntityProcess.EventSystem.RemoveListener<EntityLifetimeStageEvent<Sim>>(this.EntityLifetimeStageEventHandler);
-            this.mEntityProcess.EventSystem.RemoveListener<CommanderJoinedTeamEvent<Sim>>(this.CommanderJoinedTeamEventHandler);
-            this.mEntityProcess.EventSystem.RemoveListener<SyncAnchorGridComponentEvent>(this.SyncAnchorGridComponentEventHandler);
+            this.mEntityProcess.EventSystem.RemoveListener<EntityInitializationCompleteEvent<Sim>>(this.EntityLifetimeStageEventHandler);
+            this.mEntityProcess.EventSystem.RemoveListener<CommanderCreatedEvent<Sim>>(this.CommanderJoinedTeamEventHandler);
+            this.mEntityProcess.EventSystem.RemoveListener<HarvesterCurrentNodeUpdatedEvent>(this.HarvesterCurrentNodeUpdatedEventHandler);
+            this.mEntityProcess.EventSystem.RemoveListener<CommanderOwnershipChangedEvent<Sim>>(this.SyncAnchorGridComponentEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SyncAnchorGridComponentEventHandler(SyncAnchorGridComponentEvent ev)
+        private void SyncAnchorGridComponentEventHandler(CommanderOwnershipChangedEvent<Sim> ev)
         {
-            // The handler body is bracketed by ReportValid and ReportInvalid, and every path
-            // reaches the closing call.
+            // The handler body starts with ReportValid, which makes the reporter if the first
+            // process tick has not.
             this.ReportValid();
 
             // The count changes only when the top entity actually changed, and only for kinds that
             // are being monitored.
-            if (ev.Entity.TryGetComponent(out TopEntityEntryComponent topEntityEntryComponent) &&
-                topEntityEntryComponent.TopEntity != topEntityEntryComponent.PreviousTopEntity &&
-                this.mResourceReporter.Resources.TryGetValueByKey(ev.Entity.Kind, out var resource))
+            if (ev.NewCommander != ev.OldCommander &&
+                this.mResourceReporter.Resources.TryGetValueByKey(this.GetKind(ev.OwnedEntity), out var resource))
             {
-                if (topEntityEntryComponent.TopEntity != null)
+                if (ev.NewCommander != null)
                 {
                     // Gaining a top entity adds one, and losing the previous one removes one. A
                     // swap from one non-null top entity to another therefore leaves the net count
                     // unchanged.
-                    ++resource.ResourcePoints.Count;
+                    resource.ResourcePoints.Add(ev.OwnedEntity);
                 }
 
-                if (topEntityEntryComponent.PreviousTopEntity != null)
+                if (ev.OldCommander != null)
                 {
-                    --resource.ResourcePoints.Count;
+                    resource.ResourcePoints.Remove(ev.OwnedEntity);
                 }
             }
-
-            this.ReportInvalid();
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
+        private void EntityLifetimeStageEventHandler(EntityInitializationCompleteEvent<Sim> ev)
         {
-            // Only entities that have just reached the Live stage are counted, and other stages or
-            // a null entity are ignored.
-            if (ev.Entity == null || ev.CurrentLifetimeStage != Lifetime.LoadStage.Live)
+            // Only entities that have just been made (reached the Live stage) are counted, and a
+            // null entity is ignored.
+            if (ev.Entity == null)
             {
                 return;
             }
 
             this.ReportValid();
 
-            // GetComponent is used without a Try, so live entities are assumed to carry a
-            // TopEntityEntryComponent.
-            TopEntityEntryComponent topEntityEntryComponent = ev.Entity.GetComponent<TopEntityEntryComponent>();
+            // The entity's top entity is the commander that owns it (None for an entity no
+            // commander owns).
+            Entity<Sim> topEntity = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(ev.Entity);
 
-            if (topEntityEntryComponent.TopEntity != null &&
-                topEntityEntryComponent.TopEntity.TryGetComponent(out BaseCommanderComponent baseCommanderComponent))
+            if (topEntity != null &&
+                topEntity.TryGetComponent(out Commander<Sim> baseCommanderComponent))
             {
-                if (this.mResourceReporter.Resources.TryGetValueByKey(ev.Entity.Kind, out var resource))
+                if (this.mResourceReporter.Resources.TryGetValueByKey(this.GetKind(ev.Entity), out var resource))
                 {
                     resource.ResourcePoints.Add(ev.Entity);
 
                     // The first sighting of a commander creates an empty collection. An existing
                     // entry instead triggers BeginTrackResourcesForCommander, which only adds
                     // missing entries per resource type.
-                    if (!resource.ResourcesPerCommander.TryGetValue(topEntityEntryComponent.TopEntity, out var commanderResources))
+                    if (!resource.ResourcesPerCommander.TryGetValue(topEntity, out var commanderResources))
                     {
                         commanderResources = new Collection<Entity<Sim>>();
-                        resource.ResourcesPerCommander.Add(topEntityEntryComponent.TopEntity, commanderResources);
+                        resource.ResourcesPerCommander.Add(topEntity, commanderResources);
                     }
-                    else if(topEntityEntryComponent.TopEntity != null)
+                    else if(topEntity != null)
                     {
-                        this.BeginTrackResourcesForCommander(topEntityEntryComponent.TopEntity);
+                        this.BeginTrackResourcesForCommander(topEntity);
                     }
 
                     // This runs on both branches, so the entity is added to the commander's
@@ -122,34 +125,46 @@ namespace Carbon.Simulation
                     commanderResources.Add(ev.Entity);
                 }
             }
-
-            this.ReportInvalid();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void CommanderJoinedTeamEventHandler(CommanderJoinedTeamEvent<Sim> ev)
+        private void CommanderJoinedTeamEventHandler(CommanderCreatedEvent<Sim> ev)
+        {
+            this.CommanderJoinedTeamEventHandler(ev.CreatedEntityCommander);
+        }
+
+        /// <summary>
+        /// A harvester that takes up a node (or leaves it for a drop-off) joins as a collector.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void HarvesterCurrentNodeUpdatedEventHandler(HarvesterCurrentNodeUpdatedEvent ev)
+        {
+            this.CommanderJoinedTeamEventHandler(ev.Harvester);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void CommanderJoinedTeamEventHandler(Entity<Sim> commanderEntity)
         {
             this.ReportValid();
 
-            if (ev.CommanderEntity.TryGetComponent(out BaseCommanderComponent baseCommanderComponent))
+            if (commanderEntity.TryGetComponent(out Commander<Sim> baseCommanderComponent))
             {
                 // BeginTrackResourcesForCommander runs only when the commander is not yet listed
-                // among its team's commanders.
-                bool addCommander = !baseCommanderComponent.Team.Commanders.Contains(ev.CommanderEntity);
+                // among the commanders the report tracks.
+                bool addCommander = !this.IsTracked(commanderEntity);
 
                 if (addCommander)
                 {
-                    this.BeginTrackResourcesForCommander(ev.CommanderEntity);
+                    this.BeginTrackResourcesForCommander(commanderEntity);
                 }
             }
-            else if(ev.CommanderEntity.TryGetComponent(out BaseCollectorComponent baseCollectorComponent))
+            else if(commanderEntity.TryGetComponent(out HarvesterSimComponent baseCollectorComponent) && baseCollectorComponent.CurrentResourceNode.IsValid)
             {
                 // The anchor's current top entity is passed as the previous top entity, so the
                 // collector is first removed from that commander and then added to the joining
-                // entity.
-                this.UpdateResourceCollectorCount(baseCollectorComponent.Anchor, ev.CommanderEntity, baseCollectorComponent.Anchor.GetComponent<TopEntityEntryComponent>().TopEntity);
+                // entity's commander.
+                this.UpdateResourceCollectorCount(baseCollectorComponent.CurrentResourceNode, CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(commanderEntity), CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(baseCollectorComponent.CurrentResourceNode));
             }
-            this.ReportInvalid();
         }
 
 
@@ -170,18 +185,18 @@ namespace Carbon.Simulation
         {
             this.mResourceReporter = ResourceReporter.Create(new ResourceReporterAttributes
             {
-                ResourcesToMonitor = this.mGameAttributes.SimRules.ResourcesToMonitor
+                Tags = this.ResourcesToMonitor()
             });
 
             // AddReporter throws if a ResourceReporter is already registered in the service.
             this.mReporterService.AddReporter(this.mResourceReporter);
 
-            this.mEntityProcess.Entities.ForEach(entity =>
+            foreach (Entity<Sim> entity in this.mEntityProcess.EntitySystem.Query())
             {
                 // Entities whose prototype carries the "GiveOrder" tag are skipped entirely.
-                if (!entity.Prototype.Tags.Contains("GiveOrder"))
+                if (!HasTag(entity, "GiveOrder"))
                 {
-                    var entityTopEntity = entity.GetComponent<TopEntityEntryComponent>().TopEntity;
+                    var entityTopEntity = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity);
 
                     if (entityTopEntity != null)
                     {
@@ -192,14 +207,14 @@ namespace Carbon.Simulation
                     else
                     {
 
-                        if (entity.TryGetComponent(out BaseCollectorComponent baseCollectorComponent))
+                        if (entity.TryGetComponent(out HarvesterSimComponent baseCollectorComponent) && baseCollectorComponent.CurrentResourceNode.IsValid)
                         {
-                            this.UpdateResourceCollectorCount(baseCollectorComponent.Anchor, entity,
-                                    baseCollectorComponent.Anchor.GetComponent<TopEntityEntryComponent>().TopEntity);
+                            this.UpdateResourceCollectorCount(baseCollectorComponent.CurrentResourceNode, entity,
+                                    CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(baseCollectorComponent.CurrentResourceNode));
                         }
                     }
                 }
-            });
+            }
         }
 
 
@@ -212,7 +227,7 @@ namespace Carbon.Simulation
         {
             if (previousOnTopEntity != null)
             {
-                if (this.mResourceReporter.Resources.TryGetValueByKey(anchorEntity.Kind, out var resource))
+                if (this.mResourceReporter.Resources.TryGetValueByKey(this.GetKind(anchorEntity), out var resource))
                 {
                     // When the previous holder has no entry yet, it is registered instead of
                     // having the anchor removed.
@@ -236,7 +251,7 @@ namespace Carbon.Simulation
 
             if (onTopEntity != null)
             {
-                if (this.mResourceReporter.Resources.TryGetValueByKey(anchorEntity.Kind, out var resource))
+                if (this.mResourceReporter.Resources.TryGetValueByKey(this.GetKind(anchorEntity), out var resource))
                 {
                     if (resource.ResourcesPerCommander.TryGetValue(onTopEntity, out var commander))
                     {
@@ -249,7 +264,7 @@ namespace Carbon.Simulation
                         // Tracking the commander creates its entry for every monitored type, so
                         // the indexer that follows cannot miss.
                         this.BeginTrackResourcesForCommander(onTopEntity);
-                        this.mResourceReporter.Resources.TryGetValueByKey(anchorEntity.Kind, out resource);
+                        this.mResourceReporter.Resources.TryGetValueByKey(this.GetKind(anchorEntity), out resource);
                         resource.ResourcesPerCommander[onTopEntity].TryAdd(anchorEntity);
                     }
                 }
@@ -259,7 +274,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RemoveResourceCollectorForCommander(Entity<Sim> collectorEntity, Entity<Sim> commanderEntity)
         {
-            if (this.mResourceReporter.Resources.TryGetValueByKey(collectorEntity.Kind, out var resource) &&
+            if (this.mResourceReporter.Resources.TryGetValueByKey(this.GetKind(collectorEntity), out var resource) &&
                 resource.ResourcesPerCommander.TryGetValue(commanderEntity, out var commanderResources))
             {
                 commanderResources.Remove(collectorEntity);
@@ -269,9 +284,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateResourcePointCount(Entity<Sim> entity)
         {
-            if (this.mResourceReporter.Resources.TryGetValueByKey(entity.Kind, out var resourceInfo))
+            if (this.mResourceReporter.Resources.TryGetValueByKey(this.GetKind(entity), out var resourceInfo))
             {
-                --resourceInfo.ResourcePoints.Count;
+                resourceInfo.ResourcePoints.Remove(entity);
             }
         }
 
@@ -288,25 +303,113 @@ namespace Carbon.Simulation
                     resource.ResourcesPerCommander.Add(commanderEntity, new Collection<Entity<Sim>>());
             }
             
-            if (commanderEntity.TryGetComponent(out BaseCommanderComponent baseCommanderComponent) &&
+            if (commanderEntity.TryGetComponent(out Commander<Sim> baseCommanderComponent) &&
                 baseCommanderComponent.Team != null)
             {
-                // Every collector in the team's registry is re-added under its anchor's current
-                // top entity. With null as the previous holder, nothing is removed.
-                baseCommanderComponent.Team.Registry.ForEach(entity =>
+                // Every collector in the team's registry (the harvesters of the team's commanders)
+                // is re-added under its anchor's current top entity. With null as the previous
+                // holder, nothing is removed.
+                foreach (Entity<Sim> entity in this.mEntityProcess.EntitySystem.Query().HasAll<HarvesterSimComponent>())
                 {
-                    if (entity.TryGetComponent(out BaseCollectorComponent baseCollectorComponent))
+                    if (entity.TryGetComponent(out HarvesterSimComponent baseCollectorComponent) && baseCollectorComponent.CurrentResourceNode.IsValid &&
+                        CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity).GetComponent<Commander<Sim>>()?.Team == baseCommanderComponent.Team)
                     {
-                        this.UpdateResourceCollectorCount(baseCollectorComponent.Anchor,
-                            baseCollectorComponent.Anchor.GetComponent<TopEntityEntryComponent>().TopEntity,
+                        this.UpdateResourceCollectorCount(baseCollectorComponent.CurrentResourceNode,
+                            CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(baseCollectorComponent.CurrentResourceNode),
                             null);
                     }
-                });
+                }
             }
-            
-            this.ReportInvalid();
         }
 
+
+        /// <summary>
+        /// The report is made valid before a handler changes it: the listeners can fire before the
+        /// first process tick, so the reporter is created here when it does not exist yet.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ReportValid()
+        {
+            if (this.mResourceReporter == null)
+            {
+                this.CreateAndInitializeReporter();
+            }
+        }
+
+        /// <summary>
+        /// The entity's kind: the monitored resource type whose tag it carries (null for none).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Tag GetKind(Entity<Sim> entity)
+        {
+            if (entity.TryGetComponent(out TagsComponent<Sim> tagsComponent))
+            {
+                foreach (ResourceReportInfo resource in this.mResourceReporter.Resources.Items)
+                {
+                    if (tagsComponent.Contains(resource.Resource))
+                    {
+                        return resource.Resource;
+                    }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Whether the entity carries a tag of that string value.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasTag(Entity<Sim> entity, string tag)
+        {
+            if (entity.TryGetComponent(out TagsComponent<Sim> tagsComponent) && tagsComponent.Attributes?.Tags != null)
+            {
+                foreach (Tag entityTag in tagsComponent.Attributes.Tags)
+                {
+                    if (entityTag.StringValue == tag)
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Whether the report tracks the commander (it has an entry for it under a monitored type).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool IsTracked(Entity<Sim> commanderEntity)
+        {
+            foreach (ResourceReportInfo resource in this.mResourceReporter.Resources.Items)
+            {
+                if (resource.ResourcesPerCommander.ContainsKey(commanderEntity))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The resource types to monitor: the tags of the resource report among the report
+        /// attributes of the game's AI attributes; none when the game names no such report.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Reference<Tag>[] ResourcesToMonitor()
+        {
+            Reference<ReportBaseAttributes>[] reports = this.mGameAttributes?.AIAttributes?.Resolved?.ReportAttributesCollection;
+            if (reports != null)
+            {
+                foreach (Reference<ReportBaseAttributes> report in reports)
+                {
+                    if (report?.Resolved is ResourceReporterAttributes resources && resources.Tags != null)
+                    {
+                        return resources.Tags;
+                    }
+                }
+            }
+            return new Reference<Tag>[0];
+        }
 
         #region Service Binding
 

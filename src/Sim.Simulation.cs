@@ -44,14 +44,14 @@ namespace Carbon.Simulation
             /// action collections, modes and goals, their movement (groups ordered to a point arranged
             /// in formation, move orders, then movement states along paths, spline followers along
             /// their splines and avoidance, then the moves applied), activation groups, production,
-            /// construction and tiers, stores,
+            /// construction and tiers, population (commanders' units counted), stores,
             /// harvesting (between nodes and drop-offs),
             /// the power grid's providers and cells and trickles, attachments, hosts, displacement
             /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,
             /// heights), collisions and spreading, grid modifiers and adjacency, trigger volumes and
             /// power-ups, camouflage, sight, fog of war and its snapshots, awareness, targeting,
             /// weapons and projectiles, hits, deaths (kills, death actions and rewards), aggro,
-            /// repulsion, activation and capture points, reporting, campaign checkpoints, then
+            /// repulsion, activation and capture points, reporting (entities, resources), campaign checkpoints, then
             /// the despawns
             /// batched during the frame last. They are told that the simulation is
             /// initialized once the deferred context has bound their services
@@ -87,6 +87,7 @@ namespace Carbon.Simulation
                     { typeof(GarrisonAttributes), new List<EntityInitializer<Sim>> { GarrisonInitializer.CreateInitializer(this) } },
                     { typeof(HarvesterAttributes), new List<EntityInitializer<Sim>> { HarvesterInitializer.CreateInitializer(this) } },
                     { typeof(ProductionLoadoutAttributes), new List<EntityInitializer<Sim>> { ProductionInitializer.CreateInitializer(this) } },
+                    { typeof(PopulationAttributes), new List<EntityInitializer<Sim>> { PopulationInitializer.CreateInitializer(this) } },
                     { typeof(ProgressionAttributes), new List<EntityInitializer<Sim>> { ProgressionInitializer.CreateInitializer(this) } },
                     { typeof(ResourceNodeAttributes), new List<EntityInitializer<Sim>> { ResourceNodeInitializer.CreateInitializer(this) } },
                     { typeof(TierTechAttributes), new List<EntityInitializer<Sim>> { TierTechInitializer.Initializer } },
@@ -131,6 +132,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new ProductionProcessor());
                 mProcessors.Add(new UnderConstructionProcessor());
                 mProcessors.Add(new TierTechProcessor());
+                mProcessors.Add(new PopulationProcessor());
                 mProcessors.Add(new StoreProcessor());
                 mProcessors.Add(new HarvestProcessor());
                 mProcessors.Add(new PowerGridProviderProcessor());
@@ -166,6 +168,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new EntityActivationProcessor());
                 mProcessors.Add(new CapturableProcessor());
                 mProcessors.Add(new EntityTrackerReporterProcessor());
+                mProcessors.Add(new ResourceReporterProcessor());
                 mProcessors.Add(new GameStatsProcessor());
                 mProcessors.Add(new SaveLoad.SaveLoadProcessor());
                 mProcessors.Add(new DespawnProcessor());

@@ -103,6 +103,8 @@ namespace Carbon.Simulation
             SupportedRequirements.Add(typeof(EntityCommanderOwnerFactionRequirement), SatisfiesCommanderOwnerFactionRequirement<Sim>);
             SupportedRequirements.Add(typeof(RegisterCapacityRequirement), SatisfiesRegisterCapacityRequirement<Sim>);
             SupportedRequirements.Add(typeof(StatusEffectRequirement), SatisfiesStatusEffectRequirement<Sim>);
+            SupportedRequirements.Add(typeof(EntityCanHarvestNodeTypeRequirement), SatisfiesEntityCanHarvestNodeTypeRequirement<Sim, HarvesterSimComponent>);
+            SupportedRequirements.Add(typeof(EntityHasCargoToReturnRequirement), SatisfiesEntityHasCargoToReturnRequirement<Sim, HarvesterSimComponent>);
             SupportedRequirements.Add(typeof(EntityHasWeaponRequirement), SatisfiesEntityHasWeaponRequirement<Sim>);
             SupportedRequirements.Add(typeof(CanLoadTargetRequirement), SatisfiesCanLoadTargetRequirement<Sim, HostComponent>);
             SupportedRequirements.Add(typeof(CanBeLoadedByTargetRequirement), SatisfiesCanBeLoadedByTargetRequirement<Sim, HostComponent>);
@@ -446,6 +448,50 @@ namespace Carbon.Simulation
 
             bool result = DoesMeetOperationType(statusEffectCount, typedRequirement.StackCount, typedRequirement.StackCountOperation);
             
+            RecordResult(validator, requirementData, context.SubjectEntity, result);
+            return result;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool SatisfiesEntityCanHarvestNodeTypeRequirement<TEntity, THarvesterComponent>(
+            RequirementValidator<TEntity> validator, 
+            RequirementContext<TEntity> context,
+            RequirementBase requirementData
+            ) where TEntity : EntityType
+            where THarvesterComponent : HarvesterComponentBase<TEntity, THarvesterComponent>, new()
+        {
+            EntityCanHarvestNodeTypeRequirement typedRequirement = (EntityCanHarvestNodeTypeRequirement)requirementData;
+            THarvesterComponent harvesterComponent = context.SubjectEntity.GetComponent<THarvesterComponent>();
+
+            // The requirement names no node type, so it is the Any case: it passes if the subject
+            // is a harvester that can carry some node type's resource (it has a cargo inventory);
+            // a subject that is no harvester yields false.
+            bool result = typedRequirement switch
+            {
+                not null when harvesterComponent != null => harvesterComponent.Attributes?.Inventories != null && harvesterComponent.Attributes.Inventories.Count > 0,
+                _ => false
+            };
+
+            RecordResult(validator, requirementData, context.SubjectEntity, result);
+            return result;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool SatisfiesEntityHasCargoToReturnRequirement<TEntity, THarvesterComponent>(
+            RequirementValidator<TEntity> validator, 
+            RequirementContext<TEntity> context, 
+            RequirementBase requirementData
+            ) where TEntity : EntityType
+            where THarvesterComponent : HarvesterComponentBase<TEntity, THarvesterComponent>, new()
+        {
+            THarvesterComponent harvesterComponent = context.SubjectEntity.GetComponent<THarvesterComponent>();
+            // The harvested resource's inventory is the harvester's cargo of the type it carries
+            // (none while it carries nothing, or for a subject that is no harvester).
+            Inventory inventory = harvesterComponent != null && harvesterComponent.CurrentCargoType != InventoryAttributes.None
+                ? StoreHelper<TEntity>.GetInventoryForEntity(context.SubjectEntity, harvesterComponent.CurrentCargoType)
+                : null;
+            // Any load is cargo to return.
+            bool result = inventory != null && inventory.CurrentAmount > Real.Zero;
             RecordResult(validator, requirementData, context.SubjectEntity, result);
             return result;
         }
