@@ -91,6 +91,12 @@ namespace Carbon.Simulation
         [PropertyMetadata(true, "Wall Tag", "Tags", "The tag that defines an entity as a \"wall\".")]
         public Reference<Tag> WallTag { get; set; }
 
+        /// <summary>
+        /// Optional like the wall tag; while it is unset no entity may jump.
+        /// </summary>
+        [PropertyMetadata(true, "Jump Tag", "Tags", "The tag an entity must carry to jump.")]
+        public Reference<Tag> JumpTag { get; set; }
+
         [PropertyMetadata(true, "Garrison Unload Single Entity Ability", "Abilities", "Ability to unload a single entity for garrison")]
         public Reference<AbilityAttributes> GarrisonUnloadSingleEntityAbility { get; set; }
 

@@ -12,7 +12,7 @@ namespace Carbon.Simulation
 {
 	/// <summary>
 	/// Takes movement attributes from GameAttributes and the pathfinding layer from the map. The
-	/// height layer comes from TacticalAttackData when the map is bound.
+	/// grid and the height layer come from the map too when it is bound.
 	/// </summary>
 	public sealed class GroupPositionAdjuster : IUse<GameAttributes>, IUse<RTSGameMap>
 	{
@@ -23,7 +23,7 @@ namespace Carbon.Simulation
 
 		void IUse<GameAttributes>.Bind(GameAttributes service)
 		{
-			this.mMovementAttributes = service.MovementAttributes;
+			this.mMovementAttributes = service.GlobalMovementAttributes;
 		}
 
 		void IUse<GameAttributes>.Unbind(GameAttributes service)
@@ -33,8 +33,9 @@ namespace Carbon.Simulation
 
 		void IUse<RTSGameMap>.Bind(RTSGameMap service)
 		{
-			this.mPathfindingDataLayer = service.PathfindingLayer;
-			this.mHeightLayer = Services.Resolve<TacticalAttackData>().MaxHeightLayer;
+			this.mGridRect = service.GridRect;
+			this.mPathfindingDataLayer = service.Pathability;
+			this.mHeightLayer = service.GetLayer<HeightGridLayer>();
 		}
 
 		void IUse<RTSGameMap>.Unbind(RTSGameMap service)
@@ -54,13 +55,13 @@ namespace Carbon.Simulation
 		}
 
 		/// <summary>
-		/// The search runs on the pathfinding layer matching the mover's clearance, so narrow gaps
-		/// count as blocked for larger units.
+		/// The search runs on the pathfinding layer matching the mover's kind, so cells it cannot
+		/// enter count as blocked.
 		/// </summary>
 		public Vector2 GetGroupMovementDestination(Entity<Sim> mover, Vector2 moveOrderDestination)
 		{
-			UnitComponent component = mover.GetComponent<UnitComponent>();
-			return GetFirstValidPointAlongLine(component.Position.XZ, moveOrderDestination, this.mPathfindingDataLayer.GetGridLayerWithClearance(component.Clearance));
+			PositionComponent component = mover.GetComponent<PositionComponent>();
+			return GetFirstValidPointAlongLine(component.Position2, moveOrderDestination, PathfindingSimHelper.GetPathfindingGridLayer(mover, this.mPathfindingDataLayer));
 		}
 
 		public Vector2 GetFirstValidPointAlongLine(Vector2 baseLocation, Vector2 desiredLocation, PathfindingGridLayer pathfindingGridLayer)
@@ -68,7 +69,7 @@ namespace Carbon.Simulation
 			desiredLocation = desiredLocation.ClosestPointOnLineSegment(baseLocation, desiredLocation);
 			Vector2 next = baseLocation;
 			if (!IsValidPoint(next, pathfindingGridLayer))
-				next = new Vector2(baseLocation.X.FloorToInt() + 0.5f, baseLocation.Y.FloorToInt() + 0.5f);
+				next = new Vector2((int)baseLocation.X + Real.Half, (int)baseLocation.Y + Real.Half);
 
 			Vector2 direction = (desiredLocation - next).Normalized;
 			// Steps along the line until a step lands off the grid or the line ends. The result is
@@ -76,7 +77,7 @@ namespace Carbon.Simulation
 			// (squared 0.09). If walking stops first, the base location is returned.
 			while (true)
 			{
-				GridIndex index = this.mGridRect.GetIndex(next);
+				GridCellID index = this.mGridRect.GetCellID(next);
 				Vector2 nextPointAlongLine = pathfindingGridLayer.GetNextPointAlongLine(next, direction, ref index, out var endOfLineReached);
 				if (!IsValidPoint(nextPointAlongLine, pathfindingGridLayer))
 					break;
@@ -84,10 +85,10 @@ namespace Carbon.Simulation
 				next = nextPointAlongLine;
 				if (!endOfLineReached)
 				{
-					if (!(next.DistanceToPoint(baseLocation) < 10.03f))
-						return ConstructValidPointAtDistance(next, baseLocation, 10.03f);
+					if (!(Vector2.Distance(next, baseLocation) < (Real)10.03f))
+						return ConstructValidPointAtDistance(next, baseLocation, (Real)10.03f);
 
-					if (desiredLocation.SqrDistanceToPoint(next) < 0.09f)
+					if (Vector2.SqrDistance(desiredLocation, next) < (Real)0.09f)
 						return desiredLocation;
 				}
 				else
@@ -99,8 +100,8 @@ namespace Carbon.Simulation
 			{
 				// Projects exactly 10.03 from the source. That point is kept only when it measures
 				// strictly under distanceGoal; otherwise the stepped point is returned.
-				Vector2 vector4 = (tentativeDestination - source).Normalized * 10.03f + source;
-				if (vector4.DistanceToPoint(source) < distanceGoal)
+				Vector2 vector4 = (tentativeDestination - source).Normalized * (Real)10.03f + source;
+				if (Vector2.Distance(vector4, source) < distanceGoal)
 					return vector4;
 
 				return tentativeDestination;
@@ -109,7 +110,7 @@ namespace Carbon.Simulation
 
 		private Boolean IsValidPoint(Vector2 location, PathfindingGridLayer pathfindingGridLayer)
 		{
-			return pathfindingGridLayer.HasIndex(location);
+			return pathfindingGridLayer.GridRect.Contains(location);
 		}
 	}
 }

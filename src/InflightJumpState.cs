@@ -13,79 +13,59 @@ namespace Carbon.Simulation
         /// <see cref="JumpStateBase.OnTickState(Entity{Sim}, JumpStatePayload)"/>
         protected override JumpStateBase OnTickState(Entity<Sim> entity, JumpStatePayload payload)
         {
-            var wallTag = payload.GameAttributes.TagsAsset.WallTag;
+            var wallTag = payload.GameAttributes.WallTag?.Resolved;
 
             const string debugMessage = "InflightJumpState - OnTickState - ({0})";
 
-            // The apex fires once per jump: HasReachedApex gates it, and vertical velocity at or
-            // above GravityMin is taken as the turning point.
-            if (ComparisonHelper.IsLessThanOrEqual(FixedDefinitions.GravityMin, entity.Components.Get<TacticalMovementComponent>().Velocity.y)
+            // The apex fires once per jump: HasReachedApex gates it, and a vertical velocity that
+            // no longer rises is taken as the turning point.
+            if (entity.Components.Get<MovementStateComponent>().Velocity.Y <= Real.Zero
                 && !payload.JumpComponent.HasReachedApex)
             {
                 FixedDebug.Log<Sim>(entity, string.Format(debugMessage, "Apex reached"));
                 payload.EventBroadcaster.Broadcast(JumpApexReachedEvent.GetEvent(entity));
                 // Set after broadcasting so later ticks of this jump skip the apex branch.
                 payload.JumpComponent.HasReachedApex = true;
-
-                // Marks the entity for replication so the apex flag change is sent on.
-                ReplicationHelper.Mark(entity, "Jump");
             }
 
             // A map collision flagged earlier by the processor, or overlap with a wall-tagged
-            // entity, ends the flight and hands over to the return state.
+            // entity, ends the flight and hands over to the recovery state.
             if (payload.JumpComponent.HasCollidedWithMap || HasEntityCollidedWithWallEntity(entity, wallTag))
             {
                 FixedDebug.Log<Sim>(entity, string.Format(debugMessage, "Landed"));
                 payload.EventBroadcaster.Broadcast(JumpLandedEvent.GetEvent(entity));
-                return Get<ReturnJumpState>();
+                var recoveryState = PooledJumpStateBase.Get<RecoveryJumpState>(entity, payload);
+                recoveryState.Setup(payload.JumpComponent.JumpActionProvider.RecoveryTime);
+                return recoveryState;
             }
             else
             {
                 // With no collision the jump keeps running; the processor loop decides whether
                 // more states run this tick.
-                return Get<RunningJumpState>();
+                return this;
             }
         }
 
         /// <summary>
-        /// Uses a physics query to determine whether a physical wall entity is in collision with a target entity.
+        /// Uses the entity's collision messages to determine whether a wall entity is in collision with a target entity.
         /// </summary>
         /// <param name="entity">The entity you are trying to determine whether a physical wall entity is in collision with.</param>
         /// <param name="wallTag">The tag that marks wall entities.</param>
         /// <returns>True or false depending on whether a physical wall entity is in collision with the given entity.</returns>
         private bool HasEntityCollidedWithWallEntity(Entity<Sim> entity, Tag wallTag)
         {
-            var targetComponent = entity.Components.Get<Simulation.Data.TargetComponent>();
-            var entityMapLocation = entity.Components.Get<MapLocationComponent>();
-            // The extent is measured from the target-extended bounds back to the entity's map
-            // location and may come out negative, hence the Abs below.
-            var entityCircumference = SimulationServices.ComponentServices.Mapping.GetVectorDistanceFromMapLocation(entity.Components.Get<PhysicsBodyComponent>().GetBoundsExtendedBy(targetComponent.Value, CarbonPhysTickStreams.Minimum, FixedPhysicsDefinitions.MinimumBoundsSpacing), entityMapLocation);
-            var absoluteCircumference = Real.Abs(entityCircumference);
-            // The pooled bounds are returned when the using block ends, so they must not be kept
-            // past it.
-            using (var pooledBounds = entity.Service<MapSensor>().GetBounds(absoluteCircumference, CarbonPhysTickStreams.Minimum, FixedPhysicsDefinitions.MinimumBoundsSpacing))
+            var collisionMessages = entity.Components.Get<RTSCollisionMessageComponent>();
+            // Without a wall tag nothing counts as a wall; without collision messages the entity
+            // collides with nothing.
+            if (wallTag != null && collisionMessages != null)
             {
-                var bounds = pooledBounds.Value;
-                // Dynamic entities are included in the query, since wall entities may be among
-                // them.
-                var excludeDynamicEntities = false;
-                MapLocation adjustedTarget = targetComponent.Value;
-                // The entity list is only gathered when the area is not free, which skips the
-                // allocation in the common case.
-                if (!MapQuery.IsFree(entity, bounds, adjustedTarget, excludeDynamicEntities))
+                foreach (RTSCollisionData collision in collisionMessages.Collisions)
                 {
-                    using (var pooledEntityList = Pool.BorrowCollectionWithValue<Entity>(MapQuery.Entities(entity, bounds, adjustedTarget, excludeDynamicEntities)))
+                    Entity<Sim> collisionEntity = collision.Entity;
+                    if (DisplacementCollisionProcessor.EntityIsWall(collisionEntity, wallTag))
                     {
-                        var entityList = pooledEntityList.Value;
-                        foreach (Entity collisionEntity in entityList)
-                        {
-                            if (collisionEntity.HasTag(wallTag))
-                            {
-                                // The first wall-tagged overlap is enough; the pooled list is
-                                // still released by the using block.
-                                return true;
-                            }
-                        }
+                        // The first wall-tagged overlap is enough.
+                        return true;
                     }
                 }
             }

@@ -1,6 +1,7 @@
 using System;
 using Carbon.Attributes;
 using Carbon.Core;
+using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Extensions;
@@ -35,11 +36,13 @@ namespace Carbon.Simulation
         // The entity process used to determine what entities are to be jumping.
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
         // Used to primitively determine the deviation of game frame time and real time.
-        private readonly Real mDeltaTime;
+        private Real mDeltaTime;
         // Ths pools reserving all jumping states
         private PoolManager mJumpStatePools;
         // Queues up Entities for processing
         private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessJumpingEntitiesDelegate;
+        // The jumping entities of the current processing pass
+        private readonly Collection<Entity<Sim>> mJumpingEntities = new Collection<Entity<Sim>>();
         // the asset containing the pool definitions, which in this case includes pool sizes for each jump state
         private PoolConfigProvider mPoolConfigProvider;
         // the asset incluidng various asset assignments, which includes the wall tag and wall spatial dimensions
@@ -75,28 +78,31 @@ namespace Carbon.Simulation
             // Subscriptions are mirrored one-to-one in OnShutdown; add or remove them in both
             // places.
             mEntityProcess = entityProcess;
-            mEntityProcess.Subscribe(EntityEvent.LifetimeStage, EntityLifetimeStageEventHandler);
-            mEntityProcess.Subscribe(EntityEvent.MapCollision, EntityMapCollisionEventHandler);
-            mEntityProcess.Subscribe(JumpRequestEvent.TypeId, JumpRequestEventHandler);
-            mEntityProcess.Subscribe(JumpLaunchedEvent.TypeId, JumpLaunchedEventHandler);
-            mEntityProcess.Subscribe(JumpApexReachedEvent.TypeId, JumpApexReachedEventHandler);
-            mEntityProcess.Subscribe(JumpLandedEvent.TypeId, JumpLandedEventHandler);
-            mEntityProcess.Subscribe(JumpCompletedEvent.TypeId, JumpCompletedEventHandler);
+            mEntityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            mEntityProcess.AddHandler<EntityMapCollisionEvent>(EntityMapCollisionEventHandler);
+            mEntityProcess.AddHandler<JumpRequestEvent>(JumpRequestEventHandler);
+            mEntityProcess.AddHandler<JumpLaunchedEvent>(JumpLaunchedEventHandler);
+            mEntityProcess.AddHandler<JumpApexReachedEvent>(JumpApexReachedEventHandler);
+            mEntityProcess.AddHandler<JumpLandedEvent>(JumpLandedEventHandler);
+            mEntityProcess.AddHandler<JumpCompletedEvent>(JumpCompletedEventHandler);
 
             // The pool provider must be bound before initialisation, as its pools are read here.
             mJumpStatePools = mPoolConfigProvider.JumpStatePools;
+            JumpComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+            // A jump's states run on each tick for one tick's duration.
+            mDeltaTime = Real.One / ((Sim.Simulation)entityProcess).TicksPerSecond;
         }
 
         /// <see cref="IProcessor.OnShutdown"/>
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            mEntityProcess.Unsubscribe(EntityEvent.LifetimeStage, EntityLifetimeStageEventHandler);
-            mEntityProcess.Unsubscribe(EntityEvent.MapCollision, EntityMapCollisionEventHandler);
-            mEntityProcess.Unsubscribe(JumpRequestEvent.TypeId, JumpRequestEventHandler);
-            mEntityProcess.Unsubscribe(JumpLaunchedEvent.TypeId, JumpLaunchedEventHandler);
-            mEntityProcess.Unsubscribe(JumpApexReachedEvent.TypeId, JumpApexReachedEventHandler);
-            mEntityProcess.Unsubscribe(JumpLandedEvent.TypeId, JumpLandedEventHandler);
-            mEntityProcess.Unsubscribe(JumpCompletedEvent.TypeId, JumpCompletedEventHandler);
+            mEntityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            mEntityProcess.RemoveHandler<EntityMapCollisionEvent>(EntityMapCollisionEventHandler);
+            mEntityProcess.RemoveHandler<JumpRequestEvent>(JumpRequestEventHandler);
+            mEntityProcess.RemoveHandler<JumpLaunchedEvent>(JumpLaunchedEventHandler);
+            mEntityProcess.RemoveHandler<JumpApexReachedEvent>(JumpApexReachedEventHandler);
+            mEntityProcess.RemoveHandler<JumpLandedEvent>(JumpLandedEventHandler);
+            mEntityProcess.RemoveHandler<JumpCompletedEvent>(JumpCompletedEventHandler);
 
             // Dropped on shutdown so no state pool is touched after the processor stops.
             mJumpStatePools = null;
@@ -106,7 +112,17 @@ namespace Carbon.Simulation
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
             // Only entities with both a jump and a buff component are stepped.
-            entityProcess.EntitiesWith<JumpComponent, BuffComponent>(mProcessJumpingEntitiesDelegate, consistencyRecord);
+            // They are gathered first, since a jump that ends removes its component.
+            mJumpingEntities.Clear();
+            foreach (var jumpingEntity in entityProcess.EntitySystem.Query().HasAll<JumpComponent>().HasAll<BuffableComponent<Sim>>())
+            {
+                mJumpingEntities.Add(jumpingEntity);
+            }
+
+            for (int i = 0; i < mJumpingEntities.Count; ++i)
+            {
+                mProcessJumpingEntitiesDelegate(mJumpingEntities[i], consistencyRecord);
+            }
         }
 
         /// <summary>
@@ -121,42 +137,71 @@ namespace Carbon.Simulation
             JumpComponent jumpComponent = jumpingEntity.Components.Get<JumpComponent>();
             JumpStateBase currentState = jumpComponent.CurrentState;
 
-            // The pipeline collection is pooled with capacity two and returned when the using
-            // block ends.
-            using (var jumpEntityPipeline = Pool.BorrowCollection<IEntityPipelineSegment<Sim>>(2))
+            // Each tick starts with a full delta of time and a cleared break flag; states end
+            // the loop by setting BreakProcessingForTick.
+            jumpComponent.ProcessorTimeRemainingForTick = this.mDeltaTime;
+            jumpComponent.BreakProcessingForTick = false;
+
+            // Several states may run in one tick: the loop keeps transitioning until a state
+            // sets the break flag or returns null.
+            while (!jumpComponent.BreakProcessingForTick)
             {
-                var pipelineCollection = jumpEntityPipeline.Value;
+                var jumpStatePayload = new JumpStatePayload(jumpComponent, mEntityProcess, mJumpStatePools, mGameAttributes);
+                // currentState is read from the component once before the loop, so a null
+                // CurrentState here would throw.
+                JumpStateBase nextState = currentState.TickState(jumpingEntity, jumpStatePayload, jumpComponent.ProcessorTimeRemainingForTick);
 
-                pipelineCollection.Enqueue(new RuleApplicatorPipelineSegment(jumpingEntity));
-
-                // Each tick starts with a full delta of time and a cleared break flag; states end
-                // the loop by setting BreakProcessingForTick.
-                jumpComponent.ProcessorTimeRemainingForTick = this.mDeltaTime;
-                jumpComponent.BreakProcessingForTick = false;
-
-                // Several states may run in one tick: the loop keeps transitioning until a state
-                // sets the break flag or returns null.
-                while (!jumpComponent.BreakProcessingForTick)
+                // A timed state whose phase ran out hands over to the phase after it.
+                if (nextState == currentState && !jumpComponent.BreakProcessingForTick)
                 {
-                    var jumpStatePayload = new JumpStatePayload(jumpComponent, this.Services.Require<IEventBroadcaster>(), mJumpStatePools, mGameAttributes);
-                    // currentState is read from the component once before the loop, so a null
-                    // CurrentState here would throw.
-                    JumpStateBase nextState = currentState.OnTickState(jumpingEntity, jumpStatePayload);
-
-                    //NOTE: Potentially restructure, but this code is used to prevent the object from transitioning when the state is null.
-                    if (nextState == null)
-                    {
-                        // A null next state leaves the entity in its current state with no exit or
-                        // enter calls.
-                        return;
-                    }
-
-                    TransitionStates(jumpingEntity, jumpComponent, currentState, nextState, jumpStatePayload);
-
-                    // update for next loop
-                    currentState = nextState;
+                    nextState = GetStateAfterPhase(jumpingEntity, jumpComponent, currentState, jumpStatePayload);
                 }
+
+                //NOTE: Potentially restructure, but this code is used to prevent the object from transitioning when the state is null.
+                if (nextState == null)
+                {
+                    // A null next state leaves the entity in its current state with no exit or
+                    // enter calls (after a completed jump, which has shut down already).
+                    return;
+                }
+
+                TransitionStates(jumpingEntity, jumpComponent, currentState, nextState, jumpStatePayload);
+
+                // update for next loop
+                currentState = nextState;
             }
+
+            // In flight, the jumper moves for the tick.
+            if (jumpComponent.CurrentState is InflightJumpState)
+            {
+                ApplyMovement(jumpingEntity, jumpComponent);
+            }
+
+            consistencyRecord.AddElement(sCurrentStateLabel, jumpComponent.CurrentState.GetChecksum());
+            consistencyRecord.AddElement(sTargetLabel, jumpComponent.Target.GetChecksum());
+        }
+
+        /// <summary>
+        /// The state after a timed phase that ran out: the wind-up launches the jump into its
+        /// flight, and the recovery completes the jump, which then shuts down (null is returned).
+        /// </summary>
+        private JumpStateBase GetStateAfterPhase(Entity<Sim> jumpingEntity, JumpComponent jumpComponent, JumpStateBase finishedState, JumpStatePayload payload)
+        {
+            if (finishedState is WindupJumpState)
+            {
+                JumpingMovementHelper.Launch(jumpingEntity.Components.Get<MovementStateComponent>(), jumpComponent, PositionComponent.GetPosition3(jumpingEntity));
+                mEntityProcess.Post(JumpLaunchedEvent.GetEvent(jumpingEntity));
+                return InflightJumpState.Instance;
+            }
+
+            if (finishedState is RecoveryJumpState)
+            {
+                mEntityProcess.Post(JumpCompletedEvent.GetEvent(jumpingEntity));
+                TransitionStates(jumpingEntity, jumpComponent, finishedState, null, payload);
+                return null;
+            }
+
+            return finishedState;
         }
 
         /// <summary>
@@ -171,47 +216,8 @@ namespace Carbon.Simulation
             {
                 if (fromState != null)
                 {
-                    // fromState is exited first, then movement states are reconciled against the
-                    // jump's velocity configuration.
-                    var vicDataContainer = jumpComponent.JumpActionProvider.VelocityIntegratorData;
-
-                    fromState.OnStateExit(jumpingEntity, payload);
-
-                    // begin tracking exclusive state support data for state identifiers
-                    mGameAttributes.AffectorsAsset.TryGetValue(vicDataContainer.ExclusiveActiveVelocityModifierSettings.ActiveVelocityModifierStateID,
-                    out var exclusiveActiveMovementStateIdentifier);
-                    // Each individual velocity state is dropped; if any was active, the exclusive
-                    // state is not re-applied.
-                    var exclusiveStateIdentifiers = vicDataContainer.AllIndividualVelocityStateTags;
-                    // end tracking exclusive state support data for state identifiers
-
-                    // track whether to update the exclusive active movement state
-                    var shouldUpdateExclusiveActiveMovementState = true;
-
-                    for (var i = 0; i < exclusiveStateIdentifiers.Length; i++)
-                    {
-                        var velocityStateIdentifier = exclusiveStateIdentifiers[i];
-                        // wait to remove the exclusive state first so that we can remove the state in comparison with the other states first.
-                        if (velocityStateIdentifier == exclusiveActiveMovementStateIdentifier) continue;
-
-                        if (jumpingEntity.ContainsState(velocityStateIdentifier))
-                        {
-                            jumpingEntity.RemoveState(velocityStateIdentifier);
-                            shouldUpdateExclusiveActiveMovementState = false;
-                        }
-                    }
-                    // remove the exclusive movement state now
-                    if (jumpingEntity.ContainsState(exclusiveActiveMovementStateIdentifier))
-                    {
-                        jumpingEntity.RemoveState(exclusiveActiveMovementStateIdentifier);
-                    }
-
-                    // Re-applied only when none of the individual velocity states was found
-                    // active.
-                    if (shouldUpdateExclusiveActiveMovementState)
-                    {
-                        jumpingEntity.SetState(exclusiveActiveMovementStateIdentifier);
-                    }
+                    // fromState is exited first.
+                    fromState.Exit(jumpingEntity, payload);
 
                     // Leaving to a null state ends the jump and removes its component.
                     if (toState == null)
@@ -222,56 +228,36 @@ namespace Carbon.Simulation
 
                 if (toState != null)
                 {
-                    // The jumping tag marks an active jump; ShutdownState uses it to decide
-                    // whether trigger records need releasing.
-                    if (jumpingEntity.IsTaggedBy<JumpingTag>() == false)
-                        jumpingEntity.SetTag<JumpingTag>();
+                    toState.Enter(jumpingEntity, payload);
+                    jumpComponent.CurrentState = toState;
 
-                    toState.OnStateEnter(jumpingEntity, payload);
-
-                    // States that carry a stateful trigger register a record, which the
-                    // stage-event handlers later advance.
-                    if (toState.StatefulEventTrigger != null)
+                    if (fromState == null)
                     {
-                        jumpComponent.ActiveStatefulEventTriggers.Add(StatefulEventTriggerActionRecord<JumpStatefulEventTrigger, JumpTriggerEventID>.GetInstance(toState.StatefulEventTrigger));
-                    }
-
-                    var vicDataContainer = jumpComponent.JumpActionProvider.VelocityIntegratorData;
-
-                    // begin tracking exclusive state support data for state identifiers
-                    mGameAttributes.AffectorsAsset.TryGetValue(vicDataContainer.ExclusiveActiveVelocityModifierSettings.ActiveVelocityModifierStateID,
-                    out var exclusiveActiveMovementStateIdentifier);
-                    var candidateMovementStateIdentifier = toState.SubscribedVelocityState;
-                    // end tracking exclusive state support data for state identifiers
-
-                    var candidateMovementStateAlreadyActive = jumpingEntity.ContainsState(candidateMovementStateIdentifier);
-                    // remove the exclusive state first so that we can determine whether to apply the exclusive state after operating on all other states.
-                    var exclusiveMovementStateAlreadyActive = jumpingEntity.ContainsState(exclusiveActiveMovementStateIdentifier);
-                    // The exclusive state is removed first; whether it returns is decided after
-                    // the loop from the two flags taken just above.
-                    jumpingEntity.RemoveState(exclusiveActiveMovementStateIdentifier);
-
-                    var exclusiveStateIDs = vicDataContainer.AllIndividualVelocityStateTags;
-                    // Only the subscribed velocity state survives, and it is set just when it was
-                    // not already active; every other state is removed.
-                    for (var i = 0; i < exclusiveStateIDs.Length; i++)
-                    {
-                        var velocityStateIdentifier = exclusiveStateIDs[i];
-                        if (candidateMovementStateAlreadyActive == false && velocityStateIdentifier.Value == candidateMovementStateIdentifier)
+                        // The unit's own movement gives way to the jump: its movement state
+                        // machine goes idle as the jump's first state is entered.
+                        var movementStateComponent = jumpingEntity.Components.Get<MovementStateComponent>();
+                        if (!(movementStateComponent.CurrentState is IdleMovementState))
                         {
-                            jumpingEntity.SetState(candidateMovementStateIdentifier);
-                        }
-                        else
-                        {
-                            jumpingEntity.RemoveState(velocityStateIdentifier);
+                            MovementStateComponent.SetToIdle(jumpingEntity, mEntityProcess);
                         }
                     }
 
-                    // If the candidate or the exclusive state was already active, the exclusive
-                    // state is set again.
-                    if (candidateMovementStateAlreadyActive || exclusiveMovementStateAlreadyActive /*If there's already an exclusive then the last state (which is the exclusive Jump State) will have already been removed*/)
+                    // The jump's stateful triggers register a record as its first state is
+                    // entered, their actions run, and ShutdownState later releases the records.
+                    if (fromState == null && jumpComponent.JumpActionProvider.StatefulEventTriggers != null)
                     {
-                        jumpingEntity.SetState(exclusiveActiveMovementStateIdentifier);
+                        var statefulEventTriggers = jumpComponent.JumpActionProvider.StatefulEventTriggers;
+                        for (var i = 0; i < statefulEventTriggers.Count; i++)
+                        {
+                            ActionProviderBase actionProvider = statefulEventTriggers[i].ActionProvider;
+                            if (actionProvider == null) continue;
+
+                            ActionBase action = actionProvider.Action;
+                            var record = new StatefulEventTriggerActionRecord<JumpStatefulEventTrigger, JumpTriggerEventID>(action, action.GetStateContainer(), statefulEventTriggers[i]);
+                            jumpComponent.ActiveStatefulEventTriggers.Add(record);
+                            mEntityProcess.Post(EnqueueActionEvent.GetEvent(action, jumpingEntity, CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(jumpingEntity), jumpingEntity,
+                                ActionCollectionCompletionEventType.None, jumpComponent.Target, false, record.ActionStateContainer));
+                        }
                     }
                 }
             }
@@ -286,19 +272,19 @@ namespace Carbon.Simulation
         // while still being replay-safe.
         private void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
         {
-            switch (ev.NewState)
+            switch (ev.NewStage)
             {
-                // Only vehicles are torn down on destruction, and only while a jump state is
+                // Only jumping entities are torn down on shutdown, and only while a jump state is
                 // active.
-                case EntityLifetimeStage.BecomingDestroyed:
+                case EntityLifetimeStage.Shutdown:
                     {
-                        var jumpingEntity = ev.Entity;
-                        if (jumpingEntity.Is<Vehicle>())
+                        var jumpingEntity = ev.UpdatedEntity;
+                        if (jumpingEntity.Components.Has<JumpComponent>())
                         {
                             JumpComponent jumpComponent = jumpingEntity.Components.Get<JumpComponent>();
                             if (jumpComponent.CurrentState != null)
                             {
-                                var jumpStatePayload = new JumpStatePayload(jumpComponent, this.Services.Require<IEventBroadcaster>(), mJumpStatePools, mGameAttributes);
+                                var jumpStatePayload = new JumpStatePayload(jumpComponent, mEntityProcess, mJumpStatePools, mGameAttributes);
 
                                 // trigger shutdown behavior for the entity
                                 ShutdownState(jumpComponent, jumpingEntity);
@@ -321,7 +307,7 @@ namespace Carbon.Simulation
         /// <param name="ev">The Entity collision event.</param>
         private void EntityMapCollisionEventHandler(EntityMapCollisionEvent ev)
         {
-            var jumpingEntity = ev.Entity;
+            var jumpingEntity = ev.CollidingEntity;
             if (jumpingEntity.Components.Has<JumpComponent>())
             {
                 JumpComponent jumpComponent = jumpingEntity.Components.Get<JumpComponent>();
@@ -339,62 +325,19 @@ namespace Carbon.Simulation
         {
             var jumpingEntity = ev.JumpingEntity;
 
-            // The request is ignored unless the entity already carries a jump component.
-            if (!jumpingEntity.Components.Has<JumpComponent>()) return;
+            // The request is ignored unless the entity has the place and the movement state
+            // component that a jump moves.
+            if (!jumpingEntity.Components.Has<PositionComponent>() || !jumpingEntity.Components.Has<MovementStateComponent>()) return;
 
             //if a jump request can be approved
-            var entityHumanoidComponent = jumpingEntity.Components.Get<HumanoidComponent>();
-            var entityBuffComponent = jumpingEntity.Components.Get<BuffComponent>();
-            var operators = entityBuffComponent.ModificationOperations;
-
-            // Movement-disabling buffs block the jump only when one of the three listed operation
-            // IDs is set.
-            if (operators != null &&
-                (operators.CasetId.IsSet() ||
-                 operators.ChekovId.IsSet()||
-                 operators.KrenimId.IsSet()) &&
-                BuffUtility.IsMovementDisabled(operators))
-            {
-                return;
-            }
-
-            // Checked before the stance rule below, which dereferences the humanoid component.
-            if (entityHumanoidComponent == null 
-                || entityHumanoidComponent.StanceState.Has(StanceStateID.Acted3))
-            {
-                FixedDebug.Log<Sim>(jumpingEntity, "Skipping this because stance is Acted3");
-                return;
-            }
-
-            var entityMovementComponent = jumpingEntity.Components.Get<TacticalMovementComponent>();
-            if (entityMovementComponent.LockedOnTarget)
-            {
-                FixedDebug.Log<Sim>(jumpingEntity, "movement component is locked on target");
-                // A locked-on entity does not jump; instead a combat bail is broadcast.
-                jumpingEntity.Service<EventProcess<Sim>>().Broadcast(TacticalCombatBailEvent.GetEvent(jumpingEntity));
-                return;
-            }
-
-            if (entityBuffComponent.IsDisabled == true || mGameAttributes.StanceRulesAsset.JumpDisabled.IsSatisfiableBy(entityHumanoidComponent.StanceState))
+            // An immobilized entity (one whose movement is disabled) does not jump.
+            if (EntityStateHelper.IsImmobile(jumpingEntity))
             {
                 FixedDebug.Log<Sim>(jumpingEntity, "Trying to jump but buffs are disabling it");
                 return;
             }
 
-            if (jumpingEntity.IsTaggedBy<DodgingTag>() == true)
-            {
-                FixedDebug.Log<Sim>(jumpingEntity, "Trying to jump but is dodging");
-                return;
-            }
-
-            if(jumpingEntity.IsTaggedBy<KnockedDownTag>() == true)
-            {
-                FixedDebug.Log<Sim>(jumpingEntity, "Trying to jump but player is knocked down");
-                return;
-            }
-
-            // Checks run from buffs to stance, lock-on, disable rules, dodging and knockdown; the
-            // jump tag is checked last.
+            // The movement check runs first; the jump tag is checked last.
             if (CanJump(jumpingEntity))
             {
                 var jumpTarget = ev.JumpTarget;
@@ -404,10 +347,13 @@ namespace Carbon.Simulation
                 var jumpComponent = JumpComponent.Reserve(copiedProvider, copiedTarget);
                 // A fresh component replaces any existing one before the start event is broadcast.
                 jumpingEntity.Components.Set(jumpComponent);
-                mEntityProcess.Broadcast(JumpStartedEvent.GetEvent(jumpingEntity));
-                // CurrentState is null on a fresh component, so this only enters the idle state.
+                mEntityProcess.Post(JumpStartedEvent.GetEvent(jumpingEntity));
+                // CurrentState is null on a fresh component, so this only enters the wind-up state.
+                var jumpStatePayload = new JumpStatePayload(jumpComponent, mEntityProcess, mJumpStatePools, mGameAttributes);
+                var windupState = PooledJumpStateBase.Get<WindupJumpState>(jumpingEntity, jumpStatePayload);
+                windupState.Setup(copiedProvider.WindupTime);
                 TransitionStates(jumpingEntity, jumpComponent, jumpComponent.CurrentState,
-                    IdleJumpState.Get<IdleJumpState>(), new JumpStatePayload(jumpComponent, this.Services.Require<IEventBroadcaster>(), mJumpStatePools, mGameAttributes));
+                    windupState, jumpStatePayload);
             }
         }
 
@@ -418,21 +364,10 @@ namespace Carbon.Simulation
         private void JumpLaunchedEventHandler(JumpLaunchedEvent ev)
         {
             var jumpingEntity = ev.JumpingEntity;
-            if (jumpingEntity.Is<Vehicle>())
+            if (jumpingEntity.Components.Has<JumpComponent>())
             {
-                // Stage handlers for launch, apex and landing only act on vehicles; the completed
-                // handler checks only for a component.
-                var statefulEventTriggerRecords = jumpingEntity.Components.Get<JumpComponent>().ActiveStatefulEventTriggers;
-                for (int i0 = 0, i1 = statefulEventTriggerRecords.Count; i0 < i1; i0++)
-                {
-                    // i1 is captured once, so records removed during the response must keep the
-                    // count consistent.
-                    var statefulTriggerRecord = statefulEventTriggerRecords.mCollection[i0];
-                    if (statefulTriggerRecord.Event == JumpTriggerEventID.Launch)
-                    {
-                        TriggerEventResponse(statefulTriggerRecord.Event, jumpingEntity, jumpingEntity.Components.Get<JumpComponent>());
-                    }
-                }
+                // The launch begins the flight.
+                TriggerEventResponse(JumpTriggerEventID.OnInflightBegin, jumpingEntity, jumpingEntity.Components.Get<JumpComponent>());
             }
         }
 
@@ -443,17 +378,9 @@ namespace Carbon.Simulation
         private void JumpApexReachedEventHandler(JumpApexReachedEvent ev)
         {
             var jumpingEntity = ev.JumpingEntity;
-            if (jumpingEntity.Is<Vehicle>())
+            if (jumpingEntity.Components.Has<JumpComponent>())
             {
-                var statefulEventTriggerRecords = jumpingEntity.Components.Get<JumpComponent>().ActiveStatefulEventTriggers;
-                for (int i0 = 0, i1 = statefulEventTriggerRecords.Count; i0 < i1; i0++)
-                {
-                    var statefulTriggerRecord = statefulEventTriggerRecords.mCollection[i0];
-                    if (statefulTriggerRecord.Event == JumpTriggerEventID.ApexReached)
-                    {
-                        TriggerEventResponse(statefulTriggerRecord.Event, jumpingEntity, jumpingEntity.Components.Get<JumpComponent>());
-                    }
-                }
+                TriggerEventResponse(JumpTriggerEventID.OnApexReached, jumpingEntity, jumpingEntity.Components.Get<JumpComponent>());
             }
         }
 
@@ -464,17 +391,14 @@ namespace Carbon.Simulation
         private void JumpLandedEventHandler(JumpLandedEvent ev)
         {
             var jumpingEntity = ev.JumpingEntity;
-            if (jumpingEntity.Is<Vehicle>())
+            if (jumpingEntity.Components.Has<JumpComponent>())
             {
-                var statefulEventTriggerRecords = jumpingEntity.Components.Get<JumpComponent>().ActiveStatefulEventTriggers;
-                for (int i0 = 0, i1 = statefulEventTriggerRecords.Count; i0 < i1; i0++)
-                {
-                    var statefulTriggerRecord = statefulEventTriggerRecords.mCollection[i0];
-                    if (statefulTriggerRecord.Event == JumpTriggerEventID.Landed)
-                    {
-                        TriggerEventResponse(statefulTriggerRecord.Event, jumpingEntity, jumpingEntity.Components.Get<JumpComponent>());
-                    }
-                }
+                // Down from its flight, the jumper stands at its height over the terrain, and the
+                // flight's velocity is spent.
+                jumpingEntity.Components.Get<MovementStateComponent>().Velocity = Vector3.Zero;
+                mEntityProcess.Post(SetHeightRequestEvent.GetEvent(jumpingEntity));
+                // The landing ends the flight.
+                TriggerEventResponse(JumpTriggerEventID.OnInflightEnd, jumpingEntity, jumpingEntity.Components.Get<JumpComponent>());
             }
         }
 
@@ -488,15 +412,8 @@ namespace Carbon.Simulation
             if (jumpingEntity.Components.Has<JumpComponent>())
             {
                 var jumpComponent = jumpingEntity.Components.Get<JumpComponent>();
-                var statefulEventTriggerRecords = jumpComponent.ActiveStatefulEventTriggers;
-                for (int i0 = 0, i1 = statefulEventTriggerRecords.Count; i0 < i1; i0++)
-                {
-                    var statefulTriggerRecord = statefulEventTriggerRecords.mCollection[i0];
-                    if (statefulTriggerRecord.Event == JumpTriggerEventID.End)
-                    {
-                        TriggerEventResponse(statefulTriggerRecord.Event, jumpingEntity, jumpComponent);
-                    }
-                }
+                // The completion ends the recovery, and the jump.
+                TriggerEventResponse(JumpTriggerEventID.OnRecoveryEnd, jumpingEntity, jumpComponent);
             }
         }
 
@@ -508,29 +425,29 @@ namespace Carbon.Simulation
         /// <param name="jumpingEntity">The jumping <see cref="Entity"/>.</param>
         private void ShutdownState(JumpComponent jumpComponent, Entity<Sim> jumpingEntity)
         {
-            // Trigger records are released only while the jumping tag is present, so a second
+            // Trigger records are released only while the jump is not yet completed, so a second
             // shutdown does not release them twice.
-            if (jumpingEntity.IsTaggedBy<JumpingTag>() == true)
+            if (jumpComponent.JumpCompleted == false)
             {
-                jumpingEntity.ClearTag<JumpingTag>();
+                jumpComponent.JumpCompleted = true;
                 var statefulEventTriggerRecords = jumpComponent.ActiveStatefulEventTriggers;
                 while (statefulEventTriggerRecords.Count > 0)
                 {
                     var record = statefulEventTriggerRecords.DequeueHead();
-                    record.Release();
+                    record.Action.ReleaseStateContainer(record.ActionStateContainer);
                 }
             }
-            var jumpStatePayload = new JumpStatePayload(jumpComponent, this.Services.Require<IEventBroadcaster>(), mJumpStatePools, mGameAttributes);
+            var jumpStatePayload = new JumpStatePayload(jumpComponent, mEntityProcess, mJumpStatePools, mGameAttributes);
             // CurrentState must be non-null here; every caller checks it or has just exited a
             // state.
-            jumpComponent.CurrentState.OnStateExit(jumpingEntity, jumpStatePayload);
+            jumpComponent.CurrentState.Exit(jumpingEntity, jumpStatePayload);
             foreach (JumpStateBase state in mJumpStatePools.GetActiveInstancesOf<JumpStateBase>())
             {
                 state.RemoveEntity(jumpingEntity, jumpStatePayload);
             }
-            jumpingEntity.RemoveState(mGameAttributes.AffectorsAsset.StanceState);
             // Removing the component comes last because the steps above still read it.
             jumpingEntity.Components.Remove<JumpComponent>();
+            jumpComponent.Release();
         }
 
         private void TriggerEventResponse(JumpTriggerEventID triggerEventID, Entity<Sim> jumpingEntity, JumpComponent jumpComponent)
@@ -545,14 +462,17 @@ namespace Carbon.Simulation
         /// </summary>
         private void TriggerOneShotEventResponse(JumpTriggerEventID triggerEventID, Entity<Sim> jumpingEntity, JumpComponent jumpComponent)
         {
-            var sharedTriggers = jumpComponent.JumpActionProvider.SharedJumpData.Triggers;
-            for (var i0 = 0; i0 < sharedTriggers.Length; ++i0)
+            var sharedTriggers = jumpComponent.JumpActionProvider.EventTriggers?.Items;
+            if (sharedTriggers == null) return;
+            for (var i0 = 0; i0 < sharedTriggers.Count; ++i0)
             {
                 var trigger = sharedTriggers[i0];
-                if (trigger.Event != triggerEventID) continue;
-                // Apply runs before remove, so a state in both lists ends removed.
-                jumpingEntity.Components.Exec<StateComponent>(tstate => tstate.ActiveStates.ForEachCategoryState(trigger.ApplyCategoryStateIDs, jumpingEntity.SetState));
-                jumpingEntity.Components.Exec<StateComponent>(tstate => tstate.ActiveStates.ForEachCategoryState(trigger.RemoveCategoryStateIDs, jumpingEntity.RemoveState));
+                if (trigger == null || trigger.EventID != triggerEventID) continue;
+                // The trigger's action runs on the jumping entity, towards the jump's target.
+                ActionProviderBase actionProvider = trigger.TriggeredAction?.Resolved;
+                if (actionProvider == null || actionProvider.Action == null) continue;
+                mEntityProcess.Post(EnqueueActionEvent.GetEvent(actionProvider.Action, jumpingEntity, CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(jumpingEntity), jumpingEntity,
+                    ActionCollectionCompletionEventType.None, jumpComponent.Target));
             }
         }
 
@@ -562,37 +482,14 @@ namespace Carbon.Simulation
         private void TriggerStatefulEventResponse(JumpTriggerEventID triggerEventID, Entity<Sim> jumpingEntity, JumpComponent jumpComponent)
         {
             var statefulTriggerRecords = jumpComponent.ActiveStatefulEventTriggers;
-            // The index advances manually because Deactivate removes the record in place and
-            // updates i0 and i1.
-            for (int i0 = 0, i1 = statefulTriggerRecords.Count; i0 < i1;)
+            // The records' actions run from the jump's start (TransitionStates) and are switched
+            // off at its end: an action that can be undone is undone, and ShutdownState then
+            // releases the records.
+            if (triggerEventID != JumpTriggerEventID.OnRecoveryEnd) return;
+            for (int i0 = 0, i1 = statefulTriggerRecords.Count; i0 < i1; ++i0)
             {
-                var statefulTriggerRecord = statefulTriggerRecords.mCollection[i0];
-                if (statefulTriggerRecord.Event != triggerEventID)
-                {
-                    ++i0;
-                    continue;
-                }
-                switch (statefulTriggerRecord.StagesToTrigger)
-                {
-                    case TriggerActionStageFlags.Activate:
-                        var sharedTrigger = statefulTriggerRecord.Trigger.SharedTrigger;
-                        jumpingEntity.Components.Exec<StateComponent>(tstate => tstate.ActiveStates.ForEachCategoryState(sharedTrigger.ApplyCategoryStateIDs, jumpingEntity.SetState));
-                        jumpingEntity.Components.Exec<StateComponent>(tstate => tstate.ActiveStates.ForEachCategoryState(sharedTrigger.RemoveCategoryStateIDs, jumpingEntity.RemoveState));
-                        // After its first activation a record moves to Update, so the next
-                        // matching event processes it rather than re-applying.
-                        statefulTriggerRecord.StagesToTrigger = TriggerActionStageFlags.Update;
-                        break;
-                    case TriggerActionStageFlags.Update:
-                        statefulTriggerRecord.Trigger.ProcessTriggerEventOperation(jumpingEntity);
-                        break;
-                    case TriggerActionStageFlags.Deactivate:
-                        statefulTriggerRecord.Trigger.SharedTrigger.CleanupTriggerEvent(jumpingEntity);
-                        statefulTriggerRecords.Remove(ref i0, ref i1);
-                        // continue skips the increment because removal has already adjusted the
-                        // index.
-                        continue;
-                }
-                ++i0;
+                var statefulTriggerRecord = statefulTriggerRecords[i0];
+                ActionHelper.TryUndo(statefulTriggerRecord.Action, statefulTriggerRecord.ActionStateContainer);
             }
         }
 
@@ -605,53 +502,41 @@ namespace Carbon.Simulation
         private bool CanJump(Entity<Sim> jumpingEntity)
         {
             // Only entities carrying the configured jump tag may jump.
-            var isAbleToJump = jumpingEntity.IsTaggedBy(mGameAttributes.TagsAsset.JumpTag);
+            var jumpTag = mGameAttributes.JumpTag?.Resolved;
+            var isAbleToJump = jumpTag != null && TagsHelper.HasTag(jumpingEntity, jumpTag);
             return isAbleToJump;
         }
 
         /// <summary>
-        /// Applies movement to jumping entities using the collected movement velocity from the collection in the Entity's TacticalMovementComponent.
-        /// After applying all necessary movement, ensures that all velocity assigned within the Entity is cleared and prepared
-        /// for the next tick.
+        /// Applies movement to jumping entities using the flight's velocity in the Entity's MovementStateComponent.
+        /// The velocity is bent for the tick and the position moves by it; a flight that gets to its target
+        /// comes down there, which touches the map and so ends the flight.
         /// </summary>
         /// <param name="jumpingEntity">The <see cref="Entity"/> who is jumping.</param>
         /// <param name="jumpComponent">The <see cref="JumpComponent"/> containing all state and data for a Jump.</param>
         private void ApplyMovement(Entity<Sim> jumpingEntity, JumpComponent jumpComponent)
         {
-            var velocityIntegratorData = jumpComponent.JumpActionProvider.VelocityIntegratorData;
-            var movementComponent = jumpingEntity.Components.Get<TacticalMovementComponent>();
-            var mapLocationComponent = jumpingEntity.Components.Get<MapLocationComponent>();
+            var movementComponent = jumpingEntity.Components.Get<MovementStateComponent>();
+            var mapLocationComponent = jumpingEntity.Components.Get<PositionComponent>();
 
-            using (var velocityDurationCache = FixedPoint3.Borrow())
+            var velocity = movementComponent.Velocity;
+            var hasArrived = JumpingMovementHelper.CalculateVelocity(movementComponent, jumpComponent, mapLocationComponent.Position3, mDeltaTime, out var landingPosition);
+            // The position is projected over one delta of time before the height is
+            // adjusted against it.
+            var adjustedFuturePosition = mapLocationComponent.Position3 + (velocity + movementComponent.Velocity) * (mDeltaTime / 2);
+            // A flight that gets to its target this tick is put down there.
+            if (hasArrived)
             {
-                using (var velocityMapLocationCache = FixedPoint3.Borrow())
-                {
-                    // Velocity is gathered and converted into map-location space in borrowed
-                    // points, which are returned at the end of the using blocks.
-                    movementComponent.GatherMovementVelocity(velocityDurationCache.Value, mGameAttributes);
-                    movementComponent.ConvertMovementVelocityInto(velocityDurationCache.Value,
-                                                velocityMapLocationCache.Value,
-                                                mapLocationComponent.Value);
+                adjustedFuturePosition = landingPosition;
+            }
 
-                    JumpingMovementHelper.CalculateVelocity(movementComponent, jumpComponent);
+            mapLocationComponent.PreviousPosition3 = mapLocationComponent.Position3;
+            mapLocationComponent.Position3 = adjustedFuturePosition;
+            mEntityProcess.Post(PositionChangedEvent.GetEvent(jumpingEntity, adjustedFuturePosition));
 
-                    SourceMovementHelper.CalculatePositionalDestination(movementComponent, FixedDefinitions.JumpSourceMovePrecision);
-                    // The position is projected over one delta of time before the height is
-                    // adjusted against it.
-                    var adjustedFuturePosition = mapLocationComponent.Translate(movementComponent.FuturePositionDestination, mDeltaTime);
-
-                    SourceMovementHelper.CalculateHeightAdjustment(mapLocationComponent,
-                                                                movementComponent,
-                                                                velocityIntegratorData,
-                                                                adjustedFuturePosition,
-                                                                mDeltaTime);
-
-
-                    movementComponent.Velocity += movementComponent.VelocityAdjustment;
-                    mapLocationComponent.Value = adjustedFuturePosition;
-                    // The future destination is reset so the next tick starts from zero.
-                    movementComponent.FuturePositionDestination = default(FixedPoint3);
-                }
+            if (hasArrived)
+            {
+                mEntityProcess.Post(EntityMapCollisionEvent.GetEvent(jumpingEntity));
             }
         }
     }

@@ -82,6 +82,10 @@ namespace Carbon.Simulation
 
             (jumpingEntity, payload);
 
+            // The state takes the rest of the tick, which ends the tick's processing, unless its
+            // phase ends inside the tick (HandlePastJumpStateDuration clears the flag again).
+            payload.JumpComponent.BreakProcessingForTick = true;
+
             // Runs after OnTickState, so a transition chosen this tick still charges the elapsed
             // time to the state being left.
             AdvanceStateTime(payload, processorTimeRemaining);
@@ -117,6 +121,15 @@ namespace Carbon.Simulation
         public abstract void Enter(Entity<Sim> jumpingEntity, JumpStatePayload payload);
 
         public abstract void Exit(Entity<Sim> jumpingEntity, JumpStatePayload payload);
+
+        /// <summary>
+        /// The jumping entity's jump is shut down (or the entity is gone): a state drops what it
+        /// keeps of it. A shared state keeps nothing per entity.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual void RemoveEntity(Entity<Sim> jumpingEntity, JumpStatePayload payload)
+        {
+        }
 
         protected abstract JumpStateBase OnTickState(Entity<Sim> jumpingEntity, JumpStatePayload payload);
 

@@ -142,6 +142,10 @@ namespace Carbon.Simulation
                 var sessionScriptService = new SessionScriptService();
                 mContext.Use(sessionScriptService);
                 mContext.AddSubsystem(sessionScriptService);
+                // The group position adjuster the jump processor binds, over the map's grids.
+                var groupPositionAdjuster = new GroupPositionAdjuster();
+                mContext.Use(groupPositionAdjuster);
+                mContext.AddSubsystem(groupPositionAdjuster);
                 DeferredSetupContext = new ServiceContext(mContext);
                 mContext.AddSubsystem(this);
                 mContext.SetUp();

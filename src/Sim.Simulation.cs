@@ -43,7 +43,7 @@ namespace Carbon.Simulation
             /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
             /// action collections, modes and goals, their movement (groups ordered to a point arranged
             /// in formation, move orders, then movement states along paths, spline followers along
-            /// their splines and avoidance, then the moves applied), activation groups, production,
+            /// their splines and avoidance, then the moves applied, then jumps), activation groups, production,
             /// construction and tiers, stores,
             /// the power grid's providers and cells and trickles, attachments, hosts, displacement
             /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,
@@ -123,6 +123,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new SplineFollowingProcessor());
                 mProcessors.Add(new AvoidanceProcessor());
                 mProcessors.Add(new MovementDeltaProcessor());
+                mProcessors.Add(new JumpProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new ProductionProcessor());
                 mProcessors.Add(new UnderConstructionProcessor());

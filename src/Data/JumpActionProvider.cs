@@ -97,6 +97,17 @@ namespace Carbon.Simulation.Data
         }
 
         /// <summary>
+        /// The copies a jump keeps of its request's data, apart from the pooled request event:
+        /// the provider is designer data that no jump changes, so it stands for its own copy.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void CopyTo(ref Target<Sim> target, out JumpActionProvider copiedProvider, out Target<Sim> copiedTarget)
+        {
+            copiedProvider = this;
+            copiedTarget = target;
+        }
+
+        /// <summary>
         /// Nothing needs resolving after load, so this override is intentionally empty.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]

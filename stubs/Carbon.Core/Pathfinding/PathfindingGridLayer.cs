@@ -28,6 +28,39 @@ namespace Carbon.Core.Pathfinding
 
         public void SetBlocked(GridCellID cell, bool blocked) => mBlocked[IndexOf(cell)] = blocked;
 
+        // From a point in the given cell along the direction: the point where the line crosses into the next
+        // cell (the cell moves on to it), and whether the walkable line ends there (that cell is blocked or off
+        // the grid, or the direction is none).
+        public Vector2 GetNextPointAlongLine(Vector2 point, Vector2 direction, ref GridCellID cell, out bool endOfLineReached)
+        {
+            if (direction.X == Real.Zero && direction.Y == Real.Zero)
+            {
+                endOfLineReached = true;
+                return point;
+            }
+
+            Rect cellRect = GridRect.NormalizeCellRect(cell);
+            Real toX = direction.X > Real.Zero ? (cellRect.Max.X - point.X) / direction.X
+                : direction.X < Real.Zero ? (cellRect.Min.X - point.X) / direction.X : Real.MaxValue;
+            Real toY = direction.Y > Real.Zero ? (cellRect.Max.Y - point.Y) / direction.Y
+                : direction.Y < Real.Zero ? (cellRect.Min.Y - point.Y) / direction.Y : Real.MaxValue;
+
+            Vector2 next;
+            if (toX <= toY)
+            {
+                next = point + direction * toX;
+                cell = new GridCellID(cell.X + (direction.X > Real.Zero ? 1 : -1), cell.Y);
+            }
+            else
+            {
+                next = point + direction * toY;
+                cell = new GridCellID(cell.X, cell.Y + (direction.Y > Real.Zero ? 1 : -1));
+            }
+
+            endOfLineReached = IsBlocked(cell);
+            return next;
+        }
+
         // The cell nearest to the given one, clamped onto the grid (by distance between centres; ties go to the lower row, then the
         // lower column) where a circle of the given radius at the cell's centre touches no blocked cell and
         // stays on the grid; None when there is no such cell.

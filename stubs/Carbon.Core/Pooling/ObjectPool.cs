@@ -4,7 +4,7 @@ namespace Carbon.Core.Pooling
     using System;
     using System.Collections.Generic;
 
-    public class ObjectPool<T> : IDisposable
+    public class ObjectPool<T> : IDisposable, IReservedItems
     {
         private static ObjectPool<T> sStatic;
 
@@ -55,6 +55,8 @@ namespace Carbon.Core.Pooling
         public void Return(T item) => Release(item);
 
         public bool IsReserved(T item) => mReserved.Contains(item);
+
+        System.Collections.IEnumerable IReservedItems.ReservedItems => mReserved;
 
         public void Clear()
         {

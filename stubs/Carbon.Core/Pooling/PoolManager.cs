@@ -34,6 +34,34 @@ namespace Carbon.Core.Pooling
             return pool != null;
         }
 
+        // The items reserved and not yet released from every pool whose items are T (or derive
+        // from it), pool by pool in the order the pools were registered; a list of its own, so the
+        // caller may release them while it goes through it.
+        public List<T> GetActiveInstancesOf<T>()
+        {
+            var active = new List<T>();
+            foreach (object pool in mPools.Values)
+            {
+                if (pool is IReservedItems reserved)
+                {
+                    foreach (object item in reserved.ReservedItems)
+                    {
+                        if (item is T instance)
+                        {
+                            active.Add(instance);
+                        }
+                    }
+                }
+            }
+            return active;
+        }
+
         public void Dispose() => mPools.Clear();
+    }
+
+    // A pool's items that are out (reserved and not yet released).
+    internal interface IReservedItems
+    {
+        System.Collections.IEnumerable ReservedItems { get; }
     }
 }

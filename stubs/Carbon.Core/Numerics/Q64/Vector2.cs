@@ -90,6 +90,20 @@ namespace Carbon.Core.Numerics.Q64
         // The point moved by the offset.
         public Vector2 translate(Vector2 offset) => this + offset;
 
+        // The point of the segment from start to end closest to this one (start for an empty segment).
+        public Vector2 ClosestPointOnLineSegment(Vector2 start, Vector2 end)
+        {
+            Vector2 segment = end - start;
+            Real lengthSquared = segment.SqrMagnitude;
+            if (lengthSquared == Real.Zero)
+            {
+                return start;
+            }
+
+            Real along = Real.Min(Real.One, Real.Max(Real.Zero, Dot(this - start, segment) / lengthSquared));
+            return start + segment * along;
+        }
+
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.X + b.X, a.Y + b.Y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.X - b.X, a.Y - b.Y);
         public static Vector2 operator -(Vector2 a) => new Vector2(-a.X, -a.Y);
