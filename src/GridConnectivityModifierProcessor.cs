@@ -91,15 +91,16 @@ namespace Carbon.Simulation
       {
          var entities = this.mPendingModifierEntities;
 
-         for (int i = 0, count = entities.Count; i < count; ++i)
-         {
-            var modifierEntity = entities[i];
+         using (this.mDebugDraw.Profile(sModificationsLabel))
+            for (int i = 0, count = entities.Count; i < count; ++i)
+            {
+               var modifierEntity = entities[i];
 
-            if (!modifierEntity.TryGetComponent(out GridConnectivityModifier modifier) || modifier.IsApplied)
-               continue;
+               if (!modifierEntity.TryGetComponent(out GridConnectivityModifier modifier) || modifier.IsApplied)
+                  continue;
 
-            this.DoModifyMap(modifierEntity, modifier);
-         }
+               this.DoModifyMap(modifierEntity, modifier);
+            }
 
          consistencyRecord?.AddElement(sModificationsLabel, entities.Count);
          this.mPendingModifierEntities.Clear();
@@ -110,11 +111,12 @@ namespace Carbon.Simulation
       {
          var pendingUnmodifies = this.mPendingUnmodifies;
 
-         for (int i = 0, count = pendingUnmodifies.Count; i < count; ++i)
-         {
-            var payload = pendingUnmodifies[i];
-            this.DoUnmodifyMap(payload.Key, payload.Value);
-         }
+         using (this.mDebugDraw.Profile(sUnmodificationsLabel))
+            for (int i = 0, count = pendingUnmodifies.Count; i < count; ++i)
+            {
+               var payload = pendingUnmodifies[i];
+               this.DoUnmodifyMap(payload.Key, payload.Value);
+            }
          
          consistencyRecord?.AddElement(sUnmodificationsLabel, pendingUnmodifies.Count);
          this.mPendingUnmodifies.Clear();
