@@ -61,7 +61,7 @@ namespace Carbon.Simulation
 			mStates[ CaptureState.Decaying ] = CapturableStateDecaying.Instance;
 			mStates[ CaptureState.Reversing ] = CapturableStateReversing.Instance;
 			mStates[ CaptureState.Contested ] = CapturableStateContested.Instance;
-			Log.Assert( mStates.Count == CaptureState.NumberOfStates );
+			Release.Ensure( mStates.Count == CaptureState.NumberOfStates );
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -255,7 +255,7 @@ namespace Carbon.Simulation
 					consistencyRecord.AddElement( sCapturableChecksumName, checksum );
 
 					currentState = capturableComponent.CurrentState;
-					Log.Assert( (currentState >= 0)
+					Release.Footnote( (currentState >= 0)
 									  && (currentState < mStates.Count)
 									  && (mStates[ currentState ] != null) );
 
@@ -274,7 +274,7 @@ namespace Carbon.Simulation
 					{
 						capturableState.Exit( entity, payload );
 
-						Log.Assert( (nextState >= 0)
+						Release.Footnote( (nextState >= 0)
 										  && (nextState < mStates.Count) );
 						// State changes made inside the tick loop are not added to the grouped
 						// transition list; only those from enter and exit events are.
@@ -680,7 +680,7 @@ namespace Carbon.Simulation
 				case CaptureState.Capturing:
 				case CaptureState.Reversing:
 				{
-					Log.Assert( firstInfluencingCommander != Entity< Sim >.sNull );
+					Release.Assert( firstInfluencingCommander != Entity< Sim >.sNull );
 
 					Real captureTime = capturableComponent.CaptureTime;
 					Real captureReversalTime = capturableComponent.CaptureReversalTime;
@@ -744,7 +744,7 @@ namespace Carbon.Simulation
 				case CaptureState.Contested:
 				{
 					int influencingCommanderCount = influencingCommanders.Count;
-					Log.Assert( influencingCommanderCount > 0 );
+					Release.Assert( influencingCommanderCount > 0 );
 
 					// Checks every pair of commanders; one pair that is not allied keeps the point
 					// contested.
@@ -770,7 +770,7 @@ namespace Carbon.Simulation
 
 					if ( nextState == CaptureState.NoChange )
 					{
-						Log.Assert( firstInfluencingCommander != Entity< Sim >.sNull );
+						Release.Assert( firstInfluencingCommander != Entity< Sim >.sNull );
 
 						// Once everyone is mutually allied: Reversing when all are non-hostile to
 						// the commander with control, otherwise Capturing.
