@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Collections;
+using Carbon.Core.Diagnostics;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Numerics.Q64;
@@ -94,21 +95,21 @@ namespace Carbon.Simulation
                 // queued changes stay until a later step.
                 if (inventory == null)
                 {
-                    Log.Error($"Inventory {inventoryID} in {entity} is null! This is probably a configuration error!");
+                    K.LogError($"Inventory {inventoryID} in {entity} is null! This is probably a configuration error!");
                     continue;
                 }
 
                 TransactionQueue<Sim> queue;
                 if (!transactionManager.TransactionQueues.TryGetValue(inventoryID, out queue))
                 {
-                    Log.Error(
+                    K.LogError(
                         $"Transaction Queue for Inventory '{inventoryID}' in {entity} is null! This is probably a configuration error!");
                     continue;
                 }
 
                 if (queue == null)
                 {
-                    Log.Error($"Transaction Queue for Inventory {inventoryID} in {entity} is null! This is probably a configuration error!");
+                    K.LogError($"Transaction Queue for Inventory {inventoryID} in {entity} is null! This is probably a configuration error!");
                     continue;
                 }
 
@@ -130,7 +131,7 @@ namespace Carbon.Simulation
             // The inventory is looked up by key again, so the key must still be present in the
             // inventory collection.
             Inventory inventory = inventoryManager.Inventories.GetValue(inventoryID);
-            Assert.That(inventory != null);
+            KAssert.IsNotNull(inventory);
 
             // If we have transactions, then let's process them.
             while (queue.Count > 0)
@@ -164,7 +165,7 @@ namespace Carbon.Simulation
             InventoryAttributes inventoryAttributesToCreate = inventoryCapacityAttributes?.Inventory.Target;
             if (inventoryAttributesToCreate == null)
             {
-                Log.Warning($"InventoryCapacityAttributes {inventoryCapacityAttributes} name no inventory!");
+                K.LogWarning($"InventoryCapacityAttributes {inventoryCapacityAttributes} name no inventory!");
                 return;
             }
 
@@ -173,7 +174,7 @@ namespace Carbon.Simulation
             Store<Sim> store;
             if (!receiving.TryGet(out store))
             {
-                Log.Warning($"{receiving} has no StoreComponent!");
+                K.LogWarning($"{receiving} has no StoreComponent!");
             }
             else if (ev.Operator == ModificationOperation.Remove)
             {

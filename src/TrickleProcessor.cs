@@ -234,7 +234,7 @@ namespace Carbon.Simulation
                     break;
 
                 default:
-                    Assert.Fail("Unhandled trickle target type!");
+                    K.AssertFailMsg("Unhandled trickle target type!");
                     break;
             }
         }
