@@ -10,6 +10,7 @@ namespace Carbon.Simulation
     /// Keeps the teams' participation: an eliminated commander leaves its team's active
     /// commanders, and an active team with no active commanders left is eliminated.
     /// </summary>
+    [SystemBinding("/root/sim/processors")]
     public sealed class TeamProcessor : SimProcessorBase, IUse<TeamMap>
     {
         private TeamMap mTeamMap;
@@ -36,9 +37,15 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            entityProcess.RemoveHandler<CommanderJoinedTeamEvent<Sim>>(CommanderJoinedTeamEventHandler);
-            entityProcess.RemoveHandler<CommanderEliminatedEvent<Sim>>(CommanderEliminatedEventHandler);
+            RemoveHandlers();
             mEntityProcess = null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void RemoveHandlers()
+        {
+            mEntityProcess.RemoveHandler<CommanderJoinedTeamEvent<Sim>>(CommanderJoinedTeamEventHandler);
+            mEntityProcess.RemoveHandler<CommanderEliminatedEvent<Sim>>(CommanderEliminatedEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
