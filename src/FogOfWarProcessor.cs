@@ -142,10 +142,10 @@ namespace Carbon.Simulation
                 var commanderEntity = mCommanders[commanderEntityIndex];
 
                 // Refresh vision sharing configuration
-                mRefreshVisionSharingDelegate(commanderEntity);
+                RefreshVisionSharing(commanderEntity);
 
                 // Tick all the attack records (will expire or move to the next time step
-                mTickAttackRecordsDelegate(commanderEntity);
+                TickAttackRecords(commanderEntity);
             }
 
             // We iterate over the spottables and generate spot states for them
@@ -155,23 +155,29 @@ namespace Carbon.Simulation
             // steps before it wrote this tick.
             foreach (var spottableEntity in spottables)
             {
+                if(spottableEntity.HasComponent<FogOfWarComponent>() == false)
+                {
+                    // Cannot have FOW without it's component
+                    continue;
+                }
+
                 // Shift spot maps for commanders that could see us
-                mShiftSpotMapsDelegate(spottableEntity);
+                ShiftSpotMaps(spottableEntity);
 
                 // Set our spot state as unknown before we calculate our spot map
-                mSetDefaultSpotStateDelegate(spottableEntity);
+                SetDefaultSpotState(spottableEntity);
 
                 // Reveal the attackers for a set number of time steps into the future
-                mRevealAttackersDelegate(spottableEntity, consistencyRecord);
+                RevealAttackers(spottableEntity, consistencyRecord);
 
                 // The commanders that saw the unit last time step are asked first
-                mReuseLastObserversDelegate(spottableEntity);
+                ReuseLastObservers(spottableEntity);
 
                 // Detect all the commanders that currently see the unit
-                mDetectSpottableDelegate(spottableEntity, consistencyRecord);
+                DetectSpottable(spottableEntity, consistencyRecord);
 
                 // Check to see if we need alerts. This uses the spot map to generate alerts
-                mPostSpotStateEventIfNeededDelegate(spottableEntity, consistencyRecord);
+                PostSpotStateEventIfNeeded(spottableEntity, consistencyRecord);
             }
         }
 
