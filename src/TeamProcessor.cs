@@ -17,7 +17,7 @@ namespace Carbon.Simulation
 
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
 
-        private readonly Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>, IConsistencyRecord> mProcessTeamsDelegate;
+        private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessTeamsDelegate;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public TeamProcessor()
@@ -51,11 +51,11 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            entityProcess.EntitySystem.Query().HasAll<Team<Sim>>().Do(mProcessTeamsDelegate, entityProcess, consistencyRecord);
+            entityProcess.EntitySystem.Query().HasAll<Team<Sim>>().Do(mProcessTeamsDelegate, consistencyRecord);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ProcessTeams(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
+        private void ProcessTeams(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
             if (!entity.TryGetComponent<Team<Sim>>(out var team))
             {

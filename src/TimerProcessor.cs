@@ -51,7 +51,7 @@ namespace Carbon.Simulation
         {
             // Runs ProcessTimers once for each entity with timers through the cached delegate,
             // which avoids a new allocation on every step.
-            entityProcess.EntitySystem.Query().HasAll<TimerComponent<Sim>>().Do(mProcessTimersDelegate, entityProcess, consistencyRecord);
+            entityProcess.EntitySystem.Query().HasAll<TimerComponent<Sim>>().Do(mProcessTimersDelegate, consistencyRecord);
         }
 
         #endregion
@@ -59,7 +59,7 @@ namespace Carbon.Simulation
         #region Timer Evaluation
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ProcessTimers(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
+        private void ProcessTimers(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
             var timerComponent = entity.GetComponent<TimerComponent<Sim>>();
 
@@ -97,7 +97,7 @@ namespace Carbon.Simulation
         /// <summary>
         /// The delegate is cached, so DoProcess does not allocate a new one on every step.
         /// </summary>
-        private readonly Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>, IConsistencyRecord> mProcessTimersDelegate;
+        private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessTimersDelegate;
 
         #endregion
     }

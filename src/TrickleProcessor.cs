@@ -24,7 +24,7 @@ namespace Carbon.Simulation
         private readonly Collection<Entity<Sim>> mCommandersScratchpad;
 
         // ReSharper disable once InconsistentNaming
-        private readonly System.Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>, IConsistencyRecord> mProcessTrickleDelegate;
+        private readonly System.Action<Entity<Sim>, IConsistencyRecord> mProcessTrickleDelegate;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public TrickleProcessor()
@@ -61,11 +61,12 @@ namespace Carbon.Simulation
             IConsistencyRecord consistencyRecord)
         {
             // Every trickle in this step moves by the same time slice (bound from the frame rate).
-            entityProcess.EntitySystem.Query().HasAll<TrickleComponent>().Do(mProcessTrickleDelegate, entityProcess, consistencyRecord);
+            entityProcess.EntitySystem.Query().HasAll<TrickleComponent>().Do(mProcessTrickleDelegate, consistencyRecord);
         }
 
+        // ReSharper disable once UnusedVariable
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ProcessTrickle(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
+        private void ProcessTrickle(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
             TrickleComponent trickleComponent = entity.Get<TrickleComponent>();
             Entity<Sim> trickleEntityCommander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity);
