@@ -26,6 +26,11 @@ namespace Carbon.Simulation
 
 		private Collection< CapturableStateBase > mStates;
 
+		/// <summary>
+		/// The control points of the tick, gathered before any of them is processed.
+		/// </summary>
+		private readonly Collection< Entity< Sim > > mCapturableEntitiesScratchpad = new Collection< Entity< Sim > >();
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public CapturableProcessor()
 		{
@@ -184,10 +189,20 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void DoProcess( EntityProcess< Sim, SimCreationPayload > entityProcess, IConsistencyRecord consistencyRecord )
 		{
-			foreach ( Entity< Sim > capturableEntity in entityProcess.EntitySystem.Query().HasAll< CapturableComponent >() )
+			Collection< Entity< Sim > > capturableEntities = mCapturableEntitiesScratchpad;
+			capturableEntities.Clear();
+			foreach ( Entity< Sim > entity in entityProcess.EntitySystem.Query().HasAll< CapturableComponent >() )
 			{
+				capturableEntities.Add( entity );
+			}
+			int capturableEntityCount = (int)capturableEntities.Count;
+
+			for ( int capturableEntityIndex = 0; capturableEntityIndex < capturableEntityCount; ++capturableEntityIndex )
+			{
+				Entity< Sim > capturableEntity = capturableEntities[ capturableEntityIndex ];
 				ProcessCapturableEntity( capturableEntity, consistencyRecord );
 			}
+			capturableEntities.Clear();
 
 			// The transitions come from enter and exit events handled before this tick;
 			// they are broadcast together once every point has been processed.
