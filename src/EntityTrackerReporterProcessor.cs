@@ -61,7 +61,7 @@ namespace Carbon.Simulation
 				return;
 
 			// The tags component may be null. BeginTrackingEntity skips tag tracking in that case.
-			entity.TryGetComponent( out TagsComponent<Sim> tagsComponent );
+			TagsComponent<Sim> tagsComponent = entity.Get<TagsComponent<Sim>>();
 			BeginTrackingEntity( entity, commander, tagsComponent );
 		}
 
@@ -96,7 +96,7 @@ namespace Carbon.Simulation
 				BeginTagTracking( entity, tagsComponent, trackerCollection );
 
 			if( entity.TryGetComponent( out EntityInitializationComponent<Sim> initialization ) && initialization.Blueprint != null )
-				BeginBlueprintTracking( entity, initialization.Blueprint, trackerCollection );
+				BeginBlueprintTracking( entity, trackerCollection );
 		}
 
 		/// <summary>
@@ -123,8 +123,9 @@ namespace Carbon.Simulation
 			}
 		}
 
-		private void BeginBlueprintTracking( Entity<Sim> entity, EntityBlueprint blueprint, EntityTrackerInfoCollection trackerCollection )
+		private void BeginBlueprintTracking( Entity<Sim> entity, EntityTrackerInfoCollection trackerCollection )
 		{
+			EntityBlueprint blueprint = entity.Get<EntityInitializationComponent<Sim>>().Blueprint;
 			Collection<Entity<Sim>> blueprintCollection;
 			if( trackerCollection.BlueprintTracker.TryGetValue( blueprint.ID, out blueprintCollection ) == false )
 			{
@@ -144,7 +145,7 @@ namespace Carbon.Simulation
 				StopTagTracking( entity, tagsComponent, trackerCollection );
 
 			if( entity.TryGetComponent( out EntityInitializationComponent<Sim> initialization ) && initialization.Blueprint != null )
-				StopBlueprintTracking( entity, initialization.Blueprint, trackerCollection );
+				StopBlueprintTracking( entity, trackerCollection );
 		}
 
 		/// <summary>
@@ -162,8 +163,9 @@ namespace Carbon.Simulation
 			}
 		}
 
-		private static void StopBlueprintTracking( Entity<Sim> entity, EntityBlueprint blueprint, EntityTrackerInfoCollection trackerCollection )
+		private static void StopBlueprintTracking( Entity<Sim> entity, EntityTrackerInfoCollection trackerCollection )
 		{
+			EntityBlueprint blueprint = entity.Get<EntityInitializationComponent<Sim>>().Blueprint;
 			// This uses the same swap-with-last scheme as tag removal.
 			Collection<Entity<Sim>> blueprintCollection = trackerCollection.BlueprintTracker[ blueprint.ID ];
 			blueprintCollection.RemoveAtSwap( blueprintCollection.IndexOf( entity ) );
