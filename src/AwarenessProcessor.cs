@@ -31,10 +31,17 @@ namespace Carbon.Simulation
         /// </summary>
         private static readonly Real kSpatialGridCellRatio  = new Real( 2 );
 
-        private readonly SpatialGrid< Entity< Sim > >    mSpatialGrid = new SpatialGrid< Entity< Sim > >();
-        private readonly Collection< Entity< Sim > >     mAwarenessScratchpad = new Collection< Entity< Sim > >( kSpatialCellInitialCapacity );
+        private readonly SpatialGrid< Entity< Sim > >    mSpatialGrid;
+        private readonly Collection< Entity< Sim > >     mAwarenessScratchpad;
         private          Real                            mAwarenessRadius;
         private          GameAttributes                  mGameAttributes;
+
+        [ MethodImpl( MethodImplOptions.NoInlining ) ]
+        public AwarenessProcessor()
+        {
+            mSpatialGrid         = new SpatialGrid< Entity< Sim > >();
+            mAwarenessScratchpad = new Collection< Entity< Sim > >( kSpatialCellInitialCapacity );
+        }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         public override void OnInitialize( EntityProcess< Sim, SimCreationPayload > entityProcess )
@@ -59,7 +66,7 @@ namespace Carbon.Simulation
             // Recomputed every tick, so config changes take effect on the next process.
             mAwarenessRadius = movementAttributes.AvoidanceAwarenessRadius + kAwarenessRadiusBuffer;
 
-            mSpatialGrid.CellWidth = mAwarenessRadius * kSpatialGridCellRatio;
+            mSpatialGrid.CellWidth          = mAwarenessRadius * kSpatialGridCellRatio;
 
             // Cleared first so entities from the last tick are not queried again.
             mSpatialGrid.Clear();
@@ -104,6 +111,10 @@ namespace Carbon.Simulation
             }
 
             var communicationComponent = entity.Get< AwarenessComponent >();
+            if( communicationComponent != null == false )
+            {
+                return;
+            }
 
             var otherEntitiesWithAwareness = communicationComponent.Awarenesses;
 
@@ -117,7 +128,7 @@ namespace Carbon.Simulation
 
             var entityCommander = CommanderOwnershipHelper< Sim >.GetCommanderEntityForEntity( entity );
 
-            entity.TryGetComponent( out ActivationGroupComponent entityGroup );
+            var entityGroup = entity.GetComponent<ActivationGroupComponent>();
             
             // Scratchpad is reused across entities; the query result for this entity is what is
             // read below.
@@ -143,11 +154,17 @@ namespace Carbon.Simulation
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
         private static void ResetAwarenessMessage( Entity< Sim > entity )
         {
-            entity.Get< AwarenessComponent >().Awarenesses.Clear();
+            var communicationComponent = entity.GetComponent< AwarenessComponent >();
+            if( communicationComponent != null == false )
+            {
+                return;
+            }
+
+            communicationComponent.Awarenesses.Clear();
         }
 
         [ MethodImpl( MethodImplOptions.NoInlining ) ]
-        private static bool EntityIsAwareOfOther( Entity< Sim > entity, Entity< Sim > other, Entity< Sim > entityCommander, ActivationGroupComponent entityGroup )
+        private bool EntityIsAwareOfOther( Entity< Sim > entity, Entity< Sim > other, Entity< Sim > entityCommander, ActivationGroupComponent entityGroup )
         {
             var otherCommander = CommanderOwnershipHelper< Sim >.GetCommanderEntityForEntity( other );
 
@@ -155,7 +172,7 @@ namespace Carbon.Simulation
             // a commander.
             var isOwnedBySameCommander = otherCommander != Entity< Sim >.None && otherCommander == entityCommander;
 
-            other.TryGetComponent( out ActivationGroupComponent otherGroup );
+            var otherGroup = other.GetComponent<ActivationGroupComponent>();
             // A null group on the other never matches, even if this entity also has none.
             var isInSameGroup = otherGroup != null && otherGroup == entityGroup;
 
