@@ -136,7 +136,7 @@ namespace Carbon.Simulation
         {
             if (amount == Real.Zero)
             {
-                Log.Warning("Transaction created with Amount = 0!");
+                K.LogWarning("Transaction created with Amount = 0!");
             }
         }
         #endregion
