@@ -26,6 +26,11 @@ namespace Carbon.Simulation
 
 		private Collection< CapturableStateBase > mStates;
 
+		/// <summary>
+		/// The control points of the tick, gathered before any of them is processed.
+		/// </summary>
+		private readonly Collection< Entity< Sim > > mCapturableEntitiesScratchpad = new Collection< Entity< Sim > >();
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public CapturableProcessor()
 		{
@@ -61,7 +66,7 @@ namespace Carbon.Simulation
 			mStates[ CaptureState.Decaying ] = CapturableStateDecaying.Instance;
 			mStates[ CaptureState.Reversing ] = CapturableStateReversing.Instance;
 			mStates[ CaptureState.Contested ] = CapturableStateContested.Instance;
-			Log.Assert( mStates.Count == CaptureState.NumberOfStates );
+			Release.Ensure( mStates.Count == CaptureState.NumberOfStates );
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -184,10 +189,20 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void DoProcess( EntityProcess< Sim, SimCreationPayload > entityProcess, IConsistencyRecord consistencyRecord )
 		{
-			foreach ( Entity< Sim > capturableEntity in entityProcess.EntitySystem.Query().HasAll< CapturableComponent >() )
+			Collection< Entity< Sim > > capturableEntities = mCapturableEntitiesScratchpad;
+			capturableEntities.Clear();
+			foreach ( Entity< Sim > entity in entityProcess.EntitySystem.Query().HasAll< CapturableComponent >() )
 			{
+				capturableEntities.Add( entity );
+			}
+			int capturableEntityCount = (int)capturableEntities.Count;
+
+			for ( int capturableEntityIndex = 0; capturableEntityIndex < capturableEntityCount; ++capturableEntityIndex )
+			{
+				Entity< Sim > capturableEntity = capturableEntities[ capturableEntityIndex ];
 				ProcessCapturableEntity( capturableEntity, consistencyRecord );
 			}
+			capturableEntities.Clear();
 
 			// The transitions come from enter and exit events handled before this tick;
 			// they are broadcast together once every point has been processed.
@@ -255,7 +270,7 @@ namespace Carbon.Simulation
 					consistencyRecord.AddElement( sCapturableChecksumName, checksum );
 
 					currentState = capturableComponent.CurrentState;
-					Log.Assert( (currentState >= 0)
+					Release.Footnote( (currentState >= 0)
 									  && (currentState < mStates.Count)
 									  && (mStates[ currentState ] != null) );
 
@@ -274,7 +289,7 @@ namespace Carbon.Simulation
 					{
 						capturableState.Exit( entity, payload );
 
-						Log.Assert( (nextState >= 0)
+						Release.Footnote( (nextState >= 0)
 										  && (nextState < mStates.Count) );
 						// State changes made inside the tick loop are not added to the grouped
 						// transition list; only those from enter and exit events are.
@@ -680,7 +695,7 @@ namespace Carbon.Simulation
 				case CaptureState.Capturing:
 				case CaptureState.Reversing:
 				{
-					Log.Assert( firstInfluencingCommander != Entity< Sim >.sNull );
+					Release.Assert( firstInfluencingCommander != Entity< Sim >.sNull );
 
 					Real captureTime = capturableComponent.CaptureTime;
 					Real captureReversalTime = capturableComponent.CaptureReversalTime;
@@ -744,7 +759,7 @@ namespace Carbon.Simulation
 				case CaptureState.Contested:
 				{
 					int influencingCommanderCount = influencingCommanders.Count;
-					Log.Assert( influencingCommanderCount > 0 );
+					Release.Assert( influencingCommanderCount > 0 );
 
 					// Checks every pair of commanders; one pair that is not allied keeps the point
 					// contested.
@@ -770,7 +785,7 @@ namespace Carbon.Simulation
 
 					if ( nextState == CaptureState.NoChange )
 					{
-						Log.Assert( firstInfluencingCommander != Entity< Sim >.sNull );
+						Release.Assert( firstInfluencingCommander != Entity< Sim >.sNull );
 
 						// Once everyone is mutually allied: Reversing when all are non-hostile to
 						// the commander with control, otherwise Capturing.

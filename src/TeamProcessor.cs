@@ -10,13 +10,14 @@ namespace Carbon.Simulation
     /// Keeps the teams' participation: an eliminated commander leaves its team's active
     /// commanders, and an active team with no active commanders left is eliminated.
     /// </summary>
+    [SystemBinding("/root/sim/processors")]
     public sealed class TeamProcessor : SimProcessorBase, IUse<TeamMap>
     {
         private TeamMap mTeamMap;
 
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
 
-        private readonly Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>, IConsistencyRecord> mProcessTeamsDelegate;
+        private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessTeamsDelegate;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public TeamProcessor()
@@ -36,19 +37,25 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            entityProcess.RemoveHandler<CommanderJoinedTeamEvent<Sim>>(CommanderJoinedTeamEventHandler);
-            entityProcess.RemoveHandler<CommanderEliminatedEvent<Sim>>(CommanderEliminatedEventHandler);
+            RemoveHandlers();
             mEntityProcess = null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void RemoveHandlers()
+        {
+            mEntityProcess.RemoveHandler<CommanderJoinedTeamEvent<Sim>>(CommanderJoinedTeamEventHandler);
+            mEntityProcess.RemoveHandler<CommanderEliminatedEvent<Sim>>(CommanderEliminatedEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            entityProcess.EntitySystem.Query().HasAll<Team<Sim>>().Do(mProcessTeamsDelegate, entityProcess, consistencyRecord);
+            entityProcess.EntitySystem.Query().HasAll<Team<Sim>>().Do(mProcessTeamsDelegate, consistencyRecord);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ProcessTeams(Entity<Sim> entity, EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
+        private void ProcessTeams(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
             if (!entity.TryGetComponent<Team<Sim>>(out var team))
             {
