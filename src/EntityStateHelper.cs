@@ -40,6 +40,29 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
+        /// Determines if a given entity is under attack: its commander keeps a record of an enemy
+        /// that hit it last (the fog of war keeps it for the attacker's reveal duration).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool IsUnderAttack(Entity<Sim> entity)
+        {
+            if (entity == null)
+                return false;
+
+            Entity<Sim> commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity);
+            if (!commander.IsValid || commander.TryGetComponent(out CommanderFogOfWarComponent commanderFogOfWar) == false)
+                return false;
+
+            foreach (AttackRecord record in commanderFogOfWar.AttackRecords)
+            {
+                if (record.Target == entity)
+                    return true;
+            }
+
+            return false;
+        }
+
+        /// <summary>
         /// Determines if a given entity idles in every respect the filter names: its movement
         /// (no movement state, or the idle one) and its orders (no goals, or only its default
         /// goal). Weapons are not checked. A filter naming nothing never reports idling.

@@ -1,5 +1,7 @@
 using System.Runtime.CompilerServices;
+using Carbon.Core.Collections;
 using Carbon.Core.Entities;
+using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
@@ -43,6 +45,62 @@ namespace Carbon.Simulation
             where TFogOfWarComponent : FogOfWarComponentBase<TEntity, TFogOfWarComponent>, new()
         {
             return entity.Get<TFogOfWarComponent>().EntityIsMemorable;
+        }
+        /// <summary>
+        /// Adds the enemies the AI commander has spotted: of each team's commanders hostile to
+        /// it, the entities that the entity tracker tracks under one of the AI's infrastructure
+        /// tags and that the commander spots through the fog of war, each once.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void GetAICommanderSpottedEntities(Entity<Sim> commander, EntityTrackerReporter entityTrackerReporter,
+            GlobalAIInfrastructureAttributes globalBuildAttributes, TeamMap teamMap, Collection<Entity<Sim>> spottedEntities)
+        {
+            foreach (var teamPair in teamMap)
+            {
+                Team<Sim> team = teamPair.Value.IsValid ? teamPair.Value.GetComponent<Team<Sim>>() : null;
+                if (team == null)
+                {
+                    continue;
+                }
+
+                for (int i = 0; i < team.ActiveCommanders.Count; ++i)
+                {
+                    Entity<Sim> enemyCommander = team.ActiveCommanders[i];
+                    if (!CommanderRelationHelper.IsHostile(commander, enemyCommander)
+                        || !entityTrackerReporter.EntityInfoCollection.TryGetValue(enemyCommander, out EntityTrackerInfoCollection trackerCollection))
+                    {
+                        continue;
+                    }
+
+                    AddSpottedEntitiesWithTag(commander, trackerCollection, globalBuildAttributes.HQTag, spottedEntities);
+                    AddSpottedEntitiesWithTag(commander, trackerCollection, globalBuildAttributes.BarracksTag, spottedEntities);
+                    AddSpottedEntitiesWithTag(commander, trackerCollection, globalBuildAttributes.FactoryTag, spottedEntities);
+                    AddSpottedEntitiesWithTag(commander, trackerCollection, globalBuildAttributes.HangarTag, spottedEntities);
+                    AddSpottedEntitiesWithTag(commander, trackerCollection, globalBuildAttributes.WorkerTag, spottedEntities);
+                    AddSpottedEntitiesWithTag(commander, trackerCollection, globalBuildAttributes.InfantryTag, spottedEntities);
+                    AddSpottedEntitiesWithTag(commander, trackerCollection, globalBuildAttributes.VehicleTag, spottedEntities);
+                    AddSpottedEntitiesWithTag(commander, trackerCollection, globalBuildAttributes.AirTag, spottedEntities);
+                    AddSpottedEntitiesWithTag(commander, trackerCollection, globalBuildAttributes.BuildingTag, spottedEntities);
+                }
+            }
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void AddSpottedEntitiesWithTag(Entity<Sim> commander, EntityTrackerInfoCollection trackerCollection, Tag tag, Collection<Entity<Sim>> spottedEntities)
+        {
+            if (tag == null || !trackerCollection.TagTracker.TryGetValue(tag.TagID, out Collection<Entity<Sim>> taggedEntities))
+            {
+                return;
+            }
+
+            for (int i = 0; i < taggedEntities.Count; ++i)
+            {
+                Entity<Sim> entity = taggedEntities[i];
+                if (entity.IsAlive && entity.HasComponent<FogOfWarComponent>() && !spottedEntities.Contains(entity)
+                    && EntityIsSpottedByCommander<Sim, FogOfWarComponent>(entity, commander))
+                {
+                    spottedEntities.Add(entity);
+                }
+            }
         }
     }
 }

@@ -288,7 +288,7 @@ namespace Carbon.Simulation
 
                 var circle = new Circle(PositionComponent.GetPosition2(spottable), kSpottableMinimumRadius);
 
-                var querySuccess = QueryCommanderSight(commander, circle, fowComponent).CanSee;
+                var querySuccess = QueryCommanderSight(commander, spottable, circle, fowComponent).CanSee;
                 if (querySuccess == false)
                 {
                     continue;
@@ -314,7 +314,7 @@ namespace Carbon.Simulation
             }
 
             // A minimum-radius circle around the unit's position stands in for its footprint in
-            // sight queries.
+            // stealth detection queries; sight queries measure its shape.
             var circle = new Circle(PositionComponent.GetPosition2(spottable), kSpottableMinimumRadius);
 
             // We iterate over all commanders and check one by one
@@ -331,7 +331,7 @@ namespace Carbon.Simulation
                     continue;
                 }
 
-                var querySuccess = QueryCommanderSight(commanderEntity, circle, fowComponent).CanSee;
+                var querySuccess = QueryCommanderSight(commanderEntity, spottable, circle, fowComponent).CanSee;
 
                 // Do what we need if we could not spot it
                 if (querySuccess == false)
@@ -464,7 +464,7 @@ namespace Carbon.Simulation
                 var commanderComponent = commander.GetComponent<CommanderFogOfWarComponent>();
                 if (commanderComponent != null)
                 {
-                    RecordAttack(commanderComponent, attacker, revealDuration);
+                    RecordAttack(commanderComponent, attacker, revealDuration, hit.Target);
                 }
             }
         }
@@ -563,10 +563,18 @@ namespace Carbon.Simulation
             return (observer.IsAlive);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private CommanderSightResult<Sim> QueryCommanderSight(Entity<Sim> observingCommander, Circle circle, FogOfWarComponent spottableFow)
+        private CommanderSightResult<Sim> QueryCommanderSight(Entity<Sim> observingCommander, Entity<Sim> spottable, Circle circle, FogOfWarComponent spottableFow)
         {
-            // Find an observer of the commander that sees the circle; a unit in stealth mode is
-            // found only within an observer's stealth detection range.
+            // Find an observer of the commander that sees the unit, edge to edge (a unit hidden
+            // by camouflage only from inside it); a unit in stealth mode is found only where its
+            // circle is within an observer's stealth detection range.
+            if (!spottableFow.EntityIsInStealthMode)
+            {
+                var entityQuery = new CommanderSightEntityQuery<Sim>(observingCommander, spottable, circle.Position, false);
+
+                return mSightChecker.QueryCommanderSight(entityQuery);
+            }
+
             var query = new CommanderSightCircleQuery<Sim>(observingCommander, circle, spottableFow.EntityIsInStealthMode);
 
             return mSightChecker.QueryCommanderSight(query);
@@ -583,13 +591,14 @@ namespace Carbon.Simulation
             mEventBroadcaster.Broadcast(spotStateEvent);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void RecordAttack(CommanderFogOfWarComponent commanderFowComponent, Entity<Sim> attacker, Real revealAttackDuration)
+        private void RecordAttack(CommanderFogOfWarComponent commanderFowComponent, Entity<Sim> attacker, Real revealAttackDuration, Entity<Sim> target)
         {
             var attackRecords = commanderFowComponent.AttackRecords;
             
             // The new record is reserved before the search, so on every path it is either stored
             // or released back to the pool.
             var record = ReserveAttackRecord(attacker, revealAttackDuration);
+            record.Target = target;
 
             int attackRecordCount = attackRecords.Count;
             for (int i = 0; i < attackRecordCount; ++i)
@@ -610,6 +619,7 @@ namespace Carbon.Simulation
                 }
                 else
                 {
+                    existingRecord.Target = target;
                     ReleaseAttackRecord(record);
                 }
 

@@ -41,6 +41,28 @@ namespace Carbon.Simulation
             return EntityCanSee(entity, entityCanDetectStealthAtCircle, true);
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override bool EntityCanSeeEntity(Entity<Sim> entity, Entity<Sim> spottable)
+        {
+            var entityCanSeeEntity = new CanSeeEntitySimPredicate(spottable);
+
+            return EntityCanSee(entity, entityCanSeeEntity, false);
+        }
+
+        /// <summary>
+        /// Whether the spotter can spot the spottable: the spotter's commander has spotted it
+        /// through the fog of war and it stands within the spotter's sight range, edge to edge.
+        /// The one to be spotted comes first, as the AI's safety check of a worker asks it of
+        /// each enemy it knows of.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool EntityCanSpotEntity(Entity<Sim> spottable, Entity<Sim> spotter)
+        {
+            var entityCanSpotEntity = new CanSpotEntitySimPredicate(spottable);
+
+            return EntityCanSee(spotter, entityCanSpotEntity, false);
+        }
+
         /// <summary>
         /// The entity's sight gives the range the predicate is tested with: its sight range, or
         /// its stealth detection range when stealth is to be detected.

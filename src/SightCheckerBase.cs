@@ -28,6 +28,12 @@ namespace Carbon.Simulation
 
         public abstract bool EntityCanDetectStealthAtCircle(Entity<TEntity> entity, Circle circle);
 
+        /// <summary>
+        /// Whether the entity sees the spottable within its sight range, edge to edge; a
+        /// spottable hidden by camouflage only from inside the same camouflage.
+        /// </summary>
+        public abstract bool EntityCanSeeEntity(Entity<TEntity> entity, Entity<TEntity> spottable);
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddCommanderSight(Entity<TEntity> commander)
         {

@@ -348,5 +348,53 @@ namespace Carbon.Simulation.Tests
                     Assert.False(Units(sim, "Camouflaged enemy").Single().GetComponent<InsideCamouflageComponent>().IsHidden);
                 });
         }
+
+        [Fact]
+        public void AUnitHiddenInACamouflageNetIsNotSeenByTheScoutsCommanderUntilItLeavesTheNet()
+        {
+            Entity<Sim> net = Entity<Sim>.None;
+            Entity<Sim> enemy = Entity<Sim>.None;
+            RunSteps(
+                sim =>
+                {
+                    net = With<CamouflageProviderComponent>(sim).Single();
+                    enemy = Units(sim, "Enemy")[0];
+                    Assert.Equal(SpotState.Spotted, StateOf(enemy, sim.LocalCommander));
+
+                    // The net takes the enemy in where it stands, within the scout's sight.
+                    sim.Post(TriggerVolumeContentsModifiedEvent.GetEvent(net, "Camouflage net", enemy, TriggerVolumeContentsModifiedEvent.TriggerVolumeChangeType.Entering));
+                },
+                sim =>
+                {
+                    Assert.True(enemy.GetComponent<InsideCamouflageComponent>().IsHidden);
+                    Assert.Equal(SpotState.Hidden, StateOf(enemy, sim.LocalCommander));
+
+                    sim.Post(TriggerVolumeContentsModifiedEvent.GetEvent(net, "Camouflage net", enemy, TriggerVolumeContentsModifiedEvent.TriggerVolumeChangeType.Exiting));
+                },
+                sim =>
+                {
+                    Assert.Equal(SpotState.Spotted, StateOf(enemy, sim.LocalCommander));
+                });
+        }
+
+        [Fact]
+        public void AScoutInsideTheSameCamouflageNetSeesTheUnitHiddenThere()
+        {
+            RunSteps(
+                sim =>
+                {
+                    Entity<Sim> net = With<CamouflageProviderComponent>(sim).Single();
+                    foreach (Entity<Sim> unit in new[] { Units(sim, "Enemy")[0], Scout(sim) })
+                    {
+                        sim.Post(TriggerVolumeContentsModifiedEvent.GetEvent(net, "Camouflage net", unit, TriggerVolumeContentsModifiedEvent.TriggerVolumeChangeType.Entering));
+                    }
+                },
+                sim =>
+                {
+                    Entity<Sim> enemy = Units(sim, "Enemy")[0];
+                    Assert.True(enemy.GetComponent<InsideCamouflageComponent>().IsHidden);
+                    Assert.Equal(SpotState.Spotted, StateOf(enemy, sim.LocalCommander));
+                });
+        }
     }
 }
