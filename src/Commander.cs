@@ -215,6 +215,20 @@ namespace Carbon.Simulation
             mPlayerType =                   PlayerType.Human;
         }
 
+        /// <summary>
+        /// The id of the commander's own entity, set when the commander is made.
+        /// </summary>
+        public int                                  EntityID;
+
+        /// <summary>
+        /// The commander's team number: its team's index plus one (0 for no team).
+        /// </summary>
+        public int                                  TeamId
+        {
+            [MethodImpl( MethodImplOptions.NoInlining )]
+            get { return Team == null ? 0 : Team.TeamIndex + 1; }
+        }
+
         [MethodImpl( MethodImplOptions.NoInlining )]
         public int GetChecksum()
         {

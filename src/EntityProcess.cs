@@ -57,6 +57,11 @@ namespace Carbon.Simulation
         }
 
         public EntitySystem<TEntity> EntitySystem { [MethodImpl(MethodImplOptions.NoInlining)] get { return mEntitySystem; } }
+
+        /// <summary>
+        /// The unit attributes of the process's entity prototypes, for the AI.
+        /// </summary>
+        public UnitAttributesTable UnitAttributesTable { [MethodImpl(MethodImplOptions.NoInlining)] get; } = new UnitAttributesTable();
         public PoolManager ComponentPools { [MethodImpl(MethodImplOptions.NoInlining)] get { return mComponentPools; } }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

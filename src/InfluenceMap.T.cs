@@ -38,7 +38,7 @@ namespace Carbon.Simulation
             [MethodImpl(MethodImplOptions.NoInlining)]
             get { return name; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            protected set { name = value; }
+            set { name = value; }
         }
 
         public override GridRect GridRect
@@ -372,6 +372,184 @@ namespace Carbon.Simulation
             return new GridCellID((ushort) column, (ushort) row);
         }
 
+        #endregion
+
+        #region Play area, neighbours and bounds
+
+        /// <summary>
+        /// The grid's cells as a cell rect from (0, 0) to (Columns, Rows).
+        /// </summary>
+        public IntRect Bounds
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return new IntRect(0, 0, Columns, Rows); }
+        }
+
+        public int CellCount
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return Columns * Rows; }
+        }
+
+        public Number<T> this[GridCellID cellID]
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return GetValue(cellID); }
+        }
+
+        /// <summary>
+        /// Level cells per map cell, and the map cell's edge length in level units.
+        /// </summary>
+        public int Scale { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; } = 1;
+
+        public int GridCellSize { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; } = 1;
+
+        public IntVector2 PlayAreaOffset { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        public T MaxValue { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        /// <summary>
+        /// The level area the map covers; setting it lays the map's cells of GridCellSize over it,
+        /// anchored at its first corner, and clears them.
+        /// </summary>
+        public IntRect MapBounds
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mMapBounds; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                mMapBounds = value;
+                int cellSize = System.Math.Max(GridCellSize, 1);
+                Initialise(name, new GridRect((ushort)(value.Width / cellSize), (ushort)(value.Height / cellSize), cellSize, new Vector2(value.P1.X, value.P1.Y)), MaxValue);
+            }
+        }
+        private IntRect mMapBounds;
+
+        /// <summary>
+        /// Which cells hold values: a write to a cell the filter rejects is dropped by TrySetValue.
+        /// </summary>
+        public delegate bool CellFilter(int column, int row, Vector2 cellCentre);
+
+        private CellFilter mCellFilter;
+
+        public Real InfluenceRadius { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+        public CellSplitMode SplitMode { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+        /// <summary>
+        /// Lays cellCount cells over the play area (cells square, sized by the area's width), with
+        /// the influence radius, the split mode of cells the area's edge cuts and the filter of the
+        /// cells that hold values.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Initialize(IntRect playArea, Vector2Int cellCount, CellSplitMode splitMode, Real radius, CellFilter cellFilter, Name name)
+        {
+            int columns = System.Math.Max(cellCount.X, 1);
+            int rows = System.Math.Max(cellCount.Y, 1);
+            Real cellSize = (Real)playArea.Width / columns;
+            if (splitMode == CellSplitMode.Permissive && cellSize * columns < playArea.Width)
+            {
+                ++columns;
+            }
+            Initialise(name, new GridRect((ushort)columns, (ushort)rows, cellSize > 0 ? cellSize : Real.One, new Vector2(playArea.P1.X, playArea.P1.Y)));
+            PlayAreaOffset = playArea.P1;
+            InfluenceRadius = radius;
+            SplitMode = splitMode;
+            mCellFilter = cellFilter;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool TryGetValue(GridCellID cellID, out T value)
+        {
+            value = GetValue(cellID).Value;
+            return GridProperty.IsWithinGrid(cellID);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool TrySetValue(GridCellID cellID, T value)
+        {
+            if (!GridProperty.IsWithinGrid(cellID))
+            {
+                return false;
+            }
+            if (mCellFilter != null && !mCellFilter(cellID.X, cellID.Y, GetCellWorldPosition(cellID)))
+            {
+                return false;
+            }
+            SetValue(cellID, value);
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Vector2 GetCellWorldPosition(GridCellID cellID)
+        {
+            return GridRect.GetCellCenterPosition(cellID);
+        }
+
+        /// <summary>
+        /// Steps a cell index along its row, then to the start of the next row.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void GetNextIterateElement(ref GridCellID cellID)
+        {
+            cellID = cellID.X + 1 < Columns ? new GridCellID(cellID.X + 1, cellID.Y) : new GridCellID(0, cellID.Y + 1);
+        }
+
+        /// <summary>
+        /// The neighbour of a cell in the direction of the neighbour index; invalid off the grid.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public GridIndexAndOffset AddLocalNeighbourIndex(GridCellID cellID, int neighbourIndex)
+        {
+            GridCellID neighbour = cellID.GetNeighborCell((GridCellNeighbour)neighbourIndex);
+            return new GridIndexAndOffset(neighbour, GridProperty.IsWithinGrid(neighbour));
+        }
+
+        /// <summary>
+        /// Modifies the cells within radiusCells cells of the point.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ModifyCellValuesInCircle(Vector2 origin, int radiusCells, CellValueModifier modifyFunc)
+        {
+            ModifyValuesInRadius(origin, CellSize * radiusCells, modifyFunc);
+        }
+
+        /// <summary>
+        /// Modifies the cells of a capsule: a segment of the given length from the point along the
+        /// direction turned by the angle, widened by the radius on every side.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ModifyCellValuesInCapsule(Vector2 origin, Vector2 direction, Real length, AngleRadians angle, Real radius, CellValueModifier modifyFunc)
+        {
+            Vector2 end = origin + Vector2.Rotate(direction.Normalized, angle.Value) * length;
+            Vector2 segment = end - origin;
+            Real segmentLengthSquared = segment.SqrMagnitude;
+            ModifyAllValues((map, cell, value) =>
+            {
+                Vector2 centre = GetCellWorldPosition(cell);
+                Real t = segmentLengthSquared > 0 ? Vector2.Dot(centre - origin, segment) / segmentLengthSquared : Real.Zero;
+                t = t < 0 ? Real.Zero : (t > 1 ? Real.One : t);
+                Vector2 closest = origin + segment * t;
+                return (centre - closest).SqrMagnitude <= radius * radius ? modifyFunc(map, cell, value) : value;
+            });
+        }
+
+        /// <summary>
+        /// Modifies the cells of a rectangle centred on the point, of the given extents (grown by
+        /// one cell of cellSize) and turned by the angle.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ModifyCellValuesInRectangle(Vector2 origin, Vector2 cellSize, Vector2 extents, AngleRadians angle, CellValueModifier modifyFunc)
+        {
+            Real halfWidth = extents.X / 2 + cellSize.X;
+            Real halfHeight = extents.Y / 2 + cellSize.Y;
+            ModifyAllValues((map, cell, value) =>
+            {
+                Vector2 local = Vector2.Rotate(GetCellWorldPosition(cell) - origin, -angle.Value);
+                return Real.Abs(local.X) <= halfWidth && Real.Abs(local.Y) <= halfHeight ? modifyFunc(map, cell, value) : value;
+            });
+        }
         #endregion
         #region Static Constructor
 

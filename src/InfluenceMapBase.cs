@@ -8,7 +8,7 @@ namespace Carbon.Simulation
         /// <summary>
         /// Setters are protected, so only subclasses can change the name and grid area.
         /// </summary>
-        public abstract Name Name { get; protected set; }
+        public abstract Name Name { get; set; }
         public abstract GridRect GridRect { get; protected set; }
     }
 }

@@ -5,6 +5,12 @@ using Carbon.Core.IntMaths;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
 using System.Runtime.CompilerServices;
+using Commander = Carbon.Simulation.Commander<Carbon.Simulation.Sim>;
+using Fixed64 = Carbon.Core.Numerics.Q64.Real;
+using Fixed64Vector2 = Carbon.Core.Numerics.Q64.Vector2;
+using Numeric = Carbon.Core.Maths.Maths;
+using Rotation = Carbon.Simulation.OrientationComponent;
+using Team = Carbon.Simulation.Team<Carbon.Simulation.Sim>;
 
 namespace Carbon.Simulation
 {

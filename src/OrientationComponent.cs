@@ -35,6 +35,16 @@ namespace Carbon.Simulation
         }
 
 
+        /// <summary>
+        /// The heading in degrees, counter-clockwise from East.
+        /// </summary>
+        public Real Angle
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return Orientation2.Angle * Real.RadToDeg; }
+        }
+
+
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static Orientation2 GetOrientation2(Entity<Sim> entity)
         {

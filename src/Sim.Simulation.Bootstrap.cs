@@ -137,6 +137,7 @@ namespace Carbon.Simulation
                 CommanderAttributes commanderAttributes = blueprint.FindElement<CommanderAttributes>();
                 Commander<Sim> commander = commanderEntity.AddComponent(Commander<Sim>.Reserve(commanderAttributes));
                 commander.Team = start.Team;
+                commander.EntityID = commanderEntity.Id;
                 commander.SlotID = start.Loadout.SlotID;
                 commander.NetworkID = start.Loadout.NetworkPlayerID;
                 commander.PlayerName = start.Loadout.Name;

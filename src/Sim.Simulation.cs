@@ -97,6 +97,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new CommanderRelationProcessor());
                 mProcessors.Add(new SimScriptProcessor());
                 mProcessors.Add(new HeatMapProcessor());
+                mProcessors.Add(new InfluenceMapProcessor());
                 mProcessors.Add(new BehaviourTreeProcessor());
                 mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new NISProcessor());

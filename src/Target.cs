@@ -128,6 +128,33 @@ namespace Carbon.Simulation
             return Target<TEntity2>.None;
         }
 
+        /// <summary>
+        /// The points of the target's area: the target position (with its offset), or the target
+        /// entity's position, facing the entity's heading.
+        /// </summary>
+        public TargetAreaPoint[] TargetArea
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                if (UseTargetEntity)
+                {
+                    Entity<Sim> entity = mTargetEntity is Entity<Sim> simEntity ? simEntity : default;
+                    if (!entity.TryGetComponent(out PositionComponent position))
+                    {
+                        return System.Array.Empty<TargetAreaPoint>();
+                    }
+                    AngleRadians heading = entity.TryGetComponent(out OrientationComponent orientation) ? new AngleRadians(orientation.Orientation2.Angle) : default;
+                    return new[] { new TargetAreaPoint(position.Position2 + new Vector2(mTargetOffset.X, mTargetOffset.Y), heading) };
+                }
+                if (mFlags.HasFlag(TargetFlags.HasTargetPosition))
+                {
+                    return new[] { new TargetAreaPoint(new Vector2(mTargetPosition.X + mTargetOffset.X, mTargetPosition.Y + mTargetOffset.Y), default) };
+                }
+                return System.Array.Empty<TargetAreaPoint>();
+            }
+        }
+
         public Entity<TEntity> TargetEntity
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

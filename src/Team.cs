@@ -111,6 +111,15 @@ namespace Carbon.Simulation
             }
         }
 
+        /// <summary>
+        /// The team's number: its index plus one.
+        /// </summary>
+        public int TeamID
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return Attributes == null ? 0 : Attributes.TeamIndex + 1; }
+        }
+
         #region IRecordable
 
         /// <summary>

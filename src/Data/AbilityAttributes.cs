@@ -488,5 +488,46 @@ namespace Carbon.Simulation.Data {
         Reference<ObjectBase> m_abilityViewAttributes;
         Reference<ObjectBase> m_infoViewAttributes;
         AbilityFacingPolicy m_facingPolicy;
+
+        /// <summary>
+        /// What the AI reads of an ability's area: which of its influence maps the area marks, the
+        /// behaviours that look it up, and the area's shape and largest size.
+        /// </summary>
+        [PropertyMetadata(true, "Influence Map Type", "AI", "The influence map an area of this ability marks for the AI.")]
+        public InfluenceMapType AbilityInfluenceMapType {
+            get { return m_abilityInfluenceMapType; }
+            set { m_abilityInfluenceMapType = value; }
+        }
+
+        [PropertyMetadata(true, "Behaviours Tags", "AI", "The behaviours whose team influence maps hold this ability's areas.")]
+        public string[] BehavioursTags {
+            get { return m_behavioursTags ?? System.Array.Empty<string>(); }
+            set { m_behavioursTags = value; }
+        }
+
+        [PropertyMetadata(true, "Target Area Type", "AI", "The shape of the area the ability affects around its target.")]
+        public TargetAreaType TargetAreaType {
+            get { return m_targetAreaType; }
+            set { m_targetAreaType = value; }
+        }
+
+        [PropertyMetadata(true, "Area Radius Max", "AI", "The largest radius of a circular area (0: the ability has no area).")]
+        [ValueRange(MinValue = 0)]
+        public Real AreaRadiusMax {
+            get { return m_areaRadiusMax; }
+            set { m_areaRadiusMax = value; }
+        }
+
+        [PropertyMetadata(true, "Area Rectangle Length Max", "AI", "The largest width and length of a rectangular area.")]
+        public Vector2 AreaRectangleLengthMax {
+            get { return m_areaRectangleLengthMax; }
+            set { m_areaRectangleLengthMax = value; }
+        }
+
+        InfluenceMapType m_abilityInfluenceMapType;
+        string[] m_behavioursTags;
+        TargetAreaType m_targetAreaType;
+        Real m_areaRadiusMax;
+        Vector2 m_areaRectangleLengthMax;
     }
 }

@@ -21,12 +21,12 @@ namespace Carbon.Core
 
         private static ulong ToBits<T>(T value) where T : unmanaged, Enum
         {
-            switch (Unsafe.SizeOf<T>())
+            switch (System.Runtime.CompilerServices.Unsafe.SizeOf<T>())
             {
-                case 1: return Unsafe.As<T, byte>(ref value);
-                case 2: return Unsafe.As<T, ushort>(ref value);
-                case 4: return Unsafe.As<T, uint>(ref value);
-                default: return Unsafe.As<T, ulong>(ref value);
+                case 1: return System.Runtime.CompilerServices.Unsafe.As<T, byte>(ref value);
+                case 2: return System.Runtime.CompilerServices.Unsafe.As<T, ushort>(ref value);
+                case 4: return System.Runtime.CompilerServices.Unsafe.As<T, uint>(ref value);
+                default: return System.Runtime.CompilerServices.Unsafe.As<T, ulong>(ref value);
             }
         }
     }

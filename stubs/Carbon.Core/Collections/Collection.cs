@@ -155,6 +155,14 @@ namespace Carbon.Core.Collections
 
         public void AddAll(IEnumerable<T> items) => AddRange(items);
 
+        public void Add(ReadonlyCollection<T> items)
+        {
+            foreach (T item in items)
+            {
+                Add(item);
+            }
+        }
+
         public void EnsureAndAddRange(Collection<T> items)
         {
             EnsureCapacity(mCount + items.mCount);

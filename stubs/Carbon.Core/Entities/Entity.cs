@@ -3,7 +3,7 @@ using System;
 
 namespace Carbon.Core.Entities
 {
-    public readonly struct Entity<TEntity> : IEquatable<Entity<TEntity>> where TEntity : EntityType
+    public readonly partial struct Entity<TEntity> : IEquatable<Entity<TEntity>> where TEntity : EntityType
     {
         public static readonly Entity<TEntity> None = default;
         public static readonly Entity<TEntity> Invalid = default;

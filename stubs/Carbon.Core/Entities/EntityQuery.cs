@@ -28,6 +28,14 @@ namespace Carbon.Core.Entities
         }
 
         // Calls the action on every matching entity, in id order.
+        public void Do<TArg1>(Action<Entity<TEntity>, TArg1> action, TArg1 arg1)
+        {
+            foreach (var entity in this)
+            {
+                action(entity, arg1);
+            }
+        }
+
         public void Do<TArg1, TArg2>(Action<Entity<TEntity>, TArg1, TArg2> action, TArg1 arg1, TArg2 arg2)
         {
             foreach (var entity in this)

@@ -108,6 +108,8 @@ namespace Carbon.Core.Entities
             }
             var slot = mSlots[entity.Id];
             slot.Components.Clear();
+            entity.SetParent(default);
+            slot.Children.Clear();
             slot.IsAlive = false;
             ++slot.Generation;
             mFreeIds.Enqueue(entity.Id);
@@ -173,6 +175,10 @@ namespace Carbon.Core.Entities
             slot.IsAlive = true;
             slot.Components.Clear();
             slot.Components[typeof(Alive)] = Alive.Instance;
+            slot.System = this;
+            slot.Parent = default;
+            slot.Children.Clear();
+            slot.PrototypeID = 0;
             return new Entity<TEntity>(slot);
         }
     }
@@ -189,6 +195,11 @@ namespace Carbon.Core.Entities
         public int Generation;
         public bool IsAlive;
         public string DebugLabel;
+        // The hierarchy: the entity's parent and its children, in the order they joined.
+        public Entity<TEntity> Parent;
+        public readonly Carbon.Core.Collections.Collection<Entity<TEntity>> Children = new Carbon.Core.Collections.Collection<Entity<TEntity>>();
+        public EntitySystem<TEntity> System;
+        public int PrototypeID;
 
         public EntitySlot(int id, int componentCapacity)
         {

@@ -20,6 +20,9 @@ namespace Carbon.Core.Numerics
         public static implicit operator Number<T>(T value) => new Number<T>(value);
         public static implicit operator T(Number<T> number) => number.Value;
 
+        // An int value reads as that many whole units.
+        public static explicit operator Real(Number<T> number) => number.Value is int whole ? (Real)whole : (Real)(object)number.Value;
+
         public static Number<T> operator +(Number<T> a, T b) => a + new Number<T>(b);
 
         public static Number<T> operator +(Number<T> a, Number<T> b)

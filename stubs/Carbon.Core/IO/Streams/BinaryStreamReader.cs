@@ -199,7 +199,7 @@ namespace Carbon.Core.IO.Streams
                 throw new NotSupportedException($"{typeof(T)} cannot be read as raw bytes.");
             }
             T value = default;
-            ReadSpan(MemoryMarshal.CreateSpan(ref Unsafe.As<T, byte>(ref value), Unsafe.SizeOf<T>()));
+            ReadSpan(MemoryMarshal.CreateSpan(ref System.Runtime.CompilerServices.Unsafe.As<T, byte>(ref value), System.Runtime.CompilerServices.Unsafe.SizeOf<T>()));
             return value;
         }
 

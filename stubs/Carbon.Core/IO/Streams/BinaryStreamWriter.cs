@@ -192,7 +192,7 @@ namespace Carbon.Core.IO.Streams
             {
                 throw new NotSupportedException($"{typeof(T)} cannot be written as raw bytes.");
             }
-            WriteSpan(MemoryMarshal.CreateReadOnlySpan(ref Unsafe.As<T, byte>(ref value), Unsafe.SizeOf<T>()));
+            WriteSpan(MemoryMarshal.CreateReadOnlySpan(ref System.Runtime.CompilerServices.Unsafe.As<T, byte>(ref value), System.Runtime.CompilerServices.Unsafe.SizeOf<T>()));
         }
 
         public void WriteObject<T>(T value) => BinaryObjectSerializer.Write(this, value);

@@ -19,6 +19,7 @@ namespace Carbon.Core.Numerics.Q64
         public static readonly Real HalfPi = new Real(6746518852L, true);
         public static readonly Real TwoPi = new Real(26986075409L, true);
         public static readonly Real DegToRad = new Real(74961321L, true);
+        public static readonly Real RadToDeg = new Real(246083499208L, true);
         public static readonly Real MaxValue = new Real(long.MaxValue, true);
         public static readonly Real MinValue = new Real(long.MinValue, true);
         public static readonly Real OneThousand = new Real(1000 * kOneRaw, true);
@@ -105,6 +106,11 @@ namespace Carbon.Core.Numerics.Q64
 
         // Whole part, rounded towards minus infinity.
         public int ToInt() => (int)(mRaw >> kFractionBits);
+
+        public static int ToInt(Real value) => value.ToInt();
+
+        // A constant's value (marks a value computed once).
+        public Real Constant() => this;
 
         public int GetChecksum() => (int)mRaw ^ (int)(mRaw >> 32);
 

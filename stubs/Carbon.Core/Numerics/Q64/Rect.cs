@@ -30,6 +30,10 @@ namespace Carbon.Core.Numerics.Q64
 
         public static Rect Create(Vector2 min, Vector2 max) => new Rect { Min = min, Max = max };
 
+        public Vector2 min => Min;
+
+        public Vector2 max => Max;
+
         public Vector2 Center => (Min + Max) / 2;
 
         public Vector2 Centre => Center;

@@ -7,6 +7,7 @@ namespace Carbon.Core.Numerics.Q64
     {
         public static readonly Vector2 Zero = default;
         public static readonly Vector2 One = new Vector2(1, 1);
+        public static readonly Vector2 Up = new Vector2(0, 1);
         public static readonly Vector2 zero = Zero;
         public static readonly Vector2 kZero = Zero;
 
@@ -68,6 +69,8 @@ namespace Carbon.Core.Numerics.Q64
             const long kTolerance = 16;
             return System.Math.Abs(a.X.RawValue - b.X.RawValue) <= kTolerance && System.Math.Abs(a.Y.RawValue - b.Y.RawValue) <= kTolerance;
         }
+
+        public static Vector2 LerpUnclamped(Vector2 from, Vector2 to, Real t) => from + (to - from) * t;
 
         public static Real Dot(Vector2 a, Vector2 b) => a.X * b.X + a.Y * b.Y;
 
