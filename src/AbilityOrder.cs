@@ -18,5 +18,37 @@ namespace Carbon.Simulation
 		{
 
 		}
+
+		/// <summary>
+		/// An order of the ability for one caster at one target, issued by the caster's commander.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public AbilityOrder(Carbon.Core.Entities.Entity<Sim> caster, Data.AbilityAttributes ability, Target<Sim> target)
+		{
+			IssuingCommander = caster.TryGetComponent(out CommanderOwnership<Sim> ownership) ? ownership.CommanderEntity : caster;
+			Ability = ability;
+			IssuedToEntities.Add(caster);
+			Targets.Add(target);
+		}
+
+		/// <summary>
+		/// Raised when the order is taken into its caster's queue (with the order the queue holds),
+		/// and when it is fulfilled.
+		/// </summary>
+		public event AbilityOrderInitialisedDelegate Initialised;
+
+		public event AbilityOrderFulfilledDelegate Fulfilled;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void RaiseInitialised(AbilityOrder queuedOrder)
+		{
+			Initialised?.Invoke(queuedOrder);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void RaiseFulfilled(AbilityOrderFulfillmentStatus fulfillmentStatus, Data.AbilityAttributes ability)
+		{
+			Fulfilled?.Invoke(fulfillmentStatus, ability);
+		}
 	}
 }

@@ -47,6 +47,8 @@ namespace Carbon.Simulation
       BehaviourTreeComponent<AIContext> aiBehaviourTreeComponent = entity.AddComponent<BehaviourTreeComponent<AIContext>>();
       
       AIContext aiContext = new AIContext(entity, sTeamMap);
+      aiContext.RequirementValidator = sRequirementValidator;
+      aiContext.EntityProcess = sEntityProcess;
 
       aiBehaviourTreeComponent.BehaviourTree = sBehaviourTreeProvider[(uint) btAttributes];
       aiBehaviourTreeComponent.Context = aiContext;

@@ -23,6 +23,32 @@ namespace Carbon.Simulation
         private INodeResultConsumer<TContext> mNodeResultConsumer;
         private readonly Dictionary<Suid, IBehaviourTree<TContext>> mBehaviourTrees;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public BehaviourTreeProviderService()
+        {
+            mBehaviourTrees = new Dictionary<Suid, IBehaviourTree<TContext>>(kExpectedNumberOfBehaviourTrees);
+        }
+
+        /// <summary>
+        /// The tree built for the attributes whose key (their id as a number) is given; null when
+        /// no tree was built for it.
+        /// </summary>
+        public IBehaviourTree<TContext> this[uint behaviourTreeKey]
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                foreach (KeyValuePair<Suid, IBehaviourTree<TContext>> tree in mBehaviourTrees)
+                {
+                    if (tree.Key.ToUInt32() == behaviourTreeKey)
+                    {
+                        return tree.Value;
+                    }
+                }
+                return null;
+            }
+        }
+
         /// <summary>
         /// Gets a behaviour tree for the given BehaviourTreeAttributes.
         /// </summary>

@@ -33,5 +33,10 @@ namespace Carbon.Simulation
         /// Set by elements whose data lives in a simulation-side container (grid modifiers).
         /// </summary>
         public bool RequiresSimulationContainer { get; set; }
+
+        /// <summary>
+        /// The element as the behaviour tree it defines (null for any other element).
+        /// </summary>
+        public BehaviourTree.AIBehaviourTreeAttributes AIBehaviourTreeAttributes => this as BehaviourTree.AIBehaviourTreeAttributes;
     }
 }

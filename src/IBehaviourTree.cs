@@ -28,5 +28,11 @@ namespace Carbon.Simulation
         /// Evaluates the tree once per tick for the given context.
         /// </summary>
         BehaviourTreeNodeResult Tick(TContext context);
+        /// <summary>
+        /// Starts the tree over from its root; a tree that keeps no state has nothing to do.
+        /// </summary>
+        void Restart()
+        {
+        }
     }
 }

@@ -113,6 +113,10 @@ namespace Carbon.Simulation
                 mContext.Use(new TeamMap());
                 mContext.Use(new ReporterService());
                 mContext.Use<BehaviourTree.INodeResultConsumer<BehaviourTree.AIContext>>(new BehaviourTree.NullNodeResultConsumer<BehaviourTree.AIContext>());
+                // The AI's trees are built from the game data once, when the context is set up.
+                var behaviourTreeProvider = new BehaviourTreeProviderService<BehaviourTree.AIContext>();
+                mContext.Use(behaviourTreeProvider);
+                mContext.AddSubsystem(behaviourTreeProvider);
                 var heatMapService = new HeatMapService<Sim>();
                 mContext.Use(heatMapService);
                 mContext.AddSubsystem(heatMapService);
@@ -141,6 +145,14 @@ namespace Carbon.Simulation
                 DeferredSetupContext = new ServiceContext(mContext);
                 mContext.AddSubsystem(this);
                 mContext.SetUp();
+                // The AI's group events go through the simulation's event system; the AI finds the
+                // validator and the process through the game map, and data by key in the database.
+                var requirementValidator = (SimRequirementValidator)mContext.Get<RequirementValidator<Sim>>();
+                requirementValidator.EventSender = this;
+                Carbon.Core.Map.RTSGameMap gameMap = mContext.Get<Carbon.Core.Map.RTSGameMap>();
+                gameMap.AddService(requirementValidator);
+                gameMap.AddService<EntityProcess<Sim, SimCreationPayload>>(this);
+                Carbon.Core.Resolve.Database<Sim>.Instance = AttributeDB;
                 using (new ServiceContext.ApplyToContext(mProcessorServices))
                 {
                     DeferredSetupContext.SetUp();

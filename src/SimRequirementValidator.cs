@@ -57,6 +57,30 @@ namespace Carbon.Simulation
         /// </summary>
         private static readonly Action<bool> sRecordResult;
 
+        /// <summary>
+        /// Where the AI's group events go: the simulation's event system, once it is given.
+        /// </summary>
+        public IEventBroadcaster EventSender { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        /// <summary>
+        /// Posts the event through the simulation's event system (dropped before one is given).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SendEvent(EventBase ev)
+        {
+            EventSender?.Post(ev);
+        }
+
+        /// <summary>
+        /// Posts the event; an event system must have been given.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void AssertSend(EventBase ev)
+        {
+            Assert.IsTrue(EventSender != null, "The requirement validator has no event system to send through.");
+            EventSender.Post(ev);
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public SimRequirementValidator()
         {

@@ -129,6 +129,15 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
+        /// What the target aims at: an entity, a position or nothing.
+        /// </summary>
+        public Data.TargetType Type
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return UseTargetEntity ? Data.TargetType.Entity : (mFlags.HasFlag(TargetFlags.HasTargetPosition) ? Data.TargetType.Position : Data.TargetType.None); }
+        }
+
+        /// <summary>
         /// The points of the target's area: the target position (with its offset), or the target
         /// entity's position, facing the entity's heading.
         /// </summary>

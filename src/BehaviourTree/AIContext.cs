@@ -62,6 +62,25 @@ namespace Carbon.Simulation.BehaviourTree
             }
         }
 
+        /// <summary>
+        /// The context of an entity that runs its tree before its validator and process are given.
+        /// </summary>
+        public AIContext(Entity<Sim> entity, TeamMap teamMap)
+        {
+            mEntity = entity;
+            mTeamMap = teamMap;
+        }
+
+        /// <summary>
+        /// The group side of the context: the tree the group runs.
+        /// </summary>
+        public AIGroupContext AIGroup { get; } = new AIGroupContext();
+
+        public sealed class AIGroupContext
+        {
+            public AIBehaviourTreeAttributes BehaviourTreeAttributes;
+        }
+
         public AIContext(Entity<Sim> entity, RequirementValidator<Sim> validator, EntityProcess<Sim, SimCreationPayload> entityProcess, TeamMap teamMap)
         {
             mEntity = entity;

@@ -15,6 +15,36 @@ namespace Carbon.Simulation.BehaviourTree
 	{
 		public BehaviourTreeNodeBase<TContext> Root;
 
+		/// <summary>
+		/// The context of the last tick, which Restart starts over.
+		/// </summary>
+		private TContext mLastContext;
+
+		/// <summary>
+		/// A tree of the attributes whose root node is given (none: the tree runs nothing).
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public BehaviourTree(BehaviourTreeAttributes<TContext> attributes, BehaviourTreeNodeBase<TContext> root)
+		{
+			Attributes = attributes;
+			Root = root;
+		}
+
+		/// <summary>
+		/// The tree starts over from its root for the context it last ran for: its nodes are
+		/// deactivated and their runtimes let go.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Restart()
+		{
+			if (mLastContext == null)
+			{
+				return;
+			}
+			Root?.Deactivate(mLastContext);
+			mLastContext.ClearRuntimes();
+		}
+
 		public BehaviourTreeAttributes<TContext> Attributes
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -44,7 +74,8 @@ namespace Carbon.Simulation.BehaviourTree
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public BehaviourTreeNodeResult Tick(TContext context)
 		{
-			return BehaviourTreeNodeResult.Executing;
+			mLastContext = context;
+			return Root == null ? BehaviourTreeNodeResult.Failure : Root.Tick(context);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -31,6 +31,17 @@ namespace Carbon.Simulation.BehaviourTree
         /// </summary>
         private INodeResultProducer<TContext> mResultProducer;
 
+        /// <summary>
+        /// The runtime of the context the node is entering, ticking or exiting.
+        /// </summary>
+        protected NodeRuntimeBase Runtime
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get;
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            private set;
+        }
+
         public INodeResultProducer<TContext> ResultProducer
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -66,9 +77,33 @@ namespace Carbon.Simulation.BehaviourTree
             // child as still running.
             var result = BehaviourTreeNodeResult.Executing;
 
+            // The node's runtime for this context: a node the context does not run yet is entered
+            // (its runtime reserved and kept in the context) before it ticks.
+            NodeRuntimeBase runtime = context.GetRuntime(this);
+            if (runtime == null)
+            {
+                runtime = ReserveRuntime() ?? new NodeRuntimeBase();
+                runtime.Result = BehaviourTreeNodeResult.Executing;
+                context.AddRuntime(this, runtime);
+                Runtime = runtime;
+                OnEnter(context);
+            }
+
+            Runtime = runtime;
             if (result == BehaviourTreeNodeResult.Executing)
             {
                 OnTick(context);
+            }
+
+            // A node whose runtime is done is exited: the context lets its runtime go, so the next
+            // tick enters it anew.
+            Runtime = runtime;
+            result = runtime.Result;
+            if (result != BehaviourTreeNodeResult.Executing)
+            {
+                result = ReleaseRuntime(context, runtime);
+                context.RemoveRuntime(this);
+                runtime.Release();
             }
             return result;
         }
@@ -99,7 +134,7 @@ namespace Carbon.Simulation.BehaviourTree
         {
             // The runtime starts as null each call, so a fresh runtime is reserved from the pool
             // on every lookup.
-            T runtime = null;
+            T runtime = context.GetRuntime(this) as T;
             if (runtime == null)
             {
                 runtime = ReserveRuntime() as T;

@@ -24,11 +24,15 @@ namespace Carbon.Simulation.BehaviourTree
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void AddRuntime(BehaviourTreeNodeBase node, NodeRuntimeBase runtime)
-		{ }
+		{
+			mRuntimes[node] = runtime;
+		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void RemoveRuntime(BehaviourTreeNodeBase node)
-		{ }
+		{
+			mRuntimes.Remove(node);
+		}
 
 		/// <summary>
 		/// Returns null when the node has no runtime registered.
@@ -36,7 +40,20 @@ namespace Carbon.Simulation.BehaviourTree
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public NodeRuntimeBase GetRuntime(BehaviourTreeNodeBase node)
 		{
-			return null;
+			return mRuntimes.TryGetValue(node, out NodeRuntimeBase runtime) ? runtime : null;
+		}
+
+		/// <summary>
+		/// Lets every node runtime go, so each node is entered anew when it next ticks.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void ClearRuntimes()
+		{
+			foreach (NodeRuntimeBase runtime in mRuntimes.Values)
+			{
+				runtime.Release();
+			}
+			mRuntimes.Clear();
 		}
 
 		#endregion // Implementation

@@ -37,6 +37,16 @@ namespace Carbon.Simulation.BehaviourTree
         {
             ExecuteAbilityNodeRuntime runtime = Runtime.Cast<ExecuteAbilityNodeRuntime>();
 
+            // The ability and its target come from the node's source.
+            ExecuteAbilityNodeHelper.AbilityResult abilityResult = ExecuteAbilityNodeHelper.GetAbility(context.Entity, context.TeamMap, mAttributes.SourceType);
+            runtime.Ability = abilityResult.Ability;
+            runtime.AbilityTarget = abilityResult.AbilityTarget;
+            if (runtime.Ability == null)
+            {
+                runtime.Result = BehaviourTreeNodeResult.Failure;
+                return;
+            }
+
             // Tracking starts before the order is issued, and OnExit always turns it off, so the
             // two calls stay paired even when no order is sent.
             ModifyTrackingForAbilityTarget(context, runtime, track: true);
@@ -52,7 +62,11 @@ namespace Carbon.Simulation.BehaviourTree
                 abilityOrder.Initialised += runtime.OnAbilityOrderInitialised;
                 abilityOrder.Fulfilled += runtime.OnAbilityOrderFulfilled;
 
-                context.EntityProcess.SimulateAbility(context.Entity, abilityOrder);
+                context.EntityProcess.Post(EnqueueAbilityOrderEvent.GetEvent(abilityOrder.IssuingCommander, abilityOrder.Ability, context.Entity, abilityOrder.Targets, OrderQueueOption.ClearAndEnqueue, abilityOrder.RaiseFulfilled, abilityOrder.RaiseInitialised));
+            }
+            else
+            {
+                runtime.Result = BehaviourTreeNodeResult.Failure;
             }
         }
 
@@ -64,6 +78,10 @@ namespace Carbon.Simulation.BehaviourTree
         {
             //Release Ability Order
             ExecuteAbilityNodeRuntime runtime = Runtime.Cast<ExecuteAbilityNodeRuntime>();
+            if (runtime.Ability == null)
+            {
+                return;
+            }
 
             ModifyTrackingForAbilityTarget(context, runtime, track: false);
 
@@ -71,7 +89,7 @@ namespace Carbon.Simulation.BehaviourTree
             // invalid. Once the order has finished it is never interrupted.
             if (runtime.AbilityOrderID.IsValid())
             {
-                context.EntityProcess.InterruptAbility(context.Entity, runtime.Ability, runtime.AbilityOrderID);
+                context.EntityProcess.Post(CancelAbilityOrderRequestEvent.GetEvent(context.Entity, runtime.AbilityOrderID, AbilityOrderStatusFilter.Active | AbilityOrderStatusFilter.Queued, false));
             }
         }
 
@@ -114,6 +132,8 @@ namespace Carbon.Simulation.BehaviourTree
 
                 CompletedStatus = completedStatus;
                 AbilityOrderID = ID<IAbilityOrderID>.kInvalid;
+                // The node is done with its order: it succeeds when the order was fulfilled.
+                Result = completedStatus == AbilityOrderFulfillmentStatus.AnySuccess ? BehaviourTreeNodeResult.Success : BehaviourTreeNodeResult.Failure;
             }
 
             /// <summary>

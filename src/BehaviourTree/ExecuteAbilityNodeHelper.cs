@@ -54,12 +54,31 @@ namespace Carbon.Simulation.BehaviourTree
             // no death component; every other case passes.
             if ((target.Type == TargetType.SingleTargetEntity || target.Type == TargetType.SingleTargetEntityAndLocation)
                 && ability.AffectedTargetTypes.HasFlagFast(AffectedTargetType.Dead)
-                && !target.Entity.Has<DeathComponentAttributes>())
+                && !target.TargetEntity.Has<DeathComponentAttributes>())
             {
                 return false;
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// A group member's active ability, at its attack target when it has one, else at its move
+        /// target; None outside a group or without an active ability.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static AbilityResult GetAbilityFromGroupMember(Entity<Sim> entity)
+        {
+            if (!entity.TryGetComponent(out AIGroupMemberComponent<Sim> member) || member.ActiveAbility == null)
+            {
+                return AbilityResult.None;
+            }
+
+            return new AbilityResult
+            {
+                Ability = member.ActiveAbility,
+                AbilityTarget = member.AttackTarget.TargetIsValid ? member.AttackTarget : member.MoveTarget,
+            };
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -81,6 +100,9 @@ namespace Carbon.Simulation.BehaviourTree
                     break;
                 case ExecuteAbilitySourceType.Task:
                     result = GetAbilityFromTask(entity);
+                    break;
+                case ExecuteAbilitySourceType.Ability:
+                    result = GetAbilityFromGroupMember(entity);
                     break;
             }
 

@@ -11,5 +11,6 @@ namespace Carbon.Simulation.BehaviourTree
     {
         Ability = 0,
         Task = 1,
+        AssignedAbility = 2,
     }
 }

@@ -7,6 +7,15 @@ namespace Carbon.Simulation.BehaviourTree
     {
         public BehaviourTreeNodeResult Result;
 
+        /// <summary>
+        /// This runtime as the node's own runtime type.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public T Cast<T>() where T : NodeRuntimeBase
+        {
+            return (T)this;
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool IsDone()
         {

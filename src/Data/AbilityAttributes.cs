@@ -524,6 +524,49 @@ namespace Carbon.Simulation.Data {
             set { m_areaRectangleLengthMax = value; }
         }
 
+        /// <summary>
+        /// The entity can invoke the ability when its ability collection holds it.
+        /// </summary>
+        public bool CanInvoke(Carbon.Core.Entities.Entity<Sim> entity) {
+            return entity.TryGetComponent(out AbilityCollectionComponent abilities) && abilities.Abilities.Contains(this);
+        }
+
+        /// <summary>
+        /// A target the ability can be invoked at: a valid target, and an entity target that is
+        /// alive.
+        /// </summary>
+        public bool IsTargetValid(Carbon.Core.Entities.Entity<Sim> entity, Target<Sim> target) {
+            return target.TargetIsValid && (!target.UseTargetEntity || target.TargetEntity.IsValid);
+        }
+
+        /// <summary>
+        /// The AI tracks the targets its entity invokes the ability at: a tracked target is kept in
+        /// the target entity's AI ability targets (with the caster and the ability) until tracking
+        /// stops.
+        /// </summary>
+        public void ModifyTargetTracking(Carbon.Core.Entities.Entity<Sim> entity, Collection<Target<Sim>> targets, bool track) {
+            for (int i = 0; i < targets.Count; ++i) {
+                Target<Sim> target = targets[i];
+                if (!target.TargetIsValid || !target.UseTargetEntity || !target.TargetEntity.TryGetComponent(out AIAbilityTargetComponent tracked) || tracked.Abilities == null) {
+                    continue;
+                }
+                var payload = new AIAbilityTargetPayload(entity, this);
+                if (track) {
+                    tracked.Abilities.Add(payload);
+                }
+                else {
+                    tracked.Abilities.Remove(payload);
+                }
+            }
+        }
+
+        [PropertyMetadata(true, "Affected Target Types", "AI", "The kinds of entity the ability affects.")]
+        public AffectedTargetType AffectedTargetTypes {
+            get { return m_affectedTargetTypes; }
+            set { m_affectedTargetTypes = value; }
+        }
+
+        AffectedTargetType m_affectedTargetTypes;
         InfluenceMapType m_abilityInfluenceMapType;
         string[] m_behavioursTags;
         TargetAreaType m_targetAreaType;

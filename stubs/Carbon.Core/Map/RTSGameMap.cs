@@ -18,6 +18,13 @@ namespace Carbon.Core.Map
 
         public GridRect GridRect { get; }
 
+        // The services of the simulation that plays on the map, by type.
+        private readonly Dictionary<Type, object> mServices = new Dictionary<Type, object>();
+
+        public void AddService<T>(T service) where T : class => mServices[typeof(T)] = service;
+
+        public T GetService<T>() where T : class => mServices.TryGetValue(typeof(T), out object service) ? (T)service : null;
+
         // The stand-in map is complete when it is built, so no load ever finishes later.
         public bool IsLoaded => true;
         public event Action<RTSGameMap> OnLoadSuccessEvent { add { } remove { } }
