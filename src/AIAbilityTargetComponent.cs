@@ -24,6 +24,11 @@ namespace Carbon.Simulation
 	{
 		public Collection<AIAbilityTargetPayload> Abilities;
 
+		/// <summary>
+		/// The targets the entity's target finders found this frame.
+		/// </summary>
+		public readonly Collection<Target<Sim>> Targets = new Collection<Target<Sim>>();
+
 		protected override void OnPoolObjectReleased()
 		{
 			this.Abilities.Clear();

@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using Carbon.Core.Pooling;
 using Carbon.Core.Events;
+using Carbon.Core.Entities;
 using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
@@ -15,6 +16,14 @@ namespace Carbon.Simulation
         /// <summary>
         /// Ability associated with the Event.
         /// </summary>
+        /// <summary>
+        /// The group the ability belongs to (the entity its map is used by) and the member whose
+        /// grid it is.
+        /// </summary>
+        public Entity<Sim> Entity => Ability == null ? Entity<Sim>.Invalid : Ability.Target;
+
+        public Entity<Sim> GroupMember => Ability == null ? Entity<Sim>.Invalid : Ability.ActivationGrid;
+
         public AIGroupAbilityActivationMap Ability
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -56,6 +65,14 @@ namespace Carbon.Simulation
         /// <summary>
         /// The Ability associated with the Event.
         /// </summary>
+        /// <summary>
+        /// The group the ability belongs to (the entity its map is used by) and the member whose
+        /// grid it is.
+        /// </summary>
+        public Entity<Sim> Entity => Ability == null ? Entity<Sim>.Invalid : Ability.Target;
+
+        public Entity<Sim> GroupMember => Ability == null ? Entity<Sim>.Invalid : Ability.ActivationGrid;
+
         public AIGroupAbilityActivationMap Ability
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -68,7 +68,7 @@ namespace Carbon.Simulation
 		{
 			AIGroupComponent<TEntity> aigroupComponent = groupMemberComponent.AIGroupEntity.GetComponent<AIGroupComponent<TEntity>>();
 
-			BehaviourTreeLibrary<AIContext> aiActions = Services.Resolve<BehaviourTreeLibrary<AIContext>>();
+			BehaviourTreeLibrary<AIContext> aiActions = BehaviourTreeHelper.Library;
 
 			GroupMemberAbility groupMemberAbility = GroupMemberAbility.None;
 
@@ -112,7 +112,7 @@ namespace Carbon.Simulation
 							groupMemberAbility = new GroupMemberAbility(
 								aggroAbilityEntity.GetComponent<AbilityOrderComponent>().Ability,
 								groupMemberComponent.AttackTarget,
-								Target.None,
+								Target<Sim>.None,
 								behaviourTree,
 								false
 							);

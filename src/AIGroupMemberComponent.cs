@@ -82,6 +82,22 @@ namespace Carbon.Simulation
 	
 		public Target<Sim> AttackTarget;
 
+		private const Int32 kAbilitySlotCount = 6;
+
+		/// <summary>
+		/// The member's ability slots (an empty slot holds null), the influence fields of its
+		/// group, what its group tells it, the group it links to and itself.
+		/// </summary>
+		public readonly AIGroupAbilityActivationMap[] Abilities = new AIGroupAbilityActivationMap[kAbilitySlotCount];
+
+		public readonly Collection<Entity<TEntity>> HealthPotentialFields = new Collection<Entity<TEntity>>();
+
+		public readonly UnitController UnitController = new UnitController();
+
+		public Entity<TEntity> LinkedGroup;
+
+		public Entity<TEntity> Self;
+
 		public AIGroupMemberComponent()
 		{
 			this.GroupMemberAbilities = new Collection<GroupMemberAbility>(kExpectedNumberOfAbilities);
@@ -98,6 +114,13 @@ namespace Carbon.Simulation
 			this.ActiveAbility = null;
 			this.MoveTarget = Target<Sim>.None;
 			this.AttackTarget = Target<Sim>.None;
+			System.Array.Clear(this.Abilities, 0, this.Abilities.Length);
+			this.HealthPotentialFields.Clear();
+			this.UnitController.MoveTarget.UpdateValues(Target<Sim>.None);
+			this.UnitController.AttackTarget.UpdateValues(Target<Sim>.None);
+			this.UnitController.GroupMoveTarget.UpdateValues(Target<Sim>.None);
+			this.LinkedGroup = Entity<TEntity>.Null;
+			this.Self = Entity<TEntity>.Null;
 		}
 	}
 }

@@ -16,6 +16,8 @@ using Carbon.Core.Services;
 using Carbon.Simulation.BehaviourTree;
 using Carbon.Simulation.Data;
 using Carbon.Simulation.Events;
+using SpatialComponent = Carbon.Simulation.PositionComponent;
+using TeamComponent = Carbon.Simulation.Team<Carbon.Simulation.Sim>;
 
 namespace Carbon.Simulation
 {
@@ -95,11 +97,14 @@ namespace Carbon.Simulation
       mHeightGridLayer = entityProcess.CreateLayer<HeightGridLayer>();
       mGridRect = new GridRect(Vector2.One, Vector2.MaxValue, 1.0f);
       
-      sInfluenceMapPool = new StackPool<InfluenceMap<int>>(TeamInfluencePoolBuilder);
+      sInfluenceMapPool = new StackPool<InfluenceMap<int>>(() => TeamInfluencePoolBuilder().GetValueAtIndex(0));
 
       // Handlers and helpers reach the process only through this field, so no event can be handled
       // usefully before this assignment.
       mEntityProcess = entityProcess;
+
+      // The services are bound before the process is known: the tree helper takes them all now.
+      BehaviourTreeHelper.Initialize(this.mRequirementValidator, entityProcess, this.mBehaviourTreeService, this.mTeamMap);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -140,6 +145,7 @@ namespace Carbon.Simulation
     /// and enemy-influence steps.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
+    [Matches(typeof(InfluenceMapComponent<int>), typeof(SimInfluenceMapComponent), typeof(SpatialComponent))]
     private void ProcessInfluenceMaps(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
     {
       // A completed sim leaves its map exactly as it was.
@@ -202,6 +208,7 @@ namespace Carbon.Simulation
     /// visited.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
+    [Matches(typeof(SimNavigationGridComponent), typeof(SpatialComponent))]
     private void ProcessGrids(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
     { 
       SimNavigationGridComponent simNavigationGridComponent =
@@ -224,6 +231,7 @@ namespace Carbon.Simulation
     /// ticked.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
+    [Matches(typeof(AIGroupComponent<Sim>), typeof(BehaviourTreeComponent<AIContext>), typeof(SimStateComponent))]
     private void ProcessAIGroup(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
     {
       if (entity.Parent.GetComponent<SimStateComponent>().CurrentState == Carbon.Sim.SimState.Completed)
@@ -254,6 +262,7 @@ namespace Carbon.Simulation
     /// AICommanderCreatedEventHandler ensures. It then paints the debug texture from mGridRect.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
+    [Matches(typeof(AIAbilityTargetComponent), typeof(AIGroupMemberComponent<Sim>), typeof(SimInfluenceMapComponent))]
     private void NotifyGridsUpdated(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
     {
       entity.GetComponent<AIAbilityTargetComponent>().Targets.Clear();
@@ -274,7 +283,7 @@ namespace Carbon.Simulation
           // one.
           int cellValue = this.mGridRect.GetValue(cell, 0, (int) entity.Parent.GetComponent<TeamComponent>().Value);
           DebugMoveTextureComponent.SetColor(entity.GetComponent<SimInfluenceMapComponent>().MapTexture, cell,
-            Simulation.GetTeamColor(entity.Parent.GetComponent<TeamComponent>().Value - 1, cellValue));
+            DebugMoveTextureComponent.GetTeamColor(entity.Parent.GetComponent<TeamComponent>().Value - 1, cellValue));
         }
 
         // X goes back to 0 rather than MinCoordinates.X, so every row after the first starts at
@@ -545,8 +554,19 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void RequestCreateAIGroupEventHandler(RequestCreateAIGroupEvent ev)
     {
-      this.mAIGroupService.CreateGroup(ev.Team.GetComponent<CommanderReferenceComponent<Sim>>().Value, ev.Type,
-        this.mGroupMemberScratchpad);
+      Entity<Sim> aiGroup = this.mAIGroupService.CreateGroup(ev.Commander, ev.Type,
+        ev.Members);
+
+      // The group runs the requested tree, heads for the destination and attacks the target.
+      this.mAIGroupService.SetGroupBehaviourTree(aiGroup, ev.BehaviourTreeAttributes);
+      if (ev.Destination.TargetIsValid)
+      {
+        this.mAIGroupService.SetGroupMoveTarget(aiGroup, ev.Destination);
+      }
+      if (ev.Target.TargetIsValid && ev.Target != ev.Destination)
+      {
+        this.mAIGroupService.SetGroupAttackTarget(aiGroup, ev.Target);
+      }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -562,7 +582,7 @@ namespace Carbon.Simulation
     private void VitalTransactionCreatedEventHandler(VitalTransactionCreatedEvent<Sim> ev)
     {
       VitalComponent vitalComponent = ev.Entity.GetComponent<VitalComponent>();
-      if (vitalComponent.CurrentValue > 0)
+      if (!ev.IsCrossingDepletionThreshold)
       {
         return;
       }
@@ -583,6 +603,9 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void AICommanderCreatedEventHandler(AICommanderCreatedEvent ev)
     {
+      // The AI slot's commander gets its AI: it leads its units as a group.
+      CommanderInitializer<Sim>.InitializeAICommander(ev.Entity, this.mEntityProcess);
+
       Entity<Sim> commander = ev.Entity;
       while (commander != null && commander.HasComponent<CommanderComponent<Sim>>() == false)
       {
@@ -688,7 +711,7 @@ namespace Carbon.Simulation
 
       for (uint index = 0; index < memberComponent.Abilities.Length; ++index)
       {
-        AbilityAttributes abilityAttributes = (AbilityAttributes) (int) memberComponent.Abilities[index].Self;
+        AbilityAttributes abilityAttributes = memberComponent.Abilities[index]?.Self;
         AIGroupAbilityActivationMap aiGroupActivationMap;
 
         // The first matching case wins: manual before area before self-targeted. An ability in
@@ -729,6 +752,116 @@ namespace Carbon.Simulation
     }
     #endregion
     
+    #region Set-up and cell passes
+
+    /// <summary>
+    /// How many health potential fields a group keeps per team at most.
+    /// </summary>
+    public const int kGridMaxPoolSize = 16;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public AIGroupProcessor()
+      : base(SimProfilerCategory.AI, nameof(AIGroupProcessor))
+    {
+      this.mGroupMemberScratchpad = new Collection<Entity<Sim>>();
+      this.mTargetFinderScratchpad = new Collection<Target<Sim>>();
+      this.mInfluenceMapsScratchpad = new Collection<InfluenceMap<int>>();
+      this.mEnemyCommanderCollectionScratchpad = new Collection<Entity<Sim>>();
+      this.mAbilitiesToRemove = new Collection<AIGroupAbilityActivationMap>(kExpectedAbilityCount);
+      this.mAbilitiesToAdd = new Collection<AIGroupAbilityActivationMap>(kExpectedAbilityCount);
+      this.mIncreaseDefenseGridDelegate = this.IncrementDefenseGridCell;
+      this.mIncreaseAbilityGridDelegate = this.IncreaseAbilityGrid;
+      this.mProcessInfluenceMapsDelegate = this.ProcessInfluenceMaps;
+      this.mProcessAIGroupDelegate = this.ProcessAIGroup;
+      this.mNotifyGridsUpdatedDelegate = this.NotifyGridsUpdated;
+      this.mProcessGridsDelegate = this.ProcessGrids;
+      this.mCleanAIGroupsDelegate = this.CleanAIGroups;
+    }
+
+    /// <summary>
+    /// The commander runs the tree of its AI's group ability activations (the first one that
+    /// names a tree); a commander without one runs none.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void AddBehaviourTreeComponent(Entity<Sim> commander)
+    {
+      DolphinAIAttributes aiAttributes = this.mGameAttributes?.AIAttributes?.Value;
+      if (aiAttributes?.AIGroupAbilityActivationAttributesCollection == null)
+      {
+        return;
+      }
+
+      foreach (Reference<AIGroupAbilityActivationAttributes> activations in aiAttributes.AIGroupAbilityActivationAttributesCollection)
+      {
+        if (activations?.Value?.AbilityActivationCollection == null)
+        {
+          continue;
+        }
+
+        foreach (AIGroupAbilityActivationMap activation in activations.Value.AbilityActivationCollection)
+        {
+          AIBehaviourTreeAttributes behaviourTree = activation.BehaviourTreeAttributes?.Value;
+          if (behaviourTree != null)
+          {
+            BehaviourTreeHelper.AddBehaviourTreeComponent(commander, behaviourTree);
+            return;
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// An ability cell gains one point each frame the map is updated.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private int IncreaseAbilityGrid(InfluenceMap<int> map, Carbon.Core.Grid.GridCellID cell, int value)
+    {
+      return InfluenceMapHelper.IncreaseAbilityGridValue(map, cell, value);
+    }
+
+    /// <summary>
+    /// A defence cell starts at the height tier of the ground under it.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private int InitializeDefenceMapCell(InfluenceMap<int> map, Carbon.Core.Grid.GridCellID cell, int value)
+    {
+      return (int)this.mHeightGridLayer.GetContent(cell).Height;
+    }
+
+    /// <summary>
+    /// A cell loses one point each frame, down to nothing.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private int DecreseCellValue(InfluenceMap<int> map, Carbon.Core.Grid.GridCellID cell, int value)
+    {
+      return value > 0 ? value - 1 : 0;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private int IncrementDefenseGridCell(InfluenceMap<int> map, Carbon.Core.Grid.GridCellID cell, int value)
+    {
+      return InfluenceMapHelper.IncreaseDefenseGridValue(map, cell, value);
+    }
+
+    /// <summary>
+    /// The targets the finder found that lie on the caster's map cells of influence are the
+    /// ability's targets.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void FindTargetsFromGrid(Entity<Sim> entity, AIAbilityTargetComponent targetFinderComponent,
+      Collection<Target<Sim>> targets, AbilityAttributes ability)
+    {
+      for (int i = 0; i < targetFinderComponent.Targets.Count; ++i)
+      {
+        Target<Sim> target = targetFinderComponent.Targets[i];
+        if (ability == null || ability.IsTargetValid(entity, target))
+        {
+          targets.Add(target);
+        }
+      }
+    }
+    #endregion
+
     #region Interfaces
 
     /// <summary>

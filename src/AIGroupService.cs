@@ -13,6 +13,8 @@ using Carbon.Core.Services;
 using Carbon.Simulation.BehaviourTree;
 using Carbon.Simulation.Data;
 using Carbon.Simulation.Events;
+using SpatialComponent = Carbon.Simulation.PositionComponent;
+using TeamComponent = Carbon.Simulation.Team<Carbon.Simulation.Sim>;
 
 namespace Carbon.Simulation
 {
@@ -38,13 +40,28 @@ namespace Carbon.Simulation
     /// Indexed by the ability's integer value. A non-null slot means that area ability is already
     /// registered, so only the first registration counts.
     /// </summary>
-    public readonly SortedCollection<AIGroupAbilityActivationMap, int> AreaOfEffectAbilities;
+    public readonly AreaOfEffectAbilityRegistry AreaOfEffectAbilities;
 
     private const int kExpectedMaxAIGroupSize = 175;
     private readonly Collection<Entity<Sim>> mRemoveGroupMembersScratchpad;
     private readonly Collection<Entity<Sim>> mAddGroupMemberScratchpad;
     private readonly Action<AIGroupMemberComponent<Sim>, Target<Sim>> mAssignMoveTargetDelegate;
     private readonly Action<AIGroupMemberComponent<Sim>, Target<Sim>> mAssignAttackTargetDelegate;
+    private SimRequirementValidator mRequirementValidator;
+    private BehaviourTreeProviderService<AIContext> mBehaviourTreeService;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public AIGroupService()
+    {
+      this.mMemberCollectionPool = new StackPool<Collection<Entity<Sim>>>(() => new Collection<Entity<Sim>>(), kExpectedAIGroups);
+      this.mAbilitiesForDeletionScratchpad = new Collection<AIGroupAbilityActivationMap>();
+      this.mOffsetScratchpad = new Dictionary<Entity<Sim>, Vector2>();
+      this.AreaOfEffectAbilities = new AreaOfEffectAbilityRegistry(kExpectedAreaOfEffectAbilities);
+      this.mRemoveGroupMembersScratchpad = new Collection<Entity<Sim>>(kExpectedMaxAIGroupSize);
+      this.mAddGroupMemberScratchpad = new Collection<Entity<Sim>>(kExpectedMaxAIGroupSize);
+      this.mAssignMoveTargetDelegate = this.AssignMemberMoveTarget;
+      this.mAssignAttackTargetDelegate = this.AssignMemberAttackTarget;
+    }
     #endregion
 
     #region Private Methods
@@ -148,6 +165,11 @@ namespace Carbon.Simulation
     {
       AIGroupMembersComponent groupMembersComponent 
         = aiGroupEntity.GetComponent<AIGroupMembersComponent>();
+      // An entity that is no group (or a group already gone) has no members to let go.
+      if (groupMembersComponent == null)
+      {
+        return;
+      }
 
       for (Collection<Entity<Sim>>.Enumerator enumerator = groupMembersComponent.GetMemberEnumerator();
         enumerator.HasNext;
@@ -215,7 +237,7 @@ namespace Carbon.Simulation
 
       for (uint index = 0; index < memberAbilities.Length; ++index)
       {
-        if (memberAbilities[index].Self == AbilityAttributes.None)
+        if (memberAbilities[index]?.Self == null)
         {
           continue;
         }
@@ -404,11 +426,11 @@ namespace Carbon.Simulation
       }
 
       // Member count minus one; with a single member, this is 0 and becomes 1.
-      float divisor = 1f * this.mOffsetScratchpad.Count - 1;
+      Real divisor = this.mOffsetScratchpad.Count - 1;
 
       if (divisor == 0)
       {
-        divisor = 1.0f;
+        divisor = Real.One;
       }
 
       Vector2 offsetVector = new Vector2(aiGroup.GetComponent<AIGroupMergePlacementComponent>().MaximumGroupWidth /
@@ -431,9 +453,9 @@ namespace Carbon.Simulation
       }
 
       // constraint phase
-      Vector2 averageGroupPosition = (this.mOffsetScratchpad.Count == 0
+      Vector2 averageGroupPosition = (Vector2) ((this.mOffsetScratchpad.Count == 0
         ? aiGroup.GetComponent<AIGroupMergePlacementComponent>().OrderPositions
-        : moveTarget.TargetPosition) + groupIndex.Value;
+        : moveTarget.TargetPosition) + groupIndex.Value);
 
       // The group target moves only if it stays at least MinimumSizeBetweenUnits inside the map on
       // every side. With a map 100 wide and a minimum of 2, X must lie between 2 and 98.
@@ -555,5 +577,56 @@ namespace Carbon.Simulation
       }
     }
     #endregion
+  }
+
+  /// <summary>
+  /// The group service installs the trees the provider built.
+  /// </summary>
+  public partial class AIGroupService : IUse<BehaviourTreeProviderService<AIContext>>
+  {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void IUse<BehaviourTreeProviderService<AIContext>>.Bind(BehaviourTreeProviderService<AIContext> service)
+    {
+      this.mBehaviourTreeService = service;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void IUse<BehaviourTreeProviderService<AIContext>>.Unbind(BehaviourTreeProviderService<AIContext> service)
+    {
+      this.mBehaviourTreeService = null;
+    }
+  }
+
+  /// <summary>
+  /// The area abilities a group service registered, by the ability's number; a slot without one
+  /// reads null.
+  /// </summary>
+  public sealed class AreaOfEffectAbilityRegistry
+  {
+    private readonly Dictionary<int, AIGroupAbilityActivationMap> mSlots;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public AreaOfEffectAbilityRegistry(int expectedCount)
+    {
+      this.mSlots = new Dictionary<int, AIGroupAbilityActivationMap>(expectedCount);
+    }
+
+    public AIGroupAbilityActivationMap this[int abilityNumber]
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get { return this.mSlots.TryGetValue(abilityNumber, out AIGroupAbilityActivationMap map) ? map : null; }
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      set
+      {
+        if (value == null)
+        {
+          this.mSlots.Remove(abilityNumber);
+        }
+        else
+        {
+          this.mSlots[abilityNumber] = value;
+        }
+      }
+    }
   }
 }

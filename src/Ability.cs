@@ -57,6 +57,15 @@ namespace Carbon.Simulation
             MostRecentCastInput = new AbilityCastInput();
         }
 
+        /// <summary>
+        /// The ability's data, as the AI reads it.
+        /// </summary>
+        public AbilityAttributes Self
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mAttributes; }
+        }
+
         public AbilityAttributes Attributes
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

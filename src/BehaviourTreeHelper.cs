@@ -27,6 +27,15 @@ namespace Carbon.Simulation
       sTeamMap = teamMap;
     }
 
+    /// <summary>
+    /// The default trees, found among those the provider built.
+    /// </summary>
+    public static BehaviourTreeLibrary<AIContext> Library
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      get { return new BehaviourTreeLibrary<AIContext>(sBehaviourTreeProvider, sEntityProcess is SimulationBase simulation ? simulation.AttributeDB : null); }
+    }
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void Shutdown()
     {

@@ -3,6 +3,8 @@ using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Simulation.Data;
+using TagAttributes = Carbon.Simulation.Data.TagsAttributes;
+using TagsComponent = Carbon.Simulation.TagsComponent<Carbon.Simulation.Sim>;
 
 namespace Carbon.Simulation
 {
@@ -176,6 +178,50 @@ namespace Carbon.Simulation
 
             // Mark the entity as saveable for replays
             entity.AddTag(Tag.IsSavedInReplays);
+        }
+
+        /// <summary>
+        /// Gives an AI slot's commander its AI: it leads its units as an AI group (the group's
+        /// components), it is its own commander and owner, it runs, and it stands at its start
+        /// location (where its base is).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void InitializeAICommander(Entity<Sim> commander, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            if (commander.HasComponent<AIGroupComponent<Sim>>())
+            {
+                return;
+            }
+
+            EntityOfExtensions.AddComponents(commander, EntityOf.AIGroup);
+            commander.GetComponent<AIGroupComponent<Sim>>().Commander = commander;
+            commander.GetComponent<AIGroupComponent<Sim>>().Type = AIGroupType.Attack;
+            commander.AddComponent(new CommanderComponent<Sim> { Value = commander });
+            commander.AddComponent(new SimStateComponent());
+            commander.AddComponent(new OwnedComponent { OwnerType = OwnerType.AI });
+            commander.AddComponent(new CommanderAIGroupComponent());
+
+            // The commander stands at the start location of its team.
+            Commander<Sim> commanderComponent = commander.GetComponent<Commander<Sim>>();
+            var simulation = entityProcess as SimulationBase;
+            if (simulation != null && commanderComponent?.Team != null && !commander.HasComponent<PositionComponent>())
+            {
+                foreach (LevelAttributes level in simulation.AttributeDB.GetAll<LevelAttributes>())
+                {
+                    if (level.Name != simulation.Settings.LevelName || level.StartLocations == null)
+                    {
+                        continue;
+                    }
+                    foreach (LevelAttributes.LoadoutLocation startLocation in level.StartLocations)
+                    {
+                        if (startLocation.Team?.Resolved == commanderComponent.Team)
+                        {
+                            commander.AddComponent(PositionComponent.Reserve(new Carbon.Core.Numerics.Q64.Vector3(startLocation.MapLocation, 0)));
+                            return;
+                        }
+                    }
+                }
+            }
         }
 
         /// <summary>

@@ -35,6 +35,19 @@ namespace Carbon.Simulation
         public bool RequiresSimulationContainer { get; set; }
 
         /// <summary>
+        /// The element's data, found by key.
+        /// </summary>
+        public ElementAttributeBag Attributes => new ElementAttributeBag(this);
+
+        /// <summary>
+        /// The element's data of the type: the element itself, or an object it holds or refers to.
+        /// </summary>
+        public T GetAttributes<T>() where T : class
+        {
+            return this as T ?? Attributes.GrabAttribute<T>(typeof(T).Name);
+        }
+
+        /// <summary>
         /// The element as the behaviour tree it defines (null for any other element).
         /// </summary>
         public BehaviourTree.AIBehaviourTreeAttributes AIBehaviourTreeAttributes => this as BehaviourTree.AIBehaviourTreeAttributes;

@@ -14,6 +14,9 @@ namespace Carbon.Simulation
         public Entity<TEntity>  UpdatedEntity { get { return mUpdatedEntity; } private set { mUpdatedEntity = value; } }
         public EntityLifetimeStage  PreviousStage { get { return mPreviousStage; } private set { mPreviousStage = value; } }
         public EntityLifetimeStage  NewStage { get { return mNewStage; } private set { mNewStage = value; } }
+        // The names the AI's processors read: the entity and the stage it reached.
+        public Entity<TEntity>  Entity => mUpdatedEntity;
+        public EntityLifetimeStage  Stage => mNewStage;
 
         private Entity<TEntity>     mUpdatedEntity;
         private EntityLifetimeStage mPreviousStage;

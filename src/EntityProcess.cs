@@ -20,7 +20,7 @@ namespace Carbon.Simulation
     /// </summary>
     public abstract class EntityProcess<TEntity, TCreationPayload> : ISetUp, IDependentSubsystem, IEventSystem, IEventBroadcaster, IEventReceiver, IEntityMaker<TEntity, TCreationPayload>, IUse<PoolConfigProvider> where TEntity : EntityType where TCreationPayload : struct, IParentProvider<TEntity>
     {
-        protected IEventSystem EventSystem { [MethodImpl(MethodImplOptions.NoInlining)] get { return mEventSystem; } }
+        public IEventSystem EventSystem { [MethodImpl(MethodImplOptions.NoInlining)] get { return mEventSystem; } }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Post(EventBase evt)
@@ -234,6 +234,32 @@ namespace Carbon.Simulation
             mInitializerRegistry.UpdateExistingEntityLifetime(evolvingEntity, newStage);
 
             OnEntityPostInitialize(evolvingEntity, newStage);
+        }
+
+        /// <summary>
+        /// A grid layer of the process's own (an empty one of the kind).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public T CreateLayer<T>() where T : class, new()
+        {
+            return new T();
+        }
+
+        /// <summary>
+        /// The entity is taken out of the game: despawned with its children.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void RegisterForReaping(Entity<TEntity> entity)
+        {
+            if (!entity.IsValid)
+            {
+                return;
+            }
+            for (int i = entity.Children.Count - 1; i >= 0; --i)
+            {
+                RegisterForReaping(entity.Children[i]);
+            }
+            DespawnEntity(entity);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

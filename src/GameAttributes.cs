@@ -69,6 +69,23 @@ namespace Carbon.Simulation
         [PropertyMetadata(true, "AI Attributes", "AI", "Attributes for AI behaviour")]
         public Reference<DolphinAIAttributes> AIAttributes { get; set; }
 
+        /// <summary>
+        /// When each ability of an AI group first activates and how many times it may; an ability
+        /// without an entry activates at once, once.
+        /// </summary>
+        public InitialAbilityMapCollection InitialAbilityMaps { get; } = new InitialAbilityMapCollection();
+
+        public sealed class InitialAbilityMapCollection
+        {
+            private readonly System.Collections.Generic.Dictionary<AbilityAttributes, InitialAbilityMap> mMaps = new System.Collections.Generic.Dictionary<AbilityAttributes, InitialAbilityMap>();
+
+            public InitialAbilityMap this[AbilityAttributes ability]
+            {
+                get { return ability != null && mMaps.TryGetValue(ability, out InitialAbilityMap map) ? map : new InitialAbilityMap { remainingActivations = 1 }; }
+                set { mMaps[ability] = value; }
+            }
+        }
+
         [RequiredReference]
         [PropertyMetadata(true, "PowerUp Global Attributes", "PowerUp", "")]
         public Reference<PowerUpGlobalAttributes> PowerUpAttributes { get; set; }

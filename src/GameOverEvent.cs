@@ -20,6 +20,11 @@ namespace Carbon.Simulation
         /// <summary>
         /// The Commander who has Victory as the GameOverCommandingInformationComponent state.
         /// </summary>
+        /// <summary>
+        /// The entity the game was decided for, as the AI's group processor reads it.
+        /// </summary>
+        public Entity<Sim> Comparer => VictoriousEntity;
+
         public Entity<Sim> VictoriousEntity
         {
             get

@@ -172,6 +172,25 @@ namespace Carbon.Simulation
             TerrainNormal[cellID] = terrainNormal;
         }
 
+        /// <summary>
+        /// What the layer holds at a cell: its height tier.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public HeightContent GetContent(GridCellID cellID)
+        {
+            return new HeightContent(HeightTier != null && cellID.X >= 0 && cellID.Y >= 0 && cellID.X < HeightTier.Columns && cellID.Y < HeightTier.Rows ? HeightTier[cellID] : (ushort)0);
+        }
+
+        public readonly struct HeightContent
+        {
+            public readonly float Height;
+
+            public HeightContent(float height)
+            {
+                Height = height;
+            }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Real GetHeight(GridRect gridRect, Vector2 mapPosition)
         {

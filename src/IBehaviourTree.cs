@@ -21,6 +21,11 @@ namespace Carbon.Simulation
         BehaviourTreeAttributes<TContext> Attributes { get; }
 
         /// <summary>
+        /// The tree's priority when a member chooses between trees (its data's, 0 without).
+        /// </summary>
+        int Priority => (Attributes as AIBehaviourTreeAttributes)?.Priority ?? 0;
+
+        /// <summary>
         /// Called when the tree stops running for the given context.
         /// </summary>
         void Deactivate(TContext context);

@@ -374,6 +374,91 @@ namespace Carbon.Simulation
 
         #endregion
 
+        #region Teams, influences and whole-map passes
+
+        /// <summary>
+        /// A map for the given number of teams (a team's values are kept apart by the caller).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public InfluenceMap(int teamCount)
+            : this()
+        {
+            TeamCount = teamCount;
+        }
+
+        public int TeamCount { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+
+        /// <summary>
+        /// Where the map's owner stands; the map's sources move with it.
+        /// </summary>
+        public Vector2 Position { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        /// <summary>
+        /// How many times the map's cells were laid out anew.
+        /// </summary>
+        public int Version { [MethodImpl(MethodImplOptions.NoInlining)] get; private set; }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void MapChanged()
+        {
+            ++Version;
+        }
+
+        /// <summary>
+        /// Runs the modifier on every cell's value.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ForEachCellValue(CellValueModifier modifyFunc)
+        {
+            if (GridRect != null)
+            {
+                ModifyAllValues(modifyFunc);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ForEachCell(CellValueModifier modifyFunc)
+        {
+            ForEachCellValue(modifyFunc);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void IncreaseValue(GridCellID cellID, CellValueModifier modifyFunc)
+        {
+            ModifyValue(cellID, modifyFunc);
+        }
+
+        /// <summary>
+        /// The sources that spread influence on the map, by their key.
+        /// </summary>
+        private readonly Dictionary<int, InfluenceMapInfluence> mInfluences = new Dictionary<int, InfluenceMapInfluence>();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ForEachInfluence(Action<int, InfluenceMapInfluence> action)
+        {
+            foreach (KeyValuePair<int, InfluenceMapInfluence> influence in mInfluences)
+            {
+                action(influence.Key, influence.Value);
+            }
+        }
+
+        /// <summary>
+        /// What a map's behaviour is updated with: the entity the map belongs to and its team.
+        /// </summary>
+        public readonly struct BehaviourContext
+        {
+            public readonly Carbon.Core.Entities.Entity<Sim> Entity;
+            public readonly Team<Sim> Team;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public BehaviourContext(Carbon.Core.Entities.Entity<Sim> entity, Team<Sim> team)
+            {
+                Entity = entity;
+                Team = team;
+            }
+        }
+        #endregion
+
         #region Play area, neighbours and bounds
 
         /// <summary>

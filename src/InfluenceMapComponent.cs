@@ -32,6 +32,14 @@ namespace Carbon.Simulation
 
         public readonly InfluenceMap<T> BaseDefenseMap;
 
+        /// <summary>
+        /// The AI's map of its owner (taken from a pool at its first update) and the behaviour that
+        /// updates it.
+        /// </summary>
+        public InfluenceMap<T> InfluenceMap;
+
+        public readonly InfluenceMapBehaviour<T> Behaviour = new InfluenceMapBehaviour<T>();
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public InfluenceMapComponent()
         {
@@ -47,6 +55,7 @@ namespace Carbon.Simulation
             // starts without any.
             ActiveAOEAbilitiesMap.Clear();
             AbilitiesTargetingMaps.Clear();
+            InfluenceMap = null;
         }
     }
 }

@@ -27,6 +27,26 @@ namespace Carbon.Simulation
             set => Position3 = new Vector3(value.X, Position3.Y, value.Y);
         }
 
+        /// <summary>
+        /// The entity's place as the AI reads it: its ground position.
+        /// </summary>
+        public SpatialValue Value
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => new SpatialValue(Position2);
+        }
+
+        public readonly struct SpatialValue
+        {
+            public readonly Vector2 LocalPosition;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public SpatialValue(Vector2 localPosition)
+            {
+                LocalPosition = localPosition;
+            }
+        }
+
         public Vector3 Forward3 
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -147,6 +147,7 @@ namespace Carbon.Simulation
                 if (start.Team != null)
                 {
                     teamMap[start.Team].GetComponent<Team<Sim>>().AddCommander(commanderEntity);
+                    commanderEntity.SetParent(teamMap[start.Team]);
                 }
 
                 Post(CommanderCreatedEvent<Sim>.GetEvent(commanderEntity, commanderAttributes));

@@ -143,6 +143,11 @@ namespace Carbon.Simulation
                 mContext.Use(powerUpService);
                 mContext.AddSubsystem(powerUpService);
                 DeferredSetupContext = new ServiceContext(mContext);
+                // The AI's group service binds the process and validator the game map gives once
+                // the context is set up.
+                var aiGroupService = new AIGroupService();
+                DeferredSetupContext.Use(aiGroupService);
+                DeferredSetupContext.AddSubsystem(aiGroupService);
                 mContext.AddSubsystem(this);
                 mContext.SetUp();
                 // The AI's group events go through the simulation's event system; the AI finds the

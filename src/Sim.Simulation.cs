@@ -67,6 +67,7 @@ namespace Carbon.Simulation
                     { typeof(BehaviourTree.AIBehaviourTreeAttributes), new List<EntityInitializer<Sim>> { BehaviourTreeInitializer.Initializer } },
                     { typeof(ArmorAttributes), new List<EntityInitializer<Sim>> { ArmorInitializer.Initializer } },
                     { typeof(CapturableAttributes), new List<EntityInitializer<Sim>> { CapturableInitializer.CreateInitializer(this, requirementValidator) } },
+                    { typeof(CommanderAttributes), new List<EntityInitializer<Sim>> { CommanderInitializer<Sim>.Create(this), CommanderRelationInitializer<Sim>.Initializer } },
                     { typeof(BuffableAttributes), new List<EntityInitializer<Sim>> { BuffableInitializer<Sim>.CreateInitializer(this, AttributeDB, true) } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(InteractionAttributes), new List<EntityInitializer<Sim>> { InteractionInitializer.CreateInitializer(this) } },
@@ -99,6 +100,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new SimScriptProcessor());
                 mProcessors.Add(new HeatMapProcessor());
                 mProcessors.Add(new InfluenceMapProcessor());
+                mProcessors.Add(new AIGroupProcessor());
                 mProcessors.Add(new BehaviourTreeProcessor());
                 mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new NISProcessor());

@@ -9,6 +9,11 @@ namespace Carbon.Simulation
     public sealed partial class Sim : EntityType
     {
         /// <summary>
+        /// The faction experience of the game's factions.
+        /// </summary>
+        public FactionExperienceManager FactionExperienceManager { get; } = new FactionExperienceManager();
+
+        /// <summary>
         /// The entity holding the weapon entity (the weapon-owner step of an entity relation,
         /// which SimEntityRelationHelper binds). The weapon keeps its holder in its weapon
         /// component, which this build does not make yet (Weapon.cs stays out), so no entity is a

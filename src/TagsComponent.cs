@@ -54,6 +54,25 @@ namespace Carbon.Simulation
         #region Methods
         
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public static TagsComponent<TEntity> Reserve<TOwner>(TagsAttributes attributes, Entity<TOwner> owner) where TOwner : EntityType
+        {
+            return Reserve(attributes);
+        }
+
+        /// <summary>
+        /// The entity carries the tag from now on (a tag the data gave no id carries nothing).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void AddTag(Tag tag)
+        {
+            int id = tag == null ? 0 : tag.TagID.Value;
+            if (id > 0 && id < LiveTagsFlags.Length)
+            {
+                LiveTagsFlags.SetValue(id, true);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static TagsComponent<TEntity> Reserve(TagsAttributes attributes)
         {
             TagsComponent<TEntity> component = Reserve();

@@ -154,14 +154,23 @@ namespace Carbon.Simulation
                         return System.Array.Empty<TargetAreaPoint>();
                     }
                     AngleRadians heading = entity.TryGetComponent(out OrientationComponent orientation) ? new AngleRadians(orientation.Orientation2.Angle) : default;
-                    return new[] { new TargetAreaPoint(position.Position2 + new Vector2(mTargetOffset.X, mTargetOffset.Y), heading) };
+                    return new[] { new TargetAreaPoint(position.Position2 + new Vector2(mTargetOffset.X, mTargetOffset.Z), heading) };
                 }
                 if (mFlags.HasFlag(TargetFlags.HasTargetPosition))
                 {
-                    return new[] { new TargetAreaPoint(new Vector2(mTargetPosition.X + mTargetOffset.X, mTargetPosition.Y + mTargetOffset.Y), default) };
+                    return new[] { new TargetAreaPoint(new Vector2(mTargetPosition.X + mTargetOffset.X, mTargetPosition.Z + mTargetOffset.Z), default) };
                 }
                 return System.Array.Empty<TargetAreaPoint>();
             }
+        }
+
+        /// <summary>
+        /// A copy of the target.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Target(Target<TEntity> target)
+        {
+            this = target;
         }
 
         public Entity<TEntity> TargetEntity
@@ -202,6 +211,12 @@ namespace Carbon.Simulation
                 // entity target the stored offset is added as well, even though the flags do not
                 // record it.
                 return absoluteTargetPosition + mTargetOffset;
+            }
+            // Setting a position makes the target that position (an entity target gives way to it).
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                this = Create(value);
             }
         }
 

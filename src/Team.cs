@@ -112,6 +112,78 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
+        /// The team of a team entity.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static explicit operator Team<TEntity>(Entity<TEntity> teamEntity)
+        {
+            return teamEntity.GetComponent<Team<TEntity>>();
+        }
+
+        /// <summary>
+        /// The team's number.
+        /// </summary>
+        public int Number
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return TeamID; }
+        }
+
+        /// <summary>
+        /// Adds the commanders of the other teams (every commander whose team is not this one).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void GetEnemyCommanders(Collection<Entity<TEntity>> enemyCommanders)
+        {
+            if (ActiveCommanders.Count == 0)
+            {
+                return;
+            }
+            foreach (Entity<TEntity> candidate in ActiveCommanders[0].EntityManager.Query().HasAll<Commander<TEntity>>())
+            {
+                if (candidate.GetComponent<Commander<TEntity>>().Team != Attributes && !ActiveCommanders.Contains(candidate))
+                {
+                    enemyCommanders.Add(candidate);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Where this team's base stands, as its enemies aim at it: its first commander's position
+        /// (the map's origin when it has none).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Carbon.Core.Numerics.Q64.Vector2 GetEnemyBasePosition()
+        {
+            Entity<TEntity> commander = Commander;
+            return commander.TryGetComponent(out PositionComponent position) ? position.Position2 : Carbon.Core.Numerics.Q64.Vector2.Zero;
+        }
+
+        /// <summary>
+        /// The team's first active commander (none: the empty handle).
+        /// </summary>
+        public Entity<TEntity> Commander
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return ActiveCommanders.Count > 0 ? ActiveCommanders[0] : default; }
+        }
+
+        /// <summary>
+        /// The team's number, as the AI reads it.
+        /// </summary>
+        public int Id
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return TeamID; }
+        }
+
+        public int Value
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return TeamID; }
+        }
+
+        /// <summary>
         /// The team's number: its index plus one.
         /// </summary>
         public int TeamID

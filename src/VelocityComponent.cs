@@ -33,6 +33,15 @@ namespace Carbon.Simulation
         }
         
         /// <summary>
+        /// A velocity at rest for an entity whose data gives its velocity.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static VelocityComponent Reserve(VelocityAttributes attributes)
+        {
+            return new VelocityComponent();
+        }
+
+        /// <summary>
         /// Throws or fails if the entity has no VelocityComponent; GetComponent is used here
         /// without a Try check.
         /// </summary>

@@ -13,6 +13,8 @@ namespace Carbon.Simulation {
     public class VitalTransactionCreatedEvent<TEntity> : ExternalEvent<VitalTransactionCreatedEvent<TEntity>> where TEntity : EntityType {
 
         public Entity<TEntity> VitalOwner { get; private set; }
+        // The name the AI's group processor reads.
+        public Entity<TEntity> Entity => VitalOwner;
         public Transaction<TEntity> VitalTransaction { get; private set; }
         public Target<Sim> DamageOrigin { get; private set; }
         public bool IsCrossingDepletionThreshold { get; private set; }

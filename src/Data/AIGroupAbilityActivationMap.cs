@@ -62,8 +62,98 @@ namespace Carbon.Simulation.Data
         // defaults to a stable, arbitrary comparison if it cannot determine an actual ordering based on
         // requirement and target finder type.
 
+        /// <summary>
+        /// The data's activation maps, read from the game data.
+        /// </summary>
+        public AIGroupAbilityActivationMap()
+        {
+        }
+
+        /// <summary>
+        /// The key of a group's list of members for an ability type and criterion.
+        /// </summary>
+        public AIGroupAbilityActivationMap(AbilityType abilityType, ActivationCryteria cryteria)
+        {
+            this.AbilityType = abilityType;
+            this.Cryteria = cryteria;
+        }
+
+        public AbilityType AbilityType;
+
+        public ActivationCryteria Cryteria;
+
+        /// <summary>
+        /// A member's ability slot: its index among the member's abilities, when it first
+        /// activates and how often, and the ability.
+        /// </summary>
+        public AIGroupAbilityActivationMap(int index, InitialAbilityMap initialAbilityMap, AbilityAttributes ability)
+        {
+            this.Index = index;
+            this.InitialAbilityMap = initialAbilityMap;
+            this.Self = ability;
+        }
+
+        public int Index;
+
+        public InitialAbilityMap InitialAbilityMap;
+
+        private AbilityAttributes self;
+
+        /// <summary>
+        /// The ability the map is for: the one given, or the data's.
+        /// </summary>
+        public AbilityAttributes Self
+        {
+            get => this.self ?? this.ability?.Value;
+            set => this.self = value;
+        }
+
+        /// <summary>
+        /// The kinds of the ability.
+        /// </summary>
+        public AbilityMask SupportedAbilityMask => this.Self?.Mask ?? AbilityMask.None;
+
+        /// <summary>
+        /// The entity holding the ability's influence maps for the group, and whether the ability
+        /// is active in it.
+        /// </summary>
+        public Carbon.Core.Entities.Entity<Sim> ActivationGrid;
+
+        public bool Active;
+
+        /// <summary>
+        /// The entity the ability is used by (none: the group's).
+        /// </summary>
+        public Carbon.Core.Entities.Entity<Sim> Target;
+
+        /// <summary>
+        /// The slot's activations (those of its ability), the entities keeping each target
+        /// finder's targets, and the member's ability instance in the slot.
+        /// </summary>
+        public System.Collections.Generic.IReadOnlyList<AbilityActivation> Activations => this.Self?.Activations ?? System.Array.Empty<AbilityActivation>();
+
+        public readonly System.Collections.Generic.Dictionary<AbilityTargetComponent, Carbon.Core.Entities.Entity<Sim>> EntityMap = new System.Collections.Generic.Dictionary<AbilityTargetComponent, Carbon.Core.Entities.Entity<Sim>>();
+
+        public Ability AbilityInstance;
+
+        public static implicit operator Ability(AIGroupAbilityActivationMap map)
+        {
+            return map?.AbilityInstance;
+        }
+
         public int CompareTo(AIGroupAbilityActivationMap other)
         {
+            // Keys of ability types and criteria order by them first.
+            if (this.AbilityType != other.AbilityType)
+            {
+                return this.AbilityType.CompareTo(other.AbilityType);
+            }
+
+            if (this.Cryteria != other.Cryteria)
+            {
+                return this.Cryteria.CompareTo(other.Cryteria);
+            }
+
             // Two entries with no requirement compare as equal whatever their target finders are.
             if (this.ActivationRequirement == null && other.ActivationRequirement == null)
             {

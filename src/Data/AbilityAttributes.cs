@@ -566,6 +566,66 @@ namespace Carbon.Simulation.Data {
             set { m_affectedTargetTypes = value; }
         }
 
+        [PropertyMetadata(true, "Ability Type", "AI", "What the ability does, as the AI's group orders sort abilities.")]
+        public AbilityType Type {
+            get { return m_abilityType; }
+            set { m_abilityType = value; }
+        }
+
+        /// <summary>
+        /// The kinds the ability is of, for the AI's groups.
+        /// </summary>
+        public AbilityMask Mask {
+            get {
+                AbilityMask mask = AbilityMask.None;
+                bool autocast = (m_autocastFlags & AbilityAutocastFlags.Autocast) != 0;
+                if (!autocast) {
+                    mask |= AbilityMask.ConstantInitialManual;
+                }
+                if (autocast && m_targetAreaType != TargetAreaType.None) {
+                    mask |= AbilityMask.ConstantPersistentAutomaticAOE;
+                }
+                if (m_targetSelection == AbilityTargetSelection.Caster) {
+                    mask |= AbilityMask.LocalTargetSelf;
+                }
+                return mask;
+            }
+        }
+
+        /// <summary>
+        /// The ability's number: its id.
+        /// </summary>
+        public static explicit operator int(AbilityAttributes ability) {
+            return ability == null ? 0 : (int)ability.ID.ToUInt32();
+        }
+
+        /// <summary>
+        /// No kind of ability (a mask for the AI's groups).
+        /// </summary>
+        public new static readonly AbilityMask None = AbilityMask.None;
+
+        public static readonly AbilityMask ConstantInitialManual = AbilityMask.ConstantInitialManual;
+        public static readonly AbilityMask ConstantPersistentAutomaticAOE = AbilityMask.ConstantPersistentAutomaticAOE;
+        public static readonly AbilityMask LocalTargetSelf = AbilityMask.LocalTargetSelf;
+
+        /// <summary>
+        /// The ability's kinds among those of the mask.
+        /// </summary>
+        public static AbilityMask operator &(AbilityAttributes ability, AbilityMask mask) {
+            return ability == null ? AbilityMask.None : ability.Mask & mask;
+        }
+
+        /// <summary>
+        /// The ability's activations as the AI sees them: the target finders each reads its
+        /// targets from.
+        /// </summary>
+        public AbilityActivation[] Activations {
+            get { return m_activations ?? System.Array.Empty<AbilityActivation>(); }
+            set { m_activations = value; }
+        }
+
+        AbilityActivation[] m_activations;
+        AbilityType m_abilityType;
         AffectedTargetType m_affectedTargetTypes;
         InfluenceMapType m_abilityInfluenceMapType;
         string[] m_behavioursTags;

@@ -44,6 +44,8 @@ namespace Carbon.Simulation.Data
     [AttributeType]
     public sealed class ArmorAttributes : EntityBlueprintElement
     {
+        public static readonly string Key = nameof(ArmorAttributes);
+
         #region Fields
 
         /// <summary>

@@ -13,6 +13,8 @@ namespace Carbon.Simulation.Data
     [AttributeType]
     public sealed class FactionAttributes : ObjectBase, IPostProcessed
     {
+        public static readonly string Key = nameof(FactionAttributes);
+
         [PropertyMetadata(true, "Info View Attributes", "Presentation", "The UI display attributes for this faction (e.g. Name, Description, Icon)")]
         public Reference<ObjectBase> InfoViewAttributes { get; set; }
         

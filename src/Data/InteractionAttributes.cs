@@ -9,6 +9,17 @@ namespace Carbon.Simulation.Data
     [AttributeType]
     public sealed class InteractionAttributes : EntityBlueprintElement
     {
+        public static readonly string Key = nameof(InteractionAttributes);
+
+        /// <summary>
+        /// The parts of the interaction a commander's set-up gives components for (none set here).
+        /// </summary>
+        public CommonInteractionAttributes CommonInteractionAttributes { get; set; }
+        public ActionAttributes ActionAttributes { get; set; }
+        public BindAttributes BindAttributes { get; set; }
+        public EquipAttributes EquipAttributes { get; set; }
+        public BuildAttributes BuildAttributes { get; set; }
+
         public InteractionAttributes()
         {
             // New entities default to targetable and player controllable; clear the flags to opt

@@ -36,6 +36,11 @@ namespace Carbon.Simulation.Data
         public int Height { get; set; }
 
         /// <summary>
+        /// The level's width and height as a size.
+        /// </summary>
+        public Vector2 MapSize => new Vector2(Width, Height);
+
+        /// <summary>
         /// Serialized rounded to three decimal places, so values round-trip only to about 0.001.
         /// The same applies to the other two splat values below.
         /// </summary>

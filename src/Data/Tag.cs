@@ -20,6 +20,11 @@ namespace Carbon.Simulation.Data
 
         #region Properties
 
+        /// <summary>
+        /// Marks an entity that replays save; a tag of the code, which the data gives no id.
+        /// </summary>
+        public static readonly Tag IsSavedInReplays = new Tag { StringValue = "IsSavedInReplays" };
+
         [PropertyMetadata(true, "String Value", "Tag", "String value of the tag")]
         [RequiredString]
         public string StringValue

@@ -13,6 +13,8 @@ namespace Carbon.Simulation.Data
     [AttributeType]
     public sealed class TagsAttributes : EntityBlueprintElement, IPostProcessed
     {
+        public static readonly string Key = nameof(TagsAttributes);
+
         /// <summary>
         /// The number of tags the game data holds, set when the tag ids are assigned
         /// (TagsHelper.AssignTagIDs).

@@ -20,6 +20,24 @@ namespace Carbon.Simulation.Data
         public int TeamIndex { get; set; }
 
         /// <summary>
+        /// The teams this team is allied with and at war with, and the commander blueprints that
+        /// play for this team.
+        /// </summary>
+        [PropertyMetadata(true, "Allied Teams", "Team", "The teams whose commanders are this team's allies.")]
+        public TeamAttributes[] AlliedTeams { get; set; } = System.Array.Empty<TeamAttributes>();
+
+        [PropertyMetadata(true, "Enemy Teams", "Team", "The teams whose commanders are this team's enemies.")]
+        public TeamAttributes[] EnemyTeams { get; set; } = System.Array.Empty<TeamAttributes>();
+
+        [PropertyMetadata(true, "Sim Blueprint Names", "Team", "The names of the commander blueprints that play for this team.")]
+        public string[] SimBlueprintNames { get; set; } = System.Array.Empty<string>();
+
+        /// <summary>
+        /// No team.
+        /// </summary>
+        public new static readonly TeamAttributes None = null;
+
+        /// <summary>
         /// Spawn marker assets stream from the "models" subpath, not "ui".
         /// </summary>
         [PropertyMetadata(true, "Spawn Marker", "Team", "The marker used to represent the team's spawn location.")]

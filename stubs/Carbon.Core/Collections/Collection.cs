@@ -75,6 +75,8 @@ namespace Carbon.Core.Collections
 
         public T[] Data => mItems;
 
+        public ref T this[uint index] => ref this[(int)index];
+
         public ref T this[int index]
         {
             get
@@ -241,6 +243,8 @@ namespace Carbon.Core.Collections
         void ICollection<T>.Clear() => Clear();
 
         public bool NotEmpty() => mCount > 0;
+
+        public bool HasElements => mCount > 0;
 
         public bool Full() => mCount == mItems.Length;
 
@@ -550,7 +554,13 @@ namespace Carbon.Core.Collections
                 mIndex = -1;
             }
 
-            public T Current => mCollection.mItems[mIndex];
+            public T Current => mCollection.mItems[mIndex < 0 ? 0 : mIndex];
+
+            // For `for (e = c.GetEnumerator(); e.HasNext; e.Next())`: the element at the cursor
+            // exists (the cursor starts at the first element).
+            public bool HasNext => (mIndex < 0 ? 0 : mIndex) < mCollection.mCount;
+
+            public void Next() => mIndex = (mIndex < 0 ? 0 : mIndex) + 1;
 
             object IEnumerator.Current => Current;
 

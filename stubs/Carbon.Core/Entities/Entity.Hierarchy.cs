@@ -49,6 +49,32 @@ namespace Carbon.Core.Entities
             }
         }
 
+        // The nearest ancestor the visitor accepts (Visit accepts any).
+        public bool TryParent(System.Func<Entity<TEntity>, bool> visitor, out Entity<TEntity> parent)
+        {
+            for (Entity<TEntity> ancestor = Parent; ancestor.IsValid; ancestor = ancestor.Parent)
+            {
+                if (visitor(ancestor))
+                {
+                    parent = ancestor;
+                    return true;
+                }
+            }
+            parent = default;
+            return false;
+        }
+
+        public bool Visit(Entity<TEntity> ancestor) => ancestor.IsValid;
+
+        // Marks the entity's data changed this frame.
+        public void MarkAsUpdated()
+        {
+            if (IsValid)
+            {
+                ++mSlot.UpdateCount;
+            }
+        }
+
         // The blueprint prototype the entity was made from (0 when none was given).
         public int PrototypeID => IsValid ? mSlot.PrototypeID : 0;
 
@@ -60,7 +86,49 @@ namespace Carbon.Core.Entities
             }
         }
 
+        // The entity's owner: the process of its entity type (the type itself is not known here).
+        public EntityOwner Owner => new EntityOwner(null);
+
+        // What the entity lives in (its entity system).
+        public object Process => IsValid ? mSlot.System : null;
+
+        // The database of what the entity's system holds, resolved by id.
+        public EntityDatabase<TEntity> DB => new EntityDatabase<TEntity>(EntityManager);
+
         public EntityManager<TEntity> EntityManager => new EntityManager<TEntity>(IsValid ? mSlot.System : null);
+    }
+
+    public readonly struct EntityOwner
+    {
+        public readonly EntityType EntityType;
+
+        public EntityOwner(EntityType entityType)
+        {
+            EntityType = entityType;
+        }
+    }
+
+    // An id of something the entity database makes from the system's entities.
+    public readonly struct EntityDatabaseID<TEntity, TResult> where TEntity : EntityType
+    {
+        public readonly System.Func<EntityManager<TEntity>, TResult> Make;
+
+        public EntityDatabaseID(System.Func<EntityManager<TEntity>, TResult> make)
+        {
+            Make = make;
+        }
+    }
+
+    public readonly struct EntityDatabase<TEntity> where TEntity : EntityType
+    {
+        private readonly EntityManager<TEntity> mEntityManager;
+
+        public EntityDatabase(EntityManager<TEntity> entityManager)
+        {
+            mEntityManager = entityManager;
+        }
+
+        public TResult Resolve<TResult>(EntityDatabaseID<TEntity, TResult> id) => id.Make(mEntityManager);
     }
 
     // The lookups of the system an entity lives in.
@@ -86,6 +154,9 @@ namespace Carbon.Core.Entities
             component = null;
             return false;
         }
+
+        // The entities of the system (of a valid entity).
+        public EntityQuery<TEntity> Query() => mSystem.Query();
 
         public Entity<TEntity> GetEntity(int id)
         {

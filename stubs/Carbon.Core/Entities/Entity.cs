@@ -40,6 +40,9 @@ namespace Carbon.Core.Entities
         public uint GlobalId => (uint)Id;
         public int GetEntityId() => Id;
         public bool IsEntityDead() => !IsValid;
+        public bool IsNull() => !IsValid;
+        // The entity's current order of the kind: its order component of that type (null: none).
+        public TComponent GetCurrentOrder<TComponent>() where TComponent : class => GetComponent<TComponent>();
 
         // The components seen as one container (both spellings).
         public EntityComponents<TEntity> Components => new EntityComponents<TEntity>(this);
@@ -135,6 +138,8 @@ namespace Carbon.Core.Entities
             }
             return component;
         }
+
+        public bool HasComponentOfType(Type componentType) => HasType(componentType);
 
         public bool Has<TComponent>() where TComponent : class
         {

@@ -200,6 +200,7 @@ namespace Carbon.Core.Entities
         public readonly Carbon.Core.Collections.Collection<Entity<TEntity>> Children = new Carbon.Core.Collections.Collection<Entity<TEntity>>();
         public EntitySystem<TEntity> System;
         public int PrototypeID;
+        public int UpdateCount;
 
         public EntitySlot(int id, int componentCapacity)
         {

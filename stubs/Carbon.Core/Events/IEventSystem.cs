@@ -23,6 +23,8 @@ namespace Carbon.Core.Events
         void Subscribe<T>(EventConsumer<T> consumer) where T : EventBase => AddHandler(consumer.Handler);
         void Unsubscribe<T>(EventConsumer<T> consumer) where T : EventBase => RemoveHandler(consumer.Handler);
         void Enqueue(EventBase evt) => Post(evt);
+        void AddEvent(EventBase evt) => Post(evt);
+        void Send(EventBase evt) => Post(evt);
         void TriggerEvent(EventBase evt) => Post(evt);
         void SendEvent(EventBase evt) => Post(evt);
         void AddListener<T>(EventHandler<T> handler) where T : EventBase => AddHandler(handler);

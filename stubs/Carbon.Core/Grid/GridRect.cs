@@ -27,6 +27,30 @@ namespace Carbon.Core.Grid
             AnchorCorner = anchorCorner;
         }
 
+        // A rect at a position of the given size in cells of the given width; a size beyond what a
+        // grid's cells can count (more than 65535 on a side) makes a rect without cells.
+        public GridRect(Vector2 position, Vector2 size, float cellWidth)
+        {
+            CellWidth = (Real)cellWidth;
+            Real columns = size.X / CellWidth;
+            Real rows = size.Y / CellWidth;
+            bool countable = columns >= 0 && rows >= 0 && columns <= ushort.MaxValue && rows <= ushort.MaxValue;
+            Columns = countable ? (ushort)(int)columns : (ushort)0;
+            Rows = countable ? (ushort)(int)rows : (ushort)0;
+            AnchorCorner = position;
+            Position = position;
+        }
+
+        // Where the rect stands now (a moving grid follows its owner).
+        public Vector2 Position { get; set; }
+
+        public CellCoordinate MinCoordinates => new CellCoordinate(0, 0);
+
+        public GridCell GetCell(CellCoordinate coordinates) => new GridCell(coordinates);
+
+        // The value a layer of the grid holds for a team at the cell; a plain rect holds none.
+        public int GetValue(GridCell cell, int layer, int team) => 0;
+
         public bool IsEmpty => Columns <= 0 || Rows <= 0;
         public bool IsValid => !IsEmpty;
         public int Area => Columns * Rows;

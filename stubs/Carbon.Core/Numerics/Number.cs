@@ -25,6 +25,16 @@ namespace Carbon.Core.Numerics
 
         public static Number<T> operator +(Number<T> a, T b) => a + new Number<T>(b);
 
+        public static Number<T> operator -(Number<T> a, T b)
+        {
+            if (typeof(T) == typeof(int))
+            {
+                return new Number<T>((T)(object)((int)(object)a.Value - (int)(object)b));
+            }
+
+            return new Number<T>((T)(object)((Real)(object)a.Value - (Real)(object)b));
+        }
+
         public static Number<T> operator +(Number<T> a, Number<T> b)
         {
             if (typeof(T) == typeof(int))

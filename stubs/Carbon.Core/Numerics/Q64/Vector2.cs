@@ -8,6 +8,7 @@ namespace Carbon.Core.Numerics.Q64
         public static readonly Vector2 Zero = default;
         public static readonly Vector2 One = new Vector2(1, 1);
         public static readonly Vector2 Up = new Vector2(0, 1);
+        public static readonly Vector2 MaxValue = new Vector2(Real.MaxValue, Real.MaxValue);
         public static readonly Vector2 zero = Zero;
         public static readonly Vector2 kZero = Zero;
 
@@ -69,6 +70,10 @@ namespace Carbon.Core.Numerics.Q64
             const long kTolerance = 16;
             return System.Math.Abs(a.X.RawValue - b.X.RawValue) <= kTolerance && System.Math.Abs(a.Y.RawValue - b.Y.RawValue) <= kTolerance;
         }
+
+        public void SetX(Real x) => X = x;
+
+        public void SetY(Real y) => Y = y;
 
         public static Vector2 LerpUnclamped(Vector2 from, Vector2 to, Real t) => from + (to - from) * t;
 

@@ -81,6 +81,14 @@ namespace Carbon.Core.Numerics.Q64
         public static Real Dot(Vector3 a, Vector3 b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+
+        // A ground offset (x, z) moves a position along the ground.
+        public static Vector3 operator +(Vector3 a, Vector2 b) => new Vector3(a.X + b.X, a.Y, a.Z + b.Y);
+
+        // A ground point (x, z) at height 0, and a position's ground point.
+        public static implicit operator Vector3(Vector2 ground) => new Vector3(ground, Real.Zero);
+
+        public static explicit operator Vector2(Vector3 position) => new Vector2(position.X, position.Z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.X, -a.Y, -a.Z);
         public static Vector3 operator *(Vector3 a, Real b) => new Vector3(a.X * b, a.Y * b, a.Z * b);
