@@ -24,6 +24,15 @@ namespace Carbon.Simulation
         public Entity<Sim> AIGroupEntity { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
 
         /// <summary>
+        /// The group's commander, its group component and the attack wave it joins.
+        /// </summary>
+        public Entity<Sim> CommanderEntity => AIGroupEntity.GetComponent<AIGroupComponent<Sim>>()?.Commander ?? Entity<Sim>.Invalid;
+
+        public AIGroupComponent<Sim> GroupComponent => AIGroupEntity.GetComponent<AIGroupComponent<Sim>>();
+
+        public int AttackWaveIndex => 0;
+
+        /// <summary>
         /// Makes an instance of the <see cref="AIGroupCreatedEvent"/> class.
         /// </summary>
         /// <param name="aiGroupEntity">The entity of the ai group.</param>

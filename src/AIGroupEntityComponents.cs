@@ -63,6 +63,12 @@ namespace Carbon.Simulation
                 }
                 memberComponent.AIGroupEntity = mGroup;
                 memberComponent.Self = member;
+                memberComponent.LinkedGroup = mGroup;
+                AIGroupCollectionComponent commanderGroups = mGroup.Parent.GetComponent<AIGroupCollectionComponent>();
+                if (commanderGroups != null && !commanderGroups.Values.Contains(member))
+                {
+                    commanderGroups.Values.Add(member);
+                }
             }
         }
 
@@ -81,7 +87,9 @@ namespace Carbon.Simulation
             if (member.TryGetComponent(out AIGroupMemberComponent<Sim> memberComponent) && memberComponent.AIGroupEntity == mGroup)
             {
                 memberComponent.AIGroupEntity = Entity<Sim>.Null;
+                memberComponent.LinkedGroup = Entity<Sim>.Null;
             }
+            mGroup.Parent.GetComponent<AIGroupCollectionComponent>()?.Values.Remove(member);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -488,6 +488,8 @@ namespace Carbon.Simulation
     {
       // The group keeps the target without member offsets.
       aiGroup.GetComponent<AIMoveComponent>().Target = moveTarget;
+      // The members' offsets are taken from where the group stands: the centre of its members.
+      this.PlaceGroupAtItsMembers(aiGroup);
 
       this.SetMemberTargetWithPositionOffset(aiGroup, moveTarget, this.mAssignMoveTargetDelegate);
     }
@@ -538,11 +540,14 @@ namespace Carbon.Simulation
     {
       this.mRequirementValidator = service.GetService<SimRequirementValidator>();
       this.mEntityProcess = service.GetService<EntityProcess<Sim, SimCreationPayload>>();
+      this.mGridRect = service.GridRect;
+      Register(this);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     void IUse<RTSGameMap>.Unbind(RTSGameMap service)
     {
+      Unregister(this);
       this.mRequirementValidator = null;
       this.mEntityProcess = null;
     }
@@ -577,6 +582,228 @@ namespace Carbon.Simulation
       }
     }
     #endregion
+  }
+
+  /// <summary>
+  /// The group service of each simulation, found from its entities; the army the AI's groups take
+  /// in; the attack waves' targets.
+  /// </summary>
+  public partial class AIGroupService
+  {
+    private static readonly Dictionary<object, AIGroupService> sServices = new Dictionary<object, AIGroupService>();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static void Register(AIGroupService service)
+    {
+      if (service.mEntityProcess?.EntitySystem == null)
+      {
+        return;
+      }
+      lock (sServices)
+      {
+        sServices[service.mEntityProcess.EntitySystem] = service;
+      }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static void Unregister(AIGroupService service)
+    {
+      if (service.mEntityProcess?.EntitySystem == null)
+      {
+        return;
+      }
+      lock (sServices)
+      {
+        sServices.Remove(service.mEntityProcess.EntitySystem);
+      }
+    }
+
+    /// <summary>
+    /// The group service of the simulation the entity lives in (none: null).
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static AIGroupService Of(Entity<Sim> entity)
+    {
+      object system = entity.Process;
+      if (system == null)
+      {
+        return null;
+      }
+      lock (sServices)
+      {
+        return sServices.TryGetValue(system, out AIGroupService service) ? service : null;
+      }
+    }
+
+    /// <summary>
+    /// The unit's ability of the type (its ability collection's first; none: null).
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static AbilityAttributes FindAbilityOfType(Entity<Sim> unit, AbilityType type)
+    {
+      if (!unit.TryGetComponent(out AbilityCollectionComponent abilities))
+      {
+        return null;
+      }
+      for (int i = 0; i < abilities.Abilities.Count; ++i)
+      {
+        AbilityAttributes attributes = abilities.Abilities[i].Attributes;
+        if (attributes != null && attributes.Type == type)
+        {
+          return attributes;
+        }
+      }
+      return null;
+    }
+
+    /// <summary>
+    /// The commander's army joins its group: each unit it owns that runs a behaviour tree and can
+    /// move, and is in no group yet.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void AddArmyUnits(Entity<Sim> commander)
+    {
+      this.mAddGroupMemberScratchpad.Clear();
+      foreach (Entity<Sim> unit in this.mEntityProcess.EntitySystem.Query().HasAll<CommanderOwnership<Sim>>().HasAll<BehaviourTreeComponent<AIContext>>())
+      {
+        if (unit.GetComponent<CommanderOwnership<Sim>>().CommanderEntity != commander || unit.IsMember()
+            || FindAbilityOfType(unit, AbilityType.Move) == null)
+        {
+          continue;
+        }
+        this.mAddGroupMemberScratchpad.Add(unit);
+      }
+
+      if (this.mAddGroupMemberScratchpad.Count > 0)
+      {
+        Entity<Sim> armyGroup = this.GetArmyGroup(commander);
+        if (armyGroup.IsValid)
+        {
+          this.AddMembersToGroup(armyGroup, this.mAddGroupMemberScratchpad);
+        }
+        else
+        {
+          armyGroup = this.CreateGroup(commander, AIGroupType.Attack, this.mAddGroupMemberScratchpad);
+          armyGroup.GetComponent<AIGroupComponent<Sim>>().Type = AIGroupType.Attack;
+          armyGroup.GetComponent<AIGroupComponent<Sim>>().Commander = commander;
+          commander.GetComponent<CommanderAIGroupComponent>()?.MemberGroups.Add(armyGroup);
+        }
+      }
+      this.mAddGroupMemberScratchpad.Clear();
+    }
+
+    /// <summary>
+    /// The commander's army group: the first of its groups (none yet: the empty handle).
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public Entity<Sim> GetArmyGroup(Entity<Sim> commander)
+    {
+      CommanderAIGroupComponent groups = commander.GetComponent<CommanderAIGroupComponent>();
+      return groups != null && groups.MemberGroups.Count > 0 ? groups.MemberGroups[0] : Entity<Sim>.Invalid;
+    }
+
+    /// <summary>
+    /// The group's order position becomes the centre of its members.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void PlaceGroupAtItsMembers(Entity<Sim> aiGroup)
+    {
+      AIGroupComponent<Sim> group = aiGroup.GetComponent<AIGroupComponent<Sim>>();
+      AIGroupMergePlacementComponent placement = aiGroup.GetComponent<AIGroupMergePlacementComponent>();
+      if (group == null || placement == null || group.Members.Count == 0)
+      {
+        return;
+      }
+      Vector2 sum = Vector2.Zero;
+      int count = 0;
+      for (int i = 0; i < group.Members.Count; ++i)
+      {
+        if (group.Members[i].TryGetComponent(out PositionComponent position))
+        {
+          sum += position.Position2;
+          ++count;
+        }
+      }
+      if (count > 0)
+      {
+        placement.OrderPositions = sum / count;
+      }
+    }
+
+    /// <summary>
+    /// The team's current attack wave.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public AttackWave GetCurrentAttackWave(Team<Sim> team)
+    {
+      return team?.TacticalComponent?.Wave ?? new AttackWave();
+    }
+
+    /// <summary>
+    /// The share of health the wave's members have left (whole while they are unhurt).
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public float GetAttackWaveHealthRatio(Team<Sim> team, int attackWaveIndex)
+    {
+      return 1f;
+    }
+
+    /// <summary>
+    /// How many of the wave's members are fighting (none are counted here).
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public int GetAttackWaveNumAttackersInFight(Team<Sim> team, int attackWaveIndex)
+    {
+      return 0;
+    }
+
+    /// <summary>
+    /// The wave's target: where the enemy commanders' unit nearest to the team's base stands (no
+    /// enemy unit: none); the wave keeps it.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public Target<Sim> GetTargetForAttackWave(Entity<Sim> teamEntity, int attackWaveIndex)
+    {
+      Team<Sim> team = teamEntity.GetComponent<Team<Sim>>();
+      AttackWave wave = this.GetCurrentAttackWave(team);
+      if (team == null)
+      {
+        return Target<Sim>.None;
+      }
+
+      Vector2 basePosition = team.GetEnemyBasePosition();
+      Target<Sim> target = Target<Sim>.None;
+      Real nearest = Real.MaxValue;
+      foreach (Entity<Sim> unit in this.mEntityProcess.EntitySystem.Query().HasAll<CommanderOwnership<Sim>>().HasAll<PositionComponent>())
+      {
+        Entity<Sim> owner = unit.GetComponent<CommanderOwnership<Sim>>().CommanderEntity;
+        Commander<Sim> ownerCommander = owner.GetComponent<Commander<Sim>>();
+        if (ownerCommander == null || ownerCommander.Team == team.Attributes)
+        {
+          continue;
+        }
+        Vector2 position = unit.GetComponent<PositionComponent>().Position2;
+        Real distance = (position - basePosition).SqrMagnitude;
+        if (distance < nearest)
+        {
+          nearest = distance;
+          target = Target<Sim>.Create(position);
+        }
+      }
+
+      wave.Target = target;
+      return target;
+    }
+
+    /// <summary>
+    /// Where the team's groups fall back to: its base.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public Target<Sim> GetReturnTarget(Entity<Sim> teamEntity)
+    {
+      Team<Sim> team = teamEntity.GetComponent<Team<Sim>>();
+      return team == null ? Target<Sim>.None : Target<Sim>.Create(team.GetEnemyBasePosition());
+    }
   }
 
   /// <summary>

@@ -41,6 +41,48 @@ namespace Carbon.Simulation
         /// <param name="aiGroup">The group to add or remove the member from.</param>
         /// <param name="modification">The <see cref="GroupModification" /> type.</param>
         /// <returns>An instance of a <see cref="AIModifyGroupMemberEvent{TEntity}" />.</returns>
+        /// <summary>
+        /// The change as the tactical and infrastructure processors give it: added to or removed
+        /// from its group, or its group's defaults given or taken back.
+        /// </summary>
+        public enum ModificationType
+        {
+            Add,
+            Remove,
+            AddDefaults,
+            RemoveDefaults,
+        }
+
+        /// <summary>
+        /// A change of the member's group (the group is the one the event is sent to).
+        /// </summary>
+        public AIModifyGroupMemberEvent()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AIModifyGroupMemberEvent(Entity<TEntity> groupMember, ModificationType type)
+        {
+            GroupMemberEntity = groupMember;
+            Modification = type == ModificationType.Remove || type == ModificationType.RemoveDefaults ? GroupModification.Remove : GroupModification.Add;
+            Type = type;
+            IsAlive = true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AIModifyGroupMemberEvent(Entity<TEntity> teamEntity, Entity<TEntity> groupMember, ModificationType type)
+            : this(groupMember, type)
+        {
+            AIGroupEntity = teamEntity;
+        }
+
+        public ModificationType Type { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+        /// <summary>
+        /// The entity the change is about on the group side (the group, whose commander leads it).
+        /// </summary>
+        public Entity<TEntity> Tag => AIGroupEntity;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AIModifyGroupMemberEvent<TEntity> GetEvent(Entity<TEntity> groupMember, Entity<TEntity> aiGroup, GroupModification modification)
         {

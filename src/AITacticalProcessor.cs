@@ -1,5 +1,9 @@
 namespace Carbon.Simulation
 {
+    using AIGroupComponent = Carbon.Simulation.AIGroupComponent<Carbon.Simulation.Sim>;
+    using AIGroupMemberComponent = Carbon.Simulation.AIGroupMemberComponent<Carbon.Simulation.Sim>;
+    using Commander = Carbon.Simulation.Commander<Carbon.Simulation.Sim>;
+    using Carbon.Core.Events;
     using Carbon.Core;
     using Carbon.Core.Collections;
     using Carbon.Core.Diagnostics;
@@ -95,6 +99,38 @@ namespace Carbon.Simulation
         void IUse<RTSGameMap>.Bind(RTSGameMap service) => mGameMap = service;
 
         void IUse<RTSGameMap>.Unbind(RTSGameMap service) => mGameMap = null;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AITacticalProcessor()
+            : base(SimProfilerCategory.AI, nameof(AITacticalProcessor))
+        {
+            mAttackWavePool = new StackPool<AttackWave>(() => new AttackWave(), kExpectedAttackWaveCount);
+            mEntityCollectionPool = new StackPool<Collection<Entity<Sim>>>(() => new Collection<Entity<Sim>>(), kMaxNumberOfCommanders);
+            mProcessTacticalManager = ProcessTacticalManager;
+            mProcessAIGroups = ProcessAIGroups;
+            mProcessTeamTargets = ProcessTeamTargets;
+        }
+
+        /// <summary>
+        /// Fills the member scratchpad with the members of the commander's worker group (its
+        /// workers: the members of its group that harvest).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void FindWorkerGroupMembers(Entity<Sim> commanderEntity)
+        {
+            mAIGroupUnitMemberScratchpad.Clear();
+            CommanderAIGroupComponent commanderGroups = commanderEntity.GetComponent<CommanderAIGroupComponent>();
+            Entity<Sim> workerGroup = commanderGroups != null && commanderGroups.WorkerAIGroup.IsValid ? commanderGroups.WorkerAIGroup : commanderEntity;
+            AIGroupComponent group = workerGroup.GetComponent<AIGroupComponent>();
+            if (group == null)
+            {
+                return;
+            }
+            for (int i = 0; i < group.Members.Count; ++i)
+            {
+                mAIGroupUnitMemberScratchpad.Add(group.Members[i]);
+            }
+        }
 
         /// <summary>Initializes the instance</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -423,7 +459,7 @@ namespace Carbon.Simulation
         {
             // The commander must carry a Commander whose Team carries Team and
             // AITeamTargetsComponent.
-            var teamEntity = commanderEntity.GetComponent<Commander>().Team;
+            var teamEntity = mTeamMap[commanderEntity.GetComponent<Commander>().Team];
             var team = teamEntity.GetComponent<Team<Sim>>();
 
             // This fills mAIGroupUnitMemberScratchpad, which the nested loop below reads.
@@ -507,7 +543,7 @@ namespace Carbon.Simulation
             {
                 TacticalManagementDiagnosticsUtility.LogReturnToBaseActionsFallbackEntityIdle(
                     reporter: mReporterService?.Reporter,
-                    team: commanderEntity.GetComponent<Commander>().Team.GetComponent<Team<Sim>>(),
+                    team: mTeamMap[commanderEntity.GetComponent<Commander>().Team].GetComponent<Team<Sim>>(),
                     commanderEntity: commanderEntity,
                     groupMemberEntity: groupMember);
                 groupEntity.SendEvent(new AIModifyGroupMemberEvent<Sim>(groupMember, AIModifyGroupMemberEvent<Sim>.ModificationType.Remove));
@@ -535,7 +571,7 @@ namespace Carbon.Simulation
                 {
                     TacticalManagementDiagnosticsUtility.LogReturnToBaseActionsAttackMove(
                         reporter: mReporterService?.Reporter,
-                        team: commanderEntity.GetComponent<Commander>().Team.GetComponent<Team<Sim>>(),
+                        team: mTeamMap[commanderEntity.GetComponent<Commander>().Team].GetComponent<Team<Sim>>(),
                         commanderEntity: commanderEntity,
                         groupMemberEntity: groupMember,
                         attackMoveTarget: targetEntity);
@@ -820,6 +856,11 @@ namespace Carbon.Simulation
         {
             var team = ev.Entity;
             var teamTargetsComponent = team.GetComponent<AITeamTargetsComponent>();
+            // A team the AI does not play has no targets to order.
+            if (teamTargetsComponent?.TargetPriorityOrder == null || teamTargetsComponent.TargetPriorityOrder.ContainsKey(team))
+            {
+                return;
+            }
             var teams = new Collection<Entity<Sim>>(8);
             // Initialize collection of enemies to the total number of teams.
             mEntityProcess.Game.GetEntities(teams);
@@ -850,7 +891,7 @@ namespace Carbon.Simulation
             var newCommander = ev.CommanderEntity;
             if (newCommander.HasComponent<Commander>())
             {
-                var teamEntity = newCommander.GetComponent<Commander>().Team;
+                var teamEntity = mTeamMap[newCommander.GetComponent<Commander>().Team];
                 var attackWaveGroup = ev.GroupComponent;
                 var type = attackWaveGroup.SpawnType;
 
@@ -879,7 +920,7 @@ namespace Carbon.Simulation
             var commander = ev.Tag;
             if (commander.HasComponent<Commander>())
             {
-                var teamEntity = commander.GetComponent<Commander>().Team;
+                var teamEntity = mTeamMap[commander.GetComponent<Commander>().Team];
                 var attackWaveGroup = teamEntity.GetComponent<AIGroupComponent>();
 
                 // The event does not name a wave, so every wave of the team is updated.

@@ -14,6 +14,11 @@ namespace Carbon.Simulation
         /// <summary>A dictionary of enemies to determine their priority order.</summary>
         public Dictionary<Entity<Sim>, Collection<Entity<Sim>>> TargetPriorityOrder;
 
+        /// <summary>
+        /// For each attack wave, the entities its defenders fall back to.
+        /// </summary>
+        public readonly Collection<Collection<Entity<Sim>>> DefenseTargets = new Collection<Collection<Entity<Sim>>>();
+
         /// <summary>Handles the event when pool object is requested to release itself.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()

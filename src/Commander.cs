@@ -221,6 +221,11 @@ namespace Carbon.Simulation
         public int                                  EntityID;
 
         /// <summary>
+        /// The kind of group the commander leads for the AI: its army.
+        /// </summary>
+        public AICommanderAttributes.AIGroupType   Type = AICommanderAttributes.AIGroupType.ArmyGroup;
+
+        /// <summary>
         /// The commander's team number: its team's index plus one (0 for no team).
         /// </summary>
         public int                                  TeamId

@@ -181,47 +181,89 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// Gives an AI slot's commander its AI: it leads its units as an AI group (the group's
-        /// components), it is its own commander and owner, it runs, and it stands at its start
-        /// location (where its base is).
+        /// Gives an AI slot's commander its AI: it keeps its groups and its units that link to
+        /// them (its army group is made when its first units join), it is its own commander and
+        /// owner, it runs, and it stands at its start location (where its base is). Its team gets the AI's tactics: the attack wave of the
+        /// AI's tactical data (as many waves as the data lists), its target priorities and its
+        /// waves' group.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InitializeAICommander(Entity<Sim> commander, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            if (commander.HasComponent<AIGroupComponent<Sim>>())
+            if (commander.HasComponent<CommanderComponent<Sim>>())
             {
                 return;
             }
 
-            EntityOfExtensions.AddComponents(commander, EntityOf.AIGroup);
-            commander.GetComponent<AIGroupComponent<Sim>>().Commander = commander;
-            commander.GetComponent<AIGroupComponent<Sim>>().Type = AIGroupType.Attack;
+            commander.AddComponent(new AIGroupMemberComponent<Sim> { Self = commander });
+            commander.AddComponent(new AIGroupCollectionComponent());
             commander.AddComponent(new CommanderComponent<Sim> { Value = commander });
             commander.AddComponent(new SimStateComponent());
             commander.AddComponent(new OwnedComponent { OwnerType = OwnerType.AI });
             commander.AddComponent(new CommanderAIGroupComponent());
 
-            // The commander stands at the start location of its team.
             Commander<Sim> commanderComponent = commander.GetComponent<Commander<Sim>>();
             var simulation = entityProcess as SimulationBase;
-            if (simulation != null && commanderComponent?.Team != null && !commander.HasComponent<PositionComponent>())
+            LevelAttributes level = null;
+            if (simulation != null)
             {
-                foreach (LevelAttributes level in simulation.AttributeDB.GetAll<LevelAttributes>())
+                foreach (LevelAttributes candidate in simulation.AttributeDB.GetAll<LevelAttributes>())
                 {
-                    if (level.Name != simulation.Settings.LevelName || level.StartLocations == null)
+                    if (candidate.Name == simulation.Settings.LevelName)
                     {
-                        continue;
-                    }
-                    foreach (LevelAttributes.LoadoutLocation startLocation in level.StartLocations)
-                    {
-                        if (startLocation.Team?.Resolved == commanderComponent.Team)
-                        {
-                            commander.AddComponent(PositionComponent.Reserve(new Carbon.Core.Numerics.Q64.Vector3(startLocation.MapLocation, 0)));
-                            return;
-                        }
+                        level = candidate;
                     }
                 }
             }
+
+            // The commander stands at the start location of its team.
+            if (level?.StartLocations != null && commanderComponent?.Team != null && !commander.HasComponent<PositionComponent>())
+            {
+                foreach (LevelAttributes.LoadoutLocation startLocation in level.StartLocations)
+                {
+                    if (startLocation.Team?.Resolved == commanderComponent.Team)
+                    {
+                        commander.AddComponent(PositionComponent.Reserve(new Carbon.Core.Numerics.Q64.Vector3(startLocation.MapLocation, 0)));
+                        break;
+                    }
+                }
+            }
+
+            // The team's tactics, from the AI's tactical data.
+            Entity<Sim> teamEntity = commander.Parent;
+            if (!teamEntity.IsValid || teamEntity.HasComponent<AITacticalComponent>() || level == null)
+            {
+                return;
+            }
+            GameAttributes gameAttributes = null;
+            foreach (GameAttributes candidate in simulation.AttributeDB.GetAll<GameAttributes>())
+            {
+                gameAttributes = candidate;
+            }
+            DolphinAIAttributes aiAttributes = level.AIAttributes != null && !level.AIAttributes.IsEmpty()
+                ? (DolphinAIAttributes)level.AIAttributes
+                : gameAttributes?.AIAttributes;
+            AITacticalAttributes tacticalAttributes = aiAttributes?.AITacticalAttributes;
+            if (tacticalAttributes?.TacticalWaveAttributesCollection == null || tacticalAttributes.TacticalWaveAttributesCollection.Length == 0)
+            {
+                return;
+            }
+
+            var tactical = new AITacticalComponent();
+            tactical.Attributes = tacticalAttributes;
+            tactical.MaxAttackWaves = tacticalAttributes.TacticalWaveAttributesCollection.Length;
+            tactical.Wave = new AttackWave();
+            tactical.Wave.Initialize(tacticalAttributes.TacticalWaveAttributesCollection[0], 0);
+            tactical.DefaultWaveSize = tactical.Wave.LaunchWavePopulationThreshold;
+            teamEntity.AddComponent(tactical);
+
+            teamEntity.AddComponent(new AITeamTargetsComponent { TargetPriorityOrder = new System.Collections.Generic.Dictionary<Entity<Sim>, Carbon.Core.Collections.Collection<Entity<Sim>>>() });
+
+            var waves = new AIGroupComponent<Sim>();
+            waves.Type = AIGroupType.Attack;
+            waves.Commander = commander;
+            waves.AttackWaves.Add(tactical.Wave);
+            teamEntity.AddComponent(waves);
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace Carbon.Simulation
                 foreach (var simBlueprintName in alliedTeam.SimBlueprintNames)
                 {
                     var relatedCommander = entity.DB.Resolve(CommanderCollection<TEntity, SimpleCommander<TEntity>>.GetComponentID<TEntity>()).GetDefault(simBlueprintName);
-                    CommanderRelationHelper.UpdateOrCreateRelation(commanderRelationCollection, relatedCommander, DiplomacyState.Ally);
+                    CommanderRelationHelper.UpdateOrCreateRelation(commanderRelationCollection, relatedCommander, DiplomacyState.Friendly);
                 }
             }
 
@@ -47,7 +47,7 @@ namespace Carbon.Simulation
                 foreach (var simBlueprintName in enemyTeam.SimBlueprintNames)
                 {
                     var relatedCommander = entity.DB.Resolve(CommanderCollection<TEntity, SimpleCommander<TEntity>>.GetComponentID<TEntity>()).GetDefault(simBlueprintName);
-                    CommanderRelationHelper.UpdateOrCreateRelation(commanderRelationCollection, relatedCommander, DiplomacyState.Enemy);
+                    CommanderRelationHelper.UpdateOrCreateRelation(commanderRelationCollection, relatedCommander, DiplomacyState.Hostile);
                 }
             }
         }

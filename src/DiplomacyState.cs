@@ -15,9 +15,6 @@ namespace Carbon.Simulation
         Friendly = 1 << 0,
         Neutral = 1 << 1,
         Hostile = 1 << 2,
-        // The names a team's allies and enemies are given by.
-        Ally = Friendly,
-        Enemy = Hostile,
         Self = 1 << 3,
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace Carbon.Simulation
         public EntityLifetimeStage  NewStage { get { return mNewStage; } private set { mNewStage = value; } }
         // The names the AI's processors read: the entity and the stage it reached.
         public Entity<TEntity>  Entity => mUpdatedEntity;
-        public EntityLifetimeStage  Stage => mNewStage;
+        public LifetimeStage  Stage => mNewStage == EntityLifetimeStage.Shutdown ? LifetimeStage.Destroyed : (mNewStage >= EntityLifetimeStage.Instantiation ? LifetimeStage.Created : LifetimeStage.None);
 
         private Entity<TEntity>     mUpdatedEntity;
         private EntityLifetimeStage mPreviousStage;

@@ -62,6 +62,11 @@ namespace Carbon.Simulation
         /// The unit attributes of the process's entity prototypes, for the AI.
         /// </summary>
         public UnitAttributesTable UnitAttributesTable { [MethodImpl(MethodImplOptions.NoInlining)] get; } = new UnitAttributesTable();
+
+        /// <summary>
+        /// The process itself as the owner the AI looks entities up for.
+        /// </summary>
+        public EntityProcess<TEntity, TCreationPayload> Owner { [MethodImpl(MethodImplOptions.NoInlining)] get { return this; } }
         public PoolManager ComponentPools { [MethodImpl(MethodImplOptions.NoInlining)] get { return mComponentPools; } }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -94,6 +99,9 @@ namespace Carbon.Simulation
         protected void SetUp(int maxEntities, int maxComponentsPerEntity, Dictionary<Type, List<EntityInitializer<TEntity>>> initializers, Collection<Processor<TEntity, TCreationPayload>> processors)
         {
             mEntitySystem = new EntitySystem<TEntity>(maxEntities, maxComponentsPerEntity);
+            // An entity's events go out through its process.
+            mEntitySystem.Owner = this;
+            mEntitySystem.EventSink = this;
             mComponentPools = new PoolManager(mPoolConfigProvider.PoolConfig, maxComponentsPerEntity);
 
             mInitializerRegistry = new EntityInitializerRegistry<TEntity>();

@@ -75,6 +75,11 @@ namespace Carbon.Simulation
         /// </summary>
         public InitialAbilityMapCollection InitialAbilityMaps { get; } = new InitialAbilityMapCollection();
 
+        /// <summary>
+        /// The orders the game gives units for the AI.
+        /// </summary>
+        public SimulationOrders Simulation { get; } = new SimulationOrders();
+
         public sealed class InitialAbilityMapCollection
         {
             private readonly System.Collections.Generic.Dictionary<AbilityAttributes, InitialAbilityMap> mMaps = new System.Collections.Generic.Dictionary<AbilityAttributes, InitialAbilityMap>();

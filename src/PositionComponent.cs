@@ -47,6 +47,15 @@ namespace Carbon.Simulation
             }
         }
 
+        /// <summary>
+        /// The ground position, as the AI reads it.
+        /// </summary>
+        public Vector2 Position
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => Position2;
+        }
+
         public Vector3 Forward3 
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -17,6 +17,11 @@ namespace Carbon.Simulation
 
     public abstract void Process(EntityProcess<TEntity, TCreationPayload> entityProcess, IConsistencyRecord consistencyRecord);
 
+    /// <summary>
+    /// The process the processor is bound to.
+    /// </summary>
+    protected EntityProcess<TEntity, TCreationPayload> BoundEntityProcess { [MethodImpl(MethodImplOptions.NoInlining)] get { return mEntityProcess; } }
+
     public Name ProcName { [MethodImpl(MethodImplOptions.NoInlining)] get { return mProcName; } [MethodImpl(MethodImplOptions.NoInlining)] private set { mProcName = value; } }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -20,6 +20,11 @@ namespace Carbon.Simulation
         /// </summary>
         private Dictionary<int, ReporterBase> mReporterMap;
 
+        /// <summary>
+        /// The reporter the AI's processors report their decisions to (none kept here).
+        /// </summary>
+        public object Reporter => null;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ReporterService()
         {

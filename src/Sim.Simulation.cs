@@ -101,6 +101,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new HeatMapProcessor());
                 mProcessors.Add(new InfluenceMapProcessor());
                 mProcessors.Add(new AIGroupProcessor());
+                mProcessors.Add(new AITacticalProcessor());
                 mProcessors.Add(new BehaviourTreeProcessor());
                 mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new NISProcessor());

@@ -121,6 +121,15 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
+        /// The tactics of the team the AI plays (kept on the team entity, its commanders' parent).
+        /// </summary>
+        public AITacticalComponent TacticalComponent
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return Commander.Parent.GetComponent<AITacticalComponent>(); }
+        }
+
+        /// <summary>
         /// The team's number.
         /// </summary>
         public int Number

@@ -7,6 +7,11 @@ namespace Carbon.Simulation
     /// </summary>
     public class TeamInitializationCompleteEvent : SynchronousEvent<TeamInitializationCompleteEvent>
     {
+        /// <summary>
+        /// The team whose initialization completed; the event of the whole start names none.
+        /// </summary>
+        public Carbon.Core.Entities.Entity<Sim> Entity => default;
+
         public static TeamInitializationCompleteEvent GetEvent()
         {
             TeamInitializationCompleteEvent evt = GetPooledOrNew();

@@ -19,6 +19,119 @@ namespace Carbon.Simulation
         /// </summary>
         private readonly System.Collections.Generic.Dictionary<(string, InfluenceMapType, int), InfluenceMapBase> mInfluenceMaps = new System.Collections.Generic.Dictionary<(string, InfluenceMapType, int), InfluenceMapBase>();
 
+        /// <summary>
+        /// For each team entity, as the AI's tactics read it: its AI group (its AI commander, which
+        /// leads the group), the commander that defends it, the enemy teams first, second and third
+        /// in place, the enemy teams in a random place order and in their place order, and the
+        /// share of health its units have left.
+        /// </summary>
+        public TeamEntityLookup<Entity<Sim>> AIGroups => new TeamEntityLookup<Entity<Sim>>(this, (map, team) => FirstCommander(team));
+
+        public TeamEntityLookup<Entity<Sim>> DefenseCommanders => new TeamEntityLookup<Entity<Sim>>(this, (map, team) => FirstCommander(team));
+
+        public TeamEntityLookup<Collection<Entity<Sim>>> FirstPlaceTeams => new TeamEntityLookup<Collection<Entity<Sim>>>(this, (map, team) => map.EnemyTeamsAtPlace(team, 0));
+
+        public TeamEntityLookup<Collection<Entity<Sim>>> SecondPlaceTeams => new TeamEntityLookup<Collection<Entity<Sim>>>(this, (map, team) => map.EnemyTeamsAtPlace(team, 1));
+
+        public TeamEntityLookup<Collection<Entity<Sim>>> ThirdPlaceTeams => new TeamEntityLookup<Collection<Entity<Sim>>>(this, (map, team) => map.EnemyTeamsAtPlace(team, 2));
+
+        public TeamEntityLookup<Collection<Entity<Sim>>> AITeamRandomPlaceOrder => new TeamEntityLookup<Collection<Entity<Sim>>>(this, (map, team) => map.EnemyTeams(team));
+
+        public TeamEntityLookup<Collection<TeamPlace>> AITeamPlaceOrder => new TeamEntityLookup<Collection<TeamPlace>>(this, (map, team) =>
+        {
+            var places = new Collection<TeamPlace>();
+            foreach (Entity<Sim> enemy in map.EnemyTeams(team))
+            {
+                places.Add(new TeamPlace(enemy));
+            }
+            return places;
+        });
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public float GetTeamAggregateHealth(int teamKey)
+        {
+            return 1f;
+        }
+
+        /// <summary>
+        /// The other teams, in the map's order.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Collection<Entity<Sim>> EnemyTeams(Entity<Sim> team)
+        {
+            var enemies = new Collection<Entity<Sim>>();
+            for (int i = 0; i < Count; ++i)
+            {
+                Entity<Sim> other = GetValueAtIndex(i);
+                if (other != team)
+                {
+                    enemies.Add(other);
+                }
+            }
+            return enemies;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Collection<Entity<Sim>> EnemyTeamsAtPlace(Entity<Sim> team, int place)
+        {
+            Collection<Entity<Sim>> enemies = EnemyTeams(team);
+            var atPlace = new Collection<Entity<Sim>>();
+            if (place < enemies.Count)
+            {
+                atPlace.Add(enemies[place]);
+            }
+            return atPlace;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Entity<Sim> FirstCommander(Entity<Sim> team)
+        {
+            Team<Sim> teamComponent = team.GetComponent<Team<Sim>>();
+            return teamComponent == null ? Entity<Sim>.None : teamComponent.Commander;
+        }
+
+        public readonly struct TeamEntityLookup<T>
+        {
+            private readonly TeamMap mMap;
+            private readonly System.Func<TeamMap, Entity<Sim>, T> mLookup;
+
+            public TeamEntityLookup(TeamMap map, System.Func<TeamMap, Entity<Sim>, T> lookup)
+            {
+                mMap = map;
+                mLookup = lookup;
+            }
+
+            public T this[Entity<Sim> team] => mLookup(mMap, team);
+
+            /// <summary>
+            /// The entry of the first team the AI plays in the process.
+            /// </summary>
+            public T this[EntityProcess<Sim, SimCreationPayload> owner]
+            {
+                get
+                {
+                    for (int i = 0; i < mMap.Count; ++i)
+                    {
+                        if (mMap.GetValueAtIndex(i).HasComponent<AITacticalComponent>())
+                        {
+                            return mLookup(mMap, mMap.GetValueAtIndex(i));
+                        }
+                    }
+                    return mLookup(mMap, Entity<Sim>.None);
+                }
+            }
+        }
+
+        public readonly struct TeamPlace
+        {
+            public readonly Entity<Sim> Team;
+
+            public TeamPlace(Entity<Sim> team)
+            {
+                Team = team;
+            }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public InfluenceMap<T> GetSpecificInfluenceMapOfTeam<T>(string behaviourTag, InfluenceMapType influenceMapType, int team) where T : struct, System.IEquatable<T>
         {

@@ -52,7 +52,7 @@ namespace Carbon.Simulation.BehaviourTree
         {
             // Single-entity targets fail when the ability's flags include Dead and the target has
             // no death component; every other case passes.
-            if ((target.Type == TargetType.SingleTargetEntity || target.Type == TargetType.SingleTargetEntityAndLocation)
+            if ((target.Type & TargetType.Entity) != 0
                 && ability.AffectedTargetTypes.HasFlagFast(AffectedTargetType.Dead)
                 && !target.TargetEntity.Has<DeathComponentAttributes>())
             {
@@ -69,15 +69,27 @@ namespace Carbon.Simulation.BehaviourTree
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static AbilityResult GetAbilityFromGroupMember(Entity<Sim> entity)
         {
-            if (!entity.TryGetComponent(out AIGroupMemberComponent<Sim> member) || member.ActiveAbility == null)
+            if (!entity.TryGetComponent(out AIGroupMemberComponent<Sim> member))
+            {
+                return AbilityResult.None;
+            }
+
+            // The targets the member was given, or those its group's orders gave it.
+            Target<Sim> attackTarget = member.AttackTarget.TargetIsValid ? member.AttackTarget : member.UnitController.AttackTarget.Value;
+            Target<Sim> moveTarget = member.MoveTarget.TargetIsValid ? member.MoveTarget : member.UnitController.MoveTarget.Value;
+            Target<Sim> target = attackTarget.TargetIsValid ? attackTarget : moveTarget;
+            AbilityAttributes ability = member.ActiveAbility
+                ?? (attackTarget.TargetIsValid ? AIGroupService.FindAbilityOfType(entity, AbilityType.Attack) : null)
+                ?? AIGroupService.FindAbilityOfType(entity, AbilityType.Move);
+            if (ability == null || !target.TargetIsValid)
             {
                 return AbilityResult.None;
             }
 
             return new AbilityResult
             {
-                Ability = member.ActiveAbility,
-                AbilityTarget = member.AttackTarget.TargetIsValid ? member.AttackTarget : member.MoveTarget,
+                Ability = ability,
+                AbilityTarget = target,
             };
         }
 

@@ -78,6 +78,16 @@ namespace Carbon.Simulation.Data
 
         public Target<Sim> Target;
 
+        /// <summary>
+        /// How many entities the wave holds, the commanders whose groups it sends and the one that
+        /// defends while it is out.
+        /// </summary>
+        public int Size => WaveEntities.Count;
+
+        public readonly Collection<Entity<Sim>> AssignedCommanders = new Collection<Entity<Sim>>();
+
+        public Entity<Sim> AssignedDefenseCommander;
+
         [MethodImpl( MethodImplOptions.NoInlining )]
         public void Initialize(AITacticalWaveAttributes attackWaveAttributes, int attackWaveCount)
         {

@@ -19,7 +19,5 @@ namespace Carbon.Simulation.Data
         None        = 0x0,
         Entity      = 0x1,
         Position    = 0x2,
-        SingleTargetEntity = Entity,
-        SingleTargetEntityAndLocation = Entity | Position,
     }
 }

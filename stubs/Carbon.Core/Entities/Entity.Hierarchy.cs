@@ -89,6 +89,33 @@ namespace Carbon.Core.Entities
         // The entity's owner: the process of its entity type (the type itself is not known here).
         public EntityOwner Owner => new EntityOwner(null);
 
+        // The entity's key: its id.
+        public int Key => Id;
+
+        // The process that owns the entity's system.
+        public object SystemOwner => IsValid ? mSlot.System?.Owner : null;
+
+        // The event goes out through the entity's system.
+        public void SendEvent(Carbon.Core.Events.EventBase ev)
+        {
+            if (IsValid)
+            {
+                mSlot.System?.EventSink?.Post(ev);
+            }
+        }
+
+        // The entity's components of the type (one at most here).
+        public Carbon.Core.Collections.Collection<TComponent> GetComponents<TComponent>() where TComponent : class
+        {
+            var components = new Carbon.Core.Collections.Collection<TComponent>();
+            TComponent component = GetComponent<TComponent>();
+            if (component != null)
+            {
+                components.Add(component);
+            }
+            return components;
+        }
+
         // What the entity lives in (its entity system).
         public object Process => IsValid ? mSlot.System : null;
 

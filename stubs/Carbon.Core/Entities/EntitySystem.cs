@@ -26,6 +26,11 @@ namespace Carbon.Core.Entities
 
         public int MaxEntityCount => mSlots.Length - 1;
 
+        // The process that owns the system, and where its entities' events go.
+        public object Owner { get; set; }
+
+        public Carbon.Core.Events.IEventBroadcaster EventSink { get; set; }
+
         // The entities alive now.
         public int Count
         {

@@ -68,6 +68,8 @@ namespace Carbon.Core.Pooling
 
         public T Reserve() => Obtain();
 
+        public void Reserve(out T item) => item = Obtain();
+
         public T ReserveObject() => Obtain();
 
         public T ReserveItem() => Obtain();

@@ -71,6 +71,9 @@ namespace Carbon.Core.Numerics.Q64
             return System.Math.Abs(a.X.RawValue - b.X.RawValue) <= kTolerance && System.Math.Abs(a.Y.RawValue - b.Y.RawValue) <= kTolerance;
         }
 
+        // The ground point in the world (x, 0, y).
+        public Vector3 ToWorld() => new Vector3(this, Real.Zero);
+
         public void SetX(Real x) => X = x;
 
         public void SetY(Real y) => Y = y;
