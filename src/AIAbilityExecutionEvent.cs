@@ -19,6 +19,11 @@ namespace Carbon.Simulation
 
         public AIAbilityExecutionStatus Status { get; private set; }
 
+        /// <summary>
+        /// How many executions of the ability the event stands for.
+        /// </summary>
+        public int MaximumAbilityEventCount => 1;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static AIAbilityExecutionEvent GetEvent(Entity<Sim> entity, AbilityAttributes ability, AIAbilityExecutionStatus status)
         {

@@ -16,6 +16,11 @@ namespace Carbon.Simulation
     {
         public Entity<Sim> Entity { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
 
+        /// <summary>
+        /// The commander, as the task processor reads it.
+        /// </summary>
+        public Entity<Sim> Commander => Entity;
+
         public Suid FactionID { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
 
         /// <summary>

@@ -245,6 +245,33 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
+        /// The process as the broadcaster of its events.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public IEventBroadcaster GetEventBroadcaster()
+        {
+            return this;
+        }
+
+        /// <summary>
+        /// Runs the pass on every live entity, with the process (the pass picks the entities it
+        /// acts on).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ForEach(Action<Entity<TEntity>, EntityProcess<TEntity, TCreationPayload>, IConsistencyRecord> pass)
+        {
+            var entities = new List<Entity<TEntity>>();
+            foreach (Entity<TEntity> entity in mEntitySystem.Query())
+            {
+                entities.Add(entity);
+            }
+            foreach (Entity<TEntity> entity in entities)
+            {
+                pass(entity, this, null);
+            }
+        }
+
+        /// <summary>
         /// A grid layer of the process's own (an empty one of the kind).
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -3,6 +3,7 @@ using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Simulation.Data;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace Carbon.Simulation
 {
@@ -11,6 +12,14 @@ namespace Carbon.Simulation
     /// </summary>
     public sealed class EntityTrackerReporter : ReporterWithAttributes<EntityTrackerReporter, EntityTrackerAttributes>
     {
+        /// <summary>
+        /// The tracker hears that the commander gave a task out (it keeps no record of tasks).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void TrackTaskAssigned(TaskBase task, Entity<Sim> commander)
+        {
+        }
+
         /// <summary>
         /// Capacity hint for the number of commander entities tracked at once.
         /// </summary>

@@ -80,6 +80,35 @@ namespace Carbon.Simulation
         /// </summary>
         public SimulationOrders Simulation { get; } = new SimulationOrders();
 
+        /// <summary>
+        /// How the AI's task board hands out tasks: the share of its units' health it wants to
+        /// keep, the health range it works in, the share of its units people may target, the
+        /// time between two assignments, and the time now.
+        /// </summary>
+        [PropertyMetadata(true, "AI Health Percent Desired", "AI", "The share of its units' health the AI wants to keep.")]
+        public Real AIHealthPercentDesired { get; set; } = Real.Half;
+
+        [PropertyMetadata(true, "AI Health Range", "AI", "The health range the AI's task board works in.")]
+        public Real AIHealthRange { get; set; } = 1;
+
+        [PropertyMetadata(true, "Human Player Max Target Ratio", "AI", "The share of the AI's units people may target before it defends first.")]
+        public Real HumanPlayerMaxTargetRatio { get; set; } = 1;
+
+        [PropertyMetadata(true, "Minimum Time Between Task Assignment", "AI", "The time between two task assignments of a queue.")]
+        public Real MinimumTimeBetweenTaskAssignment { get; set; }
+
+        public Real SimTimeStampMs { get; set; }
+
+        /// <summary>
+        /// The game data's part of a frame's consistency record: the AI's settings.
+        /// </summary>
+        public void Hash(IConsistencyRecord consistencyRecord)
+        {
+            consistencyRecord?.AddElement(sHashName, AIHealthPercentDesired.GetChecksum() ^ AIHealthRange.GetChecksum());
+        }
+
+        private static readonly Carbon.Core.Name sHashName = new Carbon.Core.Name("GameAttributes");
+
         public sealed class InitialAbilityMapCollection
         {
             private readonly System.Collections.Generic.Dictionary<AbilityAttributes, InitialAbilityMap> mMaps = new System.Collections.Generic.Dictionary<AbilityAttributes, InitialAbilityMap>();

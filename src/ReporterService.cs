@@ -25,6 +25,23 @@ namespace Carbon.Simulation
         /// </summary>
         public object Reporter => null;
 
+        /// <summary>
+        /// The reporter of the type, when one was added (none: null).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Get<TReporter>(out TReporter reporter) where TReporter : class
+        {
+            reporter = null;
+            foreach (ReporterBase candidate in mReporterMap.Values)
+            {
+                if (candidate is TReporter match)
+                {
+                    reporter = match;
+                    return;
+                }
+            }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ReporterService()
         {

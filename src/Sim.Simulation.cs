@@ -102,6 +102,8 @@ namespace Carbon.Simulation
                 mProcessors.Add(new InfluenceMapProcessor());
                 mProcessors.Add(new AIGroupProcessor());
                 mProcessors.Add(new AITacticalProcessor());
+                mProcessors.Add(new TaskManagerProcessor());
+                mProcessors.Add(new TaskProcessor());
                 mProcessors.Add(new BehaviourTreeProcessor());
                 mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new NISProcessor());

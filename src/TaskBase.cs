@@ -96,5 +96,50 @@ namespace Carbon.Simulation
         }
 
         public virtual Real Priority { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        /// <summary>
+        /// The entities the task may be given to, and how far from its target an assignee may be.
+        /// </summary>
+        public EntityQuery<Sim> EntityQuery;
+
+        public Real AssignmentRange = Real.MaxValue;
+
+        /// <summary>
+        /// The entity is near enough to the task's target (a task without an entity target takes
+        /// any entity).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool IsClosestTargetWithinAssignmentRange(Entity<Sim> entity)
+        {
+            if (!entity.IsValid)
+            {
+                return false;
+            }
+            if (!Target.TargetIsValid || !entity.TryGetComponent(out PositionComponent position))
+            {
+                return true;
+            }
+            Vector3 target = Target.TargetPosition;
+            return (position.Position2 - new Vector2(target.X, target.Z)).SqrMagnitude <= AssignmentRange * AssignmentRange;
+        }
+
+        /// <summary>
+        /// The entity can carry the task out: it has the task's ability (a task without one, any).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool CanExecute(Entity<Sim> entity)
+        {
+            return Ability == null || Ability.CanInvoke(entity);
+        }
+
+        /// <summary>
+        /// The task goes to the entity for the commander: it is running.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Assign(Entity<Sim> entity, Entity<Sim> commander)
+        {
+            Assignee = entity;
+            Status = TaskStatus.Assigned;
+        }
     }
 }

@@ -10,6 +10,28 @@ namespace Carbon.Simulation
     {
         public readonly Collection<TaskQueue> Queues;
 
+        /// <summary>
+        /// The board's queues, the count of tasks in each (ending with a zero), and the commander
+        /// the board belongs to.
+        /// </summary>
+        public Collection<TaskQueue> TaskQueues => Queues;
+
+        public int[] TaskQueueCounts
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                var counts = new int[Queues.Count + 1];
+                for (int i = 0; i < Queues.Count; ++i)
+                {
+                    counts[i] = Queues[i].Tasks.Count;
+                }
+                return counts;
+            }
+        }
+
+        public Entity<Sim> Owner;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public TaskBoardComponent()
         {

@@ -53,6 +53,12 @@ namespace Carbon.Simulation
             return taskManager;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Initialize(TaskManagerAttributes attributes)
+        {
+            mAttributes = attributes;
+        }
+
         #region PoolableBase
         /// <summary>
         /// Both boards are cleared on release so that a reused component starts with no task lists

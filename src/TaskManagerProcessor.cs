@@ -5,6 +5,7 @@ using Carbon.Core.Entities;
 using Carbon.Core.Services;
 using Carbon.Simulation.Data;
 using System.Runtime.CompilerServices;
+using Carbon.Core.Events;
 using Random = Carbon.Core.Numerics.Q64.Random;
 
 namespace Carbon.Simulation
@@ -27,20 +28,27 @@ namespace Carbon.Simulation
         private Random mRandomRNG;
         #endregion
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TaskManagerProcessor()
+            : base(SimProfilerCategory.AI, nameof(TaskManagerProcessor))
+        {
+            mTaskManagerUpdateDelegate = UpdateTaskManager;
+        }
+
         #region ProcessorBase
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim,SimCreationPayload> entityProcess)
         {
             // The listener must be added during initialization so that commanders created
             // afterwards get their task lists. It is removed again in OnShutdown.
-            Messenger<AICommanderCreatedEvent>.AddListener(AICommanderCreatedEventHandler);
-            mRandomRNG = new Random(new Fixed64(new Fixed32(FixedByte.Thirty), Fixed32.Zero));
+            entityProcess.AddCallback<AICommanderCreatedEvent>(AICommanderCreatedEventHandler);
+            mRandomRNG = new Random(30);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim,SimCreationPayload> entityProcess)
         {
-            Messenger<AICommanderCreatedEvent>.RemoveListener(AICommanderCreatedEventHandler);
+            entityProcess.RemoveCallback<AICommanderCreatedEvent>(AICommanderCreatedEventHandler);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -48,11 +56,12 @@ namespace Carbon.Simulation
         {
             // Goes through registered objects in registry order and stops after the first
             // AICommander it finds and updates.
+            SimRegistry.Use(entityProcess);
             for (int i = 0; i < SimRegistry.Objects.Count; i++)
             {
                 Entity<Sim> entity = SimRegistry.Objects[i];
 
-                if (TagsHelper.HasTag(entity, Data.Tag.AICommander))
+                if (entity.HasComponent<TaskManagerComponent>())
                 {
                     UpdateTaskManager(entity, consistencyRecord);
                     return;
@@ -86,6 +95,24 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AICommanderCreatedEventHandler(AICommanderCreatedEvent ev)
         {
+            // The AI commander gets the task manager of its AI's first task manager data.
+            if (!ev.Entity.HasComponent<TaskManagerComponent>())
+            {
+                TaskManagerAttributes attributes = null;
+                Carbon.Attributes.Reference<TaskManagerAttributes>[] collection = mGameAttributes?.AIAttributes?.Value?.TaskManagerAttributesCollection;
+                if (collection != null && collection.Length > 0)
+                {
+                    attributes = collection[0]?.Value;
+                }
+                if (attributes == null)
+                {
+                    return;
+                }
+                ev.Entity.AddComponent(new TaskManagerComponent { Attributes = attributes });
+                ev.Entity.AddComponent(new TaskBoardComponent { Owner = ev.Entity });
+                ev.Entity.AddComponent(new AICommanderComponent());
+                ev.Entity.AddComponent(new TaskComponent());
+            }
             CreateAndInitializeTaskLists(ev.Entity.Components.TaskManager);
         }
 

@@ -26,11 +26,76 @@ namespace Carbon.Simulation
         private RTSGameMap mRTSGameMap;
         private TeamMap mTeamMap;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TaskProcessor()
+            : base(SimProfilerCategory.AI, nameof(TaskProcessor))
+        {
+            mTaskScratchpad = new Collection<TaskBase>();
+            mProcessTaskQueuesDelegate = ProcessTaskQueues;
+        }
+
+        /// <summary>
+        /// The entity nearest the point among the candidates (none: the empty handle).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Entity<Sim> GetClosestEntity(Vector2 point, Collection<Entity<Sim>> candidates)
+        {
+            Entity<Sim> closest = Entity<Sim>.None;
+            Real nearest = Real.MaxValue;
+            for (int i = 0; i < candidates.Count; ++i)
+            {
+                Entity<Sim> candidate = candidates[i];
+                Vector2 position = candidate.GetWorldPosition().XZ;
+                Real distance = (position - point).SqrMagnitude;
+                if (distance < nearest)
+                {
+                    nearest = distance;
+                    closest = candidate;
+                }
+            }
+            return closest;
+        }
+
+        /// <summary>
+        /// A task the AI gives itself (a defence or a massive attack): it goes to the first AI
+        /// commander with a task board whose default queue can take it (blocking: at the front).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool TryAssignTask(TaskBase task, bool blocking)
+        {
+            if (task == null || mCurrentProcess?.EntitySystem == null)
+            {
+                return false;
+            }
+            foreach (Entity<Sim> commander in mCurrentProcess.EntitySystem.Query().HasAll<TaskBoardComponent>())
+            {
+                TaskBoardComponent board = commander.GetComponent<TaskBoardComponent>();
+                if (board.Queues.Count <= GameConstants.TASK_BOARD_DEFAULT_QUEUE_INDEX)
+                {
+                    continue;
+                }
+                TaskQueue queue = board.Queues[GameConstants.TASK_BOARD_DEFAULT_QUEUE_INDEX];
+                queue.IsBlocking = blocking;
+                queue.Add(task);
+                return true;
+            }
+            return false;
+        }
+
+        private EntityProcess<Sim, SimCreationPayload> mCurrentProcess;
+
         #region // Processer Interface //
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
+            mCurrentProcess = entityProcess;
+            // The pools of the tasks the board hands out.
+            DoNothingTask.InitializePool();
+            DefenseCancelRallyTask.InitializePool();
+            DefenseTaskForceTask.InitializePool();
+            GarrisonTask.InitializePool();
+            ExecuteAbilityTask.InitializePool();
             var eventBroadcaster = entityProcess.GetEventBroadcaster();
             eventBroadcaster.Subscribe<AICommanderCreatedEvent>(AICommanderCreatedEventHandler);
             eventBroadcaster.Subscribe<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
@@ -73,7 +138,7 @@ namespace Carbon.Simulation
             // The lower bound subtracts the health range before scaling and is clamped to at least
             // 1, so index 0 is always below lowHealth. Example: 10 queues, range 3, percent 0.6
             // gives 0.6 * 7 = 4.
-            var lowHealth = Math.Max((int)(desiredHealthPercent * FixedPoint.Convert(numberOfQueues - healthRange)), 1);
+            var lowHealth = System.Math.Max((int)(desiredHealthPercent * FixedPoint.Convert(numberOfQueues - healthRange)), 1);
             // The defense team's commander follows a stricter rule than other commanders, set by
             // both break checks below.
             var firstResponder = mAIAttributes.DefenseTeam == taskBoardComponent.Owner.GetTeam();
@@ -196,7 +261,7 @@ namespace Carbon.Simulation
                 else
                 {
                     entityQuery.ResultCollection(commander, out var results);
-                    taskSucceeded = TryAssignTask(task, GetClosestEntity(commander.GetWorldPosition().XZ(), results), commander);
+                    taskSucceeded = TryAssignTask(task, GetClosestEntity(commander.GetWorldPosition().XZ, results), commander);
                 }
 
                 if (taskSucceeded)
@@ -221,7 +286,7 @@ namespace Carbon.Simulation
                 return false;
             }
 
-            var closestEntity = GetClosestEntity(commander.GetWorldPosition().XZ(), results);
+            var closestEntity = GetClosestEntity(commander.GetWorldPosition().XZ, results);
 
             if (task.IsClosestTargetWithinAssignmentRange(closestEntity) &&
                 task.CanExecute(closestEntity))
@@ -249,7 +314,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool TryAssignTask(TaskBase task, Entity<Sim> entity, Entity<Sim> commander)
         {
-            if (entity.IsAlive() && task.IsClosestTargetWithinAssignmentRange(entity) &&
+            if (entity.IsAlive && task.IsClosestTargetWithinAssignmentRange(entity) &&
                 task.CanExecute(entity))
             {
                 entity.GetComponent<TaskComponent>().CurrentTask = task;
@@ -275,7 +340,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AICommanderCreatedEventHandler(AICommanderCreatedEvent ev)
         {
-            if (!ev.Commander.IsAlive() || !ev.Commander.HasComponent<TaskBoardComponent>())
+            if (!ev.Commander.IsAlive || !ev.Commander.HasComponent<TaskBoardComponent>())
             {
                 return;
             }
@@ -303,8 +368,8 @@ namespace Carbon.Simulation
         private void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
         {
             // Reacts only when the cached rally-here entity is released.
-            if (ev.LifetimeStage != EntityLifetimeStage.Released ||
-                !ev.Entity.IsValid() ||
+            if (ev.NewStage != EntityLifetimeStage.Shutdown ||
+                !ev.Entity.IsValid ||
                 !mAIAttributes.RallyHereAbilityCache.IsValid(ev.Entity.GetID()))
             {
                 return;
@@ -327,7 +392,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AIAbilityExecutionEventHandler(AIAbilityExecutionEvent ev)
         {
-            if (!ev.Entity.IsAlive() || !ev.Entity.HasComponent<TaskBoardComponent>())
+            if (!ev.Entity.IsAlive || !ev.Entity.HasComponent<TaskBoardComponent>())
             {
                 return;
             }

@@ -45,6 +45,43 @@ namespace Carbon.Simulation
             Tasks.Clear();
         }
 
+        /// <summary>
+        /// How the queue takes tasks, when it last gave one out, and which entities its tasks
+        /// go to.
+        /// </summary>
+        public TaskQueueType QueueType;
+
+        public Carbon.Core.Numerics.Q64.Real LastAssignmentTime;
+
+        public Carbon.Core.Entities.EntityQuery<Sim> EntityQuery;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Carbon.Core.Entities.EntityQuery<Sim> GetEntityQuery()
+        {
+            return EntityQuery;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void GetTasks(Collection<TaskBase> tasks)
+        {
+            tasks.AddRange(Tasks);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Add(TaskBase task)
+        {
+            Tasks.Add(task);
+        }
+
+        /// <summary>
+        /// The queue makes room for the number of tasks.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void NotifyReservedCountChange(int count)
+        {
+            Tasks.NotifyReservedCountChange(count);
+        }
+
         public bool IsBlocking { [MethodImpl(MethodImplOptions.NoInlining)] get => mIsBlocking; [MethodImpl(MethodImplOptions.NoInlining)] set => mIsBlocking = value; }
     }
 }

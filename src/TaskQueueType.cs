@@ -14,6 +14,10 @@ namespace Carbon.Simulation
     {
         Default = 0,
         Blocking,
+        // The ways a queue takes tasks: added behind, put in front, or in place of its tasks.
+        Add,
+        Prepend,
+        Replace,
         Count
     }
 }

@@ -47,6 +47,24 @@ namespace Carbon.Simulation
             return places;
         });
 
+        /// <summary>
+        /// The AI the game plays: the game data's AI attributes.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public DolphinAIAttributes GetAIAttributes()
+        {
+            Carbon.Attributes.IAttributeDatabase database = Carbon.Core.Resolve.Database<Sim>.Instance;
+            if (database == null)
+            {
+                return null;
+            }
+            foreach (GameAttributes game in database.GetAll<GameAttributes>())
+            {
+                return game.AIAttributes;
+            }
+            return null;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public float GetTeamAggregateHealth(int teamKey)
         {

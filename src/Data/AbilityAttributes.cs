@@ -625,6 +625,18 @@ namespace Carbon.Simulation.Data {
         }
 
         AbilityActivation[] m_activations;
+        /// <summary>
+        /// How far the ability reaches, and how many of its orders the AI keeps in flight.
+        /// </summary>
+        public Real Range => m_maximumRange;
+
+        [PropertyMetadata(true, "Maximum In Flight", "AI", "How many orders of the ability the AI keeps in flight.")]
+        public int MaximumInFlight {
+            get { return m_maximumInFlight; }
+            set { m_maximumInFlight = value; }
+        }
+
+        int m_maximumInFlight;
         AbilityType m_abilityType;
         AffectedTargetType m_affectedTargetTypes;
         InfluenceMapType m_abilityInfluenceMapType;

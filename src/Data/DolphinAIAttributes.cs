@@ -22,6 +22,29 @@ namespace Carbon.Simulation.Data
         private Real _taskPriorityChangeRate;
 
         /// <summary>
+        /// How far around its units the AI looks for enemies.
+        /// </summary>
+        [PropertyMetadata(true, "Enemies Within Range Check Radius", "Tasks", "How far around its units the AI looks for enemies.")]
+        public Real EnemiesWithinRangeCheckRadius { get; set; } = 8;
+
+        /// <summary>
+        /// The team that answers first when the AI is attacked, the share of its units people
+        /// target, where its units rally, the abilities that call them there and the economy of
+        /// its massive attacks.
+        /// </summary>
+        [PropertyMetadata(true, "Defense Team", "Tasks", "The team that answers first when the AI is attacked.")]
+        public TeamAttributes DefenseTeam { get; set; }
+
+        public Real TargetedByPlayersPercent { get; set; }
+
+        [PropertyMetadata(true, "Rally Here Location", "Tasks", "Where the AI's units rally.")]
+        public Vector2 RallyHereLocation { get; set; }
+
+        public EntityIdSet RallyHereAbilityCache { get; } = new EntityIdSet();
+
+        public AIAttackEconomy AttackEconomy { get; } = new AIAttackEconomy();
+
+        /// <summary>
         /// These reports are generated only while a CPU commander is in play.
         /// </summary>
         [RequiredReference]

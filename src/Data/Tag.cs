@@ -25,6 +25,7 @@ namespace Carbon.Simulation.Data
         /// </summary>
         public static readonly Tag IsSavedInReplays = new Tag { StringValue = "IsSavedInReplays" };
 
+
         [PropertyMetadata(true, "String Value", "Tag", "String value of the tag")]
         [RequiredString]
         public string StringValue

@@ -19,6 +19,15 @@ namespace Carbon.Simulation.Data
         /// </summary>
         [PropertyMetadata(true, "Task Attributes Collection", "Tasks", "The Attributes for all the tasks this Task Manager can Manage.")]
         public Reference<TaskAttributes>[] TaskAttributesCollection { get; set; } = new Reference<TaskAttributes>[] { };
+
+        /// <summary>
+        /// The tasks of the manager's single attack and single spawn of minions.
+        /// </summary>
+        [PropertyMetadata(true, "Single Attack Task Attributes", "Tasks", "The task of a single attack.")]
+        public TaskAttributes SingleAttackTaskAttributes { get; set; }
+
+        [PropertyMetadata(true, "Single Spawn Minion Task Attributes", "Tasks", "The task of a single spawn of minions.")]
+        public TaskAttributes SingleSpawnMinionTaskAttributes { get; set; }
     }
 
 }

@@ -32,6 +32,9 @@ namespace Carbon.Simulation.Data
         [PropertyMetadata(true, "Sim Blueprint Names", "Team", "The names of the commander blueprints that play for this team.")]
         public string[] SimBlueprintNames { get; set; } = System.Array.Empty<string>();
 
+        [PropertyMetadata(true, "Max AI Abilities In Flight", "Team", "How many ability orders the team's AI keeps in flight.")]
+        public int MaxAIAbilitiesInFlight { get; set; } = 1;
+
         /// <summary>
         /// No team.
         /// </summary>

@@ -226,5 +226,23 @@ namespace Carbon.Simulation.Tests
                     }
                 });
         }
+    
+        // The AI commander gets its task manager and task board: four queues, the default one
+        // taking tasks for the commander itself, whose do-nothing task the board hands to it.
+        [Fact]
+        public void TheAICommandersTaskBoardHandsItsDefaultTaskToTheCommander()
+        {
+            RunSteps(null, sim =>
+            {
+                Entity<Sim> commander = AICommander(sim);
+                Assert.NotNull(commander.GetComponent<TaskManagerComponent>().Attributes);
+                TaskBoardComponent board = commander.GetComponent<TaskBoardComponent>();
+                Assert.Equal(GameConstants.TASK_BOARD_QUEUE_CAPACITY, board.Queues.Count);
+                TaskBase task = Assert.Single(board.Queues[GameConstants.TASK_BOARD_DEFAULT_QUEUE_INDEX].Tasks);
+                Assert.IsType<DoNothingTask>(task);
+                Assert.Equal(commander, task.Assignee);
+                Assert.Same(task, commander.GetComponent<TaskComponent>().CurrentTask);
+            });
+        }
     }
 }

@@ -246,6 +246,15 @@ namespace Carbon.Core.Collections
 
         public bool HasElements => mCount > 0;
 
+        // Makes room for the number of items.
+        public void NotifyReservedCountChange(int count)
+        {
+            if (count > mItems.Length)
+            {
+                Array.Resize(ref mItems, count);
+            }
+        }
+
         public bool Full() => mCount == mItems.Length;
 
         public void Resize(int capacity) => EnsureCapacity(capacity);
@@ -440,7 +449,14 @@ namespace Carbon.Core.Collections
             return item;
         }
 
-        public void Sort() => Array.Sort(mItems, 0, mCount);
+        // Items of a type without an order keep theirs.
+        public void Sort()
+        {
+            if (typeof(IComparable<T>).IsAssignableFrom(typeof(T)) || typeof(IComparable).IsAssignableFrom(typeof(T)))
+            {
+                Array.Sort(mItems, 0, mCount);
+            }
+        }
         public void Sort(IComparer<T> comparer) => Array.Sort(mItems, 0, mCount, comparer);
 
         public void Sort(ComparisonComparer comparer) => Sort(Comparer<T>.Create((a, b) => comparer(a, b)));

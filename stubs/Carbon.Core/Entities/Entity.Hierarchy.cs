@@ -89,6 +89,8 @@ namespace Carbon.Core.Entities
         // The entity's owner: the process of its entity type (the type itself is not known here).
         public EntityOwner Owner => new EntityOwner(null);
 
+        public int GetID() => Id;
+
         // The entity's key: its id.
         public int Key => Id;
 

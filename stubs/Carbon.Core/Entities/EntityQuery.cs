@@ -4,17 +4,88 @@ using System.Collections.Generic;
 
 namespace Carbon.Core.Entities
 {
-    public readonly struct EntityQuery<TEntity> where TEntity : EntityType
+    public struct EntityQuery<TEntity> where TEntity : EntityType
     {
         private readonly EntitySystem<TEntity> mSystem;
         private readonly Type[] mRequired;
         private readonly Type[] mExcluded;
+        private List<EntityQueryConditioners> mConditioners;
 
         internal EntityQuery(EntitySystem<TEntity> system, Type[] required, Type[] excluded)
         {
             mSystem = system;
             mRequired = required;
             mExcluded = excluded;
+            mConditioners = null;
+            Range = Numerics.Q64.Real.MaxValue;
+        }
+
+        // How far from the asking entity the query looks, and the conditions its results meet.
+        public Numerics.Q64.Real Range { get; set; }
+
+        // A query of given entities rather than of components (none here: it lists by components).
+        public bool HasSpecificEntities => false;
+
+        public void AddConditioner(EntityQueryConditioners conditioner)
+        {
+            mConditioners ??= new List<EntityQueryConditioners>();
+            if (!mConditioners.Contains(conditioner))
+            {
+                mConditioners.Add(conditioner);
+            }
+        }
+
+        public void RemoveConditioner(EntityQueryConditioners conditioner) => mConditioners?.Remove(conditioner);
+
+        // The query takes the asker's current surroundings (nothing is cached here).
+        public void Refresh(Entity<TEntity> asker, object process)
+        {
+        }
+
+        public void CopyFrom(EntityQuery<TEntity> other)
+        {
+            this = other;
+            mConditioners = other.mConditioners == null ? null : new List<EntityQueryConditioners>(other.mConditioners);
+        }
+
+        // A measure of the query's entities (their number; a metric the entities do not carry
+        // counts nothing).
+        public Numerics.Q64.Real QueryMetric(AttributeMetric metric)
+        {
+            if (mSystem == null)
+            {
+                return Numerics.Q64.Real.Zero;
+            }
+            int count = 0;
+            foreach (var entity in this)
+            {
+                ++count;
+            }
+            return count;
+        }
+
+        // The query's entities for the asker (the asker itself under the Self condition); false
+        // when there are none.
+        public bool ResultCollection(Entity<TEntity> asker, out Collections.Collection<Entity<TEntity>> results)
+        {
+            results = new Collections.Collection<Entity<TEntity>>();
+            if (mConditioners != null && mConditioners.Contains(EntityQueryConditioners.Self))
+            {
+                if (asker.IsValid)
+                {
+                    results.Add(asker);
+                }
+                return results.Count > 0;
+            }
+            if (mSystem == null)
+            {
+                return false;
+            }
+            foreach (var entity in this)
+            {
+                results.Add(entity);
+            }
+            return results.Count > 0;
         }
 
         public EntityQuery<TEntity> HasAll<TComponent>() where TComponent : class
