@@ -21,6 +21,13 @@ namespace Carbon.Simulation
         /// </summary>
         public Entity<Sim> Commander => Entity;
 
+        /// <summary>
+        /// The commander and its team (its parent), as the harvesting reads them.
+        /// </summary>
+        public Entity<Sim> CommanderEntity => Entity;
+
+        public Entity<Sim> Team => Entity.Parent;
+
         public Suid FactionID { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
 
         /// <summary>

@@ -101,6 +101,11 @@ namespace Carbon.Simulation
         /// </summary>
         public readonly Collection<Entity<Sim>> EntitiesInProduction = new Collection<Entity<Sim>>(BaseSystem<Sim>.MaxEntityPoolCapacity);
 
+        /// <summary>
+        /// The entities producing for the AI (those in production).
+        /// </summary>
+        public Collection<Entity<Sim>> InProduction => EntitiesInProduction;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {

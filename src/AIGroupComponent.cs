@@ -34,7 +34,7 @@ namespace Carbon.Simulation
 
 		public AICommanderAttributes.AIGroupType SpawnType = AICommanderAttributes.AIGroupType.ArmyGroup;
 
-		public Entity<TEntity> RequestedGroup;
+		public readonly Collection<Entity<TEntity>> RequestedGroup = new Collection<Entity<TEntity>>();
 
 		/// <summary>
 		/// The entity joins the team's current attack wave.
@@ -144,7 +144,7 @@ namespace Carbon.Simulation
 			this.AttackWaves.Clear();
 			this.IsGroupReady.Clear();
 			this.SpawnType = AICommanderAttributes.AIGroupType.ArmyGroup;
-			this.RequestedGroup = Entity<TEntity>.Null;
+			this.RequestedGroup.Clear();
 		}
 	}
 }

@@ -96,6 +96,11 @@ namespace Carbon.Simulation
 
 		public Entity<TEntity> LinkedGroup;
 
+		/// <summary>
+		/// Whether the member took its group's default values (as a worker does).
+		/// </summary>
+		public bool DefaultValuesSet;
+
 		public Entity<TEntity> Self;
 
 		public AIGroupMemberComponent()

@@ -1,5 +1,9 @@
 namespace Carbon.Simulation
 {
+    using AIGroupComponent = Carbon.Simulation.AIGroupComponent<Carbon.Simulation.Sim>;
+    using AIGroupMemberComponent = Carbon.Simulation.AIGroupMemberComponent<Carbon.Simulation.Sim>;
+    using Commander = Carbon.Simulation.Commander<Carbon.Simulation.Sim>;
+    using Carbon.Core.Events;
     using System;
     using Carbon.Core;
     using Carbon.Core.Collections;
@@ -29,6 +33,47 @@ namespace Carbon.Simulation
         void IUse<GameAttributes>.Unbind(GameAttributes service) => mGameAttributes = null;
         void IUse<ReporterService>.Bind(ReporterService service) => mReporterService = service;
         void IUse<ReporterService>.Unbind(ReporterService service) => mReporterService = null;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AIHarvestingProcessor()
+            : base(SimProfilerCategory.AI, nameof(AIHarvestingProcessor))
+        {
+            mEntityScratchpad = new Collection<Entity<Sim>>(kExpectedEntityScratchpadSize);
+            mProcessHarvestingDelegate = ProcessHarvesting;
+        }
+
+        /// <summary>
+        /// Fills the entity scratchpad with the commander's idle workers: the units it owns that
+        /// can use the AI's harvesting ability, harvest at no node yet and have no order.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void FindIdleWorkers(Entity<Sim> commander)
+        {
+            mEntityScratchpad.Clear();
+            AbilityAttributes harvesting = mHarvestingAttributes?.HarvestingAbility?.Target;
+            AIHarvestingComponent harvestingComponent = commander.GetComponent<AICommanderExtraComponent>()?.AIHarvestingComponent;
+            if (harvesting == null || harvestingComponent == null || !(commander.SystemOwner is EntityProcess<Sim, SimCreationPayload> entityProcess))
+            {
+                return;
+            }
+            foreach (Entity<Sim> unit in entityProcess.EntitySystem.Query().HasAll<CommanderOwnership<Sim>>().HasAll<AbilityCollectionComponent>())
+            {
+                if (unit.GetComponent<CommanderOwnership<Sim>>().CommanderEntity != commander || !harvesting.CanInvoke(unit))
+                {
+                    continue;
+                }
+                bool assigned = false;
+                for (int n = 0; n < harvestingComponent.ResourceNodes.Count && !assigned; ++n)
+                {
+                    assigned = harvestingComponent.ResourceNodes[n].AssignedWorkers.Contains(unit);
+                }
+                AbilityOrdersComponent orders = unit.GetComponent<AbilityOrdersComponent>();
+                if (!assigned && (orders == null || (orders.ActiveOrderStack.Count == 0 && orders.OrderQueue.Count == 0)))
+                {
+                    mEntityScratchpad.Add(unit);
+                }
+            }
+        }
 
         /// <summary>Initializes the instance.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -235,7 +280,7 @@ namespace Carbon.Simulation
             }
 
             var harvestingComponent = commander.GetComponent<AIHarvestingComponent>();
-            var teamEntity = commander.GetComponent<Commander>().Team;
+            var teamEntity = commander.Parent;
 
             // Build a worker, unless the build structure doesn't exist.
             var harvestingBuildings = mEntityScratchpad;
@@ -428,13 +473,13 @@ namespace Carbon.Simulation
                     mGameAttributes.Simulation.OrderHarvestResource(
                             entity: worker,
                             resource: closestResourceNode.ResourceNode,
-                            ability: mGameAttributes.Abilities[worker.GetComponent<Activator>().Abilities[0]],
+                            ability: mGameAttributes.Abilities[mHarvestingAttributes.HarvestingAbility.Target],
                             reporter: mReporterService?.Reporter);
 
                     if (worker.HasComponent<AIGroupMemberComponent>())
                     {
                         // Update group with their new harvesting task.
-                        var teamEntity = commander.GetComponent<Commander>().Team;
+                        var teamEntity = commander.Parent;
 
                         teamEntity.SendEvent(new AIModifyGroupMemberEvent<Sim>(
                                 tag: commander,
@@ -545,6 +590,11 @@ namespace Carbon.Simulation
         private void ClosestDropOffUpdatedEventHandler(ClosestDropOffUpdatedEvent ev)
         {
             var commanderComponent = ev.Team.GetComponent<AICommanderComponent>();
+            // A team the AI does not play re-plans no workers.
+            if (commanderComponent == null || !ev.Team.HasComponent<AIBehaviorPlanComponent>())
+            {
+                return;
+            }
             for (int i = 0; i < commanderComponent.Commanders.Count; i++)
             {
                 var commander = commanderComponent.Commanders[i];
@@ -558,6 +608,12 @@ namespace Carbon.Simulation
         public sealed partial class AIResourceNodeComparer : IComparer<AIResourceNode>
         {
             private readonly GameAttributes mGameAttributes;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public AIResourceNodeComparer(GameAttributes gameAttributes)
+            {
+                mGameAttributes = gameAttributes;
+            }
 
             /// <summary>Comparer for sorting AI resources.</summary>
             [MethodImpl(MethodImplOptions.NoInlining)]

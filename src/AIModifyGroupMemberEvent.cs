@@ -70,10 +70,10 @@ namespace Carbon.Simulation
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public AIModifyGroupMemberEvent(Entity<TEntity> teamEntity, Entity<TEntity> groupMember, ModificationType type)
-            : this(groupMember, type)
+        public AIModifyGroupMemberEvent(Entity<TEntity> tag, Entity<TEntity> entity, ModificationType type)
+            : this(entity, type)
         {
-            AIGroupEntity = teamEntity;
+            AIGroupEntity = tag;
         }
 
         public ModificationType Type { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }

@@ -15,6 +15,11 @@ namespace Carbon.Simulation {
 
         public int AttackWaveTierCount;
 
+        /// <summary>
+        /// The ability the team produces its units with.
+        /// </summary>
+        public AbilityAttributes UnitProductionAbility;
+
         public AttackWave Wave;
 
         #endregion

@@ -29,6 +29,7 @@ namespace Carbon.Simulation
         None,
         Created,
         Destroyed,
+        Released = Destroyed,
     }
 
     /// <summary>
@@ -43,6 +44,31 @@ namespace Carbon.Simulation
         public Game(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             mEntityProcess = entityProcess;
+        }
+
+        /// <summary>
+        /// The game's AI commander: the captain of the first team the AI plays (none: the empty
+        /// handle).
+        /// </summary>
+        public Entity<Sim> CommanderEntity
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                if (mEntityProcess?.EntitySystem == null)
+                {
+                    return Entity<Sim>.None;
+                }
+                foreach (Entity<Sim> team in mEntityProcess.EntitySystem.Query().HasAll<Team<Sim>>().HasAll<AICommanderComponent>())
+                {
+                    Collection<Entity<Sim>> captains = team.GetComponent<AICommanderComponent>().AICommanders[AICommanderComponent.CommanderType.Captain];
+                    if (captains.Count > 0)
+                    {
+                        return captains[0];
+                    }
+                }
+                return Entity<Sim>.None;
+            }
         }
 
         /// <summary>
@@ -67,6 +93,18 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public T GetPrimaryComponent<T>() where T : class
         {
+            if (typeof(T) == typeof(EntityIDMap<Sim>))
+            {
+                var map = new EntityIDMap<Sim>();
+                if (mEntityProcess?.EntitySystem != null)
+                {
+                    foreach (Entity<Sim> entity in mEntityProcess.EntitySystem.Query())
+                    {
+                        map.Values.Add(entity);
+                    }
+                }
+                return map as T;
+            }
             if (typeof(T) == typeof(GameTimeComponent))
             {
                 var simulation = mEntityProcess as Sim.Simulation;
@@ -244,6 +282,9 @@ namespace Carbon.Simulation
         public static void LogReturnToBaseActionsFallbackEntityIdle(object reporter, Team<Sim> team, Entity<Sim> commanderEntity, Entity<Sim> groupMemberEntity) { }
         public static void LogReturnToBaseActionsAttackMove(object reporter, Team<Sim> team, Entity<Sim> commanderEntity, Entity<Sim> groupMemberEntity, Entity<Sim> attackMoveTarget) { }
         public static void LogTargetPriorityChange(object reporter, Team<Sim> team, string newOrder) { }
+        public static void LogResourceNode(object reporter, Entity<Sim> commander, int resourceNodeCount) { }
+        public static void LogResourceNodeExit(object reporter, Entity<Sim> commander) { }
+        public static void LogOrderHarvest(object reporter, Team<Sim> team, Entity<Sim> commanderEntity, AIResourceNode selectedNode, System.Collections.Generic.Dictionary<string, object> dictionary) { }
     }
 
     /// <summary>
@@ -255,6 +296,34 @@ namespace Carbon.Simulation
         /// The unit moves to the point attacking what it meets: its attack ability (its move
         /// ability without one) is ordered at the point.
         /// </summary>
+        /// <summary>
+        /// The producer produces with the ability: the ability is ordered to it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void OrderProductionAbility(Entity<Sim> entity, AbilityAttributes ability, object reporter)
+        {
+            if (ability == null)
+            {
+                return;
+            }
+            Entity<Sim> commander = entity.TryGetComponent(out CommanderOwnership<Sim> ownership) ? ownership.CommanderEntity : entity;
+            entity.SendEvent(EnqueueAbilityOrderEvent.GetEvent(commander, ability, entity, Target<Sim>.Create(entity), OrderQueueOption.Enqueue));
+        }
+
+        /// <summary>
+        /// The worker harvests the resource node: its harvesting ability is ordered at the node.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void OrderHarvestResource(Entity<Sim> entity, Entity<Sim> resource, AbilityAttributes ability, object reporter)
+        {
+            if (ability == null || !resource.IsValid)
+            {
+                return;
+            }
+            Entity<Sim> commander = entity.TryGetComponent(out CommanderOwnership<Sim> ownership) ? ownership.CommanderEntity : entity;
+            entity.SendEvent(EnqueueAbilityOrderEvent.GetEvent(commander, ability, entity, Target<Sim>.Create(resource), OrderQueueOption.ClearAndEnqueue));
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OrderAttackMove(Entity<Sim> unit, Vector3 point, object reporter)
         {

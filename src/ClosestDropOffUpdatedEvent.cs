@@ -10,6 +10,11 @@ namespace Carbon.Simulation
     /// </summary>
     public sealed class ClosestDropOffUpdatedEvent : ExternalEvent<ClosestDropOffUpdatedEvent>
     {
+        /// <summary>
+        /// The team of the drop-off's commander.
+        /// </summary>
+        public Entity<Sim> Team => DropOff.TryGetComponent(out CommanderOwnership<Sim> ownership) ? ownership.CommanderEntity.Parent : Entity<Sim>.None;
+
         public Entity<Sim> ResourceNode
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -202,6 +202,28 @@ namespace Carbon.Simulation
             commander.AddComponent(new OwnedComponent { OwnerType = OwnerType.AI });
             commander.AddComponent(new CommanderAIGroupComponent());
 
+            // The team's AI commanders (the first leads as captain), shared by the team and its
+            // commanders; the commander's harvesting and infrastructure; the team's plan.
+            Entity<Sim> aiTeam = commander.Parent;
+            AICommanderComponent aiCommanders = aiTeam.IsValid ? aiTeam.GetComponent<AICommanderComponent>() : null;
+            if (aiCommanders == null)
+            {
+                aiCommanders = new AICommanderComponent();
+                if (aiTeam.IsValid)
+                {
+                    aiTeam.AddComponent(aiCommanders);
+                    aiTeam.AddComponent(new AIBehaviorPlanComponent());
+                }
+            }
+            aiCommanders.Commanders.Add(commander);
+            aiCommanders.AICommanders[aiCommanders.AICommanders[AICommanderComponent.CommanderType.Captain].Count == 0 ? AICommanderComponent.CommanderType.Captain : AICommanderComponent.CommanderType.Lieutenant].Add(commander);
+            commander.AddComponent(aiCommanders);
+            commander.AddComponent(new AICommanderExtraComponent
+            {
+                AIHarvestingComponent = new AIHarvestingComponent(),
+                AIInfrastructureComponent = new AIInfrastructureComponent(),
+            });
+
             Commander<Sim> commanderComponent = commander.GetComponent<Commander<Sim>>();
             var simulation = entityProcess as SimulationBase;
             LevelAttributes level = null;

@@ -81,6 +81,32 @@ namespace Carbon.Simulation
         public SimulationOrders Simulation { get; } = new SimulationOrders();
 
         /// <summary>
+        /// The AI's harvesting priorities, the abilities by their key, the rule by which teams are
+        /// friends, and whether two teams match a rule.
+        /// </summary>
+        public DolphinGameAttributes Dolphin { get; } = new DolphinGameAttributes();
+
+        public AbilityLookup Abilities { get; } = new AbilityLookup();
+
+        public TeamMatchingRules TeamMatchingRulesFriendly => TeamMatchingRules.Friendly;
+
+        public bool Match(TeamAttributes a, TeamMatchingRules rule, TeamAttributes b)
+        {
+            return rule == TeamMatchingRules.Friendly ? a == b : a != b;
+        }
+
+        public enum TeamMatchingRules
+        {
+            Friendly,
+            Hostile,
+        }
+
+        public sealed class AbilityLookup
+        {
+            public AbilityAttributes this[AbilityAttributes ability] => ability;
+        }
+
+        /// <summary>
         /// How the AI's task board hands out tasks: the share of its units' health it wants to
         /// keep, the health range it works in, the share of its units people may target, the
         /// time between two assignments, and the time now.

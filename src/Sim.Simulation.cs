@@ -104,6 +104,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new AITacticalProcessor());
                 mProcessors.Add(new TaskManagerProcessor());
                 mProcessors.Add(new TaskProcessor());
+                mProcessors.Add(new AIHarvestingProcessor());
                 mProcessors.Add(new BehaviourTreeProcessor());
                 mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new NISProcessor());

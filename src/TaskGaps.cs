@@ -15,6 +15,21 @@ namespace Carbon.Simulation
     {
         public readonly Collection<Entity<Sim>> AssignedEntities = new Collection<Entity<Sim>>();
         public readonly Collection<Entity<Sim>> Commanders = new Collection<Entity<Sim>>();
+
+        /// <summary>
+        /// A team's AI commanders by their role: the captain leads the others.
+        /// </summary>
+        public enum CommanderType
+        {
+            Captain,
+            Lieutenant,
+        }
+
+        public readonly Dictionary<CommanderType, Collection<Entity<Sim>>> AICommanders = new Dictionary<CommanderType, Collection<Entity<Sim>>>
+        {
+            { CommanderType.Captain, new Collection<Entity<Sim>>() },
+            { CommanderType.Lieutenant, new Collection<Entity<Sim>>() },
+        };
     }
 
     /// <summary>

@@ -110,7 +110,10 @@ namespace Carbon.Simulation
                 }
                 ev.Entity.AddComponent(new TaskManagerComponent { Attributes = attributes });
                 ev.Entity.AddComponent(new TaskBoardComponent { Owner = ev.Entity });
-                ev.Entity.AddComponent(new AICommanderComponent());
+                if (!ev.Entity.HasComponent<AICommanderComponent>())
+                {
+                    ev.Entity.AddComponent(new AICommanderComponent());
+                }
                 ev.Entity.AddComponent(new TaskComponent());
             }
             CreateAndInitializeTaskLists(ev.Entity.Components.TaskManager);

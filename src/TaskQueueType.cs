@@ -18,6 +18,8 @@ namespace Carbon.Simulation
         Add,
         Prepend,
         Replace,
+        // The queue of the AI's army experiments.
+        ExperimentalArmy,
         Count
     }
 }

@@ -130,6 +130,33 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
+        /// A component of the team's entity (its commanders' parent), or else of its first
+        /// commander (a commander keeps what it does for its team: its task board); and a
+        /// component of the team's entity or its ancestors.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public T GetComponent<T>() where T : class
+        {
+            return Commander.Parent.GetComponent<T>() ?? Commander.GetComponent<T>();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public T GetPrimaryComponent<T>() where T : class
+        {
+            return Commander.Parent.GetPrimaryComponent<T>();
+        }
+
+        /// <summary>
+        /// Whether the team can pay the cost from its commanders' stores (a cost of nothing it can).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool HasAdequateComponentResource(object entities, object cost, out object shortfall)
+        {
+            shortfall = null;
+            return cost == null;
+        }
+
+        /// <summary>
         /// The team's number.
         /// </summary>
         public int Number

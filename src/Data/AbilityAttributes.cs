@@ -636,6 +636,26 @@ namespace Carbon.Simulation.Data {
             set { m_maximumInFlight = value; }
         }
 
+        /// <summary>
+        /// What a production ability makes, what it costs before it can be used, and the tags
+        /// the AI sorts abilities by.
+        /// </summary>
+        [PropertyMetadata(true, "Blueprint", "AI", "The blueprint a production ability makes.")]
+        public Reference<EntityBlueprint> Blueprint {
+            get { return m_blueprint; }
+            set { m_blueprint = value; }
+        }
+
+        public InventoryCostCollection PreReqCost => m_inventoryCosts;
+
+        [PropertyMetadata(true, "Tags", "AI", "The tags the AI sorts the ability by.")]
+        public Reference<Tag>[] Tags {
+            get { return m_tags ?? System.Array.Empty<Reference<Tag>>(); }
+            set { m_tags = value; }
+        }
+
+        Reference<EntityBlueprint> m_blueprint;
+        Reference<Tag>[] m_tags;
         int m_maximumInFlight;
         AbilityType m_abilityType;
         AffectedTargetType m_affectedTargetTypes;

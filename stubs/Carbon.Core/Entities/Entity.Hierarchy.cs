@@ -91,6 +91,22 @@ namespace Carbon.Core.Entities
 
         public int GetID() => Id;
 
+        // The entity's identifier (its id).
+        public EntityIdentifier Identifier => new EntityIdentifier(Id);
+
+        // The component of the entity or of its nearest ancestor that has one (none: null).
+        public TComponent GetPrimaryComponent<TComponent>() where TComponent : class
+        {
+            for (Entity<TEntity> current = this; current.IsValid; current = current.Parent)
+            {
+                if (current.TryGetComponent(out TComponent component))
+                {
+                    return component;
+                }
+            }
+            return null;
+        }
+
         // The entity's key: its id.
         public int Key => Id;
 
@@ -125,6 +141,16 @@ namespace Carbon.Core.Entities
         public EntityDatabase<TEntity> DB => new EntityDatabase<TEntity>(EntityManager);
 
         public EntityManager<TEntity> EntityManager => new EntityManager<TEntity>(IsValid ? mSlot.System : null);
+    }
+
+    public readonly struct EntityIdentifier
+    {
+        public readonly int Id;
+
+        public EntityIdentifier(int id)
+        {
+            Id = id;
+        }
     }
 
     public readonly struct EntityOwner
