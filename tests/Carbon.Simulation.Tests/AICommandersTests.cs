@@ -244,5 +244,38 @@ namespace Carbon.Simulation.Tests
                 Assert.Same(task, commander.GetComponent<TaskComponent>().CurrentTask);
             });
         }
+    
+        // An order of an area ability (the soldier's flare, a circle of radius 2) marks its area in
+        // the commander's targeting map when it is queued, and in its active map once it starts;
+        // the cells outside the area stay unmarked.
+        [Fact]
+        public void AnAreaAbilitysOrderMarksItsCommandersInfluenceMaps()
+        {
+            AbilityAttributes flare = null;
+            RunSteps(null,
+                sim =>
+                {
+                    Entity<Sim> commander = AICommander(sim);
+                    Entity<Sim> soldier = UnitsOf(sim, commander).First();
+                    flare = sim.AttributeDB.GetAll<AbilityAttributes>().Single(ability => ability.Name == "Flare");
+                    AbilityAttributes march = sim.AttributeDB.GetAll<AbilityAttributes>().Single(ability => ability.Name == "March");
+                    sim.Post(CancelAbilityOrderRequestEvent.GetEvent(soldier, march, AbilityOrderStatusFilter.Active | AbilityOrderStatusFilter.Queued, true));
+                    sim.Post(EnqueueAbilityOrderEvent.GetEvent(commander, flare, soldier, Target<Sim>.Create(new Vector2(40, 44)), OrderQueueOption.Enqueue));
+
+                    InfluenceMap<int> targeting = commander.GetComponent<InfluenceMapComponent<int>>().AbilitiesTargetingMaps[flare];
+                    Assert.Equal(1, targeting.GetValue(new Vector2(40, 44)).Value);
+                    Assert.Equal(0, targeting.GetValue(new Vector2(8, 8)).Value);
+                },
+                sim => { },
+                sim => { },
+                sim => { },
+                sim =>
+                {
+                    InfluenceMapComponent<int> maps = AICommander(sim).GetComponent<InfluenceMapComponent<int>>();
+                    InfluenceMap<int> active = maps.ActiveAOEAbilitiesMap[flare];
+                    Assert.Equal(1, active.GetValue(new Vector2(40, 44)).Value);
+                    Assert.Equal(0, active.GetValue(new Vector2(8, 8)).Value);
+                });
+        }
     }
 }
