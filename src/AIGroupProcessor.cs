@@ -119,6 +119,9 @@ namespace Carbon.Simulation
       entityProcess.RemoveCallback<RequestCreateAIGroupEvent>(RequestCreateAIGroupEventHandler);
       entityProcess.RemoveCallback<AIGroupAbilityRemovedEvent>(AIGroupAbilityRemovedEventHandler);
       entityProcess.RemoveCallback<AIGroupAbilityAddedEvent>(AIGroupAbilityAddedEventHandler);
+
+      // Unbind is not called at the end of a session: the tree helper lets this simulation go here.
+      BehaviourTreeHelper.Shutdown(entityProcess);
     }
 
     /// <summary>
@@ -881,7 +884,7 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     void IUse<BehaviourTreeProviderService<AIContext>>.Unbind(BehaviourTreeProviderService<AIContext> service)
     {
-      BehaviourTreeHelper.Shutdown();
+      BehaviourTreeHelper.Shutdown(this.mEntityProcess);
       this.mBehaviourTreeService = null;
     }
 
