@@ -16,6 +16,18 @@ namespace Carbon.Simulation
     {
         public Entity<Sim> Entity { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
 
+        /// <summary>
+        /// The commander, as the task processor reads it.
+        /// </summary>
+        public Entity<Sim> Commander => Entity;
+
+        /// <summary>
+        /// The commander and its team (its parent), as the harvesting reads them.
+        /// </summary>
+        public Entity<Sim> CommanderEntity => Entity;
+
+        public Entity<Sim> Team => Entity.Parent;
+
         public Suid FactionID { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
 
         /// <summary>

@@ -3,6 +3,8 @@ using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Simulation.Data;
+using TagAttributes = Carbon.Simulation.Data.TagsAttributes;
+using TagsComponent = Carbon.Simulation.TagsComponent<Carbon.Simulation.Sim>;
 
 namespace Carbon.Simulation
 {
@@ -176,6 +178,114 @@ namespace Carbon.Simulation
 
             // Mark the entity as saveable for replays
             entity.AddTag(Tag.IsSavedInReplays);
+        }
+
+        /// <summary>
+        /// Gives an AI slot's commander its AI: it keeps its groups and its units that link to
+        /// them (its army group is made when its first units join), it is its own commander and
+        /// owner, it runs, and it stands at its start location (where its base is). Its team gets the AI's tactics: the attack wave of the
+        /// AI's tactical data (as many waves as the data lists), its target priorities and its
+        /// waves' group.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void InitializeAICommander(Entity<Sim> commander, EntityProcess<Sim, SimCreationPayload> entityProcess)
+        {
+            if (commander.HasComponent<CommanderComponent<Sim>>())
+            {
+                return;
+            }
+
+            commander.AddComponent(new AIGroupMemberComponent<Sim> { Self = commander });
+            commander.AddComponent(new AIGroupCollectionComponent());
+            commander.AddComponent(new CommanderComponent<Sim> { Value = commander });
+            commander.AddComponent(new SimStateComponent());
+            commander.AddComponent(new OwnedComponent { OwnerType = OwnerType.AI });
+            commander.AddComponent(new CommanderAIGroupComponent());
+
+            // The team's AI commanders (the first leads as captain), shared by the team and its
+            // commanders; the commander's harvesting and infrastructure; the team's plan.
+            Entity<Sim> aiTeam = commander.Parent;
+            AICommanderComponent aiCommanders = aiTeam.IsValid ? aiTeam.GetComponent<AICommanderComponent>() : null;
+            if (aiCommanders == null)
+            {
+                aiCommanders = new AICommanderComponent();
+                if (aiTeam.IsValid)
+                {
+                    aiTeam.AddComponent(aiCommanders);
+                    aiTeam.AddComponent(new AIBehaviorPlanComponent());
+                }
+            }
+            aiCommanders.Commanders.Add(commander);
+            aiCommanders.AICommanders[aiCommanders.AICommanders[AICommanderComponent.CommanderType.Captain].Count == 0 ? AICommanderComponent.CommanderType.Captain : AICommanderComponent.CommanderType.Lieutenant].Add(commander);
+            commander.AddComponent(aiCommanders);
+            commander.AddComponent(new AICommanderExtraComponent
+            {
+                AIHarvestingComponent = new AIHarvestingComponent(),
+                AIInfrastructureComponent = new AIInfrastructureComponent(),
+            });
+
+            Commander<Sim> commanderComponent = commander.GetComponent<Commander<Sim>>();
+            var simulation = entityProcess as SimulationBase;
+            LevelAttributes level = null;
+            if (simulation != null)
+            {
+                foreach (LevelAttributes candidate in simulation.AttributeDB.GetAll<LevelAttributes>())
+                {
+                    if (candidate.Name == simulation.Settings.LevelName)
+                    {
+                        level = candidate;
+                    }
+                }
+            }
+
+            // The commander stands at the start location of its team.
+            if (level?.StartLocations != null && commanderComponent?.Team != null && !commander.HasComponent<PositionComponent>())
+            {
+                foreach (LevelAttributes.LoadoutLocation startLocation in level.StartLocations)
+                {
+                    if (startLocation.Team?.Resolved == commanderComponent.Team)
+                    {
+                        commander.AddComponent(PositionComponent.Reserve(new Carbon.Core.Numerics.Q64.Vector3(startLocation.MapLocation, 0)));
+                        break;
+                    }
+                }
+            }
+
+            // The team's tactics, from the AI's tactical data.
+            Entity<Sim> teamEntity = commander.Parent;
+            if (!teamEntity.IsValid || teamEntity.HasComponent<AITacticalComponent>() || level == null)
+            {
+                return;
+            }
+            GameAttributes gameAttributes = null;
+            foreach (GameAttributes candidate in simulation.AttributeDB.GetAll<GameAttributes>())
+            {
+                gameAttributes = candidate;
+            }
+            DolphinAIAttributes aiAttributes = level.AIAttributes != null && !level.AIAttributes.IsEmpty()
+                ? (DolphinAIAttributes)level.AIAttributes
+                : gameAttributes?.AIAttributes;
+            AITacticalAttributes tacticalAttributes = aiAttributes?.AITacticalAttributes;
+            if (tacticalAttributes?.TacticalWaveAttributesCollection == null || tacticalAttributes.TacticalWaveAttributesCollection.Length == 0)
+            {
+                return;
+            }
+
+            var tactical = new AITacticalComponent();
+            tactical.Attributes = tacticalAttributes;
+            tactical.MaxAttackWaves = tacticalAttributes.TacticalWaveAttributesCollection.Length;
+            tactical.Wave = new AttackWave();
+            tactical.Wave.Initialize(tacticalAttributes.TacticalWaveAttributesCollection[0], 0);
+            tactical.DefaultWaveSize = tactical.Wave.LaunchWavePopulationThreshold;
+            teamEntity.AddComponent(tactical);
+
+            teamEntity.AddComponent(new AITeamTargetsComponent { TargetPriorityOrder = new System.Collections.Generic.Dictionary<Entity<Sim>, Carbon.Core.Collections.Collection<Entity<Sim>>>() });
+
+            var waves = new AIGroupComponent<Sim>();
+            waves.Type = AIGroupType.Attack;
+            waves.Commander = commander;
+            waves.AttackWaves.Add(tactical.Wave);
+            teamEntity.AddComponent(waves);
         }
 
         /// <summary>

@@ -57,6 +57,16 @@ namespace Carbon.Simulation
         }
 
         public EntitySystem<TEntity> EntitySystem { [MethodImpl(MethodImplOptions.NoInlining)] get { return mEntitySystem; } }
+
+        /// <summary>
+        /// The unit attributes of the process's entity prototypes, for the AI.
+        /// </summary>
+        public UnitAttributesTable UnitAttributesTable { [MethodImpl(MethodImplOptions.NoInlining)] get; } = new UnitAttributesTable();
+
+        /// <summary>
+        /// The process itself as the owner the AI looks entities up for.
+        /// </summary>
+        public EntityProcess<TEntity, TCreationPayload> Owner { [MethodImpl(MethodImplOptions.NoInlining)] get { return this; } }
         public PoolManager ComponentPools { [MethodImpl(MethodImplOptions.NoInlining)] get { return mComponentPools; } }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -89,6 +99,9 @@ namespace Carbon.Simulation
         protected void SetUp(int maxEntities, int maxComponentsPerEntity, Dictionary<Type, List<EntityInitializer<TEntity>>> initializers, Collection<Processor<TEntity, TCreationPayload>> processors)
         {
             mEntitySystem = new EntitySystem<TEntity>(maxEntities, maxComponentsPerEntity);
+            // An entity's events go out through its process.
+            mEntitySystem.Owner = this;
+            mEntitySystem.EventSink = this;
             mComponentPools = new PoolManager(mPoolConfigProvider.PoolConfig, maxComponentsPerEntity);
 
             mInitializerRegistry = new EntityInitializerRegistry<TEntity>();
@@ -229,6 +242,60 @@ namespace Carbon.Simulation
             mInitializerRegistry.UpdateExistingEntityLifetime(evolvingEntity, newStage);
 
             OnEntityPostInitialize(evolvingEntity, newStage);
+        }
+
+        /// <summary>
+        /// The process as the broadcaster of its events.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public IEventBroadcaster GetEventBroadcaster()
+        {
+            return this;
+        }
+
+        /// <summary>
+        /// Runs the pass on every live entity, with the process (the pass picks the entities it
+        /// acts on).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ForEach(Action<Entity<TEntity>, EntityProcess<TEntity, TCreationPayload>, IConsistencyRecord> pass)
+        {
+            var entities = new List<Entity<TEntity>>();
+            foreach (Entity<TEntity> entity in mEntitySystem.Query())
+            {
+                entities.Add(entity);
+            }
+            foreach (Entity<TEntity> entity in entities)
+            {
+                pass(entity, this, null);
+            }
+        }
+
+        /// <summary>
+        /// The grid layer of the kind that the game map the processors were given holds (null
+        /// without a map or such a layer).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public T CreateLayer<T>() where T : class, Carbon.Core.Grid.IGridLayer
+        {
+            return mProcessorServices.HasService<Carbon.Core.Map.RTSGameMap>() ? mProcessorServices.Get<Carbon.Core.Map.RTSGameMap>().GetLayer<T>() : null;
+        }
+
+        /// <summary>
+        /// The entity is taken out of the game: despawned with its children.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void RegisterForReaping(Entity<TEntity> entity)
+        {
+            if (!entity.IsValid)
+            {
+                return;
+            }
+            for (int i = entity.Children.Count - 1; i >= 0; --i)
+            {
+                RegisterForReaping(entity.Children[i]);
+            }
+            DespawnEntity(entity);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

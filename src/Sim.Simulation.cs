@@ -71,9 +71,11 @@ namespace Carbon.Simulation
                     { typeof(AdjacencyAttributes), new List<EntityInitializer<Sim>> { AdjacencyInitializer.CreateInitializer(this) } },
                     { typeof(AggroAttributes), new List<EntityInitializer<Sim>> { AggroInitializer.Initializer } },
                     { typeof(AggroReactionAttributes), new List<EntityInitializer<Sim>> { AggroReactionInitializer.Initializer } },
+                    { typeof(BehaviourTree.AIBehaviourTreeAttributes), new List<EntityInitializer<Sim>> { BehaviourTreeInitializer.Initializer } },
                     { typeof(ArmorAttributes), new List<EntityInitializer<Sim>> { ArmorInitializer.Initializer } },
                     { typeof(CapturableAttributes), new List<EntityInitializer<Sim>> { CapturableInitializer.CreateInitializer(this, requirementValidator) } },
                     { typeof(DropOffAttributes), new List<EntityInitializer<Sim>> { DropOffInitializer.CreateInitializer(this) } },
+                    { typeof(CommanderAttributes), new List<EntityInitializer<Sim>> { CommanderInitializer<Sim>.Create(this), CommanderRelationInitializer<Sim>.Initializer } },
                     { typeof(BuffableAttributes), new List<EntityInitializer<Sim>> { BuffableInitializer<Sim>.CreateInitializer(this, AttributeDB, true) } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
                     { typeof(ConstructorAttributes), new List<EntityInitializer<Sim>> { ConstructorAttributesInitializer.CreateInitializer() } },
@@ -115,6 +117,12 @@ namespace Carbon.Simulation
                 mProcessors.Add(new CommanderRelationProcessor());
                 mProcessors.Add(new SimScriptProcessor());
                 mProcessors.Add(new HeatMapProcessor());
+                mProcessors.Add(new InfluenceMapProcessor());
+                mProcessors.Add(new AIGroupProcessor());
+                mProcessors.Add(new AITacticalProcessor());
+                mProcessors.Add(new TaskManagerProcessor());
+                mProcessors.Add(new TaskProcessor());
+                mProcessors.Add(new AIHarvestingProcessor());
                 mProcessors.Add(new BehaviourTreeProcessor());
                 mProcessors.Add(new ObjectivesProcessor());
                 mProcessors.Add(new NISProcessor());

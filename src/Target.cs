@@ -128,6 +128,51 @@ namespace Carbon.Simulation
             return Target<TEntity2>.None;
         }
 
+        /// <summary>
+        /// What the target aims at: an entity, a position or nothing.
+        /// </summary>
+        public Data.TargetType Type
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return UseTargetEntity ? Data.TargetType.Entity : (mFlags.HasFlag(TargetFlags.HasTargetPosition) ? Data.TargetType.Position : Data.TargetType.None); }
+        }
+
+        /// <summary>
+        /// The points of the target's area: the target position (with its offset), or the target
+        /// entity's position, facing the entity's heading.
+        /// </summary>
+        public TargetAreaPoint[] TargetArea
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                if (UseTargetEntity)
+                {
+                    Entity<Sim> entity = mTargetEntity is Entity<Sim> simEntity ? simEntity : default;
+                    if (!entity.TryGetComponent(out PositionComponent position))
+                    {
+                        return System.Array.Empty<TargetAreaPoint>();
+                    }
+                    AngleRadians heading = entity.TryGetComponent(out OrientationComponent orientation) ? new AngleRadians(orientation.Orientation2.Angle) : default;
+                    return new[] { new TargetAreaPoint(position.Position2 + new Vector2(mTargetOffset.X, mTargetOffset.Z), heading) };
+                }
+                if (mFlags.HasFlag(TargetFlags.HasTargetPosition))
+                {
+                    return new[] { new TargetAreaPoint(new Vector2(mTargetPosition.X + mTargetOffset.X, mTargetPosition.Z + mTargetOffset.Z), default) };
+                }
+                return System.Array.Empty<TargetAreaPoint>();
+            }
+        }
+
+        /// <summary>
+        /// A copy of the target.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Target(Target<TEntity> target)
+        {
+            this = target;
+        }
+
         public Entity<TEntity> TargetEntity
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -166,6 +211,12 @@ namespace Carbon.Simulation
                 // entity target the stored offset is added as well, even though the flags do not
                 // record it.
                 return absoluteTargetPosition + mTargetOffset;
+            }
+            // Setting a position makes the target that position (an entity target gives way to it).
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                this = Create(value);
             }
         }
 

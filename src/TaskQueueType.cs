@@ -14,6 +14,12 @@ namespace Carbon.Simulation
     {
         Default = 0,
         Blocking,
+        // The ways a queue takes tasks: added behind, put in front, or in place of its tasks.
+        Add,
+        Prepend,
+        Replace,
+        // The queue of the AI's army experiments.
+        ExperimentalArmy,
         Count
     }
 }

@@ -510,5 +510,181 @@ namespace Carbon.Simulation.Data {
         Reference<ObjectBase> m_abilityViewAttributes;
         Reference<ObjectBase> m_infoViewAttributes;
         AbilityFacingPolicy m_facingPolicy;
+
+        /// <summary>
+        /// What the AI reads of an ability's area: which of its influence maps the area marks, the
+        /// behaviours that look it up, and the area's shape and largest size.
+        /// </summary>
+        [PropertyMetadata(true, "Influence Map Type", "AI", "The influence map an area of this ability marks for the AI.")]
+        public InfluenceMapType AbilityInfluenceMapType {
+            get { return m_abilityInfluenceMapType; }
+            set { m_abilityInfluenceMapType = value; }
+        }
+
+        [PropertyMetadata(true, "Behaviours Tags", "AI", "The behaviours whose team influence maps hold this ability's areas.")]
+        public string[] BehavioursTags {
+            get { return m_behavioursTags ?? System.Array.Empty<string>(); }
+            set { m_behavioursTags = value; }
+        }
+
+        [PropertyMetadata(true, "Target Area Type", "AI", "The shape of the area the ability affects around its target.")]
+        public TargetAreaType TargetAreaType {
+            get { return m_targetAreaType; }
+            set { m_targetAreaType = value; }
+        }
+
+        [PropertyMetadata(true, "Area Radius Max", "AI", "The largest radius of a circular area (0: the ability has no area).")]
+        [ValueRange(MinValue = 0)]
+        public Real AreaRadiusMax {
+            get { return m_areaRadiusMax; }
+            set { m_areaRadiusMax = value; }
+        }
+
+        [PropertyMetadata(true, "Area Rectangle Length Max", "AI", "The largest width and length of a rectangular area.")]
+        public Vector2 AreaRectangleLengthMax {
+            get { return m_areaRectangleLengthMax; }
+            set { m_areaRectangleLengthMax = value; }
+        }
+
+        /// <summary>
+        /// The entity can invoke the ability when its ability collection holds it.
+        /// </summary>
+        public bool CanInvoke(Carbon.Core.Entities.Entity<Sim> entity) {
+            return entity.TryGetComponent(out AbilityCollectionComponent abilities) && abilities.Abilities.Contains(this);
+        }
+
+        /// <summary>
+        /// A target the ability can be invoked at: a valid target, and an entity target that is
+        /// alive.
+        /// </summary>
+        public bool IsTargetValid(Carbon.Core.Entities.Entity<Sim> entity, Target<Sim> target) {
+            return target.TargetIsValid && (!target.UseTargetEntity || target.TargetEntity.IsValid);
+        }
+
+        /// <summary>
+        /// The AI tracks the targets its entity invokes the ability at: a tracked target is kept in
+        /// the target entity's AI ability targets (with the caster and the ability) until tracking
+        /// stops.
+        /// </summary>
+        public void ModifyTargetTracking(Carbon.Core.Entities.Entity<Sim> entity, Collection<Target<Sim>> targets, bool track) {
+            for (int i = 0; i < targets.Count; ++i) {
+                Target<Sim> target = targets[i];
+                if (!target.TargetIsValid || !target.UseTargetEntity || !target.TargetEntity.TryGetComponent(out AIAbilityTargetComponent tracked) || tracked.Abilities == null) {
+                    continue;
+                }
+                var payload = new AIAbilityTargetPayload(entity, this);
+                if (track) {
+                    tracked.Abilities.Add(payload);
+                }
+                else {
+                    tracked.Abilities.Remove(payload);
+                }
+            }
+        }
+
+        [PropertyMetadata(true, "Affected Target Types", "AI", "The kinds of entity the ability affects.")]
+        public AffectedTargetType AffectedTargetTypes {
+            get { return m_affectedTargetTypes; }
+            set { m_affectedTargetTypes = value; }
+        }
+
+        [PropertyMetadata(true, "Ability Type", "AI", "What the ability does, as the AI's group orders sort abilities.")]
+        public AbilityType Type {
+            get { return m_abilityType; }
+            set { m_abilityType = value; }
+        }
+
+        /// <summary>
+        /// The kinds the ability is of, for the AI's groups.
+        /// </summary>
+        public AbilityMask Mask {
+            get {
+                AbilityMask mask = AbilityMask.None;
+                bool autocast = (m_autocastFlags & AbilityAutocastFlags.Autocast) != 0;
+                if (!autocast) {
+                    mask |= AbilityMask.ConstantInitialManual;
+                }
+                if (autocast && m_targetAreaType != TargetAreaType.None) {
+                    mask |= AbilityMask.ConstantPersistentAutomaticAOE;
+                }
+                if (m_targetSelection == AbilityTargetSelection.Caster) {
+                    mask |= AbilityMask.LocalTargetSelf;
+                }
+                return mask;
+            }
+        }
+
+        /// <summary>
+        /// The ability's number: its id.
+        /// </summary>
+        public static explicit operator int(AbilityAttributes ability) {
+            return ability == null ? 0 : (int)ability.ID.ToUInt32();
+        }
+
+        /// <summary>
+        /// No kind of ability (a mask for the AI's groups).
+        /// </summary>
+        public new static readonly AbilityMask None = AbilityMask.None;
+
+        public static readonly AbilityMask ConstantInitialManual = AbilityMask.ConstantInitialManual;
+        public static readonly AbilityMask ConstantPersistentAutomaticAOE = AbilityMask.ConstantPersistentAutomaticAOE;
+        public static readonly AbilityMask LocalTargetSelf = AbilityMask.LocalTargetSelf;
+
+        /// <summary>
+        /// The ability's kinds among those of the mask.
+        /// </summary>
+        public static AbilityMask operator &(AbilityAttributes ability, AbilityMask mask) {
+            return ability == null ? AbilityMask.None : ability.Mask & mask;
+        }
+
+        /// <summary>
+        /// The ability's activations as the AI sees them: the target finders each reads its
+        /// targets from.
+        /// </summary>
+        public AbilityActivation[] Activations {
+            get { return m_activations ?? System.Array.Empty<AbilityActivation>(); }
+            set { m_activations = value; }
+        }
+
+        AbilityActivation[] m_activations;
+        /// <summary>
+        /// How far the ability reaches, and how many of its orders the AI keeps in flight.
+        /// </summary>
+        public Real Range => m_maximumRange;
+
+        [PropertyMetadata(true, "Maximum In Flight", "AI", "How many orders of the ability the AI keeps in flight.")]
+        public int MaximumInFlight {
+            get { return m_maximumInFlight; }
+            set { m_maximumInFlight = value; }
+        }
+
+        /// <summary>
+        /// What a production ability makes, what it costs before it can be used, and the tags
+        /// the AI sorts abilities by.
+        /// </summary>
+        [PropertyMetadata(true, "Blueprint", "AI", "The blueprint a production ability makes.")]
+        public Reference<EntityBlueprint> Blueprint {
+            get { return m_blueprint; }
+            set { m_blueprint = value; }
+        }
+
+        public InventoryCostCollection PreReqCost => m_inventoryCosts;
+
+        [PropertyMetadata(true, "Tags", "AI", "The tags the AI sorts the ability by.")]
+        public Reference<Tag>[] Tags {
+            get { return m_tags ?? System.Array.Empty<Reference<Tag>>(); }
+            set { m_tags = value; }
+        }
+
+        Reference<EntityBlueprint> m_blueprint;
+        Reference<Tag>[] m_tags;
+        int m_maximumInFlight;
+        AbilityType m_abilityType;
+        AffectedTargetType m_affectedTargetTypes;
+        InfluenceMapType m_abilityInfluenceMapType;
+        string[] m_behavioursTags;
+        TargetAreaType m_targetAreaType;
+        Real m_areaRadiusMax;
+        Vector2 m_areaRectangleLengthMax;
     }
 }

@@ -75,6 +75,8 @@ namespace Carbon.Core.Collections
 
         public T[] Data => mItems;
 
+        public ref T this[uint index] => ref this[(int)index];
+
         public ref T this[int index]
         {
             get
@@ -155,6 +157,14 @@ namespace Carbon.Core.Collections
 
         public void AddAll(IEnumerable<T> items) => AddRange(items);
 
+        public void Add(ReadonlyCollection<T> items)
+        {
+            foreach (T item in items)
+            {
+                Add(item);
+            }
+        }
+
         public void EnsureAndAddRange(Collection<T> items)
         {
             EnsureCapacity(mCount + items.mCount);
@@ -233,6 +243,17 @@ namespace Carbon.Core.Collections
         void ICollection<T>.Clear() => Clear();
 
         public bool NotEmpty() => mCount > 0;
+
+        public bool HasElements => mCount > 0;
+
+        // Makes room for the number of items.
+        public void NotifyReservedCountChange(int count)
+        {
+            if (count > mItems.Length)
+            {
+                Array.Resize(ref mItems, count);
+            }
+        }
 
         public bool Full() => mCount == mItems.Length;
 
@@ -428,7 +449,14 @@ namespace Carbon.Core.Collections
             return item;
         }
 
-        public void Sort() => Array.Sort(mItems, 0, mCount);
+        // Items of a type without an order keep theirs.
+        public void Sort()
+        {
+            if (typeof(IComparable<T>).IsAssignableFrom(typeof(T)) || typeof(IComparable).IsAssignableFrom(typeof(T)))
+            {
+                Array.Sort(mItems, 0, mCount);
+            }
+        }
         public void Sort(IComparer<T> comparer) => Array.Sort(mItems, 0, mCount, comparer);
 
         public void Sort(ComparisonComparer comparer) => Sort(Comparer<T>.Create((a, b) => comparer(a, b)));
@@ -542,7 +570,13 @@ namespace Carbon.Core.Collections
                 mIndex = -1;
             }
 
-            public T Current => mCollection.mItems[mIndex];
+            public T Current => mCollection.mItems[mIndex < 0 ? 0 : mIndex];
+
+            // For `for (e = c.GetEnumerator(); e.HasNext; e.Next())`: the element at the cursor
+            // exists (the cursor starts at the first element).
+            public bool HasNext => (mIndex < 0 ? 0 : mIndex) < mCollection.mCount;
+
+            public void Next() => mIndex = (mIndex < 0 ? 0 : mIndex) + 1;
 
             object IEnumerator.Current => Current;
 

@@ -7,6 +7,8 @@ namespace Carbon.Core.Numerics.Q64
     {
         public static readonly Vector2 Zero = default;
         public static readonly Vector2 One = new Vector2(1, 1);
+        public static readonly Vector2 Up = new Vector2(0, 1);
+        public static readonly Vector2 MaxValue = new Vector2(Real.MaxValue, Real.MaxValue);
         public static readonly Vector2 zero = Zero;
         public static readonly Vector2 kZero = Zero;
 
@@ -68,6 +70,15 @@ namespace Carbon.Core.Numerics.Q64
             const long kTolerance = 16;
             return System.Math.Abs(a.X.RawValue - b.X.RawValue) <= kTolerance && System.Math.Abs(a.Y.RawValue - b.Y.RawValue) <= kTolerance;
         }
+
+        // The ground point in the world (x, 0, y).
+        public Vector3 ToWorld() => new Vector3(this, Real.Zero);
+
+        public void SetX(Real x) => X = x;
+
+        public void SetY(Real y) => Y = y;
+
+        public static Vector2 LerpUnclamped(Vector2 from, Vector2 to, Real t) => from + (to - from) * t;
 
         public static Real Dot(Vector2 a, Vector2 b) => a.X * b.X + a.Y * b.Y;
 
