@@ -182,6 +182,14 @@ namespace Carbon.Simulation
                     }
                 }
 
+                // The entities registered for reaping during the frame go once every processor
+                // has run, so none vanishes in the middle of another processor's pass.
+                foreach (Entity<TEntity> entity in mEntitiesToReap)
+                {
+                    DespawnEntity(entity);
+                }
+                mEntitiesToReap.Clear();
+
                 if(consistencyRecord != null)
                 {
                     // The frame's record closes with the entities alive and the checksum of every
@@ -282,7 +290,8 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// The entity is taken out of the game: despawned with its children.
+        /// The entity is taken out of the game with its children: despawned once the frame's
+        /// processors have run.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void RegisterForReaping(Entity<TEntity> entity)
@@ -295,7 +304,7 @@ namespace Carbon.Simulation
             {
                 RegisterForReaping(entity.Children[i]);
             }
-            DespawnEntity(entity);
+            mEntitiesToReap.Add(entity);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -324,6 +333,7 @@ namespace Carbon.Simulation
         private PoolManager mComponentPools;
         private EntityInitializerRegistry<TEntity> mInitializerRegistry;
         private Collection<Processor<TEntity, TCreationPayload>> mProcessors;
+        private readonly List<Entity<TEntity>> mEntitiesToReap = new List<Entity<TEntity>>();
 
         protected ServiceContext mProcessorServices;
         PoolConfigProvider mPoolConfigProvider;

@@ -103,7 +103,8 @@ namespace Carbon.Simulation
             baseDefenseMap.Clear();
             foreach (Entity<Sim> unit in mEntityProcess.EntitySystem.Query().HasAll<CommanderOwnership<Sim>>().HasAll<PositionComponent>())
             {
-                if (unit.GetComponent<CommanderOwnership<Sim>>().CommanderEntity != commander)
+                // A weapon is no unit of its own: it stands where its holder stands.
+                if (unit.GetComponent<CommanderOwnership<Sim>>().CommanderEntity != commander || unit.Has<Weapon>())
                 {
                     continue;
                 }

@@ -82,7 +82,8 @@ namespace Carbon.Simulation.Tests
 
         private static List<Entity<Sim>> UnitsOf(Sim.Simulation sim, Entity<Sim> commander)
         {
-            return With<CommanderOwnership<Sim>>(sim).Where(unit => unit.GetComponent<CommanderOwnership<Sim>>().CommanderEntity == commander).ToList();
+            // A unit's weapon, an entity its commander owns too, is no unit.
+            return With<CommanderOwnership<Sim>>(sim).Where(unit => unit.GetComponent<CommanderOwnership<Sim>>().CommanderEntity == commander && !unit.Has<Weapon>()).ToList();
         }
 
         // Each commander's base defense map holds one point per unit it owns, in the cell the unit
