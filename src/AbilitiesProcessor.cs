@@ -21,7 +21,7 @@ namespace Carbon.Simulation
     /// Drives every entity's ability state machine each fixed step. It also applies queued add and
     /// remove requests, tech changes, autocast settings and cast triggers.
     /// </summary>
-    public sealed class AbilitiesProcessor : SimProcessorBase, IActionTriggerer<AbilityActionTriggerContext, AbilityActionTriggerParameters>, IUse<GameAttributes>, IUse<PoolConfigProvider>, IUse<RequirementValidator<Sim>>, IUse<RTSGameMap>, IUse<DebugDraw>
+    public sealed class AbilitiesProcessor : SimProcessorBase, IActionTriggerer<AbilityActionTriggerContext, AbilityActionTriggerParameters>, IUse<GameAttributes>, IUse<PoolConfigProvider>, IUse<RequirementValidator<Sim>>, IUse<RTSGameMap>, IUse<DebugDraw>, IUse<EntityProximityService>
     {
         private static readonly Name sModifiedTechLabel = "AbilitiesProcessor.ModifiedTech";
         private static readonly Name sAbilityStateLabel = "Ability.StateIsStale";
@@ -33,6 +33,7 @@ namespace Carbon.Simulation
         private RequirementValidator<Sim> mRequirementValidator;
         private RTSGameMap mGameMap;
         private DebugDraw mDebugDraw;
+        private EntityProximityService mEntityProximityService;
         /// <summary>
         /// The services the abilities' cast actions run with, made once the processor is
         /// initialized.
@@ -151,6 +152,18 @@ namespace Carbon.Simulation
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<EntityProximityService>.Bind(EntityProximityService service)
+        {
+            mEntityProximityService = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<EntityProximityService>.Unbind(EntityProximityService service)
+        {
+            mEntityProximityService = null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         void IUse<DebugDraw>.Bind(DebugDraw service)
         {
             mDebugDraw = service;
@@ -182,10 +195,10 @@ namespace Carbon.Simulation
             PoolConfigProvider.AddStaticPoolIfNeeded(mAbilityStatePools, typeof(IdleAbilityState));
 
             AbilitySimHelpers.Initialize(mRequirementValidator);
-            // The targets an ability order issued by an action is given are found among the
-            // simulation's entities.
+            // The targets an ability order issued by an action is given are found in the
+            // commanders' target collections.
 #pragma warning disable 618
-            TargetFinderHelper.Initialize(entityProcess.EntitySystem, mProfiler);
+            TargetFinderHelper.Initialize(mEntityProximityService, mProfiler);
 #pragma warning restore 618
 
             var simulation = (SimulationBase)entityProcess;

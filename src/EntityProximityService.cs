@@ -32,6 +32,60 @@ namespace Carbon.Simulation
         /// </summary>
         private readonly Collection<Entity<Sim>> mTargetableEntitiesScratchpad = new(kExpectedMaxNumberOfTargetCollections);
         private readonly ScopeBasedProfiler<SimProfilerCategory> mProfiler;
+        /// <summary>
+        /// Holds the entities an area-of-effect search finds before they become targets.
+        /// </summary>
+        private readonly Collection<Entity<Sim>> mFoundEntitiesScratchpad = new(kExpectedMaxNumberOfTargetCollections);
+        /// <summary>
+        /// The simulation, among whose entities the holders of target entity collections are.
+        /// </summary>
+        private readonly EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+
+        /// <summary>
+        /// How an entity stands in the partitions: one that cannot move keeps its place, one that
+        /// moves is placed anew as it goes.
+        /// </summary>
+        public enum ProximityResult
+        {
+            Static,
+            Mobile,
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public EntityProximityService(EntityProcess<Sim, SimCreationPayload> entityProcess, ScopeBasedProfiler<SimProfilerCategory> profiler)
+        {
+            mEntityProcess = entityProcess;
+            mProfiler = profiler;
+        }
+
+        /// <summary>
+        /// An entity with a mover is mobile, any other static.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ProximityResult GetProximity(Entity<Sim> entity)
+        {
+            return entity.HasComponent<MovementStateComponent>() ? ProximityResult.Mobile : ProximityResult.Static;
+        }
+
+        /// <summary>
+        /// Appends a target for every entity of every target entity collection (commanders' and
+        /// the commanderless one alike) whose circle overlaps the area.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void FindTargetsInAreaOfEffect(Circle area, Collection<Target<Sim>> targetCollectionToPopulate)
+        {
+            mFoundEntitiesScratchpad.Clear();
+            foreach (Entity<Sim> owner in mEntityProcess.EntitySystem.Query().HasAll<TargetEntityCollection>())
+            {
+                FindWithinRange(owner.GetComponent<TargetEntityCollection>(), area, Real.Zero, mFoundEntitiesScratchpad, mProfiler);
+            }
+
+            for (int i = 0, count = mFoundEntitiesScratchpad.Count; i < count; ++i)
+            {
+                targetCollectionToPopulate.Add(Target<Sim>.Create(mFoundEntitiesScratchpad[i]));
+            }
+            mFoundEntitiesScratchpad.Clear();
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void FindEntitiesWithinProximity<TPredicate>(Circle source,
@@ -94,13 +148,13 @@ namespace Carbon.Simulation
         {
             mTargetEntityCollectionOwnerScratchpad.Clear();
 
-            bool success = shape.Source.Invoke(CommanderEntityTypeLogic.CopyTargetEntityCollectionsNonAlloc2,
+            bool success = targetPredicate.TargetingCommander.Invoke(CommanderEntityTypeLogic.CopyTargetEntityCollectionsNonAlloc2,
                                                mTargetEntityCollectionOwnerScratchpad,
                                                mTargetableEntitiesScratchpad);
 
             if (!success)
             {
-                Assert.Fail($"{nameof(shape.Source)} does not have an indexable underlying entity type");
+                Assert.Fail($"{nameof(targetPredicate.TargetingCommander)} does not have an indexable underlying entity type");
 
                 return;
             }
@@ -132,7 +186,7 @@ namespace Carbon.Simulation
         {
             // A minimum radius of zero means nothing near the source is excluded by distance.
             FindClosestEntityWithinRing(source,
-                                        Real.ZERO,
+                                        Real.Zero,
                                         radius,
                                         targetPredicate,
                                         out closestEntity);
@@ -153,11 +207,11 @@ namespace Carbon.Simulation
             // Set before any early return, so the out value is always defined.
             closestEntity = Entity<Sim>.Null;
             // MAX_VALUE as the starting point lets the first real candidate win.
-            Real closestDistance = Real.MAX_VALUE;
+            Real closestDistance = Real.MaxValue;
 
             mTargetEntityCollectionOwnerScratchpad.Clear();
 
-            bool success = source.Source.Invoke(CommanderEntityTypeLogic.CopyTargetEntityCollectionsNonAlloc2,
+            bool success = targetPredicate.TargetingCommander.Invoke(CommanderEntityTypeLogic.CopyTargetEntityCollectionsNonAlloc2,
                                                         mTargetEntityCollectionOwnerScratchpad,
                                                         mTargetableEntitiesScratchpad);
 
@@ -187,7 +241,7 @@ namespace Carbon.Simulation
                                      out Real possibleTargetDistance);
 
                 // Strict less-than keeps the earlier collection's entity when two distances tie.
-                if (possibleTargetDistance.IsLessThan(closestDistance))
+                if (possibleTargetDistance < closestDistance)
                 {
                     closestEntity = possibleTargetEntity;
                     closestDistance = possibleTargetDistance;
@@ -208,7 +262,7 @@ namespace Carbon.Simulation
                                                                        where TTargetFilterPredicate : ITargetFilterPredicate<Sim>
         {
             FindBestEntityWithinRing(source,
-                                     Real.ZERO,
+                                     Real.Zero,
                                      radius,
                                      minTargetPriority,
                                      targetPredicate,
@@ -233,11 +287,11 @@ namespace Carbon.Simulation
             // A starting priority of 0 lets any candidate meeting minTargetPriority win the first
             // comparison.
             byte bestTargetPriority = 0;
-            Real bestTargetDistance = Real.MAX_VALUE;
+            Real bestTargetDistance = Real.MaxValue;
 
             mTargetEntityCollectionOwnerScratchpad.Clear();
 
-            bool success = source.Source.Invoke(CommanderEntityTypeLogic.CopyTargetEntityCollectionsNonAlloc2,
+            bool success = targetPredicate.TargetingCommander.Invoke(CommanderEntityTypeLogic.CopyTargetEntityCollectionsNonAlloc2,
                                                         mTargetEntityCollectionOwnerScratchpad,
                                                         mTargetableEntitiesScratchpad);
 

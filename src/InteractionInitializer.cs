@@ -16,7 +16,12 @@ namespace Carbon.Simulation
             var interactionAttributes = (InteractionAttributes)attributes;
 
             if (interactionAttributes.Targetable)
+            {
+                // Its attack target priority is the blueprint's (the lowest when it names none).
+                TargetPriorityAttributes priority = entityBlueprint.FindElement<TargetPriorityAttributes>();
+                entity.AddComponent(new TargetableComponent { Priority = priority != null ? priority.AttackTargetPriority : TargetPriorityHelper.GetDefaultAttackTargetPriority });
                 eventBroadcaster.Post(TargetableCreatedEvent.GetEvent(entity));
+            }
 
             if (interactionAttributes.PlayerControllable)
                 eventBroadcaster.Post(PlayerControllableEntityCreatedEvent.GetEvent(entity));

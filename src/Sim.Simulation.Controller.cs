@@ -124,6 +124,10 @@ namespace Carbon.Simulation
                 // Processors, stat filters and actions check their requirements through the
                 // simulation's own validator; it binds the services its handlers read (sight,
                 // map, events, the entity process).
+                // The proximity searches over the commanders' target collections, which the target
+                // partition processor keeps.
+                var entityProximityService = new EntityProximityService(this, mContext.Get<Carbon.Core.Utility.Profiler.ScopeBasedProfiler<SimProfilerCategory>>());
+                mContext.Use(entityProximityService);
                 var requirementValidator = new SimRequirementValidator();
                 mContext.Use<RequirementValidator<Sim>>(requirementValidator);
                 mContext.AddSubsystem(requirementValidator);

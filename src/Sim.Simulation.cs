@@ -49,7 +49,8 @@ namespace Carbon.Simulation
             /// the power grid's providers and cells and trickles, attachments, hosts, displacement
             /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,
             /// heights), collisions and spreading, grid modifiers and adjacency, trigger volumes and
-            /// power-ups, camouflage, sight, fog of war and its snapshots, awareness, targeting,
+            /// power-ups, camouflage, sight, fog of war and its snapshots, awareness, the commanders'
+            /// target collections, targeting,
             /// weapons and projectiles, hits, deaths (kills, death actions and rewards), aggro,
             /// repulsion, activation and capture points, reporting (entities, resources), campaign checkpoints, then
             /// the despawns
@@ -160,6 +161,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new FogOfWarProcessor());
                 mProcessors.Add(new SnapshotCollectionProcessor());
                 mProcessors.Add(new AwarenessProcessor());
+                mProcessors.Add(new TargetPartitionProcessor(requirementValidator, mContext.Get<EntityProximityService>()));
                 mProcessors.Add(new TargetingStateMachineProcessor());
                 mProcessors.Add(new WeaponsProcessor());
                 mProcessors.Add(new ProjectilesProcessor());

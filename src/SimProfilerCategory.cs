@@ -44,5 +44,12 @@ namespace Carbon.Simulation
         TargetingSM_ValidateAndUpdateTargets__GetNextBestTargetFromCollection,
         TargetingSM_ValidateCurrentAttackTarget__ConstructTargetFilterContext,
         TargetingSM__ConstructTargetFilterContext,
+        // The target partition's moves between commanders and the proximity searches over the
+        // commanders' target collections.
+        TargetPartitionProcess,
+        EntityProximityService_FindWithinRange,
+        EntityProximityService_FindInShape,
+        EntityProximityService_TryFindClosestTarget,
+        EntityProximityService_TryFindBestTarget,
     }
 }

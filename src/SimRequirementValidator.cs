@@ -32,7 +32,8 @@ namespace Carbon.Simulation
         IUse<SightChecker>,
         IUse<RTSGameMap>,
         IUse<IEventBroadcaster>,
-        IUse<EntityProcess<Sim, SimCreationPayload>>
+        IUse<EntityProcess<Sim, SimCreationPayload>>,
+        IUse<EntityProximityService>
     {
         /// <summary>
         /// Static scratch collections are shared by every validator instance, so each use clears or
@@ -57,6 +58,7 @@ namespace Carbon.Simulation
         private PathfindingGridLayer mPathfindingGridLayer;
         private GridRect mGridRect;
         private EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+        private EntityProximityService mEntityProximityService;
         private readonly GameAttributes mGameAttributes;
         private IEventBroadcaster mEventBroadcaster;
         private readonly ScopeBasedProfiler<SimProfilerCategory> mProfiler;
@@ -1260,28 +1262,56 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// Adds the entities standing within the range of the position whose relation to the
-        /// subject (to the contextual commander when the subject has none) shares a flag with the
-        /// diplomacy state; the subject itself is not added.
+        /// Adds the entities of the target collections within the range of the position whose
+        /// commander's relation to the subject's (to the contextual commander when the subject has
+        /// none) shares a flag with the diplomacy state; the subject itself is not added.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void FillEntitiesInRange(RequirementContext<Sim> context, Vector2 position, Real range, DiplomacyState diplomacyState, Collection<Entity<Sim>> entitiesInRange)
         {
-            Entity<Sim> viewpoint = context.SubjectEntity.IsValid ? context.SubjectEntity : context.SubjectCommander;
-            Real rangeSquared = range * range;
-            foreach (Entity<Sim> entity in mEntityProcess.EntitySystem.Query().HasAll<PositionComponent>())
+            Entity<Sim> viewpoint = GetCommander(context.SubjectEntity.IsValid ? context.SubjectEntity : context.SubjectCommander);
+            if (!viewpoint.IsValid || mEntityProximityService == null)
             {
-                if (entity == context.SubjectEntity || entity.Has<Commander<Sim>>())
-                    continue;
-
-                if ((entity.GetComponent<PositionComponent>().Position2 - position).SqrMagnitude > rangeSquared)
-                    continue;
-
-                if ((CommanderRelationHelper.GetDiplomacyState(viewpoint, entity) & diplomacyState) == 0)
-                    continue;
-
-                entitiesInRange.Add(entity);
+                return;
             }
+
+            mEntityProximityService.FindEntitiesWithinProximity(new Circle(position, Real.Zero), range, entitiesInRange, viewpoint, diplomacyState, default(AnyEntityPredicate));
+            entitiesInRange.Remove(context.SubjectEntity);
+        }
+
+        /// <summary>
+        /// Whether a targetable entity waits on something before it can be targeted again: its
+        /// interaction takes effect at a lifetime stage it has not reached.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool IsBlockedByMissingDependency(Entity<Sim> entity)
+        {
+            EntityInitializationComponent<Sim> initialization = entity.GetComponent<EntityInitializationComponent<Sim>>();
+            InteractionAttributes interaction = initialization?.Blueprint?.FindElement<InteractionAttributes>();
+            return interaction != null && initialization.CurrentLifetimeStage < interaction.ActivationStage;
+        }
+
+        /// <summary>
+        /// Takes every entity: the proximity search selects by relation alone.
+        /// </summary>
+        private struct AnyEntityPredicate : Carbon.Core.Algorithms.IPredicate<Entity<Sim>>
+        {
+            public bool Invoke(Entity<Sim> value) => true;
+        }
+
+        /// <summary>
+        /// The proximity searches over the commanders' target collections.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<EntityProximityService>.Bind(EntityProximityService service)
+        {
+            mEntityProximityService = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<EntityProximityService>.Unbind(EntityProximityService service)
+        {
+            mEntityProximityService = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

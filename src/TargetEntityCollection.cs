@@ -2,7 +2,9 @@ using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Algorithms;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace Carbon.Simulation
 {
@@ -55,7 +57,7 @@ namespace Carbon.Simulation
             }
 
             TargetPartitions.Release();
-            TargetsByPriority.Release();
+            TargetsByPriority.Clear();
         }
 
         public int GetChecksum()
@@ -86,14 +88,94 @@ namespace Carbon.Simulation
             return ret.ToChecksum();
         }
 
+        /// <summary>
+        /// Adds the entities of every partition that the query's shape overlaps.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void FindWithinQuery<TQuery>(TQuery query, Collection<Entity<Sim>> foundCollection)
+            where TQuery : IShapeQuery
+        {
+            for (int i = 0, iMax = TargetPartitions.Count; i < iMax; i++)
+            {
+                TargetPartitions[i].Partition.FindInShape(query, foundCollection, TargetPartitioning.Profiler);
+            }
+        }
+
+        /// <summary>
+        /// The closest entity of any priority in the ring that the predicate accepts; the distance
+        /// is squared, and the maximum value when none is found.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool TryFindClosestEntity<TPredicate>(Circle source, Real minDistance, Real maxDistance, TPredicate predicate,
+                                                     out Entity<Sim> closestEntity, out Real closestDistance)
+            where TPredicate : IPredicate<Entity<Sim>>
+        {
+            closestEntity = Entity<Sim>.Null;
+            closestDistance = Real.MaxValue;
+
+            for (int i = 0, iMax = TargetPartitions.Count; i < iMax; i++)
+            {
+                if (TargetPartitions[i].Partition.TryFindClosestTarget(source, minDistance, maxDistance, predicate, TargetPartitioning.Profiler,
+                                                                       out Entity<Sim> closest, out Real distance) &&
+                    distance < closestDistance)
+                {
+                    closestEntity = closest;
+                    closestDistance = distance;
+                }
+            }
+
+            return closestEntity.IsValid;
+        }
+
+        /// <summary>
+        /// The entity of the highest priority (at least the minimum) in the ring that the
+        /// predicate accepts, the closest among those of that priority; it must beat the best
+        /// priority and distance found so far, which it then becomes.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool TryFindBestEntity<TPredicate>(Circle source, Real minDistance, Real maxDistance, byte minTargetPriority, TPredicate predicate,
+                                                  ref byte bestTargetPriority, ref Real bestTargetDistance, out Entity<Sim> bestEntity)
+            where TPredicate : IPredicate<Entity<Sim>>
+        {
+            bestEntity = Entity<Sim>.Null;
+
+            // The partitions stand by descending priority, so the first one with a candidate
+            // gives the best priority of this collection.
+            for (int i = 0, iMax = TargetPartitions.Count; i < iMax; i++)
+            {
+                PrioritizedTargetPartition partition = TargetPartitions[i];
+                if (partition.AttackTargetPriority < minTargetPriority || partition.AttackTargetPriority < bestTargetPriority)
+                {
+                    break;
+                }
+
+                if (!partition.Partition.TryFindClosestTarget(source, minDistance, maxDistance, predicate, TargetPartitioning.Profiler,
+                                                              out Entity<Sim> closest, out Real distance))
+                {
+                    continue;
+                }
+
+                if (partition.AttackTargetPriority > bestTargetPriority || distance < bestTargetDistance)
+                {
+                    bestEntity = closest;
+                    bestTargetPriority = partition.AttackTargetPriority;
+                    bestTargetDistance = distance;
+                }
+
+                break;
+            }
+
+            return bestEntity.IsValid;
+        }
+
         private static int CompareByDescendingPriority(PrioritizedTargetPartition a, PrioritizedTargetPartition b)
         {
-            if (a.Priority > b.Priority)
+            if (a.AttackTargetPriority > b.AttackTargetPriority)
             {
                 return -1;
             }
 
-            if (a.Priority < b.Priority)
+            if (a.AttackTargetPriority < b.AttackTargetPriority)
             {
                 return 1;
             }

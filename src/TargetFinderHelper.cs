@@ -22,9 +22,10 @@ namespace Carbon.Simulation
                                                        
         private static Dictionary<Type, TargetFinderDelegate> sTargetFinderMap;
         /// <summary>
-        /// The entities searched: those of the simulation that initialized this helper first.
+        /// The targets are searched in the target collections of the simulation that initialized
+        /// this helper first.
         /// </summary>
-        private static EntitySystem<Sim> sEntitySystem;
+        private static EntityProximityService sEntityProximityService;
         private static ScopeBasedProfiler<SimProfilerCategory> sProfiler;
         /// <summary>
         /// The simulations of the process that use this helper: the first to initialize sets it
@@ -39,7 +40,7 @@ namespace Carbon.Simulation
 
         [Invasive]
         [Obsolete("This method should only be called internally.")]
-        public static void Initialize(EntitySystem<Sim> entitySystem, ScopeBasedProfiler<SimProfilerCategory> profiler)
+        public static void Initialize(EntityProximityService entityProximityService, ScopeBasedProfiler<SimProfilerCategory> profiler)
         {
             if (sUsers++ > 0)
             {
@@ -50,7 +51,7 @@ namespace Carbon.Simulation
             sTargetFinderMap = new Dictionary<Type, TargetFinderDelegate>();
             sEntityScratchpad.Clear();
 
-            sEntitySystem           = entitySystem;
+            sEntityProximityService = entityProximityService;
             sProfiler               = profiler;
 
             // The closest finder throws NotSupportedException, so only area-of-effect attributes
@@ -72,7 +73,7 @@ namespace Carbon.Simulation
             sTargetFinderMap = null;
             sEntityScratchpad.Clear();
 
-            sEntitySystem           = null;
+            sEntityProximityService = null;
             sProfiler               = null;
         }
 
@@ -209,7 +210,7 @@ namespace Carbon.Simulation
             // The cast throws if this delegate is registered for another attributes type.
             AreaOfEffectTargetFinderAttributes AOEAttributes = (AreaOfEffectTargetFinderAttributes)attributes;
             
-            FindTargetsInAreaOfEffect(new Circle(context.SearchPosition, AOEAttributes.TravelRange),
+            sEntityProximityService.FindTargetsInAreaOfEffect(Circle.From(context.SearchPosition, AOEAttributes.TravelRange),
                                                               targetCollectionToPopulate);
 
             sProfiler.CookedCPUEnd(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindForAreaOfEffectAttributes);
@@ -231,26 +232,10 @@ namespace Carbon.Simulation
 
             AreaOfEffectTargetFinderAttributes AOEAttributes = (AreaOfEffectTargetFinderAttributes)attributes;
             
-            FindTargetsInAreaOfEffect(new Circle(context.SearchPosition, AOEAttributes.TravelRange),
+            sEntityProximityService.FindTargetsInAreaOfEffect(Circle.From(context.SearchPosition, AOEAttributes.TravelRange),
                                                               targetCollectionToPopulate);
 
             sProfiler.CookedCPUEnd(SimProfilerCategory.Simulation, SimProfilerStage.TargetFinderHelper_FindForAreaOfEffectAttributes);
-        }
-
-        /// <summary>
-        /// Appends a target for every living entity with a position inside the circle (edges count
-        /// as inside), visited in id order as the weapons' own range queries visit them.
-        /// </summary>
-        private static void FindTargetsInAreaOfEffect(Circle area, Collection<Target<Sim>> targetCollectionToPopulate)
-        {
-            Real radiusSquared = area.Radius * area.Radius;
-            foreach (Entity<Sim> entity in sEntitySystem.QueryAlive().HasAll<PositionComponent>())
-            {
-                if ((PositionComponent.GetPosition2(entity) - area.Position).SqrMagnitude <= radiusSquared)
-                {
-                    targetCollectionToPopulate.Add(Target<Sim>.Create(entity));
-                }
-            }
         }
     }
 }

@@ -27,6 +27,51 @@ namespace Carbon.Simulation
         private readonly Dictionary<Entity<Sim>, Circle> mInsertedEntityCircles;
 
         /// <summary>
+        /// An empty partition over the area, sized for the expected number of entities.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TargetPartition(Rect area, int expectedCount)
+        {
+            mPartition = new QuadTree<Entity<Sim>>();
+            mInsertedEntityCircles = new Dictionary<Entity<Sim>, Circle>(expectedCount);
+        }
+
+        /// <summary>
+        /// A living entity that stands in its priority list (so is targetable) and has a position.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsEligibleForInsertion(Entity<Sim> item)
+        {
+            return item.IsValid &&
+                   item.TryGetComponent(out TargetableComponent targetable) && targetable.PriorityExists.Value &&
+                   item.HasComponent<PositionComponent>();
+        }
+
+        /// <summary>
+        /// Inserts an item at a given position instead of its own.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Insert(Entity<Sim> item, Vector2 position)
+        {
+            bool result = false;
+
+            if (IsEligibleForInsertion(item) && (result = mPartition.Insert(item, position)))
+            {
+                mInsertedEntityCircles.Add(item, Circle.From(position, MoverHelper.GetRadius(item)));
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Whether the item stands in the partition.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Contains(Entity<Sim> item)
+        {
+            return mInsertedEntityCircles.ContainsKey(item);
+        }
+
+        /// <summary>
         /// Empties the entities found in the partition without altering
         /// the spatial bounds.
         /// </summary>
@@ -49,16 +94,15 @@ namespace Carbon.Simulation
 
             if (IsEligibleForInsertion(item))
             {
-                PositionComponent positionComponent = item.PositionComp;
+                PositionComponent positionComponent = item.GetComponent<PositionComponent>();
                 Debug.Assert(positionComponent != null,
-                    $"{nameof(TargetingComponent)} requires {nameof(PositionComponent)} for targetable behavior.");
+                    $"{nameof(TargetableComponent)} requires {nameof(PositionComponent)} for targetable behavior.");
 
-                // The world position is converted with R64.ToR64 before use as the tree key and
-                // circle centre.
-                Vector2 position = R64.ToR64(positionComponent.WorldPosition);
-                // The stored radius comes from the stealth component, so the circle is the
+                // The position on the ground is the tree key and circle centre.
+                Vector2 position = positionComponent.Position2;
+                // The stored radius is the entity's shape radius, so the circle is the
                 // entity's effective footprint for queries.
-                Real radius = item.StealthComp.EffectiveRadius;
+                Real radius = MoverHelper.GetRadius(item);
 
                 // The circle is recorded only when the tree accepts the item, keeping both
                 // containers in step.
@@ -115,7 +159,7 @@ namespace Carbon.Simulation
 
                     // The test uses the source circle only; searchRange sizes the rectangle but is
                     // not applied here.
-                    if (source.Intersects(circle))
+                    if (source.IsOverlappedBy(circle))
                     {
                         // Results are appended; the caller must clear foundCollection first if it
                         // wants only this query's results.
@@ -148,7 +192,7 @@ namespace Carbon.Simulation
 
                     // Exact shape test against each stored circle after the bounding-box
                     // prefilter.
-                    if (shape.Intersects(circle))
+                    if (shape.Overlaps(circle))
                     {
                         foundCollection.Add(sTargetableScratchpad[i]);
                     }
@@ -189,7 +233,7 @@ namespace Carbon.Simulation
 
                     // The predicate is applied before the circle lookup so rejected entities cost
                     // no geometry.
-                    if (!predicate.Evaluate(potential))
+                    if (!predicate.Invoke(potential))
                         continue;
 
                     Circle potentialCircle = mInsertedEntityCircles[potential];

@@ -10,6 +10,8 @@ using Carbon.Core.Services;
 using Carbon.Simulation.Data;
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace Carbon.Simulation
 {
@@ -31,6 +33,25 @@ namespace Carbon.Simulation
 
         private GameAttributes mGameAttributes;
         private Core.Map.RTSGameMap mRTSGameMap;
+        /// <summary>
+        /// The game data, whose blueprints give the attack target priorities.
+        /// </summary>
+        private IAttributeDatabase mAttributeDatabase;
+        private EntitySystem<Sim> mEntitySystem;
+        private IEventBroadcaster mEventBroadcaster;
+
+        /// <summary>
+        /// Takes the simulation's requirement validator and its proximity service, whose searches
+        /// go over the collections kept here.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TargetPartitionProcessor(SimRequirementValidator requirementValidator, EntityProximityService entityProximityService)
+            : base(SimProfilerCategory.TargetPartitionProcess, "Target Partition Processor")
+        {
+            mRequirementValidator = requirementValidator;
+            mEntityProximityService = entityProximityService;
+            mPartitionAction = ApplyPartitionSets;
+        }
 
         void IUse<GameAttributes>.Bind(GameAttributes service) => mGameAttributes = service;
         void IUse<GameAttributes>.Unbind(GameAttributes service) => mGameAttributes = null;
@@ -38,59 +59,72 @@ namespace Carbon.Simulation
         void IUse<Core.Map.RTSGameMap>.Bind(Core.Map.RTSGameMap service) => mRTSGameMap = service;
         void IUse<Core.Map.RTSGameMap>.Unbind(Core.Map.RTSGameMap service) => mRTSGameMap = null;
 
-        void IUse<IAttributeDatabase>.Bind(IAttributeDatabase service) => mRequirementValidator.Initialize(service);
-        void IUse<IAttributeDatabase>.Unbind(IAttributeDatabase service) => mRequirementValidator.Shutdown();
+        void IUse<IAttributeDatabase>.Bind(IAttributeDatabase service) => mAttributeDatabase = service;
+        void IUse<IAttributeDatabase>.Unbind(IAttributeDatabase service) => mAttributeDatabase = null;
 
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
+            TargetEntityCollection.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+            mEntitySystem = entityProcess.EntitySystem;
+
+            // The priorities the game's blueprints give, and the default one of those that give
+            // none.
             mTargetPriorities = new BBIHashSet<byte>();
-            foreach (SimCreationPayload.TargetPriorityData data in entityProcess.SimState.TargetPriorities)
+            mTargetPriorities.Add(TargetPriorityHelper.GetDefaultAttackTargetPriority);
+            foreach (TargetPriorityAttributes data in mAttributeDatabase.GetAll<TargetPriorityAttributes>())
             {
-                mTargetPriorities.Add(data.Priority);
+                mTargetPriorities.Add(data.AttackTargetPriority);
             }
 
-            Core.Grid.GridRect mapBounds = mRTSGameMap.ActiveGameMapScope.HeightMap.GridRect;
+            Core.Grid.GridRect mapBounds = mRTSGameMap.GridRect;
 
             // Entities with no commander are collected under this owner entity, which is made at
             // start.
-            mCommanderlessTargets = entityProcess.SimState.CreateEntityOwner();
-            TargetEntityCollection collection = TargetEntityCollection.Reserve(mapBounds.Area, mTargetPriorities);
+            mCommanderlessTargets = entityProcess.MakeEntity(nameof(mCommanderlessTargets));
+            TargetEntityCollection collection = TargetEntityCollection.Reserve(mapBounds.ToWorldRect(), mTargetPriorities);
             mCommanderlessTargets.Set(collection);
 
-            IEventBroadcaster broadcaster = entityProcess.SimRoot.Broadcaster;
+            IEventBroadcaster broadcaster = mEventBroadcaster = entityProcess;
             broadcaster.Subscribe<SlotCommandersInitializedEvent>(OnSlotCommandersInitializedEvent);
             broadcaster.Subscribe<TargetableCreatedEvent>(OnTargetableCreated);
             broadcaster.Subscribe<EntitySuspensionStateChangedEvent<Sim>>(OnEntitySuspensionStateChanged);
-            broadcaster.Subscribe<BuffCalculatedEvent<Sim>>(OnBuffCalculatedEvent);
-            broadcaster.Subscribe<EntitiesAboutToDieEvent>(OnEntitiesAboutToDieEvent);
+            broadcaster.Subscribe<EntitiesKilledEvent>(OnEntitiesAboutToDieEvent);
             broadcaster.Subscribe<EntityLifetimeStageEvent<Sim>>(OnEntityLifetimeStageEvent);
             broadcaster.Subscribe<CommanderOwnershipChangedEvent<Sim>>(OnCommanderOwnershipChanged);
-
-            // The slot-commanders event is only wanted during setup, so it is unsubscribed once
-            // processing completes.
-            entityProcess.AddProcessingCompleteAction(() => broadcaster.Unsubscribe<SlotCommandersInitializedEvent>(OnSlotCommandersInitializedEvent));
+            // Each commander keeps its own target entity collection.
+            broadcaster.Subscribe<CommanderCreatedEvent<Sim>>(OnCommanderCreatedEvent);
         }
 
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            mCommanderlessTargets.Release();
+            mEventBroadcaster.Unsubscribe<SlotCommandersInitializedEvent>(OnSlotCommandersInitializedEvent);
+            mEventBroadcaster.Unsubscribe<TargetableCreatedEvent>(OnTargetableCreated);
+            mEventBroadcaster.Unsubscribe<EntitySuspensionStateChangedEvent<Sim>>(OnEntitySuspensionStateChanged);
+            mEventBroadcaster.Unsubscribe<EntitiesKilledEvent>(OnEntitiesAboutToDieEvent);
+            mEventBroadcaster.Unsubscribe<EntityLifetimeStageEvent<Sim>>(OnEntityLifetimeStageEvent);
+            mEventBroadcaster.Unsubscribe<CommanderOwnershipChangedEvent<Sim>>(OnCommanderOwnershipChanged);
+            mEventBroadcaster.Unsubscribe<CommanderCreatedEvent<Sim>>(OnCommanderCreatedEvent);
+            mEventBroadcaster = null;
+
+            entityProcess.DespawnEntity(mCommanderlessTargets);
             mTargetPriorities.Release();
+            mEntitySystem = null;
         }
 
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            Entity<Sim>[] commanderEntities = Architype.TargetPartitioning.MatchingEntitiesAsSpan;
+            Entity<Sim>[] commanderEntities = entityProcess.EntitySystem.Query().HasAll<TargetEntityCollection>().ToArray();
             for (int i = 0, iMax = commanderEntities.Length; i < iMax; i++)
             {
                 PartitionTargets(commanderEntities[i], consistencyRecord);
             }
 
-            ChecksumToEntities(commanderEntities, mPartitionAction, consistencyRecord);
+            entityProcess.EntitySystem.Query().HasAll<TargetEntityCollection>().Do(mPartitionAction, consistencyRecord);
         }
 
         private void PartitionTargets(Entity<Sim> commanderEntity, IConsistencyRecord consistencyRecord)
         {
-            TargetEntityCollection collection = commanderEntity.Require<TargetEntityCollection>();
+            TargetEntityCollection collection = commanderEntity.GetComponent<TargetEntityCollection>();
 
             for (int i = 0, iMax = collection.TargetPartitions.Count; i < iMax; i++)
             {
@@ -104,14 +138,14 @@ namespace Carbon.Simulation
                 }
 
                 Entity<Sim> holder = GetTargetEntityCollectionOwner(targetCollection.PartitionSets.EntitiesToMove[0]);
-                TargetEntityCollection targetEntityCollection = holder.Require<TargetEntityCollection>();
-                PrioritizedTargetPartition targetPartitionForPriority = GetTargetPartitionForPriority(targetEntityCollection, targetCollection.Priority);
+                TargetEntityCollection targetEntityCollection = holder.GetComponent<TargetEntityCollection>();
+                PrioritizedTargetPartition targetPartitionForPriority = GetTargetPartitionForPriority(targetEntityCollection, targetCollection.AttackTargetPriority);
 
                 for (int j = 0, jMax = targetCollection.PartitionSets.EntitiesToMove.Count; j < jMax; j++)
                 {
                     Entity<Sim> collidable = targetCollection.PartitionSets.EntitiesToMove[j];
 
-                    ProfileStart(SimProfilerCategory.TargetPartitionProcess, nameof(TargetPartitioning.MoveEntity));
+                    mProfiler.BeginSample(SimProfilerCategory.TargetPartitionProcess, nameof(TargetPartitioning.MoveEntity));
 
                     TargetPartitioning.MoveEntity(
                         collidable,
@@ -119,14 +153,15 @@ namespace Carbon.Simulation
                         targetEntityCollection,
                         targetPartitionForPriority);
 
-                    ProfileEnd();
+                    mProfiler.EndSample(SimProfilerCategory.TargetPartitionProcess, nameof(TargetPartitioning.MoveEntity));
                 }
             }
         }
 
         private void OnSlotCommandersInitializedEvent(SlotCommandersInitializedEvent ev)
         {
-            BBIHashSet<Entity<Sim>> addedEntities = ev.TargetEntity.Require<FacetAllEntitiesComponent>().AddedEntities;
+            BBIHashSet<Entity<Sim>> addedEntities = new BBIHashSet<Entity<Sim>>();
+            addedEntities.AddCollection(mEntitySystem.Query().ToArray());
 
             for (int i = 0, iMax = addedEntities.Count; i < iMax; i++)
             {
@@ -134,8 +169,8 @@ namespace Carbon.Simulation
 
                 // Entities that are not targetable or fail the targetable requirements are
                 // skipped; the rest start without a partition update.
-                if (!entity.TypeInfo.Support.Has<TargetableComponent>() || 
-                    !mRequirementValidator.MeetsRequirements(entity, out TargetRequirements _, SimRequirementLimit.Targetable))
+                if (!entity.Has<TargetableComponent>() || 
+                    !InteractionHelper.IsTargetable(entity))
                 {
                     continue;
                 }
@@ -146,24 +181,25 @@ namespace Carbon.Simulation
 
         private void OnTargetableCreated(TargetableCreatedEvent ev)
         {
-            AddTargetableEntity(ev.TargetEntity, mCommanderlessTargets, false);
+            AddTargetableEntity(ev.Entity, mCommanderlessTargets, false);
         }
 
         private void OnEntitySuspensionStateChanged(EntitySuspensionStateChangedEvent<Sim> ev)
         {
-            Entity<Sim> entity = ev.TargetEntity;
+            Entity<Sim> entity = ev.SuspensionEntity;
 
             if (!entity.Has<TargetableComponent>() || 
-                !mRequirementValidator.MeetsRequirements(entity, out TargetRequirements _, SimRequirementLimit.Targetable))
+                !InteractionHelper.IsTargetable(entity))
             {
                 return;
             }
 
             // Suspending removes the entity and resuming adds it back; a null holder means the
             // entity's own commander is used.
-            ProfileStart(SimProfilerCategory.TargetPartitionProcess, ev.ShouldBeSuspended ? nameof(RemoveTargetableEntity) : nameof(AddTargetableEntity));
+            bool shouldBeSuspended = ev.NewSuspensionState == SuspensionStateChange.Suspend;
+            mProfiler.BeginSample(SimProfilerCategory.TargetPartitionProcess, shouldBeSuspended ? nameof(RemoveTargetableEntity) : nameof(AddTargetableEntity));
 
-            if (ev.ShouldBeSuspended)
+            if (shouldBeSuspended)
             {
                 RemoveTargetableEntity(entity, Entity<Sim>.Null, true);
             }
@@ -172,76 +208,27 @@ namespace Carbon.Simulation
                 AddTargetableEntity(entity, Entity<Sim>.Null, true);
             }
 
-            ProfileEnd();
+            mProfiler.EndSample(SimProfilerCategory.TargetPartitionProcess, shouldBeSuspended ? nameof(RemoveTargetableEntity) : nameof(AddTargetableEntity));
         }
 
-        private void OnBuffCalculatedEvent(BuffCalculatedEvent<Sim> ev)
+        private void OnEntitiesAboutToDieEvent(EntitiesKilledEvent ev)
         {
-            IEntityEventReply reply = ev.Reply;
-
-            Entity<Sim> entity = ev.TargetEntity;
-            Buff buff = ev.Buff;
-
-            if (reply.EntityIsDead() ||
-                !mRequirementValidator.MeetsRequirements(entity, out TargetRequirements requirements, SimRequirementLimit.Targetable))
-            {
-                return;
-            }
-
-            if (!buff.HasEffect(BuffEffects.Dead) && !buff.HasEffect(BuffEffects.Suppression))
-            {
-                return;
-            }
-
-            // The entity's current buffs decide if it is targetable again; the event buff only
-            // decides whether this check runs.
-            bool isNoLongerSuppressed = !entity.BuffComponent.HasEffect(BuffEffects.Suppression);
-            bool isNoLongerDead = !entity.BuffComponent.HasEffect(BuffEffects.Dead) && 
-                                  !entity.BuffComponent.HasEffect(BuffEffects.Stale);
-
-            bool isTargetable;
-
-            // Without the Suppression requirement, an entity must both need Alive and be no longer
-            // dead to be re-added.
-            if ((requirements & TargetRequirements.Suppression) != TargetRequirements.Suppression)
-            {
-                isTargetable = requirements.HasFlag(TargetRequirements.Alive) && isNoLongerDead;
-            }
-            else
-            {
-                isTargetable = isNoLongerSuppressed && isNoLongerDead;
-            }
-
-            if (!isTargetable)
-            {
-                return;
-            }
-
-            ProfileStart(SimProfilerCategory.TargetPartitionProcess, nameof(AddTargetableEntity));
-
-            AddTargetableEntity(entity, Entity<Sim>.Null, true);
-
-            ProfileEnd();
-        }
-
-        private void OnEntitiesAboutToDieEvent(EntitiesAboutToDieEvent ev)
-        {
-            ConstSpan<Entity<Sim>> entitiesThatDied = ev.TargetEntity.Require<DeadEntitiesComponent>().GetEntitiesThatDied();
+            Entity<Sim>[] entitiesThatDied = ev.KilledEntities.Select(pair => pair.Key).ToArray();
 
             for (int i = 0, iMax = entitiesThatDied.Length; i < iMax; i++)
             {
                 Entity<Sim> entity = entitiesThatDied[i];
 
-                if (!mRequirementValidator.MeetsRequirements(entity, out TargetRequirements _, SimRequirementLimit.Targetable))
+                if (!InteractionHelper.IsTargetable(entity))
                 {
                     continue;
                 }
 
-                ProfileStart(SimProfilerCategory.TargetPartitionProcess, nameof(RemoveTargetableEntity));
+                mProfiler.BeginSample(SimProfilerCategory.TargetPartitionProcess, nameof(RemoveTargetableEntity));
 
                 RemoveTargetableEntity(entity, Entity<Sim>.Null, true);
 
-                ProfileEnd();
+                mProfiler.EndSample(SimProfilerCategory.TargetPartitionProcess, nameof(RemoveTargetableEntity));
             }
         }
 
@@ -249,20 +236,20 @@ namespace Carbon.Simulation
         {
             // Only the exit from the Complete stage re-adds an entity, and only when it is not
             // suspended or blocked by a missing dependency.
-            if (ev.TransitionType != EntityLifetimeStageEvent<Sim>.Transition.Exit ||
-                ev.LifetimeStage != LifetimeStage.Complete)
+            if (ev.NewStage == EntityLifetimeStage.Shutdown ||
+                ev.PreviousStage != EntityLifetimeStage.Completed)
             {
                 return;
             }
 
-            Entity<Sim> entity = ev.TargetEntity;
+            Entity<Sim> entity = ev.UpdatedEntity;
 
-            if (!mRequirementValidator.MeetsRequirements(entity, out TargetRequirements _, SimRequirementLimit.Targetable))
+            if (!InteractionHelper.IsTargetable(entity))
             {
                 return;
             }
 
-            TargetableComponent targetableComponent = entity.Require<TargetableComponent>();
+            TargetableComponent targetableComponent = entity.GetComponent<TargetableComponent>();
 
             if (targetableComponent.IsSuspendedFacet.Value || 
                 mRequirementValidator.IsBlockedByMissingDependency(entity))
@@ -270,18 +257,18 @@ namespace Carbon.Simulation
                 return;
             }
 
-            ProfileStart(SimProfilerCategory.TargetPartitionProcess, nameof(AddTargetableEntity));
+            mProfiler.BeginSample(SimProfilerCategory.TargetPartitionProcess, nameof(AddTargetableEntity));
 
             AddTargetableEntity(entity, Entity<Sim>.Null, true);
 
-            ProfileEnd();
+            mProfiler.EndSample(SimProfilerCategory.TargetPartitionProcess, nameof(AddTargetableEntity));
         }
 
         private void OnCommanderOwnershipChanged(CommanderOwnershipChangedEvent<Sim> ev)
         {
-            Entity<Sim> entity = ev.TargetEntity;
+            Entity<Sim> entity = ev.OwnedEntity;
 
-            if (!mRequirementValidator.MeetsRequirements(entity, out TargetRequirements _, SimRequirementLimit.Targetable))
+            if (!InteractionHelper.IsTargetable(entity))
             {
                 return;
             }
@@ -289,15 +276,15 @@ namespace Carbon.Simulation
             Entity<Sim> oldHolder = ev.OldCommander;
             Entity<Sim> newHolder = ev.NewCommander;
 
-            ProfileStart(SimProfilerCategory.TargetPartitionProcess, nameof(RemoveTargetableEntity));
+            mProfiler.BeginSample(SimProfilerCategory.TargetPartitionProcess, nameof(RemoveTargetableEntity));
             // Removal from the old commander happens before adding to the new one, so the entity
             // is never listed under both.
             RemoveTargetableEntity(entity, oldHolder, true);
-            ProfileEnd();
+            mProfiler.EndSample(SimProfilerCategory.TargetPartitionProcess, nameof(RemoveTargetableEntity));
 
-            ProfileStart(SimProfilerCategory.TargetPartitionProcess, nameof(AddTargetableEntity));
-            AddTargetableEntity(ev.TargetEntity, newHolder, true);
-            ProfileEnd();
+            mProfiler.BeginSample(SimProfilerCategory.TargetPartitionProcess, nameof(AddTargetableEntity));
+            AddTargetableEntity(ev.OwnedEntity, newHolder, true);
+            mProfiler.EndSample(SimProfilerCategory.TargetPartitionProcess, nameof(AddTargetableEntity));
         }
 
         /// <summary>
@@ -306,10 +293,10 @@ namespace Carbon.Simulation
         /// </summary>
         private Entity<Sim> GetTargetEntityCollectionOwner(Entity<Sim> targetableEntity)
         {
-            if (targetableEntity.TryGetNow(out OwnershipComponent oc) && 
-                oc.Commander.IsNotNull)
+            if (targetableEntity.TryGetComponent(out CommanderOwnership<Sim> oc) && 
+                oc.CommanderEntity.IsValid)
             {
-                return oc.Commander;
+                return oc.CommanderEntity;
             }
 
             return mCommanderlessTargets;
@@ -319,7 +306,7 @@ namespace Carbon.Simulation
         {
             TargetEntityCollection ret;
 
-            if (targetCollectionHolder.TryGetNow<TargetEntityCollection>(out TargetEntityCollection targetEntityCollection))
+            if (targetCollectionHolder.TryGetComponent<TargetEntityCollection>(out TargetEntityCollection targetEntityCollection))
             {
                 ret = targetEntityCollection;
             }
@@ -352,14 +339,14 @@ namespace Carbon.Simulation
             // A static entity at the origin is treated as having no known position yet, and its
             // position is looked up below instead.
             bool hasStaticTargetable = updatePartition && 
-                                       targetableEntity.Has<StaticComponent>() && 
-                                       targetableEntity.Get<TransformComponent>().Position != Vector2.zero;
+                                       mEntityProximityService.GetProximity(targetableEntity) == EntityProximityService.ProximityResult.Static && 
+                                       PositionComponent.GetPosition2(targetableEntity) != Vector2.zero;
 
             Vector2 position = Vector2.zero;
 
             if (hasStaticTargetable)
             {
-                position = targetableEntity.Require<TransformComponent>().Position;
+                position = PositionComponent.GetPosition2(targetableEntity);
             }
 
             // The entity is added to the priority list even when the partition is not updated, so
@@ -386,11 +373,11 @@ namespace Carbon.Simulation
             {
                 if (proximityResult == EntityProximityService.ProximityResult.Static)
                 {
-                    position = targetableEntity.Require<TransformComponent>().Position;
+                    position = PositionComponent.GetPosition2(targetableEntity);
                 }
-                else if (targetableEntity.TryGetNow(out PathfindingMoverComponent pfmc))
+                else if (targetableEntity.TryGetComponent(out PositionComponent pfmc))
                 {
-                    position = pfmc.Position;
+                    position = pfmc.Position2;
                 }
                 else
                 {
@@ -401,7 +388,7 @@ namespace Carbon.Simulation
             }
 
             TargetEntityCollection targetCollection = targetCollectionForPriority.TargetCollection;
-            PrioritizedTargetPartition targetCollectionForPriorityPartition = targetCollectionForPriority.TargetCollection.TargetPartitions[targetCollectionForPriority.TargetPriority];
+            PrioritizedTargetPartition targetCollectionForPriorityPartition = GetTargetPartitionForPriority(targetCollectionForPriority.TargetCollection, targetCollectionForPriority.TargetPriority);
 
             PrioritizedTargetPartition targetCollectionForPrioritySearchCandidate = 
                 TargetPartitioning.GetTargetPartitionToSearch(collection: in targetCollection, targetCollectionForPriority.TargetPriority);
@@ -419,7 +406,7 @@ namespace Carbon.Simulation
                     targetCollectionForPrioritySearchCandidate.AddAdjacentTarget(targetableEntity, position);
                 }
 
-                targetCollectionForPrioritySearchCandidate = TargetPartitioning.GetTargetPartitionToSearch(collection: in targetCollection, targetCollectionForPrioritySearchCandidate.Priority);
+                targetCollectionForPrioritySearchCandidate = TargetPartitioning.GetTargetPartitionToSearch(collection: in targetCollection, targetCollectionForPrioritySearchCandidate.AttackTargetPriority);
             }
         }
 
@@ -461,21 +448,21 @@ namespace Carbon.Simulation
             targetCollectionForPriorityResult.TargetCollection.TargetPartitions.FindPartitionFor(targetableEntity, proximityResult).PartitionSets.EntitiesToRemove.AddLast(targetableEntity);
         }
 
-        private static TargetCollectionForPriorityResult FindTargetCollectionForPriority(Entity<Sim> targetableEntity, Entity<Sim> targetCollectionHolder)
+        private TargetCollectionForPriorityResult FindTargetCollectionForPriority(Entity<Sim> targetableEntity, Entity<Sim> targetCollectionHolder)
         {
-            // A null holder means the target's commander is used, which requires an
-            // OwnershipComponent.
-            targetCollectionHolder = targetCollectionHolder.IsNull ? 
-                                     targetableEntity.Require<OwnershipComponent>().Commander : 
+            // A null holder means the collection of the target's commander is used (the
+            // commanderless one when it has none).
+            targetCollectionHolder = !targetCollectionHolder.IsValid ? 
+                                     GetTargetEntityCollectionOwner(targetableEntity) : 
                                      targetCollectionHolder;
 
-            if (targetCollectionHolder.IsNull)
+            if (!targetCollectionHolder.IsValid)
             {
                 return default;
             }
 
-            TargetEntityCollection targetCollection = targetCollectionHolder.Require<TargetEntityCollection>();
-            TargetableComponent target = targetableEntity.Require<TargetableComponent>();
+            TargetEntityCollection targetCollection = targetCollectionHolder.GetComponent<TargetEntityCollection>();
+            TargetableComponent target = targetableEntity.GetComponent<TargetableComponent>();
             byte targetPriority = target.Priority;
 
             // The indexer throws when the target's priority was not among the configured
@@ -488,12 +475,87 @@ namespace Carbon.Simulation
         private PrioritizedTargetPartition GetTargetPartitionForPriority(TargetEntityCollection targetEntityCollection, byte priority)
         {
             TargetEntityCollection collection = targetEntityCollection;
-            PrioritizedTargetPartition.IndexAccessor access = collection.TargetPartitions.Live.LocateGroup(priority);
+            PrioritizedTargetPartition access = collection.TargetPartitions.Find(partition => partition.AttackTargetPriority == priority);
 
             // Returns null when no partition exists for that priority.
-            return access.IsNull ? 
-                   null : 
-                   access.Entry;
+            return access;
+        }
+
+        /// <summary>
+        /// A new commander gets its target entity collection, one partition per priority over the
+        /// map.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnCommanderCreatedEvent(CommanderCreatedEvent<Sim> ev)
+        {
+            Entity<Sim> commander = ev.CreatedEntityCommander;
+            if (commander.IsValid && !commander.HasComponent<TargetEntityCollection>())
+            {
+                commander.AddComponent(TargetEntityCollection.Reserve(mRTSGameMap.GridRect.ToWorldRect(), mTargetPriorities));
+            }
+        }
+
+        /// <summary>
+        /// Each frame, for each holder's partitions: the entities waiting to leave or to be placed
+        /// are taken out or placed where they stand; the listed entities of another commander wait
+        /// to move to its collection (one commander's at a time, so a batch shares its commander),
+        /// those not yet placed or that move are placed where they stand now, and those gone are
+        /// dropped; the collection's checksum joins the frame's record.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ApplyPartitionSets(Entity<Sim> holder, IConsistencyRecord consistencyRecord)
+        {
+            TargetEntityCollection collection = holder.GetComponent<TargetEntityCollection>();
+
+            for (int i = 0, iMax = collection.TargetPartitions.Count; i < iMax; i++)
+            {
+                PrioritizedTargetPartition partition = collection.TargetPartitions[i];
+                PrioritizedTargetPartition.PartitionSetCollection sets = partition.PartitionSets;
+
+                for (int j = 0; j < sets.EntitiesToRemove.Count; j++)
+                {
+                    partition.Partition.Remove(sets.EntitiesToRemove[j]);
+                }
+
+                for (int j = 0; j < sets.EntitiesToAdd.Count; j++)
+                {
+                    TargetPartitioning.MoveEntity(sets.EntitiesToAdd[j], partition, collection, partition);
+                }
+
+                sets.Clear();
+
+                Collection<Entity<Sim>> targets = collection.TargetsByPriority[partition.AttackTargetPriority];
+                Entity<Sim> destination = Entity<Sim>.Null;
+                for (int j = 0; j < targets.Count; j++)
+                {
+                    Entity<Sim> entity = targets[j];
+                    Entity<Sim> owner = entity.IsValid ? GetTargetEntityCollectionOwner(entity) : Entity<Sim>.Null;
+
+                    if (!entity.IsValid || (owner != holder && destination.IsValid && owner != destination))
+                    {
+                        if (!entity.IsValid)
+                        {
+                            partition.Partition.Remove(entity);
+                            targets.RemoveAt(j--);
+                        }
+                        continue;
+                    }
+
+                    if (owner != holder)
+                    {
+                        destination = owner;
+                        targets.RemoveAt(j--);
+                        sets.EntitiesToMove.Add(entity);
+                    }
+                    else if (!partition.Partition.Contains(entity) ||
+                             mEntityProximityService.GetProximity(entity) == EntityProximityService.ProximityResult.Mobile)
+                    {
+                        TargetPartitioning.MoveEntity(entity, partition, collection, partition);
+                    }
+                }
+            }
+
+            consistencyRecord?.AddElement(sTargetEntityCollectionLabel, collection.GetChecksum());
         }
 
         private struct TargetCollectionForPriorityResult

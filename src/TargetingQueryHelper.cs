@@ -53,9 +53,7 @@ namespace Carbon.Simulation
         {
             // Fills entityCollection with commanders whose remembered diplomacy state toward
             // commanderToCheck equals diplomacyState.
-            commanderToCheck.CommanderComp.DiplomacyStateMemory.CollectPairedKeysOfStatus(
-                Predicate<DiplomacyState>.From(commanderToCheck, StateEquals, diplomacyState).Evaluate,
-                entityCollection);
+            CommanderRelationHelper.FillCommandersWithDiplomacyState(commanderToCheck, diplomacyState, entityCollection);
         }
 
         [Image]

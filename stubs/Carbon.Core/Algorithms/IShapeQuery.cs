@@ -5,6 +5,15 @@ namespace Carbon.Core.Algorithms
 
     public interface IShapeQuery
     {
+        // The rectangle that holds the whole shape: a coarse first pass before Overlaps.
+        Rect BoundingRectangle { get; }
+
         bool Overlaps(Circle circle);
+    }
+
+    // The square that holds a circle of the given radius around a point.
+    public static class BoundingRectangle
+    {
+        public static Rect From(Vector2 center, Real radius) => new Rect(center, radius + radius, radius + radius);
     }
 }

@@ -165,6 +165,9 @@ namespace Carbon.Core.Entities
         public bool DetachComponent<TComponent>() where TComponent : class => Remove<TComponent>();
         public bool DetachComponent<TComponent>(ComponentID<TEntity, TComponent> componentID) where TComponent : class => Remove<TComponent>();
 
+        // Runs a piece of entity-type logic on this entity with two arguments and hands back its result.
+        public TResult Invoke<T1, T2, TResult>(Func<Entity<TEntity>, T1, T2, TResult> logic, T1 first, T2 second) => logic(this, first, second);
+
         internal bool IsIn(EntitySlot<TEntity>[] slots) => IsValid && Id < slots.Length && slots[Id] == mSlot;
 
         internal bool HasType(Type componentType)

@@ -49,6 +49,17 @@ namespace Carbon.Core.Entities
             return HasAll<TComponent>();
         }
 
+        // The matching entities as they stand now, in id order.
+        public Entity<TEntity>[] ToArray()
+        {
+            var entities = new List<Entity<TEntity>>();
+            foreach (var entity in this)
+            {
+                entities.Add(entity);
+            }
+            return entities.ToArray();
+        }
+
         public IEnumerator<Entity<TEntity>> GetEnumerator()
         {
             foreach (var entity in mSystem.LiveEntities())

@@ -35,6 +35,14 @@ namespace Carbon.Core.Numerics.Q64
             return Vector2.SqrDistance(Center, other.Center) <= reach * reach;
         }
 
+        // The squared distance between the centres when the two circles overlap, else none.
+        public Real? GetIntersectionDistance(Circle other)
+        {
+            Real squaredDistance = Vector2.SqrDistance(Center, other.Center);
+            Real reach = Radius + other.Radius;
+            return squaredDistance <= reach * reach ? squaredDistance : (Real?)null;
+        }
+
         // Gap between the two rims; negative when they overlap.
         public static Real Distance(Circle a, Circle b) => Vector2.Distance(a.Center, b.Center) - a.Radius - b.Radius;
     }
