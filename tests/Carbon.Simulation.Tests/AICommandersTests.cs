@@ -28,7 +28,6 @@ namespace Carbon.Simulation.Tests
                 @"{ ""SlotID"": 1, ""Name"": ""Bot"", ""PlayerType"": ""AI"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
             data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
                 @"{ ""MapLocation"": { ""X"": 40, ""Y"": 40 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": 6330 }"));
-            data[1]["AIAttributes"] = 6300;
             change?.Invoke(data);
             File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
             return folder;
