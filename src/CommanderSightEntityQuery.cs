@@ -23,6 +23,12 @@ namespace Carbon.Simulation {
 			if (shapeAttributes != null) {
 				radius = shapeAttributes.Radius;
 			}
+			// A box or an arc reaches beyond the circle's radius: the circle holds the shape its
+			// shape initializer gave it, so spotters that see its edge are gathered too.
+			ShapeComponent shapeComponent = mSpottable.GetComponent<ShapeComponent>();
+			if (shapeComponent != null && shapeComponent.Shape != null && shapeComponent.Shape.Radius > radius) {
+				radius = shapeComponent.Shape.Radius;
+			}
 			mCircle = new Circle(position, radius);
 		}
 

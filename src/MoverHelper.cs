@@ -274,11 +274,19 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// The radius of an entity's shape, from its blueprint; zero for an entity without one.
+        /// The radius of an entity's shape: of the shape its shape initializer gave it (the circle
+        /// that holds a box or an arc), else of its blueprint's shape circle; zero for an entity
+        /// without one.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Real GetRadius(Entity<Sim> entity)
         {
+            var shapeComponent = entity.GetComponent<ShapeComponent>();
+            if (shapeComponent != null && shapeComponent.Shape != null)
+            {
+                return shapeComponent.Shape.Radius;
+            }
+
             var initialization = entity.GetComponent<EntityInitializationComponent<Sim>>();
             var shape = initialization?.Blueprint?.GetElement<ShapeAttributes>();
             return shape != null ? shape.Radius : Real.Zero;

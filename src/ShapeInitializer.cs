@@ -7,6 +7,7 @@ using Carbon.Core.Logging;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Entities;
 using Carbon.Entities.Factory;
+using Carbon.Simulation.Data;
 using Carbon.Simulation.Data.Collision;
 using Random = Carbon.Core.Numerics.Q64.Random;
 
@@ -20,24 +21,24 @@ namespace Carbon.Simulation
         private static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint, Random randomNumberGenerator)
         {
             LogChannel.Logger.Assert(
-                attributes is CollidableBlueprintElement,
+                attributes is ShapeAttributes,
                 "{0} was expecting a {1}!", 
                 nameof(ShapeInitializer), 
-                nameof(CollidableBlueprintElement));
+                nameof(ShapeAttributes));
             
-            CollidableBlueprintElement collidableBlueprintElement = attributes as CollidableBlueprintElement;
+            ShapeAttributes collidableBlueprintElement = attributes as ShapeAttributes;
             if (collidableBlueprintElement == null)
             {
                 #if DEBUG
-                throw new InvalidOperationException("Non-CollidableBlueprintElement passed into ShapeInitializer!");
+                throw new InvalidOperationException("Non-ShapeAttributes passed into ShapeInitializer!");
                 #else
                 return;
                 #endif
             }
             
-            Fixed64 sizeMultiplier = collidableBlueprintElement.SizeMultiplier;
+            Real sizeMultiplier = collidableBlueprintElement.SizeMultiplier;
             
-            ShapeType shapeType = entityBlueprint.ShapeType;
+            ShapeType shapeType = collidableBlueprintElement.ShapeType;
             ShapeComponent shapeComponent;
             switch (shapeType)
             {
@@ -53,7 +54,7 @@ namespace Carbon.Simulation
                         return;
                     }
 
-                    Fixed64 circleRadius = entityBlueprint.CircleRadius;
+                    Real circleRadius = collidableBlueprintElement.Radius;
 
                     shapeComponent = entity.AttachNewComponent<ShapeComponent>();
                     shapeComponent.Shape = new CircleShape(circleRadius * sizeMultiplier);
@@ -68,8 +69,8 @@ namespace Carbon.Simulation
                         return;
                     }
                     
-                    Vector3 boxSize = entityBlueprint.BoxSize;
-                    Vector3 boxOrigin = entityBlueprint.BoxOrigin;
+                    Vector3 boxSize = collidableBlueprintElement.BoxSize;
+                    Vector3 boxOrigin = collidableBlueprintElement.BoxOrigin;
                     boxSize *= sizeMultiplier;
                     boxOrigin *= sizeMultiplier;
                     
@@ -86,9 +87,9 @@ namespace Carbon.Simulation
                         return;
                     }
 
-                    Fixed64 arcRadius = entityBlueprint.ArcRadius;
-                    Fixed64 arcHalfAngleRadians = entityBlueprint.ArcHalfAngleRadians;
-                    Fixed64 arcHalfThickness = entityBlueprint.ArcHalfThickness;
+                    Real arcRadius = collidableBlueprintElement.ArcRadius;
+                    Real arcHalfAngleRadians = collidableBlueprintElement.ArcHalfAngleRadians;
+                    Real arcHalfThickness = collidableBlueprintElement.ArcHalfThickness;
                     
                     shapeComponent = entity.AttachNewComponent<ShapeComponent>();
                     shapeComponent.Shape = new ArcShape(arcRadius, arcHalfAngleRadians, arcHalfThickness);
@@ -99,23 +100,23 @@ namespace Carbon.Simulation
             }
             
             // Randomize the starting rotation if this is a moving entity
-            if (entity.HasComponent<AgentMovementComponent>())
+            if (entity.HasComponent<MovementStateComponent>())
             {
-                int angle = (int) (randomNumberGenerator.NextFix64(Fixed64.Zero, Fixed64.Create36DegreesSegments) *
-                    (100000 / shapeComponent.Shape.InitialDirection.Angle));
+                Real angle = Real.TwoPi *
+                    randomNumberGenerator.NextReal();
                 
                 // Here we create a new rotation
                 shapeComponent.Shape.ApplyRotation(angle);
             }
 
-            entity.AttachNewComponent<PositionComponent>();
+            entity.GetOrAdd<PositionComponent>();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static EntityInitializer<Sim> Create(Random randomNumberGenerator)
         {
-            EntityInitializer<Sim> entityInitializer = EntityInitializer<Sim>.Create();
-            entityInitializer.Action +=
+            EntityInitializer<Sim> entityInitializer = null;
+            entityInitializer +=
                 (entity, attributes, entityBlueprint) => Initializer(entity, attributes, entityBlueprint, randomNumberGenerator);
 
             return entityInitializer;
