@@ -62,8 +62,7 @@ namespace Carbon.Simulation
             public override void SetUp()
             {
                 // The relation look-ups find a weapon's owner once the simulation's relation
-                // helper has bound it. The shape initializer takes the simulation's RNG when an
-                // entity is made, as the RNG is made after the registry (SimEntityProcess.SetUp).
+                // helper has bound it.
                 RuntimeHelpers.RunClassConstructor(typeof(SimEntityRelationHelper).TypeHandle);
                 var requirementValidator = (SimRequirementValidator)mContext.Get<RequirementValidator<Sim>>();
                 var initializers = new Dictionary<Type, List<EntityInitializer<Sim>>>
@@ -99,6 +98,8 @@ namespace Carbon.Simulation
                     { typeof(ResourceNodeAttributes), new List<EntityInitializer<Sim>> { ResourceNodeInitializer.CreateInitializer(this) } },
                     { typeof(TierTechAttributes), new List<EntityInitializer<Sim>> { TierTechInitializer.Initializer } },
                     { typeof(SplineFollowingAttributes), new List<EntityInitializer<Sim>> { SplineFollowingInitializer.CreateInitializer(this) } },
+                    // The shape initializer takes the simulation's RNG when an entity is made:
+                    // the RNG is made after the registry (SimEntityProcess.SetUp).
                     { typeof(ShapeAttributes), new List<EntityInitializer<Sim>> { (entity, attributes, blueprint) => ShapeInitializer.Create(SimRNG)(entity, attributes, blueprint) } },
                     { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
                     { typeof(TargetingAttributes), new List<EntityInitializer<Sim>> { TargetingInitializer.CreateInitializer(this) } },
