@@ -1,7 +1,8 @@
 -- The plainest level script: it calls each script module once. A level runs it when its
 -- ScriptModule names this file (without .lua) and its placed entities are the sentry posts
--- (data 6403), whose post the script knows as its first registered entity. Init runs once while
--- the level loads (no argument) and then every frame with the frame's length in seconds.
+-- (data 6403), whose post the script knows as its first registered entity and whose waypoint (a
+-- marker) as its second. Init runs once while the level loads (no argument) and then every frame
+-- with the frame's length in seconds.
 frames = 0
 pickups = 0
 
@@ -23,5 +24,10 @@ function Init(frameLength)
             function(skipped) talkingHeadSkipped = skipped end)
         actions.WaitForAction(assets.GetCarbonAssetByName("Raise alert after a second", "ActionProviderBase"), sentry, commander, sentry, nil,
             function() alertRaised = true end)
+        -- A soldier of the commander (data 6310) made at the post forms a script group of one,
+        -- which is sent to the waypoint.
+        soldier = actions.SpawnEntityFromBlueprint(entities[1], nil, assets.GetCarbonAssetByName("AI soldier", "EntityBlueprint"))
+        squad = ai.CreateGroup({ soldier })
+        ai.GroupMove(squad, entities[2])
     end
 end

@@ -10,6 +10,7 @@ using Carbon.Core.Map;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Pooling;
 using Carbon.Core.Services;
+using Carbon.Scripting.Lua;
 using Carbon.Simulation.BehaviourTree;
 using Carbon.Simulation.Data;
 using Carbon.Simulation.Events;
@@ -100,7 +101,10 @@ namespace Carbon.Simulation
       {
         Entity<Sim> moveGridEntity = this.mEntityProcess.CreateEntity(EntityOf.HealthPotentialFieldEntity);
         SimInfluenceMapComponent influenceMap = moveGridEntity.GetComponent<SimInfluenceMapComponent>();
-        influenceMap.Position = commander.GetComponent<SpatialComponent>().Value.LocalPosition;
+        // A commander that stands nowhere (a player's; the AI's stand at their start) has its
+        // fields at the map's origin.
+        influenceMap.Position = commander.TryGetComponent(out SpatialComponent commanderPosition)
+          ? commanderPosition.Value.LocalPosition : Vector2.Zero;
         influenceMap.Size = new Vector2(this.mGridRect.Size.X + 1, this.mGridRect.Size.Y + 1);
         moveGridEntity.SetParent(commander);
         moveGridList.Add(moveGridEntity);
@@ -199,6 +203,12 @@ namespace Carbon.Simulation
 
         for (uint jndex = 0; jndex < abilityMaps.Length; ++jndex)
         {
+          // A slot the member holds no ability map in has nothing to let go.
+          if (abilityMaps[jndex] == null)
+          {
+            continue;
+          }
+
           if ((abilityMaps[jndex].SupportedAbilityMask & AbilityAttributes.ConstantInitialManual) ==
               AbilityAttributes.None)
           {
@@ -803,6 +813,158 @@ namespace Carbon.Simulation
     {
       Team<Sim> team = teamEntity.GetComponent<Team<Sim>>();
       return team == null ? Target<Sim>.None : Target<Sim>.Create(team.GetEnemyBasePosition());
+    }
+  }
+
+  /// <summary>
+  /// The groups a level's script forms and commands (the script module "ai"): its members come as
+  /// a Lua array of units.
+  /// </summary>
+  public partial class AIGroupService
+  {
+    /// <summary>
+    /// The table's units form a group of their commander (the first unit's), a child of the
+    /// commander, which keeps the units that link to its groups; an empty table forms none.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public Entity<Sim> CreateGroup(LuaTable memberTable)
+    {
+      Collection<Entity<Sim>> members = this.ReadMembers(memberTable);
+      if (members.Count == 0)
+      {
+        return Entity<Sim>.None;
+      }
+
+      Entity<Sim> commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(members[0]);
+      if (!commander.HasComponent<AIGroupCollectionComponent>())
+      {
+        commander.AddComponent(new AIGroupCollectionComponent());
+      }
+
+      Entity<Sim> aiGroup = this.CreateGroup(commander, AIGroupType.None, members);
+      aiGroup.GetComponent<AIGroupComponent<Sim>>().Commander = commander;
+      members.Clear();
+      return aiGroup;
+    }
+
+    /// <summary>
+    /// The table's units join the group.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void AddToGroup(Entity<Sim> aiGroup, LuaTable memberTable)
+    {
+      Collection<Entity<Sim>> members = this.ReadMembers(memberTable);
+      this.AddMembersToGroup(aiGroup, members);
+      members.Clear();
+    }
+
+    /// <summary>
+    /// The table's units leave the group.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void RemoveFromGroup(Entity<Sim> aiGroup, LuaTable memberTable)
+    {
+      Collection<Entity<Sim>> members = this.ReadMembers(memberTable);
+      this.RemoveMembersFromGroup(aiGroup, members);
+      members.Clear();
+    }
+
+    /// <summary>
+    /// The group's members, in the order they joined, fill the collection (emptied first).
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void GetGroupMembers(Entity<Sim> aiGroup, Collection<Entity<Sim>> members)
+    {
+      members.Clear();
+      AIGroupComponent<Sim> group = aiGroup.GetComponent<AIGroupComponent<Sim>>();
+      if (group != null)
+      {
+        members.AddAll(group.Members);
+      }
+    }
+
+    /// <summary>
+    /// The group is sent to the destination: a basic move makes it the members' move target, an
+    /// attack-move their attack target (each member at its offset from the group's centre). A
+    /// command that clears the queue starts a new chain: the group's earlier targets go first.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void AddCommandToGroup(Entity<Sim> aiGroup, Target<Sim> destination, MoveOrderType orderType,
+      OrderQueueOption queueOption)
+    {
+      if (queueOption == OrderQueueOption.ClearAndEnqueue)
+      {
+        this.DropGroupTargets(aiGroup);
+      }
+
+      this.PlaceGroupAtItsMembers(aiGroup);
+      if (orderType == MoveOrderType.AttackMove)
+      {
+        this.SetGroupAttackTarget(aiGroup, destination);
+      }
+      else
+      {
+        this.SetGroupMoveTarget(aiGroup, destination);
+      }
+    }
+
+    /// <summary>
+    /// The group stops: its targets go, and each member's orders end and it stops where it stands
+    /// (its goals left for the stop goal, as a stop order does).
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void StopGroup(Entity<Sim> aiGroup)
+    {
+      this.DropGroupTargets(aiGroup);
+
+      AIGroupComponent<Sim> group = aiGroup.GetComponent<AIGroupComponent<Sim>>();
+      for (int index = 0; group != null && index < group.Members.Count; ++index)
+      {
+        Entity<Sim> member = group.Members[index];
+        this.mEntityProcess.Post(CancelAbilityOrderRequestEvent.GetEvent(member, (AbilityAttributes) null,
+          AbilityOrderStatusFilter.Active | AbilityOrderStatusFilter.Queued, false));
+        GoalsProcessor.ExitActiveGoalStack(member, this.mEntityProcess);
+        GoalsProcessor.AddGoal(member, SingletonGoalBase<StopGoal>.Instance);
+      }
+    }
+
+    /// <summary>
+    /// The group and its members drop their move and attack targets.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void DropGroupTargets(Entity<Sim> aiGroup)
+    {
+      AIGroupComponent<Sim> group = aiGroup.GetComponent<AIGroupComponent<Sim>>();
+      if (group == null)
+      {
+        return;
+      }
+
+      aiGroup.GetComponent<AIMoveComponent>().Target = Target<Sim>.None;
+      aiGroup.GetComponent<AIAttackComponent<Sim>>().Target = Target<Sim>.None;
+      for (int index = 0; index < group.Members.Count; ++index)
+      {
+        if (group.Members[index].TryGetComponent(out AIGroupMemberComponent<Sim> member))
+        {
+          member.UnitController.MoveTarget.UpdateValues(Target<Sim>.None);
+          member.UnitController.AttackTarget.UpdateValues(Target<Sim>.None);
+          member.UnitController.GroupMoveTarget.UpdateValues(Target<Sim>.None);
+        }
+      }
+    }
+
+    /// <summary>
+    /// The units of a Lua array (from its first index), in the shared add scratchpad.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private Collection<Entity<Sim>> ReadMembers(LuaTable memberTable)
+    {
+      this.mAddGroupMemberScratchpad.Clear();
+      for (int index = 1; memberTable != null && index <= memberTable.Length; ++index)
+      {
+        this.mAddGroupMemberScratchpad.Add((Entity<Sim>) memberTable[index]);
+      }
+      return this.mAddGroupMemberScratchpad;
     }
   }
 

@@ -76,6 +76,7 @@ namespace Carbon.Simulation
 		{
 			mScriptModules = new Module[]
 			{
+				new AIModule(),
 				new ActionsModule(),
 				new AssetsModule(),
 				new AudioModule(),

@@ -1,8 +1,10 @@
+using System.Runtime.CompilerServices;
 using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Delegates;
 using Carbon.Core.Entities;
 using Carbon.Core.Exceptions;
+using Carbon.Core.Services;
 using Carbon.Scripting.Lua;
 using Carbon.Simulation.Concepts;
 using Carbon.Simulation.Data;
@@ -15,7 +17,7 @@ namespace Carbon.Simulation.ScriptModules
     /// Lua-facing module registered under the name "ai"; each export forwards to the AI group
     /// service, with groups passed as sim entities.
     /// </summary>
-    public class AIModule : Module
+    public class AIModule : Module, IUse<AIGroupService>, IUse<EntityProcess<Sim, SimCreationPayload>>
     {
         private const string kActionModuleName = "ai";
         private AIGroupService mAIGroupService;
@@ -28,6 +30,29 @@ namespace Carbon.Simulation.ScriptModules
 
         public override string ModuleName => kActionModuleName;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<AIGroupService>.Bind(AIGroupService service)
+        {
+            mAIGroupService = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<AIGroupService>.Unbind(AIGroupService service)
+        {
+            mAIGroupService = null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<EntityProcess<Sim, SimCreationPayload>>.Bind(EntityProcess<Sim, SimCreationPayload> service)
+        {
+            mEntityProcess = service;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void IUse<EntityProcess<Sim, SimCreationPayload>>.Unbind(EntityProcess<Sim, SimCreationPayload> service)
+        {
+            mEntityProcess = null;
+        }
 
 
         #region AI Group
@@ -60,13 +85,13 @@ namespace Carbon.Simulation.ScriptModules
         }
 
         /// <summary>
-        /// Issued with AICommandChainFromType.New, so the move starts a fresh command chain instead
+        /// Issued with OrderQueueOption.ClearAndEnqueue, so the move starts a fresh command chain instead
         /// of extending the group's current one.
         /// </summary>
         [LuaExport]
         public void GroupMove(Entity<Sim> aiGroup, Target<Sim> destination)
         {
-            mAIGroupService.AddCommandToGroup(aiGroup, destination, LocomotionTypes.Move, AICommandChainFromType.New);
+            mAIGroupService.AddCommandToGroup(aiGroup, destination, MoveOrderType.BasicMove, OrderQueueOption.ClearAndEnqueue);
         }
 
         /// <summary>
@@ -75,7 +100,7 @@ namespace Carbon.Simulation.ScriptModules
         [LuaExport]
         public void GroupAttackMove(Entity<Sim> aiGroup, Target<Sim> destination)
         {
-            mAIGroupService.AddCommandToGroup(aiGroup, destination, LocomotionTypes.AttackMove, AICommandChainFromType.New);
+            mAIGroupService.AddCommandToGroup(aiGroup, destination, MoveOrderType.AttackMove, OrderQueueOption.ClearAndEnqueue);
         }
 
         [LuaExport]
@@ -91,7 +116,7 @@ namespace Carbon.Simulation.ScriptModules
         [LuaExport]
         public void ModifyAbilityForGoup(Entity<Sim> aiGroup, AbilityAttributes abilityAttributes, bool enable)
         {
-            mAIGroupService.ModifyAbilityAttributesForGoup(aiGroup, abilityAttributes, enable);
+            mAIGroupService.ModifyAbilityForGoup(aiGroup, abilityAttributes, enable);
         }
 
         [LuaExport]

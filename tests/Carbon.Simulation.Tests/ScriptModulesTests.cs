@@ -212,6 +212,89 @@ namespace Carbon.Simulation.Tests
             });
         }
 
+        // The soldier the script made at the post forms its group (a child of the first commander,
+        // which the soldier is in) and, sent to the waypoint, marches there through its behaviour
+        // tree (the group's move ability) and ends at it.
+        [Fact]
+        public void TheScriptsGroupMarchesToTheWaypoint()
+        {
+            InSession(host =>
+            {
+                Entity<Sim> squad = Entity<Sim>.None, soldier = Entity<Sim>.None, commander = Entity<Sim>.None;
+                Carbon.Core.Numerics.Q64.Vector2 start = default, waypoint = default;
+                SessionSteps.Run(host, sim =>
+                {
+                    squad = (Entity<Sim>)Global(sim, "squad");
+                    soldier = (Entity<Sim>)Global(sim, "soldier");
+                    Assert.Equal(soldier, Assert.Single(squad.GetComponent<AIGroupComponent<Sim>>().Members));
+                    commander = sim.LocalCommander;
+                    start = soldier.GetComponent<PositionComponent>().Position2;
+                    waypoint = ((LuaTable)Global(sim, "entities"))[2] is Entity<Sim> marker ? marker.GetComponent<PositionComponent>().Position2 : default;
+                });
+
+                Assert.Equal(commander, squad.Parent);
+                Assert.Equal(squad, soldier.GetComponent<AIGroupMemberComponent<Sim>>().AIGroupEntity);
+                Assert.Equal(commander, CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(soldier));
+                Assert.True((waypoint - start).Magnitude > (Carbon.Core.Numerics.Q64.Real)7);
+
+                // At its speed (4 a second, 0.4 a frame) the march takes about 20 frames.
+                bool arrived = false;
+                for (int wait = 0; wait < 10 && !arrived; ++wait)
+                {
+                    WaitFrames(host, 5);
+                    SessionSteps.Run(host, sim => arrived = (soldier.GetComponent<PositionComponent>().Position2 - waypoint).Magnitude < (Carbon.Core.Numerics.Q64.Real)1);
+                }
+                Assert.True(arrived);
+            });
+        }
+
+        // A stopped group's member halts where it stands; a member the script removes leaves the
+        // group (it knows no group), and added again it is the group's member once more.
+        [Fact]
+        public void AStoppedGroupHaltsAndAMemberRemovedLeavesItAndAddedJoinsAgain()
+        {
+            InSession(host =>
+            {
+                WaitFrames(host, 3);
+                RunScript(host, "ai.GroupStop(squad)");
+                WaitFrames(host, 3);
+                Entity<Sim> squad = Entity<Sim>.None, soldier = Entity<Sim>.None;
+                Carbon.Core.Numerics.Q64.Vector2 stopped = default, later = default;
+                SessionSteps.Run(host, sim =>
+                {
+                    squad = (Entity<Sim>)Global(sim, "squad");
+                    soldier = (Entity<Sim>)Global(sim, "soldier");
+                    stopped = soldier.GetComponent<PositionComponent>().Position2;
+                });
+                WaitFrames(host, 5);
+                SessionSteps.Run(host, sim => later = soldier.GetComponent<PositionComponent>().Position2);
+                Assert.Equal(stopped, later);
+
+                int membersRemoved = -1, membersAdded = -1;
+                bool groupKnownRemoved = true;
+                RunScript(host, "ai.RemoveFromGroup(squad, { soldier })");
+                WaitFrames(host, 2);
+                SessionSteps.Run(host, sim =>
+                {
+                    membersRemoved = squad.GetComponent<AIGroupComponent<Sim>>().Members.Count;
+                    groupKnownRemoved = soldier.GetComponent<AIGroupMemberComponent<Sim>>().AIGroupEntity.IsValid;
+                });
+                RunScript(host, "ai.AddToGroup(squad, { soldier })");
+                WaitFrames(host, 2);
+                Entity<Sim> groupAdded = Entity<Sim>.None;
+                SessionSteps.Run(host, sim =>
+                {
+                    membersAdded = squad.GetComponent<AIGroupComponent<Sim>>().Members.Count;
+                    groupAdded = soldier.GetComponent<AIGroupMemberComponent<Sim>>().AIGroupEntity;
+                });
+
+                Assert.Equal(0, membersRemoved);
+                Assert.False(groupKnownRemoved);
+                Assert.Equal(1, membersAdded);
+                Assert.Equal(squad, groupAdded);
+            });
+        }
+
         // A spawn for no owner is refused with the actions module's report, and the session and
         // the script go on.
         [Fact]

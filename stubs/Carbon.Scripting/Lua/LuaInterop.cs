@@ -1,6 +1,7 @@
 // Stands in for the absent engine: turns C# values into Lua values and back. Numbers, strings,
 // booleans and enums become Lua values; tables and closures keep their wrappers; any other C#
-// object travels as userdata and comes back as the same object. A string passed for a type names it.
+// object travels as userdata and comes back as the same object. A string passed for a type names it;
+// an object passed for a type that is made from it (a target from an entity) is made so.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -108,6 +109,14 @@ namespace Carbon.Scripting.Lua
             if (type == typeof(string))
             {
                 return value.CastToString();
+            }
+            // An object passed for a type made from it goes through the type's static Create (an
+            // entity passed for a target becomes the target of that entity).
+            var create = type.GetMethods(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(m => m.Name == "Create" && m.ReturnType == type
+                && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == clr.GetType());
+            if (create != null)
+            {
+                return create.Invoke(null, new[] { clr });
             }
             throw new ScriptRuntimeException($"cannot pass a Lua {value.Type.ToLuaTypeString()} as {type.Name}");
         }
