@@ -21,7 +21,8 @@ namespace Carbon.Simulation.Tests
     // while the level loads the script listens to every frame and to power-ups picked up; on the
     // first frame it spawns a sentry (data 6400) at the post, plays a sound at it, shows the first
     // commander a one-second talking head and waits for the sentry to raise the alert after a
-    // second ("Raise alert after a second").
+    // second ("Raise alert after a second"); it also forms a group ("squad") of an AI soldier
+    // ("soldier", data 6310) made at the post and sends it to the layer's waypoint (a marker).
     [Collection(ExampleHostCollection.Name)]
     public class ScriptModulesTests
     {
