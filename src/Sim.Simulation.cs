@@ -101,6 +101,7 @@ namespace Carbon.Simulation
                     // The shape initializer takes the simulation's RNG when an entity is made:
                     // the RNG is made after the registry (SimEntityProcess.SetUp).
                     { typeof(ShapeAttributes), new List<EntityInitializer<Sim>> { (entity, attributes, blueprint) => ShapeInitializer.Create(SimRNG)(entity, attributes, blueprint) } },
+                    { typeof(HeightAttributes), new List<EntityInitializer<Sim>> { (entity, attributes, blueprint) => entity.AddComponent(HeightComponent.Reserve((HeightAttributes)attributes)) } },
                     { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
                     { typeof(TargetingAttributes), new List<EntityInitializer<Sim>> { TargetingInitializer.CreateInitializer(this) } },
                     { typeof(TagsAttributes), new List<EntityInitializer<Sim>> { TagsComponentInitializer<Sim>.Initializer } },

@@ -127,15 +127,17 @@ namespace Carbon.Simulation.Tests
             }
         }
 
-        // The teleport action's request (TeleportEntityRequestEvent) puts the unit at its target
-        // the next time the moves are applied, and stops the move it was on.
+        // The teleport action ("Teleport") puts the unit at the centre of its target's free cell
+        // through its request (TeleportEntityRequestEvent) the next time the moves are applied,
+        // and stops the move it was on.
         [Fact]
-        public void ATeleportRequestPutsTheUnitAtItsTargetAndEndsItsMove()
+        public void ATeleportPutsTheUnitAtItsTargetAndEndsItsMove()
         {
             ExampleHost host = SessionSteps.StartSession();
             try
             {
                 Entity<Sim> scout = Scout(host);
+                var centre = new Vector2((Real)30.5, (Real)30.5);
                 var teleported = new ConcurrentQueue<Vector2>();
                 host.Controller.SimEventSystem.AddHandler<PositionChangedEvent>(e =>
                 {
@@ -148,13 +150,48 @@ namespace Carbon.Simulation.Tests
                 {
                     MoveOrderPayloadProcessor.AddMoveOrderPayload(scout, MoveOrderPayload.Reserve(new Vector2(10, 20), MoveOrderType.BasicMove, null));
                 }, untilNextFrame: true);
-                SessionSteps.Run(host, sim => sim.Post(TeleportEntityRequestEvent.GetEvent(scout, new Vector2(30, 30))), untilNextFrame: true);
+                Queue(host, scout, "Teleport", Point(30, 30));
 
-                Assert.Equal(new Vector2(30, 30), Position(host, scout));
-                Assert.Contains(new Vector2(30, 30), teleported);
+                Assert.Equal(centre, Position(host, scout));
+                Assert.Contains(centre, teleported);
                 SessionSteps.Run(host, sim => { }, untilNextFrame: true);
                 SessionSteps.Run(host, sim => Assert.True(EntityStateHelper.IsIdling(scout, IdleConditionsFilter.Movement)));
-                Assert.Equal(new Vector2(30, 30), Position(host, scout));
+                Assert.Equal(centre, Position(host, scout));
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
+        // A flyer (its height tier offset 3, on the flat map's tier 0: height 1.5) rises while it
+        // moves; knocked down ("Knock down") it keeps a zero offset and comes down to the ground
+        // on its next move, and the action's undo lifts it again.
+        [Fact]
+        public void AKnockdownBringsAFlyerToTheGroundUntilItsUndone()
+        {
+            ExampleHost host = SessionSteps.StartSession();
+            try
+            {
+                Entity<Sim> flyer = Make(host, "Flyer", new Vector2(10, 12));
+                Func<Real> height = () => flyer.GetComponent<PositionComponent>().Position3.Y;
+                SessionSteps.Run(host, sim => MoveOrderPayloadProcessor.AddMoveOrderPayload(flyer, MoveOrderPayload.Reserve(new Vector2(20, 12), MoveOrderType.BasicMove, null)), untilNextFrame: true);
+                RunUntil(host, sim => height() == Real.One + Real.Half);
+
+                ActionProviderBase knockdown = host.Database.GetObject<ActionProviderBase>("Knock down");
+                ActionStateContainer state = null;
+                SessionSteps.Run(host, sim =>
+                {
+                    state = knockdown.Action.GetStateContainer();
+                    Assert.Equal(ActionResult.Success, BuffsTests.Run(sim, knockdown, state, flyer, new ActionThread()));
+                }, untilNextFrame: true);
+                SessionSteps.Run(host, sim => MoveOrderPayloadProcessor.AddMoveOrderPayload(flyer, MoveOrderPayload.Reserve(new Vector2(10, 12), MoveOrderType.BasicMove, null)), untilNextFrame: true);
+                RunUntil(host, sim => height() == Real.Zero);
+                Assert.Equal(RTSCollisionLayer.Ground, flyer.GetComponent<RTSCollision>().ActiveCollisionLayer);
+
+                SessionSteps.Run(host, sim => Assert.True(ActionHelper.TryUndo(knockdown.Action, state)), untilNextFrame: true);
+                SessionSteps.Run(host, sim => MoveOrderPayloadProcessor.AddMoveOrderPayload(flyer, MoveOrderPayload.Reserve(new Vector2(20, 12), MoveOrderType.BasicMove, null)), untilNextFrame: true);
+                RunUntil(host, sim => height() == Real.One + Real.Half);
             }
             finally
             {
