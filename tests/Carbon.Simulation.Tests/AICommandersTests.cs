@@ -162,6 +162,36 @@ namespace Carbon.Simulation.Tests
             });
         }
 
+        // A tree whose root runs a move node ("Step aside": the march ability at an offset of 3 from
+        // the unit) orders each soldier's march to the point 3 from where it stands, and it walks there.
+        [Fact]
+        public void AMoveNodeOrdersTheUnitsMoveAbilityToItsOffsetPoint()
+        {
+            var targets = new Dictionary<int, Vector2>();
+            var distances = new Dictionary<int, Real>();
+            RunSteps(data =>
+            {
+                data.Add(JsonNode.Parse(@"{ ""type"": ""AIMoveNodeAttributes"", ""id"": 7610, ""name"": ""Step aside"", ""MoveAbility"": 6313, ""PositionType"": ""Offset"", ""Offset"": { ""Offset"": { ""X"": 3, ""Y"": 0 } } }"));
+                data.First(entry => (int?)entry["id"] == 6321)["Child"] = 7610;
+            }, sim =>
+            {
+                foreach (Entity<Sim> soldier in UnitsOf(sim, AICommander(sim)))
+                {
+                    AbilityOrder march = MarchOrders(soldier).First();
+                    Vector3 point = march.Targets[0].TargetPosition;
+                    targets[soldier.Id] = new Vector2(point.X, point.Z);
+                    distances[soldier.Id] = (targets[soldier.Id] - soldier.GetComponent<PositionComponent>().Position2).Magnitude;
+                    Assert.True(distances[soldier.Id] > (Real)2 && distances[soldier.Id] < (Real)3.01);
+                }
+            }, sim => { }, sim =>
+            {
+                foreach (Entity<Sim> soldier in UnitsOf(sim, AICommander(sim)))
+                {
+                    Assert.True((targets[soldier.Id] - soldier.GetComponent<PositionComponent>().Position2).Magnitude < distances[soldier.Id]);
+                }
+            });
+        }
+
         // The attack wave's threshold (2) is met by the two soldiers: the wave goes, and the soldiers
         // move toward the scout.
         [Fact]
