@@ -22,6 +22,15 @@ namespace Carbon.Simulation
         [PropertyMetadata(true, "Proportion", "Army", "This represent the proportion that tag will represente in the army produced for this Army Specification Tier")]
         public Real Proportion;
 
+        /// <summary>
+        /// What the AI's army production keeps of the entry: the index of the tag it produces, how
+        /// many of its units stand and how many are available, and the roster it selects from.
+        /// </summary>
+        public int Produceable => Tag?.Value != null ? Tag.Value.Index : Carbon.Simulation.Data.Tag.Any;
+        public int Total;
+        public int Available;
+        public RosterSelection Roster;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public AIArmySpecificationEntry(Reference<Tag> unitTag, Real proportion)
         {
@@ -41,6 +50,11 @@ namespace Carbon.Simulation
 
     public class AIArmySpecificationTier
     {
+        /// <summary>
+        /// The weight of the tier's composition in the army production's score.
+        /// </summary>
+        public Real Weight { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; } = Real.One;
+
         /// <summary>
         /// The Requirements to select that Army Specification Tier
         /// </summary>
@@ -72,5 +86,15 @@ namespace Carbon.Simulation
         /// </summary>
         [PropertyMetadata(true, "Specification Tiers", "Armor", "The list of Army Specifiations Tier used to define this Army Specification.")]
         public AIArmySpecificationTier[] ArmySpecificationTiers  { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+    }
+
+    /// <summary>
+    /// The roster an army specification entry selects its units from: the selected units and how
+    /// many it needs at least (0xFF: no minimum).
+    /// </summary>
+    public struct RosterSelection
+    {
+        public Carbon.Core.Collections.Collection<int> Index;
+        public int MinCount;
     }
 }

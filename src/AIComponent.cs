@@ -79,6 +79,51 @@ namespace Carbon.Simulation
         [PropertyMetadata(true, "Possible Actions", "BuildOrder", "The possible actions that match the associate rule and priority. The first valid one in the list will be executed. Eventually all valid ones should be executed in order.")]
         public Reference<Data.AbilityAttributes>[] Actions { [MethodImpl(MethodImplOptions.NoInlining)] get { return _actions; } [MethodImpl(MethodImplOptions.NoInlining)] set { _actions = value; } }
         private Reference<Data.AbilityAttributes>[] _actions;
+
+        /// <summary>
+        /// The size of a rule's block, as the infrastructure processor checks it.
+        /// </summary>
+        public const int kSize = 8;
+
+        /// <summary>
+        /// The rule's ability: the first of its possible actions (null without one).
+        /// </summary>
+        public Data.AbilityAttributes Ability
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                if (_actions == null)
+                {
+                    return null;
+                }
+                for (int i = 0; i < _actions.Length; ++i)
+                {
+                    if (_actions[i]?.Value != null)
+                    {
+                        return _actions[i].Value;
+                    }
+                }
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The rule's ability constructs a building (its action is a construct action) rather than
+        /// producing at one.
+        /// </summary>
+        public bool IsConstruction
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return Ability?.OnCastActions?.Value is Data.ConstructActionProvider; }
+        }
+
+        /// <summary>
+        /// The rule builds an overflow producer (set once per commander by the build order helper),
+        /// and the time left until the rule may be scheduled again.
+        /// </summary>
+        public bool bIsOverflowBuildRule;
+        public Real RecalockSchedularTimer;
     }
 
     /// <summary>
@@ -106,6 +151,79 @@ namespace Carbon.Simulation
         /// </summary>
         public Collection<Entity<Sim>> InProduction => EntitiesInProduction;
 
+        /// <summary>
+        /// The commander's build state (its build rules and resources, its army tiers), the task
+        /// counts of its board when its build slots were last checked, its HQ and the anchors its
+        /// buildings are placed around.
+        /// </summary>
+        public InfrastructureAttributes Attributes = new InfrastructureAttributes();
+        public int[] TaskBoardTaskCountsLastChecked;
+        public bool HQHasEstablished;
+        public Entity<Sim> HQEntity;
+        public readonly Collection<Entity<Sim>> AnchorEntities = new Collection<Entity<Sim>>();
+
+        /// <summary>
+        /// A commander's build state.
+        /// </summary>
+        public sealed class InfrastructureAttributes
+        {
+            public InfrastructureAIAttributes InfrastructureAI = new InfrastructureAIAttributes();
+
+            /// <summary>
+            /// The commander's resources, by resource slot (four).
+            /// </summary>
+            public readonly Collection<int> Resources = new Collection<int>(4);
+
+            public ArmyTierCollection ArmyTiers = new ArmyTierCollection();
+        }
+
+        /// <summary>
+        /// The commander's copy of the global build data (its rules and their timers), the rule its
+        /// build slots follow and the query its buildings are searched with.
+        /// </summary>
+        public sealed class InfrastructureAIAttributes
+        {
+            public GlobalAIInfrastructureAttributes GlobalAIInfrastructureAttributes = new GlobalAIInfrastructureAttributes();
+            public BuildSlotRule BuildSlotRule;
+            public InfrastructureQuery Query = new InfrastructureQuery();
+        }
+
+        /// <summary>
+        /// How many buildings of one ability the commander keeps queued at once (zero: no limit).
+        /// </summary>
+        public sealed class BuildSlotRule
+        {
+            public int MaximumQueuedPerAbility;
+        }
+
+        /// <summary>
+        /// The bounds the commander's building searches cover.
+        /// </summary>
+        public sealed class InfrastructureQuery
+        {
+            public Carbon.Core.Numerics.Q64.Rect QueryBounds;
+        }
+
+        /// <summary>
+        /// The army specification tiers, from the lowest; Max is the highest tier's index.
+        /// </summary>
+        public sealed class ArmyTierCollection
+        {
+            public AIArmySpecificationTier[] Tiers = new AIArmySpecificationTier[0];
+
+            public int Max
+            {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                get { return Tiers.Length - 1; }
+            }
+
+            public AIArmySpecificationTier this[int index]
+            {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                get { return Tiers[index]; }
+            }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
@@ -113,6 +231,11 @@ namespace Carbon.Simulation
             ArmySpecificationsAttributes = null;
             // The empty handle is the "no anchor" entity value.
             HQAnchorEntity = default;
+            HQEntity = default;
+            HQHasEstablished = false;
+            AnchorEntities.Clear();
+            TaskBoardTaskCountsLastChecked = null;
+            Attributes = new InfrastructureAttributes();
             BuildingAngleOffset = 0;
             MaxTechTier = 0;
             CurrentTechTier = 0;

@@ -28,7 +28,7 @@ namespace Carbon.Simulation
     {
         #region Constants
 
-        private static readonly Name sAIInfrastructureLabel = "AIInfrastructureProcessor".ToName();
+        private static readonly Name sAIInfrastructureLabel = Name.Create("AIInfrastructureProcessor");
 
         private const int kExpectedAIBuildOrderAttributesSize = 8;
 
@@ -84,11 +84,48 @@ namespace Carbon.Simulation
 
         private readonly Collection<ProduceableScore> mProduceableScoreScratchpad;
 
+        // The units of each entry of the army specification tier, by entry.
+        private readonly Collection<Collection<Entity<Sim>>> mProducableTypes;
+
         private readonly System.Action<Entity<Sim>, IConsistencyRecord> mProcessInfrastructureDelegate;
+
+        // The length of a frame, by which the build rules' timers run down.
+        private Real mTickLength;
+
+        // The processors of the process's simulations that made the infrastructure tasks' pools.
+        private static int sTaskPoolUsers;
 
         private readonly System.Action<Entity<Sim>, Collection<Entity<Sim>>> mCollectAnchorEntityListDelegate;
 
         private readonly System.Action<Entity<Sim>, Collection<Entity<Sim>>> mUpdateHQAnchorEntityDelegate;
+
+        #endregion
+
+        #region Construction
+
+        /// <summary>
+        /// The scratchpads at the sizes <see cref="OnInitialize"/> checks, and the passes the
+        /// processor runs over the AI commanders with an infrastructure.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AIInfrastructureProcessor()
+            : base(SimProfilerCategory.AI, nameof(AIInfrastructureProcessor))
+        {
+            mRandom = new Random();
+            mAIBuildOrderAttributesScratchpad = new Collection<AIBuildOrderAttributes>(kExpectedAIBuildOrderAttributesSize);
+            mRosterItemAttributesScratchpad = new Collection<RosterItemAttributes>(kExpectedRosterItemAttributesSize);
+            mBuilActionsScratchpad = new Collection<BuildAction>(kExpectedBuildRuleScratchpadSize);
+            mProduceableTagsScratchpad = new Collection<Tag>(kExpectedProduceableEntriesScratpadSize);
+            mEntityScratchpad = new Collection<Entity<Sim>>(kExpectedEntityScratchpadSize);
+            mProduceablesScratchpad = new PooledCollectionScratchpad<Produceable>(kExpectedProduceableScratchpadSize);
+            mProductionSlotsScratchpad = new PooledCollectionScratchpad<ProductionSlot>(kExpectedProductionSlotScratchpadSize);
+            mProductionWorldState = new ProductionWorldState();
+            mProduceableScoreScratchpad = new Collection<ProduceableScore>(kExpectedProductionSlotScratchpadSize);
+            mProducableTypes = new Collection<Collection<Entity<Sim>>>();
+            mProcessInfrastructureDelegate = ProcessInfrastructure;
+            mCollectAnchorEntityListDelegate = CollectAnchorEntityList;
+            mUpdateHQAnchorEntityDelegate = UpdateHQAnchorEntity;
+        }
 
         #endregion
 
@@ -112,38 +149,35 @@ namespace Carbon.Simulation
                 .Assert();
 
             mEntityProcess = entityProcess;
-
-            // Event subscriptions and service acquisition happen inside this initialization scope,
-            // so they are registered as system state setup.
-            using var scope = mEntityProcess.World.GetSystemStateInitializationScope();
+            mTickLength = ((SimulationBase)entityProcess).Settings.DeltaTime;
+            InitializeTaskPools();
 
             // Events.
-            mEntityProcess.World.Events.Subscribe<AICommanderCreatedEvent>(AICommanderCreatedEventHandler);
+            mEntityProcess.AddHandler<AICommanderCreatedEvent>(AICommanderCreatedEventHandler);
             // Commanders are caught at creation so their pre-placed constructed buildings can be
             // claimed before the game starts.
-            mEntityProcess.World.Events.Subscribe<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            mEntityProcess.AddHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
             // Game start is when anchor placement and angle offsets run, because they need a
             // spatial index that exists by then.
-            mEntityProcess.World.Events.Subscribe<GameStartEvent>(GameStartEventHanlder);
-            mEntityProcess.World.Events.Subscribe<TierTechUpdatedEvent>(TierTechUpdatedEventHandler);
+            mEntityProcess.AddHandler<GameStartEvent>(GameStartEventHanlder);
+            mEntityProcess.AddHandler<TierTechUpdatedEvent>(TierTechUpdatedEventHandler);
 
-            // Services.
-            mEntityProcess.Game.Services.Acquire(this);
+            // Services are bound by the simulation's context (IUse).
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            // Services.
-            mEntityProcess.Game.Services.Release(this);
+            // Services are unbound by the simulation's context (IUse).
+            ShutdownTaskPools();
 
             // Events.
-            mEntityProcess.World.Events.Unsubscribe<TierTechUpdatedEvent>(TierTechUpdatedEventHandler);
+            mEntityProcess.RemoveHandler<TierTechUpdatedEvent>(TierTechUpdatedEventHandler);
             // Unsubscription runs in the reverse order of subscription in OnInitialize; keep the
             // two lists in sync or a handler stays attached after shutdown.
-            mEntityProcess.World.Events.Unsubscribe<GameStartEvent>(GameStartEventHanlder);
-            mEntityProcess.World.Events.Unsubscribe<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
-            mEntityProcess.World.Events.Unsubscribe<AICommanderCreatedEvent>(AICommanderCreatedEventHandler);
+            mEntityProcess.RemoveHandler<GameStartEvent>(GameStartEventHanlder);
+            mEntityProcess.RemoveHandler<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
+            mEntityProcess.RemoveHandler<AICommanderCreatedEvent>(AICommanderCreatedEventHandler);
 
             // Cleared last because every unsubscribe above still reads World through this field.
             mEntityProcess = null;
@@ -159,13 +193,13 @@ namespace Carbon.Simulation
             using var calculator = ZoneScopePool.Get(sAIInfrastructureLabel);
 
             // Process layers.
-            ProcessInfrastructure(entityProcess.This, consistencyRecord);
+            RunProcess<AIInfrastructureComponent>(mProcessInfrastructureDelegate, consistencyRecord);
 
             // Execute build order.
-            ProcessBuildOrder(entityProcess.This, consistencyRecord);
+            RunProcess<AIInfrastructureComponent>(ProcessBuildOrder, consistencyRecord);
 
             // Execute production.
-            ProcessArmyProduction(entityProcess.This, consistencyRecord);
+            RunProcess<AIInfrastructureComponent>(ProcessArmyProduction, consistencyRecord);
         }
 
         #endregion
@@ -175,6 +209,98 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessInfrastructure(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
+            var infrastructureComponent = entity.GetComponent<AIInfrastructureComponent>();
+            var taskBoardComponent = entity.GetComponent<TaskBoardComponent>();
+            var buildQueueComponent = entity.GetComponent<BuildQueueComponent>();
+            if (taskBoardComponent == null || buildQueueComponent == null)
+            {
+                return;
+            }
+
+            // The build rules' timers run down by the frame.
+            SimBuildOrderHelper.TickBuildRules(infrastructureComponent.Attributes.InfrastructureAI.GlobalAIInfrastructureAttributes.AIBuildRulesList, mTickLength);
+
+            // The board's waiting production and construction tasks go to the commander's entities
+            // that can use their ability, each ordered to cast it (a construction at the task's
+            // target); a task no entity can take waits in the build queue.
+            for (var q = 0; q < taskBoardComponent.Queues.Count; ++q)
+            {
+                var tasks = taskBoardComponent.Queues[q].Tasks;
+                for (var t = 0; t < tasks.Count; ++t)
+                {
+                    var task = tasks[t];
+                    if (!(task is ArmyProductionTask || task is ConstructionTask) || !task.Pending || task.Ability == null)
+                    {
+                        continue;
+                    }
+                    if (task is ConstructionTask && !task.Target.TargetIsValid)
+                    {
+                        continue;
+                    }
+
+                    var caster = FindInfrastructureCaster(entity, task.Ability);
+                    if (!caster.IsValid)
+                    {
+                        continue;
+                    }
+
+                    var targets = new Collection<Target<Sim>>();
+                    if (task.Target.TargetIsValid)
+                    {
+                        targets.Add(task.Target);
+                    }
+                    mEntityProcess.Post(EnqueueAbilityOrderEvent.GetEvent(entity, task.Ability, caster, targets, OrderQueueOption.Enqueue));
+                    task.Assign(caster, entity);
+                    tasks.RemoveAt(t--);
+                    task.Release();
+                }
+            }
+
+            buildQueueComponent.Refresh(taskBoardComponent);
+        }
+
+        /// <summary>
+        /// The first entity of the commander that can use the ability (none: the empty handle).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Entity<Sim> FindInfrastructureCaster(Entity<Sim> commander, AbilityAttributes ability)
+        {
+            if (mEntityProcess?.EntitySystem == null)
+            {
+                return Entity<Sim>.None;
+            }
+            foreach (Entity<Sim> candidate in mEntityProcess.EntitySystem.Query().HasAll<AbilityCollectionComponent>())
+            {
+                if (ability.CanInvoke(candidate) && CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(candidate) == commander)
+                {
+                    return candidate;
+                }
+            }
+            return Entity<Sim>.None;
+        }
+
+        /// <summary>
+        /// The pools of the infrastructure tasks: made by the first simulation of the process,
+        /// ended by the last.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void InitializeTaskPools()
+        {
+            if (System.Threading.Interlocked.Increment(ref sTaskPoolUsers) == 1)
+            {
+                ArmyProductionTask.InitializePool();
+                ConstructionTask.InitializePool();
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ShutdownTaskPools()
+        {
+            if (System.Threading.Interlocked.Decrement(ref sTaskPoolUsers) == 0)
+            {
+                ArmyProductionTask.ShutdownPool();
+                ConstructionTask.ShutdownPool();
+            }
         }
 
         /// <summary>
@@ -184,7 +310,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessBuildOrder(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
-            ref var infrastructureComponent = ref entity.GetComponent<AIInfrastructureComponent>();
+            var infrastructureComponent = entity.GetComponent<AIInfrastructureComponent>();
 
             // Commander infrastructure state.
             ref var globalBuildAttributes = ref infrastructureComponent.Attributes.InfrastructureAI.GlobalAIInfrastructureAttributes;
@@ -247,7 +373,7 @@ namespace Carbon.Simulation
         {
             var commanderComponent = entity.GetComponent<PlayerCommanderComponent>();
 
-            Carbon.Simulation.Data.Entities.Building.ForEach(buildingComponent =>
+            Entities.Building.ForEach(buildingComponent =>
             {
                 // A building is accepted only when IsConstructed and IsGhost are both true and it
                 // belongs to this commander.
@@ -259,7 +385,7 @@ namespace Carbon.Simulation
                 productionEntities.Add(buildingComponent.This);
             });
 
-            Carbon.Simulation.Data.Entities.Unit.ForEach(unitComponent =>
+            Entities.Unit.ForEach(unitComponent =>
             {
                 // Units must both be able to build and be operable builders to count.
                 if (!unitComponent.Attributes.CanBuild || !unitComponent.Attributes.IsOperableBuilder || !commanderComponent.IsCommanders(unitComponent.PlayerIndex))
@@ -285,7 +411,7 @@ namespace Carbon.Simulation
             Collection<BuildAction> buildActions)
         {
             // Evaluate production buildings.
-            ref var infrastructureComponent = ref entity.GetComponent<AIInfrastructureComponent>();
+            var infrastructureComponent = entity.GetComponent<AIInfrastructureComponent>();
 
             // Commander infrastructure state.
             ref var commanderBuildAttributes = ref infrastructureComponent.Attributes;
@@ -293,7 +419,7 @@ namespace Carbon.Simulation
             ref var aiBuildRulesList = ref globalBuildAttributes.AIBuildRulesList;
 
             // Task board.
-            ref var taskBoardComponent = ref entity.GetComponent<TaskBoardComponent>();
+            var taskBoardComponent = entity.GetComponent<TaskBoardComponent>();
 
             // Counting info for commander's entities.
             ref var commanderAttributes = ref entity.GetComponent<PlayerCommanderComponent>().Info.Attributes;
@@ -313,7 +439,7 @@ namespace Carbon.Simulation
                     buildActions.Add(new BuildAction() { BuildRule = buildRule, Index = index });
                 });
 
-            var playerEntity = SimUtils.GetPlayerEntityEntity(entity, mEntityProcess.World);
+            var playerEntity = SimUtils.GetPlayerEntityEntity(entity, mEntityProcess);
 
             // The player entity obtained above is released in finally, so the early return false
             // paths inside still release it.
@@ -434,14 +560,14 @@ namespace Carbon.Simulation
         private void ExecuteBestBuildActions(Entity<Sim> entity, Collection<BuildAction> buildActions)
         {
             // Infrastructure layers.
-            ref var infrastructureComponent = ref entity.GetComponent<AIInfrastructureComponent>();
+            var infrastructureComponent = entity.GetComponent<AIInfrastructureComponent>();
 
             // Commander infrastructure state.
             ref var commanderBuildAttributes = ref infrastructureComponent.Attributes;
             ref var globalBuildAttributes = ref commanderBuildAttributes.InfrastructureAI.GlobalAIInfrastructureAttributes;
 
             // Task board.
-            ref var taskBoardComponent = ref entity.GetComponent<TaskBoardComponent>();
+            var taskBoardComponent = entity.GetComponent<TaskBoardComponent>();
 
             // Sort the build actions based on the priority.
             buildActions.Sort(BuildActionComparer.kDefaultComparer);
@@ -487,10 +613,10 @@ namespace Carbon.Simulation
                 globalBuildAttributes.BuildingSearchCycle++);
 
             bool succeeded = hasAnySlotAvailable && taskBoardComponent.TryAdd(
-                BuildingTask.Attributes with
+                ConstructionTask.Attributes with
                 {
                     Ability = ability,
-                    HighestPriorityTime = EnsureIsHighestPriorityTask<BuildingTask>(priority, taskBoardComponent) ? World.Current.Time + ability.BuildTime : Real.Zero
+                    HighestPriorityTime = EnsureIsHighestPriorityTask<ConstructionTask>(priority, taskBoardComponent) ? mGameAttributes.SimTimeStampMs + ability.CastTime : Real.Zero
                 });
 
             if (succeeded)
@@ -515,7 +641,7 @@ namespace Carbon.Simulation
                         // Dependency tasks carry no HighestPriorityTime, so they never block a
                         // later highest-priority check.
                         _ = taskBoardComponent.TryAdd(
-                            BuildingTask.Attributes with
+                            ConstructionTask.Attributes with
                             {
                                 Ability = dependencyAbility
                             });
@@ -537,10 +663,10 @@ namespace Carbon.Simulation
             // Same priority rule as construction, using preparation time instead of build time,
             // and with no slot check.
             bool succeeded = taskBoardComponent.TryAdd(
-                ProductionTask.Attributes with 
+                ArmyProductionTask.Attributes with 
                 {
                     Ability = ability,
-                    HighestPriorityTime = EnsureIsHighestPriorityTask<ProductionTask>(priority, taskBoardComponent) ? World.Current.Time + ability.PrepTime : Real.Zero
+                    HighestPriorityTime = EnsureIsHighestPriorityTask<ArmyProductionTask>(priority, taskBoardComponent) ? mGameAttributes.SimTimeStampMs + ability.CastTime : Real.Zero
                 });
 
             if (succeeded)
@@ -554,7 +680,7 @@ namespace Carbon.Simulation
                 abilityDependencies.ForEach(dependencyAbility => 
                 {
                     _ = taskBoardComponent.TryAdd(
-                        ProductionTask.Attributes with 
+                        ArmyProductionTask.Attributes with 
                         {
                             Ability = dependencyAbility
                         });
@@ -715,14 +841,14 @@ namespace Carbon.Simulation
 
                 // Population cost is read from the first state present, in this order: teamed
                 // movable, movable, grounded, ship, else 0.
-                produceable.PopulationCost = blueprint.Has<TeamedMovableStateData>()
-                    ? blueprint.Get<TeamedMovableStateData>().PopulationCost
-                    : blueprint.Has<MovableStateData>()
-                        ? blueprint.Get<MovableStateData>().PopulationCost
-                        : blueprint.Has<GroundedStateData>()
-                            ? blueprint.Get<GroundedStateData>().PopulationCost
-                            : blueprint.Has<ShipStateData>()
-                                ? blueprint.Get<ShipStateData>().PopulationCost
+                produceable.PopulationCost = blueprint.ContainsType<TeamedMovableStateData>()
+                    ? blueprint.GetElement<TeamedMovableStateData>().PopulationCost
+                    : blueprint.ContainsType<MovableStateData>()
+                        ? blueprint.GetElement<MovableStateData>().PopulationCost
+                        : blueprint.ContainsType<GroundedStateData>()
+                            ? blueprint.GetElement<GroundedStateData>().PopulationCost
+                            : blueprint.ContainsType<ShipStateData>()
+                                ? blueprint.GetElement<ShipStateData>().PopulationCost
                                 : 0;
 
                 produceable.ResourcesCost.AddRange(unitAttributes.BuildCost.Amount);
@@ -754,7 +880,7 @@ namespace Carbon.Simulation
                 var blueprint = buildingAttributes.Embryo;
                 produceable.Blueprint = blueprint;
                 produceable.TargetProportion = produceable.Entry.Proportion;
-                produceable.PopulationCost = blueprint.Has<StaticStateData>() ? blueprint.Get<StaticStateData>().PopulationCost : 0;
+                produceable.PopulationCost = blueprint.ContainsType<StaticStateData>() ? blueprint.GetElement<StaticStateData>().PopulationCost : 0;
 
                 produceable.ResourcesCost.AddRange(buildingAttributes.BuildCost.Amount);
                 produceable.ProduceAbility = buildingAttributes.BuildAbility.Produce;
@@ -773,7 +899,7 @@ namespace Carbon.Simulation
                     // Each slot raises the entry's Total, so a building with 3 slots adds 3.
                     produceable.Entry.Total++;
 
-                    productionSlot.AcceptedTags.AddRange(buildingAttributes.Tags);
+                    productionSlot.AcceptedTags.AddRange(buildingAttributes.Tags.Tags);
                 }
             });
 
@@ -791,7 +917,7 @@ namespace Carbon.Simulation
             return produceables.EnumerateAll<AbilityAttributes>(
                 in abilityAttributes,
                 static (in AbilityAttributes attributes, Produceable produceable) => 
-                    produceable.ProduceAbility != null && attributes.Id.Equals(produceable.ProduceAbility.Index));
+                    produceable.ProduceAbility != null && attributes.Equals(produceable.ProduceAbility.Self));
         }
 
         /// <summary>
@@ -849,8 +975,8 @@ namespace Carbon.Simulation
                 });
             });
 
-            ref var population = ref entity.GetComponent<AIPopulationComponent>();
-            ref var resources = ref entity.GetComponent<AIResourceComponent>();
+            var population = entity.GetComponent<AIPopulationComponent>();
+            var resources = entity.GetComponent<AIResourceComponent>();
 
             // Resources and population
             mProductionWorldState.Reset();
@@ -924,7 +1050,7 @@ namespace Carbon.Simulation
                 return;
             }
 
-            _ = TryProduceAbility(entity, winnerProduceable.ProduceAbility.Index, Real.One, 
+            _ = TryProduceAbility(entity, winnerProduceable.ProduceAbility.Self, Real.One, 
                 entity.GetComponent<AIInfrastructureComponent>().Attributes.InfrastructureAI.GlobalAIInfrastructureAttributes, 
                 entity.GetComponent<TaskBoardComponent>());
         }
@@ -1278,12 +1404,70 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AICommanderCreatedEventHandler(AICommanderCreatedEvent ev)
         {
+            // The AI commander gets its infrastructure: the build order of its AI's data (the
+            // first), its own copy of the build state with the order's rules and its army tiers,
+            // its build queue and the player side the build order reads.
+            var commander = ev.Entity;
+            if (!commander.IsValid || commander.HasComponent<AIInfrastructureComponent>())
+            {
+                return;
+            }
+
+            var infrastructureComponent = commander.GetComponent<AICommanderExtraComponent>()?.AIInfrastructureComponent ?? new AIInfrastructureComponent();
+            AIBuildOrderAttributes buildOrder = null;
+            var buildOrders = mGameAttributes?.AIAttributes?.Value?.BuildOrderAttributes;
+            for (var i = 0; buildOrders != null && i < buildOrders.Length && buildOrder == null; ++i)
+            {
+                buildOrder = buildOrders[i]?.Value;
+            }
+            infrastructureComponent.BuildAttributes = buildOrder;
+
+            var globalBuildAttributes = infrastructureComponent.Attributes.InfrastructureAI.GlobalAIInfrastructureAttributes;
+            globalBuildAttributes.AIBuildRulesList.Clear();
+            if (buildOrder?.Rules != null)
+            {
+                for (var i = 0; i < buildOrder.Rules.Length; ++i)
+                {
+                    if (buildOrder.Rules[i] != null)
+                    {
+                        globalBuildAttributes.AIBuildRulesList.Add(buildOrder.Rules[i]);
+                    }
+                }
+            }
+            var dataGlobalBuildAttributes = mGameAttributes?.AIAttributes?.Value?.GlobalInfrastructureAttributes?.Value;
+            if (dataGlobalBuildAttributes != null)
+            {
+                globalBuildAttributes.IntervalBetweenBuildRules = dataGlobalBuildAttributes.IntervalBetweenBuildRules;
+                globalBuildAttributes.MaxMiningTier = dataGlobalBuildAttributes.MaxMiningTier;
+                globalBuildAttributes.MaxArmySize = dataGlobalBuildAttributes.MaxArmySize;
+            }
+
+            var armySpecification = buildOrder?.Rosters != null && buildOrder.Rosters.Length > 0 ? buildOrder.Rosters[0]?.ArmySpecification?.Value : null;
+            infrastructureComponent.ArmySpecificationsAttributes = armySpecification;
+            if (armySpecification?.ArmySpecificationTiers != null)
+            {
+                infrastructureComponent.Attributes.ArmyTiers.Tiers = armySpecification.ArmySpecificationTiers;
+            }
+            for (var i = infrastructureComponent.Attributes.Resources.Count; i < 4; ++i)
+            {
+                infrastructureComponent.Attributes.Resources.Add(0);
+            }
+
+            commander.AddComponent(infrastructureComponent);
+            commander.AddComponent(new BuildQueueComponent());
+            commander.AddComponent(new AICurrentTierComponent());
+            commander.AddComponent(new AIScoutComponent());
+            commander.AddComponent(new PlayerIndexComponent { PlayerIndex = new PlayerIndex(commander) });
+            var playerCommanderComponent = new PlayerCommanderComponent();
+            playerCommanderComponent.Info.Commander = commander;
+            playerCommanderComponent.Info.Index = commander.Id;
+            commander.AddComponent(playerCommanderComponent);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void EntityLifetimeStageEventHandler(EntityLifetimeStageEvent<Sim> ev)
         {
-            if (ev.Stage != EntityLifetimeStage.Created)
+            if (ev.Stage != LifetimeStage.Created)
             {
                 return;
             }
@@ -1295,8 +1479,8 @@ namespace Carbon.Simulation
 
             var commanderEntity = ev.Entity;
 
-            ref var playerCommanderComponent = ref commanderEntity.GetComponent<PlayerCommanderComponent>();
-            var buildingOwner = SimUtils.GetPlayerEntityEntity(commanderEntity, mEntityProcess.World);
+            var playerCommanderComponent = commanderEntity.GetComponent<PlayerCommanderComponent>();
+            var buildingOwner = SimUtils.GetPlayerEntityEntity(commanderEntity, mEntityProcess);
 
             using var deferral = mEntityProcess.World.CreateDeferral();
 
@@ -1304,13 +1488,13 @@ namespace Carbon.Simulation
             {
                 var buildingComponent = constructedBuilding.GetComponent<BuildingComponent>();
 
-                if (buildingComponent.OwnerIndex != buildingOwner.Index)
+                if (buildingComponent.OwnerIndex != buildingOwner.Id)
                 {
                     return;
                 }
 
                 buildingComponent.PlayerIndex = playerCommanderComponent.Info.Index;
-                ref var playerDeathListenerComponent = ref constructedBuilding.GetComponent<PlayerDeathListenerComponent>();
+                var playerDeathListenerComponent = constructedBuilding.GetComponent<PlayerDeathListenerComponent>();
                 // The building's new player index is removed from its own death listener list, so
                 // it does not watch its own player.
                 for (var i = 0; i < playerDeathListenerComponent.Players.Length; ++i)
@@ -1346,7 +1530,7 @@ namespace Carbon.Simulation
                         buildingEntity.ForEach(entity,
                             static (entity, buildingEntity) =>
                             {
-                                ref var buildingTracking = ref buildingEntity.GetComponent<BuildingTrackingComponent>();
+                                var buildingTracking = buildingEntity.GetComponent<BuildingTrackingComponent>();
 
                                 // Picks a random offset within min and max from the entity's
                                 // random source, so results are reproducible only for the same
@@ -1367,13 +1551,13 @@ namespace Carbon.Simulation
                 return;
             }
 
-            ref var buildingComponent = ref entity.GetComponent<BuildingComponent>();
-            if (buildingComponent.OwnerIndex != commanderEntity.Index)
+            var buildingComponent = entity.GetComponent<BuildingComponent>();
+            if (buildingComponent.OwnerIndex != commanderEntity.Id)
             {
                 return;
             }
 
-            ref var infrastructureComponent = ref commanderEntity.GetComponent<AIInfrastructureComponent>();
+            var infrastructureComponent = commanderEntity.GetComponent<AIInfrastructureComponent>();
             // Only the first HQ-tagged building claims the anchors. The flag blocks later HQs.
             if (!infrastructureComponent.HQHasEstablished && buildingComponent.Tags.Has(Tag.HQ))
             {
@@ -1383,17 +1567,17 @@ namespace Carbon.Simulation
                 for (int i = 0; i < infrastructureComponent.AnchorEntities.Count; i++)
                 {
                     var anchorEntity = infrastructureComponent.AnchorEntities[i];
-                    if (!anchorEntity.IsAlive())
+                    if (!anchorEntity.IsAlive)
                     {
                         continue;
                     }
 
-                    ref var buildingTrackingComponent = ref anchorEntity.GetComponent<BuildingTrackingComponent>();
+                    var buildingTrackingComponent = anchorEntity.GetComponent<BuildingTrackingComponent>();
 
                     buildingTrackingComponent.Anchor = entity;
 
-                    ref var positionComponent = ref anchorEntity.GetComponent<PositionComponent>();
-                    positionComponent.Position = entity.GetComponent<PositionComponent>().Position;
+                    var positionComponent = anchorEntity.GetComponent<PositionComponent>();
+                    positionComponent.Position2 = entity.GetComponent<PositionComponent>().Position2;
 
                     // Anchors start at the HQ position and are then pushed out by the building
                     // radius.
@@ -1405,21 +1589,21 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void InitializeMaxTechTier(Entity<Sim> entity, AIInfrastructureComponent infrastructureComponent)
         {
-            ref var playerIndexComponent = ref entity.GetComponent<PlayerIndexComponent>();
-            if (SimUtils.GetPlayerEntityEntity(entity, playerIndexComponent.PlayerIndex).IsAlive())
+            var playerIndexComponent = entity.GetComponent<PlayerIndexComponent>();
+            if (SimUtils.GetPlayerEntityEntity(entity, playerIndexComponent.PlayerIndex).IsAlive)
             {
                 ref var globalAIInfrastructureAttributes = ref infrastructureComponent.Attributes.InfrastructureAI.GlobalAIInfrastructureAttributes;
 
                 // Stops at the first experimental rule, so list order decides the target.
                 for (int i = 0; i < globalAIInfrastructureAttributes.AIBuildRulesList.Count; ++i)
                 {
-                    ref var ability = ref globalAIInfrastructureAttributes.AIBuildRulesList[i].Ability;
+                    var ability = globalAIInfrastructureAttributes.AIBuildRulesList[i].Ability;
                     if (ability == null || ability.Built == null)
                     {
                         continue;
                     }
 
-                    ref var tags = ref ability.Built.Tags;
+                    var tags = ability.Built.Tags;
                     if (tags != null && tags.Has(Tag.Experimental))
                     {
                         globalAIInfrastructureAttributes.ExperimentalCheckTaskTarget = ability.Built.Target;
@@ -1445,7 +1629,7 @@ namespace Carbon.Simulation
                 {
                     if (buildingEntity.GetComponent<BuildingComponent>().Tags.HasAny(Tag.Experimental, static (tag, experimentalTag) => tag == experimentalTag))
                     {
-                        ref var playerDeathListenerComponent = ref buildingEntity.GetComponent<PlayerDeathListenerComponent>();
+                        var playerDeathListenerComponent = buildingEntity.GetComponent<PlayerDeathListenerComponent>();
                         for (var i = 0; i < playerDeathListenerComponent.Players.Length; ++i)
                         {
                             if (playerDeathListenerComponent.Players[i] != 0)
@@ -1459,23 +1643,23 @@ namespace Carbon.Simulation
             // These functions require a spatial index.
             Infrastructures.ForEach(this, static (infraStructureProcessor, c) => 
             {
-                ref var infrastructureComponent = ref c.GetComponent<AIInfrastructureComponent>();
+                var infrastructureComponent = c.GetComponent<AIInfrastructureComponent>();
                 InitializeMaxTechTier(c, infrastructureComponent);
 
                 infraStructureProcessor.InitializeBuildingPlacementAngleOffset(c, infrastructureComponent);
                 infrastructureComponent.AnchorEntities.ForEach(c, 
                     (commanderEntity, _, entity) =>
                     {
-                        if (!entity.IsAlive())
+                        if (!entity.IsAlive)
                         {
                             return;
                         }
 
                         // Anchors are reset to the commander's embryo position before placement,
                         // so the HQ path in InitializeHQAncor can move them again later.
-                        entity.GetComponent<PositionComponent>().Position = commanderEntity.GetComponent<AttachmentTrackingComponent>().Embryo.Position;
+                        entity.GetComponent<PositionComponent>().Position2 = commanderEntity.GetComponent<AttachmentTrackingComponent>().Embryo.Position2;
 
-                        ref var buildingTrackingComponent = ref entity.GetComponent<BuildingTrackingComponent>();
+                        var buildingTrackingComponent = entity.GetComponent<BuildingTrackingComponent>();
                         buildingTrackingComponent.Anchor = commanderEntity;
 
                         AIHelper.ComputeBuildingPosition(entity, commanderEntity.GetComponent<UnitComponent>().Radius, infraStructureProcessor.mRTSGameMap, infraStructureProcessor.mGameAttributes);
@@ -1488,7 +1672,7 @@ namespace Carbon.Simulation
         {
             var commanderEntity = entity.GetComponent<PlayerCommanderComponent>().Info.Commander;
 
-            if (commanderEntity.IsAlive())
+            if (commanderEntity.IsAlive)
             {
                 anchorEntities.Add(commanderEntity);
             }
@@ -1521,7 +1705,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         void UpdateHQAnchorEntity(Entity<Sim> entity, Collection<Entity<Sim>> anchorEntities)
         {
-            if (!entity.IsAlive())
+            if (!entity.IsAlive)
             {
                 return;
             }
@@ -1536,7 +1720,7 @@ namespace Carbon.Simulation
             var infrastructureComponent = commanderEntity.GetComponent<AIInfrastructureComponent>();
 
             // Skipped once any HQ exists, so a roost is used only before the first HQ.
-            if (infrastructureComponent.HQEntity.IsAlive() || infrastructureComponent.HQHasEstablished)
+            if (infrastructureComponent.HQEntity.IsAlive || infrastructureComponent.HQHasEstablished)
             {
                 return;
             }
@@ -1557,19 +1741,19 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void UpdateHQAnchorEntity(Entity<Sim> commanderEntity, Entity<Sim> hqEntity, Collection<Entity<Sim>> anchorEntities) 
         {
-            ref var infrastructureComponent = ref commanderEntity.GetComponent<AIInfrastructureComponent>();
+            var infrastructureComponent = commanderEntity.GetComponent<AIInfrastructureComponent>();
             infrastructureComponent.HQEntity = hqEntity;
             infrastructureComponent.HQHasEstablished = true;
 
             for (int i = 0; i < anchorEntities.Count; i++)
             {
                 var anchorEntity = anchorEntities[i];
-                if (!anchorEntity.IsAlive())
+                if (!anchorEntity.IsAlive)
                 {
                     continue;
                 }
 
-                ref var buildingTrackingComponent = ref anchorEntity.GetComponent<BuildingTrackingComponent>();
+                var buildingTrackingComponent = anchorEntity.GetComponent<BuildingTrackingComponent>();
                 if (buildingTrackingComponent.Anchor != default)
                 {
                     continue;
@@ -1582,10 +1766,10 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void TierTechUpdatedEventHandler(TierTechUpdatedEvent ev)
         {
-            var tieredRosterComponent = ev.Entity.GetComponent<TieredRosterComponent>();
+            var tieredRosterComponent = ev.Entity.GetComponent<TierTechComponent<Sim>>();
             // Runs only when the roster's tier is at or below the event tier and a tier tech type
             // is set.
-            if (tieredRosterComponent.Tier > ev.Tier || tieredRosterComponent.TierTechType.IsNull)
+            if (tieredRosterComponent.Tier > ev.TierLevel || tieredRosterComponent.TierTechType.IsNull)
             {
                 return;
             }
@@ -1601,7 +1785,7 @@ namespace Carbon.Simulation
                 var thisCount = probe02.Object.Results.Count;
                 for (var j = 0; j < thisCount; ++j)
                 {
-                    ref var research = ref probe02.Object.Results[j].GetComponent<ResearchComponent>();
+                    var research = probe02.Object.Results[j].GetComponent<ResearchComponent>();
                     // Only tech exactly one tier above the roster tier applies.
                     if (!research.Tech.TryGet(tieredRosterComponent.TierTechType.Index, out var value) || value.ValuesAs<IValuesAs<TechAttributes>>().Values.Tier != tieredRosterComponent.Tier + 1)
                     {
@@ -1609,13 +1793,13 @@ namespace Carbon.Simulation
                     }
 
                     ref var ownedTypes = ref commanderEntity.GetComponent<PlayerCommanderComponent>().Info.Attributes.OwnedTypes;
-                    ref var playerIndexComponent = ref commanderEntity.GetComponent<PlayerIndexComponent>();
+                    var playerIndexComponent = commanderEntity.GetComponent<PlayerIndexComponent>();
 
                     using var deferral = mEntityProcess.World.CreateDeferral();
 
                     foreach (var type in value.ValuesAs<IValuesAs<TechAttributes>>().Values.Types)
                     {
-                        ref var sourcePlayerCommanderComponent = ref type.Source.GetComponent<PlayerCommanderComponent>();
+                        var sourcePlayerCommanderComponent = type.Source.GetComponent<PlayerCommanderComponent>();
 
                         for (var k = 0; k < TagsOwner.TotalCount; ++k)
                         {
@@ -1648,13 +1832,372 @@ namespace Carbon.Simulation
 
                     // Add the tech to the commander's town center.
                     var town_center = UtilityGame.TownCenter(commanderEntity, mEntityProcess.World);
-                    if (town_center.IsAlive())
+                    if (town_center.IsAlive)
                     {
                         town_center.GetComponent<RosterComponent>().Values.TryAdd(tieredRosterComponent.TierTechType, value);
                     }
                 }
             }
         }
+        #endregion
+
+        #region Commander Queries
+
+        /// <summary>
+        /// The AI commanders with an infrastructure (the entities this processor runs on).
+        /// </summary>
+        private CommanderQuery Produceables => new CommanderQuery(BoundEntityProcess);
+
+        private CommanderQuery Infrastructures => new CommanderQuery(BoundEntityProcess);
+
+        /// <summary>
+        /// The buildings (producers) and the builder units of the game, as the AI reads them.
+        /// </summary>
+        private EntityViews Entities => new EntityViews(BoundEntityProcess);
+
+        /// <summary>
+        /// The unit types and the building types a commander may make (those its player commander
+        /// component lists).
+        /// </summary>
+        private AcceptedTypeQuery<UnitTypeAttributes> AcceptedTypes => new AcceptedTypeQuery<UnitTypeAttributes>(c => c.AcceptedUnitTypes);
+
+        private AcceptedTypeQuery<BuildingTypeAttributes> AcceptedBuildings => new AcceptedTypeQuery<BuildingTypeAttributes>(c => c.AcceptedBuildingTypes);
+
+        /// <summary>
+        /// The structures of the game by state: the constructed buildings.
+        /// </summary>
+        private StructureQuery StructureTypes => new StructureQuery(BoundEntityProcess);
+
+        /// <summary>
+        /// The player entity the build order reads a commander's board through: the commander.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ReleasePlayerEntity(Entity<Sim> playerEntity)
+        {
+            // Nothing to give back: the player entity is the commander itself.
+        }
+
+        /// <summary>
+        /// Replaces the overflow rule at the index by the first rule of the list that is no overflow
+        /// rule, not chosen already and due to no task of the board; when there is none the rule
+        /// stays. Either way the search ends.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool TryToFindReplacementBuildingTarget(
+            ref Collection<BuildAction> buildActions,
+            Entity<Sim> playerEntity,
+            int numberOfOverflowBuildRules,
+            int overflowBuildRuleIndex,
+            int maxMiningTier,
+            bool hasCheckedTaskCompleteType,
+            Entity<Sim> experimentalCheckTaskTarget,
+            TaskBoardComponent taskBoardComponent,
+            int roomLeft,
+            Collection<AIBuildRule> aiBuildRulesList,
+            OwnedTypeCollection ownedTypes)
+        {
+            for (int i = 0; i < aiBuildRulesList.Count; ++i)
+            {
+                var candidate = aiBuildRulesList[i];
+                if (candidate == null || candidate.bIsOverflowBuildRule || candidate.Ability == null)
+                {
+                    continue;
+                }
+                var chosen = false;
+                for (int a = 0; a < buildActions.Count && !chosen; ++a)
+                {
+                    chosen = ReferenceEquals(buildActions[a].BuildRule, candidate);
+                }
+                if (chosen || taskBoardComponent.HasTask<TaskBase>(t => t.Ability == candidate.Ability, _ => true))
+                {
+                    continue;
+                }
+                buildActions[overflowBuildRuleIndex] = new BuildAction() { BuildRule = candidate, Index = i };
+                return true;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The commander may queue a building of the ability: its build slot rule allows more tasks
+        /// for it than its board holds (no rule: any number). The board's task counts are kept as
+        /// last checked.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasBuildSlotAvailable(
+            Entity<Sim> entity,
+            AbilityAttributes ability,
+            AIInfrastructureComponent.BuildSlotRule buildSlotRule,
+            AIInfrastructureComponent.InfrastructureQuery query,
+            int[] taskBoardTaskCountsLastChecked,
+            int buildingSearchCycle)
+        {
+            var taskBoardComponent = entity.GetComponent<TaskBoardComponent>();
+            var infrastructureComponent = entity.GetComponent<AIInfrastructureComponent>();
+            if (taskBoardComponent == null)
+            {
+                return false;
+            }
+            if (infrastructureComponent != null)
+            {
+                infrastructureComponent.TaskBoardTaskCountsLastChecked = taskBoardComponent.TaskQueueCounts;
+            }
+            if (buildSlotRule == null || buildSlotRule.MaximumQueuedPerAbility <= 0)
+            {
+                return true;
+            }
+            var queued = 0;
+            for (int i = 0; i < taskBoardComponent.Queues.Count; ++i)
+            {
+                var tasks = taskBoardComponent.Queues[i].Tasks;
+                for (int t = 0; t < tasks.Count; ++t)
+                {
+                    if (tasks[t] is ConstructionTask && tasks[t].Ability == ability)
+                    {
+                        ++queued;
+                    }
+                }
+            }
+            return queued < buildSlotRule.MaximumQueuedPerAbility;
+        }
+
+        private readonly struct CommanderQuery
+        {
+            private readonly EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public CommanderQuery(EntityProcess<Sim, SimCreationPayload> entityProcess)
+            {
+                mEntityProcess = entityProcess;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private Collection<Entity<Sim>> Commanders()
+            {
+                var commanders = new Collection<Entity<Sim>>();
+                if (mEntityProcess?.EntitySystem == null)
+                {
+                    return commanders;
+                }
+                foreach (Entity<Sim> commander in mEntityProcess.EntitySystem.Query().HasAll<AIInfrastructureComponent>())
+                {
+                    commanders.Add(commander);
+                }
+                return commanders;
+            }
+
+            /// <summary>
+            /// Each commander's build queue.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void ForEach(System.Action<BuildQueueComponent> action)
+            {
+                var commanders = Commanders();
+                for (int i = 0; i < commanders.Count; ++i)
+                {
+                    var buildQueueComponent = commanders[i].GetComponent<BuildQueueComponent>();
+                    if (buildQueueComponent != null)
+                    {
+                        action(buildQueueComponent);
+                    }
+                }
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void ForEach<TContext>(TContext context, System.Action<TContext, Entity<Sim>> action)
+            {
+                var commanders = Commanders();
+                for (int i = 0; i < commanders.Count; ++i)
+                {
+                    action(context, commanders[i]);
+                }
+            }
+
+            /// <summary>
+            /// Each commander with its index, its infrastructure and its build queue.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void ForEach<TContext>(TContext infraStructureProcessor, System.Action<TContext, int, Entity<Sim>, AIInfrastructureComponent, BuildQueueComponent> action)
+            {
+                var commanders = Commanders();
+                for (int i = 0; i < commanders.Count; ++i)
+                {
+                    action(infraStructureProcessor, i, commanders[i], commanders[i].GetComponent<AIInfrastructureComponent>(), commanders[i].GetComponent<BuildQueueComponent>());
+                }
+            }
+        }
+
+        private readonly struct EntityViews
+        {
+            private readonly EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public EntityViews(EntityProcess<Sim, SimCreationPayload> entityProcess)
+            {
+                mEntityProcess = entityProcess;
+            }
+
+            public BuildingView Building => new BuildingView(mEntityProcess);
+
+            public UnitView Unit => new UnitView(mEntityProcess);
+
+            public BuildingView Buildings => new BuildingView(mEntityProcess);
+        }
+
+        private readonly struct BuildingView
+        {
+            private readonly EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public BuildingView(EntityProcess<Sim, SimCreationPayload> entityProcess)
+            {
+                mEntityProcess = entityProcess;
+            }
+
+            /// <summary>
+            /// Each building: an entity with a production queue (its view made for the pass when it
+            /// carries no building component).
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void ForEach(System.Action<BuildingComponent> action)
+            {
+                var buildings = Collect(mEntityProcess);
+                for (int i = 0; i < buildings.Count; ++i)
+                {
+                    action(buildings[i].GetComponent<BuildingComponent>() ?? BuildingComponent.Of(buildings[i]));
+                }
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void ForEach<TContext>(TContext infrastructureProcess, System.Action<TContext, Entity<Sim>> action)
+            {
+                if (mEntityProcess?.EntitySystem == null)
+                {
+                    return;
+                }
+                var buildings = new Collection<Entity<Sim>>();
+                foreach (Entity<Sim> building in mEntityProcess.EntitySystem.Query().HasAll<BuildingComponent>())
+                {
+                    buildings.Add(building);
+                }
+                for (int i = 0; i < buildings.Count; ++i)
+                {
+                    action(infrastructureProcess, buildings[i]);
+                }
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private static Collection<Entity<Sim>> Collect(EntityProcess<Sim, SimCreationPayload> entityProcess)
+            {
+                var buildings = new Collection<Entity<Sim>>();
+                if (entityProcess?.EntitySystem == null)
+                {
+                    return buildings;
+                }
+                foreach (Entity<Sim> building in entityProcess.EntitySystem.Query().HasAll<ProductionComponent>())
+                {
+                    buildings.Add(building);
+                }
+                return buildings;
+            }
+        }
+
+        private readonly struct UnitView
+        {
+            private readonly EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public UnitView(EntityProcess<Sim, SimCreationPayload> entityProcess)
+            {
+                mEntityProcess = entityProcess;
+            }
+
+            /// <summary>
+            /// Each unit that carries a unit component.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void ForEach(System.Action<UnitComponent> action)
+            {
+                if (mEntityProcess?.EntitySystem == null)
+                {
+                    return;
+                }
+                var units = new Collection<UnitComponent>();
+                foreach (Entity<Sim> unit in mEntityProcess.EntitySystem.Query().HasAll<UnitComponent>())
+                {
+                    units.Add(unit.GetComponent<UnitComponent>());
+                }
+                for (int i = 0; i < units.Count; ++i)
+                {
+                    action(units[i]);
+                }
+            }
+        }
+
+        private readonly struct AcceptedTypeQuery<TType>
+        {
+            private readonly System.Func<PlayerCommanderComponent, Collection<TType>> mTypes;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public AcceptedTypeQuery(System.Func<PlayerCommanderComponent, Collection<TType>> types)
+            {
+                mTypes = types;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void ForEach(PlayerCommanderComponent commanderComponent, System.Action<TType> action)
+            {
+                if (commanderComponent == null)
+                {
+                    return;
+                }
+                var types = mTypes(commanderComponent);
+                for (int i = 0; i < types.Count; ++i)
+                {
+                    action(types[i]);
+                }
+            }
+        }
+
+        private readonly struct StructureQuery
+        {
+            private readonly EntityProcess<Sim, SimCreationPayload> mEntityProcess;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public StructureQuery(EntityProcess<Sim, SimCreationPayload> entityProcess)
+            {
+                mEntityProcess = entityProcess;
+            }
+
+            public StructureQuery Buildings => this;
+
+            public StructureQuery Constructed => this;
+
+            /// <summary>
+            /// Each constructed building (a building component whose building is constructed).
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void ForEach<TContext>(TContext context, System.Action<TContext, Entity<Sim>> action)
+            {
+                if (mEntityProcess?.EntitySystem == null)
+                {
+                    return;
+                }
+                var buildings = new Collection<Entity<Sim>>();
+                foreach (Entity<Sim> building in mEntityProcess.EntitySystem.Query().HasAll<BuildingComponent>())
+                {
+                    if (building.GetComponent<BuildingComponent>().IsConstructed)
+                    {
+                        buildings.Add(building);
+                    }
+                }
+                for (int i = 0; i < buildings.Count; ++i)
+                {
+                    action(context, buildings[i]);
+                }
+            }
+        }
+
         #endregion
 
         #region Nested Types
@@ -1683,6 +2226,71 @@ namespace Carbon.Simulation
             private Collection<T> mCollection;
 
             private StackPool<T> mPool;
+
+            /// <summary>
+            /// An empty scratchpad whose pool holds the capacity's elements.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public PooledCollectionScratchpad(int capacity)
+            {
+                mCollection = new Collection<T>(capacity);
+                mPool = new StackPool<T>(System.Activator.CreateInstance<T>, capacity);
+                for (var i = 0; i < capacity + 1; ++i)
+                {
+                    mPool.Add(System.Activator.CreateInstance<T>());
+                }
+            }
+
+            public int Capacity
+            {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                get => mCollection.Capacity;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void ForEach(System.Action<T> action)
+            {
+                for (var i = 0; i < mCollection.Count; ++i)
+                {
+                    action(mCollection[i]);
+                }
+            }
+
+            /// <summary>
+            /// Whether any element matches the predicate with the context.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public bool EnumerateAll<TContext>(in TContext context, InPredicate<TContext> predicate)
+            {
+                for (var i = 0; i < mCollection.Count; ++i)
+                {
+                    if (predicate(in context, mCollection[i]))
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+
+            /// <summary>
+            /// Gives back to the pool the elements that match the predicate with the context.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void RemoveAll<TContext>(TContext context, System.Func<TContext, T, bool> predicate)
+            {
+                for (var i = mCollection.Count - 1; i >= 0; --i)
+                {
+                    var element = mCollection[i];
+                    if (predicate(context, element))
+                    {
+                        mCollection.RemoveAt(i);
+                        element.Release();
+                        mPool.Add(element);
+                    }
+                }
+            }
+
+            public delegate bool InPredicate<TContext>(in TContext context, T element);
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Shutdown()
@@ -1769,13 +2377,23 @@ namespace Carbon.Simulation
             private const int kExpectedNumberOfResources = 4;
 
             [MethodImpl(MethodImplOptions.NoInlining)]
+            public Produceable()
+            {
+                ResourcesCost = new Collection<int>(kExpectedNumberOfResources);
+                for (var i = 0; i < kExpectedNumberOfResources; ++i)
+                {
+                    ResourcesCost.Add(int.MinValue);
+                }
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
             public void Release()
             {
                 ResourcesCost.ValidateCountIsEqualTo<int>(kExpectedNumberOfResources);
                 // int.MinValue marks a cost as unset. Release requires exactly four resource
                 // slots.
                 ResourcesCost.Fill(int.MinValue);
-                Entry = null;
+                Entry = default;
                 Tag = default;
                 ProduceAbility = null;
                 Blueprint = null;
@@ -1787,9 +2405,15 @@ namespace Carbon.Simulation
         {
             public Collection<Tag> AcceptedTags;
 
-            public Entity<Sim> Entity;
+            public EntityBlueprint Entity;
 
             public Produceable Produceable;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public ProductionSlot()
+            {
+                AcceptedTags = new Collection<Tag>();
+            }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Release()
@@ -1815,6 +2439,18 @@ namespace Carbon.Simulation
             public int CurrentTechTier;
 
             public int MaxTechTier;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public ProductionWorldState()
+            {
+                Resources = new Collection<int>(kExpectedResourcesCount);
+                PopulationTag = new Collection<int>(1);
+                for (var i = 0; i < kExpectedResourcesCount; ++i)
+                {
+                    Resources.Add(int.MinValue);
+                }
+                PopulationTag.Add(0);
+            }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Reset()

@@ -4,6 +4,11 @@ namespace Carbon.Simulation
 
     public class ArmyProductionTask : Task<ArmyProductionTask>
     {
+        /// <summary>
+        /// The request that gives the task board a task of this kind.
+        /// </summary>
+        public static readonly TaskBoardComponent.TaskRequest Attributes = new TaskBoardComponent.TaskRequest(Reserve);
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool Validate(TaskValidationContext context)
         {

@@ -253,6 +253,11 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
+        /// The process as the world the AI's infrastructure names: its entities and deferrals.
+        /// </summary>
+        public ProcessWorld<TEntity, TCreationPayload> World => new ProcessWorld<TEntity, TCreationPayload>(this);
+
+        /// <summary>
         /// The process as the broadcaster of its events.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]

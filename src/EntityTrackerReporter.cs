@@ -31,5 +31,20 @@ namespace Carbon.Simulation
         {
             EntityInfoCollection = new Dictionary<Entity<Sim>, EntityTrackerInfoCollection>(kMaxCommanders);
         }
+
+        /// <summary>
+        /// The index of the tracked entities of a tag over every observer, and those entities.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int GetEntityTrackerInfoIndexForType(int tagIndex)
+        {
+            return ((EntityTrackerInfoCollection)this).GetEntityTrackerInfoIndexForType(tagIndex);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void GetEntityTrackerInfoOfType(int index, System.Action<Collection<Entity<Sim>>> action)
+        {
+            ((EntityTrackerInfoCollection)this).GetEntityTrackerInfoOfType(index, action);
+        }
     }
 }

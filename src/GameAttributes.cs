@@ -126,6 +126,12 @@ namespace Carbon.Simulation
         public Real SimTimeStampMs { get; set; }
 
         /// <summary>
+        /// The highest tech tier of the game, as the AI's army production reads it.
+        /// </summary>
+        [PropertyMetadata(true, "Tier", "AI", "The highest tech tier of the game.")]
+        public int Tier { get; set; } = 1;
+
+        /// <summary>
         /// The game data's part of a frame's consistency record: the AI's settings.
         /// </summary>
         public void Hash(IConsistencyRecord consistencyRecord)

@@ -73,5 +73,27 @@ namespace Carbon.Simulation
         [RequiredReference]
         [PropertyMetadata(true, "Building Tag", "Tag", "The tag used to to know if the entity is a Building")]
         public Reference<Tag> BuildingTag { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        /// <summary>
+        /// A commander's build state kept on its own copy of these attributes: its build rules (an
+        /// empty list turns the build order off), the time between two schedulings of a rule, its
+        /// mining tier and army size limits, the overflow rules found, the scheduler's pre-check,
+        /// the task target of an experimental building and the cycle of its building searches.
+        /// </summary>
+        public Carbon.Core.Collections.Collection<AIBuildRule> AIBuildRulesList = new Carbon.Core.Collections.Collection<AIBuildRule>();
+        [PropertyMetadata(true, "Interval Between Build Rules", "BuildOrder", "The time before a build rule that fired may fire again.")]
+        public Carbon.Core.Numerics.Q64.Real IntervalBetweenBuildRules { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; } = 1;
+
+        [PropertyMetadata(true, "Max Mining Tier", "BuildOrder", "The highest mining tier the build order builds to.")]
+        public int MaxMiningTier { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        [PropertyMetadata(true, "Max Army Size", "BuildOrder", "The number of owned types past which the build order builds nothing (zero: no limit).")]
+        public int MaxArmySize { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+        public bool HasCheckedOverflowBuildRules;
+        public int NumberOfOverflowBuildRules;
+        public bool PrecheckBuildSchedulerSucceeded;
+        public bool HasCheckedTaskCompleteType;
+        public Carbon.Core.Entities.Entity<Sim> ExperimentalCheckTaskTarget;
+        public int BuildingSearchCycle;
     }
 }

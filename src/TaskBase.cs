@@ -77,6 +77,7 @@ namespace Carbon.Simulation
             Assignee = null;
             Target = default;
             Ability = null;
+            HighestPriorityTime = Real.Zero;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -103,6 +104,18 @@ namespace Carbon.Simulation
         public EntityQuery<Sim> EntityQuery;
 
         public Real AssignmentRange = Real.MaxValue;
+
+        /// <summary>
+        /// The time until which the task holds the board's highest priority (zero: it holds none).
+        /// </summary>
+        public Real HighestPriorityTime;
+
+        /// <summary>
+        /// The task waits on its board for an assignee, or it has one.
+        /// </summary>
+        public bool Pending => Status == TaskStatus.Pending;
+
+        public bool Started => Status == TaskStatus.Assigned;
 
         /// <summary>
         /// The entity is near enough to the task's target (a task without an entity target takes

@@ -21,6 +21,14 @@ namespace Carbon.Simulation
 
 		public bool IsUpgrading;
 
+		/// <summary>
+		/// The roster tier of the entity and the tech type of its next tier (none: null), as the AI's
+		/// infrastructure reads them.
+		/// </summary>
+		public int Tier;
+
+		public TierTechType TierTechType;
+
 		public TierTechAttributes TierAttributes
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]

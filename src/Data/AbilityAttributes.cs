@@ -652,6 +652,16 @@ namespace Carbon.Simulation.Data {
         /// </summary>
         public Real Range => m_maximumRange;
 
+        /// <summary>
+        /// The ability as the AI's army production holds it (an ability whose data is this), and
+        /// what the ability builds as the AI's infrastructure reads it: its tags and its task target.
+        /// </summary>
+        public Ability Produce => m_produce ??= new Ability { Attributes = this };
+        Ability m_produce;
+
+        public AbilityBuiltInfo Built => m_built ??= new AbilityBuiltInfo();
+        AbilityBuiltInfo m_built;
+
         [PropertyMetadata(true, "Maximum In Flight", "AI", "How many orders of the ability the AI keeps in flight.")]
         public int MaximumInFlight {
             get { return m_maximumInFlight; }

@@ -11,6 +11,11 @@ namespace Carbon.Simulation.Data
     [AttributeType]
     public sealed class RosterItemAttributes : ObjectBase
     {
+        /// <summary>
+        /// The size of a roster item's block, as the AI infrastructure processor checks it.
+        /// </summary>
+        public const int kSize = 8;
+
         private string displayName;
         /// <summary>
         /// No range is set, so zero or negative levels are accepted as entered.

@@ -61,6 +61,28 @@ namespace Carbon.Simulation.Data
             }
         }
 
+        /// <summary>
+        /// The tag's index: the value of its id.
+        /// </summary>
+        [PropertyMetadata(false, "", "", "")]
+        [JsonIgnore(JsonIgnore.IgnoreFlags.ReadAndWrite)]
+        public int Index
+        {
+            get
+            {
+                return _tagID.Value;
+            }
+        }
+
+        /// <summary>
+        /// The index that stands for any tag, and the tags the AI's infrastructure names: none (the
+        /// default), the HQ and the experimental buildings.
+        /// </summary>
+        public const int Any = -1;
+        public static readonly Tag Default = new Tag { StringValue = "Default" };
+        public static readonly Tag HQ = new Tag { StringValue = "HQ" };
+        public static readonly Tag Experimental = new Tag { StringValue = "Experimental" };
+
         #endregion Properties
 
         #region Methods

@@ -33,6 +33,15 @@ namespace Carbon.Simulation.Data
         public Collection<Tag> Tags { get; set; }
 
         /// <summary>
+        /// The number of tags, and the tag at an index, as the AI's infrastructure reads them.
+        /// </summary>
+        [PropertyMetadata(false, "", "", "")]
+        [JsonIgnore(JsonIgnore.IgnoreFlags.ReadAndWrite)]
+        public int Count => Tags == null ? 0 : Tags.Count;
+
+        public Tag this[int index] => Tags[index];
+
+        /// <summary>
         /// Flags matching the tags, baked at load time along with Tags.
         /// </summary>
         [PropertyMetadata(false, "", "", "")]

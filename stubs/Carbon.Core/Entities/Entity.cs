@@ -122,6 +122,15 @@ namespace Carbon.Core.Entities
         public bool TryGet<TComponent>(out TComponent component) where TComponent : class => TryGetComponent(out component);
         public TComponent GetComponentUnchecked<TComponent>() where TComponent : class => GetComponent<TComponent>();
 
+        // The entity's random source: seeded by its id, so its draws are the same on every machine.
+        public Carbon.Core.Numerics.Q64.Random Random => new Carbon.Core.Numerics.Q64.Random(Id);
+
+        // The component of exactly this type, or null.
+        public object GetComponentByType(Type type)
+        {
+            return IsValid && mSlot.Components.TryGetValue(type, out var component) ? component : null;
+        }
+
         // The component of this type, or else the first one (in the order added) that is of it, e.g. an interface.
         public TComponent As<TComponent>() where TComponent : class
         {

@@ -18,6 +18,11 @@ namespace Carbon.Core.Map
 
         public GridRect GridRect { get; }
 
+        /// <summary>
+        /// The map's bounds: the rectangle its grid covers.
+        /// </summary>
+        public MapBounds GetMapBounds() => new MapBounds(GridRect);
+
         // The services of the simulation that plays on the map, by type.
         private readonly Dictionary<Type, object> mServices = new Dictionary<Type, object>();
 
@@ -82,6 +87,17 @@ namespace Carbon.Core.Map
             }
             GridCellID cell = ground.FindClosestNonBlockedCell(GridRect, GridRect.GetCellID(inside), Real.Zero);
             return cell == GridCellID.None ? inside : GridRect.GetCellCenterPosition(cell);
+        }
+    }
+
+    public readonly struct MapBounds
+    {
+        public readonly Carbon.Core.Numerics.Q64.Rect BoundingBox;
+
+        public MapBounds(GridRect gridRect)
+        {
+            var size = new Carbon.Core.Numerics.Q64.Vector2(gridRect.RightExtent, gridRect.TopExtent);
+            BoundingBox = new Carbon.Core.Numerics.Q64.Rect(gridRect.AnchorCorner + size / 2, size);
         }
     }
 }

@@ -7,5 +7,7 @@ namespace Carbon.Core.Numerics.Q64
 
         // For constants written as doubles; the rounding is the same on every machine.
         public static Real ToSimQ64(this double value) => (Real)value;
+
+        public static Real ToQ64(this int value) => new Real(value);
     }
 }

@@ -146,6 +146,21 @@ namespace Carbon.Core.Numerics.Q64
         public static Real Abs(Real value) => value.mRaw < 0 ? -value : value;
         public static Real Min(Real a, Real b) => a.mRaw <= b.mRaw ? a : b;
         public static Real Max(Real a, Real b) => a.mRaw >= b.mRaw ? a : b;
+        public static bool GreaterThanOrEqual(Real a, Real b) => a.mRaw >= b.mRaw;
+        public Real ApproximateRand(Random random) => this * random.NextReal();
+        public static Real Divide(Real a, Real b) => a / b;
+        public static Real Subtract(Real a, Real b) => a - b;
+        public static Real Multiply(Real a, Real b) => a * b;
+        public static Real Sum(params Real[] values)
+        {
+            Real sum = Zero;
+            for (int i = 0; i < values.Length; ++i)
+            {
+                sum += values[i];
+            }
+
+            return sum;
+        }
         public static Real Clamp(Real value, Real min, Real max) => value < min ? min : (value > max ? max : value);
         public static Real Clamp01(Real value) => Clamp(value, Zero, One);
 

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Carbon.Core.Entities;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // The AI's build order in a session of the example host over the shipped data with a second
+    // player slot of type AI: slot 1 starts at (40, 40) with the "AI base" loadout (a Barracks at
+    // (43, 40)), and the game plays the data's AI, whose build order has one rule: "Train Scout"
+    // (10 supplies from the commander's store, 1 s at the Barracks).
+    [Collection(ExampleHostCollection.Name)]
+    public class AIBuildOrderTests
+    {
+        private const int kFrames = 40;
+
+        private static ExampleHost StartSession(int startingSupplies)
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aibuild-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
+                data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(
+                    @"{ ""SlotID"": 1, ""Name"": ""Bot"", ""PlayerType"": ""AI"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
+                data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
+                    @"{ ""MapLocation"": { ""X"": 40, ""Y"": 40 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": 7401 }"));
+                data[1]["AIAttributes"] = 6300;
+                JsonNode store = data.First(e => (int?)e["id"] == 5506);
+                store["Inventories"][0]["StartingAmount"] = startingSupplies;
+                File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
+                return SessionSteps.StartSession(folder, 2);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        private static Entity<Sim> AICommander(Sim.Simulation sim)
+        {
+            foreach (Entity<Sim> commander in sim.EntitySystem.Query().HasAll<Commander<Sim>>())
+            {
+                if (commander.GetComponent<Commander<Sim>>().PlayerType == PlayerType.AI)
+                {
+                    return commander;
+                }
+            }
+            return Entity<Sim>.None;
+        }
+
+        // Runs the frames and gives the scouts produced for the AI commander and its supplies.
+        private static (int Produced, Real Supplies) Play(int startingSupplies)
+        {
+            ExampleHost host = StartSession(startingSupplies);
+            var produced = new ConcurrentQueue<EntityProducedEvent>();
+            host.Controller.SimEventSystem.AddHandler<EntityProducedEvent>(e => produced.Enqueue(e.Clone()));
+            try
+            {
+                for (int i = 0; i < kFrames; ++i)
+                {
+                    SessionSteps.Run(host, sim => { }, untilNextFrame: true);
+                }
+                int count = 0;
+                Real supplies = Real.Zero;
+                SessionSteps.Run(host, sim =>
+                {
+                    Entity<Sim> commander = AICommander(sim);
+                    InventoryAttributes suppliesAttributes = sim.AttributeDB.GetObject<InventoryAttributes>("Supplies");
+                    supplies = StoreHelper<Sim>.GetInventoryForEntity(commander, suppliesAttributes).CurrentAmount;
+                    count = produced.Count(e => e.Blueprint.Name == "Scout" && e.Producer.IsValid
+                        && CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(e.Producer) == commander
+                        && CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(e.ProducedEntity) == commander);
+                }, untilNextFrame: true);
+                return (count, supplies);
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
+        // With 10 supplies the build order orders "Train Scout" at the AI's Barracks: the cost is
+        // taken and a scout appears for the AI commander; its later orders find the store empty.
+        [Fact]
+        public void TheAIsBuildOrderProducesAUnitWhenItsStoreCanPay()
+        {
+            (int produced, Real supplies) = Play(10);
+            Assert.Equal(1, produced);
+            Assert.Equal(Real.Zero, supplies);
+        }
+
+        // With 9 supplies the order is refused: nothing is taken and no scout appears.
+        [Fact]
+        public void TheAIsBuildOrderProducesNothingWhenItsStoreCannotPay()
+        {
+            (int produced, Real supplies) = Play(9);
+            Assert.Equal(0, produced);
+            Assert.Equal((Real)9, supplies);
+        }
+    }
+}
