@@ -98,6 +98,9 @@ namespace Carbon.Simulation
                     { typeof(ResourceNodeAttributes), new List<EntityInitializer<Sim>> { ResourceNodeInitializer.CreateInitializer(this) } },
                     { typeof(TierTechAttributes), new List<EntityInitializer<Sim>> { TierTechInitializer.Initializer } },
                     { typeof(SplineFollowingAttributes), new List<EntityInitializer<Sim>> { SplineFollowingInitializer.CreateInitializer(this) } },
+                    // The shape initializer takes the simulation's RNG when an entity is made:
+                    // the RNG is made after the registry (SimEntityProcess.SetUp).
+                    { typeof(ShapeAttributes), new List<EntityInitializer<Sim>> { (entity, attributes, blueprint) => ShapeInitializer.Create(SimRNG)(entity, attributes, blueprint) } },
                     { typeof(SightAttributes), new List<EntityInitializer<Sim>> { SightInitializer.Initializer } },
                     { typeof(TargetingAttributes), new List<EntityInitializer<Sim>> { TargetingInitializer.CreateInitializer(this) } },
                     { typeof(TagsAttributes), new List<EntityInitializer<Sim>> { TagsComponentInitializer<Sim>.Initializer } },
