@@ -113,18 +113,49 @@ namespace Carbon.Simulation
                 {
                     continue;
                 }
-                bool canUse = false;
-                for (int e = 0; e < productionEntities.Count && !canUse; ++e)
+                Entity<Sim> producer = Entity<Sim>.None;
+                for (int e = 0; e < productionEntities.Count && !producer.IsValid; ++e)
                 {
-                    canUse = rule.Ability.CanInvoke(productionEntities[e]);
+                    if (rule.Ability.CanInvoke(productionEntities[e]))
+                    {
+                        producer = productionEntities[e];
+                    }
                 }
-                if (!canUse)
+                if (!producer.IsValid || !CanPay(rule.Ability, producer))
                 {
                     continue;
                 }
                 rule.RecalockSchedularTimer = intervalBetweenBuildRules;
                 onBuildAction(rule, i);
             }
+        }
+
+        /// <summary>
+        /// The store can pay for what the ability produces: each production cost's inventory (the
+        /// producer's commander's, or the producer's own) holds its amount. An ability that
+        /// produces nothing costs nothing here.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool CanPay(AbilityAttributes ability, Entity<Sim> producer)
+        {
+            var produce = ability.OnCastActions?.Value as ProduceEntityActionProvider;
+            ProductionAttributes production = produce?.BlueprintToProduce?.Value?.FindElement<ProductionAttributes>();
+            if (production?.InventoryCosts == null)
+            {
+                return true;
+            }
+            Entity<Sim> commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(producer);
+            for (int i = 0; i < production.InventoryCosts.Count; ++i)
+            {
+                InventoryCost cost = production.InventoryCosts[i];
+                Entity<Sim> payer = cost.Recipient == CostRecipient.Commander ? commander : producer;
+                Inventory inventory = payer.IsValid ? StoreHelper<Sim>.GetInventoryForEntity(payer, cost.Inventory) : null;
+                if (inventory == null || inventory.CurrentAmount < cost.Amount)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         /// <summary>

@@ -56,12 +56,21 @@ namespace Carbon.Simulation.Tests
             return Entity<Sim>.None;
         }
 
-        // Runs the frames and gives the scouts produced for the AI commander and its supplies.
-        private static (int Produced, Real Supplies) Play(int startingSupplies)
+        // Runs the frames and gives the "Train Scout" orders the AI commander issued, the scouts
+        // produced for it and its supplies.
+        private static (int Orders, int Produced, Real Supplies) Play(int startingSupplies)
         {
             ExampleHost host = StartSession(startingSupplies);
             var produced = new ConcurrentQueue<EntityProducedEvent>();
+            var orders = new ConcurrentQueue<Entity<Sim>>();
             host.Controller.SimEventSystem.AddHandler<EntityProducedEvent>(e => produced.Enqueue(e.Clone()));
+            host.Controller.SimEventSystem.AddHandler<EnqueueAbilityOrderEvent>(e =>
+            {
+                if (e.Ability?.Name == "Train Scout")
+                {
+                    orders.Enqueue(e.IssuingCommander);
+                }
+            });
             try
             {
                 for (int i = 0; i < kFrames; ++i)
@@ -70,16 +79,17 @@ namespace Carbon.Simulation.Tests
                 }
                 int count = 0;
                 Real supplies = Real.Zero;
+                Entity<Sim> commander = Entity<Sim>.None;
                 SessionSteps.Run(host, sim =>
                 {
-                    Entity<Sim> commander = AICommander(sim);
+                    commander = AICommander(sim);
                     InventoryAttributes suppliesAttributes = sim.AttributeDB.GetObject<InventoryAttributes>("Supplies");
                     supplies = StoreHelper<Sim>.GetInventoryForEntity(commander, suppliesAttributes).CurrentAmount;
                     count = produced.Count(e => e.Blueprint.Name == "Scout" && e.Producer.IsValid
                         && CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(e.Producer) == commander
                         && CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(e.ProducedEntity) == commander);
                 }, untilNextFrame: true);
-                return (count, supplies);
+                return (orders.Count(c => c == commander), count, supplies);
             }
             finally
             {
@@ -87,21 +97,24 @@ namespace Carbon.Simulation.Tests
             }
         }
 
-        // With 10 supplies the build order orders "Train Scout" at the AI's Barracks: the cost is
-        // taken and a scout appears for the AI commander; its later orders find the store empty.
+        // With 10 supplies the build order orders "Train Scout" at the AI's Barracks once: the cost
+        // is taken and a scout appears for the AI commander; with the store empty, the rule, due
+        // again each second, orders nothing more.
         [Fact]
         public void TheAIsBuildOrderProducesAUnitWhenItsStoreCanPay()
         {
-            (int produced, Real supplies) = Play(10);
+            (int orders, int produced, Real supplies) = Play(10);
+            Assert.Equal(1, orders);
             Assert.Equal(1, produced);
             Assert.Equal(Real.Zero, supplies);
         }
 
-        // With 9 supplies the order is refused: nothing is taken and no scout appears.
+        // With 9 supplies the build order orders nothing: nothing is taken and no scout appears.
         [Fact]
-        public void TheAIsBuildOrderProducesNothingWhenItsStoreCannotPay()
+        public void TheAIsBuildOrderOrdersNothingWhenItsStoreCannotPay()
         {
-            (int produced, Real supplies) = Play(9);
+            (int orders, int produced, Real supplies) = Play(9);
+            Assert.Equal(0, orders);
             Assert.Equal(0, produced);
             Assert.Equal((Real)9, supplies);
         }
