@@ -37,6 +37,18 @@ namespace Carbon.Simulation
             private set;
         }
 
+        /// <summary>
+        /// A fake tech (a stand-in for a production lock) gets only the direct change, none that
+        /// reaches realizations or supersets; the techs posted here are real ones.
+        /// </summary>
+        public bool TechIsFake
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private set;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ModifyTechEvent<TEntity> GetEvent(Entity<TEntity> techOwner,
                                                         TechAttributes techAttributes,

@@ -210,12 +210,9 @@ namespace Carbon.Simulation
                 TechAttributes tech = produceTech.TechToProduce;
                 if (techOwner.IsValid && tech != null)
                 {
-                    // The tech is researched once; producing it again changes nothing.
-                    TechTreeComponent<Sim> techTree = TechTreeComponent<Sim>.GetOrAddTechTreeComponent(techOwner);
-                    if (techTree.GetTechState(tech) == null)
-                    {
-                        TechTreeHelpers.AddTech(techOwner, techTree, tech, TechState.Completed, entityProcess);
-                    }
+                    // The tech tree processor completes it on the owner's tree; it is researched once,
+                    // and producing it again changes nothing.
+                    entityProcess.Post(ModifyTechEvent<Sim>.GetEvent(techOwner, tech, ModificationOperation.Add));
                 }
                 return;
             }

@@ -13,5 +13,9 @@ namespace Carbon.Simulation
         InProduction    = 0x2,
         Completed       = 0x4,
         Locked          = 0x8,
+        // On the tree with its dependencies unlocked, not yet itself.
+        Unavailable     = 0x10,
+        // Unlocked: it may be researched or activated.
+        Available       = 0x20,
     }
 }

@@ -23,6 +23,12 @@ namespace Carbon.Simulation
         public Dictionary<TechAttributes, int> CachedAvailableTechs;
         public bool AvailableTechsStale;
 
+        /// <summary>
+        /// The entities that realize the owner: an entity-level unlock on this tree reaches their
+        /// trees too.
+        /// </summary>
+        public readonly Collection<Entity<TEntity>> RealizationEntities = new Collection<Entity<TEntity>>();
+
         public TechTreeComponent()
         {
             TechStateToTechDictionary = new Dictionary<TechState, SortedCollection<TechAttributes, int>>();
@@ -99,6 +105,7 @@ namespace Carbon.Simulation
 
             CachedAvailableTechs = null;
             AvailableTechsStale = false;
+            RealizationEntities.Clear();
         }
     }
 }

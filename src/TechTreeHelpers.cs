@@ -64,6 +64,70 @@ namespace Carbon.Simulation
             eventBroadcaster.Post(TechModifiedEvent<TEntity>.GetEvent(entity, techAttributes, ModificationOperation.Remove, techState));
         }
 
+        /// <summary>
+        /// The operation moves the tech on the owner's tree: Add completes it and Remove takes it
+        /// off (through AddTech and RemoveTech); UnlockTechDependencies puts a tech the tree
+        /// lacks there Unavailable (known, not had); UnlockTech, UnlockInstanceTech and Activate
+        /// complete it (the owner has it, and what requires it is met); Deactivate leaves a tech
+        /// the owner has as it is. What requires the tech is told (TechModifiedEvent) when it
+        /// becomes completed or stops being so; the steps before that are not told, so an unlock
+        /// followed by its activation is one event per tech.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static void ModifyTech<TEntity>(
+            Entity<TEntity> entity,
+            TechTreeComponent<TEntity> techTree,
+            TechAttributes techAttributes,
+            ModificationOperation operation,
+            IEventBroadcaster eventBroadcaster)
+            where TEntity : EntityType
+        {
+            TechState? previous = techTree.GetTechState(techAttributes);
+            TechState? next = previous;
+            switch (operation)
+            {
+                case ModificationOperation.Add:
+                    next = TechState.Completed;
+                    break;
+                case ModificationOperation.Remove:
+                    next = null;
+                    break;
+                default:
+                    if ((operation & ModificationOperation.UnlockTechDependencies) != 0 && next == null)
+                    {
+                        next = TechState.Unavailable;
+                    }
+                    if ((operation & (ModificationOperation.UnlockTech | ModificationOperation.UnlockInstanceTech | ModificationOperation.Activate)) != 0)
+                    {
+                        next = TechState.Completed;
+                    }
+                    break;
+            }
+
+            if (next == previous)
+            {
+                return;
+            }
+
+            if (next == null)
+            {
+                RemoveTech(entity, techTree, techAttributes, previous.Value, eventBroadcaster);
+                return;
+            }
+
+            if (previous == null && next == TechState.Completed)
+            {
+                AddTech(entity, techTree, techAttributes, TechState.Completed, eventBroadcaster);
+                return;
+            }
+
+            techTree.RegisterTech(techAttributes, next.Value);
+            if (previous == TechState.Completed || next == TechState.Completed)
+            {
+                eventBroadcaster.Post(TechModifiedEvent<TEntity>.GetEvent(entity, techAttributes, operation, next.Value));
+            }
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static bool MeetsTechCountRequirement<TEntity>(TechTreeComponent<TEntity> entityTechTree, TechRequirement techRequirement)
             where TEntity : EntityType

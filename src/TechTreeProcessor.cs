@@ -1,10 +1,13 @@
+using Carbon.Attributes;
 using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
 using Carbon.Core.Pipeline;
 using Carbon.Simulation.Data;
+using Carbon.Extensions;
 using System;
+using System.Runtime.CompilerServices;
 
 namespace Carbon.Simulation
 {
@@ -22,53 +25,67 @@ namespace Carbon.Simulation
 
         private IEventBroadcaster mEventBroadcaster;
 
+        /// <summary>
+        /// The session, whose player slots hold the rosters.
+        /// </summary>
+        private SimulationBase mSimulation;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TechTreeProcessor()
+            : base(SimProfilerCategory.Other, nameof(TechTreeProcessor))
+        {
+            mTechScratchpad = new Core.Collections.Collection<TechAttributes>(kExpectedAmountOfTechs);
+            mChecksumTechTreeStateDelegate = ChecksumTechTreeState;
+        }
+
+        /// <summary>
+        /// The production-lock handlers (TechTreeProcessor.ProductionLocks.cs) subscribe here once
+        /// they are built; without them nothing is subscribed.
+        /// </summary>
+        partial void SubscribeProductionLocks();
+
+        partial void UnsubscribeProductionLocks();
+
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             // Entities with invalid tech quantities left from before are released before any event
             // is handled.
-            Entity<Sim>[] invalidTechEntities = Architype.InvalidTechQuantityComponent.MatchingEntitiesAsSpan;
+            Entity<Sim>[] invalidTechEntities = entityProcess.EntitySystem.Query().HasAll<InvalidTechQuantityComponent>().ToArray();
 
             for (int i = 0, iMax = invalidTechEntities.Length; i < iMax; i++)
             {
-                invalidTechEntities[i].Release();
+                entityProcess.EntitySystem.DestroyEntity(invalidTechEntities[i]);
             }
 
-            mEventBroadcaster = entityProcess.SimRoot.Broadcaster;
+            mEventBroadcaster = entityProcess;
+            mSimulation = entityProcess as SimulationBase;
 
-            mEventBroadcaster.Subscribe<ModifyTechLockoutEvent<Sim>>(ModifyTechLockoutEventHandler);
-            mEventBroadcaster.Subscribe<ModifyTechEvent<Sim>>(ModifyTechEventHandler);
+            mEventBroadcaster.Subscribe<ModifyTechEvent<Sim>>(ModifyTechLockoutEventHandler);
             mEventBroadcaster.Subscribe<UnlockTechForEntityBlueprintsEvent>(UnlockTechForEntityBlueprintsEventHandler);
             mEventBroadcaster.Subscribe<UnlockAllTechForRosterEvent>(UnlockAllTechForRosterEventHandler);
             mEventBroadcaster.Subscribe<UnlockTechForAbilityEvent>(UnlockAbilityEventHandler);
-            mEventBroadcaster.Subscribe<EntityAddToProductionQueueEvent>(EntityAddToProductionQueueEventHandler);
-            mEventBroadcaster.Subscribe<EntityProducedEvent>(EntityProducedEventHandler);
-            mEventBroadcaster.Subscribe<ProductionStartedEvent<Sim>>(ProductionStartedEventHandler);
-            mEventBroadcaster.Subscribe<ProductionCancelledEvent<Sim>>(ProductionCancelledEventHandler);
+            SubscribeProductionLocks();
         }
 
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             mTechScratchpad.Release();
 
-            mEventBroadcaster.Unsubscribe<ModifyTechLockoutEvent<Sim>>(ModifyTechLockoutEventHandler);
-            mEventBroadcaster.Unsubscribe<ModifyTechEvent<Sim>>(ModifyTechEventHandler);
+            mEventBroadcaster.Unsubscribe<ModifyTechEvent<Sim>>(ModifyTechLockoutEventHandler);
             mEventBroadcaster.Unsubscribe<UnlockTechForEntityBlueprintsEvent>(UnlockTechForEntityBlueprintsEventHandler);
             mEventBroadcaster.Unsubscribe<UnlockAllTechForRosterEvent>(UnlockAllTechForRosterEventHandler);
             mEventBroadcaster.Unsubscribe<UnlockTechForAbilityEvent>(UnlockAbilityEventHandler);
-            mEventBroadcaster.Unsubscribe<EntityAddToProductionQueueEvent>(EntityAddToProductionQueueEventHandler);
-            mEventBroadcaster.Unsubscribe<EntityProducedEvent>(EntityProducedEventHandler);
-            mEventBroadcaster.Unsubscribe<ProductionStartedEvent<Sim>>(ProductionStartedEventHandler);
-            mEventBroadcaster.Unsubscribe<ProductionCancelledEvent<Sim>>(ProductionCancelledEventHandler);
+            UnsubscribeProductionLocks();
         }
 
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
-            ChecksumToEntities(Architype.TechTree.MatchingEntitiesAsSpan, ChecksumTechTreeState, consistencyRecord);
+            entityProcess.EntitySystem.Query().HasAll<TechTreeComponent<Sim>>().Do(mChecksumTechTreeStateDelegate, consistencyRecord);
         }
 
         private static void ChecksumTechTreeState(Entity<Sim> entity, IConsistencyRecord consistencyRecord)
         {
-            TechTreeComponent<Sim> techTree = entity.Require<TechTreeComponent<Sim>>();
+            TechTreeComponent<Sim> techTree = entity.GetComponent<TechTreeComponent<Sim>>();
 
             // Records each tech under its state, in enum order and then list order, so the
             // checksum depends on both orders.
@@ -79,41 +96,25 @@ namespace Carbon.Simulation
 
                 for (int j = 0, jMax = techStateList.Count; j < jMax; j++)
                 {
-                    consistencyRecord.Record(entity, sTechStateLabel, techState);
-                    consistencyRecord.Record(entity, sTechAttrsLabel, techStateList[j].CsvUID);
+                    consistencyRecord.AddElement(sTechStateLabel, (int)techState);
+                    consistencyRecord.AddElement(sTechAttrsLabel, techStateList.GetKeyAtIndex(j).GetChecksum());
                 }
             }
         }
 
-        private void GetTechTreeOwnerEntityAndComponent(Entity<Sim> producer,
-            Entity<Sim> commander,
-            bool useCommanderTechTree,
-            out Entity<Sim> entity,
-            out TechTreeComponent<Sim> techTreeComponent)
-        {
-            // The commander is used when asked for and present, or whenever there is no producer,
-            // even if the commander is null too.
-            if ((useCommanderTechTree && commander.IsNotNull) || producer.IsNull)
-            {
-                entity = commander;
-                techTreeComponent = commander.GetOrAdd<TechTreeComponent<Sim>>();
-            }
-            else
-            {
-                entity = producer;
-                techTreeComponent = producer.GetOrAdd<TechTreeComponent<Sim>>();
-            }
-        }
 
         private void UnlockTechForEntityBlueprint(Entity<Sim> commander, EntityBlueprint blueprint)
         {
-            CSVEntity csvEntity = CSVDatabase.Instance.FindRow<CSVEntity>(blueprint.EntityUID, false);
-            // A roster index of -1 means the tech goes to the commander and not to a roster unit.
-            Entity<Sim> techOwner = blueprint.RosterIndex != -1 ? commander.SimState.GameShell.Roster[blueprint.RosterIndex].UnitEntity : commander;
+            // The blueprint's ability collection stands for its tech row: the abilities it gains
+            // after it is made are taken, those of its Completed stage it starts with.
+            BlueprintAbilities csvEntity = new BlueprintAbilities(blueprint);
+            // This version's roster holds blueprints, not roster units, so the tech goes to the
+            // commander.
+            Entity<Sim> techOwner = commander;
 
             for (int i = 0; i < csvEntity.takeSkillIds.Count; i++)
             {
-                AbilityAttributes abilityAttributes = AbilityFactory.CreateAttributes(csvEntity.takeSkillIds[i]);
+                AbilityAttributes abilityAttributes = csvEntity.takeSkillIds[i];
 
                 if (AbilityUnlockedByDefault(abilityAttributes))
                 {
@@ -125,7 +126,7 @@ namespace Carbon.Simulation
 
             for (int j = 0; j < csvEntity.startWithSkillIds.Count; j++)
             {
-                AbilityAttributes startAbilityAttributes = AbilityFactory.CreateAttributes(csvEntity.startWithSkillIds[j]);
+                AbilityAttributes startAbilityAttributes = csvEntity.startWithSkillIds[j];
 
                 if (AbilityUnlockedByDefault(startAbilityAttributes))
                 {
@@ -156,25 +157,25 @@ namespace Carbon.Simulation
 
         private void UnlockTechForAbility(Entity<Sim> entity, AbilityAttributes ability, TechTreeLevel techTreeLevel)
         {
-            if (entity.IsNull)
+            if (entity.IsNull())
             {
                 return;
             }
 
             // Entity-level abilities other than purchases unlock dependencies on realizations
             // first, then the owner, then activate the realizations; this order must be kept.
-            if (ability.Level == AbilityLevel.Entity && ability.AbilityType != AbilityType.Purchase)
+            if (ability.Level == AbilityLevel.Entity && ability.Type != AbilityType.Produce)
             {
-                foreach (EntityBase realizationEntity in entity.Realization.RealizationEntities)
+                foreach (Entity<Sim> realizationEntity in TechTreeComponent<Sim>.GetOrAddTechTreeComponent(entity).RealizationEntities)
                 {
-                    ModifyTech(realizationEntity.Entity, ability, ModificationOperation.UnlockTechDependencies);
+                    ModifyTech(realizationEntity, ability, ModificationOperation.UnlockTechDependencies);
                 }
 
                 ModifyTech(entity, ability, ModificationOperation.UnlockTech);
 
-                foreach (EntityBase realizationEntity in entity.Realization.RealizationEntities)
+                foreach (Entity<Sim> realizationEntity in TechTreeComponent<Sim>.GetOrAddTechTreeComponent(entity).RealizationEntities)
                 {
-                    ModifyTech(realizationEntity.Entity, ability, ModificationOperation.Activate);
+                    ModifyTech(realizationEntity, ability, ModificationOperation.Activate);
                 }
 
                 return;
@@ -190,23 +191,23 @@ namespace Carbon.Simulation
             // activation.
             if (techTreeLevel == TechTreeLevel.Entity)
             {
-                foreach (EntityBase entityBase in entity.Realization.RealizationEntities)
+                foreach (Entity<Sim> entityBase in TechTreeComponent<Sim>.GetOrAddTechTreeComponent(entity).RealizationEntities)
                 {
-                    UnlockTechForAbility(entityBase.Entity, ability, TechTreeLevel.Entity);
+                    UnlockTechForAbility(entityBase, ability, TechTreeLevel.Entity);
                 }
             }
 
             ModifyTech(entity, ability, ModificationOperation.Activate);
         }
 
-        private void ModifyTechLockoutEventHandler(ModifyTechLockoutEvent<Sim> ev)
+        private void ModifyTechLockoutEventHandler(ModifyTechEvent<Sim> ev)
         {
-            if (ev.TargetEntity.IsNull)
+            if (ev.TechOwner.IsNull())
             {
                 return;
             }
 
-            ModifyTech(ev.TargetEntity, ev.TechAttributes, ev.TechModifyOperation);
+            ModifyTech(ev.TechOwner, ev.TechAttributes, ev.TechModifyOperation);
 
             // Fake techs get only the direct change, with no propagation to realizations or
             // supersets.
@@ -217,7 +218,7 @@ namespace Carbon.Simulation
 
             TechTreeLevel techLevel;
 
-            if (ev.TechAttributes.Level == AbilityLevel.Entity)
+            if (ev.TechAttributes.Level == TechTreeLevel.Entity)
             {
                 techLevel = TechTreeLevel.Entity;
             }
@@ -226,13 +227,13 @@ namespace Carbon.Simulation
                 techLevel = TechTreeLevel.Instance;
             }
 
-            if (ev.TechAttributes.Level == AbilityLevel.Entity && ev.TechAttributes.AbilityType != AbilityType.Purchase)
+            if (ev.TechAttributes.Level == TechTreeLevel.Entity && ev.TechAttributes.AbilityType != AbilityType.Produce)
             {
-                Span<EntityBase> realizationEntities = ev.TargetEntity.Realization.RealizationEntities;
+                Core.Collections.Collection<Entity<Sim>> realizationEntities = TechTreeComponent<Sim>.GetOrAddTechTreeComponent(ev.TechOwner).RealizationEntities;
 
-                for (int i = 0, iMax = realizationEntities.Length; i < iMax; i++)
+                for (int i = 0, iMax = realizationEntities.Count; i < iMax; i++)
                 {
-                    ModifyTech(realizationEntities[i].Entity, ev.TechAttributes, ev.TechModifyOperation);
+                    ModifyTech(realizationEntities[i], ev.TechAttributes, ev.TechModifyOperation);
                 }
             }
 
@@ -247,49 +248,40 @@ namespace Carbon.Simulation
 
             for (int i = 0, iMax = mTechScratchpad.Count; i < iMax; i++)
             {
-                AbilityAttributes attributes = mTechScratchpad[i] as AbilityAttributes;
+                AbilityAttributes attributes = mTechScratchpad[i].RefParse<AbilityAttributes>();
 
-                UnlockTechForAbility(ev.TargetEntity, attributes, attributes.Level == AbilityLevel.Equippable ? 
+                UnlockTechForAbility(ev.TechOwner, attributes, attributes.Level == AbilityLevel.Equippable ? 
                     TechTreeLevel.Instance : TechTreeLevel.Entity);
             }
         }
 
         private void UnlockTechForEntityBlueprintsEventHandler(UnlockTechForEntityBlueprintsEvent ev)
         {
-            for (int i = 0, iMax = ev.TechModifyOperationDescriptors.Count; i < iMax; i++)
+            for (int i = 0, iMax = ev.Blueprints.Count; i < iMax; i++)
             {
-                EntityProxy<Sim, SimCreationPayload> technologiesForEntity = ev.EntityProxy.GetTechnologiesForEntity(ev.TechModifyOperationDescriptors[i].EntityBlueprint);
+                EntityBlueprint technologiesForEntity = ev.Blueprints[i];
 
                 UnlockTechForEntityBlueprint(
-                    ev.TargetEntity,
-                    new EntityBlueprint(new BlueprintUID(technologiesForEntity.BlueprintUID.ToString()), (uint)ev.TechModifyOperationDescriptors[i].RosterIndex));
+                    ev.Commander,
+                    technologiesForEntity);
             }
         }
 
         private void UnlockAllTechForRosterEventHandler(UnlockAllTechForRosterEvent ev)
         {
-            SpawnDetail[] spawns = ev.TargetEntity.SimState.ClientToServerSpawns;
+            // The units of the roster the commander's player slot brought into the session.
+            PlayerLoadoutRosterItem[] spawns = RosterUnitsOf(ev.Entity);
 
             for (int i = 0; i < spawns.Length; i++)
             {
-                GlobalCallback callback = spawns[i].setupCallbacks.Find(x => x.name == "AddToCommanderRoster");
+                EntityBlueprint callback = spawns[i].BlueprintItem ?? mSimulation?.AttributeDB.GetObject<EntityBlueprint>(spawns[i].ItemID);
 
                 if (callback == null)
                 {
                     continue;
                 }
 
-                BlueprintUID entityBlueprintUID = new BlueprintUID(callback.parameters[6]);
-
-                foreach (UnlockTechForEntityBlueprintsEvent.TechModifyOperationDescriptor descriptor in ev.EntityDescriptors)
-                {
-                    if (entityBlueprintUID != descriptor.EntityBlueprint)
-                    {
-                        continue;
-                    }
-
-                    UnlockTechForEntityBlueprint(ev.TargetEntity, new EntityBlueprint(new BlueprintUID(entityBlueprintUID.ToString()), (uint)i));
-                }
+                UnlockTechForEntityBlueprint(ev.Entity, callback);
             }
         }
 
@@ -308,7 +300,7 @@ namespace Carbon.Simulation
                     techLevel = TechTreeLevel.Entity;
                 }
 
-                UnlockTechForAbility(ev.TargetEntity, entityAbility.Ability, techLevel);
+                UnlockTechForAbility(ev.TechTreeLevel == TechTreeLevel.Commander ? CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(ev.AbilityOwner) : ev.AbilityOwner, entityAbility.Ability, techLevel);
             }
         }
 
@@ -318,29 +310,9 @@ namespace Carbon.Simulation
             // while another caller is reading it.
             mTechScratchpad.Clear();
 
-            // Walks the superset chain until -1; the starting ability adds itself and every other
-            // ability adds one attribute per instance.
-            for (int abilityID = AttributeDatabase.FindRow<CSVAbility>(abilityAttributes.Key).abilityID;
-                 abilityID != -1;
-                 abilityID = SimtechDB.GetSuperset(abilityID))
-            {
-                CSVAbility ability = AttributeDatabase.FindRow<CSVAbility>(abilityID);
-
-                if (ability.abilityID != abilityAttributes.TECHUID)
-                {
-                    foreach (CSVAbilityInstance instance in ability.Instances)
-                    {
-                        CSVEntityAbilityAttribute entityAbility = CSVDatabase.Instance.FindRow<CSVEntityAbilityAttribute>(instance.unitSkillInstance, false);
-                        AbilityAttributes attributes = AbilityFactory.CreateAttributes(entityAbility.uid);
-
-                        mTechScratchpad.Add(attributes);
-                    }
-                }
-                else
-                {
-                    mTechScratchpad.Add(abilityAttributes);
-                }
-            }
+            // An ability stands on the tree as the techs it requires; this version's abilities
+            // have no superset chain.
+            abilityAttributes.GetAbilityRelevantTech(mTechScratchpad);
         }
 
         private void UnlockTechForEntity(Entity<Sim> entity, bool isSatisfiedByAny)
@@ -353,7 +325,7 @@ namespace Carbon.Simulation
                 if (AddTechToTree(mTechScratchpad[i], addParameters))
                 {
                     // Techs the tree takes are marked active; rejected ones are released at once.
-                    mTechScratchpad[i].IsActive = true;
+                    TechTreeComponent<Sim>.GetOrAddTechTreeComponent(addParameters.Entity).RegisterTech(mTechScratchpad[i], TechState.Completed);
                 }
                 else
                 {
@@ -362,502 +334,146 @@ namespace Carbon.Simulation
             }
         }
 
-        private void ModifyTechEventHandler(ModifyTechEvent<Sim> ev)
-        {
-            if (ev.TargetEntity.IsNull)
-            {
-                return;
-            }
-
-            TechProduction[] productionInfo = ev.EntityProxy.gameEntity.EntityData.productionInfo;
-
-            if (productionInfo.Length != 0)
-            {
-                for (int i = 0; i < productionInfo.Length; i++)
-                {
-                    CSVEntity csvEntity = CSVDatabase.Instance.FindRow<CSVEntity>(productionInfo[i].itemToProduceUID, false);
-
-                    for (int j = 0; j < csvEntity.takeSkillIds.Count; j++)
-                    {
-                        // Each produced item's skills are unlocked and then activated, in that
-                        // order.
-                        ModifyTech(ev.TargetEntity,
-                            AbilityFactory.CreateAttributes(csvEntity.takeSkillIds[j]),
-                            ModificationOperation.UnlockTech);
-
-                        ModifyTech(ev.TargetEntity,
-                            AbilityFactory.CreateAttributes(csvEntity.takeSkillIds[j]),
-                            ModificationOperation.Activate);
-                    }
-
-                    for (int k = 0; k < csvEntity.startWithSkillIds.Count; k++)
-                    {
-                        ModifyTech(ev.TargetEntity,
-                            AbilityFactory.CreateAttributes(csvEntity.startWithSkillIds[k]),
-                            ModificationOperation.UnlockTech);
-
-                        ModifyTech(ev.TargetEntity,
-                            AbilityFactory.CreateAttributes(csvEntity.startWithSkillIds[k]),
-                            ModificationOperation.Activate);
-                    }
-
-                    if (csvEntity.invulnerableSet)
-                    {
-                        ModifyTech(ev.TargetEntity,
-                            AbilityFactory.CreateAttributes(csvEntity.invulnerableSetId),
-                            ModificationOperation.UnlockTech);
-
-                        ModifyTech(ev.TargetEntity,
-                            AbilityFactory.CreateAttributes(csvEntity.invulnerableSetId),
-                            ModificationOperation.Activate);
-                    }
-                }
-            }
-
-            for (int i = 0; i < ev.EntityProxy.gameEntity.EntityData.alteredSkillIDs.Length; i++)
-            {
-                CSVAbility currentAbilityUpgrade = SimtechDB.GetCurrentAbilityUpgrade(ev.EntityProxy.gameEntity.EntityData.alteredSkillIDs[i]);
-
-                if (currentAbilityUpgrade == null)
-                {
-                    continue;
-                }
-
-                AbilityAttributes attributes = AbilityFactory.CreateAttributes(currentAbilityUpgrade);
-                ModifyTech(ev.TargetEntity, attributes, ModificationOperation.UnlockTech);
-                ModifyTech(ev.TargetEntity, attributes, ModificationOperation.Activate);
-            }
-
-            if (ev.EntityProxy.gameEntity.collection != null &&
-                ev.EntityProxy.gameEntity.collection.collectionData.isInternal)
-            {
-                AbilityAttributes undeletableAttributes = AbilityFactory.CreateAttributes(GlobalConsts.Py3Abilities.kUndeletable);
-
-                ModifyTech(ev.TargetEntity, undeletableAttributes, ModificationOperation.UnlockTech);
-                ModifyTech(ev.TargetEntity, undeletableAttributes, ModificationOperation.Activate);
-            }
-        }
-
         private void ModifyTech(Entity<Sim> techOwner, TechAttributes techAttributes, ModificationOperation techModification)
         {
             // The modifier is applied before the event, so listeners see the state after the
             // change.
-            techAttributes.AddModifier(techModification);
-            mEventBroadcaster.Broadcast(TechModifiedEvent<Sim>.GetEvent(techOwner, techAttributes, techModification, techAttributes.DetermineTechState()));
+            TechTreeComponent<Sim> techTree = TechTreeComponent<Sim>.GetOrAddTechTreeComponent(techOwner);
+            TechTreeHelpers.ModifyTech(techOwner, techTree, techAttributes, techModification, mEventBroadcaster);
         }
 
-        private void EntityAddToProductionQueueEventHandler(EntityAddToProductionQueueEvent ev)
+        /// <summary>
+        /// An ability is changed on the tree through the techs it requires, each by the operation.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ModifyTech(Entity<Sim> techOwner, AbilityAttributes ability, ModificationOperation techModification)
         {
-            Entity<Sim> entity;
-
-            // The commander is preferred as the tech owner, then the producer; with neither the
-            // event is ignored.
-            if (ev.Commander.IsNotNull)
-            {
-                entity = ev.Commander;
-            }
-            else
-            {
-                entity = ev.Producer;
-            }
-
-            if (entity.IsNull)
+            Reference<TechAttributes>[] requiredTech = ability?.RequiredTech;
+            if (requiredTech == null)
             {
                 return;
             }
 
-            TechAttributes techAttributes = AbilityFactory.CreateAttributes(GlobalConsts.Py3Abilities.kProductionLock);
-
-            if (ev.TargetDescription.EntityData.uid == GlobalConsts.GoldErgoneUID)
+            for (int i = 0; i < requiredTech.Length; i++)
             {
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(entity,
-                    ev.Producer,
-                    techAttributes,
-                    ModificationOperation.UnlockTechDependencies));
-            }
-
-            Entity<Sim> producerOwner = Entity<Sim>.Null;
-            Entity<Sim> commanderOwner = Entity<Sim>.Null;
-
-            TechTreeComponent<Sim> techTreeComponent = TechTreeComponent<Sim>.GetOrAddTechTreeComponent(entity);
-
-            // The producer owner is only set when producer and commander are the same entity, and
-            // stays null otherwise.
-            if (ev.Producer == ev.Commander)
-            {
-                GetTechTreeOwnerEntityAndComponent(ev.Producer, ev.Commander, false, out producerOwner, out techTreeComponent);
-            }
-
-            if (ev.Producer.IsNotNull)
-            {
-                GetTechTreeOwnerEntityAndComponent(ev.Producer, ev.Commander, true, out commanderOwner, out _);
-            }
-
-            int newQuantity = 1;
-            Property quantityProperty = new Property("newQuantity", newQuantity);
-
-            techAttributes.RefreshLockout(true);
-
-            TechProduction techProduction = new TechProduction(ev.ItemProductionUID)
-            {
-                isFake = false,
-                isPrimary = techTreeComponent != null &&
-                            (techTreeComponent.TechStateToTechDictionary[TechState.Available].Count != 0 ||
-                             techTreeComponent.TechStateToTechDictionary[TechState.Locked].Count != 0)
-            };
-
-            if (techProduction.isPrimary)
-            {
-                techProduction.SetLockout(techAttributes.TechLockout);
-                techAttributes.EnableLockout = !ev.UpdateFromQueue;
-                quantityProperty = techProduction.TrySetTechProductionQuantity(quantityProperty);
-            }
-
-            // When the producer owner differs from the owner entity, the event goes to the
-            // producer owner, which may be null.
-            if (producerOwner != entity)
-            {
-                mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(producerOwner, techProduction, techAttributes, ModificationOperation.UnlockTechDependencies));
-            }
-            else
-            {
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(entity, ev.Producer, techProduction, techAttributes, ModificationOperation.UnlockTechDependencies));
-            }
-
-            if (commanderOwner != producerOwner && commanderOwner != entity)
-            {
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(commanderOwner, ev.Producer, techProduction, techAttributes, ModificationOperation.UnlockTechDependencies));
-            }
-
-            if (techProduction.isPrimary)
-            {
-                techProduction.SetLockout(techAttributes.TechLockout);
-
-                EntityProxy<Sim, SimCreationPayload> entityProxy = ev.Producer;
-
-                mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(
-                    entity,
-                    entityProxy,
-                    entityProxy.gameEntity.ProductionComponent.productionQueue.producingProductions[ev.ItemProductionUID].productionProxies[0],
-                    techAttributes,
-                    ModificationOperation.Activate));
-
-                if (entity != commanderOwner)
+                TechAttributes techAttributes = requiredTech[i];
+                if (techAttributes != null)
                 {
-                    mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(
-                        commanderOwner,
-                        entityProxy,
-                        entityProxy.gameEntity.ProductionComponent.productionQueue.producingProductions[ev.ItemProductionUID].productionProxies[0],
-                        techAttributes,
-                        ModificationOperation.Activate));
+                    ModifyTech(techOwner, techAttributes, techModification);
                 }
-
-                IKVContainer kvContainer = techProduction.GetIKVContainer();
-
-                mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(entity, kvContainer, true));
-
-                if (entity != commanderOwner)
-                {
-                    mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(commanderOwner, kvContainer, true));
-                }
-
-                // Lockout is switched off after the primary broadcasts so the facet events below
-                // are sent without it.
-                techAttributes.EnableLockout = false;
-            }
-
-            EntityProxy<Sim, SimCreationPayload>[] requiredFacets = ev.EntityProxy.gameEntity.RequiredFacets;
-
-            if (!ev.UpdateFromQueue)
-            {
-                for (int i = 0; i < requiredFacets.Length; i++)
-                {
-                    mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(entity,
-                        ev.Producer,
-                        requiredFacets[i],
-                        techAttributes,
-                        ModificationOperation.UnlockTechDependencies));
-                }
-
-                // Lockout comes back on only when the request did not come from the queue.
-                techAttributes.EnableLockout = true;
-            }
-
-            if (ev.CommanderHotkeyed || !techProduction.isPrimary)
-            {
-                techAttributes.AddModifier(ModificationOperation.UnlockTech);
-            }
-
-            for (int i = 0; i < requiredFacets.Length; i++)
-            {
-                techAttributes.AddModifier(ModificationOperation.UnlockTech);
-
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(entity, requiredFacets[i], techProduction, techAttributes, ModificationOperation.UnlockTech));
-
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(entity, requiredFacets[i], requiredFacets[i], techAttributes, ModificationOperation.Activate));
-            }
-
-            if (ev.CommanderHotkeyed)
-            {
-                techAttributes.EnableLockout = false;
-            }
-
-            if (!techProduction.isPrimary)
-            {
-                return;
-            }
-
-            if (techAttributes.EnableLockout)
-            {
-                // Throws when no available tech matches the production UID.
-                techAttributes.TechLockoutLifespan = techTreeComponent.TechStateToTechDictionary[TechState.Available].Find(x => x.TECHUID == ev.ItemProductionUID).TechLockoutLifespan;
-            }
-
-            EntityProxy<Sim, SimCreationPayload> technologiesForEntity = ev.EntityProxy.GetTechnologiesForEntity(ev.ItemProductionUID);
-            bool outputt = false;
-
-            for (int i = 0; i < technologiesForEntity.gameEntity.OutputtProxies.Length; i++)
-            {
-                mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(
-                    entity,
-                    ev.Producer,
-                    technologiesForEntity.gameEntity.OutputtProxies[i].EntityProxy,
-                    techAttributes,
-                    ModificationOperation.UnlockTechDependencies));
-
-                for (int j = 0; j < technologiesForEntity.gameEntity.OutputtProxies[i].EntityProxy.gameEntity.OutputtProxies.Length; j++)
-                {
-                    mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(
-                        entity,
-                        ev.Producer,
-                        technologiesForEntity.gameEntity.OutputtProxies[i].EntityProxy.gameEntity.OutputtProxies[j].EntityProxy,
-                        techAttributes,
-                        ModificationOperation.UnlockTechDependencies));
-                }
-
-                mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(
-                    entity,
-                    ev.Producer,
-                    technologiesForEntity.gameEntity.OutputtProxies[i].EntityProxy,
-                    technologiesForEntity.gameEntity.OutputtProxies[i].EntityProxy,
-                    techAttributes,
-                    ModificationOperation.Activate));
-
-                // Outputts count only when the producer makes exactly this one item and outputts
-                // were asked for.
-                if (ev.Producer.gameEntity.EntityData.productionInfo.Length == 1 &&
-                    ev.Producer.gameEntity.EntityData.productionInfo[0].itemToProduceUID == ev.ItemProductionUID &&
-                    ev.UseOutputts)
-                {
-                    outputt = true;
-                }
-            }
-
-            if (entity != producerOwner)
-            {
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(producerOwner, ev.Producer, techProduction, techAttributes, ModificationOperation.UnlockTech));
-            }
-            else
-            {
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(entity, ev.Producer, techAttributes, ModificationOperation.UnlockTech));
-            }
-
-            IKVContainer kvProduction = techProduction.GetIKVContainer();
-
-            // CreatingOutputts is written only when a lockout event has already occurred.
-            if (ModifyTechLockoutEvent<Sim>.Occurred)
-            {
-                if (outputt)
-                {
-                    kvProduction["CreatingOutputts"] = true;
-                    techAttributes.AddModifier(ModificationOperation.UnlockTech);
-                }
-                else
-                {
-                    kvProduction["CreatingOutputts"] = false;
-                }
-            }
-
-            mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(ev.EntityProxy, kvProduction, false));
-            mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(entity, kvProduction, false));
-
-            if (entity != commanderOwner && commanderOwner.IsNotNull)
-            {
-                mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(commanderOwner, kvProduction, false));
-            }
-
-            // Only productions that are not available mark the request as locked out.
-            if (techProduction.Lockout == StateLockout.Available)
-            {
-                return;
-            }
-
-            ev.IsLockedOut.Value = true;
-        }
-
-        private void EntityProducedEventHandler(EntityProducedEvent ev)
-        {
-            // Modifiers are written again only when a lockout was recorded while queueing.
-            if (!ev.IsLockedOut.WasWritten)
-            {
-                return;
-            }
-
-            ev.TargetEntity.BuffComponent.Modifiers.Write();
-        }
-
-        private void ProductionStartedEventHandler(ProductionStartedEvent<Sim> ev)
-        {
-            // The guard reads Production, but the owner values below are taken from
-            // LocalProduction.
-            if (ev.Production.ProducerProxy.IsNull &&
-                ev.Production.Commander.IsNull)
-            {
-                return;
-            }
-
-            Entity<Sim> producer = ev.LocalProduction.ProducerProxy.IsNotNull ? 
-                                   ev.LocalProduction.ProducerProxy.gameEntity.Entity : 
-                                   Entity<Sim>.Null;
-            Entity<Sim> commander;
-            
-            if (ev.LocalProduction.Commander.IsNotNull)
-            {
-                commander = ev.LocalProduction.Commander.gameEntity.Entity;
-            }
-            else
-            {
-                commander = Entity<Sim>.Null;
-            }
-                
-            Entity<Sim> techOwner = commander;
-            Entity<Sim> producerOwner = Entity<Sim>.Null;
-
-            TechTreeComponent<Sim> techTreeComponent = TechTreeComponent<Sim>.GetOrAddTechTreeComponent(commander);
-
-            if (producer == commander)
-            {
-                GetTechTreeOwnerEntityAndComponent(producer, commander, false, out producerOwner, out techTreeComponent);
-            }
-
-            IKVContainer kvContainer = ev.LocalProduction.GetIKVContainer();
-
-            TechAttributes techAttributes = AbilityFactory.CreateAttributes(GlobalConsts.Py3Abilities.kProductionLock);
-            techAttributes.RefreshLockout(true);
-
-            if (ev.LocalProduction.isPrimary)
-            {
-                techAttributes.SetLockout(ev.LocalProduction.Lockout, false);
-                techAttributes.AddModifier(ModificationOperation.Activate);
-            }
-            else
-            {
-                techAttributes.EnableLockout = false;
-                techAttributes.AddModifier(ModificationOperation.UnlockTech);
-            }
-
-            mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(techOwner, ev.Production, techAttributes, ModificationOperation.Activate));
-
-            if (producerOwner != techOwner)
-            {
-                mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(producerOwner, ev.Production, techAttributes, ModificationOperation.Activate));
-            }
-
-            techAttributes.RefreshLockout(true);
-
-            if (producer != commander)
-            {
-                mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(commander, producer, ev.LocalProduction, techAttributes, ModificationOperation.UnlockTechDependencies));
-            }
-
-            // The change events are sent only when this production is still among the tree's
-            // available techs.
-            if (!techTreeComponent.TechStateToTechDictionary[TechState.Available].Exists(x => x is TechProduction production && production == ev.LocalProduction))
-            {
-                return;
-            }
-
-            mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(commander, kvContainer, true));
-
-            if (commander != producerOwner)
-            {
-                mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(producerOwner, kvContainer, true));
             }
         }
 
-        private void ProductionCancelledEventHandler(ProductionCancelledEvent<Sim> ev)
+        /// <summary>
+        /// An ability that requires no tech is available without any unlock.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool AbilityUnlockedByDefault(AbilityAttributes abilityAttributes)
         {
-            Entity<Sim> primaryOwner;
-            Entity<Sim> producerOwner;
+            return abilityAttributes == null || abilityAttributes.RequiredTech == null || abilityAttributes.RequiredTech.Length == 0;
+        }
 
-            // When the producer is the commander it is the only owner; otherwise the commander is
-            // primary and the producer is second.
-            if (ev.ProducerEntity.IsNotNull)
+        /// <summary>
+        /// The superset chain of a tech: this version's techs name no supersets, so it is empty.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void PopulateTechScratchpad(TechAttributes techAttributes)
+        {
+            mTechScratchpad.Clear();
+        }
+
+        /// <summary>
+        /// The tree owner and the state a tech enters its tree in.
+        /// </summary>
+        private readonly struct TechAddParameters
+        {
+            public readonly Entity<Sim> Entity;
+            public readonly TechState TechState;
+
+            public TechAddParameters(Entity<Sim> entity, TechState techState)
             {
-                if (ev.ProducerEntity == ev.Commander)
+                Entity = entity;
+                TechState = techState;
+            }
+        }
+
+        /// <summary>
+        /// The tech joins the owner's tree in the given state; false when the tree holds it
+        /// already.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool AddTechToTree(TechAttributes techAttributes, TechAddParameters addParameters)
+        {
+            TechTreeComponent<Sim> techTree = TechTreeComponent<Sim>.GetOrAddTechTreeComponent(addParameters.Entity);
+            if (techTree.GetTechState(techAttributes) != null)
+            {
+                return false;
+            }
+
+            TechTreeHelpers.AddTech(addParameters.Entity, techTree, techAttributes, addParameters.TechState, mEventBroadcaster);
+            return true;
+        }
+
+        /// <summary>
+        /// The units of the roster that the commander's player slot brought into the session;
+        /// none when the session has no slot of the commander's id.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private PlayerLoadoutRosterItem[] RosterUnitsOf(Entity<Sim> commanderEntity)
+        {
+            Commander<Sim> commander = commanderEntity.GetComponent<Commander<Sim>>();
+            PlayerLoadoutSlot[] loadouts = mSimulation?.Settings?.PlayerLoadouts;
+            if (commander == null || loadouts == null)
+            {
+                return Array.Empty<PlayerLoadoutRosterItem>();
+            }
+
+            for (int i = 0; i < loadouts.Length; i++)
+            {
+                if (loadouts[i].SlotID == commander.SlotID)
                 {
-                    primaryOwner = ev.ProducerEntity;
-                    producerOwner = Entity<Sim>.Null;
+                    return loadouts[i].Roster.Units ?? Array.Empty<PlayerLoadoutRosterItem>();
                 }
-                else
+            }
+
+            return Array.Empty<PlayerLoadoutRosterItem>();
+        }
+
+        /// <summary>
+        /// A blueprint's abilities as its tech row: those listed for its Completed stage it starts
+        /// with, those of its other stages it takes on later.
+        /// </summary>
+        private sealed class BlueprintAbilities
+        {
+            public readonly System.Collections.Generic.List<AbilityAttributes> takeSkillIds = new System.Collections.Generic.List<AbilityAttributes>();
+            public readonly System.Collections.Generic.List<AbilityAttributes> startWithSkillIds = new System.Collections.Generic.List<AbilityAttributes>();
+
+            public BlueprintAbilities(EntityBlueprint blueprint)
+            {
+                AbilityCollectionAttributes abilityCollection = blueprint?.GetElement<AbilityCollectionAttributes>();
+                if (abilityCollection?.AbilitiesCollection == null)
                 {
-                    primaryOwner = ev.Commander;
-                    producerOwner = ev.ProducerEntity;
+                    return;
                 }
-            }
-            else if (ev.Commander.IsNotNull)
-            {
-                primaryOwner = ev.Commander;
-                producerOwner = Entity<Sim>.Null;
-            }
-            else
-            {
-                return;
-            }
 
-            TechTreeComponent<Sim> techTreeComponent = TechTreeComponent<Sim>.GetOrAddTechTreeComponent(primaryOwner);
-
-            // Only the first matching active production is released in each tree.
-            for (int i = 0; i < techTreeComponent.TechStateToTechDictionary[TechState.Active].Count; i++)
-            {
-                if (techTreeComponent.TechStateToTechDictionary[TechState.Active][i] is TechProduction tp &&
-                    tp == ev.Production)
+                foreach (AbilitiesForLifetimeStage abilitiesForLifetimeStage in abilityCollection.AbilitiesCollection)
                 {
-                    tp.Release();
-                    break;
-                }
-            }
-
-            if (producerOwner.IsNotNull)
-            {
-                techTreeComponent = TechTreeComponent<Sim>.GetOrAddTechTreeComponent(producerOwner);
-
-                for (int i = 0; techTreeComponent.TechStateToTechDictionary[TechState.Active].Count != i; i++)
-                {
-                    if (techTreeComponent.TechStateToTechDictionary[TechState.Active][i] is TechProduction tp &&
-                        tp == ev.Production)
+                    AbilityForLifetimeStageEntry[] entries = abilitiesForLifetimeStage.AbilityForLifetimeStageEntryArray;
+                    if (entries == null)
                     {
-                        tp.Release();
-                        break;
+                        continue;
+                    }
+
+                    for (int i = 0; i < entries.Length; i++)
+                    {
+                        if (entries[i].Ability.IsValid && entries[i].Ability.Resolved is AbilityAttributes ability)
+                        {
+                            (abilitiesForLifetimeStage.LifetimeStage == EntityLifetimeStage.Completed ? startWithSkillIds : takeSkillIds).Add(ability);
+                        }
                     }
                 }
             }
-
-            IKVContainer kvContainer = ev.Production.GetIKVContainer();
-
-            mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(producerOwner, kvContainer, false));
-
-            TechAttributes techAttributes = AbilityFactory.CreateAttributes(GlobalConsts.Py3Abilities.kProductionLock);
-            techAttributes.RefreshLockout(true);
-
-            mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(primaryOwner, ev.Production, techAttributes, ModificationOperation.Deactivate));
-
-            if (producerOwner.IsNull)
-            {
-                return;
-            }
-
-            mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(producerOwner, ev.Production, techAttributes, ModificationOperation.Deactivate));
         }
+
     }
 }

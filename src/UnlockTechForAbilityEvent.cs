@@ -50,6 +50,15 @@ namespace Carbon.Simulation
         /// <param name="attributes">Attributes to use.</param>
         /// <param name="techTreeLevel">TechTreeLevel to retrieve value from.</param>
         /// <returns>An pooled unlock tech event.</returns>
+        /// <summary>
+        /// The abilities to unlock, each with whether it unlocks at instance level: here the one
+        /// ability of the event, at the level its tree level names.
+        /// </summary>
+        public EntityAbilityUnlock[] EntityAbilities
+        {
+            get { return new[] { new EntityAbilityUnlock(attributes, techTreeLevel == TechTreeLevel.Instance) }; }
+        }
+
         public static UnlockTechForAbilityEvent GetEvent(
             Entity<Sim> abilityOwner,
             AbilityAttributes attributes,
@@ -73,6 +82,21 @@ namespace Carbon.Simulation
             abilityOwner = default;
             techTreeLevel = default;
             base.OnEventReleased();
+        }
+    }
+
+    /// <summary>
+    /// One ability an unlock names, and whether it unlocks at instance level.
+    /// </summary>
+    public readonly struct EntityAbilityUnlock
+    {
+        public readonly AbilityAttributes Ability;
+        public readonly bool UnlockAtInstanceLevel;
+
+        public EntityAbilityUnlock(AbilityAttributes ability, bool unlockAtInstanceLevel)
+        {
+            Ability = ability;
+            UnlockAtInstanceLevel = unlockAtInstanceLevel;
         }
     }
 }

@@ -192,6 +192,10 @@ namespace Carbon.Simulation.Data {
             set { m_unlockingTech = value; }
         }
 
+        [PropertyMetadata(true, "Level", "Requirements - Availability - Tech",
+            "Where the ability's tech is unlocked: for every entity of the kind, or (Equippable) on the one entity that equips it.")]
+        public AbilityLevel Level { get; set; }
+
         [PropertyMetadata(true, "Activation Requirement", "Requirements - Activation",
              @"
         Requirements that must be satisfied by the caster before the ability can be activated

@@ -63,6 +63,12 @@ namespace Carbon.Simulation.Data
             }
         }
 
+        [PropertyMetadata(true, "Level", "Tech", "The tree the tech is unlocked on: the entity's, or (Instance) the one entity's that equips it; an entity-level unlock reaches the tree's realizations too.")]
+        public TechTreeLevel Level { get; set; }
+
+        [PropertyMetadata(true, "Ability Type", "Tech", "What the tech stands for; a Produce tech (a bought production) does not reach the tree's realizations.")]
+        public AbilityType AbilityType { get; set; }
+
         #endregion Properties
 
         #region Methods

@@ -12,5 +12,7 @@ namespace Carbon.Simulation.Data
     {
         Entity      = 0,
         Commander   = 1,
+        // An equippable ability's unlock on the one entity that holds it.
+        Instance    = 2,
     }
 }

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Concurrent;
+using Carbon.Core;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // The tech tree processor in sessions of the example host over the shipped data: a Barracks
+    // (made in a step for the local commander) casts "Grant Drills" and "Revoke Drills" (a
+    // ModifyTechAction adding or removing the tech Drills on its principal, the Barracks), "Unlock
+    // Drill" (an UnlockAbilityAction for the ability Drill, whose required tech is Drills, on the
+    // commander's tree) and "Research Drills" (the tech produced for the commander).
+    [Collection(ExampleHostCollection.Name)]
+    public class TechTreeTests
+    {
+        private const int kMaxFrames = 60;
+
+        private sealed class Scene
+        {
+            public ExampleHost Host;
+            public Entity<Sim> Commander;
+            public Entity<Sim> Barracks;
+            public TechAttributes Drills;
+            public readonly ConcurrentQueue<(Entity<Sim> Owner, TechAttributes Tech, ModificationOperation Operation, TechState State)> Modified =
+                new ConcurrentQueue<(Entity<Sim>, TechAttributes, ModificationOperation, TechState)>();
+        }
+
+        private static Scene Start()
+        {
+            var scene = new Scene { Host = SessionSteps.StartSession() };
+            scene.Commander = scene.Host.Controller.LocalSimCommander;
+            scene.Drills = scene.Host.Database.GetObject<TechAttributes>("Drills");
+            scene.Host.Controller.SimEventSystem.AddHandler<TechModifiedEvent<Sim>>(e => scene.Modified.Enqueue((e.TechOwner, e.TechAttributes, e.TechModifyOperation, e.CurrentTechState)));
+            SessionSteps.Run(scene.Host, sim =>
+            {
+                scene.Barracks = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
+                {
+                    Label = "Barracks",
+                    Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Barracks"),
+                    LifetimeStage = EntityLifetimeStage.Completed,
+                    CreationPayload = new SimCreationPayload
+                    {
+                        CommanderEntity = scene.Commander,
+                        ParentEntity = scene.Commander,
+                        HasPosition = true,
+                        Position = new Vector3(20, 0, 20),
+                        HasOrientation = true,
+                    },
+                });
+            }, untilNextFrame: true);
+            return scene;
+        }
+
+        private static void Cast(Scene scene, string ability)
+        {
+            var casters = new Collection<Entity<Sim>>();
+            casters.Add(scene.Barracks);
+            var command = new AbilityCommand();
+            command.Setup(scene.Host.Database.GetObject<AbilityAttributes>(ability), casters, new Collection<Target<Sim>>(), OrderQueueOption.Enqueue);
+            command.Initialize(scene.Commander);
+            Assert.True(scene.Host.Controller.ScheduleCommand(command));
+        }
+
+        private static T Read<T>(Scene scene, Func<T> read)
+        {
+            T value = default;
+            SessionSteps.Run(scene.Host, sim => value = read(), untilNextFrame: true);
+            return value;
+        }
+
+        private static bool StepUntil(Scene scene, Func<bool> condition)
+        {
+            for (int i = 0; i < kMaxFrames; ++i)
+            {
+                if (Read(scene, condition))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private static TechState? StateOn(Entity<Sim> owner, TechAttributes tech) => owner.GetComponent<TechTreeComponent<Sim>>()?.GetTechState(tech);
+
+        [Fact]
+        public void AModifyTechActionCompletesTheTechOnItsPrincipalsTreeAndItsUndoOperationTakesItOff()
+        {
+            Scene scene = Start();
+            try
+            {
+                Cast(scene, "Grant Drills");
+                Assert.True(StepUntil(scene, () => StateOn(scene.Barracks, scene.Drills) == TechState.Completed));
+                Assert.Equal(new[] { (scene.Barracks, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
+                Assert.Null(Read(scene, () => StateOn(scene.Commander, scene.Drills)));
+
+                Cast(scene, "Revoke Drills");
+                Assert.True(StepUntil(scene, () => StateOn(scene.Barracks, scene.Drills) == null));
+                Assert.Equal((scene.Barracks, scene.Drills, ModificationOperation.Remove, TechState.Completed), scene.Modified.ToArray()[1]);
+                Assert.Equal(2, scene.Modified.Count);
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        [Fact]
+        public void AnUnlockAbilityActionAtCommanderLevelCompletesTheAbilitysRequiredTechOnTheCommandersTree()
+        {
+            Scene scene = Start();
+            try
+            {
+                Cast(scene, "Unlock Drill");
+                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
+                // The unlock adds it to the tree completed; what requires the tech is told once.
+                Assert.Equal(new[] { (scene.Commander, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
+                Assert.Null(Read(scene, () => StateOn(scene.Barracks, scene.Drills)));
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        // The research goes through the processor too: a tech the commander holds already is not
+        // completed a second time (its cost is still taken by the production).
+        [Fact]
+        public void ResearchingATechTheCommanderHoldsAlreadyChangesNothingOnItsTree()
+        {
+            Scene scene = Start();
+            try
+            {
+                Cast(scene, "Unlock Drill");
+                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
+
+                Cast(scene, "Research Drills");
+                Assert.True(StepUntil(scene, () => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count == 1));
+                Assert.True(StepUntil(scene, () => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count == 0));
+                Assert.Single(scene.Modified);
+                Assert.Equal(TechState.Completed, Read(scene, () => StateOn(scene.Commander, scene.Drills)));
+                Assert.Equal(1, Read(scene, () => scene.Commander.GetComponent<TechTreeComponent<Sim>>().TechStateToTechDictionary[TechState.Completed].GetValue(scene.Drills)));
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+    }
+}
