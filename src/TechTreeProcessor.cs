@@ -269,8 +269,12 @@ namespace Carbon.Simulation
 
         private void UnlockAllTechForRosterEventHandler(UnlockAllTechForRosterEvent ev)
         {
+            // The principal's commander (the principal itself when it is one) is the tree the
+            // roster's techs go to.
+            Entity<Sim> commanderEntity = ev.Entity.Has<Commander<Sim>>() ? ev.Entity : CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(ev.Entity);
+
             // The units of the roster the commander's player slot brought into the session.
-            PlayerLoadoutRosterItem[] spawns = RosterUnitsOf(ev.Entity);
+            PlayerLoadoutRosterItem[] spawns = RosterUnitsOf(commanderEntity);
 
             for (int i = 0; i < spawns.Length; i++)
             {
@@ -281,7 +285,7 @@ namespace Carbon.Simulation
                     continue;
                 }
 
-                UnlockTechForEntityBlueprint(ev.Entity, callback);
+                UnlockTechForEntityBlueprint(commanderEntity, callback);
             }
         }
 

@@ -15,7 +15,8 @@ namespace Carbon.Simulation.Tests
     // (made in a step for the local commander) casts "Grant Drills" and "Revoke Drills" (a
     // ModifyTechAction adding or removing the tech Drills on its principal, the Barracks), "Unlock
     // Drill" (an UnlockAbilityAction for the ability Drill, whose required tech is Drills, on the
-    // commander's tree) and "Research Drills" (the tech produced for the commander).
+    // commander's tree), "Unlock Roster Tech" (an UnlockAllTechForRosterAction) and "Research
+    // Drills" (the tech produced for the commander).
     [Collection(ExampleHostCollection.Name)]
     public class TechTreeTests
     {
@@ -119,6 +120,25 @@ namespace Carbon.Simulation.Tests
                 Cast(scene, "Unlock Drill");
                 Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
                 // The unlock adds it to the tree completed; what requires the tech is told once.
+                Assert.Equal(new[] { (scene.Commander, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
+                Assert.Null(Read(scene, () => StateOn(scene.Barracks, scene.Drills)));
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        // The session's player slot has the Barracks in its roster, and the Barracks' ability Drill
+        // requires Drills.
+        [Fact]
+        public void AnUnlockAllTechForRosterActionUnlocksTheTechsOfTheRosterUnitsAbilitiesForTheCommander()
+        {
+            Scene scene = Start();
+            try
+            {
+                Cast(scene, "Unlock Roster Tech");
+                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
                 Assert.Equal(new[] { (scene.Commander, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
                 Assert.Null(Read(scene, () => StateOn(scene.Barracks, scene.Drills)));
             }
