@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json.Nodes;
 using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
+using Carbon.Simulation.SaveLoad;
 using CarbonSimulationExample;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -16,7 +20,7 @@ namespace Carbon.Simulation.Tests
     // ModifyTechAction adding or removing the tech Drills on its principal, the Barracks), "Unlock
     // Drill" (an UnlockAbilityAction for the ability Drill, whose required tech is Drills, on the
     // commander's tree), "Unlock Roster Tech" (an UnlockAllTechForRosterAction) and "Research
-    // Drills" (the tech produced for the commander).
+    // Drills" (the tech produced for the commander). The checkpoint lookup keeps Drills.
     [Collection(ExampleHostCollection.Name)]
     public class TechTreeTests
     {
@@ -32,9 +36,42 @@ namespace Carbon.Simulation.Tests
                 new ConcurrentQueue<(Entity<Sim>, TechAttributes, ModificationOperation, TechState)>();
         }
 
-        private static Scene Start()
+        // A session of the shipped data in campaign mode, its checkpoints in the folder.
+        private static ExampleHost StartCampaign(string checkpointFolder)
         {
-            var scene = new Scene { Host = SessionSteps.StartSession() };
+            string dataFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "techdata-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dataFolder);
+            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
+            foreach (JsonNode entry in data)
+            {
+                if ((string)entry["type"] == "SimulationBaseSettings")
+                {
+                    entry["IsCampaignMode"] = true;
+                }
+            }
+            File.WriteAllText(System.IO.Path.Combine(dataFolder, "game.json"), data.ToJsonString());
+            var host = new ExampleHost(dataFolder) { CheckpointFolder = checkpointFolder };
+            Directory.Delete(dataFolder, true);
+            host.Start();
+            Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= 1, SessionSteps.Timeout));
+            return host;
+        }
+
+        private static Collection<Entity<Sim>> Commanders(Sim.Simulation sim)
+        {
+            var commanders = new Collection<Entity<Sim>>();
+            foreach (Entity<Sim> entity in sim.EntitySystem.QueryAlive().HasAll<Commander<Sim>>())
+            {
+                commanders.Add(entity);
+            }
+            return commanders;
+        }
+
+        private static Scene Start() => Start(SessionSteps.StartSession());
+
+        private static Scene Start(ExampleHost host)
+        {
+            var scene = new Scene { Host = host };
             scene.Commander = scene.Host.Controller.LocalSimCommander;
             scene.Drills = scene.Host.Database.GetObject<TechAttributes>("Drills");
             scene.Host.Controller.SimEventSystem.AddHandler<TechModifiedEvent<Sim>>(e => scene.Modified.Enqueue((e.TechOwner, e.TechAttributes, e.TechModifyOperation, e.CurrentTechState)));
@@ -145,6 +182,47 @@ namespace Carbon.Simulation.Tests
             finally
             {
                 SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        // A campaign checkpoint keeps the commander's completed techs that the checkpoint lookup
+        // names (Drills); a load request gives them back through ModifyTechEvent.
+        [Fact]
+        public void ACheckpointLoadCompletesTheSavedTechOnTheCommandersTree()
+        {
+            string checkpointFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "techcheckpoints-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(checkpointFolder);
+            try
+            {
+                Scene first = Start(StartCampaign(checkpointFolder));
+                try
+                {
+                    Cast(first, "Unlock Drill");
+                    Assert.True(StepUntil(first, () => StateOn(first.Commander, first.Drills) == TechState.Completed));
+                    SessionSteps.Run(first.Host, sim => sim.Post(SetCampaignProgressEvent.GetEvent("Drills", sim.LocalCommander, Commanders(sim), new Dictionary<string, string>())));
+                    first.Host.Controller.FlushEvents();
+                }
+                finally
+                {
+                    SessionSteps.EndSession(first.Host);
+                }
+
+                Scene second = Start(StartCampaign(checkpointFolder));
+                try
+                {
+                    Assert.Null(Read(second, () => StateOn(second.Commander, second.Drills)));
+                    SessionSteps.Run(second.Host, sim => sim.Post(LoadCampaignCheckpointEvent.GetEvent(sim.LocalCommander, Commanders(sim))), untilNextFrame: true);
+                    Assert.Equal(TechState.Completed, Read(second, () => StateOn(second.Commander, second.Drills)));
+                    Assert.Equal(new[] { (second.Commander, second.Drills, ModificationOperation.Add, TechState.Completed) }, second.Modified.ToArray());
+                }
+                finally
+                {
+                    SessionSteps.EndSession(second.Host);
+                }
+            }
+            finally
+            {
+                Directory.Delete(checkpointFolder, true);
             }
         }
 
