@@ -329,7 +329,7 @@ namespace Carbon.Simulation
                 if (AddTechToTree(mTechScratchpad[i], addParameters))
                 {
                     // Techs the tree takes are marked active; rejected ones are released at once.
-                    TechTreeComponent<Sim>.GetOrAddTechTreeComponent(addParameters.Entity).RegisterTech(mTechScratchpad[i], TechState.Completed);
+                    ModifyTech(addParameters.Entity, mTechScratchpad[i], ModificationOperation.Activate);
                 }
                 else
                 {
@@ -402,8 +402,8 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// The tech joins the owner's tree in the given state; false when the tree holds it
-        /// already.
+        /// The tech joins the owner's tree in the given state (one short of completed, so nothing
+        /// that requires it is told); false when the tree holds it already.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool AddTechToTree(TechAttributes techAttributes, TechAddParameters addParameters)
@@ -414,7 +414,7 @@ namespace Carbon.Simulation
                 return false;
             }
 
-            TechTreeHelpers.AddTech(addParameters.Entity, techTree, techAttributes, addParameters.TechState, mEventBroadcaster);
+            techTree.RegisterTech(techAttributes, addParameters.TechState);
             return true;
         }
 
