@@ -96,7 +96,8 @@ namespace Carbon.Simulation
             ConstructionAttributes constructionAttributes = blueprintToConstruct.GetElement<ConstructionAttributes>();
 
             bool result = constructionAttributes != null &&
-                          ConstructionHelper.IsFoundationAreaOpen(rtsGameMap, constructionAttributes.ConstructionLayer, positionToConstruct);
+                          ConstructionHelper.IsFoundationAreaOpen(rtsGameMap, constructionAttributes.ConstructionLayer, positionToConstruct) &&
+                          ConstructionHelper.IsFoundationAreaBuildable(rtsGameMap, constructionAttributes.ConstructionLayer, positionToConstruct, blueprintToConstruct);
 
             anchorEntity = Entity<Sim>.None;
             return result;
@@ -122,6 +123,32 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
+        /// Whether no building stands on the cells the blueprint's foundation (its grid modifier's,
+        /// one cell without one) takes, centred on the position, on its construction layer or the
+        /// anchored layer: the map's layer of unbuildable cells tells. A map without that layer, or
+        /// a blueprint of no layer, has nothing in the way.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool IsFoundationAreaBuildable(RTSGameMap rtsGameMap, ConstructionLayer layer, Vector2 constructionPosition, EntityBlueprint blueprint)
+        {
+            UnbuildableGridLayer<Sim> unbuildableLayer = rtsGameMap.GetLayer<UnbuildableGridLayer<Sim>>();
+            if (unbuildableLayer == null || layer == ConstructionLayer.None)
+            {
+                return true;
+            }
+
+            GridRect mapRect = rtsGameMap.GridRect;
+            GridConnectivityModifierAttributes modifierAttributes = blueprint.GetElement<GridConnectivityModifierAttributes>();
+            int dimensions = modifierAttributes != null && modifierAttributes.Foundation.Dimensions > 0 ? modifierAttributes.Foundation.Dimensions : 1;
+            GridCellID centreCell = mapRect.GetCellID(constructionPosition);
+            int offset = (dimensions - 1) / 2;
+            Vector2 anchorCorner = mapRect.AnchorCorner + new Vector2(centreCell.X - offset, centreCell.Y - offset) * mapRect.CellWidth;
+            var footprint = new GridRect((ushort)dimensions, (ushort)dimensions, mapRect.CellWidth, anchorCorner);
+
+            return unbuildableLayer.IsPositionBuildable(constructionPosition, footprint, layer);
+        }
+
+        /// <summary>
         /// The check is compiled only in DEBUG builds; in release builds calls to it are removed.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -132,14 +159,13 @@ namespace Carbon.Simulation
         }
     
 
-        private static readonly Collection<InventoryInvoice<Sim>> sNoInvoices = new Collection<InventoryInvoice<Sim>>();
-
         /// <summary>
-        /// Creates the construction site of the blueprint at the target in the ghost stage
-        /// (Instantiation), owned by the constructor's commander and under construction, and queues
-        /// it on the constructor.
-        /// On success the state holds the constructor, the process and the site's ID, which marks it
-        /// initialized. Fails for a constructor without a ConstructorComponent.
+        /// Asks for the blueprint's construction at the target by the constructor
+        /// (EnqueueConstructionRequestEvent, under a new construction ID): the construction queue
+        /// processor makes its site, paid by the constructor's commander, in the ghost stage
+        /// (Instantiation) and under construction, and queues it on the constructor.
+        /// On success the state holds the constructor, the process and the construction ID, which
+        /// marks it initialized. Fails for a constructor without a ConstructorComponent.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool TryEnqueueConstruction(IConstructionState state, Entity<Sim> constructor, Target<Sim> target,
@@ -150,31 +176,12 @@ namespace Carbon.Simulation
                 return false;
             }
 
-            Entity<Sim> commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(constructor);
-            Entity<Sim> site = entityProcess.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
-            {
-                Label = blueprint.Name,
-                Blueprint = blueprint,
-                LifetimeStage = EntityLifetimeStage.Instantiation,
-                CreationPayload = new SimCreationPayload
-                {
-                    CommanderEntity = commander,
-                    ParentEntity = commander,
-                    HasPosition = true,
-                    Position = target.TargetPosition,
-                    HasOrientation = true,
-                    Orientation = OrientationComponent.GetOrientation2(constructor),
-                },
-            });
-            // The site is under construction from the start, with nothing paid for it yet.
-            site.AttachComponent(UnderConstructionComponent.Reserve(blueprint.GetElement<ConstructionAttributes>(), sNoInvoices));
-
-            constructorComponent.EntityToConstructQueue.Add(site);
-            constructorComponent.ConstructionIDToQueuedEntity[site.GlobalId] = site;
+            uint constructionID = ConstructionIDGenerator.NextID();
+            entityProcess.Post(EnqueueConstructionRequestEvent.GetEvent(constructionID, constructor, blueprint, target.TargetPosition));
 
             state.Constructor = constructor;
             state.EntityProcess = entityProcess;
-            state.ConstructionID = site.GlobalId;
+            state.ConstructionID = constructionID;
             return true;
         }
 
@@ -190,26 +197,51 @@ namespace Carbon.Simulation
                 return false;
             }
 
+            // A request the construction queue processor holds is still to become a site.
             Entity<Sim> current = constructorComponent.CurrentEntityToConstruct;
             return constructorComponent.ConstructionIDToQueuedEntity.ContainsKey(state.ConstructionID)
-                || (current != null && current != Entity<Sim>.None && current.GlobalId == state.ConstructionID);
+                || (state.Constructor.TryGetComponent(out ConstructionQueueComponent constructionQueue) && constructionQueue.Contains(state.ConstructionID))
+                || (current != null && current != Entity<Sim>.None && ConstructionIDComponent.GetConstructionID(current) == state.ConstructionID);
         }
 
         /// <summary>
-        /// Takes the state's construction site off its constructor's queue and despawns it; a
-        /// construction already under way is left to run. Returns whether a queued site was removed.
+        /// Takes the state's construction site off its constructor's queue and despawns it, or its
+        /// request off the constructor's construction queue; a construction already under way is
+        /// left to run. Returns whether a queued site or request was removed.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool TryCancelConstructionForState(IConstructionState state)
         {
-            if (!state.IsInitialized || !state.Constructor.TryGetComponent(out ConstructorComponent constructorComponent)
-                || !constructorComponent.ConstructionIDToQueuedEntity.TryGetValue(state.ConstructionID, out Entity<Sim> site))
+            if (!state.IsInitialized || !state.Constructor.TryGetComponent(out ConstructorComponent constructorComponent))
+            {
+                return false;
+            }
+
+            // A request still waiting to become a site is dropped (the constructor's next one
+            // starts from its requirements).
+            if (state.Constructor.TryGetComponent(out ConstructionQueueComponent constructionQueue) && constructionQueue.Remove(state.ConstructionID))
+            {
+                if (state.Constructor.TryGetComponent(out ConstructionStateComponent stateComponent))
+                {
+                    state.Constructor.RemoveComponent<ConstructionStateComponent>();
+                    stateComponent.Release();
+                }
+                return true;
+            }
+
+            if (!constructorComponent.ConstructionIDToQueuedEntity.TryGetValue(state.ConstructionID, out Entity<Sim> site))
             {
                 return false;
             }
 
             constructorComponent.ConstructionIDToQueuedEntity.Remove(state.ConstructionID);
             constructorComponent.EntityToConstructQueue.Remove(site);
+            if (site.TryGetComponent(out UnderConstructionComponent underConstructionComponent))
+            {
+                // What was paid for the site goes back to its payers.
+                GameAttributes.RefundInvoices(underConstructionComponent.OriginalInvoices);
+                InventoryInvoice<Sim>.Release(underConstructionComponent.OriginalInvoices);
+            }
             state.EntityProcess?.DespawnEntity(site);
             return true;
         }

@@ -6,6 +6,7 @@ namespace Carbon.Simulation
     using Carbon.Core.Collections;
     using Carbon.Core.Entities;
     using Carbon.Core.Events.Systems;
+    using Carbon.Core.Events;
     using Carbon.Core.Map;
     using Carbon.Core.Numerics.Q64;
     using Carbon.Core.Services;
@@ -22,16 +23,27 @@ namespace Carbon.Simulation
         /// so it is valid only within a single request pass.
         /// </summary>
         private static readonly Name sConstructorLabel;
+        private static int sUsers;
         private readonly Collection<InventoryInvoice<Sim>> mInventoryInvoiceScratchpad = new Collection<InventoryInvoice<Sim>>();
         private readonly Collection<EnqueueConstructionRequest> mEnqueueConstructionRequests = new Collection<EnqueueConstructionRequest>();
+        private static readonly InventoryCostCollection sNoCosts = new InventoryCostCollection();
+        private readonly Collection<Entity<Sim>> mConstructorsScratchpad = new Collection<Entity<Sim>>();
+        private readonly Collection<InventoryCostData> mCostsScratchpad = new Collection<InventoryCostData>();
         private GameAttributes mGameAttributes;
         private RTSGameMap mRTSGameMap;
         private readonly Action<Entity<Sim>, EntityProcess<Sim, SimCreationPayload>, IConsistencyRecord> mProcessConstructorDelegate;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static ConstructionQueueProcessor()
+        {
+            sConstructorLabel = nameof(ConstructionQueueProcessor) + ".constructors";
+        }
 
         /// <summary>
         /// Creates the processor.
         /// </summary>
         public ConstructionQueueProcessor()
+            : base(SimProfilerCategory.Construction, nameof(ConstructionQueueProcessor))
         {
             // The delegate is cached once so that ExecuteAll does not allocate a new one every
             // tick.
@@ -41,14 +53,34 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
+            base.OnInitialize(entityProcess);
+            ConstructionQueueComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+            ConstructionIDComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+            ConstructionStateComponent.InitializePooledComponentID(entityProcess.EntitySystem, entityProcess.ComponentPools);
+
+            // The construction IDs come from the helper's generator, made by the first simulation
+            // of the process to initialize and ended by the last to shut down.
+            if (sUsers++ == 0)
+            {
+                ConstructionHelper.Initialize();
+            }
+
             // Requests only collect here; they are processed at the start of the next DoProcess.
-            AddConnection<EnqueueConstructionRequestEvent>(EnqueueConstructionRequestEventHandler);
+            entityProcess.AddHandler<EnqueueConstructionRequestEvent>(EnqueueConstructionRequestEventHandler);
         }
 
         /// <inheritdoc />
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
+            base.OnShutdown(entityProcess);
+            entityProcess.RemoveHandler<EnqueueConstructionRequestEvent>(EnqueueConstructionRequestEventHandler);
+            mEnqueueConstructionRequests.Clear();
+
+            if (--sUsers == 0)
+            {
+                ConstructionHelper.Shutdown();
+            }
         }
 
         /// <summary>
@@ -63,7 +95,13 @@ namespace Carbon.Simulation
             // request made this tick can be built in the same tick.
             ProcessEnqueueConstructionRequests(entityProcess);
 
-            var constructorsSet = entityProcess.EntitySet<ConstructionStartedComponent, MapConstructorComponent>();
+            var constructorsSet = mConstructorsScratchpad;
+            constructorsSet.Clear();
+            foreach (Entity<Sim> constructor in entityProcess.EntitySystem.Query().HasAll<ConstructionQueueComponent>().HasAll<ConstructorComponent>())
+            {
+                constructorsSet.Add(constructor);
+            }
+            consistencyRecord.AddElement(sConstructorLabel, constructorsSet.Count);
             if (constructorsSet.Count > 0)
             {
                 constructorsSet.ExecuteAll(mProcessConstructorDelegate, entityProcess, consistencyRecord);
@@ -79,19 +117,10 @@ namespace Carbon.Simulation
             if (mEnqueueConstructionRequests.Count > 0)
             {
                 // Find a free construction slot.
-                using (EntityTemplateCache<Sim, SimCreationPayload> cache = EntityPool<Sim>.ConstructEntityTemplateCache())
                 {
-                    // Bit i marks request index i as handled; the final pass uses it to unregister
-                    // command components. The field is sized to 100 up front.
-                    DynamicLengthBitField commandBitField = new DynamicLengthBitField();
-                    commandBitField.Initialize(100);
-
                     // Purge already queued constructions.
-                    var queue = ConstructionQueueComponent.EmptyQueue.Index;
-                    queue.InclusiveStart = 0;
-                    queue.InclusiveEnd = ConstructionQueueComponent.kMaxSlots - 1;
-                    var slotMap = EntityQueries.Index<ConstructionIDComponent, ConstructionQueueComponent>();
-                    foreach (Entity<Sim> entity in slotMap.ForwardEqualsIter(queue))
+                    var slotMap = entityProcess.EntitySystem.Query().HasAll<ConstructionIDComponent>().HasAll<UnderConstructionComponent>().ToArray();
+                    foreach (Entity<Sim> entity in slotMap)
                     {
                         ConstructionIDComponent idComponent = entity.Get<ConstructionIDComponent>();
                         // The loop runs backwards because RemoveAtSwap moves the last element into
@@ -101,18 +130,15 @@ namespace Carbon.Simulation
                             EnqueueConstructionRequest request = mEnqueueConstructionRequests[i];
                             if (request.ConstructionID == idComponent.ConstructionID)
                             {
-                                // The bit is indexed by the request's position at the time of the
-                                // match, and swaps shift positions, so a bit may not point to the
-                                // original command slot.
-                                commandBitField.Set(i, true);
-                                var constructorQueue = entity.Get<ConstructionQueueComponent>();
-                                constructorQueue.Add(request);
-                                ConstructionStartedComponent startComponent = ConstructionStartedComponent.Index.GetConstructionStartedComponent(request.Constructor);
-                                // ConstructionStartedComponent is added only when the request's
-                                // constructor has none, and it is added to the queue entity.
-                                if (startComponent == null)
+                                // The site stands already: its constructor queues it (once) and
+                                // is asked to start its next queued site.
+                                if (request.Constructor.TryGetComponent(out ConstructorComponent constructorQueue)
+                                    && !constructorQueue.ConstructionIDToQueuedEntity.ContainsKey(request.ConstructionID)
+                                    && constructorQueue.CurrentEntityToConstruct != entity)
                                 {
-                                    entity.Add(new ConstructionStartedComponent());
+                                    constructorQueue.EntityToConstructQueue.Add(entity);
+                                    constructorQueue.ConstructionIDToQueuedEntity[request.ConstructionID] = entity;
+                                    entityProcess.Post(StartNextQueuedConstructionRequestEvent.GetEvent(request.Constructor, null));
                                 }
                                 mEnqueueConstructionRequests.RemoveAtSwap(i);
                             }
@@ -120,23 +146,15 @@ namespace Carbon.Simulation
                     }
 
                     // Try assigning it to any undiscovered or unregistered placeholder entities.
-                    queue.InclusiveStart = ConstructionQueueComponent.kMinFreeSlot;
-                    queue.InclusiveEnd = ConstructionQueueComponent.kMaxFreeSlot;
-                    var freeSlotMap = EntityQueries.Index<ConstructionQueueComponent>();
                     for (int i = mEnqueueConstructionRequests.Count; i-- > 0;)
                     {
                         EnqueueConstructionRequest request = mEnqueueConstructionRequests[i];
-                        // The iterator is rebuilt for every request, and only the first free
-                        // placeholder is used.
-                        var iter = freeSlotMap.ForwardEqualsIter(queue);
-                        if (iter.MoveNext())
+                        // A constructor that holds a queue of requests already takes the request
+                        // into it, while it has free slots.
+                        Entity<Sim> placeHolder = request.Constructor;
+                        if (placeHolder.Has<ConstructionQueueComponent>()
+                            && placeHolder.Get<ConstructionQueueComponent>().QueuedConstructsCount < ConstructionQueueComponent.kMaxSlots - ConstructionQueueComponent.kMinFreeSlot)
                         {
-                            Entity<Sim> placeHolder = iter.Current;
-                            commandBitField.Set(i, true);
-
-                            ConstructionIDComponent idComponent = placeHolder.GetOrCreate<ConstructionIDComponent>();
-                            idComponent.ConstructionID = request.ConstructionID;
-
                             var constructorQueue = placeHolder.Get<ConstructionQueueComponent>();
                             constructorQueue.Add(request);
                             mEnqueueConstructionRequests.RemoveAtSwap(i);
@@ -147,7 +165,9 @@ namespace Carbon.Simulation
                     for (int i = mEnqueueConstructionRequests.Count; i-- > 0;)
                     {
                         EnqueueConstructionRequest request = mEnqueueConstructionRequests[i];
-                        int existingActiveConstructions = ConstructionQueueComponent.Index.GetOrCreateComponent(request.Constructor).QueuedConstructsCount;
+                        // The constructions a constructor has queued or under way, and the requests
+                        // it holds.
+                        int existingActiveConstructions = GetActiveConstructionsCount(request.Constructor);
                         // A request is skipped only when both limits are reached: the slots above
                         // kMinFreeSlot and MaxSimultaneousBuilds.
                         if (existingActiveConstructions >= ConstructionQueueComponent.kMaxSlots - ConstructionQueueComponent.kMinFreeSlot &&
@@ -155,52 +175,43 @@ namespace Carbon.Simulation
                         {
                             continue;
                         }
-                        commandBitField.Set(i, true);
+                        // Only a constructor takes a request.
+                        if (!request.Constructor.Has<ConstructorComponent>())
+                        {
+                            continue;
+                        }
 
-                        var template = cache.GetEntityTemplate();
-                        // false marks the payload as not for immediate creation; the placeholder
-                        // only carries queue state until it is built.
-                        Entity<Sim> placeholder = template.ProvideCreationPayload(false).Entity;
-                        var placeholderConstructor = placeholder.Get<MapConstructorComponent>();
-                        placeholderConstructor.Blueprint = request.BlueprintToConstruct;
-                        placeholderConstructor.CommanderEntity = request.Constructor.Get<SelectableComponent>().Owner;
-
-                        ConstructionIDComponent idComponent = placeholder.GetOrCreate<ConstructionIDComponent>();
-                        idComponent.ConstructionID = request.ConstructionID;
-
-                        var placeholderQueue = placeholder.GetOrCreate<ConstructionQueueComponent>();
+                        Entity<Sim> placeholder = request.Constructor;
+                        var placeholderQueue = placeholder.Get<ConstructionQueueComponent>() ?? placeholder.Add(ConstructionQueueComponent.Reserve());
                         placeholderQueue.Add(request);
-
-                        // The construction is placed relative to the constructor's position.
-                        SimPositionComponent placeholderSimPosition = placeholder.Get<SimPositionComponent>().SetPosition(request.Constructor.Position + request.Position);
-                        placeholder.Add(placeholderSimPosition);
-                        var placeholderEntityInfo = placeholder.GetOrCreate<EntityInfoComponent>();
-                        placeholderEntityInfo.Blueprint = request.BlueprintToConstruct;
-                        placeholderEntityInfo.CommanderSlot = request.Constructor.Get<EntityInfoComponent>().CommanderSlot;
 
                         mEnqueueConstructionRequests.RemoveAtSwap(i);
                     }
                     
                     // Any still left over were queue capacity rejected.
                     mEnqueueConstructionRequests.Clear();
-
-                    // Reset state of command request components which are now on their way to becoming constructions (or just have been processed).
-                    queue.InclusiveStart = 0;
-                    queue.InclusiveEnd = ConstructionCommandRequestComponent.kMaxSlots - 1;
-                    var commandMap = EntityQueries.Index<ConstructionCommandRequestComponent>();
-                    foreach (Entity<Sim> entity in commandMap.ForwardEqualsIter(queue))
-                    {
-                        var commandComponent = entity.Get<ConstructionCommandRequestComponent>();
-                        int slot = commandComponent.CommandIndex;
-                        // A command component is unregistered when its slot is invalid or its bit
-                        // was set during this pass.
-                        if (slot == ConstructionCommandRequestComponent.kInvalidSlot || commandBitField.Get(slot))
-                        {
-                            ConstructionCommandRequestComponent.DoUnregister(entity);
-                        }
-                    }
                 }
             }
+        }
+
+        /// <summary>
+        /// The constructions the constructor has queued or under way, and the requests its queue
+        /// holds.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static int GetActiveConstructionsCount(Entity<Sim> constructor)
+        {
+            int count = 0;
+            if (constructor.TryGetComponent(out ConstructorComponent constructorComponent))
+            {
+                count += constructorComponent.EntityToConstructQueue.Count;
+                count += constructorComponent.CurrentEntityToConstruct.IsValid ? 1 : 0;
+            }
+            if (constructor.TryGetComponent(out ConstructionQueueComponent constructionQueue))
+            {
+                count += constructionQueue.QueuedConstructsCount;
+            }
+            return count;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -211,45 +222,31 @@ namespace Carbon.Simulation
             // the constructor set.
             if (constructionQueue == null || constructionQueue.QueuedConstructsCount == 0)
             {
-                ConstructionStartedComponent.DoUnregister(entity);
+                if (constructionQueue != null)
+                {
+                    entity.RemoveComponent<ConstructionQueueComponent>();
+                    constructionQueue.Release();
+                }
                 return;
             }
 
-            // processedConstructs starts true when a slot is still in range, which skips the
-            // shrink-wrap for this pass.
-            bool processedConstructs = constructionQueue.HasConstructionSlotInRange(constructionQueue.MinFreeSlotIndex);
+            ConstructorComponent constructorComponent = entity.GetComponent<ConstructorComponent>();
 
             // here we process N number of construction requests
             for (int i = 0; i < ConstructionQueueComponent.kMaxProcessedConstructs; i++)
             {
                 EnqueueConstructionRequest constructRequest;
 
-                // terminate early if all slots up to CommandIndex (which refers to max construct request) have been completed
-                if (processedConstructs == false && constructionQueue.HasConstructionProgressedToMaxSlot())
-                {
-                    // The queue is shrink-wrapped at most once per call, after its last slot has
-                    // progressed.
-                    ConstructionQueueComponent.Index.ShrinkWrapQueue(constructionQueue);
-                    processedConstructs = true;
-                }
-
                 bool hasMoreEnqueued = constructionQueue.GetNext(out constructRequest);
                 if (hasMoreEnqueued)
                 {
-                    IInventoryComponent<Sim> inventoryComponent = entity.Get<IInventoryComponent<Sim>>();
-                    PlayerComponent owner = inventoryComponent.Owner.Get<PlayerComponent>();
-                    // The cost depends on the owner's civilization.
-                    int cost = mGameAttributes.BuildCost.Get(owner.Civilization);
-
-                    // Metal already held is read before any transfer this iteration, so the
-                    // gathering check below uses the amount from the start of the step.
-                    int aqquiredCost = inventoryComponent.GetResourceQuantity(CarbonInventorySimSchema.ResourceMetal);
+                    // The constructor's commander pays for the construction from its store.
+                    Entity<Sim> owner = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(entity);
 
                     GetCostPayload payload = new GetCostPayload();
                     payload.EntityComponent = entity;
-                    payload.Cost = cost;
 
-                    ConstructionAttributes constructionAttributes = constructRequest.BlueprintToConstruct.ConstructionLegacy;
+                    ConstructionAttributes constructionAttributes = constructRequest.BlueprintToConstruct?.GetElement<ConstructionAttributes>();
                     ConstructionState constructionState;
                     ConstructionStateComponent stateComponent = entity.Get<ConstructionStateComponent>();
                     if (stateComponent == null)
@@ -261,9 +258,27 @@ namespace Carbon.Simulation
                         constructionState = stateComponent.State;
                     }
 
+                    var requirementMap = constructionAttributes?.InventoryCosts ?? sNoCosts;
+                    int cost = 0;
+                    mCostsScratchpad.Clear();
+                    foreach (InventoryCost inventoryCost in requirementMap)
+                    {
+                        mCostsScratchpad.Add(new InventoryCostData(inventoryCost));
+                        cost += mCostsScratchpad[mCostsScratchpad.Count - 1].Amount;
+                    }
+
                     if (constructionState == ConstructionState.Requirements)
                     {
-                        var requirementMap = constructRequest.BlueprintToConstruct.Requirements;
+                        // A blueprint that is not constructed, or a place that is not buildable
+                        // for it (off the map, on cells walkers cannot enter or where a building
+                        // stands), is refused and nothing is paid.
+                        Vector2 position = new Vector2(constructRequest.Position.X, constructRequest.Position.Z);
+                        if (constructionAttributes == null
+                            || !ConstructionHelper.ValidateConstruction(entity, position, constructRequest.BlueprintToConstruct, mRTSGameMap))
+                        {
+                            continue;
+                        }
+
                         if (requirementMap.Count == 0)
                         {
                             // if there are no required materials, just proceed
@@ -272,108 +287,70 @@ namespace Carbon.Simulation
                         }
                         else
                         {
-                            mInventoryInvoiceScratchpad.Clear();
-                            // Inventories qualify only when they have a PlayerComponent and are
-                            // hidden to the map's visibility test.
-                            InventoryUtilities.RequestInventoryGroups<Sim>(inventory =>
-                                null != inventory.Get<PlayerComponent>()
-                                && mRTSGameMap.TestVisibility(inventory) == PlayerState.Hidden,
-                                requirementMap,
-                                inventoryComponent.Owner,
-                                x => mInventoryInvoiceScratchpad.Add(x));
-                            foreach (var invoice in mInventoryInvoiceScratchpad)
-                            {
-                                InventoryUtilities.TransferResource<Sim>(invoice.Inventory, inventoryComponent, invoice.ResourceName, invoice.Quantity);
-                            }
                             constructionState = ConstructionState.GatheringResources;
-                            payload.FillPercentage = 1;
                         }
                     }
 
+                    mInventoryInvoiceScratchpad.Clear();
                     if (constructionState == ConstructionState.GatheringResources)
                     {
-                        // cost payment will cause a SpriteUpdateEvent change in the payment progress bar
-                        if (aqquiredCost >= 0 && (cost == 0 || (aqquiredCost / cost) == payload.FillPercentage))
+                        // The costs are taken from the payers' stores at once, when they hold
+                        // them all; until then nothing is taken and the request waits at the head
+                        // of the constructor's queue, gathering, and is tried again each frame.
+                        if (mGameAttributes.EnqueueProductionInvoices(entity, mCostsScratchpad, mInventoryInvoiceScratchpad) == ProductionEnqueueResult.Success)
                         {
                             constructionState = ConstructionState.CreatingEntity;
+                            payload.FillPercentage = 1;
                         }
                         else
                         {
-                            InventoryUtilities.TransferResource<Sim>(inventoryComponent, owner.Inventory, CarbonInventorySimSchema.ResourceMetal, payload.Cost);
-                            if (cost > 0)
+                            if (stateComponent == null)
                             {
-                                // The float cast avoids integer division; for example, 50 held
-                                // against a cost of 200 gives 0.25.
-                                payload.FillPercentage = (float) (inventoryComponent.GetResourceQuantity(CarbonInventorySimSchema.ResourceMetal)) / cost;
+                                stateComponent = entity.Add(ConstructionStateComponent.Reserve());
                             }
-                            else
-                            {
-                                payload.Cost = cost;
-                                payload.FillPercentage = 1;
-                            }
-                            SyncEvent<GetMaterialFillPercentageEvent>.Broadcast(payload);
+                            stateComponent.State = constructionState;
+                            constructionQueue.PutBack(constructRequest);
+
+                            // cost payment will cause a change in the payment progress bar
+                            payload.Cost = cost;
+                            payload.FillPercentage = 0;
+                            entityProcess.Post(GetMaterialFillPercentageEvent.GetEvent(payload));
+                            break;
                         }
                     }
 
                     if (constructionState == ConstructionState.CreatingEntity)
                     {
-                        // actual creation of the material
-                        InventoryUtilities.PurgeResource<Sim>(inventoryComponent, CarbonInventorySimSchema.ResourceMetal);
-
-                        // This invokes a SpriteUpdateEvent event that triggers the entity creation sequence.
-                        var entityToConstruct = entityProcess.ProvideEntity(new SimCreationPayload
+                        // The request is paid: the constructor's next one starts from its
+                        // requirements.
+                        if (stateComponent != null)
                         {
-                            ConstructionId = constructRequest.ConstructionID,
-                            EntityType = SimEntityType.ConstructionGhost,
-                            Provider = constructRequest.BlueprintToConstruct,
-                            Owner = owner
-                        });
+                            entity.RemoveComponent<ConstructionStateComponent>();
+                            stateComponent.Release();
+                        }
+                        payload.Cost = cost;
+                        entityProcess.Post(GetMaterialFillPercentageEvent.GetEvent(payload));
 
-                        entityToConstruct.Get<SimPositionComponent>().SetPosition(entityToConstruct.Get<SimPositionComponent>().Value);
-                        entityToConstruct.Get<SimVelocityComponent>().Value = Vector3.Zero;
-                        // The stage bridges run in order: Instantiated, then Created, then
-                        // Initialized. Each stage builds on the one before.
-                        entityProcess.BridgeEntityTransaction(entityProcess.Entities, entityToConstruct, new StageChangedPayload{Stage = EntityLifetimeStage.Instantiated});
+                        // actual creation of the material
+                        var entityToConstruct = CreateEntityToConstruct(entity, constructRequest.BlueprintToConstruct, constructRequest.Position,
+                            constructionAttributes, mInventoryInvoiceScratchpad, OrientationComponent.GetOrientation2(entity), entityProcess);
 
-                        var entityInfoComponent = entityToConstruct.Get<EntityInfoComponent>();
-                        entityInfoComponent.Blueprint = constructRequest.BlueprintToConstruct;
-                        entityInfoComponent.CommanderSlot = entity.Get<IEntityInfoComponent<Sim>>().CommanderSlot;
+                        ConstructionIDComponent idComponent = ConstructionIDComponent.Reserve();
+                        idComponent.ConstructionID = constructRequest.ConstructionID;
+                        entityToConstruct.AttachComponent(idComponent);
+
+                        // The site is queued on its constructor, keyed by its construction ID.
+                        constructorComponent.EntityToConstructQueue.Add(entityToConstruct);
+                        constructorComponent.ConstructionIDToQueuedEntity[constructRequest.ConstructionID] = entityToConstruct;
 
                         ConstructionEnqueuedEvent enqueued = ConstructionEnqueuedEvent.GetEvent(entityToConstruct);
-                        EnqueueEvent(enqueued);
+                        entityProcess.Post(enqueued);
 
-                        if (constructionAttributes.PerimeterSnap != PerimeterSnapType.DISABLED)
-                        {
-                            entityToConstruct.Add(new HexEdgeSnapComponent());
-                        }
-
-                        // The ground type and height offset are saved before the Created stage and
-                        // reapplied afterwards when valid, so any change made by that stage is
-                        // undone.
-                        GroundPositionComponent groundPositionComponent = entityToConstruct.Get<GroundPositionComponent>();
-                        GroundPositionComponent.Type isGround = GroundPositionComponent.Type.Invalid;
-                        Fix64 heightOffset = Fix64.Zero;
-                        if (groundPositionComponent != null)
-                        {
-                            isGround = groundPositionComponent.GroundPositionType;
-                            heightOffset = groundPositionComponent.HeightOffset;
-                        }
-
-                        entityProcess.BridgeEntityTransaction(entityProcess.Entities, entityToConstruct, new StageChangedPayload{Stage = EntityLifetimeStage.Created});
-                        if (isGround != GroundPositionComponent.Type.Invalid)
-                        {
-                            groundPositionComponent.GroundPositionType = isGround;
-                            groundPositionComponent.HeightOffset = heightOffset;
-                        }
-
-                        entityProcess.BridgeEntityTransaction(entityProcess.Entities, entityToConstruct, new StageChangedPayload{Stage = EntityLifetimeStage.Initialized});
-
-                        // The selection owner comes from the constructor's commander slot.
-                        SetSelectionOwner owningCommander = SetSelectionOwner.GetEvent(entityToConstruct, entity.Get<EntityInfoComponent>().CommanderSlot);
-                        EnqueueEvent(owningCommander);
+                        // The constructor starts it unless it is building another.
+                        entityProcess.Post(StartNextQueuedConstructionRequestEvent.GetEvent(entity, null));
 
                         // clean up the cache.
-                        InventoryUtilities.PurgeResource<Sim>(inventoryComponent, CarbonInventorySimSchema.ResourceMetal);
+                        mInventoryInvoiceScratchpad.Clear();
                     }
                 }
             }
@@ -384,38 +361,41 @@ namespace Carbon.Simulation
                                                         Vector3 constructPosition, ConstructionAttributes constructionAttributes,
                                                         Collection<InventoryInvoice<Sim>> invoices, Orientation2 orientation2, EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
-            var template = entityProcess.ConstructCreationPayload<SimTemplate, SimCreationPayload>();
-            // true requests immediate creation, unlike the placeholder path in
+            // The site is made and initialized at once in the ghost stage (Instantiation), unlike
+            // the requests that wait on their constructors in
             // ProcessEnqueueConstructionRequests.
-            var payload = template.ProvideCreationPayload(true);
-            Entity<Sim> entityToConstruct = payload.Entity;
-
-            var construct = entityToConstruct.Add(new StartConstructionComponent());
-            construct.Constructor = commanderEntity;
-            // The invoices are copied, so the caller may reuse its collection afterwards.
-            construct.ConstructionInvoice.CopyFrom(invoices);
-
-            if (blueprint.GeneratedMaterials.Count > 0)
+            // The selection owner comes from the constructor's commander slot.
+            Entity<Sim> commander = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(commanderEntity);
+            var creationPayload = new SimCreationPayload
             {
-                GeneratedMaterialComponent generatedMaterialComponent = entityToConstruct.Add(new GeneratedMaterialComponent());
-                InventoryUtilities.CloneResourceMap<Sim>(blueprint.GeneratedMaterials, generatedMaterialComponent.GeneratedMaterials);
-            }
-
-            SimPositionComponent position;
+                CommanderEntity = commander,
+                ParentEntity = commander,
+                HasPosition = true,
+                Position = constructPosition,
+            };
+            creationPayload.HasOrientation = true;
             if (constructionAttributes.PerimeterSnap == PerimeterSnapType.DISABLED)
             {
-                position = entityToConstruct.Add(new SimPositionComponent(constructPosition));
+                creationPayload.Orientation = Orientation2.LocalForward;
             }
             else
             {
                 // Only perimeter-snapped structures take the given orientation.
-                position = entityToConstruct.Add(new SimPositionComponent(constructPosition, orientation2));
+                creationPayload.Orientation = orientation2;
             }
 
-            if (constructionAttributes.RequiresGroundRaycast)
+            Entity<Sim> entityToConstruct = entityProcess.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
             {
-                GroundPositionComponent.SetGround(entityToConstruct, mRTSGameMap, position.Value, true);
-            }
+                Label = blueprint.Name,
+                Blueprint = blueprint,
+                LifetimeStage = ConstructionHelper.kGhostStage,
+                CreationPayload = creationPayload,
+            });
+
+            // The site is under construction from the start, with what was paid for it.
+            // The invoices are copied, so the caller may reuse its collection afterwards.
+            var construct = UnderConstructionComponent.Reserve(constructionAttributes, invoices);
+            entityToConstruct.AttachComponent(construct);
 
             return entityToConstruct;
         }

@@ -39,6 +39,9 @@ namespace Carbon.Simulation
         [PropertyMetadata(true, "Production Spawn Delay", "Production", "The delay (in seconds) between each entity when spawning multiple entities simultaneously for production")]
         public Real ProductionSpawnDelay { get; set; }
 
+        [PropertyMetadata(true, "Max Simultaneous Builds", "Construction", "The constructions a constructor may have queued or under way before its requests are refused (at least the construction queue's free slots)")]
+        public int MaxSimultaneousBuilds { get; set; }
+
         [RequiredReference]
         [PropertyMetadata(true, "DefaultCommanderRelationAttributes", "Diplomacy Settings", "If a commander does not have explicit CommanderRelationAttributes, " +
                                                                                             "these settings will be used to describe diplomacy behaviours.")]

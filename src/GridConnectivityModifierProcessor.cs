@@ -49,6 +49,12 @@ namespace Carbon.Simulation
 
       private DebugDraw mDebugDraw;
 
+      /// <summary>
+      /// The map's layer of unbuildable cells, where a modifier's footprint cells are unbuildable
+      /// on its construction layer while the entity stands; the construction check reads it.
+      /// </summary>
+      private UnbuildableGridLayer<Sim> mUnbuildableLayer;
+
       [MethodImpl(MethodImplOptions.NoInlining)]
       protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
       {
@@ -178,6 +184,7 @@ namespace Carbon.Simulation
          {
             var cell = cellIDList[i];
             int blockingModifiers = this.mBlockingModifierCounts.GetValue(cell);
+            this.mUnbuildableLayer?.ModifyCell(modifier.Layer, cell, mode == OccupancyModificationMode.Direct ? GridLayerAction.Add : GridLayerAction.Remove);
 
             if (mode == OccupancyModificationMode.Direct)
             {
@@ -317,6 +324,15 @@ namespace Carbon.Simulation
       {
          this.mGameMap = service;
          this.mGridRect = service.GridRect;
+
+         // The map gets its layer of unbuildable cells once, all buildable.
+         this.mUnbuildableLayer = service.GetLayer<UnbuildableGridLayer<Sim>>();
+         if (this.mUnbuildableLayer == null)
+         {
+            this.mUnbuildableLayer = new UnbuildableGridLayer<Sim>();
+            this.mUnbuildableLayer.Initialize(service.GridRect);
+            service.SetLayer(this.mUnbuildableLayer);
+         }
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -324,6 +340,7 @@ namespace Carbon.Simulation
       {
          this.mGameMap = null;
          this.mGridRect = null;
+         this.mUnbuildableLayer = null;
       }
    }
 }

@@ -143,6 +143,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new JumpProcessor());
                 mProcessors.Add(new ActivationGroupProcessor());
                 mProcessors.Add(new ProductionProcessor());
+                mProcessors.Add(new ConstructionQueueProcessor());
                 mProcessors.Add(new UnderConstructionProcessor());
                 mProcessors.Add(new TierTechProcessor());
                 mProcessors.Add(new PopulationProcessor());

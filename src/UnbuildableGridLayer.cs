@@ -36,7 +36,7 @@ namespace Carbon.Simulation
         ///</summary>
         public static readonly ConstructionLayer[] AllLayers =
         {
-            ConstructionLayer.Structure,
+            ConstructionLayer.Ground,
             ConstructionLayer.Anchored,
             ConstructionLayer.Air,
             ConstructionLayer.Water
@@ -49,8 +49,82 @@ namespace Carbon.Simulation
         public readonly Dictionary<int, Grid2SparseProperty<int>> Grids;
 
         /// <inheritdoc />
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Grid2SparseProperty<int> GroundGrid => null;
+
+        /// <summary>
+        /// Creates a layer without grids; <see cref="Initialize"/> makes them.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public UnbuildableGridLayer()
+        {
+            Grids = new Dictionary<int, Grid2SparseProperty<int>>();
+        }
+
+        /// <summary>
+        /// Makes a grid per construction layer, every cell buildable, over the given grid area (its
+        /// cells counted from the world origin without one).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Initialize(GridRect gridRect = null)
+        {
+            Grids.Clear();
+            for (int i = 0; i < AllLayers.Length; ++i)
+            {
+                var grid = new Grid2SparseProperty<int>(kBuildableValue);
+                grid.Initialise(kExpectedCapacity, kUnbuildableValue, 0);
+                if (gridRect != null)
+                {
+                    grid.AssignGridRect(gridRect);
+                }
+                Grids[(int)AllLayers[i]] = grid;
+            }
+        }
+
+        /// <summary>
+        /// Takes over the other layer's cells that lie in the grid area, on every layer, and the
+        /// area as the grids' own.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void CopyFrom<T1>(UnbuildableGridLayer<T1> other, GridRect gridRect) where T1 : EntityType
+        {
+            for (int i = 0; i < AllLayers.Length; ++i)
+            {
+                int layer = (int)AllLayers[i];
+                Grid2SparseProperty<int> grid = Grids[layer];
+                grid.AssignGridRect(gridRect);
+                for (int y = 0; y < gridRect.Rows; ++y)
+                {
+                    for (int x = 0; x < gridRect.Columns; ++x)
+                    {
+                        var cell = new GridCellID(x, y);
+                        grid.SetValue(cell, other.Grids[layer].GetValue(cell));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// A building placed on the cell (Add) makes it unbuildable on the layer until every
+        /// building placed there is gone (Remove): the cell counts the buildings on it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ModifyCell(ConstructionLayer layer, GridCellID cell, GridLayerAction action)
+        {
+            if (!Grids.TryGetValue((int)layer, out Grid2SparseProperty<int> grid))
+            {
+                return;
+            }
+
+            int buildings = grid.GetValue(cell);
+            if (action == GridLayerAction.Add)
+            {
+                grid.SetValue(cell, buildings + kUnbuildableValue);
+            }
+            else
+            {
+                grid.SetValue(cell, System.Math.Max(buildings - kUnbuildableValue, kBuildableValue));
+            }
+        }
 
         /// <summary>
         /// Creates a deep copy of another layer within the given grid area.

@@ -428,10 +428,11 @@ namespace Carbon.Simulation
 
             // Remove from queue and dictionary, update current.
             Entity<Sim> construction = constructorComponent.EntityToConstructQueue[0];
-            constructorComponent.ConstructionIDToQueuedEntity.Remove(construction.GlobalId);
+            uint constructionID = ConstructionIDComponent.GetConstructionID(construction);
+            constructorComponent.ConstructionIDToQueuedEntity.Remove(constructionID);
             constructorComponent.EntityToConstructQueue.RemoveAt(0);
             constructorComponent.CurrentEntityToConstruct = construction;
-            ev.OverrideConstructionID?.Invoke(construction.GlobalId);
+            ev.OverrideConstructionID?.Invoke(constructionID);
 
             this.EventManager.Post(StartConstructionRequestEvent.GetEvent(constructor));
         }

@@ -50,5 +50,12 @@ namespace Carbon.Simulation.Data
         /// </summary>
         [PropertyMetadata(true, "Deployer blueprint", "Construction", "A blueprint for an entity to be spawned immediately when construction begins")]
         public Reference<EntityBlueprint> DeployerBlueprint { get; set; }
+
+        /// <summary>
+        /// DISABLED (the default): the site keeps its own orientation; snapped to a perimeter it
+        /// takes its constructor's.
+        /// </summary>
+        [PropertyMetadata(true, "Perimeter Snap", "Construction", "Whether the structure snaps to a perimeter, taking its constructor's orientation.")]
+        public PerimeterSnapType PerimeterSnap { get; set; }
     }
 }

@@ -13,5 +13,10 @@ namespace Carbon.Simulation.Data
         None,
         Ground,
         Air,
+        /// <summary>
+        /// Ground that a building anchors to: a building anchored there blocks every layer.
+        /// </summary>
+        Anchored,
+        Water,
     }
 }

@@ -203,6 +203,15 @@ namespace Carbon.Core.Collections
 
         public void Fill(T value) => Array.Fill(mItems, value, 0, mCount);
 
+        // Calls the action on every item, in order, with the two arguments.
+        public void ExecuteAll<TArg1, TArg2>(Action<T, TArg1, TArg2> action, TArg1 arg1, TArg2 arg2)
+        {
+            for (int i = 0; i < mCount; ++i)
+            {
+                action(mItems[i], arg1, arg2);
+            }
+        }
+
         public void CopyTo(Collection<T> destination) => destination.CopyFrom(this);
 
         public void CopyTo(T[] array, int arrayIndex) => Array.Copy(mItems, 0, array, arrayIndex, mCount);

@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Concurrent;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Grid;
+using Carbon.Core.Map;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+using CarbonSimulationExample;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Carbon.Simulation.Tests
+{
+    // The construction queue in sessions of the example host over the shipped data: a construct
+    // order's request (EnqueueConstructionRequestEvent) is taken in by the construction queue
+    // processor, which pays its costs and places its site on the constructor's queue. A Worker
+    // (made in a step, 8 away from the site) casts "Build Two Depots" (two depots, 2 s each at its
+    // rate of 1) or "Build Bunker" (20 supplies from the commander's store of 50, 1 s, a 2 by 2
+    // footprint given in the step as the JSON reader leaves it empty).
+    [Collection(ExampleHostCollection.Name)]
+    public class ConstructionQueueTests
+    {
+        private const int kMaxFrames = 60;
+
+        private static readonly Vector3 kSite = new Vector3(18, 0, 20);
+
+        private sealed class Scene
+        {
+            public ExampleHost Host;
+            public Entity<Sim> Commander;
+            public Entity<Sim> Worker;
+            public InventoryAttributes Supplies;
+            public readonly ConcurrentQueue<Entity<Sim>> Enqueued = new ConcurrentQueue<Entity<Sim>>();
+            public readonly ConcurrentQueue<(Entity<Sim> Site, uint Frame)> Started = new ConcurrentQueue<(Entity<Sim>, uint)>();
+            public readonly ConcurrentQueue<(Entity<Sim> Site, uint Frame)> Finished = new ConcurrentQueue<(Entity<Sim>, uint)>();
+        }
+
+        private static Scene Start()
+        {
+            var scene = new Scene { Host = SessionSteps.StartSession() };
+            ExampleHost host = scene.Host;
+            scene.Commander = host.Controller.LocalSimCommander;
+            scene.Supplies = host.Database.GetObject<InventoryAttributes>("Supplies");
+            host.Controller.SimEventSystem.AddHandler<ConstructionEnqueuedEvent>(e => scene.Enqueued.Enqueue(e.QueuedEntityToConstruct));
+            host.Controller.SimEventSystem.AddHandler<ConstructionStartedEvent>(e => scene.Started.Enqueue((e.EntityInConstruction, host.Frames.LastProcessedSimFrame.Absolute)));
+            host.Controller.SimEventSystem.AddHandler<ConstructionFinishedEvent>(e => scene.Finished.Enqueue((e.ConstructedEntity, host.Frames.LastProcessedSimFrame.Absolute)));
+            SessionSteps.Run(host, sim =>
+            {
+                ((GridConnectivityModifierAttributes)sim.AttributeDB.FindObjectByName("Bunker footprint")).Foundation = new Grid2(2);
+                scene.Worker = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
+                {
+                    Label = "Worker",
+                    Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Worker"),
+                    LifetimeStage = EntityLifetimeStage.Completed,
+                    CreationPayload = new SimCreationPayload { CommanderEntity = scene.Commander, ParentEntity = scene.Commander, HasPosition = true, Position = new Vector3(10, 0, 20), HasOrientation = true },
+                });
+            }, untilNextFrame: true);
+            return scene;
+        }
+
+        private static void Cast(Scene scene, string ability)
+        {
+            var casters = new Collection<Entity<Sim>>();
+            casters.Add(scene.Worker);
+            var targets = new Collection<Target<Sim>>();
+            targets.Add(Target<Sim>.Create(kSite));
+            var command = new AbilityCommand();
+            command.Setup(scene.Host.Database.GetObject<AbilityAttributes>(ability), casters, targets, OrderQueueOption.Enqueue);
+            command.Initialize(scene.Commander);
+            Assert.True(scene.Host.Controller.ScheduleCommand(command));
+        }
+
+        private static T Read<T>(Scene scene, Func<T> read)
+        {
+            T value = default;
+            SessionSteps.Run(scene.Host, sim => value = read(), untilNextFrame: true);
+            return value;
+        }
+
+        private static bool StepUntil(Scene scene, Func<bool> condition)
+        {
+            for (int i = 0; i < kMaxFrames; ++i)
+            {
+                if (Read(scene, condition))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private static void Steps(Scene scene, int frames)
+        {
+            for (int i = 0; i < frames; ++i)
+            {
+                Read(scene, () => true);
+            }
+        }
+
+        private static Real Supplies(Scene scene) => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).CurrentAmount;
+
+        private static bool IsOrderDone(Scene scene)
+        {
+            var orders = scene.Worker.GetComponent<AbilityOrdersComponent>();
+            return orders.ActiveOrderStack.Count + orders.OrderQueue.Count == 0;
+        }
+
+        // One order asks for two depots at once: both sites are queued on the worker, the first
+        // is started and built, and the second starts when the first completes.
+        [Fact]
+        public void AConstructionQueuedBehindAnotherStartsWhenTheFirstCompletes()
+        {
+            Scene scene = Start();
+            try
+            {
+                Cast(scene, "Build Two Depots");
+                Assert.True(StepUntil(scene, () => scene.Enqueued.Count == 2));
+                Entity<Sim>[] sites = scene.Enqueued.ToArray();
+                Assert.True(Read(scene, () =>
+                {
+                    var constructor = scene.Worker.GetComponent<ConstructorComponent>();
+                    return constructor.CurrentEntityToConstruct == sites[0]
+                        && constructor.EntityToConstructQueue.Count == 1 && constructor.EntityToConstructQueue[0] == sites[1];
+                }));
+                Assert.Equal(new[] { sites[0] }, Array.ConvertAll(scene.Started.ToArray(), s => s.Site));
+
+                Assert.True(StepUntil(scene, () => scene.Finished.Count == 2));
+                var started = scene.Started.ToArray();
+                var finished = scene.Finished.ToArray();
+                Assert.Equal(sites, Array.ConvertAll(started, s => s.Site));
+                Assert.Equal(sites, Array.ConvertAll(finished, s => s.Site));
+                // The second starts in the frame after the first completes (its start request is
+                // handled by the next pass) and is built over its own two seconds (20 frames).
+                Assert.Equal(finished[0].Frame + 1, started[1].Frame);
+                Assert.InRange(finished[1].Frame - started[1].Frame, 19u, 21u);
+                Assert.True(StepUntil(scene, () => IsOrderDone(scene)));
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        // The bunker's site takes 20 supplies, and its footprint's cells become unbuildable on the
+        // map's layer of unbuildable cells; a second bunker ordered there is refused: no site, and
+        // nothing taken.
+        [Fact]
+        public void APlacedBuildingsCellsBecomeUnbuildableAndASecondOrderThereIsRefused()
+        {
+            Scene scene = Start();
+            try
+            {
+                EntityBlueprint bunker = scene.Host.Database.GetObject<EntityBlueprint>("Bunker");
+                RTSGameMap map = scene.Host.Map;
+                Vector2 site = new Vector2(kSite.X, kSite.Z);
+                Assert.True(Read(scene, () => ConstructionHelper.IsFoundationAreaBuildable(map, ConstructionLayer.Ground, site, bunker)));
+
+                Cast(scene, "Build Bunker");
+                Assert.True(StepUntil(scene, () => scene.Finished.Count == 1));
+                Assert.Equal((Real)30, Read(scene, () => Supplies(scene)));
+                Assert.False(Read(scene, () => ConstructionHelper.IsFoundationAreaBuildable(map, ConstructionLayer.Ground, site, bunker)));
+                Assert.False(Read(scene, () => map.GetLayer<UnbuildableGridLayer<Sim>>().IsPositionBuildable(site, map.GridRect, ConstructionLayer.Ground)));
+                Assert.True(StepUntil(scene, () => IsOrderDone(scene)));
+
+                Cast(scene, "Build Bunker");
+                Assert.True(StepUntil(scene, () => IsOrderDone(scene)));
+                Steps(scene, 5);
+                Assert.Single(scene.Enqueued);
+                Assert.Single(scene.Started);
+                Assert.Equal((Real)30, Read(scene, () => Supplies(scene)));
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
+        // With 10 supplies left the bunker's 20 cannot be paid: its request waits on the worker,
+        // nothing is taken and no site is placed; once the store holds 30 the bunker is paid and
+        // built.
+        [Fact]
+        public void AConstructionTheStoreCannotPayWaitsAndIsPaidOnceTheStoreHoldsItsCost()
+        {
+            Scene scene = Start();
+            try
+            {
+                SessionSteps.Run(scene.Host, sim => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).RemoveAmount(40), untilNextFrame: true);
+                Cast(scene, "Build Bunker");
+                Assert.True(StepUntil(scene, () => scene.Worker.Has<ConstructionQueueComponent>()));
+                Steps(scene, 10);
+                Assert.Empty(scene.Enqueued);
+                Assert.Equal((Real)10, Read(scene, () => Supplies(scene)));
+                Assert.True(Read(scene, () => scene.Worker.GetComponent<ConstructionStateComponent>().State == ConstructionState.GatheringResources
+                    && scene.Worker.GetComponent<AbilityOrdersComponent>().ActiveOrderStack.Count == 1));
+
+                SessionSteps.Run(scene.Host, sim => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).AddAmount(20), untilNextFrame: true);
+                Assert.True(StepUntil(scene, () => scene.Finished.Count == 1));
+                Assert.Single(scene.Enqueued);
+                Assert.Equal((Real)10, Read(scene, () => Supplies(scene)));
+                Assert.False(Read(scene, () => scene.Worker.Has<ConstructionStateComponent>()));
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+    }
+}
