@@ -44,7 +44,7 @@ namespace Carbon.Simulation
             /// action collections, modes and goals, their movement (groups ordered to a point arranged
             /// in formation, move orders, then movement states along paths, spline followers along
             /// their splines and avoidance, then the moves applied, then jumps), activation groups, production,
-            /// construction and tiers, population (commanders' units counted), stores,
+            /// construction (requests queued and paid, then sites built) and tiers, population (commanders' units counted), stores,
             /// harvesting (between nodes and drop-offs),
             /// the power grid's providers and cells and trickles, attachments, hosts, displacement
             /// and its hits, the map's hold on movers (blocked cells and bounds, stuck movers,

@@ -205,10 +205,10 @@ namespace Carbon.Simulation
             GridCellID cellID,
             TargetFilterAttributes targetFilter)
         {
-            // The filter is off unless the filter names a layer to build on. This version keeps no
-            // grid of unbuildable cells (UnbuildableGridLayer.cs is another version's and stays
-            // out), so the ground that can be built on is the ground the pathfinding grid does
-            // not block.
+            // The filter is off unless the filter names a layer to build on. The ground that can
+            // be built on is the ground the pathfinding grid does not block (a building standing
+            // there blocks it too, as it marks the map's UnbuildableGridLayer, which the
+            // construction check reads).
             if (targetFilter.LayerMustAbleToBuildOn == ConstructionLayer.None || sPathfindingGridLayer == null)
             {
                 return true;
