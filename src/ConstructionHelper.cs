@@ -90,9 +90,10 @@ namespace Carbon.Simulation
         public static bool ValidateConstruction(Entity<Sim> constructor, Vector2 positionToConstruct, EntityBlueprint blueprintToConstruct, RTSGameMap rtsGameMap,
                                                 out Entity<Sim> anchorEntity)
         {
-            // This version's map has no perimeter ring and no anchor grid, so only the plain
-            // grid test is made: the blueprint must construct at all, and its foundation's place
-            // must be open on its construction layer. No anchor is reported.
+            // This version's map has no perimeter ring and no anchor grid, so only the grid tests
+            // are made: the blueprint must construct at all, its foundation's place must be open
+            // on its construction layer, and no building may stand on its footprint there (the
+            // map's layer of unbuildable cells). No anchor is reported.
             ConstructionAttributes constructionAttributes = blueprintToConstruct.GetElement<ConstructionAttributes>();
 
             bool result = constructionAttributes != null &&

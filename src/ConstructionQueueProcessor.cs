@@ -311,9 +311,16 @@ namespace Carbon.Simulation
                             stateComponent.State = constructionState;
                             constructionQueue.PutBack(constructRequest);
 
-                            // cost payment will cause a change in the payment progress bar
+                            // cost payment will cause a change in the payment progress bar: the
+                            // share of the costs the payers' stores hold.
                             payload.Cost = cost;
                             payload.FillPercentage = 0;
+                            if (cost > 0)
+                            {
+                                // The float cast avoids integer division; for example, 50 held
+                                // against a cost of 200 gives 0.25.
+                                payload.FillPercentage = (float) GetHeldCost(entity, owner) / cost;
+                            }
                             entityProcess.Post(GetMaterialFillPercentageEvent.GetEvent(payload));
                             break;
                         }
@@ -354,6 +361,27 @@ namespace Carbon.Simulation
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// How much of the costs in the scratchpad the payers' stores hold (the commander's for a
+        /// commander cost, the constructor's own for an entity cost), each cost counted up to its
+        /// amount.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private int GetHeldCost(Entity<Sim> constructor, Entity<Sim> commander)
+        {
+            int held = 0;
+            for (int i = 0; i < mCostsScratchpad.Count; ++i)
+            {
+                InventoryCostData costData = mCostsScratchpad[i];
+                Inventory inventory = StoreHelper<Sim>.GetInventoryForEntity(costData.Recipient == CostRecipient.Commander ? commander : constructor, costData.Inventory);
+                if (inventory != null)
+                {
+                    held += System.Math.Min((int)inventory.CurrentAmount, costData.Amount);
+                }
+            }
+            return held;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

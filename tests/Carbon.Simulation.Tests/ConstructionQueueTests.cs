@@ -185,6 +185,8 @@ namespace Carbon.Simulation.Tests
             Scene scene = Start();
             try
             {
+                var fills = new ConcurrentQueue<float>();
+                scene.Host.Controller.SimEventSystem.AddHandler<GetMaterialFillPercentageEvent>(e => fills.Enqueue(e.Payload.FillPercentage));
                 SessionSteps.Run(scene.Host, sim => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).RemoveAmount(40), untilNextFrame: true);
                 Cast(scene, "Build Bunker");
                 Assert.True(StepUntil(scene, () => scene.Worker.Has<ConstructionQueueComponent>()));
@@ -199,6 +201,12 @@ namespace Carbon.Simulation.Tests
                 Assert.Single(scene.Enqueued);
                 Assert.Equal((Real)10, Read(scene, () => Supplies(scene)));
                 Assert.False(Read(scene, () => scene.Worker.Has<ConstructionStateComponent>()));
+                // The presentation was told of the payment each frame: half held (10 of 20) while
+                // waiting, then paid.
+                float[] told = fills.ToArray();
+                Assert.True(told.Length > 1);
+                Assert.All(told[..^1], fill => Assert.Equal(0.5f, fill));
+                Assert.Equal(1f, told[^1]);
             }
             finally
             {
