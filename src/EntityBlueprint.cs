@@ -30,6 +30,9 @@ namespace Carbon.Simulation
             set { mElementsArray = value; }
         }
 
+        [PropertyMetadata(true, "Building State", "Blueprint", "The state a building of this blueprint is in when it is placed")]
+        public BuildingState BuildingState { get; set; }
+
         [PropertyMetadata(false, "", "", ""), JsonIgnore(JsonIgnore.Read), DirectCopyOnMigration]
         public ObjectBase[] BuffableReferences
         {

@@ -18,23 +18,23 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Initializer(Entity<Sim> entity, EntityBlueprintElement attributes, EntityBlueprint entityBlueprint)
         {
-            var baseState = entity.Get<BaseStateComponent>();
+            var baseState = entity.GetOrAdd<BaseStateComponent>();
             // Uses the attributes passed in when they are building attributes, and otherwise reads
             // them from the entity.
-            var buildingAttributes = (attributes as BuildingAttributes) ?? entity.Attributes<BuildingAttributes>();
+            var buildingAttributes = (attributes as ConstructionAttributes) ?? entity.Attributes<ConstructionAttributes>();
             var effectClip = buildingAttributes.EffectClip;
             var effectClipReference = new DataReference<AudioClip>(effectClip.Package, effectClip.ID);
 
-            entity.EnqueuePresentationUpdate(BuildingStateChange.GetEvent(buildingAttributes.ID, entityBlueprint.BuildingState));
-            entity.Get<AudioEmitterComponent>().Play(effectClipReference, 1, 1);
+            entity.SendEvent(BuildingStateChange.GetEvent(buildingAttributes.ID, entityBlueprint.BuildingState));
+            entity.GetOrAdd<AudioEmitterComponent>().Play(effectClipReference, 1, 1);
             // Building state is set before the checksum, which includes it.
             baseState.BuildingState = entityBlueprint.BuildingState;
 
-            var transform = entity.Get<PlacementTransformComponent>();
+            var transform = entity.Get<PositionComponent>();
             // Position and angle are copied from the placement transform before the checksum reads
             // them.
             baseState.Position = transform.Position;
-            baseState.Angle = transform.Angle;
+            baseState.Angle = entity.Get<OrientationComponent>().Angle;
             baseState.Scale = new Vector2(1, 1);
             
             // checksum

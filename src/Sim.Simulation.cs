@@ -37,7 +37,8 @@ namespace Carbon.Simulation
 
             /// <summary>
             /// Builds the entity process, then the simulation's own set-up. The initializers are
-            /// keyed by the blueprint element they read; the processors run in this order every
+            /// keyed by the blueprint element they read (a placed building's base state by its
+            /// construction attributes); the processors run in this order every
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams, the
             /// match and relations, the level's script, the AI's maps, build orders and behaviour trees, objectives,
             /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
@@ -79,6 +80,7 @@ namespace Carbon.Simulation
                     { typeof(CommanderAttributes), new List<EntityInitializer<Sim>> { CommanderInitializer<Sim>.Create(this), CommanderRelationInitializer<Sim>.Initializer } },
                     { typeof(BuffableAttributes), new List<EntityInitializer<Sim>> { BuffableInitializer<Sim>.CreateInitializer(this, AttributeDB, true) } },
                     { typeof(CamouflageProviderAttributes), new List<EntityInitializer<Sim>> { CamouflageProviderInitializer.Initializer } },
+                    { typeof(ConstructionAttributes), new List<EntityInitializer<Sim>> { PlacementInitializer.Initializer } },
                     { typeof(ConstructorAttributes), new List<EntityInitializer<Sim>> { ConstructorAttributesInitializer.CreateInitializer() } },
                     { typeof(InteractionAttributes), new List<EntityInitializer<Sim>> { InteractionInitializer.CreateInitializer(this) } },
                     { typeof(InventoryLoadoutAttributes), new List<EntityInitializer<Sim>> { StoreInitializer<Sim>.CreateInitializer(this) } },

@@ -2,6 +2,8 @@ using Carbon.Attributes;
 using Carbon.Core;
 using Carbon.Simulation.Data;
 using Carbon.Core.Numerics.Q64;
+using Carbon.Audio;
+using Carbon.Core.Data.References;
 
 namespace Carbon.Simulation.Data
 {
@@ -57,5 +59,8 @@ namespace Carbon.Simulation.Data
         /// </summary>
         [PropertyMetadata(true, "Perimeter Snap", "Construction", "Whether the structure snaps to a perimeter, taking its constructor's orientation.")]
         public PerimeterSnapType PerimeterSnap { get; set; }
+
+        [PropertyMetadata(true, "Effect Clip", "Construction", "The sound the entity plays when it is placed.")]
+        public DataReference<AudioClip> EffectClip { get; set; }
     }
 }

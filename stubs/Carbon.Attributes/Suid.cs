@@ -22,6 +22,8 @@ namespace Carbon.Attributes
 
         public uint ToUInt32() => Value;
 
+        public int Hash => GetHashCode();
+
         public void Write(BinaryStreamWriter writer) => writer.WriteUInt32(Value);
 
         public static Suid Read(BinaryStreamReader reader) => new Suid(reader.ReadUInt32());
