@@ -83,6 +83,11 @@ namespace Carbon.Simulation
             entityProcess.OnEvent<EntityLifetimeStageEvent<Sim>>(EntityLifetimeStageEventHandler);
             entityProcess.OnEvent<AICommanderCreatedEvent>(AICommanderCreatedEventHandler);
             entityProcess.OnEvent<ClosestDropOffUpdatedEvent>(ClosestDropOffUpdatedEventHandler);
+            entityProcess.OnEvent<ResourceNodesUpdatedEvent>(ResourceNodesUpdatedEventHandler);
+
+            // The AI's harvesting data, and the pool of the commanders' resource nodes.
+            mHarvestingAttributes = mGameAttributes?.AIAttributes?.Target?.HarvestingAttributes;
+            AIResourceNode.Initialize();
 
             // Don't forget base behavior.
             base.OnInitialize(entityProcess);
@@ -92,6 +97,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
+            AIResourceNode.Shutdown();
             base.OnShutdown(entityProcess);
         }
 
@@ -114,7 +120,7 @@ namespace Carbon.Simulation
             // EnsureHarvestProduction.
             const int kExpectedResourceNodeCount = 2;
 
-            var team = entity.GetComponent<Team<Sim>>();
+            var team = entity.GetPrimaryComponent<Team<Sim>>();
             // Checks below can change this to true but never back to false.
             var workersFilled = EnsureHarvestProduction(entity);
 
@@ -195,7 +201,7 @@ namespace Carbon.Simulation
         {
             const int kExpectedResourceNodeCount = 2;
 
-            var commanders = entity.GetComponent<Team<Sim>>().GetComponent<AICommanderComponent>().Commanders;
+            var commanders = entity.GetPrimaryComponent<Team<Sim>>().GetComponent<AICommanderComponent>().Commanders;
             // Commanders[0] must exist and carry both the infrastructure and harvesting
             // components.
             var extraComponent = commanders[0].GetComponent<AICommanderExtraComponent>();
@@ -213,7 +219,7 @@ namespace Carbon.Simulation
                 {
                     var commander = commanders[i];
                     queuedHarvesters += TaskBoardHelper.CountTaskOccurences(
-                        commander.GetComponent<Team<Sim>>().GetComponent<TaskBoardComponent>(),
+                        commander.GetPrimaryComponent<Team<Sim>>().GetComponent<TaskBoardComponent>(),
                         harvestingComponent.WorkerProductionAbility);
                 }
             }
@@ -602,7 +608,76 @@ namespace Carbon.Simulation
                     .WorkerProductionAbility =
                         ev.Team.GetComponent<AIBehaviorPlanComponent>().WorkerTemplateSelector.SelectedTemplate
                             .Ability;
+                // A node's drop-off is its commander's way to it: the commander's nodes changed.
+                commander.SendEvent(new ResourceNodesUpdatedEvent(ev.ResourceNode));
             }
+        }
+
+        /// <summary>
+        /// The resource nodes the AI commanders harvest changed: each AI commander's nodes become
+        /// those the harvest reporter knows whose closest drop-off is one of its own (a node it
+        /// keeps keeps its workers and its drop-off); a node that went, or whose closest drop-off
+        /// is now another, is released.
+        /// </summary>
+        /// <param name="ev">Event parameters.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ResourceNodesUpdatedEventHandler(ResourceNodesUpdatedEvent ev)
+        {
+            HarvestReporter harvestReporter = null;
+            mReporterService?.Get(out harvestReporter);
+            if (harvestReporter == null || BoundEntityProcess?.EntitySystem == null)
+            {
+                return;
+            }
+            foreach (Entity<Sim> commander in BoundEntityProcess.EntitySystem.Query().HasAll<AIHarvestingComponent>())
+            {
+                Collection<AIResourceNode> resourceNodes = commander.GetComponent<AIHarvestingComponent>().ResourceNodes;
+                for (int n = resourceNodes.Count - 1; n >= 0; --n)
+                {
+                    AIResourceNode node = resourceNodes[n];
+                    if (!harvestReporter.AllResourceNodes.Contains(node.ResourceNode) || GetCommandersDropOff(node.ResourceNode, commander) != node.DropOffEntity)
+                    {
+                        resourceNodes.RemoveAt(n);
+                        node.Release();
+                    }
+                }
+                for (int r = 0; r < harvestReporter.AllResourceNodes.Count; ++r)
+                {
+                    Entity<Sim> resourceNode = harvestReporter.AllResourceNodes[r];
+                    Entity<Sim> dropOff = GetCommandersDropOff(resourceNode, commander);
+                    bool known = false;
+                    for (int n = 0; n < resourceNodes.Count && !known; ++n)
+                    {
+                        known = resourceNodes[n].ResourceNode == resourceNode;
+                    }
+                    if (known || !dropOff.IsValid)
+                    {
+                        continue;
+                    }
+                    ResourceNodeComponent<Sim> resourceNodeComponent = resourceNode.GetComponent<ResourceNodeComponent<Sim>>();
+                    AIResourceNode node = AIResourceNode.Reserve();
+                    node.ResourceNode = resourceNode;
+                    node.DropOffEntity = dropOff;
+                    node.Resource = resourceNodeComponent.InventoryID;
+                    node.OptimalHarvesterCount = resourceNodeComponent.Attributes.OptimalAmount;
+                    resourceNodes.Add(node);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The node's closest drop-off when the commander owns it (else none).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Entity<Sim> GetCommandersDropOff(Entity<Sim> resourceNode, Entity<Sim> commander)
+        {
+            ResourceNodeComponent<Sim> resourceNodeComponent = resourceNode.IsValid ? resourceNode.GetComponent<ResourceNodeComponent<Sim>>() : null;
+            Entity<Sim> dropOff = resourceNodeComponent != null ? resourceNodeComponent.ClosestDropOff : Entity<Sim>.Invalid;
+            if (!dropOff.IsValid || CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(dropOff) != commander)
+            {
+                return Entity<Sim>.Invalid;
+            }
+            return dropOff;
         }
 
         public sealed partial class AIResourceNodeComparer : IComparer<AIResourceNode>

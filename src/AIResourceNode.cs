@@ -12,6 +12,7 @@ namespace Carbon.Simulation
         private const int kExpectedResourceNodeCount = 12;
 
         private static StackPool<AIResourceNode> sPool;
+        private static int sPoolUsers;
         public readonly Collection<Entity<Sim>> AssignedWorkers;
         public Entity<Sim> ResourceNode;
         public Entity<Sim> DropOffEntity;
@@ -28,6 +29,11 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Initialize()
         {
+            // The simulations of one process share the pool: the first to initialize makes it.
+            if (sPoolUsers++ > 0)
+            {
+                return;
+            }
             // Initial pool size of 12 nodes.
             sPool = new StackPool<AIResourceNode>(kExpectedResourceNodeCount);
         }
@@ -36,6 +42,11 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Shutdown()
         {
+            // The last simulation to shut down ends it.
+            if (--sPoolUsers > 0)
+            {
+                return;
+            }
             sPool.Release();
         }
 

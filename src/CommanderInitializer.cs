@@ -265,6 +265,16 @@ namespace Carbon.Simulation
             DolphinAIAttributes aiAttributes = level.AIAttributes != null && !level.AIAttributes.IsEmpty()
                 ? (DolphinAIAttributes)level.AIAttributes
                 : gameAttributes?.AIAttributes;
+
+            // An AI that harvests: its commander's harvesting runs (its nodes, its workers), and
+            // the team's plan selects as its worker template the ability its workers harvest with.
+            AIHarvestingAttributes harvestingAttributes = aiAttributes?.HarvestingAttributes;
+            if (harvestingAttributes?.HarvestingAbility?.Target != null)
+            {
+                commander.AddComponent(commander.GetComponent<AICommanderExtraComponent>().AIHarvestingComponent);
+                teamEntity.GetComponent<AIBehaviorPlanComponent>().WorkerTemplateSelector.SelectedTemplate.Ability = harvestingAttributes.HarvestingAbility.Target;
+            }
+
             AITacticalAttributes tacticalAttributes = aiAttributes?.AITacticalAttributes;
             if (tacticalAttributes?.TacticalWaveAttributesCollection == null || tacticalAttributes.TacticalWaveAttributesCollection.Length == 0)
             {

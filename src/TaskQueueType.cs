@@ -18,8 +18,8 @@ namespace Carbon.Simulation
         Add,
         Prepend,
         Replace,
-        // The queue of the AI's army experiments.
-        ExperimentalArmy,
+        // The queue of the AI's army experiments: the last of a task board's queues.
+        ExperimentalArmy = GameConstants.TASK_BOARD_QUEUE_CAPACITY - 1,
         Count
     }
 }
