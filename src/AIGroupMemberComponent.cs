@@ -106,6 +106,11 @@ namespace Carbon.Simulation
 		/// </summary>
 		public bool DefaultValuesSet;
 
+		/// <summary>
+		/// Whether the member left its group's strafe list to attack the group's target in melee.
+		/// </summary>
+		public bool StrafeAbilityActive;
+
 		public Entity<TEntity> Self;
 
 		public AIGroupMemberComponent()

@@ -13,6 +13,32 @@ namespace Carbon.Simulation
     }
 
     /// <summary>
+    /// An AI group's patrol order and its mine order: a group carrying either is left to that
+    /// order by the group behaviour.
+    /// </summary>
+    public sealed class PatrolOrderComponent
+    {
+    }
+
+    public sealed class MineOrderComponent
+    {
+    }
+
+    /// <summary>
+    /// The keys of a group's aggro list (the members whose attack activates on the group's
+    /// target) and of its strafe list (the members selected to attack while they move).
+    /// </summary>
+    public sealed class AggroAbilityActivationMapComparer
+    {
+        public AIGroupAbilityActivationMap AbilityActivationMap => AggroAbilityActivationMapStrategy.Get(true).CreateAbilityActivationMap(AbilityType.Attack);
+    }
+
+    public sealed class StrafeAbilityActivationMapComparer
+    {
+        public AIGroupAbilityActivationMap AbilityActivationMap => new StrafeAbilityActivationMapStrategy().CreateAbilityActivationMap(AbilityType.Attack);
+    }
+
+    /// <summary>
     /// The tree a group member is busy running for an order.
     /// </summary>
     public sealed class OrderBusyComponent

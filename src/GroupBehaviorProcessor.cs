@@ -9,6 +9,8 @@ using Carbon.Physics;
 using Carbon.Core.Services;
 using Carbon.Simulation.Data;
 using Carbon.Simulation.BehaviourTree;
+using Carbon.Core.Map;
+using VectorXZ = Carbon.Core.Numerics.Q64.Vector2;
 
 namespace Carbon.Simulation
 {
@@ -16,42 +18,111 @@ namespace Carbon.Simulation
 	/// Each tick runs strafe for attacking groups, then pruning and aggro for idle groups, then
 	/// reissues move orders for every queued entity.
 	/// </summary>
-	public sealed class GroupBehaviorProcessor : SimProcessorBase
+	public sealed class GroupBehaviorProcessor : SimProcessorBase, IUse<RTSGameMap>, IUse<GameAttributes>
 	{
 		private static readonly Name sGroupsToMoveLabel;
 		private static readonly Name sGroupAggroLabel = Name.Create("Aggro.GroupAggroLabel", true);
 
 		// Fields
-		private readonly BBIHashSet<Entity<Sim>> mGroupsToMove;
+		private readonly SortedCollection<Entity<Sim>, ReferenceBox<VectorXZ>> mGroupsToMove;
 		private readonly Action<Entity<Sim>, IConsistencyRecord> mDetermineGroupAggroDelegate;
+		private Carbon.Core.Events.EventHandler<ConsistencyCheckEvent<Sim>> mConsistencyCheckEventHandler;
+		private RTSGameMap mGameMap;
+		private GameAttributes mGameAttributes;
+
+		void IUse<RTSGameMap>.Bind(RTSGameMap service) => mGameMap = service;
+		void IUse<RTSGameMap>.Unbind(RTSGameMap service) => mGameMap = null;
+		void IUse<GameAttributes>.Bind(GameAttributes service) => mGameAttributes = service;
+		void IUse<GameAttributes>.Unbind(GameAttributes service) => mGameAttributes = null;
+
+		// The processor's callbacks as it hands them out (bound to it).
+		private static Action<Entity<Sim>, IConsistencyRecord> Bind(Action<Entity<Sim>, IConsistencyRecord> callback) => callback;
+		private static Carbon.Core.Events.EventHandler<AbilityOrderTransitionEvent> Bind(Carbon.Core.Events.EventHandler<AbilityOrderTransitionEvent> callback) => callback;
+		private static Func<int, Vector2> Bind(Func<int, Vector2> callback) => callback;
+
+		/// <summary>
+		/// The member leaves the group's list of the order kind (the lists of every ability type
+		/// under the kind's criterion).
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void RemoveFromGroupOrderAbilityList<TStrategy>(AIGroupComponent<Sim> groupComponent, Entity<Sim> entity) where TStrategy : AbilityActivationMapStrategyBase
+		{
+			AbilityActivationMapStrategyBase strategy = GetStrategy<TStrategy>();
+			foreach (AbilityType abilityType in Enum.GetValues(typeof(AbilityType)))
+			{
+				groupComponent.Abilities.Get(strategy.CreateAbilityActivationMap(abilityType))?.Remove(entity);
+			}
+		}
+
+		/// <summary>
+		/// The member joins the group's lists of the order kind: the list of each of its abilities'
+		/// types under the criterion.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void ProcessCommonGroupOrderAbility<TStrategy>(ConsistencyCheckEvent<Sim> ev, AIGroupComponent<Sim> groupComponent, Entity<Sim> entity, ActivationCryteria cryteria) where TStrategy : AbilityActivationMapStrategyBase
+		{
+			if (!entity.TryGetComponent(out AbilityCollectionComponent abilities))
+			{
+				return;
+			}
+			for (int i = 0; i < abilities.Abilities.Count; ++i)
+			{
+				AbilityAttributes ability = abilities.Abilities[i].Attributes;
+				if (ability == null)
+				{
+					continue;
+				}
+				var map = new AIGroupAbilityActivationMap(ability.Type, cryteria);
+				Collection<Entity<Sim>> list = groupComponent.Abilities.Get(map);
+				if (list == null)
+				{
+					groupComponent.Abilities[map] = list = new Collection<Entity<Sim>>();
+				}
+				if (!list.Contains(entity))
+				{
+					list.Add(entity);
+				}
+			}
+		}
+
+		private static AbilityActivationMapStrategyBase GetStrategy<TStrategy>() where TStrategy : AbilityActivationMapStrategyBase
+		{
+			if (typeof(TStrategy) == typeof(AggroAbilityActivationMapStrategy))
+			{
+				return AggroAbilityActivationMapStrategy.Get(true);
+			}
+			return new StrafeAbilityActivationMapStrategy();
+		}
 
 		// Methods
 
 		public GroupBehaviorProcessor()
 		{
 			this.mDetermineGroupAggroDelegate = Bind(DetermineGroupAggro);
+			// The groups and members to move, in the order they were queued.
+			this.mGroupsToMove = new SortedCollection<Entity<Sim>, ReferenceBox<VectorXZ>>();
 		}
 		
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void OnInitialize(EntityProcess<Sim, SimCreationPayload> entityProcess)
 		{
-			EventSystem<Sim> eventSystem = entityProcess.Context.EventSystem;
-			eventSystem.RegisterEvent<AbilityOrderTransitionEvent>(Bind(AbilityOrderTransitionEventHandler));
+			EntityProcess<Sim, SimCreationPayload> eventSystem = entityProcess;
+			eventSystem.AddHandler<AbilityOrderTransitionEvent>(Bind(AbilityOrderTransitionEventHandler));
 			// Runs for entities whose UnitComponentAttributes changed and that belong to an
 			// existing group. Losing the group-orders feature drops the entity from the aggro and
 			// strafe lists. Having it (re)adds the entity, to aggro as Activated and to strafe as
 			// Selected.
-			eventSystem.RegisterEvent<ConsistencyCheckEvent<Sim>>(delegate(ConsistencyCheckEvent<Sim> ev)
+			eventSystem.AddHandler<ConsistencyCheckEvent<Sim>>(mConsistencyCheckEventHandler = delegate(ConsistencyCheckEvent<Sim> ev)
 			{
 				DidChangeAttributesCollection<UnitComponentAttributes> didChangedAttributesCollection = ev.SimContext.AttributesMapper.GetDidChangedAttributesCollection<UnitComponentAttributes>();
 				for (int i = 0; i < didChangedAttributesCollection.NumAttributes; i++)
 				{
 					Entity<Sim> entity = didChangedAttributesCollection.EntityAt(i);
 					AIGroupMemberComponent<Sim> aigroupMemberComponent;
-					if (Sim.EntityHasComponent<AIGroupMemberComponent<Sim>>(entity, out aigroupMemberComponent))
+					if (entity.TryGetComponent<AIGroupMemberComponent<Sim>>(out aigroupMemberComponent))
 					{
 						AIGroupComponent<Sim> aigroupComponent;
-						if (aigroupMemberComponent.AIGroupEntity.GetComponent(out aigroupComponent))
+						if (aigroupMemberComponent.AIGroupEntity.TryGetComponent(out aigroupComponent))
 						{
 							UnitComponentAttributes attributesAt = didChangedAttributesCollection.SnapshotAt(i);
 							if (!attributesAt.CanActivateGroupOrdersFeature.Value)
@@ -68,51 +139,44 @@ namespace Carbon.Simulation
 					}
 				}
 			});
+			base.OnInitialize(entityProcess);
 		}
 
 		
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
 		{
-			EventSystem<Sim> eventSystem = entityProcess.Context.EventSystem;
-			eventSystem.UnregisterEvent<AbilityOrderTransitionEvent>();
+			EntityProcess<Sim, SimCreationPayload> eventSystem = entityProcess;
+			eventSystem.RemoveHandler<AbilityOrderTransitionEvent>(AbilityOrderTransitionEventHandler);
+			eventSystem.RemoveHandler<ConsistencyCheckEvent<Sim>>(mConsistencyCheckEventHandler);
+			base.OnShutdown(entityProcess);
 		}
 
 		
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
 		{
-			EventSystem<Sim> eventSystem = entityProcess.Context.EventSystem;
+			EntityProcess<Sim, SimCreationPayload> eventSystem = entityProcess;
 			// Strafe only covers groups that have an attack order, and the loop below skips
 			// exactly those groups.
 			this.DetermineGroupStrafe(consistencyRecord);
 
-			EntityCollection<
-				Tuple<
-					AIGroupComponent<Sim>,
-					Optional<AttackOrderComponent>,
-					Optional<PatrolOrderComponent>,
-					Optional<MineOrderComponent>
-				>, Sim
-			> aiGroupEntityCollection =
-				Sim.Entities
-					.With<AIGroupComponent<Sim>>()
-					.WhereNot<DeathRecordComponent>()
-					.Optional<AttackOrderComponent>()
-					.Optional<PatrolOrderComponent>()
-					.Optional<MineOrderComponent>();
+			Entity<Sim>[] aiGroupEntityCollection =
+				entityProcess.EntitySystem.Query()
+					.HasAll<AIGroupComponent<Sim>>()
+					.ToArray();
 			foreach (var groupTuple in aiGroupEntityCollection)
 			{
-				var _groupEntity = groupTuple.Key;
+				var _groupEntity = groupTuple;
 				var groupEntity = EntityKey.FromEntity(_groupEntity);
-				var groupComponent = groupTuple.Value.Item1;
-				var attackOrder = groupTuple.Value.Item2;
-				var patrolOrder = groupTuple.Value.Item3;
-				var mineOrder = groupTuple.Value.Item4;
+				var groupComponent = groupTuple.GetComponent<AIGroupComponent<Sim>>();
+				var attackOrder = groupTuple.GetComponent<AttackOrderComponent>();
+				var patrolOrder = groupTuple.GetComponent<PatrolOrderComponent>();
+				var mineOrder = groupTuple.GetComponent<MineOrderComponent>();
 
 				// Groups carrying an attack, patrol or mine order are left to that order, so only
 				// idle groups are pruned and aggroed here.
-				if (attackOrder.HasValue || patrolOrder.HasValue || mineOrder.HasValue)
+				if (attackOrder != null || patrolOrder != null || mineOrder != null)
 					continue;
 
 				// Walks backwards so RemoveAt never shifts members that are still to be visited.
@@ -121,7 +185,7 @@ namespace Carbon.Simulation
 					Entity<Sim> groupMemberEntity = groupComponent.Members[i];
 
 					AIGroupMemberComponent<Sim> aiGroupMemberComponent;
-					if (!groupMemberEntity.GetComponent(out aiGroupMemberComponent))
+					if (!groupMemberEntity.TryGetComponent(out aiGroupMemberComponent))
 					{
 						// Member deleted outside of the AI group
 						groupComponent.Members.RemoveAt(i);
@@ -130,15 +194,15 @@ namespace Carbon.Simulation
 						// so the removed event is never raised for that member.
 						if (groupComponent.Members.Count == 0)
 						{
-							eventSystem.AddEvent(GroupDisbandedEvent.GetEvent(_groupEntity));
+							eventSystem.Post(GroupDisbandedEvent.GetEvent(_groupEntity));
 
-							_groupEntity.ReleaseComponent<Sim, AIGroupComponent<Sim>, AIGroupComponent<Sim>>(
-								ref groupComponent);
+							AIGroupService.Of(_groupEntity).DestroyGroup(
+								_groupEntity);
 
 							break;
 						}
 
-						eventSystem.AddEvent(
+						eventSystem.Post(
 							GroupMemberRemovedEvent.GetEvent(_groupEntity, groupMemberEntity, true));
 					}
 				}
@@ -153,7 +217,7 @@ namespace Carbon.Simulation
 				var groupEntity = EntityKey.FromEntity(_groupEntity);
 
 				AIGroupComponent<Sim> groupComponent;
-				if (!groupEntity.GetComponent(out groupComponent))
+				if (!groupEntity.TryGetComponent(out groupComponent))
 					continue;
 
 				var collection = groupComponent.Abilities.Get(new AIGroupAbilityActivationMap(AbilityType.Move, ActivationCryteria.Selected));
@@ -164,25 +228,25 @@ namespace Carbon.Simulation
 				var gridRect = 
 					collection == null
 					? global::Carbon.Core.Grid.GridRect.Empty
-					: Services.Resolve<RTSGameMap>().PathfindingLayer.GetGridRectEncompassingPoints(Bind(delegate(int i)
+					: mGameMap.GroundPathfindingGridLayer.GetGridRectEncompassingPoints(Bind(delegate(int i)
 						{
 						Entity<Sim> entity = collection[i];
 
 						AIGroupMemberComponent<Sim> aigroupMemberComponent;
-						if (entity.GetComponent(out aigroupMemberComponent))
+						if (entity.TryGetComponent(out aigroupMemberComponent))
 						{
-							Vector3 position = entity.GetComponent<UnitComponent>().Position;
-							Vector2 vector = GroupHelper.DetermineMemberAttackDestination(entity, entity.GetComponent<UnitComponent>().Target.TargetEntity, aigroupMemberComponent.ActiveAbility);
+							Vector3 position = entity.GetComponent<PositionComponent>().Position3;
+							Vector2 vector = GroupHelper.DetermineMemberAttackDestination(entity, aigroupMemberComponent.AttackTarget.TargetEntity, aigroupMemberComponent.ActiveAbility);
 							Vector2 memberPosition = new Vector2(position.X, position.Z);
 							return (vector - memberPosition).Normalized * 10 + memberPosition;
 						}
-						return groupEntity.GetComponent<UnitComponent>().Position.XZ;
+						return groupEntity.GetComponent<PositionComponent>().Position2;
 						}), collection.Count);
 				// Only a non-empty rect is grown, by the regroup radius.
 				if (!gridRect.IsEmpty)
-					Services.Resolve<RTSGameMap>().PathfindingLayer.EnlargeRect(
+					mGameMap.GroundPathfindingGridLayer.EnlargeRect(
 						ref gridRect,
-						Services.Resolve<GameAttributes>().MovementAttributes.RegroupRadius);
+						mGameAttributes.GlobalMovementAttributes?.Target?.GroupClumpDistance ?? Real.Zero);
 
 				// The commander's selected Move members are queued with the commander's value, so
 				// the next loop orders them too.
@@ -194,20 +258,20 @@ namespace Carbon.Simulation
 			foreach (var pair in this.mGroupsToMove)
 			{
 				var entity = pair.Key;
-				UnitComponent unitComponent = entity.GetComponent<UnitComponent>();
+				AIGroupMemberComponent<Sim> unitComponent = entity.GetComponent<AIGroupMemberComponent<Sim>>();
 
 				entity.ClearCurrentOrder();
 
 				// The new move order heads for the unit's current target point, using the value
 				// stored with its queue entry.
-				var order = new MovementOrder(unitComponent.Target.TargetPoint, pair.Value);
+				var order = new MovementOrder(unitComponent.MoveTarget.TargetPosition, pair.Value);
 
 				Entity<Sim> _orderEntity = entity.AssignOrder(order);
 
 				AIGroupMemberComponent<Sim> aigroupMemberComponent;
 				if (
-					entity.GetComponent(out aigroupMemberComponent) &&
-					aigroupMemberComponent.AIGroupEntity.GetComponent(out var aigroupComponent))
+					entity.TryGetComponent(out aigroupMemberComponent) &&
+					aigroupMemberComponent.AIGroupEntity.TryGetComponent(out AIGroupComponent<Sim> aigroupComponent))
 				{
 					// The reference is the position of the first other registered member that
 					// still resolves as a group member with a unit. If there is none,
@@ -216,16 +280,16 @@ namespace Carbon.Simulation
 					Boolean _hasReferencePosition = false;
 					foreach (Entity<Sim> member in aigroupComponent.Members)
 					{
-						if (!member.IsRegistered || member == entity)
+						if (!member.IsValid || member == entity)
 							continue;
 
 						if (!GroupHelper.IsGroupMember(member, out var otherMemberAI))
 							continue;
 
-						if (!otherMemberAI.GetComponent(out var otherMemberUnit))
+						if (!member.TryGetComponent(out PositionComponent otherMemberUnit))
 							continue;
 
-						_referencePosition = new Vector2(otherMemberUnit.Position.X, otherMemberUnit.Position.Z);
+						_referencePosition = new Vector2(otherMemberUnit.Position3.X, otherMemberUnit.Position3.Z);
 						_hasReferencePosition = true;
 						break;
 					}
@@ -256,25 +320,18 @@ namespace Carbon.Simulation
 			var aggroAbilityMapComparer = new AggroAbilityActivationMapComparer();
 			var strafeAbilityMapComparer = new StrafeAbilityActivationMapComparer();
 
-			EntityCollection<
-				Tuple<
-					AIGroupComponent<Sim>,
-					AttackOrderComponent,
-					Target<Sim>
-				>, Sim
-			> collection =
-				Sim.Entities
-					.With<AIGroupComponent<Sim>>()
-					.With<AttackOrderComponent>()
-					.With<Target<Sim>>()
-					.WhereNot<DeathRecordComponent>();
+			Entity<Sim>[] collection =
+				BoundEntityProcess.EntitySystem.Query()
+					.HasAll<AIGroupComponent<Sim>>()
+					.HasAll<AttackOrderComponent>()
+					.ToArray();
 			foreach (var tuple in collection)
 			{
-				var _groupEntity = tuple.Key;
+				var _groupEntity = tuple;
 				var groupEntity = EntityKey.FromEntity(_groupEntity);
-				var groupComponent = tuple.Value.Item1;
-				var attackOrder = tuple.Value.Item2;
-				var target = tuple.Value.Item3;
+				var groupComponent = tuple.GetComponent<AIGroupComponent<Sim>>();
+				var attackOrder = tuple.GetComponent<AttackOrderComponent>();
+				var target = groupComponent.AttackTarget;
 				
 				var collection2 = groupComponent.Abilities.Get(aggroAbilityMapComparer.AbilityActivationMap);
 				if (collection2 == null || collection2.Count == 0)
@@ -296,7 +353,7 @@ namespace Carbon.Simulation
 					{
 						this.RemoveFromGroupOrderAbilityList<StrafeAbilityActivationMapStrategy>(groupComponent, entity);
 
-						consistencyRecord.SetAttributes(entity.GetComponent<UnitComponent>(), UnitComponentState.StrafeAbilityActive, true);
+						entity.GetComponent<AIGroupMemberComponent<Sim>>().StrafeAbilityActive = true;
 					}
 				}
 			}
@@ -312,7 +369,7 @@ namespace Carbon.Simulation
 		private void DetermineGroupAggro(Entity<Sim> groupEntity, IConsistencyRecord consistencyRecord)
 		{
 			AIGroupComponent<Sim> groupComponent = groupEntity.GetComponent<AIGroupComponent<Sim>>();
-			Target<Sim> target = groupEntity.GetComponent<UnitComponent>().Target;
+			Target<Sim> target = groupComponent.AttackTarget;
 
 			var aggroAbilityMapComparer = new AggroAbilityActivationMapComparer();
 
@@ -322,14 +379,14 @@ namespace Carbon.Simulation
 				if (collection.Count > 0)
 				{
 					GroupAttackResult groupAttackResult = GroupHelper.ExecuteGroupAttack(groupEntity, collection, true);
-					if (groupAttackResult == GroupAttackResult.Success && target.TargetType == TargetType.Entity)
+					if (groupAttackResult == GroupAttackResult.Success && target.Type == TargetType.Entity)
 					{
 						Entity<Sim> randomItem = CollectionExtension.GetRandomItem<Entity<Sim>>(collection);
-						if (randomItem.IsEntityAlive())
+						if (randomItem.IsAlive)
 						{
 							collection = groupComponent.Abilities.Get(new AIGroupAbilityActivationMap(AbilityType.MeleeAttack, ActivationCryteria.Selected));
 							// The else branch also runs when there is no melee list at all.
-							if (collection != null && !collection.Contains(randomItem, InstanceIDComparer.Default))
+							if (collection != null && !collection.Contains(randomItem))
 							{
 								if (collection.Count > 0)
 								{
@@ -342,22 +399,20 @@ namespace Carbon.Simulation
 								// Retargets only when the target has no aggro component or is not
 								// already aggroed on the picked member, so the same assignment is
 								// not repeated.
-								if (!target.TargetEntity.Entity.GetComponent<AggroComponent>(out aggroComponent) || !aggroComponent.Aggro.TargetEntity.IsInstanceOf(randomItem))
+								if (!target.TargetEntity.TryGetComponent<AggroComponent>(out aggroComponent) || aggroComponent.AggroReactionTarget.TargetEntity != randomItem)
 								{
-									target.SetEntityTarget(target.TargetEntity);
+									target = Target<Sim>.Create(target.TargetEntity);
 
-									consistencyRecord.SetComponent(randomItem, 
-										RecursiveChangeVisibilityService.RecursiveVisibilityOverrideRangeComponent);
-									consistencyRecord.SetAttributes(target.TargetEntity.GetComponent<AggroComponent>(), 
-										AggroComponentState.Aggro, target);
+									if (aggroComponent != null)
+										aggroComponent.AggroReactionTarget = Target<Sim>.Create(randomItem);
 
 									AIGroupMemberComponent<Sim> aigroupMemberComponent;
 									// The cancel is only recorded when the group entity is itself
 									// a member of another group.
-									if (groupEntity.GetComponent<AIGroupMemberComponent<Sim>>(out aigroupMemberComponent))
+									if (groupEntity.TryGetComponent<AIGroupMemberComponent<Sim>>(out aigroupMemberComponent))
 									{
-										consistencyRecord.SetAttributes(groupEntity.GetComponent<UnitComponent>(), 
-											UnitComponentState.CancelOrder);
+										aigroupMemberComponent.MoveTarget = 
+											Target<Sim>.None;
 									}
 								}
 							}
@@ -389,45 +444,45 @@ namespace Carbon.Simulation
 		private void AbilityOrderTransitionEventHandler(AbilityOrderTransitionEvent ev)
 		{
 			AIGroupMemberComponent<Sim> aigroupMemberComponent;
-			if (!Sim.EntityHasComponent<AIGroupMemberComponent<Sim>>(ev.CasterEntity, out aigroupMemberComponent))
+			if (!ev.CasterEntity.TryGetComponent<AIGroupMemberComponent<Sim>>(out aigroupMemberComponent))
 				return;
 
-			switch (ev.TransitionType)
+			switch (ev.ToState)
 			{
-				case AbilityOrderTransitionType.Created:
+				case AbilityOrderStatus.Queued:
 					if (ev.Ability.IsAuto)
 						ev.CasterEntity.OnAttributesChanged<AutoAttackAttributes>(ev);
 					else
 						ev.CasterEntity.OnAttributesChanged<ActivatedAbilityAttributes>(ev);
 				break;
-				case AbilityOrderTransitionType.Executed:
+				case AbilityOrderStatus.Started:
 					if (ev.Ability.IsAuto)
 						ev.CasterEntity.RegisterChangedAttributesForConsistencyCheck<AutoAttackAttributes>(ev);
 					else
 						ev.CasterEntity.RegisterChangedAttributesForConsistencyCheck<ActivatedAbilityAttributes>(ev);
 				break;
-				case AbilityOrderTransitionType.Cancelled:
+				case AbilityOrderStatus.Cancelled:
 					AIGroupComponent<Sim> aigroupComponent;
-					if (Sim.EntityHasComponent<AIGroupComponent<Sim>>(aigroupMemberComponent.AIGroupEntity, out aigroupComponent))
+					if (aigroupMemberComponent.AIGroupEntity.TryGetComponent<AIGroupComponent<Sim>>(out aigroupComponent))
 					{
 						if (ev.Ability.Type == AbilityType.MeleeAttack && aigroupComponent.Type == AIGroupType.Attack)
 						{
-							EntityKey commander = EntityKey.FromEntity(aigroupComponent.Commander);
-							this.mGroupsToMove.Add(Sim.Entities.FromKey(commander), ReferenceBox<VectorXZ>.Create(commander.GetComponent<UnitComponent>().Position.XZ, this), ev);
+							Entity<Sim> commander = EntityKey.FromEntity(aigroupComponent.Commander);
+							this.mGroupsToMove.Add(commander, ReferenceBox<VectorXZ>.Create(commander.GetComponent<PositionComponent>().Position2, this), ev);
 						}
 					}
 				break;
-				case AbilityOrderTransitionType.Finished:
-					aigroupComponent = Sim.Entities.FromKey(aigroupMemberComponent.AIGroupEntity).GetComponent<AIGroupComponent<Sim>>();
+				case AbilityOrderStatus.Stopped:
+					aigroupComponent = aigroupMemberComponent.AIGroupEntity.GetComponent<AIGroupComponent<Sim>>();
 
 					// Only members designated for this ability type can trigger a switch.
 					if (!GroupHelper.IsGroupMemberDesignatedForAbility(ev.CasterEntity, ev.Ability.Type))
 						break;
 
 					if (GroupHelper.AreGroupMembersReadyForSwitch(aigroupComponent, ev.Ability.Type, out var groupsToMove))
-						this.mGroupsToMove.Add(Sim.Entities.FromKey(aigroupComponent.Commander), ev.Consistency);
+						this.mGroupsToMove.Add(aigroupComponent.Commander, ev);
 
-					this.mGroupsToMove.AddCollection(groupsToMove, ev.Consistency);
+					this.mGroupsToMove.AddCollection(groupsToMove, ev);
 				break;
 			}
 		}

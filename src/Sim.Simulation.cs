@@ -39,7 +39,7 @@ namespace Carbon.Simulation
             /// Builds the entity process, then the simulation's own set-up. The initializers are
             /// keyed by the blueprint element they read; the processors run in this order every
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams, the
-            /// match and relations, the level's script, the AI's maps and behaviour trees, objectives,
+            /// match and relations, the level's script, the AI's maps, groups (and their behaviour) and behaviour trees, objectives,
             /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
             /// action collections, modes and goals, their movement (groups ordered to a point arranged
             /// in formation, move orders, then movement states along paths, spline followers along
@@ -120,6 +120,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new HeatMapProcessor());
                 mProcessors.Add(new InfluenceMapProcessor());
                 mProcessors.Add(new AIGroupProcessor());
+                mProcessors.Add(new GroupBehaviorProcessor());
                 mProcessors.Add(new AITacticalProcessor());
                 mProcessors.Add(new TaskManagerProcessor());
                 mProcessors.Add(new TaskProcessor());

@@ -595,6 +595,11 @@ namespace Carbon.Simulation.Data {
         }
 
         /// <summary>
+        /// Whether the ability is cast by itself (autocast).
+        /// </summary>
+        public bool IsAuto => (m_autocastFlags & AbilityAutocastFlags.Autocast) != 0;
+
+        /// <summary>
         /// The kinds the ability is of, for the AI's groups.
         /// </summary>
         public AbilityMask Mask {

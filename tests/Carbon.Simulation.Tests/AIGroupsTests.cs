@@ -22,7 +22,10 @@ namespace Carbon.Simulation.Tests
     {
         private const int kMaxFrames = 150;
 
-        private static string WriteData(Action<JsonArray> change = null)
+        private const int kHarvestStart = 7303;
+        private const int kSoldiersStart = 6330;
+
+        private static string WriteData(int loadout)
         {
             string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aig-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -30,16 +33,15 @@ namespace Carbon.Simulation.Tests
             data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(
                 @"{ ""SlotID"": 1, ""Name"": ""Bot"", ""PlayerType"": ""AI"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
             data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
-                @"{ ""MapLocation"": { ""X"": 40, ""Y"": 40 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": 7303 }"));
+                @"{ ""MapLocation"": { ""X"": 40, ""Y"": 40 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": " + loadout + " }"));
             data[1]["AIAttributes"] = 6300;
-            change?.Invoke(data);
             File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
             return folder;
         }
 
-        private static ExampleHost StartSession(Action<JsonArray> change = null)
+        private static ExampleHost StartSession(int loadout)
         {
-            string dataFolder = WriteData(change);
+            string dataFolder = WriteData(loadout);
             try
             {
                 return SessionSteps.StartSession(dataFolder, 2);
@@ -77,7 +79,7 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void TheAICommandersWorkerHarvestsANodeAndItsStoreGrows()
         {
-            ExampleHost host = StartSession();
+            ExampleHost host = StartSession(kHarvestStart);
             try
             {
                 Entity<Sim> worker = default;
@@ -101,6 +103,49 @@ namespace Carbon.Simulation.Tests
                 }
                 Assert.Equal(4, store);
                 SessionSteps.Run(host, sim => Assert.Equal(0, Ore(sim, node)), untilNextFrame: true);
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
+        // The AI's army group is idle (it carries no attack, patrol or mine order), so the group
+        // behaviour prunes it each frame: the two soldiers lose their membership outside the group
+        // (their member component goes); the group lets the later one go (a removal it is told of
+        // as external) and, losing the last, is disbanded instead.
+        [Fact]
+        public void AnIdleGroupLetsGoOfMembersThatLeftItAndIsDisbandedWithTheLast()
+        {
+            ExampleHost host = StartSession(kSoldiersStart);
+            try
+            {
+                var removed = new List<(Entity<Sim> Group, Entity<Sim> Member, bool External)>();
+                var disbanded = new List<Entity<Sim>>();
+                Entity<Sim> group = default;
+                List<Entity<Sim>> soldiers = null;
+                SessionSteps.Run(host, sim =>
+                {
+                    Entity<Sim> commander = AICommander(sim);
+                    group = commander.GetComponent<CommanderAIGroupComponent>().MemberGroups[0];
+                    soldiers = group.GetComponent<AIGroupComponent<Sim>>().Members.ToList();
+                    Assert.Equal(2, soldiers.Count);
+                    sim.AddHandler<GroupMemberRemovedEvent>(ev => removed.Add((ev.AIGroup, ev.Member, ev.External)));
+                    sim.AddHandler<GroupDisbandedEvent>(ev => disbanded.Add(ev.AIGroup));
+                    foreach (Entity<Sim> soldier in soldiers)
+                    {
+                        soldier.RemoveComponent<AIGroupMemberComponent<Sim>>();
+                    }
+                }, untilNextFrame: true);
+
+                SessionSteps.Run(host, sim =>
+                {
+                    var release = Assert.Single(removed);
+                    Assert.Equal(group, release.Group);
+                    Assert.Equal(soldiers[1], release.Member);
+                    Assert.True(release.External);
+                    Assert.Equal(group, Assert.Single(disbanded));
+                }, untilNextFrame: true);
             }
             finally
             {

@@ -75,6 +75,35 @@ namespace Carbon.Core.Collections
             Insert(~index, key, value);
         }
 
+        // Adds the key with the value, or gives a key already held the value; the record names what
+        // asked for it (the consistency record or the event), which the map does not keep.
+        public void Add(TKey key, TValue value, object record)
+        {
+            this[key] = value;
+        }
+
+        // Adds the key with no value; a key already held keeps its value.
+        public void Add(TKey key, object record)
+        {
+            if (Find(key) < 0)
+            {
+                Insert(~Find(key), key, default);
+            }
+        }
+
+        // Adds each of the keys with no value (as Add(key, record)).
+        public void AddCollection(IEnumerable<TKey> keys, object record)
+        {
+            if (keys == null)
+            {
+                return;
+            }
+            foreach (TKey key in keys)
+            {
+                Add(key, record);
+            }
+        }
+
         public bool Remove(TKey key)
         {
             int index = Find(key);
@@ -120,7 +149,8 @@ namespace Carbon.Core.Collections
             return mValues[index];
         }
 
-        public TValue Get(TKey key) => GetValue(key);
+        // The value of the key, or the type's default when the key is absent.
+        public TValue Get(TKey key) => TryGetValue(key, out TValue value) ? value : default;
 
         public TKey GetKeyAtIndex(int index) => mKeys[index];
 

@@ -24,6 +24,44 @@ namespace Carbon.Core.Pathfinding
         }
 
         // Cells off the grid count as blocked.
+        // The smallest rect of the layer's cells that holds every point (none: the empty rect).
+        public GridRect GetGridRectEncompassingPoints(System.Func<int, Vector2> point, int count)
+        {
+            if (count <= 0)
+            {
+                return GridRect.Empty;
+            }
+            Vector2 min = point(0);
+            Vector2 max = min;
+            for (int i = 1; i < count; ++i)
+            {
+                Vector2 p = point(i);
+                min = new Vector2(Real.Min(min.X, p.X), Real.Min(min.Y, p.Y));
+                max = new Vector2(Real.Max(max.X, p.X), Real.Max(max.Y, p.Y));
+            }
+            return RectOfCells(min, max);
+        }
+
+        // The rect grown by the radius on every side, in whole cells of the layer.
+        public void EnlargeRect(ref GridRect rect, Real radius)
+        {
+            Vector2 grow = new Vector2(radius, radius);
+            rect = RectOfCells(rect.AnchorCorner - grow, rect.AnchorCorner + new Vector2(rect.RightExtent, rect.TopExtent) + grow);
+        }
+
+        private GridRect RectOfCells(Vector2 min, Vector2 max)
+        {
+            Real width = GridRect.CellWidth;
+            Vector2 local = min - GridRect.AnchorCorner;
+            int firstColumn = (int)(local.X / width);
+            int firstRow = (int)(local.Y / width);
+            Vector2 far = max - GridRect.AnchorCorner;
+            int lastColumn = (int)(far.X / width);
+            int lastRow = (int)(far.Y / width);
+            Vector2 corner = GridRect.AnchorCorner + new Vector2(width * firstColumn, width * firstRow);
+            return new GridRect((ushort)(lastColumn - firstColumn + 1), (ushort)(lastRow - firstRow + 1), width, corner);
+        }
+
         public bool IsBlocked(GridCellID cell) => !GridRect.IsValidCell(cell) || mBlocked[IndexOf(cell)];
 
         public void SetBlocked(GridCellID cell, bool blocked) => mBlocked[IndexOf(cell)] = blocked;
