@@ -15,6 +15,23 @@ namespace Carbon.Simulation
     /// </summary>
     public class AbilityCollectionComponent : PooledComponentBase<Sim, AbilityCollectionComponent>
     {
+        /// <summary>
+        /// Whether an ability of the identity (any, for no ability) cools down.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool HasCooldown(AbilityHelper.AbilityID abilityID)
+        {
+            for (int i = 0; i < Abilities.Count; ++i)
+            {
+                Ability ability = Abilities[i];
+                if (ability.OnCooldown && (abilityID == AbilityHelper.AbilityID.NoAbility || ability.Attributes?.AbilityID == abilityID))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         public const int kAbilityPoolSize = 19200;
         /// <summary>
         /// The pool grows by half its starting size, 9600 abilities at a time.

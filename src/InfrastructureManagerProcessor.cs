@@ -5,7 +5,7 @@ using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Services;
 using Carbon.Simulation.Data;
-using static Carbon.Core.Log;
+using static Carbon.Core.Log.LogCategories;
 using static Carbon.Simulation.AbilityHelper;
 using static Carbon.Simulation.TargetingHelper;
 
@@ -25,6 +25,15 @@ namespace Carbon.Simulation
         private Collection<TaskBase<InfrastructureTaskType>> mTaskScratchPad;
 
         private readonly Action<Entity<Sim>, IConsistencyRecord> mProcessInfrastructureManagerDelegate;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public InfrastructureManagerProcessor()
+            : base(SimProfilerCategory.AI, nameof(InfrastructureManagerProcessor))
+        {
+            mCasterScratchPad = new Collection<Entity<Sim>>(kMaxTasks);
+            mTaskScratchPad = new Collection<TaskBase<InfrastructureTaskType>>(kMaxTasks);
+            mProcessInfrastructureManagerDelegate = ProcessInfrastructureManager;
+        }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
@@ -37,9 +46,9 @@ namespace Carbon.Simulation
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess,
             IConsistencyRecord consistencyRecord)
         {
-            entityProcess.FilterCollection.SimPlayerInfrastructureManagerFilter.ForEach(
+            entityProcess.EntitySystem.Query().HasAll<InfrastructureManagerComponent>().Do(
                 mProcessInfrastructureManagerDelegate, consistencyRecord);
-            Assert(entityProcess.FilterCollection.SimPlayerInfrastructureManagerFilter.Count < kMaxCommanders,
+            Assert(entityProcess.EntitySystem.Query().HasAll<InfrastructureManagerComponent>().ToArray().Length < kMaxCommanders,
                 "Should only have at most the maximum number of commanders allowed in this sim");
         }
 
@@ -62,18 +71,18 @@ namespace Carbon.Simulation
             if (bestTask == null)
             {
 #if DEBUG
-                if (commanderEntity.GetComponent<PlayerComponent>().PlayerNumber == 1)
+                if (commanderEntity.GetComponent<Commander<Sim>>().SlotID == 1)
                 {
                     LogCategory(LogFilter.Debug, "Task Debug", $"No valid tasks for commander");
                 }
 #endif
 
-                Event<NonexistentChamberAssignmentCommandEvent>.Broadcast(
+                commanderEntity.SendEvent(
                     NonexistentChamberAssignmentCommandEvent.GetEvent(commanderEntity));
                 return;
             }
 #if DEBUG
-            if (commanderEntity.GetComponent<PlayerComponent>().PlayerNumber == 1)
+            if (commanderEntity.GetComponent<Commander<Sim>>().SlotID == 1)
             {
                 LogCategory(LogFilter.Debug, "Task Debug", $"Found {bestTask.CasterCount} valid casters at priority {bestTask.TaskPriority} for Targets" +
                     $" {bestTask.PrintTargets()} for ability {commanderEntity.GetComponent<InfrastructureManagerComponent>().CurrentUITaskPanelBlueprint.AbilityID}");
@@ -98,7 +107,7 @@ namespace Carbon.Simulation
             if (bestTaskFromList == null)
             {
 #if DEBUG
-                if (commanderEntity.GetComponent<PlayerComponent>().PlayerNumber == 1)
+                if (commanderEntity.GetComponent<Commander<Sim>>().SlotID == 1)
                 {
                     LogCategory(LogFilter.Debug, "Task Debug", $"No list found with a valid task");
                 }
@@ -109,18 +118,18 @@ namespace Carbon.Simulation
             {
                 if (commanderEntity.GetComponent<UnitySelectionComponent>() == null)
                 {
-                    LogCategory(LogFilter.Info, "Player", $"{commanderEntity.GetComponent<PlayerComponent>().DisplayName()}({commanderEntity}) " +
+                    LogCategory(LogFilter.Info, "Player", $"{commanderEntity.GetComponent<Commander<Sim>>().PlayerName}({commanderEntity}) " +
                         $"did not have the selection component");
                 }
                 else if (commanderEntity.GetComponent<UnitySelectionComponent>().SelectedCount <= 0)
                 {
-                    LogCategory(LogFilter.Info, "Player", $"{commanderEntity.GetComponent<PlayerComponent>().DisplayName()}({commanderEntity}) " +
+                    LogCategory(LogFilter.Info, "Player", $"{commanderEntity.GetComponent<Commander<Sim>>().PlayerName}({commanderEntity}) " +
                         $"had no selected tasks count of {commanderEntity.GetComponent<UnitySelectionComponent>().SelectedCount}");
                 }
 
                 bestTaskList = null;
-                bestTask = new TaskBase<InfrastructureTaskType>(
-                    new TaskList<InfrastructureTaskType>(false, 1, "TestOps"),
+                bestTask = new InfrastructureInvocationTask(
+                    new InfrastructureTaskList(false, 1, "TestOps"),
                     new TaskInvocationInfo<InfrastructureTaskType>(InfrastructureTaskType.NonexistentChamberAssignment)
                 );
                 return;
@@ -131,7 +140,7 @@ namespace Carbon.Simulation
         private void PerformBestTask(Entity<Sim> commanderEntity, TaskBase<InfrastructureTaskType> bestTask,
             TaskList<InfrastructureTaskType> bestTaskList)
         {
-            Event<PerformTaskTransientEvent>.Broadcast(PerformTaskTransientEvent.GetEvent(
+            commanderEntity.SendEvent(PerformTaskTransientEvent.GetEvent(
                 bestTask.Targets,
                 commanderEntity,
                 bestTask.CasterCount));
@@ -162,7 +171,7 @@ namespace Carbon.Simulation
                     for (int j = 0; j < task.AbilityAttributes.CasterCount; ++j)
                     {
                         // Send command
-                        Event<CommandEvent>.Broadcast(CommandEvent.GetEvent(
+                        commanderEntity.SendEvent(CommandEvent.GetEvent(
                             commanderEntity,
                             mCasterScratchPad[j],
                             task.Targets[j],
@@ -206,7 +215,7 @@ namespace Carbon.Simulation
             bool verbose = false;
 
             // See if we are on CD
-            AbilityCooldownComponent cooldownComponent = caster.GetComponent<AbilityCooldownComponent>();
+            AbilityCollectionComponent cooldownComponent = caster.GetComponent<AbilityCollectionComponent>();
             if (cooldownComponent.HasCooldown(AbilityID.NoAbility))
             {
 #if DEBUG
@@ -232,7 +241,7 @@ namespace Carbon.Simulation
 
             if (abilityAttributes.AbilityID == AbilityID.ReconfigureChamberToBuilding)
             {
-                if(caster == commanderEntity && caster.GetComponent<MetaComponent>().NameKey == abilityAttributes.TargetKey)
+                if(caster == commanderEntity && caster.GetComponent<EntityInitializationComponent<Sim>>().Blueprint.Name == abilityAttributes.TargetKey)
                 {
                     return false;
                 }
@@ -241,7 +250,7 @@ namespace Carbon.Simulation
                 abilityAttributes.AbilityID == AbilityID.ChamberUpgradeBlueprintTier1Ability2 ||
                 abilityAttributes.AbilityID == AbilityID.ChamberUpgradeBlueprintTier1Ability3)
             {
-                if (caster == targets[0].Value)
+                if (caster == targets[0].TargetEntity)
                 {
                     return false;
                 }
@@ -250,7 +259,7 @@ namespace Carbon.Simulation
             // Validate target
             if (abilityAttributes.TargetTag != EntityTag.SimTagNone)
             {
-                if (!abilityAttributes.TargetTag.HasFlag(targets[0].Value.GetComponent<TagComponent<Sim>>().Tag))
+                if (!abilityAttributes.TargetTag.HasFlag(targets[0].TargetEntity.GetComponent<TagComponent<Sim>>().Tag))
                 {
                     return false;
                 }

@@ -39,7 +39,7 @@ namespace Carbon.Simulation
             /// Builds the entity process, then the simulation's own set-up. The initializers are
             /// keyed by the blueprint element they read; the processors run in this order every
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams, the
-            /// match and relations, the level's script, the AI's maps, groups (and their behaviour) and behaviour trees, objectives,
+            /// match and relations, the level's script, the AI's maps, groups (and their behaviour), tasks (and the infrastructure manager's) and behaviour trees, objectives,
             /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
             /// action collections, modes and goals, their movement (groups ordered to a point arranged
             /// in formation, move orders, then movement states along paths, spline followers along
@@ -124,6 +124,7 @@ namespace Carbon.Simulation
                 mProcessors.Add(new AITacticalProcessor());
                 mProcessors.Add(new TaskManagerProcessor());
                 mProcessors.Add(new TaskProcessor());
+                mProcessors.Add(new InfrastructureManagerProcessor());
                 mProcessors.Add(new AIHarvestingProcessor());
                 mProcessors.Add(new BehaviourTreeProcessor());
                 mProcessors.Add(new ObjectivesProcessor());

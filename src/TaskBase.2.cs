@@ -95,6 +95,42 @@ namespace Carbon.Simulation
         }
         #endregion
 
+        #region Invocation
+        /// <summary>
+        /// What the task invokes: the ability, the casters that may cast it and the targets (one
+        /// per caster), the caster count and priority the infrastructure manager reports, and the
+        /// targets as text.
+        /// </summary>
+        public AbilityAttributes AbilityAttributes;
+
+        public readonly Collection<Entity<Sim>> Casters = new Collection<Entity<Sim>>();
+
+        public readonly Collection<Target<Sim>> Targets = new Collection<Target<Sim>>();
+
+        public int CasterCount
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return Casters.Count; }
+        }
+
+        public int TaskPriority
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return Priority; }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string PrintTargets()
+        {
+            var text = new System.Text.StringBuilder();
+            for (int i = 0; i < Targets.Count; ++i)
+            {
+                text.Append(i == 0 ? "" : ", ").Append(Targets[i].UseTargetEntity ? Targets[i].TargetEntity.ToString() : Targets[i].TargetPosition.ToString());
+            }
+            return text.ToString();
+        }
+        #endregion
+
         #region ITaskComponent
         public TaskAttributes Attributes
         {

@@ -6,6 +6,11 @@ namespace Carbon.Simulation
     /// </summary>
     public sealed class InfrastructureTaskType : TaskTypeBase
     {
+        /// <summary>
+        /// The task given when no task of the board is valid: an assignment to a chamber that
+        /// does not exist.
+        /// </summary>
+        public static readonly InfrastructureTaskType NonexistentChamberAssignment = new InfrastructureTaskType();
     }
 
     /// <summary>

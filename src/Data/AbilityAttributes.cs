@@ -681,6 +681,21 @@ namespace Carbon.Simulation.Data {
             set { m_tags = value; }
         }
 
+        /// <summary>
+        /// What the AI's infrastructure manager reads of an ability: its identity, the tags its
+        /// target must carry, when its effect is processed, the blueprint name it targets and how
+        /// many casters it takes.
+        /// </summary>
+        public AbilityHelper.AbilityID AbilityID { get; set; }
+
+        public TargetingHelper.EntityTag TargetTag { get; set; }
+
+        public TargetingHelper.EffectProcessType EffectProcessType { get; set; }
+
+        public string TargetKey { get; set; }
+
+        public int CasterCount { get; set; } = 1;
+
         Reference<EntityBlueprint> m_blueprint;
         Reference<Tag>[] m_tags;
         int m_maximumInFlight;

@@ -152,5 +152,59 @@ namespace Carbon.Simulation.Tests
                 SessionSteps.EndSession(host);
             }
         }
+
+        // A commander with an infrastructure manager (given here: nothing in the data makes one)
+        // whose task list holds a task of the soldiers' march at a point, one soldier its caster:
+        // the manager validates the caster (it cools down no ability) and commands it to march
+        // there; as the check is written, it lets go of the casters it found before it counts
+        // them, so the task is not taken as valid and stays on its list, and the manager
+        // performs the nonexistent chamber assignment instead (no casters).
+        [Fact]
+        public void TheInfrastructureManagerCommandsItsTasksCasterAndPerformsTheNonexistentChamberAssignment()
+        {
+            ExampleHost host = StartSession(kSoldiersStart);
+            try
+            {
+                var commands = new List<(Entity<Sim> Commander, Entity<Sim> Caster, Vector3 Point)>();
+                var performed = new List<(Entity<Sim> Commander, int CasterCount)>();
+                InfrastructureTaskList list = null;
+                Entity<Sim> soldier = default;
+                SessionSteps.Run(host, sim =>
+                {
+                    Entity<Sim> commander = AICommander(sim);
+                    soldier = commander.GetComponent<CommanderAIGroupComponent>().MemberGroups[0].GetComponent<AIGroupComponent<Sim>>().Members[0];
+                    list = new InfrastructureTaskList(false, 1, "Build");
+                    var task = new InfrastructureInvocationTask(list, new TaskInvocationInfo<InfrastructureTaskType>(InfrastructureTaskType.NonexistentChamberAssignment));
+                    task.AbilityAttributes = sim.AttributeDB.GetAll<AbilityAttributes>().Single(ability => ability.Name == "March");
+                    task.Casters.Add(soldier);
+                    task.Targets.Add(Target<Sim>.Create(new Vector2(30, 30)));
+                    list.Tasks.Add(task);
+                    var manager = new InfrastructureManagerComponent();
+                    manager.TaskLists.Add(list);
+                    commander.AddComponent(new UnitySelectionComponent { SelectedCount = 1 });
+                    commander.AddComponent(manager);
+                    sim.AddHandler<CommandEvent>(ev => commands.Add((ev.Commander, ev.Caster, ev.Target.TargetPosition)));
+                    sim.AddHandler<PerformTaskTransientEvent>(ev => performed.Add((ev.Commander, ev.CasterCount)));
+                }, untilNextFrame: true);
+
+                SessionSteps.Run(host, sim => { }, untilNextFrame: true);
+                SessionSteps.Run(host, sim =>
+                {
+                    // Each frame does the same (a busy host may run more than one between steps).
+                    Assert.NotEmpty(commands);
+                    var command = commands[0];
+                    Assert.Equal(AICommander(sim), command.Commander);
+                    Assert.Equal(soldier, command.Caster);
+                    Assert.Equal(new Vector3(30, 0, 30), command.Point);
+                    Assert.NotEmpty(performed);
+                    Assert.All(performed, perform => Assert.Equal((AICommander(sim), 0), perform));
+                    Assert.Single(list.Tasks);
+                }, untilNextFrame: true);
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
     }
 }

@@ -22,6 +22,24 @@ namespace Carbon.Core.Log
             }
         }
 
+        // A rule the caller expects to hold, and a consistency rule: a broken one is reported as
+        // an error and the caller goes on.
+        public static void Assert(bool condition, string message)
+        {
+            if (!condition)
+            {
+                LogSink.Write("Assert", "{0}", message);
+            }
+        }
+
+        public static void ConsistencyCheck(bool condition, string message)
+        {
+            if (!condition)
+            {
+                LogSink.Write("Consistency", "{0}", message);
+            }
+        }
+
         // A broken rule the code goes on past (the caller returns): it is reported as an error.
         public static void Abort(string format, params object[] args)
         {
