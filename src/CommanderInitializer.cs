@@ -266,15 +266,6 @@ namespace Carbon.Simulation
                 ? (DolphinAIAttributes)level.AIAttributes
                 : gameAttributes?.AIAttributes;
 
-            // An AI that harvests: its commander's harvesting runs (its nodes, its workers), and
-            // the team's plan selects as its worker template the ability its workers harvest with.
-            AIHarvestingAttributes harvestingAttributes = aiAttributes?.HarvestingAttributes;
-            if (harvestingAttributes?.HarvestingAbility?.Target != null)
-            {
-                commander.AddComponent(commander.GetComponent<AICommanderExtraComponent>().AIHarvestingComponent);
-                teamEntity.GetComponent<AIBehaviorPlanComponent>().WorkerTemplateSelector.SelectedTemplate.Ability = harvestingAttributes.HarvestingAbility.Target;
-            }
-
             AITacticalAttributes tacticalAttributes = aiAttributes?.AITacticalAttributes;
             if (tacticalAttributes?.TacticalWaveAttributesCollection == null || tacticalAttributes.TacticalWaveAttributesCollection.Length == 0)
             {
@@ -296,6 +287,16 @@ namespace Carbon.Simulation
             waves.Commander = commander;
             waves.AttackWaves.Add(tactical.Wave);
             teamEntity.AddComponent(waves);
+
+            // An AI that harvests (its workers join the captain's requested group, so it needs the
+            // team's waves): its commander's harvesting runs (its nodes, its workers), and the
+            // team's plan selects as its worker template the ability its workers harvest with.
+            AIHarvestingAttributes harvestingAttributes = aiAttributes?.HarvestingAttributes;
+            if (harvestingAttributes?.HarvestingAbility?.Target != null)
+            {
+                commander.AddComponent(commander.GetComponent<AICommanderExtraComponent>().AIHarvestingComponent);
+                teamEntity.GetComponent<AIBehaviorPlanComponent>().WorkerTemplateSelector.SelectedTemplate.Ability = harvestingAttributes.HarvestingAbility.Target;
+            }
         }
 
         /// <summary>
