@@ -595,6 +595,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ClosestDropOffUpdatedEventHandler(ClosestDropOffUpdatedEvent ev)
         {
+            // A node's closest drop-off is the way its commander harvests it: the nodes of the
+            // commanders of the previous drop-off and of the new one changed.
+            ev.ResourceNode.SendEvent(new ResourceNodesUpdatedEvent(ev.ResourceNode));
             var commanderComponent = ev.Team.GetComponent<AICommanderComponent>();
             // A team the AI does not play re-plans no workers.
             if (commanderComponent == null || !ev.Team.HasComponent<AIBehaviorPlanComponent>())
@@ -608,8 +611,6 @@ namespace Carbon.Simulation
                     .WorkerProductionAbility =
                         ev.Team.GetComponent<AIBehaviorPlanComponent>().WorkerTemplateSelector.SelectedTemplate
                             .Ability;
-                // A node's drop-off is its commander's way to it: the commander's nodes changed.
-                commander.SendEvent(new ResourceNodesUpdatedEvent(ev.ResourceNode));
             }
         }
 

@@ -110,6 +110,44 @@ namespace Carbon.Simulation.Tests
             }
         }
 
+        // A node is the AI commander's while the drop-off closest to it is the commander's own: once
+        // the human's depot stands nearer the node, the AI lets go of it and takes none in its
+        // place.
+        [Fact]
+        public void TheAICommanderHarvestsOnlyTheNodesWhoseClosestDropOffIsItsOwn()
+        {
+            ExampleHost host = StartSession(kHarvestStart);
+            try
+            {
+                Entity<Sim> humanDepot = default;
+                SessionSteps.Run(host, sim =>
+                {
+                    Entity<Sim> node = Assert.Single(With<ResourceNodeComponent<Sim>>(sim));
+                    Assert.Single(AICommander(sim).GetComponent<AIHarvestingComponent>().ResourceNodes);
+                    Vector2 at = node.GetComponent<PositionComponent>().Position2;
+                    humanDepot = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
+                    {
+                        Label = "Depot",
+                        Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Depot"),
+                        LifetimeStage = EntityLifetimeStage.Completed,
+                        CreationPayload = new SimCreationPayload
+                        {
+                            CommanderEntity = sim.LocalCommander,
+                            ParentEntity = sim.LocalCommander,
+                            HasPosition = true,
+                            Position = new Vector3(at.X + 1, 0, at.Y),
+                            HasOrientation = true,
+                        },
+                    });
+                }, untilNextFrame: true);
+                SessionSteps.Run(host, sim => Assert.Empty(AICommander(sim).GetComponent<AIHarvestingComponent>().ResourceNodes), untilNextFrame: true);
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
         // The AI's army group is idle (it carries no attack, patrol or mine order), so the group
         // behaviour prunes it each frame: the two soldiers lose their membership outside the group
         // (their member component goes); the group lets the later one go (a removal it is told of
