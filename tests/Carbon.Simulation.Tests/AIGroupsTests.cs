@@ -191,6 +191,40 @@ namespace Carbon.Simulation.Tests
             }
         }
 
+        // A group that carries an attack order is left to that order: its members that lost their
+        // membership are not let go, and the group stands.
+        [Fact]
+        public void AGroupWithAnAttackOrderIsNotPruned()
+        {
+            ExampleHost host = StartSession(kSoldiersStart);
+            try
+            {
+                int removals = 0;
+                Entity<Sim> group = default;
+                SessionSteps.Run(host, sim =>
+                {
+                    group = AICommander(sim).GetComponent<CommanderAIGroupComponent>().MemberGroups[0];
+                    group.AddComponent(new AttackOrderComponent { Type = AbilityType.Attack });
+                    sim.AddHandler<GroupMemberRemovedEvent>(ev => ++removals);
+                    sim.AddHandler<GroupDisbandedEvent>(ev => ++removals);
+                    foreach (Entity<Sim> soldier in group.GetComponent<AIGroupComponent<Sim>>().Members)
+                    {
+                        soldier.RemoveComponent<AIGroupMemberComponent<Sim>>();
+                    }
+                }, untilNextFrame: true);
+
+                SessionSteps.Run(host, sim =>
+                {
+                    Assert.Equal(0, removals);
+                    Assert.Equal(2, group.GetComponent<AIGroupComponent<Sim>>().Members.Count);
+                }, untilNextFrame: true);
+            }
+            finally
+            {
+                SessionSteps.EndSession(host);
+            }
+        }
+
         // A commander with an infrastructure manager (given here: nothing in the data makes one)
         // whose task list holds a task of the soldiers' march at a point, one soldier its caster:
         // the manager validates the caster (it cools down no ability) and commands it to march
