@@ -599,6 +599,11 @@ namespace Carbon.Simulation.Data {
         }
 
         /// <summary>
+        /// Whether the ability is cast by itself (autocast).
+        /// </summary>
+        public bool IsAuto => (m_autocastFlags & AbilityAutocastFlags.Autocast) != 0;
+
+        /// <summary>
         /// The kinds the ability is of, for the AI's groups.
         /// </summary>
         public AbilityMask Mask {
@@ -689,6 +694,21 @@ namespace Carbon.Simulation.Data {
             get { return m_tags ?? System.Array.Empty<Reference<Tag>>(); }
             set { m_tags = value; }
         }
+
+        /// <summary>
+        /// What the AI's infrastructure manager reads of an ability: its identity, the tags its
+        /// target must carry, when its effect is processed, the blueprint name it targets and how
+        /// many casters it takes.
+        /// </summary>
+        public AbilityHelper.AbilityID AbilityID { get; set; }
+
+        public TargetingHelper.EntityTag TargetTag { get; set; }
+
+        public TargetingHelper.EffectProcessType EffectProcessType { get; set; }
+
+        public string TargetKey { get; set; }
+
+        public int CasterCount { get; set; } = 1;
 
         Reference<EntityBlueprint> m_blueprint;
         Reference<Tag>[] m_tags;
