@@ -40,7 +40,7 @@ namespace Carbon.Simulation
             /// keyed by the blueprint element they read (a placed building's base state by its
             /// construction attributes); the processors run in this order every
             /// tick: bookkeeping (tags, suspension, registries, timers), commanders, teams, the
-            /// match and relations, the level's script, the AI's maps, build orders and behaviour trees, objectives,
+            /// match and relations, the level's script, the AI's maps, groups (and their behaviour), tasks (and the infrastructure manager's), build orders and behaviour trees, objectives,
             /// cutscenes and notifications, the entities' buffs, orders and the abilities they cast,
             /// action collections, modes and goals, their movement (groups ordered to a point arranged
             /// in formation, move orders, then movement states along paths, spline followers along
@@ -126,9 +126,11 @@ namespace Carbon.Simulation
                 mProcessors.Add(new HeatMapProcessor());
                 mProcessors.Add(new InfluenceMapProcessor());
                 mProcessors.Add(new AIGroupProcessor());
+                mProcessors.Add(new GroupBehaviorProcessor());
                 mProcessors.Add(new AITacticalProcessor());
                 mProcessors.Add(new TaskManagerProcessor());
                 mProcessors.Add(new TaskProcessor());
+                mProcessors.Add(new InfrastructureManagerProcessor());
                 mProcessors.Add(new AIHarvestingProcessor());
                 mProcessors.Add(new AIInfrastructureProcessor());
                 mProcessors.Add(new BehaviourTreeProcessor());
