@@ -15,6 +15,11 @@ namespace Carbon.Simulation
         public Entity<Sim>                          Producer { get { return mProducer; } private set { mProducer = value; } }
         public Tag                                  QueueTag { get { return mQueueTag; } private set { mQueueTag = value; } }
 
+        /// <summary>
+        /// The producer's commander.
+        /// </summary>
+        public Entity<Sim>                          Commander { get { return CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(mProducer); } }
+
         private ProductionEnqueueResult             mProductionResult;
         private int                                 mItemID;
         private EntityBlueprint                     mBlueprint;

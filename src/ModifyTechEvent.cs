@@ -38,8 +38,8 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// A fake tech (a stand-in for a production lock) gets only the direct change, none that
-        /// reaches realizations or supersets; the techs posted here are real ones.
+        /// A fake tech (a production's lock on its tech) gets only the direct change, none that
+        /// reaches realizations or supersets.
         /// </summary>
         public bool TechIsFake
         {
@@ -61,6 +61,22 @@ namespace Carbon.Simulation
             modifyTechEvent.TechOwner = techOwner;
             modifyTechEvent.TechAttributes = techAttributes;
             modifyTechEvent.TechModifyOperation = techModifyOperation;
+            modifyTechEvent.TechIsFake = false;
+
+            return modifyTechEvent;
+        }
+
+        /// <summary>
+        /// A fake tech is a production's lock on its tech (TechTreeProcessor's production-lock
+        /// handlers): the operation locks or releases the tech on the owner's tree.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static ModifyTechEvent<TEntity> GetLockoutEvent(Entity<TEntity> techOwner,
+                                                               TechAttributes techAttributes,
+                                                               ModificationOperation techModifyOperation)
+        {
+            ModifyTechEvent<TEntity> modifyTechEvent = GetEvent(techOwner, techAttributes, techModifyOperation);
+            modifyTechEvent.TechIsFake = true;
 
             return modifyTechEvent;
         }

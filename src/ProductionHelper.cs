@@ -104,6 +104,10 @@ namespace Carbon.Simulation
                         // are cancelled, and the batches count against the limit.
                         productionComponent.AddInvoices(queueTag, request.BlueprintToProduce, System.Math.Min(request.AmountToProduce, maximumBatches), sInvoiceScratchpad);
                         sInvoiceScratchpad.Clear();
+                        // The item's addition to the queue is told (the tech tree processor locks a
+                        // tech it produces).
+                        var queuedItems = productionComponent.Producing(queueTag);
+                        entityProcess.Post(EntityAddToProductionQueueEvent.GetEvent(ProductionEnqueueResult.Success, queuedItems[queuedItems.Count - 1].ItemID, request.BlueprintToProduce, producer, queueTag));
                         maximumBatches -= System.Math.Min(request.AmountToProduce, maximumBatches);
 
                         // After a successful payment, the capped queue is expected to accept
@@ -254,6 +258,9 @@ namespace Carbon.Simulation
             if(productionItem != null)
             {
                 productionComponent.RemoveItem(productionItem);
+                // The cancelled production is told before it is released (the tech tree processor
+                // releases the lock of a tech it produces).
+                entityProcess.Post(ProductionCancelledEvent<Sim>.GetEvent(producer, CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(producer), productionItem.TechProduction));
                 RefundAndReleaseItem(productionItem, entityProcess, releaseSpawnPayload);
             }
             else
@@ -261,6 +268,7 @@ namespace Carbon.Simulation
                 FlowControl.For(0, productionComponent.Producing(queueTag).Count - 1, i =>
                 {
                     var item = productionComponent.ProducingAt(queueTag, i);
+                    entityProcess.Post(ProductionCancelledEvent<Sim>.GetEvent(producer, CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(producer), item.TechProduction));
                     RefundAndReleaseItem(item, entityProcess, releaseSpawnPayload);
                     return true;
                 });

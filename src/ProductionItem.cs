@@ -27,6 +27,12 @@ namespace Carbon.Simulation
         public Tag QueueTag;
         public int Amount;
         public ReleaseForSpawningDelegate ReleaseForSpawning;
+
+        /// <summary>
+        /// The item taken as a tech on its owner's tree, when its blueprint produces a tech; the
+        /// tech tree processor keeps it here when it is queued.
+        /// </summary>
+        public TechProduction TechProduction;
         public readonly Collection<InventoryInvoice<Sim>> Invoices = new Collection<InventoryInvoice<Sim>>();
         public readonly Collection<ProductionEntitySpawnPayload> SpawnPayloads = new Collection<ProductionEntitySpawnPayload>();
 
@@ -53,6 +59,7 @@ namespace Carbon.Simulation
             item.ProductionAmount = productionTime.RawValue;
             item.CurrentProductionTicks = 0;
             item.ReleaseForSpawning = releaseForSpawning;
+            item.TechProduction = null;
             return item;
         }
 
@@ -65,6 +72,7 @@ namespace Carbon.Simulation
             Blueprint = null;
             QueueTag = null;
             ReleaseForSpawning = null;
+            TechProduction = null;
             Invoices.Clear();
             SpawnPayloads.Clear();
             sItemPool.Release(this);

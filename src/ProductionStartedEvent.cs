@@ -30,6 +30,17 @@ namespace Carbon.Simulation
     public Real TotalDuration { [MethodImpl(MethodImplOptions.NoInlining)] get { return mTotalDuration; } [MethodImpl(MethodImplOptions.NoInlining)] private set { mTotalDuration = value; } }
     public Tag QueueTag { [MethodImpl(MethodImplOptions.NoInlining)] get { return mQueueTag; } [MethodImpl(MethodImplOptions.NoInlining)] private set { mQueueTag = value; } }
 
+    /// <summary>
+    /// The started item taken as a tech, as its producer's queue keeps it; null for an item that
+    /// produces no tech.
+    /// </summary>
+    public TechProduction Production { [MethodImpl(MethodImplOptions.NoInlining)] get { return mProducer is Entity<Sim> producer ? TechProduction.Find(producer, mQueueTag, mItemID) : null; } }
+
+    /// <summary>
+    /// The same production, as the producer's own queue holds it.
+    /// </summary>
+    public TechProduction LocalProduction { [MethodImpl(MethodImplOptions.NoInlining)] get { return Production; } }
+
     #region Reservation API
 
     /// <summary>

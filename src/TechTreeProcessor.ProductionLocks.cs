@@ -5,6 +5,7 @@ using Carbon.Core.Events;
 using Carbon.Core.Pipeline;
 using Carbon.Simulation.Data;
 using System;
+using System.Runtime.CompilerServices;
 
 namespace Carbon.Simulation
 {
@@ -12,95 +13,61 @@ namespace Carbon.Simulation
     {
         partial void SubscribeProductionLocks()
         {
-            mEventBroadcaster.Subscribe<ModifyTechEvent<Sim>>(ModifyTechEventHandler);
             mEventBroadcaster.Subscribe<EntityAddToProductionQueueEvent>(EntityAddToProductionQueueEventHandler);
-            mEventBroadcaster.Subscribe<EntityProducedEvent>(EntityProducedEventHandler);
             mEventBroadcaster.Subscribe<ProductionStartedEvent<Sim>>(ProductionStartedEventHandler);
             mEventBroadcaster.Subscribe<ProductionCancelledEvent<Sim>>(ProductionCancelledEventHandler);
         }
 
         partial void UnsubscribeProductionLocks()
         {
-            mEventBroadcaster.Unsubscribe<ModifyTechEvent<Sim>>(ModifyTechEventHandler);
             mEventBroadcaster.Unsubscribe<EntityAddToProductionQueueEvent>(EntityAddToProductionQueueEventHandler);
-            mEventBroadcaster.Unsubscribe<EntityProducedEvent>(EntityProducedEventHandler);
             mEventBroadcaster.Unsubscribe<ProductionStartedEvent<Sim>>(ProductionStartedEventHandler);
             mEventBroadcaster.Unsubscribe<ProductionCancelledEvent<Sim>>(ProductionCancelledEventHandler);
         }
 
-        private void ModifyTechEventHandler(ModifyTechEvent<Sim> ev)
+        /// <summary>
+        /// What the tech event handler does for a tech owner that produces items: the abilities
+        /// each item it produces takes and starts with are unlocked and activated on its tree.
+        /// </summary>
+        private void UnlockTechForProducedItems(ModifyTechEvent<Sim> ev)
         {
-            if (ev.TargetEntity.IsNull)
+            if (ev.TechOwner.IsNull())
             {
                 return;
             }
 
-            TechProduction[] productionInfo = ev.EntityProxy.gameEntity.EntityData.productionInfo;
+            TechProduction[] productionInfo = TechProduction.ProductionInfoOf(ev.TechOwner);
 
             if (productionInfo.Length != 0)
             {
                 for (int i = 0; i < productionInfo.Length; i++)
                 {
-                    CSVEntity csvEntity = CSVDatabase.Instance.FindRow<CSVEntity>(productionInfo[i].itemToProduceUID, false);
+                    BlueprintAbilities csvEntity = new BlueprintAbilities(productionInfo[i].Blueprint);
 
                     for (int j = 0; j < csvEntity.takeSkillIds.Count; j++)
                     {
                         // Each produced item's skills are unlocked and then activated, in that
                         // order.
-                        ModifyTech(ev.TargetEntity,
-                            AbilityFactory.CreateAttributes(csvEntity.takeSkillIds[j]),
+                        ModifyTech(ev.TechOwner,
+                            csvEntity.takeSkillIds[j],
                             ModificationOperation.UnlockTech);
 
-                        ModifyTech(ev.TargetEntity,
-                            AbilityFactory.CreateAttributes(csvEntity.takeSkillIds[j]),
+                        ModifyTech(ev.TechOwner,
+                            csvEntity.takeSkillIds[j],
                             ModificationOperation.Activate);
                     }
 
                     for (int k = 0; k < csvEntity.startWithSkillIds.Count; k++)
                     {
-                        ModifyTech(ev.TargetEntity,
-                            AbilityFactory.CreateAttributes(csvEntity.startWithSkillIds[k]),
+                        ModifyTech(ev.TechOwner,
+                            csvEntity.startWithSkillIds[k],
                             ModificationOperation.UnlockTech);
 
-                        ModifyTech(ev.TargetEntity,
-                            AbilityFactory.CreateAttributes(csvEntity.startWithSkillIds[k]),
-                            ModificationOperation.Activate);
-                    }
-
-                    if (csvEntity.invulnerableSet)
-                    {
-                        ModifyTech(ev.TargetEntity,
-                            AbilityFactory.CreateAttributes(csvEntity.invulnerableSetId),
-                            ModificationOperation.UnlockTech);
-
-                        ModifyTech(ev.TargetEntity,
-                            AbilityFactory.CreateAttributes(csvEntity.invulnerableSetId),
+                        ModifyTech(ev.TechOwner,
+                            csvEntity.startWithSkillIds[k],
                             ModificationOperation.Activate);
                     }
                 }
-            }
-
-            for (int i = 0; i < ev.EntityProxy.gameEntity.EntityData.alteredSkillIDs.Length; i++)
-            {
-                CSVAbility currentAbilityUpgrade = SimtechDB.GetCurrentAbilityUpgrade(ev.EntityProxy.gameEntity.EntityData.alteredSkillIDs[i]);
-
-                if (currentAbilityUpgrade == null)
-                {
-                    continue;
-                }
-
-                AbilityAttributes attributes = AbilityFactory.CreateAttributes(currentAbilityUpgrade);
-                ModifyTech(ev.TargetEntity, attributes, ModificationOperation.UnlockTech);
-                ModifyTech(ev.TargetEntity, attributes, ModificationOperation.Activate);
-            }
-
-            if (ev.EntityProxy.gameEntity.collection != null &&
-                ev.EntityProxy.gameEntity.collection.collectionData.isInternal)
-            {
-                AbilityAttributes undeletableAttributes = AbilityFactory.CreateAttributes(GlobalConsts.Py3Abilities.kUndeletable);
-
-                ModifyTech(ev.TargetEntity, undeletableAttributes, ModificationOperation.UnlockTech);
-                ModifyTech(ev.TargetEntity, undeletableAttributes, ModificationOperation.Activate);
             }
         }
 
@@ -112,7 +79,7 @@ namespace Carbon.Simulation
         {
             // The commander is used when asked for and present, or whenever there is no producer,
             // even if the commander is null too.
-            if ((useCommanderTechTree && commander.IsNotNull) || producer.IsNull)
+            if ((useCommanderTechTree && commander.IsNotNull) || producer.IsNull())
             {
                 entity = commander;
                 techTreeComponent = commander.GetOrAdd<TechTreeComponent<Sim>>();
@@ -139,19 +106,18 @@ namespace Carbon.Simulation
                 entity = ev.Producer;
             }
 
-            if (entity.IsNull)
+            if (entity.IsNull())
             {
                 return;
             }
 
-            TechAttributes techAttributes = AbilityFactory.CreateAttributes(GlobalConsts.Py3Abilities.kProductionLock);
+            // The production's lock is the tech its blueprint produces: a production that produces
+            // no tech locks nothing.
+            TechAttributes techAttributes = ev.Blueprint?.GetElement<ProduceTechAttributes>()?.TechToProduce;
 
-            if (ev.TargetDescription.EntityData.uid == GlobalConsts.GoldErgoneUID)
+            if (techAttributes == null)
             {
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(entity,
-                    ev.Producer,
-                    techAttributes,
-                    ModificationOperation.UnlockTechDependencies));
+                return;
             }
 
             Entity<Sim> producerOwner = Entity<Sim>.Null;
@@ -171,12 +137,7 @@ namespace Carbon.Simulation
                 GetTechTreeOwnerEntityAndComponent(ev.Producer, ev.Commander, true, out commanderOwner, out _);
             }
 
-            int newQuantity = 1;
-            Property quantityProperty = new Property("newQuantity", newQuantity);
-
-            techAttributes.RefreshLockout(true);
-
-            TechProduction techProduction = new TechProduction(ev.ItemProductionUID)
+            TechProduction techProduction = new TechProduction(ev.ItemID, ev.Blueprint, techAttributes, ev.Producer, ev.Commander)
             {
                 isFake = false,
                 isPrimary = techTreeComponent != null &&
@@ -184,48 +145,37 @@ namespace Carbon.Simulation
                              techTreeComponent.TechStateToTechDictionary[TechState.Locked].Count != 0)
             };
 
-            if (techProduction.isPrimary)
-            {
-                techProduction.SetLockout(techAttributes.TechLockout);
-                techAttributes.EnableLockout = !ev.UpdateFromQueue;
-                quantityProperty = techProduction.TrySetTechProductionQuantity(quantityProperty);
-            }
+            // The production keeps its tech production on its item, where its start and its
+            // cancel find it.
+            TechProduction.Keep(ev.Producer, ev.QueueTag, techProduction);
 
             // When the producer owner differs from the owner entity, the event goes to the
             // producer owner, which may be null.
             if (producerOwner != entity)
             {
-                mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(producerOwner, techProduction, techAttributes, ModificationOperation.UnlockTechDependencies));
+                mEventBroadcaster.Broadcast(ModifyTechEvent<Sim>.GetLockoutEvent(producerOwner, techProduction.Tech, ModificationOperation.UnlockTechDependencies));
             }
             else
             {
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(entity, ev.Producer, techProduction, techAttributes, ModificationOperation.UnlockTechDependencies));
+                mEventBroadcaster.Broadcast(ModifyTechEvent<Sim>.GetLockoutEvent(entity, techProduction.Tech, ModificationOperation.UnlockTechDependencies));
             }
 
             if (commanderOwner != producerOwner && commanderOwner != entity)
             {
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(commanderOwner, ev.Producer, techProduction, techAttributes, ModificationOperation.UnlockTechDependencies));
+                mEventBroadcaster.Broadcast(ModifyTechEvent<Sim>.GetLockoutEvent(commanderOwner, techProduction.Tech, ModificationOperation.UnlockTechDependencies));
             }
 
             if (techProduction.isPrimary)
             {
-                techProduction.SetLockout(techAttributes.TechLockout);
-
-                EntityProxy<Sim, SimCreationPayload> entityProxy = ev.Producer;
-
-                mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(
+                mEventBroadcaster.Broadcast(ModifyTechEvent<Sim>.GetLockoutEvent(
                     entity,
-                    entityProxy,
-                    entityProxy.gameEntity.ProductionComponent.productionQueue.producingProductions[ev.ItemProductionUID].productionProxies[0],
                     techAttributes,
                     ModificationOperation.Activate));
 
                 if (entity != commanderOwner)
                 {
-                    mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(
+                    mEventBroadcaster.Broadcast(ModifyTechEvent<Sim>.GetLockoutEvent(
                         commanderOwner,
-                        entityProxy,
-                        entityProxy.gameEntity.ProductionComponent.productionQueue.producingProductions[ev.ItemProductionUID].productionProxies[0],
                         techAttributes,
                         ModificationOperation.Activate));
                 }
@@ -238,46 +188,6 @@ namespace Carbon.Simulation
                 {
                     mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(commanderOwner, kvContainer, true));
                 }
-
-                // Lockout is switched off after the primary broadcasts so the facet events below
-                // are sent without it.
-                techAttributes.EnableLockout = false;
-            }
-
-            EntityProxy<Sim, SimCreationPayload>[] requiredFacets = ev.EntityProxy.gameEntity.RequiredFacets;
-
-            if (!ev.UpdateFromQueue)
-            {
-                for (int i = 0; i < requiredFacets.Length; i++)
-                {
-                    mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(entity,
-                        ev.Producer,
-                        requiredFacets[i],
-                        techAttributes,
-                        ModificationOperation.UnlockTechDependencies));
-                }
-
-                // Lockout comes back on only when the request did not come from the queue.
-                techAttributes.EnableLockout = true;
-            }
-
-            if (ev.CommanderHotkeyed || !techProduction.isPrimary)
-            {
-                techAttributes.AddModifier(ModificationOperation.UnlockTech);
-            }
-
-            for (int i = 0; i < requiredFacets.Length; i++)
-            {
-                techAttributes.AddModifier(ModificationOperation.UnlockTech);
-
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(entity, requiredFacets[i], techProduction, techAttributes, ModificationOperation.UnlockTech));
-
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(entity, requiredFacets[i], requiredFacets[i], techAttributes, ModificationOperation.Activate));
-            }
-
-            if (ev.CommanderHotkeyed)
-            {
-                techAttributes.EnableLockout = false;
             }
 
             if (!techProduction.isPrimary)
@@ -285,123 +195,68 @@ namespace Carbon.Simulation
                 return;
             }
 
-            if (techAttributes.EnableLockout)
-            {
-                // Throws when no available tech matches the production UID.
-                techAttributes.TechLockoutLifespan = techTreeComponent.TechStateToTechDictionary[TechState.Available].Find(x => x.TECHUID == ev.ItemProductionUID).TechLockoutLifespan;
-            }
-
-            EntityProxy<Sim, SimCreationPayload> technologiesForEntity = ev.EntityProxy.GetTechnologiesForEntity(ev.ItemProductionUID);
+            TechProduction[] productionInfo = TechProduction.ProductionInfoOf(ev.Producer);
             bool outputt = false;
 
-            for (int i = 0; i < technologiesForEntity.gameEntity.OutputtProxies.Length; i++)
+            // Outputts count only when the producer makes exactly this one item.
+            if (productionInfo.Length == 1 && productionInfo[0].Blueprint == ev.Blueprint)
             {
-                mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(
-                    entity,
-                    ev.Producer,
-                    technologiesForEntity.gameEntity.OutputtProxies[i].EntityProxy,
-                    techAttributes,
-                    ModificationOperation.UnlockTechDependencies));
-
-                for (int j = 0; j < technologiesForEntity.gameEntity.OutputtProxies[i].EntityProxy.gameEntity.OutputtProxies.Length; j++)
-                {
-                    mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(
-                        entity,
-                        ev.Producer,
-                        technologiesForEntity.gameEntity.OutputtProxies[i].EntityProxy.gameEntity.OutputtProxies[j].EntityProxy,
-                        techAttributes,
-                        ModificationOperation.UnlockTechDependencies));
-                }
-
-                mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(
-                    entity,
-                    ev.Producer,
-                    technologiesForEntity.gameEntity.OutputtProxies[i].EntityProxy,
-                    technologiesForEntity.gameEntity.OutputtProxies[i].EntityProxy,
-                    techAttributes,
-                    ModificationOperation.Activate));
-
-                // Outputts count only when the producer makes exactly this one item and outputts
-                // were asked for.
-                if (ev.Producer.gameEntity.EntityData.productionInfo.Length == 1 &&
-                    ev.Producer.gameEntity.EntityData.productionInfo[0].itemToProduceUID == ev.ItemProductionUID &&
-                    ev.UseOutputts)
-                {
-                    outputt = true;
-                }
+                outputt = true;
             }
 
             if (entity != producerOwner)
             {
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(producerOwner, ev.Producer, techProduction, techAttributes, ModificationOperation.UnlockTech));
+                mEventBroadcaster.Broadcast(ModifyTechEvent<Sim>.GetLockoutEvent(producerOwner, techProduction.Tech, ModificationOperation.UnlockTech));
             }
             else
             {
-                mEventBroadcaster.Broadcast(ModifyTechLockoutEvent<Sim>.GetEvent(entity, ev.Producer, techAttributes, ModificationOperation.UnlockTech));
+                mEventBroadcaster.Broadcast(ModifyTechEvent<Sim>.GetLockoutEvent(entity, techAttributes, ModificationOperation.UnlockTech));
             }
 
             IKVContainer kvProduction = techProduction.GetIKVContainer();
 
-            // CreatingOutputts is written only when a lockout event has already occurred.
-            if (ModifyTechLockoutEvent<Sim>.Occurred)
+            if (outputt)
             {
-                if (outputt)
-                {
-                    kvProduction["CreatingOutputts"] = true;
-                    techAttributes.AddModifier(ModificationOperation.UnlockTech);
-                }
-                else
-                {
-                    kvProduction["CreatingOutputts"] = false;
-                }
+                kvProduction["CreatingOutputts"] = true;
+            }
+            else
+            {
+                kvProduction["CreatingOutputts"] = false;
             }
 
-            mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(ev.EntityProxy, kvProduction, false));
+            mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(ev.Producer, kvProduction, false));
             mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(entity, kvProduction, false));
 
             if (entity != commanderOwner && commanderOwner.IsNotNull)
             {
                 mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(commanderOwner, kvProduction, false));
             }
-
-            // Only productions that are not available mark the request as locked out.
-            if (techProduction.Lockout == StateLockout.Available)
-            {
-                return;
-            }
-
-            ev.IsLockedOut.Value = true;
-        }
-
-        private void EntityProducedEventHandler(EntityProducedEvent ev)
-        {
-            // Modifiers are written again only when a lockout was recorded while queueing.
-            if (!ev.IsLockedOut.WasWritten)
-            {
-                return;
-            }
-
-            ev.TargetEntity.BuffComponent.Modifiers.Write();
         }
 
         private void ProductionStartedEventHandler(ProductionStartedEvent<Sim> ev)
         {
+            // Only a production that produces a tech has a tech production to lock.
+            if (ev.Production == null)
+            {
+                return;
+            }
+
             // The guard reads Production, but the owner values below are taken from
             // LocalProduction.
-            if (ev.Production.ProducerProxy.IsNull &&
-                ev.Production.Commander.IsNull)
+            if (ev.Production.ProducerProxy.IsNull() &&
+                ev.Production.Commander.IsNull())
             {
                 return;
             }
 
             Entity<Sim> producer = ev.LocalProduction.ProducerProxy.IsNotNull ? 
-                                   ev.LocalProduction.ProducerProxy.gameEntity.Entity : 
+                                   ev.LocalProduction.ProducerProxy : 
                                    Entity<Sim>.Null;
             Entity<Sim> commander;
             
             if (ev.LocalProduction.Commander.IsNotNull)
             {
-                commander = ev.LocalProduction.Commander.gameEntity.Entity;
+                commander = ev.LocalProduction.Commander;
             }
             else
             {
@@ -420,37 +275,21 @@ namespace Carbon.Simulation
 
             IKVContainer kvContainer = ev.LocalProduction.GetIKVContainer();
 
-            TechAttributes techAttributes = AbilityFactory.CreateAttributes(GlobalConsts.Py3Abilities.kProductionLock);
-            techAttributes.RefreshLockout(true);
-
-            if (ev.LocalProduction.isPrimary)
-            {
-                techAttributes.SetLockout(ev.LocalProduction.Lockout, false);
-                techAttributes.AddModifier(ModificationOperation.Activate);
-            }
-            else
-            {
-                techAttributes.EnableLockout = false;
-                techAttributes.AddModifier(ModificationOperation.UnlockTech);
-            }
-
-            mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(techOwner, ev.Production, techAttributes, ModificationOperation.Activate));
+            mEventBroadcaster.Broadcast(ModifyTechEvent<Sim>.GetLockoutEvent(techOwner, ev.Production.Tech, ModificationOperation.Activate));
 
             if (producerOwner != techOwner)
             {
-                mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(producerOwner, ev.Production, techAttributes, ModificationOperation.Activate));
+                mEventBroadcaster.Broadcast(ModifyTechEvent<Sim>.GetLockoutEvent(producerOwner, ev.Production.Tech, ModificationOperation.Activate));
             }
-
-            techAttributes.RefreshLockout(true);
 
             if (producer != commander)
             {
-                mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(commander, producer, ev.LocalProduction, techAttributes, ModificationOperation.UnlockTechDependencies));
+                mEventBroadcaster.Broadcast(ModifyTechEvent<Sim>.GetLockoutEvent(commander, ev.LocalProduction.Tech, ModificationOperation.UnlockTechDependencies));
             }
 
             // The change events are sent only when this production is still among the tree's
             // available techs.
-            if (!techTreeComponent.TechStateToTechDictionary[TechState.Available].Exists(x => x is TechProduction production && production == ev.LocalProduction))
+            if (!techTreeComponent.TechStateToTechDictionary[TechState.Available].ContainsKey(ev.LocalProduction.Tech))
             {
                 return;
             }
@@ -465,6 +304,12 @@ namespace Carbon.Simulation
 
         private void ProductionCancelledEventHandler(ProductionCancelledEvent<Sim> ev)
         {
+            // Only a cancelled production that produces a tech has a lock to release.
+            if (ev.Production == null)
+            {
+                return;
+            }
+
             Entity<Sim> primaryOwner;
             Entity<Sim> producerOwner;
 
@@ -496,12 +341,11 @@ namespace Carbon.Simulation
             TechTreeComponent<Sim> techTreeComponent = TechTreeComponent<Sim>.GetOrAddTechTreeComponent(primaryOwner);
 
             // Only the first matching active production is released in each tree.
-            for (int i = 0; i < techTreeComponent.TechStateToTechDictionary[TechState.Active].Count; i++)
+            for (int i = 0; i < techTreeComponent.TechStateToTechDictionary[TechState.InProduction].Count; i++)
             {
-                if (techTreeComponent.TechStateToTechDictionary[TechState.Active][i] is TechProduction tp &&
-                    tp == ev.Production)
+                if (techTreeComponent.TechStateToTechDictionary[TechState.InProduction].GetKeyAtIndex(i) == ev.Production.Tech)
                 {
-                    tp.Release();
+                    ev.Production.Release();
                     break;
                 }
             }
@@ -510,12 +354,11 @@ namespace Carbon.Simulation
             {
                 techTreeComponent = TechTreeComponent<Sim>.GetOrAddTechTreeComponent(producerOwner);
 
-                for (int i = 0; techTreeComponent.TechStateToTechDictionary[TechState.Active].Count != i; i++)
+                for (int i = 0; techTreeComponent.TechStateToTechDictionary[TechState.InProduction].Count != i; i++)
                 {
-                    if (techTreeComponent.TechStateToTechDictionary[TechState.Active][i] is TechProduction tp &&
-                        tp == ev.Production)
+                    if (techTreeComponent.TechStateToTechDictionary[TechState.InProduction].GetKeyAtIndex(i) == ev.Production.Tech)
                     {
-                        tp.Release();
+                        ev.Production.Release();
                         break;
                     }
                 }
@@ -525,17 +368,53 @@ namespace Carbon.Simulation
 
             mEventBroadcaster.Broadcast(new TechProductionChangedEvent<Sim>(producerOwner, kvContainer, false));
 
-            TechAttributes techAttributes = AbilityFactory.CreateAttributes(GlobalConsts.Py3Abilities.kProductionLock);
-            techAttributes.RefreshLockout(true);
+            TechAttributes techAttributes = ev.Production.Tech;
 
-            mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(primaryOwner, ev.Production, techAttributes, ModificationOperation.Deactivate));
+            mEventBroadcaster.Broadcast(ModifyTechEvent<Sim>.GetLockoutEvent(primaryOwner, techAttributes, ModificationOperation.Deactivate));
 
-            if (producerOwner.IsNull)
+            if (producerOwner.IsNull())
             {
                 return;
             }
 
-            mEventBroadcaster.Broadcast(new ModifyTechLockoutEvent<Sim>(producerOwner, ev.Production, techAttributes, ModificationOperation.Deactivate));
+            mEventBroadcaster.Broadcast(ModifyTechEvent<Sim>.GetLockoutEvent(producerOwner, techAttributes, ModificationOperation.Deactivate));
+        }
+
+        /// <summary>
+        /// A production lock (a fake tech event): the tech its production makes is held on the
+        /// owner's tree while it is queued (UnlockTech, UnlockTechDependencies: InQueue) and while
+        /// it is produced (Activate: InProduction), so it is not researched twice at once; a
+        /// cancel (Deactivate) takes it off the tree again. A tech the tree holds completed or
+        /// already further along stays as it is.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ModifyProductionLock(Entity<Sim> techOwner, TechAttributes techAttributes, ModificationOperation techModification)
+        {
+            TechTreeComponent<Sim> techTree = TechTreeComponent<Sim>.GetOrAddTechTreeComponent(techOwner);
+            TechState? previous = techTree.GetTechState(techAttributes);
+
+            if ((techModification & ModificationOperation.Deactivate) != 0)
+            {
+                if (previous == TechState.InQueue || previous == TechState.InProduction)
+                {
+                    techTree.UnregisterTech(techAttributes);
+                }
+                return;
+            }
+
+            if (previous == TechState.Completed || previous == TechState.InProduction)
+            {
+                return;
+            }
+
+            if ((techModification & ModificationOperation.Activate) != 0)
+            {
+                techTree.RegisterTech(techAttributes, TechState.InProduction);
+            }
+            else if (previous != TechState.InQueue && (techModification & (ModificationOperation.UnlockTech | ModificationOperation.UnlockTechDependencies)) != 0)
+            {
+                techTree.RegisterTech(techAttributes, TechState.InQueue);
+            }
         }
     }
 }

@@ -39,8 +39,7 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// The production-lock handlers (TechTreeProcessor.ProductionLocks.cs) subscribe here once
-        /// they are built; without them nothing is subscribed.
+        /// The production-lock handlers (TechTreeProcessor.ProductionLocks.cs) subscribe here.
         /// </summary>
         partial void SubscribeProductionLocks();
 
@@ -207,7 +206,17 @@ namespace Carbon.Simulation
                 return;
             }
 
-            ModifyTech(ev.TechOwner, ev.TechAttributes, ev.TechModifyOperation);
+            // A fake tech is a production's lock (TechTreeProcessor.ProductionLocks.cs): it holds
+            // the production's tech on the tree while it is queued or produced.
+            if (ev.TechIsFake)
+            {
+                ModifyProductionLock(ev.TechOwner, ev.TechAttributes, ev.TechModifyOperation);
+            }
+            else
+            {
+                ModifyTech(ev.TechOwner, ev.TechAttributes, ev.TechModifyOperation);
+                UnlockTechForProducedItems(ev);
+            }
 
             // Fake techs get only the direct change, with no propagation to realizations or
             // supersets.

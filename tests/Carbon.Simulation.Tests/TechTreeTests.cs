@@ -249,5 +249,39 @@ namespace Carbon.Simulation.Tests
                 SessionSteps.EndSession(scene.Host);
             }
         }
+
+        // The production locks: a research that starts holds its tech in production on the
+        // Barracks' commander's tree (so it is not researched twice at once), a cancel takes it
+        // off again, and a research that runs to its end completes it there.
+        [Fact]
+        public void AResearchThatStartsLocksItsTechOnTheCommandersTreeUntilItIsCancelledOrDone()
+        {
+            Scene scene = Start();
+            var started = new ConcurrentQueue<(int ItemID, Tag QueueTag)>();
+            scene.Host.Controller.SimEventSystem.AddHandler<ProductionStartedEvent<Sim>>(e => started.Enqueue((e.ItemID, e.QueueTag)));
+            try
+            {
+                Cast(scene, "Research Drills");
+                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.InProduction));
+                Assert.Empty(scene.Modified);
+                Assert.True(started.TryPeek(out (int ItemID, Tag QueueTag) item));
+
+                var cancel = new CancelProductionCommand();
+                cancel.Setup(scene.Barracks, item.ItemID, item.QueueTag);
+                cancel.Initialize(scene.Commander);
+                Assert.True(scene.Host.Controller.ScheduleCommand(cancel));
+                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == null));
+                Assert.Equal(0, Read(scene, () => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count));
+
+                Cast(scene, "Research Drills");
+                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.InProduction));
+                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
+                Assert.Equal((scene.Commander, scene.Drills, TechState.Completed), Assert.Single(scene.Modified) is var m ? (m.Owner, m.Tech, m.State) : default);
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
     }
 }

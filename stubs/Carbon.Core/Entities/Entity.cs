@@ -41,6 +41,7 @@ namespace Carbon.Core.Entities
         public int GetEntityId() => Id;
         public bool IsEntityDead() => !IsValid;
         public bool IsNull() => !IsValid;
+        public bool IsNotNull => IsValid;
         // The entity's current order of the kind: its order component of that type (null: none).
         public TComponent GetCurrentOrder<TComponent>() where TComponent : class => GetComponent<TComponent>();
 
