@@ -46,6 +46,10 @@ namespace Carbon.Simulation
         /// </summary>
         private readonly HashSet<TechAttributes> mModifiedTechForTick;
         /// <summary>
+        /// The techs modified this tick by owner: another owner may change the same tech in the tick.
+        /// </summary>
+        private readonly HashSet<(Entity<Sim>, TechAttributes)> mModifiedOwnerTechForTick = new HashSet<(Entity<Sim>, TechAttributes)>();
+        /// <summary>
         /// The techs each tech owner (a commander) has completed, as the tech events report them.
         /// </summary>
         private readonly Dictionary<Entity<Sim>, HashSet<TechAttributes>> mCompletedTech;
@@ -234,6 +238,7 @@ namespace Carbon.Simulation
             mAbilityModificationRequests.Clear();
             mAbilityFaceTargetsToReset.Clear();
             mModifiedTechForTick.Clear();
+            mModifiedOwnerTechForTick.Clear();
             mCompletedTech.Clear();
             AbilityCollectionComponent.ShutdownPooledComponentID();
             AbilitySimHelpers.Shutdown();
@@ -260,6 +265,7 @@ namespace Carbon.Simulation
             // Cleared only after every entity has had a chance to re-evaluate its tech
             // requirements for this tick.
             mModifiedTechForTick.Clear();
+            mModifiedOwnerTechForTick.Clear();
 
             // Add and remove requests are applied after ticking, so abilities are never added or
             // removed while the loop is iterating them.
@@ -534,9 +540,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnTechModifiedEvent(TechModifiedEvent<Sim> ev)
         {
-            // Each tech is expected at most once per tick; the set would absorb a duplicate
-            // anyway.
-            Verify.False(mModifiedTechForTick.Contains(ev.TechAttributes), "Tech events are not intended to be doubled up");
+            // Each owner's tech is expected at most once per tick; the set would absorb a
+            // duplicate anyway.
+            Verify.False(!mModifiedOwnerTechForTick.Add((ev.TechOwner, ev.TechAttributes)), "Tech events are not intended to be doubled up");
 
             mModifiedTechForTick.Add(ev.TechAttributes);
 

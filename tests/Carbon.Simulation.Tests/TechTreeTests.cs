@@ -148,6 +148,28 @@ namespace Carbon.Simulation.Tests
             }
         }
 
+        // Two owners completing the same tech in one tick (the barracks' tree and its commander's)
+        // each get it, and the frame goes on.
+        [Fact]
+        public void TwoOwnersCompletingOneTechInATickBothHoldIt()
+        {
+            Scene scene = Start();
+            try
+            {
+                SessionSteps.Run(scene.Host, sim =>
+                {
+                    sim.Post(ModifyTechEvent<Sim>.GetEvent(scene.Barracks, scene.Drills, ModificationOperation.Add));
+                    sim.Post(ModifyTechEvent<Sim>.GetEvent(scene.Commander, scene.Drills, ModificationOperation.Add));
+                }, untilNextFrame: true);
+                Assert.True(StepUntil(scene, () => StateOn(scene.Barracks, scene.Drills) == TechState.Completed && StateOn(scene.Commander, scene.Drills) == TechState.Completed));
+                Assert.Equal(2, scene.Modified.Count);
+            }
+            finally
+            {
+                SessionSteps.EndSession(scene.Host);
+            }
+        }
+
         [Fact]
         public void AnUnlockAbilityActionAtCommanderLevelCompletesTheAbilitysRequiredTechOnTheCommandersTree()
         {
