@@ -50,6 +50,12 @@ namespace Carbon.Simulation
         /// </summary>
         private readonly HashSet<(Entity<Sim>, TechAttributes)> mModifiedOwnerTechForTick = new HashSet<(Entity<Sim>, TechAttributes)>();
         /// <summary>
+        /// The techs modified while the pass runs (by an ability's own cast): every entity sees
+        /// them on the next pass.
+        /// </summary>
+        private readonly HashSet<TechAttributes> mModifiedTechDuringPass = new HashSet<TechAttributes>();
+        private bool mIsProcessingAbilities;
+        /// <summary>
         /// The techs each tech owner (a commander) has completed, as the tech events report them.
         /// </summary>
         private readonly Dictionary<Entity<Sim>, HashSet<TechAttributes>> mCompletedTech;
@@ -239,6 +245,7 @@ namespace Carbon.Simulation
             mAbilityFaceTargetsToReset.Clear();
             mModifiedTechForTick.Clear();
             mModifiedOwnerTechForTick.Clear();
+            mModifiedTechDuringPass.Clear();
             mCompletedTech.Clear();
             AbilityCollectionComponent.ShutdownPooledComponentID();
             AbilitySimHelpers.Shutdown();
@@ -254,10 +261,12 @@ namespace Carbon.Simulation
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
             // Every entity with an ability collection ticks its abilities; others are not visited.
+            mIsProcessingAbilities = true;
             foreach (Entity<Sim> entity in entityProcess.EntitySystem.Query().HasAll<AbilityCollectionComponent>())
             {
                 mProcessAbilitiesDelegate(entity, consistencyRecord);
             }
+            mIsProcessingAbilities = false;
 
             // Face-target resets asked for during the tick are done with once it is over.
             mAbilityFaceTargetsToReset.Clear();
@@ -266,6 +275,8 @@ namespace Carbon.Simulation
             // requirements for this tick.
             mModifiedTechForTick.Clear();
             mModifiedOwnerTechForTick.Clear();
+            mModifiedTechForTick.UnionWith(mModifiedTechDuringPass);
+            mModifiedTechDuringPass.Clear();
 
             // Add and remove requests are applied after ticking, so abilities are never added or
             // removed while the loop is iterating them.
@@ -544,7 +555,7 @@ namespace Carbon.Simulation
             // duplicate anyway.
             Verify.False(!mModifiedOwnerTechForTick.Add((ev.TechOwner, ev.TechAttributes)), "Tech events are not intended to be doubled up");
 
-            mModifiedTechForTick.Add(ev.TechAttributes);
+            (mIsProcessingAbilities ? mModifiedTechDuringPass : mModifiedTechForTick).Add(ev.TechAttributes);
 
             // The owner's completed techs follow the state each event reports.
             if (!mCompletedTech.TryGetValue(ev.TechOwner, out HashSet<TechAttributes> completedTech))

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 using Carbon.Core;
 using Carbon.Core.Collections;
@@ -181,6 +182,9 @@ namespace Carbon.Simulation.Tests
                 // The unlock adds it to the tree completed; what requires the tech is told once.
                 Assert.Equal(new[] { (scene.Commander, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
                 Assert.Null(Read(scene, () => StateOn(scene.Barracks, scene.Drills)));
+                // The change came during the caster's own abilities pass: its "Drill", which
+                // requires the tech, has its requirements met on the next pass.
+                Assert.True(StepUntil(scene, () => scene.Barracks.GetComponent<AbilityCollectionComponent>().Abilities.First(a => a.Attributes.Name == "Drill").TechRequirementsMet));
             }
             finally
             {
