@@ -20,11 +20,8 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class AbilitiesRestoreTests
     {
-        private const int kMaxFrames = 80;
-
-        private sealed class Scene
+        private sealed class Scene : SessionScene
         {
-            public ExampleHost Host;
             public Entity<Sim> Commander;
             public Entity<Sim> Scout;
             public Entity<Sim> Dummy;
@@ -32,11 +29,9 @@ namespace Carbon.Simulation.Tests
             public InventoryAttributes Supplies;
         }
 
-        private static string WriteData()
+        // The shipped data with the abilities above added to the scout's collection.
+        private static void ChangeData(JsonArray data)
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "abilities-restore-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
             const string zap = @"""OnCastActions"": 5103, ""ApplicationType"": ""RunActionOnTarget"", ""TargetSelection"": ""InputTarget"", ""TargetInput"": ""SingleTarget"", ""UseRangeLimits"": true, ""MaximumRange"": 4, ""GetInRangeToCast"": true";
             data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityAttributes"", ""id"": 5180, ""name"": ""Costly zap"", " + zap + @", ""InventoryCosts"": [{ ""InventoryID"": 5502, ""Amount"": 30, ""Recipient"": ""Commander"" }] }"));
             data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityAttributes"", ""id"": 5181, ""name"": ""Drilled zap"", " + zap + @", ""RequiredTech"": [6119] }"));
@@ -55,15 +50,11 @@ namespace Carbon.Simulation.Tests
                     }
                 }
             }
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
         }
 
         private static Scene Start(int dummyDistance)
         {
-            string dataFolder = WriteData();
-            var scene = new Scene { Host = SessionSteps.StartSession(dataFolder) };
-            Directory.Delete(dataFolder, true);
+            var scene = new Scene { Host = SessionSteps.StartChangedSession(ChangeData), MaxFrames = 80 };
             scene.Commander = scene.Host.Controller.LocalSimCommander;
             scene.Health = scene.Host.Database.GetObject<InventoryAttributes>("Health");
             scene.Supplies = scene.Host.Database.GetObject<InventoryAttributes>("Supplies");
@@ -86,39 +77,8 @@ namespace Carbon.Simulation.Tests
             return scene;
         }
 
-        private static void Command(Scene scene, string ability, bool targeted = true)
-        {
-            var casters = new Collection<Entity<Sim>>();
-            casters.Add(scene.Scout);
-            var targets = new Collection<Target<Sim>>();
-            if (targeted)
-            {
-                targets.Add(Target<Sim>.Create(scene.Dummy));
-            }
-            var command = new AbilityCommand();
-            command.Setup(scene.Host.Database.GetObject<AbilityAttributes>(ability), casters, targets, OrderQueueOption.Enqueue);
-            command.Initialize(scene.Commander);
-            Assert.True(scene.Host.Controller.ScheduleCommand(command));
-        }
-
-        private static T Read<T>(Scene scene, Func<T> read)
-        {
-            T value = default;
-            SessionSteps.Run(scene.Host, sim => value = read(), untilNextFrame: true);
-            return value;
-        }
-
-        private static bool StepUntil(Scene scene, Func<bool> condition)
-        {
-            for (int i = 0; i < kMaxFrames; ++i)
-            {
-                if (Read(scene, condition))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
+        private static void Command(Scene scene, string ability, bool targeted = true) =>
+            SessionSteps.Cast(scene.Host, ability, scene.Scout, targeted ? new[] { Target<Sim>.Create(scene.Dummy) } : new Target<Sim>[0]);
 
         private static Real Health(Scene scene) => StoreHelper<Sim>.GetInventoryForEntity(scene.Dummy, scene.Health).CurrentAmount;
 
@@ -127,124 +87,80 @@ namespace Carbon.Simulation.Tests
         private static AbilityStateFlags State(Scene scene, string ability) =>
             scene.Scout.GetComponent<AbilityCollectionComponent>().Abilities.Find(scene.Host.Database.GetObject<AbilityAttributes>(ability)).CurrentState.GetStateFlag();
 
-        private static int Orders(Scene scene)
-        {
-            AbilityOrdersComponent orders = scene.Scout.GetComponent<AbilityOrdersComponent>();
-            return orders.ActiveOrderStack.Count + orders.OrderQueue.Count;
-        }
+        private static int Orders(Scene scene) => SessionSteps.Orders(scene.Scout);
 
         private static uint Frame(Scene scene) => scene.Host.Frames.LastProcessedSimFrame.Absolute;
 
         [Fact]
-        public void ACastTakesItsActivationCostAndAnOrderItsCommanderCannotPayIsRefused()
+        public void ACastTakesItsActivationCostAndAnOrderItsCommanderCannotPayIsRefused() => SessionSteps.InSession(Start(dummyDistance: 2), scene =>
         {
-            Scene scene = Start(dummyDistance: 2);
-            try
-            {
-                Assert.Equal((Real)50, Read(scene, () => Supplies(scene)));
+            Assert.Equal((Real)50, scene.Read(() => Supplies(scene)));
 
-                Command(scene, "Costly zap");
-                Assert.True(StepUntil(scene, () => Orders(scene) == 0 && Health(scene) == 95));
-                Assert.Equal((Real)20, Read(scene, () => Supplies(scene)));
+            Command(scene, "Costly zap");
+            Assert.True(scene.StepUntil(() => Orders(scene) == 0 && Health(scene) == 95));
+            Assert.Equal((Real)20, scene.Read(() => Supplies(scene)));
 
-                // 20 supplies do not pay for a second one: nothing is cast and nothing is taken.
-                Command(scene, "Costly zap");
-                Assert.True(StepUntil(scene, () => Orders(scene) == 0));
-                Assert.Equal((Real)95, Read(scene, () => Health(scene)));
-                Assert.Equal((Real)20, Read(scene, () => Supplies(scene)));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            // 20 supplies do not pay for a second one: nothing is cast and nothing is taken.
+            Command(scene, "Costly zap");
+            Assert.True(scene.StepUntil(() => Orders(scene) == 0));
+            Assert.Equal((Real)95, scene.Read(() => Health(scene)));
+            Assert.Equal((Real)20, scene.Read(() => Supplies(scene)));
+        });
 
         [Fact]
-        public void AnAbilityIsNotCastBeforeItsRequiredTechIsCompletedForTheCommander()
+        public void AnAbilityIsNotCastBeforeItsRequiredTechIsCompletedForTheCommander() => SessionSteps.InSession(Start(dummyDistance: 2), scene =>
         {
-            Scene scene = Start(dummyDistance: 2);
-            try
-            {
-                Command(scene, "Drilled zap");
-                Assert.True(StepUntil(scene, () => Orders(scene) == 0));
-                Assert.Equal((Real)100, Read(scene, () => Health(scene)));
+            Command(scene, "Drilled zap");
+            Assert.True(scene.StepUntil(() => Orders(scene) == 0));
+            Assert.Equal((Real)100, scene.Read(() => Health(scene)));
 
-                SessionSteps.Run(scene.Host, sim => TechTreeHelpers.AddTech(scene.Commander, TechTreeComponent<Sim>.GetOrAddTechTreeComponent(scene.Commander),
-                    sim.AttributeDB.GetObject<TechAttributes>("Drills"), TechState.Completed, sim), untilNextFrame: true);
-                Command(scene, "Drilled zap");
-                Assert.True(StepUntil(scene, () => Orders(scene) == 0 && Health(scene) == 95));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            SessionSteps.Run(scene.Host, sim => TechTreeHelpers.AddTech(scene.Commander, TechTreeComponent<Sim>.GetOrAddTechTreeComponent(scene.Commander),
+                sim.AttributeDB.GetObject<TechAttributes>("Drills"), TechState.Completed, sim), untilNextFrame: true);
+            Command(scene, "Drilled zap");
+            Assert.True(scene.StepUntil(() => Orders(scene) == 0 && Health(scene) == 95));
+        });
 
         [Fact]
-        public void AnActiveAbilityPaysItsUpkeepEachIntervalAndIsForcedOutWhenItCannot()
+        public void AnActiveAbilityPaysItsUpkeepEachIntervalAndIsForcedOutWhenItCannot() => SessionSteps.InSession(Start(dummyDistance: 2), scene =>
         {
-            Scene scene = Start(dummyDistance: 2);
-            try
-            {
-                Command(scene, "Channel zap");
-                Assert.True(StepUntil(scene, () => State(scene, "Channel zap") == AbilityStateFlags.Activated));
-                uint activated = Frame(scene);
-                Assert.True(StepUntil(scene, () => State(scene, "Channel zap") == AbilityStateFlags.Cooldown));
-                uint forcedOut = Frame(scene);
+            Command(scene, "Channel zap");
+            Assert.True(scene.StepUntil(() => State(scene, "Channel zap") == AbilityStateFlags.Activated));
+            uint activated = Frame(scene);
+            Assert.True(scene.StepUntil(() => State(scene, "Channel zap") == AbilityStateFlags.Cooldown));
+            uint forcedOut = Frame(scene);
 
-                // Paid after one and two seconds (50 - 2 x 20); the third payment finds 10 and the
-                // ability leaves its 5 s activation then.
-                Assert.Equal((Real)10, Read(scene, () => Supplies(scene)));
-                Assert.InRange(forcedOut - activated, 25u, 40u);
-                Assert.Equal((Real)95, Read(scene, () => Health(scene)));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            // Paid after one and two seconds (50 - 2 x 20); the third payment finds 10 and the
+            // ability leaves its 5 s activation then.
+            Assert.Equal((Real)10, scene.Read(() => Supplies(scene)));
+            Assert.InRange(forcedOut - activated, 25u, 40u);
+            Assert.Equal((Real)95, scene.Read(() => Health(scene)));
+        });
 
         // "Zap nearby" (no target) runs an IssueAbilityOrderAction on the scout: it finds the
         // entities within 4 of the scout, picks the dummy and orders the scout's "Zap" on it.
         [Fact]
-        public void AnIssueAbilityOrderActionOrdersTheCasterToZapTheEntityItFindsAroundIt()
+        public void AnIssueAbilityOrderActionOrdersTheCasterToZapTheEntityItFindsAroundIt() => SessionSteps.InSession(Start(dummyDistance: 2), scene =>
         {
-            Scene scene = Start(dummyDistance: 2);
-            try
-            {
-                var created = new System.Collections.Concurrent.ConcurrentQueue<(string Ability, Target<Sim> Target)>();
-                scene.Host.Controller.SimEventSystem.AddHandler<AbilityOrderCreatedEvent>(e => created.Enqueue((e.Ability.Name, e.Targets.GetOrDefault(0))));
+            var created = new System.Collections.Concurrent.ConcurrentQueue<(string Ability, Target<Sim> Target)>();
+            scene.Host.Controller.SimEventSystem.AddHandler<AbilityOrderCreatedEvent>(e => created.Enqueue((e.Ability.Name, e.Targets.GetOrDefault(0))));
 
-                Command(scene, "Zap nearby", targeted: false);
-                Assert.True(StepUntil(scene, () => created.Count == 2 && Orders(scene) == 0 && Health(scene) == 95));
-                Assert.Equal(new[] { ("Zap nearby", Target<Sim>.None), ("Zap", Target<Sim>.Create(scene.Dummy)) }, created.ToArray());
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Command(scene, "Zap nearby", targeted: false);
+            Assert.True(scene.StepUntil(() => created.Count == 2 && Orders(scene) == 0 && Health(scene) == 95));
+            Assert.Equal(new[] { ("Zap nearby", Target<Sim>.None), ("Zap", Target<Sim>.Create(scene.Dummy)) }, created.ToArray());
+        });
 
         [Fact]
-        public void AnOrderOutOfRangePutsTheAbilityInApproachUntilItsCasterIsInRange()
+        public void AnOrderOutOfRangePutsTheAbilityInApproachUntilItsCasterIsInRange() => SessionSteps.InSession(Start(dummyDistance: 8), scene =>
         {
-            Scene scene = Start(dummyDistance: 8);
-            try
-            {
-                Command(scene, "Costly zap");
-                Assert.True(StepUntil(scene, () => State(scene, "Costly zap") == AbilityStateFlags.Approach));
-                Assert.Equal((Real)100, Read(scene, () => Health(scene)));
-                Assert.Equal((Real)50, Read(scene, () => Supplies(scene)));
+            Command(scene, "Costly zap");
+            Assert.True(scene.StepUntil(() => State(scene, "Costly zap") == AbilityStateFlags.Approach));
+            Assert.Equal((Real)100, scene.Read(() => Health(scene)));
+            Assert.Equal((Real)50, scene.Read(() => Supplies(scene)));
 
-                Assert.True(StepUntil(scene, () => Orders(scene) == 0 && Health(scene) == 95));
-                Assert.True(Read(scene, () => (PositionComponent.GetPosition2(scene.Dummy) - PositionComponent.GetPosition2(scene.Scout)).Magnitude) <= 4);
-                Assert.Equal((Real)20, Read(scene, () => Supplies(scene)));
-                Assert.NotEqual(AbilityStateFlags.Approach, Read(scene, () => State(scene, "Costly zap")));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Assert.True(scene.StepUntil(() => Orders(scene) == 0 && Health(scene) == 95));
+            Assert.True(scene.Read(() => (PositionComponent.GetPosition2(scene.Dummy) - PositionComponent.GetPosition2(scene.Scout)).Magnitude) <= 4);
+            Assert.Equal((Real)20, scene.Read(() => Supplies(scene)));
+            Assert.NotEqual(AbilityStateFlags.Approach, scene.Read(() => State(scene, "Costly zap")));
+        });
     }
 }

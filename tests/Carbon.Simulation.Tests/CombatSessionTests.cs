@@ -22,11 +22,8 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class CombatSessionTests
     {
-        private const int kMaxFrames = 80;
-
-        private sealed class Scene
+        private sealed class Scene : SessionScene
         {
-            public ExampleHost Host;
             public Entity<Sim> Commander;
             public Entity<Sim> Scout;
             public Entity<Sim> Raider;
@@ -34,24 +31,9 @@ namespace Carbon.Simulation.Tests
             public InventoryAttributes Supplies;
         }
 
-        private static string WriteData()
-        {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "combat-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(
-                @"{ ""SlotID"": 1, ""Name"": ""Raiders"", ""PlayerType"": ""AI"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
-            data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
-                @"{ ""MapLocation"": { ""X"": 16, ""Y"": 8 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": 5940 }"));
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
-        }
-
         private static Scene Start()
         {
-            string dataFolder = WriteData();
-            var scene = new Scene { Host = SessionSteps.StartSession(dataFolder) };
-            Directory.Delete(dataFolder, true);
+            var scene = new Scene { Host = SessionSteps.StartChangedSession(data => SessionSteps.AddSecondSlot(data, "Raiders", "AI", 16, 8, 5940)), MaxFrames = 80 };
             scene.Commander = scene.Host.Controller.LocalSimCommander;
             scene.Health = scene.Host.Database.GetObject<InventoryAttributes>("Health");
             scene.Supplies = scene.Host.Database.GetObject<InventoryAttributes>("Supplies");
@@ -103,38 +85,7 @@ namespace Carbon.Simulation.Tests
 
         private static void Command(Scene scene, string ability, Vector2 point) => Command(scene, ability, Target<Sim>.Create(new Vector3(point, Real.Zero)));
 
-        private static void Command(Scene scene, string ability, Target<Sim> target)
-        {
-            var casters = new Collection<Entity<Sim>>();
-            casters.Add(scene.Scout);
-            var targets = new Collection<Target<Sim>>();
-            targets.Add(target);
-            var command = new AbilityCommand();
-            command.Setup(scene.Host.Database.GetObject<AbilityAttributes>(ability), casters, targets, OrderQueueOption.Enqueue);
-            command.Initialize(scene.Commander);
-            Assert.True(scene.Host.Controller.ScheduleCommand(command));
-        }
-
-        // Reads a value on the simulation thread, once the frame after this step is processed.
-        private static T Read<T>(Scene scene, Func<T> read)
-        {
-            T value = default;
-            SessionSteps.Run(scene.Host, sim => value = read(), untilNextFrame: true);
-            return value;
-        }
-
-        // Steps frames until the condition holds; false if it never does.
-        private static bool StepUntil(Scene scene, Func<bool> condition)
-        {
-            for (int i = 0; i < kMaxFrames; ++i)
-            {
-                if (Read(scene, condition))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
+        private static void Command(Scene scene, string ability, Target<Sim> target) => SessionSteps.Cast(scene.Host, ability, scene.Scout, target);
 
         private static Real Amount(Entity<Sim> entity, InventoryAttributes inventory) => StoreHelper<Sim>.GetInventoryForEntity(entity, inventory).CurrentAmount;
 
@@ -144,11 +95,7 @@ namespace Carbon.Simulation.Tests
             return weaponEntity.GetComponent<Weapon>().Target;
         }
 
-        private static int Orders(Scene scene)
-        {
-            AbilityOrdersComponent orders = scene.Scout.GetComponent<AbilityOrdersComponent>();
-            return orders.ActiveOrderStack.Count + orders.OrderQueue.Count;
-        }
+        private static int Orders(Scene scene) => SessionSteps.Orders(scene.Scout);
 
         // The frames at which the entity lost health, and how much.
         private static ConcurrentQueue<(uint Frame, Real Amount)> WatchDamage(Scene scene, Entity<Sim> entity)
@@ -165,273 +112,217 @@ namespace Carbon.Simulation.Tests
         }
 
         [Fact]
-        public void AnAttackOrderFiresAtTheWeaponsRateEachHitTakesTheDamageAfterTheArmorModifierAndTheRaiderDiesAndDespawnsAtZero()
+        public void AnAttackOrderFiresAtTheWeaponsRateEachHitTakesTheDamageAfterTheArmorModifierAndTheRaiderDiesAndDespawnsAtZero() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
+            var damage = WatchDamage(scene, scene.Raider);
+            var killed = new ConcurrentQueue<KillEntityPayload>();
+            scene.Host.Controller.SimEventSystem.AddHandler<EntitiesKilledEvent>(e =>
             {
-                var damage = WatchDamage(scene, scene.Raider);
-                var killed = new ConcurrentQueue<KillEntityPayload>();
-                scene.Host.Controller.SimEventSystem.AddHandler<EntitiesKilledEvent>(e =>
+                foreach (var pair in e.KilledEntities)
                 {
-                    foreach (var pair in e.KilledEntities)
-                    {
-                        killed.Enqueue(pair.Value);
-                    }
-                });
-
-                // The raider comes within the gun's range (2 away) and the scout is ordered to
-                // attack it.
-                SessionSteps.Run(scene.Host, sim => scene.Raider.GetComponent<PositionComponent>().Position3 = new Vector3(12, 0, 8));
-                Command(scene, "Attack", scene.Raider);
-
-                Assert.True(StepUntil(scene, () => !scene.Raider.IsValid && Orders(scene) == 0));
-
-                // Two hits of 3 + 1 (light armor) a second apart empty the raider's 8 health.
-                (uint Frame, Real Amount)[] hits = damage.ToArray();
-                Assert.Equal(2, hits.Length);
-                Assert.Equal((Real)4, hits[0].Amount);
-                Assert.Equal((Real)4, hits[1].Amount);
-                Assert.Equal(10u, hits[1].Frame - hits[0].Frame);
-
-                // It died once, killed by the scout for the local commander, and is despawned.
-                KillEntityPayload kill = Assert.Single(killed);
-                Assert.Equal(scene.Scout, kill.KillingEntity);
-                Assert.Equal(scene.Commander, kill.KillingEntityCommander);
-                Assert.Null(Read(scene, () => WeaponTarget(scene.Scout).TargetIsValid ? "target" : null));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
-
-        [Fact]
-        public void AnAttackOrderOnARaiderOutOfRangeGetsTheScoutInRangeFirst()
-        {
-            Scene scene = Start();
-            try
-            {
-                var damage = WatchDamage(scene, scene.Raider);
-                Command(scene, "Attack", scene.Raider);
-
-                Assert.True(StepUntil(scene, () => !damage.IsEmpty));
-                Vector2 scout = PositionComponent.GetPosition2(scene.Scout);
-                Assert.True(Vector2.Distance(scout, new Vector2(16, 8)) <= (Real)3);
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
-
-        [Fact]
-        public void AnAttackMoveStopsToFightTheRaiderMetOnTheWayAndThenGoesOnToThePoint()
-        {
-            Scene scene = Start();
-            try
-            {
-                // The raider stands beside the way from (10, 8) to (14, 1).
-                Place(scene, scene.Raider, 13, 5);
-                var damage = WatchDamage(scene, scene.Raider);
-                // Where the scout stands at each hit on the raider.
-                var scoutAtHits = new ConcurrentQueue<Vector2>();
-                scene.Host.Controller.SimEventSystem.AddHandler<VitalTransactionCreatedEvent<Sim>>(e =>
-                {
-                    if (e.VitalOwner == scene.Raider && e.VitalTransaction.Operator == TransactionOperator.Remove)
-                    {
-                        scoutAtHits.Enqueue(PositionComponent.GetPosition2(scene.Scout));
-                    }
-                });
-                Command(scene, "Attack move", new Vector2(14, 1));
-                Assert.True(StepUntil(scene, () => Orders(scene) > 0));
-
-                // The order ends when the scout stands at the point, not before.
-                Vector2 scout = Vector2.Zero;
-                Assert.True(StepUntil(scene, () =>
-                {
-                    scout = PositionComponent.GetPosition2(scene.Scout);
-                    return Orders(scene) == 0;
-                }));
-                Assert.True(Vector2.Distance(scout, new Vector2(14, 1)) <= Real.Half);
-
-                // The scout stopped to fire on the way until the raider died (two hits of 4, the
-                // scout standing still between them), then went on.
-                Assert.False(scene.Raider.IsValid);
-                Assert.Equal(2, damage.Count);
-                Assert.All(damage, hit => Assert.Equal((Real)4, hit.Amount));
-                Vector2[] stands = scoutAtHits.ToArray();
-                Assert.Equal(stands[0], stands[1]);
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
-
-        [Fact]
-        public void AnIdleScoutTargetsARaiderThatComesWithinRangeByItselfButNeverAFriendlyUnit()
-        {
-            Scene scene = Start();
-            try
-            {
-                Entity<Sim> gun = Read(scene, () => scene.Scout.GetComponent<WeaponEntityArray<Sim>>().PrimaryWeapon);
-                var targets = new ConcurrentQueue<Target<Sim>>();
-                scene.Host.Controller.SimEventSystem.AddHandler<WeaponTargetChangedEvent<Sim>>(e =>
-                {
-                    if (e.WeaponEntity == gun)
-                    {
-                        targets.Enqueue(e.NewTarget);
-                    }
-                });
-
-                // A second scout of the local commander stands next to the scout, in its gun's
-                // range: it is never targeted.
-                Entity<Sim> friend = Spawn(scene, "Scout", scene.Commander, 9, 8);
-                var friendDamage = WatchDamage(scene, friend);
-                var raiderDamage = WatchDamage(scene, scene.Raider);
-                for (int i = 0; i < 5; ++i)
-                {
-                    Assert.False(Read(scene, () => WeaponTarget(scene.Scout).TargetIsValid));
+                    killed.Enqueue(pair.Value);
                 }
-                Assert.Empty(targets);
+            });
 
-                // The raider comes within range, and the idle scout fires at it; its aggro begins.
-                var aggro = new ConcurrentQueue<Entity<Sim>>();
-                scene.Host.Controller.SimEventSystem.AddHandler<AggroBegunEvent>(e => aggro.Enqueue(e.AggroEntity));
-                Place(scene, scene.Raider, 13, 8);
-                Assert.True(StepUntil(scene, () => !raiderDamage.IsEmpty));
-                Assert.True(StepUntil(scene, () => Array.IndexOf(aggro.ToArray(), scene.Scout) >= 0));
-                Assert.Equal(Target<Sim>.Create(scene.Raider), targets.ToArray()[0]);
-                Assert.All(targets, target => Assert.NotEqual(Target<Sim>.Create(friend), target));
-                Assert.Empty(friendDamage);
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            // The raider comes within the gun's range (2 away) and the scout is ordered to
+            // attack it.
+            SessionSteps.Run(scene.Host, sim => scene.Raider.GetComponent<PositionComponent>().Position3 = new Vector3(12, 0, 8));
+            Command(scene, "Attack", scene.Raider);
 
-        [Fact]
-        public void ALauncherProjectileFliesToTheRaiderAndHitsOnArrival()
-        {
-            Scene scene = Start();
-            try
-            {
-                var damage = WatchDamage(scene, scene.Raider);
-                var launched = new ConcurrentQueue<(uint Frame, Entity<Sim> Projectile)>();
-                scene.Host.Controller.SimEventSystem.AddHandler<ProjectileComponentAttachedEvent>(e => launched.Enqueue((scene.Host.Frames.LastProcessedSimFrame.Absolute, e.AttachedToEntity)));
+            Assert.True(scene.StepUntil(() => !scene.Raider.IsValid && Orders(scene) == 0));
 
-                // The launcher (bolts of 2 damage flying 5 a second, range 6) stands 4 from the
-                // raider.
-                Spawn(scene, "Launcher", scene.Commander, 12, 8);
-                Assert.True(StepUntil(scene, () => !launched.IsEmpty));
-                (uint Frame, Entity<Sim> Projectile) bolt = launched.ToArray()[0];
+            // Two hits of 3 + 1 (light armor) a second apart empty the raider's 8 health.
+            (uint Frame, Real Amount)[] hits = damage.ToArray();
+            Assert.Equal(2, hits.Length);
+            Assert.Equal((Real)4, hits[0].Amount);
+            Assert.Equal((Real)4, hits[1].Amount);
+            Assert.Equal(10u, hits[1].Frame - hits[0].Frame);
 
-                // On the way the bolt moves towards the raider and the raider is not hit yet.
-                Real x = Read(scene, () => bolt.Projectile.IsValid ? PositionComponent.GetPosition3(bolt.Projectile).X : (Real)0);
-                Assert.True(x > (Real)12 && x < (Real)16);
-                Assert.True(damage.IsEmpty);
-
-                Assert.True(StepUntil(scene, () => !damage.IsEmpty));
-                (uint Frame, Real Amount) hit = damage.ToArray()[0];
-                Assert.Equal((Real)2, hit.Amount);
-                Assert.InRange((int)(hit.Frame - bolt.Frame), 7, 9);
-                Assert.True(StepUntil(scene, () => !bolt.Projectile.IsValid));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            // It died once, killed by the scout for the local commander, and is despawned.
+            KillEntityPayload kill = Assert.Single(killed);
+            Assert.Equal(scene.Scout, kill.KillingEntity);
+            Assert.Equal(scene.Commander, kill.KillingEntityCommander);
+            Assert.Null(scene.Read(() => WeaponTarget(scene.Scout).TargetIsValid ? "target" : null));
+        });
 
         [Fact]
-        public void AKillCommandKillsTheRaiderRunsItsDeathActionPaysItsKillerCommanderAndDespawnsItAndOnTheDeadRaiderChangesNothing()
+        public void AnAttackOrderOnARaiderOutOfRangeGetsTheScoutInRangeFirst() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
+            var damage = WatchDamage(scene, scene.Raider);
+            Command(scene, "Attack", scene.Raider);
+
+            Assert.True(scene.StepUntil(() => !damage.IsEmpty));
+            Vector2 scout = PositionComponent.GetPosition2(scene.Scout);
+            Assert.True(Vector2.Distance(scout, new Vector2(16, 8)) <= (Real)3);
+        });
+
+        [Fact]
+        public void AnAttackMoveStopsToFightTheRaiderMetOnTheWayAndThenGoesOnToThePoint() => SessionSteps.InSession(Start(), scene =>
+        {
+            // The raider stands beside the way from (10, 8) to (14, 1).
+            Place(scene, scene.Raider, 13, 5);
+            var damage = WatchDamage(scene, scene.Raider);
+            // Where the scout stands at each hit on the raider.
+            var scoutAtHits = new ConcurrentQueue<Vector2>();
+            scene.Host.Controller.SimEventSystem.AddHandler<VitalTransactionCreatedEvent<Sim>>(e =>
             {
-                var deathActions = new ConcurrentQueue<Entity<Sim>>();
-                var killed = new ConcurrentQueue<KillEntityPayload>();
-                ActionBase raiderFalls = scene.Host.Database.GetObject<ActionProviderBase>("Raider falls").Action;
-                scene.Host.Controller.SimEventSystem.AddHandler<EnqueueActionEvent>(e =>
+                if (e.VitalOwner == scene.Raider && e.VitalTransaction.Operator == TransactionOperator.Remove)
                 {
-                    if (e.Action == raiderFalls)
-                    {
-                        deathActions.Enqueue(e.Principal);
-                    }
-                });
-                // The thread that runs it ends with success (the event comes once the thread is
-                // back in its pool, so only its principal and result are left to read).
-                var raiderThreads = new ConcurrentQueue<ActionResult>();
-                SessionSteps.Run(scene.Host, sim => sim.AddHandler<ActionThreadTerminatedEvent>(e =>
-                {
-                    if (e.Thread.Principal == scene.Raider)
-                    {
-                        raiderThreads.Enqueue(e.Thread.LastResult);
-                    }
-                }));
-                scene.Host.Controller.SimEventSystem.AddHandler<EntitiesKilledEvent>(e =>
-                {
-                    foreach (var pair in e.KilledEntities)
-                    {
-                        killed.Enqueue(pair.Value);
-                    }
-                });
-
-                // The scout's first hit makes the raiders hostile to the local commander.
-                Place(scene, scene.Raider, 12, 8);
-                Assert.True(StepUntil(scene, () => Amount(scene.Raider, scene.Health) == (Real)4));
-                Real supplies = Read(scene, () => Amount(scene.Commander, scene.Supplies));
-
-                Kill(scene, scene.Raider);
-                Assert.True(StepUntil(scene, () => !scene.Raider.IsValid));
-                KillEntityPayload kill = Assert.Single(killed);
-                Assert.Equal(scene.Commander, kill.KillingEntity);
-                Assert.Equal(new[] { scene.Raider }, deathActions.ToArray());
-                Assert.Equal(new[] { ActionResult.Success }, raiderThreads.ToArray());
-                Assert.Equal(supplies + 5, Read(scene, () => Amount(scene.Commander, scene.Supplies)));
-
-                Kill(scene, scene.Raider);
-                for (int i = 0; i < 3; ++i)
-                {
-                    Assert.Equal(supplies + 5, Read(scene, () => Amount(scene.Commander, scene.Supplies)));
+                    scoutAtHits.Enqueue(PositionComponent.GetPosition2(scene.Scout));
                 }
-                Assert.Single(killed);
-                Assert.Single(deathActions);
-                Assert.Single(raiderThreads);
-            }
-            finally
+            });
+            Command(scene, "Attack move", new Vector2(14, 1));
+            Assert.True(scene.StepUntil(() => Orders(scene) > 0));
+
+            // The order ends when the scout stands at the point, not before.
+            Vector2 scout = Vector2.Zero;
+            Assert.True(scene.StepUntil(() =>
             {
-                SessionSteps.EndSession(scene.Host);
+                scout = PositionComponent.GetPosition2(scene.Scout);
+                return Orders(scene) == 0;
+            }));
+            Assert.True(Vector2.Distance(scout, new Vector2(14, 1)) <= Real.Half);
+
+            // The scout stopped to fire on the way until the raider died (two hits of 4, the
+            // scout standing still between them), then went on.
+            Assert.False(scene.Raider.IsValid);
+            Assert.Equal(2, damage.Count);
+            Assert.All(damage, hit => Assert.Equal((Real)4, hit.Amount));
+            Vector2[] stands = scoutAtHits.ToArray();
+            Assert.Equal(stands[0], stands[1]);
+        });
+
+        [Fact]
+        public void AnIdleScoutTargetsARaiderThatComesWithinRangeByItselfButNeverAFriendlyUnit() => SessionSteps.InSession(Start(), scene =>
+        {
+            Entity<Sim> gun = scene.Read(() => scene.Scout.GetComponent<WeaponEntityArray<Sim>>().PrimaryWeapon);
+            var targets = new ConcurrentQueue<Target<Sim>>();
+            scene.Host.Controller.SimEventSystem.AddHandler<WeaponTargetChangedEvent<Sim>>(e =>
+            {
+                if (e.WeaponEntity == gun)
+                {
+                    targets.Enqueue(e.NewTarget);
+                }
+            });
+
+            // A second scout of the local commander stands next to the scout, in its gun's
+            // range: it is never targeted.
+            Entity<Sim> friend = Spawn(scene, "Scout", scene.Commander, 9, 8);
+            var friendDamage = WatchDamage(scene, friend);
+            var raiderDamage = WatchDamage(scene, scene.Raider);
+            for (int i = 0; i < 5; ++i)
+            {
+                Assert.False(scene.Read(() => WeaponTarget(scene.Scout).TargetIsValid));
             }
-        }
+            Assert.Empty(targets);
+
+            // The raider comes within range, and the idle scout fires at it; its aggro begins.
+            var aggro = new ConcurrentQueue<Entity<Sim>>();
+            scene.Host.Controller.SimEventSystem.AddHandler<AggroBegunEvent>(e => aggro.Enqueue(e.AggroEntity));
+            Place(scene, scene.Raider, 13, 8);
+            Assert.True(scene.StepUntil(() => !raiderDamage.IsEmpty));
+            Assert.True(scene.StepUntil(() => Array.IndexOf(aggro.ToArray(), scene.Scout) >= 0));
+            Assert.Equal(Target<Sim>.Create(scene.Raider), targets.ToArray()[0]);
+            Assert.All(targets, target => Assert.NotEqual(Target<Sim>.Create(friend), target));
+            Assert.Empty(friendDamage);
+        });
+
+        [Fact]
+        public void ALauncherProjectileFliesToTheRaiderAndHitsOnArrival() => SessionSteps.InSession(Start(), scene =>
+        {
+            var damage = WatchDamage(scene, scene.Raider);
+            var launched = new ConcurrentQueue<(uint Frame, Entity<Sim> Projectile)>();
+            scene.Host.Controller.SimEventSystem.AddHandler<ProjectileComponentAttachedEvent>(e => launched.Enqueue((scene.Host.Frames.LastProcessedSimFrame.Absolute, e.AttachedToEntity)));
+
+            // The launcher (bolts of 2 damage flying 5 a second, range 6) stands 4 from the
+            // raider.
+            Spawn(scene, "Launcher", scene.Commander, 12, 8);
+            Assert.True(scene.StepUntil(() => !launched.IsEmpty));
+            (uint Frame, Entity<Sim> Projectile) bolt = launched.ToArray()[0];
+
+            // On the way the bolt moves towards the raider and the raider is not hit yet.
+            Real x = scene.Read(() => bolt.Projectile.IsValid ? PositionComponent.GetPosition3(bolt.Projectile).X : (Real)0);
+            Assert.True(x > (Real)12 && x < (Real)16);
+            Assert.True(damage.IsEmpty);
+
+            Assert.True(scene.StepUntil(() => !damage.IsEmpty));
+            (uint Frame, Real Amount) hit = damage.ToArray()[0];
+            Assert.Equal((Real)2, hit.Amount);
+            Assert.InRange((int)(hit.Frame - bolt.Frame), 7, 9);
+            Assert.True(scene.StepUntil(() => !bolt.Projectile.IsValid));
+        });
+
+        [Fact]
+        public void AKillCommandKillsTheRaiderRunsItsDeathActionPaysItsKillerCommanderAndDespawnsItAndOnTheDeadRaiderChangesNothing() => SessionSteps.InSession(Start(), scene =>
+        {
+            var deathActions = new ConcurrentQueue<Entity<Sim>>();
+            var killed = new ConcurrentQueue<KillEntityPayload>();
+            ActionBase raiderFalls = scene.Host.Database.GetObject<ActionProviderBase>("Raider falls").Action;
+            scene.Host.Controller.SimEventSystem.AddHandler<EnqueueActionEvent>(e =>
+            {
+                if (e.Action == raiderFalls)
+                {
+                    deathActions.Enqueue(e.Principal);
+                }
+            });
+            // The thread that runs it ends with success (the event comes once the thread is
+            // back in its pool, so only its principal and result are left to read).
+            var raiderThreads = new ConcurrentQueue<ActionResult>();
+            SessionSteps.Run(scene.Host, sim => sim.AddHandler<ActionThreadTerminatedEvent>(e =>
+            {
+                if (e.Thread.Principal == scene.Raider)
+                {
+                    raiderThreads.Enqueue(e.Thread.LastResult);
+                }
+            }));
+            scene.Host.Controller.SimEventSystem.AddHandler<EntitiesKilledEvent>(e =>
+            {
+                foreach (var pair in e.KilledEntities)
+                {
+                    killed.Enqueue(pair.Value);
+                }
+            });
+
+            // The scout's first hit makes the raiders hostile to the local commander.
+            Place(scene, scene.Raider, 12, 8);
+            Assert.True(scene.StepUntil(() => Amount(scene.Raider, scene.Health) == (Real)4));
+            Real supplies = scene.Read(() => Amount(scene.Commander, scene.Supplies));
+
+            Kill(scene, scene.Raider);
+            Assert.True(scene.StepUntil(() => !scene.Raider.IsValid));
+            KillEntityPayload kill = Assert.Single(killed);
+            Assert.Equal(scene.Commander, kill.KillingEntity);
+            Assert.Equal(new[] { scene.Raider }, deathActions.ToArray());
+            Assert.Equal(new[] { ActionResult.Success }, raiderThreads.ToArray());
+            Assert.Equal(supplies + 5, scene.Read(() => Amount(scene.Commander, scene.Supplies)));
+
+            Kill(scene, scene.Raider);
+            for (int i = 0; i < 3; ++i)
+            {
+                Assert.Equal(supplies + 5, scene.Read(() => Amount(scene.Commander, scene.Supplies)));
+            }
+            Assert.Single(killed);
+            Assert.Single(deathActions);
+            Assert.Single(raiderThreads);
+        });
 
 
         [Fact]
-        public void AHitScoutAlertsItsSideAndItsGunAnswersTheAggressorOutOfRange()
+        public void AHitScoutAlertsItsSideAndItsGunAnswersTheAggressorOutOfRange() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                var aggro = new ConcurrentQueue<Entity<Sim>>();
-                scene.Host.Controller.SimEventSystem.AddHandler<AggroBegunEvent>(e => aggro.Enqueue(e.AggroEntity));
-                Entity<Sim> raiders = Read(scene, () => scene.Raider.GetComponent<CommanderOwnership<Sim>>().CommanderEntity);
+            var aggro = new ConcurrentQueue<Entity<Sim>>();
+            scene.Host.Controller.SimEventSystem.AddHandler<AggroBegunEvent>(e => aggro.Enqueue(e.AggroEntity));
+            Entity<Sim> raiders = scene.Read(() => scene.Raider.GetComponent<CommanderOwnership<Sim>>().CommanderEntity);
 
-                // A launcher of the raiders 5 from the scout, beyond its gun's range, hits it.
-                Entity<Sim> launcher = Spawn(scene, "Launcher", raiders, 15, 8);
-                Assert.True(StepUntil(scene, () => Amount(scene.Scout, scene.Health) < (Real)10));
+            // A launcher of the raiders 5 from the scout, beyond its gun's range, hits it.
+            Entity<Sim> launcher = Spawn(scene, "Launcher", raiders, 15, 8);
+            Assert.True(scene.StepUntil(() => Amount(scene.Scout, scene.Health) < (Real)10));
 
-                // Alerted by its own hit (its report range is 6), the scout's gun turns to the
-                // launcher though it is out of range, and the scout's aggro begins.
-                Assert.True(StepUntil(scene, () => WeaponTarget(scene.Scout) == Target<Sim>.Create(launcher)));
-                Assert.Contains(scene.Scout, aggro);
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            // Alerted by its own hit (its report range is 6), the scout's gun turns to the
+            // launcher though it is out of range, and the scout's aggro begins.
+            Assert.True(scene.StepUntil(() => WeaponTarget(scene.Scout) == Target<Sim>.Create(launcher)));
+            Assert.Contains(scene.Scout, aggro);
+        });
 
         private static void Kill(Scene scene, Entity<Sim> entity)
         {

@@ -21,13 +21,10 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class ConstructionQueueTests
     {
-        private const int kMaxFrames = 60;
-
         private static readonly Vector3 kSite = new Vector3(18, 0, 20);
 
-        private sealed class Scene
+        private sealed class Scene : SessionScene
         {
-            public ExampleHost Host;
             public Entity<Sim> Commander;
             public Entity<Sim> Worker;
             public InventoryAttributes Supplies;
@@ -59,159 +56,94 @@ namespace Carbon.Simulation.Tests
             return scene;
         }
 
-        private static void Cast(Scene scene, string ability)
-        {
-            var casters = new Collection<Entity<Sim>>();
-            casters.Add(scene.Worker);
-            var targets = new Collection<Target<Sim>>();
-            targets.Add(Target<Sim>.Create(kSite));
-            var command = new AbilityCommand();
-            command.Setup(scene.Host.Database.GetObject<AbilityAttributes>(ability), casters, targets, OrderQueueOption.Enqueue);
-            command.Initialize(scene.Commander);
-            Assert.True(scene.Host.Controller.ScheduleCommand(command));
-        }
-
-        private static T Read<T>(Scene scene, Func<T> read)
-        {
-            T value = default;
-            SessionSteps.Run(scene.Host, sim => value = read(), untilNextFrame: true);
-            return value;
-        }
-
-        private static bool StepUntil(Scene scene, Func<bool> condition)
-        {
-            for (int i = 0; i < kMaxFrames; ++i)
-            {
-                if (Read(scene, condition))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        private static void Steps(Scene scene, int frames)
-        {
-            for (int i = 0; i < frames; ++i)
-            {
-                Read(scene, () => true);
-            }
-        }
+        private static void Cast(Scene scene, string ability) => SessionSteps.Cast(scene.Host, ability, scene.Worker, Target<Sim>.Create(kSite));
 
         private static Real Supplies(Scene scene) => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).CurrentAmount;
 
-        private static bool IsOrderDone(Scene scene)
-        {
-            var orders = scene.Worker.GetComponent<AbilityOrdersComponent>();
-            return orders.ActiveOrderStack.Count + orders.OrderQueue.Count == 0;
-        }
+        private static bool IsOrderDone(Scene scene) => SessionSteps.Orders(scene.Worker) == 0;
 
         // One order asks for two depots at once: both sites are queued on the worker, the first
         // is started and built, and the second starts when the first completes.
         [Fact]
-        public void AConstructionQueuedBehindAnotherStartsWhenTheFirstCompletes()
+        public void AConstructionQueuedBehindAnotherStartsWhenTheFirstCompletes() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
+            Cast(scene, "Build Two Depots");
+            Assert.True(scene.StepUntil(() => scene.Enqueued.Count == 2));
+            Entity<Sim>[] sites = scene.Enqueued.ToArray();
+            Assert.True(scene.Read(() =>
             {
-                Cast(scene, "Build Two Depots");
-                Assert.True(StepUntil(scene, () => scene.Enqueued.Count == 2));
-                Entity<Sim>[] sites = scene.Enqueued.ToArray();
-                Assert.True(Read(scene, () =>
-                {
-                    var constructor = scene.Worker.GetComponent<ConstructorComponent>();
-                    return constructor.CurrentEntityToConstruct == sites[0]
-                        && constructor.EntityToConstructQueue.Count == 1 && constructor.EntityToConstructQueue[0] == sites[1];
-                }));
-                Assert.Equal(new[] { sites[0] }, Array.ConvertAll(scene.Started.ToArray(), s => s.Site));
+                var constructor = scene.Worker.GetComponent<ConstructorComponent>();
+                return constructor.CurrentEntityToConstruct == sites[0]
+                    && constructor.EntityToConstructQueue.Count == 1 && constructor.EntityToConstructQueue[0] == sites[1];
+            }));
+            Assert.Equal(new[] { sites[0] }, Array.ConvertAll(scene.Started.ToArray(), s => s.Site));
 
-                Assert.True(StepUntil(scene, () => scene.Finished.Count == 2));
-                var started = scene.Started.ToArray();
-                var finished = scene.Finished.ToArray();
-                Assert.Equal(sites, Array.ConvertAll(started, s => s.Site));
-                Assert.Equal(sites, Array.ConvertAll(finished, s => s.Site));
-                // The second starts in the frame after the first completes (its start request is
-                // handled by the next pass) and is built over its own two seconds (20 frames).
-                Assert.Equal(finished[0].Frame + 1, started[1].Frame);
-                Assert.InRange(finished[1].Frame - started[1].Frame, 19u, 21u);
-                Assert.True(StepUntil(scene, () => IsOrderDone(scene)));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Assert.True(scene.StepUntil(() => scene.Finished.Count == 2));
+            var started = scene.Started.ToArray();
+            var finished = scene.Finished.ToArray();
+            Assert.Equal(sites, Array.ConvertAll(started, s => s.Site));
+            Assert.Equal(sites, Array.ConvertAll(finished, s => s.Site));
+            // The second starts in the frame after the first completes (its start request is
+            // handled by the next pass) and is built over its own two seconds (20 frames).
+            Assert.Equal(finished[0].Frame + 1, started[1].Frame);
+            Assert.InRange(finished[1].Frame - started[1].Frame, 19u, 21u);
+            Assert.True(scene.StepUntil(() => IsOrderDone(scene)));
+        });
 
         // The bunker's site takes 20 supplies, and its footprint's cells become unbuildable on the
         // map's layer of unbuildable cells; a second bunker ordered there is refused: no site, and
         // nothing taken.
         [Fact]
-        public void APlacedBuildingsCellsBecomeUnbuildableAndASecondOrderThereIsRefused()
+        public void APlacedBuildingsCellsBecomeUnbuildableAndASecondOrderThereIsRefused() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                EntityBlueprint bunker = scene.Host.Database.GetObject<EntityBlueprint>("Bunker");
-                RTSGameMap map = scene.Host.Map;
-                Vector2 site = new Vector2(kSite.X, kSite.Z);
-                Assert.True(Read(scene, () => ConstructionHelper.IsFoundationAreaBuildable(map, ConstructionLayer.Ground, site, bunker)));
+            EntityBlueprint bunker = scene.Host.Database.GetObject<EntityBlueprint>("Bunker");
+            RTSGameMap map = scene.Host.Map;
+            Vector2 site = new Vector2(kSite.X, kSite.Z);
+            Assert.True(scene.Read(() => ConstructionHelper.IsFoundationAreaBuildable(map, ConstructionLayer.Ground, site, bunker)));
 
-                Cast(scene, "Build Bunker");
-                Assert.True(StepUntil(scene, () => scene.Finished.Count == 1));
-                Assert.Equal((Real)30, Read(scene, () => Supplies(scene)));
-                Assert.False(Read(scene, () => ConstructionHelper.IsFoundationAreaBuildable(map, ConstructionLayer.Ground, site, bunker)));
-                Assert.False(Read(scene, () => map.GetLayer<UnbuildableGridLayer<Sim>>().IsPositionBuildable(site, map.GridRect, ConstructionLayer.Ground)));
-                Assert.True(StepUntil(scene, () => IsOrderDone(scene)));
+            Cast(scene, "Build Bunker");
+            Assert.True(scene.StepUntil(() => scene.Finished.Count == 1));
+            Assert.Equal((Real)30, scene.Read(() => Supplies(scene)));
+            Assert.False(scene.Read(() => ConstructionHelper.IsFoundationAreaBuildable(map, ConstructionLayer.Ground, site, bunker)));
+            Assert.False(scene.Read(() => map.GetLayer<UnbuildableGridLayer<Sim>>().IsPositionBuildable(site, map.GridRect, ConstructionLayer.Ground)));
+            Assert.True(scene.StepUntil(() => IsOrderDone(scene)));
 
-                Cast(scene, "Build Bunker");
-                Assert.True(StepUntil(scene, () => IsOrderDone(scene)));
-                Steps(scene, 5);
-                Assert.Single(scene.Enqueued);
-                Assert.Single(scene.Started);
-                Assert.Equal((Real)30, Read(scene, () => Supplies(scene)));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Cast(scene, "Build Bunker");
+            Assert.True(scene.StepUntil(() => IsOrderDone(scene)));
+            scene.Steps(5);
+            Assert.Single(scene.Enqueued);
+            Assert.Single(scene.Started);
+            Assert.Equal((Real)30, scene.Read(() => Supplies(scene)));
+        });
 
         // With 10 supplies left the bunker's 20 cannot be paid: its request waits on the worker,
         // nothing is taken and no site is placed; once the store holds 30 the bunker is paid and
         // built.
         [Fact]
-        public void AConstructionTheStoreCannotPayWaitsAndIsPaidOnceTheStoreHoldsItsCost()
+        public void AConstructionTheStoreCannotPayWaitsAndIsPaidOnceTheStoreHoldsItsCost() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                var fills = new ConcurrentQueue<float>();
-                scene.Host.Controller.SimEventSystem.AddHandler<GetMaterialFillPercentageEvent>(e => fills.Enqueue(e.Payload.FillPercentage));
-                SessionSteps.Run(scene.Host, sim => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).RemoveAmount(40), untilNextFrame: true);
-                Cast(scene, "Build Bunker");
-                Assert.True(StepUntil(scene, () => scene.Worker.Has<ConstructionQueueComponent>()));
-                Steps(scene, 10);
-                Assert.Empty(scene.Enqueued);
-                Assert.Equal((Real)10, Read(scene, () => Supplies(scene)));
-                Assert.True(Read(scene, () => scene.Worker.GetComponent<ConstructionStateComponent>().State == ConstructionState.GatheringResources
-                    && scene.Worker.GetComponent<AbilityOrdersComponent>().ActiveOrderStack.Count == 1));
+            var fills = new ConcurrentQueue<float>();
+            scene.Host.Controller.SimEventSystem.AddHandler<GetMaterialFillPercentageEvent>(e => fills.Enqueue(e.Payload.FillPercentage));
+            SessionSteps.Run(scene.Host, sim => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).RemoveAmount(40), untilNextFrame: true);
+            Cast(scene, "Build Bunker");
+            Assert.True(scene.StepUntil(() => scene.Worker.Has<ConstructionQueueComponent>()));
+            scene.Steps(10);
+            Assert.Empty(scene.Enqueued);
+            Assert.Equal((Real)10, scene.Read(() => Supplies(scene)));
+            Assert.True(scene.Read(() => scene.Worker.GetComponent<ConstructionStateComponent>().State == ConstructionState.GatheringResources
+                && scene.Worker.GetComponent<AbilityOrdersComponent>().ActiveOrderStack.Count == 1));
 
-                SessionSteps.Run(scene.Host, sim => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).AddAmount(20), untilNextFrame: true);
-                Assert.True(StepUntil(scene, () => scene.Finished.Count == 1));
-                Assert.Single(scene.Enqueued);
-                Assert.Equal((Real)10, Read(scene, () => Supplies(scene)));
-                Assert.False(Read(scene, () => scene.Worker.Has<ConstructionStateComponent>()));
-                // The presentation was told of the payment each frame: half held (10 of 20) while
-                // waiting, then paid.
-                float[] told = fills.ToArray();
-                Assert.True(told.Length > 1);
-                Assert.All(told[..^1], fill => Assert.Equal(0.5f, fill));
-                Assert.Equal(1f, told[^1]);
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            SessionSteps.Run(scene.Host, sim => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).AddAmount(20), untilNextFrame: true);
+            Assert.True(scene.StepUntil(() => scene.Finished.Count == 1));
+            Assert.Single(scene.Enqueued);
+            Assert.Equal((Real)10, scene.Read(() => Supplies(scene)));
+            Assert.False(scene.Read(() => scene.Worker.Has<ConstructionStateComponent>()));
+            // The presentation was told of the payment each frame: half held (10 of 20) while
+            // waiting, then paid.
+            float[] told = fills.ToArray();
+            Assert.True(told.Length > 1);
+            Assert.All(told[..^1], fill => Assert.Equal(0.5f, fill));
+            Assert.Equal(1f, told[^1]);
+        });
     }
 }

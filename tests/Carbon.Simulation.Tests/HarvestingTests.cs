@@ -20,9 +20,8 @@ namespace Carbon.Simulation.Tests
     {
         private const int kMaxFrames = 120;
 
-        private sealed class Scene
+        private sealed class Scene : SessionScene
         {
-            public ExampleHost Host;
             public Entity<Sim> Commander;
             public Entity<Sim> Scout;
             public Entity<Sim> Node;
@@ -72,17 +71,7 @@ namespace Carbon.Simulation.Tests
             return scene;
         }
 
-        private static void Command(Scene scene, string ability, Entity<Sim> target)
-        {
-            var casters = new Collection<Entity<Sim>>();
-            casters.Add(scene.Scout);
-            var targets = new Collection<Target<Sim>>();
-            targets.Add(Target<Sim>.Create(target));
-            var command = new AbilityCommand();
-            command.Setup(scene.Host.Database.GetObject<AbilityAttributes>(ability), casters, targets, OrderQueueOption.Enqueue);
-            command.Initialize(scene.Commander);
-            Assert.True(scene.Host.Controller.ScheduleCommand(command));
-        }
+        private static void Command(Scene scene, string ability, Entity<Sim> target) => SessionSteps.Cast(scene.Host, ability, scene.Scout, Target<Sim>.Create(target));
 
         private static Real Ore(Scene scene, Entity<Sim> entity) => StoreHelper<Sim>.GetInventoryForEntity(entity, scene.Ore).CurrentAmount;
 
@@ -139,84 +128,60 @@ namespace Carbon.Simulation.Tests
         // to the depot, where the commander's store grows by 2, and goes back until the node is
         // empty (4 in two trips); then it stops.
         [Fact]
-        public void AHarvestOrderCarriesTheNodesOreToTheDepotTripByTripUntilTheNodeIsEmpty()
+        public void AHarvestOrderCarriesTheNodesOreToTheDepotTripByTripUntilTheNodeIsEmpty() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                Command(scene, "Harvest", scene.Node);
-                List<Amounts> seen = StepUntil(scene, a => a.Store == 4 && a.State == typeof(IdleHarvestState));
+            Command(scene, "Harvest", scene.Node);
+            List<Amounts> seen = StepUntil(scene, a => a.Store == 4 && a.State == typeof(IdleHarvestState));
 
-                Amounts last = seen[seen.Count - 1];
-                Assert.Equal((Real)4, last.Store);
-                Assert.Equal(Real.Zero, last.Node);
-                Assert.Equal(Real.Zero, last.Cargo);
-                Assert.Equal(typeof(IdleHarvestState), last.State);
-                Assert.Equal(new List<Real> { 0, 2, 4 }, Distinct(seen, a => a.Store));
-                Assert.Equal(new List<Real> { 4, 2, 0 }, Distinct(seen, a => a.Node));
-                Assert.Equal(new List<Real> { 0, 2, 0, 2, 0 }, Distinct(seen, a => a.Cargo));
+            Amounts last = seen[seen.Count - 1];
+            Assert.Equal((Real)4, last.Store);
+            Assert.Equal(Real.Zero, last.Node);
+            Assert.Equal(Real.Zero, last.Cargo);
+            Assert.Equal(typeof(IdleHarvestState), last.State);
+            Assert.Equal(new List<Real> { 0, 2, 4 }, Distinct(seen, a => a.Store));
+            Assert.Equal(new List<Real> { 4, 2, 0 }, Distinct(seen, a => a.Node));
+            Assert.Equal(new List<Real> { 0, 2, 0, 2, 0 }, Distinct(seen, a => a.Cargo));
 
-                // Nothing more comes once the node is empty.
-                StepUntil(scene, a => false, 10).ForEach(a => Assert.Equal((Real)4, a.Store));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            // Nothing more comes once the node is empty.
+            StepUntil(scene, a => false, 10).ForEach(a => Assert.Equal((Real)4, a.Store));
+        });
 
         // A node that has run dry gives nothing: the scout sent to it stops harvesting there and
         // carries nothing.
         [Fact]
-        public void AHarvestOrderOnAnEmptyNodeGivesNothingAndTheScoutStops()
+        public void AHarvestOrderOnAnEmptyNodeGivesNothingAndTheScoutStops() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                SessionSteps.Run(scene.Host, sim => StoreHelper<Sim>.GetInventoryForEntity(scene.Node, scene.Ore).SetCurrentAmount(Real.Zero));
-                Command(scene, "Harvest", scene.Node);
-                List<Amounts> seen = StepUntil(scene, a => a.State == typeof(IdleHarvestState));
+            SessionSteps.Run(scene.Host, sim => StoreHelper<Sim>.GetInventoryForEntity(scene.Node, scene.Ore).SetCurrentAmount(Real.Zero));
+            Command(scene, "Harvest", scene.Node);
+            List<Amounts> seen = StepUntil(scene, a => a.State == typeof(IdleHarvestState));
 
-                Assert.Equal(typeof(IdleHarvestState), seen[seen.Count - 1].State);
-                seen.AddRange(StepUntil(scene, a => false, 10));
-                seen.ForEach(a =>
-                {
-                    Assert.Equal(Real.Zero, a.Store);
-                    Assert.Equal(Real.Zero, a.Node);
-                    Assert.Equal(Real.Zero, a.Cargo);
-                });
-            }
-            finally
+            Assert.Equal(typeof(IdleHarvestState), seen[seen.Count - 1].State);
+            seen.AddRange(StepUntil(scene, a => false, 10));
+            seen.ForEach(a =>
             {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+                Assert.Equal(Real.Zero, a.Store);
+                Assert.Equal(Real.Zero, a.Node);
+                Assert.Equal(Real.Zero, a.Cargo);
+            });
+        });
 
         // Without a drop-off of its commander the scout keeps the cargo it took and takes no more;
         // the commander's store does not change.
         [Fact]
-        public void WithoutADepotTheScoutKeepsItsCargoAndTheStoreDoesNotGrow()
+        public void WithoutADepotTheScoutKeepsItsCargoAndTheStoreDoesNotGrow() => SessionSteps.InSession(Start(withDepot: false), scene =>
         {
-            Scene scene = Start(withDepot: false);
-            try
-            {
-                Command(scene, "Harvest", scene.Node);
-                List<Amounts> seen = StepUntil(scene, a => a.Cargo == 2);
-                Assert.Equal((Real)2, seen[seen.Count - 1].Cargo);
+            Command(scene, "Harvest", scene.Node);
+            List<Amounts> seen = StepUntil(scene, a => a.Cargo == 2);
+            Assert.Equal((Real)2, seen[seen.Count - 1].Cargo);
 
-                List<Amounts> after = StepUntil(scene, a => false, 20);
-                after.ForEach(a =>
-                {
-                    Assert.Equal(Real.Zero, a.Store);
-                    Assert.Equal((Real)2, a.Node);
-                    Assert.Equal((Real)2, a.Cargo);
-                    Assert.Equal(typeof(ReturningHarvestState), a.State);
-                });
-            }
-            finally
+            List<Amounts> after = StepUntil(scene, a => false, 20);
+            after.ForEach(a =>
             {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+                Assert.Equal(Real.Zero, a.Store);
+                Assert.Equal((Real)2, a.Node);
+                Assert.Equal((Real)2, a.Cargo);
+                Assert.Equal(typeof(ReturningHarvestState), a.State);
+            });
+        });
     }
 }

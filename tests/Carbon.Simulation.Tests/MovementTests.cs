@@ -56,27 +56,12 @@ namespace Carbon.Simulation.Tests
             return positions;
         }
 
-        // The player's command: the scout casts the named ability at the point (or with no target).
+        // The player's command: the scout casts the named ability at the point (or with no target);
+        // returns once the command has become the scout's order.
         private static void Command(ExampleHost host, Entity<Sim> scout, string ability, Vector2? point = null)
         {
-            var casters = new Collection<Entity<Sim>>();
-            casters.Add(scout);
-            var targets = new Collection<Target<Sim>>();
-            if (point.HasValue)
-            {
-                targets.Add(Target<Sim>.Create(new Vector3(point.Value, Real.Zero)));
-            }
-            var command = new AbilityCommand();
-            AbilityAttributes abilityAttributes = host.Database.GetObject<AbilityAttributes>(ability);
-            command.Setup(abilityAttributes, casters, targets, OrderQueueOption.Enqueue);
-            command.Initialize(host.Controller.LocalSimCommander);
-            // Returns once the command has become the scout's order.
-            var created = new ConcurrentQueue<AbilityAttributes>();
-            Carbon.Core.Events.EventHandler<AbilityOrderCreatedEvent> handler = e => created.Enqueue(e.Ability);
-            host.Controller.SimEventSystem.AddHandler(handler);
-            Assert.True(host.Controller.ScheduleCommand(command));
-            Assert.True(host.WaitUntil(() => created.Contains(abilityAttributes), SessionSteps.Timeout));
-            host.Controller.SimEventSystem.RemoveHandler(handler);
+            Target<Sim>[] targets = point.HasValue ? new[] { Target<Sim>.Create(new Vector3(point.Value, Real.Zero)) } : new Target<Sim>[0];
+            SessionSteps.Cast(host, host.Database.GetObject<AbilityAttributes>(ability), new[] { scout }, targets, untilOrdered: true);
         }
 
         // As the cancel action asks: the scout's running order stops.
@@ -85,239 +70,172 @@ namespace Carbon.Simulation.Tests
             sim.Post(CancelAbilityOrderRequestEvent.GetEvent(scout, (AbilityAttributes)null, AbilityOrderStatusFilter.Active, false));
         }
 
-        private static int Orders(Entity<Sim> scout)
-        {
-            AbilityOrdersComponent orders = scout.GetComponent<AbilityOrdersComponent>();
-            return orders.ActiveOrderStack.Count + orders.OrderQueue.Count;
-        }
-
         // Runs frames until the scout has no orders left and stands idle.
         private static void RunUntilDone(ExampleHost host, Entity<Sim> scout)
         {
-            bool done = false;
-            DateTime end = DateTime.UtcNow + SessionSteps.Timeout;
-            while (!done && DateTime.UtcNow < end)
-            {
-                SessionSteps.Run(host, sim => done = Orders(scout) == 0 && EntityStateHelper.IsIdling(scout, IdleConditionsFilter.Movement), untilNextFrame: true);
-            }
-            Assert.True(done);
+            SessionSteps.RunUntil(host, sim => SessionSteps.Orders(scout) == 0 && EntityStateHelper.IsIdling(scout, IdleConditionsFilter.Movement));
         }
 
         [Fact]
-        public void AMoveGoesAtTheScoutsSpeedAroundTheBlockedAreaAndStopsAtThePoint()
+        public void AMoveGoesAtTheScoutsSpeedAroundTheBlockedAreaAndStopsAtThePoint() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            Entity<Sim> scout = Scout(host);
+            var point = new Vector2(19, 8);
+            ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
+            Vector2 start = Vector2.Zero;
+            SessionSteps.Run(host, sim => start = PositionComponent.GetPosition2(scout));
+            Command(host, scout, "Move", point);
+
+            RunUntilDone(host, scout);
+
+            var path = new List<Vector2> { start };
+            path.AddRange(positions);
+            Assert.Equal(new Vector2(10, 8), start);
+            Assert.Equal(point, path[path.Count - 1]);
+            Real travelled = Real.Zero;
+            for (int i = 1; i < path.Count; ++i)
             {
-                Entity<Sim> scout = Scout(host);
-                var point = new Vector2(19, 8);
-                ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
-                Vector2 start = Vector2.Zero;
-                SessionSteps.Run(host, sim => start = PositionComponent.GetPosition2(scout));
-                Command(host, scout, "Move", point);
-
-                RunUntilDone(host, scout);
-
-                var path = new List<Vector2> { start };
-                path.AddRange(positions);
-                Assert.Equal(new Vector2(10, 8), start);
-                Assert.Equal(point, path[path.Count - 1]);
-                Real travelled = Real.Zero;
-                for (int i = 1; i < path.Count; ++i)
-                {
-                    Real step = (path[i] - path[i - 1]).Magnitude;
-                    // Every tick but the last covers the speed's distance (a corner cuts the chord a little).
-                    Assert.True(step <= kStep + kTolerance, $"step {i} is {step}");
-                    Assert.True(i == path.Count - 1 || step >= kStep - (Real)0.1, $"step {i} is {step}");
-                    Assert.False(IsBlocked(path[i]), $"{path[i]} is in the blocked area");
-                    travelled += step;
-                }
-                // The straight line (9) crosses the blocked area; the way around it is longer.
-                Assert.True(travelled > (Real)10, $"travelled {travelled}");
-
-                // Arrived, the scout stays.
-                SessionSteps.Run(host, sim => { }, untilNextFrame: true);
-                SessionSteps.Run(host, sim => Assert.Equal(point, PositionComponent.GetPosition2(scout)), untilNextFrame: true);
+                Real step = (path[i] - path[i - 1]).Magnitude;
+                // Every tick but the last covers the speed's distance (a corner cuts the chord a little).
+                Assert.True(step <= kStep + kTolerance, $"step {i} is {step}");
+                Assert.True(i == path.Count - 1 || step >= kStep - (Real)0.1, $"step {i} is {step}");
+                Assert.False(IsBlocked(path[i]), $"{path[i]} is in the blocked area");
+                travelled += step;
             }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            // The straight line (9) crosses the blocked area; the way around it is longer.
+            Assert.True(travelled > (Real)10, $"travelled {travelled}");
 
-        // Runs frames until the scout has moved the given number of times.
-        private static void WaitForMoves(ExampleHost host, ConcurrentQueue<Vector2> positions, int count)
-        {
-            Assert.True(host.WaitUntil(() => positions.Count >= count, SessionSteps.Timeout));
-        }
+            // Arrived, the scout stays.
+            SessionSteps.Steps(host, 1);
+            SessionSteps.Run(host, sim => Assert.Equal(point, PositionComponent.GetPosition2(scout)), untilNextFrame: true);
+        });
 
         private static Vector2 PositionAfterFrames(ExampleHost host, Entity<Sim> scout, int frames)
         {
-            for (int i = 0; i < frames; ++i)
-            {
-                SessionSteps.Run(host, sim => { }, untilNextFrame: true);
-            }
+            SessionSteps.Steps(host, frames);
             Vector2 position = Vector2.Zero;
             SessionSteps.Run(host, sim => position = PositionComponent.GetPosition2(scout));
             return position;
         }
 
-        [Fact]
-        public void HoldKeepsTheScoutInPlace()
+        // The scout is ordered to the point and, once it has moved three times, its move is
+        // cancelled and it is ordered the ability (with no target).
+        private static Entity<Sim> InterruptMove(ExampleHost host, Vector2 point, string ability)
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
-            {
-                Entity<Sim> scout = Scout(host);
-                var point = new Vector2(19, 8);
-                ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
-                Command(host, scout, "Move", point);
-                WaitForMoves(host, positions, 3);
+            Entity<Sim> scout = Scout(host);
+            ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
+            Command(host, scout, "Move", point);
+            Assert.True(host.WaitUntil(() => positions.Count >= 3, SessionSteps.Timeout));
 
-                SessionSteps.Run(host, sim => CancelRunningOrder(sim, scout));
-                Command(host, scout, "Hold");
-                // The hold goal starts once the goals have left the current one.
-                Vector2 held = PositionAfterFrames(host, scout, 3);
-                Assert.NotEqual(point, held);
-                Assert.Equal(held, PositionAfterFrames(host, scout, 5));
-
-                // A move ordered while the scout holds waits behind the hold.
-                Command(host, scout, "Move", point);
-                Assert.Equal(held, PositionAfterFrames(host, scout, 5));
-                SessionSteps.Run(host, sim =>
-                {
-                    Assert.Equal(2, Orders(scout));
-                    Assert.Same(HoldGoal.Instance, GoalsProcessor.GetCurrentGoal(scout));
-                });
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            SessionSteps.Run(host, sim => CancelRunningOrder(sim, scout));
+            Command(host, scout, ability);
+            return scout;
         }
 
         [Fact]
-        public void StopEndsTheMoveBeforeThePoint()
+        public void HoldKeepsTheScoutInPlace() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
-            {
-                Entity<Sim> scout = Scout(host);
-                var point = new Vector2(19, 8);
-                ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
-                Command(host, scout, "Move", point);
-                WaitForMoves(host, positions, 3);
+            var point = new Vector2(19, 8);
+            Entity<Sim> scout = InterruptMove(host, point, "Hold");
+            // The hold goal starts once the goals have left the current one.
+            Vector2 held = PositionAfterFrames(host, scout, 3);
+            Assert.NotEqual(point, held);
+            Assert.Equal(held, PositionAfterFrames(host, scout, 5));
 
-                SessionSteps.Run(host, sim => CancelRunningOrder(sim, scout));
-                Command(host, scout, "Stop");
-
-                RunUntilDone(host, scout);
-                Vector2 stopped = PositionAfterFrames(host, scout, 0);
-                Assert.True((point - stopped).Magnitude > (Real)3, $"stopped at {stopped}");
-                Assert.Equal(stopped, PositionAfterFrames(host, scout, 3));
-                SessionSteps.Run(host, sim => Assert.Same(StopGoal.Instance, GoalsProcessor.GetCurrentGoal(scout)));
-            }
-            finally
+            // A move ordered while the scout holds waits behind the hold.
+            Command(host, scout, "Move", point);
+            Assert.Equal(held, PositionAfterFrames(host, scout, 5));
+            SessionSteps.Run(host, sim =>
             {
-                SessionSteps.EndSession(host);
-            }
-        }
+                Assert.Equal(2, SessionSteps.Orders(scout));
+                Assert.Same(HoldGoal.Instance, GoalsProcessor.GetCurrentGoal(scout));
+            });
+        });
 
         [Fact]
-        public void AMoveIntoTheBlockedAreaEndsOnTheNearestFreeCellWithoutEnteringIt()
+        public void StopEndsTheMoveBeforeThePoint() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
-            {
-                Entity<Sim> scout = Scout(host);
-                var point = new Vector2((Real)14.5, (Real)8.5);
-                ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
-                Command(host, scout, "Move", point);
+            var point = new Vector2(19, 8);
+            Entity<Sim> scout = InterruptMove(host, point, "Stop");
 
-                RunUntilDone(host, scout);
-                Assert.NotEmpty(positions);
-                foreach (Vector2 position in positions)
-                {
-                    Assert.False(IsBlocked(position), $"{position} is in the blocked area");
-                }
-                Assert.Equal(new Vector2((Real)13.5, (Real)8.5), PositionAfterFrames(host, scout, 1));
-            }
-            finally
+            RunUntilDone(host, scout);
+            Vector2 stopped = PositionAfterFrames(host, scout, 0);
+            Assert.True((point - stopped).Magnitude > (Real)3, $"stopped at {stopped}");
+            Assert.Equal(stopped, PositionAfterFrames(host, scout, 3));
+            SessionSteps.Run(host, sim => Assert.Same(StopGoal.Instance, GoalsProcessor.GetCurrentGoal(scout)));
+        });
+
+        [Fact]
+        public void AMoveIntoTheBlockedAreaEndsOnTheNearestFreeCellWithoutEnteringIt() => SessionSteps.InSession(host =>
+        {
+            Entity<Sim> scout = Scout(host);
+            var point = new Vector2((Real)14.5, (Real)8.5);
+            ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
+            Command(host, scout, "Move", point);
+
+            RunUntilDone(host, scout);
+            Assert.NotEmpty(positions);
+            foreach (Vector2 position in positions)
             {
-                SessionSteps.EndSession(host);
+                Assert.False(IsBlocked(position), $"{position} is in the blocked area");
             }
-        }
+            Assert.Equal(new Vector2((Real)13.5, (Real)8.5), PositionAfterFrames(host, scout, 1));
+        });
 
         // The map holds colliders: the scout (which has map collision) pushed through the blocked
         // area or off the map ends each frame outside them.
         [Fact]
-        public void APushIntoTheBlockedAreaOrOffTheMapEndsEachFrameOutsideIt()
+        public void APushIntoTheBlockedAreaOrOffTheMapEndsEachFrameOutsideIt() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            Entity<Sim> scout = Scout(host);
+            foreach (Vector2 push in new[] { new Vector2(6, 0), new Vector2(-16, 0) })
             {
-                Entity<Sim> scout = Scout(host);
-                foreach (Vector2 push in new[] { new Vector2(6, 0), new Vector2(-16, 0) })
+                SessionSteps.Run(host, sim => sim.Post(DisplaceEntityEvent.GetEvent(scout, (Real)10, push, null)), untilNextFrame: true);
+                Vector2 position = Vector2.Zero;
+                bool pushed = true;
+                DateTime end = DateTime.UtcNow + SessionSteps.Timeout;
+                while (pushed && DateTime.UtcNow < end)
                 {
-                    SessionSteps.Run(host, sim => sim.Post(DisplaceEntityEvent.GetEvent(scout, (Real)10, push, null)), untilNextFrame: true);
-                    Vector2 position = Vector2.Zero;
-                    bool pushed = true;
-                    DateTime end = DateTime.UtcNow + SessionSteps.Timeout;
-                    while (pushed && DateTime.UtcNow < end)
+                    SessionSteps.Run(host, sim =>
                     {
-                        SessionSteps.Run(host, sim =>
-                        {
-                            position = PositionComponent.GetPosition2(scout);
-                            pushed = scout.HasComponent<DisplacementComponent>();
-                        }, untilNextFrame: true);
-                        Assert.False(IsBlocked(position), $"{position} is in the blocked area");
-                        Assert.True(position.X >= 0, $"{position} is off the map");
-                    }
-                    Assert.False(pushed);
-                    Assert.True(push.X < 0 || position.X < 14, $"pushed east to {position}");
+                        position = PositionComponent.GetPosition2(scout);
+                        pushed = scout.HasComponent<DisplacementComponent>();
+                    }, untilNextFrame: true);
+                    Assert.False(IsBlocked(position), $"{position} is in the blocked area");
+                    Assert.True(position.X >= 0, $"{position} is off the map");
                 }
+                Assert.False(pushed);
+                Assert.True(push.X < 0 || position.X < 14, $"pushed east to {position}");
+            }
 
-                // Pushed east, the scout stopped at the wall's west side; pushed west, at the map's edge.
-                Vector2 stopped = PositionAfterFrames(host, scout, 1);
-                Assert.True(stopped.X >= 0 && stopped.X < (Real)0.01, $"ended at {stopped}");
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            // Pushed east, the scout stopped at the wall's west side; pushed west, at the map's edge.
+            Vector2 stopped = PositionAfterFrames(host, scout, 1);
+            Assert.True(stopped.X >= 0 && stopped.X < (Real)0.01, $"ended at {stopped}");
+        });
 
         [Fact]
-        public void GetInRangeStopsAtTheRangesEdgeOnTheWayAroundTheBlockedArea()
+        public void GetInRangeStopsAtTheRangesEdgeOnTheWayAroundTheBlockedArea() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            Entity<Sim> scout = Scout(host);
+            var point = new Vector2(19, 8);
+            ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
+            var results = new ConcurrentQueue<GoalResult>();
+            // As the get-in-range action adds its goal, once the scout's current goal is left.
+            SessionSteps.Run(host, sim =>
             {
-                Entity<Sim> scout = Scout(host);
-                var point = new Vector2(19, 8);
-                ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
-                var results = new ConcurrentQueue<GoalResult>();
-                // As the get-in-range action adds its goal, once the scout's current goal is left.
-                SessionSteps.Run(host, sim =>
-                {
-                    GoalsProcessor.ExitActiveGoalStack(scout, sim);
-                    GoalsProcessor.AddGoal(scout, GetInRangeGoal.ReserveWithRange(Target<Sim>.Create(new Vector3(point, Real.Zero)), Real.Zero, (Real)3, (entity, result) => results.Enqueue(result)));
-                });
+                GoalsProcessor.ExitActiveGoalStack(scout, sim);
+                GoalsProcessor.AddGoal(scout, GetInRangeGoal.ReserveWithRange(Target<Sim>.Create(new Vector3(point, Real.Zero)), Real.Zero, (Real)3, (entity, result) => results.Enqueue(result)));
+            });
 
-                Assert.True(host.WaitUntil(() => !results.IsEmpty, SessionSteps.Timeout));
-                Vector2 end = PositionAfterFrames(host, scout, 1);
-                Real distance = (point - end).Magnitude;
-                Assert.True(distance <= 3 + kTolerance && distance > (Real)2.5, $"stopped {distance} from the point");
-                foreach (Vector2 position in positions)
-                {
-                    Assert.False(IsBlocked(position), $"{position} is in the blocked area");
-                }
-                Assert.Equal(end, PositionAfterFrames(host, scout, 3));
-            }
-            finally
+            Assert.True(host.WaitUntil(() => !results.IsEmpty, SessionSteps.Timeout));
+            Vector2 end = PositionAfterFrames(host, scout, 1);
+            Real distance = (point - end).Magnitude;
+            Assert.True(distance <= 3 + kTolerance && distance > (Real)2.5, $"stopped {distance} from the point");
+            foreach (Vector2 position in positions)
             {
-                SessionSteps.EndSession(host);
+                Assert.False(IsBlocked(position), $"{position} is in the blocked area");
             }
-        }
+            Assert.Equal(end, PositionAfterFrames(host, scout, 3));
+        });
     }
 }

@@ -18,9 +18,8 @@ namespace Carbon.Simulation.Tests
     {
         private const int kMaxFrames = 60;
 
-        private sealed class Scene
+        private sealed class Scene : SessionScene
         {
-            public ExampleHost Host;
             public Entity<Sim> Commander;
             public Entity<Sim> Barracks;
             public InventoryAttributes Supplies;
@@ -60,263 +59,156 @@ namespace Carbon.Simulation.Tests
             return scene;
         }
 
-        private static void Cast(Scene scene, string ability, params Target<Sim>[] targets)
-        {
-            var casters = new Collection<Entity<Sim>>();
-            casters.Add(scene.Barracks);
-            var targetCollection = new Collection<Target<Sim>>();
-            foreach (Target<Sim> target in targets)
-            {
-                targetCollection.Add(target);
-            }
-            var command = new AbilityCommand();
-            command.Setup(scene.Host.Database.GetObject<AbilityAttributes>(ability), casters, targetCollection, OrderQueueOption.Enqueue);
-            command.Initialize(scene.Commander);
-            Assert.True(scene.Host.Controller.ScheduleCommand(command));
-        }
-
-        private static T Read<T>(Scene scene, Func<T> read)
-        {
-            T value = default;
-            SessionSteps.Run(scene.Host, sim => value = read(), untilNextFrame: true);
-            return value;
-        }
-
-        private static bool StepUntil(Scene scene, Func<bool> condition)
-        {
-            for (int i = 0; i < kMaxFrames; ++i)
-            {
-                if (Read(scene, condition))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
+        private static void Cast(Scene scene, string ability, params Target<Sim>[] targets) => SessionSteps.Cast(scene.Host, ability, scene.Barracks, targets);
 
         private static Real Supplies(Scene scene) => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).CurrentAmount;
 
         private static int Queued(Scene scene) => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count;
 
         [Fact]
-        public void ATrainOrderTakesTheCostAtOnceAndTheScoutAppearsAtTheBarracksAfterItsBuildTime()
+        public void ATrainOrderTakesTheCostAtOnceAndTheScoutAppearsAtTheBarracksAfterItsBuildTime() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                Assert.Equal((Real)50, Read(scene, () => Supplies(scene)));
+            Assert.Equal((Real)50, scene.Read(() => Supplies(scene)));
 
-                Cast(scene, "Train Scout");
-                Assert.True(StepUntil(scene, () => Queued(scene) == 1));
-                Assert.Equal((Real)40, Read(scene, () => Supplies(scene)));
-                Assert.Empty(scene.Produced);
+            Cast(scene, "Train Scout");
+            Assert.True(scene.StepUntil(() => Queued(scene) == 1));
+            Assert.Equal((Real)40, scene.Read(() => Supplies(scene)));
+            Assert.Empty(scene.Produced);
 
-                Assert.True(StepUntil(scene, () => scene.Produced.Count == 1 && Queued(scene) == 0));
-                // One second (10 frames) after its production started.
-                Assert.InRange(scene.ProducedFrame - scene.StartedFrame, 9u, 11u);
-                Assert.True(scene.Produced.TryPeek(out EntityProducedEvent produced));
-                Assert.Equal(scene.Barracks, produced.Producer);
-                Assert.Equal("Scout", produced.Blueprint.Name);
-                Assert.Equal(kBarracksPosition, Read(scene, () => PositionComponent.GetPosition3(produced.ProducedEntity)));
-                Assert.Equal(scene.Commander, Read(scene, () => CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(produced.ProducedEntity)));
-                Assert.Equal((Real)40, Read(scene, () => Supplies(scene)));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Assert.True(scene.StepUntil(() => scene.Produced.Count == 1 && Queued(scene) == 0));
+            // One second (10 frames) after its production started.
+            Assert.InRange(scene.ProducedFrame - scene.StartedFrame, 9u, 11u);
+            Assert.True(scene.Produced.TryPeek(out EntityProducedEvent produced));
+            Assert.Equal(scene.Barracks, produced.Producer);
+            Assert.Equal("Scout", produced.Blueprint.Name);
+            Assert.Equal(kBarracksPosition, scene.Read(() => PositionComponent.GetPosition3(produced.ProducedEntity)));
+            Assert.Equal(scene.Commander, scene.Read(() => CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(produced.ProducedEntity)));
+            Assert.Equal((Real)40, scene.Read(() => Supplies(scene)));
+        });
 
         [Fact]
-        public void WithARallyPointSetTheScoutAppearsThere()
+        public void WithARallyPointSetTheScoutAppearsThere() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                var rallyPoint = new Vector3(30, 0, 24);
-                Cast(scene, "Set Rally Point", Target<Sim>.Create(rallyPoint));
-                Assert.True(StepUntil(scene, () => scene.Barracks.GetComponent<ProductionComponent>().RallyPoint != Target<Sim>.None));
+            var rallyPoint = new Vector3(30, 0, 24);
+            Cast(scene, "Set Rally Point", Target<Sim>.Create(rallyPoint));
+            Assert.True(scene.StepUntil(() => scene.Barracks.GetComponent<ProductionComponent>().RallyPoint != Target<Sim>.None));
 
-                Cast(scene, "Train Scout");
-                Assert.True(StepUntil(scene, () => scene.Produced.Count == 1));
-                Assert.True(scene.Produced.TryPeek(out EntityProducedEvent produced));
-                Assert.Equal(rallyPoint, Read(scene, () => PositionComponent.GetPosition3(produced.ProducedEntity)));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Cast(scene, "Train Scout");
+            Assert.True(scene.StepUntil(() => scene.Produced.Count == 1));
+            Assert.True(scene.Produced.TryPeek(out EntityProducedEvent produced));
+            Assert.Equal(rallyPoint, scene.Read(() => PositionComponent.GetPosition3(produced.ProducedEntity)));
+        });
 
         [Fact]
-        public void ACancelReturnsTheCostAndNoScoutAppears()
+        public void ACancelReturnsTheCostAndNoScoutAppears() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                Cast(scene, "Train Scout");
-                Assert.True(StepUntil(scene, () => scene.Started.Count == 1));
-                Assert.Equal((Real)40, Read(scene, () => Supplies(scene)));
-                Assert.True(scene.Started.TryPeek(out int itemID));
+            Cast(scene, "Train Scout");
+            Assert.True(scene.StepUntil(() => scene.Started.Count == 1));
+            Assert.Equal((Real)40, scene.Read(() => Supplies(scene)));
+            Assert.True(scene.Started.TryPeek(out int itemID));
 
-                var cancel = new CancelProductionCommand();
-                cancel.Setup(scene.Barracks, itemID, scene.Host.Database.GetObject<Tag>("Barracks queue tag"));
-                cancel.Initialize(scene.Commander);
-                Assert.True(scene.Host.Controller.ScheduleCommand(cancel));
+            var cancel = new CancelProductionCommand();
+            cancel.Setup(scene.Barracks, itemID, scene.Host.Database.GetObject<Tag>("Barracks queue tag"));
+            cancel.Initialize(scene.Commander);
+            Assert.True(scene.Host.Controller.ScheduleCommand(cancel));
 
-                Assert.True(StepUntil(scene, () => Queued(scene) == 0));
-                Assert.Equal((Real)50, Read(scene, () => Supplies(scene)));
-                for (int i = 0; i < 15; ++i)
-                {
-                    Read(scene, () => 0);
-                }
-                Assert.Empty(scene.Produced);
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Assert.True(scene.StepUntil(() => Queued(scene) == 0));
+            Assert.Equal((Real)50, scene.Read(() => Supplies(scene)));
+            scene.Steps(15);
+            Assert.Empty(scene.Produced);
+        });
 
         [Fact]
-        public void AnOrderTheStoreCannotPayIsRefusedAndNothingIsTaken()
+        public void AnOrderTheStoreCannotPayIsRefusedAndNothingIsTaken() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                SessionSteps.Run(scene.Host, sim => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).SetCurrentAmount((Real)9), untilNextFrame: true);
+            SessionSteps.Run(scene.Host, sim => StoreHelper<Sim>.GetInventoryForEntity(scene.Commander, scene.Supplies).SetCurrentAmount((Real)9), untilNextFrame: true);
 
-                Cast(scene, "Train Scout");
-                for (int i = 0; i < 15; ++i)
-                {
-                    Assert.Equal(0, Read(scene, () => Queued(scene)));
-                }
-                Assert.Equal((Real)9, Read(scene, () => Supplies(scene)));
-                Assert.Empty(scene.Started);
-                Assert.Empty(scene.Produced);
-            }
-            finally
+            Cast(scene, "Train Scout");
+            for (int i = 0; i < 15; ++i)
             {
-                SessionSteps.EndSession(scene.Host);
+                Assert.Equal(0, scene.Read(() => Queued(scene)));
             }
-        }
+            Assert.Equal((Real)9, scene.Read(() => Supplies(scene)));
+            Assert.Empty(scene.Started);
+            Assert.Empty(scene.Produced);
+        });
     
 
         // A Worker (made in a step, 8 away from the site: it walks within its ability's range of 3)
         // builds a Depot through "Build Depot": 2 s of construction at the worker's rate of 1.
         [Fact]
-        public void ABuildOrderPlacesTheDepotUnderConstructionAndTheWorkerBuildsItOverItsConstructionTime()
+        public void ABuildOrderPlacesTheDepotUnderConstructionAndTheWorkerBuildsItOverItsConstructionTime() => SessionSteps.InSession(SessionSteps.StartSession(), host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            var started = new ConcurrentQueue<Entity<Sim>>();
+            var finished = new ConcurrentQueue<Entity<Sim>>();
+            uint startFrame = 0, finishFrame = 0;
+            host.Controller.SimEventSystem.AddHandler<ConstructionStartedEvent>(e => { startFrame = host.Frames.LastProcessedSimFrame.Absolute; started.Enqueue(e.EntityInConstruction); });
+            host.Controller.SimEventSystem.AddHandler<ConstructionFinishedEvent>(e => { finishFrame = host.Frames.LastProcessedSimFrame.Absolute; finished.Enqueue(e.ConstructedEntity); });
+            Entity<Sim> commander = host.Controller.LocalSimCommander;
+            Entity<Sim> worker = Entity<Sim>.None;
+            SessionSteps.Run(host, sim =>
             {
-                var started = new ConcurrentQueue<Entity<Sim>>();
-                var finished = new ConcurrentQueue<Entity<Sim>>();
-                uint startFrame = 0, finishFrame = 0;
-                host.Controller.SimEventSystem.AddHandler<ConstructionStartedEvent>(e => { startFrame = host.Frames.LastProcessedSimFrame.Absolute; started.Enqueue(e.EntityInConstruction); });
-                host.Controller.SimEventSystem.AddHandler<ConstructionFinishedEvent>(e => { finishFrame = host.Frames.LastProcessedSimFrame.Absolute; finished.Enqueue(e.ConstructedEntity); });
-                Entity<Sim> commander = host.Controller.LocalSimCommander;
-                Entity<Sim> worker = Entity<Sim>.None;
-                SessionSteps.Run(host, sim =>
+                worker = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
                 {
-                    worker = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
-                    {
-                        Label = "Worker",
-                        Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Worker"),
-                        LifetimeStage = EntityLifetimeStage.Completed,
-                        CreationPayload = new SimCreationPayload { CommanderEntity = commander, ParentEntity = commander, HasPosition = true, Position = new Vector3(10, 0, 20), HasOrientation = true },
-                    });
-                }, untilNextFrame: true);
+                    Label = "Worker",
+                    Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Worker"),
+                    LifetimeStage = EntityLifetimeStage.Completed,
+                    CreationPayload = new SimCreationPayload { CommanderEntity = commander, ParentEntity = commander, HasPosition = true, Position = new Vector3(10, 0, 20), HasOrientation = true },
+                });
+            }, untilNextFrame: true);
 
-                var casters = new Collection<Entity<Sim>>();
-                casters.Add(worker);
-                var targets = new Collection<Target<Sim>>();
-                var site = new Vector3(18, 0, 20);
-                targets.Add(Target<Sim>.Create(site));
-                var command = new AbilityCommand();
-                command.Setup(host.Database.GetObject<AbilityAttributes>("Build Depot"), casters, targets, OrderQueueOption.Enqueue);
-                command.Initialize(commander);
-                Assert.True(host.Controller.ScheduleCommand(command));
+            var site = new Vector3(18, 0, 20);
+            SessionSteps.Cast(host, "Build Depot", worker, Target<Sim>.Create(site));
 
-                Entity<Sim> depot = Entity<Sim>.None;
-                Func<Func<bool>, bool> read = condition =>
-                {
-                    bool holds = false;
-                    SessionSteps.Run(host, sim => holds = condition(), untilNextFrame: true);
-                    return holds;
-                };
-                Func<Func<bool>, int> framesUntil = condition =>
-                {
-                    for (int i = 1; i <= kMaxFrames; ++i)
-                    {
-                        if (read(condition))
-                        {
-                            return i;
-                        }
-                    }
-                    return int.MaxValue;
-                };
-                Func<EntityLifetimeStage> stage = () => depot.GetComponent<EntityInitializationComponent<Sim>>().CurrentLifetimeStage;
+            Entity<Sim> depot = Entity<Sim>.None;
+            Func<EntityLifetimeStage> stage = () => depot.GetComponent<EntityInitializationComponent<Sim>>().CurrentLifetimeStage;
 
-                Assert.True(framesUntil(() => started.TryPeek(out depot)) < kMaxFrames);
-                Assert.True(read(() => (PositionComponent.GetPosition3(worker) - site).Magnitude <= (Real)3));
-                Assert.True(read(() => depot.GetComponent<EntityInitializationComponent<Sim>>().Blueprint.Name == "Depot"
-                    && stage() == EntityLifetimeStage.Construction
-                    && PositionComponent.GetPosition3(depot) == site
-                    && worker.GetComponent<ConstructorComponent>().CurrentEntityToConstruct == depot));
+            Assert.True(SessionSteps.StepUntil(host, () => started.TryPeek(out depot), kMaxFrames - 1));
+            Assert.True(SessionSteps.Read(host, () => (PositionComponent.GetPosition3(worker) - site).Magnitude <= (Real)3));
+            Assert.True(SessionSteps.Read(host, () => depot.GetComponent<EntityInitializationComponent<Sim>>().Blueprint.Name == "Depot"
+                && stage() == EntityLifetimeStage.Construction
+                && PositionComponent.GetPosition3(depot) == site
+                && worker.GetComponent<ConstructorComponent>().CurrentEntityToConstruct == depot));
 
-                // About two seconds (20 frames) after it started the depot is complete.
-                Assert.True(framesUntil(() => finished.Count == 1) < kMaxFrames);
-                Assert.InRange(finishFrame - startFrame, 19u, 21u);
-                Assert.Equal(depot, Assert.Single(finished));
-                Assert.True(read(() => stage() == EntityLifetimeStage.Completed && !depot.Has<UnderConstructionComponent>()
-                    && !worker.GetComponent<ConstructorComponent>().CurrentEntityToConstruct.IsValid));
-                Assert.True(framesUntil(() => worker.GetComponent<AbilityOrdersComponent>().ActiveOrderStack.Count + worker.GetComponent<AbilityOrdersComponent>().OrderQueue.Count == 0) < kMaxFrames);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            // About two seconds (20 frames) after it started the depot is complete.
+            Assert.True(SessionSteps.StepUntil(host, () => finished.Count == 1, kMaxFrames - 1));
+            Assert.InRange(finishFrame - startFrame, 19u, 21u);
+            Assert.Equal(depot, Assert.Single(finished));
+            Assert.True(SessionSteps.Read(host, () => stage() == EntityLifetimeStage.Completed && !depot.Has<UnderConstructionComponent>()
+                && !worker.GetComponent<ConstructorComponent>().CurrentEntityToConstruct.IsValid));
+            Assert.True(SessionSteps.StepUntil(host, () => SessionSteps.Orders(worker) == 0, kMaxFrames - 1));
+        });
     
 
         // "Research Drills" produces the tech Drills (20 supplies, 1 s) for the commander; the
         // Barracks' ability "Drill" names it as required, and its tier 1 names it.
         [Fact]
-        public void ResearchingTheTechTakesItsCostAndUnlocksTheAbilityThatNamesIt()
+        public void ResearchingTheTechTakesItsCostAndUnlocksTheAbilityThatNamesIt() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                var modified = new ConcurrentQueue<(Entity<Sim> Owner, TechAttributes Tech, TechState State)>();
-                scene.Host.Controller.SimEventSystem.AddHandler<TechModifiedEvent<Sim>>(e => modified.Enqueue((e.TechOwner, e.TechAttributes, e.CurrentTechState)));
-                TechAttributes drills = scene.Host.Database.GetObject<TechAttributes>("Drills");
-                AbilityAttributes drill = scene.Host.Database.GetObject<AbilityAttributes>("Drill");
-                Func<bool> unlocked = () => AbilitySimHelpers.IsTechCompletedForAbility(scene.Barracks, drill);
-                Assert.False(Read(scene, unlocked));
-                var tiers = new ConcurrentQueue<(Entity<Sim> Entity, int Tier)>();
-                scene.Host.Controller.SimEventSystem.AddHandler<TierTechUpdatedEvent>(e => tiers.Enqueue((e.Entity, e.TierLevel)));
-                Assert.Equal(0, Read(scene, () => scene.Barracks.GetComponent<TierTechComponent<Sim>>().CurrentTier.TierLevel));
+            var modified = new ConcurrentQueue<(Entity<Sim> Owner, TechAttributes Tech, TechState State)>();
+            scene.Host.Controller.SimEventSystem.AddHandler<TechModifiedEvent<Sim>>(e => modified.Enqueue((e.TechOwner, e.TechAttributes, e.CurrentTechState)));
+            TechAttributes drills = scene.Host.Database.GetObject<TechAttributes>("Drills");
+            AbilityAttributes drill = scene.Host.Database.GetObject<AbilityAttributes>("Drill");
+            Func<bool> unlocked = () => AbilitySimHelpers.IsTechCompletedForAbility(scene.Barracks, drill);
+            Assert.False(scene.Read(unlocked));
+            var tiers = new ConcurrentQueue<(Entity<Sim> Entity, int Tier)>();
+            scene.Host.Controller.SimEventSystem.AddHandler<TierTechUpdatedEvent>(e => tiers.Enqueue((e.Entity, e.TierLevel)));
+            Assert.Equal(0, scene.Read(() => scene.Barracks.GetComponent<TierTechComponent<Sim>>().CurrentTier.TierLevel));
 
-                Cast(scene, "Research Drills");
-                Assert.True(StepUntil(scene, () => Queued(scene) == 1));
-                Assert.Equal((Real)30, Read(scene, () => Supplies(scene)));
-                Assert.False(Read(scene, unlocked));
+            Cast(scene, "Research Drills");
+            Assert.True(scene.StepUntil(() => Queued(scene) == 1));
+            Assert.Equal((Real)30, scene.Read(() => Supplies(scene)));
+            Assert.False(scene.Read(unlocked));
 
-                Assert.True(StepUntil(scene, () => Queued(scene) == 0));
-                Assert.Equal(new[] { (scene.Commander, drills, TechState.Completed) }, modified.ToArray());
-                Assert.True(StepUntil(scene, unlocked));
-                Assert.True(Read(scene, () => scene.Commander.GetComponent<TechTreeComponent<Sim>>().TechStateToTechDictionary[TechState.Completed].ContainsKey(drills)));
-                // The Barracks' tier 1 names Drills (researched by its commander): it is upgraded.
-                Assert.Equal(1, Read(scene, () => scene.Barracks.GetComponent<TierTechComponent<Sim>>().CurrentTier.TierLevel));
-                Assert.Contains((scene.Barracks, 1), tiers.ToArray());
-                Assert.Empty(scene.Produced);
-                Assert.Equal((Real)30, Read(scene, () => Supplies(scene)));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Assert.True(scene.StepUntil(() => Queued(scene) == 0));
+            Assert.Equal(new[] { (scene.Commander, drills, TechState.Completed) }, modified.ToArray());
+            Assert.True(scene.StepUntil(unlocked));
+            Assert.True(scene.Read(() => scene.Commander.GetComponent<TechTreeComponent<Sim>>().TechStateToTechDictionary[TechState.Completed].ContainsKey(drills)));
+            // The Barracks' tier 1 names Drills (researched by its commander): it is upgraded.
+            Assert.Equal(1, scene.Read(() => scene.Barracks.GetComponent<TierTechComponent<Sim>>().CurrentTier.TierLevel));
+            Assert.Contains((scene.Barracks, 1), tiers.ToArray());
+            Assert.Empty(scene.Produced);
+            Assert.Equal((Real)30, scene.Read(() => Supplies(scene)));
+        });
     }
 }

@@ -1,9 +1,16 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading;
 using Carbon.Core;
+using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.IO.Streams;
 using Carbon.Simulation.Commands;
+using Carbon.Simulation.Data;
 using CarbonSimulationExample;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -84,6 +91,45 @@ namespace Carbon.Simulation.Tests
             return host;
         }
 
+        // Writes the shipped data, as the change leaves it, to a new temporary folder.
+        internal static string WriteData(Action<JsonArray> change)
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
+            change?.Invoke(data);
+            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
+            return folder;
+        }
+
+        // Starts a session over the shipped data as the change leaves it (written to a temporary
+        // folder, deleted once the session has started) and waits until the given frame.
+        internal static ExampleHost StartChangedSession(Action<JsonArray> change, uint firstFrame = 1)
+        {
+            string dataFolder = WriteData(change);
+            try
+            {
+                return StartSession(dataFolder, firstFrame);
+            }
+            finally
+            {
+                Directory.Delete(dataFolder, true);
+            }
+        }
+
+        // Adds player slot 1 (team 5603, commander item 10) to the data: its loadout starts at the
+        // point, facing west.
+        internal static void AddSecondSlot(JsonArray data, string name, string playerType, int x, int y, int loadout)
+        {
+            data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(
+                @"{ ""SlotID"": 1, ""Name"": """ + name + @""", ""PlayerType"": """ + playerType + @""", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
+            data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
+                @"{ ""MapLocation"": { ""X"": " + x + @", ""Y"": " + y + @" }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": " + loadout + " }"));
+        }
+
+        // Adds the AI's slot ("Bot", of type AI) at (40, 40) with the loadout.
+        internal static void AddAISlot(JsonArray data, int loadout) => AddSecondSlot(data, "Bot", "AI", 40, 40, loadout);
+
         internal static void EndSession(ExampleHost host)
         {
             host.Controller.ScheduleCommand(new SimCommandEnd());
@@ -113,6 +159,118 @@ namespace Carbon.Simulation.Tests
             Run(host, new StepCommand { Step = step }, untilNextFrame);
         }
 
+        // Runs the test with the session's host and ends the session.
+        internal static void InSession(ExampleHost host, Action<ExampleHost> test)
+        {
+            try
+            {
+                test(host);
+            }
+            finally
+            {
+                EndSession(host);
+            }
+        }
+
+        // Starts a session over the shipped data, runs the test with its host and ends the session.
+        internal static void InSession(Action<ExampleHost> test)
+        {
+            InSession(StartSession(), test);
+        }
+
+        // Runs the test on the scene and ends its session.
+        internal static void InSession<TScene>(TScene scene, Action<TScene> test) where TScene : SessionScene
+        {
+            InSession(scene.Host, host => test(scene));
+        }
+
+        // Reads a value on the simulation thread, once the frame after this step is processed.
+        internal static T Read<T>(ExampleHost host, Func<T> read)
+        {
+            T value = default;
+            Run(host, sim => value = read(), untilNextFrame: true);
+            return value;
+        }
+
+        // Steps frames (at most maxFrames) until the condition holds; false if it never does.
+        internal static bool StepUntil(ExampleHost host, Func<bool> condition, int maxFrames)
+        {
+            for (int i = 0; i < maxFrames; ++i)
+            {
+                if (Read(host, condition))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        // Steps the given number of frames, each fully processed.
+        internal static void Steps(ExampleHost host, int frames)
+        {
+            for (int i = 0; i < frames; ++i)
+            {
+                Run(host, sim => { }, untilNextFrame: true);
+            }
+        }
+
+        // Runs frames until the condition holds on the simulation thread; fails if it does not
+        // within the timeout.
+        internal static void RunUntil(ExampleHost host, Func<Sim.Simulation, bool> condition)
+        {
+            bool done = false;
+            DateTime end = DateTime.UtcNow + Timeout;
+            while (!done && DateTime.UtcNow < end)
+            {
+                Run(host, sim => done = condition(sim), untilNextFrame: true);
+            }
+            Assert.True(done);
+        }
+
+        // The entity's ability orders, active and queued.
+        internal static int Orders(Entity<Sim> entity)
+        {
+            AbilityOrdersComponent orders = entity.GetComponent<AbilityOrdersComponent>();
+            return orders.ActiveOrderStack.Count + orders.OrderQueue.Count;
+        }
+
+        // The player's command, for the local commander: the casters cast the ability at the
+        // targets (none: no target). It returns once the command is scheduled or, untilOrdered,
+        // once it has become the casters' order.
+        internal static void Cast(ExampleHost host, AbilityAttributes ability, IEnumerable<Entity<Sim>> casters, IEnumerable<Target<Sim>> targets, bool untilOrdered = false)
+        {
+            var casterCollection = new Collection<Entity<Sim>>();
+            foreach (Entity<Sim> caster in casters)
+            {
+                casterCollection.Add(caster);
+            }
+            var targetCollection = new Collection<Target<Sim>>();
+            foreach (Target<Sim> target in targets)
+            {
+                targetCollection.Add(target);
+            }
+            var command = new AbilityCommand();
+            command.Setup(ability, casterCollection, targetCollection, OrderQueueOption.Enqueue);
+            command.Initialize(host.Controller.LocalSimCommander);
+            if (!untilOrdered)
+            {
+                Assert.True(host.Controller.ScheduleCommand(command));
+                return;
+            }
+            var created = new ConcurrentQueue<AbilityAttributes>();
+            Carbon.Core.Events.EventHandler<AbilityOrderCreatedEvent> handler = e => created.Enqueue(e.Ability);
+            host.Controller.SimEventSystem.AddHandler(handler);
+            Assert.True(host.Controller.ScheduleCommand(command));
+            Assert.True(host.WaitUntil(() => created.Contains(ability), Timeout));
+            host.Controller.SimEventSystem.RemoveHandler(handler);
+        }
+
+        // The caster casts the named ability at the targets (none: no target).
+        internal static void Cast(ExampleHost host, string ability, Entity<Sim> caster, params Target<Sim>[] targets)
+        {
+            Cast(host, host.Database.GetObject<AbilityAttributes>(ability), new[] { caster }, targets);
+        }
+
         // Starts a session, runs the probe in it and ends the session.
         internal static void RunInSession(Action<Sim.Simulation> step, uint firstFrame = 1)
         {
@@ -136,18 +294,49 @@ namespace Carbon.Simulation.Tests
         // previous step's frame is fully processed.
         internal static void RunSteps(uint firstFrame, params Action<Sim.Simulation>[] steps)
         {
-            ExampleHost host = StartSession(null, firstFrame);
-            try
+            RunSteps(StartSession(null, firstFrame), steps);
+        }
+
+        // Runs each step in the session as above, then ends the session.
+        internal static void RunSteps(ExampleHost host, params Action<Sim.Simulation>[] steps)
+        {
+            InSession(host, _ =>
             {
                 foreach (Action<Sim.Simulation> step in steps)
                 {
                     Run(host, step, untilNextFrame: true);
                 }
-            }
-            finally
-            {
-                EndSession(host);
-            }
+            });
         }
+
+        // The entities that have the component.
+        internal static List<Entity<Sim>> With<TComponent>(Sim.Simulation sim) where TComponent : class
+        {
+            var entities = new List<Entity<Sim>>();
+            foreach (Entity<Sim> entity in sim.EntitySystem.Query().HasAll<TComponent>())
+            {
+                entities.Add(entity);
+            }
+            return entities;
+        }
+
+        // The one commander of type AI.
+        internal static Entity<Sim> AICommander(Sim.Simulation sim)
+        {
+            return With<Commander<Sim>>(sim).Single(commander => commander.GetComponent<Commander<Sim>>().PlayerType == PlayerType.AI);
+        }
+    }
+    // A session of the example host that a test steps frame by frame; it waits at most MaxFrames
+    // for a condition.
+    internal class SessionScene
+    {
+        public ExampleHost Host;
+        public int MaxFrames = 60;
+
+        public T Read<T>(Func<T> read) => SessionSteps.Read(Host, read);
+
+        public bool StepUntil(Func<bool> condition) => SessionSteps.StepUntil(Host, condition, MaxFrames);
+
+        public void Steps(int frames) => SessionSteps.Steps(Host, frames);
     }
 }

@@ -24,11 +24,8 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class TechTreeTests
     {
-        private const int kMaxFrames = 60;
-
-        private sealed class Scene
+        private sealed class Scene : SessionScene
         {
-            public ExampleHost Host;
             public Entity<Sim> Commander;
             public Entity<Sim> Barracks;
             public TechAttributes Drills;
@@ -95,95 +92,42 @@ namespace Carbon.Simulation.Tests
             return scene;
         }
 
-        private static void Cast(Scene scene, string ability)
-        {
-            var casters = new Collection<Entity<Sim>>();
-            casters.Add(scene.Barracks);
-            var command = new AbilityCommand();
-            command.Setup(scene.Host.Database.GetObject<AbilityAttributes>(ability), casters, new Collection<Target<Sim>>(), OrderQueueOption.Enqueue);
-            command.Initialize(scene.Commander);
-            Assert.True(scene.Host.Controller.ScheduleCommand(command));
-        }
-
-        private static T Read<T>(Scene scene, Func<T> read)
-        {
-            T value = default;
-            SessionSteps.Run(scene.Host, sim => value = read(), untilNextFrame: true);
-            return value;
-        }
-
-        private static bool StepUntil(Scene scene, Func<bool> condition)
-        {
-            for (int i = 0; i < kMaxFrames; ++i)
-            {
-                if (Read(scene, condition))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
+        private static void Cast(Scene scene, string ability) => SessionSteps.Cast(scene.Host, ability, scene.Barracks);
 
         private static TechState? StateOn(Entity<Sim> owner, TechAttributes tech) => owner.GetComponent<TechTreeComponent<Sim>>()?.GetTechState(tech);
 
         [Fact]
-        public void AModifyTechActionCompletesTheTechOnItsPrincipalsTreeAndItsUndoOperationTakesItOff()
+        public void AModifyTechActionCompletesTheTechOnItsPrincipalsTreeAndItsUndoOperationTakesItOff() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                Cast(scene, "Grant Drills");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Barracks, scene.Drills) == TechState.Completed));
-                Assert.Equal(new[] { (scene.Barracks, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
-                Assert.Null(Read(scene, () => StateOn(scene.Commander, scene.Drills)));
+            Cast(scene, "Grant Drills");
+            Assert.True(scene.StepUntil(() => StateOn(scene.Barracks, scene.Drills) == TechState.Completed));
+            Assert.Equal(new[] { (scene.Barracks, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
+            Assert.Null(scene.Read(() => StateOn(scene.Commander, scene.Drills)));
 
-                Cast(scene, "Revoke Drills");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Barracks, scene.Drills) == null));
-                Assert.Equal((scene.Barracks, scene.Drills, ModificationOperation.Remove, TechState.Completed), scene.Modified.ToArray()[1]);
-                Assert.Equal(2, scene.Modified.Count);
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Cast(scene, "Revoke Drills");
+            Assert.True(scene.StepUntil(() => StateOn(scene.Barracks, scene.Drills) == null));
+            Assert.Equal((scene.Barracks, scene.Drills, ModificationOperation.Remove, TechState.Completed), scene.Modified.ToArray()[1]);
+            Assert.Equal(2, scene.Modified.Count);
+        });
+
+        // The cast (of the Barracks) completes Drills on the commander's tree, the one change made
+        // (the unlock adds it to the tree completed; what requires the tech is told once), and not
+        // on the Barracks' tree.
+        private static void CastCompletesDrillsOnTheCommandersTree(string ability) => SessionSteps.InSession(Start(), scene =>
+        {
+            Cast(scene, ability);
+            Assert.True(scene.StepUntil(() => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
+            Assert.Equal(new[] { (scene.Commander, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
+            Assert.Null(scene.Read(() => StateOn(scene.Barracks, scene.Drills)));
+        });
 
         [Fact]
-        public void AnUnlockAbilityActionAtCommanderLevelCompletesTheAbilitysRequiredTechOnTheCommandersTree()
-        {
-            Scene scene = Start();
-            try
-            {
-                Cast(scene, "Unlock Drill");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
-                // The unlock adds it to the tree completed; what requires the tech is told once.
-                Assert.Equal(new[] { (scene.Commander, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
-                Assert.Null(Read(scene, () => StateOn(scene.Barracks, scene.Drills)));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+        public void AnUnlockAbilityActionAtCommanderLevelCompletesTheAbilitysRequiredTechOnTheCommandersTree() => CastCompletesDrillsOnTheCommandersTree("Unlock Drill");
 
         // The session's player slot has the Barracks in its roster, and the Barracks' ability Drill
         // requires Drills.
         [Fact]
-        public void AnUnlockAllTechForRosterActionUnlocksTheTechsOfTheRosterUnitsAbilitiesForTheCommander()
-        {
-            Scene scene = Start();
-            try
-            {
-                Cast(scene, "Unlock Roster Tech");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
-                Assert.Equal(new[] { (scene.Commander, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
-                Assert.Null(Read(scene, () => StateOn(scene.Barracks, scene.Drills)));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+        public void AnUnlockAllTechForRosterActionUnlocksTheTechsOfTheRosterUnitsAbilitiesForTheCommander() => CastCompletesDrillsOnTheCommandersTree("Unlock Roster Tech");
 
         // A campaign checkpoint keeps the commander's completed techs that the checkpoint lookup
         // names (Drills); a load request gives them back through ModifyTechEvent.
@@ -194,31 +138,21 @@ namespace Carbon.Simulation.Tests
             Directory.CreateDirectory(checkpointFolder);
             try
             {
-                Scene first = Start(StartCampaign(checkpointFolder));
-                try
+                SessionSteps.InSession(Start(StartCampaign(checkpointFolder)), first =>
                 {
                     Cast(first, "Unlock Drill");
-                    Assert.True(StepUntil(first, () => StateOn(first.Commander, first.Drills) == TechState.Completed));
+                    Assert.True(first.StepUntil(() => StateOn(first.Commander, first.Drills) == TechState.Completed));
                     SessionSteps.Run(first.Host, sim => sim.Post(SetCampaignProgressEvent.GetEvent("Drills", sim.LocalCommander, Commanders(sim), new Dictionary<string, string>())));
                     first.Host.Controller.FlushEvents();
-                }
-                finally
-                {
-                    SessionSteps.EndSession(first.Host);
-                }
+                });
 
-                Scene second = Start(StartCampaign(checkpointFolder));
-                try
+                SessionSteps.InSession(Start(StartCampaign(checkpointFolder)), second =>
                 {
-                    Assert.Null(Read(second, () => StateOn(second.Commander, second.Drills)));
+                    Assert.Null(second.Read(() => StateOn(second.Commander, second.Drills)));
                     SessionSteps.Run(second.Host, sim => sim.Post(LoadCampaignCheckpointEvent.GetEvent(sim.LocalCommander, Commanders(sim))), untilNextFrame: true);
-                    Assert.Equal(TechState.Completed, Read(second, () => StateOn(second.Commander, second.Drills)));
+                    Assert.Equal(TechState.Completed, second.Read(() => StateOn(second.Commander, second.Drills)));
                     Assert.Equal(new[] { (second.Commander, second.Drills, ModificationOperation.Add, TechState.Completed) }, second.Modified.ToArray());
-                }
-                finally
-                {
-                    SessionSteps.EndSession(second.Host);
-                }
+                });
             }
             finally
             {
@@ -229,59 +163,43 @@ namespace Carbon.Simulation.Tests
         // The research goes through the processor too: a tech the commander holds already is not
         // completed a second time (its cost is still taken by the production).
         [Fact]
-        public void ResearchingATechTheCommanderHoldsAlreadyChangesNothingOnItsTree()
+        public void ResearchingATechTheCommanderHoldsAlreadyChangesNothingOnItsTree() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                Cast(scene, "Unlock Drill");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
+            Cast(scene, "Unlock Drill");
+            Assert.True(scene.StepUntil(() => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
 
-                Cast(scene, "Research Drills");
-                Assert.True(StepUntil(scene, () => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count == 1));
-                Assert.True(StepUntil(scene, () => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count == 0));
-                Assert.Single(scene.Modified);
-                Assert.Equal(TechState.Completed, Read(scene, () => StateOn(scene.Commander, scene.Drills)));
-                Assert.Equal(1, Read(scene, () => scene.Commander.GetComponent<TechTreeComponent<Sim>>().TechStateToTechDictionary[TechState.Completed].GetValue(scene.Drills)));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Cast(scene, "Research Drills");
+            Assert.True(scene.StepUntil(() => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count == 1));
+            Assert.True(scene.StepUntil(() => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count == 0));
+            Assert.Single(scene.Modified);
+            Assert.Equal(TechState.Completed, scene.Read(() => StateOn(scene.Commander, scene.Drills)));
+            Assert.Equal(1, scene.Read(() => scene.Commander.GetComponent<TechTreeComponent<Sim>>().TechStateToTechDictionary[TechState.Completed].GetValue(scene.Drills)));
+        });
 
         // The production locks: a research that starts holds its tech in production on the
         // Barracks' commander's tree (so it is not researched twice at once), a cancel takes it
         // off again, and a research that runs to its end completes it there.
         [Fact]
-        public void AResearchThatStartsLocksItsTechOnTheCommandersTreeUntilItIsCancelledOrDone()
+        public void AResearchThatStartsLocksItsTechOnTheCommandersTreeUntilItIsCancelledOrDone() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
             var started = new ConcurrentQueue<(int ItemID, Tag QueueTag)>();
             scene.Host.Controller.SimEventSystem.AddHandler<ProductionStartedEvent<Sim>>(e => started.Enqueue((e.ItemID, e.QueueTag)));
-            try
-            {
-                Cast(scene, "Research Drills");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.InProduction));
-                Assert.Empty(scene.Modified);
-                Assert.True(started.TryPeek(out (int ItemID, Tag QueueTag) item));
+            Cast(scene, "Research Drills");
+            Assert.True(scene.StepUntil(() => StateOn(scene.Commander, scene.Drills) == TechState.InProduction));
+            Assert.Empty(scene.Modified);
+            Assert.True(started.TryPeek(out (int ItemID, Tag QueueTag) item));
 
-                var cancel = new CancelProductionCommand();
-                cancel.Setup(scene.Barracks, item.ItemID, item.QueueTag);
-                cancel.Initialize(scene.Commander);
-                Assert.True(scene.Host.Controller.ScheduleCommand(cancel));
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == null));
-                Assert.Equal(0, Read(scene, () => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count));
+            var cancel = new CancelProductionCommand();
+            cancel.Setup(scene.Barracks, item.ItemID, item.QueueTag);
+            cancel.Initialize(scene.Commander);
+            Assert.True(scene.Host.Controller.ScheduleCommand(cancel));
+            Assert.True(scene.StepUntil(() => StateOn(scene.Commander, scene.Drills) == null));
+            Assert.Equal(0, scene.Read(() => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count));
 
-                Cast(scene, "Research Drills");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.InProduction));
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
-                Assert.Equal((scene.Commander, scene.Drills, TechState.Completed), Assert.Single(scene.Modified) is var m ? (m.Owner, m.Tech, m.State) : default);
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Cast(scene, "Research Drills");
+            Assert.True(scene.StepUntil(() => StateOn(scene.Commander, scene.Drills) == TechState.InProduction));
+            Assert.True(scene.StepUntil(() => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
+            Assert.Equal((scene.Commander, scene.Drills, TechState.Completed), Assert.Single(scene.Modified) is var m ? (m.Owner, m.Tech, m.State) : default);
+        });
     }
 }
