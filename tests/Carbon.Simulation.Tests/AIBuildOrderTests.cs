@@ -21,28 +21,13 @@ namespace Carbon.Simulation.Tests
     {
         private const int kFrames = 40;
 
-        private static ExampleHost StartSession(int startingSupplies)
+        private static ExampleHost StartSession(int startingSupplies) => SessionSteps.StartChangedSession(data =>
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aibuild-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            try
-            {
-                var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-                data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(
-                    @"{ ""SlotID"": 1, ""Name"": ""Bot"", ""PlayerType"": ""AI"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
-                data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
-                    @"{ ""MapLocation"": { ""X"": 40, ""Y"": 40 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": 7401 }"));
-                data[1]["AIAttributes"] = 6300;
-                JsonNode store = data.First(e => (int?)e["id"] == 5506);
-                store["Inventories"][0]["StartingAmount"] = startingSupplies;
-                File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-                return SessionSteps.StartSession(folder, 2);
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
-        }
+            SessionSteps.AddAISlot(data, 7401);
+            data[1]["AIAttributes"] = 6300;
+            JsonNode store = data.First(e => (int?)e["id"] == 5506);
+            store["Inventories"][0]["StartingAmount"] = startingSupplies;
+        }, 2);
 
         private static Entity<Sim> AICommander(Sim.Simulation sim)
         {

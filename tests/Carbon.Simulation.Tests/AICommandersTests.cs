@@ -19,70 +19,20 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class AICommandersTests
     {
-        private static string WriteData(Action<JsonArray> change = null)
+        private static ExampleHost StartSession(Action<JsonArray> change) => SessionSteps.StartChangedSession(data =>
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ai-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(
-                @"{ ""SlotID"": 1, ""Name"": ""Bot"", ""PlayerType"": ""AI"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
-            data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
-                @"{ ""MapLocation"": { ""X"": 40, ""Y"": 40 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": 6330 }"));
+            SessionSteps.AddAISlot(data, 6330);
             change?.Invoke(data);
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
-        }
-
-        private static ExampleHost StartSession(Action<JsonArray> change = null)
-        {
-            string dataFolder = WriteData(change);
-            try
-            {
-                return SessionSteps.StartSession(dataFolder, 2);
-            }
-            finally
-            {
-                Directory.Delete(dataFolder, true);
-            }
-        }
+        }, 2);
 
         // Runs each step as a command on its own frame, each after the previous step's frame is
         // fully processed.
-        private static void RunSteps(Action<JsonArray> change, params Action<Sim.Simulation>[] steps)
-        {
-            ExampleHost host = StartSession(change);
-            try
-            {
-                foreach (Action<Sim.Simulation> step in steps)
-                {
-                    SessionSteps.Run(host, step, untilNextFrame: true);
-                }
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
-
-        private static List<Entity<Sim>> With<TComponent>(Sim.Simulation sim) where TComponent : class
-        {
-            var entities = new List<Entity<Sim>>();
-            foreach (Entity<Sim> entity in sim.EntitySystem.Query().HasAll<TComponent>())
-            {
-                entities.Add(entity);
-            }
-            return entities;
-        }
-
-        private static Entity<Sim> AICommander(Sim.Simulation sim)
-        {
-            return With<Commander<Sim>>(sim).Single(commander => commander.GetComponent<Commander<Sim>>().PlayerType == PlayerType.AI);
-        }
+        private static void RunSteps(Action<JsonArray> change, params Action<Sim.Simulation>[] steps) => SessionSteps.RunSteps(StartSession(change), steps);
 
         private static List<Entity<Sim>> UnitsOf(Sim.Simulation sim, Entity<Sim> commander)
         {
             // A unit's weapon, an entity its commander owns too, is no unit.
-            return With<CommanderOwnership<Sim>>(sim).Where(unit => unit.GetComponent<CommanderOwnership<Sim>>().CommanderEntity == commander && !unit.Has<Weapon>()).ToList();
+            return SessionSteps.With<CommanderOwnership<Sim>>(sim).Where(unit => unit.GetComponent<CommanderOwnership<Sim>>().CommanderEntity == commander && !unit.Has<Weapon>()).ToList();
         }
 
         // Each commander's base defense map holds one point per unit it owns, in the cell the unit
@@ -92,7 +42,7 @@ namespace Carbon.Simulation.Tests
         {
             RunSteps(null, sim =>
             {
-                foreach (Entity<Sim> commander in new[] { sim.LocalCommander, AICommander(sim) })
+                foreach (Entity<Sim> commander in new[] { sim.LocalCommander, SessionSteps.AICommander(sim) })
                 {
                     InfluenceMap<int> map = commander.GetComponent<InfluenceMapComponent<int>>().BaseDefenseMap;
                     List<Entity<Sim>> units = UnitsOf(sim, commander);
@@ -104,7 +54,7 @@ namespace Carbon.Simulation.Tests
                     }
                 }
                 Assert.Equal(1, sim.LocalCommander.GetComponent<InfluenceMapComponent<int>>().BaseDefenseMap.GetValue(new Carbon.Core.Grid.GridCellID(0, 0)).Value);
-                Assert.Equal(2, AICommander(sim).GetComponent<InfluenceMapComponent<int>>().BaseDefenseMap.GetValue(new Carbon.Core.Grid.GridCellID(2, 2)).Value);
+                Assert.Equal(2, SessionSteps.AICommander(sim).GetComponent<InfluenceMapComponent<int>>().BaseDefenseMap.GetValue(new Carbon.Core.Grid.GridCellID(2, 2)).Value);
             });
         }
     
@@ -120,7 +70,7 @@ namespace Carbon.Simulation.Tests
         {
             RunSteps(null, sim =>
             {
-                Entity<Sim> commander = AICommander(sim);
+                Entity<Sim> commander = SessionSteps.AICommander(sim);
                 List<Entity<Sim>> soldiers = UnitsOf(sim, commander);
                 Assert.Equal(2, soldiers.Count);
 
@@ -152,7 +102,7 @@ namespace Carbon.Simulation.Tests
         {
             RunSteps(null, sim =>
             {
-                foreach (Entity<Sim> soldier in UnitsOf(sim, AICommander(sim)))
+                foreach (Entity<Sim> soldier in UnitsOf(sim, SessionSteps.AICommander(sim)))
                 {
                     AbilityOrder march = Assert.Single(MarchOrders(soldier));
                     Assert.Equal(soldier, Assert.Single(march.IssuedToEntities));
@@ -175,7 +125,7 @@ namespace Carbon.Simulation.Tests
                 data.First(entry => (int?)entry["id"] == 6321)["Child"] = 7610;
             }, sim =>
             {
-                foreach (Entity<Sim> soldier in UnitsOf(sim, AICommander(sim)))
+                foreach (Entity<Sim> soldier in UnitsOf(sim, SessionSteps.AICommander(sim)))
                 {
                     AbilityOrder march = MarchOrders(soldier).First();
                     Vector3 point = march.Targets[0].TargetPosition;
@@ -185,7 +135,7 @@ namespace Carbon.Simulation.Tests
                 }
             }, sim => { }, sim =>
             {
-                foreach (Entity<Sim> soldier in UnitsOf(sim, AICommander(sim)))
+                foreach (Entity<Sim> soldier in UnitsOf(sim, SessionSteps.AICommander(sim)))
                 {
                     Assert.True((targets[soldier.Id] - soldier.GetComponent<PositionComponent>().Position2).Magnitude < distances[soldier.Id]);
                 }
@@ -201,18 +151,18 @@ namespace Carbon.Simulation.Tests
             RunSteps(null,
                 sim =>
                 {
-                    foreach (Entity<Sim> soldier in UnitsOf(sim, AICommander(sim)))
+                    foreach (Entity<Sim> soldier in UnitsOf(sim, SessionSteps.AICommander(sim)))
                     {
                         start[soldier.Id] = (soldier.GetComponent<PositionComponent>().Position2 - ScoutPosition).Magnitude;
                     }
-                    Entity<Sim> team = AICommander(sim).Parent;
+                    Entity<Sim> team = SessionSteps.AICommander(sim).Parent;
                     Assert.Equal(1, team.GetComponent<AITacticalComponent>().LaunchedWaveCount);
                 },
                 sim => { },
                 sim => { },
                 sim =>
                 {
-                    foreach (Entity<Sim> soldier in UnitsOf(sim, AICommander(sim)))
+                    foreach (Entity<Sim> soldier in UnitsOf(sim, SessionSteps.AICommander(sim)))
                     {
                         Assert.True((soldier.GetComponent<PositionComponent>().Position2 - ScoutPosition).Magnitude < start[soldier.Id]);
                     }
@@ -238,7 +188,7 @@ namespace Carbon.Simulation.Tests
             RunSteps(threshold3,
                 sim =>
                 {
-                    Entity<Sim> commander = AICommander(sim);
+                    Entity<Sim> commander = SessionSteps.AICommander(sim);
                     Assert.Equal(2, ArmyGroup(commander).GetComponent<AIGroupComponent<Sim>>().Members.Count);
                     Assert.Equal(0, commander.Parent.GetComponent<AITacticalComponent>().LaunchedWaveCount);
                     foreach (Entity<Sim> soldier in UnitsOf(sim, commander))
@@ -250,7 +200,7 @@ namespace Carbon.Simulation.Tests
                 sim => { },
                 sim =>
                 {
-                    foreach (Entity<Sim> soldier in UnitsOf(sim, AICommander(sim)))
+                    foreach (Entity<Sim> soldier in UnitsOf(sim, SessionSteps.AICommander(sim)))
                     {
                         Assert.Equal(start[soldier.Id], soldier.GetComponent<PositionComponent>().Position2);
                     }
@@ -264,7 +214,7 @@ namespace Carbon.Simulation.Tests
         {
             RunSteps(null, sim =>
             {
-                Entity<Sim> commander = AICommander(sim);
+                Entity<Sim> commander = SessionSteps.AICommander(sim);
                 Assert.NotNull(commander.GetComponent<TaskManagerComponent>().Attributes);
                 TaskBoardComponent board = commander.GetComponent<TaskBoardComponent>();
                 Assert.Equal(GameConstants.TASK_BOARD_QUEUE_CAPACITY, board.Queues.Count);
@@ -285,7 +235,7 @@ namespace Carbon.Simulation.Tests
             RunSteps(null,
                 sim =>
                 {
-                    Entity<Sim> commander = AICommander(sim);
+                    Entity<Sim> commander = SessionSteps.AICommander(sim);
                     Entity<Sim> soldier = UnitsOf(sim, commander).First();
                     flare = sim.AttributeDB.GetAll<AbilityAttributes>().Single(ability => ability.Name == "Flare");
                     AbilityAttributes march = sim.AttributeDB.GetAll<AbilityAttributes>().Single(ability => ability.Name == "March");
@@ -301,7 +251,7 @@ namespace Carbon.Simulation.Tests
                 sim => { },
                 sim =>
                 {
-                    InfluenceMapComponent<int> maps = AICommander(sim).GetComponent<InfluenceMapComponent<int>>();
+                    InfluenceMapComponent<int> maps = SessionSteps.AICommander(sim).GetComponent<InfluenceMapComponent<int>>();
                     InfluenceMap<int> active = maps.ActiveAOEAbilitiesMap[flare];
                     Assert.Equal(1, active.GetValue(new Vector2(40, 44)).Value);
                     Assert.Equal(0, active.GetValue(new Vector2(8, 8)).Value);

@@ -25,47 +25,11 @@ namespace Carbon.Simulation.Tests
         private const int kHarvestStart = 7303;
         private const int kSoldiersStart = 6330;
 
-        private static string WriteData(int loadout)
+        private static ExampleHost StartSession(int loadout) => SessionSteps.StartChangedSession(data =>
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "aig-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(
-                @"{ ""SlotID"": 1, ""Name"": ""Bot"", ""PlayerType"": ""AI"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
-            data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
-                @"{ ""MapLocation"": { ""X"": 40, ""Y"": 40 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": " + loadout + " }"));
+            SessionSteps.AddAISlot(data, loadout);
             data[1]["AIAttributes"] = 6300;
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
-        }
-
-        private static ExampleHost StartSession(int loadout)
-        {
-            string dataFolder = WriteData(loadout);
-            try
-            {
-                return SessionSteps.StartSession(dataFolder, 2);
-            }
-            finally
-            {
-                Directory.Delete(dataFolder, true);
-            }
-        }
-
-        private static List<Entity<Sim>> With<TComponent>(Sim.Simulation sim) where TComponent : class
-        {
-            var entities = new List<Entity<Sim>>();
-            foreach (Entity<Sim> entity in sim.EntitySystem.Query().HasAll<TComponent>())
-            {
-                entities.Add(entity);
-            }
-            return entities;
-        }
-
-        private static Entity<Sim> AICommander(Sim.Simulation sim)
-        {
-            return With<Commander<Sim>>(sim).Single(commander => commander.GetComponent<Commander<Sim>>().PlayerType == PlayerType.AI);
-        }
+        }, 2);
 
         private static Real Ore(Sim.Simulation sim, Entity<Sim> entity)
         {
@@ -77,38 +41,30 @@ namespace Carbon.Simulation.Tests
         // worker carries the node's ore (2 a trip) to the depot, and the AI commander's store
         // grows until the node is empty.
         [Fact]
-        public void TheAICommandersWorkerHarvestsANodeAndItsStoreGrows()
+        public void TheAICommandersWorkerHarvestsANodeAndItsStoreGrows() => SessionSteps.InSession(StartSession(kHarvestStart), host =>
         {
-            ExampleHost host = StartSession(kHarvestStart);
-            try
+            Entity<Sim> worker = default;
+            Entity<Sim> node = default;
+            Real store = -1;
+            SessionSteps.Run(host, sim =>
             {
-                Entity<Sim> worker = default;
-                Entity<Sim> node = default;
-                Real store = -1;
-                SessionSteps.Run(host, sim =>
-                {
-                    Entity<Sim> commander = AICommander(sim);
-                    worker = With<HarvesterSimComponent>(sim).Single(unit => unit.GetComponent<CommanderOwnership<Sim>>().CommanderEntity == commander);
-                    node = Assert.Single(With<ResourceNodeComponent<Sim>>(sim));
-                    AIResourceNode resourceNode = Assert.Single(commander.GetComponent<AIHarvestingComponent>().ResourceNodes);
-                    Assert.Equal(node, resourceNode.ResourceNode);
-                    Assert.Contains(worker, resourceNode.AssignedWorkers);
-                    store = Ore(sim, commander);
-                }, untilNextFrame: true);
-                Assert.Equal(0, store);
+                Entity<Sim> commander = SessionSteps.AICommander(sim);
+                worker = SessionSteps.With<HarvesterSimComponent>(sim).Single(unit => unit.GetComponent<CommanderOwnership<Sim>>().CommanderEntity == commander);
+                node = Assert.Single(SessionSteps.With<ResourceNodeComponent<Sim>>(sim));
+                AIResourceNode resourceNode = Assert.Single(commander.GetComponent<AIHarvestingComponent>().ResourceNodes);
+                Assert.Equal(node, resourceNode.ResourceNode);
+                Assert.Contains(worker, resourceNode.AssignedWorkers);
+                store = Ore(sim, commander);
+            }, untilNextFrame: true);
+            Assert.Equal(0, store);
 
-                for (int i = 0; i < kMaxFrames && store < 4; ++i)
-                {
-                    SessionSteps.Run(host, sim => store = Ore(sim, AICommander(sim)), untilNextFrame: true);
-                }
-                Assert.Equal(4, store);
-                SessionSteps.Run(host, sim => Assert.Equal(0, Ore(sim, node)), untilNextFrame: true);
-            }
-            finally
+            for (int i = 0; i < kMaxFrames && store < 4; ++i)
             {
-                SessionSteps.EndSession(host);
+                SessionSteps.Run(host, sim => store = Ore(sim, SessionSteps.AICommander(sim)), untilNextFrame: true);
             }
-        }
+            Assert.Equal(4, store);
+            SessionSteps.Run(host, sim => Assert.Equal(0, Ore(sim, node)), untilNextFrame: true);
+        });
 
         // A node is the AI commander's while the drop-off closest to it is the commander's own: once
         // the human's depot stands nearer the node, the AI lets go of it and takes none in its
@@ -116,14 +72,12 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void TheAICommanderHarvestsOnlyTheNodesWhoseClosestDropOffIsItsOwn()
         {
-            ExampleHost host = StartSession(kHarvestStart);
-            try
-            {
-                Entity<Sim> humanDepot = default;
-                SessionSteps.Run(host, sim =>
+            Entity<Sim> humanDepot = default;
+            SessionSteps.RunSteps(StartSession(kHarvestStart),
+                sim =>
                 {
-                    Entity<Sim> node = Assert.Single(With<ResourceNodeComponent<Sim>>(sim));
-                    Assert.Single(AICommander(sim).GetComponent<AIHarvestingComponent>().ResourceNodes);
+                    Entity<Sim> node = Assert.Single(SessionSteps.With<ResourceNodeComponent<Sim>>(sim));
+                    Assert.Single(SessionSteps.AICommander(sim).GetComponent<AIHarvestingComponent>().ResourceNodes);
                     Vector2 at = node.GetComponent<PositionComponent>().Position2;
                     humanDepot = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
                     {
@@ -139,13 +93,8 @@ namespace Carbon.Simulation.Tests
                             HasOrientation = true,
                         },
                     });
-                }, untilNextFrame: true);
-                SessionSteps.Run(host, sim => Assert.Empty(AICommander(sim).GetComponent<AIHarvestingComponent>().ResourceNodes), untilNextFrame: true);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+                },
+                sim => Assert.Empty(SessionSteps.AICommander(sim).GetComponent<AIHarvestingComponent>().ResourceNodes));
         }
 
         // The AI's army group is idle (it carries no attack, patrol or mine order), so the group
@@ -155,16 +104,14 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void AnIdleGroupLetsGoOfMembersThatLeftItAndIsDisbandedWithTheLast()
         {
-            ExampleHost host = StartSession(kSoldiersStart);
-            try
-            {
-                var removed = new List<(Entity<Sim> Group, Entity<Sim> Member, bool External)>();
-                var disbanded = new List<Entity<Sim>>();
-                Entity<Sim> group = default;
-                List<Entity<Sim>> soldiers = null;
-                SessionSteps.Run(host, sim =>
+            var removed = new List<(Entity<Sim> Group, Entity<Sim> Member, bool External)>();
+            var disbanded = new List<Entity<Sim>>();
+            Entity<Sim> group = default;
+            List<Entity<Sim>> soldiers = null;
+            SessionSteps.RunSteps(StartSession(kSoldiersStart),
+                sim =>
                 {
-                    Entity<Sim> commander = AICommander(sim);
+                    Entity<Sim> commander = SessionSteps.AICommander(sim);
                     group = commander.GetComponent<CommanderAIGroupComponent>().MemberGroups[0];
                     soldiers = group.GetComponent<AIGroupComponent<Sim>>().Members.ToList();
                     Assert.Equal(2, soldiers.Count);
@@ -174,21 +121,15 @@ namespace Carbon.Simulation.Tests
                     {
                         soldier.RemoveComponent<AIGroupMemberComponent<Sim>>();
                     }
-                }, untilNextFrame: true);
-
-                SessionSteps.Run(host, sim =>
+                },
+                sim =>
                 {
                     var release = Assert.Single(removed);
                     Assert.Equal(group, release.Group);
                     Assert.Equal(soldiers[1], release.Member);
                     Assert.True(release.External);
                     Assert.Equal(group, Assert.Single(disbanded));
-                }, untilNextFrame: true);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+                });
         }
 
         // A group that carries an attack order is left to that order: its members that lost their
@@ -196,14 +137,12 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void AGroupWithAnAttackOrderIsNotPruned()
         {
-            ExampleHost host = StartSession(kSoldiersStart);
-            try
-            {
-                int removals = 0;
-                Entity<Sim> group = default;
-                SessionSteps.Run(host, sim =>
+            int removals = 0;
+            Entity<Sim> group = default;
+            SessionSteps.RunSteps(StartSession(kSoldiersStart),
+                sim =>
                 {
-                    group = AICommander(sim).GetComponent<CommanderAIGroupComponent>().MemberGroups[0];
+                    group = SessionSteps.AICommander(sim).GetComponent<CommanderAIGroupComponent>().MemberGroups[0];
                     group.AddComponent(new AttackOrderComponent { Type = AbilityType.Attack });
                     sim.AddHandler<GroupMemberRemovedEvent>(ev => ++removals);
                     sim.AddHandler<GroupDisbandedEvent>(ev => ++removals);
@@ -211,18 +150,12 @@ namespace Carbon.Simulation.Tests
                     {
                         soldier.RemoveComponent<AIGroupMemberComponent<Sim>>();
                     }
-                }, untilNextFrame: true);
-
-                SessionSteps.Run(host, sim =>
+                },
+                sim =>
                 {
                     Assert.Equal(0, removals);
                     Assert.Equal(2, group.GetComponent<AIGroupComponent<Sim>>().Members.Count);
-                }, untilNextFrame: true);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+                });
         }
 
         // A commander with an infrastructure manager (given here: nothing in the data makes one)
@@ -234,16 +167,14 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void TheInfrastructureManagerCommandsItsTasksCasterAndPerformsTheNonexistentChamberAssignment()
         {
-            ExampleHost host = StartSession(kSoldiersStart);
-            try
-            {
-                var commands = new List<(Entity<Sim> Commander, Entity<Sim> Caster, Vector3 Point)>();
-                var performed = new List<(Entity<Sim> Commander, int CasterCount)>();
-                InfrastructureTaskList list = null;
-                Entity<Sim> soldier = default;
-                SessionSteps.Run(host, sim =>
+            var commands = new List<(Entity<Sim> Commander, Entity<Sim> Caster, Vector3 Point)>();
+            var performed = new List<(Entity<Sim> Commander, int CasterCount)>();
+            InfrastructureTaskList list = null;
+            Entity<Sim> soldier = default;
+            SessionSteps.RunSteps(StartSession(kSoldiersStart),
+                sim =>
                 {
-                    Entity<Sim> commander = AICommander(sim);
+                    Entity<Sim> commander = SessionSteps.AICommander(sim);
                     soldier = commander.GetComponent<CommanderAIGroupComponent>().MemberGroups[0].GetComponent<AIGroupComponent<Sim>>().Members[0];
                     list = new InfrastructureTaskList(false, 1, "Build");
                     var task = new InfrastructureInvocationTask(list, new TaskInvocationInfo<InfrastructureTaskType>(InfrastructureTaskType.NonexistentChamberAssignment));
@@ -257,26 +188,20 @@ namespace Carbon.Simulation.Tests
                     commander.AddComponent(manager);
                     sim.AddHandler<CommandEvent>(ev => commands.Add((ev.Commander, ev.Caster, ev.Target.TargetPosition)));
                     sim.AddHandler<PerformTaskTransientEvent>(ev => performed.Add((ev.Commander, ev.CasterCount)));
-                }, untilNextFrame: true);
-
-                SessionSteps.Run(host, sim => { }, untilNextFrame: true);
-                SessionSteps.Run(host, sim =>
+                },
+                sim => { },
+                sim =>
                 {
                     // Each frame does the same (a busy host may run more than one between steps).
                     Assert.NotEmpty(commands);
                     var command = commands[0];
-                    Assert.Equal(AICommander(sim), command.Commander);
+                    Assert.Equal(SessionSteps.AICommander(sim), command.Commander);
                     Assert.Equal(soldier, command.Caster);
                     Assert.Equal(new Vector3(30, 0, 30), command.Point);
                     Assert.NotEmpty(performed);
-                    Assert.All(performed, perform => Assert.Equal((AICommander(sim), 0), perform));
+                    Assert.All(performed, perform => Assert.Equal((SessionSteps.AICommander(sim), 0), perform));
                     Assert.Single(list.Tasks);
-                }, untilNextFrame: true);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+                });
         }
     }
 }

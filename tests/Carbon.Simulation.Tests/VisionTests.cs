@@ -23,69 +23,21 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class VisionTests
     {
-        private static string WriteData()
-        {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vision-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(
-                @"{ ""SlotID"": 1, ""Name"": ""Enemy"", ""PlayerType"": ""Human"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
-            data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
-                @"{ ""MapLocation"": { ""X"": 20, ""Y"": 8 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": 5620 }"));
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
-        }
-
-        private static ExampleHost StartSession()
-        {
-            string dataFolder = WriteData();
-            try
-            {
-                return SessionSteps.StartSession(dataFolder, 2);
-            }
-            finally
-            {
-                Directory.Delete(dataFolder, true);
-            }
-        }
+        private static ExampleHost StartSession() => SessionSteps.StartChangedSession(data => SessionSteps.AddSecondSlot(data, "Enemy", "Human", 20, 8, 5620), 2);
 
         // Runs each step as a command on its own frame, each after the previous step's frame is
         // fully processed.
-        private static void RunSteps(params Action<Sim.Simulation>[] steps)
-        {
-            ExampleHost host = StartSession();
-            try
-            {
-                foreach (Action<Sim.Simulation> step in steps)
-                {
-                    SessionSteps.Run(host, step, untilNextFrame: true);
-                }
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
-
-        private static List<Entity<Sim>> With<TComponent>(Sim.Simulation sim) where TComponent : class
-        {
-            var entities = new List<Entity<Sim>>();
-            foreach (Entity<Sim> entity in sim.EntitySystem.Query().HasAll<TComponent>())
-            {
-                entities.Add(entity);
-            }
-            return entities;
-        }
+        private static void RunSteps(params Action<Sim.Simulation>[] steps) => SessionSteps.RunSteps(StartSession(), steps);
 
         private static Entity<Sim> Scout(Sim.Simulation sim)
         {
-            return With<SightComponent>(sim).Single();
+            return SessionSteps.With<SightComponent>(sim).Single();
         }
 
         // Slot 1's units of the blueprint, nearest to the scout first.
         private static Entity<Sim>[] Units(Sim.Simulation sim, string blueprint)
         {
-            return With<FogOfWarComponent>(sim)
+            return SessionSteps.With<FogOfWarComponent>(sim)
                 .Where(entity => entity.DebugLabel == blueprint)
                 .OrderBy(entity => entity.GetComponent<PositionComponent>().Position2.X)
                 .ToArray();
@@ -128,39 +80,31 @@ namespace Carbon.Simulation.Tests
         }
 
         [Fact]
-        public void AnEnemyMovedOutOfSightIsHiddenOnTheNextFrameAndTheSpotStateEventReachesThePresentation()
+        public void AnEnemyMovedOutOfSightIsHiddenOnTheNextFrameAndTheSpotStateEventReachesThePresentation() => SessionSteps.InSession(StartSession(), host =>
         {
-            ExampleHost host = StartSession();
-            try
+            var events = new ConcurrentQueue<(Entity<Sim> Unit, SpotState Now, SpotState Before)>();
+            Entity<Sim> commander = host.Controller.LocalSimCommander;
+            Entity<Sim> enemy = Entity<Sim>.None;
+            int seenBefore = 0;
+            SessionSteps.Run(host, sim =>
             {
-                var events = new ConcurrentQueue<(Entity<Sim> Unit, SpotState Now, SpotState Before)>();
-                Entity<Sim> commander = host.Controller.LocalSimCommander;
-                Entity<Sim> enemy = Entity<Sim>.None;
-                int seenBefore = 0;
-                SessionSteps.Run(host, sim =>
-                {
-                    enemy = Units(sim, "Enemy")[0];
-                    Assert.Equal(SpotState.Spotted, StateOf(enemy, commander));
-                    host.Controller.SimEventSystem.AddHandler<SpotStateEvent>(e => events.Enqueue((e.Entity, e.CommanderSpotMap[commander], e.PreviousCommanderSpotMap[commander])));
-                    seenBefore = host.EventsSeen.Count(name => name == nameof(SpotStateEvent));
+                enemy = Units(sim, "Enemy")[0];
+                Assert.Equal(SpotState.Spotted, StateOf(enemy, commander));
+                host.Controller.SimEventSystem.AddHandler<SpotStateEvent>(e => events.Enqueue((e.Entity, e.CommanderSpotMap[commander], e.PreviousCommanderSpotMap[commander])));
+                seenBefore = host.EventsSeen.Count(name => name == nameof(SpotStateEvent));
 
-                    // Moved beyond the 6 cells of the scout's sight (and the unit's half cell).
-                    enemy.GetComponent<PositionComponent>().Position2 = new Vector2(17, 8);
-                    Assert.Equal(SpotState.Spotted, StateOf(enemy, commander));
-                }, untilNextFrame: true);
+                // Moved beyond the 6 cells of the scout's sight (and the unit's half cell).
+                enemy.GetComponent<PositionComponent>().Position2 = new Vector2(17, 8);
+                Assert.Equal(SpotState.Spotted, StateOf(enemy, commander));
+            }, untilNextFrame: true);
 
-                SessionSteps.Run(host, sim =>
-                {
-                    Assert.Equal(SpotState.Hidden, StateOf(enemy, commander));
-                });
-                Assert.Equal(new[] { (enemy, SpotState.Hidden, SpotState.Spotted) }, events.ToArray());
-                Assert.Equal(seenBefore + 1, host.EventsSeen.Count(name => name == nameof(SpotStateEvent)));
-            }
-            finally
+            SessionSteps.Run(host, sim =>
             {
-                SessionSteps.EndSession(host);
-            }
-        }
+                Assert.Equal(SpotState.Hidden, StateOf(enemy, commander));
+            });
+            Assert.Equal(new[] { (enemy, SpotState.Hidden, SpotState.Spotted) }, events.ToArray());
+            Assert.Equal(seenBefore + 1, host.EventsSeen.Count(name => name == nameof(SpotStateEvent)));
+        });
 
         [Fact]
         public void TheFogOfWarOfTheScoutsCommanderRevealsTheCellsInItsSightRangeAndNoOthers()
@@ -208,77 +152,61 @@ namespace Carbon.Simulation.Tests
         }
 
         [Fact]
-        public void AMemorableUnitLeavesASnapshotWithTheCommanderWhileSeenAndTakesItAwayWhenHidden()
+        public void AMemorableUnitLeavesASnapshotWithTheCommanderWhileSeenAndTakesItAwayWhenHidden() => SessionSteps.InSession(StartSession(), host =>
         {
-            ExampleHost host = StartSession();
-            try
+            Entity<Sim> enemy = Entity<Sim>.None;
+            SessionSteps.Run(host, sim =>
             {
-                Entity<Sim> enemy = Entity<Sim>.None;
-                SessionSteps.Run(host, sim =>
-                {
-                    Entity<Sim>[] enemies = Units(sim, "Enemy");
-                    enemy = enemies[0];
-                    Snapshot snapshot = sim.LocalCommander.GetComponent<SnapshotCollectionComponent>().Snapshots.ToArray().Single();
-                    Assert.Equal(enemy, snapshot.Entity);
-                    Assert.Equal(new Vector2(14, 8), snapshot.Circle.Center);
-                    // The one outside is hidden, the camouflaged one is not memorable, and the
-                    // enemy's commander sees nothing.
-                    Assert.Empty(EnemyCommander(sim, enemy).GetComponent<SnapshotCollectionComponent>().Snapshots.ToArray());
+                Entity<Sim>[] enemies = Units(sim, "Enemy");
+                enemy = enemies[0];
+                Snapshot snapshot = sim.LocalCommander.GetComponent<SnapshotCollectionComponent>().Snapshots.ToArray().Single();
+                Assert.Equal(enemy, snapshot.Entity);
+                Assert.Equal(new Vector2(14, 8), snapshot.Circle.Center);
+                // The one outside is hidden, the camouflaged one is not memorable, and the
+                // enemy's commander sees nothing.
+                Assert.Empty(EnemyCommander(sim, enemy).GetComponent<SnapshotCollectionComponent>().Snapshots.ToArray());
 
-                    enemy.GetComponent<PositionComponent>().Position2 = new Vector2(40, 8);
-                }, untilNextFrame: true);
+                enemy.GetComponent<PositionComponent>().Position2 = new Vector2(40, 8);
+            }, untilNextFrame: true);
 
-                SessionSteps.Run(host, sim =>
-                {
-                    Assert.Empty(sim.LocalCommander.GetComponent<SnapshotCollectionComponent>().Snapshots.ToArray());
-                });
-                Assert.Equal(1, host.EventsSeen.Count(name => name == nameof(SnapshotAddedEvent)));
-                Assert.Equal(1, host.EventsSeen.Count(name => name == nameof(SnapshotRemovedEvent)));
-            }
-            finally
+            SessionSteps.Run(host, sim =>
             {
-                SessionSteps.EndSession(host);
-            }
-        }
+                Assert.Empty(sim.LocalCommander.GetComponent<SnapshotCollectionComponent>().Snapshots.ToArray());
+            });
+            Assert.Equal(1, host.EventsSeen.Count(name => name == nameof(SnapshotAddedEvent)));
+            Assert.Equal(1, host.EventsSeen.Count(name => name == nameof(SnapshotRemovedEvent)));
+        });
 
         [Fact]
-        public void AnAttackerIsRevealedToTheVictimsCommanderForItsRevealDurationOnly()
+        public void AnAttackerIsRevealedToTheVictimsCommanderForItsRevealDurationOnly() => SessionSteps.InSession(StartSession(), host =>
         {
-            ExampleHost host = StartSession();
-            try
+            var events = new ConcurrentQueue<(uint Frame, SpotState State)>();
+            Entity<Sim> commander = host.Controller.LocalSimCommander;
+            uint hitFrame = 0;
+            SessionSteps.Run(host, sim =>
             {
-                var events = new ConcurrentQueue<(uint Frame, SpotState State)>();
-                Entity<Sim> commander = host.Controller.LocalSimCommander;
-                uint hitFrame = 0;
-                SessionSteps.Run(host, sim =>
+                Entity<Sim> attacker = Units(sim, "Enemy")[1];
+                Assert.Equal(SpotState.Hidden, StateOf(attacker, commander));
+                host.Controller.SimEventSystem.AddHandler<SpotStateEvent>(e =>
                 {
-                    Entity<Sim> attacker = Units(sim, "Enemy")[1];
-                    Assert.Equal(SpotState.Hidden, StateOf(attacker, commander));
-                    host.Controller.SimEventSystem.AddHandler<SpotStateEvent>(e =>
+                    if (e.Entity == attacker)
                     {
-                        if (e.Entity == attacker)
-                        {
-                            events.Enqueue((sim.SimHead.Absolute, e.CommanderSpotMap[commander]));
-                        }
-                    });
-
-                    hitFrame = sim.SimHead.Absolute;
-                    var payloads = new Carbon.Core.Collections.Collection<HitEvent.EventPayload>();
-                    payloads.Add(new HitEvent.EventPayload(attacker, Scout(sim), HitEvent.HitType.Damage, new Vector3(-1, 0, 0)));
-                    sim.Post(HitEvent.GetEvent(payloads));
+                        events.Enqueue((sim.SimHead.Absolute, e.CommanderSpotMap[commander]));
+                    }
                 });
-                Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= hitFrame + 5, SessionSteps.Timeout));
 
-                // 0.25 seconds, counted down by 0.1 a frame before the attackers are revealed:
-                // revealed (and announced) on the frame of the hit and the next, hidden from the
-                // third frame on.
-                Assert.Equal(new[] { (hitFrame, SpotState.Revealed), (hitFrame + 1, SpotState.Revealed), (hitFrame + 2, SpotState.Hidden) }, events.ToArray());
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+                hitFrame = sim.SimHead.Absolute;
+                var payloads = new Carbon.Core.Collections.Collection<HitEvent.EventPayload>();
+                payloads.Add(new HitEvent.EventPayload(attacker, Scout(sim), HitEvent.HitType.Damage, new Vector3(-1, 0, 0)));
+                sim.Post(HitEvent.GetEvent(payloads));
+            });
+            Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= hitFrame + 5, SessionSteps.Timeout));
+
+            // 0.25 seconds, counted down by 0.1 a frame before the attackers are revealed:
+            // revealed (and announced) on the frame of the hit and the next, hidden from the
+            // third frame on.
+            Assert.Equal(new[] { (hitFrame, SpotState.Revealed), (hitFrame + 1, SpotState.Revealed), (hitFrame + 2, SpotState.Hidden) }, events.ToArray());
+        });
 
         [Fact]
         public void ASuspendedScoutGivesNoSightUntilItWakes()
@@ -314,7 +242,7 @@ namespace Carbon.Simulation.Tests
                 },
                 sim =>
                 {
-                    Assert.Empty(With<SightComponent>(sim));
+                    Assert.Empty(SessionSteps.With<SightComponent>(sim));
                     Assert.Equal(SpotState.Hidden, StateOf(enemy, sim.LocalCommander));
                     Assert.False(SightCheckerOf(sim).CommanderOrVisionProvidersCanSeePosition(sim.LocalCommander, new Vector2(10, 8)));
                 });
@@ -326,7 +254,7 @@ namespace Carbon.Simulation.Tests
             RunSteps(
                 sim =>
                 {
-                    Entity<Sim> net = With<CamouflageProviderComponent>(sim).Single();
+                    Entity<Sim> net = SessionSteps.With<CamouflageProviderComponent>(sim).Single();
                     Entity<Sim> enemy = Units(sim, "Enemy")[0];
                     Entity<Sim> camouflaged = Units(sim, "Camouflaged enemy").Single();
                     foreach (Entity<Sim> unit in new[] { enemy, camouflaged })
@@ -357,7 +285,7 @@ namespace Carbon.Simulation.Tests
             RunSteps(
                 sim =>
                 {
-                    net = With<CamouflageProviderComponent>(sim).Single();
+                    net = SessionSteps.With<CamouflageProviderComponent>(sim).Single();
                     enemy = Units(sim, "Enemy")[0];
                     Assert.Equal(SpotState.Spotted, StateOf(enemy, sim.LocalCommander));
 
@@ -383,7 +311,7 @@ namespace Carbon.Simulation.Tests
             RunSteps(
                 sim =>
                 {
-                    Entity<Sim> net = With<CamouflageProviderComponent>(sim).Single();
+                    Entity<Sim> net = SessionSteps.With<CamouflageProviderComponent>(sim).Single();
                     foreach (Entity<Sim> unit in new[] { Units(sim, "Enemy")[0], Scout(sim) })
                     {
                         sim.Post(TriggerVolumeContentsModifiedEvent.GetEvent(net, "Camouflage net", unit, TriggerVolumeContentsModifiedEvent.TriggerVolumeChangeType.Entering));
