@@ -19,15 +19,8 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class AbilityCommandTests
     {
-        private static string WriteData()
-        {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "abilitycommand-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityAttributes"", ""id"": 1040, ""name"": ""Strike"" }"));
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
-        }
+        private static ExampleHost StartSession() => SessionSteps.StartChangedSession(data =>
+            data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityAttributes"", ""id"": 1040, ""name"": ""Strike"" }")));
 
         private static Entity<Sim> Scout(ExampleHost host)
         {
@@ -54,9 +47,7 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void TheCommandBecomesTheCastersAbilityOrderIssuedByItsOwner()
         {
-            string dataFolder = WriteData();
-            ExampleHost host = SessionSteps.StartSession(dataFolder);
-            Directory.Delete(dataFolder, true);
+            ExampleHost host = StartSession();
             try
             {
                 var seen = new ConcurrentQueue<(Entity<Sim> Commander, AbilityAttributes Ability, Entity<Sim> Caster, Target<Sim> Target)>();
@@ -82,9 +73,7 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void TheCommandSurvivesAWriteAndReadThroughTheCommandStream()
         {
-            string dataFolder = WriteData();
-            ExampleHost host = SessionSteps.StartSession(dataFolder);
-            Directory.Delete(dataFolder, true);
+            ExampleHost host = StartSession();
             try
             {
                 Entity<Sim> scout = Scout(host);

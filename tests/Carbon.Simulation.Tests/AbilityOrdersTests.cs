@@ -22,11 +22,8 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class AbilityOrdersTests
     {
-        private static string WriteData(int maxQueuedOrders)
+        private static string WriteData(int maxQueuedOrders) => SessionSteps.WriteData(data =>
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "abilityorders-" + Guid.NewGuid().ToString("N"));
-            System.IO.Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
             foreach (JsonNode entry in data)
             {
                 if ((string)entry["type"] == "AbilityOrdersAttributes" && (string)entry["name"] == "Scout orders")
@@ -39,9 +36,7 @@ namespace Carbon.Simulation.Tests
                 }
             }
             data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityAttributes"", ""id"": 40, ""name"": ""Step"", ""CastTime"": 1000 }"));
-            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
-        }
+        });
 
         private static ExampleHost StartHost(int maxQueuedOrders)
         {

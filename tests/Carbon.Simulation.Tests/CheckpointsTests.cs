@@ -29,30 +29,8 @@ namespace Carbon.Simulation.Tests
             return folder;
         }
 
-        private static string WriteData(bool campaign)
-        {
-            string folder = NewFolder("checkpointdata");
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            foreach (JsonNode entry in data)
-            {
-                if ((string)entry["type"] == "SimulationBaseSettings")
-                {
-                    entry["IsCampaignMode"] = campaign;
-                }
-            }
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
-        }
-
-        private static ExampleHost Start(string checkpointFolder, bool campaign = true)
-        {
-            string dataFolder = WriteData(campaign);
-            var host = new ExampleHost(dataFolder) { CheckpointFolder = checkpointFolder };
-            Directory.Delete(dataFolder, true);
-            host.Start();
-            Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= 1, SessionSteps.Timeout));
-            return host;
-        }
+        private static ExampleHost Start(string checkpointFolder, bool campaign = true) =>
+            SessionSteps.StartChangedSession(data => SessionSteps.SetCampaignMode(data, campaign), 1, checkpointFolder);
 
         private static Entity<Sim> Scout(Sim.Simulation sim)
         {

@@ -15,18 +15,13 @@ namespace Carbon.Simulation.Tests
     public class DataJobsTests
     {
         // The example data with the entries given added.
-        private static string WriteData(params string[] entries)
+        private static string WriteData(params string[] entries) => SessionSteps.WriteData(data =>
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "datajobs-" + Guid.NewGuid().ToString("N"));
-            System.IO.Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
             foreach (string entry in entries)
             {
                 data.Add(JsonNode.Parse(entry));
             }
-            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
-        }
+        });
 
         // Makes an entity of the blueprint up to Instantiation on the simulation's thread, notes
         // its components, then advances it to Completed and notes them again.

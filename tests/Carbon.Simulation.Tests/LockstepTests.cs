@@ -36,18 +36,13 @@ namespace Carbon.Simulation.Tests
         }
 
         // The shipped data with a second human slot; each slot names its network player.
-        private static string WriteData()
+        private static string WriteData() => SessionSteps.WriteData(data =>
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "lockstep-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
             JsonArray loadouts = data[0]["PlayerLoadouts"].AsArray();
             loadouts[0]["NetworkPlayerID"] = JsonNode.Parse(@"{ ""mValue"": 1 }");
             loadouts.Add(JsonNode.Parse(
                 @"{ ""SlotID"": 1, ""Name"": ""Second"", ""PlayerType"": ""Human"", ""NetworkPlayerID"": { ""mValue"": 2 }, ""AlliedPlayerIndices"": [], ""HostilePlayerIndices"": [], ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
-        }
+        });
 
         private static Peer[] StartPeers()
         {

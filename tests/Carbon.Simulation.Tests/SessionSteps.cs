@@ -78,17 +78,30 @@ namespace Carbon.Simulation.Tests
     {
         internal static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
 
-        // Starts a session over the data folder (null: the shipped data) and waits until the
-        // given frame is processed (0: no wait).
-        internal static ExampleHost StartSession(string dataFolder = null, uint firstFrame = 1)
+        // Starts a session over the data folder (null: the shipped data), keeping its checkpoints
+        // in the given folder (null: none), and waits until the given frame is processed (0: no
+        // wait).
+        internal static ExampleHost StartSession(string dataFolder = null, uint firstFrame = 1, string checkpointFolder = null)
         {
-            var host = new ExampleHost(dataFolder ?? System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
+            var host = new ExampleHost(dataFolder ?? System.IO.Path.Combine(AppContext.BaseDirectory, "data")) { CheckpointFolder = checkpointFolder };
             host.Start();
             if (firstFrame > 0)
             {
                 Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= firstFrame, Timeout));
             }
             return host;
+        }
+
+        // Sets the campaign mode of the data's simulation settings.
+        internal static void SetCampaignMode(JsonArray data, bool campaign)
+        {
+            foreach (JsonNode entry in data)
+            {
+                if ((string)entry["type"] == "SimulationBaseSettings")
+                {
+                    entry["IsCampaignMode"] = campaign;
+                }
+            }
         }
 
         // Writes the shipped data, as the change leaves it, to a new temporary folder.
@@ -103,13 +116,13 @@ namespace Carbon.Simulation.Tests
         }
 
         // Starts a session over the shipped data as the change leaves it (written to a temporary
-        // folder, deleted once the session has started) and waits until the given frame.
-        internal static ExampleHost StartChangedSession(Action<JsonArray> change, uint firstFrame = 1)
+        // folder, deleted once the session has started), as StartSession does.
+        internal static ExampleHost StartChangedSession(Action<JsonArray> change, uint firstFrame = 1, string checkpointFolder = null)
         {
             string dataFolder = WriteData(change);
             try
             {
-                return StartSession(dataFolder, firstFrame);
+                return StartSession(dataFolder, firstFrame, checkpointFolder);
             }
             finally
             {

@@ -20,41 +20,8 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class ShapesTests
     {
-        private static string WriteData()
-        {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shapes-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(
-                @"{ ""SlotID"": 1, ""Name"": ""Enemy"", ""PlayerType"": ""Human"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
-            data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
-                @"{ ""MapLocation"": { ""X"": 20, ""Y"": 8 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": 7504 }"));
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
-        }
-
-        private static void RunInSession(Action<Sim.Simulation> step)
-        {
-            string dataFolder = WriteData();
-            ExampleHost host;
-            try
-            {
-                host = SessionSteps.StartSession(dataFolder, 2);
-            }
-            finally
-            {
-                Directory.Delete(dataFolder, true);
-            }
-
-            try
-            {
-                SessionSteps.Run(host, step);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+        private static void RunInSession(Action<Sim.Simulation> step) =>
+            SessionSteps.InSession(SessionSteps.StartChangedSession(data => SessionSteps.AddSecondSlot(data, "Enemy", "Human", 20, 8, 7504), 2), host => SessionSteps.Run(host, step));
 
         private static Entity<Sim> Named(Sim.Simulation sim, string blueprint)
         {

@@ -25,15 +25,9 @@ namespace Carbon.Simulation.Tests
     {
         private const byte kEnemyPriority = 2;
 
-        private static string WriteData()
+        private static void ChangeData(JsonArray data)
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "target-partition-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(
-                @"{ ""SlotID"": 1, ""Name"": ""Enemy"", ""PlayerType"": ""Human"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
-            data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
-                @"{ ""MapLocation"": { ""X"": 20, ""Y"": 8 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": 5620 }"));
+            SessionSteps.AddSecondSlot(data, "Enemy", "Human", 20, 8, 5620);
             data.Add(JsonNode.Parse(@"{ ""type"": ""TargetPriorityAttributes"", ""id"": 6701, ""name"": ""Priority target"", ""AttackTargetPriority"": 2 }"));
             foreach (JsonNode node in data)
             {
@@ -47,8 +41,6 @@ namespace Carbon.Simulation.Tests
                     node["ElementsArray"].AsArray().Add(6701);
                 }
             }
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
         }
 
         // The two commanders turn hostile to each other (as an attack would make them).
@@ -61,31 +53,7 @@ namespace Carbon.Simulation.Tests
 
         // Runs each step as a command on its own frame, each after the previous step's frame is
         // fully processed.
-        private static void RunSteps(params Action<Sim.Simulation>[] steps)
-        {
-            string dataFolder = WriteData();
-            ExampleHost host;
-            try
-            {
-                host = SessionSteps.StartSession(dataFolder, 2);
-            }
-            finally
-            {
-                Directory.Delete(dataFolder, true);
-            }
-
-            try
-            {
-                foreach (Action<Sim.Simulation> step in steps)
-                {
-                    SessionSteps.Run(host, step, untilNextFrame: true);
-                }
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+        private static void RunSteps(params Action<Sim.Simulation>[] steps) => SessionSteps.RunSteps(SessionSteps.StartChangedSession(ChangeData, 2), steps);
 
         private static Entity<Sim> Scout(Sim.Simulation sim)
         {

@@ -34,25 +34,8 @@ namespace Carbon.Simulation.Tests
         }
 
         // A session of the shipped data in campaign mode, its checkpoints in the folder.
-        private static ExampleHost StartCampaign(string checkpointFolder)
-        {
-            string dataFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "techdata-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dataFolder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            foreach (JsonNode entry in data)
-            {
-                if ((string)entry["type"] == "SimulationBaseSettings")
-                {
-                    entry["IsCampaignMode"] = true;
-                }
-            }
-            File.WriteAllText(System.IO.Path.Combine(dataFolder, "game.json"), data.ToJsonString());
-            var host = new ExampleHost(dataFolder) { CheckpointFolder = checkpointFolder };
-            Directory.Delete(dataFolder, true);
-            host.Start();
-            Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= 1, SessionSteps.Timeout));
-            return host;
-        }
+        private static ExampleHost StartCampaign(string checkpointFolder) =>
+            SessionSteps.StartChangedSession(data => SessionSteps.SetCampaignMode(data, true), 1, checkpointFolder);
 
         private static Collection<Entity<Sim>> Commanders(Sim.Simulation sim)
         {
