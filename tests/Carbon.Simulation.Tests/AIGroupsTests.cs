@@ -79,20 +79,7 @@ namespace Carbon.Simulation.Tests
                     Entity<Sim> node = Assert.Single(SessionSteps.With<ResourceNodeComponent<Sim>>(sim));
                     Assert.Single(SessionSteps.AICommander(sim).GetComponent<AIHarvestingComponent>().ResourceNodes);
                     Vector2 at = node.GetComponent<PositionComponent>().Position2;
-                    humanDepot = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
-                    {
-                        Label = "Depot",
-                        Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Depot"),
-                        LifetimeStage = EntityLifetimeStage.Completed,
-                        CreationPayload = new SimCreationPayload
-                        {
-                            CommanderEntity = sim.LocalCommander,
-                            ParentEntity = sim.LocalCommander,
-                            HasPosition = true,
-                            Position = new Vector3(at.X + 1, 0, at.Y),
-                            HasOrientation = true,
-                        },
-                    });
+                    humanDepot = SessionSteps.Make(sim, sim.LocalCommander, "Depot", new Vector2(at.X + 1, at.Y));
                 },
                 sim => Assert.Empty(SessionSteps.AICommander(sim).GetComponent<AIHarvestingComponent>().ResourceNodes));
         }

@@ -46,24 +46,6 @@ namespace Carbon.Simulation.Tests
             return Entity<Sim>.None;
         }
 
-        internal static Entity<Sim> Make(Sim.Simulation sim, Entity<Sim> commander, string blueprint, Vector2 position)
-        {
-            return sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
-            {
-                Label = blueprint,
-                Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>(blueprint),
-                LifetimeStage = EntityLifetimeStage.Completed,
-                CreationPayload = new SimCreationPayload
-                {
-                    CommanderEntity = commander,
-                    ParentEntity = commander,
-                    HasPosition = true,
-                    Position = new Vector3(position, 0),
-                    HasOrientation = true,
-                },
-            });
-        }
-
         private static Real Range(Entity<Sim> entity) => entity.GetBuffedElement<AggroAttributes, Sim>().Range;
 
         [Fact]
@@ -162,7 +144,7 @@ namespace Carbon.Simulation.Tests
                 SessionSteps.Run(host, sim =>
                 {
                     var raise = sim.AttributeDB.GetObject<ActionProviderBase>("Raise scout range");
-                    warded = Make(sim, commander, "Warded scout", new Vector2(4, 4));
+                    warded = SessionSteps.Make(sim, commander, "Warded scout", new Vector2(4, 4));
                     Assert.True(warded.Has<BuffableComponent<Sim>>());
                     results.Add(Run(sim, raise, raise.Action.GetStateContainer(), warded, new ActionThread()));
                     results.Add(Run(sim, raise, raise.Action.GetStateContainer(), commander, new ActionThread()));

@@ -61,23 +61,7 @@ namespace Carbon.Simulation.Tests
         private static Entity<Sim> Spawn(Scene scene, string blueprint, Entity<Sim> commander, int x, int y)
         {
             Entity<Sim> entity = Entity<Sim>.None;
-            SessionSteps.Run(scene.Host, sim =>
-            {
-                entity = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
-                {
-                    Label = blueprint,
-                    Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>(blueprint),
-                    LifetimeStage = EntityLifetimeStage.Completed,
-                    CreationPayload = new SimCreationPayload
-                    {
-                        CommanderEntity = commander,
-                        ParentEntity = commander,
-                        HasPosition = true,
-                        Position = new Vector3(x, 0, y),
-                        HasOrientation = true,
-                    },
-                });
-            }, untilNextFrame: true);
+            SessionSteps.Run(scene.Host, sim => entity = SessionSteps.Make(sim, commander, blueprint, new Vector2(x, y)), untilNextFrame: true);
             return entity;
         }
 

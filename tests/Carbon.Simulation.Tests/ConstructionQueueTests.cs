@@ -45,13 +45,7 @@ namespace Carbon.Simulation.Tests
             SessionSteps.Run(host, sim =>
             {
                 ((GridConnectivityModifierAttributes)sim.AttributeDB.FindObjectByName("Bunker footprint")).Foundation = new Grid2(2);
-                scene.Worker = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
-                {
-                    Label = "Worker",
-                    Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Worker"),
-                    LifetimeStage = EntityLifetimeStage.Completed,
-                    CreationPayload = new SimCreationPayload { CommanderEntity = scene.Commander, ParentEntity = scene.Commander, HasPosition = true, Position = new Vector3(10, 0, 20), HasOrientation = true },
-                });
+                scene.Worker = SessionSteps.Make(sim, scene.Commander, "Worker", new Vector2(10, 20));
             }, untilNextFrame: true);
             return scene;
         }

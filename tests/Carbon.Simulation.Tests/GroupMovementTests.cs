@@ -49,7 +49,7 @@ namespace Carbon.Simulation.Tests
         private static Entity<Sim> Make(ExampleHost host, string blueprint, Vector2 position)
         {
             Entity<Sim> entity = Entity<Sim>.None;
-            SessionSteps.Run(host, sim => entity = BuffsTests.Make(sim, host.Controller.LocalSimCommander, blueprint, position), untilNextFrame: true);
+            SessionSteps.Run(host, sim => entity = SessionSteps.Make(sim, host.Controller.LocalSimCommander, blueprint, position), untilNextFrame: true);
             return entity;
         }
 
@@ -224,7 +224,7 @@ namespace Carbon.Simulation.Tests
             Entity<Sim> runner = Entity<Sim>.None;
             SessionSteps.Run(host, sim =>
             {
-                runner = BuffsTests.Make(sim, host.Controller.LocalSimCommander, "Rail runner", new Vector2(20, 40));
+                runner = SessionSteps.Make(sim, host.Controller.LocalSimCommander, "Rail runner", new Vector2(20, 40));
                 sim.AddHandler<PositionChangedEvent>(e =>
                 {
                     if (e.Entity == runner)

@@ -30,23 +30,8 @@ namespace Carbon.Simulation.Tests
         }
 
         // An entity of the blueprint at the point, owned by the commander (or by nobody).
-        private static Entity<Sim> Spawn(Sim.Simulation sim, string blueprintName, Entity<Sim> owner, int x, int y)
-        {
-            return sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
-            {
-                Label = blueprintName,
-                Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>(blueprintName),
-                LifetimeStage = EntityLifetimeStage.Completed,
-                CreationPayload = new SimCreationPayload
-                {
-                    CommanderEntity = owner,
-                    ParentEntity = sim.LocalCommander,
-                    HasPosition = true,
-                    Position = new Vector3(x, 0, y),
-                    HasOrientation = true,
-                },
-            });
-        }
+        private static Entity<Sim> Spawn(Sim.Simulation sim, string blueprintName, Entity<Sim> owner, int x, int y) =>
+            SessionSteps.Make(sim, owner, blueprintName, new Vector2(x, y), sim.LocalCommander);
 
         // Starts a session with the node (north of the scout) and, unless told otherwise, the
         // commander's depot (south of it).

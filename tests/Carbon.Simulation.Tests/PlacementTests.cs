@@ -20,65 +20,44 @@ namespace Carbon.Simulation.Tests
         private const int kMaxFrames = 60;
 
         [Fact]
-        public void ABuildingPlacedByAConstructOrderGetsItsBaseStateAndThePresentationHearsItsState()
+        public void ABuildingPlacedByAConstructOrderGetsItsBaseStateAndThePresentationHearsItsState() => SessionSteps.InSession(SessionSteps.StartSession(), host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            Entity<Sim> commander = host.Controller.LocalSimCommander;
+            Entity<Sim> worker = default;
+            var placed = new ConcurrentQueue<Entity<Sim>>();
+            var heard = new ConcurrentQueue<(Carbon.Attributes.Suid ID, BuildingState State)>();
+            host.Controller.SimEventSystem.AddHandler<ConstructionEnqueuedEvent>(e => placed.Enqueue(e.QueuedEntityToConstruct));
+            host.Controller.SimEventSystem.AddHandler<BuildingStateChange>(e => heard.Enqueue((e.ID, e.BuildingState)));
+            SessionSteps.Run(host, sim =>
             {
-                Entity<Sim> commander = host.Controller.LocalSimCommander;
-                Entity<Sim> worker = default;
-                var placed = new ConcurrentQueue<Entity<Sim>>();
-                var heard = new ConcurrentQueue<(Carbon.Attributes.Suid ID, BuildingState State)>();
-                host.Controller.SimEventSystem.AddHandler<ConstructionEnqueuedEvent>(e => placed.Enqueue(e.QueuedEntityToConstruct));
-                host.Controller.SimEventSystem.AddHandler<BuildingStateChange>(e => heard.Enqueue((e.ID, e.BuildingState)));
-                SessionSteps.Run(host, sim =>
+                worker = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
                 {
-                    worker = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
-                    {
-                        Label = "Worker",
-                        Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Worker"),
-                        LifetimeStage = EntityLifetimeStage.Completed,
-                        CreationPayload = new SimCreationPayload { CommanderEntity = commander, ParentEntity = commander, HasPosition = true, Position = new Vector3(18, 0, 18), HasOrientation = true, Orientation = new Orientation2(new Degree(90)) },
-                    });
-                }, untilNextFrame: true);
+                    Label = "Worker",
+                    Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Worker"),
+                    LifetimeStage = EntityLifetimeStage.Completed,
+                    CreationPayload = new SimCreationPayload { CommanderEntity = commander, ParentEntity = commander, HasPosition = true, Position = new Vector3(18, 0, 18), HasOrientation = true, Orientation = new Orientation2(new Degree(90)) },
+                });
+            }, untilNextFrame: true);
 
-                var casters = new Collection<Entity<Sim>>();
-                casters.Add(worker);
-                var targets = new Collection<Target<Sim>>();
-                targets.Add(Target<Sim>.Create(new Vector3(18, 0, 20)));
-                var command = new AbilityCommand();
-                command.Setup(host.Database.GetObject<AbilityAttributes>("Build Tower"), casters, targets, OrderQueueOption.Enqueue);
-                command.Initialize(commander);
-                Assert.True(host.Controller.ScheduleCommand(command));
+            SessionSteps.Cast(host, "Build Tower", worker, Target<Sim>.Create(new Vector3(18, 0, 20)));
+            Assert.True(SessionSteps.StepUntil(host, () => !placed.IsEmpty, kMaxFrames));
 
-                bool isPlaced = false;
-                for (int i = 0; i < kMaxFrames && !isPlaced; ++i)
-                {
-                    SessionSteps.Run(host, sim => isPlaced = !placed.IsEmpty, untilNextFrame: true);
-                }
-                Assert.True(isPlaced);
-
-                BaseStateComponent baseState = null;
-                SessionSteps.Run(host, sim =>
-                {
-                    placed.TryPeek(out Entity<Sim> tower);
-                    baseState = tower.GetComponent<BaseStateComponent>();
-                }, untilNextFrame: true);
-                Assert.NotNull(baseState);
-                Assert.Equal(new Vector2(18, 20), baseState.Position);
-                Assert.InRange((double)baseState.Angle, 89.9, 90.1);
-                Assert.Equal(BuildingState.UnderConstruction, baseState.BuildingState);
-                Assert.NotEqual(0, baseState.Checksum);
-                Assert.Equal(AnimationState.Idle, baseState.AnimationState);
-
-                var towerConstruction = host.Database.GetObject<ConstructionAttributes>("Tower construction");
-                Assert.Equal(new[] { (towerConstruction.ID, BuildingState.UnderConstruction) }, heard.ToArray());
-                Assert.True(host.WaitUntil(() => host.EventsSeen.Contains(nameof(BuildingStateChange)), SessionSteps.Timeout));
-            }
-            finally
+            BaseStateComponent baseState = null;
+            SessionSteps.Run(host, sim =>
             {
-                SessionSteps.EndSession(host);
-            }
-        }
+                placed.TryPeek(out Entity<Sim> tower);
+                baseState = tower.GetComponent<BaseStateComponent>();
+            }, untilNextFrame: true);
+            Assert.NotNull(baseState);
+            Assert.Equal(new Vector2(18, 20), baseState.Position);
+            Assert.InRange((double)baseState.Angle, 89.9, 90.1);
+            Assert.Equal(BuildingState.UnderConstruction, baseState.BuildingState);
+            Assert.NotEqual(0, baseState.Checksum);
+            Assert.Equal(AnimationState.Idle, baseState.AnimationState);
+
+            var towerConstruction = host.Database.GetObject<ConstructionAttributes>("Tower construction");
+            Assert.Equal(new[] { (towerConstruction.ID, BuildingState.UnderConstruction) }, heard.ToArray());
+            Assert.True(host.WaitUntil(() => host.EventsSeen.Contains(nameof(BuildingStateChange)), SessionSteps.Timeout));
+        });
     }
 }

@@ -38,24 +38,7 @@ namespace Carbon.Simulation.Tests
             scene.Supplies = scene.Host.Database.GetObject<InventoryAttributes>("Supplies");
             scene.Host.Controller.SimEventSystem.AddHandler<EntityProducedEvent>(e => { scene.ProducedFrame = scene.Host.Frames.LastProcessedSimFrame.Absolute; scene.Produced.Enqueue(e.Clone()); });
             scene.Host.Controller.SimEventSystem.AddHandler<ProductionStartedEvent<Sim>>(e => { scene.StartedFrame = scene.Host.Frames.LastProcessedSimFrame.Absolute; scene.Started.Enqueue(e.ItemID); });
-            SessionSteps.Run(scene.Host, sim =>
-            {
-                EntityBlueprint barracks = sim.AttributeDB.GetObject<EntityBlueprint>("Barracks");
-                scene.Barracks = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
-                {
-                    Label = "Barracks",
-                    Blueprint = barracks,
-                    LifetimeStage = EntityLifetimeStage.Completed,
-                    CreationPayload = new SimCreationPayload
-                    {
-                        CommanderEntity = scene.Commander,
-                        ParentEntity = scene.Commander,
-                        HasPosition = true,
-                        Position = kBarracksPosition,
-                        HasOrientation = true,
-                    },
-                });
-            }, untilNextFrame: true);
+            SessionSteps.Run(scene.Host, sim => scene.Barracks = SessionSteps.Make(sim, scene.Commander, "Barracks", kBarracksPosition.XZ), untilNextFrame: true);
             return scene;
         }
 
@@ -146,16 +129,7 @@ namespace Carbon.Simulation.Tests
             host.Controller.SimEventSystem.AddHandler<ConstructionFinishedEvent>(e => { finishFrame = host.Frames.LastProcessedSimFrame.Absolute; finished.Enqueue(e.ConstructedEntity); });
             Entity<Sim> commander = host.Controller.LocalSimCommander;
             Entity<Sim> worker = Entity<Sim>.None;
-            SessionSteps.Run(host, sim =>
-            {
-                worker = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
-                {
-                    Label = "Worker",
-                    Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Worker"),
-                    LifetimeStage = EntityLifetimeStage.Completed,
-                    CreationPayload = new SimCreationPayload { CommanderEntity = commander, ParentEntity = commander, HasPosition = true, Position = new Vector3(10, 0, 20), HasOrientation = true },
-                });
-            }, untilNextFrame: true);
+            SessionSteps.Run(host, sim => worker = SessionSteps.Make(sim, commander, "Worker", new Vector2(10, 20)), untilNextFrame: true);
 
             var site = new Vector3(18, 0, 20);
             SessionSteps.Cast(host, "Build Depot", worker, Target<Sim>.Create(site));

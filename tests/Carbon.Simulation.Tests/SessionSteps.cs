@@ -9,6 +9,7 @@ using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.IO.Streams;
+using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Commands;
 using Carbon.Simulation.Data;
 using CarbonSimulationExample;
@@ -319,6 +320,26 @@ namespace Carbon.Simulation.Tests
                 {
                     Run(host, step, untilNextFrame: true);
                 }
+            });
+        }
+
+        // A completed entity of the blueprint at the point, of the commander (or of nobody) and a
+        // child of the parent (null: of the commander).
+        internal static Entity<Sim> Make(Sim.Simulation sim, Entity<Sim> commander, string blueprint, Vector2 position, Entity<Sim>? parent = null)
+        {
+            return sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
+            {
+                Label = blueprint,
+                Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>(blueprint),
+                LifetimeStage = EntityLifetimeStage.Completed,
+                CreationPayload = new SimCreationPayload
+                {
+                    CommanderEntity = commander,
+                    ParentEntity = parent ?? commander,
+                    HasPosition = true,
+                    Position = new Vector3(position, 0),
+                    HasOrientation = true,
+                },
             });
         }
 

@@ -55,23 +55,7 @@ namespace Carbon.Simulation.Tests
             scene.Commander = scene.Host.Controller.LocalSimCommander;
             scene.Drills = scene.Host.Database.GetObject<TechAttributes>("Drills");
             scene.Host.Controller.SimEventSystem.AddHandler<TechModifiedEvent<Sim>>(e => scene.Modified.Enqueue((e.TechOwner, e.TechAttributes, e.TechModifyOperation, e.CurrentTechState)));
-            SessionSteps.Run(scene.Host, sim =>
-            {
-                scene.Barracks = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
-                {
-                    Label = "Barracks",
-                    Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Barracks"),
-                    LifetimeStage = EntityLifetimeStage.Completed,
-                    CreationPayload = new SimCreationPayload
-                    {
-                        CommanderEntity = scene.Commander,
-                        ParentEntity = scene.Commander,
-                        HasPosition = true,
-                        Position = new Vector3(20, 0, 20),
-                        HasOrientation = true,
-                    },
-                });
-            }, untilNextFrame: true);
+            SessionSteps.Run(scene.Host, sim => scene.Barracks = SessionSteps.Make(sim, scene.Commander, "Barracks", new Vector2(20, 20)), untilNextFrame: true);
             return scene;
         }
 

@@ -34,7 +34,7 @@ namespace Carbon.Simulation.Tests
                 SessionSteps.Run(host, sim =>
                 {
                     scout = BuffsTests.Scout(sim);
-                    transport = BuffsTests.Make(sim, commander, "Transport", new Vector2(12, 8));
+                    transport = SessionSteps.Make(sim, commander, "Transport", new Vector2(12, 8));
                     Assert.Equal(0, SlotsTaken(transport));
                     Assert.Equal(ActionResult.Success, Order(sim, "Load into transport", transport, scout));
                 }, untilNextFrame: true);
@@ -104,7 +104,7 @@ namespace Carbon.Simulation.Tests
             {
                 (sim, commander, scout, transport) =>
                 {
-                    second = BuffsTests.Make(sim, commander, "Scout", new Vector2(6, 8));
+                    second = SessionSteps.Make(sim, commander, "Scout", new Vector2(6, 8));
                     Order(sim, "Load into transport", transport, second);
                 },
                 (sim, commander, scout, transport) =>
@@ -129,7 +129,7 @@ namespace Carbon.Simulation.Tests
             {
                 (sim, commander, scout, transport) =>
                 {
-                    Entity<Sim> outside = BuffsTests.Make(sim, commander, "Scout", new Vector2(6, 8));
+                    Entity<Sim> outside = SessionSteps.Make(sim, commander, "Scout", new Vector2(6, 8));
                     Order(sim, "Unload from transport", transport, outside);
                 },
                 (sim, commander, scout, transport) =>
