@@ -58,10 +58,7 @@ namespace Carbon.Simulation.Tests
             });
             try
             {
-                for (int i = 0; i < kFrames; ++i)
-                {
-                    SessionSteps.Run(host, sim => { }, untilNextFrame: true);
-                }
+                SessionSteps.Steps(host, kFrames);
                 int count = 0;
                 Real supplies = Real.Zero;
                 Entity<Sim> commander = Entity<Sim>.None;

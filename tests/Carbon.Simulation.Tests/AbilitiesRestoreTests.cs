@@ -58,22 +58,7 @@ namespace Carbon.Simulation.Tests
             scene.Commander = scene.Host.Controller.LocalSimCommander;
             scene.Health = scene.Host.Database.GetObject<InventoryAttributes>("Health");
             scene.Supplies = scene.Host.Database.GetObject<InventoryAttributes>("Supplies");
-            foreach (Entity<Sim> entity in scene.Host.Controller.EntitySystem.Query().HasAll<AbilityCollectionComponent>())
-            {
-                scene.Scout = entity;
-            }
-
-            SessionSteps.Run(scene.Host, sim =>
-            {
-                scene.Dummy = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
-                {
-                    Label = "Dummy",
-                    Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Dummy"),
-                    LifetimeStage = EntityLifetimeStage.Completed,
-                });
-                scene.Scout.AddComponent(new PositionComponent { Position3 = Vector3.Zero });
-                scene.Dummy.AddComponent(new PositionComponent { Position3 = new Vector3(dummyDistance, 0, 0) });
-            }, untilNextFrame: true);
+            (scene.Scout, scene.Dummy) = AbilitiesTests.PlaceScoutAndDummy(scene.Host, dummyDistance);
             return scene;
         }
 

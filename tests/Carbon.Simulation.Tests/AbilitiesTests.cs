@@ -28,9 +28,8 @@ namespace Carbon.Simulation.Tests
             public InventoryAttributes Health;
         }
 
-        // Starts the session over the shipped data, with an ability the scout lacks, makes a dummy
-        // through the simulation and places the scout at the origin and the dummy at the given
-        // distance east of it.
+        // Starts the session over the shipped data, with an ability the scout lacks, and places the
+        // scout and a dummy.
         private static Scene Start(int dummyDistance)
         {
             var scene = new Scene { Host = SessionSteps.StartChangedSession(data => data.Add(JsonNode.Parse(
@@ -38,23 +37,32 @@ namespace Carbon.Simulation.Tests
             scene.Commander = scene.Host.Controller.LocalSimCommander;
             scene.Zap = scene.Host.Database.GetObject<AbilityAttributes>("Zap");
             scene.Health = scene.Host.Database.GetObject<InventoryAttributes>("Health");
-            foreach (Entity<Sim> entity in scene.Host.Controller.EntitySystem.Query().HasAll<AbilityCollectionComponent>())
+            (scene.Scout, scene.Dummy) = PlaceScoutAndDummy(scene.Host, dummyDistance);
+            return scene;
+        }
+
+        // Makes a dummy through the simulation and places the scout (the entity with abilities) at
+        // the origin and the dummy at the given distance east of it.
+        internal static (Entity<Sim> Scout, Entity<Sim> Dummy) PlaceScoutAndDummy(ExampleHost host, int dummyDistance)
+        {
+            Entity<Sim> scout = Entity<Sim>.None, dummy = Entity<Sim>.None;
+            foreach (Entity<Sim> entity in host.Controller.EntitySystem.Query().HasAll<AbilityCollectionComponent>())
             {
-                scene.Scout = entity;
+                scout = entity;
             }
 
-            SessionSteps.Run(scene.Host, sim =>
+            SessionSteps.Run(host, sim =>
             {
-                scene.Dummy = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
+                dummy = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
                 {
                     Label = "Dummy",
                     Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Dummy"),
                     LifetimeStage = EntityLifetimeStage.Completed,
                 });
-                scene.Scout.AddComponent(new PositionComponent { Position3 = Vector3.Zero });
-                scene.Dummy.AddComponent(new PositionComponent { Position3 = new Vector3(dummyDistance, 0, 0) });
+                scout.AddComponent(new PositionComponent { Position3 = Vector3.Zero });
+                dummy.AddComponent(new PositionComponent { Position3 = new Vector3(dummyDistance, 0, 0) });
             }, untilNextFrame: true);
-            return scene;
+            return (scout, dummy);
         }
 
         private static void Command(Scene scene, AbilityAttributes ability, Entity<Sim> target) =>

@@ -45,60 +45,44 @@ namespace Carbon.Simulation.Tests
         }
 
         [Fact]
-        public void TheCommandBecomesTheCastersAbilityOrderIssuedByItsOwner()
+        public void TheCommandBecomesTheCastersAbilityOrderIssuedByItsOwner() => SessionSteps.InSession(StartSession(), host =>
         {
-            ExampleHost host = StartSession();
-            try
-            {
-                var seen = new ConcurrentQueue<(Entity<Sim> Commander, AbilityAttributes Ability, Entity<Sim> Caster, Target<Sim> Target)>();
-                host.Controller.SimEventSystem.AddHandler<AbilityOrderCreatedEvent>(e => seen.Enqueue((e.Commander, e.Ability, e.Casters[0], e.Targets[0])));
-                Entity<Sim> commander = host.Controller.LocalSimCommander;
-                Entity<Sim> scout = Scout(host);
-                AbilityAttributes strike = host.Database.GetObject<AbilityAttributes>("Strike");
-                Target<Sim> target = Target<Sim>.Create(new Vector3(4, 0, 2));
+            var seen = new ConcurrentQueue<(Entity<Sim> Commander, AbilityAttributes Ability, Entity<Sim> Caster, Target<Sim> Target)>();
+            host.Controller.SimEventSystem.AddHandler<AbilityOrderCreatedEvent>(e => seen.Enqueue((e.Commander, e.Ability, e.Casters[0], e.Targets[0])));
+            Entity<Sim> commander = host.Controller.LocalSimCommander;
+            Entity<Sim> scout = Scout(host);
+            AbilityAttributes strike = host.Database.GetObject<AbilityAttributes>("Strike");
+            Target<Sim> target = Target<Sim>.Create(new Vector3(4, 0, 2));
 
-                AbilityCommand command = Create(strike, scout, target);
-                command.Initialize(commander);
-                Assert.True(host.Controller.ScheduleCommand(command));
+            AbilityCommand command = Create(strike, scout, target);
+            command.Initialize(commander);
+            Assert.True(host.Controller.ScheduleCommand(command));
 
-                Assert.True(host.WaitUntil(() => seen.Count == 1, TimeSpan.FromSeconds(10)));
-                Assert.Equal((commander, strike, scout, target), seen.ToArray()[0]);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            Assert.True(host.WaitUntil(() => seen.Count == 1, TimeSpan.FromSeconds(10)));
+            Assert.Equal((commander, strike, scout, target), seen.ToArray()[0]);
+        });
 
         [Fact]
-        public void TheCommandSurvivesAWriteAndReadThroughTheCommandStream()
+        public void TheCommandSurvivesAWriteAndReadThroughTheCommandStream() => SessionSteps.InSession(StartSession(), host =>
         {
-            ExampleHost host = StartSession();
-            try
-            {
-                Entity<Sim> scout = Scout(host);
-                AbilityAttributes strike = host.Database.GetObject<AbilityAttributes>("Strike");
-                AbilityCommand command = Create(strike, scout, Target<Sim>.Create(scout));
-                command.Initialize(host.Controller.LocalSimCommander);
+            Entity<Sim> scout = Scout(host);
+            AbilityAttributes strike = host.Database.GetObject<AbilityAttributes>("Strike");
+            AbilityCommand command = Create(strike, scout, Target<Sim>.Create(scout));
+            command.Initialize(host.Controller.LocalSimCommander);
 
-                var stream = new MemoryStream();
-                command.Write(new BinaryStreamWriter(stream));
-                stream.Position = 0;
-                var read = new AbilityCommand();
-                read.Initialize(host.Controller.LocalSimCommander);
-                read.Read(new BinaryStreamReader(stream));
+            var stream = new MemoryStream();
+            command.Write(new BinaryStreamWriter(stream));
+            stream.Position = 0;
+            var read = new AbilityCommand();
+            read.Initialize(host.Controller.LocalSimCommander);
+            read.Read(new BinaryStreamReader(stream));
 
-                Assert.Equal(strike.Id, read.AbilityID);
-                Assert.Equal(OrderQueueOption.Enqueue, read.QueueOption);
-                Assert.Equal(new[] { scout }, read.CasterEntities.ToArray());
-                Assert.Equal(new[] { Target<Sim>.Create(scout) }, read.Targets.ToArray());
-                Assert.Equal(command.GetChecksum(), read.GetChecksum());
-                Assert.Equal(stream.Length, stream.Position);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            Assert.Equal(strike.Id, read.AbilityID);
+            Assert.Equal(OrderQueueOption.Enqueue, read.QueueOption);
+            Assert.Equal(new[] { scout }, read.CasterEntities.ToArray());
+            Assert.Equal(new[] { Target<Sim>.Create(scout) }, read.Targets.ToArray());
+            Assert.Equal(command.GetChecksum(), read.GetChecksum());
+            Assert.Equal(stream.Length, stream.Position);
+        });
     }
 }

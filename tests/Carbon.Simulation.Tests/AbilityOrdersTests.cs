@@ -69,86 +69,70 @@ namespace Carbon.Simulation.Tests
         }
 
         [Fact]
-        public void AnAbilityCommandBecomesTheUnitsActiveOrderAndACancelRemovesIt()
+        public void AnAbilityCommandBecomesTheUnitsActiveOrderAndACancelRemovesIt() => SessionSteps.InSession(StartHost(maxQueuedOrders: 2), host =>
         {
-            ExampleHost host = StartHost(maxQueuedOrders: 2);
-            try
-            {
-                Entity<Sim> commander = host.Controller.LocalSimCommander;
-                Entity<Sim> scout = Scout(host);
-                AbilityAttributes step = host.Database.GetObject<AbilityAttributes>("Step");
-                var createdIDs = new ConcurrentQueue<int>();
-                var outcomes = new ConcurrentQueue<AbilityOrderFulfillmentStatus>();
+            Entity<Sim> commander = host.Controller.LocalSimCommander;
+            Entity<Sim> scout = Scout(host);
+            AbilityAttributes step = host.Database.GetObject<AbilityAttributes>("Step");
+            var createdIDs = new ConcurrentQueue<int>();
+            var outcomes = new ConcurrentQueue<AbilityOrderFulfillmentStatus>();
 
-                SessionSteps.Run(host, sim => Enqueue(sim, commander, step, scout, OrderQueueOption.Enqueue, createdIDs, outcomes));
-                NextStep(host);
+            SessionSteps.Run(host, sim => Enqueue(sim, commander, step, scout, OrderQueueOption.Enqueue, createdIDs, outcomes));
+            NextStep(host);
 
-                AbilityOrdersComponent orders = scout.GetComponent<AbilityOrdersComponent>();
-                AbilityOrder active = Assert.Single(orders.ActiveOrderStack.ToArray());
-                Assert.Same(step, active.Ability);
-                Assert.Equal(commander, active.IssuingCommander);
-                Assert.Equal(scout, Assert.Single(active.IssuedToEntities.ToArray()));
-                Assert.Equal(Assert.Single(createdIDs), active.AbilityOrderID.Value);
-                Assert.Empty(orders.OrderQueue.ToArray());
-                Assert.Equal(AbilityOrdersExecutionState.ExecutingAbilityOrder, orders.ExecutionState);
+            AbilityOrdersComponent orders = scout.GetComponent<AbilityOrdersComponent>();
+            AbilityOrder active = Assert.Single(orders.ActiveOrderStack.ToArray());
+            Assert.Same(step, active.Ability);
+            Assert.Equal(commander, active.IssuingCommander);
+            Assert.Equal(scout, Assert.Single(active.IssuedToEntities.ToArray()));
+            Assert.Equal(Assert.Single(createdIDs), active.AbilityOrderID.Value);
+            Assert.Empty(orders.OrderQueue.ToArray());
+            Assert.Equal(AbilityOrdersExecutionState.ExecutingAbilityOrder, orders.ExecutionState);
 
-                SessionSteps.Run(host, sim => CancelAbilityOrderAction.Execute(scout, step, AbilityOrderStatusFilter.Active | AbilityOrderStatusFilter.Queued, false, sim));
-                NextStep(host);
+            SessionSteps.Run(host, sim => CancelAbilityOrderAction.Execute(scout, step, AbilityOrderStatusFilter.Active | AbilityOrderStatusFilter.Queued, false, sim));
+            NextStep(host);
 
-                Assert.Empty(orders.ActiveOrderStack.ToArray());
-                Assert.Empty(orders.OrderQueue.ToArray());
-                Assert.Equal(AbilityOrdersExecutionState.ExecutingAutomaticGoal, orders.ExecutionState);
-                Assert.Equal(AbilityOrderFulfillmentStatus.Interrupted, Assert.Single(outcomes));
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            Assert.Empty(orders.ActiveOrderStack.ToArray());
+            Assert.Empty(orders.OrderQueue.ToArray());
+            Assert.Equal(AbilityOrdersExecutionState.ExecutingAutomaticGoal, orders.ExecutionState);
+            Assert.Equal(AbilityOrderFulfillmentStatus.Interrupted, Assert.Single(outcomes));
+        });
 
         [Fact]
-        public void AFullQueueRefusesAnOrderAndClearAndEnqueueReplacesTheQueuedOrdersButNotTheActiveOne()
+        public void AFullQueueRefusesAnOrderAndClearAndEnqueueReplacesTheQueuedOrdersButNotTheActiveOne() => SessionSteps.InSession(StartHost(maxQueuedOrders: 2), host =>
         {
-            ExampleHost host = StartHost(maxQueuedOrders: 2);
-            try
-            {
-                Entity<Sim> commander = host.Controller.LocalSimCommander;
-                Entity<Sim> scout = Scout(host);
-                AbilityAttributes step = host.Database.GetObject<AbilityAttributes>("Step");
-                var createdIDs = new ConcurrentQueue<int>();
-                var outcomes = new ConcurrentQueue<AbilityOrderFulfillmentStatus>();
+            Entity<Sim> commander = host.Controller.LocalSimCommander;
+            Entity<Sim> scout = Scout(host);
+            AbilityAttributes step = host.Database.GetObject<AbilityAttributes>("Step");
+            var createdIDs = new ConcurrentQueue<int>();
+            var outcomes = new ConcurrentQueue<AbilityOrderFulfillmentStatus>();
 
-                // The first order starts; two wait behind it and a fourth finds no room.
-                SessionSteps.Run(host, sim => Enqueue(sim, commander, step, scout, OrderQueueOption.Enqueue, createdIDs, outcomes));
-                NextStep(host);
-                SessionSteps.Run(host, sim =>
+            // The first order starts; two wait behind it and a fourth finds no room.
+            SessionSteps.Run(host, sim => Enqueue(sim, commander, step, scout, OrderQueueOption.Enqueue, createdIDs, outcomes));
+            NextStep(host);
+            SessionSteps.Run(host, sim =>
+            {
+                for (int i = 0; i < 3; ++i)
                 {
-                    for (int i = 0; i < 3; ++i)
-                    {
-                        Enqueue(sim, commander, step, scout, OrderQueueOption.Enqueue, createdIDs, outcomes);
-                    }
-                });
-                NextStep(host);
+                    Enqueue(sim, commander, step, scout, OrderQueueOption.Enqueue, createdIDs, outcomes);
+                }
+            });
+            NextStep(host);
 
-                AbilityOrdersComponent orders = scout.GetComponent<AbilityOrdersComponent>();
-                int[] ids = createdIDs.ToArray();
-                Assert.Equal(3, ids.Length);
-                Assert.Equal(ids[0], Assert.Single(orders.ActiveOrderStack.ToArray()).AbilityOrderID.Value);
-                Assert.Equal(new[] { ids[1], ids[2] }, Array.ConvertAll(orders.OrderQueue.ToArray(), o => o.AbilityOrderID.Value));
-                Assert.Empty(outcomes);
+            AbilityOrdersComponent orders = scout.GetComponent<AbilityOrdersComponent>();
+            int[] ids = createdIDs.ToArray();
+            Assert.Equal(3, ids.Length);
+            Assert.Equal(ids[0], Assert.Single(orders.ActiveOrderStack.ToArray()).AbilityOrderID.Value);
+            Assert.Equal(new[] { ids[1], ids[2] }, Array.ConvertAll(orders.OrderQueue.ToArray(), o => o.AbilityOrderID.Value));
+            Assert.Empty(outcomes);
 
-                SessionSteps.Run(host, sim => Enqueue(sim, commander, step, scout, OrderQueueOption.ClearAndEnqueue, createdIDs, outcomes));
-                NextStep(host);
+            SessionSteps.Run(host, sim => Enqueue(sim, commander, step, scout, OrderQueueOption.ClearAndEnqueue, createdIDs, outcomes));
+            NextStep(host);
 
-                ids = createdIDs.ToArray();
-                Assert.Equal(ids[0], Assert.Single(orders.ActiveOrderStack.ToArray()).AbilityOrderID.Value);
-                Assert.Equal(ids[3], Assert.Single(orders.OrderQueue.ToArray()).AbilityOrderID.Value);
-                Assert.Equal(new[] { AbilityOrderFulfillmentStatus.Interrupted, AbilityOrderFulfillmentStatus.Interrupted }, outcomes.ToArray());
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            ids = createdIDs.ToArray();
+            Assert.Equal(ids[0], Assert.Single(orders.ActiveOrderStack.ToArray()).AbilityOrderID.Value);
+            Assert.Equal(ids[3], Assert.Single(orders.OrderQueue.ToArray()).AbilityOrderID.Value);
+            Assert.Equal(new[] { AbilityOrderFulfillmentStatus.Interrupted, AbilityOrderFulfillmentStatus.Interrupted }, outcomes.ToArray());
+        });
     }
 }

@@ -308,16 +308,6 @@ namespace Carbon.Simulation.Tests
             Assert.Contains(scene.Scout, aggro);
         });
 
-        private static void Kill(Scene scene, Entity<Sim> entity)
-        {
-#pragma warning disable 0618
-            var kill = new KillEntityCommand();
-#pragma warning restore 0618
-            var targets = new Collection<Entity<Sim>>();
-            targets.Add(entity);
-            kill.Setup(targets);
-            kill.Initialize(scene.Commander);
-            Assert.True(scene.Host.Controller.ScheduleCommand(kill));
-        }
+        private static void Kill(Scene scene, Entity<Sim> entity) => SessionSteps.Kill(scene.Host, entity);
     }
 }

@@ -43,177 +43,137 @@ namespace Carbon.Simulation.Tests
         // The tag ids are assigned when the data loads, so the blueprint's tag is set and the other
         // is not until the action sets it; both are read back through tag requirements.
         [Fact]
-        public void TagsSetThroughChangeTagsActionAreReadBackByATagRequirement()
+        public void TagsSetThroughChangeTagsActionAreReadBackByATagRequirement() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
-            {
-                Entity<Sim> scout = Scout(host);
-                bool alertBefore = true, scoutingBefore = false, alertAfter = false, scoutingAfter = false;
+            Entity<Sim> scout = Scout(host);
+            bool alertBefore = true, scoutingBefore = false, alertAfter = false, scoutingAfter = false;
 
-                SessionSteps.Run(host, sim =>
-                {
-                    alertBefore = Holds(host, scout, "Is alert");
-                    scoutingBefore = Holds(host, scout, "Is scouting");
-                    Queue(host, sim, scout, "Raise alert");
-                }, untilNextFrame: true);
-                SessionSteps.Run(host, sim =>
-                {
-                    alertAfter = Holds(host, scout, "Is alert");
-                    scoutingAfter = Holds(host, scout, "Is scouting");
-                });
-
-                Assert.False(alertBefore);
-                Assert.True(scoutingBefore);
-                Assert.True(alertAfter);
-                Assert.True(scoutingAfter);
-            }
-            finally
+            SessionSteps.Run(host, sim =>
             {
-                SessionSteps.EndSession(host);
-            }
-        }
+                alertBefore = Holds(host, scout, "Is alert");
+                scoutingBefore = Holds(host, scout, "Is scouting");
+                Queue(host, sim, scout, "Raise alert");
+            }, untilNextFrame: true);
+            SessionSteps.Run(host, sim =>
+            {
+                alertAfter = Holds(host, scout, "Is alert");
+                scoutingAfter = Holds(host, scout, "Is scouting");
+            });
+
+            Assert.False(alertBefore);
+            Assert.True(scoutingBefore);
+            Assert.True(alertAfter);
+            Assert.True(scoutingAfter);
+        });
 
         // The raise follows a one-second wait in a sequence: the action collection runs the
         // sequence on with each frame's tick time (0.1 s), so the raise waits about ten frames;
         // then the collection is done and goes (its completion removes the component).
         [Fact]
-        public void AnActionThatDependsOnAnotherWaitsForItThroughTheActionCollection()
+        public void AnActionThatDependsOnAnotherWaitsForItThroughTheActionCollection() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
-            {
-                Entity<Sim> scout = Scout(host);
-                bool alertWhenQueued = true, runningWhenQueued = false;
-                uint queuedFrame = 0, alertFrame = 0;
-                bool collectionAfter = true;
+            Entity<Sim> scout = Scout(host);
+            bool alertWhenQueued = true, runningWhenQueued = false;
+            uint queuedFrame = 0, alertFrame = 0;
+            bool collectionAfter = true;
 
+            SessionSteps.Run(host, sim =>
+            {
+                queuedFrame = sim.SimHead.Absolute;
+                Queue(host, sim, scout, "Raise alert after a second");
+                alertWhenQueued = Holds(host, scout, "Is alert");
+                runningWhenQueued = scout.TryGetComponent(out ActionCollectionComponent collection) && collection.Children.Count == 1;
+            }, untilNextFrame: true);
+            for (int i = 0; i < 20 && alertFrame == 0; ++i)
+            {
                 SessionSteps.Run(host, sim =>
                 {
-                    queuedFrame = sim.SimHead.Absolute;
-                    Queue(host, sim, scout, "Raise alert after a second");
-                    alertWhenQueued = Holds(host, scout, "Is alert");
-                    runningWhenQueued = scout.TryGetComponent(out ActionCollectionComponent collection) && collection.Children.Count == 1;
-                }, untilNextFrame: true);
-                for (int i = 0; i < 20 && alertFrame == 0; ++i)
-                {
-                    SessionSteps.Run(host, sim =>
+                    if (Holds(host, scout, "Is alert"))
                     {
-                        if (Holds(host, scout, "Is alert"))
-                        {
-                            alertFrame = sim.SimHead.Absolute;
-                            collectionAfter = scout.HasComponent<ActionCollectionComponent>();
-                        }
-                    }, untilNextFrame: true);
-                }
+                        alertFrame = sim.SimHead.Absolute;
+                        collectionAfter = scout.HasComponent<ActionCollectionComponent>();
+                    }
+                }, untilNextFrame: true);
+            }
 
-                Assert.False(alertWhenQueued);
-                Assert.True(runningWhenQueued);
-                // Ten frames of 0.1 s, one more where the fixed-point tenths fall short of a second.
-                Assert.InRange(alertFrame - queuedFrame, 10u, 11u);
-                Assert.False(collectionAfter);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            Assert.False(alertWhenQueued);
+            Assert.True(runningWhenQueued);
+            // Ten frames of 0.1 s, one more where the fixed-point tenths fall short of a second.
+            Assert.InRange(alertFrame - queuedFrame, 10u, 11u);
+            Assert.False(collectionAfter);
+        });
 
         // "Stand down" asks to keep trying while its principal requirement fails: it waits in the
         // scout's collection without clearing anything, and once the raise has set the tag it runs
         // and clears it again (the later modification wins).
         [Fact]
-        public void AnActionWhosePrincipalRequirementFailsWaitsUntilItHoldsWhenAskedTo()
+        public void AnActionWhosePrincipalRequirementFailsWaitsUntilItHoldsWhenAskedTo() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
-            {
-                Entity<Sim> scout = Scout(host);
-                int waitingThreads = -1;
-                bool alertAfterRaise = true, alertAtTheEnd = true, collectionAtTheEnd = true;
+            Entity<Sim> scout = Scout(host);
+            int waitingThreads = -1;
+            bool alertAfterRaise = true, alertAtTheEnd = true, collectionAtTheEnd = true;
 
-                SessionSteps.Run(host, sim => Queue(host, sim, scout, "Stand down"), untilNextFrame: true);
-                SessionSteps.Run(host, sim =>
-                {
-                    waitingThreads = scout.GetComponent<ActionCollectionComponent>().Children.Count;
-                    Queue(host, sim, scout, "Raise alert");
-                    alertAfterRaise = Holds(host, scout, "Is alert");
-                }, untilNextFrame: true);
-                SessionSteps.Run(host, sim =>
-                {
-                    alertAtTheEnd = Holds(host, scout, "Is alert");
-                    collectionAtTheEnd = scout.HasComponent<ActionCollectionComponent>();
-                });
-
-                Assert.Equal(1, waitingThreads);
-                Assert.True(alertAfterRaise);
-                Assert.False(alertAtTheEnd);
-                Assert.False(collectionAtTheEnd);
-            }
-            finally
+            SessionSteps.Run(host, sim => Queue(host, sim, scout, "Stand down"), untilNextFrame: true);
+            SessionSteps.Run(host, sim =>
             {
-                SessionSteps.EndSession(host);
-            }
-        }
+                waitingThreads = scout.GetComponent<ActionCollectionComponent>().Children.Count;
+                Queue(host, sim, scout, "Raise alert");
+                alertAfterRaise = Holds(host, scout, "Is alert");
+            }, untilNextFrame: true);
+            SessionSteps.Run(host, sim =>
+            {
+                alertAtTheEnd = Holds(host, scout, "Is alert");
+                collectionAtTheEnd = scout.HasComponent<ActionCollectionComponent>();
+            });
+
+            Assert.Equal(1, waitingThreads);
+            Assert.True(alertAfterRaise);
+            Assert.False(alertAtTheEnd);
+            Assert.False(collectionAtTheEnd);
+        });
 
         // The match turns a player's quit into its commander's elimination; its team, left
         // without an active commander, is eliminated on the team processor's next pass.
         [Fact]
-        public void APlayersQuitEliminatesItsCommanderAndThenItsTeam()
+        public void APlayersQuitEliminatesItsCommanderAndThenItsTeam() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            Entity<Sim> commander = host.Controller.LocalSimCommander;
+            Team<Sim> team = null;
+            foreach (Entity<Sim> entity in host.Controller.EntitySystem.Query().HasAll<Team<Sim>>())
             {
-                Entity<Sim> commander = host.Controller.LocalSimCommander;
-                Team<Sim> team = null;
-                foreach (Entity<Sim> entity in host.Controller.EntitySystem.Query().HasAll<Team<Sim>>())
-                {
-                    team = entity.GetComponent<Team<Sim>>();
-                }
-                Assert.Equal(ParticipationStatus.Active, commander.GetComponent<Commander<Sim>>().CurrentParticipationStatus);
-                Assert.Equal(ParticipationStatus.Active, team.CurrentParticipationStatus);
-
-                Assert.True(host.Controller.ScheduleCommand(SimCommandFactory.CreatePlayerQuitCommand(commander)));
-
-                Assert.True(host.WaitUntil(() => team.CurrentParticipationStatus == ParticipationStatus.Eliminated, SessionSteps.Timeout));
-                Assert.Equal(ParticipationStatus.Eliminated, commander.GetComponent<Commander<Sim>>().CurrentParticipationStatus);
-                Assert.Equal(0, team.CommanderCount);
+                team = entity.GetComponent<Team<Sim>>();
             }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            Assert.Equal(ParticipationStatus.Active, commander.GetComponent<Commander<Sim>>().CurrentParticipationStatus);
+            Assert.Equal(ParticipationStatus.Active, team.CurrentParticipationStatus);
+
+            Assert.True(host.Controller.ScheduleCommand(SimCommandFactory.CreatePlayerQuitCommand(commander)));
+
+            Assert.True(host.WaitUntil(() => team.CurrentParticipationStatus == ParticipationStatus.Eliminated, SessionSteps.Timeout));
+            Assert.Equal(ParticipationStatus.Eliminated, commander.GetComponent<Commander<Sim>>().CurrentParticipationStatus);
+            Assert.Equal(0, team.CommanderCount);
+        });
 
         // A game-over request is kept in the simulation's game-over request with its rank and
         // its delay, which is held to at most 15 seconds.
         [Fact]
-        public void AGameOverRequestIsKeptWithItsRankAndItsDelay()
+        public void AGameOverRequestIsKeptWithItsRankAndItsDelay() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
-            {
-                Entity<Sim> commander = host.Controller.LocalSimCommander;
-                bool active = false;
-                Entity<Sim>[] rank = null;
-                Real delay = Real.Zero;
+            Entity<Sim> commander = host.Controller.LocalSimCommander;
+            bool active = false;
+            Entity<Sim>[] rank = null;
+            Real delay = Real.Zero;
 
-                SessionSteps.Run(host, sim =>
-                {
-                    sim.Post(RequestGameOverEvent.GetEvent(commander, (Real)20));
-                    active = sim.GameOverRequest.IsActive;
-                    rank = sim.GameOverRequest.CommanderRank.ToArray();
-                    delay = sim.GameOverRequest.Delay;
-                });
-
-                Assert.True(active);
-                Assert.Equal(new[] { commander }, rank);
-                Assert.Equal((Real)15, delay);
-            }
-            finally
+            SessionSteps.Run(host, sim =>
             {
-                SessionSteps.EndSession(host);
-            }
-        }
+                sim.Post(RequestGameOverEvent.GetEvent(commander, (Real)20));
+                active = sim.GameOverRequest.IsActive;
+                rank = sim.GameOverRequest.CommanderRank.ToArray();
+                delay = sim.GameOverRequest.Delay;
+            });
+
+            Assert.True(active);
+            Assert.Equal(new[] { commander }, rank);
+            Assert.Equal((Real)15, delay);
+        });
     }
 }

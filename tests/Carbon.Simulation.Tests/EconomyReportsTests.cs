@@ -42,29 +42,7 @@ namespace Carbon.Simulation.Tests
             return scout;
         }
 
-        private static void Kill(ExampleHost host, Entity<Sim> entity)
-        {
-#pragma warning disable 0618
-            var kill = new KillEntityCommand();
-#pragma warning restore 0618
-            var targets = new Collection<Entity<Sim>>();
-            targets.Add(entity);
-            kill.Setup(targets);
-            kill.Initialize(host.Controller.LocalSimCommander);
-            Assert.True(host.Controller.ScheduleCommand(kill));
-        }
-
-        private static void Harvest(ExampleHost host, Entity<Sim> scout, Entity<Sim> node)
-        {
-            var casters = new Collection<Entity<Sim>>();
-            casters.Add(scout);
-            var targets = new Collection<Target<Sim>>();
-            targets.Add(Target<Sim>.Create(node));
-            var command = new AbilityCommand();
-            command.Setup(host.Database.GetObject<AbilityAttributes>("Harvest"), casters, targets, OrderQueueOption.Enqueue);
-            command.Initialize(host.Controller.LocalSimCommander);
-            Assert.True(host.Controller.ScheduleCommand(command));
-        }
+        private static void Harvest(ExampleHost host, Entity<Sim> scout, Entity<Sim> node) => SessionSteps.Cast(host, "Harvest", scout, Target<Sim>.Create(node));
 
         // Steps frames until the entity holds the amount of the inventory (or the frames run out).
         private static Real StepUntilHolds(ExampleHost host, Entity<Sim> entity, InventoryAttributes inventory, Real amount)
@@ -81,168 +59,136 @@ namespace Carbon.Simulation.Tests
         // made for it 2, the cap; a third finds the cap reached and the count stays there; a scout
         // of nobody counts for no commander. Units killed no longer count.
         [Fact]
-        public void TheCommandersPopulationCountsItsUnitsAgainstTheCap()
+        public void TheCommandersPopulationCountsItsUnitsAgainstTheCap() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            Entity<Sim> commander = host.Controller.LocalSimCommander;
+            var population = host.Database.GetObject<InventoryAttributes>("Population");
+            Real Count()
             {
-                Entity<Sim> commander = host.Controller.LocalSimCommander;
-                var population = host.Database.GetObject<InventoryAttributes>("Population");
-                Real Count()
-                {
-                    Real amount = Real.Zero;
-                    SessionSteps.Run(host, sim => amount = StoreHelper<Sim>.GetInventoryForEntity(commander, population).CurrentAmount);
-                    return amount;
-                }
-
-                Assert.Equal((Real)1, Count());
-
-                Entity<Sim> second = default, third = default;
-                SessionSteps.Run(host, sim => second = Spawn(sim, "Scout", sim.LocalCommander, 12, 10), untilNextFrame: true);
-                Assert.Equal((Real)2, Count());
-                SessionSteps.Run(host, sim =>
-                {
-                    third = Spawn(sim, "Scout", sim.LocalCommander, 12, 12);
-                    Spawn(sim, "Scout", Entity<Sim>.None, 14, 12);
-                }, untilNextFrame: true);
-                Assert.Equal((Real)2, Count());
-
-                Kill(host, second);
-                Kill(host, third);
-                Real count = Count();
-                for (int i = 0; i < kMaxFrames && count != 1; ++i)
-                {
-                    count = Count();
-                }
-                Assert.Equal((Real)1, count);
+                Real amount = Real.Zero;
+                SessionSteps.Run(host, sim => amount = StoreHelper<Sim>.GetInventoryForEntity(commander, population).CurrentAmount);
+                return amount;
             }
-            finally
+
+            Assert.Equal((Real)1, Count());
+
+            Entity<Sim> second = default, third = default;
+            SessionSteps.Run(host, sim => second = Spawn(sim, "Scout", sim.LocalCommander, 12, 10), untilNextFrame: true);
+            Assert.Equal((Real)2, Count());
+            SessionSteps.Run(host, sim =>
             {
-                SessionSteps.EndSession(host);
+                third = Spawn(sim, "Scout", sim.LocalCommander, 12, 12);
+                Spawn(sim, "Scout", Entity<Sim>.None, 14, 12);
+            }, untilNextFrame: true);
+            Assert.Equal((Real)2, Count());
+
+            SessionSteps.Kill(host, second);
+            SessionSteps.Kill(host, third);
+            Real count = Count();
+            for (int i = 0; i < kMaxFrames && count != 1; ++i)
+            {
+                count = Count();
             }
-        }
+            Assert.Equal((Real)1, count);
+        });
 
         // The resource reporter, made in the reporter service, reports per monitored resource type
         // the resources each commander holds: the ore node the scout is sent to harvest joins its
         // commander's ore resources (the node is nobody's, so it is no resource point); an ore node
         // the commander owns is a resource point of the type and the commander's from the start.
         [Fact]
-        public void TheResourceReporterReportsTheNodesTheCommanderGathersFrom()
+        public void TheResourceReporterReportsTheNodesTheCommanderGathersFrom() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            Entity<Sim> commander = host.Controller.LocalSimCommander;
+            Entity<Sim> scout = StartScout(host);
+            var ore = host.Database.GetObject<InventoryAttributes>("Ore");
+            var oreTag = host.Database.GetObject<Tag>("Ore resource");
+            Entity<Sim> node = default, ownNode = default;
+            ResourceReportInfo info = null;
+            SessionSteps.Run(host, sim =>
             {
-                Entity<Sim> commander = host.Controller.LocalSimCommander;
-                Entity<Sim> scout = StartScout(host);
-                var ore = host.Database.GetObject<InventoryAttributes>("Ore");
-                var oreTag = host.Database.GetObject<Tag>("Ore resource");
-                Entity<Sim> node = default, ownNode = default;
-                ResourceReportInfo info = null;
-                SessionSteps.Run(host, sim =>
-                {
-                    node = Spawn(sim, "Ore node", Entity<Sim>.None, 10, 6);
-                    Spawn(sim, "Depot", sim.LocalCommander, 10, 11);
-                    info = Service<ReporterService>(sim).GetReporter<ResourceReporter, ResourceReporterAttributes>().Resources[oreTag];
-                }, untilNextFrame: true);
+                node = Spawn(sim, "Ore node", Entity<Sim>.None, 10, 6);
+                Spawn(sim, "Depot", sim.LocalCommander, 10, 11);
+                info = Service<ReporterService>(sim).GetReporter<ResourceReporter, ResourceReporterAttributes>().Resources[oreTag];
+            }, untilNextFrame: true);
 
-                SessionSteps.Run(host, sim =>
-                {
-                    Assert.Empty(info.ResourcesPerCommander[commander]);
-                    Assert.Empty(info.ResourcePoints);
-                });
-
-                Harvest(host, scout, node);
-                Assert.Equal((Real)2, StepUntilHolds(host, commander, ore, 2));
-
-                SessionSteps.Run(host, sim =>
-                {
-                    Assert.Equal(new[] { node }, info.ResourcesPerCommander[commander].ToArray());
-                    Assert.Empty(info.ResourcePoints);
-                    ownNode = Spawn(sim, "Ore node", sim.LocalCommander, 20, 20);
-                }, untilNextFrame: true);
-
-                SessionSteps.Run(host, sim =>
-                {
-                    Assert.Equal(new[] { ownNode }, info.ResourcePoints.ToArray());
-                    Assert.Equal(new[] { node, ownNode }, info.ResourcesPerCommander[commander].ToArray());
-                });
-            }
-            finally
+            SessionSteps.Run(host, sim =>
             {
-                SessionSteps.EndSession(host);
-            }
-        }
+                Assert.Empty(info.ResourcesPerCommander[commander]);
+                Assert.Empty(info.ResourcePoints);
+            });
+
+            Harvest(host, scout, node);
+            Assert.Equal((Real)2, StepUntilHolds(host, commander, ore, 2));
+
+            SessionSteps.Run(host, sim =>
+            {
+                Assert.Equal(new[] { node }, info.ResourcesPerCommander[commander].ToArray());
+                Assert.Empty(info.ResourcePoints);
+                ownNode = Spawn(sim, "Ore node", sim.LocalCommander, 20, 20);
+            }, untilNextFrame: true);
+
+            SessionSteps.Run(host, sim =>
+            {
+                Assert.Equal(new[] { ownNode }, info.ResourcePoints.ToArray());
+                Assert.Equal(new[] { node, ownNode }, info.ResourcesPerCommander[commander].ToArray());
+            });
+        });
 
         // A change of owner is counted at once: the scout given away leaves its commander's
         // population, and an ore node the commander takes over becomes a resource point of the
         // type (and stops being one when it is given away).
         [Fact]
-        public void AChangeOfOwnerMovesTheUnitsPopulationAndTheNodesResourcePoint()
+        public void AChangeOfOwnerMovesTheUnitsPopulationAndTheNodesResourcePoint() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            Entity<Sim> scout = StartScout(host);
+            var population = host.Database.GetObject<InventoryAttributes>("Population");
+            var oreTag = host.Database.GetObject<Tag>("Ore resource");
+            SessionSteps.Run(host, sim =>
             {
-                Entity<Sim> scout = StartScout(host);
-                var population = host.Database.GetObject<InventoryAttributes>("Population");
-                var oreTag = host.Database.GetObject<Tag>("Ore resource");
-                SessionSteps.Run(host, sim =>
-                {
-                    Entity<Sim> commander = sim.LocalCommander;
-                    Inventory count = StoreHelper<Sim>.GetInventoryForEntity(commander, population);
-                    ResourceReportInfo info = Service<ReporterService>(sim).GetReporter<ResourceReporter, ResourceReporterAttributes>().Resources[oreTag];
-                    Entity<Sim> node = Spawn(sim, "Ore node", Entity<Sim>.None, 10, 6);
-                    Assert.Equal((Real)1, count.CurrentAmount);
+                Entity<Sim> commander = sim.LocalCommander;
+                Inventory count = StoreHelper<Sim>.GetInventoryForEntity(commander, population);
+                ResourceReportInfo info = Service<ReporterService>(sim).GetReporter<ResourceReporter, ResourceReporterAttributes>().Resources[oreTag];
+                Entity<Sim> node = Spawn(sim, "Ore node", Entity<Sim>.None, 10, 6);
+                Assert.Equal((Real)1, count.CurrentAmount);
 
-                    CommanderOwnershipHelper<Sim>.ChangeCommanderOwnership(scout, Entity<Sim>.None, sim);
-                    Assert.Equal(Real.Zero, count.CurrentAmount);
-                    CommanderOwnershipHelper<Sim>.ChangeCommanderOwnership(scout, commander, sim);
-                    Assert.Equal((Real)1, count.CurrentAmount);
+                CommanderOwnershipHelper<Sim>.ChangeCommanderOwnership(scout, Entity<Sim>.None, sim);
+                Assert.Equal(Real.Zero, count.CurrentAmount);
+                CommanderOwnershipHelper<Sim>.ChangeCommanderOwnership(scout, commander, sim);
+                Assert.Equal((Real)1, count.CurrentAmount);
 
-                    CommanderOwnershipHelper<Sim>.ChangeCommanderOwnership(node, commander, sim);
-                    Assert.Equal(new[] { node }, info.ResourcePoints.ToArray());
-                    CommanderOwnershipHelper<Sim>.ChangeCommanderOwnership(node, Entity<Sim>.None, sim);
-                    Assert.Empty(info.ResourcePoints);
-                });
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+                CommanderOwnershipHelper<Sim>.ChangeCommanderOwnership(node, commander, sim);
+                Assert.Equal(new[] { node }, info.ResourcePoints.ToArray());
+                CommanderOwnershipHelper<Sim>.ChangeCommanderOwnership(node, Entity<Sim>.None, sim);
+                Assert.Empty(info.ResourcePoints);
+            });
+        });
 
         // The harvest requirements, checked by the simulation's validator: a harvester can harvest
         // (it carries some node type's cargo), a node cannot; the scout has cargo to return only
         // once it carries some (sent to harvest without a depot, it keeps what it took).
         [Fact]
-        public void TheHarvestRequirementsAskForAHarvesterAndForCargo()
+        public void TheHarvestRequirementsAskForAHarvesterAndForCargo() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
-            {
-                Entity<Sim> scout = StartScout(host);
-                Entity<Sim> node = default;
-                var canHarvest = new EntityCanHarvestNodeTypeRequirement();
-                var hasCargo = new EntityHasCargoToReturnRequirement();
-                bool Check(Sim.Simulation sim, Entity<Sim> subject, RequirementBase requirement) =>
-                    RequirementHelper<Sim>.CheckRequirements(Service<RequirementValidator<Sim>>(sim), new RequirementContext<Sim>(subject), requirement);
+            Entity<Sim> scout = StartScout(host);
+            Entity<Sim> node = default;
+            var canHarvest = new EntityCanHarvestNodeTypeRequirement();
+            var hasCargo = new EntityHasCargoToReturnRequirement();
+            bool Check(Sim.Simulation sim, Entity<Sim> subject, RequirementBase requirement) =>
+                RequirementHelper<Sim>.CheckRequirements(Service<RequirementValidator<Sim>>(sim), new RequirementContext<Sim>(subject), requirement);
 
-                SessionSteps.Run(host, sim =>
-                {
-                    node = Spawn(sim, "Ore node", Entity<Sim>.None, 10, 6);
-                    Assert.True(Check(sim, scout, canHarvest));
-                    Assert.False(Check(sim, node, canHarvest));
-                    Assert.False(Check(sim, scout, hasCargo));
-                    Assert.False(Check(sim, node, hasCargo));
-                }, untilNextFrame: true);
-
-                Harvest(host, scout, node);
-                Assert.Equal((Real)2, StepUntilHolds(host, scout, host.Database.GetObject<InventoryAttributes>("Ore"), 2));
-                SessionSteps.Run(host, sim => Assert.True(Check(sim, scout, hasCargo)));
-            }
-            finally
+            SessionSteps.Run(host, sim =>
             {
-                SessionSteps.EndSession(host);
-            }
-        }
+                node = Spawn(sim, "Ore node", Entity<Sim>.None, 10, 6);
+                Assert.True(Check(sim, scout, canHarvest));
+                Assert.False(Check(sim, node, canHarvest));
+                Assert.False(Check(sim, scout, hasCargo));
+                Assert.False(Check(sim, node, hasCargo));
+            }, untilNextFrame: true);
+
+            Harvest(host, scout, node);
+            Assert.Equal((Real)2, StepUntilHolds(host, scout, host.Database.GetObject<InventoryAttributes>("Ore"), 2));
+            SessionSteps.Run(host, sim => Assert.True(Check(sim, scout, hasCargo)));
+        });
     }
 }

@@ -64,34 +64,19 @@ namespace Carbon.Simulation.Tests
         // Orders the jump; returns once it has started.
         private static void Jump(ExampleHost host, Entity<Sim> scout, JumpLog log, Vector2 point)
         {
-            var casters = new Collection<Entity<Sim>>();
-            casters.Add(scout);
-            var targets = new Collection<Target<Sim>>();
-            targets.Add(Target<Sim>.Create(new Vector3(point, Real.Zero)));
-            var command = new AbilityCommand();
-            AbilityAttributes jump = host.Database.GetObject<AbilityAttributes>("Jump");
-            command.Setup(jump, casters, targets, OrderQueueOption.Enqueue);
-            command.Initialize(host.Controller.LocalSimCommander);
-            Assert.True(host.Controller.ScheduleCommand(command));
+            SessionSteps.Cast(host, "Jump", scout, Target<Sim>.Create(new Vector3(point, Real.Zero)));
             Assert.True(host.WaitUntil(() => !log.Events.IsEmpty, SessionSteps.Timeout));
         }
 
         // Runs frames until the scout has no jump and no order left; returns where it stands.
         private static Vector3 RunUntilDone(ExampleHost host, Entity<Sim> scout)
         {
-            bool done = false;
             Vector3 position = Vector3.Zero;
-            DateTime end = DateTime.UtcNow + SessionSteps.Timeout;
-            while (!done && DateTime.UtcNow < end)
+            SessionSteps.RunUntil(host, sim =>
             {
-                SessionSteps.Run(host, sim =>
-                {
-                    AbilityOrdersComponent orders = scout.GetComponent<AbilityOrdersComponent>();
-                    done = !scout.HasComponent<JumpComponent>() && orders.ActiveOrderStack.Count + orders.OrderQueue.Count == 0;
-                    position = PositionComponent.GetPosition3(scout);
-                }, untilNextFrame: true);
-            }
-            Assert.True(done);
+                position = PositionComponent.GetPosition3(scout);
+                return !scout.HasComponent<JumpComponent>() && SessionSteps.Orders(scout) == 0;
+            });
             return position;
         }
 
@@ -105,57 +90,41 @@ namespace Carbon.Simulation.Tests
         };
 
         [Fact]
-        public void AJumpLiftsTheScoutAndLandsItAtThePointThroughTheJumpStates()
+        public void AJumpLiftsTheScoutAndLandsItAtThePointThroughTheJumpStates() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
-            {
-                Entity<Sim> scout = Scout(host);
-                JumpLog log = Follow(host, scout);
-                Jump(host, scout, log, new Vector2(10, 14));
+            Entity<Sim> scout = Scout(host);
+            JumpLog log = Follow(host, scout);
+            Jump(host, scout, log, new Vector2(10, 14));
 
-                Vector3 landed = RunUntilDone(host, scout);
-                Assert.Equal(new Vector3(new Vector2(10, 14), Real.Zero), landed);
-                Assert.Equal(kJumpEvents, log.Events.ToArray());
+            Vector3 landed = RunUntilDone(host, scout);
+            Assert.Equal(new Vector3(new Vector2(10, 14), Real.Zero), landed);
+            Assert.Equal(kJumpEvents, log.Events.ToArray());
 
-                // In flight the scout rises to about the arc's peak over the ground and comes
-                // back down on it, going north all the way.
-                Vector3[] flight = log.Positions.ToArray();
-                Real peak = flight.Max(p => p.Y);
-                Assert.True(peak > (Real)1.8 && peak <= (Real)2.2, $"peak {peak}");
-                int top = Array.FindIndex(flight, p => p.Y == peak);
-                Assert.True(flight.Take(top + 1).Zip(flight.Skip(1).Take(top), (a, b) => a.Y < b.Y).All(rises => rises));
-                Assert.True(flight.Skip(top).Zip(flight.Skip(top + 1), (a, b) => a.Y >= b.Y).All(falls => falls));
-                Assert.True(flight.Zip(flight.Skip(1), (a, b) => a.Z < b.Z && a.X == 10).All(north => north));
-                Assert.Equal(landed, flight.Last());
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            // In flight the scout rises to about the arc's peak over the ground and comes
+            // back down on it, going north all the way.
+            Vector3[] flight = log.Positions.ToArray();
+            Real peak = flight.Max(p => p.Y);
+            Assert.True(peak > (Real)1.8 && peak <= (Real)2.2, $"peak {peak}");
+            int top = Array.FindIndex(flight, p => p.Y == peak);
+            Assert.True(flight.Take(top + 1).Zip(flight.Skip(1).Take(top), (a, b) => a.Y < b.Y).All(rises => rises));
+            Assert.True(flight.Skip(top).Zip(flight.Skip(top + 1), (a, b) => a.Y >= b.Y).All(falls => falls));
+            Assert.True(flight.Zip(flight.Skip(1), (a, b) => a.Z < b.Z && a.X == 10).All(north => north));
+            Assert.Equal(landed, flight.Last());
+        });
 
         // The flight ends where the map holds the scout: a jump into the blocked area lands it
         // on the ground before the area's west side, and the jump still recovers and completes.
         [Fact]
-        public void AJumpIntoTheBlockedAreaLandsOnTheGroundOutsideIt()
+        public void AJumpIntoTheBlockedAreaLandsOnTheGroundOutsideIt() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
-            {
-                Entity<Sim> scout = Scout(host);
-                JumpLog log = Follow(host, scout);
-                Jump(host, scout, log, new Vector2((Real)14.5, (Real)8.5));
+            Entity<Sim> scout = Scout(host);
+            JumpLog log = Follow(host, scout);
+            Jump(host, scout, log, new Vector2((Real)14.5, (Real)8.5));
 
-                Vector3 landed = RunUntilDone(host, scout);
-                Assert.True(landed.X < 14 && landed.X > 13, $"landed at {landed}");
-                Assert.Equal(Real.Zero, landed.Y);
-                Assert.Equal(new[] { "Landed InflightJumpState", "Completed RecoveryJumpState" }, log.Events.Skip(3).ToArray());
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            Vector3 landed = RunUntilDone(host, scout);
+            Assert.True(landed.X < 14 && landed.X > 13, $"landed at {landed}");
+            Assert.Equal(Real.Zero, landed.Y);
+            Assert.Equal(new[] { "Landed InflightJumpState", "Completed RecoveryJumpState" }, log.Events.Skip(3).ToArray());
+        });
     }
 }

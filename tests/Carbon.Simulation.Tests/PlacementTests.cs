@@ -20,7 +20,7 @@ namespace Carbon.Simulation.Tests
         private const int kMaxFrames = 60;
 
         [Fact]
-        public void ABuildingPlacedByAConstructOrderGetsItsBaseStateAndThePresentationHearsItsState() => SessionSteps.InSession(SessionSteps.StartSession(), host =>
+        public void ABuildingPlacedByAConstructOrderGetsItsBaseStateAndThePresentationHearsItsState() => SessionSteps.InSession(host =>
         {
             Entity<Sim> commander = host.Controller.LocalSimCommander;
             Entity<Sim> worker = default;

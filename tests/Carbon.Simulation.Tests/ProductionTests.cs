@@ -120,7 +120,7 @@ namespace Carbon.Simulation.Tests
         // A Worker (made in a step, 8 away from the site: it walks within its ability's range of 3)
         // builds a Depot through "Build Depot": 2 s of construction at the worker's rate of 1.
         [Fact]
-        public void ABuildOrderPlacesTheDepotUnderConstructionAndTheWorkerBuildsItOverItsConstructionTime() => SessionSteps.InSession(SessionSteps.StartSession(), host =>
+        public void ABuildOrderPlacesTheDepotUnderConstructionAndTheWorkerBuildsItOverItsConstructionTime() => SessionSteps.InSession(host =>
         {
             var started = new ConcurrentQueue<Entity<Sim>>();
             var finished = new ConcurrentQueue<Entity<Sim>>();

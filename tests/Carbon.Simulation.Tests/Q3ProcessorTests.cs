@@ -19,39 +19,31 @@ namespace Carbon.Simulation.Tests
     public class Q3ProcessorTests
     {
         [Fact]
-        public void StartedTimersOfAnEntityGainOneTickPerStep()
+        public void StartedTimersOfAnEntityGainOneTickPerStep() => SessionSteps.InSession(host =>
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            Timer moving = null;
+            Timer attacking = null;
+            Real tick = Real.Zero;
+            Real startTime = Real.Zero;
+            SessionSteps.Run(host, sim =>
             {
-                Timer moving = null;
-                Timer attacking = null;
-                Real tick = Real.Zero;
-                Real startTime = Real.Zero;
-                SessionSteps.Run(host, sim =>
-                {
-                    tick = sim.Settings.DeltaTime;
+                tick = sim.Settings.DeltaTime;
 
-                    Entity<Sim> commander = host.Controller.LocalSimCommander;
-                    TimerComponent<Sim> timers = TimerHelper<Sim>.GetOrAddTimerComponent(commander);
-                    moving = TimerHelper<Sim>.ReserveAndRegisterTimer(commander, timers, TimerType.TimeMoving);
-                    attacking = TimerHelper<Sim>.ReserveAndRegisterTimer(commander, timers, TimerType.TimeAttacking);
-                    moving.Start();
-                    startTime = moving.Time;
-                });
+                Entity<Sim> commander = host.Controller.LocalSimCommander;
+                TimerComponent<Sim> timers = TimerHelper<Sim>.GetOrAddTimerComponent(commander);
+                moving = TimerHelper<Sim>.ReserveAndRegisterTimer(commander, timers, TimerType.TimeMoving);
+                attacking = TimerHelper<Sim>.ReserveAndRegisterTimer(commander, timers, TimerType.TimeAttacking);
+                moving.Start();
+                startTime = moving.Time;
+            });
 
-                SessionSteps.Run(host, sim =>
-                {
-                    // The session's own steps have advanced it by whole ticks since.
-                    Assert.True(moving.Time > startTime);
-                    Assert.Equal(Real.Zero, moving.Time % tick);
-                    Assert.Equal(Real.Zero, attacking.Time);
-                });
-            }
-            finally
+            SessionSteps.Run(host, sim =>
             {
-                SessionSteps.EndSession(host);
-            }
-        }
+                // The session's own steps have advanced it by whole ticks since.
+                Assert.True(moving.Time > startTime);
+                Assert.Equal(Real.Zero, moving.Time % tick);
+                Assert.Equal(Real.Zero, attacking.Time);
+            });
+        });
     }
 }

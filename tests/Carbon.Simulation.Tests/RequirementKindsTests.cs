@@ -57,35 +57,27 @@ namespace Carbon.Simulation.Tests
         // The pylon (radius 3) at (30, 30) powers its commander's cells around it: the raise
         // queued on the scout ten cells away waits, and runs once the scout stands beside it.
         [Fact]
-        public void AnActionNeedingPowerWaitsOffTheGridAndRunsOnIt()
+        public void AnActionNeedingPowerWaitsOffTheGridAndRunsOnIt() => SessionSteps.InSession(StartSession(WritePoweredAlertData(), 1), host =>
         {
-            ExampleHost host = StartSession(WritePoweredAlertData(), 1);
-            try
+            Entity<Sim> scout = Entity<Sim>.None;
+            bool alertOffGrid = true, alertOnGrid = false;
+            SessionSteps.Run(host, sim =>
             {
-                Entity<Sim> scout = Entity<Sim>.None;
-                bool alertOffGrid = true, alertOnGrid = false;
-                SessionSteps.Run(host, sim =>
-                {
-                    scout = TriggersTests.Scout(sim);
-                    TriggersTests.Spawn(sim, "Pylon", 30, 30);
-                    TriggersTests.Place(scout, 40, 30);
-                    Assert.True(ActionHelper.TryExecuteAction(scout, sim.AttributeDB.GetObject<ActionProviderBase>("Raise alert when powered"), sim));
-                }, untilNextFrame: true);
-                SessionSteps.Run(host, sim =>
-                {
-                    alertOffGrid = IsAlert(sim, scout);
-                    TriggersTests.Place(scout, 31, 30);
-                }, untilNextFrame: true);
-                SessionSteps.Run(host, sim => alertOnGrid = IsAlert(sim, scout));
+                scout = TriggersTests.Scout(sim);
+                TriggersTests.Spawn(sim, "Pylon", 30, 30);
+                TriggersTests.Place(scout, 40, 30);
+                Assert.True(ActionHelper.TryExecuteAction(scout, sim.AttributeDB.GetObject<ActionProviderBase>("Raise alert when powered"), sim));
+            }, untilNextFrame: true);
+            SessionSteps.Run(host, sim =>
+            {
+                alertOffGrid = IsAlert(sim, scout);
+                TriggersTests.Place(scout, 31, 30);
+            }, untilNextFrame: true);
+            SessionSteps.Run(host, sim => alertOnGrid = IsAlert(sim, scout));
 
-                Assert.False(alertOffGrid);
-                Assert.True(alertOnGrid);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            Assert.False(alertOffGrid);
+            Assert.True(alertOnGrid);
+        });
 
         // With the vision data (the scout sees 6 cells from (10, 8); enemies at (14, 8) and
         // (30, 8)), for the scout's commander: the near enemy is in vision and spotted, the far one

@@ -279,6 +279,19 @@ namespace Carbon.Simulation.Tests
             host.Controller.SimEventSystem.RemoveHandler(handler);
         }
 
+        // The player's kill command, for the local commander, on the entity.
+        internal static void Kill(ExampleHost host, Entity<Sim> entity)
+        {
+#pragma warning disable 0618
+            var kill = new KillEntityCommand();
+#pragma warning restore 0618
+            var targets = new Collection<Entity<Sim>>();
+            targets.Add(entity);
+            kill.Setup(targets);
+            kill.Initialize(host.Controller.LocalSimCommander);
+            Assert.True(host.Controller.ScheduleCommand(kill));
+        }
+
         // The caster casts the named ability at the targets (none: no target).
         internal static void Cast(ExampleHost host, string ability, Entity<Sim> caster, params Target<Sim>[] targets)
         {
