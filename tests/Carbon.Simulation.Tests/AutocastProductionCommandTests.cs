@@ -20,18 +20,11 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class AutocastProductionCommandTests
     {
-        private static ExampleHost StartSession()
+        private static ExampleHost StartSession() => SessionSteps.StartChangedSession(data =>
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "autocastprod-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
             data.Add(JsonNode.Parse(@"{ ""type"": ""AbilityAttributes"", ""id"": 1000, ""name"": ""Heal"" }"));
             data.Add(JsonNode.Parse(@"{ ""type"": ""Tag"", ""id"": 1001, ""name"": ""Barracks queue"", ""StringValue"": ""barracks"" }"));
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            var host = SessionSteps.StartSession(folder);
-            Directory.Delete(folder, true);
-            return host;
-        }
+        });
 
         private static List<Entity<Sim>> Units(ExampleHost host)
         {
@@ -51,16 +44,6 @@ namespace Carbon.Simulation.Tests
         }
 
 #pragma warning disable 0618
-        private static T WriteAndRead<T>(T command) where T : SimCommandBase, new()
-        {
-            var stream = new MemoryStream();
-            command.Write(new BinaryStreamWriter(stream));
-            stream.Position = 0;
-            var read = new T();
-            read.Read(new BinaryStreamReader(stream));
-            return read;
-        }
-
         private static ToggleAutocastAbilityCommand Toggle(ExampleHost host, Collection<Entity<Sim>> casters, bool activate)
         {
             var toggle = new ToggleAutocastAbilityCommand();
@@ -76,94 +59,62 @@ namespace Carbon.Simulation.Tests
         }
 
         [Fact]
-        public void ToggleAutocastRequestsTheAutocastStateOfTheAbilityOnEachCaster()
+        public void ToggleAutocastRequestsTheAutocastStateOfTheAbilityOnEachCaster() => SessionSteps.InSession(StartSession(), host =>
         {
-            var host = StartSession();
-            try
-            {
-                var requests = new ConcurrentQueue<(Entity<Sim> Caster, AbilityAttributes Ability, bool Active)>();
-                host.Controller.SimEventSystem.AddHandler<SetAbilityAutocastStateEvent>(e => requests.Enqueue((e.CasterEntity, e.Ability, e.AutocastActive)));
-                List<Entity<Sim>> units = Units(host);
-                var casters = new Collection<Entity<Sim>>();
-                casters.Add(units[0]);
-                casters.Add(units[units.Count - 1]);
+            var requests = new ConcurrentQueue<(Entity<Sim> Caster, AbilityAttributes Ability, bool Active)>();
+            host.Controller.SimEventSystem.AddHandler<SetAbilityAutocastStateEvent>(e => requests.Enqueue((e.CasterEntity, e.Ability, e.AutocastActive)));
+            List<Entity<Sim>> units = Units(host);
+            var casters = new Collection<Entity<Sim>>();
+            casters.Add(units[0]);
+            casters.Add(units[units.Count - 1]);
 
-                Issue(host, Toggle(host, casters, true));
+            Issue(host, Toggle(host, casters, true));
 
-                Assert.True(host.WaitUntil(() => requests.Count >= 2, TimeSpan.FromSeconds(10)));
-                AbilityAttributes heal = host.Database.GetObject<AbilityAttributes>("Heal");
-                Assert.Equal(new[] { (casters[0], heal, true), (casters[1], heal, true) }, requests.ToArray());
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            Assert.True(host.WaitUntil(() => requests.Count >= 2, TimeSpan.FromSeconds(10)));
+            AbilityAttributes heal = host.Database.GetObject<AbilityAttributes>("Heal");
+            Assert.Equal(new[] { (casters[0], heal, true), (casters[1], heal, true) }, requests.ToArray());
+        });
 
         [Fact]
-        public void ToggleAutocastSurvivesAWriteAndReadWithItsChecksum()
+        public void ToggleAutocastSurvivesAWriteAndReadWithItsChecksum() => SessionSteps.InSession(StartSession(), host =>
         {
-            var host = StartSession();
-            try
-            {
-                var casters = new Collection<Entity<Sim>>();
-                casters.Add(Units(host)[0]);
-                ToggleAutocastAbilityCommand toggle = Toggle(host, casters, true);
-                toggle.Initialize(host.Controller.LocalSimCommander);
+            var casters = new Collection<Entity<Sim>>();
+            casters.Add(Units(host)[0]);
+            ToggleAutocastAbilityCommand toggle = Toggle(host, casters, true);
+            toggle.Initialize(host.Controller.LocalSimCommander);
 
-                ToggleAutocastAbilityCommand read = WriteAndRead(toggle);
-                read.Initialize(host.Controller.LocalSimCommander);
+            ToggleAutocastAbilityCommand read = SessionSteps.WriteAndRead(toggle);
+            read.Initialize(host.Controller.LocalSimCommander);
 
-                Assert.Equal(toggle.AbilityID, read.AbilityID);
-                Assert.True(read.ActivateAutocast);
-                Assert.Equal(casters[0], Assert.Single(read.CasterEntities));
-                Assert.Equal(toggle.GetChecksum(), read.GetChecksum());
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            Assert.Equal(toggle.AbilityID, read.AbilityID);
+            Assert.True(read.ActivateAutocast);
+            Assert.Equal(casters[0], Assert.Single(read.CasterEntities));
+            Assert.Equal(toggle.GetChecksum(), read.GetChecksum());
+        });
 
         [Fact]
-        public void CancelProductionRequestsTheCancelOfTheItemInTheTaggedQueue()
+        public void CancelProductionRequestsTheCancelOfTheItemInTheTaggedQueue() => SessionSteps.InSession(StartSession(), host =>
         {
-            var host = StartSession();
-            try
-            {
-                var requests = new ConcurrentQueue<(Entity<Sim> Producer, int ItemID, Tag Tag)>();
-                host.Controller.SimEventSystem.AddHandler<CancelProductionItemRequestEvent>(e => requests.Enqueue((e.Producer, e.ItemID, e.Tag)));
-                Entity<Sim> producer = Units(host)[0];
+            var requests = new ConcurrentQueue<(Entity<Sim> Producer, int ItemID, Tag Tag)>();
+            host.Controller.SimEventSystem.AddHandler<CancelProductionItemRequestEvent>(e => requests.Enqueue((e.Producer, e.ItemID, e.Tag)));
+            Entity<Sim> producer = Units(host)[0];
 
-                Issue(host, Cancel(host, producer, 3));
+            Issue(host, Cancel(host, producer, 3));
 
-                Assert.True(host.WaitUntil(() => requests.Count >= 1, TimeSpan.FromSeconds(10)));
-                Assert.Equal(new[] { (producer, 3, host.Database.GetObject<Tag>("Barracks queue")) }, requests.ToArray());
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            Assert.True(host.WaitUntil(() => requests.Count >= 1, TimeSpan.FromSeconds(10)));
+            Assert.Equal(new[] { (producer, 3, host.Database.GetObject<Tag>("Barracks queue")) }, requests.ToArray());
+        });
 
         [Fact]
-        public void CancelProductionSurvivesAWriteAndRead()
+        public void CancelProductionSurvivesAWriteAndRead() => SessionSteps.InSession(StartSession(), host =>
         {
-            var host = StartSession();
-            try
-            {
-                Entity<Sim> producer = Units(host)[0];
-                CancelProductionCommand read = WriteAndRead(Cancel(host, producer, 5));
+            Entity<Sim> producer = Units(host)[0];
+            CancelProductionCommand read = SessionSteps.WriteAndRead(Cancel(host, producer, 5));
 
-                Assert.Equal(producer, read.ProducerEntity);
-                Assert.Equal(5, read.ItemID);
-                Assert.Equal(host.Database.GetObject<Tag>("Barracks queue").ID, read.QueueTagID);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            Assert.Equal(producer, read.ProducerEntity);
+            Assert.Equal(5, read.ItemID);
+            Assert.Equal(host.Database.GetObject<Tag>("Barracks queue").ID, read.QueueTagID);
+        });
 #pragma warning restore 0618
     }
 }

@@ -129,14 +129,11 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void AttackedCommanderThatTurnsHostileWhenAttackedBecomesHostileBothWays()
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "p5relations-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            data.Add(JsonNode.Parse(@"{ ""type"": ""CommanderRelationAttributes"", ""id"": 1000, ""name"": ""P5 hostile when attacked"", ""HostileWhenAttacked"": true }"));
-            data.Add(JsonNode.Parse(@"{ ""type"": ""EntityBlueprint"", ""id"": 1001, ""name"": ""P5 commander"", ""ElementsArray"": [1000] }"));
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            ExampleHost host = SessionSteps.StartSession(folder);
-            Directory.Delete(folder, true);
+            ExampleHost host = SessionSteps.StartChangedSession(data =>
+            {
+                data.Add(JsonNode.Parse(@"{ ""type"": ""CommanderRelationAttributes"", ""id"": 1000, ""name"": ""P5 hostile when attacked"", ""HostileWhenAttacked"": true }"));
+                data.Add(JsonNode.Parse(@"{ ""type"": ""EntityBlueprint"", ""id"": 1001, ""name"": ""P5 commander"", ""ElementsArray"": [1000] }"));
+            });
 
             var probe = new RelationProbe { HostileWhenAttackedBlueprint = host.Database.GetObject<EntityBlueprint>("P5 commander") };
             Assert.NotNull(probe.HostileWhenAttackedBlueprint.GetElement<CommanderRelationAttributes>());

@@ -24,69 +24,44 @@ namespace Carbon.Simulation.Tests
             Assert.True(host.Controller.ScheduleCommand(command));
         }
 
-        private static T WriteAndRead<T>(T command) where T : SimCommandBase, new()
+        [Fact]
+        public void PlayerQuitPostsTheQuitOfTheIssuingCommander() => SessionSteps.InSession(host =>
         {
-            var stream = new MemoryStream();
-            command.Write(new BinaryStreamWriter(stream));
-            var read = new T();
-            read.Read(new BinaryStreamReader(new MemoryStream(stream.ToArray())));
-            return read;
-        }
+            var quits = new ConcurrentQueue<Entity<Sim>>();
+            host.Controller.SimEventSystem.AddHandler<CommanderQuitEvent<Sim>>(e => quits.Enqueue(e.QuittingCommander));
+
+            Assert.True(host.Controller.ScheduleCommand(SimCommandFactory.CreatePlayerQuitCommand(host.Controller.LocalSimCommander)));
+
+            Assert.True(host.WaitUntil(() => quits.Count == 1, kTimeout));
+            Assert.Equal(host.Controller.LocalSimCommander, quits.ToArray()[0]);
+        });
 
         [Fact]
-        public void PlayerQuitPostsTheQuitOfTheIssuingCommander()
+        public void BroadcastMapPingPostsThePingOfItsTypeAtItsPositionForTheOwner() => SessionSteps.InSession(host =>
         {
-            var host = SessionSteps.StartSession();
-            try
-            {
-                var quits = new ConcurrentQueue<Entity<Sim>>();
-                host.Controller.SimEventSystem.AddHandler<CommanderQuitEvent<Sim>>(e => quits.Enqueue(e.QuittingCommander));
+            var pings = new ConcurrentQueue<(Entity<Sim> Commander, MapPingType Type, Vector3 At)>();
+            host.Controller.SimEventSystem.AddHandler<MapPingRequestEvent>(e => pings.Enqueue((e.ForCommander, e.Type, e.AtPosition)));
 
-                Assert.True(host.Controller.ScheduleCommand(SimCommandFactory.CreatePlayerQuitCommand(host.Controller.LocalSimCommander)));
+            var ping = new BroadcastMapPingCommand();
+            var at = new Vector3(12, 0, -7);
+            ping.Setup(MapPingType.AssistMePing, at);
+            Issue(host, ping);
 
-                Assert.True(host.WaitUntil(() => quits.Count == 1, kTimeout));
-                Assert.Equal(host.Controller.LocalSimCommander, quits.ToArray()[0]);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
-
-        [Fact]
-        public void BroadcastMapPingPostsThePingOfItsTypeAtItsPositionForTheOwner()
-        {
-            var host = SessionSteps.StartSession();
-            try
-            {
-                var pings = new ConcurrentQueue<(Entity<Sim> Commander, MapPingType Type, Vector3 At)>();
-                host.Controller.SimEventSystem.AddHandler<MapPingRequestEvent>(e => pings.Enqueue((e.ForCommander, e.Type, e.AtPosition)));
-
-                var ping = new BroadcastMapPingCommand();
-                var at = new Vector3(12, 0, -7);
-                ping.Setup(MapPingType.AssistMePing, at);
-                Issue(host, ping);
-
-                Assert.True(host.WaitUntil(() => pings.Count == 1, kTimeout));
-                Assert.Equal((host.Controller.LocalSimCommander, MapPingType.AssistMePing, at), pings.ToArray()[0]);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            Assert.True(host.WaitUntil(() => pings.Count == 1, kTimeout));
+            Assert.Equal((host.Controller.LocalSimCommander, MapPingType.AssistMePing, at), pings.ToArray()[0]);
+        });
 
         [Fact]
         public void QuitReasonAndPingSurviveAWriteAndRead()
         {
             var quit = new PlayerQuitCommand();
             quit.Setup(PlayerQuitCommand.QuitReason.Disconnected);
-            Assert.Equal(PlayerQuitCommand.QuitReason.Disconnected, WriteAndRead(quit).Reason);
+            Assert.Equal(PlayerQuitCommand.QuitReason.Disconnected, SessionSteps.WriteAndRead(quit).Reason);
 
             var ping = new BroadcastMapPingCommand();
             var at = new Vector3(3, 1, 5);
             ping.Setup(MapPingType.UnderAttack, at);
-            BroadcastMapPingCommand read = WriteAndRead(ping);
+            BroadcastMapPingCommand read = SessionSteps.WriteAndRead(ping);
             Assert.Equal((MapPingType.UnderAttack, at), (read.Type, read.AtPosition));
         }
 #pragma warning restore 0618

@@ -18,29 +18,12 @@ namespace Carbon.Simulation.Tests
     {
         // The shipped data, plus an alert raise that waits (keeps trying) until the scout stands
         // on its commander's power grid.
-        private static string WritePoweredAlertData()
+        private static ExampleHost StartPoweredAlertSession() => SessionSteps.StartChangedSession(data =>
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "requirement-kinds-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
             data.Add(JsonNode.Parse(@"{ ""type"": ""PowerGridRequirement"", ""id"": 6501, ""name"": ""Is powered"", ""PowerGridRequirementType"": ""OwnerPositionInside"" }"));
             data.Add(JsonNode.Parse(@"{ ""type"": ""ChangeTagsActionProvider"", ""id"": 6500, ""name"": ""Raise alert when powered"",
                 ""Modifications"": [ { ""Tag"": 5300, ""ModificationType"": ""Enable"" } ], ""PrincipalRequirement"": 6501, ""ActionStateOnFailedValidation"": ""Executing"" }"));
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
-        }
-
-        private static ExampleHost StartSession(string dataFolder, uint firstFrame)
-        {
-            try
-            {
-                return SessionSteps.StartSession(dataFolder, firstFrame);
-            }
-            finally
-            {
-                Directory.Delete(dataFolder, true);
-            }
-        }
+        });
 
         private static bool IsAlert(Sim.Simulation sim, Entity<Sim> scout)
         {
@@ -57,7 +40,7 @@ namespace Carbon.Simulation.Tests
         // The pylon (radius 3) at (30, 30) powers its commander's cells around it: the raise
         // queued on the scout ten cells away waits, and runs once the scout stands beside it.
         [Fact]
-        public void AnActionNeedingPowerWaitsOffTheGridAndRunsOnIt() => SessionSteps.InSession(StartSession(WritePoweredAlertData(), 1), host =>
+        public void AnActionNeedingPowerWaitsOffTheGridAndRunsOnIt() => SessionSteps.InSession(StartPoweredAlertSession(), host =>
         {
             Entity<Sim> scout = Entity<Sim>.None;
             bool alertOffGrid = true, alertOnGrid = false;
@@ -83,52 +66,35 @@ namespace Carbon.Simulation.Tests
         // (30, 8)), for the scout's commander: the near enemy is in vision and spotted, the far one
         // neither; the scout is armed (its gun), the enemy unit is not.
         [Fact]
-        public void VisionSpotStateAndWeaponRequirementsReadTheSessionsSightFogAndWeapons()
+        public void VisionSpotStateAndWeaponRequirementsReadTheSessionsSightFogAndWeapons() => SessionSteps.InSession(SessionSteps.StartChangedSession(data => SessionSteps.AddSecondSlot(data, "Enemy", "Human", 20, 8, 5620), 2), host =>
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "requirement-kinds-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(
-                @"{ ""SlotID"": 1, ""Name"": ""Enemy"", ""PlayerType"": ""Human"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
-            data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(
-                @"{ ""MapLocation"": { ""X"": 20, ""Y"": 8 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": 5620 }"));
-            File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-
-            ExampleHost host = StartSession(folder, 2);
-            try
+            SessionSteps.Run(host, sim =>
             {
-                SessionSteps.Run(host, sim =>
+                Entity<Sim> commander = sim.LocalCommander;
+                Entity<Sim> scout = TriggersTests.Scout(sim);
+                var fogged = new System.Collections.Generic.List<Entity<Sim>>();
+                foreach (Entity<Sim> entity in sim.EntitySystem.Query().HasAll<FogOfWarComponent>())
                 {
-                    Entity<Sim> commander = sim.LocalCommander;
-                    Entity<Sim> scout = TriggersTests.Scout(sim);
-                    var fogged = new System.Collections.Generic.List<Entity<Sim>>();
-                    foreach (Entity<Sim> entity in sim.EntitySystem.Query().HasAll<FogOfWarComponent>())
-                    {
-                        fogged.Add(entity);
-                    }
-                    Entity<Sim>[] enemies = fogged
-                        .Where(entity => entity.DebugLabel == "Enemy")
-                        .OrderBy(entity => entity.GetComponent<PositionComponent>().Position2.X)
-                        .ToArray();
-                    bool Holds(RequirementBase requirement, Entity<Sim> subject) =>
-                        RequirementHelper<Sim>.CheckRequirements(Validator(sim), new RequirementContext<Sim>(subject, commander), requirement);
+                    fogged.Add(entity);
+                }
+                Entity<Sim>[] enemies = fogged
+                    .Where(entity => entity.DebugLabel == "Enemy")
+                    .OrderBy(entity => entity.GetComponent<PositionComponent>().Position2.X)
+                    .ToArray();
+                bool Holds(RequirementBase requirement, Entity<Sim> subject) =>
+                    RequirementHelper<Sim>.CheckRequirements(Validator(sim), new RequirementContext<Sim>(subject, commander), requirement);
 
-                    var inVision = new InVisionRequirement();
-                    var spotted = new SpotStateRequirement { State = SpotState.Spotted, Operation = OperationType.EqualTo };
-                    var armed = new EntityHasWeaponRequirement();
+                var inVision = new InVisionRequirement();
+                var spotted = new SpotStateRequirement { State = SpotState.Spotted, Operation = OperationType.EqualTo };
+                var armed = new EntityHasWeaponRequirement();
 
-                    Assert.True(Holds(inVision, enemies[0]));
-                    Assert.False(Holds(inVision, enemies[1]));
-                    Assert.True(Holds(spotted, enemies[0]));
-                    Assert.False(Holds(spotted, enemies[1]));
-                    Assert.True(Holds(armed, scout));
-                    Assert.False(Holds(armed, enemies[0]));
-                });
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+                Assert.True(Holds(inVision, enemies[0]));
+                Assert.False(Holds(inVision, enemies[1]));
+                Assert.True(Holds(spotted, enemies[0]));
+                Assert.False(Holds(spotted, enemies[1]));
+                Assert.True(Holds(armed, scout));
+                Assert.False(Holds(armed, enemies[0]));
+            });
+        });
     }
 }

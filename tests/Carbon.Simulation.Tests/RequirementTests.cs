@@ -30,11 +30,8 @@ namespace Carbon.Simulation.Tests
             (1107, @"{ ""type"": ""InventoryRequirement"", ""id"": 1007, ""Inventory"": 1020, ""ComparisonMode"": ""GreaterThanOrEqualTo"", ""Value"": 0 }", false),
         };
 
-        private static string WriteFilteredStatsData()
+        private static string WriteFilteredStatsData() => SessionSteps.WriteData(data =>
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "requirements-" + Guid.NewGuid().ToString("N"));
-            System.IO.Directory.CreateDirectory(folder);
-            var data = JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
             JsonNode stats = data.First(entry => entry["id"] != null && (int)entry["id"] == 900);
             data.Add(JsonNode.Parse(@"{ ""type"": ""Tag"", ""id"": 1010, ""name"": ""Flying"", ""StringValue"": ""flying"" }"));
             data.Add(JsonNode.Parse(@"{ ""type"": ""InventoryAttributes"", ""id"": 1020, ""name"": ""Gold"" }"));
@@ -46,9 +43,7 @@ namespace Carbon.Simulation.Tests
                 data.Add(JsonNode.Parse(@"{ ""type"": ""EntitiesConstructedCountStatAttributes"", ""id"": " + stat + @", ""name"": ""Filtered " + stat + @""", ""EntityFilter"": " + (int)requirement["id"] + " }"));
                 stats["SimStatsToTrack"].AsArray().Add(stat);
             }
-            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
-        }
+        });
 
         [Fact]
         public void AStatsEntityFilterCountsTheStartUnitOnlyWhereItsBlueprintLifetimeStageTagsAndInventoryPassTheRequirement()

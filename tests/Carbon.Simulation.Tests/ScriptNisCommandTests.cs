@@ -32,78 +32,52 @@ namespace Carbon.Simulation.Tests
             typeof(IEventReceiver).GetMethod("AddHandler").MakeGenericMethod(eventType).Invoke(events, new object[] { handler });
         }
 
-        private static T WriteAndRead<T>(T command) where T : SimCommandBase, new()
+        [Fact]
+        public void ExecuteScriptPostsItsScriptForTheScriptHostAndRefusesAPlayerOwner() => SessionSteps.InSession(host =>
         {
-            var stream = new MemoryStream();
-            command.Write(new BinaryStreamWriter(stream));
-            stream.Position = 0;
-            var read = new T();
-            read.Read(new BinaryStreamReader(stream));
-            return read;
-        }
+            var scripts = new ConcurrentQueue<(string Script, string Source)>();
+            host.Controller.SimEventSystem.AddHandler<ExecuteScriptEvent>(e => scripts.Enqueue((e.ScriptToRun, e.SourceFile)));
+
+            var script = new ExecuteScriptCommand();
+            script.Setup("x = 1");
+            Assert.True(host.Controller.ScheduleCommand(script));
+            Assert.True(host.WaitUntil(() => scripts.Count == 1, TimeSpan.FromSeconds(10)));
+            Assert.Equal(("x = 1", nameof(ExecuteScriptCommand)), scripts.ToArray()[0]);
+
+            var fromPlayer = new ExecuteScriptCommand();
+            fromPlayer.Setup("x = 2");
+            fromPlayer.Initialize(host.Controller.LocalSimCommander);
+            Assert.False(fromPlayer.ValidateSim(host.Controller.EntitySystem));
+        });
 
         [Fact]
-        public void ExecuteScriptPostsItsScriptForTheScriptHostAndRefusesAPlayerOwner()
+        public void RequestCompleteNISPlaybackPostsTheOwnersCompletionAndSkip() => SessionSteps.InSession(host =>
         {
-            var host = SessionSteps.StartSession();
-            try
-            {
-                var scripts = new ConcurrentQueue<(string Script, string Source)>();
-                host.Controller.SimEventSystem.AddHandler<ExecuteScriptEvent>(e => scripts.Enqueue((e.ScriptToRun, e.SourceFile)));
+            var requests = new ConcurrentQueue<(Entity<Sim> Commander, bool Skipped)>();
+            var eventType = typeof(RequestCompleteNISPlaybackCommand).Assembly.GetType("Carbon.Simulation.RequestCompleteNISPlaybackEvent");
+            AddHandler(host.Controller.SimEventSystem, eventType, e => requests.Enqueue(
+                ((Entity<Sim>)eventType.GetProperty("Commander").GetValue(e), (bool)eventType.GetProperty("NISSkipped").GetValue(e))));
 
-                var script = new ExecuteScriptCommand();
-                script.Setup("x = 1");
-                Assert.True(host.Controller.ScheduleCommand(script));
-                Assert.True(host.WaitUntil(() => scripts.Count == 1, TimeSpan.FromSeconds(10)));
-                Assert.Equal(("x = 1", nameof(ExecuteScriptCommand)), scripts.ToArray()[0]);
+            var complete = new RequestCompleteNISPlaybackCommand();
+            complete.Setup(true);
+            complete.Initialize(host.Controller.LocalSimCommander);
+            Assert.True(host.Controller.ScheduleCommand(complete));
 
-                var fromPlayer = new ExecuteScriptCommand();
-                fromPlayer.Setup("x = 2");
-                fromPlayer.Initialize(host.Controller.LocalSimCommander);
-                Assert.False(fromPlayer.ValidateSim(host.Controller.EntitySystem));
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
-
-        [Fact]
-        public void RequestCompleteNISPlaybackPostsTheOwnersCompletionAndSkip()
-        {
-            var host = SessionSteps.StartSession();
-            try
-            {
-                var requests = new ConcurrentQueue<(Entity<Sim> Commander, bool Skipped)>();
-                var eventType = typeof(RequestCompleteNISPlaybackCommand).Assembly.GetType("Carbon.Simulation.RequestCompleteNISPlaybackEvent");
-                AddHandler(host.Controller.SimEventSystem, eventType, e => requests.Enqueue(
-                    ((Entity<Sim>)eventType.GetProperty("Commander").GetValue(e), (bool)eventType.GetProperty("NISSkipped").GetValue(e))));
-
-                var complete = new RequestCompleteNISPlaybackCommand();
-                complete.Setup(true);
-                complete.Initialize(host.Controller.LocalSimCommander);
-                Assert.True(host.Controller.ScheduleCommand(complete));
-
-                Assert.True(host.WaitUntil(() => requests.Count == 1, TimeSpan.FromSeconds(10)));
-                Assert.Equal((host.Controller.LocalSimCommander, true), requests.ToArray()[0]);
-                Assert.False(new RequestCompleteNISPlaybackCommand().ValidateSim(host.Controller.EntitySystem));
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
+            Assert.True(host.WaitUntil(() => requests.Count == 1, TimeSpan.FromSeconds(10)));
+            Assert.Equal((host.Controller.LocalSimCommander, true), requests.ToArray()[0]);
+            Assert.False(new RequestCompleteNISPlaybackCommand().ValidateSim(host.Controller.EntitySystem));
+        });
 
         [Fact]
         public void ScriptAndSkipFlagSurviveTheCommandStream()
         {
             var script = new ExecuteScriptCommand();
             script.Setup("return 42");
-            Assert.Equal("return 42", WriteAndRead(script).ScriptToRun);
+            Assert.Equal("return 42", SessionSteps.WriteAndRead(script).ScriptToRun);
 
             var complete = new RequestCompleteNISPlaybackCommand();
             complete.Setup(true);
-            Assert.True(WriteAndRead(complete).NISSkipped);
+            Assert.True(SessionSteps.WriteAndRead(complete).NISSkipped);
         }
     }
 }

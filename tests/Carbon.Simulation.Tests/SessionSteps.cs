@@ -279,6 +279,17 @@ namespace Carbon.Simulation.Tests
             host.Controller.SimEventSystem.RemoveHandler(handler);
         }
 
+        // The command as it comes back from a write and a read through the command stream.
+        internal static T WriteAndRead<T>(T command) where T : SimCommandBase, new()
+        {
+            var stream = new MemoryStream();
+            command.Write(new BinaryStreamWriter(stream));
+            stream.Position = 0;
+            var read = new T();
+            read.Read(new BinaryStreamReader(stream));
+            return read;
+        }
+
         // The player's kill command, for the local commander, on the entity.
         internal static void Kill(ExampleHost host, Entity<Sim> entity)
         {

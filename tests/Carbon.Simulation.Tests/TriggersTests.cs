@@ -243,11 +243,8 @@ namespace Carbon.Simulation.Tests
         }
 
         // The shipped data with the level's power-up locations laid out.
-        private static string WritePowerUpLevel(double maximumActivationTime = 5)
+        private static string WritePowerUpLevel(double maximumActivationTime = 5) => SessionSteps.WriteData(data =>
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "powerups-" + Guid.NewGuid().ToString("N"));
-            System.IO.Directory.CreateDirectory(folder);
-            var data = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
             foreach (System.Text.Json.Nodes.JsonNode entry in data)
             {
                 if ((string)entry["type"] == "LevelAttributes")
@@ -259,9 +256,7 @@ namespace Carbon.Simulation.Tests
                     entry["MaximumActivationTime"] = maximumActivationTime;
                 }
             }
-            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            return folder;
-        }
+        });
 
         private static Entity<Sim> Crate(Sim.Simulation sim)
         {
