@@ -137,8 +137,7 @@ namespace Carbon.Simulation.Tests
             var results = new System.Collections.Generic.List<ActionResult>();
             Real range = 0;
 
-            var host = SessionSteps.StartSession();
-            try
+            SessionSteps.InSession(host =>
             {
                 commander = host.Controller.LocalSimCommander;
                 SessionSteps.Run(host, sim =>
@@ -150,11 +149,7 @@ namespace Carbon.Simulation.Tests
                     results.Add(Run(sim, raise, raise.Action.GetStateContainer(), commander, new ActionThread()));
                 }, untilNextFrame: true);
                 SessionSteps.Run(host, sim => range = Range(warded), untilNextFrame: true);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            });
 
             Assert.Equal(new[] { ActionResult.Failure, ActionResult.Failure }, results);
             Assert.Equal((Real)8, range);

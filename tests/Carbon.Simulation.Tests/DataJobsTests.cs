@@ -57,20 +57,15 @@ namespace Carbon.Simulation.Tests
             string folder = WriteData(
                 @"{ ""type"": ""AggroReactionAttributes"", ""id"": 22, ""name"": ""Guard reaction"", ""ActivationStage"": ""Construction"", ""AggroReportRange"": 6, ""RetreatDistance"": 3 }",
                 @"{ ""type"": ""EntityBlueprint"", ""id"": 23, ""name"": ""Guard"", ""ElementsArray"": [ 21, 22 ] }");
-            var host = SessionSteps.StartSession(folder);
-            System.IO.Directory.Delete(folder, true);
-            try
+            SessionSteps.InSession(SessionSteps.StartSession(folder), host =>
             {
+                System.IO.Directory.Delete(folder, true);
                 var make = new MakeStagedEntityCommand { Blueprint = host.Database.GetObject<EntityBlueprint>("Guard") };
                 make.Initialize(host.Controller.LocalSimCommander);
                 Assert.True(host.Controller.ScheduleCommand(make));
                 Assert.True(host.WaitUntil(() => make.Seen != null, TimeSpan.FromSeconds(10)));
                 Assert.Equal("True False | True True True", make.Seen);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            });
         }
 
         [Fact]
@@ -83,19 +78,14 @@ namespace Carbon.Simulation.Tests
             var data = JsonNode.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "game.json"))).AsArray();
             data[2]["GameModeConfigurations"] = JsonNode.Parse(@"[ { ""GameMode"": 42, ""LevelSpecificConfigOptions"": [ 41 ] } ]");
             System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "game.json"), data.ToJsonString());
-            var host = SessionSteps.StartSession(folder);
-            System.IO.Directory.Delete(folder, true);
-            try
+            SessionSteps.InSession(SessionSteps.StartSession(folder), host =>
             {
+                System.IO.Directory.Delete(folder, true);
                 LevelAttributes level = host.Database.GetEntry<LevelAttributes>(null);
                 Assert.True(LevelHelper.IsBattleLineMode(level));
                 host.Database.GetObject<GameModeDefinitionAttribute>("Battle lines").GameModeID = "gamemode-ffa";
                 Assert.False(LevelHelper.IsBattleLineMode(level));
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            });
         }
             // Nothing on the start's path runs Lua yet (the script processor stays out); the script
         // helper loads a module root's Lua files, all folders down, apart from its debug files.

@@ -62,16 +62,11 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void LoadoutInventoriesStartWithTheirAmountsAndQueuedTransactionsApply()
         {
-            ExampleHost host = SessionSteps.StartSession();
             var probe = new StoreProbe();
-            try
+            SessionSteps.InSession(host =>
             {
                 SessionSteps.Run(host, probe);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            });
 
             Assert.Equal((Real)25, probe.StartingAmount);
             Assert.Equal((Real)15, probe.AmountAfterRemove);

@@ -26,8 +26,7 @@ namespace Carbon.Simulation.Tests
         // run on the frames after.
         private static void WithLoadedScout(Action<Sim.Simulation, Entity<Sim>, Entity<Sim>, Entity<Sim>>[] steps)
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            SessionSteps.InSession(host =>
             {
                 Entity<Sim> commander = host.Controller.LocalSimCommander;
                 Entity<Sim> scout = default, transport = default;
@@ -42,11 +41,7 @@ namespace Carbon.Simulation.Tests
                 {
                     SessionSteps.Run(host, sim => step(sim, commander, scout, transport), untilNextFrame: true);
                 }
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            });
         }
 
         [Fact]

@@ -105,10 +105,9 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void AGridModifierBlocksItsCellsForPathfindingAndFreesThemWhenRemoved()
         {
-            ExampleHost host = SessionSteps.StartSession();
             var blocked = new List<string>();
             Entity<Sim> wall = Entity<Sim>.None;
-            try
+            SessionSteps.InSession(host =>
             {
                 SessionSteps.Run(host, sim =>
                 {
@@ -126,11 +125,7 @@ namespace Carbon.Simulation.Tests
                     blocked.Add(Blocked(host));
                     blocked.Add(Walkers(host).FindPath(new GridCellID(5, 10), new GridCellID(11, 11), new Collection<PathNode>()).Found ? "reached" : "unreachable");
                 });
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            });
 
             Assert.Equal(new[] { "(10, 10) (10, 11) (11, 10) (11, 11)", "unreachable", "", "reached" }, blocked);
         }
@@ -221,8 +216,7 @@ namespace Carbon.Simulation.Tests
         {
             var told = new ConcurrentQueue<string>();
             Entity<Sim> wall = Entity<Sim>.None;
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            SessionSteps.InSession(host =>
             {
                 SessionSteps.Run(host, sim =>
                 {
@@ -233,11 +227,7 @@ namespace Carbon.Simulation.Tests
                     sim.Post(ConstructionFinishedEvent.GetEvent(sim.MakeEntity("ownerless")));
                 }, untilNextFrame: true);
                 Assert.True(host.WaitUntil(() => host.EventsSeen.Contains(nameof(NotificationRequestEvent)), SessionSteps.Timeout));
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            });
 
             Assert.Equal(new[] { "Construction complete for the wall" }, told.ToArray());
         }
@@ -277,14 +267,13 @@ namespace Carbon.Simulation.Tests
         public void APowerUpGroupSpawnsItsPowerUpAfterItsIdleTimeAndAUnitReachingItGetsItsAction()
         {
             string dataFolder = WritePowerUpLevel();
-            ExampleHost host = SessionSteps.StartSession(dataFolder, 0);
-            System.IO.Directory.Delete(dataFolder, true);
             var actions = new ConcurrentQueue<string>();
             var pickups = new ConcurrentQueue<string>();
             uint spawnFrame = 0;
             Entity<Sim> scout = Entity<Sim>.None, crate = Entity<Sim>.None;
-            try
+            SessionSteps.InSession(SessionSteps.StartSession(dataFolder, 0), host =>
             {
+                System.IO.Directory.Delete(dataFolder, true);
                 SessionSteps.Run(host, sim =>
                 {
                     scout = Scout(sim);
@@ -304,11 +293,7 @@ namespace Carbon.Simulation.Tests
                 SessionSteps.Run(host, sim => Place(scout, 40, 40), untilNextFrame: true);
                 SessionSteps.Run(host, sim => { }, untilNextFrame: true);
                 SessionSteps.Run(host, sim => crate = Crate(sim));
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            });
 
             // Ten idle frames and five of countdown at ten frames a second.
             Assert.InRange(spawnFrame, 15u, 20u);
@@ -347,8 +332,7 @@ namespace Carbon.Simulation.Tests
             var targetable = new ConcurrentQueue<Entity<Sim>>();
             Entity<Sim> shrine = Entity<Sim>.None;
             var checks = new List<bool>();
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            SessionSteps.InSession(host =>
             {
                 SessionSteps.Run(host, sim =>
                 {
@@ -359,11 +343,7 @@ namespace Carbon.Simulation.Tests
                     checks.Add(InteractionHelper.IsTargetable(Scout(sim)));
                 }, untilNextFrame: true);
                 Assert.True(host.WaitUntil(() => host.EventsSeen.Contains(nameof(PlayerControllableEntityCreatedEvent)), SessionSteps.Timeout));
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            });
 
             Assert.Equal(new[] { true, true, false }, checks);
             Assert.Equal(new[] { shrine }, targetable.ToArray());
@@ -452,10 +432,9 @@ namespace Carbon.Simulation.Tests
         [Fact]
         public void GridModifiersFreeOnlyTheCellsNoOtherModifierBlocks()
         {
-            ExampleHost host = SessionSteps.StartSession();
             var blocked = new List<string>();
             Entity<Sim> a = Entity<Sim>.None, b = Entity<Sim>.None;
-            try
+            SessionSteps.InSession(host =>
             {
                 SessionSteps.Run(host, sim =>
                 {
@@ -475,11 +454,7 @@ namespace Carbon.Simulation.Tests
                     sim.Post(TriggerEntityDespawnEvent.GetEvent(b));
                 }, untilNextFrame: true);
                 SessionSteps.Run(host, sim => blocked.Add(Blocked(host)));
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            });
 
             Assert.Equal(new[]
             {
@@ -519,8 +494,7 @@ namespace Carbon.Simulation.Tests
         public void ANotificationWhoseRequirementFailsIsNotTold()
         {
             var told = new ConcurrentQueue<string>();
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            SessionSteps.InSession(host =>
             {
                 SessionSteps.Run(host, sim =>
                 {
@@ -531,11 +505,7 @@ namespace Carbon.Simulation.Tests
                     sim.Post(ConstructionFinishedEvent.GetEvent(Spawn(sim, "Wall", 10, 10)));
                     sim.Post(ConstructionFinishedEvent.GetEvent(Spawn(sim, "Shrine", 20, 20)));
                 }, untilNextFrame: true);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            });
 
             Assert.Equal(new[] { "Construction complete" }, told.ToArray());
         }
@@ -546,12 +516,11 @@ namespace Carbon.Simulation.Tests
         public void AnUntakenPowerUpClosesAfterItsActivationTimeAndTheGroupSpawnsAgain()
         {
             string dataFolder = WritePowerUpLevel(maximumActivationTime: 1);
-            ExampleHost host = SessionSteps.StartSession(dataFolder, 0);
-            System.IO.Directory.Delete(dataFolder, true);
             var frames = new ConcurrentQueue<string>();
             var actions = new ConcurrentQueue<string>();
-            try
+            SessionSteps.InSession(SessionSteps.StartSession(dataFolder, 0), host =>
             {
+                System.IO.Directory.Delete(dataFolder, true);
                 SessionSteps.Run(host, sim =>
                 {
                     sim.AddHandler<EnqueueActionEvent>(e => actions.Enqueue(Name(e.Action)));
@@ -559,11 +528,7 @@ namespace Carbon.Simulation.Tests
                     sim.AddHandler<TriggerEntityDespawnEvent>(e => frames.Enqueue("closed at " + sim.SimHead.Absolute));
                 });
                 Assert.True(host.WaitUntil(() => frames.Count >= 3, SessionSteps.Timeout));
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            });
 
             // Open after ten idle frames and five of countdown, closed a second later; the next
             // crate after a frame of closing, another ten idle and five countdown frames.
