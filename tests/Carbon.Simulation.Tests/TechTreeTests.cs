@@ -25,11 +25,8 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class TechTreeTests
     {
-        private const int kMaxFrames = 60;
-
-        private sealed class Scene
+        private sealed class Scene : SessionScene
         {
-            public ExampleHost Host;
             public Entity<Sim> Commander;
             public Entity<Sim> Barracks;
             public TechAttributes Drills;
@@ -38,25 +35,8 @@ namespace Carbon.Simulation.Tests
         }
 
         // A session of the shipped data in campaign mode, its checkpoints in the folder.
-        private static ExampleHost StartCampaign(string checkpointFolder)
-        {
-            string dataFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "techdata-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dataFolder);
-            var data = JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "game.json"))).AsArray();
-            foreach (JsonNode entry in data)
-            {
-                if ((string)entry["type"] == "SimulationBaseSettings")
-                {
-                    entry["IsCampaignMode"] = true;
-                }
-            }
-            File.WriteAllText(System.IO.Path.Combine(dataFolder, "game.json"), data.ToJsonString());
-            var host = new ExampleHost(dataFolder) { CheckpointFolder = checkpointFolder };
-            Directory.Delete(dataFolder, true);
-            host.Start();
-            Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= 1, SessionSteps.Timeout));
-            return host;
-        }
+        private static ExampleHost StartCampaign(string checkpointFolder) =>
+            SessionSteps.StartChangedSession(data => SessionSteps.SetCampaignMode(data, true), 1, checkpointFolder);
 
         private static Collection<Entity<Sim>> Commanders(Sim.Simulation sim)
         {
@@ -76,140 +56,63 @@ namespace Carbon.Simulation.Tests
             scene.Commander = scene.Host.Controller.LocalSimCommander;
             scene.Drills = scene.Host.Database.GetObject<TechAttributes>("Drills");
             scene.Host.Controller.SimEventSystem.AddHandler<TechModifiedEvent<Sim>>(e => scene.Modified.Enqueue((e.TechOwner, e.TechAttributes, e.TechModifyOperation, e.CurrentTechState)));
-            SessionSteps.Run(scene.Host, sim =>
-            {
-                scene.Barracks = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
-                {
-                    Label = "Barracks",
-                    Blueprint = sim.AttributeDB.GetObject<EntityBlueprint>("Barracks"),
-                    LifetimeStage = EntityLifetimeStage.Completed,
-                    CreationPayload = new SimCreationPayload
-                    {
-                        CommanderEntity = scene.Commander,
-                        ParentEntity = scene.Commander,
-                        HasPosition = true,
-                        Position = new Vector3(20, 0, 20),
-                        HasOrientation = true,
-                    },
-                });
-            }, untilNextFrame: true);
+            SessionSteps.Run(scene.Host, sim => scene.Barracks = SessionSteps.Make(sim, scene.Commander, "Barracks", new Vector2(20, 20)), untilNextFrame: true);
             return scene;
         }
 
-        private static void Cast(Scene scene, string ability)
-        {
-            var casters = new Collection<Entity<Sim>>();
-            casters.Add(scene.Barracks);
-            var command = new AbilityCommand();
-            command.Setup(scene.Host.Database.GetObject<AbilityAttributes>(ability), casters, new Collection<Target<Sim>>(), OrderQueueOption.Enqueue);
-            command.Initialize(scene.Commander);
-            Assert.True(scene.Host.Controller.ScheduleCommand(command));
-        }
-
-        private static T Read<T>(Scene scene, Func<T> read)
-        {
-            T value = default;
-            SessionSteps.Run(scene.Host, sim => value = read(), untilNextFrame: true);
-            return value;
-        }
-
-        private static bool StepUntil(Scene scene, Func<bool> condition)
-        {
-            for (int i = 0; i < kMaxFrames; ++i)
-            {
-                if (Read(scene, condition))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
+        private static void Cast(Scene scene, string ability) => SessionSteps.Cast(scene.Host, ability, scene.Barracks);
 
         private static TechState? StateOn(Entity<Sim> owner, TechAttributes tech) => owner.GetComponent<TechTreeComponent<Sim>>()?.GetTechState(tech);
 
         [Fact]
-        public void AModifyTechActionCompletesTheTechOnItsPrincipalsTreeAndItsUndoOperationTakesItOff()
+        public void AModifyTechActionCompletesTheTechOnItsPrincipalsTreeAndItsUndoOperationTakesItOff() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                Cast(scene, "Grant Drills");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Barracks, scene.Drills) == TechState.Completed));
-                Assert.Equal(new[] { (scene.Barracks, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
-                Assert.Null(Read(scene, () => StateOn(scene.Commander, scene.Drills)));
+            Cast(scene, "Grant Drills");
+            Assert.True(scene.StepUntil(() => StateOn(scene.Barracks, scene.Drills) == TechState.Completed));
+            Assert.Equal(new[] { (scene.Barracks, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
+            Assert.Null(scene.Read(() => StateOn(scene.Commander, scene.Drills)));
 
-                Cast(scene, "Revoke Drills");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Barracks, scene.Drills) == null));
-                Assert.Equal((scene.Barracks, scene.Drills, ModificationOperation.Remove, TechState.Completed), scene.Modified.ToArray()[1]);
-                Assert.Equal(2, scene.Modified.Count);
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Cast(scene, "Revoke Drills");
+            Assert.True(scene.StepUntil(() => StateOn(scene.Barracks, scene.Drills) == null));
+            Assert.Equal((scene.Barracks, scene.Drills, ModificationOperation.Remove, TechState.Completed), scene.Modified.ToArray()[1]);
+            Assert.Equal(2, scene.Modified.Count);
+        });
+
+        // The cast (of the Barracks) completes Drills on the commander's tree, the one change made
+        // (the unlock adds it to the tree completed; what requires the tech is told once), and not
+        // on the Barracks' tree.
+        private static void CastCompletesDrillsOnTheCommandersTree(string ability) => SessionSteps.InSession(Start(), scene =>
+        {
+            Cast(scene, ability);
+            Assert.True(scene.StepUntil(() => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
+            Assert.Equal(new[] { (scene.Commander, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
+            Assert.Null(scene.Read(() => StateOn(scene.Barracks, scene.Drills)));
+            // The change came during the caster's own abilities pass: its "Drill", which
+            // requires the tech, has its requirements met on the next pass.
+            Assert.True(scene.StepUntil(() => scene.Barracks.GetComponent<AbilityCollectionComponent>().Abilities.First(a => a.Attributes.Name == "Drill").TechRequirementsMet));
+        });
 
         // Two owners completing the same tech in one tick (the barracks' tree and its commander's)
         // each get it, and the frame goes on.
         [Fact]
-        public void TwoOwnersCompletingOneTechInATickBothHoldIt()
+        public void TwoOwnersCompletingOneTechInATickBothHoldIt() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
+            SessionSteps.Run(scene.Host, sim =>
             {
-                SessionSteps.Run(scene.Host, sim =>
-                {
-                    sim.Post(ModifyTechEvent<Sim>.GetEvent(scene.Barracks, scene.Drills, ModificationOperation.Add));
-                    sim.Post(ModifyTechEvent<Sim>.GetEvent(scene.Commander, scene.Drills, ModificationOperation.Add));
-                }, untilNextFrame: true);
-                Assert.True(StepUntil(scene, () => StateOn(scene.Barracks, scene.Drills) == TechState.Completed && StateOn(scene.Commander, scene.Drills) == TechState.Completed));
-                Assert.Equal(2, scene.Modified.Count);
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+                sim.Post(ModifyTechEvent<Sim>.GetEvent(scene.Barracks, scene.Drills, ModificationOperation.Add));
+                sim.Post(ModifyTechEvent<Sim>.GetEvent(scene.Commander, scene.Drills, ModificationOperation.Add));
+            }, untilNextFrame: true);
+            Assert.True(scene.StepUntil(() => StateOn(scene.Barracks, scene.Drills) == TechState.Completed && StateOn(scene.Commander, scene.Drills) == TechState.Completed));
+            Assert.Equal(2, scene.Modified.Count);
+        });
 
         [Fact]
-        public void AnUnlockAbilityActionAtCommanderLevelCompletesTheAbilitysRequiredTechOnTheCommandersTree()
-        {
-            Scene scene = Start();
-            try
-            {
-                Cast(scene, "Unlock Drill");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
-                // The unlock adds it to the tree completed; what requires the tech is told once.
-                Assert.Equal(new[] { (scene.Commander, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
-                Assert.Null(Read(scene, () => StateOn(scene.Barracks, scene.Drills)));
-                // The change came during the caster's own abilities pass: its "Drill", which
-                // requires the tech, has its requirements met on the next pass.
-                Assert.True(StepUntil(scene, () => scene.Barracks.GetComponent<AbilityCollectionComponent>().Abilities.First(a => a.Attributes.Name == "Drill").TechRequirementsMet));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+        public void AnUnlockAbilityActionAtCommanderLevelCompletesTheAbilitysRequiredTechOnTheCommandersTree() => CastCompletesDrillsOnTheCommandersTree("Unlock Drill");
 
         // The session's player slot has the Barracks in its roster, and the Barracks' ability Drill
         // requires Drills.
         [Fact]
-        public void AnUnlockAllTechForRosterActionUnlocksTheTechsOfTheRosterUnitsAbilitiesForTheCommander()
-        {
-            Scene scene = Start();
-            try
-            {
-                Cast(scene, "Unlock Roster Tech");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
-                Assert.Equal(new[] { (scene.Commander, scene.Drills, ModificationOperation.Add, TechState.Completed) }, scene.Modified.ToArray());
-                Assert.Null(Read(scene, () => StateOn(scene.Barracks, scene.Drills)));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+        public void AnUnlockAllTechForRosterActionUnlocksTheTechsOfTheRosterUnitsAbilitiesForTheCommander() => CastCompletesDrillsOnTheCommandersTree("Unlock Roster Tech");
 
         // A campaign checkpoint keeps the commander's completed techs that the checkpoint lookup
         // names (Drills); a load request gives them back through ModifyTechEvent.
@@ -220,31 +123,21 @@ namespace Carbon.Simulation.Tests
             Directory.CreateDirectory(checkpointFolder);
             try
             {
-                Scene first = Start(StartCampaign(checkpointFolder));
-                try
+                SessionSteps.InSession(Start(StartCampaign(checkpointFolder)), first =>
                 {
                     Cast(first, "Unlock Drill");
-                    Assert.True(StepUntil(first, () => StateOn(first.Commander, first.Drills) == TechState.Completed));
+                    Assert.True(first.StepUntil(() => StateOn(first.Commander, first.Drills) == TechState.Completed));
                     SessionSteps.Run(first.Host, sim => sim.Post(SetCampaignProgressEvent.GetEvent("Drills", sim.LocalCommander, Commanders(sim), new Dictionary<string, string>())));
                     first.Host.Controller.FlushEvents();
-                }
-                finally
-                {
-                    SessionSteps.EndSession(first.Host);
-                }
+                });
 
-                Scene second = Start(StartCampaign(checkpointFolder));
-                try
+                SessionSteps.InSession(Start(StartCampaign(checkpointFolder)), second =>
                 {
-                    Assert.Null(Read(second, () => StateOn(second.Commander, second.Drills)));
+                    Assert.Null(second.Read(() => StateOn(second.Commander, second.Drills)));
                     SessionSteps.Run(second.Host, sim => sim.Post(LoadCampaignCheckpointEvent.GetEvent(sim.LocalCommander, Commanders(sim))), untilNextFrame: true);
-                    Assert.Equal(TechState.Completed, Read(second, () => StateOn(second.Commander, second.Drills)));
+                    Assert.Equal(TechState.Completed, second.Read(() => StateOn(second.Commander, second.Drills)));
                     Assert.Equal(new[] { (second.Commander, second.Drills, ModificationOperation.Add, TechState.Completed) }, second.Modified.ToArray());
-                }
-                finally
-                {
-                    SessionSteps.EndSession(second.Host);
-                }
+                });
             }
             finally
             {
@@ -255,59 +148,43 @@ namespace Carbon.Simulation.Tests
         // The research goes through the processor too: a tech the commander holds already is not
         // completed a second time (its cost is still taken by the production).
         [Fact]
-        public void ResearchingATechTheCommanderHoldsAlreadyChangesNothingOnItsTree()
+        public void ResearchingATechTheCommanderHoldsAlreadyChangesNothingOnItsTree() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
-            try
-            {
-                Cast(scene, "Unlock Drill");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
+            Cast(scene, "Unlock Drill");
+            Assert.True(scene.StepUntil(() => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
 
-                Cast(scene, "Research Drills");
-                Assert.True(StepUntil(scene, () => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count == 1));
-                Assert.True(StepUntil(scene, () => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count == 0));
-                Assert.Single(scene.Modified);
-                Assert.Equal(TechState.Completed, Read(scene, () => StateOn(scene.Commander, scene.Drills)));
-                Assert.Equal(1, Read(scene, () => scene.Commander.GetComponent<TechTreeComponent<Sim>>().TechStateToTechDictionary[TechState.Completed].GetValue(scene.Drills)));
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Cast(scene, "Research Drills");
+            Assert.True(scene.StepUntil(() => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count == 1));
+            Assert.True(scene.StepUntil(() => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count == 0));
+            Assert.Single(scene.Modified);
+            Assert.Equal(TechState.Completed, scene.Read(() => StateOn(scene.Commander, scene.Drills)));
+            Assert.Equal(1, scene.Read(() => scene.Commander.GetComponent<TechTreeComponent<Sim>>().TechStateToTechDictionary[TechState.Completed].GetValue(scene.Drills)));
+        });
 
         // The production locks: a research that starts holds its tech in production on the
         // Barracks' commander's tree (so it is not researched twice at once), a cancel takes it
         // off again, and a research that runs to its end completes it there.
         [Fact]
-        public void AResearchThatStartsLocksItsTechOnTheCommandersTreeUntilItIsCancelledOrDone()
+        public void AResearchThatStartsLocksItsTechOnTheCommandersTreeUntilItIsCancelledOrDone() => SessionSteps.InSession(Start(), scene =>
         {
-            Scene scene = Start();
             var started = new ConcurrentQueue<(int ItemID, Tag QueueTag)>();
             scene.Host.Controller.SimEventSystem.AddHandler<ProductionStartedEvent<Sim>>(e => started.Enqueue((e.ItemID, e.QueueTag)));
-            try
-            {
-                Cast(scene, "Research Drills");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.InProduction));
-                Assert.Empty(scene.Modified);
-                Assert.True(started.TryPeek(out (int ItemID, Tag QueueTag) item));
+            Cast(scene, "Research Drills");
+            Assert.True(scene.StepUntil(() => StateOn(scene.Commander, scene.Drills) == TechState.InProduction));
+            Assert.Empty(scene.Modified);
+            Assert.True(started.TryPeek(out (int ItemID, Tag QueueTag) item));
 
-                var cancel = new CancelProductionCommand();
-                cancel.Setup(scene.Barracks, item.ItemID, item.QueueTag);
-                cancel.Initialize(scene.Commander);
-                Assert.True(scene.Host.Controller.ScheduleCommand(cancel));
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == null));
-                Assert.Equal(0, Read(scene, () => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count));
+            var cancel = new CancelProductionCommand();
+            cancel.Setup(scene.Barracks, item.ItemID, item.QueueTag);
+            cancel.Initialize(scene.Commander);
+            Assert.True(scene.Host.Controller.ScheduleCommand(cancel));
+            Assert.True(scene.StepUntil(() => StateOn(scene.Commander, scene.Drills) == null));
+            Assert.Equal(0, scene.Read(() => scene.Barracks.GetComponent<ProductionComponent>().GetQueue(0).ProductionQueueCollection.Count));
 
-                Cast(scene, "Research Drills");
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.InProduction));
-                Assert.True(StepUntil(scene, () => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
-                Assert.Equal((scene.Commander, scene.Drills, TechState.Completed), Assert.Single(scene.Modified) is var m ? (m.Owner, m.Tech, m.State) : default);
-            }
-            finally
-            {
-                SessionSteps.EndSession(scene.Host);
-            }
-        }
+            Cast(scene, "Research Drills");
+            Assert.True(scene.StepUntil(() => StateOn(scene.Commander, scene.Drills) == TechState.InProduction));
+            Assert.True(scene.StepUntil(() => StateOn(scene.Commander, scene.Drills) == TechState.Completed));
+            Assert.Equal((scene.Commander, scene.Drills, TechState.Completed), Assert.Single(scene.Modified) is var m ? (m.Owner, m.Tech, m.State) : default);
+        });
     }
 }

@@ -26,15 +26,14 @@ namespace Carbon.Simulation.Tests
         // run on the frames after.
         private static void WithLoadedScout(Action<Sim.Simulation, Entity<Sim>, Entity<Sim>, Entity<Sim>>[] steps)
         {
-            ExampleHost host = SessionSteps.StartSession();
-            try
+            SessionSteps.InSession(host =>
             {
                 Entity<Sim> commander = host.Controller.LocalSimCommander;
                 Entity<Sim> scout = default, transport = default;
                 SessionSteps.Run(host, sim =>
                 {
                     scout = BuffsTests.Scout(sim);
-                    transport = BuffsTests.Make(sim, commander, "Transport", new Vector2(12, 8));
+                    transport = SessionSteps.Make(sim, commander, "Transport", new Vector2(12, 8));
                     Assert.Equal(0, SlotsTaken(transport));
                     Assert.Equal(ActionResult.Success, Order(sim, "Load into transport", transport, scout));
                 }, untilNextFrame: true);
@@ -42,11 +41,7 @@ namespace Carbon.Simulation.Tests
                 {
                     SessionSteps.Run(host, sim => step(sim, commander, scout, transport), untilNextFrame: true);
                 }
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
+            });
         }
 
         [Fact]
@@ -104,7 +99,7 @@ namespace Carbon.Simulation.Tests
             {
                 (sim, commander, scout, transport) =>
                 {
-                    second = BuffsTests.Make(sim, commander, "Scout", new Vector2(6, 8));
+                    second = SessionSteps.Make(sim, commander, "Scout", new Vector2(6, 8));
                     Order(sim, "Load into transport", transport, second);
                 },
                 (sim, commander, scout, transport) =>
@@ -129,7 +124,7 @@ namespace Carbon.Simulation.Tests
             {
                 (sim, commander, scout, transport) =>
                 {
-                    Entity<Sim> outside = BuffsTests.Make(sim, commander, "Scout", new Vector2(6, 8));
+                    Entity<Sim> outside = SessionSteps.Make(sim, commander, "Scout", new Vector2(6, 8));
                     Order(sim, "Unload from transport", transport, outside);
                 },
                 (sim, commander, scout, transport) =>
