@@ -186,14 +186,27 @@ namespace Carbon.Scripting.Lua
             }
         }
 
+        // A Lua error in the called function is printed, as DoStream does, and the caller goes on.
         public void Call(LuaClosure closure)
         {
-            closure.Call();
+            Call(() => closure.Call());
         }
 
         public void Call(LuaClosure closure, double argument)
         {
-            closure.Call(DynValue.NewNumber(argument));
+            Call(() => closure.Call(DynValue.NewNumber(argument)));
+        }
+
+        private void Call(Func<DynValue> call)
+        {
+            try
+            {
+                call();
+            }
+            catch (LuaInterpreterException e)
+            {
+                Print(e.Message);
+            }
         }
 
         public void LuaCallBegin(LuaClosure closure)
