@@ -275,6 +275,7 @@ namespace Carbon.Simulation
             // requirements for this tick.
             mModifiedTechForTick.Clear();
             mModifiedOwnerTechForTick.Clear();
+            // Those changed during the pass are seen by every entity on the next one.
             mModifiedTechForTick.UnionWith(mModifiedTechDuringPass);
             mModifiedTechDuringPass.Clear();
 

@@ -101,7 +101,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TechProduction[] ProductionInfoOf(Entity<Sim> entity)
         {
-            AbilityCollectionAttributes abilityCollection = entity.GetComponent<EntityInitializationComponent<Sim>>()?.Blueprint?.GetElement<AbilityCollectionAttributes>();
+            AbilityCollectionAttributes abilityCollection = entity.Attributes<AbilityCollectionAttributes>();
             if (abilityCollection?.AbilitiesCollection == null)
             {
                 return System.Array.Empty<TechProduction>();

@@ -189,19 +189,19 @@ namespace Carbon.Scripting.Lua
         // A Lua error in the called function is printed, as DoStream does, and the caller goes on.
         public void Call(LuaClosure closure)
         {
-            Call(() => closure.Call());
+            Invoke(closure);
         }
 
         public void Call(LuaClosure closure, double argument)
         {
-            Call(() => closure.Call(DynValue.NewNumber(argument)));
+            Invoke(closure, DynValue.NewNumber(argument));
         }
 
-        private void Call(Func<DynValue> call)
+        private void Invoke(LuaClosure closure, params DynValue[] arguments)
         {
             try
             {
-                call();
+                closure.Call(arguments);
             }
             catch (LuaInterpreterException e)
             {
