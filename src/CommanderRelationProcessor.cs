@@ -40,12 +40,14 @@ namespace Carbon.Simulation
             mEntityProcess = entityProcess;
             // Vital transactions mark damage history between commanders.
             entityProcess.AddHandler<VitalTransactionCreatedEvent<Sim>>(OnVitalTransactionCreatedEvent);
+            entityProcess.AddHandler<SlotCommandersInitializedEvent>(OnSlotCommandersInitializedEvent);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void OnShutdown(EntityProcess<Sim, SimCreationPayload> entityProcess)
         {
             entityProcess.RemoveHandler<VitalTransactionCreatedEvent<Sim>>(OnVitalTransactionCreatedEvent);
+            entityProcess.RemoveHandler<SlotCommandersInitializedEvent>(OnSlotCommandersInitializedEvent);
             mAttackedCommanders.Clear();
             mAttackingCommanders.Clear();
             mEntityProcess = null;
@@ -66,6 +68,29 @@ namespace Carbon.Simulation
 
             var attackingCommander = ev.VitalTransaction.SourceCommander.IsValid ? ev.VitalTransaction.SourceCommander : GetCommander(ev.VitalTransaction.SourceEntity);
             OnEntityAttacked(attackingCommander, ev.VitalOwner);
+        }
+
+        /// <summary>
+        /// The slots' commanders start with the relations their slots name: friendly towards the
+        /// commanders of the allied slots, hostile towards those of the hostile slots.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void OnSlotCommandersInitializedEvent(SlotCommandersInitializedEvent ev)
+        {
+            foreach (var slot in ev.SlotInitializedCommanders)
+            {
+                foreach (var other in ev.SlotInitializedCommanders)
+                {
+                    if (!slot.CommanderEntity.IsValid || !other.CommanderEntity.IsValid || slot.SlotIndex == other.SlotIndex)
+                        continue;
+
+                    if (slot.AlliedSlots != null && Array.IndexOf(slot.AlliedSlots, other.SlotIndex) >= 0)
+                        SetRelation(GetOrAddRelations(slot.CommanderEntity), other.CommanderEntity, DiplomacyState.Friendly);
+
+                    if (slot.HostileSlots != null && Array.IndexOf(slot.HostileSlots, other.SlotIndex) >= 0)
+                        SetRelation(GetOrAddRelations(slot.CommanderEntity), other.CommanderEntity, DiplomacyState.Hostile);
+                }
+            }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

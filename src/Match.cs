@@ -170,6 +170,11 @@ namespace Carbon.Simulation
         private Real mDeltaTime;
         private GameOverRequest mGameOverRequest;
 
+        /// <summary>
+        /// The seconds the match waits, once one team is left, before it names the victor.
+        /// </summary>
+        private static readonly Real kGameOverDelay = Real.One;
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public MatchProcessor()
             : base(SimProfilerCategory.Other, nameof(MatchProcessor))
@@ -212,6 +217,18 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void DoProcess(EntityProcess<Sim, SimCreationPayload> entityProcess, IConsistencyRecord consistencyRecord)
         {
+            // A pending request counts its delay down each frame; then the game over is posted
+            // once, naming the first of the request's commanders as victor.
+            if (!this.mGameOverRequest.IsActive || this.mMatchEntity.Get<Match<Sim>>().GameOverEventIssued)
+            {
+                return;
+            }
+
+            this.mGameOverRequest.Delay -= this.mDeltaTime;
+            if (this.mGameOverRequest.Delay <= Real.Zero)
+            {
+                this.mEntityProcess.Post(GameOverEvent.GetEvent(this.mGameOverRequest.CommanderRank));
+            }
         }
 
         /// <summary>
@@ -260,6 +277,13 @@ namespace Carbon.Simulation
         private void TeamEliminatedEventHandler(TeamEliminatedEvent<Sim> ev)
         {
             this.mMatchEntity.Get<Match<Sim>>().HandleTeamElimination(ev.EliminatedTeam);
+
+            // With one team left the match requests game over, ranking that team's commanders.
+            Entity<Sim> victoriousTeam = this.mMatchEntity.Get<Match<Sim>>().GetVictoriousTeam();
+            if (victoriousTeam.IsValid)
+            {
+                this.mEntityProcess.Post(RequestGameOverEvent.GetEvent(victoriousTeam.Get<Team<Sim>>().ActiveCommanders, kGameOverDelay));
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

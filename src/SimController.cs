@@ -126,6 +126,7 @@ namespace Carbon.Simulation
         private bool mHasDesyncBeenLogged;
 
         private bool                                mAllowSlotSwap;
+        private int                                 mSwapSlot;
         private int                                 mDelayedTicksRemaining;
         private int                                 mNumBackloggedTicks;
         private int                                 mNumRecoveryTicks;
@@ -211,6 +212,8 @@ namespace Carbon.Simulation
             // found (-1), is ignored.
             if (this.mPlayerSlotManager.GetPlayerSlotByControlEntity(oldCommander) != 0)
                 return;
+            // The swap takes the new commander's slot.
+            this.mSwapSlot = this.mPlayerSlotManager.GetPlayerSlotByControlEntity(newCommander);
             this.mAllowSlotSwap = true;
         }
 
@@ -490,7 +493,7 @@ namespace Carbon.Simulation
                                     mAllowSlotSwap = false;
                                     mNextCommands.Add(new InternalSlotSwap
                                     {
-                                        HightlightSlot = 0,
+                                        HightlightSlot = mSwapSlot,
                                         TargetFrame = simulationHead.Absolute
                                     });
                                 }

@@ -71,6 +71,7 @@ namespace Carbon.Simulation
             if (team.CurrentParticipationStatus == ParticipationStatus.Active && team.CommanderCount == 0)
             {
                 team.CurrentParticipationStatus = ParticipationStatus.Eliminated;
+                mEntityProcess.Post(TeamEliminatedEvent<Sim>.GetEvent(entity, team.Attributes));
             }
         }
 
