@@ -196,7 +196,7 @@ namespace Carbon.Simulation
             }
             else
             {
-                location.Adopt(descriptor.ParentEntity.Get<Position3DModel>());
+                location.Adopt(descriptor.ParentEntity.Get<Position3DModel>().Orientation);
             }
 
             // The processors read the entity's place through its position and orientation

@@ -181,6 +181,8 @@ namespace Carbon.Simulation
 			if (script != null)
 			{
 				mLuaEnv = new LuaEnv(script.Environment);
+				mLuaEnv.DebugPrint += OnDebugPrint;
+				mLuaEnv.ScreenPrint += OnScreenPrint;
 
 				LuaTable metaGame = new LuaTable(mLuaEnv);
 				LuaTable entities = new LuaTable(mLuaEnv);

@@ -410,6 +410,48 @@ namespace Carbon.Simulation.Tests
             });
         }
 
+        // A level script of its own (beside the sentry posts) spawns two sentries on the first
+        // frame, one at its owner (the post) and one at the waypoint marker; each stands on its
+        // place, and the script's print reaches the log.
+        [Fact]
+        public void ALevelScriptsUnitSpawnedAtAMarkerStandsOnItAndItsPrintReachesTheLog()
+        {
+            string script = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "level" + Guid.NewGuid().ToString("N"));
+            File.WriteAllText(script + ".lua", "function Init(frameLength)\n" +
+                "    if frameLength ~= nil and atMarker == nil then\n" +
+                "        local sentry = assets.GetCarbonAssetByName('Sentry', 'EntityBlueprint')\n" +
+                "        atPost = actions.SpawnEntityFromBlueprint(entities[1], nil, sentry)\n" +
+                "        atMarker = actions.SpawnEntityFromBlueprint(entities[1], entities[2], sentry)\n" +
+                "        print('two sentries posted')\n" +
+                "    end\n" +
+                "end\n");
+            var log = new StringWriter();
+            TextWriter standardError = System.Console.Error;
+            System.Console.SetError(TextWriter.Synchronized(new TeeWriter(standardError, log)));
+            try
+            {
+                SessionSteps.InSession(SessionSteps.StartChangedSession(data =>
+                {
+                    data[2]["ScriptModule"] = script;
+                    data[2]["PlacedEntitiesLayer"] = 6403;
+                }), host =>
+                {
+                    Assert.True(host.WaitUntil(() => log.ToString().Contains("two sentries posted"), SessionSteps.Timeout));
+                    SessionSteps.Run(host, sim =>
+                    {
+                        var places = (LuaTable)Global(sim, "entities");
+                        Assert.Equal(((Entity<Sim>)places[1]).GetComponent<PositionComponent>().Position2, ((Entity<Sim>)Global(sim, "atPost")).GetComponent<PositionComponent>().Position2);
+                        Assert.Equal(((Entity<Sim>)places[2]).GetComponent<PositionComponent>().Position2, ((Entity<Sim>)Global(sim, "atMarker")).GetComponent<PositionComponent>().Position2);
+                    });
+                });
+            }
+            finally
+            {
+                System.Console.SetError(standardError);
+                File.Delete(script + ".lua");
+            }
+        }
+
         // Writes to both writers, so the console keeps what the test reads.
         private sealed class TeeWriter : TextWriter
         {
