@@ -23,6 +23,7 @@ namespace Carbon.Simulation
             service.RegisterOrReplaceCSVExporter<InventoryLoadoutAttributes, InventoryLoadoutAttributesCSVExporter>();
             service.RegisterOrReplaceCSVExporter<ArmorAttributes, ArmorAttributesCSVExporter>();
             service.RegisterOrReplaceCSVExporter<WeaponEntityArrayAttributes, WeaponEntityArrayAttributesCSVExporter>();
+            service.RegisterOrReplaceCSVExporter<ShapeAttributes, ShapeAttributesCSVExporter>();
         }
     }
 }

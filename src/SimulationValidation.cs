@@ -22,6 +22,8 @@ namespace Carbon.Simulation
 
             // Environment Attributes
             service.RegisterValidator(new TrickleAttributesCollectionValidator());
+            service.RegisterValidator(new DefaultRosterAttributesValidator());
+            service.RegisterValidator(new AIArmySpecificationAttributesValidator());
 
             // Items Attributes
             service.RegisterValidator(new TriggerAudioActionProviderValidator());
@@ -29,10 +31,20 @@ namespace Carbon.Simulation
             service.RegisterValidator(new TriggerBoundFXActionProviderValidator());
             service.RegisterValidator(new HeatMapAttributesValidator());
             service.RegisterValidator(new ConstructActionProviderValidator());
+            service.RegisterValidator(new HealthOverTimeActionProviderValidator());
+            service.RegisterValidator(new RemoveEntityActionProviderValidator());
+            service.RegisterValidator(new SetModelMaterialByDiplomacyStateActionProviderValidator());
+            service.RegisterValidator(new SetModelMaterialOverrideActionProviderValidator());
+            service.RegisterValidator(new WeaponSwapActionProviderValidator());
+            service.RegisterValidator(new EntityActivationAttributesValidator());
 
             // Targeting Attributes
             service.RegisterValidator(new EntitiesWithinProximityRequirementValidator());
             service.RegisterValidator(new TagRequirementValidator());
+            service.RegisterValidator(new AbilityStateRequirementValidator());
+            service.RegisterValidator(new AIGroupMemberSpreadRequirementValidator());
+            service.RegisterValidator(new TagsAttributesValidator());
+            service.RegisterValidator(new TagCollectionAttributesValidator());
 
             // Generic Attributes
             // The whole-blueprint validator is registered after the element-specific ones.
