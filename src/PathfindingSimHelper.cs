@@ -106,7 +106,7 @@ namespace Carbon.Simulation
         {
             Vector2 newTarget = targetPosition;
 
-            GridCellID targetCell = mGridRect.GetCellID(targetPosition);
+            GridCellID targetCell = mGridRect.GetCellIDForVector(mGridRect.GetPointInLocalSpace(targetPosition));
 
             // With no radius a target on a free cell is returned as it is.
             if (moveRadius == 0 && !pathfindingGridLayer.IsBlocked(targetCell))

@@ -105,7 +105,7 @@ namespace Carbon.Attributes
 
         public T GetObject<T>(Suid id) where T : ObjectBase => GetObject(id) as T;
 
-        public T GetObject<T>(string name) where T : ObjectBase => FindObjectByName(name) as T;
+        public T GetObject<T>(string name) where T : ObjectBase => mEntries.Values.OfType<T>().FirstOrDefault(e => e.Name == name);
 
         public Collection<T> GetAll<T>(bool includeDerived = true) where T : class
         {

@@ -44,18 +44,10 @@ namespace Carbon.Simulation.Tests
         {
             string json = DataCopy(data =>
             {
-                foreach (JsonNode entry in data)
-                {
-                    if ((string)entry["name"] == "Scout tags")
-                    {
-                        entry["BaseTags"].AsArray().Add(5301);
-                    }
-                    else if ((string)entry["name"] == "Shrine activation")
-                    {
-                        entry["UseMaximumActivations"] = true;
-                        entry["MaximumActivations"] = 0;
-                    }
-                }
+                data.First(e => (string)e["name"] == "Scout tags")["BaseTags"].AsArray().Add(5301);
+                JsonNode activation = data.First(e => (string)e["name"] == "Shrine activation");
+                activation["UseMaximumActivations"] = true;
+                activation["MaximumActivations"] = 0;
             });
 
             List<ValidationResult> failures = Validate(json).Where(r => r.Object is TagsAttributes || r.Object is EntityActivationAttributes).ToList();

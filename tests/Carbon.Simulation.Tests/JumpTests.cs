@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
@@ -125,6 +126,18 @@ namespace Carbon.Simulation.Tests
             Assert.True(landed.X < 14 && landed.X > 13, $"landed at {landed}");
             Assert.Equal(Real.Zero, landed.Y);
             Assert.Equal(new[] { "Landed InflightJumpState", "Completed RecoveryJumpState" }, log.Events.Skip(3).ToArray());
+        });
+
+        // With the jump's action provider (listed before the ability) named "Jump" too, the
+        // ability of that name is found and cast.
+        [Fact]
+        public void AnAbilityNamedLikeAnActionProviderIsCast() => SessionSteps.InSession(SessionSteps.StartChangedSession(data =>
+            data.First(e => (string)e["name"] == "Scout jump")["name"] = "Jump"), host =>
+        {
+            Entity<Sim> scout = Scout(host);
+            Jump(host, scout, Follow(host, scout), new Vector2(10, 14));
+
+            Assert.Equal(new Vector3(new Vector2(10, 14), Real.Zero), RunUntilDone(host, scout));
         });
     }
 }

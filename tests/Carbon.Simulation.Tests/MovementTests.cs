@@ -110,6 +110,21 @@ namespace Carbon.Simulation.Tests
             SessionSteps.Run(host, sim => Assert.Equal(point, PositionComponent.GetPosition2(scout)), untilNextFrame: true);
         });
 
+        // A point off the 64 by 64 map gives way to the nearest cell on it: the scout ends at the
+        // map's east edge by the point's row.
+        [Fact]
+        public void AMoveToAPointOffTheMapEndsAtTheNearestEdge() => SessionSteps.InSession(host =>
+        {
+            Entity<Sim> scout = Scout(host);
+            Command(host, scout, "Move", new Vector2(80, 8));
+
+            RunUntilDone(host, scout);
+
+            Vector2 end = Vector2.Zero;
+            SessionSteps.Run(host, sim => end = PositionComponent.GetPosition2(scout));
+            Assert.True(end.X > 62 && end.X < 64 && end.Y > 7 && end.Y < 9, $"ended at {end}");
+        });
+
         private static Vector2 PositionAfterFrames(ExampleHost host, Entity<Sim> scout, int frames)
         {
             SessionSteps.Steps(host, frames);
