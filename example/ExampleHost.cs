@@ -38,6 +38,7 @@ namespace CarbonSimulationExample
         private readonly ServiceContext mSlotContext = new ServiceContext();
         private readonly ConcurrentQueue<string> mEventsSeen = new ConcurrentQueue<string>();
         private readonly PresentationEvents mPresentationEvents;
+        private readonly ReplayService mReplays = new ReplayService();
         private readonly NetworkPlayerID mLocalPlayer;
         private bool mHoldsCommandPools;
 
@@ -92,7 +93,7 @@ namespace CarbonSimulationExample
             mContext.Use<ISimControllerMetrics>(new HostMetrics());
             mContext.Use<IUserActionMetrics>(new HostMetrics());
             mContext.Use<ICoTaskRegistry>(new HostTaskRegistry());
-            mContext.Use(new ReplayService());
+            mContext.Use(mReplays);
             mContext.Use<IDebugMultiplayerInfoService>(new DebugMultiplayerInfoService());
             // The simulation keeps its own stats service and requirement validator; the host keeps
             // the stats' sample buffers, which the presentation reads.
@@ -140,6 +141,12 @@ namespace CarbonSimulationExample
         /// </summary>
         public string CheckpointReport { get; private set; }
 
+        /// <summary>
+        /// The replay file the host records the session to, and the one it plays back (null: none).
+        /// </summary>
+        public string RecordReplay { get; set; }
+        public string PlayReplay { get; set; }
+
         private string CheckpointPath => Path.Combine(CheckpointFolder, kCheckpointFile);
 
         private string MissionName => Database.GetEntry<LevelAttributes>(null)?.Name ?? string.Empty;
@@ -170,7 +177,34 @@ namespace CarbonSimulationExample
             {
                 NetworkManager.Instance.LocalPlayer = new NetworkPlayer(mLocalPlayer);
             }
+            StartReplay();
             Controller.BeginSimulation();
+        }
+
+        /// <summary>
+        /// A recording goes to its file frame by frame from the first frame on. A playback loads its
+        /// file once the game's start has made the entities its commands name, and plays it from the
+        /// first frame to the last recorded one.
+        /// </summary>
+        private void StartReplay()
+        {
+            if (RecordReplay != null)
+            {
+                mReplays.SimReplay = new Replay(attempt => RecordReplay);
+                mReplays.SimReplay.BeginWrite(SimulationBaseSettings.Create(Database), Database.GetEntry<LevelAttributes>(null));
+            }
+            if (PlayReplay != null)
+            {
+                Controller.SimEventSystem.AddHandler<GameStartEvent>(e =>
+                {
+                    var replay = new Replay(attempt => PlayReplay);
+                    replay.LoadFromFile();
+                    mReplays.CurrentCommandGenerator = replay;
+                    mReplays.CurrentChecksumProvider = replay;
+                    mReplays.BeginningFrame = SimFrameNumber._1.Absolute;
+                    mReplays.EndingFrame = replay.LastRecordedFrame.Absolute + 1;
+                });
+            }
         }
 
         /// <summary>

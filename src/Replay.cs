@@ -15,9 +15,10 @@ namespace Carbon.Simulation
 {
     /// <summary>
     /// Records each frame's commands and checksum to a file, or loads a recorded file and hands its
-    /// frames back one at a time in frame order.
+    /// frames back one at a time in frame order. A loaded replay gives the controller's playback
+    /// each frame's commands and recorded checksum.
     /// </summary>
-    public class Replay
+    public class Replay : IReplayCommandGen, IReplayChecksumProvider
     {
         private const bool kCompress = false;
         private const int kMaxOpenRetries = 12;
@@ -32,6 +33,12 @@ namespace Carbon.Simulation
         // Where the record count follows the header, and the records written so far.
         private long mRecordCountPosition;
         private int mRecordCount;
+
+        // The playback's frame: the commands read for it and the checksum recorded with it.
+        private readonly Collection<SimCommandBase> mPlaybackCommands = new Collection<SimCommandBase>();
+        private uint mPlaybackFrame;
+        private bool mHasPlaybackChecksum;
+        private Checksum mPlaybackChecksum;
 
         private string _filename; // Path name
         private string _replayName;
@@ -58,6 +65,7 @@ namespace Carbon.Simulation
         public Replay(Func<int, string> fileNameGenerator)
         {
             mFileNameGenerator = fileNameGenerator;
+            Filename = fileNameGenerator(0);
         }
 
 
@@ -89,7 +97,7 @@ namespace Carbon.Simulation
 
         /// <summary>
         /// File layout: header, then a signed record count, then for each record a frame number, a
-        /// checksum and a command array.
+        /// checksum, a command array and the commands' owners.
         /// </summary>
         private void LoadFromStream(Stream replayStream)
         {
@@ -130,6 +138,13 @@ namespace Carbon.Simulation
                 SimFrameNumber simFrameNumber = reader.ReadUInt32();
                 Checksum simChecksum = reader.ReadUInt32();
                 SimCommandBase[] simCommands = reader.ReadObject<SimCommandBase[]>();
+                // Each command runs for the commander that issued it, in the order it ran.
+                for (int c = 0; c < simCommands.Length; ++c)
+                {
+                    simCommands[c].Initialize(reader.ReadEntity<Sim>());
+                    simCommands[c].CommandOrder = c;
+                }
+                LastRecordedFrame = simFrameNumber;
 
                 ReplayFrame replayFrame = new ReplayFrame(simFrameNumber, simChecksum, simCommands);
                 mReplayCommands.Enqueue(replayFrame);
@@ -200,6 +215,36 @@ namespace Carbon.Simulation
 
 
         /// <summary>
+        /// The commands recorded for the frames the playback advances over, from the frame on; the
+        /// frame's own recorded checksum is kept for the check after it has run.
+        /// </summary>
+        public void GetCommandsForFrame(uint frame, int jump, List<SimCommandBase> commands)
+        {
+            mPlaybackFrame = frame;
+            mHasPlaybackChecksum = false;
+            for (uint next = frame; next < frame + (uint)jump; ++next)
+            {
+                int left = mReplayCommands.Count;
+                Checksum checksum = ReadCommandsForNextFrame(SimFrameNumber.FromAbsolute(next), mPlaybackCommands);
+                if (next == frame && mReplayCommands.Count < left)
+                {
+                    mPlaybackChecksum = checksum;
+                    mHasPlaybackChecksum = true;
+                }
+            }
+            commands.AddRange(mPlaybackCommands);
+            mPlaybackCommands.Clear();
+        }
+
+
+        public bool TryGetChecksumForFrame(uint frame, out Checksum checksum)
+        {
+            checksum = mPlaybackChecksum;
+            return mHasPlaybackChecksum && frame == mPlaybackFrame;
+        }
+
+
+        /// <summary>
         /// Opens the output file and writes the header. If opening fails, the error is logged and
         /// writing is turned off, but the header is still built and kept in memory.
         /// </summary>
@@ -264,7 +309,12 @@ namespace Carbon.Simulation
                 mActiveWriter.WriteUInt32(forFrame.Absolute);
                 mActiveWriter.WriteUInt32(checksum);
                 mActiveWriter.WriteObjectCollection(commands);
+                for (int i = 0; i < commands.Count; ++i)
+                {
+                    mActiveWriter.WriteEntity(commands[i].Owner);
+                }
                 ++mRecordCount;
+                LastRecordedFrame = forFrame;
 
                 // We're done successfully
                 return true;

@@ -67,7 +67,16 @@ namespace Carbon.Simulation
         public bool IsActive
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return Running || (mSimReplay != null && mSimReplay.IsWriting); }
+            get { return Running || IsRecording; }
+        }
+
+        /// <summary>
+        /// A replay is being recorded.
+        /// </summary>
+        public bool IsRecording
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mSimReplay != null && mSimReplay.IsWriting; }
         }
 
         public ReplayMode ExecutionContext
@@ -105,7 +114,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CloseReplayRecording()
         {
-            if (mSimReplay != null && mSimReplay.IsWriting)
+            if (IsRecording)
             {
                 mSimReplay.EndWrite();
             }
@@ -124,7 +133,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetStatus()
         {
-            return $"Mode {mReplayMode}, running {Running}, frames {BeginningFrame}..{EndingFrame}, played {mFramesPlayed}, jump {mNextFrameJump}, recording {(mSimReplay != null && mSimReplay.IsWriting)}";
+            return $"Mode {mReplayMode}, running {Running}, frames {BeginningFrame}..{EndingFrame}, played {mFramesPlayed}, jump {mNextFrameJump}, recording {IsRecording}";
         }
     }
 }

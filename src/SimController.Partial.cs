@@ -46,6 +46,10 @@ namespace Carbon.Simulation
         /// </summary>
         private SimFrameNumber mAwaitedFrame;
         private SimCommandBase[] mAwaitedCommands;
+        /// <summary>
+        /// The commands of the frame being run, kept while a replay records, for the frame's record.
+        /// </summary>
+        private readonly Collection<SimCommandBase> mReplayFrameCommands = new Collection<SimCommandBase>();
 
         /// <summary>
         /// Raised on the sim thread after each frame with the frame's checksum.
@@ -282,6 +286,12 @@ namespace Carbon.Simulation
             mSimChecksum.ComputeHash(mSim.GetConsistencyChecksumSeed());
             mSimChecksum.Add(((ConcreteConsistencyRecord)record).ConsistencyChecksum);
             mHistory.EndFrameRecord(record, mSimChecksum);
+            // A recording replay takes the frame's commands with the checksum the frame ended with.
+            if (mReplayService.IsRecording)
+            {
+                mReplayService.SimReplay.WriteCommandsForFrame(frame, mSimChecksum, mReplayFrameCommands);
+            }
+            mReplayFrameCommands.Clear();
             mCommandRouter.AdvanceHead(mSim.SimHead, mSimChecksum);
             if (mSession.IsMultiplayerSession)
             {
@@ -303,7 +313,25 @@ namespace Carbon.Simulation
                 return;
             }
             Log.Warning($"Replay checksum mismatch on frame {frame}: recorded {expectedChecksum}, simulated {mSimChecksum}, {participants.Count} participant(s)");
+            // The desync dump names the frame, as it does for the peers' checksums.
+            mRemoteDesyncFrame = SimFrameNumber.FromAbsolute(frame);
+            mRemoteDesyncReceivedTime = mTickStopwatch.ElapsedMilliseconds;
             mSim.DesyncDetected = true;
+        }
+
+        /// <summary>
+        /// Keeps the frame's commands, in the order they run, while a replay records.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void NoteReplayFrameCommands(Span<SimCommandBase> commands)
+        {
+            if (mReplayService.IsRecording)
+            {
+                foreach (SimCommandBase command in commands)
+                {
+                    mReplayFrameCommands.Add(command);
+                }
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -185,6 +185,8 @@ namespace Carbon.Simulation
             this.mSession.Game.RegisterMessageHandler<SessionGameMessageSim>(new SessionGameMessageHandler<SessionGameMessageSim>(this.OnRemoteSimMessage));
             this.mSession.Game.RegisterMessageHandler<SimChecksumMessage>(new SessionGameMessageHandler<SimChecksumMessage>(this.OnRemoteChecksumMessage));
             this.mSim.Bootstrap();
+            // The mode says what the session does: it plays a replay back, records one, or neither.
+            this.mReplayService.ReplayMode = this.mReplayService.Running ? ReplayMode.ReplayingGame : this.mReplayService.IsRecording ? ReplayMode.RecordingGame : ReplayMode.ReplaysDisabled;
             this.TimeScale = 1f;
             // Resetting the tick baseline here keeps the first frame time from counting the whole
             // setup period.
@@ -201,6 +203,7 @@ namespace Carbon.Simulation
             this.mCommandSorter.Clear();
             this.mNextCommands.Clear();
             this.mCommandScratchpad.Clear();
+            this.mReplayService.CloseReplayRecording();
             this.mSim.Teardown();
             ComputeObject.ResetObjectID();
         }
@@ -389,7 +392,7 @@ namespace Carbon.Simulation
             SimFrameNumber headBefore = this.mSim.SimHead;
             if (this.mReplayService.Running)
             {
-                this.TickSimOnAdvanceReplay(this.mBufferRecoveryTo);
+                this.TickSimOnAdvanceReplay(this.mCurrentFrame);
                 this.mReplayService.TickFinalize();
             }
             else
@@ -467,6 +470,7 @@ namespace Carbon.Simulation
                         // same order.
                         this.AddRemoteCommands(simulationHead, ref commands);
                         this.mCommandBuffer.SortCommandsForTick(ref commands, this.mCommandSorter);
+                        this.NoteReplayFrameCommands(commands);
                         foreach (var command in commands)
                         {
                             // One failing command handler is logged and skipped so that it does
@@ -929,7 +933,8 @@ namespace Carbon.Simulation
             this.mHistory = this.mSim.ConsistencyRecordStore;
             mDebugMPInfoService = mSim.DebugMPInfoService;
             mDebugParticipantInfo = mDebugMPInfoService.RawData;
-            this.mReplayService = this.mSim.ReplayService;
+            // The host's replay service, when it gave one, is the one the session's replays go through.
+            this.mReplayService = this.mReplayService ?? this.mSim.ReplayService;
             this.mCommandRouter = this.mSim.CommandRouter;
             this.mCommandValidator = this.mSim.CommandValidator;
             this.mCommandBuffer = this.mSim.CommandBuffer;

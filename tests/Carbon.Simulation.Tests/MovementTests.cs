@@ -25,7 +25,7 @@ namespace Carbon.Simulation.Tests
         private static readonly Real kStep = (Real)0.4; // speed 4 for a tick of 0.1 s
         private static readonly Real kTolerance = (Real)0.001;
 
-        private static Entity<Sim> Scout(ExampleHost host)
+        internal static Entity<Sim> Scout(ExampleHost host)
         {
             Entity<Sim> scout = Entity<Sim>.None;
             foreach (Entity<Sim> entity in host.Controller.EntitySystem.Query().HasAll<MovementStateComponent>())
