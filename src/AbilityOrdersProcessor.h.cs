@@ -459,6 +459,17 @@ namespace Carbon.Simulation {
             switch (queueOption)
             {
                 case OrderQueueOption.ClearAndEnqueue:
+                    // The order replaces the caster's orders: the active ones stop (but those
+                    // uninterruptible), and so does a move they left, unless it casts without
+                    // interrupting them; it starts once none runs.
+                    if (!abilityOrder.Ability.HasCastWithoutInterrupting)
+                    {
+                        StopActiveOrders(entity, abilityOrders);
+                        if (abilityOrders.ActiveOrderStack.Count == 0)
+                        {
+                            StopGoal.StopMoving(entity, mEntityProcess);
+                        }
+                    }
                     ClearOrderQueue(entity, abilityOrders);
                     orderQueue.Add(abilityOrder);
                     break;
@@ -544,7 +555,7 @@ namespace Carbon.Simulation {
                 {
                     abilityToCast.MostRecentCastInput.Clear();
                     abilityToCast.MostRecentCastInput.Setup(abilityOrder.Targets, mInventoryInvoiceScratchpad, abilityOrder.IssuingCommander, abilityOrder.AbilityOrderID);
-                    SetGetInRange(entity, targetOutOfRange, abilityToCast);
+                    SetGetInRange(entity, targetOutOfRange, abilityToCast, abilityOrder);
                 }
                 else
                 {
@@ -571,10 +582,10 @@ namespace Carbon.Simulation {
 
         /// <summary>
         /// Asks the caster to get within the ability's range of the target; the order waits and is
-        /// checked again each step until the caster is in range.
+        /// checked again each step until the caster is in range, or fails with the goal.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static void SetGetInRange(Entity<Sim> entity, Target<Sim> targetToGetInRangeOf, Ability abilityToCast) {
+        static void SetGetInRange(Entity<Sim> entity, Target<Sim> targetToGetInRangeOf, Ability abilityToCast, AbilityOrder abilityOrder) {
             // The caster closes the distance through a get-in-range goal with the ability's
             // range, unless it is already getting in range of that target (the goal running or
             // waiting to start).
@@ -587,8 +598,25 @@ namespace Carbon.Simulation {
                 && !goals.PendingGoalQueue.Any(pending => pending is GetInRangeGoal waiting && waiting.Target == targetToGetInRangeOf))
             {
                 GoalsProcessor.AddGoal(entity, GetInRangeGoal.ReserveWithRange(targetToGetInRangeOf,
-                    abilityToCast.Attributes.MinimumRange, abilityToCast.Attributes.MaximumRange));
+                    abilityToCast.Attributes.MinimumRange, abilityToCast.Attributes.MaximumRange, OnGetInRangeExiting(abilityOrder, abilityToCast)));
             }
+        }
+
+        /// <summary>
+        /// A get-in-range goal that ends with the caster stopped out of range has failed, and so
+        /// has its order (unless the order has ended and been reused meanwhile).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static Action<Entity<Sim>, GoalResult> OnGetInRangeExiting(AbilityOrder abilityOrder, Ability abilityToCast) {
+            ID<IAbilityOrderID> abilityOrderID = abilityOrder.AbilityOrderID;
+            return (entity, result) =>
+            {
+                if (result == GoalResult.AutoExit && abilityOrder.AbilityOrderID == abilityOrderID
+                    && TryGetClosestTargetOutOfAbilityRange(entity, abilityOrder, abilityToCast).TargetIsValid)
+                {
+                    abilityOrder.CompletedStatus = AbilityOrderFulfillmentStatus.AllFailure;
+                }
+            };
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Carbon.Simulation.Tests
     // mover of speed 4, ability orders and the abilities Move, Hold and Stop, and the level's
     // pathfinding texture blocks the cells of columns 14-15, rows 6-10, between the scout and the
     // points east of it. The player's AbilityCommand orders the scout; an order that should take
-    // over from the running one is given after cancelling that one, as the cancel action does.
+    // over from the running one is given with ClearAndEnqueue.
     // Get-in-range runs its goal as its action adds it.
     [Collection(ExampleHostCollection.Name)]
     public class MovementTests
@@ -58,16 +58,10 @@ namespace Carbon.Simulation.Tests
 
         // The player's command: the scout casts the named ability at the point (or with no target);
         // returns once the command has become the scout's order.
-        private static void Command(ExampleHost host, Entity<Sim> scout, string ability, Vector2? point = null)
+        private static void Command(ExampleHost host, Entity<Sim> scout, string ability, Vector2? point = null, OrderQueueOption queueOption = OrderQueueOption.Enqueue)
         {
             Target<Sim>[] targets = point.HasValue ? new[] { Target<Sim>.Create(new Vector3(point.Value, Real.Zero)) } : new Target<Sim>[0];
-            SessionSteps.Cast(host, host.Database.GetObject<AbilityAttributes>(ability), new[] { scout }, targets, untilOrdered: true);
-        }
-
-        // As the cancel action asks: the scout's running order stops.
-        private static void CancelRunningOrder(Sim.Simulation sim, Entity<Sim> scout)
-        {
-            sim.Post(CancelAbilityOrderRequestEvent.GetEvent(scout, (AbilityAttributes)null, AbilityOrderStatusFilter.Active, false));
+            SessionSteps.Cast(host, host.Database.GetObject<AbilityAttributes>(ability), new[] { scout }, targets, untilOrdered: true, queueOption);
         }
 
         // Runs frames until the scout has no orders left and stands idle.
@@ -118,25 +112,24 @@ namespace Carbon.Simulation.Tests
             return position;
         }
 
-        // The scout is ordered to the point and, once it has moved three times, its move is
-        // cancelled and it is ordered the ability (with no target).
-        private static Entity<Sim> InterruptMove(ExampleHost host, Vector2 point, string ability)
+        // The scout is ordered to the point and, once it has moved three times, ordered the
+        // ability (at the second point, or with no target) in place of the move.
+        private static (Entity<Sim> Scout, ConcurrentQueue<Vector2> Positions) InterruptMove(ExampleHost host, Vector2 point, string ability, Vector2? abilityPoint = null)
         {
             Entity<Sim> scout = Scout(host);
             ConcurrentQueue<Vector2> positions = FollowPositions(host, scout);
             Command(host, scout, "Move", point);
             Assert.True(host.WaitUntil(() => positions.Count >= 3, SessionSteps.Timeout));
 
-            SessionSteps.Run(host, sim => CancelRunningOrder(sim, scout));
-            Command(host, scout, ability);
-            return scout;
+            Command(host, scout, ability, abilityPoint, OrderQueueOption.ClearAndEnqueue);
+            return (scout, positions);
         }
 
         [Fact]
         public void HoldKeepsTheScoutInPlace() => SessionSteps.InSession(host =>
         {
             var point = new Vector2(19, 8);
-            Entity<Sim> scout = InterruptMove(host, point, "Hold");
+            Entity<Sim> scout = InterruptMove(host, point, "Hold").Scout;
             // The hold goal starts once the goals have left the current one.
             Vector2 held = PositionAfterFrames(host, scout, 3);
             Assert.NotEqual(point, held);
@@ -150,19 +143,37 @@ namespace Carbon.Simulation.Tests
                 Assert.Equal(2, SessionSteps.Orders(scout));
                 Assert.Same(HoldGoal.Instance, GoalsProcessor.GetCurrentGoal(scout));
             });
+
+            // A move that replaces the hold (and the move behind it) takes the scout to its point.
+            var other = new Vector2(10, 3);
+            Command(host, scout, "Move", other, OrderQueueOption.ClearAndEnqueue);
+            RunUntilDone(host, scout);
+            Assert.Equal(other, PositionAfterFrames(host, scout, 0));
         });
 
         [Fact]
         public void StopEndsTheMoveBeforeThePoint() => SessionSteps.InSession(host =>
         {
             var point = new Vector2(19, 8);
-            Entity<Sim> scout = InterruptMove(host, point, "Stop");
+            Entity<Sim> scout = InterruptMove(host, point, "Stop").Scout;
 
             RunUntilDone(host, scout);
             Vector2 stopped = PositionAfterFrames(host, scout, 0);
             Assert.True((point - stopped).Magnitude > (Real)3, $"stopped at {stopped}");
             Assert.Equal(stopped, PositionAfterFrames(host, scout, 3));
             SessionSteps.Run(host, sim => Assert.Same(StopGoal.Instance, GoalsProcessor.GetCurrentGoal(scout)));
+        });
+
+        [Fact]
+        public void AMoveThatReplacesTheRunningMoveTakesTheScoutToItsPointInstead() => SessionSteps.InSession(host =>
+        {
+            var other = new Vector2(6, 8);
+            (Entity<Sim> scout, ConcurrentQueue<Vector2> positions) = InterruptMove(host, new Vector2(19, 8), "Move", other);
+
+            RunUntilDone(host, scout);
+            Assert.Equal(other, PositionAfterFrames(host, scout, 0));
+            // It turned back before it came near the blocked area on the way to the first point.
+            Assert.All(positions, position => Assert.True(position.X < 12, $"went east to {position}"));
         });
 
         [Fact]

@@ -250,8 +250,9 @@ namespace Carbon.Simulation.Tests
 
         // The player's command, for the local commander: the casters cast the ability at the
         // targets (none: no target). It returns once the command is scheduled or, untilOrdered,
-        // once it has become the casters' order.
-        internal static void Cast(ExampleHost host, AbilityAttributes ability, IEnumerable<Entity<Sim>> casters, IEnumerable<Target<Sim>> targets, bool untilOrdered = false)
+        // once it has become the casters' order; the queue option says how it joins their orders.
+        internal static void Cast(ExampleHost host, AbilityAttributes ability, IEnumerable<Entity<Sim>> casters, IEnumerable<Target<Sim>> targets, bool untilOrdered = false,
+                                  OrderQueueOption queueOption = OrderQueueOption.Enqueue)
         {
             var casterCollection = new Collection<Entity<Sim>>();
             foreach (Entity<Sim> caster in casters)
@@ -264,7 +265,7 @@ namespace Carbon.Simulation.Tests
                 targetCollection.Add(target);
             }
             var command = new AbilityCommand();
-            command.Setup(ability, casterCollection, targetCollection, OrderQueueOption.Enqueue);
+            command.Setup(ability, casterCollection, targetCollection, queueOption);
             command.Initialize(host.Controller.LocalSimCommander);
             if (!untilOrdered)
             {
