@@ -227,12 +227,13 @@ namespace Carbon.Simulation.Tests
     
         // An order of an area ability (the soldier's flare, a circle of radius 2) marks its area in
         // the commander's targeting map when it is queued, and in its active map once it starts;
-        // the cells outside the area stay unmarked.
+        // the cells outside the area stay unmarked. Its activation is uninterruptible here, so the
+        // march the soldier's behaviour tree orders anew (replacing its orders) waits behind it.
         [Fact]
         public void AnAreaAbilitysOrderMarksItsCommandersInfluenceMaps()
         {
             AbilityAttributes flare = null;
-            RunSteps(null,
+            RunSteps(data => data.Single(entry => (string)entry["name"] == "Flare")["UninterruptibleStateFlags"] = "Activated",
                 sim =>
                 {
                     Entity<Sim> commander = SessionSteps.AICommander(sim);
