@@ -674,10 +674,16 @@ namespace Carbon.Simulation
     public void AddArmyUnits(Entity<Sim> commander)
     {
       this.mAddGroupMemberScratchpad.Clear();
+      AbilityAttributes harvesting = commander.HasComponent<AIHarvestingComponent>() ? this.mGameAttributes?.AIAttributes?.Target?.HarvestingAttributes?.Target?.HarvestingAbility?.Target : null;
       foreach (Entity<Sim> unit in this.mEntityProcess.EntitySystem.Query().HasAll<CommanderOwnership<Sim>>().HasAll<BehaviourTreeComponent<AIContext>>())
       {
         if (unit.GetComponent<CommanderOwnership<Sim>>().CommanderEntity != commander || unit.IsMember()
             || FindAbilityOfType(unit, AbilityType.Move) == null)
+        {
+          continue;
+        }
+        // A worker of the AI's harvesting (a unit that can use its harvesting ability) is left to it.
+        if (harvesting != null && harvesting.CanInvoke(unit))
         {
           continue;
         }

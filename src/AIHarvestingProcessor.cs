@@ -44,7 +44,8 @@ namespace Carbon.Simulation
 
         /// <summary>
         /// Fills the entity scratchpad with the commander's idle workers: the units it owns that
-        /// can use the AI's harvesting ability, harvest at no node yet and have no order.
+        /// can use the AI's harvesting ability, harvest at no node yet, carry no cargo and have no
+        /// order.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void FindIdleWorkers(Entity<Sim> commander)
@@ -68,7 +69,9 @@ namespace Carbon.Simulation
                     assigned = harvestingComponent.ResourceNodes[n].AssignedWorkers.Contains(unit);
                 }
                 AbilityOrdersComponent orders = unit.GetComponent<AbilityOrdersComponent>();
-                if (!assigned && (orders == null || (orders.ActiveOrderStack.Count == 0 && orders.OrderQueue.Count == 0)))
+                // A worker still carrying its cargo is on its trip.
+                bool carrying = unit.GetComponent<HarvesterSimComponent>()?.CurrentCargoType != InventoryAttributes.None;
+                if (!assigned && !carrying && (orders == null || (orders.ActiveOrderStack.Count == 0 && orders.OrderQueue.Count == 0)))
                 {
                     mEntityScratchpad.Add(unit);
                 }
@@ -496,7 +499,7 @@ namespace Carbon.Simulation
                     // The defaults flag flips on every assignment: Remove when defaults are set,
                     // Add otherwise.
                     var taskMessage =
-                        worker.GetComponent<AIGroupMemberComponent>().DefaultValuesSet
+                        worker.GetComponent<AIGroupMemberComponent>()?.DefaultValuesSet == true
                             ? AIModifyGroupMemberEvent<Sim>.ModificationType.RemoveDefaults
                             : AIModifyGroupMemberEvent<Sim>.ModificationType.AddDefaults;
 
@@ -667,13 +670,14 @@ namespace Carbon.Simulation
         }
 
         /// <summary>
-        /// The node's closest drop-off when the commander owns it (else none).
+        /// The node's closest drop-off when the commander owns it and the node has not run dry
+        /// (else none).
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Entity<Sim> GetCommandersDropOff(Entity<Sim> resourceNode, Entity<Sim> commander)
         {
             ResourceNodeComponent<Sim> resourceNodeComponent = resourceNode.IsValid ? resourceNode.GetComponent<ResourceNodeComponent<Sim>>() : null;
-            Entity<Sim> dropOff = resourceNodeComponent != null ? resourceNodeComponent.ClosestDropOff : Entity<Sim>.Invalid;
+            Entity<Sim> dropOff = resourceNodeComponent != null && !resourceNodeComponent.IsInactive ? resourceNodeComponent.ClosestDropOff : Entity<Sim>.Invalid;
             if (!dropOff.IsValid || CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(dropOff) != commander)
             {
                 return Entity<Sim>.Invalid;

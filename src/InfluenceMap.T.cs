@@ -329,7 +329,7 @@ namespace Carbon.Simulation
         {
             // Covers columns by rows starting at the zero vector and resets every cell to
             // kDefaultValue.
-            var it = GetRectIterator(new Rect(new Vector2(), Columns, Rows));
+            var it = GridProperty.GetFullGridIterator();
             ModifyValues(it, (map, cell, origin) => kDefaultValue);
         }
         #endregion

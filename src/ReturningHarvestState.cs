@@ -152,6 +152,9 @@ namespace Carbon.Simulation
                         if (cargoType != InventoryAttributes.None)
                         {
                             resourceNode.MarkNodeAsInactive();
+                            // The harvester leaves the node, and the AI's harvesting lets go of it.
+                            resourceNode.ExitHarvester(payload.Harvester);
+                            cachedClosestNode.SendEvent(new ResourceNodesUpdatedEvent(cachedClosestNode));
 
                             // void invalid references
                             payload.Component.ClosestResourceNode = Entity<Sim>.Invalid;

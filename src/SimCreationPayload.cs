@@ -6,7 +6,7 @@ namespace Carbon.Simulation
 {
     /// <summary>
     /// Creation data for simulation entities. Position and orientation are only used when their Has
-    /// flags are set and a parent entity exists.
+    /// flags are set; an entity with no parent is placed only where a position is given.
     /// </summary>
     public struct SimCreationPayload : IParentProvider<Sim>
     {

@@ -172,8 +172,8 @@ namespace Carbon.Simulation
                 entity.AddComponent(CommanderOwnership<Sim>.Reserve(descriptor.CommanderEntity));
             }
 
-            // Entities without a parent get no Position3DModel here.
-            if (descriptor.ParentEntity.IsValid == false)
+            // Entities with neither a parent nor a position get no Position3DModel here.
+            if (descriptor.ParentEntity.IsValid == false && descriptor.HasPosition == false)
             {
                 return;
             }

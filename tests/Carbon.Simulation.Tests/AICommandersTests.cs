@@ -36,11 +36,12 @@ namespace Carbon.Simulation.Tests
         }
 
         // Each commander's base defense map holds one point per unit it owns, in the cell the unit
-        // stands in (cells of 16): the human's scout at (10, 8), the AI's soldiers near (40, 40).
+        // stands in (cells of 16): the human's scout at (10, 8), the AI's soldiers near (40, 40);
+        // the map is cleared each frame, so it holds as many at frame 80 as at frame 2.
         [Fact]
-        public void EachCommandersInfluenceMapHoldsItsUnitsInfluence()
+        public void EachCommandersInfluenceMapHoldsItsUnitsInfluence() => SessionSteps.InSession(StartSession(null), host =>
         {
-            RunSteps(null, sim =>
+            SessionSteps.Run(host, sim =>
             {
                 foreach (Entity<Sim> commander in new[] { sim.LocalCommander, SessionSteps.AICommander(sim) })
                 {
@@ -55,8 +56,16 @@ namespace Carbon.Simulation.Tests
                 }
                 Assert.Equal(1, sim.LocalCommander.GetComponent<InfluenceMapComponent<int>>().BaseDefenseMap.GetValue(new Carbon.Core.Grid.GridCellID(0, 0)).Value);
                 Assert.Equal(2, SessionSteps.AICommander(sim).GetComponent<InfluenceMapComponent<int>>().BaseDefenseMap.GetValue(new Carbon.Core.Grid.GridCellID(2, 2)).Value);
+            }, untilNextFrame: true);
+            SessionSteps.Steps(host, 78);
+            SessionSteps.Run(host, sim =>
+            {
+                foreach (Entity<Sim> commander in new[] { sim.LocalCommander, SessionSteps.AICommander(sim) })
+                {
+                    Assert.Equal(UnitsOf(sim, commander).Count, commander.GetComponent<InfluenceMapComponent<int>>().BaseDefenseMap.SumOfAllValues().Value);
+                }
             });
-        }
+        });
     
         private static Entity<Sim> ArmyGroup(Entity<Sim> commander)
         {

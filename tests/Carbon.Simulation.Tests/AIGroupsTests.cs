@@ -23,6 +23,7 @@ namespace Carbon.Simulation.Tests
         private const int kMaxFrames = 150;
 
         private const int kHarvestStart = 7303;
+        private const int kTwoWorkersStart = 7305;
         private const int kSoldiersStart = 6330;
 
         private static ExampleHost StartSession(int loadout) => SessionSteps.StartChangedSession(data =>
@@ -64,6 +65,30 @@ namespace Carbon.Simulation.Tests
             }
             Assert.Equal(4, store);
             SessionSteps.Run(host, sim => Assert.Equal(0, Ore(sim, node)), untilNextFrame: true);
+        });
+
+        // With two workers (data 7305: at (40, 42) and (41, 42), the depot at (40, 38), ore nodes at
+        // (42, 42) and (36, 42)) the AI's harvesting keeps its workers: they are not drafted into
+        // its army (which would march them off at the wave's threshold of 2); both harvest the
+        // nearer node until it is empty, and the AI then sends them on to its other node, which
+        // they empty in turn: the store holds all 8.
+        [Fact]
+        public void TheAICommandersTwoWorkersHarvestItsNodesOneAfterTheOther() => SessionSteps.InSession(StartSession(kTwoWorkersStart), host =>
+        {
+            var seen = new List<(Real Store, Real Near, Real Far, bool Drafted)>();
+            for (int i = 0; i < kMaxFrames && (seen.Count == 0 || seen[seen.Count - 1].Store < 8); ++i)
+            {
+                SessionSteps.Run(host, sim =>
+                {
+                    Entity<Sim> commander = SessionSteps.AICommander(sim);
+                    Entity<Sim>[] nodes = SessionSteps.With<ResourceNodeComponent<Sim>>(sim).OrderByDescending(node => node.GetComponent<PositionComponent>().Position2.X).ToArray();
+                    bool drafted = SessionSteps.With<HarvesterSimComponent>(sim).Any(worker => worker.IsMember());
+                    seen.Add((Ore(sim, commander), Ore(sim, nodes[0]), Ore(sim, nodes[1]), drafted));
+                }, untilNextFrame: true);
+            }
+            Assert.Equal((8, 0, 0, false), seen[seen.Count - 1]);
+            Assert.All(seen, frame => Assert.False(frame.Drafted));
+            Assert.All(seen.Where(frame => frame.Near > 0), frame => Assert.Equal(4, frame.Far));
         });
 
         // A node is the AI commander's while the drop-off closest to it is the commander's own: once

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
@@ -148,6 +149,34 @@ namespace Carbon.Simulation.Tests
                 Assert.Equal(Real.Zero, a.Node);
                 Assert.Equal(Real.Zero, a.Cargo);
             });
+        });
+
+        // The level's ore field (data 7304) places two ore nodes of no player slot, each at the
+        // centre of its cell, and the player's depot and second scout: each scout harvests a node
+        // until it is empty (the store holds all 8), and a scout then ordered onto its emptied node
+        // idles there while the session goes on.
+        [Fact]
+        public void TwoScoutsEmptyTheLevelsUnownedNodesAndAScoutOrderedOntoAnEmptyNodeIdles() => SessionSteps.InSession(SessionSteps.StartChangedSession(data => data[2]["PlacedEntitiesLayer"] = 7304), host =>
+        {
+            var ore = host.Database.GetObject<InventoryAttributes>("Ore");
+            Entity<Sim>[] scouts = null;
+            Entity<Sim>[] nodes = null;
+            SessionSteps.Run(host, sim =>
+            {
+                scouts = SessionSteps.With<HarvesterSimComponent>(sim).OrderBy(scout => scout.GetComponent<PositionComponent>().Position2.X).ToArray();
+                nodes = SessionSteps.With<ResourceNodeComponent<Sim>>(sim).OrderBy(node => node.GetComponent<PositionComponent>().Position2.X).ToArray();
+                Assert.Equal(new[] { new Vector2((Real)10.5, (Real)5.5), new Vector2((Real)14.5, (Real)5.5) }, nodes.Select(node => node.GetComponent<PositionComponent>().Position2));
+                Assert.All(nodes, node => Assert.False(node.Has<CommanderOwnership<Sim>>()));
+            });
+            SessionSteps.Cast(host, "Harvest", scouts[0], Target<Sim>.Create(nodes[0]));
+            SessionSteps.Cast(host, "Harvest", scouts[1], Target<Sim>.Create(nodes[1]));
+            Func<Entity<Sim>, Real> amount = entity => StoreHelper<Sim>.GetInventoryForEntity(entity, ore).CurrentAmount;
+            Func<bool> idle = () => scouts.All(scout => scout.GetComponent<HarvesterSimComponent>().CurrentState is IdleHarvestState);
+            Assert.True(SessionSteps.StepUntil(host, () => amount(host.Controller.LocalSimCommander) == 8 && nodes.All(node => amount(node) == 0) && idle(), kMaxFrames));
+
+            SessionSteps.Cast(host, "Harvest", scouts[0], Target<Sim>.Create(nodes[0]));
+            SessionSteps.Steps(host, 10);
+            Assert.True(SessionSteps.Read(host, idle));
         });
 
         // Without a drop-off of its commander the scout keeps the cargo it took and takes no more;
