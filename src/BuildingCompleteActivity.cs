@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Carbon.Attributes;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Events;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+    public sealed class BuildingCompleteActivity
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Carbon.Core;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Events;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+    public sealed class ConsistencyCheckContext
+    {
+        public readonly AttributesMapper AttributesMapper = new AttributesMapper();
+    }
+}

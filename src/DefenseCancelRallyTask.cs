@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Map;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+    public sealed class DefenseCancelRallyTask : Task<DefenseCancelRallyTask>
+    {
+        public Vector2 RallyLocation;
+        public Real RallyRadius;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SetRallyLocation(Vector2 location, Real radius)
+        {
+            RallyLocation = location;
+            RallyRadius = radius;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override bool Validate(TaskValidationContext context)
+        {
+            return true;
+        }
+    }
+}

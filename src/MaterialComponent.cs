@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Map;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+    /// <summary>
+    /// The resource an entity is made of.
+    /// </summary>
+    public sealed class MaterialComponent
+    {
+        public InventoryAttributes Resource;
+    }
+}

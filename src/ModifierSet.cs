@@ -1,0 +1,16 @@
+using System.Runtime.CompilerServices;
+using Carbon.Core;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+    using System.Collections.Generic;
+
+    public sealed class ModifierSet
+    {
+        public readonly ModifierList All = new ModifierList();
+    }
+}

@@ -1,0 +1,17 @@
+using System.Runtime.CompilerServices;
+using Carbon.Core;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
+using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
+
+namespace Carbon.Simulation
+{
+    using System.Collections.Generic;
+
+    public sealed class TechType
+    {
+        public Entity<Sim> Source;
+        public int Tag;
+    }
+}
