@@ -397,4 +397,40 @@ namespace Carbon.Simulation.Tests
 
         public void Steps(int frames) => SessionSteps.Steps(Host, frames);
     }
+
+    // An entity process with no initializers or processors; posted events go to its handlers at once.
+    internal sealed class BareEntityProcess : EntityProcess<Sim, SimCreationPayload>
+    {
+        public override void SetUp()
+        {
+            SetUp(16, 8, null, null);
+        }
+
+        // A process set up with the pool configuration; the caller tears it down.
+        internal static BareEntityProcess Started()
+        {
+            var process = new BareEntityProcess();
+            ((Carbon.Core.Services.IUse<Carbon.Attributes.PoolConfigProvider>)process).Bind(new Carbon.Attributes.PoolConfigProvider());
+            process.SetUp();
+            return process;
+        }
+
+        // An entity at (x, 0, z).
+        internal Entity<Sim> MakeAt(string label, int x, int z)
+        {
+            Entity<Sim> entity = EntitySystem.CreateEntity(label);
+            entity.AddComponent(new PositionComponent { Position3 = new Vector3(x, 0, z) });
+            return entity;
+        }
+    }
+
+    internal static class ProcessorSteps
+    {
+        // The processor with a profiler bound, as the session binds it to the processors it runs.
+        internal static T Profiled<T>(T processor) where T : SimProcessorBase
+        {
+            ((Carbon.Core.Services.IUse<Carbon.Core.Utility.Profiler.ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new Carbon.Core.Utility.Profiler.ScopeBasedProfiler<SimProfilerCategory>());
+            return processor;
+        }
+    }
 }

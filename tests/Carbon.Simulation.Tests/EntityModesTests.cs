@@ -18,7 +18,7 @@ namespace Carbon.Simulation.Tests
     // EntityModeProcessor, constructed and driven on the simulation thread of a running session
     // with the mode requests it handles.
     [Collection(ExampleHostCollection.Name)]
-    public class Q2ProcessorTests
+    public class EntityModesTests
     {
         // An entity whose modes list SetUp (with an action on enter) but not TearingDown is asked
         // into SetUp twice, then into TearingDown.

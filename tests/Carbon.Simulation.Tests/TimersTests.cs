@@ -16,7 +16,7 @@ namespace Carbon.Simulation.Tests
     // TimerProcessor in a session of the example host: each step advances the started timers of
     // every entity with a timer component by the session's tick length.
     [Collection(ExampleHostCollection.Name)]
-    public class Q3ProcessorTests
+    public class TimersTests
     {
         [Fact]
         public void StartedTimersOfAnEntityGainOneTickPerStep() => SessionSteps.InSession(host =>

@@ -18,7 +18,7 @@ namespace Carbon.Simulation.Tests
     // The behaviour-tree processor, driven in a running session of the example host on the
     // simulation's thread.
     [Collection(ExampleHostCollection.Name)]
-    public class Q5ProcessorTests
+    public class BehaviourTreesTests
     {
         // Notes which entity's context each tick was given, and how often results were flushed.
         private sealed class Log : INodeResultConsumer<AIContext>

@@ -6,7 +6,7 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    public class FixesTests
+    public class UnitStatsTests
     {
         // A loadout read from JSON keeps its inventories keyed by resource: the unit stat helper
         // finds the capacity of the loaded resource and zero for a resource the loadout lacks.

@@ -4,7 +4,7 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    public class O1Tests
+    public class ArmySpecificationValidatorTests
     {
         // Army specification tiers must not go down in population base; equal neighbours pass.
         [Fact]
@@ -14,20 +14,6 @@ namespace Carbon.Simulation.Tests
 
             Assert.True(validator.Validate(null, Specification(10, 10, 20)).IsPassed);
             Assert.False(validator.Validate(null, Specification(10, 20, 15)).IsPassed);
-        }
-
-        // A formation layer with no exclusion matches any layer holding its include bits, and one
-        // with an exclusion turns down a layer that has the excluded bit.
-        [Fact]
-        public void FormationLayerMatchesIncludeBitsAndTurnsDownExcludedOnes()
-        {
-            var ground = new FormationLayer(RTSCollisionLayer.Ground);
-            var groundNotAir = new FormationLayer(RTSCollisionLayer.Ground, RTSCollisionLayer.Air);
-
-            Assert.True(ground.Matches(RTSCollisionLayer.Ground | RTSCollisionLayer.Air));
-            Assert.False(ground.Matches(RTSCollisionLayer.Air));
-            Assert.True(groundNotAir.Matches(RTSCollisionLayer.Ground));
-            Assert.False(groundNotAir.Matches(RTSCollisionLayer.Ground | RTSCollisionLayer.Air));
         }
 
         private static AIArmySpecificationAttributes Specification(params int[] populationBases)

@@ -17,7 +17,7 @@ using Assert = Xunit.Assert;
 namespace Carbon.Simulation.Tests
 {
     [Collection(nameof(StartProcessorsTests))]
-    public class Q8ProcessorTests
+    public class LevelScriptTests
     {
         // Runs its step on the simulation thread, on the frame it is scheduled for.
         private sealed class StepCommand : SimCommandBase<StepCommand>

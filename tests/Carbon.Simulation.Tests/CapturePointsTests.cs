@@ -18,7 +18,7 @@ namespace Carbon.Simulation.Tests
     // The capturable processor, constructed and driven on the simulation thread of a running
     // session.
     [Collection(ExampleHostCollection.Name)]
-    public class S8ProcessorTests
+    public class CapturePointsTests
     {
         [Fact]
         public void AnEnteringCommanderCapturesAnIdlePointAndTheTransitionIsBroadcastOnce()

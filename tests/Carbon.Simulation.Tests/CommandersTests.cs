@@ -15,7 +15,7 @@ namespace Carbon.Simulation.Tests
     // CommanderProcessor, constructed and driven with TeamProcessor on the simulation thread of a
     // running session.
     [Collection(ExampleHostCollection.Name)]
-    public class Q1ProcessorTests
+    public class CommandersTests
     {
         // A team of two commanders with the commander and team processors bound to its team map.
         private abstract class TeamProbe : ProbeCommand

@@ -11,7 +11,7 @@ using Assert = Xunit.Assert;
 namespace Carbon.Simulation.Tests
 {
     [Collection(nameof(StartProcessorsTests))]
-    public class P2ProcessorTests
+    public class SuspensionTests
     {
         // On its frame the command joins a SuspendedProcessor to the running simulation and sends
         // it suspension requests, as ModifySuspendStateAction does, noting the flag and the

@@ -14,79 +14,11 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    // TeamProcessor and CommanderRelationProcessor, constructed and driven on the simulation thread of
-    // a running session with the events they handle.
+    // CommanderRelationProcessor, constructed and driven on the simulation thread of a running
+    // session with the events it handles.
     [Collection(ExampleHostCollection.Name)]
-    public class P5ProcessorTests
+    public class CommanderRelationsTests
     {
-        private static T Prepare<T>(T processor) where T : SimProcessorBase
-        {
-            ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());
-            return processor;
-        }
-
-        private static void Run(ExampleHost host, ProbeCommand probe)
-        {
-            try
-            {
-                SessionSteps.Run(host, probe);
-            }
-            finally
-            {
-                SessionSteps.EndSession(host);
-            }
-        }
-
-        // A team of two stays active while one commander is left and is eliminated with the second.
-        private sealed class TeamProbe : ProbeCommand
-        {
-            public ParticipationStatus AfterFirst;
-            public ParticipationStatus AfterSecond;
-
-            protected override void Run(Sim.Simulation sim)
-            {
-                var teamAttributes = new TeamAttributes { MaxPlayers = 2 };
-                Entity<Sim> teamEntity = sim.MakeEntity("p5-team");
-                Team<Sim> team = teamEntity.AddComponent(Team<Sim>.Reserve(teamAttributes));
-                var teamMap = new TeamMap();
-                teamMap.Add(teamAttributes, teamEntity);
-                var commanders = new Entity<Sim>[2];
-                for (int i = 0; i < commanders.Length; ++i)
-                {
-                    commanders[i] = sim.MakeEntity("p5-commander");
-                    commanders[i].AddComponent(Commander<Sim>.Reserve(null)).Team = teamAttributes;
-                    team.AddCommander(commanders[i]);
-                }
-
-                var processor = Prepare(new TeamProcessor());
-                ((IUse<TeamMap>)processor).Bind(teamMap);
-                processor.OnInitialize(sim);
-                try
-                {
-                    sim.Post(CommanderEliminatedEvent<Sim>.GetEvent(commanders[0]));
-                    processor.Process(sim, new NoRecord());
-                    AfterFirst = team.CurrentParticipationStatus;
-                    sim.Post(CommanderEliminatedEvent<Sim>.GetEvent(commanders[1]));
-                    processor.Process(sim, new NoRecord());
-                    AfterSecond = team.CurrentParticipationStatus;
-                }
-                finally
-                {
-                    processor.OnShutdown(sim);
-                }
-            }
-        }
-
-        [Fact]
-        public void TeamIsEliminatedWhenItsLastCommanderIs()
-        {
-            var probe = new TeamProbe();
-            Run(SessionSteps.StartSession(), probe);
-
-            Assert.Equal(ParticipationStatus.Active, probe.AfterFirst);
-            Assert.Equal(ParticipationStatus.Eliminated, probe.AfterSecond);
-        }
-
         // Commander A turns hostile when attacked; commander B does not. Damage to B's commander
         // from A leaves no relation, damage to A from B's unit makes both hostile to each other.
         private sealed class RelationProbe : ProbeCommand
@@ -106,7 +38,7 @@ namespace Carbon.Simulation.Tests
                 Entity<Sim> unitOfB = sim.MakeEntity("p5-unit");
                 unitOfB.AddComponent(CommanderOwnership<Sim>.Reserve(b));
 
-                var processor = Prepare(new CommanderRelationProcessor());
+                var processor = ProcessorSteps.Profiled(new CommanderRelationProcessor());
                 processor.OnInitialize(sim);
                 try
                 {
@@ -137,7 +69,7 @@ namespace Carbon.Simulation.Tests
 
             var probe = new RelationProbe { HostileWhenAttackedBlueprint = host.Database.GetObject<EntityBlueprint>("P5 commander") };
             Assert.NotNull(probe.HostileWhenAttackedBlueprint.GetElement<CommanderRelationAttributes>());
-            Run(host, probe);
+            SessionSteps.InSession(host, _ => SessionSteps.Run(host, probe));
 
             Assert.False(probe.RelationAfterAttackOnB);
             Assert.Equal(DiplomacyState.Hostile, probe.AToB);

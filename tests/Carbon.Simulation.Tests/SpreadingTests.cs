@@ -8,16 +8,8 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    public class S3ProcessorTests
+    public class SpreadingTests
     {
-        private sealed class BareEntityProcess : EntityProcess<Sim, SimCreationPayload>
-        {
-            public override void SetUp()
-            {
-                SetUp(16, 8, null, null);
-            }
-        }
-
         private static Entity<Sim> MakeMover(BareEntityProcess process, string label, int x, int z, bool active)
         {
             Entity<Sim> entity = process.EntitySystem.CreateEntity(label);

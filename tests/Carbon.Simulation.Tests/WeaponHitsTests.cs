@@ -10,17 +10,8 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    public class P7ProcessorTests
+    public class WeaponHitsTests
     {
-        // An entity process with no initializers or processors; posted events go to its handlers at once.
-        private sealed class BareEntityProcess : EntityProcess<Sim, SimCreationPayload>
-        {
-            public override void SetUp()
-            {
-                SetUp(16, 8, null, null);
-            }
-        }
-
         [Fact]
         public void WeaponHitsOfAFrameDamageTheTargetEachAndReachTheHostAsOneHitEvent()
         {

@@ -13,7 +13,7 @@ using Assert = Xunit.Assert;
 namespace Carbon.Simulation.Tests
 {
     [Collection(nameof(StartProcessorsTests))]
-    public class P6ProcessorTests
+    public class EntityTrackerTests
     {
         // Each step waits until its frame is fully processed.
         private static void Run(ExampleHost host, Action<Sim.Simulation> step) => SessionSteps.Run(host, step, untilNextFrame: true);

@@ -12,7 +12,7 @@ using Assert = Xunit.Assert;
 namespace Carbon.Simulation.Tests
 {
     // NISProcessor, constructed and driven with the requests and state changes it handles.
-    public class Q6ProcessorTests
+    public class CutscenesTests
     {
         private sealed class Events : IEventSystem
         {

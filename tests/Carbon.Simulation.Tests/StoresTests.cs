@@ -19,7 +19,7 @@ namespace Carbon.Simulation.Tests
     // StoreProcessor with the StoreInitializer, constructed and driven on the simulation thread of
     // a running session.
     [Collection(ExampleHostCollection.Name)]
-    public class S1ProcessorTests
+    public class StoresTests
     {
         // A unit whose blueprint carries an inventory loadout of gold (start 25, maximum 100) is
         // initialized, then 10 gold is removed through its transaction queue and a step runs.

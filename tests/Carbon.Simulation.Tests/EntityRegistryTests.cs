@@ -16,7 +16,7 @@ namespace Carbon.Simulation.Tests
     // EntityRegistryProcessor in a session of the example host: the register actions post their
     // events, the processor keeps the owner's registry.
     [Collection(ExampleHostCollection.Name)]
-    public class P4ProcessorTests
+    public class EntityRegistryTests
     {
         [Fact]
         public void RegisteredEntitiesAreHandedOutFromTheRequestedEndAndRemovedFromTheRegistry() => SessionSteps.InSession(host =>

@@ -10,17 +10,8 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    public class S2ProcessorTests
+    public class TricklesTests
     {
-        // An entity process with no initializers or processors; posted events go to its handlers at once.
-        private sealed class BareEntityProcess : EntityProcess<Sim, SimCreationPayload>
-        {
-            public override void SetUp()
-            {
-                SetUp(16, 8, null, null);
-            }
-        }
-
         private sealed class Frames : IFrameController
         {
             public SimFrameNumber CurrentSimFrame => default;

@@ -7,16 +7,8 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    public class U2HelperTests
+    public class AllianceActionTests
     {
-        private sealed class BareEntityProcess : EntityProcess<Sim, SimCreationPayload>
-        {
-            public override void SetUp()
-            {
-                SetUp(16, 8, null, null);
-            }
-        }
-
         [Fact]
         public void AllianceActionEnqueuesOnlyOnOtherCommandersWhoseRelationMatchesTheFilter()
         {

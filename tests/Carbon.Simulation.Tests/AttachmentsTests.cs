@@ -15,22 +15,11 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    // The attachment and collision-resolution processors, driven in a running session of the
-    // example host on the simulation's thread.
+    // The attachment processor, driven in a running session of the example host on the
+    // simulation's thread.
     [Collection(ExampleHostCollection.Name)]
-    public class P3ProcessorTests
+    public class AttachmentsTests
     {
-        // Keeps what a processor writes to the consistency record, in order.
-        private sealed class Recorder : IConsistencyRecord
-        {
-            public readonly List<string> Lines = new List<string>();
-
-            public void BeginSection(Name sectionName) => Lines.Add("begin " + sectionName);
-            public void EndSection(Name sectionName) => Lines.Add("end " + sectionName);
-            public void AddElement(Name name, int value) => Lines.Add(name + "=" + value);
-            public void NoOp(Name name) { }
-        }
-
         private static Entity<Sim> MakeAt(Sim.Simulation sim, string label, Vector3 position)
         {
             Entity<Sim> entity = sim.MakeEntity(label);
@@ -77,37 +66,6 @@ namespace Carbon.Simulation.Tests
 
             Assert.Equal(new Vector3(11, 2, 23), turret);
             Assert.Equal(new Vector3(11, 3, 23), gunner);
-        }
-
-        [Fact]
-        public void EachCollisionIsRecordedWithTheLowerEntityFirstAndEntitiesWithoutCollisionsWriteNothing()
-        {
-            var record = new Recorder();
-            int first = 0, second = 0;
-            SessionSteps.RunInSession(firstFrame: 0, step: sim =>
-            {
-                Entity<Sim> a = sim.MakeEntity("a");
-                Entity<Sim> b = sim.MakeEntity("b");
-                a.AddComponent(new RTSCollisionMessageComponent());
-                b.AddComponent(new RTSCollisionMessageComponent()).Collisions.Add(new RTSCollisionData(a, new Vector2(Real.One, -Real.One), default));
-                first = a.GetChecksum();
-                second = b.GetChecksum();
-
-                // The session binds the profiler to the processors it runs; this one is run by hand.
-                var processor = new RTSCollisionResolutionProcessor();
-                ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());
-                processor.Process(sim, record);
-            });
-
-            Assert.Equal(new[]
-            {
-                "begin Collisions",
-                "A=" + first,
-                "B=" + second,
-                "OffsetX=" + Real.One.GetHashCode(),
-                "OffsetY=" + (-Real.One).GetHashCode(),
-                "end Collisions",
-            }, record.Lines);
         }
     }
 }
