@@ -1,39 +1,19 @@
-using System.Runtime.CompilerServices;
-using Carbon.Attributes;
-using Carbon.Core;
+using System.Collections.Generic;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
+using CarbonSimulationExample;
 using Xunit;
 using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    // Buffs in a session of the example host: the scout is buffable (its aggro range can be
-    // buffed); the data's range boost adds 2 to it for half a second. The actions run on an action
-    // thread for the scout, one execution per session step, as the program runs actions.
+    // Buffs in a session of the example host over the shipped data: the scout is buffable (its
+    // aggro range can be buffed) and casts "Boost Range" at a unit, whose action, the range
+    // boost, adds 2 to the unit's range for half a second.
     [Collection(ExampleHostCollection.Name)]
     public class BuffsTests
     {
-        private static readonly Real kTick = (Real)0.1;
-
-        // The services actions run with: the session's entity process (the one the program gives
-        // its actions, which post their requests to it).
-        internal static ActionDependencies Dependencies(Sim.Simulation sim)
-        {
-            var dependencies = (ActionDependencies)RuntimeHelpers.GetUninitializedObject(typeof(ActionDependencies));
-            typeof(ActionDependencies).GetField(nameof(ActionDependencies.EntityProcess)).SetValue(dependencies, sim);
-            return dependencies;
-        }
-
-        // One execution of the action for the principal, with a tick's time on the thread.
-        internal static ActionResult Run(Sim.Simulation sim, ActionProviderBase provider, ActionStateContainer state, Entity<Sim> principal, ActionThread thread, Entity<Sim> accessory = default)
-        {
-            var context = new ActionContext { Principal = principal, EfficiencyScalar = Real.One, Accessory = accessory.IsValid ? Target<Sim>.Create(accessory) : Target<Sim>.None };
-            thread.SetRemainingTickTime(kTick);
-            return provider.Action.Execute(state, ref context, Dependencies(sim), thread);
-        }
-
         internal static Entity<Sim> Scout(Sim.Simulation sim)
         {
             foreach (Entity<Sim> entity in sim.EntitySystem.Query().HasAll<BuffableComponent<Sim>>())
@@ -48,111 +28,97 @@ namespace Carbon.Simulation.Tests
 
         private static Real Range(Entity<Sim> entity) => entity.GetBuffedElement<AggroAttributes, Sim>().Range;
 
-        [Fact]
-        public void TheRangeBoostRaisesTheScoutsRangeWhileItLastsAndTheRangeReturnsWhenItEnds()
-        {
-            Entity<Sim> scout = default;
-            ActionProviderBase boost = null;
-            ActionStateContainer state = null;
-            var thread = new ActionThread();
-            var results = new System.Collections.Generic.List<ActionResult>();
-            var ranges = new System.Collections.Generic.List<Real>();
+        // The caster casts "Boost Range" at the unit.
+        private static void Boost(ExampleHost host, Entity<Sim> caster, Entity<Sim> unit) =>
+            SessionSteps.Cast(host, host.Database.GetObject<AbilityAttributes>("Boost Range"), new[] { caster }, new[] { Target<Sim>.Create(unit) }, untilOrdered: true);
 
-            var steps = new System.Action<Sim.Simulation>[8];
-            for (int i = 0; i < steps.Length; ++i)
+        // The unit's range on each of the next frames, a change only where it differs from the last.
+        private static List<Real> RangeChanges(ExampleHost host, Entity<Sim> unit, int frames)
+        {
+            var ranges = new List<Real>();
+            for (int i = 0; i < frames; ++i)
             {
-                steps[i] = sim =>
+                Real range = SessionSteps.Read(host, () => Range(unit));
+                if (ranges.Count == 0 || ranges[ranges.Count - 1] != range)
                 {
-                    if (boost == null)
-                    {
-                        scout = Scout(sim);
-                        boost = sim.AttributeDB.GetObject<ActionProviderBase>("Range boost");
-                        state = boost.Action.GetStateContainer();
-                    }
-                    ranges.Add(Range(scout));
-                    if (!results.Contains(ActionResult.Success))
-                    {
-                        results.Add(Run(sim, boost, state, scout, thread));
-                    }
-                };
+                    ranges.Add(range);
+                }
             }
-            SessionSteps.RunSteps(1, steps);
-
-            // The wait takes half a second, five ticks of a tenth; the buff shows from the frame it
-            // was requested in until the frame the sequence ends and undoes it.
-            Assert.Equal(new[] { ActionResult.Executing, ActionResult.Executing, ActionResult.Executing, ActionResult.Executing, ActionResult.Success }, results);
-            Assert.Equal(new Real[] { 8, 10, 10, 10, 10, 8, 8, 8 }, ranges);
+            return ranges;
         }
 
+        // The scout's "Boost Range", as its last cast ended.
+        private static ActionResult LastBoost(ExampleHost host, Entity<Sim> scout) =>
+            scout.GetComponent<AbilityCollectionComponent>().Abilities.Find(host.Database.GetObject<AbilityAttributes>("Boost Range")).LastCastActionResult;
+
         [Fact]
-        public void ASecondStackAddsTheBuffAgainAndEachUndoTakesOneStackOff()
+        public void TheRangeBoostRaisesTheScoutsRangeWhileItLastsAndTheRangeReturnsWhenItEnds() => SessionSteps.InSession(host =>
         {
             Entity<Sim> scout = default;
-            ActionProviderBase raise = null;
-            ActionStateContainer first = null, second = null;
-            var results = new System.Collections.Generic.List<ActionResult>();
-            var ranges = new System.Collections.Generic.List<Real>();
+            SessionSteps.Run(host, sim => scout = Scout(sim));
+            uint raised = 0, returned = 0;
 
-            SessionSteps.RunSteps(1,
-                sim =>
-                {
-                    scout = Scout(sim);
-                    raise = sim.AttributeDB.GetObject<ActionProviderBase>("Raise scout range");
-                    first = raise.Action.GetStateContainer();
-                    results.Add(Run(sim, raise, first, scout, new ActionThread()));
-                },
-                sim =>
-                {
-                    ranges.Add(Range(scout));
-                    second = raise.Action.GetStateContainer();
-                    results.Add(Run(sim, raise, second, scout, new ActionThread()));
-                },
-                sim =>
-                {
-                    ranges.Add(Range(scout));
-                    Assert.True(ActionHelper.TryUndo(raise.Action, first));
-                },
-                sim =>
-                {
-                    ranges.Add(Range(scout));
-                    Assert.True(BuffableHelper.IsActiveBuffed(scout, sim.AttributeDB.GetObject<BuffAttributes>("Scout range buff")));
-                    Assert.True(ActionHelper.TryUndo(raise.Action, second));
-                },
-                sim =>
-                {
-                    ranges.Add(Range(scout));
-                    Assert.False(BuffableHelper.IsActiveBuffed(scout, sim.AttributeDB.GetObject<BuffAttributes>("Scout range buff")));
-                });
-
-            // Combine adds the buff's value once per stack: 8, then 10, then 12.
-            Assert.Equal(new[] { ActionResult.Success, ActionResult.Success }, results);
-            Assert.Equal(new Real[] { 10, 12, 10, 8 }, ranges);
-        }
-
-        [Fact]
-        public void AnEntityImmuneToAbilitiesOrWithoutBuffsIsNotBuffed()
-        {
-            Entity<Sim> warded = default;
-            Entity<Sim> commander = default;
-            var results = new System.Collections.Generic.List<ActionResult>();
-            Real range = 0;
-
-            SessionSteps.InSession(host =>
+            Boost(host, scout, scout);
+            SessionSteps.RunUntil(host, sim =>
             {
-                commander = host.Controller.LocalSimCommander;
-                SessionSteps.Run(host, sim =>
+                if (raised == 0 && Range(scout) == 10)
                 {
-                    var raise = sim.AttributeDB.GetObject<ActionProviderBase>("Raise scout range");
-                    warded = SessionSteps.Make(sim, commander, "Warded scout", new Vector2(4, 4));
-                    Assert.True(warded.Has<BuffableComponent<Sim>>());
-                    results.Add(Run(sim, raise, raise.Action.GetStateContainer(), warded, new ActionThread()));
-                    results.Add(Run(sim, raise, raise.Action.GetStateContainer(), commander, new ActionThread()));
-                }, untilNextFrame: true);
-                SessionSteps.Run(host, sim => range = Range(warded), untilNextFrame: true);
+                    raised = sim.SimHead.Absolute;
+                }
+                if (raised != 0 && Range(scout) == 8)
+                {
+                    returned = sim.SimHead.Absolute;
+                }
+                return returned != 0;
             });
 
-            Assert.Equal(new[] { ActionResult.Failure, ActionResult.Failure }, results);
-            Assert.Equal((Real)8, range);
-        }
+            // The wait takes half a second, five frames of a tenth, the first in the frame of the
+            // raise; the sequence then ends and undoes the buff.
+            Assert.Equal(4u, returned - raised);
+            Assert.Equal(ActionResult.Success, SessionSteps.Read(host, () => LastBoost(host, scout)));
+        });
+
+        // The scout boosts itself and, a frame later, a second scout boosts it too: the stacks add
+        // up, and each one's end takes its own stack off.
+        [Fact]
+        public void ASecondStackAddsTheBuffAgainAndEachUndoTakesOneStackOff() => SessionSteps.InSession(host =>
+        {
+            Entity<Sim> scout = default, second = default;
+            SessionSteps.Run(host, sim =>
+            {
+                scout = Scout(sim);
+                second = SessionSteps.Make(sim, host.Controller.LocalSimCommander, "Scout", new Vector2(9, 8));
+            }, untilNextFrame: true);
+
+            Boost(host, scout, scout);
+            Boost(host, second, scout);
+            List<Real> ranges = RangeChanges(host, scout, 12);
+
+            // Combine adds the buff's value once per stack: 8, then 10, then 12.
+            Assert.Equal(new Real[] { 8, 10, 12, 10, 8 }, ranges);
+        });
+
+        [Fact]
+        public void AnEntityImmuneToAbilitiesOrWithoutBuffsIsNotBuffed() => SessionSteps.InSession(host =>
+        {
+            Entity<Sim> scout = default, warded = default, transport = default;
+            SessionSteps.Run(host, sim =>
+            {
+                scout = Scout(sim);
+                warded = SessionSteps.Make(sim, host.Controller.LocalSimCommander, "Warded scout", new Vector2(9, 8));
+                transport = SessionSteps.Make(sim, host.Controller.LocalSimCommander, "Transport", new Vector2(8, 9));
+                Assert.True(warded.Has<BuffableComponent<Sim>>());
+            }, untilNextFrame: true);
+
+            Boost(host, scout, warded);
+            List<Real> ranges = RangeChanges(host, warded, 4);
+            ActionResult wardedResult = SessionSteps.Read(host, () => LastBoost(host, scout));
+            Boost(host, scout, transport);
+            SessionSteps.Steps(host, 3);
+
+            Assert.Equal(new Real[] { 8 }, ranges);
+            Assert.Equal(ActionResult.Failure, wardedResult);
+            Assert.Equal(ActionResult.Failure, SessionSteps.Read(host, () => LastBoost(host, scout)));
+        });
     }
 }

@@ -38,7 +38,7 @@ namespace Carbon.Simulation.Tests
                 Entity<Sim> unitOfB = sim.MakeEntity("p5-unit");
                 unitOfB.AddComponent(CommanderOwnership<Sim>.Reserve(b));
 
-                var processor = ProcessorSteps.Profiled(new CommanderRelationProcessor());
+                var processor = ByHand.Profiled(new CommanderRelationProcessor());
                 processor.OnInitialize(sim);
                 try
                 {

@@ -10,10 +10,12 @@ using Assert = Xunit.Assert;
 namespace Carbon.Simulation.Tests
 {
     // The core's handlers in a session of the example host over the shipped data: the Scout
-    // (blueprint 20) is tagged "scouting" by its tags attributes; the actions "Raise alert",
-    // "Raise alert after a second" (a wait, then the raise) and "Stand down" (clears the tag, and
-    // waits for "Is alert" to hold before it runs) are queued on it the way built code queues an
-    // action (ActionHelper.TryExecuteAction) and run by the action collection processor.
+    // (blueprint 20) is tagged "scouting" by its tags attributes and casts the tag-changing
+    // abilities: "Raise Alert" at a unit runs the action "Raise alert" (sets the unit's alert
+    // tag); "Alert Later" and "Stand Down" queue their actions on the scout's action collection
+    // as they are cast (their stateful triggers), which runs them: "Raise alert after a second"
+    // (a wait, then the raise) and "Stand down" (clears the tag, and waits for "Is alert" to hold
+    // before it runs).
     [Collection(ExampleHostCollection.Name)]
     public class CoreHandlersTests
     {
@@ -35,9 +37,13 @@ namespace Carbon.Simulation.Tests
                                                             host.Database.GetObject<TagRequirement>(requirement));
         }
 
-        private static void Queue(ExampleHost host, Sim.Simulation sim, Entity<Sim> entity, string action)
+        // Read on the simulation thread once the next frame is processed.
+        private static bool HoldsNext(ExampleHost host, Entity<Sim> subject, string requirement) => SessionSteps.Read(host, () => Holds(host, subject, requirement));
+
+        // The caster casts the ability (at the target, if any) and it becomes the caster's order.
+        private static void Cast(ExampleHost host, string ability, Entity<Sim> caster, params Entity<Sim>[] target)
         {
-            Assert.True(ActionHelper.TryExecuteAction(entity, host.Database.GetObject<ActionProviderBase>(action), sim));
+            SessionSteps.Cast(host, host.Database.GetObject<AbilityAttributes>(ability), new[] { caster }, Array.ConvertAll(target, Target<Sim>.Create), untilOrdered: true);
         }
 
         // The tag ids are assigned when the data loads, so the blueprint's tag is set and the other
@@ -46,24 +52,16 @@ namespace Carbon.Simulation.Tests
         public void TagsSetThroughChangeTagsActionAreReadBackByATagRequirement() => SessionSteps.InSession(host =>
         {
             Entity<Sim> scout = Scout(host);
-            bool alertBefore = true, scoutingBefore = false, alertAfter = false, scoutingAfter = false;
+            bool alertBefore = HoldsNext(host, scout, "Is alert");
+            bool scoutingBefore = HoldsNext(host, scout, "Is scouting");
 
-            SessionSteps.Run(host, sim =>
-            {
-                alertBefore = Holds(host, scout, "Is alert");
-                scoutingBefore = Holds(host, scout, "Is scouting");
-                Queue(host, sim, scout, "Raise alert");
-            }, untilNextFrame: true);
-            SessionSteps.Run(host, sim =>
-            {
-                alertAfter = Holds(host, scout, "Is alert");
-                scoutingAfter = Holds(host, scout, "Is scouting");
-            });
+            Cast(host, "Raise Alert", scout, scout);
+            bool alertAfter = SessionSteps.StepUntil(host, () => Holds(host, scout, "Is alert"), 5);
 
             Assert.False(alertBefore);
             Assert.True(scoutingBefore);
             Assert.True(alertAfter);
-            Assert.True(scoutingAfter);
+            Assert.True(HoldsNext(host, scout, "Is scouting"));
         });
 
         // The raise follows a one-second wait in a sequence: the action collection runs the
@@ -73,17 +71,15 @@ namespace Carbon.Simulation.Tests
         public void AnActionThatDependsOnAnotherWaitsForItThroughTheActionCollection() => SessionSteps.InSession(host =>
         {
             Entity<Sim> scout = Scout(host);
-            bool alertWhenQueued = true, runningWhenQueued = false;
+            Cast(host, "Alert Later", scout);
             uint queuedFrame = 0, alertFrame = 0;
-            bool collectionAfter = true;
-
-            SessionSteps.Run(host, sim =>
+            bool alertWhenQueued = true, runningWhenQueued = false, collectionAfter = true;
+            SessionSteps.RunUntil(host, sim =>
             {
                 queuedFrame = sim.SimHead.Absolute;
-                Queue(host, sim, scout, "Raise alert after a second");
                 alertWhenQueued = Holds(host, scout, "Is alert");
-                runningWhenQueued = scout.TryGetComponent(out ActionCollectionComponent collection) && collection.Children.Count == 1;
-            }, untilNextFrame: true);
+                return runningWhenQueued = scout.TryGetComponent(out ActionCollectionComponent collection) && collection.Children.Count == 1;
+            });
             for (int i = 0; i < 20 && alertFrame == 0; ++i)
             {
                 SessionSteps.Run(host, sim =>
@@ -110,26 +106,19 @@ namespace Carbon.Simulation.Tests
         public void AnActionWhosePrincipalRequirementFailsWaitsUntilItHoldsWhenAskedTo() => SessionSteps.InSession(host =>
         {
             Entity<Sim> scout = Scout(host);
-            int waitingThreads = -1;
-            bool alertAfterRaise = true, alertAtTheEnd = true, collectionAtTheEnd = true;
+            Cast(host, "Stand Down", scout);
+            SessionSteps.Steps(host, 3);
+            int waitingThreads = SessionSteps.Read(host, () => scout.GetComponent<ActionCollectionComponent>().Children.Count);
+            bool alertWhileWaiting = HoldsNext(host, scout, "Is alert");
 
-            SessionSteps.Run(host, sim => Queue(host, sim, scout, "Stand down"), untilNextFrame: true);
-            SessionSteps.Run(host, sim =>
-            {
-                waitingThreads = scout.GetComponent<ActionCollectionComponent>().Children.Count;
-                Queue(host, sim, scout, "Raise alert");
-                alertAfterRaise = Holds(host, scout, "Is alert");
-            }, untilNextFrame: true);
-            SessionSteps.Run(host, sim =>
-            {
-                alertAtTheEnd = Holds(host, scout, "Is alert");
-                collectionAtTheEnd = scout.HasComponent<ActionCollectionComponent>();
-            });
+            Cast(host, "Raise Alert", scout, scout);
+            bool collectionGone = SessionSteps.StepUntil(host, () => !scout.HasComponent<ActionCollectionComponent>(), 10);
 
             Assert.Equal(1, waitingThreads);
-            Assert.True(alertAfterRaise);
-            Assert.False(alertAtTheEnd);
-            Assert.False(collectionAtTheEnd);
+            Assert.False(alertWhileWaiting);
+            Assert.True(collectionGone);
+            Assert.False(HoldsNext(host, scout, "Is alert"));
+            Assert.Equal(ActionResult.Success, SessionSteps.Read(host, () => scout.GetComponent<AbilityCollectionComponent>().Abilities.Find(host.Database.GetObject<AbilityAttributes>("Raise Alert")).LastCastActionResult));
         });
 
         // The match turns a player's quit into its commander's elimination; its team, left

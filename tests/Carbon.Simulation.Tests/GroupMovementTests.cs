@@ -130,7 +130,7 @@ namespace Carbon.Simulation.Tests
             SessionSteps.Run(host, sim =>
             {
                 state = knockdown.Action.GetStateContainer();
-                Assert.Equal(ActionResult.Success, BuffsTests.Run(sim, knockdown, state, flyer, new ActionThread()));
+                Assert.Equal(ActionResult.Success, ByHand.Run(sim, knockdown, state, flyer, new ActionThread()));
             }, untilNextFrame: true);
             SessionSteps.Run(host, sim => MoveOrderPayloadProcessor.AddMoveOrderPayload(flyer, MoveOrderPayload.Reserve(new Vector2(10, 12), MoveOrderType.BasicMove, null)), untilNextFrame: true);
             SessionSteps.RunUntil(host, sim => height() == Real.Zero);

@@ -424,8 +424,18 @@ namespace Carbon.Simulation.Tests
         }
     }
 
-    internal static class ProcessorSteps
+    // Parts of the simulation run by hand on its thread.
+    internal static class ByHand
     {
+        // One execution of the action for the principal with a tick's time on the thread; the
+        // action's services are the session's entity process (where actions post their requests).
+        internal static ActionResult Run(Sim.Simulation sim, ActionProviderBase provider, ActionStateContainer state, Entity<Sim> principal, ActionThread thread)
+        {
+            var context = new ActionContext { Principal = principal, EfficiencyScalar = Real.One, Accessory = Target<Sim>.None };
+            thread.SetRemainingTickTime((Real)0.1);
+            return provider.Action.Execute(state, ref context, new ActionDependencies(null, (Real)0.1, sim.SimRNG, sim, null, null, null, null, null), thread);
+        }
+
         // The processor with a profiler bound, as the session binds it to the processors it runs.
         internal static T Profiled<T>(T processor) where T : SimProcessorBase
         {

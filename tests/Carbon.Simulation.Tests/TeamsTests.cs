@@ -40,7 +40,7 @@ namespace Carbon.Simulation.Tests
                     team.AddCommander(commanders[i]);
                 }
 
-                var processor = ProcessorSteps.Profiled(new TeamProcessor());
+                var processor = ByHand.Profiled(new TeamProcessor());
                 ((IUse<TeamMap>)processor).Bind(teamMap);
                 processor.OnInitialize(sim);
                 try

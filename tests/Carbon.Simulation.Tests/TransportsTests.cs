@@ -1,30 +1,33 @@
 using System;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
+using Carbon.Simulation.Data;
 using CarbonSimulationExample;
 using Xunit;
 using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    // Transports in a session of the example host: the data's transport has one garrison slot and
-    // the scout takes one. Load and unload orders are actions run for the transport (their
-    // principal) with a unit as accessory, one execution per session step, as the program runs
-    // actions.
+    // Transports in a session of the example host over the shipped data: the transport has room
+    // for two and the scout takes one; the transport's "Load" and "Unload" abilities, cast at a
+    // unit, run the load and unload actions for the transport with the unit as accessory.
     [Collection(ExampleHostCollection.Name)]
     public class TransportsTests
     {
         private static int SlotsTaken(Entity<Sim> transport) => HostHelper<Sim, HostComponent>.GetHostSlotsTaken(transport.GetComponent<HostComponent>());
 
-        private static ActionResult Order(Sim.Simulation sim, string order, Entity<Sim> transport, Entity<Sim> unit)
+        private static bool Aboard(Entity<Sim> unit, Entity<Sim> transport) => unit.TryGetComponent(out OccupantComponent<Sim> occupant) && occupant.Host == transport;
+
+        // The transport casts the order at the unit; the frames run until its orders are done.
+        private static void Order(ExampleHost host, string order, Entity<Sim> transport, Entity<Sim> unit)
         {
-            var provider = sim.AttributeDB.GetObject<ActionProviderBase>(order);
-            return BuffsTests.Run(sim, provider, provider.Action.GetStateContainer(), transport, new ActionThread(), unit);
+            SessionSteps.Cast(host, host.Database.GetObject<AbilityAttributes>(order), new[] { transport }, new[] { Target<Sim>.Create(unit) }, untilOrdered: true);
+            Assert.True(SessionSteps.StepUntil(host, () => SessionSteps.Orders(transport) == 0, 10));
         }
 
-        // A session whose scout has been ordered into a transport standing east of it; the steps
-        // run on the frames after.
-        private static void WithLoadedScout(Action<Sim.Simulation, Entity<Sim>, Entity<Sim>, Entity<Sim>>[] steps)
+        // A session whose scout has been loaded into a transport standing east of it; the test
+        // goes on with the host, the commander, the scout and the transport.
+        private static void WithLoadedScout(Action<ExampleHost, Entity<Sim>, Entity<Sim>, Entity<Sim>> test)
         {
             SessionSteps.InSession(host =>
             {
@@ -35,114 +38,65 @@ namespace Carbon.Simulation.Tests
                     scout = BuffsTests.Scout(sim);
                     transport = SessionSteps.Make(sim, commander, "Transport", new Vector2(12, 8));
                     Assert.Equal(0, SlotsTaken(transport));
-                    Assert.Equal(ActionResult.Success, Order(sim, "Load into transport", transport, scout));
                 }, untilNextFrame: true);
-                foreach (var step in steps)
-                {
-                    SessionSteps.Run(host, sim => step(sim, commander, scout, transport), untilNextFrame: true);
-                }
+                Order(host, "Load", transport, scout);
+                test(host, commander, scout, transport);
             });
         }
 
-        [Fact]
-        public void ALoadOrderPutsTheUnitIntoTheTransportOffTheMap()
+        // A unit of the commander west of the transport, made in a step.
+        private static Entity<Sim> AnotherScout(ExampleHost host, Entity<Sim> commander, int x)
         {
-            bool onMap = true, aboard = false;
-            int slots = -1;
-            WithLoadedScout(new Action<Sim.Simulation, Entity<Sim>, Entity<Sim>, Entity<Sim>>[]
-            {
-                (sim, commander, scout, transport) =>
-                {
-                    onMap = scout.Has<Position3DModel>();
-                    aboard = scout.TryGetComponent(out OccupantComponent<Sim> occupant) && occupant.Host == transport;
-                    slots = SlotsTaken(transport);
-                },
-            });
-
-            Assert.False(onMap);
-            Assert.True(aboard);
-            Assert.Equal(1, slots);
+            Entity<Sim> scout = default;
+            SessionSteps.Run(host, sim => scout = SessionSteps.Make(sim, commander, "Scout", new Vector2(x, 8)), untilNextFrame: true);
+            return scout;
         }
 
         [Fact]
-        public void AnUnloadOrderPutsTheUnitBackOnTheMapBesideTheTransport()
+        public void ALoadOrderPutsTheUnitIntoTheTransportOffTheMap() => WithLoadedScout((host, commander, scout, transport) =>
         {
-            ActionResult unload = ActionResult.Ready;
-            bool aboard = true;
-            int slots = -1;
-            Vector3 at = default;
-            WithLoadedScout(new Action<Sim.Simulation, Entity<Sim>, Entity<Sim>, Entity<Sim>>[]
-            {
-                (sim, commander, scout, transport) => unload = Order(sim, "Unload from transport", transport, scout),
-                (sim, commander, scout, transport) =>
-                {
-                    aboard = scout.Has<OccupantComponent<Sim>>();
-                    slots = SlotsTaken(transport);
-                    at = scout.Get<Position3DModel>().Position;
-                },
-            });
+            Assert.False(SessionSteps.Read(host, () => scout.Has<Position3DModel>()));
+            Assert.True(SessionSteps.Read(host, () => Aboard(scout, transport)));
+            Assert.Equal(1, SessionSteps.Read(host, () => SlotsTaken(transport)));
+        });
 
-            Assert.Equal(ActionResult.Success, unload);
-            Assert.False(aboard);
-            Assert.Equal(0, slots);
+        [Fact]
+        public void AnUnloadOrderPutsTheUnitBackOnTheMapBesideTheTransport() => WithLoadedScout((host, commander, scout, transport) =>
+        {
+            Order(host, "Unload", transport, scout);
+
+            Assert.False(SessionSteps.Read(host, () => scout.Has<OccupantComponent<Sim>>()));
+            Assert.Equal(0, SessionSteps.Read(host, () => SlotsTaken(transport)));
             // One cell east of the transport at (12, 8).
-            Assert.Equal(new Vector3(new Vector2(13, 8), 0), at);
-        }
+            Assert.Equal(new Vector3(new Vector2(13, 8), 0), SessionSteps.Read(host, () => scout.Get<Position3DModel>().Position));
+        });
+
+        // The transport takes a second scout and is full: a third stays on the map.
+        [Fact]
+        public void AFullTransportRefusesTheNextUnit() => WithLoadedScout((host, commander, scout, transport) =>
+        {
+            Entity<Sim> second = AnotherScout(host, commander, 6);
+            Entity<Sim> third = AnotherScout(host, commander, 5);
+            Order(host, "Load", transport, second);
+            Order(host, "Load", transport, third);
+
+            Assert.True(SessionSteps.Read(host, () => Aboard(second, transport)));
+            Assert.True(SessionSteps.Read(host, () => third.Has<Position3DModel>()));
+            Assert.False(SessionSteps.Read(host, () => third.Has<OccupantComponent<Sim>>()));
+            Assert.Equal(2, SessionSteps.Read(host, () => SlotsTaken(transport)));
+        });
 
         [Fact]
-        public void AFullTransportRefusesTheNextUnit()
+        public void UnloadingAUnitNotAboardOrTwiceLeavesTheTransportAsItIs() => WithLoadedScout((host, commander, scout, transport) =>
         {
-            Entity<Sim> second = default;
-            bool onMap = false, aboard = true;
-            int slots = -1;
-            WithLoadedScout(new Action<Sim.Simulation, Entity<Sim>, Entity<Sim>, Entity<Sim>>[]
-            {
-                (sim, commander, scout, transport) =>
-                {
-                    second = SessionSteps.Make(sim, commander, "Scout", new Vector2(6, 8));
-                    Order(sim, "Load into transport", transport, second);
-                },
-                (sim, commander, scout, transport) =>
-                {
-                    onMap = second.Has<Position3DModel>();
-                    aboard = second.Has<OccupantComponent<Sim>>();
-                    slots = SlotsTaken(transport);
-                },
-            });
-
-            Assert.True(onMap);
-            Assert.False(aboard);
-            Assert.Equal(1, slots);
-        }
-
-        [Fact]
-        public void UnloadingAUnitNotAboardOrTwiceLeavesTheTransportAsItIs()
-        {
-            int slots = -1, slotsAfterTwice = -1;
-            Vector3 at = default;
-            WithLoadedScout(new Action<Sim.Simulation, Entity<Sim>, Entity<Sim>, Entity<Sim>>[]
-            {
-                (sim, commander, scout, transport) =>
-                {
-                    Entity<Sim> outside = SessionSteps.Make(sim, commander, "Scout", new Vector2(6, 8));
-                    Order(sim, "Unload from transport", transport, outside);
-                },
-                (sim, commander, scout, transport) =>
-                {
-                    slots = SlotsTaken(transport);
-                    Order(sim, "Unload from transport", transport, scout);
-                    Order(sim, "Unload from transport", transport, scout);
-                },
-                (sim, commander, scout, transport) =>
-                {
-                    slotsAfterTwice = SlotsTaken(transport);
-                    at = scout.Get<Position3DModel>().Position;
-                },
-            });
+            Order(host, "Unload", transport, AnotherScout(host, commander, 6));
+            int slots = SessionSteps.Read(host, () => SlotsTaken(transport));
+            Order(host, "Unload", transport, scout);
+            Order(host, "Unload", transport, scout);
 
             Assert.Equal(1, slots);
-            Assert.Equal(0, slotsAfterTwice);
-            Assert.Equal(new Vector3(new Vector2(13, 8), 0), at);
-        }
+            Assert.Equal(0, SessionSteps.Read(host, () => SlotsTaken(transport)));
+            Assert.Equal(new Vector3(new Vector2(13, 8), 0), SessionSteps.Read(host, () => scout.Get<Position3DModel>().Position));
+        });
     }
 }

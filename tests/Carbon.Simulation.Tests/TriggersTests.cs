@@ -232,15 +232,11 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(new[] { "Construction complete for the wall" }, told.ToArray());
         }
 
-        // The shipped data with the level's power-up locations laid out.
-        private static string WritePowerUpLevel(double maximumActivationTime = 5) => SessionSteps.WriteData(data =>
+        // The shipped data with the power-ups' maximum activation time.
+        private static string WritePowerUpLevel(double maximumActivationTime) => SessionSteps.WriteData(data =>
         {
             foreach (System.Text.Json.Nodes.JsonNode entry in data)
             {
-                if ((string)entry["type"] == "LevelAttributes")
-                {
-                    entry["PowerUpEntitiesLayer"] = 5740;
-                }
                 if ((string)entry["type"] == "PowerUpManagerAttributes")
                 {
                     entry["MaximumActivationTime"] = maximumActivationTime;
@@ -261,23 +257,21 @@ namespace Carbon.Simulation.Tests
         }
 
         // The level's power-up group idles for a second, counts down half a second and opens its
-        // mandatory crate at its location; the scout walks onto it, gets the crate's action and
-        // the pick-up is told, and the crate is gone.
+        // mandatory crate at its location (the shipped level's power-up layer); the scout, ordered
+        // to move onto it, gets the crate's action and the pick-up is told, and the crate is gone.
         [Fact]
         public void APowerUpGroupSpawnsItsPowerUpAfterItsIdleTimeAndAUnitReachingItGetsItsAction()
         {
-            string dataFolder = WritePowerUpLevel();
             var actions = new ConcurrentQueue<string>();
             var pickups = new ConcurrentQueue<string>();
             uint spawnFrame = 0;
             Entity<Sim> scout = Entity<Sim>.None, crate = Entity<Sim>.None;
-            SessionSteps.InSession(SessionSteps.StartSession(dataFolder, 0), host =>
+            SessionSteps.InSession(SessionSteps.StartSession(null, 0), host =>
             {
-                System.IO.Directory.Delete(dataFolder, true);
                 SessionSteps.Run(host, sim =>
                 {
                     scout = Scout(sim);
-                    Place(scout, 5, 5);
+                    Place(scout, 36, 40);
                     sim.AddHandler<EnqueueActionEvent>(e => actions.Enqueue(Name(e.Action) + (e.Principal == scout ? " for scout" : " for other")));
                     sim.AddHandler<PowerUpPickedUpEvent>(e => pickups.Enqueue(e.PowerUpAttributes.Name + " at " + e.LocationName + (e.CollectingEntity == scout ? " by scout" : " by other")));
                 }, untilNextFrame: true);
@@ -290,9 +284,8 @@ namespace Carbon.Simulation.Tests
                     }, untilNextFrame: true);
                 }
                 Assert.True(crate.IsValid);
-                SessionSteps.Run(host, sim => Place(scout, 40, 40), untilNextFrame: true);
-                SessionSteps.Run(host, sim => { }, untilNextFrame: true);
-                SessionSteps.Run(host, sim => crate = Crate(sim));
+                SessionSteps.Cast(host, "Move", scout, Target<Sim>.Create(new Vector3(new Vector2(40, 40), Real.Zero)));
+                Assert.True(SessionSteps.StepUntil(host, () => !crate.IsValid, 20));
             });
 
             // Ten idle frames and five of countdown at ten frames a second.
