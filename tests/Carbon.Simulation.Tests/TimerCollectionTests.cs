@@ -7,7 +7,7 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    public class RestTests
+    public class TimerCollectionTests
     {
         // A timer collection finds each timer by the type Setup gave it, and a timer only gathers
         // ticks between Start and Stop.
@@ -30,28 +30,6 @@ namespace Carbon.Simulation.Tests
             Assert.Same(moving, found);
             Assert.Equal(Real.Two, moving.Time);
             Assert.Equal(Real.Zero, attacking.Time);
-        }
-
-        // A tag collection that names one tag twice fails validation; distinct tags pass.
-        [Fact]
-        public void TagCollectionValidatorRejectsRepeatedTag()
-        {
-            var armoured = new Tag { TagID = new ID<Tag>(1) };
-            var flying = new Tag { TagID = new ID<Tag>(2) };
-            var validator = new TagCollectionAttributesValidator();
-
-            ValidationResult repeated = validator.Validate(null, new TagCollectionAttributes { Tags = new[] { RefTo(armoured), RefTo(flying), RefTo(armoured) } });
-            ValidationResult distinct = validator.Validate(null, new TagCollectionAttributes { Tags = new[] { RefTo(armoured), RefTo(flying) } });
-
-            Assert.False(repeated.IsPassed);
-            Assert.True(distinct.IsPassed);
-        }
-
-        private static Reference<Tag> RefTo(Tag tag)
-        {
-            var reference = new Reference<Tag>();
-            reference.SetReferenceObject(tag);
-            return reference;
         }
     }
 }
