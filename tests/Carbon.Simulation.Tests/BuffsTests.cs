@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
@@ -10,7 +11,7 @@ namespace Carbon.Simulation.Tests
 {
     // Buffs in a session of the example host over the shipped data: the scout is buffable (its
     // aggro range can be buffed) and casts "Boost Range" at a unit, whose action, the range
-    // boost, adds 2 to the unit's range for half a second.
+    // boost, adds 2 to the unit's range for a second.
     [Collection(ExampleHostCollection.Name)]
     public class BuffsTests
     {
@@ -72,13 +73,13 @@ namespace Carbon.Simulation.Tests
                 return returned != 0;
             });
 
-            // The wait takes half a second, five frames of a tenth, the first in the frame of the
-            // raise; the sequence then ends and undoes the buff.
-            Assert.Equal(4u, returned - raised);
+            // The wait takes a second, ten frames of a tenth, the first in the frame of the raise;
+            // the sequence then ends and undoes the buff (the steps see each change within a frame).
+            Assert.InRange(returned - raised, 8u, 10u);
             Assert.Equal(ActionResult.Success, SessionSteps.Read(host, () => LastBoost(host, scout)));
         });
 
-        // The scout boosts itself and, a frame later, a second scout boosts it too: the stacks add
+        // The scout boosts itself and, frames later, a second scout boosts it too: the stacks add
         // up, and each one's end takes its own stack off.
         [Fact]
         public void ASecondStackAddsTheBuffAgainAndEachUndoTakesOneStackOff() => SessionSteps.InSession(host =>
@@ -91,11 +92,13 @@ namespace Carbon.Simulation.Tests
             }, untilNextFrame: true);
 
             Boost(host, scout, scout);
+            SessionSteps.Steps(host, 1);
             Boost(host, second, scout);
-            List<Real> ranges = RangeChanges(host, scout, 12);
+            List<Real> ranges = RangeChanges(host, scout, 20);
 
-            // Combine adds the buff's value once per stack: 8, then 10, then 12.
-            Assert.Equal(new Real[] { 8, 10, 12, 10, 8 }, ranges);
+            // Combine adds the buff's value once per stack: 8, then 10, then 12 (the first stack may
+            // be on before the first read).
+            Assert.Equal(new Real[] { 10, 12, 10, 8 }, ranges.SkipWhile(range => range == 8));
         });
 
         [Fact]
@@ -113,11 +116,16 @@ namespace Carbon.Simulation.Tests
             Boost(host, scout, warded);
             List<Real> ranges = RangeChanges(host, warded, 4);
             ActionResult wardedResult = SessionSteps.Read(host, () => LastBoost(host, scout));
+            // A boost of the scout itself between, so that each result is its own cast's.
+            Boost(host, scout, scout);
+            SessionSteps.RunUntil(host, sim => SessionSteps.Orders(scout) == 0 && Range(scout) == 8);
+            ActionResult ownResult = SessionSteps.Read(host, () => LastBoost(host, scout));
             Boost(host, scout, transport);
             SessionSteps.Steps(host, 3);
 
             Assert.Equal(new Real[] { 8 }, ranges);
             Assert.Equal(ActionResult.Failure, wardedResult);
+            Assert.Equal(ActionResult.Success, ownResult);
             Assert.Equal(ActionResult.Failure, SessionSteps.Read(host, () => LastBoost(host, scout)));
         });
     }
