@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Data;
@@ -56,26 +57,33 @@ namespace Carbon.Simulation.Tests
         public void TheRangeBoostRaisesTheScoutsRangeWhileItLastsAndTheRangeReturnsWhenItEnds() => SessionSteps.InSession(host =>
         {
             Entity<Sim> scout = default;
-            SessionSteps.Run(host, sim => scout = Scout(sim));
             uint raised = 0, returned = 0;
-
-            Boost(host, scout, scout);
-            SessionSteps.RunUntil(host, sim =>
+            // The frames of the buff's requests are taken on the simulation thread as they are posted.
+            SessionSteps.Run(host, sim =>
             {
-                if (raised == 0 && Range(scout) == 10)
+                scout = Scout(sim);
+                sim.AddHandler<ModifyBuffRequestEvent>(e =>
                 {
-                    raised = sim.SimHead.Absolute;
-                }
-                if (raised != 0 && Range(scout) == 8)
-                {
-                    returned = sim.SimHead.Absolute;
-                }
-                return returned != 0;
+                    if (e.EntityToBuff == scout && e.BuffModification == ModificationOperation.Add)
+                    {
+                        raised = sim.SimHead.Absolute;
+                    }
+                    else if (e.EntityToBuff == scout)
+                    {
+                        returned = sim.SimHead.Absolute;
+                    }
+                });
             });
 
+            Boost(host, scout, scout);
+            bool wasRaised = SessionSteps.StepUntil(host, () => Range(scout) == 10, 20);
+            bool wasReturned = SessionSteps.StepUntil(host, () => Range(scout) == 8, 20);
+
             // The wait takes a second, ten frames of a tenth, the first in the frame of the raise;
-            // the sequence then ends and undoes the buff (the steps see each change within a frame).
-            Assert.InRange(returned - raised, 8u, 10u);
+            // the sequence then ends and undoes the buff.
+            Assert.True(wasRaised);
+            Assert.True(wasReturned);
+            Assert.Equal(9u, returned - raised);
             Assert.Equal(ActionResult.Success, SessionSteps.Read(host, () => LastBoost(host, scout)));
         });
 

@@ -1,4 +1,5 @@
 using System;
+using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation.Commands;
@@ -71,31 +72,28 @@ namespace Carbon.Simulation.Tests
         public void AnActionThatDependsOnAnotherWaitsForItThroughTheActionCollection() => SessionSteps.InSession(host =>
         {
             Entity<Sim> scout = Scout(host);
-            Cast(host, "Alert Later", scout);
             uint queuedFrame = 0, alertFrame = 0;
-            bool alertWhenQueued = true, runningWhenQueued = false, collectionAfter = true;
+            // The frames of the queueing and of the raise are taken on the simulation thread as they are posted.
+            SessionSteps.Run(host, sim =>
+            {
+                sim.AddHandler<EnqueueActionEvent>(e => queuedFrame = queuedFrame == 0 && e.ExecutingEntity == scout ? sim.SimHead.Absolute : queuedFrame);
+                sim.AddHandler<ApplyTagsModificationEvent>(e => alertFrame = e.Entity == scout && e.Operation == ModificationOperation.Add ? sim.SimHead.Absolute : alertFrame);
+            });
+            Cast(host, "Alert Later", scout);
+            bool alertWhenQueued = true, runningWhenQueued = false;
             SessionSteps.RunUntil(host, sim =>
             {
-                queuedFrame = sim.SimHead.Absolute;
                 alertWhenQueued = Holds(host, scout, "Is alert");
                 return runningWhenQueued = scout.TryGetComponent(out ActionCollectionComponent collection) && collection.Children.Count == 1;
             });
-            for (int i = 0; i < 20 && alertFrame == 0; ++i)
-            {
-                SessionSteps.Run(host, sim =>
-                {
-                    if (Holds(host, scout, "Is alert"))
-                    {
-                        alertFrame = sim.SimHead.Absolute;
-                        collectionAfter = scout.HasComponent<ActionCollectionComponent>();
-                    }
-                }, untilNextFrame: true);
-            }
+            bool alert = SessionSteps.StepUntil(host, () => Holds(host, scout, "Is alert"), 20);
+            bool collectionAfter = SessionSteps.Read(host, () => scout.HasComponent<ActionCollectionComponent>());
 
             Assert.False(alertWhenQueued);
             Assert.True(runningWhenQueued);
-            // Ten frames of 0.1 s, one more where the fixed-point tenths fall short of a second.
-            Assert.InRange(alertFrame - queuedFrame, 10u, 11u);
+            Assert.True(alert);
+            // Ten frames of 0.1 s, the first the frame it was queued in.
+            Assert.Equal(9u, alertFrame - queuedFrame);
             Assert.False(collectionAfter);
         });
 
