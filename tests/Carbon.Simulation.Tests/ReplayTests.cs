@@ -13,28 +13,39 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    // Replays: a session of the example host records its commands to a replay file, and a second
-    // host plays the file back through the controller's playback, which checks each frame's
-    // recorded checksum.
+    // Replays: a session of the example host (its start loadout holds a Barracks too) records its
+    // commands to a replay file, and a second host plays the file back through the controller's
+    // playback, which checks each frame's recorded checksum.
     [Collection(ExampleHostCollection.Name)]
     public class ReplayTests
     {
         // What a session did: each frame's checksum, the commands that ran by the frame they ran
-        // on, and where the scout stood last.
+        // on, and where each entity (by id) stood last; its start scout and the scout it trained.
         private sealed class Session
         {
             public ExampleHost Host;
             public readonly ConcurrentDictionary<uint, int> Checksums = new ConcurrentDictionary<uint, int>();
             public readonly ConcurrentQueue<(uint Frame, string Command)> Commands = new ConcurrentQueue<(uint, string)>();
             public volatile int LastFrame;
-            public Vector2 ScoutAt;
+            public readonly ConcurrentDictionary<int, Vector2> At = new ConcurrentDictionary<int, Vector2>();
+            public Entity<Sim> Scout;
+            public Entity<Sim> Trained;
         }
 
-        // Starts a host over the data folder (null: the shipped data) that records to or plays the
-        // replay file, and follows what it does.
-        private static Session Start(string record = null, string play = null, string dataFolder = null)
+        // The shipped data with a Barracks in the start loadout, 10 from the spawn on each axis,
+        // as the change leaves it.
+        private static string WriteData(Action<System.Text.Json.Nodes.JsonArray> change = null) => SessionSteps.WriteData(data =>
         {
-            var session = new Session { Host = new ExampleHost(dataFolder ?? System.IO.Path.Combine(AppContext.BaseDirectory, "data")) { RecordReplay = record, PlayReplay = play } };
+            data.Single(entry => (string)entry["name"] == "Start")["StartingEntityPositions"].AsArray().Add(System.Text.Json.Nodes.JsonNode.Parse(
+                @"{ ""OffsetFromSpawn"": { ""X"": 10, ""Y"": 10 }, ""EntityBlueprint"": 6108 }"));
+            change?.Invoke(data);
+        });
+
+        // Starts a host over the data folder that records to or plays the replay file, and follows
+        // what it does.
+        private static Session Start(string dataFolder, string record = null, string play = null)
+        {
+            var session = new Session { Host = new ExampleHost(dataFolder) { RecordReplay = record, PlayReplay = play } };
             session.Host.Controller.AfterSimTick += (frame, checksum) =>
             {
                 session.Checksums[frame.Absolute] = checksum.Value;
@@ -42,10 +53,12 @@ namespace Carbon.Simulation.Tests
             };
             session.Host.Start();
             Carbon.Core.Events.IEventReceiver events = session.Host.Controller.SimEventSystem;
-            Entity<Sim> scout = MovementTests.Scout(session.Host);
+            session.Scout = MovementTests.Scout(session.Host);
             events.AddHandler<RecordChatCommandEvent>(e => session.Commands.Enqueue(((uint)session.LastFrame + 1, e.ChatText)));
-            events.AddHandler<EnqueueAbilityOrderEvent>(e => session.Commands.Enqueue(((uint)session.LastFrame + 1, $"{e.Ability.Name} {e.IssuingCommander.Id} {e.Targets[0].TargetPosition}")));
-            events.AddHandler<PositionChangedEvent>(e => session.ScoutAt = e.Entity == scout ? e.NewPosition.XZ : session.ScoutAt);
+            events.AddHandler<EnqueueAbilityOrderEvent>(e => session.Commands.Enqueue(((uint)session.LastFrame + 1,
+                $"{e.Ability.Name} {e.IssuingCommander.Id} {(e.Targets.Count > 0 ? e.Targets[0].TargetPosition.ToString() : "")}")));
+            events.AddHandler<EntityProducedEvent>(e => session.Trained = e.ProducedEntity);
+            events.AddHandler<PositionChangedEvent>(e => session.At[e.Entity.Id] = e.NewPosition.XZ);
             return session;
         }
 
@@ -59,24 +72,32 @@ namespace Carbon.Simulation.Tests
             Assert.True(session.Host.Controller.ScheduleCommand(chat));
         }
 
-        // The scout is sent to the point, and the session runs until it stands there.
-        private static void Move(Session session, Vector2 point)
+        // The unit is sent to the point, and the session runs until it stands there.
+        private static void Move(Session session, Entity<Sim> unit, Vector2 point)
         {
-            SessionSteps.Cast(session.Host, "Move", MovementTests.Scout(session.Host), Target<Sim>.Create(new Vector3(point, Real.Zero)));
-            Assert.True(session.Host.WaitUntil(() => (session.ScoutAt - point).Magnitude < (Real)0.01, SessionSteps.Timeout));
+            SessionSteps.Cast(session.Host, "Move", unit, Target<Sim>.Create(new Vector3(point, Real.Zero)));
+            Assert.True(session.Host.WaitUntil(() => session.At.TryGetValue(unit.Id, out Vector2 at) && (at - point).Magnitude < (Real)0.01, SessionSteps.Timeout));
         }
 
-        // Records a session of two chat commands and two moves to the file; the session ends with
-        // its end command, which the recording holds too.
-        private static Session Record(string file)
+        // Records a session of two chat commands, a move of the start scout, the Barracks' training
+        // of a scout and a move of the trained scout to the file; the session ends with its end
+        // command, which the recording holds too.
+        private static Session Record(string file, string dataFolder)
         {
-            Session recording = Start(record: file);
+            Session recording = Start(dataFolder, record: file);
             try
             {
                 Chat(recording, "hello");
-                Move(recording, new Vector2(12, 8));
+                Move(recording, recording.Scout, new Vector2(12, 8));
                 Chat(recording, "again");
-                Move(recording, new Vector2(12, 11));
+                Entity<Sim> barracks = Entity<Sim>.None;
+                foreach (Entity<Sim> entity in recording.Host.Controller.EntitySystem.Query().HasAll<ProductionComponent>())
+                {
+                    barracks = entity;
+                }
+                SessionSteps.Cast(recording.Host, "Train Scout", barracks);
+                Assert.True(recording.Host.WaitUntil(() => recording.Trained.IsValid, SessionSteps.Timeout));
+                Move(recording, recording.Trained, new Vector2(30, 30));
             }
             finally
             {
@@ -86,9 +107,9 @@ namespace Carbon.Simulation.Tests
         }
 
         // Plays the file back until the recorded end command ends the session.
-        private static Session Play(string file, string dataFolder = null)
+        private static Session Play(string file, string dataFolder)
         {
-            Session playback = Start(play: file, dataFolder: dataFolder);
+            Session playback = Start(dataFolder, play: file);
             Assert.True(playback.Host.WaitUntil(() => playback.Host.Controller.ThreadsShouldExitNow, SessionSteps.Timeout));
             SessionSteps.EndSession(playback.Host);
             return playback;
@@ -98,21 +119,23 @@ namespace Carbon.Simulation.Tests
         public void ARecordedSessionPlaysBackItsCommandsOnTheirFramesWithTheRecordedChecksums()
         {
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "replay-" + Guid.NewGuid().ToString("N") + ".rply");
+            string dataFolder = WriteData();
             try
             {
-                Session recording = Record(file);
-                Assert.Equal(4, recording.Commands.Count);
-                Assert.Equal(new Vector2(12, 11), recording.ScoutAt);
+                Session recording = Record(file, dataFolder);
+                Assert.Equal(5, recording.Commands.Count);
+                Assert.Equal(new Vector2(30, 30), recording.At[recording.Trained.Id]);
 
-                Session playback = Play(file);
+                Session playback = Play(file, dataFolder);
 
                 Assert.Equal(recording.Commands.ToArray(), playback.Commands.ToArray());
                 Assert.Equal(recording.Checksums.OrderBy(c => c.Key), playback.Checksums.OrderBy(c => c.Key));
                 Assert.Null(playback.Host.Controller.DesyncDump);
-                Assert.Equal(recording.ScoutAt, playback.ScoutAt);
+                Assert.Equal(recording.At.OrderBy(a => a.Key), playback.At.OrderBy(a => a.Key));
             }
             finally
             {
+                Directory.Delete(dataFolder, true);
                 File.Delete(file);
             }
         }
@@ -124,9 +147,10 @@ namespace Carbon.Simulation.Tests
         public void APlaybackFrameThatEndsWithAnotherChecksumThanRecordedIsADesyncOnThatFrame()
         {
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "replay-" + Guid.NewGuid().ToString("N") + ".rply");
-            string dataFolder = SessionSteps.WriteData(data => data.Single(entry => (string)entry["name"] == "Scout mover")["MaximumSpeed"] = 5);
-            Session recording = Record(file);
-            Session playback = Start(play: file, dataFolder: dataFolder);
+            string recordedData = WriteData();
+            string dataFolder = WriteData(data => data.Single(entry => (string)entry["name"] == "Scout mover")["MaximumSpeed"] = 5);
+            Session recording = Record(file, recordedData);
+            Session playback = Start(dataFolder, play: file);
             try
             {
                 Assert.True(playback.Host.WaitUntil(() => playback.Host.Controller.DesyncDump != null, SessionSteps.Timeout));
@@ -140,6 +164,7 @@ namespace Carbon.Simulation.Tests
             finally
             {
                 playback.Host.Stop();
+                Directory.Delete(recordedData, true);
                 Directory.Delete(dataFolder, true);
                 File.Delete(file);
             }

@@ -21,10 +21,14 @@ namespace Carbon.Core.Entities
             LitJson.JsonEngineTypes.RegisterEntity<TEntity>();
         }
 
-        internal Entity(EntitySlot<TEntity> slot)
+        internal Entity(EntitySlot<TEntity> slot) : this(slot, slot.Generation)
+        {
+        }
+
+        internal Entity(EntitySlot<TEntity> slot, int generation)
         {
             mSlot = slot;
-            mGeneration = slot.Generation;
+            mGeneration = generation;
         }
 
         public bool IsValid => mSlot != null && mSlot.Generation == mGeneration;

@@ -127,6 +127,17 @@ namespace Carbon.Core.Entities
             return entity.IsValid;
         }
 
+        // The handle of the id and generation, made or not yet made: valid while that entity lives.
+        internal Entity<TEntity> GetHandle(int id, int generation)
+        {
+            if (id <= 0 || id >= mSlots.Length)
+            {
+                return default;
+            }
+            var slot = mSlots[id] ??= new EntitySlot<TEntity>(id, mMaxComponentsPerEntity) { System = this };
+            return new Entity<TEntity>(slot, generation);
+        }
+
         // True while the entity is alive in this system (a handle of another system is not).
         public bool Contains(Entity<TEntity> entity)
         {

@@ -127,13 +127,14 @@ namespace Carbon.Core.IO.Streams
 
         public T ReadValue<T>() => Read<T>();
 
-        // Resolved against the entity system created last; a handle whose entity is gone reads as none.
+        // The handle of that id and generation in the entity system created last: it is that entity
+        // while it lives, whether the game made it before the read or makes it after (a replay's commands).
         public Entity<T> ReadEntity<T>() where T : EntityType
         {
             int id = ReadInt32();
             int generation = ReadInt32();
             EntitySystem<T> entities = EntitySystem<T>.sLatest;
-            return entities != null && entities.TryGetEntity(id, out Entity<T> entity) && entity.Generation == generation ? entity : default;
+            return entities != null ? entities.GetHandle(id, generation) : default;
         }
 
         // False for a null collection (count -1).
