@@ -255,7 +255,10 @@ namespace Carbon.Simulation.Tests
             try
             {
                 peers[1].Session.Leave();
-                EndPeers(peers[1]);
+                // The quitting peer's simulation ends now; its teardown waits until the other's
+                // has ended, as the sessions of one process share the components' static pools.
+                peers[1].Host.Controller.ScheduleCommand(new SimCommandEnd());
+                peers[1].Host.WaitUntil(() => peers[1].Host.Controller.ThreadsShouldExitNow, kTimeout);
                 uint left = peers[0].Processed;
 
                 Assert.True(peers[0].Host.WaitUntil(() => peers[0].Results.Contains(SimControllerResultType.StalledOnPlayerDropSynchronization), kTimeout));
@@ -268,6 +271,7 @@ namespace Carbon.Simulation.Tests
             finally
             {
                 EndPeers(peers[0]);
+                peers[1].Host.Stop();
             }
         }
     }
