@@ -1,7 +1,6 @@
 using System;
 using System.Text.Json.Nodes;
 using Carbon.Core.Entities;
-using Carbon.Core.IO.Streams;
 using Carbon.Simulation;
 using Carbon.Simulation.Commands;
 using Carbon.Simulation.Data;
@@ -25,12 +24,12 @@ namespace Carbon.Simulation.Tests
 
         // Makes an entity of the blueprint up to Instantiation on the simulation's thread, notes
         // its components, then advances it to Completed and notes them again.
-        private sealed class MakeStagedEntityCommand : SimCommandBase<MakeStagedEntityCommand>
+        private sealed class MakeStagedEntityCommand : ProbeCommand
         {
             public EntityBlueprint Blueprint;
             public volatile string Seen;
 
-            public override void Execute(SimulationBase sim)
+            protected override void Run(Sim.Simulation sim)
             {
                 Entity<Sim> entity = sim.MakeAndInitializeEntity(new EntityMakerPayload<SimCreationPayload>
                 {
@@ -43,12 +42,6 @@ namespace Carbon.Simulation.Tests
                 sim.UpdateEntityLifetimeStage(entity, EntityLifetimeStage.Completed);
                 Seen = $"{instantiated} | {entity.Has<AggroComponent>()} {entity.Has<AggroReactionComponent>()} {entity.GetComponent<CommanderOwnership<Sim>>().CommanderEntity == Owner}";
             }
-
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-            protected override int OnGetChecksum() => 0;
-            protected override void OnWrite(BinaryStreamWriter writer) { }
-            protected override void OnRead(BinaryStreamReader reader) { }
         }
 
         [Fact]

@@ -4,7 +4,6 @@ using System.IO;
 using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
-using Carbon.Core.IO.Streams;
 using Carbon.Simulation;
 using Carbon.Simulation.Commands;
 using Carbon.Simulation.Data;
@@ -19,19 +18,6 @@ namespace Carbon.Simulation.Tests
     [Collection(ExampleHostCollection.Name)]
     public class HostJobsTests
     {
-        // Runs a host-given step on the simulation thread as a frame's command.
-        private sealed class OnSimCommand : SimCommandBase<OnSimCommand>
-        {
-            public Action<Sim.Simulation> Run;
-
-            public override void Execute(SimulationBase sim) => Run((Sim.Simulation)sim);
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-            protected override int OnGetChecksum() => 0;
-            protected override void OnWrite(BinaryStreamWriter writer) { }
-            protected override void OnRead(BinaryStreamReader reader) { }
-        }
-
         private static readonly TimeSpan kTimeout = TimeSpan.FromSeconds(10);
 
         private static ExampleHost StartHost()
@@ -62,7 +48,7 @@ namespace Carbon.Simulation.Tests
                 Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= 2, kTimeout));
 
                 ((ICommandScheduler)host.Controller).RequestSwapCommander(commander, commander);
-                host.Controller.ScheduleCommand(new OnSimCommand { Run = sim => { } });
+                host.Controller.ScheduleCommand(new StepCommand { Step = sim => { } });
                 Assert.True(host.WaitUntil(() => swaps.Count == 1, kTimeout));
                 Assert.Equal(0, host.Slots.GetPlayerSlotByControlEntity(commander));
             }
@@ -99,9 +85,9 @@ namespace Carbon.Simulation.Tests
             try
             {
                 Entity<Sim> commander = host.Controller.LocalSimCommander;
-                host.Controller.ScheduleCommand(new OnSimCommand
+                host.Controller.ScheduleCommand(new StepCommand
                 {
-                    Run = sim =>
+                    Step = sim =>
                     {
                         var rank = new Collection<Entity<Sim>>();
                         rank.Add(commander);
@@ -134,10 +120,10 @@ namespace Carbon.Simulation.Tests
             try
             {
                 Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= 3, kTimeout));
-                host.Controller.ScheduleCommand(new OnSimCommand { Run = sim => { } });
-                host.Controller.ScheduleCommand(new OnSimCommand
+                host.Controller.ScheduleCommand(new StepCommand { Step = sim => { } });
+                host.Controller.ScheduleCommand(new StepCommand
                 {
-                    Run = sim => seen.Enqueue((sim.SimHead.Absolute, sim.ConsistencyRecordStore.Length, sim.ConsistencyRecordStore.Debug_EmitSelfState()))
+                    Step = sim => seen.Enqueue((sim.SimHead.Absolute, sim.ConsistencyRecordStore.Length, sim.ConsistencyRecordStore.Debug_EmitSelfState()))
                 });
                 Assert.True(host.WaitUntil(() => seen.Count == 1, kTimeout));
             }
@@ -149,7 +135,7 @@ namespace Carbon.Simulation.Tests
             // The commands run before their frame steps: every frame before it (from frame 1) left
             // its record.
             Assert.Equal((int)frame - 1, records);
-            Assert.Matches($"executed .*{nameof(OnSimCommand)}", state);
+            Assert.Matches($"executed .*{nameof(ProbeCommand)}", state);
         }
 
         [Fact]

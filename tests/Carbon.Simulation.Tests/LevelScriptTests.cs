@@ -4,7 +4,6 @@ using System.Reflection;
 using Carbon.Attributes;
 using Carbon.Audio;
 using Carbon.Core.Entities;
-using Carbon.Core.IO.Streams;
 using Carbon.Core.Services;
 using Carbon.Core.Utility.Profiler;
 using Carbon.Scripting.Lua;
@@ -19,33 +18,6 @@ namespace Carbon.Simulation.Tests
     [Collection(nameof(StartProcessorsTests))]
     public class LevelScriptTests
     {
-        // Runs its step on the simulation thread, on the frame it is scheduled for.
-        private sealed class StepCommand : SimCommandBase<StepCommand>
-        {
-            public Action<Sim.Simulation> Step;
-            public volatile bool Executed;
-
-            public override void Execute(SimulationBase sim)
-            {
-                Step((Sim.Simulation)sim);
-                Executed = true;
-            }
-
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-
-            protected override int OnGetChecksum() => 0;
-
-            protected override void OnWrite(BinaryStreamWriter writer)
-            {
-            }
-
-            protected override void OnRead(BinaryStreamReader reader)
-            {
-            }
-        }
-
         // Starts a session and runs each command on its own frame, each after the previous
         // command's frame is fully processed.
         private static void RunCommands(Func<IFrameController, SimCommandBase[]> build)
@@ -63,6 +35,7 @@ namespace Carbon.Simulation.Tests
                     if (command is StepCommand step)
                     {
                         Assert.True(host.WaitUntil(() => step.Executed, TimeSpan.FromSeconds(10)));
+                        Assert.Null(step.Failure);
                         uint frame = host.Frames.LastProcessedSimFrame.Absolute;
                         Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute > frame, TimeSpan.FromSeconds(10)));
                     }

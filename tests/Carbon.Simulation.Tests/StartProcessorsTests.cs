@@ -1,6 +1,5 @@
 using System;
 using Carbon.Core.Entities;
-using Carbon.Core.IO.Streams;
 using Carbon.Simulation;
 using Carbon.Simulation.Commands;
 using CarbonSimulationExample;
@@ -19,32 +18,16 @@ namespace Carbon.Simulation.Tests
     {
         // On its frame the command makes an entity and asks for its despawn; the joined
         // DespawnProcessor carries the despawn out when the processors run, later in that frame.
-        private sealed class DespawnProbeCommand : SimCommandBase<DespawnProbeCommand>
+        private sealed class DespawnProbeCommand : ProbeCommand
         {
             public Entity<Sim> Probe;
             public bool AliveAfterRequest;
-            public volatile bool Executed;
 
-            public override void Execute(SimulationBase sim)
+            protected override void Run(Sim.Simulation sim)
             {
-                Probe = ((Sim.Simulation)sim).MakeEntity("probe");
+                Probe = sim.MakeEntity("probe");
                 sim.Post(TriggerEntityDespawnEvent.GetEvent(Probe));
                 AliveAfterRequest = Probe.IsAlive;
-                Executed = true;
-            }
-
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-
-            protected override int OnGetChecksum() => 0;
-
-            protected override void OnWrite(BinaryStreamWriter writer)
-            {
-            }
-
-            protected override void OnRead(BinaryStreamReader reader)
-            {
             }
         }
 
@@ -59,6 +42,7 @@ namespace Carbon.Simulation.Tests
                 Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute >= 2, TimeSpan.FromSeconds(10)));
                 Assert.True(host.Controller.ScheduleCommand(probe));
                 Assert.True(host.WaitUntil(() => probe.Executed, TimeSpan.FromSeconds(10)));
+                Assert.Null(probe.Failure);
                 uint frame = host.Frames.LastProcessedSimFrame.Absolute;
                 Assert.True(host.WaitUntil(() => host.Frames.LastProcessedSimFrame.Absolute > frame, TimeSpan.FromSeconds(10)));
             }

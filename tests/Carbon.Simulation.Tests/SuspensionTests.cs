@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Carbon.Core.Entities;
-using Carbon.Core.IO.Streams;
 using Carbon.Simulation;
 using Carbon.Simulation.Commands;
 using CarbonSimulationExample;
@@ -16,15 +15,13 @@ namespace Carbon.Simulation.Tests
         // On its frame the command joins a SuspendedProcessor to the running simulation and sends
         // it suspension requests, as ModifySuspendStateAction does, noting the flag and the
         // change events after each.
-        private sealed class SuspensionProbeCommand : SimCommandBase<SuspensionProbeCommand>
+        private sealed class SuspensionProbeCommand : ProbeCommand
         {
             public Entity<Sim> Commander;
             public readonly List<string> Steps = new List<string>();
-            public volatile bool Executed;
 
-            public override void Execute(SimulationBase sim)
+            protected override void Run(Sim.Simulation simulation)
             {
-                var simulation = (Sim.Simulation)sim;
                 var processor = new SuspendedProcessor();
                 var changes = new List<SuspensionStateChange>();
                 Carbon.Core.Events.EventHandler<EntitySuspensionStateChangedEvent<Sim>> onChanged = ev => changes.Add(ev.NewSuspensionState);
@@ -35,32 +32,17 @@ namespace Carbon.Simulation.Tests
                     Entity<Sim> unit = simulation.MakeEntity("unit");
                     foreach (SuspensionStateChange request in new[] { SuspensionStateChange.Suspend, SuspensionStateChange.Suspend, SuspensionStateChange.Unsuspend, SuspensionStateChange.Unsuspend })
                     {
-                        sim.Post(ModifyEntitySuspensionStateEvent.GetEvent(unit, request));
+                        simulation.Post(ModifyEntitySuspensionStateEvent.GetEvent(unit, request));
                         Steps.Add($"{request}:{unit.Has<SuspendedFlag>()}:{changes.Count}");
                     }
-                    sim.Post(ModifyEntitySuspensionStateEvent.GetEvent(Commander, SuspensionStateChange.Suspend));
+                    simulation.Post(ModifyEntitySuspensionStateEvent.GetEvent(Commander, SuspensionStateChange.Suspend));
                     Steps.Add($"commander:{Commander.Has<SuspendedFlag>()}:{changes.Count}");
                 }
                 finally
                 {
                     simulation.RemoveHandler(onChanged);
                     processor.OnShutdown(simulation);
-                    Executed = true;
                 }
-            }
-
-            public override bool ValidateSim(EntitySystem<Sim> againstEntities) => true;
-
-            public override bool ValidatePres<TPresEntity>(EntitySystem<TPresEntity> againstEntities, ICommanderInteractionProvider<TPresEntity> allowedInteractions, EntityMap<Sim, TPresEntity> entityMap) => true;
-
-            protected override int OnGetChecksum() => 0;
-
-            protected override void OnWrite(BinaryStreamWriter writer)
-            {
-            }
-
-            protected override void OnRead(BinaryStreamReader reader)
-            {
             }
         }
 
@@ -77,6 +59,7 @@ namespace Carbon.Simulation.Tests
                 probe.Commander = host.Controller.LocalSimCommander;
                 Assert.True(host.Controller.ScheduleCommand(probe));
                 Assert.True(host.WaitUntil(() => probe.Executed, TimeSpan.FromSeconds(10)));
+                Assert.Null(probe.Failure);
             }
             finally
             {
