@@ -183,8 +183,8 @@ namespace CarbonSimulationExample
 
         /// <summary>
         /// A recording goes to its file frame by frame from the first frame on. A playback loads its
-        /// file once the game's start has made the entities its commands name, and plays it from the
-        /// first frame to the last recorded one.
+        /// file at the game's start, when the entity system that its commands' entities are read
+        /// into stands, and plays it from the first frame to the last recorded one.
         /// </summary>
         private void StartReplay()
         {
