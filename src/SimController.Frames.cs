@@ -47,7 +47,8 @@ namespace Carbon.Simulation
         private SimFrameNumber mAwaitedFrame;
         private SimCommandBase[] mAwaitedCommands;
         /// <summary>
-        /// The commands of the frame being run, kept while a replay records, for the frame's record.
+        /// The commands of the frame being run, the players' and the controller's, kept while a
+        /// replay records, for the frame's record.
         /// </summary>
         private readonly Collection<SimCommandBase> mReplayFrameCommands = new Collection<SimCommandBase>();
 
@@ -279,6 +280,7 @@ namespace Carbon.Simulation
         {
             IConsistencyRecord record = mHistory.BeginFrameRecord(frame);
             mSim.Tick(frame, mNextCommands, record);
+            NoteReplayFrameCommands(mNextCommands.Items);
             mNextCommands.Clear();
             // The frame's checksum starts from the seed and takes what the frame's record gathered
             // (the processors' elements, the entities alive, the events posted), so it shows the
@@ -286,7 +288,8 @@ namespace Carbon.Simulation
             mSimChecksum.ComputeHash(mSim.GetConsistencyChecksumSeed());
             mSimChecksum.Add(((ConcreteConsistencyRecord)record).ConsistencyChecksum);
             mHistory.EndFrameRecord(record, mSimChecksum);
-            // A recording replay takes the frame's commands with the checksum the frame ended with.
+            // A recording replay takes the frame's commands (the players', then the controller's) with
+            // the checksum the frame ended with.
             if (mReplayService.IsRecording)
             {
                 mReplayService.SimReplay.WriteCommandsForFrame(frame, mSimChecksum, mReplayFrameCommands);
@@ -323,7 +326,7 @@ namespace Carbon.Simulation
         /// Keeps the frame's commands, in the order they run, while a replay records.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void NoteReplayFrameCommands(Span<SimCommandBase> commands)
+        private void NoteReplayFrameCommands(ReadOnlySpan<SimCommandBase> commands)
         {
             if (mReplayService.IsRecording)
             {

@@ -13,8 +13,8 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
-    // Replays: a session of the example host (its start loadout holds a Barracks too) records its
-    // commands to a replay file, and a second host plays the file back through the controller's
+    // Replays: a session of the example host on two slots (its start loadout holds a Barracks too)
+    // records its commands to a replay file, and a second host plays the file back through the controller's
     // playback, which checks each frame's recorded checksum.
     [Collection(ExampleHostCollection.Name)]
     public class ReplayTests
@@ -32,10 +32,12 @@ namespace Carbon.Simulation.Tests
             public Entity<Sim> Trained;
         }
 
-        // The shipped data with a Barracks in the start loadout, 10 from the spawn on each axis,
-        // as the change leaves it.
+        // The shipped data with a second slot, whose start has no loadout, and a Barracks in the
+        // start loadout, 10 from the spawn on each axis, as the change leaves it.
         private static string WriteData(Action<System.Text.Json.Nodes.JsonArray> change = null) => SessionSteps.WriteData(data =>
         {
+            SessionSteps.AddSecondSlot(data, "Rival", "Human", 40, 40, 30);
+            data[2]["StartLocations"][1].AsObject().Remove("Loadout");
             data.Single(entry => (string)entry["name"] == "Start")["StartingEntityPositions"].AsArray().Add(System.Text.Json.Nodes.JsonNode.Parse(
                 @"{ ""OffsetFromSpawn"": { ""X"": 10, ""Y"": 10 }, ""EntityBlueprint"": 6108 }"));
             change?.Invoke(data);
@@ -59,6 +61,8 @@ namespace Carbon.Simulation.Tests
                 $"{e.Ability.Name} {e.IssuingCommander.Id} {(e.Targets.Count > 0 ? e.Targets[0].TargetPosition.ToString() : "")}")));
             events.AddHandler<EntityProducedEvent>(e => session.Trained = e.ProducedEntity);
             events.AddHandler<PositionChangedEvent>(e => session.At[e.Entity.Id] = e.NewPosition.XZ);
+            events.AddHandler<SlotCommanderSwappedEvent>(e => session.Commands.Enqueue(((uint)session.LastFrame + 1,
+                $"swap {e.OldSlot} -> {e.NewSlot}, slot 0 is #{session.Host.Slots.GetControlEntityByPlayerSlot(0).Id}")));
             return session;
         }
 
@@ -80,8 +84,9 @@ namespace Carbon.Simulation.Tests
         }
 
         // Records a session of two chat commands, a move of the start scout, the Barracks' training
-        // of a scout and a move of the trained scout to the file; the session ends with its end
-        // command, which the recording holds too.
+        // of a scout, a move of the trained scout, and slot 0's swap to slot 1's commander, which
+        // runs with a third chat, to the file; the session ends with its end command, which the
+        // recording holds too.
         private static Session Record(string file, string dataFolder)
         {
             Session recording = Start(dataFolder, record: file);
@@ -98,6 +103,10 @@ namespace Carbon.Simulation.Tests
                 SessionSteps.Cast(recording.Host, "Train Scout", barracks);
                 Assert.True(recording.Host.WaitUntil(() => recording.Trained.IsValid, SessionSteps.Timeout));
                 Move(recording, recording.Trained, new Vector2(30, 30));
+                Entity<Sim> rival = recording.Host.Slots.GetControlEntityByPlayerSlot(1);
+                ((ICommandScheduler)recording.Host.Controller).RequestSwapCommander(recording.Host.Slots.GetControlEntityByPlayerSlot(0), rival);
+                Chat(recording, "swap");
+                Assert.True(recording.Host.WaitUntil(() => recording.Host.Slots.GetControlEntityByPlayerSlot(0) == rival, SessionSteps.Timeout));
             }
             finally
             {
@@ -123,7 +132,7 @@ namespace Carbon.Simulation.Tests
             try
             {
                 Session recording = Record(file, dataFolder);
-                Assert.Equal(5, recording.Commands.Count);
+                Assert.Equal(7, recording.Commands.Count);
                 Assert.Equal(new Vector2(30, 30), recording.At[recording.Trained.Id]);
 
                 Session playback = Play(file, dataFolder);
