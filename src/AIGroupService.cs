@@ -119,8 +119,6 @@ namespace Carbon.Simulation
         AddGroupMembers(newGroupEntity, members, mEntityProcess.EventSystem);
       }
 
-      moveGridList.Clear();
-
       if (moveGridList.Capacity > AIGroupProcessor.kGridMaxPoolSize * EntityConstants.MaxTeamCount)
       {
         moveGridList.SoftReset();
