@@ -375,9 +375,9 @@ namespace Carbon.Simulation
 
             Entities.Building.ForEach(buildingComponent =>
             {
-                // A building is accepted only when IsConstructed and IsGhost are both true and it
+                // A building is accepted only when it is constructed, is not a ghost, and it
                 // belongs to this commander.
-                if (!buildingComponent.IsConstructed || !buildingComponent.IsGhost || !commanderComponent.IsCommanders(buildingComponent.PlayerIndex))
+                if (!buildingComponent.IsConstructed || buildingComponent.IsGhost || !commanderComponent.IsCommanders(buildingComponent.PlayerIndex))
                 {
                     return;
                 }
@@ -851,6 +851,7 @@ namespace Carbon.Simulation
                                 ? blueprint.GetElement<ShipStateData>().PopulationCost
                                 : 0;
 
+                produceable.ResourcesCost.Clear();
                 produceable.ResourcesCost.AddRange(unitAttributes.BuildCost.Amount);
                 produceable.ProduceAbility = unitAttributes.BuildAbility.Produce;
                 produceable.Tag = unitAttributes.Tags.Count != 0 ? unitAttributes.Tags[0] : Tag.Default;
@@ -882,6 +883,7 @@ namespace Carbon.Simulation
                 produceable.TargetProportion = produceable.Entry.Proportion;
                 produceable.PopulationCost = blueprint.ContainsType<StaticStateData>() ? blueprint.GetElement<StaticStateData>().PopulationCost : 0;
 
+                produceable.ResourcesCost.Clear();
                 produceable.ResourcesCost.AddRange(buildingAttributes.BuildCost.Amount);
                 produceable.ProduceAbility = buildingAttributes.BuildAbility.Produce;
                 produceable.Tag = buildingAttributes.Tags.Count != 0 ? buildingAttributes.Tags[0] : Tag.Default;
@@ -963,11 +965,12 @@ namespace Carbon.Simulation
 
             specificationTier.Entries.ForEach(produceables, static (entry, produceables) =>
             {
+                entry.Total = default;
                 produceables.ForEach(produceable =>
                 {
                     if (ReferenceEquals(entry, produceable.Entry))
                     {
-                        // Totals accumulate on every call and are not reset here.
+                        // Totals are recounted on every call.
                         // InitializeWorldState overwrites them only when a tracker reporter
                         // exists.
                         entry.Total++;
@@ -1137,8 +1140,12 @@ namespace Carbon.Simulation
             var denominatorPrimary = worldState.Resources.TotalSum().ToQ64();
             var denominatorSecondary = normalisationFactor;
 
-            // A zero resource total or zero factor makes this division by zero; the factor itself
-            // is at least 1 by construction.
+            // A zero resource total scores zero; the factor itself is at least 1 by construction.
+            if (worldState.Resources.TotalSum() == 0)
+            {
+                return Real.Zero;
+            }
+
             return (numerator / (denominatorPrimary * denominatorSecondary));
         }
 
@@ -1164,7 +1171,12 @@ namespace Carbon.Simulation
             var state = worldState.Resources;
 
             // Slot 1 is excluded from the distance; the summed absolute gaps are divided by the
-            // total, so a zero total has no guard.
+            // total, and a zero total scores zero.
+            if (state.TotalSum() == 0)
+            {
+                return Real.Zero;
+            }
+
             return Real.One - (
                 Real.Abs(produceable.ResourcesCost[0] - state[0]) +
                 Real.Abs(produceable.ResourcesCost[2] - state[2]) +
@@ -1201,7 +1213,12 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Real GetPopulationScore(Produceable produceable, ProductionWorldState productionWorldState)
         {
-            // Free population is cap minus current. With no room left this divides by zero.
+            // Free population is cap minus current. With no room left the score is zero.
+            if (productionWorldState.PopulationCap == productionWorldState.Population)
+            {
+                return Real.Zero;
+            }
+
             return (Real)produceable.PopulationCost / (Real)(productionWorldState.PopulationCap - productionWorldState.Population);
         }
 

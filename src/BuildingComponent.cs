@@ -9,8 +9,8 @@ namespace Carbon.Simulation
 {
     /// <summary>
     /// A building as the AI infrastructure reads it: its entity, its commander's index, its owner,
-    /// whether it is constructed and stands as an entity of its own (a ghost: this version places no
-    /// separate placeholder), its tags, its unit data and its states.
+    /// whether it is constructed and whether it is a ghost (this version places no separate
+    /// placeholder, so none is), its tags, its unit data and its states.
     /// </summary>
     public sealed class BuildingComponent
     {
@@ -37,7 +37,6 @@ namespace Carbon.Simulation
                 PlayerIndex = commander.IsValid ? commander.Id : 0,
                 OwnerIndex = commander.IsValid ? commander.Id : 0,
                 IsConstructed = building.GetComponent<EntityInitializationComponent<Sim>>()?.CurrentLifetimeStage == EntityLifetimeStage.Completed,
-                IsGhost = true,
             };
             return view;
         }
