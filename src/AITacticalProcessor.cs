@@ -234,9 +234,12 @@ namespace Carbon.Simulation
             {
                 if (!HasDefenders(entity))
                 {
-                    // The return value is discarded. Only the work done inside the call has any
-                    // effect.
-                    CanTeamDefendBase(teamEntity: entity);
+                    // Fall back to base when the current wave can no longer hold its attack.
+                    if (CanTeamDefendBase(teamEntity: entity))
+                    {
+                        DetermineDefenseTarget(entity);
+                        ReturnToBase(mTeamMap.AIGroups[entity], mTeamMap.DefenseCommanders[entity]);
+                    }
                 }
             }
 
