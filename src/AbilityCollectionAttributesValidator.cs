@@ -49,8 +49,7 @@ namespace Carbon.Simulation
                     }
                 }
 
-                // An ability appearing twice anywhere across the collections fails, whether
-                // persistent or not.
+                // A persistent ability appearing twice anywhere across the collections fails.
                 for (int j = 0; j < collection.Abilities.Count; j++)
                 {
                     var ability = collection.Abilities[j];
@@ -67,16 +66,17 @@ namespace Carbon.Simulation
             for (int i = 0; i < obj.ContextAbilities.Count; ++i)
             {
                 var context = obj.ContextAbilities[i];
-                // Context entries go through the same set. A context ability that also sits in a
-                // lifetime collection is therefore reported as a duplicate.
+                // Context entries are looked up in the same set. A context ability that is not in
+                // a lifetime collection is reported as missing.
                 for (int j = 0; j < context.OnGround.Count; j++)
                 {
                     var ability = context.OnGround[j];
 
                     string message;
 
-                    if (!ValidateAndAddAbilityEntry(ability, abilities, persistentAbilities, out message))
+                    if (ability != null && !abilities.Contains(ability.Ability))
                     {
+                        message = string.Format(kContextAbilityMissing, ability.Ability?.Name);
                         return new ValidationResult(obj.ContextAbilities[i], ValidationResult.ResultValues.Failed, this.GetType().Name + " : \n" + message);
                     }
                 }
@@ -86,8 +86,9 @@ namespace Carbon.Simulation
                     var ability = context.OnEntity[j];
                     string message;
 
-                    if (!ValidateAndAddAbilityEntry(ability, abilities, persistentAbilities, out message))
+                    if (ability != null && !abilities.Contains(ability.Ability))
                     {
+                        message = string.Format(kContextAbilityMissing, ability.Ability?.Name);
                         return new ValidationResult(obj.ContextAbilities[i], ValidationResult.ResultValues.Failed, this.GetType().Name + " : \n" + message);
                     }
                 }
@@ -97,8 +98,9 @@ namespace Carbon.Simulation
                     var ability = context.OnRally[j];
                     string message;
 
-                    if (!ValidateAndAddAbilityEntry(ability, abilities, persistentAbilities, out message))
+                    if (ability != null && !abilities.Contains(ability.Ability))
                     {
+                        message = string.Format(kContextAbilityMissing, ability.Ability?.Name);
                         return new ValidationResult(obj.ContextAbilities[i], ValidationResult.ResultValues.Failed, this.GetType().Name + " : \n" + message);
                     }
                 }
@@ -151,8 +153,8 @@ namespace Carbon.Simulation
 
 
         /// <summary>
-        /// Fails on a null Ability or on one already in abilities. The message is set only on
-        /// failure. Persistent entries are also recorded in persistentAbilities.
+        /// Fails on a null Ability or on a persistent one already in persistentAbilities. The
+        /// message is set only on failure. Every entry is recorded in abilities.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ValidateAndAddAbilityEntry(AbilityForLifetimeStageEntry abilityEntry, HashSet<AbilityAttributes> abilities, HashSet<AbilityObjectBase> persistentAbilities, out string message)
@@ -165,7 +167,8 @@ namespace Carbon.Simulation
             }
 
             bool result = true;
-            if (!abilities.Add(abilityEntry.Ability))
+            abilities.Add(abilityEntry.Ability);
+            if (abilityEntry.Persistent && persistentAbilities.Contains(abilityEntry.Ability))
             {
                 message += String.Format(kDuplicateAbilityErrorMessage, abilityEntry.Ability.Name);
                 result = false;
