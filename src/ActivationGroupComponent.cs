@@ -36,7 +36,9 @@ namespace Carbon.Simulation
         protected override void OnPoolObjectReleased()
         {
             // Clears the collections instead of replacing them, since they are readonly and reused
-            // with the pooled instance; Strafe and FallbackAggroTarget are left as they were.
+            // with the pooled instance; Strafe and FallbackAggroTarget are reset to their defaults.
+            Strafe = false;
+            FallbackAggroTarget = default;
             Entities.Clear();
             AssignedOffsets.Clear();
             ConvexHull.Clear();
