@@ -96,7 +96,7 @@ namespace Carbon.Simulation
 						rtsGameMap = rtsGameMap
 					};
 
-					switch (actionExecutedByAOE.attributes.actionType)
+					switch (action.attributes.actionType)
 					{
 						case ActionAttributes.ActionType.Missile:
 						case ActionAttributes.ActionType.Projectile:
@@ -125,7 +125,7 @@ namespace Carbon.Simulation
 
 							break;
 						default:
-							debugLog.Error($"[AreaOfEffectAction] Unknown ActionType '{actionExecutedByAOE.attributes.actionType}' executed by AOE action, use accessory actions instead, or extend this function.");
+							debugLog.Error($"[AreaOfEffectAction] Unknown ActionType '{action.attributes.actionType}' executed by AOE action, use accessory actions instead, or extend this function.");
 
 							break;
 					}
