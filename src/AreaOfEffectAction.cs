@@ -201,9 +201,9 @@ namespace Carbon.Simulation
                 FalloffDamageEntry mindamageEntry = falloffAttributes.FalloffEntries[0];
                 FalloffDamageEntry maxDamageEntry = null;
                 FalloffDamageEntry closestOverFalloffEntry = mindamageEntry;
-                // The loop starts at 1, so entry 0 only seeds the farthest-range fallback and is
-                // never tested against the distance.
-                for (int i = 1; i < falloffAttributes.FalloffEntries.Count; ++i)
+                // The loop starts at 0, so entry 0 both seeds the farthest-range fallback and is
+                // tested against the distance.
+                for (int i = 0; i < falloffAttributes.FalloffEntries.Count; ++i)
                 {
                     FalloffDamageEntry currentEntry = falloffAttributes.FalloffEntries[i];
                     // Entry ranges are integers compared in fixed-point distance units.
