@@ -190,9 +190,12 @@ namespace Carbon.Simulation
             [ MethodImpl( MethodImplOptions.NoInlining ) ]
             bool IShapeQuery.Overlaps( Circle circle )
             {
-                // Excludes a circle only when it shares the ring's center and fits within the
-                // inner radius; off-center circles inside the hole still count.
-                return mOuterCircle.IsOverlappedBy( circle ) && !( Vector2.AlmostEqual( mInnerCircle.Center, circle.Center ) && circle.Radius <= mInnerCircle.Radius );
+                // Excludes a circle when it lies wholly within the inner radius, wherever it sits
+                // inside the hole.
+                var offset = circle.Center - mInnerCircle.Center;
+                var margin = mInnerCircle.Radius - circle.Radius;
+                var insideHole = circle.Radius <= mInnerCircle.Radius && offset.X * offset.X + offset.Y * offset.Y <= margin * margin;
+                return mOuterCircle.IsOverlappedBy( circle ) && !insideHole;
             }
         }
 
