@@ -297,7 +297,7 @@ namespace Carbon.Simulation
 
               closestLocalPosition = closestLocalPosition.Unorm;
 
-              var submitVec = (closestLocalPosition * closestDistanceAbs) * translationLength;
+              var submitVec = (-closestLocalPosition * closestDistanceAbs) * translationLength;
 
               submitVec += closestDistanceAbs * toGoalUnorm * translationLength;
 
@@ -408,7 +408,7 @@ namespace Carbon.Simulation
       var endDistance = Circle.Distance(obstacleCircle, new Circle(GetDestination(entity), entityCircle.Radius));
 
       // We can try to find another way.
-      return endDistance > Real.Zero;
+      return endDistance <= Real.Zero;
     }
 
     /// <summary>
@@ -432,7 +432,11 @@ namespace Carbon.Simulation
       if (destLength < (Real.Half + entityCircle.Radius))
       {
         longEnough = false;
-        // At zero length this divides by zero.
+        // At zero length there is no direction to sidestep from.
+        if (destLength == Real.Zero)
+        {
+          return Vector2.Zero;
+        }
         return new Vector2(toDestination.y / destLength, -toDestination.x / destLength);
       }
 
@@ -691,7 +695,7 @@ namespace Carbon.Simulation
       // obstacle.
       if (distanceResult.distance <= 0 || time <= Real.Zero)
       {
-        direction = ((entityVelocity.Length < Real.Epsilon1 ? entityPosition : entityVelocity) - obstaclePosition).Unorm;
+        direction = (entityPosition - obstaclePosition).Unorm;
       }
 
       var towardsTime = Real.One;
