@@ -375,21 +375,28 @@ namespace Carbon.Simulation
 
                 // Phase 2: resolve
 
-                // (we only want to delete buffs that have finished their propogation)
+                // (entities are resolved deepest first, once their propogation has finished)
 #pragma warning disable 168
-                if (sDepthToEntitiesScratchpad.ContainsKey(kMaxDepth - 1))
+                if (sDepthToEntitiesScratchpad.Count > 0)
 #pragma warning restore 168
                 {
                     // If something is about to be deleted, we might want to do something with it beforehand
                     //  (these weren't stored off in this manner previously for memory reasons, because
                     //  weren't available and available efficiently at the moment of buff removal. This
                     //  new scheme for buff processing enables a lot of optimizations.)
-                    Collection<Entity<TEntity>> entities = sDepthToEntitiesScratchpad[kMaxDepth - 1];
-                    for (int entityIndex = 0; entityIndex < entities.Count; entityIndex++)
+                    for (currentDepth = kMaxDepth - 1; currentDepth >= 0; currentDepth--)
                     {
-                        // The entities are copied into a scratchpad so that ResolveBuffs can use
-                        // payload indices that refer to this list and not to the depth map.
-                        entityScratchpad.Add(entities[entityIndex]);
+                        if (!sDepthToEntitiesScratchpad.ContainsKey(currentDepth))
+                        {
+                            continue;
+                        }
+                        Collection<Entity<TEntity>> entities = sDepthToEntitiesScratchpad[currentDepth];
+                        for (int entityIndex = 0; entityIndex < entities.Count; entityIndex++)
+                        {
+                            // The entities are copied into a scratchpad so that ResolveBuffs can use
+                            // payload indices that refer to this list and not to the depth map.
+                            entityScratchpad.Add(entities[entityIndex]);
+                        }
                     }
 
                     ResolveBuffs(entityScratchpad, buffCalculatedPayloadScratchpad);
@@ -532,9 +539,9 @@ namespace Carbon.Simulation
                                 sBuffModificationScratchpad.Clear();
                                 int countAtStart = buffableComponent.BuffBucket.Count;
                                 Collection<Buff<TEntity>> bucket = buffableComponent.BuffBucket;
-                                for (int i = 0; i < bucket.Count; i++)
+                                for (int i = 0; i < countAtStart; i++)
                                 {
-                                    Buff<TEntity> buff = bucket[i];
+                                    Buff<TEntity> buff = bucket[countAtStart - i - 1];
 
                                     // If a requested buff matches one already in the bucket, that
                                     // buff is updated in place, and it is removed from the request
