@@ -46,7 +46,7 @@ namespace Carbon.Simulation
                     // The frame number is older and we've been looping the buffer
                     if (memento.mFrameNumber < mFrames.LastProcessedSimFrame.Absolute)
                     {
-                        memento.mFrameNumber = mChecksums[i].mFrameNumber;
+                        memento = mChecksums[i];
                         lodgedChecksum = mChecksums[i].mChecksum;
 
                         // Don't update, we want them to "see" the bad checksum so they are aware of it 
