@@ -6,6 +6,7 @@ using Carbon.Core.Pipeline;
 using Carbon.Core.IO;
 using Carbon.Core.Resources;
 using System.Linq;
+using System.Threading;
 
 namespace Carbon.Simulation.Components.Levels
 {
@@ -59,15 +60,12 @@ namespace Carbon.Simulation.Components.Levels
         }
 
         /// <summary>
-        /// The finalizer clears the static field whichever instance runs it, so a collected chunk
-        /// also drops the shared singleton.
+        /// The finalizer clears the static field only when it still refers to the instance
+        /// being collected.
         /// </summary>
         ~LevelBinaryChunk()
         {
-            if (SingletonInstance != null)
-            {
-                SingletonInstance = null;
-            }
+            Interlocked.CompareExchange(ref SingletonInstance, null, this);
         }
 
         public static void ReleaseInstance()
