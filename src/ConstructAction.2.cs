@@ -18,6 +18,8 @@ namespace Carbon.Simulation
 			{
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				get;
+				[MethodImpl(MethodImplOptions.NoInlining)]
+				internal set;
 			} = false;
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -36,7 +38,7 @@ namespace Carbon.Simulation
 		protected sealed override void OnNewState(State state) { }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected sealed override void OnReleaseStateContainer(State state) { }
+		protected sealed override void OnReleaseStateContainer(State state) { state.IsInitialized = false; }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override ActionResult OnExecute(State state, Entity<Sim> principal, Target<Sim> accessory, ref ActionContext context, ActionDependencies dependencies, ActionThread thread) => Execute(state, principal, accessory, Provider.ConstructionBlueprint.Calculate(), entityProcess);
@@ -59,6 +61,7 @@ namespace Carbon.Simulation
 					}, state);
 					eventRegisterToSubscribe.SubscribeCallback(progressionEventType, state.ReferenceContext.EventReferenceContext.Handle, updateProgressionCallback);
 				}
+				state.IsInitialized = true;
 				return ActionResult.ExecutionPendingBegin;
 			}
 
