@@ -21,11 +21,11 @@ namespace Carbon.Simulation
             using (Profiler.Marker("ConstructionEnter"))
             {
                 ConstructorComponent constructorComponent = entity.Get<ConstructorComponent>();
-                UnderConstructionComponent underConstructionComponent = entity.Get<UnderConstructionComponent>();
+                UnderConstructionComponent underConstructionComponent = constructorComponent.CurrentEntityToConstruct != null ? constructorComponent.CurrentEntityToConstruct.Get<UnderConstructionComponent>() : null;
 
                 // Both branches behave the same way. With a target, movement toward it starts
                 // whatever the progress; without one, the goal exits.
-                if (underConstructionComponent.BuiltPercentage <= 0 && constructorComponent.CurrentEntityToConstruct != null)
+                if (constructorComponent.CurrentEntityToConstruct != null && underConstructionComponent.BuiltPercentage <= 0)
                 {
                     entity.AddOrReplace(new MovementAbilityComponent.Builder(constructorComponent.CurrentEntityToConstruct, underConstructionComponent.ConstructionAttributes.ConstructionMovementAttributesReference.Target).Build(), Graph.Constructor.MovementAbilityComponentIndex);
                     return;
@@ -81,8 +81,7 @@ namespace Carbon.Simulation
                     return;
                 }
 
-                // Promotes the next queued entity to current. This is marked Conditional("DEBUG"),
-                // so the call is compiled out of non-DEBUG builds.
+                // Promotes the next queued entity to current.
                 AssertStartConstruction(entity);
             }
         }
@@ -212,6 +211,7 @@ namespace Carbon.Simulation
                                 constructor.CurrentEntityToConstruct.Release(); // Construction finished, original entity has been replaced by the new construction
 
                             Exit(entity, entityProcess);
+                            return;
                         }
                         else
                         {
@@ -235,7 +235,6 @@ namespace Carbon.Simulation
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        [Conditional("DEBUG")]
         private void AssertStartConstruction(Entity<Sim> constructor)
         {
             ConstructorComponent constructorComponent = constructor.Get<ConstructorComponent>();
