@@ -160,9 +160,10 @@ namespace Carbon.Simulation.Data
                 return 0;
             }
 
-            // With no target finders on either side, the order falls back to comparing the ability
-            // references.
-            if (this.TargetFinderAttributes == null && other.TargetFinderAttributes == null)
+            // When either side has no target finder and both sides agree on having a requirement, the
+            // order falls back to comparing the ability references.
+            if ((this.TargetFinderAttributes == null || other.TargetFinderAttributes == null) &&
+                (this.ActivationRequirement == null) == (other.ActivationRequirement == null))
             {
                 return this.Ability.CompareTo(other.Ability);
             }
