@@ -58,8 +58,8 @@ namespace Carbon.Simulation.Data
         /// </summary>
         private Real _armorAmount;
         /// <summary>
-        /// Must be zero or more. With no constructor value it defaults to zero, so data that leaves
-        /// it out gets a multiplier of zero.
+        /// Must be zero or more. The constructor defaults it to one, so data that leaves
+        /// it out gets a multiplier of one.
         /// </summary>
         private Real _damageReceivedMultiplier;
         #endregion Fields
@@ -72,6 +72,7 @@ namespace Carbon.Simulation.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ArmorAttributes()
         {
+            _damageReceivedMultiplier = Real.One;
         }
 
         #endregion
