@@ -137,8 +137,13 @@ namespace Carbon.Simulation.Data
             for(int i=0;i<dataList.Count;i++)
             {
                 int slotIndex = dataList[i].PlayerSlot - 1;
-                // Assumes every entity has a team reference; a missing one makes this throw.
-                int teamIndex = (dataList[i].Team.ReferenceObject as TeamAttributes).TeamIndex;
+                // Entities with no team are left out of every team's count.
+                TeamAttributes team = (TeamAttributes)dataList[i].Team;
+                if (team == null)
+                {
+                    continue;
+                }
+                int teamIndex = team.TeamIndex;
                 if (slotIndex % playersPerTeam == 0 && teamIndex < mTeamsSetup.TeamCount)
                 {
                     ++slots[teamIndex];
@@ -228,9 +233,12 @@ namespace Carbon.Simulation.Data
             {
                 // Pairs need an even player count; 6 players make 3 pairs, so 9 entities give 3
                 // per pair.
-                result &= (mTeamsSetup.PlayerCount % 2) == 0;
-                result &= input.Count % (mTeamsSetup.PlayerCount / 2) == 0;
-                result &= mCompare(input.Count / (mTeamsSetup.PlayerCount / 2), expectedAmount);
+                result &= (mTeamsSetup.PlayerCount % 2) == 0 && mTeamsSetup.PlayerCount >= 2;
+                if (result)
+                {
+                    result &= input.Count % (mTeamsSetup.PlayerCount / 2) == 0;
+                    result &= mCompare(input.Count / (mTeamsSetup.PlayerCount / 2), expectedAmount);
+                }
             }
             else if (Filter == AmountTeamFilter.PerTeam)
             {
