@@ -158,10 +158,10 @@ namespace Carbon.Simulation
             var vectorToTravel = Vector2.Normalized(vectorToTarget - entityToDisplace.Data.Get<TransformData>().Position.Point);
             vectorToTravel.Scale(offsetDistance);
 
-            // The scaled direction vector itself is wrapped as the location.
+            // The scaled direction vector is added to the entity's position to form the location.
             displacementData.ReplaceDisplacedLocationInformation(
                 displaceTowardsLocationName,
-                new LocationTarget<Sim>(new Location(vectorToTravel))
+                new LocationTarget<Sim>(new Location(vectorToTravel + (Vector2)entityToDisplace.Data.Get<TransformData>().Position.Point))
                 {
                     PassingLocationTargetRange = Space.MinSpeedInterval
                 },
