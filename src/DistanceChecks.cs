@@ -27,8 +27,7 @@ namespace Carbon.Simulation
                 Circle circle,
                 Vector2 destination)
             {
-                // This test passes only when the destination lies exactly on the circle's edge,
-                // since a squared length is never below zero.
+                // This test passes when the destination lies on or inside the circle's edge.
                 Vector2 locationFrom = circle.Origin;
 
                 Real fromRadius = circle.Radius;
@@ -38,7 +37,7 @@ namespace Carbon.Simulation
                 // radius from the origin along the line to the destination.
                 Vector2 position = locationFrom + (direction.Normalized * fromRadius);
 
-                return (destination - position).SqrMagnitude <= 0;
+                return direction.SqrMagnitude <= fromRadius * fromRadius;
             }
         }
 
@@ -460,16 +459,15 @@ namespace Carbon.Simulation
                 Vector3 toPosition,
                 Real toRadius)
             {
-                // Unlike Distance2D this divides by the magnitude, so coincident centres have
-                // nothing to divide by.
+                // Unlike Distance2D this divides by the magnitude; coincident centres keep the
+                // zero vector as their direction.
                 Vector3 distance = (toPosition - fromPosition);
-                Vector3 normalizedDir = distance / distance.Magnitude;
+                Vector3 normalizedDir = distance.Magnitude > 0 ? distance / distance.Magnitude : distance;
                 Vector3 amount = (normalizedDir * (fromRadius + toRadius));
 
-                // The result is a magnitude and is never negative; spheres that overlap give a
-                // positive value, unlike the signed Distance2D. Example: centres 10 apart, radii 3
-                // and 2, gives 5; centres 4 apart gives 1.
-                return (distance - amount).Magnitude;
+                // The result is signed like Distance2D; spheres that overlap give a negative
+                // value. Example: centres 10 apart, radii 3 and 2, gives 5; centres 4 apart gives -1.
+                return distance.Magnitude - fromRadius - toRadius;
             }
         }
 
