@@ -49,11 +49,11 @@ namespace Carbon.Simulation
                 bool hasMoverAttributes = obj.ContainsType<MoverAttributes>();
 
                 // Ensure AbilityCollectionAttributes contains all the attributes that are needed
-                if (hasAbilityOrdersAttributes || hasWeaponEntityArrayAttributes || hasMoverAttributes)
+                if (!hasAbilityOrdersAttributes || !hasWeaponEntityArrayAttributes || !hasMoverAttributes)
                 {
                     var singleCollectionAttributes = obj.GetElementByType<AbilityCollectionAttributes>();
-                    // Abilities are gathered only when the blueprint has orders, weapon array or
-                    // mover attributes; otherwise nothing is checked. AddRangeUnique keeps one
+                    // Abilities are gathered only when the blueprint lacks orders, weapon array or
+                    // mover attributes; otherwise nothing can be missing. AddRangeUnique keeps one
                     // copy of each.
                     sAbilityCollectionScratchpad.AddRangeUnique(singleCollectionAttributes.CollectAbilities());
                 }
