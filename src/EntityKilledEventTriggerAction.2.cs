@@ -32,9 +32,18 @@ namespace Carbon.Simulation
 			{
 				var principal = Principal;
 
-				// Bail early if the principal was not the entity
-				// that was killed by the latest kill event.
-				if (ev.Entities[0] != principal)
+				// Bail early if the principal was not among the entities
+				// that were killed by the latest kill event.
+				var principalKilled = false;
+				foreach (var killed in ev.Entities)
+				{
+					if (killed == principal)
+					{
+						principalKilled = true;
+						break;
+					}
+				}
+				if (!principalKilled)
 					return;
 
 				// The principal will almost always have
