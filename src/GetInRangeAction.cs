@@ -74,6 +74,10 @@ namespace Carbon.Simulation
             {
                 return ActionResult.Executing;
             }
+            if (state.CallbackResult == GoalResult.Interrupted || state.CallbackResult == GoalResult.Exit)
+            {
+                return ActionResult.Failure;
+            }
             return ActionResult.Success;
         }
     }
