@@ -16,9 +16,9 @@ namespace Carbon.Simulation
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public override ValidationResult Validate( IAttributeDatabase attributeDb , GlobalStatusAttributes obj )
 		{
-			// The cast throws if the provider is not stateless, so only stateless providers reach
+			// The cast yields null if the provider is not stateless, so only stateless providers reach
 			// the type test.
-			StatelessActionProvider actionProvider = (StatelessActionProvider)obj.ActionProvider.Reference;
+			StatelessActionProvider actionProvider = obj.ActionProvider.Reference as StatelessActionProvider;
 
 			if ( actionProvider is DisplaceEntityActionProvider )
 			{
