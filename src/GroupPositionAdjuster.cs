@@ -74,7 +74,7 @@ namespace Carbon.Simulation
 			Vector2 direction = (desiredLocation - next).Normalized;
 			// Steps along the line until a step lands off the grid or the line ends. The result is
 			// capped at 10.03 from the base, or snaps to the desired point once within 0.3 of it
-			// (squared 0.09). If walking stops first, the base location is returned.
+			// (squared 0.09). If walking stops first, the last valid point is returned.
 			while (true)
 			{
 				GridCellID index = this.mGridRect.GetCellID(next);
@@ -94,7 +94,7 @@ namespace Carbon.Simulation
 				else
 					break;
 			}
-			return baseLocation;
+			return next;
 
 			static Vector2 ConstructValidPointAtDistance(Vector2 tentativeDestination, Vector2 source, Real distanceGoal)
 			{
