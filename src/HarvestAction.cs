@@ -62,10 +62,11 @@ namespace Carbon.Simulation
 				state.Harvester = principal;
 				state.EventBroadcaster = dependencies.EntityProcess;
 				dependencies.EntityProcess.Post(StartHarvestingRequestEvent.GetEvent(principal, accessory));
+				return ActionResult.Executing;
 			}
 
 			// Right after the start request, the state may not have changed yet, so the first call
-			// can return Success.
+			// returns Executing above and only later calls poll the state.
 			if (harvester.CurrentState.GetType() == Core.ReflectionTypeHelpers.GetType<HarvestingHarvestState>.kType)
 			{
 				return ActionResult.Executing;
