@@ -62,8 +62,6 @@ namespace Carbon.Simulation
 
             // Get node attributes for the harvester
             HarvesterNodeProximityComponent nodeProximity = harvester.GetComponent<HarvesterNodeProximityComponent>();
-            // Emptied before the loop below reads it.
-            nodeProximity.NearbyResourceNodes.Clear();
 
             // for each right resource node, determine if it is further added to the queued or assigned
             // upon completion, harvester should be aligned to the designated node
