@@ -74,7 +74,7 @@ namespace Carbon.Simulation
             // A tick longer than the interval applies several pulses. For example, with an
             // interval of 1 and a tick of 2.5, starting from 1, remaining goes to -1.5, so two
             // pulses fire and it ends at 0.5.
-            while (state.RemainingIntervalTime < Real.Zero)
+            while (state.RemainingIntervalTime <= Real.Zero)
             {
                 state.RemainingIntervalTime += intervalLength;
                 // Applies the vital changes from execution of this action.
