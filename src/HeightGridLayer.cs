@@ -114,44 +114,38 @@ namespace Carbon.Simulation
 
 
             //PY, xAverage, zWeight1
-            Real zNorthHeight = eastCell.KeyHeight;
-            Real zNorthWestHeight = northEastCell.KeyHeight;
+            Real zNorthHeight = northCell.KeyHeight;
+            Real zNorthWestHeight = northCell.KeyHeight;
 
 
             //PW, xWeight0, zAverage
             Real zNorthEastHeight = northEastCell.KeyHeight;
-            Real zEastHeight = northCell.KeyHeight;
+            Real zEastHeight = eastCell.KeyHeight;
 
 
             //PZ, xWeight1, zAverage
-            Real zSouthEastHeight = northCell.KeyHeight;
+            Real zSouthEastHeight = eastCell.KeyHeight;
             Real zEastEastHeight = northEastCell.KeyHeight;
 
 
             {
                 if (!eastCell.Success)
                 {
-                    zNorthWestHeight = randomMapLocationHeight;
-                    zNorthHeight = zSouthWestHeight;
-                    zNorthEastHeight = zSouthEastHeight;
+                    zSouthEastHeight = randomMapLocationHeight;
+                    zEastHeight = randomMapLocationHeight;
                 }
 
                 if (!northCell.Success)
                 {
-                    zSouthWestHeight = randomMapLocationHeight;
-                    zSouthHeight = zNorthWestHeight;
-                    zSouthEastHeight = zNorthEastHeight;
+                    zNorthWestHeight = randomMapLocationHeight;
+                    zNorthHeight = randomMapLocationHeight;
                 }
 
                 if (!northEastCell.Success)
                 {
-                    zNorthEastHeight = zNorthHeight;
+                    zNorthEastHeight = randomMapLocationHeight;
 
-                    zEastHeight = zSouthEastHeight;
-
-                    zEastEastHeight = northCell.Success
-                        ? zEastHeight
-                        : randomMapLocationHeight;
+                    zEastEastHeight = randomMapLocationHeight;
                 }
 
                 // The sampling function is set by GetHeight right before each call and cleared
@@ -161,9 +155,9 @@ namespace Carbon.Simulation
 
 
             //New amazing height equation
-            Real xAverage = zSouthHeight * xWeight0 + zNorthHeight * xWeight1;
-            Real zAverage = zSouthWestHeight * zWeight0 + zSouthEastHeight * zWeight1;
-            return (xAverage * zWeight0 + zAverage * xWeight0) / 2 + randomMapLocationHeight * zWeight1;
+            Real xAverage = zSouthWestHeight * xWeight1 + zSouthEastHeight * xWeight0;
+            Real zAverage = zNorthWestHeight * xWeight1 + zNorthEastHeight * xWeight0;
+            return xAverage * zWeight1 + zAverage * zWeight0;
         }
 
 
