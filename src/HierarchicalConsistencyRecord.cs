@@ -30,6 +30,11 @@ namespace Carbon.Simulation
             /// </summary>
             public Int32 AggregateChecksum;
 
+            /// <summary>
+            /// The index of the innermost open section.
+            /// </summary>
+            private Int32 mTopIndex;
+
             #endregion
 
             /// <summary>
@@ -39,16 +44,14 @@ namespace Carbon.Simulation
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Add(Int32 value)
             {
-                // Top hands back a Checksum value, so Add only changes this local copy; the
-                // section's stored data is written through DataAt, not through this call.
-                Checksum newChecksum = this.Top;
-                newChecksum.Add(value);
+                // The innermost section's stored data is written through DataAt.
+                this.DataAt(mTopIndex).Add(value);
             }
             
             /// <inheritdoc />
             [MethodImpl(MethodImplOptions.NoInlining)]
             [SuppressMessage("ReSharper", "UnusedParameter.Global")]
-            protected override void OnPushSection(Int32 entering, Int32 parent) { }
+            protected override void OnPushSection(Int32 entering, Int32 parent) { mTopIndex = entering; }
             
             /// <inheritdoc />
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -62,6 +65,7 @@ namespace Carbon.Simulation
                 // ConsistencyChecksum.
                 this.DataAt(leaving).AddToAndReset(ref aggregateChecksum);
                 this.AggregateChecksum = aggregateChecksum;
+                mTopIndex = parent;
             }
         }
 
@@ -83,6 +87,7 @@ namespace Carbon.Simulation
             // Clearing the hierarchy resets section data, which lets a pooled record be reused for
             // another frame.
             mHierarchy.Clear();
+            mHierarchy.AggregateChecksum = 0;
         }
 
         /// <inheritdoc />
