@@ -47,7 +47,7 @@ namespace Carbon.Simulation
                 "Destination collection type parameters could not be found");
 #pragma warning restore 168
 
-            // destinationCollectionType is never assigned, so this assertion always fires.
+            destinationCollectionType = typeof(List<>).MakeGenericType(collectionTypeParameters[0]);
             AssertFatal.NotNull(destinationCollectionType,
                 "{0} could not be migrated since its adjacency class is null.", underlyingType.Name);
 
