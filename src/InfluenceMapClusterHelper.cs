@@ -127,8 +127,8 @@ namespace Carbon.Simulation
 
     /// <summary>
     /// Per frame: old trackers are aged, each cluster is matched to the nearest tracker target
-    /// within MaxClusterDistance, unmatched clusters start new trackers, then every old tracker is
-    /// appended again in shrinking form.
+    /// within MaxClusterDistance, unmatched clusters start new trackers, then every unmatched old
+    /// tracker is replaced by its shrinking form.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void TrackClusters(
@@ -213,7 +213,7 @@ namespace Carbon.Simulation
               var advancedTracker = updatedTrackers.Collection[closestTrackerIndex];
               var clusterState = cluster.State;
               var trackerAge = advancedTracker.Age;
-              // When the target changes, age restarts at zero and the matched slot is set to
+              // When the target changes, age restarts at zero. The matched slot is always set to
               // default. The default slot stops a later cluster from matching the same tracker.
               if (clusterState != advancedTracker.Target)
               {
@@ -224,9 +224,10 @@ namespace Carbon.Simulation
                 UpdateTracker(advancedTracker, ref currentState, Real.One, false);
                 UpdateTracker(advancedTracker, ref currentState, Real.Zero, true);
 
-                // Remove closest from "in range list"
-                updatedTrackers.Collection[closestTrackerIndex] = default;
               }
+
+              // Remove closest from "in range list"
+              updatedTrackers.Collection[closestTrackerIndex] = default;
 
               var previous = advancedTracker.Previous;
 
@@ -244,8 +245,15 @@ namespace Carbon.Simulation
             }
 
             // Shrink/remove remaining old trackers
-            foreach (var tracker in trackersPendingRemoval.Collection)
+            for (int i = 0, c = trackersPendingRemoval.Collection.Count; i < c; ++i)
             {
+              // Matched trackers were set to default above and are not kept
+              if (updatedTrackers.Collection[i].Target == default(InfluenceMapClusterState))
+              {
+                continue;
+              }
+
+              var tracker = trackersPendingRemoval.Collection[i];
               var updatedState = InfluenceMapClusterState.EmptyCluster(tracker.Target.Centroid);
 
               UpdateTracker(tracker, ref updatedState, Real.Zero, false);
@@ -258,11 +266,17 @@ namespace Carbon.Simulation
                 tracker.Target,
                 tracker.Cluster);
 
-              updatedTrackers.Collection.Add(trackedtracker);
+              updatedTrackers.Collection[i] = trackedtracker;
             }
 
-            // commit tracker list to state
-            trackers.Add(updatedTrackers.ReadonlyCollection);
+            // commit tracker list to state, without the default slots
+            foreach (var tracker in updatedTrackers.Collection)
+            {
+              if (tracker.Target != default(InfluenceMapClusterState))
+              {
+                trackers.Add(tracker);
+              }
+            }
           }
         }
       }
@@ -340,7 +354,7 @@ namespace Carbon.Simulation
     }
 
     /// <summary>
-    /// Depth-first flood fill that nests one call per connected cell. Each cell is marked before
+    /// Flood fill driven by an explicit stack of pending cells. Each cell is marked before
     /// its neighbours are visited, so cycles end.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -351,24 +365,32 @@ namespace Carbon.Simulation
       GridCellNeighbour[] neighbours,
       Func<Number<T>, bool> cellIsActivePredicate)
     {
+      var pending = new System.Collections.Generic.Stack<GridCellID>();
       cluster.Add(startingCell);
       mAssignedCells.Add(startingCell);
+      pending.Push(startingCell);
 
-      foreach (ref var neighbour in neighbours.Ref())
+      while (pending.Count > 0)
       {
-        // Neighbours that fall outside the grid are invalid and are skipped.
-        var gridIndexAndOffset = influenceMap.AddLocalNeighbourIndex(startingCell, neighbour.index);
-        if (!gridIndexAndOffset.IsValid)
+        var current = pending.Pop();
+        foreach (ref var neighbour in neighbours.Ref())
         {
-          continue;
-        }
+          // Neighbours that fall outside the grid are invalid and are skipped.
+          var gridIndexAndOffset = influenceMap.AddLocalNeighbourIndex(current, neighbour.index);
+          if (!gridIndexAndOffset.IsValid)
+          {
+            continue;
+          }
 
-        var index = gridIndexAndOffset.gridIndex;
-        var cell = influenceMap[index];
-        var isActive = cellIsActivePredicate(cell);
-        if (isActive && !mAssignedCells.Contains(index))
-        {
-          SearchConnectedNeighbours(index, influenceMap, cluster, neighbours, cellIsActivePredicate);
+          var index = gridIndexAndOffset.gridIndex;
+          var cell = influenceMap[index];
+          var isActive = cellIsActivePredicate(cell);
+          if (isActive && !mAssignedCells.Contains(index))
+          {
+            cluster.Add(index);
+            mAssignedCells.Add(index);
+            pending.Push(index);
+          }
         }
       }
     }
@@ -383,14 +405,21 @@ namespace Carbon.Simulation
         return Rect.Zero;
       }
 
-      // init bounds with zero point (as root node)
+      // init bounds from the first cluster element
       var max = Vector2.Zero;
       var min = Vector2.Zero;
+      var isFirst = true;
 
       // calc bounds by min / max'ing all cluster elements
       foreach (var id in cluster.Cells)
       {
         var pos = influenceMap.GetCellWorldPosition(id);
+        if (isFirst)
+        {
+          max = pos;
+          min = pos;
+          isFirst = false;
+        }
         max = Maths.Max(in max, in pos);
         min = Maths.Min(in min, in pos);
       }
