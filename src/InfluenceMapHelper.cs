@@ -53,7 +53,7 @@ namespace Carbon.Simulation
                         if (to.TryGetValue(cell, out Real to_value))
                         {
                             Real use_rate = value > to_value ? increaseRate : decreaseRate;
-                            Real interpolate_value = Fixed64.FromInt(1) - Numeric.Min(Fixed64.FromInt(1), deltaTime / use_rate);
+                            Real interpolate_value = Numeric.Min(Fixed64.FromInt(1), deltaTime / use_rate);
 
                             to.TrySetValue(cell, interpolate_value * (value - to_value) + to_value);
                         }
@@ -206,7 +206,7 @@ namespace Carbon.Simulation
                         Fixed64Vector2 extents = (Fixed64Vector2)ability.AreaRectangleLengthMax;
                         extents = new Fixed64Vector2(extents.x / Fixed64.Two, extents.y + (radius_extent * Fixed64.Two));
                         Fixed64 lowest_extent = Numeric.Min(extents.x, extents.y);
-                        area_target.AngleRadians = new Degree(entity.GetComponent<Rotation>().Angle).Radians <= 90 ? area_target.AngleRadians + new AngleRadians(Real.Pi.Constant() / Real.Two.Constant()) : area_target.AngleRadians;
+                        area_target.AngleRadians = new Degree(entity.GetComponent<Rotation>().Angle).Radians <= Real.Pi.Constant() / Real.Two.Constant() ? area_target.AngleRadians + new AngleRadians(Real.Pi.Constant() / Real.Two.Constant()) : area_target.AngleRadians;
                         if (ability.TargetAreaType == TargetAreaType.Rectangular)
                         {
                             active_influence_map.ModifyCellValuesInCapsule(origin,
