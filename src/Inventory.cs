@@ -293,11 +293,10 @@ namespace Carbon.Simulation
             Real resultAmount = mCurrentAmount + amount;
             Real capped;
 
-            // Unlimited capacity skips the lower bound as well, so the amount can fall below the
-            // minimum.
+            // Unlimited capacity skips the upper bound only; the minimum still applies.
             if (HasUnlimitedCapacity)
             {
-                capped = resultAmount;
+                capped = resultAmount < mMinimumAmount ? mMinimumAmount : resultAmount;
             }
             else if (resultAmount > mActiveCap)
             {
@@ -349,6 +348,7 @@ namespace Carbon.Simulation
             }
 
             mMinimumAmount = kDefaultMinimumAmount;
+            mCurrentAmount = Real.Zero;
         }
 
         /// <summary>
