@@ -31,10 +31,10 @@ namespace Carbon.Simulation
         public Real NewMinimumAmount { get => mNewMinimumAmount; private set => mNewMinimumAmount = value; }
 
         /// <summary>
-        /// Expect(1) declares how many payload entries this event carries; update it alongside any
+        /// Expect(3) declares how many payload entries this event carries; update it alongside any
         /// change to the fields.
         /// </summary>
-        static InventoryMinimumAmountChangedEvent() => Expect(1);
+        static InventoryMinimumAmountChangedEvent() => Expect(3);
 
         /// <summary>
         /// Generates a copy of this object.
