@@ -16,26 +16,17 @@ namespace Carbon.Simulation
 
         #endregion
 
-        // The one shared instance that every GetEvent hands out.
-        private static readonly JumpApexReachedEvent Instance;
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        static JumpApexReachedEvent()
-        {
-            Instance = new JumpApexReachedEvent();
-        }
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override JumpApexReachedEvent Clone()
         {
-            return this;
+            return GetEvent(JumpingEntity);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static JumpApexReachedEvent GetEvent(Entity<Sim> jumpingEntity)
         {
-            JumpApexReachedEvent theEvent = Instance;
-            // Overwrites the shared instance's jumping entity on each call.
+            JumpApexReachedEvent theEvent = Reserve();
+            // Each call gets its own instance holding its jumping entity.
             theEvent.JumpingEntity = jumpingEntity;
 
             return theEvent;
