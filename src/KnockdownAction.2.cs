@@ -39,14 +39,17 @@ namespace Carbon.Simulation
             public State()
             {
             }
+
+            internal bool HasStoredCollisionLayer;
         }
 
         /// <inheritdoc/>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected sealed override void OnNewState(State state)
         {
-            // Default doubles as "nothing stored", which RestoreCollisionLayer checks for.
+            // Nothing is stored yet, which RestoreCollisionLayer checks for.
             state.OriginalCollisionLayerID = CollisionLayerID.Default;
+            state.HasStoredCollisionLayer = false;
         }
 
         /// <inheritdoc/>
@@ -76,6 +79,7 @@ namespace Carbon.Simulation
             var collisionData = principal.Data.Get<CollisionData>();
 
             state.OriginalCollisionLayerID = collisionData.CollisionLayerID;
+            state.HasStoredCollisionLayer = true;
 
             var groundCollisionLayerID = CollisionLayerID.Ground;
 
@@ -89,8 +93,8 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void RestoreCollisionLayer(State moveToGroundActionState)
         {
-            // Nothing is restored when the stored layer equals the default value.
-            if (moveToGroundActionState.OriginalCollisionLayerID == default)
+            // Nothing is restored when no layer was stored.
+            if (!moveToGroundActionState.HasStoredCollisionLayer)
             {
                 return;
             }
