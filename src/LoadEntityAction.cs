@@ -57,10 +57,10 @@ namespace Carbon.Simulation
                 return ActionResult.SuccessResult;
             }
 
-            // A host at full capacity reports success without loading.
+            // A host at full capacity fails without loading.
             if (locationData.IsInMaximumOccupantCapacity(occupantEntity, out _))
             {
-                return ActionResult.SuccessResult;
+                return ActionResult.FailureResult;
             }
 
             // An occupant outside stance range fails before the container is touched.
