@@ -55,9 +55,8 @@ namespace Carbon.Simulation
 			var index = 0;
 
 			// Compares the target's modifier at each index with the weapon's at the same index, so
-			// both lists must be ordered alike, and the weapon array needs at least as many
-			// entries as the target has.
-			while (gameAttributes.TryGetWeaponDamageModifierAtIndex(accessory.entity.unstableLookupRef.attributes, index, out var damageModifierAttributes))
+			// both lists must be ordered alike; target entries beyond the weapon array are ignored.
+			while (index < weaponDamageModifiers.Length && gameAttributes.TryGetWeaponDamageModifierAtIndex(accessory.entity.unstableLookupRef.attributes, index, out var damageModifierAttributes))
 			{
 				// Damage modifier exists
 				if (damageModifierAttributes.damageModifierType == weaponDamageModifiers[index].damageModifierType)
