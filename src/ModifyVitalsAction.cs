@@ -56,12 +56,13 @@ namespace Carbon.Simulation
         /// <inheritdoc cref="AccessoryActionBase{State, ModifyVitalsActionProvider}.OnExecute(State, Entity{Sim}, Target{Sim}, ref ActionContext, ActionDependencies, Carbon.ActionThread)"/>
         protected override ActionResult OnExecute(State state, Entity<Sim> principal, Target<Sim> accessory, ref ActionContext context, ActionDependencies dependencies, ActionThread thread)
         {
-            // A nonzero crit amount overwrites the stored amount in the state, and the value stays
-            // for later runs of this state.
+            // A nonzero crit amount replaces the stored amount for this run only; the state keeps
+            // its base amount.
+            Real amount = state.Amount;
             if (thread.ActionTriggerContext is ICritActionContext critActionContext &&
                 critActionContext.CritDamageAmount != Real.Zero)
             {
-                state.Amount = critActionContext.CritDamageAmount;
+                amount = critActionContext.CritDamageAmount;
             }
 
             // Damage is credited to the collection owner when it is a separate valid entity.
@@ -76,7 +77,7 @@ namespace Carbon.Simulation
             return Execute(principal,
                            accessory,
                            damageSource,
-                           state.Amount,
+                           amount,
                            context.EfficiencyScalar,
                            mActionProvider.Operation,
                            mActionProvider.CanKill,
