@@ -95,6 +95,11 @@ namespace Carbon.Simulation
 			{
 				foreach (var weaponEntity in weaponEntityArray.AllWeapons)
 				{
+					// Weapon entities without a targeting state machine are skipped.
+					if (weaponEntity.WeaponEntity.GetComponent<TargetingStateMachine>(TargetingStateMachine.ComponentID) == null)
+					{
+						continue;
+					}
 					// Each weapon entity gets the same targeting state instance as the principal.
 					OverrideIdleTargetingStateForEntity(weaponEntity.WeaponEntity, targetingState);
 					state.ModifiedEntities.Add(weaponEntity.WeaponEntity);
