@@ -30,12 +30,12 @@ namespace Carbon.Simulation
 
         /// <summary>
         /// The static constructor runs once per closed generic type and registers a factory for
-        /// TState with the shared ActionStateContainer pool.
+        /// TState with the TState pool.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         static PrincipalActionBase()
         {
-            PipelineObjectPool<ActionStateContainer>.Init(() => new TState());
+            PipelineObjectPool<TState>.Init(() => new TState());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -51,7 +51,7 @@ namespace Carbon.Simulation
         {
             // The provider is assigned before OnNewState, so overrides can read it while
             // initialising.
-            var state = PipelineObjectPool<ActionStateContainer>.Acquire();
+            var state = PipelineObjectPool<TState>.Acquire();
             state.ActionProvider = m_actionProvider;
             OnNewState(state as TState);
             return state;
@@ -68,7 +68,7 @@ namespace Carbon.Simulation
             // Subclass cleanup runs before the state goes back to the pool, so its references are
             // dropped first.
             OnReleaseStateContainer(typedState);
-            PipelineObjectPool<ActionStateContainer>.Release(typedState);
+            PipelineObjectPool<TState>.Release(typedState);
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace Carbon.Simulation
         [Conditional("DEBUG")]
         private static void AssertValidActionStateContainerType(ActionStateContainer stateContainer, ActionProviderBase actionProvider)
         {
-            var instanceActionStateContainer = (ActionStateContainer)PipelineObjectPool<ActionStateContainer>.Acquire();
+            var instanceActionStateContainer = PipelineObjectPool<TState>.Acquire();
             instanceActionStateContainer.ActionProvider = actionProvider;
 
             if (stateContainer.GetType() != instanceActionStateContainer.GetType())
@@ -128,7 +128,7 @@ namespace Carbon.Simulation
                 throw new System.InvalidOperationException($"Type mismatch between the input ActionStateContainer and the expected action state container. Please ensure the action type matches the proper state type. Action {actionProvider.GetType()}, state input {stateContainer.GetType()}, state expected {typeof(TState)}");
             }
 
-            PipelineObjectPool<ActionStateContainer>.Release(instanceActionStateContainer);
+            PipelineObjectPool<TState>.Release(instanceActionStateContainer);
         }
     }
 
