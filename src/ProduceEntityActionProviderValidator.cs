@@ -28,6 +28,11 @@ namespace Carbon.Simulation
 
                 // The template must be a DynamicEntity, while the output itself must be
                 // DynamicPlaceable.
+                if(obj.OutputEntityTemplate == null)
+                {
+                    return new ValidationResult(obj, ValidationResult.ResultValues.Failed, "Clicking Entity must use a Dynamic Entity Output Template");
+                }
+
                 entityAttr = ((EntityBlueprint)obj.OutputEntityTemplate).GetElementByType<EntityModeAttributes>();
 
                 if(entityAttr.Mode != EntityMode.DynamicEntity)
