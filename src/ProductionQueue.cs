@@ -149,9 +149,9 @@ namespace Carbon.Simulation
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                // Compares configured queue size with used production slots, not with queued
-                // items. QueueSize 5 with 2 used slots gives 3.
-                return ProductionQueueAttributeReference != null ? ProductionQueueAttributeReference.QueueSize - UsedSlots : 0;
+                // Compares configured queue size with the number of queued items. QueueSize 5
+                // with 2 queued items gives 3.
+                return ProductionQueueAttributeReference != null ? ProductionQueueAttributeReference.QueueSize - ProductionQueueCollection.Count : 0;
             }
         }
 
