@@ -46,11 +46,13 @@ namespace Carbon.Simulation
 					continue;
 				}
 
-				// Only a first item that points back to the root counts as a loop; later items
-				// that do so are walked but never reported.
-				if ( currentList.Internal.Items[ 0 ] == list )
+				// Any item that points back to the root counts as a loop.
+				foreach ( var itemRef in currentList.Internal.Items )
 				{
-					return true;
+					if ( itemRef.Reference == list )
+					{
+						return true;
+					}
 				}
 
 				if ( !visited.Add( currentList ) )
