@@ -141,12 +141,13 @@ namespace Carbon.Simulation
 
             // Build our base section.
             mActiveSection = mObjectPools.mRecordElementListPool.Get();
+            mSections[0] = mActiveSection;
             #if DEBUG
             Assert.That(mActiveSection.Count == 0 &&
                         mActiveSection.Capacity >= kInitialPerSectionElementAllocation);
 
-            Assert.That(mCurrentSectionFQNChecksum == alwaysZeroBaseSectionChecksum);
-            Assert.That(baseSectionFQN == null && sSortedFQNLookup.Count == 0);
+            Assert.That(mCurrentSectionFQNChecksum == 0);
+            Assert.That(baseSectionFQN.Length == 0 && sSortedFQNLookup.ContainsKey(baseSectionFQN));
             #endif
 
             // The trailing zero here is a structural element of the hash.
@@ -163,7 +164,7 @@ namespace Carbon.Simulation
             {
                 var sectionValue = kvPair.Value;
 #if DEBUG
-                Assert.That(sectionValue.Count != 0);
+                Assert.That(sectionValue.Count != 0 || kvPair.Key == 0);
                 #endif
 
                 for(var elementIndex = 0; elementIndex < sectionValue.Count; ++elementIndex)
@@ -179,11 +180,11 @@ namespace Carbon.Simulation
                     mObjectPools.mRecordElementPool.Release(poolElem);
                 }
 
+                sectionValue.Clear();
                 mObjectPools.mRecordElementListPool.Release(sectionValue);
             }
 
             mSections.Clear();
-            mObjectPools.mRecordElementListPool.Release(mActiveSection);
             mObjectPools.mRecordSectionPool.Release(mSections);
 
             mSectionFQNComponents.Clear();
