@@ -94,7 +94,7 @@ namespace Carbon.Simulation
     {
       var luaTable = env.Require(kSerializeTablePath);
       // Calls pickle with the disable_pretty flag to get compact output.
-      var disablePretty = env.Require("[[disable_pretty]]");
+      var disablePretty = "[[disable_pretty]]";
       return luaTable.CallSafe(new object[] {table, disablePretty});
     }
 
