@@ -216,9 +216,15 @@ namespace Carbon.Simulation
         /// <inheritdoc cref="IUndoAction.Undo(ActionStateContainer)" />
         public void Undo(ActionStateContainer state)
         {
-            // Undoes every child that reached Success or Executing, whether or not
-            // UndoActionsOnSuccess already undid them.
-            UndoChildActions(state as State, mActionProvider.SequentialActions);
+            // Undoes every child that reached Success or Executing, unless
+            // UndoActionsOnSuccess already undid them when the sequence completed.
+            var sequenceState = state as State;
+            if (mActionProvider.UndoActionsOnSuccess && sequenceState.LastExecutionIndex == mActionProvider.SequentialActions.Length)
+            {
+                return;
+            }
+
+            UndoChildActions(sequenceState, mActionProvider.SequentialActions);
         }
     }
 }
