@@ -92,7 +92,7 @@ namespace Carbon.Simulation
                     Real arcHalfThickness = collidableBlueprintElement.ArcHalfThickness;
                     
                     shapeComponent = entity.AttachNewComponent<ShapeComponent>();
-                    shapeComponent.Shape = new ArcShape(arcRadius, arcHalfAngleRadians, arcHalfThickness);
+                    shapeComponent.Shape = new ArcShape(arcRadius * sizeMultiplier, arcHalfAngleRadians, arcHalfThickness * sizeMultiplier);
                     
                     entity.AttachNewComponent<SpecificShapeComponent<ArcShape>>();
                     break;
