@@ -25,13 +25,13 @@ namespace Carbon.Simulation
         public bool IsHint { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
 
         /// <summary>
-        /// Returns the same instance, so a clone shares state with the pooled original and is
-        /// changed when the pool reuses it.
+        /// Returns a separately reserved instance carrying the same data, so a clone is not
+        /// changed when the pool reuses the original.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override ShowUIBannerEvent<TEntity> Clone()
         {
-            return this;
+            return GetEvent(BannerOwner, HeaderLocID, BodyLocID, AnimationState, Duration, SetToFirst, IsHint);
         }
 
         /// <summary>
