@@ -101,6 +101,7 @@ namespace Carbon.Simulation
                     // other observers within the cell don't need to be checked anymore.
                     if(observer.EntityCanSeePosition(position))
                     {
+                        spatialGridForCommander.DiscardReadOnlyCells(cells);
                         return true;
                     }
                 }
