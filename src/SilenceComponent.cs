@@ -8,8 +8,7 @@ namespace Carbon.Simulation
     public class SilenceComponent: PooledComponentBase<Sim, SilenceComponent>
     {
         /// <summary>
-        /// Not reset in OnPoolObjectReleased, so the value carries over to whoever reuses the
-        /// instance.
+        /// Reset in OnPoolObjectReleased, so whoever reuses the instance starts from zero.
         /// </summary>
         public int Stacks;
 
@@ -17,6 +16,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPoolObjectReleased()
         {
+            Stacks = 0;
         }
     }
 }
