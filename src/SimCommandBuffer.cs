@@ -121,10 +121,10 @@ namespace Carbon.Simulation
             {
                 mInsertOnlyChannelsView &= ~(0b1u << commandChannelIndex);
                 mAppendOnlyChannelsView &= ~(0b1u << commandChannelIndex);
+                mCommandChannels[commandChannelIndex] = null;
                 mAvailableCommandChannelIndices.Push(commandChannelIndex);
             }
             ClearCommandChannel(commandChannel);
-            mCommandChannels[commandChannelIndex] = null;
             mCommandChannelPool.Release(commandChannel);
 
             return true;
@@ -209,11 +209,11 @@ namespace Carbon.Simulation
             while (iter <= channel.LastFrame)
             {
                 var frame = channel.FrameStream[NormalizeIndex(iter)];
-                iter.Increment();
                 if (!frame.Sealed)
                 {
                     discontiguousFrames.Add(new SimFrameNumber(iter));
                 }
+                iter.Increment();
             }
             channel.CachedFramesView = 9;
             return new SimFrameNumber(channel.LastFrame);
@@ -266,7 +266,7 @@ namespace Carbon.Simulation
                 commands.Add(frame.GetEnumerator().Current);
             }
             mReadHead = toReadOn;
-            mReadHeadView = 9;
+            mReadHeadView = 0;
         }
 
         bool ISimCommandBuffer.StreamInCommandFrameAt(ID<ISimCommandBuffer> channelId, SimFrameNumber atFrame, BinaryStreamReader reader)
@@ -357,7 +357,7 @@ namespace Carbon.Simulation
         #region Helpers
         private int NormalizeIndex(SimFrameNumber frameNumber)
         {
-            return 1 + (int) (frameNumber.Value - 1) % mFrameRange;
+            return (int) frameNumber.Value % mFrameRange;
         }
 
         private void InitializeCommandChannel(SimCommandChannel commandChannel, int commandChannelIndex,
@@ -433,6 +433,7 @@ namespace Carbon.Simulation
             public SimCommandFrame(int maxSize)
             {
                 kMaxNumEntries = maxSize;
+                mSerializedSize = kMaxSerializedCommandSizeBytes * kMaxNumEntries;
                 kMaxSerializedEntriesBufferSize = sizeof(int) 
                                                   + (sizeof(int) * kMaxNumEntries)
                                                   + (sizeof(int) * kMaxNumEntries)
@@ -492,8 +493,7 @@ namespace Carbon.Simulation
                  and that would violate our contingency as the simulation also checks this checksum
                  while deserializing for an early bailout when their is potential for desync.
                  That is how we still make use of the commands that weren't bogus when parsing off the network. */            
-                mMeter.Seek(sizeof(int), SeekOrigin.Current);
-                mMeter.Write(serializedSize);
+                mMeter.Write((int)serializedSize);
                 mMeter.Position = meterWriterPos;
 
                 return true;
@@ -556,10 +556,10 @@ namespace Carbon.Simulation
                 
                 for (int i = 0; i < numActualCommands; ++i)
                 {
-                    mWriterStreams[i+1].Seek(kMaxSerializedCommandSizeBytes * kMaxNumEntries * 2 * sizeof(int), SeekOrigin.Begin);
-                    mWriterStreams[i+1].Seek(kMaxSerializedCommandSizeBytes * i, SeekOrigin.Current);
-                    integrityCheck = CrcCalculator.Calculate(0, (int)mWriterStreams[i+1].Position, mSerializedEntries);
-                    mWriterStreams[i+1].Seek(0, SeekOrigin.Begin);
+                    mWriterStreams[i].Seek(kMaxSerializedCommandSizeBytes * kMaxNumEntries * 2 * sizeof(int), SeekOrigin.Begin);
+                    mWriterStreams[i].Seek(kMaxSerializedCommandSizeBytes * i, SeekOrigin.Current);
+                    integrityCheck = CrcCalculator.Calculate(0, (int)mWriterStreams[i].Position, mSerializedEntries);
+                    mWriterStreams[i].Seek(0, SeekOrigin.Begin);
                     reader.Read(out int relative_source_offset);
                     reader.Read(out int relative_source_size);
                     if (relative_source_offset < 0 || relative_source_offset >= numActualCommands)
@@ -586,7 +586,7 @@ namespace Carbon.Simulation
                     integrityMeterPos -= (uint) individualCommandSizes[relative_source_offset];
 
                     Assert.True(relative_source_offset == i && relative_source_offset == relative_source_size - 1
-                                                            && relative_source_offset != 0 && relative_source_size != 0
+                                                            && relative_source_size != 0
                                                             && relative_source_size == numActualCommands,
                         "Corrupted command frame!");
 
