@@ -118,10 +118,9 @@ namespace Carbon.Simulation
 				// end.
 				mStreams[i].SetLength( serializedEntryDataLength );
 				reader.ReadBytes( mSerializedEntries, serializedEntryDataIndex, serializedEntryDataLength );
-				// Counts whole 2048-byte slots, unlike AddFrameDatum, which counts measured bytes.
-				// The same data therefore gives a different size, and so a different CRC,
-				// depending on how it arrived.
-				serializationSize += kMaxSerializedCommandSizeBytes;
+				// Counts the bytes actually read, as AddFrameDatum counts measured bytes, so the
+				// same data gives the same size however it arrived.
+				serializationSize += serializedEntryDataLength;
 			}
 
 			mSerializedSize = serializationSize;
@@ -150,8 +149,11 @@ namespace Carbon.Simulation
 		public void Seal( )
 		{
 			mDataCRC = ~CRC32.Initial;
-			// Only the first mSerializedSize bytes of the buffer are checksummed.
-			mDataCRC = CRC32.CalculateCrc32c( mSerializedEntries, 0, mSerializedSize, mDataCRC );
+			// Only the used bytes of each command's slot are checksummed.
+			for ( int i = 0; i < mSerializedEntryCount; i++ )
+			{
+				mDataCRC = CRC32.CalculateCrc32c( mSerializedEntries, i * kMaxSerializedCommandSizeBytes, (int)mStreams[i].Length, mDataCRC );
+			}
 		}
 
 		public void Unseal()
