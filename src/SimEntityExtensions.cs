@@ -106,9 +106,9 @@ namespace Carbon.Simulation
                 string blueprintDebugName = blueprint != null ? blueprint.Name : SimEntityExtensions.kNoBlueprintEntityName;
 
                 EntityLifetimeStage initialState = entity.LifetimeCurrentPhase;
-                // Reads entity.Blueprint directly, unlike the safe blueprint used above, so an
-                // entity without a blueprint throws here.
-                EntityLifetimeStage idleStage = entity.Blueprint.GetElement<SimEntityFiniteStateMachine>().IdleStage;
+                // Reads the state machine through the safe element lookup, so an entity without a
+                // blueprint gets a generated element here.
+                EntityLifetimeStage idleStage = entity.GetSafeElementFromBlueprint<SimEntityFiniteStateMachine, TEntity>().IdleStage;
                 if (initialState != idleStage)
                 {
                     DebugUtility.LogError($"Calling 'GetEntityDebugDisplayName' on entity: \"{blueprintDebugName}\" (ID: {entity.EntityID}), but it isn't an Idle entity! Returning what we have, please adjust your calling code. The state of this entity is '{initialState.Stage}'");
