@@ -71,7 +71,7 @@ namespace Carbon.Simulation
 		{
 			base.Read(reader);
 
-			DroppedPlayerID.Deserialize(reader);
+			m_droppedPlayerID.Deserialize(reader);
 			DroppedSimFrame = SimFrameNumber.Deserialize(reader);
 		}
 	}
