@@ -51,7 +51,7 @@ namespace Carbon.Simulation
 
             // TargetOffset throws when HasTargetOffset is unset, which covers every entity target
             // and every position target with a zero offset.
-            var position = target.TargetPosition - target.TargetOffset;
+            var position = target.TargetPosition - (target.HasTargetOffset ? target.TargetOffset : Vector3.Zero);
 
             // Check for NaN or Infinity.
 
@@ -123,7 +123,7 @@ namespace Carbon.Simulation
 
             AssertTargetEntityIsAlive(target);
 
-            var targetPosition = target.TargetPosition - target.TargetOffset;
+            var targetPosition = target.TargetPosition - (target.HasTargetOffset ? target.TargetOffset : Vector3.Zero);
 
             // Check for NaN or Infinity.
 
@@ -181,7 +181,7 @@ namespace Carbon.Simulation
 
             AssertTargetEntityIsAlive(target);
 
-            var targetPosition = target.TargetPosition - target.TargetOffset;
+            var targetPosition = target.TargetPosition - (target.HasTargetOffset ? target.TargetOffset : Vector3.Zero);
 
             // Check for NaN or Infinity.
 

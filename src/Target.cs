@@ -234,6 +234,12 @@ namespace Carbon.Simulation
             }
         }
 
+        public bool HasTargetOffset
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mFlags.HasFlag(TargetFlags.HasTargetOffset); }
+        }
+
         public bool UseTargetEntity
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
