@@ -45,7 +45,7 @@ namespace Carbon.Simulation
         {
             // Depends only on the state's type, so all uses of one singleton state give the same
             // checksum.
-            return GetType().GetHashCode();
+            return Core.ReflectionTypeHelpers.GetType<TAbilityState>.kFullNameHashCode;
         }
     }
 }
