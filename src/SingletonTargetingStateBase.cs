@@ -27,7 +27,7 @@ namespace Carbon.Simulation
             // Wrapping addition keeps the checksum deterministic instead of throwing on overflow.
             unchecked
             {
-                checksum += ((IChecksummable)this).GetChecksum();
+                checksum += Core.ReflectionTypeHelpers.GetType<TTargetingState>.kFullNameHashCode;
             }
 
             return checksum;
