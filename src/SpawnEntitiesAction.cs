@@ -243,7 +243,10 @@ namespace Carbon.Simulation
 
                 // Spawns without an explicit commander inherit the principal's commander as both
                 // commander and parent.
-                if (entityToSpawn.CreationPayload.CommanderEntity == Core.Entities.Entity<Sim>.None)
+                var inheritsCommander = entityToSpawn.CreationPayload.CommanderEntity == Core.Entities.Entity<Sim>.None;
+                var originalParent    = entityToSpawn.CreationPayload.ParentEntity;
+
+                if (inheritsCommander)
                 {
                     var commanderEntity                              = CommanderOwnershipHelper<Sim>.GetCommanderEntityForEntity(principal);
                     entityToSpawn.CreationPayload.CommanderEntity = commanderEntity;
@@ -253,6 +256,12 @@ namespace Carbon.Simulation
                 // The payload objects from the provider are written to directly before each spawn,
                 // so their position and orientation carry over into later uses.
                 state.SpawnedEntities.Add(entityProcess.MakeAndInitializeEntity(entityToSpawn));
+
+                if (inheritsCommander)
+                {
+                    entityToSpawn.CreationPayload.CommanderEntity = Core.Entities.Entity<Sim>.None;
+                    entityToSpawn.CreationPayload.ParentEntity    = originalParent;
+                }
             }
 
             // These are set only after every entity is made, so a failure above leaves the state
