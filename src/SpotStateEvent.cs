@@ -59,9 +59,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override SpotStateEvent Clone()
         {
-            // The copy shares the same dictionaries. Releasing either event clears the maps for
-            // both.
-            var e = SpotStateEvent.GetEvent(this.Entity, this.CommanderSpotMap, this.PreviousCommanderSpotMap, this.InStealthMode);
+            // The copy holds its own dictionaries, so releasing one event leaves the other's maps
+            // intact.
+            var e = SpotStateEvent.GetEvent(this.Entity, new Dictionary<Entity<Sim>, SpotState>(this.CommanderSpotMap), new Dictionary<Entity<Sim>, SpotState>(this.PreviousCommanderSpotMap), this.InStealthMode);
             return e;
         }
 
