@@ -143,7 +143,7 @@ namespace Carbon.Simulation
                 // Coincident neighbors add nothing and cannot give a direction.
                 if (difference.SqrMagnitude == Real.Zero) continue;
 
-                desiredSpread += difference;
+                desiredSpread += difference * (spacingCircle.Radius / difference.SqrMagnitude);
             }
 
             var inverted = -desiredSpread;
