@@ -460,7 +460,8 @@ namespace Carbon.Simulation
                 flags |= TargetFlags.HasTargetPosition;
             }
 
-            if (mFlags.HasFlag(TargetFlags.HasTargetOffset))
+            if (mFlags.HasFlag(TargetFlags.HasTargetOffset) ||
+                (mFlags.HasFlag(TargetFlags.HasTargetEntity) && mTargetOffset != Vector3.Zero))
             {
                 flags |= TargetFlags.HasTargetOffset;
             }
