@@ -227,7 +227,7 @@ namespace Carbon.Simulation
                     case TargetRequirementOperation.HasAllFlags:
                         ProfileStart(SimProfilerCategory.TargetingProcessPredicate, "TargetRequirementOperation.HasAllFlags");
 
-                        if (!attribute.HasFlag(TargetingEntity.TypeInfo))
+                        if (!attribute.HasFlag(entity.TypeInfo))
                         {
                             ProfileEnd();
                             return false;
