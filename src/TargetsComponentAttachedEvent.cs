@@ -43,7 +43,6 @@ namespace Carbon.Simulation
         {
             // Clearing the entity reference keeps a pooled event from holding an entity alive
             // after release.
-            Release();
             AttachedToEntity = null;
         }
     }
