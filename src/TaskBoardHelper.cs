@@ -15,9 +15,8 @@ namespace Carbon.Simulation
 
             var queueCounts = taskBoard.TaskQueueCounts;
             var queueIndex = 0;
-            // Scanning stops at the first queue whose count is zero, so queues after an empty one
-            // are never visited.
-            while (queueCounts[queueIndex] > 0)
+            // Scanning visits every queue; empty queues contribute nothing.
+            while (queueIndex < taskBoard.TaskQueues.Count)
             {
                 var queue = taskBoard.TaskQueues[queueIndex].Tasks;
                 var queueCount = queueCounts[queueIndex];
@@ -44,8 +43,8 @@ namespace Carbon.Simulation
             var queueCounts = taskBoard.TaskQueueCounts;
 
             var queueIndex = 0;
-            // Stops at the first empty queue, like the ability overload.
-            while (queueCounts[queueIndex] > 0)
+            // Visits every queue, like the ability overload.
+            while (queueIndex < taskBoard.TaskQueues.Count)
             {
                 var queue = taskBoard.TaskQueues[queueIndex].Tasks;
                 var queueCount = queueCounts[queueIndex];
@@ -72,7 +71,7 @@ namespace Carbon.Simulation
 
             var queueIndex = 0;
             // Matching tasks are appended to the caller's collection. It is not cleared here.
-            while (queueCounts[queueIndex] > 0)
+            while (queueIndex < taskBoard.TaskQueues.Count)
             {
                 var queue = taskBoard.TaskQueues[queueIndex].Tasks;
                 var queueCount = queueCounts[queueIndex];
