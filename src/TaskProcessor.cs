@@ -174,9 +174,9 @@ namespace Carbon.Simulation
                 // Process task queue without entity query. Only exception is blocking tasks
                 if (taskQueue.QueueType == TaskQueueType.Prepend || taskQueue.QueueType == TaskQueueType.Replace)
                 {
-                    // Prepend and Replace queues pass a default query rather than the queue's own
-                    // query, and they never reach ProcessTasks.
-                    ProcessBlockingTasks(commander, default, scratchpad);
+                    // Prepend and Replace queues pass the queue's own query, and they never reach
+                    // ProcessTasks.
+                    ProcessBlockingTasks(commander, taskQueue.GetEntityQuery(), scratchpad);
                     continue;
                 }
 
