@@ -124,10 +124,11 @@ namespace Carbon.Simulation
 				}
 
 				// A slot with no team is skipped before the write-back at the end. Only the human
-				// allied list above changes, on the local copy, so for such a slot it is never
-				// stored.
+				// allied list above changes, on the local copy, so for such a slot it is written
+				// back here.
 				if ( playerLoadout.SelectedTeamID == 0 )
 				{
+					playersLoadout[playerIndex] = playerLoadout;
 					continue;
 				}
 				
