@@ -101,7 +101,7 @@ namespace Carbon.Simulation
             var companionFinder = new TargetFinderAttributesBase(targetFinder, sourceEntity.ID);
 
             var factionGroup = sourceEntity.Get<FactionGroup>();
-            if (companionFinder.UsingFactionFilter == false)
+            if (companionFinder.UsingFactionFilter == false && factionGroup != null)
             {
                 // Automatically add a faction filter if the source has a faction when targeting
                 // so by default all teleports are only for units on the same team
@@ -194,16 +194,16 @@ namespace Carbon.Simulation
                 // the destination.
                 teleportDestination += teleporter.Position - searchPosition;
             }
-            else if (!pathfindingData.GetRectForPosition(teleporter.Position, teleporter.TraversalFlags, out var teleportSearchRect, gridRect))
+            else if (!pathfindingData.GetRectForPosition(rawTeleportDestination, teleporter.TraversalFlags, out var teleportSearchRect, gridRect))
             {
-                // When no walkable rect is found at the entity's position, it goes to the search
+                // When no walkable rect is found at the raw destination, it goes to the search
                 // position instead.
                 teleportDestination = searchPosition;
             }
             else
             {
                 // Otherwise the raw destination is clamped into the walkable rect around the
-                // entity's current position.
+                // raw destination.
                 teleportDestination = teleportSearchRect.ClampInside(rawTeleportDestination);
             }
 
