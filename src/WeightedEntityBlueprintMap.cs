@@ -50,7 +50,7 @@ namespace Carbon.Simulation
       #region Methods
 
       /// <summary>
-      /// Two objects are equal when their ID values match. Hashing is taken from UniqueID instead.
+      /// Two objects are equal when their ID values match. Hashing is taken from ID as well.
       /// </summary>
       public bool Equals(ObjectBase x, ObjectBase y)
       {
@@ -59,7 +59,7 @@ namespace Carbon.Simulation
 
       int IEqualityComparer<ObjectBase>.GetHashCode(ObjectBase obj)
       {
-        return obj.UniqueID.GetHashCode();
+        return obj.ID.GetHashCode();
       }
 
       #endregion
