@@ -95,7 +95,7 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static bool OthersAreAwareOfEntity(RTSPreCollisionState collisionPreState)
     {
-      return collisionPreState == RTSPreCollisionState.NeitherIsAwareOfOther || collisionPreState == RTSPreCollisionState.OnlyIAmAwareOfOther;
+      return !(collisionPreState == RTSPreCollisionState.NeitherIsAwareOfOther || collisionPreState == RTSPreCollisionState.OnlyIAmAwareOfOther);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -180,9 +180,8 @@ namespace Carbon.Simulation
       var secondAwareness = second.AwarenessContext;
 
       firstAwareness.AwarenessLevel.CollisionRealtimePreState(first, second, out var firstPreState);
-      // Both queries are made from first's point of view, so the two pre-states are read against
-      // the same ordering.
-      secondAwareness.AwarenessLevel.CollisionRealtimePreState(first, second, out var secondPreState);
+      // Each query is made from its own unit's point of view.
+      secondAwareness.AwarenessLevel.CollisionRealtimePreState(second, first, out var secondPreState);
 
       if (firstPreState == RTSPreCollisionState.NeitherIsAwareOfOther)
       {
