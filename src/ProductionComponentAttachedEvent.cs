@@ -19,7 +19,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override ProductionComponentAttachedEvent Clone()
         {
-            return this;
+            return GetEvent(AttachedToEntity);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
