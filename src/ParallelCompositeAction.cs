@@ -1,3 +1,4 @@
+using System.Linq;
 using Carbon.Attributes;
 using Carbon.Core;
 using Carbon.Core.Collections;
@@ -200,9 +201,18 @@ namespace Carbon.Simulation
         /// <inheritdoc />
         public void Undo(ActionStateContainer state)
         {
-            // Undoing the composite just undoes its children; it keeps no state of its own to
-            // reverse.
-            UndoChildActions(state as State, mActionProvider.ParallelActions);
+            // Undoing the composite just undoes its children, unless UndoActionsOnSuccess already
+            // undid them when the composite succeeded.
+            var parallelState = state as State;
+            bool succeeded = mActionProvider.ExecutionMode == ParallelExecutionType.SucceedOnAnyActionComplete
+                ? parallelState.Results.Contains(ActionResult.Success)
+                : parallelState.Results.All((result) => result == ActionResult.Success);
+            if (mActionProvider.UndoActionsOnSuccess && succeeded)
+            {
+                return;
+            }
+
+            UndoChildActions(parallelState, mActionProvider.ParallelActions);
         }
 
         #endregion
