@@ -137,7 +137,7 @@ namespace Carbon.Simulation
 		{
 			unchecked
 			{
-				int checksum = GetType().GetHashCode();
+				int checksum = ReflectionTypeHelpers.GetType<CastAbilityState>.kFullNameHashCode;
 				checksum = checksum * 31 + mCastTime.GetChecksum();
 				for(int i = 0; i < mPaidInvoices.Count; ++i)
 				{
