@@ -93,7 +93,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override int OnGetChecksum()
         {
-            int checksumHash = GetType().GetHashCode();
+            int checksumHash = Core.ReflectionTypeHelpers.GetType<CooldownAbilityState>.kFullNameHashCode;
             // Depends on the type hash and the low word of the cooldown only, so two cooldowns
             // that differ only in the high word give the same checksum.
             checksumHash = (261 * checksumHash) * 26699 * mCooldownTime.Lo;
