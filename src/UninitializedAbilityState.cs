@@ -80,7 +80,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override int OnGetChecksum()
         {
-            return GetType().GetHashCode();
+            return Core.ReflectionTypeHelpers.GetType<UninitializedAbilityState>.kFullNameHashCode;
         }
 
         // We just got activated, so we need to update our state based on our current conditions.
