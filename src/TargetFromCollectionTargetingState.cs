@@ -62,7 +62,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetChecksum()
         {
-            return GetType().GetHashCode() + ((ushort) mStickyTargetingPolicy << 16);
+            return ReflectionTypeHelpers.GetType<TargetFromCollectionTargetingState>.kFullNameHashCode + ((ushort) mStickyTargetingPolicy << 16);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
