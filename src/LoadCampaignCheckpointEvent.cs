@@ -22,9 +22,8 @@ namespace Carbon.Simulation
 
 		public override LoadCampaignCheckpointEvent Clone()
 		{
-			// The clone shares the same collection instance, so releasing either event clears it
-			// for both.
-			return GetEvent( PlayerCommander, CommandersCollection );
+			// The clone holds its own collection, so releasing one event leaves the other's intact.
+			return GetEvent( PlayerCommander, new Collection<Entity<Sim>>( CommandersCollection ) );
 		}
 
 		public static LoadCampaignCheckpointEvent GetEvent( Entity<Sim> playerCommander, Collection<Entity<Sim>> commandersCollection )
