@@ -23,9 +23,9 @@ namespace Carbon.Simulation
 
 		public override SetCampaignProgressEvent Clone()
 		{
-			// The clone shares the collection and dictionary with the original, so releasing one
-			// clears data the other still sees.
-			return GetEvent( CheckpointName, PlayerCommander, CommandersCollection, SpecialDataDic );
+			// The clone holds its own collection and dictionary, so releasing one event leaves the
+			// other's data intact.
+			return GetEvent( CheckpointName, PlayerCommander, new Collection<Entity<Sim>>( CommandersCollection ), new Dictionary<string,string>( SpecialDataDic ) );
 		}
 
 		public static SetCampaignProgressEvent GetEvent( string checkpoint, Entity<Sim> playerCommander, Collection<Entity<Sim>> commandersCollection, Dictionary<string,string> specialDataDic )
