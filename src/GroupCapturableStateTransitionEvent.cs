@@ -32,9 +32,9 @@ namespace Carbon.Simulation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override GroupCapturableStateTransitionEvent Clone()
 		{
-			// Returns the same instance instead of copying, so every receiver shares one
-			// transition list.
-			return this;
+			// The clone holds its own copy of the transitions, so releasing one event leaves the
+			// other's list intact.
+			return GetEvent( new Collection< CapturableStateTransition >( CapturableStateTransitions ) );
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
