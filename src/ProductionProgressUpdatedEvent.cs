@@ -28,7 +28,7 @@ namespace Carbon.Simulation
 
 		public override ProductionProgressUpdatedEvent Clone()
 		{
-			return base.Clone();
+			return GetEvent( Producer, QueueTag, ItemIDToElapsedTime );
 		}
 
 		public static ProductionProgressUpdatedEvent GetEvent( Entity<Sim> producer, Tag queueTag, Dictionary<int, Real> itemIDToElapsedTime )
