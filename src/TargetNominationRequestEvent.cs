@@ -53,7 +53,6 @@ namespace Carbon.Simulation
         {
             // Only TargetingEntity is nulled on release; CandidatesToNominate keeps its reference
             // until the next GetEvent overwrites it.
-            Release();
             TargetingEntity = null;
         }
     }
