@@ -82,7 +82,6 @@ namespace Carbon.Simulation
         {
             // Only TargetingEntity is cleared; the target values stay until the next reservation
             // overwrites them.
-            Release();
             TargetingEntity = null;
         }
     }
