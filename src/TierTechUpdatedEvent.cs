@@ -60,7 +60,6 @@ namespace Carbon.Simulation
         {
             // TierLevel and IsUpgrading are left as is on release and overwritten at the next
             // GetEvent.
-            Release();
             Entity = null;
         }
     }
