@@ -51,7 +51,6 @@ namespace Carbon.Simulation
         protected override void OnEventReleased()
         {
             // NewTargetCandidates is left set after release; only the entity reference is cleared.
-            Release();
             TargetingEntity = null;
         }
     }
