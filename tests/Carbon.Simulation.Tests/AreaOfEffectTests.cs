@@ -85,6 +85,51 @@ namespace Carbon.Simulation.Tests
             }
         }
 
+        // Falloff entries 5 (x 1) and 10 (x 0.5): a unit about 4.2 away takes the 5 entry, the smallest range that covers it.
+        [Fact]
+        public void AreaFalloffUsesTheSmallestRangeThatCoversTheTargetAlsoWhenItIsTheFirstEntry()
+        {
+            var process = new BareEntityProcess();
+            ((Carbon.Core.Services.IUse<PoolConfigProvider>)process).Bind(new PoolConfigProvider());
+            process.SetUp();
+            InventoryManager<Sim>.InitializePool();
+            try
+            {
+                var shield = new InventoryAttributes();
+                var health = new InventoryAttributes();
+                EntitySystem<Sim> entities = process.EntitySystem;
+                Entity<Sim> player = entities.CreateEntity("player");
+                Entity<Sim> hostile = Unit(entities, entities.CreateEntity("enemy"), 3, 3, shield, health);
+                var falloff = new FalloffAttributes
+                {
+                    FalloffEntries = new List<FalloffDamageEntry>
+                    {
+                        new FalloffDamageEntry { Range = 5, Scalar = Real.One },
+                        new FalloffDamageEntry { Range = 10, Scalar = Real.Half },
+                    },
+                };
+                var area = new AreaOfEffectAttributes
+                {
+                    Shape = ((AreaBase)new AreaCircleAttributes { Radius = 5 }).CreateEntityReference(),
+                    UnlimitedTargetCount = true,
+                    Falloff = falloff.CreateEntityReference(),
+                };
+
+                var posted = new Dictionary<Entity<Sim>, EnqueueActionEvent>();
+                process.AddHandler<EnqueueActionEvent>(e => posted.Add(e.Principal, e));
+                AreaOfEffectAction.Execute(player, Unit(entities, player, 0, 0, shield, health), Vector2.Zero, Orientation2.LocalForward, Real.One, area,
+                                           new ModifyVitalsActionProvider { Operation = VitalsOperator.Damage, Amount = 40 },
+                                           process, new ScopeBasedProfiler<SimProfilerCategory>(), null, null);
+
+                Assert.Equal(Real.One, posted[hostile].EfficiencyScalar);
+            }
+            finally
+            {
+                InventoryManager<Sim>.ShutdownPool();
+                process.TearDown();
+            }
+        }
+
         private static Entity<Sim> Unit(EntitySystem<Sim> entities, Entity<Sim> commander, int x, int y, InventoryAttributes shield, InventoryAttributes health)
         {
             Entity<Sim> unit = entities.CreateEntity("unit");
