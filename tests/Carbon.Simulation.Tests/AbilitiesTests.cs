@@ -115,6 +115,32 @@ namespace Carbon.Simulation.Tests
             Assert.True(scene.Read(() => (PositionComponent.GetPosition2(scene.Dummy) - PositionComponent.GetPosition2(scene.Scout)).Magnitude) <= 4);
         });
 
+        // With "Zap damage" dealt over time with no interval and no duration, a zap still deals its
+        // damage once.
+        [Fact]
+        public void AZapDealtOverTimeWithNoIntervalDamagesTheDummyOnce()
+        {
+            var scene = new Scene { Host = SessionSteps.StartChangedSession(data =>
+            {
+                foreach (JsonNode node in data)
+                {
+                    if (node["id"] != null && (int)node["id"] == 5103)
+                    {
+                        node["type"] = "HealthOverTimeActionProvider";
+                    }
+                }
+            }) };
+            scene.Zap = scene.Host.Database.GetObject<AbilityAttributes>("Zap");
+            scene.Health = scene.Host.Database.GetObject<InventoryAttributes>("Health");
+            (scene.Scout, scene.Dummy) = PlaceScoutAndDummy(scene.Host, 2);
+            SessionSteps.InSession(scene, scene =>
+            {
+                Command(scene, scene.Zap, scene.Dummy);
+                Assert.True(scene.StepUntil(() => Orders(scene) == 0 && ZapState(scene) == AbilityStateFlags.Cooldown));
+                Assert.Equal((Real)95, scene.Read(() => Health(scene)));
+            });
+        }
+
         [Fact]
         public void AToggleAutocastCommandReachesTheScoutsAbilityAndACommandedZapStillCastsWhileItAutocasts() => SessionSteps.InSession(Start(dummyDistance: 2), scene =>
         {
