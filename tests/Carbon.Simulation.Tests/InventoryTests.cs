@@ -55,6 +55,18 @@ namespace Carbon.Simulation.Tests
             Assert.Equal((Real)700, unlimited.AddAmount(700));
         }
 
+        // Removing more than is held from an unlimited inventory stops at the minimum and reports
+        // what was held.
+        [Fact]
+        public void AnUnlimitedInventoryDoesNotGoBelowItsMinimum()
+        {
+            var unlimited = new Inventory();
+            unlimited.OnReserve(Capacity(new InventoryAttributes(), 100, 500, unlimited: true));
+            unlimited.AddAmount(30);
+            Assert.Equal((Real)30, unlimited.RemoveAmount(50));
+            Assert.Equal(Real.Zero, unlimited.CurrentAmount);
+        }
+
         private static InventoryCapacityAttributes Capacity(InventoryAttributes inventory, int maximum, int hardCap, bool unlimited)
         {
             return new InventoryCapacityAttributes
