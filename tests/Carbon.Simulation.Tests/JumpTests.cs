@@ -128,6 +128,20 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(new[] { "Landed InflightJumpState", "Completed RecoveryJumpState" }, log.Events.Skip(3).ToArray());
         });
 
+        // Two entities reach their apex before the events are handled: each event keeps its own.
+        [Fact]
+        public void EachApexEventKeepsItsOwnJumpingEntity()
+        {
+            var entities = new EntitySystem<Sim>(8, 4);
+            Entity<Sim> first = entities.CreateEntity("first");
+            Entity<Sim> second = entities.CreateEntity("second");
+
+            JumpApexReachedEvent firstApex = JumpApexReachedEvent.GetEvent(first);
+            JumpApexReachedEvent secondApex = JumpApexReachedEvent.GetEvent(second);
+            Assert.Equal(first, firstApex.JumpingEntity);
+            Assert.Equal(second, secondApex.JumpingEntity);
+        }
+
         // With the jump's action provider (listed before the ability) named "Jump" too, the
         // ability of that name is found and cast.
         [Fact]
