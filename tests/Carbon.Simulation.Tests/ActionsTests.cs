@@ -38,5 +38,40 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(new[] { unit }, despawned);
             Assert.Single(killed);
         }
+
+        [Fact]
+        public void ASequenceThatUndidItsChildrenOnSuccessDoesNotUndoThemAgain()
+        {
+            var child = new CountingUndoProvider();
+            var childReference = new Carbon.Attributes.Reference<ActionProviderBase>();
+            childReference.SetReferenceObject(child);
+            var sequence = new SequentialCompositeActionProvider { SequentialActions = new[] { childReference }, UndoActionsOnSuccess = true };
+            var state = (SequentialCompositeAction.State)sequence.Action.GetStateContainer();
+
+            Assert.Equal(ActionResult.Success, SequentialCompositeAction.Execute(sequence.SequentialActions, true, state, new ActionContext(), null, new ActionThread()));
+            ActionHelper.TryUndo(sequence.Action, state);
+
+            Assert.Equal(1, child.Undos);
+        }
+
+        private sealed class CountingUndoProvider : ActionProviderBase
+        {
+            public int Undos;
+
+            protected override ActionBase CreateAction() => new CountingUndoAction(this);
+        }
+
+        private sealed class CountingUndoAction : ActionBase<CountingUndoProvider>, IUndoAction
+        {
+            public CountingUndoAction(CountingUndoProvider provider) : base(provider)
+            {
+            }
+
+            public override ActionProviderBase ActionProvider => mActionProvider;
+
+            protected override ActionResult OnExecute(ActionStateContainer state, ref ActionContext context, ActionDependencies dependencies, ActionThread thread) => ActionResult.Success;
+
+            public void Undo(ActionStateContainer state) => ++mActionProvider.Undos;
+        }
     }
 }
