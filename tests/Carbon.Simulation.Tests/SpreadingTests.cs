@@ -51,5 +51,33 @@ namespace Carbon.Simulation.Tests
                 process.TearDown();
             }
         }
+
+        [Fact]
+        public void AMoverIsPushedMostlyAwayFromTheCloserOfTwoNeighbors()
+        {
+            var process = new BareEntityProcess();
+            ((IUse<PoolConfigProvider>)process).Bind(new PoolConfigProvider());
+            process.SetUp();
+            var processor = new SpreadingProcessor();
+            ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());
+            processor.OnInitialize(process);
+            try
+            {
+                Entity<Sim> a = MakeMover(process, "a", 0, 0, true);
+                MakeMover(process, "near", 1, 0, true);
+                MakeMover(process, "far", 0, 9, true);
+
+                processor.Process(process, null);
+
+                var push = a.GetComponent<SpreadingComponent>().DesiredSpread;
+                Assert.True(push.X < Real.Zero);
+                Assert.True(Real.Abs(push.X) > Real.Abs(push.Z));
+            }
+            finally
+            {
+                processor.OnShutdown(process);
+                process.TearDown();
+            }
+        }
     }
 }
