@@ -1,4 +1,5 @@
 using System.IO;
+using Carbon.Core.Entities;
 using Carbon.Core.IO.Streams;
 using Carbon.Core.Numerics.Q64;
 using Xunit;
@@ -21,6 +22,18 @@ namespace Carbon.Simulation.Tests
             Assert.True(read.TargetIsValid);
             Assert.False(read.UseTargetEntity);
             Assert.Equal(new Vector3(11, 0, 5), read.TargetPosition);
+        }
+
+        [Fact]
+        public void EntityTargetWithOffsetReadsBackEqual()
+        {
+            Entity<Sim> unit = new EntitySystem<Sim>(4, 4).CreateEntity("unit");
+            var target = Target<Sim>.Create(unit, new Vector3(1, 0, 0));
+            var stream = new MemoryStream();
+            target.Write(new BinaryStreamWriter(stream));
+            stream.Position = 0;
+
+            Assert.Equal(target, Target<Sim>.Read(new BinaryStreamReader(stream)));
         }
     }
 }
