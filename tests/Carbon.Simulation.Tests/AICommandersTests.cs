@@ -234,6 +234,22 @@ namespace Carbon.Simulation.Tests
             });
         }
     
+        // Counting a commander's tasks visits every queue, also those after an empty one: the
+        // default queue's do-nothing task and one in the third queue (the second is empty) make two.
+        [Fact]
+        public void CountingTasksVisitsTheQueuesAfterAnEmptyOne()
+        {
+            RunSteps(null, sim =>
+            {
+                Entity<Sim> commander = SessionSteps.AICommander(sim);
+                TaskBoardComponent board = commander.GetComponent<TaskBoardComponent>();
+                DoNothingTask task = DoNothingTask.Reserve();
+                task.Assignee = commander;
+                TaskBoardHelper.AddTask(task, TaskQueueType.Add, board);
+                Assert.Equal(2, TaskBoardHelper.CountTaskOccurences(board, commander));
+            });
+        }
+    
         // An order of an area ability (the soldier's flare, a circle of radius 2) marks its area in
         // the commander's targeting map when it is queued, and in its active map once it starts;
         // the cells outside the area stay unmarked. Its activation is uninterruptible here, so the
