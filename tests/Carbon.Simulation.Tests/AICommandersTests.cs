@@ -250,6 +250,22 @@ namespace Carbon.Simulation.Tests
             });
         }
     
+        // A Prepend queue's blocking task is matched against the queue's own query: the second
+        // queue, made a Prepend queue for the commander itself, hands its task to the commander.
+        [Fact]
+        public void APrependQueuesTaskGoesToTheEntityOfItsQuery()
+        {
+            DoNothingTask task = null;
+            RunSteps(null, sim =>
+            {
+                TaskQueue queue = SessionSteps.AICommander(sim).GetComponent<TaskBoardComponent>().Queues[1];
+                queue.QueueType = TaskQueueType.Prepend;
+                queue.EntityQuery.AddConditioner(EntityQueryConditioners.Self);
+                task = DoNothingTask.Reserve();
+                queue.Add(task);
+            }, sim => Assert.Equal(SessionSteps.AICommander(sim), task.Assignee));
+        }
+    
         // An order of an area ability (the soldier's flare, a circle of radius 2) marks its area in
         // the commander's targeting map when it is queued, and in its active map once it starts;
         // the cells outside the area stay unmarked. Its activation is uninterruptible here, so the
