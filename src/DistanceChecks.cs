@@ -33,9 +33,6 @@ namespace Carbon.Simulation
                 Real fromRadius = circle.Radius;
 
                 Vector2 direction = destination - locationFrom;
-                // The direction is normalized before scaling so the point lands at exactly one
-                // radius from the origin along the line to the destination.
-                Vector2 position = locationFrom + (direction.Normalized * fromRadius);
 
                 return direction.SqrMagnitude <= fromRadius * fromRadius;
             }
@@ -459,11 +456,7 @@ namespace Carbon.Simulation
                 Vector3 toPosition,
                 Real toRadius)
             {
-                // Unlike Distance2D this divides by the magnitude; coincident centres keep the
-                // zero vector as their direction.
                 Vector3 distance = (toPosition - fromPosition);
-                Vector3 normalizedDir = distance.Magnitude > 0 ? distance / distance.Magnitude : distance;
-                Vector3 amount = (normalizedDir * (fromRadius + toRadius));
 
                 // The result is signed like Distance2D; spheres that overlap give a negative
                 // value. Example: centres 10 apart, radii 3 and 2, gives 5; centres 4 apart gives -1.
