@@ -275,16 +275,16 @@ namespace Carbon.Simulation
       }
 
       for (CellCoordinate coordinates = this.mGridRect.MinCoordinates;
-        coordinates.Y < (int) this.mGridRect.Size.Y;
+        coordinates.Y < mGridRect.Size.Y;
         coordinates.NextRow())
       {
-        for (; coordinates.X < (int) this.mGridRect.Size.X; coordinates.NextColumn())
+        for (; coordinates.X < mGridRect.Size.X; coordinates.NextColumn())
         {
           GridCell cell = this.mGridRect.GetCell(coordinates);
 
           // The team value is used directly as the grid layer; GetTeamColor below takes it minus
           // one.
-          int cellValue = this.mGridRect.GetValue(cell, 0, (int) entity.Parent.GetComponent<TeamComponent>().Value);
+          int cellValue = this.mGridRect.GetValue(cell, 0, entity.Parent.GetComponent<TeamComponent>().Value);
           DebugMoveTextureComponent.SetColor(entity.GetComponent<SimInfluenceMapComponent>().MapTexture, cell,
             DebugMoveTextureComponent.GetTeamColor(entity.Parent.GetComponent<TeamComponent>().Value - 1, cellValue));
         }
@@ -329,7 +329,7 @@ namespace Carbon.Simulation
       InfluenceMapComponent<int> influenceMapComponent = commander.GetComponent<InfluenceMapComponent<int>>();
       Vector2 position = influenceMapComponent.InfluenceMap.Position;
       // Adds one cell of margin on each side: a 64 x 64 map is scanned as 66 x 66.
-      Vector2 sizeAndOffset = this.mLevelAttributes.MapSize + (Vector2.One * (sbyte) 2);
+      Vector2 sizeAndOffset = this.mLevelAttributes.MapSize + (Vector2.One * 2);
       // The start and end coordinates go through the same +1 and render-to-sim offset so that they
       // stay aligned.
       CellCoordinate cellCoordinates =
@@ -678,7 +678,7 @@ namespace Carbon.Simulation
       // Dispatch runs after the scan, so the scan sees an unchanged collection.
       for (uint index = 0; index < this.mAbilitiesToRemove.Count; ++index)
       {
-        this.mAIGroupService.ModifyAbilityForGoup(ev.Entity, (AbilityAttributes) this.mAbilitiesToRemove[index].Self,
+        this.mAIGroupService.ModifyAbilityForGoup(ev.Entity, mAbilitiesToRemove[index].Self,
           false);
       }
     }
@@ -749,7 +749,7 @@ namespace Carbon.Simulation
       
       for (uint index = 0; index < this.mAbilitiesToAdd.Count; ++index)
       {
-        this.mAIGroupService.ModifyAbilityForGoup(ev.Entity, (AbilityAttributes) this.mAbilitiesToAdd[index].Self,
+        this.mAIGroupService.ModifyAbilityForGoup(ev.Entity, mAbilitiesToAdd[index].Self,
           true);
       }
     }

@@ -275,13 +275,13 @@ namespace Carbon.Simulation
     {
       Debug.Assert(entity.HasComponent<AreaOfEffectReferenceCountComponent>());
 
-      if (this.AreaOfEffectAbilities[(int) (AbilityAttributes) abilityActivationMap.Self] != null)
+      if (this.AreaOfEffectAbilities[(int)abilityActivationMap.Self] != null)
       {
         return;
       }
 
       entity.GetComponent<AreaOfEffectReferenceCountComponent>().Values.Add(abilityActivationMap);
-      this.AreaOfEffectAbilities[(int) (AbilityAttributes) abilityActivationMap.Self] = abilityActivationMap;
+      this.AreaOfEffectAbilities[(int)abilityActivationMap.Self] = abilityActivationMap;
     }
     #endregion
 
@@ -328,7 +328,7 @@ namespace Carbon.Simulation
       Debug.Assert(entity.HasComponent<AreaOfEffectReferenceCountComponent>());
 
       entity.GetComponent<AreaOfEffectReferenceCountComponent>().Values.Remove(abilityActivationMap);
-      this.AreaOfEffectAbilities[(int) (AbilityAttributes) abilityActivationMap.Self] = null;
+      this.AreaOfEffectAbilities[(int)abilityActivationMap.Self] = null;
     }
     #endregion
     
@@ -925,7 +925,7 @@ namespace Carbon.Simulation
       for (int index = 0; group != null && index < group.Members.Count; ++index)
       {
         Entity<Sim> member = group.Members[index];
-        this.mEntityProcess.Post(CancelAbilityOrderRequestEvent.GetEvent(member, (AbilityAttributes) null,
+        this.mEntityProcess.Post(CancelAbilityOrderRequestEvent.GetEvent(member, null,
           AbilityOrderStatusFilter.Active | AbilityOrderStatusFilter.Queued, false));
         GoalsProcessor.ExitActiveGoalStack(member, this.mEntityProcess);
         GoalsProcessor.AddGoal(member, SingletonGoalBase<StopGoal>.Instance);

@@ -429,7 +429,7 @@ namespace Carbon.Simulation
             // get the size of the wave
             var currentWaveSize = mAIGroupService.GetCurrentAttackWave(team).Size;
             // get percentage of wave that is currently in fight
-            var percentInFight = (currentWaveSize == 0) ? 1 : (float)numAttackersInFight / (float)currentWaveSize;
+            var percentInFight = (currentWaveSize == 0) ? 1 : numAttackersInFight / (float)currentWaveSize;
 
             // The size test floors the ratio. With PreparingAttackRatio 0.5 and DefaultWaveSize 5,
             // the limit is floor(2.5) = 2, so only a wave of 0 or 1 qualifies.

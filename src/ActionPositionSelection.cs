@@ -6,8 +6,8 @@ namespace Carbon.Simulation
         /// Values are cast from ActionTargetSelection, so a position choice can be converted
         /// straight back into that enum.
         /// </summary>
-        Initiator = (int)ActionTargetSelection.InitiatorPosition,
-        Source = (int)ActionTargetSelection.SourcePosition,
-        Target = (int)ActionTargetSelection.TargetPosition,
+        Initiator = ActionTargetSelection.InitiatorPosition,
+        Source = ActionTargetSelection.SourcePosition,
+        Target = ActionTargetSelection.TargetPosition,
     }
 }

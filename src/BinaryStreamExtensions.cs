@@ -29,7 +29,7 @@ namespace Carbon.Simulation
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void WriteSimCommandID(this BinaryStreamWriter writer, ID<SimCommandBase> value)
     {
-      writer.WriteInt32((int)value.Value);
+      writer.WriteInt32(value.Value);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -195,7 +195,7 @@ namespace Carbon.Simulation
 			{
 				capturableEntities.Add( entity );
 			}
-			int capturableEntityCount = (int)capturableEntities.Count;
+			int capturableEntityCount = capturableEntities.Count;
 
 			for ( int capturableEntityIndex = 0; capturableEntityIndex < capturableEntityCount; ++capturableEntityIndex )
 			{

@@ -60,7 +60,7 @@ namespace Carbon.Simulation
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void GetEntityTrackerInfoOfType<TKey, TValue>(int index, Collection<int> state, System.Action<object, Collection<int>> action)
         {
-            object value = TagTracker.TryGetValue(new ID<Tag>(index), out var entities) ? (object)new Carbon.Core.Numerics.Q64.Real(entities.Count) : null;
+            object value = TagTracker.TryGetValue(new ID<Tag>(index), out var entities) ? new Carbon.Core.Numerics.Q64.Real(entities.Count) : null;
             action(value, state);
         }
 

@@ -129,8 +129,8 @@ namespace Carbon.Simulation
             HarvesterSimComponent harvesterInventory =
                 harvester.GetComponent<HarvesterSimComponent>();
             Collection<Target<Sim>> targets =
-                ((IResourceTargeter<Sim>)harvesterInventory.CurrentResourceNode.GetComponent<
-                    ResourceNodeComponent<Sim>>()).GetTargets(
+                harvesterInventory.CurrentResourceNode.GetComponent<
+                    ResourceNodeComponent<Sim>>().GetTargets(
                 QueryType.ClosestDropOff, harvester, harvesterInventory.CurrentResourceNode);
             if (targets.Count <= 0)
             {
@@ -165,7 +165,7 @@ namespace Carbon.Simulation
 
                 bestResourceNode = expandedSearch;
             }
-            ((IResourceTargeter<Sim>)bestResourceNode.GetComponent<ResourceNodeComponent<Sim>>()).GetTargets(
+            bestResourceNode.GetComponent<ResourceNodeComponent<Sim>>().GetTargets(
                 QueryType.ClosestSwarmTarget, harvester, bestResourceNode);
         }
 
@@ -175,7 +175,7 @@ namespace Carbon.Simulation
             Collection<Target<Sim>> targetScratchpad)
         {
             Entity<Sim> bestResourceNode = harvester.GetComponent<HarvesterSimComponent>().CurrentResourceNode;
-            ((IResourceTargeter<Sim>)bestResourceNode.GetComponent<ResourceNodeComponent<Sim>>()).GetTargets(
+            bestResourceNode.GetComponent<ResourceNodeComponent<Sim>>().GetTargets(
                 QueryType.ClosestDropOff, harvester, bestResourceNode);
         }
     }

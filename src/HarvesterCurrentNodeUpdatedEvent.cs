@@ -37,7 +37,7 @@ namespace Carbon.Simulation
 		/// </summary>
 		public override HarvesterCurrentNodeUpdatedEvent Clone()
 		{
-			HarvesterCurrentNodeUpdatedEvent NodeUpdatedEvent = Pool.Acquire() as HarvesterCurrentNodeUpdatedEvent;
+			HarvesterCurrentNodeUpdatedEvent NodeUpdatedEvent = Pool.Acquire();
 			NodeUpdatedEvent.mHarvester = mHarvester;
 			NodeUpdatedEvent.mNode = mNode;
 			return NodeUpdatedEvent;

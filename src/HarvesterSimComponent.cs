@@ -36,8 +36,8 @@ namespace Carbon.Simulation
             CurrentResourceNode = Entity<TEntity>.None;
             Attributes = null;
 
-            CurrentResourceNodeType = (InventoryAttributes)InventoryAttributes.None;
-            CurrentCargoType = (InventoryAttributes)InventoryAttributes.None;
+            CurrentResourceNodeType = InventoryAttributes.None;
+            CurrentCargoType = InventoryAttributes.None;
 
             // The base Release hands the object back to the pool after this reset, so a
             // concurrent Reserve never sees old values.

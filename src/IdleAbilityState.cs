@@ -39,7 +39,7 @@ namespace Carbon.Simulation
                 // unless an order for it waits for its caster to get in range: it approaches.
                 default:
                     return ApproachAbilityState.IsApproachRequested(entity, payload)
-                        ? (AbilityStateBase)ApproachAbilityState.Instance
+                        ? ApproachAbilityState.Instance
                         : this;
             }
         }

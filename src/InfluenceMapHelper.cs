@@ -203,7 +203,7 @@ namespace Carbon.Simulation
                     case TargetAreaType.Rectangular:
                     case TargetAreaType.RectangularIgnoreObstacles:
                     {
-                        Fixed64Vector2 extents = (Fixed64Vector2)ability.AreaRectangleLengthMax;
+                        Fixed64Vector2 extents = ability.AreaRectangleLengthMax;
                         extents = new Fixed64Vector2(extents.x / Fixed64.Two, extents.y + (radius_extent * Fixed64.Two));
                         Fixed64 lowest_extent = Numeric.Min(extents.x, extents.y);
                         area_target.AngleRadians = new Degree(entity.GetComponent<Rotation>().Angle).Radians <= Real.Pi.Constant() / Real.Two.Constant() ? area_target.AngleRadians + new AngleRadians(Real.Pi.Constant() / Real.Two.Constant()) : area_target.AngleRadians;

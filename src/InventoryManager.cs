@@ -113,7 +113,7 @@ namespace Carbon.Simulation
         {
             // The pool hands out recycled objects, so OnReserve has to run before the inventory is
             // used.
-            Inventory inventory = (Inventory)sInventoryPool.Reserve();
+            Inventory inventory = sInventoryPool.Reserve();
             inventory.OnReserve(capacityAttributes);
             return inventory;
         }

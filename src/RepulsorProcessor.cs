@@ -44,7 +44,7 @@ namespace Carbon.Simulation
         {
             // The simulation's time in seconds: the frame being run (its head) over the tick rate.
             var simulation = (Sim.Simulation)entityProcess;
-            mCurrentTime = (Real)(long)simulation.SimHead.Absolute / simulation.TicksPerSecond;
+            mCurrentTime = (Real)simulation.SimHead.Absolute / simulation.TicksPerSecond;
             foreach (var entity in entityProcess.EntitySystem.Query().HasAll<RepulsorComponent>())
             {
                 mProcessRepulsorDelegate(entity, consistencyRecord);

@@ -590,7 +590,7 @@ namespace Carbon.Simulation
                                                             && relative_source_size == numActualCommands,
                         "Corrupted command frame!");
 
-                    reader.Seek((long)(kMaxSerializedCommandSizeBytes - integrityCheck), SeekOrigin.Current);
+                    reader.Seek(kMaxSerializedCommandSizeBytes - integrityCheck, SeekOrigin.Current);
                 }
 
                 /* release data, reset command frame, write available command data */

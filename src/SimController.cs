@@ -176,7 +176,7 @@ namespace Carbon.Simulation
             // The configured value can still land outside 1..1000 (0, or 1000..1999), so it is
             // rejected here before it can feed the tick horizon in IsPresReadyForTick.
             if (this.mMinimumSimFrameDelay < 1U || this.mMinimumSimFrameDelay > 1000U)
-                throw new IllegalStateException(string.Format("The minimum simulation controller frame delay {0} is outside of the safety range of {1}-{2} milliseconds", (object) this.mMinimumSimFrameDelay, (object) 1U, (object) 1000U));
+                throw new IllegalStateException(string.Format("The minimum simulation controller frame delay {0} is outside of the safety range of {1}-{2} milliseconds", mMinimumSimFrameDelay, 1U, 1000U));
             // The checksum is seeded from the simulation before Bootstrap runs, so every peer
             // starts hashing from the same seed.
             this.mSimChecksum.ComputeHash(this.mSim.GetConsistencyChecksumSeed());
@@ -668,7 +668,7 @@ namespace Carbon.Simulation
             Real amountOfTime = (Real) (uint) (this.mTickStopwatch.ElapsedTicks - this.mLastTick);
             this.mLastTickFrametime = Carbon.Core.Numerics.Q64.Convert.ToSingle(amountOfTime);
             this.mSimProfiler.SetPatch(SimProfilerCategory.SimController, this.mLastTickFrametime);
-            this.mSimProfiler.SetPatch(SimProfilerCategory.SimControllerDestinationMinusHead, (float)(this.mCurrentFrame - this.mLastProcessedFrame));
+            this.mSimProfiler.SetPatch(SimProfilerCategory.SimControllerDestinationMinusHead, this.mCurrentFrame - this.mLastProcessedFrame);
             this.mSimMetrics.TrackTickTime(amountOfTime);
 
             // The sim thread's exit conditions are reported to the session so that the other
@@ -844,13 +844,13 @@ namespace Carbon.Simulation
         void IUse<ScopeBasedProfiler<SimProfilerCategory>>.Unbind(
             ScopeBasedProfiler<SimProfilerCategory> service)
         {
-            this.mSimProfilerHooks = (ProfilerHooks)null;
-            this.mSimProfiler = (ScopeBasedProfiler<SimProfilerCategory>)null;
+            this.mSimProfilerHooks = null;
+            this.mSimProfiler = null;
         }
 
         void IUse<ICoTaskRegistry>.Bind(ICoTaskRegistry service) => this.mCoTaskRegistry = service;
 
-        void IUse<ICoTaskRegistry>.Unbind(ICoTaskRegistry service) => this.mCoTaskRegistry = (ICoTaskRegistry)null;
+        void IUse<ICoTaskRegistry>.Unbind(ICoTaskRegistry service) => this.mCoTaskRegistry = null;
 
         void IUse<IAsynchronousEventSystem>.Bind(
             IAsynchronousEventSystem service)
@@ -861,7 +861,7 @@ namespace Carbon.Simulation
         void IUse<IAsynchronousEventSystem>.Unbind(
             IAsynchronousEventSystem service)
         {
-            this.mExternalEventSystem = (IAsynchronousEventSystem)null;
+            this.mExternalEventSystem = null;
         }
 
         void IUse<PlayerSlotManager>.Bind(
@@ -873,7 +873,7 @@ namespace Carbon.Simulation
         void IUse<PlayerSlotManager>.Unbind(
             PlayerSlotManager service)
         {
-            this.mPlayerSlotManager = (PlayerSlotManager)null;
+            this.mPlayerSlotManager = null;
         }
 
         void IUse<ISimulationMetrics>.Bind(ISimulationMetrics service)
@@ -883,7 +883,7 @@ namespace Carbon.Simulation
 
         void IUse<ISimulationMetrics>.Unbind(ISimulationMetrics service)
         {
-            this.mSimMetrics = (ISimulationMetrics)null;
+            this.mSimMetrics = null;
         }
 
         void IUse<ISimControllerMetrics>.Bind(ISimControllerMetrics service)
@@ -894,7 +894,7 @@ namespace Carbon.Simulation
         void IUse<ISimControllerMetrics>.Unbind(
             ISimControllerMetrics service)
         {
-            this.mControlMetrics = (ISimControllerMetrics)null;
+            this.mControlMetrics = null;
         }
 
         void IUse<IUserActionMetrics>.Bind(IUserActionMetrics service)
@@ -904,7 +904,7 @@ namespace Carbon.Simulation
 
         void IUse<IUserActionMetrics>.Unbind(IUserActionMetrics service)
         {
-            this.mUAMetrics = (IUserActionMetrics)null;
+            this.mUAMetrics = null;
         }
 
         void IUse<ReplayService>.Bind(ReplayService service)
@@ -914,7 +914,7 @@ namespace Carbon.Simulation
 
         void IUse<ReplayService>.Unbind(ReplayService service)
         {
-            this.mReplayService = (ReplayService)null;
+            this.mReplayService = null;
         }
 
         void IUse<IDebugMultiplayerInfoService>.Bind(IDebugMultiplayerInfoService service)
@@ -924,7 +924,7 @@ namespace Carbon.Simulation
 
         void IUse<IDebugMultiplayerInfoService>.Unbind(IDebugMultiplayerInfoService service)
         {
-            this.mDebugMPInfoService = (IDebugMultiplayerInfoService)null;
+            this.mDebugMPInfoService = null;
         }
 
         void ISetUp.SetUp()
@@ -959,7 +959,7 @@ namespace Carbon.Simulation
         void ISetUp.TearDown()
         {
             this.mExternalEventSystem.Unsubscribe<GameOverEvent>(new EventConsumer<GameOverEvent>(this.GameOverEventHandler));
-            this.mExternalEventSystem = (IAsynchronousEventSystem)null;
+            this.mExternalEventSystem = null;
             // The tick thread reads the simulation until its loop ends, so it is joined first.
             this.mTickThread.Join(kTaskJoinMilliseconds);
             this.mSim.TearDown();
@@ -1111,7 +1111,7 @@ namespace Carbon.Simulation
         {
             service.Unsubscribe(new EventConsumer<SwapSlotEvent>(this.OnSlotSwapEvent));
             service.Unsubscribe(new EventConsumer<SlotCommandersInitializedEvent>(this.OnSlotCommandersInitialized));
-            this.mEventSystem = (IEventBroadcaster) null;
+            this.mEventSystem = null;
         }
     }
 }

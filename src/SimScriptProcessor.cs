@@ -421,7 +421,7 @@ namespace Carbon.Simulation
 				mMemInfo.UpdateClrToSelrenexFuncDict();
 				mMemInfo.PruneClrToSelrenexFuncDict();
 
-				var clrToSelrenexOriginalTypeDict = (LuaTableClrSizeInfoInfo)mMemInfo.GetClrToSelrenexFunctionsData();
+				var clrToSelrenexOriginalTypeDict = mMemInfo.GetClrToSelrenexFunctionsData();
 
 				// This version's game over carries no demo-end flag, so the final figures are logged at
 				// every game over.

@@ -25,7 +25,7 @@ namespace Carbon.Simulation
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static Entity<Sim> GetPlayerEntityEntity(Entity<Sim> entity, int playerIndex)
         {
-            Entity<Sim> commander = GetPlayerEntityEntity(entity, (EntityProcess<Sim, SimCreationPayload>)null);
+            Entity<Sim> commander = GetPlayerEntityEntity(entity, null);
             return commander.IsValid && commander.Id == playerIndex ? commander : Entity<Sim>.None;
         }
     }

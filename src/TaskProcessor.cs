@@ -406,7 +406,7 @@ namespace Carbon.Simulation
 
             // Example: a team cap of 5, an ability maximum of 3 and an event count of 2 queue 4
             // tasks. A result of zero or less queues nothing.
-            var tasksDue = (int)(ev.Entity.GetTeamAttributes().MaxAIAbilitiesInFlight - ev.Ability.MaximumInFlight + ev.MaximumAbilityEventCount);
+            var tasksDue = ev.Entity.GetTeamAttributes().MaxAIAbilitiesInFlight - ev.Ability.MaximumInFlight + ev.MaximumAbilityEventCount;
             while (tasksDue-- > 0)
             {
                 var task = ExecuteAbilityTask.Reserve();

@@ -121,7 +121,7 @@ namespace Carbon.Simulation
 			var tierTech = entity.ComponentManager.GetComponent<TierTechComponent<Sim>>();
 
 			// A missing tier is recorded as -1, so "no tier" and tier 0 give different checksums.
-			var enumValue = tierTech.CurrentTier == null ? -1 : (int)tierTech.CurrentTier.TierLevel;
+			var enumValue = tierTech.CurrentTier == null ? -1 : tierTech.CurrentTier.TierLevel;
 
 			consistencyRecord.AddElement(sCurrentTierTechLabel, enumValue);
 		}

@@ -108,7 +108,7 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TransactionQueue<TEntity> ReserveTransactionQueue()
         {
-            TransactionQueue<TEntity> transactionQueue = (TransactionQueue<TEntity>)sTransactionQueuePool.Reserve();
+            TransactionQueue<TEntity> transactionQueue = sTransactionQueuePool.Reserve();
             return transactionQueue;
         }
 

@@ -100,7 +100,7 @@ namespace Carbon.Simulation
             // An ability whose autocast is already active starts looking for its automatic cast;
             // any other waits for cast input.
             return payload.Ability.AutocastActive
-                ? (AbilityStateBase)AutocastAbilityState.Instance
+                ? AutocastAbilityState.Instance
                 : IdleAbilityState.Instance;
         }
 

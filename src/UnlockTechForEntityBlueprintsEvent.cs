@@ -51,7 +51,7 @@ namespace Carbon.Simulation
 
             // Lua tables are 1-based, so the loop runs from 1 to Length inclusive; a table of
             // length 3 reads indices 1, 2 and 3.
-            int count = (int)blueprintTable.Length;
+            int count = blueprintTable.Length;
             // A fresh collection is allocated per event because release clears and drops it;
             // capacity is the table length even when some entries get skipped.
             result.blueprints = new Collection<EntityBlueprint>(count);

@@ -218,7 +218,7 @@ namespace Carbon.Simulation
             {
                 // A pooled instance with nonzero flags was not released properly; this
                 // precondition catches it.
-                Precondition.CheckWithArg(obj.UpdatedFields == (UpdateFields)0, "Trying to get a {0} event from the event pool, but that event is already initialized: unreleased event, or event has not been released correctly", obj.GetType());
+                Precondition.CheckWithArg(obj.UpdatedFields == 0, "Trying to get a {0} event from the event pool, but that event is already initialized: unreleased event, or event has not been released correctly", obj.GetType());
                 obj.UpdatedFields = updateFlags;
                 obj.ObjectiveOwner = owner;
                 obj.ObjectiveKey = key;
@@ -243,7 +243,7 @@ namespace Carbon.Simulation
             UpdateObjectiveEvent<TEntity> result;
             if (GetEventFromPool(out UpdateObjectiveEvent<TEntity> obj))
             {
-                Precondition.CheckWithArg(obj.UpdatedFields == (UpdateFields)0, "Trying to get a {0} event from the event pool, but that event is already initialized: unreleased event, or event has not been released correctly", obj.GetType());
+                Precondition.CheckWithArg(obj.UpdatedFields == 0, "Trying to get a {0} event from the event pool, but that event is already initialized: unreleased event, or event has not been released correctly", obj.GetType());
                 obj.UpdatedFields = UpdateFields.Visible;
                 obj.ObjectiveOwner = owner;
                 obj.ObjectiveKey = key;
@@ -270,7 +270,7 @@ namespace Carbon.Simulation
             UpdateObjectiveEvent<TEntity> result;
             if (GetEventFromPool(out UpdateObjectiveEvent<TEntity> obj))
             {
-                Precondition.CheckWithArg(obj.UpdatedFields == (UpdateFields)0, "Trying to get a {0} event from the event pool, but that event is already initialized: unreleased event, or event has not been released correctly", obj.GetType());
+                Precondition.CheckWithArg(obj.UpdatedFields == 0, "Trying to get a {0} event from the event pool, but that event is already initialized: unreleased event, or event has not been released correctly", obj.GetType());
                 obj.UpdatedFields = UpdateFields.Icon;
                 obj.ObjectiveOwner = owner;
                 obj.ObjectiveKey = key;
@@ -297,7 +297,7 @@ namespace Carbon.Simulation
             UpdateObjectiveEvent<TEntity> result;
             if (GetEventFromPool(out UpdateObjectiveEvent<TEntity> obj))
             {
-                Precondition.CheckWithArg(obj.UpdatedFields == (UpdateFields)0, "Trying to get a {0} event from the event pool, but that event is already initialized: unreleased event, or event has not been released correctly", obj.GetType());
+                Precondition.CheckWithArg(obj.UpdatedFields == 0, "Trying to get a {0} event from the event pool, but that event is already initialized: unreleased event, or event has not been released correctly", obj.GetType());
                 obj.UpdatedFields = UpdateFields.Status;
                 obj.ObjectiveOwner = owner;
                 obj.ObjectiveKey = key;
@@ -328,7 +328,7 @@ namespace Carbon.Simulation
                 // Parameters are appended before the released-state check runs, so they are
                 // already added when that check fails.
                 obj.FormatParameters.AddRange(formatParameters);
-                Precondition.CheckWithArg(obj.UpdatedFields == (UpdateFields)0, "Trying to get a {0} event from the event pool, but that event is already initialized: unreleased event, or event has not been released correctly", obj.GetType());
+                Precondition.CheckWithArg(obj.UpdatedFields == 0, "Trying to get a {0} event from the event pool, but that event is already initialized: unreleased event, or event has not been released correctly", obj.GetType());
                 obj.UpdatedFields = UpdateFields.Localization;
                 obj.ObjectiveOwner = owner;
                 obj.ObjectiveKey = key;
@@ -437,7 +437,7 @@ namespace Carbon.Simulation
         {
             // Zero flags is the marker the GetEvent overloads check to detect reuse of a live
             // event.
-            UpdatedFields = (UpdateFields)0;
+            UpdatedFields = 0;
             ObjectiveOwner = Entity<TEntity>.None;
             ObjectiveKey = null;
             ObjectiveParentKey = null;

@@ -15,7 +15,7 @@ namespace Carbon.Simulation.SaveLoad
 
         public static void SaveCampaignProgress(CampaignProgressSaveData campaignProgress)
         {
-            sCampaignProgress = (CampaignProgressSaveData)campaignProgress;
+            sCampaignProgress = campaignProgress;
         }
 
         /// <summary>

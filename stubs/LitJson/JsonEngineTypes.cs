@@ -17,7 +17,7 @@ namespace LitJson
             JsonMapper.RegisterImporter<int, Real>(raw => Real.FromRawValue(raw));
             JsonMapper.RegisterImporter<long, Real>(Real.FromRawValue);
 
-            JsonMapper.RegisterExporter<Suid>((value, writer) => writer.Write((long)value.Value));
+            JsonMapper.RegisterExporter<Suid>((value, writer) => writer.Write(value.Value));
             JsonMapper.RegisterImporter<int, Suid>(number => new Suid((uint)number));
             JsonMapper.RegisterImporter<long, Suid>(number => new Suid((uint)number));
 

@@ -93,7 +93,7 @@ namespace Carbon.Simulation.Components.Levels
                 sliceData = new byte [ActualSliceLength];
             }
 
-            Array.Copy(byteChunk, (int)offset, sliceData, 0, ActualSliceLength);
+            Array.Copy(byteChunk, offset, sliceData, 0, ActualSliceLength);
 
             return sliceData;
         }
@@ -103,9 +103,9 @@ namespace Carbon.Simulation.Components.Levels
             var readStream = new MemoryStream(binaryData);
             // Integer division drops any trailing bytes that do not fill a whole 8-byte value.
             // Example: 20 bytes give 2 values.
-            int itemArraySize = (int)(binaryData.Length / sizeof(long));
+            int itemArraySize = binaryData.Length / sizeof(long);
 
-            var rawArrayData = new List<long>((int)itemArraySize);
+            var rawArrayData = new List<long>(itemArraySize);
 
             using (var binaryReader = new BinaryReader(readStream))
             {
@@ -121,9 +121,9 @@ namespace Carbon.Simulation.Components.Levels
         public static ulong[] DebinarizedULongArray(byte[] binaryData)
         {
             var readStream = new MemoryStream(binaryData);
-            int itemArraySize = (int)(binaryData.Length / sizeof(ulong));
+            int itemArraySize = binaryData.Length / sizeof(ulong);
 
-            var rawArrayData = new List<ulong>((int)itemArraySize);
+            var rawArrayData = new List<ulong>(itemArraySize);
 
             using (var binaryReader = new BinaryReader(readStream))
             {
@@ -142,7 +142,7 @@ namespace Carbon.Simulation.Components.Levels
             // BinaryWriter stores each bool as one byte, so the count equals the byte count.
             int itemArraySize = binaryData.Length / (sizeof(bool));
 
-            var rawArrayData = new List<bool>((int)itemArraySize);
+            var rawArrayData = new List<bool>(itemArraySize);
 
             using (var binaryReader = new BinaryReader(readStream))
             {
@@ -161,9 +161,9 @@ namespace Carbon.Simulation.Components.Levels
         public static long[] DebinarizedByteArray(byte[] binaryData)
         {
             var readStream = new MemoryStream(binaryData);
-            int itemArraySize = (int)(binaryData.Length / sizeof(long));
+            int itemArraySize = binaryData.Length / sizeof(long);
 
-            var rawArrayData = new List<long>((int)itemArraySize);
+            var rawArrayData = new List<long>(itemArraySize);
 
             using (var binaryReader = new BinaryReader(readStream))
             {

@@ -40,7 +40,7 @@ namespace Carbon.Core.Numerics.Q64
         {
             Real squaredDistance = Vector2.SqrDistance(Center, other.Center);
             Real reach = Radius + other.Radius;
-            return squaredDistance <= reach * reach ? squaredDistance : (Real?)null;
+            return squaredDistance <= reach * reach ? squaredDistance : null;
         }
 
         // Gap between the two rims; negative when they overlap.

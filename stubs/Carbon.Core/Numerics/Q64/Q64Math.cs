@@ -27,7 +27,7 @@ namespace Carbon.Core.Numerics.Q64
             {
                 throw new System.NotSupportedException($"Pow takes whole or half exponents, not {exponent}.");
             }
-            long power = (long)exponent.IntegerValue;
+            long power = exponent.IntegerValue;
             Real result = Real.One;
             Real factor = power < 0 ? Real.One / value : value;
             for (long i = 0; i < System.Math.Abs(power); ++i)

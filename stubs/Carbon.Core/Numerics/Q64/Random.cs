@@ -14,7 +14,7 @@ namespace Carbon.Core.Numerics.Q64
 
         public Random(int seed)
         {
-            Seed((ulong)(uint)seed);
+            Seed((uint)seed);
         }
 
         // One stream per lifetime stage of the same seed.
