@@ -75,10 +75,10 @@ namespace Carbon.Simulation
         {
             const int kIndexOffset = 1;
 
-            SimulationDepthSorter eastCell = new(true);
+            NeighbourCellHeight eastCell = new(true);
             GridCellID cellID = new((int)mapPos.X, (int)mapPos.Y);
-            SimulationDepthSorter northCell = new(true);
-            SimulationDepthSorter northEastCell = new(true);
+            NeighbourCellHeight northCell = new(true);
+            NeighbourCellHeight northEastCell = new(true);
 
             if (gridRect.IsInBoundsX(cellID.X + kIndexOffset))
                 eastCell = new(true);

@@ -7,13 +7,13 @@ namespace Carbon.Simulation
     /// One neighbour cell's height sample in HeightGridLayer's interpolation: Success tells whether
     /// the cell lies inside the grid, KeyHeight is its height (zero unless set).
     /// </summary>
-    public struct SimulationDepthSorter
+    public struct NeighbourCellHeight
     {
         public readonly bool Success;
         public Real KeyHeight;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public SimulationDepthSorter(bool success)
+        public NeighbourCellHeight(bool success)
         {
             Success = success;
             KeyHeight = Real.Zero;
