@@ -108,44 +108,36 @@ namespace Carbon.Simulation
             //  z1 -- w1      z1 -- PY -- w1
 
             //PX, xAverage, zWeight0
-            Real zSouthHeight = northCell.KeyHeight;
             Real zSouthWestHeight = HeightField[cellID] * CellHeight;
             Real randomMapLocationHeight = mHeightSamplingFunction(gridRect, mapPos);
 
 
             //PY, xAverage, zWeight1
-            Real zNorthHeight = northCell.KeyHeight;
             Real zNorthWestHeight = northCell.KeyHeight;
 
 
             //PW, xWeight0, zAverage
             Real zNorthEastHeight = northEastCell.KeyHeight;
-            Real zEastHeight = eastCell.KeyHeight;
 
 
             //PZ, xWeight1, zAverage
             Real zSouthEastHeight = eastCell.KeyHeight;
-            Real zEastEastHeight = northEastCell.KeyHeight;
 
 
             {
                 if (!eastCell.Success)
                 {
                     zSouthEastHeight = randomMapLocationHeight;
-                    zEastHeight = randomMapLocationHeight;
                 }
 
                 if (!northCell.Success)
                 {
                     zNorthWestHeight = randomMapLocationHeight;
-                    zNorthHeight = randomMapLocationHeight;
                 }
 
                 if (!northEastCell.Success)
                 {
                     zNorthEastHeight = randomMapLocationHeight;
-
-                    zEastEastHeight = randomMapLocationHeight;
                 }
 
                 // The sampling function is set by GetHeight right before each call and cleared
