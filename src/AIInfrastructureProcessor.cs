@@ -1141,7 +1141,7 @@ namespace Carbon.Simulation
             var denominatorSecondary = normalisationFactor;
 
             // A zero resource total scores zero; the factor itself is at least 1 by construction.
-            if (worldState.Resources.TotalSum() == 0)
+            if (denominatorPrimary == Real.Zero)
             {
                 return Real.Zero;
             }
