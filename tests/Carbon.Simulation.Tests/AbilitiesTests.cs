@@ -30,10 +30,14 @@ namespace Carbon.Simulation.Tests
 
         // Starts the session over the shipped data, with an ability the scout lacks, and places the
         // scout and a dummy.
-        private static Scene Start(int dummyDistance)
+        private static Scene Start(int dummyDistance, Action<JsonArray> change = null)
         {
-            var scene = new Scene { Host = SessionSteps.StartChangedSession(data => data.Add(JsonNode.Parse(
-                @"{ ""type"": ""AbilityAttributes"", ""id"": 5190, ""name"": ""Unlearned"", ""OnCastActions"": 5103, ""ApplicationType"": ""RunActionOnTarget"", ""TargetInput"": ""SingleTarget"", ""TargetSelection"": ""InputTarget"" }"))) };
+            var scene = new Scene { Host = SessionSteps.StartChangedSession(data =>
+            {
+                data.Add(JsonNode.Parse(
+                    @"{ ""type"": ""AbilityAttributes"", ""id"": 5190, ""name"": ""Unlearned"", ""OnCastActions"": 5103, ""ApplicationType"": ""RunActionOnTarget"", ""TargetInput"": ""SingleTarget"", ""TargetSelection"": ""InputTarget"" }"));
+                change?.Invoke(data);
+            }) };
             scene.Commander = scene.Host.Controller.LocalSimCommander;
             scene.Zap = scene.Host.Database.GetObject<AbilityAttributes>("Zap");
             scene.Health = scene.Host.Database.GetObject<InventoryAttributes>("Health");
@@ -118,28 +122,21 @@ namespace Carbon.Simulation.Tests
         // With "Zap damage" dealt over time with no interval and no duration, a zap still deals its
         // damage once.
         [Fact]
-        public void AZapDealtOverTimeWithNoIntervalDamagesTheDummyOnce()
+        public void AZapDealtOverTimeWithNoIntervalDamagesTheDummyOnce() => SessionSteps.InSession(Start(2, data =>
         {
-            var scene = new Scene { Host = SessionSteps.StartChangedSession(data =>
+            foreach (JsonNode node in data)
             {
-                foreach (JsonNode node in data)
+                if (node["id"] != null && (int)node["id"] == 5103)
                 {
-                    if (node["id"] != null && (int)node["id"] == 5103)
-                    {
-                        node["type"] = "HealthOverTimeActionProvider";
-                    }
+                    node["type"] = "HealthOverTimeActionProvider";
                 }
-            }) };
-            scene.Zap = scene.Host.Database.GetObject<AbilityAttributes>("Zap");
-            scene.Health = scene.Host.Database.GetObject<InventoryAttributes>("Health");
-            (scene.Scout, scene.Dummy) = PlaceScoutAndDummy(scene.Host, 2);
-            SessionSteps.InSession(scene, scene =>
-            {
-                Command(scene, scene.Zap, scene.Dummy);
-                Assert.True(scene.StepUntil(() => Orders(scene) == 0 && ZapState(scene) == AbilityStateFlags.Cooldown));
-                Assert.Equal((Real)95, scene.Read(() => Health(scene)));
-            });
-        }
+            }
+        }), scene =>
+        {
+            Command(scene, scene.Zap, scene.Dummy);
+            Assert.True(scene.StepUntil(() => Orders(scene) == 0 && ZapState(scene) == AbilityStateFlags.Cooldown));
+            Assert.Equal((Real)95, scene.Read(() => Health(scene)));
+        });
 
         [Fact]
         public void AToggleAutocastCommandReachesTheScoutsAbilityAndACommandedZapStillCastsWhileItAutocasts() => SessionSteps.InSession(Start(dummyDistance: 2), scene =>

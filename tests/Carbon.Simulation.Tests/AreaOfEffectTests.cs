@@ -20,14 +20,27 @@ namespace Carbon.Simulation.Tests
             }
         }
 
-        [Fact]
-        public void AreaDamageHitsTheUnitsInsideTheCircleScaledForFriendsAndBleedsFromShieldIntoHealth()
+        private static void WithPools(System.Action<BareEntityProcess> body)
         {
             var process = new BareEntityProcess();
             ((Carbon.Core.Services.IUse<PoolConfigProvider>)process).Bind(new PoolConfigProvider());
             process.SetUp();
             InventoryManager<Sim>.InitializePool();
             try
+            {
+                body(process);
+            }
+            finally
+            {
+                InventoryManager<Sim>.ShutdownPool();
+                process.TearDown();
+            }
+        }
+
+        [Fact]
+        public void AreaDamageHitsTheUnitsInsideTheCircleScaledForFriendsAndBleedsFromShieldIntoHealth()
+        {
+            WithPools(process =>
             {
                 var shield = new InventoryAttributes();
                 var health = new InventoryAttributes();
@@ -77,23 +90,14 @@ namespace Carbon.Simulation.Tests
                 Assert.Equal((Real)80, Vital(hostile, health));
                 Assert.Equal((Real)95, Vital(caster, health));
                 Assert.Equal((Real)100, Vital(outside, health));
-            }
-            finally
-            {
-                InventoryManager<Sim>.ShutdownPool();
-                process.TearDown();
-            }
+            });
         }
 
         // Falloff entries 5 (x 1) and 10 (x 0.5): a unit about 4.2 away takes the 5 entry, the smallest range that covers it.
         [Fact]
         public void AreaFalloffUsesTheSmallestRangeThatCoversTheTargetAlsoWhenItIsTheFirstEntry()
         {
-            var process = new BareEntityProcess();
-            ((Carbon.Core.Services.IUse<PoolConfigProvider>)process).Bind(new PoolConfigProvider());
-            process.SetUp();
-            InventoryManager<Sim>.InitializePool();
-            try
+            WithPools(process =>
             {
                 var shield = new InventoryAttributes();
                 var health = new InventoryAttributes();
@@ -122,12 +126,7 @@ namespace Carbon.Simulation.Tests
                                            process, new ScopeBasedProfiler<SimProfilerCategory>(), null, null);
 
                 Assert.Equal(Real.One, posted[hostile].EfficiencyScalar);
-            }
-            finally
-            {
-                InventoryManager<Sim>.ShutdownPool();
-                process.TearDown();
-            }
+            });
         }
 
         private static Entity<Sim> Unit(EntitySystem<Sim> entities, Entity<Sim> commander, int x, int y, InventoryAttributes shield, InventoryAttributes health)

@@ -19,8 +19,7 @@ namespace Carbon.Simulation.Tests
             return entity;
         }
 
-        [Fact]
-        public void AMoverIsPushedAwayFromActiveSpreadingNeighborsOnlyAndALoneMoverIsNotPushed()
+        private static void WithSpreading(System.Action<BareEntityProcess, SpreadingProcessor> body)
         {
             var process = new BareEntityProcess();
             ((IUse<PoolConfigProvider>)process).Bind(new PoolConfigProvider());
@@ -29,6 +28,20 @@ namespace Carbon.Simulation.Tests
             ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());
             processor.OnInitialize(process);
             try
+            {
+                body(process, processor);
+            }
+            finally
+            {
+                processor.OnShutdown(process);
+                process.TearDown();
+            }
+        }
+
+        [Fact]
+        public void AMoverIsPushedAwayFromActiveSpreadingNeighborsOnlyAndALoneMoverIsNotPushed()
+        {
+            WithSpreading((process, processor) =>
             {
                 Entity<Sim> a = MakeMover(process, "a", 0, 0, true);
                 MakeMover(process, "b", 3, 0, true);
@@ -44,24 +57,13 @@ namespace Carbon.Simulation.Tests
                 Assert.True(Real.Abs(push.X + Real.One) < (Real)0.001);
                 Assert.Equal(Real.Zero, push.Z);
                 Assert.Equal(Vector3.Zero, lone.GetComponent<SpreadingComponent>().DesiredSpread);
-            }
-            finally
-            {
-                processor.OnShutdown(process);
-                process.TearDown();
-            }
+            });
         }
 
         [Fact]
         public void AMoverIsPushedMostlyAwayFromTheCloserOfTwoNeighbors()
         {
-            var process = new BareEntityProcess();
-            ((IUse<PoolConfigProvider>)process).Bind(new PoolConfigProvider());
-            process.SetUp();
-            var processor = new SpreadingProcessor();
-            ((IUse<ScopeBasedProfiler<SimProfilerCategory>>)processor).Bind(new ScopeBasedProfiler<SimProfilerCategory>());
-            processor.OnInitialize(process);
-            try
+            WithSpreading((process, processor) =>
             {
                 Entity<Sim> a = MakeMover(process, "a", 0, 0, true);
                 MakeMover(process, "near", 1, 0, true);
@@ -72,12 +74,7 @@ namespace Carbon.Simulation.Tests
                 var push = a.GetComponent<SpreadingComponent>().DesiredSpread;
                 Assert.True(push.X < Real.Zero);
                 Assert.True(Real.Abs(push.X) > Real.Abs(push.Z));
-            }
-            finally
-            {
-                processor.OnShutdown(process);
-                process.TearDown();
-            }
+            });
         }
     }
 }
