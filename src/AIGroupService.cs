@@ -88,8 +88,8 @@ namespace Carbon.Simulation
 
       TargetTeamComponent teamTargetComponentEnemy
         = newGroupEntity.GetComponent<TargetTeamComponent>(GeneratedComponents.TargetTeamComponentEnemy);
-      // With team Id 1, this gives (2 - 1) = 1; with any other Id, it gives (1 - 1) = 0.
-      teamTargetComponentEnemy.Team = (byte) ((teamComponent.Id == 1 ? 2 : 1) - 1);
+      // With team Id 1, this gives 2; with any other Id, it gives 1.
+      teamTargetComponentEnemy.Team = (byte) (teamComponent.Id == 1 ? 2 : 1);
 
       Collection<Entity<Sim>> moveGridList
         = newGroupEntity.GetComponent<AIGroupMemberComponent<Sim>>().HealthPotentialFields;

@@ -144,6 +144,16 @@ namespace Carbon.Simulation.Tests
                 });
         }
 
+        // The AI's army group is made for its commander on team 2: the group's enemy team is the
+        // human's team 1.
+        [Fact]
+        public void TheAIsArmyGroupTakesTheHumansTeamAsItsEnemy() => SessionSteps.RunSteps(StartSession(kSoldiersStart), sim =>
+        {
+            Entity<Sim> group = SessionSteps.AICommander(sim).GetComponent<CommanderAIGroupComponent>().MemberGroups[0];
+            Assert.Equal(sim.LocalCommander.Parent.GetComponent<Team<Sim>>().Id,
+                group.GetComponent<TargetTeamComponent>(GeneratedComponents.TargetTeamComponentEnemy).Team);
+        });
+
         // A group that carries an attack order is left to that order: its members that lost their
         // membership are not let go, and the group stands.
         [Fact]
