@@ -84,6 +84,9 @@ namespace Carbon.Simulation
             OnCastActionState = null;
             OnCastActionThreadTerminatedCallback = null;
             LastCastActionResult = default(ActionResult);
+            // The cast inputs are readonly as well and are cleared in place.
+            InUseCastInput.Clear();
+            MostRecentCastInput.Clear();
             // The state object is not released here; ShutdownAbility must return a pooled state
             // before this runs.
             CurrentState = null;

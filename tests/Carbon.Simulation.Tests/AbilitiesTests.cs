@@ -119,6 +119,22 @@ namespace Carbon.Simulation.Tests
             Assert.True(scene.Read(() => (PositionComponent.GetPosition2(scene.Dummy) - PositionComponent.GetPosition2(scene.Scout)).Magnitude) <= 4);
         });
 
+        // The scout zaps the dummy and is killed; its abilities go back to the pool, and a scout
+        // made next takes them with no cast input of the dead scout's.
+        [Fact]
+        public void AScoutMadeAfterAZappingScoutIsKilledCarriesNoneOfItsCastInput() => SessionSteps.InSession(Start(dummyDistance: 2), scene =>
+        {
+            Command(scene, scene.Zap, scene.Dummy);
+            Assert.True(scene.StepUntil(() => Orders(scene) == 0 && Health(scene) == 95));
+            SessionSteps.Kill(scene.Host, scene.Scout);
+            Assert.True(scene.StepUntil(() => !scene.Scout.IsValid));
+
+            Entity<Sim> scout = default;
+            SessionSteps.Run(scene.Host, sim => scout = SessionSteps.Make(sim, scene.Commander, "Scout", new Vector2(5, 5)), untilNextFrame: true);
+            Assert.All(scene.Read(() => scout.GetComponent<AbilityCollectionComponent>().Abilities.ToArray()),
+                ability => Assert.Empty(ability.MostRecentCastInput.Targets));
+        });
+
         // With "Zap damage" dealt over time with no interval and no duration, a zap still deals its
         // damage once.
         [Fact]
