@@ -3,6 +3,7 @@ using Carbon.Core.Events;
 using System.Runtime.CompilerServices;
 using Carbon.Attributes;
 using Carbon.Core.Collections;
+using Carbon.Simulation.Data;
 
 namespace Carbon.Simulation
 {
@@ -32,6 +33,15 @@ namespace Carbon.Simulation
 
             var buffableComponent = BuffableComponent<TEntity>.Reserve(sAttributesScratchpad);
             entity.AssignComponent(buffableComponent);
+            // The starting buffs, when asked for, go on the new bucket; they take effect when it
+            // next recalculates.
+            if (applyStartingBuffs && attributes is BuffableAttributes buffableAttributes && buffableAttributes.StartingBuffs != null)
+            {
+                foreach (Reference<BuffAttributes> startingBuff in buffableAttributes.StartingBuffs)
+                {
+                    buffableComponent.Bucket.AddBuff(startingBuff.Resolved);
+                }
+            }
             // Cleared right after Reserve so the next entity starts with an empty set, which the
             // assert above checks.
             sAttributesScratchpad.Clear();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Carbon.Core;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
@@ -85,6 +86,19 @@ namespace Carbon.Simulation.Tests
             Assert.True(wasReturned);
             Assert.Equal(9u, returned - raised);
             Assert.Equal(ActionResult.Success, SessionSteps.Read(host, () => LastBoost(host, scout)));
+        });
+
+        // With the range buff among the scout's starting buffs, the scout starts with its range
+        // raised.
+        [Fact]
+        public void TheScoutStartsWithItsStartingBuffApplied() => SessionSteps.InSession(SessionSteps.StartChangedSession(data =>
+        {
+            data.Single(node => node["id"] != null && (int)node["id"] == 5800)["StartingBuffs"] = new JsonArray(5801);
+        }), host =>
+        {
+            Real range = 0;
+            SessionSteps.Run(host, sim => range = Range(Scout(sim)), untilNextFrame: true);
+            Assert.Equal((Real)10, range);
         });
 
         // The scout boosts itself and, frames later, a second scout boosts it too: the stacks add
