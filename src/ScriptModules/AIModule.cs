@@ -120,9 +120,10 @@ namespace Carbon.Simulation.ScriptModules
         }
 
         [LuaExport]
-        public void GetGroupMembers(Entity<Sim> aiGroup)
+        public Collection<Entity<Sim>> GetGroupMembers(Entity<Sim> aiGroup)
         {
             mAIGroupService.GetGroupMembers(aiGroup, mGroupMemberScratchpad);
+            return mGroupMemberScratchpad;
         }
         #endregion
 

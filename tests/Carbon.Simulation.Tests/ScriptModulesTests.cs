@@ -296,6 +296,18 @@ namespace Carbon.Simulation.Tests
             });
         }
 
+        // The script's query of its group's members gives it the soldier.
+        [Fact]
+        public void TheScriptsQueryOfItsGroupsMembersGivesItItsSoldier()
+        {
+            InSession(host =>
+            {
+                RunScript(host, "members = ai.GetGroupMembers(squad)");
+                WaitFrames(host, 2);
+                SessionSteps.Run(host, sim => Assert.Equal((Entity<Sim>)Global(sim, "soldier"), Assert.Single((Collection<Entity<Sim>>)Global(sim, "members"))));
+            });
+        }
+
         // A spawn for no owner is refused with the actions module's report, and the session and
         // the script go on.
         [Fact]
