@@ -19,7 +19,7 @@ namespace Carbon.Simulation
         /// The editor hides None and Shutdown from this list of choices, but the setter itself
         /// accepts any stage.
         /// </summary>
-        [RestrictedEnumView(RestrictedEnumViewAttribute.RestrictionType.LimitTo, typeof (EntityLifetimeStage), new object[] { EntityLifetimeStage.None, EntityLifetimeStage.Shutdown })]
+        [RestrictedEnumView(RestrictedEnumViewAttribute.RestrictionType.Exclude, typeof (EntityLifetimeStage), new object[] { EntityLifetimeStage.None, EntityLifetimeStage.Shutdown })]
         [PropertyMetadata(true, "Activation Stage", "Entity Blueprint Element", "At which stage of the entity lifetime will this component activate.")]
         public virtual EntityLifetimeStage ActivationStage
         {
