@@ -19,9 +19,9 @@ namespace Carbon.Simulation
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override SetModelMaterialByDiplomacyStateEvent GetEvent(Entity<Sim> principal, ActionThread thread)
         {
-            // The event carries only the principal. The material is chosen from its diplomacy
+            // The event carries the principal and the provider's materials, one chosen by diplomacy
             // state by whatever handles the event.
-            return new SetModelMaterialByDiplomacyStateEvent(principal);
+            return new SetModelMaterialByDiplomacyStateEvent(principal) { MaterialOverrideLookup = ActionProvider.Materials };
         }
     }
 }
