@@ -29,13 +29,17 @@ namespace Carbon.Simulation.Data
 			{
 				// Because of this early break, a generic entry placed before a faction-specific
 				// entry for the same tag will hide it. Listing the faction-specific entry first
-				// lets its string be overridden by the generic one, since the generic entry still
-				// assigns and then breaks.
+				// keeps its string, since the generic entry then breaks without assigning over the
+				// match.
 				if (kvp.SpecialFactionAttr.ReferenceObject == null)
 				{
 					if (kvp.StructureTagsAttr.ReferenceID != tagsID)
 					{
 						continue;
+					}
+					if (telemetrystring.Length != 0)
+					{
+						break;
 					}
 					telemetrystring = kvp.TelemetryString;
 					break;

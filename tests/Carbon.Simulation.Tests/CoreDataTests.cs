@@ -32,5 +32,20 @@ namespace Carbon.Simulation.Tests
             Assert.Same(database.GetObject(new Suid(9)), failure.Object);
             Assert.Contains("StringValue", failure.Message);
         }
+
+        // A faction's own telemetry string for a tag is kept when an all-factions entry for the
+        // same tag follows it; other factions get the all-factions string.
+        [Fact]
+        public void TelemetryStringOfAFactionIsNotReplacedByALaterAllFactionsEntry()
+        {
+            var tags = new TagsAttributes { ID = new Suid(1) };
+            var faction = new FactionAttributes { ID = new Suid(2) };
+            var telemetry = new TagsTelemetryKvpAttributes();
+            telemetry.TagsKvps.Add(new TelemetryTagKvp { StructureTagsAttr = tags.CreateEntityReference(), SpecialFactionAttr = faction.CreateEntityReference(), TelemetryString = "faction" });
+            telemetry.TagsKvps.Add(new TelemetryTagKvp { StructureTagsAttr = tags.CreateEntityReference(), SpecialFactionAttr = new Reference<FactionAttributes>(), TelemetryString = "all" });
+
+            Assert.Equal("faction", telemetry.GetTelemetryString(faction.ID, tags.ID));
+            Assert.Equal("all", telemetry.GetTelemetryString(new Suid(3), tags.ID));
+        }
     }
 }
