@@ -96,6 +96,9 @@ namespace Carbon.Simulation
                 type.IsSubclassOf(typeof(Type)),
                 "{0} was found to be neither CDB or value Type, although it is class type.", type.Name);
 
+            // The whole object is copied first with EntityType.Copy, so the per-field copy below
+            // replaces the nested configuration data with the fresh instances it migrates.
+            EntityType.Copy(source, destination);
             foreach (FieldInfo field in source.GetFieldsRecursively())
             {
                 // Fields that are not CDB, or that carry CopyOnMigrate, are copied by reference,
@@ -118,9 +121,6 @@ namespace Carbon.Simulation
                     field.SetValue(destination, copyCharacteristics.MigrateFromObject(field.GetValue(source), true));
                 }
             }
-
-            // After the per-field copy, the whole object is copied once more with EntityType.Copy.
-            EntityType.Copy(source, destination);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
