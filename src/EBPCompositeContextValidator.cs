@@ -41,9 +41,9 @@ namespace Carbon.Simulation
             // Every validator runs even after one fails, so errorMsgs gathers all failures.
             foreach (Reference<EBPContextValidatorBase> subValidator in ValidatorsArray)
             {
-                if (!(subValidator.Resolved.Validate(obj, errorMsgs)))
+                if (!(subValidator?.Resolved?.Validate(obj, errorMsgs) ?? false))
                 {
-                    ObjectBase validatorObj = subValidator.Resolved;
+                    ObjectBase validatorObj = subValidator?.Resolved;
                     // The source line comes after the child's own message; an empty reference is
                     // labelled as unnamed.
                     errorMsgs.AppendFormat((validatorObj == null) ? kUnknownSource : kValidatorSource, validatorObj);

@@ -32,5 +32,22 @@ namespace Carbon.Simulation.Tests
             Assert.Same(database.GetObject(new Suid(9)), failure.Object);
             Assert.Contains("StringValue", failure.Message);
         }
+
+        // A composite blueprint validator whose slot names no entry fails that slot and labels
+        // it as unnamed.
+        [Fact]
+        public void CompositeValidatorLabelsAnUnresolvedSlotAsUnnamed()
+        {
+            const string json = @"[
+                { ""type"": ""EBPCompositeContextValidator"", ""id"": 5, ""ValidatorsArray"": [ 999 ] },
+                { ""type"": ""EntityBlueprint"", ""id"": 6, ""name"": ""unit"", ""ElementsArray"": [] }
+            ]";
+            var database = new AttributeDatabase("test", typeof(Tag).Assembly);
+            database.LoadJson(json);
+            var errors = new System.Text.StringBuilder();
+
+            Assert.False(database.GetObject<EBPCompositeContextValidator>(new Suid(5)).Validate(database.GetObject<EntityBlueprint>(new Suid(6)), errors));
+            Assert.Equal("(Source : Unnamed Validator)\n", errors.ToString());
+        }
     }
 }
