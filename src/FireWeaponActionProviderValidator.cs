@@ -8,6 +8,7 @@ namespace Carbon.Simulation
 
 	/// <summary>
 	/// A fired weapon blueprint needs a WeaponElement and must not have a TargetingElement.
+	/// Its WeaponElement must have IgnoreRange set.
 	/// </summary>
 	public class FireWeaponActionProviderValidator : AttributeValidatorBase<FireWeaponActionProvider>
 	{
@@ -22,6 +23,11 @@ namespace Carbon.Simulation
 			if ( !obj.Weapon.Reference.HasElement<WeaponElement>() )
 			{
 				return ValidationResult.Fail( kMissingWeaponAttributes );
+			}
+
+			if ( !obj.Weapon.Reference.GetElement<WeaponElement>().IgnoreRange )
+			{
+				return ValidationResult.Fail( kWeaponIgnoreRangeIsFalse );
 			}
 
 			if ( obj.Weapon.Reference.HasElement<TargetingElement>() )
