@@ -296,6 +296,9 @@ namespace Carbon.Simulation
             element.Initialize(name);
 
             element.ElementChecksum = Checksum.ChecksumOptimizedArray(element.ElementChecksum, value);
+            // The aggregate takes each element with the section it is added to.
+            mAggregateChecksum.Add(mCurrentSectionFQNChecksum);
+            mAggregateChecksum.Add(element.ElementChecksum);
             mActiveSection.Add(element);
         }
 
