@@ -41,6 +41,10 @@ namespace Carbon.Simulation.ScriptEvents
             if(ev.InStealthMode)
                 return;
 
+            // Before the first event the key is missing; the stored state starts at Hidden.
+            if (mContextTable[kSpotStateCommander] == null)
+                mContextTable[kSpotStateCommander] = (int)SpotState.Hidden;
+
             // The cast needs the key to be present with an integer value before the first event.
             int spotStateValue = (int)mContextTable[kSpotStateCommander];
             

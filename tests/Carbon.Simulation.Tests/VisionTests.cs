@@ -8,7 +8,9 @@ using System.Text.Json.Nodes;
 using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Services;
+using Carbon.Scripting.Lua;
 using Carbon.Simulation;
+using Carbon.Simulation.ScriptModules;
 using CarbonSimulationExample;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -105,6 +107,30 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(new[] { (enemy, SpotState.Hidden, SpotState.Spotted) }, events.ToArray());
             Assert.Equal(seenBefore + 1, host.EventsSeen.Count(name => name == nameof(SpotStateEvent)));
         });
+
+        // A unit's first spot state event, before the script's context holds any spot state,
+        // reaches the script's visibility callback.
+        [Fact]
+        public void TheFirstSpotStateEventOfAUnitSeenReachesTheScriptsVisibilityCallback()
+        {
+            RunSteps(sim =>
+            {
+                bool ran = false;
+                var luaEvent = new Carbon.Simulation.ScriptEvents.VisibilityChangedEvent();
+                luaEvent.Initialize(LuaEnv.Create(), null,
+                    (ScriptEventTypes type, out Carbon.Core.Collections.Collection<LuaClosure> callbacks) =>
+                    {
+                        callbacks = new Carbon.Core.Collections.Collection<LuaClosure>();
+                        return true;
+                    },
+                    (callbacks, data) => ran = true);
+                var spotMap = new Dictionary<Entity<Sim>, SpotState> { [sim.LocalCommander] = SpotState.Spotted };
+                var previousSpotMap = new Dictionary<Entity<Sim>, SpotState> { [sim.LocalCommander] = SpotState.Hidden };
+
+                luaEvent.OnBaseEvent(SpotStateEvent.GetEvent(Units(sim, "Enemy")[0], spotMap, previousSpotMap, false));
+                Assert.True(ran);
+            });
+        }
 
         [Fact]
         public void TheFogOfWarOfTheScoutsCommanderRevealsTheCellsInItsSightRangeAndNoOthers()
