@@ -700,9 +700,9 @@ namespace Carbon.Simulation
             {
                 SimFrameNumber nextTo = this.mBufferRecoveryTo + this.mSessionSettings.RecoveryFramesPerTick;
                 // Recovery continues only while the stepped target is still behind the current
-                // frame; the target never drops below the current frame.
+                // frame; the target never goes past the current frame.
                 recovering = nextTo < this.mCurrentFrame;
-                this.mBufferRecoveryTo = nextTo.Max(this.mCurrentFrame);
+                this.mBufferRecoveryTo = nextTo.Clamp(this.mCurrentFrame);
             }
             if (recovering)
             {

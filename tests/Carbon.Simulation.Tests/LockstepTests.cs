@@ -120,6 +120,35 @@ namespace Carbon.Simulation.Tests
             }
         }
 
+        // A tick's target never passes the current frame: each peer simulates only the frames
+        // before its current frame.
+        [Fact]
+        public void APeerSimulatesNoFrameAtOrPastItsCurrentFrame()
+        {
+            Peer[] peers = StartPeers();
+            try
+            {
+                var past = new ConcurrentQueue<uint>();
+                foreach (Peer peer in peers)
+                {
+                    IFrameController frames = peer.Host.Frames;
+                    peer.Host.Controller.AfterSimTick += (frame, checksum) =>
+                    {
+                        if (frame >= frames.CurrentSimFrame)
+                            past.Enqueue(frame.Absolute);
+                    };
+                }
+                uint until = peers[0].Processed + 5;
+
+                Assert.True(peers[0].Host.WaitUntil(() => peers.All(p => p.Processed >= until), kTimeout));
+                Assert.Empty(past);
+            }
+            finally
+            {
+                EndPeers(peers);
+            }
+        }
+
         [Fact]
         public void CommandsOfBothPeersForOneFrameRunInTheSameOrderOnBoth()
         {
