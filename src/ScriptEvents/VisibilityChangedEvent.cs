@@ -56,10 +56,10 @@ namespace Carbon.Simulation.ScriptEvents
                     newSpotStateValue = (int)spot.Value;
             }
 
-            // Only writes when the stored value is below the new state, and then writes the value
-            // it already read.
+            // Only writes when the stored value is below the new state, and then writes the new
+            // state.
             if(spotStateValue < newSpotStateValue)
-                mContextTable[kSpotStateCommander] = spotStateValue;
+                mContextTable[kSpotStateCommander] = newSpotStateValue;
             
             base.OnBaseEvent(ev);
         }

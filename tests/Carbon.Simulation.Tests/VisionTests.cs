@@ -116,6 +116,7 @@ namespace Carbon.Simulation.Tests
             RunSteps(sim =>
             {
                 bool ran = false;
+                object storedState = null;
                 var luaEvent = new Carbon.Simulation.ScriptEvents.VisibilityChangedEvent();
                 luaEvent.Initialize(LuaEnv.Create(), null,
                     (ScriptEventTypes type, out Carbon.Core.Collections.Collection<LuaClosure> callbacks) =>
@@ -123,12 +124,13 @@ namespace Carbon.Simulation.Tests
                         callbacks = new Carbon.Core.Collections.Collection<LuaClosure>();
                         return true;
                     },
-                    (callbacks, data) => ran = true);
+                    (callbacks, data) => { ran = true; storedState = data[Carbon.Simulation.ScriptEvents.VisibilityChangedEvent.kSpotStateCommander]; });
                 var spotMap = new Dictionary<Entity<Sim>, SpotState> { [sim.LocalCommander] = SpotState.Spotted };
                 var previousSpotMap = new Dictionary<Entity<Sim>, SpotState> { [sim.LocalCommander] = SpotState.Hidden };
 
                 luaEvent.OnBaseEvent(SpotStateEvent.GetEvent(Units(sim, "Enemy")[0], spotMap, previousSpotMap, false));
                 Assert.True(ran);
+                Assert.Equal((int)SpotState.Spotted, System.Convert.ToInt32(storedState));
             });
         }
 
