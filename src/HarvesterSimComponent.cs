@@ -138,8 +138,14 @@ namespace Carbon.Simulation
         protected override void OnPoolObjectReleased()
         {
             base.OnPoolObjectReleased();
+            CurrentDropOff = Entity<Sim>.None;
             TargetDropOffEntity = Entity<Sim>.None;
             ClosestResourceNode = Entity<Sim>.None;
+            HasGoal = false;
+            ResourceNodeTypeIsDirty = false;
+            CargoTypeIsDirty = false;
+            IsHarvestingNode = false;
+            IsDroppingOff = false;
             IsReturning = false;
             IsLoaded = false;
         }

@@ -197,5 +197,24 @@ namespace Carbon.Simulation.Tests
                 Assert.Equal(typeof(ReturningHarvestState), a.State);
             });
         });
+
+        // The scout's component, given back to its pool while it heads for the depot, is handed out
+        // again for the next harvester without that drop-off, goal and flags.
+        [Fact]
+        public void AHarvesterComponentReleasedOnItsWayToTheDepotIsReservedAgainWithoutItsDropOffAndFlags() => SessionSteps.InSession(Start(), scene =>
+        {
+            Command(scene, "Harvest", scene.Node);
+            Assert.True(scene.StepUntil(() => scene.Scout.GetComponent<HarvesterSimComponent>().CurrentDropOff == scene.Depot));
+            HarvesterSimComponent released = null, reserved = null;
+            SessionSteps.Run(scene.Host, sim =>
+            {
+                released = scene.Scout.GetComponent<HarvesterSimComponent>();
+                scene.Scout.RemoveComponent<HarvesterSimComponent>();
+                released.Release();
+                reserved = HarvesterSimComponent.Reserve(null, HarvestingHarvestState.Create());
+            });
+            Assert.Same(released, reserved);
+            Assert.False(reserved.CurrentDropOff.IsValid || reserved.HasGoal || reserved.IsDroppingOff);
+        });
     }
 }
