@@ -44,6 +44,15 @@ namespace Carbon.Simulation
 
 		private void EntityLifetimeStageEventHandler( EntityLifetimeStageEvent<Sim> ev )
 		{
+			// A tracked entity that dies leaves its commander's collections.
+			if( ev.NewStage == EntityLifetimeStage.Shutdown )
+			{
+				var owner = ev.UpdatedEntity.TryGetComponent( out CommanderOwnership<Sim> dyingOwnership ) ? dyingOwnership.CommanderEntity : Entity<Sim>.None;
+				if( owner.IsValid && mEntityTrackerReporter.EntityInfoCollection.TryGetValue( owner, out EntityTrackerInfoCollection ownerCollection ) && ownerCollection.TrackedEntities.Remove( ev.UpdatedEntity ) )
+					StopTrackingEntity( ev.UpdatedEntity, owner, ev.UpdatedEntity.Get<TagsComponent<Sim>>() );
+				return;
+			}
+
 			// Only the entity's first stage (it was just initialized) is handled here. Commanders are
 			// registered, and other entities are tracked only when their owner is a commander.
 			if( ev.PreviousStage != EntityLifetimeStage.None )
@@ -89,6 +98,7 @@ namespace Carbon.Simulation
 		{
 			// GetTrackerCollection needs a commander that has already been registered.
 			EntityTrackerInfoCollection trackerCollection = mEntityTrackerReporter.EntityInfoCollection[commander];
+			trackerCollection.TrackedEntities.Add( entity );
 			//there is this is scenarios where AbilityStateType indicates we should care about the entity, must have TagsComponent
 			//to be properly tracked (could be a ground weapon, where only weapon matters, and that is non-tag based)
 			//scenario was towers casting sell ability instance and consuming it from other abilities (since sell was unequipped/unpopulated once casted) 

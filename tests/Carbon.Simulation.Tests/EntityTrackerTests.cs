@@ -1,7 +1,10 @@
 using System;
+using System.Reflection;
 using Carbon.Attributes;
+using Carbon.Core.Collections;
 using Carbon.Core.Entities;
 using Carbon.Core.IO.Streams;
+using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Services;
 using Carbon.Simulation;
 using Carbon.Simulation.Commands;
@@ -74,5 +77,26 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(owned, Assert.Single(tracked));
             Assert.False(service.HasReporter(EntityTrackerReporter.ID));
         }
+
+        // A tracked scout that is killed leaves its commander's collection by blueprint (the
+        // session's tracker, told the scout's first stage as above).
+        [Fact]
+        public void EntityTrackerLetsGoOfATrackedEntityThatIsKilled() => SessionSteps.InSession(SessionSteps.StartSession(), host =>
+        {
+            Entity<Sim> scout = default;
+            Collection<Entity<Sim>> tracked = null;
+            Run(host, sim =>
+            {
+                scout = SessionSteps.Make(sim, host.Controller.LocalSimCommander, "Scout", new Vector2(12, 8));
+                sim.Post(EntityLifetimeStageEvent<Sim>.GetEvent(scout, EntityLifetimeStage.None, EntityLifetimeStage.Completed));
+                var context = (ServiceContext)typeof(Sim.Simulation).GetField("mContext", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sim);
+                tracked = context.Get<ReporterService>().GetReporter<EntityTrackerReporter, EntityTrackerAttributes>()
+                    .EntityInfoCollection[host.Controller.LocalSimCommander].BlueprintTracker[scout.GetComponent<EntityInitializationComponent<Sim>>().Blueprint.ID];
+            });
+            Assert.Equal(scout, SessionSteps.Read(host, () => Assert.Single(tracked)));
+
+            SessionSteps.Kill(host, scout);
+            Assert.True(SessionSteps.StepUntil(host, () => tracked.Count == 0, 10));
+        });
     }
 }
