@@ -150,10 +150,11 @@ namespace Carbon.Simulation
                     {
                         EnqueueConstructionRequest request = mEnqueueConstructionRequests[i];
                         // A constructor that holds a queue of requests already takes the request
-                        // into it, while it has free slots.
+                        // into it, while it has free slots and is below MaxSimultaneousBuilds.
                         Entity<Sim> placeHolder = request.Constructor;
                         if (placeHolder.Has<ConstructionQueueComponent>()
-                            && placeHolder.Get<ConstructionQueueComponent>().QueuedConstructsCount < ConstructionQueueComponent.kMaxSlots - ConstructionQueueComponent.kMinFreeSlot)
+                            && placeHolder.Get<ConstructionQueueComponent>().QueuedConstructsCount < ConstructionQueueComponent.kMaxSlots - ConstructionQueueComponent.kMinFreeSlot
+                            && GetActiveConstructionsCount(placeHolder) < mGameAttributes.MaxSimultaneousBuilds)
                         {
                             var constructorQueue = placeHolder.Get<ConstructionQueueComponent>();
                             constructorQueue.Add(request);
@@ -168,9 +169,9 @@ namespace Carbon.Simulation
                         // The constructions a constructor has queued or under way, and the requests
                         // it holds.
                         int existingActiveConstructions = GetActiveConstructionsCount(request.Constructor);
-                        // A request is skipped only when both limits are reached: the slots above
+                        // A request is skipped when either limit is reached: the slots above
                         // kMinFreeSlot and MaxSimultaneousBuilds.
-                        if (existingActiveConstructions >= ConstructionQueueComponent.kMaxSlots - ConstructionQueueComponent.kMinFreeSlot &&
+                        if (existingActiveConstructions >= ConstructionQueueComponent.kMaxSlots - ConstructionQueueComponent.kMinFreeSlot ||
                             existingActiveConstructions >= mGameAttributes.MaxSimultaneousBuilds)
                         {
                             continue;

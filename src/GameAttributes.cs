@@ -39,7 +39,7 @@ namespace Carbon.Simulation
         [PropertyMetadata(true, "Production Spawn Delay", "Production", "The delay (in seconds) between each entity when spawning multiple entities simultaneously for production")]
         public Real ProductionSpawnDelay { get; set; }
 
-        [PropertyMetadata(true, "Max Simultaneous Builds", "Construction", "The constructions a constructor may have queued or under way before its requests are refused (at least the construction queue's free slots)")]
+        [PropertyMetadata(true, "Max Simultaneous Builds", "Construction", "The constructions a constructor may have queued or under way before its requests are refused (at most the construction queue's slots less its free one)")]
         public int MaxSimultaneousBuilds { get; set; }
 
         [RequiredReference]

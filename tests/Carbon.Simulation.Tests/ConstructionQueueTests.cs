@@ -84,6 +84,18 @@ namespace Carbon.Simulation.Tests
             Assert.True(scene.StepUntil(() => IsOrderDone(scene)));
         });
 
+        // With one build at a time allowed (the data allows the queue's 15), the order for two
+        // depots gets its first site and the second request is refused.
+        [Fact]
+        public void AConstructorAtItsSimultaneousBuildsLimitIsRefusedTheNextConstruction() => SessionSteps.InSession(Start(), scene =>
+        {
+            SessionSteps.Run(scene.Host, sim => ((GameAttributes)sim.AttributeDB.FindObjectByName("Game")).MaxSimultaneousBuilds = 1, untilNextFrame: true);
+            Cast(scene, "Build Two Depots");
+            Assert.True(scene.StepUntil(() => scene.Finished.Count == 1));
+            scene.Steps(5);
+            Assert.Single(scene.Enqueued);
+        });
+
         // The bunker's site takes 20 supplies, and its footprint's cells become unbuildable on the
         // map's layer of unbuildable cells; a second bunker ordered there is refused: no site, and
         // nothing taken.
