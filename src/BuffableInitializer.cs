@@ -33,6 +33,9 @@ namespace Carbon.Simulation
 
             var buffableComponent = BuffableComponent<TEntity>.Reserve(sAttributesScratchpad);
             entity.AssignComponent(buffableComponent);
+            // Cleared right after Reserve so the next entity starts with an empty set, which the
+            // assert above checks.
+            sAttributesScratchpad.Clear();
             // The starting buffs, when asked for, go on the new bucket; they take effect when it
             // next recalculates.
             if (applyStartingBuffs && attributes is BuffableAttributes buffableAttributes && buffableAttributes.StartingBuffs != null)
@@ -42,9 +45,6 @@ namespace Carbon.Simulation
                     buffableComponent.Bucket.AddBuff(startingBuff.Resolved);
                 }
             }
-            // Cleared right after Reserve so the next entity starts with an empty set, which the
-            // assert above checks.
-            sAttributesScratchpad.Clear();
 
             // Broadcast creation of the bucket after it is initialized.
             BuffBucketCreatedEvent<TEntity> bucketCreatedEvent = BuffBucketCreatedEvent<TEntity>.Reserve(entity, buffableComponent.Bucket);
