@@ -253,6 +253,10 @@ namespace Carbon.Simulation
                 for (var i = 0; i < commanders.Count; ++i)
                 {
                     var commander = commanders[i];
+                    if (commander.GetComponent<AICommanderExtraComponent>().AIHarvestingComponent == null)
+                    {
+                        continue;
+                    }
                     var abilities =
                         commander.GetComponent<AICommanderExtraComponent>()
                             .AIHarvestingComponent
@@ -610,6 +614,10 @@ namespace Carbon.Simulation
             for (int i = 0; i < commanderComponent.Commanders.Count; i++)
             {
                 var commander = commanderComponent.Commanders[i];
+                if (commander.GetComponent<AICommanderExtraComponent>().AIHarvestingComponent == null)
+                {
+                    continue;
+                }
                 commander.GetComponent<AICommanderExtraComponent>().AIHarvestingComponent
                     .WorkerProductionAbility =
                         ev.Team.GetComponent<AIBehaviorPlanComponent>().WorkerTemplateSelector.SelectedTemplate

@@ -109,6 +109,28 @@ namespace Carbon.Simulation.Tests
                 sim => Assert.Empty(SessionSteps.AICommander(sim).GetComponent<AIHarvestingComponent>().ResourceNodes));
         }
 
+        // A second AI commander on the AI's team (slot 2, with the harvest start at (50, 50)) that
+        // has no harvesting is passed over when the harvesting pass looks for a commander that can
+        // afford a worker (here "Harvest" costs 10 ore, which the first cannot pay).
+        [Fact]
+        public void TheHarvestingPassPassesOverATeamCommanderWithoutHarvesting() => SessionSteps.InSession(SessionSteps.StartChangedSession(data =>
+        {
+            SessionSteps.AddAISlot(data, kHarvestStart);
+            data[1]["AIAttributes"] = 6300;
+            data[0]["PlayerLoadouts"].AsArray().Add(JsonNode.Parse(@"{ ""SlotID"": 2, ""Name"": ""Bot2"", ""PlayerType"": ""AI"", ""Roster"": { ""Commander"": { ""ItemID"": 10, ""ItemLevel"": 0 } } }"));
+            data[2]["StartLocations"].AsArray().Add(JsonNode.Parse(@"{ ""MapLocation"": { ""X"": 50, ""Y"": 50 }, ""Orientation"": ""West"", ""Team"": 5603, ""Loadout"": " + kHarvestStart + " }"));
+            data.Single(entry => (int?)entry["id"] == 6006)["InventoryCosts"] = JsonNode.Parse(@"[ { ""InventoryID"": 5502, ""Amount"": 10, ""Recipient"": ""Commander"" } ]");
+        }, 2), host =>
+        {
+            SessionSteps.Run(host, sim =>
+            {
+                var commanders = SessionSteps.With<AICommanderExtraComponent>(sim)[0].GetComponent<AICommanderComponent>().Commanders;
+                Assert.Equal(2, commanders.Count);
+                commanders[1].GetComponent<AICommanderExtraComponent>().AIHarvestingComponent = null;
+            }, untilNextFrame: true);
+            SessionSteps.Steps(host, 3);
+        });
+
         // The AI's army group is idle (it carries no attack, patrol or mine order), so the group
         // behaviour prunes it each frame: the two soldiers lose their membership outside the group
         // (their member component goes); the group lets the later one go (a removal it is told of
