@@ -139,8 +139,9 @@ namespace Carbon.Simulation
                 var queueTask = queue[i];
                 if (queueTask == task)
                 {
-                    // The task is reset but stays in the list, and the queue count is unchanged.
+                    // The task is reset and leaves the list, which the queue count follows.
                     queueTask.OnReleased();
+                    queue.RemoveAt(i);
                     break;
                 }
             }

@@ -250,6 +250,22 @@ namespace Carbon.Simulation.Tests
             });
         }
     
+        // A released task leaves the board: a pending task added to the default queue and released
+        // is no longer on it, and the queue holds only the commander's do-nothing task again.
+        [Fact]
+        public void AReleasedTaskLeavesTheBoard()
+        {
+            RunSteps(null, sim =>
+            {
+                TaskBoardComponent board = SessionSteps.AICommander(sim).GetComponent<TaskBoardComponent>();
+                DoNothingTask task = DoNothingTask.Reserve();
+                TaskBoardHelper.AddTask(task, TaskQueueType.Default, board);
+                TaskBoardHelper.ReleaseTask(task, board);
+                Assert.DoesNotContain(task, board.Queues[GameConstants.TASK_BOARD_DEFAULT_QUEUE_INDEX].Tasks);
+                Assert.Equal(1, board.TaskQueueCounts[GameConstants.TASK_BOARD_DEFAULT_QUEUE_INDEX]);
+            });
+        }
+    
         // A Prepend queue's blocking task is matched against the queue's own query: the second
         // queue, made a Prepend queue for the commander itself, hands its task to the commander.
         [Fact]
