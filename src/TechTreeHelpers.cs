@@ -219,12 +219,14 @@ namespace Carbon.Simulation
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void TryFillTechScratchpad(TechTreeComponent<Sim> techTreeComponent, Dictionary<TechAttributes, int> scratchpad)
         {
-            // When the cache is missing or stale, the scratchpad itself is installed as the cache
-            // and left unfilled, so that call sees no techs at all.
+            // When the cache is missing or stale, the scratchpad is filled with the completed techs
+            // and a copy of it becomes the cache.
             if (techTreeComponent.CachedAvailableTechs == null || techTreeComponent.AvailableTechsStale)
             {
                 techTreeComponent.AvailableTechsStale = false;
-                techTreeComponent.CachedAvailableTechs = scratchpad;
+                foreach (var pair in techTreeComponent.TechStateToTechDictionary[TechState.Completed])
+                    scratchpad.Add(pair.Key, pair.Value);
+                techTreeComponent.CachedAvailableTechs = new Dictionary<TechAttributes, int>(scratchpad);
                 return;
             }
 

@@ -92,6 +92,18 @@ namespace Carbon.Simulation.Tests
             Assert.True(scene.StepUntil(() => scene.Barracks.GetComponent<AbilityCollectionComponent>().Abilities.First(a => a.Attributes.Name == "Drill").TechRequirementsMet));
         });
 
+        // A tech requirement check sees the techs the entity holds: once Drills is completed on the
+        // Barracks, a requirement of Drills is met on the first check (which fills the tree's
+        // cache) and on the next (which reads it).
+        [Fact]
+        public void ATechRequirementCheckSeesTheTechsTheEntityHolds() => SessionSteps.InSession(Start(), scene =>
+        {
+            Cast(scene, "Grant Drills");
+            Assert.True(scene.StepUntil(() => StateOn(scene.Barracks, scene.Drills) == TechState.Completed));
+            var requirements = new Collection<TechAttributes> { scene.Drills };
+            Assert.Equal((true, true), scene.Read(() => (TechTreeHelpers.MeetsTechRequirements(scene.Barracks, requirements, false), TechTreeHelpers.MeetsTechRequirements(scene.Barracks, requirements, false))));
+        });
+
         // Two owners completing the same tech in one tick (the barracks' tree and its commander's)
         // each get it, and the frame goes on.
         [Fact]
