@@ -95,7 +95,7 @@ namespace Carbon.Simulation
       entityProcess.AddCallback<AIGroupAbilityRemovedEvent>(AIGroupAbilityRemovedEventHandler);
       entityProcess.AddCallback<AIGroupAbilityAddedEvent>(AIGroupAbilityAddedEventHandler);
       mHeightGridLayer = entityProcess.CreateLayer<HeightGridLayer>();
-      mGridRect = new GridRect(Vector2.One, Vector2.MaxValue, 1.0f);
+      mGridRect = new GridRect(Vector2.One, this.mLevelAttributes.MapSize, 1.0f);
       
       sInfluenceMapPool = new StackPool<InfluenceMap<int>>(() => TeamInfluencePoolBuilder().GetValueAtIndex(0));
 
