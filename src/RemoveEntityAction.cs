@@ -34,6 +34,10 @@ namespace Carbon.Simulation
 				case DespawnMethod.Despawn:
 					eventBroadcaster.Post(TriggerEntityDespawnEvent.GetEvent(principal));
 					break;
+				case DespawnMethod.ImmediateDestroy:
+					// Destroyed at once by the entity process that broadcasts, posting nothing.
+					((IEntityMaker<Sim, SimCreationPayload>)eventBroadcaster).DespawnEntity(principal);
+					break;
 			}
 
 			return ActionResult.Success;

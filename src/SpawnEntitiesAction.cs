@@ -109,12 +109,12 @@ namespace Carbon.Simulation
 
         /// <summary>
         /// A null broadcaster means Execute never finished a spawn, so there is nothing to remove.
-        /// ImmediateDestroy is never applied through this path.
+        /// ImmediateDestroy destroys the bound spawns at once.
         /// </summary>
         private static void TryUndoSpawn(State state, SpawnedEntitiesLifetime spawnedLifetimeBehaviour, DespawnMethod despawnMethod)
         {
             // Ignore if this was never spawned
-            if (state.EventBroadcaster == null || despawnMethod == DespawnMethod.ImmediateDestroy)
+            if (state.EventBroadcaster == null)
             {
                 return;
             }

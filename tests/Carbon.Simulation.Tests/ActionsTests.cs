@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Carbon.Core.Entities;
 using Carbon.Core.Events;
+using Carbon.Core.Numerics.Q64;
 using Carbon.Simulation;
 using Carbon.Simulation.Data;
 using Xunit;
@@ -8,6 +9,7 @@ using Assert = Xunit.Assert;
 
 namespace Carbon.Simulation.Tests
 {
+    [Collection(ExampleHostCollection.Name)]
     public class ActionsTests
     {
         [Fact]
@@ -38,6 +40,26 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(new[] { unit }, despawned);
             Assert.Single(killed);
         }
+
+        // "Place markers" made bound to its action and removed by immediate destroy: undoing it
+        // destroys its two markers at once.
+        [Fact]
+        public void UndoingABoundSpawnWithImmediateDestroyDestroysItsSpawns() => SessionSteps.InSession(host =>
+        {
+            var provider = host.Database.GetObject<SpawnEntitiesActionProvider>("Place markers");
+            provider.SpawnedLifetimeBehaviour = SpawnedEntitiesLifetime.BoundWithAction;
+            provider.BoundEntitiesRemoveMethod = DespawnMethod.ImmediateDestroy;
+            SessionSteps.Run(host, sim =>
+            {
+                var state = (SpawnEntitiesAction.State)provider.Action.GetStateContainer();
+                Assert.Equal(ActionResult.Executing, SpawnEntitiesAction.Execute(BuffsTests.Scout(sim), Target<Sim>.Create(new Vector2(30, 30)), provider.SpawnPayloads, provider.SpawnPlacements, provider.SpawnedLifetimeBehaviour, sim, host.Map, state, true, Orientation2.LocalForward, false));
+                var markers = new List<Entity<Sim>>(state.SpawnedEntities);
+                Assert.Equal(2, markers.Count);
+
+                Assert.True(ActionHelper.TryUndo(provider.Action, state));
+                Assert.All(markers, marker => Assert.False(marker.IsValid));
+            });
+        });
 
         [Fact]
         public void ASequenceThatUndidItsChildrenOnSuccessDoesNotUndoThemAgain()
