@@ -572,11 +572,11 @@ namespace Carbon.Simulation
 							break;
 						}
 
-						// Decaying with nobody left moves to Capturing, though Capturing then
-						// asserts that there is a commander.
+						// Decaying with nobody left keeps decaying, and comes to Idle once the
+						// decay time has passed with nobody present.
 						case CaptureState.Decaying:
 						{
-							nextState = CaptureState.Capturing;
+							nextState = CaptureState.Decaying;
 							break;
 						}
 					}

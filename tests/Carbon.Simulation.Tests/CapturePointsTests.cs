@@ -95,5 +95,46 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(new[] { CaptureState.Idle + ">" + CaptureState.Capturing }, groups);
             Assert.Equal(commander, point.OriginalOwner);
         }
+
+        // The owner enters its Idle point alone, so the session's processor has it decay, and
+        // leaves again; a processor made after that ticks it for two seconds: with nobody left
+        // the point decays on and comes to Idle.
+        [Fact]
+        public void ADecayingPointThatItsLastEntityLeavesComesToIdle() => SessionSteps.InSession(host =>
+        {
+            var states = new List<int>();
+            SessionSteps.Run(host, sim =>
+            {
+                Entity<Sim> volume = sim.MakeEntity("s9-volume");
+                Entity<Sim> pointEntity = sim.MakeEntity("s9-point");
+                Entity<Sim> owner = sim.MakeEntity("s9-owner");
+                CapturableComponent point = CapturableComponent.Reserve(1, 1, 1, false, null, null, volume, "s9");
+                point.CurrentState = CaptureState.Idle;
+                point.OriginalOwner = owner;
+                pointEntity.AddComponent(point);
+                sim.Post(CapturableEntitiesModifiedEvent.GetEvent(owner, volume, pointEntity, "s9", ModificationOperation.Added));
+                states.Add(point.CurrentState);
+                sim.Post(CapturableEntitiesModifiedEvent.GetEvent(owner, volume, pointEntity, "s9", ModificationOperation.Removed));
+                states.Add(point.CurrentState);
+
+                var processor = ByHand.Profiled(new CapturableProcessor());
+                ((IUse<IFrameController>)processor).Bind(host.Frames);
+                processor.OnInitialize(sim);
+                try
+                {
+                    for (int tick = 0; tick < 2 * (int)(long)host.Frames.TicksPerSecond; ++tick)
+                    {
+                        processor.Process(sim, new NoRecord());
+                    }
+                    states.Add(point.CurrentState);
+                }
+                finally
+                {
+                    processor.OnShutdown(sim);
+                }
+            }, untilNextFrame: true);
+
+            Assert.Equal(new[] { CaptureState.Decaying, CaptureState.Decaying, CaptureState.Idle }, states);
+        });
     }
 }
