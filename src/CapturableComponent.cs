@@ -61,18 +61,18 @@ namespace Carbon.Simulation
 
 			// Starts out as Uninitialized, which has no state object; the add handler moves it to
 			// Idle straight after reserving it.
-			item = new CapturableComponent
+			item = Reserve();
 				   {
-					   CaptureTime = captureTime,
-					   CaptureReversalTime = captureReversalTime,
-					   DecayTime = decayTime,
-					   DeactiveOnCapture = deactivateOnCapture,
-					   OnCaptureAction = onCaptureAction,
-					   OnShutdown = onShutdown,
-					   TriggerVolumeOwner = triggerVolumeOwner,
-					   TriggerVolumeName = triggerVolumeName,
-					   InfluencingEntities = new Collection< Entity< Sim > >( kInfluencingEntitiesEstimate ),
-					   CurrentState = CaptureState.Uninitialized
+					   item.CaptureTime = captureTime;
+					   item.CaptureReversalTime = captureReversalTime;
+					   item.DecayTime = decayTime;
+					   item.DeactiveOnCapture = deactivateOnCapture;
+					   item.OnCaptureAction = onCaptureAction;
+					   item.OnShutdown = onShutdown;
+					   item.TriggerVolumeOwner = triggerVolumeOwner;
+					   item.TriggerVolumeName = triggerVolumeName;
+					   item.InfluencingEntities ??= new Collection< Entity< Sim > >( kInfluencingEntitiesEstimate );
+					   item.CurrentState = CaptureState.Uninitialized;
 				   };
 
 			return item;

@@ -73,6 +73,7 @@ namespace Carbon.Simulation
 		public override void OnInitialize( EntityProcess< Sim, SimCreationPayload > entityProcess )
 		{
 			mEntityProcess = entityProcess;
+			CapturableComponent.InitializePooledComponentID( entityProcess.EntitySystem, entityProcess.ComponentPools );
 
 			CreateCapturableStateMapping();
 

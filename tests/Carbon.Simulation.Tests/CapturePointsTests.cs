@@ -136,5 +136,21 @@ namespace Carbon.Simulation.Tests
 
             Assert.Equal(new[] { CaptureState.Decaying, CaptureState.Decaying, CaptureState.Idle }, states);
         });
+
+        // The session's processor keeps the components of its points in a pool: a released one is
+        // the one the next point reserves, reset and set up anew.
+        [Fact]
+        public void AReleasedPointComponentIsTheOneTheNextPointReserves() => SessionSteps.RunInSession(sim =>
+        {
+            Entity<Sim> volume = sim.MakeEntity("s10-volume");
+            CapturableComponent first = CapturableComponent.Reserve(1, 1, 1, false, null, null, volume, "s10");
+            first.InfluencingEntities.Add(volume);
+            first.Release();
+
+            CapturableComponent second = CapturableComponent.Reserve(2, 2, 2, false, null, null, volume, "s10");
+            Assert.Same(first, second);
+            Assert.Equal((Real)2, second.CaptureTime);
+            Assert.Empty(second.InfluencingEntities);
+        });
     }
 }
