@@ -54,6 +54,8 @@ namespace Carbon.Simulation
             // Entering the state restarts the harvest interval timer, so a harvester re-entering
             // never extracts on its first tick.
             entity.As<HarvesterSimComponent>().ElapsedTime = Real.Zero;
+            // It also clears the retarget guard, so each stay may retarget once.
+            entity.As<HarvesterSimComponent>().ResourceNodeTypeIsDirty = false;
 
             // The harvester is parented into the node only when it is not already somewhere inside
             // the node's host chain, so a repeated Enter does not add it twice.
@@ -178,9 +180,9 @@ namespace Carbon.Simulation
 
             foreach (InventoryAttributes type in sortedTypes)
             {
-                // This flag is cleared on every type iteration, even for types that are then
-                // skipped.
-                harvesterComponent.ResourceNodeTypeIsDirty = false;
+                // The retarget guard (ResourceNodeTypeIsDirty) is not cleared here on each type
+                // iteration: Enter clears it, so a stay retargets at most once and the move it
+                // sets is not replaced every tick.
                 
                 InventoryAttributes resourceNodeType = type;
 

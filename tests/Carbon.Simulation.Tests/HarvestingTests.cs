@@ -132,6 +132,19 @@ namespace Carbon.Simulation.Tests
             StepUntil(scene, a => false, 10).ForEach(a => Assert.Equal((Real)4, a.Store));
         });
 
+        // A scout that looks for nodes around it (a search radius of 5) still harvests the node it
+        // was sent to: at the node it takes its 2 a trip and carries them to the depot.
+        [Fact]
+        public void AScoutWithASearchRadiusTakesItsCargoAtTheNodeAndBringsItToTheDepot() => SessionSteps.InSession(Start(), scene =>
+        {
+            SessionSteps.Run(scene.Host, sim => scene.Scout.GetComponent<HarvesterSimComponent>().Attributes.ResourceNodeSearchRadius = 5);
+            Command(scene, "Harvest", scene.Node);
+            List<Amounts> seen = StepUntil(scene, a => a.Store == 4);
+
+            Assert.Equal((Real)4, seen[seen.Count - 1].Store);
+            Assert.Equal(new List<Real> { 0, 2 }, Distinct(seen, a => a.Cargo).Take(2).ToList());
+        });
+
         // A node that has run dry gives nothing: the scout sent to it stops harvesting there and
         // carries nothing.
         [Fact]
