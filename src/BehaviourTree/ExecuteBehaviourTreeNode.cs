@@ -31,6 +31,11 @@ namespace Carbon.Simulation.BehaviourTree
         {
             ExecuteBehaviourTreeNodeRuntime runtime = Runtime.Cast<ExecuteBehaviourTreeNodeRuntime>();
             runtime.Context = context;
+            // The tree comes from the node's source: the tree of the member's chosen ability.
+            if (mAttributes.SourceType == ExecuteBehaviourTreeSourceType.GroupMemberAbility)
+            {
+                runtime.BehaviourTree = AIGroupHelper<Sim>.GetHighestPriorityAbility(context.Entity.GetComponent<AIGroupMemberComponent<Sim>>()).BehaviourTree;
+            }
         }
 
         protected override void OnTick(AIContext context)

@@ -9,6 +9,7 @@ using Carbon.Core.Utility.Profiler;
 using Carbon.Simulation;
 using Carbon.Simulation.BehaviourTree;
 using Carbon.Simulation.Commands;
+using Carbon.Simulation.Data;
 using CarbonSimulationExample;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -38,6 +39,7 @@ namespace Carbon.Simulation.Tests
             public INodeResultProducer<AIContext> NodeResultProducer => null;
             public BehaviourTreeAttributes<AIContext> Attributes => null;
             public void Deactivate(AIContext context) { }
+            public void Restart() => Log.Lines.Add(Name + " restarts");
             public BehaviourTreeNodeResult Tick(AIContext context)
             {
                 Log.Lines.Add(Name + (context.Entity.Equals(Owner) ? " ticks its own entity" : " ticks another entity"));
@@ -81,6 +83,24 @@ namespace Carbon.Simulation.Tests
             });
 
             Assert.Equal(new[] { "scout ticks its own entity", "flush", "guard ticks its own entity", "flush" }, seen);
+        }
+
+        [Fact]
+        public void AnExecuteTreeNodeRestartsTheTreeOfItsMembersAbility()
+        {
+            var log = new Log();
+            SessionSteps.RunInSession(firstFrame: 0, step: sim =>
+            {
+                Entity<Sim> soldier = sim.MakeEntity("soldier");
+                var member = soldier.AddComponent(new AIGroupMemberComponent<Sim>());
+                member.AIGroupEntity = sim.MakeEntity("squad");
+                member.ActiveAbility = new AbilityAttributes { Type = AbilityType.Attack };
+                member.GroupMemberAbilities.Add(new GroupMemberAbility(member.ActiveAbility, Target<Sim>.None, Target<Sim>.None, new Tree { Log = log, Name = "charge" }, false));
+                var node = new ExecuteBehaviourTreeNode(new AIExecuteBehaviourTreeNodeAttributes { SourceType = ExecuteBehaviourTreeSourceType.GroupMemberAbility });
+                node.Tick(new AIContext(soldier, null, sim, null));
+            });
+
+            Assert.Equal(new[] { "charge restarts" }, log.Lines);
         }
     }
 }
