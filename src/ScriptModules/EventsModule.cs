@@ -251,13 +251,21 @@ namespace Carbon.Simulation.ScriptModules
         /// <summary>
         /// The count is read once, so callbacks added while the loop is running do not run in this
         /// pass. Each callback runs in protected mode, so a Lua error does not stop the loop.
+        /// A callback removed while the loop is running does not run in this pass.
         /// </summary>
         private void Run(Collection<LuaClosure> callbacks, LuaTable data)
         {
             int count = callbacks.Count;
+            // A copy of the list, so a callback that removes listeners leaves this pass in place.
+            LuaClosure[] running = callbacks.ToArray();
             for (int i = 0; i < count; ++i)
             {
-                var callback = callbacks[i];
+                var callback = running[i];
+                // A listener removed by an earlier callback of this pass does not run.
+                if (!callbacks.Contains(callback))
+                {
+                    continue;
+                }
                 LuaHelpers.PCallResumable(callback, CallFlags.AllowLuaTracebackErrors, data);
             }
         }

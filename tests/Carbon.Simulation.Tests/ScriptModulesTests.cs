@@ -397,6 +397,28 @@ namespace Carbon.Simulation.Tests
             });
         }
 
+        // A listener that removes itself while its event runs spares the listeners after it, and
+        // runs no more.
+        [Fact]
+        public void AListenerRemovingItselfWhileItsEventRunsSparesTheListenersAfterIt()
+        {
+            InSession(host =>
+            {
+                RunScript(host, "once = function() onceRuns = (onceRuns or 0) + 1; events.RemoveListener(ScriptEventTypes.PowerupPickedUp, once) end\n" +
+                                "events.AddListener(ScriptEventTypes.PowerupPickedUp, once)\n" +
+                                "events.AddListener(ScriptEventTypes.PowerupPickedUp, function() after = (after or 0) + 1 end)");
+                WaitFrames(host, 2);
+                SessionSteps.Run(host, sim => sim.Post(PowerUpPickedUpEvent.GetEvent(Entity<Sim>.None, null, sim.LocalCommander, "north", Target<Sim>.None)));
+                WaitFrames(host, 2);
+                SessionSteps.Run(host, sim => sim.Post(PowerUpPickedUpEvent.GetEvent(Entity<Sim>.None, null, sim.LocalCommander, "north", Target<Sim>.None)));
+                WaitFrames(host, 2);
+
+                Assert.Equal(1.0, Global(host, "onceRuns"));
+                Assert.Equal(2.0, Global(host, "after"));
+                Assert.Equal(2.0, Global(host, "pickups"));
+            });
+        }
+
         // Talking heads of one commander queue by priority: a line of the current line's priority
         // waits, a higher one takes the current line down and shows at once.
         [Fact]
