@@ -135,7 +135,7 @@ namespace Carbon.Simulation.ScriptModules
                     // Released after the next line is chosen, because releasing resets the pooled
                     // line's fields.
                     ReleaseTalkingHead(current, false);
-                    ProcessCallbacks();
+                    ProcessCallbacks(true, mTalkingHeadQueue.Count + (mActiveTalkingHead != null ? 1 : 0));
                 }
             }
         }
@@ -211,12 +211,13 @@ namespace Carbon.Simulation.ScriptModules
             mTalkingHeadPool.Release(line);
         }
 
-        private void ProcessCallbacks(bool execute = true)
+        private void ProcessCallbacks(bool execute = true, int keep = 0)
         {
             // The count is taken before dequeuing. With execute set, only the last callback can
             // report a normal finish (false) and all earlier ones report true; with execute
             // cleared, each callback gets its stored Skipped flag.
-            var jitter = mCallbackQueue.Count;
+            // The last keep callbacks, those of the lines still showing or waiting, stay queued.
+            var jitter = mCallbackQueue.Count - keep;
 
             for (var i = 0; i < jitter; i++)
             {

@@ -444,6 +444,24 @@ namespace Carbon.Simulation.Tests
             });
         }
 
+        // When a line finishes while another waits, only the finished line's callback runs (as
+        // not skipped); the waiting line's callback waits with it.
+        [Fact]
+        public void AFinishedTalkingHeadRunsItsOwnCallbackAndTheWaitingLinesWaits()
+        {
+            InSession(host =>
+            {
+                // The mission's own line (a second long) is over.
+                WaitFrames(host, 12);
+                RunScript(host, "talkingheads.ShowTalkingHead(commanders[1], 'Portraits', 'A', 'first', 'vo', 1, 1, function(skipped) firstSkipped = skipped end)\n" +
+                                "talkingheads.ShowTalkingHead(commanders[1], 'Portraits', 'B', 'second', 'vo', 30, 1, function(skipped) secondSkipped = skipped end)");
+                WaitFrames(host, 20);
+
+                Assert.Equal(false, Global(host, "firstSkipped"));
+                Assert.Null(Global(host, "secondSkipped"));
+            });
+        }
+
         // A level script of its own (beside the sentry posts) spawns two sentries on the first
         // frame, one at its owner (the post) and one at the waypoint marker; each stands on its
         // place, and the script's print reaches the log.
