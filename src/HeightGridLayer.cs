@@ -75,19 +75,28 @@ namespace Carbon.Simulation
         {
             const int kIndexOffset = 1;
 
-            NeighbourCellHeight eastCell = new(true);
+            NeighbourCellHeight eastCell = new(false);
             GridCellID cellID = new((int)mapPos.X, (int)mapPos.Y);
-            NeighbourCellHeight northCell = new(true);
-            NeighbourCellHeight northEastCell = new(true);
+            NeighbourCellHeight northCell = new(false);
+            NeighbourCellHeight northEastCell = new(false);
 
             if (gridRect.IsInBoundsX(cellID.X + kIndexOffset))
+            {
                 eastCell = new(true);
+                eastCell.KeyHeight = HeightField[new GridCellID(cellID.X + kIndexOffset, cellID.Y)] * CellHeight;
+            }
 
             if (gridRect.IsInBoundsX(cellID.X + kIndexOffset) && gridRect.IsInBoundsY(cellID.Y + kIndexOffset))
+            {
                 northEastCell = new(true);
+                northEastCell.KeyHeight = HeightField[new GridCellID(cellID.X + kIndexOffset, cellID.Y + kIndexOffset)] * CellHeight;
+            }
 
             if (gridRect.IsInBoundsY(cellID.Y + kIndexOffset))
+            {
                 northCell = new(true);
+                northCell.KeyHeight = HeightField[new GridCellID(cellID.X, cellID.Y + kIndexOffset)] * CellHeight;
+            }
 
             Real cellWidth = gridRect.CellWidth;
             Real xWest = mapPos.X;

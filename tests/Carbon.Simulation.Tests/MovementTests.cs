@@ -263,5 +263,15 @@ namespace Carbon.Simulation.Tests
             }
             Assert.Equal(end, PositionAfterFrames(host, scout, 3));
         });
+
+        // A point over a flat cell takes in its raised east neighbour: halfway across, a quarter up, 0.375.
+        [Fact]
+        public void TheGroundHeightBetweenCellsBlendsTheRaisedNeighbour()
+        {
+            var gridRect = new Carbon.Core.Grid.GridRect(2, 2, Real.One, Vector2.Zero);
+            var layer = new HeightGridLayer(gridRect, Real.One);
+            layer.SetHeight(1, Real.One, new Vector3(Real.Zero, Real.One, Real.Zero), new Carbon.Core.Grid.GridCellID(1, 0));
+            Assert.Equal((Real)0.375, layer.GetHeight(gridRect, new Vector2((Real)0.5, (Real)0.25)));
+        }
     }
 }
