@@ -253,17 +253,26 @@ namespace Carbon.Simulation
                 var frame = channel.FrameStream[normalizedIndex];
                 if (frame.Sealed)
                 {
-                    frame.ReadInFrameData(mCommandChannels[i].FrameStream[normalizedIndex].GetEnumerator().Current);
+                    foreach (var command in mCommandChannels[i].FrameStream[normalizedIndex])
+                    {
+                        frame.ReadInFrameData(command);
+                    }
                     channel.CachedFramesView = 9;
                 }
                 else
                 {
                     frame.Seal();
-                    frame.ReadInFrameData(mCommandChannels[i].FrameStream[normalizedIndex].GetEnumerator().Current);
+                    foreach (var command in mCommandChannels[i].FrameStream[normalizedIndex])
+                    {
+                        frame.ReadInFrameData(command);
+                    }
                 
                     channel.CachedFramesView = 0;
                 }
-                commands.Add(frame.GetEnumerator().Current);
+                foreach (var command in frame)
+                {
+                    commands.Add(command);
+                }
             }
             mReadHead = toReadOn;
             mReadHeadView = 0;

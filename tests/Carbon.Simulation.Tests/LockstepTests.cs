@@ -303,5 +303,22 @@ namespace Carbon.Simulation.Tests
                 peers[1].Host.Stop();
             }
         }
+
+        // The command frame ring with a streamed channel reserved and nothing streamed in: reading
+        // the first frame hands out no commands and moves the read head onto that frame.
+        [Fact]
+        public void ReadingAnEmptyFrameOfAStreamedChannelAdvancesTheReadHead()
+        {
+            Type bufferType = typeof(Sim).Assembly.GetType("Carbon.Simulation.SimCommandBuffer");
+            Type bufferInterface = typeof(Sim).Assembly.GetType("Carbon.Simulation.ISimCommandBuffer");
+            object buffer = Activator.CreateInstance(bufferType, 64, 32, 4);
+            bufferInterface.GetMethod("ReserveCommandChannel").Invoke(buffer, new object[] { false });
+            bufferType.GetMethod("PrimeBuffer").Invoke(buffer, null);
+            bufferInterface.GetMethod("AdvanceWriteHorizon").Invoke(buffer, new object[] { new SimFrameNumber(1) });
+            var commands = new Carbon.Core.Collections.Collection<Carbon.Core.IO.Streams.BinaryStreamReader>();
+            bufferInterface.GetMethod("ReleaseCommandFrameAndAdvance").Invoke(buffer, new object[] { commands });
+            Assert.Empty(commands);
+            Assert.Equal(new SimFrameNumber(1), bufferInterface.GetProperty("ReadHead").GetValue(buffer));
+        }
     }
 }
