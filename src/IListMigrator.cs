@@ -24,8 +24,8 @@ namespace Carbon.Simulation
             new Dictionary<Type, MigrationDelegate>(kEstimatedDuplicationClasses);
 
         /// <summary>
-        /// The stack is shared by all calls and is never filled here, so MigrateData pops only what
-        /// something else has pushed onto it.
+        /// The stack is shared by all calls: MigrateData pushes the destination's class hierarchy onto
+        /// it and pops it empty again.
         /// </summary>
         private static Stack<Type> sClassHierarchyScratchpad = new Stack<Type>(kEstimatedClassHierarchyDepth);
 
@@ -72,6 +72,18 @@ namespace Carbon.Simulation
             Assert.Fatal(source != null, "Cannot migrate from null source");
             AssertFatal.NotNull(destination, "Cannot migrate to null destination");
 #pragma warning restore 168
+
+            // The destination's classes are pushed from its own type up to object, so the loop pops
+            // the base classes first; a class that declares a static MigrateData is registered.
+            for (Type hierarchyClass = destination.GetType(); hierarchyClass != null; hierarchyClass = hierarchyClass.BaseType)
+            {
+                sClassHierarchyScratchpad.Push(hierarchyClass);
+                MethodInfo hierarchyMigrateMethod = hierarchyClass.GetMethod("MigrateData", BindingFlags.Public | BindingFlags.Static);
+                if (hierarchyMigrateMethod != null)
+                {
+                    mMigrationDelegateRegistry[hierarchyClass] = hierarchyMigrateMethod.CreateDelegate<MigrationDelegate>();
+                }
+            }
 
             for (int i = sClassHierarchyScratchpad.Count - 1; i >= 0; i--)
             {
