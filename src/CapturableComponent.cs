@@ -62,18 +62,16 @@ namespace Carbon.Simulation
 			// Starts out as Uninitialized, which has no state object; the add handler moves it to
 			// Idle straight after reserving it.
 			item = Reserve();
-				   {
-					   item.CaptureTime = captureTime;
-					   item.CaptureReversalTime = captureReversalTime;
-					   item.DecayTime = decayTime;
-					   item.DeactiveOnCapture = deactivateOnCapture;
-					   item.OnCaptureAction = onCaptureAction;
-					   item.OnShutdown = onShutdown;
-					   item.TriggerVolumeOwner = triggerVolumeOwner;
-					   item.TriggerVolumeName = triggerVolumeName;
-					   item.InfluencingEntities ??= new Collection< Entity< Sim > >( kInfluencingEntitiesEstimate );
-					   item.CurrentState = CaptureState.Uninitialized;
-				   };
+			item.CaptureTime = captureTime;
+			item.CaptureReversalTime = captureReversalTime;
+			item.DecayTime = decayTime;
+			item.DeactiveOnCapture = deactivateOnCapture;
+			item.OnCaptureAction = onCaptureAction;
+			item.OnShutdown = onShutdown;
+			item.TriggerVolumeOwner = triggerVolumeOwner;
+			item.TriggerVolumeName = triggerVolumeName;
+			item.InfluencingEntities ??= new Collection< Entity< Sim > >( kInfluencingEntitiesEstimate );
+			item.CurrentState = CaptureState.Uninitialized;
 
 			return item;
 		}

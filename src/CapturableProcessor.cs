@@ -562,6 +562,7 @@ namespace Carbon.Simulation
 					switch ( currentState )
 					{
 						case CaptureState.Capturing:
+						case CaptureState.Reversing:
 						{
 							nextState = CaptureState.Idle;
 							break;

@@ -6,7 +6,7 @@ namespace Carbon.Simulation
 	using Carbon.Simulation.Data;
 
 	/// <summary>
-	/// Kills or despawns the principal by posting a request event.
+	/// Kills or despawns the principal by posting a request event, or destroys it at once.
 	/// </summary>
 	public sealed class RemoveEntityAction : PrincipalActionBase<RemoveEntityActionProvider>
 	{

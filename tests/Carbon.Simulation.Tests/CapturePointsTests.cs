@@ -137,6 +137,46 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(new[] { CaptureState.Decaying, CaptureState.Decaying, CaptureState.Idle }, states);
         });
 
+        // A decay that ends with the owner present turns into a reversal; when the owner then
+        // leaves, the reversal stops as a capture does, instead of ticking on for nobody.
+        [Fact]
+        public void AReversingPointThatItsLastEntityLeavesComesToIdle() => SessionSteps.InSession(host =>
+        {
+            var states = new List<int>();
+            SessionSteps.Run(host, sim =>
+            {
+                Entity<Sim> volume = sim.MakeEntity("s11-volume");
+                Entity<Sim> pointEntity = sim.MakeEntity("s11-point");
+                Entity<Sim> owner = sim.MakeEntity("s11-owner");
+                CapturableComponent point = CapturableComponent.Reserve(1, 1, 1, false, null, null, volume, "s11");
+                point.CurrentState = CaptureState.Idle;
+                point.OriginalOwner = owner;
+                pointEntity.AddComponent(point);
+                sim.Post(CapturableEntitiesModifiedEvent.GetEvent(owner, volume, pointEntity, "s11", ModificationOperation.Added));
+
+                var processor = ByHand.Profiled(new CapturableProcessor());
+                ((IUse<IFrameController>)processor).Bind(host.Frames);
+                processor.OnInitialize(sim);
+                try
+                {
+                    for (int tick = 0; tick < 2 * (int)(long)host.Frames.TicksPerSecond; ++tick)
+                    {
+                        processor.Process(sim, new NoRecord());
+                    }
+                    states.Add(point.CurrentState);
+                    sim.Post(CapturableEntitiesModifiedEvent.GetEvent(owner, volume, pointEntity, "s11", ModificationOperation.Removed));
+                    processor.Process(sim, new NoRecord());
+                    states.Add(point.CurrentState);
+                }
+                finally
+                {
+                    processor.OnShutdown(sim);
+                }
+            }, untilNextFrame: true);
+
+            Assert.Equal(new[] { CaptureState.Reversing, CaptureState.Idle }, states);
+        });
+
         // The session's processor keeps the components of its points in a pool: a released one is
         // the one the next point reserves, reset and set up anew.
         [Fact]
