@@ -96,26 +96,35 @@ namespace Carbon.Simulation.Tests
             Assert.Equal(commander, point.OriginalOwner);
         }
 
-        // The owner enters its Idle point alone, so the session's processor has it decay, and
-        // leaves again; a processor made after that ticks it for two seconds: with nobody left
-        // the point decays on and comes to Idle.
+        // The owner enters two Idle points alone, so the session's processor has them decay, and
+        // leaves the first again; a processor made after that ticks them for two seconds: with
+        // nobody left the first decays on and comes to Idle, while the second, its decay ended
+        // with the owner present, is reversing. When the owner leaves that one too, the reversal
+        // stops as a capture does.
         [Fact]
-        public void ADecayingPointThatItsLastEntityLeavesComesToIdle() => SessionSteps.InSession(host =>
+        public void APointThatItsLastEntityLeavesWhileDecayingOrReversingComesToIdle() => SessionSteps.InSession(host =>
         {
             var states = new List<int>();
             SessionSteps.Run(host, sim =>
             {
                 Entity<Sim> volume = sim.MakeEntity("s9-volume");
-                Entity<Sim> pointEntity = sim.MakeEntity("s9-point");
                 Entity<Sim> owner = sim.MakeEntity("s9-owner");
-                CapturableComponent point = CapturableComponent.Reserve(1, 1, 1, false, null, null, volume, "s9");
-                point.CurrentState = CaptureState.Idle;
-                point.OriginalOwner = owner;
-                pointEntity.AddComponent(point);
-                sim.Post(CapturableEntitiesModifiedEvent.GetEvent(owner, volume, pointEntity, "s9", ModificationOperation.Added));
-                states.Add(point.CurrentState);
-                sim.Post(CapturableEntitiesModifiedEvent.GetEvent(owner, volume, pointEntity, "s9", ModificationOperation.Removed));
-                states.Add(point.CurrentState);
+                var entities = new List<Entity<Sim>>();
+                var points = new List<CapturableComponent>();
+                foreach (string name in new[] { "s9", "s11" })
+                {
+                    Entity<Sim> pointEntity = sim.MakeEntity(name + "-point");
+                    CapturableComponent point = CapturableComponent.Reserve(1, 1, 1, false, null, null, volume, name);
+                    point.CurrentState = CaptureState.Idle;
+                    point.OriginalOwner = owner;
+                    pointEntity.AddComponent(point);
+                    sim.Post(CapturableEntitiesModifiedEvent.GetEvent(owner, volume, pointEntity, name, ModificationOperation.Added));
+                    entities.Add(pointEntity);
+                    points.Add(point);
+                }
+                states.Add(points[0].CurrentState);
+                sim.Post(CapturableEntitiesModifiedEvent.GetEvent(owner, volume, entities[0], "s9", ModificationOperation.Removed));
+                states.Add(points[0].CurrentState);
 
                 var processor = ByHand.Profiled(new CapturableProcessor());
                 ((IUse<IFrameController>)processor).Bind(host.Frames);
@@ -126,47 +135,11 @@ namespace Carbon.Simulation.Tests
                     {
                         processor.Process(sim, new NoRecord());
                     }
-                    states.Add(point.CurrentState);
-                }
-                finally
-                {
-                    processor.OnShutdown(sim);
-                }
-            }, untilNextFrame: true);
-
-            Assert.Equal(new[] { CaptureState.Decaying, CaptureState.Decaying, CaptureState.Idle }, states);
-        });
-
-        // A decay that ends with the owner present turns into a reversal; when the owner then
-        // leaves, the reversal stops as a capture does, instead of ticking on for nobody.
-        [Fact]
-        public void AReversingPointThatItsLastEntityLeavesComesToIdle() => SessionSteps.InSession(host =>
-        {
-            var states = new List<int>();
-            SessionSteps.Run(host, sim =>
-            {
-                Entity<Sim> volume = sim.MakeEntity("s11-volume");
-                Entity<Sim> pointEntity = sim.MakeEntity("s11-point");
-                Entity<Sim> owner = sim.MakeEntity("s11-owner");
-                CapturableComponent point = CapturableComponent.Reserve(1, 1, 1, false, null, null, volume, "s11");
-                point.CurrentState = CaptureState.Idle;
-                point.OriginalOwner = owner;
-                pointEntity.AddComponent(point);
-                sim.Post(CapturableEntitiesModifiedEvent.GetEvent(owner, volume, pointEntity, "s11", ModificationOperation.Added));
-
-                var processor = ByHand.Profiled(new CapturableProcessor());
-                ((IUse<IFrameController>)processor).Bind(host.Frames);
-                processor.OnInitialize(sim);
-                try
-                {
-                    for (int tick = 0; tick < 2 * (int)(long)host.Frames.TicksPerSecond; ++tick)
-                    {
-                        processor.Process(sim, new NoRecord());
-                    }
-                    states.Add(point.CurrentState);
-                    sim.Post(CapturableEntitiesModifiedEvent.GetEvent(owner, volume, pointEntity, "s11", ModificationOperation.Removed));
+                    states.Add(points[0].CurrentState);
+                    states.Add(points[1].CurrentState);
+                    sim.Post(CapturableEntitiesModifiedEvent.GetEvent(owner, volume, entities[1], "s11", ModificationOperation.Removed));
                     processor.Process(sim, new NoRecord());
-                    states.Add(point.CurrentState);
+                    states.Add(points[1].CurrentState);
                 }
                 finally
                 {
@@ -174,7 +147,7 @@ namespace Carbon.Simulation.Tests
                 }
             }, untilNextFrame: true);
 
-            Assert.Equal(new[] { CaptureState.Reversing, CaptureState.Idle }, states);
+            Assert.Equal(new[] { CaptureState.Decaying, CaptureState.Decaying, CaptureState.Idle, CaptureState.Reversing, CaptureState.Idle }, states);
         });
 
         // The session's processor keeps the components of its points in a pool: a released one is
