@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using Carbon.Core;
 using Carbon.Core.Collections;
 using Carbon.Core.Entities;
@@ -219,18 +220,14 @@ namespace Carbon.Simulation
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void TryFillTechScratchpad(TechTreeComponent<Sim> techTreeComponent, Dictionary<TechAttributes, int> scratchpad)
         {
-            // When the cache is missing or stale, the scratchpad is filled with the completed techs
-            // and a copy of it becomes the cache.
+            // When the cache is missing or stale, it is rebuilt from the completed techs.
             if (techTreeComponent.CachedAvailableTechs == null || techTreeComponent.AvailableTechsStale)
             {
                 techTreeComponent.AvailableTechsStale = false;
-                foreach (var pair in techTreeComponent.TechStateToTechDictionary[TechState.Completed])
-                    scratchpad.Add(pair.Key, pair.Value);
-                techTreeComponent.CachedAvailableTechs = new Dictionary<TechAttributes, int>(scratchpad);
-                return;
+                techTreeComponent.CachedAvailableTechs = techTreeComponent.TechStateToTechDictionary[TechState.Completed].ToDictionary(pair => pair.Key, pair => pair.Value);
             }
 
-            // Otherwise the cached counts are copied into the scratchpad, which must be empty at
+            // The cached counts are copied into the scratchpad, which must be empty at
             // this point.
             Debug.Assert(scratchpad.Count == 0);
             foreach (var pair in techTreeComponent.CachedAvailableTechs)
